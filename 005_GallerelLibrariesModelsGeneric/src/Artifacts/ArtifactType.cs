@@ -1,0 +1,15 @@
+using System;
+
+namespace Gallerel.Libraries.Models.Generic.Artifacts
+{
+	[Serializable]
+	public enum ArtifactType
+	{
+		/// <summary>
+		/// Stored by position, so new members go at the end.
+		/// </summary>
+		WindowsService,
+		WebApplication,
+		Database
+	}
+}

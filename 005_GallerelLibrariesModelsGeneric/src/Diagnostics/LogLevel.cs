@@ -1,0 +1,13 @@
+namespace Gallerel.Libraries.Models.Generic.Diagnostics;
+
+public enum LogLevel
+{
+	/// <summary>
+	/// Ordered by severity, so comparisons rely on this order.
+	/// </summary>
+	DEBUG,
+	INFO,
+	WARNING,
+	ERROR,
+	FATAL
+}

@@ -1,0 +1,12 @@
+namespace Gallerel.Libraries.Models.Generic.File;
+
+// Values are Content-Type in HTTP header
+
+public enum FileFormat // https://en.wikipedia.org/wiki/Media_type
+{
+	/// <summary>
+	/// Order gives RAW 0 and ZIP 1.
+	/// </summary>
+	RAW, // application/octet-stream
+	ZIP	 // application/zip
+}

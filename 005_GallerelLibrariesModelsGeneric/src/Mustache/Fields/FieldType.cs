@@ -1,0 +1,13 @@
+namespace Gallerel.Libraries.Models.Generic.Mustache.Fields
+{
+	public enum FieldType
+	{
+		/// <summary>
+		/// Separate from the form FieldType.
+		/// </summary>
+		Object,
+		Bool,
+		Int,
+		String
+	}
+}

@@ -1,0 +1,10 @@
+namespace Gallerel.Libraries.ProductKeysCore
+{
+    public enum ProductKeyType
+    {
+        Trial,
+        Rental,
+        Developer,
+        Full
+    }
+}

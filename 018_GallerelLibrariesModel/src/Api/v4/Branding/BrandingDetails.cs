@@ -1,0 +1,27 @@
+namespace Gallerel.Libraries.Model.Api.v4.Branding;
+
+/// <summary>
+/// Product branding sent to the client. Icon and Logo are raw bytes.
+/// </summary>
+public class BrandingDetails
+{
+    public string Name { get; set; }
+
+    /// <summary>
+    /// Get-only, so it is not set through a property setter.
+    /// </summary>
+    public string Version { get; }
+    public string DisplayName { get; set; }
+
+    public byte[] Icon { get; set; }
+
+    public byte[] Logo { get; set; }
+
+    public string CompanyName { get; set; }
+
+    public string WebSite { get; set; }
+
+    public string SupportSendBugReport { get; set; }
+
+    public string SupportSendFeatureRequest { get; set; }
+}

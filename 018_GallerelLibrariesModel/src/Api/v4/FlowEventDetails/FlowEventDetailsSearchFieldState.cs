@@ -1,0 +1,24 @@
+using System;
+
+namespace Gallerel.Libraries.Model.Api.v4.FlowEventDetails
+{
+    /// <summary>
+    /// State flags for an Event Details search field.
+    /// </summary>
+    [Flags]
+    public enum FlowEventDetailsSearchFieldState
+    {
+        /// <summary>
+        /// Flag values combine, so a state can be Error plus Processed, for example 12. No member
+        /// is 0, so a default value matches no named flag.
+        /// </summary>
+        OK = 1,
+        Warning = 2,
+        Error = 4,
+        Processed = 8,
+        Global = 16,
+        Optional = 32,
+        Hidden = 64,
+        HiddenForcedVisible = 128
+    }
+}

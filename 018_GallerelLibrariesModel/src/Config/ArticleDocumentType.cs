@@ -1,0 +1,20 @@
+namespace Gallerel.Libraries.Model.Config
+{
+    /// <summary>
+    /// What an Article is, orthogonal to <see cref="ArticleContentType"/> which says how the body is authored.
+    /// </summary>
+    public enum ArticleDocumentType : byte
+    {
+        /// <summary>The default kind, a long-form document.</summary>
+        Article = 0,
+
+        /// <summary>A reusable documentation snippet.</summary>
+        Snippet = 1,
+
+        /// <summary>A reusable documentation template.</summary>
+        Template = 2,
+
+        /// <summary>A documentation profile that composes templates and snippets.</summary>
+        DocumentProfile = 3
+    }
+}

@@ -1,0 +1,10 @@
+using Gallerel.Libraries.Model.Config.ActiveDirectory;
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Provides an equality comparer for <see cref="ActiveDirectoryGroup"/> instances that determines equality based on their ActiveDirectoryGroupId property.
+/// </summary>
+public class ActiveDirectoryGroup_Id_Comparer : Standard_Id_Comparer
+{
+}

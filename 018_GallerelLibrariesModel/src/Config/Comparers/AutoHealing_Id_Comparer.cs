@@ -1,0 +1,11 @@
+using Gallerel.Libraries.Model.Config.Error;
+
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Provides an equality comparer for <see cref="Error.AutoHealing"/>
+/// </summary>
+public class AutoHealing_Id_Comparer : Standard_Id_Comparer
+{
+}

@@ -1,0 +1,77 @@
+/*
+ * Matches custom fields as they sit inside an item. The field must pass
+ * Standard_UniqueName_Comparer, and its values must form the same set when compared by Value
+ * alone. Descriptions, files and flags of the values are ignored. GetHashCode extends the base
+ * hash with the hash of each value's Value.
+ */
+using Gallerel.Libraries.Model.Config.CustomFields;
+
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Provides an equality comparer for <see cref="CustomField"/>
+/// objects that determines equality based on their Name property and selected values.
+/// </summary>
+public class CustomField_InItem_Comparer : Standard_UniqueName_Comparer, IEqualityComparer<CustomField>
+{
+    /// <summary>
+    /// Determines whether two objects are equal by comparing their relevant properties.
+    /// </summary>
+    /// <param name="x">Object instance 1.</param>
+    /// <param name="y">Object instance 2.</param>
+    /// <returns>Success.</returns>
+    /// <remarks>
+    /// If the child objects are changed the instance objects will have ChangedBy and Changed set.
+    /// Else, these properties are excluded since this comparer is used by multiple code sections where no child property
+    /// sets ChangedBy  to specify the actual user that did the change. It's important not to set ChangedBy and Changed due
+    /// to that we only want the changes to an object to be set. E.g. if a user changes Integration A (Parent object)'s child
+    /// object EndPoint from B => C, then Integration A's ChangedBy and Changed is updated, but child EndPoints B and C are not.
+    /// </remarks>
+    public virtual bool Equals(CustomField x, CustomField y)
+    {
+        // The base comparison decides first; the CustomValues lists are read only when it passes.
+        if (base.Equals(x, y) == false)
+            return false;
+
+        // CustomValue_SelectedValue_Comparer compares Value case-sensitively and ignores every
+        // other property of a value.
+        var comparer = new CustomValue_SelectedValue_Comparer();
+
+        var existInXNotInY = x.CustomValues.Except(y.CustomValues, comparer);
+        var existInYNotInX = y.CustomValues.Except(x.CustomValues, comparer);
+
+        // Both one-way differences must be empty, so values are compared as sets. Selections
+        // ['Red', 'Blue'] and ['Blue', 'Red'] are equal, while ['Red'] and ['red'] are not.
+        if (existInXNotInY.Count() > 0 || existInYNotInX.Count() > 0)
+            return false;
+
+        return true;
+    }
+
+    /// <summary>
+    /// Get Hash.
+    /// </summary>
+    /// <param name="obj">Object instance.</param>
+    /// <returns>Hash code.</returns>
+    public new int GetHashCode(CustomField obj)
+    {
+        if (obj != null)
+        {
+            // A null field hashes to 0; otherwise the base hash is the starting point.
+            var thisHash = base.GetHashCode(obj);
+
+            var comparer = new CustomValue_SelectedValue_Comparer();
+
+            foreach (var item in obj.CustomValues)
+            {
+                thisHash = unchecked((thisHash * 16777619) ^ comparer.GetHashCode(item));
+            }
+
+            return thisHash;
+        }
+        return 0;
+    }
+}

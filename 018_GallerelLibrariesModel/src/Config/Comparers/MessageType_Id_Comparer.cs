@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Comparer for comparing objects of type <c>MessageType</c> where only [Id] is used.
+/// </summary>
+public class MessageType_Id_Comparer : Standard_Id_Comparer { }

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Comparer for comparing objects of type <c>MonitorAgent</c> where only [Id] is used.
+/// </summary>
+public class MonitorAgent_Id_Comparer : Standard_Id_Comparer
+{ }

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Comparer for comparing objects of type <c>Permission</c> where only [Id] is used.
+/// </summary>
+public class Permission_Id_Comparer : Standard_Id_Comparer
+{
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Comparer for comparing objects of type <c>TransportContract</c> where only [Id] is used.
+/// </summary>
+public class TransportContract_Id_Comparer : Standard_Id_Comparer { }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Gallerel.Libraries.Model.Config.Comparers;
+
+/// <summary>
+/// Comparer for comparing objects of type <c>User</c> where only [Id] is used.
+/// </summary>
+public class User_Id_Comparer : Standard_Id_Comparer
+{ }

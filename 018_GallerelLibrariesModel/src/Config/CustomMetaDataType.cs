@@ -1,0 +1,87 @@
+namespace Gallerel.Libraries.Model.Config;
+
+/// <summary>
+/// CustomMetaDataType, alias for KnownDataTypes.
+/// </summary>
+public enum CustomMetaDataType
+{
+    /// <summary>
+    /// TextField.
+    /// </summary>
+    TextField = 0,
+
+    /// <summary>
+    /// TextArea.
+    /// </summary>
+    TextArea = 1,
+
+    /// <summary>
+    /// Link.
+    /// </summary>
+    Link = 2,
+
+    /// <summary>
+    /// Select.
+    /// </summary>
+    Select = 3,
+
+    /// <summary>
+    /// MultiSelect.
+    /// </summary>
+    MultiSelect = 4,
+
+    /// <summary>
+    /// CheckBox.
+    /// </summary>
+    CheckBox = 5,
+
+    /// <summary>
+    /// Table.
+    /// </summary>
+    Table = 6,
+
+    /// <summary>
+    /// Attachment.
+    /// </summary>
+    Attachment = 7,
+
+    /// <summary>
+    /// DateTime.
+    /// </summary>
+    DateTime = 8,
+
+    /// <summary>
+    /// Date.
+    /// </summary>
+    Date = 9,
+
+    /// <summary>
+    /// Markdown.
+    /// </summary>
+    Markdown = 10,
+
+    /// <summary>
+    /// Mermaid Diagram.
+    /// </summary>
+    MermaidDiagram = 11,
+
+    /// <summary>
+    /// Shared numeric.
+    /// </summary>
+    Number = 12,
+
+    /// <summary>
+    /// Documentation image reference.
+    /// </summary>
+    Image = 14,
+
+    /// <summary>
+    /// Documentation shared file/snippet reference.
+    /// </summary>
+    SharedFile = 15,
+
+    /// <summary>
+    /// Documentation link to another documentation object.
+    /// </summary>
+    ItemLink = 16
+}

@@ -1,0 +1,17 @@
+namespace Gallerel.Libraries.Model.Config;
+
+/// <summary>
+/// 🔑 Describes roles for restrictions in searches.
+/// </summary>
+public enum RestrictionType
+{
+    /// <summary>
+    /// 🔘 Indicates if not restricted
+    /// </summary>
+    Unrestricted = 0,
+
+    /// <summary>
+    /// 🔘 Indicates if restricted
+    /// </summary>
+    Restricted = 1,
+}

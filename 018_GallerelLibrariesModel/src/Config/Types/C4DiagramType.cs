@@ -1,0 +1,26 @@
+namespace Gallerel.Libraries.Model.Config.Types
+{
+    /// <summary>
+    /// Defines the type/level of a C4 diagram following the C4 model hierarchy.
+    /// </summary>
+    public enum C4DiagramType
+    {
+        /// <summary>System landscape diagram showing all systems in the organization.</summary>
+        SystemLandscape = 0,
+
+        /// <summary>Context diagram showing the system in scope and its relationships with users and other systems.</summary>
+        Context = 1,
+
+        /// <summary>Container diagram showing the high-level technology choices and how responsibilities are distributed.</summary>
+        Container = 2,
+
+        /// <summary>Component diagram showing how a container is made up of components.</summary>
+        Component = 3,
+
+        /// <summary>Dynamic diagram showing how elements collaborate at runtime.</summary>
+        Dynamic = 4,
+
+        /// <summary>Deployment diagram showing infrastructure elements and their relationships.</summary>
+        Deployment = 5
+    }
+}

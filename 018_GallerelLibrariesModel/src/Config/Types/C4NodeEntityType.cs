@@ -1,0 +1,27 @@
+namespace Gallerel.Libraries.Model.Config.Types
+{
+    /// <summary>
+    /// Defines which type of repository entity a C4 diagram node represents.
+    /// Used by LinkSourceResolver to locate the source for INFERRED hyperlinks.
+    /// </summary>
+    public enum C4NodeEntityType
+    {
+        /// <summary>No repository entity binding — node is purely visual.</summary>
+        None = 0,
+
+        /// <summary>Node represents a repository System (scope via SystemIds).</summary>
+        System = 1,
+
+        /// <summary>Node represents a repository Service (scope via ServiceIds).</summary>
+        Service = 2,
+
+        /// <summary>Node represents a repository Integration (scope via IntegrationIds).</summary>
+        Integration = 3,
+
+        /// <summary>Node represents a repository Contract (scope via ContractIds).</summary>
+        Contract = 4,
+
+        /// <summary>Node represents a repository MessageType (scope via MessageTypeIds).</summary>
+        MessageType = 5
+    }
+}

@@ -1,0 +1,6 @@
+namespace Gallerel.Libraries.Model.Config.Types;
+
+/// <summary>
+/// Implements the IsDeleted attribute/property
+/// </summary>
+public class ImplementsIsDeletedAttribute : Attribute;

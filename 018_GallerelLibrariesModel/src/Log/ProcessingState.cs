@@ -1,0 +1,17 @@
+/*
+ * Processing states, where members after Unprocessed are numbered implicitly, so Processed is 1
+ * and Counted is 4.
+ */
+namespace Gallerel.Libraries.Model.Log
+{
+    public enum ProcessingState
+    {
+        Reindexing = -1,
+
+        Unprocessed = 0,
+        Processed,
+        CompletedWithWarnings,
+        Failed,
+        Counted
+    }
+}

@@ -1,0 +1,10 @@
+namespace Gallerel.Libraries.Azure.Models;
+
+/// <summary>
+/// Sort direction, ascending first.
+/// </summary>
+public enum OrderByEnum
+{
+    ASC,
+    DESC
+}

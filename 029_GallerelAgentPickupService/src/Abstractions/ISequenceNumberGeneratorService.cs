@@ -1,0 +1,9 @@
+namespace Gallerel.Agent.PickupService.Abstractions;
+
+/// <summary>
+/// Gives the next long for each call, used for ordering.
+/// </summary>
+public interface ISequenceNumberGeneratorService
+{
+    long GetNext();
+}

@@ -1,0 +1,13 @@
+namespace Gallerel.Agent.PickupService.DataPipelines.EventHubs.Logging.Models
+{
+    /// <summary>
+    /// One event read from a hub, with its partition and sequence number.
+    /// </summary>
+    public class EventHubMessageType
+    {
+        public long SequenceNumber { get; set; }
+        public DateTimeOffset EnqueuedTime { get; set; }
+        public string Body { get; set; }
+        public string PartitionId { get; set; }
+    }
+}

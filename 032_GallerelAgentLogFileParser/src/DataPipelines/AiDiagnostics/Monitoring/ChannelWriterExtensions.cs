@@ -1,0 +1,84 @@
+using Gallerel.Agent.LogFileParser.DataPipelines.AiDiagnostics.Monitoring.Models;
+using Gallerel.Libraries.Agent.Dtos.Monitoring;
+using System;
+using System.Threading.Channels;
+using System.Threading.Tasks;
+
+namespace Gallerel.Agent.LogFileParser.DataPipelines.AiDiagnostics.Monitoring;
+
+/// <summary>
+/// Extension methods for ChannelWriter to simplify writing monitoring data.
+/// </summary>
+public static class ChannelWriterExtensions
+{
+    /// <summary>
+    /// Writes AI diagnostics data to the channel and updates the cached diagnostics state.
+    /// </summary>
+    /// <param name="writer">The channel writer to write to.</param>
+    /// <param name="_aIDiagnosticsResult">The AI diagnostics result to update and cache.</param>
+    /// <param name="internalInseconds">The monitoring interval in seconds.</param>
+    /// <param name="message">The analysis or status message.</param>
+    /// <param name="statusCode">The resource status code.</param>
+    /// <param name="startTime">The start time of the monitoring operation.</param>
+    public static async Task WriteDataToTheChannelAsync(
+        this ChannelWriter<MonitorUnionType> writer,
+        AIDiagnosticsResult _aIDiagnosticsResult,
+        int internalInseconds,
+        string message,
+        ResourceStatusCodeDto statusCode,
+        DateTime startTime)
+    {
+        // One UTC value is shared by Timestamp and LastScanTimestamp, so after a full update both
+        // are equal.
+        var now = DateTime.UtcNow;
+
+        // If we are in a persistent error state and the new result is OK,
+        // DO NOT update the cache timestamp or analysis text. This preserves the "Initial Failure" timestamp.
+
+        bool isPersistentError = (_aIDiagnosticsResult.StatusCode == ResourceStatusCodeDto.Error ||
+                                  _aIDiagnosticsResult.StatusCode == ResourceStatusCodeDto.Warning) &&
+                                  !_aIDiagnosticsResult.IsManuallyCleared;
+
+        // Any status other than OK takes the full-update branch, including Unknown-style codes.
+        bool isNewResultOk = statusCode == ResourceStatusCodeDto.OK;
+
+        // Only an OK scan is suppressed during a persistent error. A new Error or Warning still
+        // overwrites Analysis and Timestamp, so a repeated failure moves the initial-failure time
+        // forward.
+        if (isPersistentError && isNewResultOk)
+        {
+            // Only update heartbeat/LastScan info, but preserve the Core 'Timestamp' and 'Analysis'
+            _aIDiagnosticsResult.LastScanTimestamp = now;
+            _aIDiagnosticsResult.LastScanResult = "No new errors detected";
+        }
+        else
+        {
+            // Update everything
+            _aIDiagnosticsResult.StatusCode = statusCode;
+            // Once IsManuallyCleared is false, the next OK scan after an Error or Warning is
+            // swallowed and the status stays unchanged.
+            _aIDiagnosticsResult.Analysis = message;
+            _aIDiagnosticsResult.Timestamp = now;
+            _aIDiagnosticsResult.LastScanTimestamp = now;
+            _aIDiagnosticsResult.LastScanResult = message;
+            // A manual clear lasts only until the next non-suppressed scan.
+            _aIDiagnosticsResult.IsManuallyCleared = false;
+        }
+
+        // Create a new unified monitoring type instead of modifying the collected data
+        var resourceMonitor = new MonitorUnionType
+        {
+            Type = SourceType.AIDiagnostics,
+            AIDiagnosticsType = new AIDiagnosticsUnionType
+            {
+                StatusCode = statusCode,
+                IntervalInSeconds = internalInseconds
+            },
+            ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds)
+        };
+
+        // The emitted status is always the new statusCode, not the cached one. An OK scan during a
+        // persistent error is still sent as OK, even though the cache keeps Error or Warning.
+        await writer.WriteAsync(resourceMonitor).ConfigureAwait(false);
+    }
+}

@@ -1,0 +1,27 @@
+using Gallerel.Libraries.SettingsProtection;
+
+namespace Gallerel.Agent.LogFileParser.Settings;
+
+[SettingsSection("AiDiagnostics", Order = 4)]
+public class AiDiagnosticsSettingsModel
+{
+    public bool Enabled { get; set; }
+    public string? Provider { get; set; }
+    public string? Endpoint { get; set; }
+    /// <summary>
+    /// Marked with [Protect] so the settings protection library handles this value rather than
+    /// treating it as plain text like the other properties.
+    /// </summary>
+    [Protect]
+    public string? ApiKey { get; set; }
+    public string? DeploymentOrModel { get; set; }
+    public int IntervalInSeconds { get; set; }
+    public int MaxTokens { get; set; }
+    public float Temperature { get; set; }
+    public string? ClearTime { get; set; }
+    /// <summary>
+    /// Keyed by string with a long position per entry; null means no positions are stored.
+    /// </summary>
+    public Dictionary<string, long>? Offsets { get; set; }
+    public bool ReadAllLogFiles { get; set; }
+}

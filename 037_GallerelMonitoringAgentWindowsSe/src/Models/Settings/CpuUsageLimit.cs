@@ -1,0 +1,11 @@
+using Gallerel.MonitoringAgent.WindowsServer.Json;
+using Newtonsoft.Json;
+
+namespace Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
+
+/// <summary>
+/// CPU limit; it adds nothing to ConfigurableLimit.
+/// </summary>
+public class CpuUsageLimit : ConfigurableLimit
+{
+}

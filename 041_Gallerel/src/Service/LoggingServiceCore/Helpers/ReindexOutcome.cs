@@ -1,0 +1,1 @@
+namespace Gallerel.Service.LoggingServiceCore.Helpers;

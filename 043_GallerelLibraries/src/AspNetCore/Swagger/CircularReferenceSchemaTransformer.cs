@@ -1,0 +1,58 @@
+/*
+ * Schema transformer that recursively walks a schema's properties and records each schema id in a
+ * set held by the instance. A schema whose id was already recorded, including in earlier calls on
+ * the same instance, has its properties cleared. A property whose schema id equals its parent's id
+ * is removed.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.OpenApi;
+using Microsoft.OpenApi;
+
+
+namespace Gallerel.Libraries.AspNetCore.Swagger;
+
+public class CircularReferenceSchemaTransformer : IOpenApiSchemaTransformer
+{
+    private readonly HashSet<string> _visitedSchemas = [];
+
+    public async Task TransformAsync(OpenApiSchema schema, OpenApiSchemaTransformerContext context, CancellationToken cancellationToken)
+    {
+        // Falls back to the context's type name, then to a fresh GUID, so the set always receives
+        // a non-empty key.
+        var schemaId = schema?.Id ?? context?.GetType().Name;
+
+        if (string.IsNullOrEmpty(schemaId))
+        {
+            schemaId = Guid.NewGuid().ToString();
+        }
+
+        if (!_visitedSchemas.Add(schemaId))
+        {
+            schema.Properties?.Clear();
+            return;
+        }
+
+        if (schema.Properties != null)
+        {
+            // Iterates over a copy so that properties can be removed during the loop.
+            foreach (var kvp in schema.Properties.ToList())
+            {
+                var propertyName = kvp.Key;
+                var propertySchema = kvp.Value;
+                // Direct self-references are dropped before recursing, so a schema never descends
+                // into itself.
+                if (string.Equals(propertySchema.Id, schemaId, StringComparison.OrdinalIgnoreCase))
+                {
+                    schema.Properties.Remove(propertyName);
+                    continue;
+                }
+
+                await TransformAsync((OpenApiSchema)propertySchema, context, cancellationToken);
+            }
+        }
+    }
+}

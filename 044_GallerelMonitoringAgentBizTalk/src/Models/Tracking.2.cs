@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using Gallerel.MonitoringAgent.BizTalk.ViewModels;
+
+namespace Gallerel.MonitoringAgent.BizTalk.Models;
+
+/// <summary>
+/// Tracking options of one port, including pipeline and property tracking flags and its receive
+/// locations.
+/// </summary>
+public class Tracking : PropertyObject
+{
+    public string PortName { get; set; }
+    public bool IsTwoWay { get; set; }
+    public bool IsSend { get; set; }
+    public bool RouteFailedMessage { get; set; }
+    public bool AfterReceivePipeline { get; set; }
+    public bool AfterSendPipeline { get; set; }
+    public bool BeforeReceivePipeline { get; set; }
+    public bool BeforeSendPipeline { get; set; }
+    public bool BeforeOrchestrationProcessing { get; set; }
+    public bool AfterOrchestrationProcessing { get; set; }
+    public bool TrackPropertiesAfterReceivePipeline { get; set; }
+    public bool TrackPropertiesAfterSendPipeline { get; set; }
+    public bool TrackPropertiesBeforeReceivePipeline { get; set; }
+    public bool TrackPropertiesBeforeSendPipeline { get; set; }
+
+    public bool IncomingMessages { get; set; }
+    public bool OutgoingMessages { get; set; }
+    public bool OrchestrationStartAndEnd { get; set; }
+    public bool MessageSendAndReceive { get; set; }
+    public bool ShapeStartAndEnd { get; set; }
+    
+    public List<ReceiveLocationViewModel> ReceiveLocations { get; set; }
+}

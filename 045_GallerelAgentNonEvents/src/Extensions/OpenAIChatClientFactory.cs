@@ -1,0 +1,13 @@
+namespace Gallerel.Agent.NonEvents.Extensions;
+
+public class OpenAIChatClientFactory
+{
+}
+
+public class AzureOpenAIChatClientFactory
+{
+}
+
+public class OllamaChatClientFactory
+{
+}

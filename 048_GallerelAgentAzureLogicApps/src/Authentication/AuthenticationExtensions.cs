@@ -1,0 +1,24 @@
+using Microsoft.Extensions.DependencyInjection;
+
+using Gallerel.Agent.Core.Middlewares;
+
+namespace Gallerel.Agent.AzureLogicApps.Authentication;
+
+public static class AuthenticationExtensions
+{
+    /// <summary>
+    /// Registers API-key authentication and its in-memory key lookup.
+    /// </summary>
+    public static IServiceCollection AddXApiKeyAuthentication(this IServiceCollection services)
+    {
+        // Both default schemes must match the name AddApiKeySupport registers; otherwise
+        // authentication and challenges look up a scheme that does not exist.
+        services.AddAuthentication(options => { options.DefaultAuthenticateScheme = "API Key"; options.DefaultChallengeScheme = "API Key"; })
+            .AddApiKeySupport(options => { });
+        // *****************************************************
+        // * Use default or implement your own credential store
+        // *****************************************************
+        services.AddTransient<IGetApiKeyQuery, InMemoryGetApiKeyQuery>(imgaq => new InMemoryGetApiKeyQuery(true, "YOUR_API_KEY"));
+        return services;
+    }
+}

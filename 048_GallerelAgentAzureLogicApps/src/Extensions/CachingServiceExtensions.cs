@@ -1,0 +1,21 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Gallerel.Agent.AzureLogicApps.Caching;
+
+namespace Gallerel.Agent.AzureLogicApps.Extensions
+{
+    public static class CachingServiceExtensions
+    {
+        /// <summary>
+        /// Registers the distributed memory cache first; TryAdd keeps any ICache registered before
+        /// this call.
+        /// </summary>
+        public static IServiceCollection AddCaching(this IServiceCollection services)
+        {
+            services.AddDistributedMemoryCache();
+            services.TryAddSingleton<ICache, InMemoryCache>();
+
+            return services;
+        }
+    }
+}

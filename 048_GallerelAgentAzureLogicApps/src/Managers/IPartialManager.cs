@@ -1,0 +1,13 @@
+using Gallerel.Agent.AzureLogicApps.Models;
+
+using System.Collections.Generic;
+
+namespace Gallerel.Agent.AzureLogicApps.Managers;
+
+/// <summary>
+/// Yields part of the resource applications, apart from the full Source.
+/// </summary>
+public interface IPartialManager
+{
+    List<ResourcesApplications> GetPartialSource();
+}

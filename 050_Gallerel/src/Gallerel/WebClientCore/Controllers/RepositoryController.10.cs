@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.Mvc;
+
+namespace Gallerel.WebClientCore.Controllers;
+
+public partial class RepositoryController : Controller
+{
+}

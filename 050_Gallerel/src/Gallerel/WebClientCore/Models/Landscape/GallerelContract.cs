@@ -1,0 +1,9 @@
+/*
+ * Contract node on the landscape that adds nothing to JTKNode.
+ */
+namespace Gallerel.WebClientCore.Models.Landscape
+{
+    public class GallerelContract : JTKNode
+    {
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * Edit modal for finding related items, where BPMs are shown by default.
+ */
+using Gallerel.WebClientCore.Models.Modals.Contracts;
+using Gallerel.WebClientCore.Models.Security;
+
+namespace Gallerel.WebClientCore.Models.Modals
+{
+    public class FindRelatedModal : EditModal
+    {
+        public bool ShowBPMs { get; set; } = true;
+    }
+}

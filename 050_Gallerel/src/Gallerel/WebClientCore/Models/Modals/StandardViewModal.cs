@@ -1,0 +1,15 @@
+/*
+ * Edit modal used for viewing, which adds nothing to EditModal.
+ */
+using Gallerel.WebClientCore.Models.Modals.Contracts;
+using Gallerel.WebClientCore.Models.Security;
+
+namespace Gallerel.WebClientCore.Models.Modals
+{
+    public class StandardViewModal : EditModal
+    {
+        public StandardViewModal() : base()
+        {
+        }
+    }
+}

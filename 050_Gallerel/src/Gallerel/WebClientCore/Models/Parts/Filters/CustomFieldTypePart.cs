@@ -1,0 +1,10 @@
+/*
+ * Select director options with nothing added, under their own type.
+ */
+namespace Gallerel.WebClientCore.Models.Parts.Filters
+{
+    public class CustomFieldTypePart
+        : Base.SelectDirectorPart
+    {
+    }
+}

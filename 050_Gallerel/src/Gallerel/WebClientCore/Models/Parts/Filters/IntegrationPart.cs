@@ -1,0 +1,11 @@
+/*
+ * Select director options with nothing added, under their own type.
+ */
+namespace Gallerel.WebClientCore.Models.Parts.Filters
+{
+    public class IntegrationPart
+        : Base.SelectDirectorPart
+    {
+
+    }
+}

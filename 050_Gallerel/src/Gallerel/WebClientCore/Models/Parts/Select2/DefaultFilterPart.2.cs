@@ -1,0 +1,13 @@
+using Gallerel.WebClientCore.Models.Parts.Filters.Base;
+
+namespace Gallerel.WebClientCore.Models.Parts.Select2
+{
+    /// <summary>
+    /// Select2 part with an optional filter name.
+    /// </summary>
+    public class DefaultFilterPart : DefaultPart
+    {
+        /// <summary>A filter if applicable. Options: messagebodyfilter, messagecontextfilter or monitoraliasfilter. Example: Filter="messagebodyfilter"</summary>
+        public string? Filter { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Gallerel.WebClientCore.Models;
+
+/// <summary>
+/// Adds nothing to the base page model; only the type differs.
+/// </summary>
+public class RepositoryIntegrationViewModel(string breadcrumbPageTitle) : RepositoryItemViewModel(breadcrumbPageTitle)
+{
+}

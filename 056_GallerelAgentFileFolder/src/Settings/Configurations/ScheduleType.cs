@@ -1,0 +1,17 @@
+namespace Gallerel.Agent.FileFolder.Settings.Configurations;
+
+/// <summary>
+/// Configurable schedule types.
+/// </summary>
+public enum ScheduleType
+{
+	/// <summary>
+	/// Single time range.
+	/// </summary>
+	SingleRange,
+
+	/// <summary>
+	/// Multiple days.
+	/// </summary>
+	MultipleDays
+}

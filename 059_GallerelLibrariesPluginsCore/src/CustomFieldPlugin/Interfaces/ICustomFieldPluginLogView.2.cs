@@ -1,0 +1,21 @@
+using Gallerel.Libraries.Plugins.Core.CustomFieldPlugin.Models;
+using System.Collections.Generic;
+
+namespace Gallerel.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces;
+
+/// <summary>
+/// Interface for implementing a CustomField plugin that is used by the Gallerel EventLog Plugin Service.
+/// Custom fields are used to extract data from monitored messages inside a Gallerel LogView.
+/// </summary>
+public interface ICustomFieldPluginLogView: ICustomFieldPluginBase
+{
+    /// <summary>
+    /// Extracts values from the customized field plugin information using the specified resource and settings
+    /// to identify the data that should be added to the log view.
+    /// </summary>
+    /// <param name="customValue">The customized field plugin information containing the value to process.</param>
+    /// <param name="eventMessage">The event message containing the resource with the name to look up.</param>
+    /// <param name="settings">Settings</param>
+    /// <returns>A list of key, field pairs containing field data, empty or in some cases notification information.</returns>
+    List<CustomValue> ExtractCustomValues(CustomValue customValue, EventMessage eventMessage, string settings);
+}

@@ -1,0 +1,18 @@
+namespace Gallerel.Libraries.Agent.AutoFields.Types
+{
+    /// <summary>
+    /// Implicit values follow member order, text 0 through guid 8, so add new types at the end.
+    /// </summary>
+    public enum FieldType
+    {
+        text,
+        number,
+        checkbox,
+        repeat,
+        textarea,
+        codemirror,
+        select,
+        password,
+        guid
+    }
+}

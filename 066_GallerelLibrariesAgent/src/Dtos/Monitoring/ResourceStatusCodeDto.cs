@@ -1,0 +1,27 @@
+namespace Gallerel.Libraries.Agent.Dtos.Monitoring;
+
+/// <summary>
+/// Public Status Codes
+/// </summary>
+public enum ResourceStatusCodeDto
+{
+    /// <summary>
+    /// OK
+    /// </summary>
+    OK = 0,
+
+    /// <summary>
+    /// Warning
+    /// </summary>
+    WARNING = 1,
+
+    /// <summary>
+    /// Error
+    /// </summary>
+    ERROR = 2,
+
+    /// <summary>
+    /// Unavailable
+    /// </summary>
+    UNAVAILABLE = 3
+}

@@ -1,0 +1,7 @@
+namespace Gallerel.Libraries.Core;
+
+using Gallerel.Libraries.Core.Interfaces;
+
+public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
+{
+}

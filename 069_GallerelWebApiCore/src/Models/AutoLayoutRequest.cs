@@ -1,0 +1,7 @@
+namespace Gallerel.WebAPICore.Models
+{
+    public class AutoLayoutRequest
+    {
+        public bool Persist { get; set; }
+    }
+}

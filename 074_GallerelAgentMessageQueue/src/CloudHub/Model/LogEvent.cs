@@ -1,0 +1,12 @@
+namespace Gallerel.Agent.MessageQueue.CloudHub.Model
+{
+    [Serializable()]
+    public class LogEvent
+    {
+        public string recordId { get; set; }
+        public string deploymentId { get; set; }
+        public string instanceId { get; set; }
+        public int line { get; set; }
+        public Event @event { get; set; }
+    }
+}

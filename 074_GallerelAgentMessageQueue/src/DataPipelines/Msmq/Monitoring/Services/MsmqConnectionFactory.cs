@@ -1,0 +1,27 @@
+using Gallerel.Agent.MessageQueue.Services.Msmq;
+
+namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Services;
+
+/// <summary>
+/// Implements IMsmqConnectionFactory for creating IMsmqConnectionService instances.
+/// </summary>
+public class MsmqConnectionFactory : IMsmqConnectionFactory
+{
+    /// <summary>
+    /// Shared by every service this factory creates.
+    /// </summary>
+    private IMsmqDataService _dataService;
+
+    public MsmqConnectionFactory(IMsmqDataService _dataService)
+    {
+        this._dataService = _dataService;
+    }
+
+    /// <summary>
+    /// The hostname argument is not used; every service is built from the same data service.
+    /// </summary>
+    public IMsmqConnectionService Create(string hostname)
+    {
+        return new MsmqConnectionService(this._dataService);
+    }
+}

@@ -1,0 +1,24 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace Gallerel.Libraries.SettingsProtection;
+
+public static class SettingsJsonSerializerOptions
+{
+    /// <summary>
+    /// Null naming policy keeps property names as declared; case-insensitive reading accepts any
+    /// casing back.
+    /// </summary>
+    public static readonly JsonSerializerOptions JsonSerializerOptions = new()
+    {
+        WriteIndented = true,
+        PropertyNameCaseInsensitive = true,
+        DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+        PropertyNamingPolicy = null,
+    };
+}
+
+public static class SettingFileName
+{
+    public static string Value = "appsettings.json";
+}

@@ -1,0 +1,9 @@
+using Gallerel.Agent.Core;
+
+namespace Gallerel.Agent.MessageQueue.Templates.AdditionalParameters;
+
+/// <summary>
+///     Additional parameters for ActiveMQ ListMessages command.
+/// </summary>
+[AdditionalParameters("ActiveMQ Queue_ListMessages")]
+public class ActiveMqPaginationParameters : PaginationParametersBase;

@@ -1,0 +1,12 @@
+/*
+ * Names three sign-in kinds, with None as the default zero value.
+ */
+namespace Gallerel.Libraries.Authorization.Authentication
+{
+    public enum GallerelAuthenticationType
+    {
+        None,
+        WindowsAuth,
+        OpenId
+    }
+}

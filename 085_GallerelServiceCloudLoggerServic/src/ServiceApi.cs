@@ -1,0 +1,41 @@
+using System;
+using VALRITO.Models.Generic.Api.Collection_Json;
+using VALRITO.Libraries.Service.Contracts;
+using VALRITO.Libraries.Api;
+using IM.Libraries.ServiceApi;
+
+using Gallerel.Service.CloudLoggerService.Models.Settings;
+using Gallerel.Service.CloudLoggerService.Models;
+
+namespace Gallerel.Service.CloudLoggerService
+{
+    public class ServiceApi : ServiceApiBase
+    {
+        public ServiceApi(string version, ref ApiConnection apiConnection, string currentUser, ref IServiceSettings settings)
+            : base(version, ref apiConnection, currentUser, ref settings, typeof(Core))
+        {
+
+        }
+
+        /// <summary>
+        /// Copies the file model into the live settings object; it must be an
+        /// ExtendedServiceSettings, or the casts yield null and the first assignment throws. The
+        /// service name is fixed and is not taken from the file.
+        /// </summary>
+        public static void UpdateServiceSettingsFromModel(ref IServiceSettings _settings, SettingsModel settingsModel)
+        {
+            (_settings as ExtendedServiceSettings).EnableDebugOutput = settingsModel.Debug;
+            (_settings as ExtendedServiceSettings).ConnectionString = settingsModel.ConnectionString;
+            (_settings as ExtendedServiceSettings).ActiveMQ = settingsModel.ActiveMQ;
+            (_settings as ExtendedServiceSettings).IBMMQs = settingsModel.IBMMQs;
+            (_settings as ExtendedServiceSettings).LogAgentValueId = settingsModel.LogAgentValueId;
+            (_settings as ExtendedServiceSettings).Customer = settingsModel.Customer;
+            (_settings as ExtendedServiceSettings).Environment = settingsModel.Environment;
+            (_settings as ExtendedServiceSettings).ServiceName = "Cloud Logger Service";
+            (_settings as ExtendedServiceSettings).EndPointTypeId = settingsModel.EndPointTypeId;
+            (_settings as ExtendedServiceSettings).OriginalMessageTypeName = settingsModel.OriginalMessageTypeName;
+            (_settings as ExtendedServiceSettings).AdjustUnspecifiedLogDateTimeToUtc = settingsModel.AdjustUnspecifiedLogDateTimeToUtc;
+        }
+
+    }
+}

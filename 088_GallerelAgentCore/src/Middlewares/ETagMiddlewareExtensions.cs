@@ -1,0 +1,14 @@
+using Microsoft.AspNetCore.Builder;
+
+namespace Gallerel.Agent.Core.Middlewares;
+
+public static class ETagMiddlewareExtensions
+{
+    /// <summary>
+    /// Adds ETagMiddleware to the request pipeline wherever this is called.
+    /// </summary>
+    public static void UseETagger(this IApplicationBuilder app)
+    {
+        _ = app.UseMiddleware<ETagMiddleware>();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Gallerel.MonitoringAgent.BizTalk
+{
+    public static class DebugFlag
+    {
+        public static bool DebugMode { get; set; } = false;
+    }
+}

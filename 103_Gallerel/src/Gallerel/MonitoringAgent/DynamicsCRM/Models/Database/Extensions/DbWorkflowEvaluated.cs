@@ -1,0 +1,15 @@
+using System;
+using Gallerel.MonitoringAgent.DynamicsCRM.Models.Database;
+
+namespace Gallerel.MonitoringAgent.DynamicsCRM.Models.Database.Extensions
+{
+    /// <summary>
+    /// Workflow with fields added by evaluating its run history.
+    /// </summary>
+    public class DbWorkflowEvaluated : DbWorkflow
+    {
+        public DateTimeOffset? MinWaitingCreatedOn { get; set; }
+        public bool HasFailed { get; set; }
+        public DateTimeOffset? ErrorCompletedOn { get; set; }   
+    }
+}

@@ -1,0 +1,16 @@
+#region Entities
+
+#region Account
+
+[System.Runtime.Serialization.DataContractAttribute()]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("CrmSvcUtil", "7.1.0000.1059")]
+public enum AccountAccountRatingCode
+{
+
+	[System.Runtime.Serialization.EnumMemberAttribute()]
+	DefaultValue = 1,
+}
+
+#endregion
+
+#endregion

@@ -1,0 +1,7 @@
+namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
+{
+    public class ExcludeChildFolder
+    {
+        public string Name { get; set; }
+    }
+}

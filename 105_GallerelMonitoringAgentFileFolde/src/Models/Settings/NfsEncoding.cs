@@ -1,0 +1,11 @@
+namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings;
+
+/// <remarks />
+public enum NfsEncoding
+{
+    /// <remarks />
+    ASCII,
+
+    /// <remarks />
+    UTF8
+}

@@ -1,0 +1,11 @@
+namespace Gallerel.MonitoringAgent.FileFolder.Models;
+
+/// <remarks />
+public enum TimeEvaluationType
+{
+    /// <remarks />
+    Created = 1,
+
+    /// <remarks />
+    Modified = 2
+}

@@ -1,0 +1,11 @@
+namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models
+{
+	/// <summary>
+	/// Kind of entity being monitored.
+	/// </summary>
+	public enum ServiceBusResourceType
+	{
+		Queue,
+		Topic
+	}
+}

@@ -1,0 +1,29 @@
+using System.ComponentModel;
+
+namespace Gallerel.MonitoringAgent.MuleHost {
+    public partial class MuleHost {
+        private IContainer components;
+
+        /// <summary>
+        ///     Required method for Designer support - do not modify
+        ///     the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent() {
+            components = new Container();
+        }
+
+        /// <summary>
+        ///     Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">
+        ///     true if managed resources should be disposed; otherwise, false.
+        /// </param>
+        protected override void Dispose(bool disposing) {
+            if ( disposing && ( components != null ) ) {
+                components.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using Newtonsoft.Json;
+
+using Gallerel.MonitoringAgent.RabbitMQ.Models.Settings;
+
+namespace Gallerel.MonitoringAgent.RabbitMQ.Models.Data
+{
+	/// <summary>
+	/// Key part of the Tag collection.
+	///		["Quota", 50]
+	///		["ErrorQuota", 60]
+	/// </summary>
+	public class DiskThresholds
+	{
+		/// <summary>
+		/// Description of the resource
+		/// Shared description value for easy support monitoring. Must be unique to work.
+		/// Used in Monitoring Control Panel
+		/// </summary>
+		[JsonProperty("description")]
+		public string Description { get; set; }
+
+		/// <summary>
+		/// Support calculation for fixed (MB) and percent (%)
+		/// How the exceeding value control val limits
+		/// </summary>
+		[JsonProperty("evaluationType", NullValueHandling = NullValueHandling.Ignore)]
+		public EvaluationType EvaluationType { get; set; }
+
+		/// <summary>
+		/// Warning limit, using the other values to calculate the exact value
+		/// Fixed value: WL = WarningQuota
+		/// Percent value: WL = 100 - ((DiskUsage / DiskLimit) * 100) + WarningQuota, if result negative => DiskLimit * WarningQuota / 100
+		/// </summary>
+		/// <value>
+		/// The warning limit.
+		/// </value>
+		[JsonProperty("warningLimit")]
+		public int WarningLimit { get; set; }
+
+		/// <summary>
+		/// Error limit, using the ouger values to calculate the exact value
+		/// Fixed value: EL = ErrorQuota
+		/// Percent value: EL = 100 - ((DiskUsage / DiskLimit) * 100) + ErrorQuota, if result negative => DiskLimit * ErrorQuota / 100
+		/// </summary>
+		/// <value>
+		/// The error limit.
+		/// </value>
+		[JsonProperty("errorLimit")]
+		public int ErrorLimit { get; set; }
+	}
+}

@@ -1,0 +1,174 @@
+using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using VALRITO.Libraries.Models.Update;
+using VALRITO.Libraries.Models.Update.Types;
+using VALRITO.Libraries.Service.Contracts;
+using VALRITO.Libraries.Service.Models;
+using Microsoft.AspNet.SignalR;
+using Newtonsoft.Json;
+using Gallerel.UpdateClient.Exceptions;
+using Gallerel.UpdateClient.Helpers;
+using Gallerel.UpdateClient.Models;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Gallerel.UpdateClient.Hubs
+{
+	public class UpdateManagerHub : Hub
+	{
+		/// <summary>
+		/// Static because SignalR creates a new hub instance for each call, and the tasks must
+		/// outlive it.
+		/// </summary>
+		private static ConcurrentDictionary<string, TaskDetails> _CurrentTasks;
+		private ConcurrentDictionary<string, TaskDetails> CurrentTasks
+		{
+			get
+			{
+				// Lazy creation without a lock; two first calls at the same time may each create a
+				// dictionary.
+				if (_CurrentTasks == null)
+				{
+					_CurrentTasks = new ConcurrentDictionary<string, TaskDetails>();
+				}
+
+				return _CurrentTasks;
+			}
+		}
+
+		private void ReportProgress()
+		{
+			// Only the first task is broadcast to all clients, even when several are running.
+			var taskDetails = CurrentTasks.Select(t => t.Value).FirstOrDefault();
+
+			Clients.All.progressChanged(taskDetails);
+
+			// Clean up
+			foreach (var task in CurrentTasks)
+			{
+				// The Task is in 100%
+				if (task.Value.Percent >= 100)
+				{
+					// Removing during the loop is allowed by ConcurrentDictionary; the recursive
+					// call then broadcasts the next remaining task.
+					CurrentTasks.TryRemove(task.Key, out TaskDetails td);
+
+					// Report it again...
+					ReportProgress();
+				}
+			}
+		}
+
+		public void CancelTask(string taskId)
+		{
+			if (CurrentTasks.ContainsKey(taskId))
+			{
+				// Cancels only tasks still in the dictionary; finished ones were already removed
+				// by ReportProgress.
+				CurrentTasks[taskId].CancelToken.Cancel();
+			}
+		}
+
+		public async Task<string> UpdateAll(List<Account> data, string customerName, string environmentName, string version, Database database)
+		{
+			var tokenSource = new CancellationTokenSource();
+			// The id is unique per call and keys the progress entry that clients see.
+			string taskId = $"progress{Guid.NewGuid()}";
+
+			// Configure Progress
+			CurrentTasks.TryAdd(taskId, new TaskDetails
+			{
+				Percent = 0,
+				CancelToken = tokenSource,
+				Id = taskId,
+				Name = $"Empty task #{CurrentTasks.Count}",
+				CurrentPart = "Database"
+			});
+
+			IServiceSettings _settings = new ServiceSettings { ServiceName = "Test", EnableDebugOutput = true };
+			var uh = new UpdateHelper(ref _settings);
+
+			try
+			{
+				// The progress callback writes to the entry only if it still exists, since
+				// ReportProgress removes it at 100%.
+				var task = uh.UpdateAll(data, customerName, environmentName, database, version, tokenSource.Token, new Progress<ProgressData>(pd =>
+				{
+					if (CurrentTasks.ContainsKey(taskId))
+					{
+						CurrentTasks[taskId].Percent = pd.Percent;
+						CurrentTasks[taskId].CurrentPart = pd.CurrentPart;
+					}
+
+					// Report it...
+					ReportProgress();
+				}));
+
+				await task;
+			}
+			catch (UpdateException ex)
+			{
+				// On failure the task is set to 100% so the broadcast shows the error and
+				// ReportProgress then removes the entry.
+				if (CurrentTasks.ContainsKey(taskId))
+				{
+					CurrentTasks[taskId].Percent = 100;
+					CurrentTasks[taskId].CurrentPart = "";
+					CurrentTasks[taskId].Status = "Failed";
+					CurrentTasks[taskId].Message = new Error()
+					{
+						Code = "",
+						Title = "Update failed",
+						Message = "There is a problem updating one or more parts; see the list below:"
+					};
+
+					// Ensures the client always gets at least one item in the error list.
+					if (ex.Items == null || ex.Items.Count == 0)
+					{
+						ex.Items = new List<Item>()
+							{
+								new Item
+								{
+									Data = new Error()
+									{
+										Title = "General error",
+										Message = ex.Message
+									}
+								}
+							};
+					}
+
+					CurrentTasks[taskId].Items = ex.Items;
+				}
+
+				// Report it again...
+				ReportProgress();
+			}
+
+			catch (Exception ex)
+			{
+				if (CurrentTasks.ContainsKey(taskId))
+				{
+					CurrentTasks[taskId].Percent = 100;
+					CurrentTasks[taskId].CurrentPart = "";
+					CurrentTasks[taskId].Status = "Failed";
+					CurrentTasks[taskId].Message = new Error()
+					{
+						Code = "",
+						Title = "Failed to update",
+						Message = ex.Message
+					};
+				}
+
+				// Report it again...
+				ReportProgress();
+			}
+
+			// The outcome reaches clients through progressChanged, not through this return value.
+			return "Task result";
+		}
+	}
+}
