@@ -24,5 +24,7 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         /// 0x10 is 16, clear of the lower bits.
         /// </summary>
         Replace = 0x10, // Replaces the value with "####" if it start with ProtectedValueReplacement 
+
+        Secure = 0x20, // Written protected, like Encrypt
     }
 }
