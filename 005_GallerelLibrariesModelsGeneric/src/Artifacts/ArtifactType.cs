@@ -10,6 +10,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		/// </summary>
 		WindowsService,
 		WebApplication,
-		Database
+		Database,
+		MicrosoftSqlServerDatabase
 	}
 }

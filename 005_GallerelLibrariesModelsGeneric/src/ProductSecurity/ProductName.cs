@@ -12,5 +12,6 @@ public enum ProductName
 	[Obsolete("Use LDAPAdapter instead")]
 	BizTalkLDAPAdapter = 2,
 	LDAPAdapter = 2,
-	Gallerel = 3
+	Gallerel = 3,
+	BTSLogFarm = 4
 }

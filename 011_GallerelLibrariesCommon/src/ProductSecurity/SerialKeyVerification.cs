@@ -210,7 +210,7 @@ public class SerialKeyVerification
                 var regex = new Regex(regexPattern);
                 if (regex.Match(key).Success)
                 {
-                    serialKey.Type = SerialKeyType.Fullkey;
+                    serialKey.Type = SerialKeyType.Full;
                     var expireDate = subKey[2];
                     // Check if the date is either one of our "miss-labeled" dates
                     var valid = false;
@@ -235,9 +235,9 @@ public class SerialKeyVerification
                     if (key[3] == 'T')
                         serialKey.Type = SerialKeyType.Trial;
                     else if (key[3] == 'R')
-                        serialKey.Type = SerialKeyType.Trial90;
+                        serialKey.Type = SerialKeyType.Rental;
                     else if (key[3] == 'D')
-                        serialKey.Type = SerialKeyType.Trial2years;
+                        serialKey.Type = SerialKeyType.Developer;
 
                     var expireDate = subKey[2];
                     // Segment 2 is read as DateTime ticks. A value above DateTime.MaxValue.Ticks
