@@ -63,4 +63,9 @@ public class Resource
     /// </summary>
     public int ErrorCode { get; set; }
 
+    /// <summary>
+    /// Gets or sets when (UTC) RemoveStaleResourcesBackgroundService removes the resource unless it
+    /// is reported again; null keeps it.
+    /// </summary>
+    public DateTime? DeleteAfter { get; set; }
 }

@@ -82,7 +82,8 @@ public sealed class ResourceCollection : IReadOnlyCollection<Resource>
         ApplicationDescription = source.ApplicationDescription,
         StatusCode = source.StatusCode,
         LogText = source.LogText,
-        ErrorCode = source.ErrorCode
+        ErrorCode = source.ErrorCode,
+        DeleteAfter = source.DeleteAfter
     };
 
     // Removes the first occurrence of the given Resource; returns true when the list shrank.

@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Gallerel.Agent.MessageQueue.Abstractions;
+using Gallerel.Libraries.Agent.Abstractions;
+using Gallerel.Libraries.Agent.Exceptions;
 
-namespace Gallerel.Agent.MessageQueue.Services;
+namespace Gallerel.Libraries.Agent.Services;
 
 /// <summary>
 /// Tracks which policy configurations ran and which keys were observed during one scan cycle.
@@ -13,6 +14,7 @@ namespace Gallerel.Agent.MessageQueue.Services;
 internal sealed class CycleSession<TKey> : ICycleSession<TKey>
 {
     private readonly ResourceLifecycleTracker<TKey> _tracker;
+    private volatile bool _closed;
 
     /// <summary>
     /// Gets the policy configuration IDs that were enabled when the cycle was created.
@@ -22,7 +24,7 @@ internal sealed class CycleSession<TKey> : ICycleSession<TKey>
     /// <summary>
     /// Gets the policy configuration IDs that reported ownership during this cycle.
     /// </summary>
-    internal HashSet<Guid> RanConfigurationIds { get; } = [];
+    internal ConcurrentDictionary<Guid, byte> RanConfigurationIds { get; } = new();
 
     /// <summary>
     /// Gets the keys observed during this cycle.
@@ -42,7 +44,8 @@ internal sealed class CycleSession<TKey> : ICycleSession<TKey>
     {
         // Without this entry, keys owned by an enabled configuration are never counted as missed,
         // so a policy that ran but found nothing must still call this.
-        RanConfigurationIds.Add(configurationId);
+        if (_closed) throw new CycleSessionClosedException(nameof(RanThisCycle));
+        RanConfigurationIds.TryAdd(configurationId, 0);
     }
 
     /// <inheritdoc/>
@@ -50,7 +53,13 @@ internal sealed class CycleSession<TKey> : ICycleSession<TKey>
     {
         // Recording the key here keeps it out of this cycle's miss count even if another session
         // or ForceExpire touches the tracker meanwhile.
+        if (_closed) throw new CycleSessionClosedException(nameof(MarkResourceAsSeen));
         SeenThisCycle.TryAdd(key, 0);
         _tracker.MarkAsSeen(key, configurationId);
     }
+
+    /// <summary>
+    /// Ends the cycle; ProcessMissingResourcesAsync calls it before reading SeenThisCycle.
+    /// </summary>
+    internal void Close() => _closed = true;
 }
