@@ -23,5 +23,11 @@ public enum ResourceStatusCodeDto
     /// <summary>
     /// Unavailable
     /// </summary>
-    UNAVAILABLE = 3
+    UNAVAILABLE = 3,
+
+    // The same codes as the agents spell them.
+    Ok = OK,
+    Warning = WARNING,
+    Error = ERROR,
+    Unavailable = UNAVAILABLE
 }
