@@ -1,7 +1,7 @@
 namespace Gallerel.Libraries.Service
 {
-    using Contracts.DataContracts;
-    using Contracts.ServiceContracts;
+    using Gallerel.Libraries.Contracts.DataContracts;
+    using Gallerel.Libraries.Contracts.ServiceContracts;
     using Api;
     using Newtonsoft.Json;
     using Gallerel.Libraries.Common.Generic;
@@ -121,7 +121,7 @@ namespace Gallerel.Libraries.Service
         {
             // A null json makes the extension call fail before reading, surfacing as an exception
             // to the caller.
-            using (StreamReader sr = new StreamReader(json.GenerateStreamFromString()))
+            using (StreamReader sr = new StreamReader(Strings.GenerateStreamFromString(json)))
             {
                 // Only AddSensitiveDataExceptMasked builds a replacement dictionary from the raw
                 // JSON; every other mode passes null to ReadSettings.

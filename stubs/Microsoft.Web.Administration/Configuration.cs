@@ -19,6 +19,25 @@ public class ConfigurationElement
 		get => throw ServerManager.NotSupported();
 		set => throw ServerManager.NotSupported();
 	}
+
+	public ConfigurationMethodCollection Methods => throw ServerManager.NotSupported();
+
+	public ConfigurationElement GetChildElement(string elementName) => throw ServerManager.NotSupported();
+}
+
+public sealed class ConfigurationMethodCollection
+{
+	public ConfigurationMethod this[string name] => throw ServerManager.NotSupported();
+}
+
+public sealed class ConfigurationMethod
+{
+	public ConfigurationMethodInstance CreateInstance() => throw ServerManager.NotSupported();
+}
+
+public sealed class ConfigurationMethodInstance
+{
+	public void Execute() => throw ServerManager.NotSupported();
 }
 
 public sealed class ConfigurationSection : ConfigurationElement

@@ -11,6 +11,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		WindowsService,
 		WebApplication,
 		Database,
-		MicrosoftSqlServerDatabase
+		MicrosoftSqlServerDatabase,
+		Service
 	}
 }

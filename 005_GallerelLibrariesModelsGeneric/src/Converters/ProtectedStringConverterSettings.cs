@@ -26,5 +26,9 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         Replace = 0x10, // Replaces the value with "####" if it start with ProtectedValueReplacement 
 
         Secure = 0x20, // Written protected, like Encrypt
+        None = Default,
+        All = Secure,
+        CurrentVersionSerialization = 0x40,
+        AddSensitiveDataExceptMasked = 0x80,
     }
 }

@@ -9,5 +9,10 @@ public enum LogLevel
 	INFO,
 	WARNING,
 	ERROR,
-	FATAL
+	FATAL,
+	Trace = -1,
+	Information = INFO,
+	Warning = WARNING,
+	Error = ERROR,
+	Fatal = FATAL
 }

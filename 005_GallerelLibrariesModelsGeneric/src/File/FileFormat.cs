@@ -8,5 +8,6 @@ public enum FileFormat // https://en.wikipedia.org/wiki/Media_type
 	/// Order gives RAW 0 and ZIP 1.
 	/// </summary>
 	RAW, // application/octet-stream
-	ZIP	 // application/zip
+	ZIP,	 // application/zip
+	Zip = ZIP
 }

@@ -1,0 +1,13 @@
+namespace Gallerel.Libraries.Common.Time
+{
+    public static class TimeHelper
+    {
+        /// <summary>
+        /// Work item intervals are in milliseconds.
+        /// </summary>
+        public static double SecondsToMilliseconds(double seconds)
+        {
+            return seconds * 1000;
+        }
+    }
+}
