@@ -113,7 +113,7 @@ using System.Data.Common;
                     }
 
                     var path = req.AbsolutePath.Trim('/');
-                    var segs = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+                    var segs = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                     var derived = FirstSegmentOrNull(segs.Length > 0 ? segs[0] : null);
 
                     if (derived == null)
@@ -205,6 +205,15 @@ using System.Data.Common;
             var first = pathLike.Trim('/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
             return string.IsNullOrWhiteSpace(first) ? null : first;
         }
+
+        /// <summary>
+        /// True for a Service Bus host ending such as "servicebus.sovcloud-api.fr": it starts with
+        /// "servicebus." and holds only letters, digits, '-' and '.'.
+        /// </summary>
+        public static bool IsValidRelayHostSuffix(string suffix) =>
+            suffix != null
+            && suffix.StartsWith("servicebus.", StringComparison.OrdinalIgnoreCase)
+            && suffix.All(c => char.IsLetterOrDigit(c) || c == '-' || c == '.');
 
         private static Uri BuildHttpsAudience(string host, string hcName)
         {

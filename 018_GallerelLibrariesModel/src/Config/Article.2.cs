@@ -68,10 +68,6 @@ namespace Gallerel.Libraries.Model.Config
 
         public DateTime? EndDate { get; set; }
 
-        public DateTime? ReviewDate { get; set; }
-
-        public List<ArticleTag> ArticleTags { get; set; }
-
         /// <summary>
         /// Declared with new, so this list hides the base Resources member. Code holding the item
         /// as its base type sees the base member, not this list.

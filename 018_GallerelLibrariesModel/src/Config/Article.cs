@@ -95,6 +95,12 @@ public class Article : ConfigActiveDeletedItem, ICustomMetaDataItem
     /// </summary>
     public DateTime? EndDate { get; set; }
 
+    public DateTime? ReviewDate { get; set; }
+
+    // Not serialized: the JSON name ArticleTags is read by LegacyArticleTags.
+    [JsonIgnore]
+    public List<ArticleTag> ArticleTags { get; set; }
+
     #region Resichter
 
     public List<Tag> Tags { get; set; }

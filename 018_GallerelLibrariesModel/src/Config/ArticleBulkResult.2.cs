@@ -14,8 +14,6 @@ namespace Gallerel.Libraries.Model.Config
         public const string Deleted = "Deleted";
         public const string Restored = "Restored";
         public const string HardDeleted = "HardDeleted";
-        public const string Tagged = "Tagged";
-        public const string Untagged = "Untagged";
         public const string Unchanged = "Unchanged";
         public const string NotFound = "NotFound";
         public const string Refused = "Refused";

@@ -25,6 +25,8 @@ public class ArticleBulkResult
     public const string RevisionsPurged = "RevisionsPurged";
     public const string ProfileApplied = "ProfileApplied";
     public const string TagsChanged = "TagsChanged";
+    public const string Tagged = "Tagged";
+    public const string Untagged = "Untagged";
 
     public int ArticleId { get; set; }
 

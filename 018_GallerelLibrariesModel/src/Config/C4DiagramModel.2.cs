@@ -25,7 +25,6 @@ public class C4DiagramModel : IConfigItem
         Links = new List<C4DiagramLinkModel>();
         Connectors = new List<C4DiagramConnectorModel>();
         RuntimeSteps = new List<C4RuntimeStepModel>();
-        ArticleTags = new List<ArticleTag>();
     }
 
     /// <summary>
@@ -160,11 +159,6 @@ public class C4DiagramModel : IConfigItem
     /// (person-{guid}, service-{guid}, {guid}, or Info-{guid}).
     /// </summary>
     public List<C4RuntimeStepModel> RuntimeSteps { get; set; }
-
-    /// <summary>
-    /// List of tags applied to this diagram for categorization and selective exposure.
-    /// </summary>
-    public List<ArticleTag> ArticleTags { get; set; }
 
     /// <summary>
     /// Gets the configuration item type for this entity

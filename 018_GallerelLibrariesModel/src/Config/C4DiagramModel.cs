@@ -68,6 +68,11 @@ namespace Gallerel.Libraries.Model.Config
         public List<C4RuntimeStepModel> RuntimeSteps { get; set; } = [];
 
         public List<Tag> Tags { get; set; } = [];
+
+        /// <summary>
+        /// List of tags applied to this diagram for categorization and selective exposure.
+        /// </summary>
+        public List<ArticleTag> ArticleTags { get; set; } = new List<ArticleTag>();
         /// <summary>
         /// Has no default and stays null until assigned, unlike Tags.
         /// </summary>

@@ -6,6 +6,7 @@
  * category next to the assigned ComponentTypeId. GetConfigItemType reports the Contract item type.
  */
 using System.ComponentModel.DataAnnotations;
+using Gallerel.Libraries.Common.Validation;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
 
@@ -110,5 +111,48 @@ public class Contract : RepositoryItem
       // Always returns Contract, which lets code that works with RepositoryItem tell a contract
       // apart from other item kinds.
       return ConfigItemTypes.Contract;
+   }
+}
+
+/// <summary>
+/// Class TransportContractRequired Attribute.
+/// </summary>
+/// <seealso cref="ValidationAttribute" />
+public class TransportContractRequiredAttribute : ValidationAttribute
+{
+   /// <summary>
+   /// Checks the whole nested TransportContract, not just that one is present, and reports
+   /// only its first error.
+   /// </summary>
+   protected override ValidationResult IsValid(object value, ValidationContext validationContext)
+   {
+      // A missing transport contract fails here with a fixed message, so the nested
+      // validator never receives null.
+      if (value == null)
+      {
+         // Names the member by its display name ("Transport Contract"), so the error is
+         // tied to the field as the user sees it.
+         return new ValidationResult("The TransportContract field is required.", new List<string> { validationContext.DisplayName });
+      }
+
+      // The cast holds because the attribute sits only on the TransportContract property; on
+      // a member of any other type it would throw InvalidCastException.
+      var result = EntityValidator.Validate<TransportContract>((TransportContract)value);
+
+      if (result.HasError)
+      {
+         // Only the first nested error is surfaced; any later errors stay hidden until that
+         // one is resolved.
+         var firstError = result.Errors.First();
+
+         // Prefixes each nested member name with the outer member, e.g. "Name" becomes
+         // "TransportContract.Name", so the error maps to the nested field.
+         IEnumerable<string> memberNames = firstError.MemberNames.Select(mn => validationContext.MemberName + "." + mn);
+
+         return new ValidationResult(firstError.ErrorMessage, memberNames);
+      }
+
+      // Reached only when the transport contract is present and has no errors of its own.
+      return ValidationResult.Success;
    }
 }

@@ -28,8 +28,8 @@ namespace Gallerel.Libraries.Model.Config
         /// Property must be overrun to set specific required and stringlength to fit the detail table structure
         /// </summary>
         /// <value>The name.</value>
-        [System.ComponentModel.DataAnnotations.Required]
-        [System.ComponentModel.DataAnnotations.StringLength(1024)]
+        [global::System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.StringLength(1024)]
         public override string Name { get => base.Name; set => base.Name = value; }
 
         /// <summary>
@@ -41,10 +41,10 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// The 4000 limit has to match the width of the storage column.
         /// </summary>
-        [System.ComponentModel.DataAnnotations.StringLength(4000)]
+        [global::System.ComponentModel.DataAnnotations.StringLength(4000)]
         public string URI { get; set; }
 
-        [System.ComponentModel.DataAnnotations.StringLength(4000)]
+        [global::System.ComponentModel.DataAnnotations.StringLength(4000)]
         public string DynamicURI { get; set; }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace Gallerel.Libraries.Model.Config
     /// Equality and hash use only EndPointId. All unsaved endpoints (null id) are therefore equal
     /// to each other, and Distinct keeps only one of them.
     /// </summary>
-    public class EndPointComparer : System.Collections.Generic.IEqualityComparer<EndPoint>
+    public class EndPointComparer : global::System.Collections.Generic.IEqualityComparer<EndPoint>
     {
         /// <summary>
         /// Implements the IEqualityComparer Equals method. We simply check if the items are equal </summary>

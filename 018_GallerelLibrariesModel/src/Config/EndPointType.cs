@@ -29,8 +29,8 @@ namespace Gallerel.Libraries.Model.Config
         /// Gets or sets the end point type name.
         /// </summary>
         /// <value>The name.</value>
-        [System.ComponentModel.DataAnnotations.Required]
-        [System.ComponentModel.DataAnnotations.StringLength(255)]
+        [global::System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.StringLength(255)]
         public string Name { get; set; }
 
         /// <summary>

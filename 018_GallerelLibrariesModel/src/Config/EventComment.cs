@@ -31,13 +31,13 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// Technical name of the Event Comment
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.Required]
         public string Name { get; set; }
 
         /// <summary>
         /// Title to be shown in GUI
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.Required]
         public string DisplayName { get; set; }
 
         /// <summary>

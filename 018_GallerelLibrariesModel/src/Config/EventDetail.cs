@@ -32,13 +32,13 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// Technical name of the Event Detail
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.Required]
         public string Name { get; set; }
 
         /// <summary>
         /// Title to be shown in GUI
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.Required]
         public string DisplayName { get; set; }
 
         /// <summary>

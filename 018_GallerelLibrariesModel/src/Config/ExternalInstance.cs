@@ -21,7 +21,7 @@ namespace Gallerel.Libraries.Model.Config
         /// Gets or sets the name.
         /// </summary>
         /// <value>The name of the external instance.</value>
-        [System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.Required]
         public string Name { get; set; }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Gallerel.Libraries.Model.Config
     /// Equality uses only ExternalInstanceId. Unsaved instances with a null id are equal to each
     /// other.
     /// </summary>
-    public class ExternalInstanceComparer : System.Collections.Generic.IEqualityComparer<ExternalInstance>
+    public class ExternalInstanceComparer : global::System.Collections.Generic.IEqualityComparer<ExternalInstance>
     {
         /// <summary>
         /// Implements the IEqualityComparer Equals method. We simply check if the items are equal </summary>

@@ -47,7 +47,7 @@ namespace Gallerel.Libraries.Model.Config
     /// Equality uses FilterId only. Expressions with different fields or values but the same id are
     /// treated as duplicates.
     /// </summary>
-    public class FieldExpressionComparer : System.Collections.Generic.IEqualityComparer<FieldExpression>
+    public class FieldExpressionComparer : global::System.Collections.Generic.IEqualityComparer<FieldExpression>
     {
         /// <summary>
         /// Implements the IEqualityComparer Equals method. We simply check if the items are equal </summary>

@@ -124,7 +124,7 @@ namespace Gallerel.Libraries.Model.Config
     /// Equality uses only FilterId. Unsaved filters (null id) are all equal, so set operations
     /// collapse them into one.
     /// </summary>
-    public class FilterComparer : System.Collections.Generic.IEqualityComparer<Filter>
+    public class FilterComparer : global::System.Collections.Generic.IEqualityComparer<Filter>
     {
         /// <summary>
         /// Implements the IEqualityComparer Equals method. We simply check if the items are equal </summary>

@@ -105,7 +105,7 @@ namespace Gallerel.Libraries.Model.Config
     /// Equality uses only FilterGroupId. Unsaved groups, including nested sub-groups, are equal to
     /// each other when the ids are null.
     /// </summary>
-    public class FilterGroupComparer : System.Collections.Generic.IEqualityComparer<FilterGroup>
+    public class FilterGroupComparer : global::System.Collections.Generic.IEqualityComparer<FilterGroup>
     {
         /// <summary>
         /// Implements the IEqualityComparer Equals method. We simply check if the items are equal </summary>

@@ -31,5 +31,6 @@ namespace Gallerel.Libraries.Model.Config
         /// 🔘 Indicates if filtering against Mapify metadata items
         /// </summary>
         MapifyField = 20,
+        CustomMetaData = 21
     }
 }

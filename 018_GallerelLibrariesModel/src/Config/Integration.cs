@@ -114,7 +114,7 @@ namespace Gallerel.Libraries.Model.Config
     /// Equality uses IntegrationId only. Unsaved integrations with a null id are all equal to each
     /// other.
     /// </summary>
-    public class IntegrationComparer : System.Collections.Generic.IEqualityComparer<Integration>
+    public class IntegrationComparer : global::System.Collections.Generic.IEqualityComparer<Integration>
     {
         /// <summary>
         /// Implements the IEqualityComparer Equals method. We simply check if the items are equal </summary>

@@ -4,7 +4,7 @@
  * derives a count for each status from it. The counts are not stored: every read scans the list
  * again, so a count always matches the list's current contents and costs one pass over it.
  */
-using Gallerel.Libraries.Model.Dto;
+using Gallerel.Libraries.Model.Config;
 using System.Collections.Generic;
 using System.Linq;
 

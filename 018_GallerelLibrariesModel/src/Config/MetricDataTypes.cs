@@ -48,6 +48,7 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// Represents a decimal value.
         /// </summary>
-        Decimal = 8
+        Decimal = 8,
+        Unknown = 9
     }
 }

@@ -216,7 +216,7 @@ namespace Gallerel.Libraries.Model.Config
             ThrowExceptionOnInvalidConversion(metric.MetricDataType, MetricDataTypes.String);
 
             // Decodes every byte of Value as UTF-8; no length prefix is stored.
-            return System.Text.Encoding.UTF8.GetString(this.Value);
+            return global::System.Text.Encoding.UTF8.GetString(this.Value);
         }
 
 
@@ -230,7 +230,7 @@ namespace Gallerel.Libraries.Model.Config
             ThrowExceptionOnInvalidConversion(metric.MetricDataType, MetricDataTypes.String);
 
             // A null value makes GetBytes throw, so a null string cannot be stored.
-            this.Value = System.Text.Encoding.UTF8.GetBytes(value);
+            this.Value = global::System.Text.Encoding.UTF8.GetBytes(value);
         }
 
         /// <summary>

@@ -5,6 +5,7 @@
  * honor DefaultValue.
  */
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 
 namespace Gallerel.Libraries.Model.Config;
 

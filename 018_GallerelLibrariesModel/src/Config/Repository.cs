@@ -4,6 +4,7 @@
  */
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
+using System.ComponentModel.DataAnnotations;
 
 namespace Gallerel.Libraries.Model.Config;
 

@@ -7,6 +7,8 @@
  * appended to at once. The types only carry data and compute nothing; the portal reads this shape
  * to render its gate-and-preview dialog.
  */
+using Gallerel.Libraries.Model.Config.Types;
+
 namespace Gallerel.Libraries.Model.Config;
 
 /// <summary>

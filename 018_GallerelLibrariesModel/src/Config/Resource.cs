@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
+using System.ComponentModel.DataAnnotations;
 
 namespace Gallerel.Libraries.Model.Config;
 

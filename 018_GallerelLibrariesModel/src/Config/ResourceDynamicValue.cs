@@ -4,6 +4,8 @@
  * ResourceDynamicValue item type. The three lists are independent and have no initializer, so each
  * is null until assigned.
  */
+using System.ComponentModel.DataAnnotations;
+
 namespace Gallerel.Libraries.Model.Config;
 
 /// <summary>

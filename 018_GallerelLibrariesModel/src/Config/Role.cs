@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
+using System.ComponentModel.DataAnnotations;
 
 namespace Gallerel.Libraries.Model.Config
 {

@@ -39,7 +39,7 @@ namespace Gallerel.Libraries.Model.Config
 		/// <summary>
 		/// Relations to Include
 		/// </summary>
-		public List<(MapType ParentWidgetType, MapType ChildWidgetType)> SelectedRelations { get; set; }
+		public List<(MapType fromType, MapType toType)> SelectedRelations { get; set; }
 
 		/// <summary>
 		/// Filter groups to apply

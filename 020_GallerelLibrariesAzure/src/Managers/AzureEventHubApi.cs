@@ -6,12 +6,13 @@ namespace Gallerel.Libraries.Azure.Managers;
 /// <summary>
 ///
 /// </summary>
-public class AzureEventHubApi
+public class AzureEventHubApi : Connections.Abstracts.Azure_Api
 {
     /// <summary>
     ///
     /// </summary>
-    public AzureEventHubApi()
+    public AzureEventHubApi(Connections.AzureApiConnection azureApiConnection)
+        : base(azureApiConnection, string.Empty, Models.AzureApiType.EventHubs)
     {
     }
 }

@@ -1,7 +1,6 @@
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Libraries.Azure.Models;
-using Gallerel.Libraries.Azure.Models.CosmosDB;
 using Gallerel.Libraries.Azure.Models.DataFactory.DataFactoryPipeline;
 using Gallerel.Libraries.Azure.Models.DataFactory.DataFactoryPipeline.PipelineRuns;
 

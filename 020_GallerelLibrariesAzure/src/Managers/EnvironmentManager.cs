@@ -7,6 +7,7 @@ using Gallerel.Libraries.Azure.Models.DataFactory.DataFactoryPipeline.PipelineRu
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Environment = Gallerel.Libraries.Azure.Models.ContainerApps.Environment;
 
 namespace Gallerel.Libraries.Azure.Managers;
 

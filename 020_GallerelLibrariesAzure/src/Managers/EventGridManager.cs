@@ -5,7 +5,9 @@ using Gallerel.Libraries.Azure.Models.EventGrids.Topics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+#if !NET48
 using System.Runtime.Intrinsics.X86;
+#endif
 using System.Text.RegularExpressions;
 
 namespace Gallerel.Libraries.Azure.Managers;

@@ -241,7 +241,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 // Each inner URL is fully built, with its own api-version, because the batch
                 // endpoint runs each request as stated. Only the outer batch call uses the batch
                 // api-version.
-                var resubmitRunUrl = this._azureApiConnection.Managment.FinalizeUrl($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Logic/workflows/{workflowName}/triggers/{item.Trigger}/histories/{item.Id}/resubmit", apiVersion: ApiVersion.V_2016_10_01);
+                var resubmitRunUrl = this._azureApiConnection.Managment.FinalizeUrl($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Logic/workflows/{workflowName}/triggers/{item.Trigger}/histories/{item.Id}/resubmit", queryParameters: null, apiVersion: ApiVersion.V_2016_10_01);
 
 				batchRequest.requests.Add(new Request
 				{
@@ -322,7 +322,7 @@ namespace Gallerel.Libraries.Azure.Managers
 				queryParameters.Add("$top", 10);
 				queryParameters.Add("$filter", "status eq 'Failed'");
 
-				var workflowRunsUrl = this._azureApiConnection.Managment.FinalizeUrl($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Logic/workflows/{workflow.Name}/runs", queryParams: queryParameters, apiVersion: ApiVersion.V_2016_06_01);
+				var workflowRunsUrl = this._azureApiConnection.Managment.FinalizeUrl($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Logic/workflows/{workflow.Name}/runs", queryParameters: queryParameters, apiVersion: ApiVersion.V_2016_06_01);
 
 				batchRequest.requests.Add(new Request
 				{

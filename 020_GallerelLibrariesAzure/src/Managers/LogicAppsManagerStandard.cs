@@ -118,7 +118,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 { "commandName", "Microsoft_Azure_EMA.setAppSettings" }
             };
 
-            ApiResponse response = _azureApiConnection.Managment.HttpPut(url, tags: tags, body: jsonString, version: ApiVersion.V_2022_03_01);
+            ApiResponse response = _azureApiConnection.Managment.HttpPut(url, null, headers: tags, body: jsonString, apiVersion: ApiVersion.V_2022_03_01);
 
             // Only 200 counts as success; any other status, including other 2xx codes, returns
             // false rather than throwing.
@@ -225,7 +225,7 @@ namespace Gallerel.Libraries.Azure.Managers
         {
             var url = $"subscriptions/{this._subscriptionId}/resourceGroups/{this._resourceGroupName}/providers/Microsoft.Web/sites/{logicAppName}/hostruntime/runtime/webhooks/workflow/api/management/workflows/{workflowName}/triggers/{triggerName}/histories/{runId}/resubmit";
 
-            ApiResponse response1 = _azureApiConnection.Managment.HttpPost(url, version: ApiVersion.V_2018_11_01);
+            ApiResponse response1 = _azureApiConnection.Managment.HttpPost(url, apiVersion: ApiVersion.V_2018_11_01);
 
             if (response1.Exception != null)
                 throw new ApiResponseException(response1);
@@ -254,7 +254,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 // is finalized through the connection rather than passed as a relative path.
                 var url = ((Gallerel.Libraries.Azure.Connections.Abstracts.Azure_Api)_azureApiConnection.Managment).FinalizeUrl(
                     $"subscriptions/{this._subscriptionId}/resourceGroups/{this._resourceGroupName}/providers/Microsoft.Web/sites/{logicAppName}/hostruntime/runtime/webhooks/workflow/api/management/workflows/{workflowName}/triggers/{run.Trigger}/histories/{run.Id}/resubmit",
-                    version: ApiVersion.V_2018_11_01);
+                    queryParameters: null, apiVersion: ApiVersion.V_2018_11_01);
 
                 batchRequest.requests.Add(
                     new Request()
@@ -270,7 +270,7 @@ namespace Gallerel.Libraries.Azure.Managers
             ApiResponse response = _azureApiConnection.Managment.HttpPost(
                     $"/batch",
                     body: JsonConvert.SerializeObject(batchRequest),
-                    version: ApiVersion.V_2020_06_01);
+                    apiVersion: ApiVersion.V_2020_06_01);
 
             if (response.Exception != null)
                 throw new ApiResponseException(response);
@@ -312,9 +312,9 @@ namespace Gallerel.Libraries.Azure.Managers
                 }
 
                 result.Add(new ResubmitWorkflowRunResult(
-                    RunId: string.Format("{0}", item.name),
-                    Success: success,
-                    Response: new ApiResponse()
+                    id: string.Format("{0}", item.name),
+                    resubmitted: success,
+                    apiResponse: new ApiResponse()
                     { 
                         StatusCode = (System.Net.HttpStatusCode)item.httpStatusCode,
                         Body = errodDetails,

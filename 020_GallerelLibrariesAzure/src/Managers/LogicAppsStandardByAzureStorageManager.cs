@@ -1,11 +1,11 @@
 namespace Gallerel.Libraries.Azure.Managers;
 
-using Azure.Data.Tables.Models;
+using global::Azure.Data.Tables.Models;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Azure.Data.Tables;
+using global::Azure.Data.Tables;
 using Helpers;
 using Models.LogicApps.Standard.AzureStorageTableEntities;
 using Gallerel.Libraries.Azure.Models.LogicApps.Standard;

@@ -10,7 +10,6 @@ using Flurl;
 using Gallerel.Libraries.Azure.Models;
 using Gallerel.Libraries.Azure.Models.Storage;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
-using Gallerel.Libraries.Azure.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -390,7 +389,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 prefix = "";
             }
 
-            var blobs = blobContainerClient.GetBlobs(prefix: prefix);
+            var blobs = blobContainerClient.GetBlobs(new GetBlobsOptions { Prefix = prefix });
 
             return GetBlobsFromContainer(blobContainerClient.Uri.AbsoluteUri, blobs.ToList());
         }
@@ -490,7 +489,7 @@ namespace Gallerel.Libraries.Azure.Managers
 
 
             // All blobs under the prefix are loaded into memory before paging.
-            var blobsTemp = blobContainerClient.GetBlobs(prefix: prefix).ToList();
+            var blobsTemp = blobContainerClient.GetBlobs(new GetBlobsOptions { Prefix = prefix }).ToList();
 
             totalNumberOfItems = blobsTemp.Count();
 

@@ -4,7 +4,7 @@ using System.Linq;
 using Flurl;
 
 using Gallerel.Libraries.Azure.Connections.Interfaces;
-using Gallerel.Libraries.Azure.Managers.Base;
+using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models;
 using Gallerel.Libraries.Azure.Models.Base;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
@@ -33,7 +33,7 @@ namespace Gallerel.Libraries.Azure.Managers
         {
             // Lists every subscription the connection's credentials can see, not only one; the
             // path has no subscription segment, so it needs no identifier.
-            return GetList<Subscription>("subscriptions", version: ApiVersion.V_2020_01_01);
+            return GetList<Subscription>("subscriptions", apiVersion: ApiVersion.V_2020_01_01);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Gallerel.Libraries.Azure.Managers
         {
             // The identifier goes into the path unescaped, so a value holding a slash or query
             // character would change which resource is requested.
-            return Get<Subscription>($"subscriptions/{subscriptionId}", version: ApiVersion.V_2020_01_01);
+            return Get<Subscription>($"subscriptions/{subscriptionId}", apiVersion: ApiVersion.V_2020_01_01);
         }
 
         /// <summary>
@@ -61,11 +61,11 @@ namespace Gallerel.Libraries.Azure.Managers
             // The $expand value asks the service to add creation time, change time and
             // provisioning state to each group; without it those fields come back unset.
             var queryParams =
-                new QueryParamCollection().Add("$expand", "createdTime,changedTime,provisioningState");
+                new QueryParamCollection { { "$expand", "createdTime,changedTime,provisioningState" } };
 
             // Resource groups use a newer API version than the subscription reads in this class,
             // so the version is set per call rather than once for the manager.
-            return GetList<ResourceGroup>($"subscriptions/{subscriptionId}/resourceGroups", queryParams, version: ApiVersion.V_2020_06_01);
+            return GetList<ResourceGroup>($"subscriptions/{subscriptionId}/resourceGroups", queryParams, apiVersion: ApiVersion.V_2020_06_01);
         }
 
         /// <summary>
@@ -80,11 +80,11 @@ namespace Gallerel.Libraries.Azure.Managers
         public ResourceGroup GetResourceGroup(string subscriptionId, string resourceGroupName)
         {
             var queryParams =
-                new QueryParamCollection().Add("$expand", "createdTime,changedTime,provisioningState");
+                new QueryParamCollection { { "$expand", "createdTime,changedTime,provisioningState" } };
 
             // Same expansion and version as the list call, so a single group carries the same
             // fields as one read from the list.
-            return Get<ResourceGroup>($"subscriptions/{subscriptionId}/resourceGroups/{resourceGroupName}", queryParams, version: ApiVersion.V_2020_06_01);
+            return Get<ResourceGroup>($"subscriptions/{subscriptionId}/resourceGroups/{resourceGroupName}", queryParams, apiVersion: ApiVersion.V_2020_06_01);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Gallerel.Libraries.Azure.Managers
         {
             // Returns lightweight references for every resource type in the group, read with the
             // 2021-08-01 version that this call alone uses.
-            return GetList<AzureResourceReference>($"subscriptions/{subscriptionId}/resourceGroups/{resourceGroupName}/resources", version: ApiVersion.V_2021_08_01);
+            return GetList<AzureResourceReference>($"subscriptions/{subscriptionId}/resourceGroups/{resourceGroupName}/resources", apiVersion: ApiVersion.V_2021_08_01);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Gallerel.Libraries.Azure.Managers
         /// <returns>List of locations</returns>
         public List<Location> ListLocations(string subscriptionId)
         {
-            return GetList<Location>($"subscriptions/{subscriptionId}/locations", version: ApiVersion.V_2020_01_01);
+            return GetList<Location>($"subscriptions/{subscriptionId}/locations", apiVersion: ApiVersion.V_2020_01_01);
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Flurl;
 
 using Gallerel.Libraries.Azure.Connections.Interfaces;
-using Gallerel.Libraries.Azure.Managers.Base;
+using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models;
 using Gallerel.Libraries.Azure.Models.Base;
 using Gallerel.Libraries.Azure.Models.Tenants;
@@ -32,7 +32,7 @@ namespace Gallerel.Libraries.Azure.Managers
         {
             // The path is account-wide and uses no subscription, so the result depends only on the
             // credentials behind the connection, not on the subscriptionId passed in.
-            return GetList<Tenant>($"tenants", version: ApiVersion.V_2020_01_01);
+            return GetList<Tenant>($"tenants", apiVersion: ApiVersion.V_2020_01_01);
         }
     }
 }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 
 using Gallerel.Libraries.Azure.Connections.Interfaces;
-using Gallerel.Libraries.Azure.Managers.Base;
+using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Azure.Models.VirtualMachines;
@@ -35,7 +35,7 @@ namespace Gallerel.Libraries.Azure.Managers
         {
             // Uses the subscription and resource group fixed at construction; when the manager was
             // built with a null resource group, the group segment of the path is empty.
-            return Get<VirtualMachine>($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}", version: ApiVersion.V_2022_08_01);
+            return Get<VirtualMachine>($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}", apiVersion: ApiVersion.V_2022_08_01);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Gallerel.Libraries.Azure.Managers
         public List<VirtualMachine> GetAll()
         {
             // Covers only the one resource group held by this manager, not the whole subscription.
-            return GetList<VirtualMachine>($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines", version: ApiVersion.V_2022_08_01);
+            return GetList<VirtualMachine>($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines", apiVersion: ApiVersion.V_2022_08_01);
         }
 
         /// <summary>

@@ -488,9 +488,14 @@ namespace Gallerel.Libraries.Azure.Managers
 
             // Absolute URLs are split on their path only, so host and query string do not become
             // segments.
+#if NET48
+            var urlSegments = (Uri.TryCreate(url, UriKind.Absolute, out var parsedUrl) ? parsedUrl.AbsolutePath : url)
+                .Split('/').Select(segment => segment.Trim()).Where(segment => segment.Length > 0).ToArray();
+#else
             var urlSegments = Uri.TryCreate(url, UriKind.Absolute, out var parsedUrl)
                 ? parsedUrl.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
                 : url.Split('/', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+#endif
 
             var webJobTypeIndex = Array.FindIndex(urlSegments,
                 segment => string.Equals(segment, webJobType, StringComparison.OrdinalIgnoreCase));
@@ -498,7 +503,7 @@ namespace Gallerel.Libraries.Azure.Managers
             if (webJobTypeIndex >= 0 && webJobTypeIndex + 1 < urlSegments.Length)
                 return Uri.UnescapeDataString(urlSegments[webJobTypeIndex + 1]);
 
-            return Uri.UnescapeDataString(urlSegments.Length > 0 ? urlSegments[^1] : url);
+            return Uri.UnescapeDataString(urlSegments.Length > 0 ? urlSegments[urlSegments.Length - 1] : url);
         }
 
         private Newtonsoft.Json.Linq.JObject GetWebjobState(string url, string username, string password)

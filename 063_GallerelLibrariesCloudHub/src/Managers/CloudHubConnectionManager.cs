@@ -46,6 +46,11 @@ namespace Gallerel.Libraries.CloudHub.Managers
 		/// The base uri.
 		/// </summary>
 		public string _baseUri;
+
+		/// <summary>
+		/// Sign-in host; null means the US or EU control plane by the isEuPanel flag.
+		/// </summary>
+		public string AccountsBaseUri { get; set; }
 		private string _access_token;
 		private DateTime _access_token_expires = DateTime.MinValue;
 		private readonly ICredentials _proxyCredential;
@@ -321,7 +326,7 @@ namespace Gallerel.Libraries.CloudHub.Managers
 				});
 
 				// The token endpoint follows the EU flag and not any base URI given.
-				requestUri = this._isEUPanel ? "https://eu1.anypoint.mulesoft.com/accounts/api/v2/oauth2/token" : "https://anypoint.mulesoft.com/accounts/api/v2/oauth2/token";
+				requestUri = (AccountsBaseUri ?? (this._isEUPanel ? "https://eu1.anypoint.mulesoft.com/" : "https://anypoint.mulesoft.com/")) + "accounts/api/v2/oauth2/token";
 			}
 			else
 			{
@@ -331,7 +336,7 @@ namespace Gallerel.Libraries.CloudHub.Managers
 					password = _authSecret
 				});
 
-				requestUri = this._isEUPanel ? "https://eu1.anypoint.mulesoft.com/accounts/login" : "https://anypoint.mulesoft.com/accounts/login";
+				requestUri = (AccountsBaseUri ?? (this._isEUPanel ? "https://eu1.anypoint.mulesoft.com/" : "https://anypoint.mulesoft.com/")) + "accounts/login";
 			}
 		}
 

@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Gallerel.Libraries.Model.Config.Documents;
+using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.Libraries.Model.Config.Comparers
 {

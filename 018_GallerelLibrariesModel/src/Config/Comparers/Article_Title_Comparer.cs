@@ -2,7 +2,7 @@
  * Equality comparer that treats two articles as the same when their titles match regardless of
  * case. It can be passed to LINQ set operations and hashed collections.
  */
-using Gallerel.Libraries.Model.Config.Documents;
+using Gallerel.Libraries.Model.Config;
 
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ namespace Gallerel.Libraries.Model.Config.Comparers;
 /// Provides an equality comparer for <see cref="Article"/>
 /// objects that determines equality based on their Title property.
 /// </summary>
-public class Article_Title_Comparer : IEqualityComparer<Documents.Article>
+public class Article_Title_Comparer : IEqualityComparer<Article>
 {
     /// <summary>
     /// Determines whether two Article instances are equal by comparing their Title properties.
@@ -24,7 +24,7 @@ public class Article_Title_Comparer : IEqualityComparer<Documents.Article>
     /// true if both Article instances have equal Title strings (case-insensitive);
     /// false otherwise.
     /// </returns>
-    public bool Equals(Documents.Article x, Documents.Article y)
+    public bool Equals(Article x, Article y)
     {
         // The reference check also makes two nulls equal; after it, one null side means unequal.
         // string.Compare with ignoreCase true uses the current culture and treats two null titles
@@ -47,7 +47,7 @@ public class Article_Title_Comparer : IEqualityComparer<Documents.Article>
     /// lowercase before hashing.</remarks>
     /// <param name="obj">The Article instance for which to return a hash code. Can be null.</param>
     /// <returns>A hash code for the specified Article, 0 if the instance is null, or -1 if its Title is null.</returns>
-    public int GetHashCode(Documents.Article obj)
+    public int GetHashCode(Article obj)
     {
         // A null article gets 0, so all null entries share one bucket, matching the rule that two
         // nulls are equal.

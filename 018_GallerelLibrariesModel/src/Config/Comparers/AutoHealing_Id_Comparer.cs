@@ -1,4 +1,4 @@
-using Gallerel.Libraries.Model.Config.Error;
+using Gallerel.Libraries.Model.Config;
 
 
 namespace Gallerel.Libraries.Model.Config.Comparers;

@@ -10,7 +10,7 @@
 using System;
 using System.Collections.Generic;
 
-using Gallerel.Libraries.Model.Config.Logic.Contracts;
+using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.Libraries.Model.Config.Comparers;
 

@@ -5,7 +5,7 @@
  * GetHashCode takes the same path, using the plugin GUID in place of the type id when the id is
  * above 99.
  */
-using Gallerel.Libraries.Model.Config.CustomFields;
+using Gallerel.Libraries.Model.Config;
 
 using System;
 using System.Collections.Generic;

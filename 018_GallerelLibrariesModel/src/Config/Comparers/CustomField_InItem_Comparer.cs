@@ -4,7 +4,7 @@
  * alone. Descriptions, files and flags of the values are ignored. GetHashCode extends the base
  * hash with the hash of each value's Value.
  */
-using Gallerel.Libraries.Model.Config.CustomFields;
+using Gallerel.Libraries.Model.Config;
 
 using System.Collections.Generic;
 using System.Linq;

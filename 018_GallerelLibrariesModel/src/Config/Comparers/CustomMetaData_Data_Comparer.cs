@@ -4,7 +4,7 @@
  * the value type. Each child's FileBase64 is therefore always compared and its type never is.
  * GetHashCode mixes the same parts on top of the base hash.
  */
-using Gallerel.Libraries.Model.Config.CustomFields;
+using Gallerel.Libraries.Model.Config;
 
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@
  * accepts produce the same code. Except relies on this when the field and metadata comparers use
  * this class.
  */
-using Gallerel.Libraries.Model.Config.CustomFields;
+using Gallerel.Libraries.Model.Config;
 
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@
  * of a field or metadata entry. Ids, descriptions, files and flags are ignored. GetHashCode hashes
  * the same text, so hashed lookups agree with Equals.
  */
-using Gallerel.Libraries.Model.Config.CustomFields;
+using Gallerel.Libraries.Model.Config;
 
 using System.Collections.Generic;
 

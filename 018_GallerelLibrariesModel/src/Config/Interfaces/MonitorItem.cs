@@ -3,7 +3,7 @@ using System;
 using System.Web.UI.WebControls;
 #endif
 
-using Gallerel.Libraries.Model.Atom;
+using Gallerel.Libraries.Model.Config;
 
 using static Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes;
 
@@ -20,8 +20,8 @@ namespace Gallerel.Libraries.Model.Config.Interfaces
         /// Gets or sets the name of the item.
         /// </summary>
         /// <remarks>This property is required. The maximum allowed length is 256 characters.</remarks>
-        [System.ComponentModel.DataAnnotations.Required]
-        [System.ComponentModel.DataAnnotations.StringLength(256)]
+        [global::System.ComponentModel.DataAnnotations.Required]
+        [global::System.ComponentModel.DataAnnotations.StringLength(256)]
         public virtual string Name { get; set; }
         
         /// <summary>
@@ -32,15 +32,15 @@ namespace Gallerel.Libraries.Model.Config.Interfaces
         /// <summary>
         /// Gets or sets the URL of the web site associated with this entity.
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
-        [System.ComponentModel.DataAnnotations.StringLength(1024)]
+        [global::System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
+        [global::System.ComponentModel.DataAnnotations.StringLength(1024)]
         public string WebSite { get; set; }
 
         /// <summary>
         /// Gets or sets the custom artifact name used for organization and display of monitor items. Based on rename pattern from Application to Artifact.
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Display(Name = "Artifact Renaming")]
-        [System.ComponentModel.DataAnnotations.StringLength(255)]
+        [global::System.ComponentModel.DataAnnotations.Display(Name = "Artifact Renaming")]
+        [global::System.ComponentModel.DataAnnotations.StringLength(255)]
         public string ArtifactRenaming { get; set; }
 
         /// <summary>

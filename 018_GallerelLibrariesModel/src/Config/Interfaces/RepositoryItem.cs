@@ -24,20 +24,20 @@ public abstract class RepositoryItem : StandardItem, IRepositoryItem, ICustomMet
     /// Gets or sets the custom artifact name used for organization and display.
     /// Based on a rename pattern from Application to Artifact.
     /// </summary>
-    [System.ComponentModel.DataAnnotations.Display(Name = "Artifact Renaming")]
-    [System.ComponentModel.DataAnnotations.StringLength(256)]
+    [global::System.ComponentModel.DataAnnotations.Display(Name = "Artifact Renaming")]
+    [global::System.ComponentModel.DataAnnotations.StringLength(256)]
     public string ArtifactRenaming { get; set; }
 
     /// <summary>
     /// Gets or sets the collection of custom fields associated with the current entity.
     /// </summary>
     /// <remarks>Use this property to access or update additional data fields that are not part of the entity's standard schema.</remarks>
-    public System.Collections.Generic.List<CustomField> CustomFields { get; set; }
+    public global::System.Collections.Generic.List<CustomField> CustomFields { get; set; }
 
     /// <summary>
     /// Gets or sets the collection of custom metadata objects associated with this item.
     /// </summary>
-    public System.Collections.Generic.List<CustomMetaData> CustomMetaDatas { get; set; }
+    public global::System.Collections.Generic.List<CustomMetaData> CustomMetaDatas { get; set; }
 
     /// <summary>
     /// Retrieves the repository type that corresponds to the underlying item type of the current instance.
@@ -57,7 +57,7 @@ public abstract class RepositoryItem : StandardItem, IRepositoryItem, ICustomMet
         if (itemType == typeof(Service))
             return RepositoryTypes.Service;
         // The class is written with its namespace so that it is not read as the System namespace.
-        if (itemType == typeof(Logic.System.System))
+        if (itemType == typeof(Config.System))
             return RepositoryTypes.System;
         if (itemType == typeof(MessageType))
             return RepositoryTypes.MessageType;
@@ -99,7 +99,7 @@ public abstract class RepositoryItem : StandardItem, IRepositoryItem, ICustomMet
             case RepositoryTypes.Service:
                 return ((Service)this).ServiceId;
             case RepositoryTypes.System:
-                return ((Logic.System.System)this).SystemId;
+                return ((Config.System)this).SystemId;
             case RepositoryTypes.MessageType:
                 return ((MessageType)this).MessageTypeId;
             case RepositoryTypes.EndPoint:
@@ -133,7 +133,7 @@ public abstract class RepositoryItem : StandardItem, IRepositoryItem, ICustomMet
             return CustomMetaDataRepositoryTypes.Integrations;
         if (instanceType == typeof(Service))
             return CustomMetaDataRepositoryTypes.Services;
-        if (instanceType == typeof(Logic.System.System))
+        if (instanceType == typeof(Config.System))
             return CustomMetaDataRepositoryTypes.Systems;
         if (instanceType == typeof(MessageType))
             return CustomMetaDataRepositoryTypes.MessageTypes;

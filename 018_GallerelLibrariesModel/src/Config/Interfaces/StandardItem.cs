@@ -16,7 +16,7 @@ public abstract class StandardItem : ConfigActiveDeletedItem, IStandardItem, ITa
     /// </summary>
     /// <remarks>The maximum length for the name is 256 characters. This property is required and must not be null or empty.</remarks>
     [Required]
-    [System.ComponentModel.DataAnnotations.StringLength(256)]
+    [global::System.ComponentModel.DataAnnotations.StringLength(256)]
     public virtual string Name { get; set; }
 
     /// <summary>
@@ -27,12 +27,12 @@ public abstract class StandardItem : ConfigActiveDeletedItem, IStandardItem, ITa
     /// <summary>
     /// Gets or sets the URL of the web site associated with this entity.
     /// </summary>
-    [System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
-    [System.ComponentModel.DataAnnotations.StringLength(1024)]
+    [global::System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
+    [global::System.ComponentModel.DataAnnotations.StringLength(1024)]
     public string WebSite { get; set; }
 
     /// <summary>
     /// Gets or sets a list of tags associated with the item.
     /// </summary>
-    public System.Collections.Generic.List<Tag> Tags { get; set; }
+    public global::System.Collections.Generic.List<Tag> Tags { get; set; }
 }

@@ -14,7 +14,7 @@ namespace Gallerel.Libraries.Model.Config.Interfaces
         /// Gets or sets the name of the item.
         /// </summary>
         [Required]
-        [System.ComponentModel.DataAnnotations.StringLength(256)]
+        [global::System.ComponentModel.DataAnnotations.StringLength(256)]
         public string Name { get; set; }
 
         /// <summary>
@@ -25,8 +25,8 @@ namespace Gallerel.Libraries.Model.Config.Interfaces
         /// <summary>
         /// Gets or sets the URL of the web site associated with this entity.
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
-        [System.ComponentModel.DataAnnotations.StringLength(1024)]
+        [global::System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
+        [global::System.ComponentModel.DataAnnotations.StringLength(1024)]
         public string WebSite { get; set; }
     }
 }

@@ -4,7 +4,7 @@
 namespace Gallerel.Libraries.Model.Config.SystemParameters
 {
     using Gallerel.Libraries.Model.Config.Types;
-    using System.ComponentModel.DataAnnotations;
+    using global::System.ComponentModel.DataAnnotations;
 
     public class DatabaseMaintenance
     {

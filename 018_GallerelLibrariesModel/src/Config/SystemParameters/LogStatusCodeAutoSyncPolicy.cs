@@ -77,13 +77,13 @@ public class LogStatusCodeAutoSyncPolicy
     private static bool IsMatch(string pattern, string candidate)
     {
         // '*' is the only wildcard; matching is capped by a short timeout.
-        var regexPattern = "^" + System.Text.RegularExpressions.Regex.Escape(pattern).Replace(@"\*", ".*") + "$";
+        var regexPattern = "^" + global::System.Text.RegularExpressions.Regex.Escape(pattern).Replace(@"\*", ".*") + "$";
         // Escape makes every character literal and turns '*' into \*, which is then widened to .*;
         // so "Order*" becomes ^Order.*$, which matches "ordercreated" but not "NewOrder".
-        return System.Text.RegularExpressions.Regex.IsMatch(
+        return global::System.Text.RegularExpressions.Regex.IsMatch(
             candidate,
             regexPattern,
-            System.Text.RegularExpressions.RegexOptions.IgnoreCase,
+            global::System.Text.RegularExpressions.RegexOptions.IgnoreCase,
             TimeSpan.FromSeconds(1));
     }
 }

@@ -15,7 +15,7 @@ using System;
 
 namespace Gallerel.Libraries.Model.Config.SystemParameters
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Top-level settings object; both lists start null and stay null when they are absent from the
@@ -83,7 +83,7 @@ namespace Gallerel.Libraries.Model.Config.SystemParameters
             {
                 Converters = new List<JsonConverter>
                 {
-                    new AuthenticationConverter(s => System.Threading.Tasks.Task.FromResult(s), s => System.Threading.Tasks.Task.FromResult(s))
+                    new AuthenticationConverter(s => global::System.Threading.Tasks.Task.FromResult(s), s => global::System.Threading.Tasks.Task.FromResult(s))
                 }
             };
         }
@@ -270,19 +270,19 @@ namespace Gallerel.Libraries.Model.Config.SystemParameters
         /// <summary>
         /// Handle encryption
         /// </summary>
-        private Func<string, System.Threading.Tasks.Task<string>> _encrypt;
+        private Func<string, global::System.Threading.Tasks.Task<string>> _encrypt;
 
         /// <summary>
         /// Handle decryption
         /// </summary>
-        private Func<string, System.Threading.Tasks.Task<string>> _decrypt;
+        private Func<string, global::System.Threading.Tasks.Task<string>> _decrypt;
 
         /// <summary>
         /// We need functions for encrypt/decrypt passwords.
         /// </summary>
         /// <param name="encrypt"></param>
         /// <param name="decrypt"></param>
-        public AuthenticationConverter(Func<string, System.Threading.Tasks.Task<string>> encrypt, Func<string, System.Threading.Tasks.Task<string>> decrypt)
+        public AuthenticationConverter(Func<string, global::System.Threading.Tasks.Task<string>> encrypt, Func<string, global::System.Threading.Tasks.Task<string>> decrypt)
         {
             // Both delegates are stored as given and are called synchronously during each read or
             // write.
@@ -465,7 +465,7 @@ namespace Gallerel.Libraries.Model.Config.SystemParameters
         /// <param name="thumbprint"></param>
         /// <param name="auth"></param>
         /// <returns></returns>
-        public static async System.Threading.Tasks.Task<bool> IsEncryptionNeeded(string thumbprint, Authentication auth)
+        public static async global::System.Threading.Tasks.Task<bool> IsEncryptionNeeded(string thumbprint, Authentication auth)
         {
             // True when the client secret is not null and does not contain the thumbprint. A null
             // secret makes the comparison null rather than false, so it reports no encryption

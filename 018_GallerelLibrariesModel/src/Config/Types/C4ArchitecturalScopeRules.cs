@@ -7,8 +7,8 @@
  */
 namespace Gallerel.Libraries.Model.Config.Types
 {
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Default-library rules for carrying C4 architectural scope.
@@ -135,7 +135,7 @@ namespace Gallerel.Libraries.Model.Config.Types
         public static IReadOnlyDictionary<int, C4ArchitecturalScopeRule> ForClient()
         {
             var result = new Dictionary<int, C4ArchitecturalScopeRule>();
-            foreach (C4DiagramType diagramType in Enum.GetValues<C4DiagramType>())
+            foreach (C4DiagramType diagramType in (C4DiagramType[])Enum.GetValues(typeof(C4DiagramType)))
             {
                 // Keyed by the enum's int value; each call builds a fresh dictionary.
                 result[(int)diagramType] = new C4ArchitecturalScopeRule(

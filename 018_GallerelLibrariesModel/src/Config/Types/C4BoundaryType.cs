@@ -16,7 +16,8 @@ public enum C4BoundaryType
     /// <summary>A container boundary (encloses a list of components).</summary>
     ContainerBoundary = 4,
     /// <summary>A deployment node boundary (used in deployment diagrams).</summary>
-    DeploymentNode = 5
+    DeploymentNode = 5,
+    Unknown = 6
 }
 
 /// <summary>

@@ -21,6 +21,7 @@ namespace Gallerel.Libraries.Model.Config.Types
         Dynamic = 4,
 
         /// <summary>Deployment diagram showing infrastructure elements and their relationships.</summary>
-        Deployment = 5
+        Deployment = 5,
+        Class = 6
     }
 }

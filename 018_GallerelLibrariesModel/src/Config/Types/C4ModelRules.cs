@@ -374,7 +374,7 @@ public static class C4ModelRules
     /// the generic Boundary.
     /// </summary>
     public static IReadOnlyList<C4BoundaryType> DomainDefaultBoundaryTypes =>
-        Enum.GetValues<C4BoundaryType>()
+        ((C4BoundaryType[])Enum.GetValues(typeof(C4BoundaryType)))
             .Where(type => type != C4BoundaryType.Unknown && AllowsDomainBinding(type))
             .ToArray();
 

@@ -22,6 +22,8 @@ namespace Gallerel.Libraries.Model.Config.Types
         Contract = 4,
 
         /// <summary>Node represents a repository MessageType (scope via MessageTypeIds).</summary>
-        MessageType = 5
+        MessageType = 5,
+        EndPoint = 6,
+        NoEntityType = 7
     }
 }

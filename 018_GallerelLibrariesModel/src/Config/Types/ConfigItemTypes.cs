@@ -210,5 +210,6 @@ public enum ConfigItemTypes
     ImageAsset = 69,
 
     [ImplementsIsDeleted]
-    FileAsset = 70
+    FileAsset = 70,
+    Tag = 71
 }

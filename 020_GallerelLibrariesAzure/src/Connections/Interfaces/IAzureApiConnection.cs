@@ -1,5 +1,7 @@
 using System.Net;
 
+using Gallerel.Libraries.Azure.Managers;
+
 namespace Gallerel.Libraries.Azure.Connections.Interfaces;
 
 public interface IAzureApiConnection

@@ -1,5 +1,5 @@
 using Flurl;
-using VALRITO.Libraries.Api;
+using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Azure.Models;
 using Gallerel.Libraries.Azure.Models.Base;
 using System.Collections.Generic;
@@ -32,9 +32,9 @@ namespace Gallerel.Libraries.Azure.Managers
         /// The Flurl-based overloads encode path segments and parameters; the string overloads join
         /// the query text as given.
         /// </summary>
-        ApiResponse GetRequest(string partUrl, List<QueryParameter> queryParameters, ApiVersion apiVersion);
-        ApiResponse PostRequest(string partUrl, List<QueryParameter> queryParameters, string body, ApiVersion apiVersion);
-        string GetRequestUri(string partUrl, List<QueryParameter> queryParameters, ApiVersion apiVersion);
+        ApiResponse GetRequest(string partUrl, QueryParamCollection queryParameters, ApiVersion apiVersion);
+        ApiResponse PostRequest(string partUrl, QueryParamCollection queryParameters, string body, ApiVersion apiVersion);
+        string GetRequestUri(string partUrl, QueryParamCollection queryParameters, ApiVersion apiVersion);
 
     }
 }

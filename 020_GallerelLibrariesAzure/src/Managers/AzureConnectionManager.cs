@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Api.Requests;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Api.Requests;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Gallerel.Libraries.Azure.Models;
 using Gallerel.Libraries.Azure.Models.Base;
@@ -268,13 +268,13 @@ namespace Gallerel.Libraries.Azure.Managers
             return this.SendRequest(requestUri, postData, method: "POST");
         }
 
-        public ApiResponse PostRequest(string partUrl, List<Flurl.QueryParameter> queryParameters, string body, ApiVersion apiVersion)
+        public ApiResponse PostRequest(string partUrl, Flurl.QueryParamCollection queryParameters, string body, ApiVersion apiVersion)
         {
             var requestUri = this.GetRequestUri(partUrl, queryParameters, apiVersion);
             return this.SendRequest(requestUri, body, method: "POST");
         }
 
-        public ApiResponse GetRequest(string partUrl, List<Flurl.QueryParameter> queryParameters, ApiVersion apiVersion)
+        public ApiResponse GetRequest(string partUrl, Flurl.QueryParamCollection queryParameters, ApiVersion apiVersion)
         {
             var requestUri = this.GetRequestUri(partUrl, queryParameters, apiVersion);
             return this.SendRequest(requestUri, null, method: "GET");
@@ -284,7 +284,7 @@ namespace Gallerel.Libraries.Azure.Managers
         /// Splits partUrl on "/" so Flurl encodes each segment; empty segments from leading or
         /// doubled slashes go through AppendPathSegments as they are.
         /// </summary>
-        public string GetRequestUri(string partUrl, List<Flurl.QueryParameter> queryParameters, ApiVersion apiVersion)
+        public string GetRequestUri(string partUrl, Flurl.QueryParamCollection queryParameters, ApiVersion apiVersion)
         {
             var url = new Flurl.Url(AzureBaseUri)
                 .AppendPathSegments(partUrl.Split('/'));
@@ -294,7 +294,7 @@ namespace Gallerel.Libraries.Azure.Managers
             // Extra parameters are added after api-version; null means none.
             if (queryParameters != null)
             {
-                url.QueryParams.AddRange(queryParameters);
+                url.SetQueryParams(queryParameters);
             }
 
             return url.ToString();
@@ -307,13 +307,13 @@ namespace Gallerel.Libraries.Azure.Managers
         private ApiResponse SendRequest(string requestUri, string data, string method)
         {
             var apiResponse = new ApiResponse { StatusCode = HttpStatusCode.OK };
-            var apiRequest = new ApiRequest { Uri = requestUri, Body = data, Method = method };
+            var apiRequest = new ApiRequest { Uri = requestUri, Body = data, Method = (ApiRequestMethod)Enum.Parse(typeof(ApiRequestMethod), method) };
 
             try
             {
                 // Building the client is inside the try, so any WebException it throws is also
                 // turned into an ApiResponse.
-                using (var webClient = new VALRITO.Libraries.Api.Extensions.WebClientExtension())
+                using (var webClient = new Gallerel.Libraries.Api.Extensions.WebClientExtension())
                 {
                     webClient.Encoding = Encoding.UTF8;
 
@@ -330,7 +330,7 @@ namespace Gallerel.Libraries.Azure.Managers
 
                     // Headers are recorded after the token is added, so the Authorization value is
                     // part of the stored request.
-                    apiRequest.Headers = webClient.Headers;
+                    apiRequest.Headers = webClient.Headers.AllKeys.ToDictionary(key => key, key => webClient.Headers[key]);
 
                     // Only GET, POST and PUT are sent; any other method throws a plain Exception,
                     // which is not caught here and reaches the caller.

@@ -1,0 +1,70 @@
+namespace Gallerel.Libraries.Model.Log;
+
+/// <summary>
+/// Direction flags of a logged event. The bits below 2048 match LogEventEventDirection, which
+/// log APIs cast to this type; the bits from 2048 up are system (BizTalk) bits, which the web
+/// client masks off with 2047. The code gives no numbers for the system bits, so they follow
+/// the order in which they are first used.
+/// </summary>
+[Flags]
+public enum EventDirection
+{
+    None = 0,
+    Unknown = None,
+    Incoming = 1 << 0,
+    Outgoing = 1 << 1,
+    Request = 1 << 2,
+    Response = 1 << 3,
+    External = 1 << 4,
+    Internal = 1 << 5,
+    Process = 1 << 6,
+    IncomingRequest = Incoming | Request,
+    OutgoingRequest = Outgoing | Request,
+    IncomingResponse = Incoming | Response,
+    OutgoingResponse = Outgoing | Response,
+    ExternalIncoming = External | Incoming,
+    ExternalOutgoing = External | Outgoing,
+    ExternalRequestIncoming = External | Incoming | Request,
+    ExternalRequestOutgoing = External | Outgoing | Request,
+    ExternalResponseIncoming = External | Incoming | Response,
+    ExternalResponseOutgoing = External | Outgoing | Response,
+    InternalIncoming = Internal | Incoming,
+    InternalOutgoing = Internal | Outgoing,
+    ProcessIncoming = Process | Incoming,
+    ProcessOutgoing = Process | Outgoing,
+    IncomingInterface = Incoming,
+    OutgoingInterface = Outgoing,
+    ExternalInterface = External,
+    InternalInterface = Internal,
+    ExternalIncomingInterface = ExternalIncoming,
+    ExternalOutgoingInterface = ExternalOutgoing,
+    InternalIncomingProcess = InternalIncoming,
+    InternalOutgoingProcess = InternalOutgoing,
+    IncomingProcess = ProcessIncoming,
+    OutgoingProcess = ProcessOutgoing,
+    ReceiveRaised = 1 << 11,
+    SendRaised = 1 << 12,
+    ReceiveInPassThruF = 1 << 13,
+    SendInPassThruF = 1 << 14,
+    SendOutPassThruM = 1 << 15,
+    SendOutPassThru = 1 << 16,
+    ReceiveOutPassThruF = 1 << 17,
+    SendResponseInPassThru = 1 << 18,
+    ReceiveInPassThruM = 1 << 19,
+    ReceiveOutPassThruM = 1 << 20,
+    ReceiveOutPassThru = 1 << 21,
+    ReceiveInPassThru = 1 << 22,
+    BizTalkOriginalRouting = 1 << 23,
+    ReceivedRequest = 1 << 24,
+    ReceivedResponse = 1 << 25,
+    ReceivedOneWay = 1 << 26,
+    SentRequest = 1 << 27,
+    SentResponse = 1 << 28,
+    SentOneWay = 1 << 29,
+    SentOneWayFault = 1 << 30,
+    ReceivedOneWayFault = 1 << 31,
+    ReceivedSentRequest = ReceivedRequest | SentRequest,
+    ReceivedResponseSentResponse = ReceivedResponse | SentResponse,
+    ReceivedSentOneWayFault = ReceivedOneWay | SentOneWayFault,
+    ReceivedOneWayFaultSentOneWayFault = ReceivedOneWayFault | SentOneWayFault
+}

@@ -1,0 +1,36 @@
+using Gallerel.Libraries.Model.Config.Permissions;
+using Gallerel.Libraries.Model.Config.SystemParameters;
+
+namespace Gallerel.Tests.Model;
+
+public class ModelTests
+{
+    [Fact]
+    public void DesignWithoutRightsNamesEveryMissingRepositoryRight()
+    {
+        var missing = C4RepositoryAccessRule.GetMissing(C4RepositoryUse.Design, _ => false, useContracts: false, isAdmin: false);
+
+        Assert.Equal(14, missing.Count);
+        Assert.Equal(
+            "C4 needs more Repository rights. You need read access to: Systems, Services, Integrations, Message Types, End Points, Domains. " +
+            "You need create access to: Systems, Services, Integrations, Domains. You need modify access to: Systems, Services, Integrations, Domains. " +
+            "Ask an Administrator to add them to one of your Roles.",
+            C4RepositoryAccessRule.Message(missing));
+    }
+
+    [Fact]
+    public void ContractRightsCountOnlyWhenTheRepositoryUsesContracts()
+    {
+        var missing = C4RepositoryAccessRule.GetMissing(C4RepositoryUse.Design, p => p != PermissionObjectTypes.Repository_Contract_Modify, useContracts: true, isAdmin: false);
+
+        Assert.Equal(PermissionObjectTypes.Repository_Contract_Modify, Assert.Single(missing).Permission);
+        Assert.Empty(C4RepositoryAccessRule.GetMissing(C4RepositoryUse.Design, _ => false, useContracts: true, isAdmin: true));
+    }
+
+    [Fact]
+    public void RelayHostSuffixSettingIsNormalizedAndChecked()
+    {
+        Assert.Equal(["servicebus.sovcloud-api.fr"], ServiceBusRelayHostSuffixes.Parse("[\" ServiceBus.Sovcloud-API.fr \", \"servicebus.sovcloud-api.fr\"]"));
+        Assert.Throws<ArgumentException>(() => ServiceBusRelayHostSuffixes.Parse("[\"example.com\"]"));
+    }
+}
