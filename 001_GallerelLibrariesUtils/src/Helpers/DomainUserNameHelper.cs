@@ -1,10 +1,18 @@
 using System;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.Libraries.Utils.Helpers;
 
 public static class DomainUserNameHelper
 {
+    public static string GetCurrentDomainUserName(IServiceProvider sp)
+    {
+        return sp.GetRequiredService<IHttpContextAccessor>()?.HttpContext?.User?.Identity?.Name
+               ?? Environment.UserDomainName + @"\" + Environment.UserName;
+    }
+
     private const string UnknownUser = "UNKNOWN";
 
     public static string EnsureQualified(string userName, string domainName = null)

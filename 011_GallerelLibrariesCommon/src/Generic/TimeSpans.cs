@@ -11,7 +11,9 @@ public static class TimeSpans
         Full,
         Short,
         Minimal,
-        None
+        None,
+        // clock form, hours:minutes:seconds
+        HoursMinutesSeconds
     }
 
     private enum FD
@@ -23,8 +25,20 @@ public static class TimeSpans
         Millisecond
     }
 
-    public static string ToReadableString(this TimeSpan span, int fractionsDecimals = 1, DisplayFormat displayFormat = DisplayFormat.Full)
+    // DoubleTimeSpanValuesToShow > 0 keeps only that many leading values, e.g. 1 gives "1 day" for 1 day 2 hours.
+    public static string ToReadableString(this TimeSpan span, int fractionsDecimals = 1, DisplayFormat displayFormat = DisplayFormat.Full, int DoubleTimeSpanValuesToShow = 0)
     {
+        if (displayFormat == DisplayFormat.HoursMinutesSeconds)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}{1:00}:{2:00}:{3:00}", span < TimeSpan.Zero ? "-" : string.Empty, (int)span.Duration().TotalHours, span.Duration().Minutes, span.Duration().Seconds);
+        }
+
+        if (DoubleTimeSpanValuesToShow > 0)
+        {
+            var values = span.ToReadableString(fractionsDecimals, displayFormat).Split(new[] { ", " }, StringSplitOptions.None);
+            return string.Join(", ", values.Take(DoubleTimeSpanValuesToShow));
+        }
+
         string formatted = string.Empty;
         TimeSpan time = span.Duration();
 

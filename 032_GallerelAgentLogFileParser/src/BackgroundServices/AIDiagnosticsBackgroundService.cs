@@ -6,6 +6,7 @@ using Gallerel.Agent.LogFileParser.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Libraries.Agent.BackgroundServices;
 using Gallerel.Libraries.Agent.Settings;
 using System.Threading.Channels;
+using Gallerel.Agent.LogFileParser.Settings;
 
 namespace Gallerel.Agent.LogFileParser.BackgroundServices;
 

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.LogFileParser.Settings;
 
 public class ChatClientFactory : IChatClientFactory
 {

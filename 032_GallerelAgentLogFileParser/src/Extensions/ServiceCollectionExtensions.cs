@@ -22,6 +22,7 @@ using Gallerel.Libraries.Agent.Settings;
 using OpenAI;
 
 using OllamaSharp;
+using Gallerel.Agent.LogFileParser.Settings;
 
 public static class ServiceCollectionExtensions
 {

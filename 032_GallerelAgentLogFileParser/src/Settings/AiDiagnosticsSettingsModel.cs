@@ -24,4 +24,14 @@ public class AiDiagnosticsSettingsModel
     /// </summary>
     public Dictionary<string, long>? Offsets { get; set; }
     public bool ReadAllLogFiles { get; set; }
+
+    /// <summary>
+    /// The scan interval, or the recommended 900 seconds when none is set.
+    /// </summary>
+    public int GetIntervalInSeconds() => IntervalInSeconds > 0 ? IntervalInSeconds : 900;
+
+    /// <summary>
+    /// The response token limit, or the default 1024 when none is set.
+    /// </summary>
+    public int GetMaxTokens() => MaxTokens > 0 ? MaxTokens : 1024;
 }

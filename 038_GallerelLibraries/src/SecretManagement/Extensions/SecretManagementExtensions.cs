@@ -42,4 +42,13 @@ public static class SecretManagementExtensions
 
         return services;
     }
+
+    /// <summary>
+    /// Creates the encryption certificate at startup when automatic creation is enabled and none exists.
+    /// </summary>
+    public static async Task CreateCertificateIfNonExistAsync(this Microsoft.Extensions.Hosting.IHost app)
+    {
+        using var scope = app.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<AutomaticCertificateCreationService>().CreateCertificateIfNeededAsync();
+    }
 }

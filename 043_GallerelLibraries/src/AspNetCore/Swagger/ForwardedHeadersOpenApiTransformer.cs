@@ -14,7 +14,7 @@ public class ForwardedHeadersOpenApiTransformer(IHttpContextAccessor httpContext
 {
     private readonly IHttpContextAccessor _httpContextAccessor = httpContextAccessor;
     private readonly IOptions<ForwardedHeadersOptions> _forwardedHeadersOptions = forwardedHeadersOptions;
-    public Task TransformAsync(Microsoft.OpenApi.Models.OpenApiDocument document, OpenApiDocumentTransformerContext context, CancellationToken cancellationToken)
+    public Task TransformAsync(Microsoft.OpenApi.OpenApiDocument document, OpenApiDocumentTransformerContext context, CancellationToken cancellationToken)
     {
         var httpContext = _httpContextAccessor.HttpContext ?? throw new InvalidOperationException("HttpContext is not available.");
         var request = httpContext.Request;
@@ -39,7 +39,7 @@ public class ForwardedHeadersOpenApiTransformer(IHttpContextAccessor httpContext
         var scheme = $"{protocol}://{host}{request.PathBase}";
 
         // Replaces any existing servers with this single address.
-        document.Servers = [new Microsoft.OpenApi.Models.OpenApiServer { Url = scheme }];
+        document.Servers = [new Microsoft.OpenApi.OpenApiServer { Url = scheme }];
         return Task.CompletedTask;
     }
 }

@@ -31,6 +31,11 @@ namespace Gallerel.Libraries.Agent.AutoFields.Attributes
             this.NgRequired = this.NgShow;
         }
 
+        // showOn true shows the field while the checkbox is checked.
+        public AttributeShowRequiredOnCheckbox(string checkbox, bool? showOn) : this(checkbox, showOn == false)
+        {
+        }
+
         [JsonPropertyName("ngShow")]
         public string NgShow { get; set; }
 

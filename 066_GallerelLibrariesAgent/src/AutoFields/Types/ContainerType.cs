@@ -6,6 +6,8 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
     public enum ContainerType
     {
         tab,
-        accordion
+        accordion,
+        Tabs = tab,
+        Accordion = accordion
     }
 }

@@ -13,6 +13,10 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         codemirror,
         select,
         password,
-        guid
+        guid,
+        Text = text,
+        Integer = number,
+        TextArea = textarea,
+        Checkbox = checkbox
     }
 }

@@ -29,5 +29,11 @@ public enum ResourceStatusCodeDto
     Ok = OK,
     Warning = WARNING,
     Error = ERROR,
-    Unavailable = UNAVAILABLE
+    Unavailable = UNAVAILABLE,
+    Healthy = OK,
+    Critical = ERROR,
+    STATUS_OK = OK,
+    STATUS_WARNING = WARNING,
+    STATUS_ERROR = ERROR,
+    STATUS_UNAVAILABLE = UNAVAILABLE
 }

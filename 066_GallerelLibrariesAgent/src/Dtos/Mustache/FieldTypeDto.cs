@@ -8,5 +8,7 @@ public enum FieldTypeDto
     Object,
     Bool,
     Int,
-    String
+    String,
+    Input = String,
+    Number = Int
 }

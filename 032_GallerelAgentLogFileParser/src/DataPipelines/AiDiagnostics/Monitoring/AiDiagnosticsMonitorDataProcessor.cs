@@ -12,6 +12,7 @@ using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.LogFileParser.Settings;
 
 namespace Gallerel.Agent.LogFileParser.DataPipelines.AiDiagnostics.Monitoring;
 

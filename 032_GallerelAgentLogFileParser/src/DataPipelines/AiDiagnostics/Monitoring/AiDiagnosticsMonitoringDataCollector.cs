@@ -28,6 +28,7 @@ using Gallerel.Libraries.SettingsProtection;
 
 using Polly;
 using Polly.Retry;
+using Gallerel.Agent.LogFileParser.Settings;
 
 namespace Gallerel.Agent.LogFileParser.DataPipelines.AiDiagnostics.Monitoring;
 

@@ -20,13 +20,13 @@ public static class ChannelWriterExtensions
     /// <param name="message">The analysis or status message.</param>
     /// <param name="statusCode">The resource status code.</param>
     /// <param name="startTime">The start time of the monitoring operation.</param>
-    public static async Task WriteDataToTheChannelAsync(
+    public static async Task WriteDataToTheChannelAsync<TResult>(
         this ChannelWriter<MonitorUnionType> writer,
-        AIDiagnosticsResult _aIDiagnosticsResult,
+        TResult _aIDiagnosticsResult,
         int internalInseconds,
         string message,
         ResourceStatusCodeDto statusCode,
-        DateTime startTime)
+        DateTime startTime) where TResult : AIDiagnosticsResult
     {
         // One UTC value is shared by Timestamp and LastScanTimestamp, so after a full update both
         // are equal.

@@ -202,7 +202,7 @@ public class ContentFileMonitorDataProcessor : IMonitorProcessor<MonitorUnionTyp
             ApplicationDescription = message.ContentFileType.Application.Description ?? string.Empty,
             StatusCode = statusCode,
             LogText = logText,
-            ErrorCode = statusCode != ResourceStatusCodeDto.OK ? 1u : 0u
+            ErrorCode = statusCode != ResourceStatusCodeDto.OK ? 1 : 0
         };
     }
 

@@ -13,6 +13,7 @@ using Gallerel.Agent.LogFileParser.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
+using Microsoft.Extensions.Options;
 
 namespace Gallerel.Agent.LogFileParser.DataPipelines.LogFileEvent.Monitoring;
 

@@ -90,4 +90,14 @@ public interface ISaveProtectedSettingsService
     /// Returns serialized and compressed version of the complete SettingsRoot model.
     /// </summary>
     string Serialize(EnvironmentSettingsModel environmentSettingsModel, VersionSettingsModel versionSettingsModel, SecretManagementModel secretManagementModel, AiDiagnosticsSettingsModel aiDiagnosticsSettingsModel, SerilogSettingsModel serilogSettingsModel, ConnectionStringsSettingsModel connectionStringsSettingsModel, AgentSettingsModel agentSettingsModel, RelaySettings relaySettings, AllowedHostsSettingsModel allowedHostsSettingsModel);
+
+    /// <summary>
+    /// Returns the protected JSON of the complete SettingsRoot model.
+    /// </summary>
+    string Serialize(SettingsRoot settingsRoot);
+
+    /// <summary>
+    /// Reads the persisted settings text, or null when nothing is persisted.
+    /// </summary>
+    Task<string?> ReadPersistedAsync();
 }

@@ -40,6 +40,28 @@ namespace Gallerel.Libraries.SettingsProtection
         protected abstract Task PersistAsync(string protectedSettings);
 
         /// <summary>
+        /// Reads the persisted settings text, or null when nothing is persisted.
+        /// </summary>
+        public abstract Task<string?> ReadPersistedAsync();
+
+        /// <summary>
+        /// Serializes the complete settings model, encrypting sensitive values.
+        /// </summary>
+        public string Serialize(SettingsRoot settingsRoot)
+        {
+            return Serialize(
+                new EnvironmentSettingsModel { Environment = settingsRoot.Environment },
+                new VersionSettingsModel { Version = settingsRoot.Version },
+                settingsRoot.SecretManagement,
+                settingsRoot.AiDiagnostics,
+                settingsRoot.Serilog,
+                new ConnectionStringsSettingsModel { ConnectionStrings = settingsRoot.ConnectionStrings },
+                settingsRoot.Settings,
+                settingsRoot.Relay,
+                new AllowedHostsSettingsModel { AllowedHosts = settingsRoot.AllowedHosts });
+        }
+
+        /// <summary>
         /// Saves all settings to the underlying storage, encrypting sensitive values.
         /// </summary>
         /// <param name="settingsRoot">The full settings model to save.</param>

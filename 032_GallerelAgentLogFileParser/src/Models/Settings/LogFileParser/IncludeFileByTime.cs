@@ -16,5 +16,7 @@ public enum IncludeFileByTime
     CreatedClearTimeSpan,
     LastModified,
     LastCreated,
-    EvaluateAll
+    EvaluateAll,
+    TimeCreated,
+    RowDateTime
 }

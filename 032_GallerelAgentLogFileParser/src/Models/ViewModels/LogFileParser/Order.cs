@@ -6,5 +6,6 @@ namespace Gallerel.Agent.LogFileParser.Models.ViewModels.LogFileParser;
 public enum Order
 {
     ASC,
-    DESC
+    DESC,
+    Ascending = ASC
 }

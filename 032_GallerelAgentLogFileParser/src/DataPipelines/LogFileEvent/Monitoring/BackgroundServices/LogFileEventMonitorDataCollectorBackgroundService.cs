@@ -6,6 +6,7 @@
 using Gallerel.Agent.LogFileParser.Settings;
 using Gallerel.Libraries.Agent.BackgroundServices;
 using System.Threading.Channels;
+using Microsoft.Extensions.Options;
 
 namespace Gallerel.Agent.LogFileParser.DataPipelines.LogFileEvent.Monitoring.BackgroundServices;
 

@@ -1,0 +1,120 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+
+namespace Gallerel.Tests.LogFileParser;
+
+public class LogFileParserTests(LfpHost host) : IClassFixture<LfpHost>
+{
+    private const string Events = "categoryName=Log%20File%20Events&applicationName=Local";
+    private const string Content = "categoryName=Content%20File&applicationName=Local";
+
+    [Fact]
+    public async Task Correlated_lines_give_the_state_of_the_slowest_pair_and_other_lines_do_not_count()
+    {
+        // A1 took 2 s, B2 took 20 s: over the 5 s warning, under the 30 s error threshold.
+        var orders = await host.ResourceAsync("Orders", 1);
+
+        Assert.Equal(1, orders.GetProperty("StatusCode").GetInt32());
+        Assert.Contains("'B2', took longer time than the allowed warning threshold", orders.GetProperty("LogText").GetString());
+    }
+
+    [Fact]
+    public async Task A_newer_line_after_the_last_read_is_picked_up()
+    {
+        Assert.Equal(0, (await host.ResourceAsync("Pickup", 0)).GetProperty("StatusCode").GetInt32());
+
+        host.Write("Pickup", "a.log", $"{LfpHost.At(-60)} START order=Z9");
+
+        var pickup = await host.ResourceAsync("Pickup", 2);
+        Assert.Equal(2, pickup.GetProperty("StatusCode").GetInt32());
+        Assert.Contains("Start Match Value 'Z9'", pickup.GetProperty("LogText").GetString());
+    }
+
+    [Fact]
+    public async Task An_end_line_with_the_error_value_gives_error()
+    {
+        var failing = await host.ResourceAsync("Failing", 2);
+
+        Assert.Contains("contains the value 'FAILED'", failing.GetProperty("LogText").GetString());
+    }
+
+    [Fact]
+    public async Task Content_present_absent_and_dated_before_the_clear_time_give_their_states()
+    {
+        Assert.Equal("Error found in line #2 in the Log file 'a.log'", (await host.ResourceAsync("Present", 2)).GetProperty("LogText").GetString());
+        Assert.Equal(0, (await host.ResourceAsync("Absent", 0)).GetProperty("StatusCode").GetInt32());
+        Assert.Equal(0, (await host.ResourceAsync("Dated", 0)).GetProperty("StatusCode").GetInt32());
+    }
+
+    [Fact]
+    public async Task Show_log_files_lists_the_files_of_the_resource()
+    {
+        using var result = JsonDocument.Parse(await host.Http.GetStringAsync($"showlogfiles?resourceName=Present&{Content}&page=1"));
+
+        var files = result.RootElement.GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data").GetProperty("Files");
+        Assert.Equal(["a.log", "b.log"], files.EnumerateArray().Select(f => f.GetProperty("Name").GetString()).Order());
+    }
+
+    [Fact]
+    public async Task Download_gives_the_file_gzipped_and_download_all_gives_a_zip_of_every_file()
+    {
+        var file = Path.Combine(host.Folder("Present"), "a.log");
+        var one = await DataAsync($"DownloadLogFile?resourceName=Present&{Content}&identifier={Uri.EscapeDataString(file)}");
+        using var gzip = new GZipStream(new MemoryStream(one.GetProperty("Content").GetBytesFromBase64()), CompressionMode.Decompress);
+        Assert.Equal(File.ReadAllText(file), new StreamReader(gzip).ReadToEnd());
+
+        var all = await DataAsync($"DownloadAllLogFiles?resourceName=Present&{Content}&identifier=all");
+        using var zipped = new GZipStream(new MemoryStream(all.GetProperty("Content").GetBytesFromBase64()), CompressionMode.Decompress);
+        using var zip = new ZipArchive(zipped);
+        Assert.Equal(["a.log", "b.log"], zip.Entries.Select(e => e.Name).Order());
+    }
+
+    [Fact]
+    public async Task Files_outside_the_configured_folder_are_refused()
+    {
+        var outside = Path.Combine(host.Folder("Absent"), "a.log");
+
+        var download = await host.Http.GetAsync($"DownloadLogFile?resourceName=Present&{Content}&identifier={Uri.EscapeDataString(outside)}");
+        var delete = await host.Http.PostAsJsonAsync("DeleteAction", new { ResourceName = "Present", CategoryName = "Content File", ApplicationName = "Local", Data = Path.Combine(host.Folder("Present"), "..", "Absent", "a.log") });
+
+        Assert.Equal(HttpStatusCode.InternalServerError, download.StatusCode);
+        Assert.Contains("WRONG PATH!", await download.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.BadRequest, delete.StatusCode);
+        Assert.True(File.Exists(outside));
+    }
+
+    [Fact]
+    public async Task Clear_errors_ignores_the_earlier_lines_and_is_saved()
+    {
+        await host.ResourceAsync("Clearable", 2);
+
+        var response = await host.Http.PostAsJsonAsync("clearerrors", new { ResourceName = "Clearable", CategoryName = "Content File", ApplicationName = "Local", Data = "" });
+
+        response.EnsureSuccessStatusCode();
+        Assert.Equal(0, (await host.ResourceAsync("Clearable", 0)).GetProperty("StatusCode").GetInt32());
+        Assert.Contains("\"ClearDateTime\"", File.ReadAllText(Path.Combine(host.Root, "appsettings.json")));
+    }
+
+    [Fact]
+    public async Task Save_file_configuration_writes_the_thresholds_and_refuses_an_invalid_one()
+    {
+        var bad = await host.Http.PostAsJsonAsync("SaveFileConfig", new { ResourceName = "Tunable", CategoryName = "Log File Events", ApplicationName = "Local", Data = """{"WarningTimeSpan":"soon","ErrorTimeSpan":"00:09:00"}""" });
+        Assert.Equal(HttpStatusCode.InternalServerError, bad.StatusCode);
+
+        var response = await host.Http.PostAsJsonAsync("SaveFileConfig", new { ResourceName = "Tunable", CategoryName = "Log File Events", ApplicationName = "Local", Data = """{"Description":"Tuned","WarningTimeSpan":"00:02:00","ErrorTimeSpan":"0.00:07"}""" });
+
+        response.EnsureSuccessStatusCode();
+        using var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(host.Root, "appsettings.json")));
+        var tunable = settings.RootElement.GetProperty("Settings").GetProperty("Monitoring").GetProperty("LogFileEvents").EnumerateArray().Single(e => e.GetProperty("Name").GetString() == "Tunable");
+        Assert.Equal("Tuned", tunable.GetProperty("Description").GetString());
+        Assert.Equal("00:07:00", tunable.GetProperty("ErrorTimeSpan").GetString());
+    }
+
+    private async Task<JsonElement> DataAsync(string url)
+    {
+        using var result = JsonDocument.Parse(await host.Http.GetStringAsync(url));
+        return result.RootElement.GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data").Clone();
+    }
+}
