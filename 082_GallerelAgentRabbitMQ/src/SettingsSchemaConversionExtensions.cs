@@ -20,7 +20,7 @@ public static class SettingsSchemaConversionExtensions
 	/// <param name="oldSettingsModel">Legacy v1.7 settings model.</param>
 	/// <param name="settingsRoot">Current DTO graph being populated in place.</param>
 	/// <param name="logger">Optional; one debug message when envelope <c>Debug</c> is applied as Serilog settings.</param>
-	public static void ConvertToNewSchema(this OldSettingsModelSchemaBeforeDevKit.SettingsModelVersion17 oldSettingsModel, SettingsRoot settingsRoot, ILogger logger = null)
+	public static void ConvertToNewSchema(this Settings.OldSettingsModelSchemaBeforeDevKit.SettingsModelVersion17 oldSettingsModel, SettingsRoot settingsRoot, ILogger logger = null)
 	{
 		// With no legacy model, settingsRoot is left untouched. That includes Environment, Serilog
 		// and Version.

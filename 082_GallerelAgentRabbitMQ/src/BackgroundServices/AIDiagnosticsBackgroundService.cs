@@ -4,6 +4,7 @@ using Microsoft.Extensions.Options;
 using Gallerel.Agent.RabbitMQ.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Libraries.Agent.BackgroundServices;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.RabbitMQ.Settings;
 
 using System.Threading.Channels;
 

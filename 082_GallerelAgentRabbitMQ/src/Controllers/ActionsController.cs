@@ -24,13 +24,13 @@ public class ActionsController : ActionsControllerGenerated
 {
     readonly CategoryTypeService _categoryTypes;
     private readonly DataPipelines.AiDiagnostics.Monitoring.Models.AIDiagnosticsResult _aIDiagnosticsResult;
-    private readonly Libraries.Agent.Settings.AiDiagnosticsSettingsModel _aiDiagnosticsSettingsModel;
+    private readonly Settings.AiDiagnosticsSettingsModel _aiDiagnosticsSettingsModel;
     private readonly IOptionsSnapshot<Settings.AgentSettingsModel> _agentSettings;
     private readonly Gallerel.Agent.RabbitMQ.Abstractions.IWebRequesterService _webRequesterService;
 
     public ActionsController(Abstractions.Logging.ISanitizedLogger<ActionsController> logger,
         CategoryTypeService categoryTypes,
-        IOptionsSnapshot<Libraries.Agent.Settings.AiDiagnosticsSettingsModel> aiDiagnosticsSettingsModelOptions,
+        IOptionsSnapshot<Settings.AiDiagnosticsSettingsModel> aiDiagnosticsSettingsModelOptions,
         DataPipelines.AiDiagnostics.Monitoring.Models.AIDiagnosticsResult aIDiagnosticsResult,
         IOptionsSnapshot<Settings.AgentSettingsModel> agentSettings,
         Gallerel.Agent.RabbitMQ.Abstractions.IWebRequesterService webRequesterService) : base(logger)
@@ -205,7 +205,7 @@ public class ActionsController : ActionsControllerGenerated
         }
     }
 
-    private bool ValidateAIDiagnosticsConfiguration(Libraries.Agent.Settings.AiDiagnosticsSettingsModel settings)
+    private bool ValidateAIDiagnosticsConfiguration(Settings.AiDiagnosticsSettingsModel settings)
     {
         if (!settings.Enabled)
             return false;
@@ -871,7 +871,7 @@ public class ActionsController : ActionsControllerGenerated
             return new
             {
                 resourceName,
-                categoryName = _categoryTypes.RabbitMqDisk.Name,
+                categoryName = _categoryTypes.RabbitMqMemory.Name,
                 fields = new
                 {
                     description = specificMemory?.Description ?? "",
@@ -1201,7 +1201,7 @@ public class ActionsController : ActionsControllerGenerated
             // A null Data becomes "", which the JSON deserializer rejects with an exception, so
             // the caller gets a 500 response. Only a literal JSON null reaches the 400 branch
             // below.
-            var settings = JsonSerializer.Deserialize<Gallerel.Libraries.Agent.Settings.AiDiagnosticsSettingsModel>(data.Data ?? string.Empty);
+            var settings = JsonSerializer.Deserialize<Settings.AiDiagnosticsSettingsModel>(data.Data ?? string.Empty);
 
             if (settings == null)
                 return CreateErrorResponse("400", "Invalid Data", "Could not deserialize AI Diagnostics data");

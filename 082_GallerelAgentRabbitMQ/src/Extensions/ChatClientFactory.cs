@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.RabbitMQ.Settings;
 using System;
 
 namespace Gallerel.Agent.RabbitMQ.Extensions;

@@ -12,6 +12,7 @@ using Gallerel.Agent.RabbitMQ.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Agent.RabbitMQ.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Libraries.Agent.Extensions;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.RabbitMQ.Settings;
 using OllamaSharp;
 using OpenAI;
 

@@ -30,4 +30,9 @@ public class AiDiagnosticsSettingsModel
     /// </summary>
     public Dictionary<string, long> Offsets { get; set; } = [];
     public bool ReadAllLogFiles { get; set; } = false;
+
+    /// <summary>
+    /// The scan interval, or 300 seconds when none is set.
+    /// </summary>
+    public int GetIntervalInSeconds() => IntervalInSeconds > 0 ? IntervalInSeconds : 300;
 }

@@ -23,5 +23,11 @@ public enum EvaluationType
     /// <summary>
     /// Marks which threshold comes first.
     /// </summary>
-    ComesFirst = 3
+    ComesFirst = 3,
+
+    /// <summary>
+    /// The processors' names for None.
+    /// </summary>
+    Off = None,
+    NotDefined = None
 }

@@ -17,6 +17,9 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         Text = text,
         Integer = number,
         TextArea = textarea,
-        Checkbox = checkbox
+        Checkbox = checkbox,
+        Input = text,
+        Number = number,
+        hidden = password
     }
 }

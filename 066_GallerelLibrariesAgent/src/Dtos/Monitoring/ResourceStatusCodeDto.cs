@@ -35,5 +35,10 @@ public enum ResourceStatusCodeDto
     STATUS_OK = OK,
     STATUS_WARNING = WARNING,
     STATUS_ERROR = ERROR,
-    STATUS_UNAVAILABLE = UNAVAILABLE
+    STATUS_UNAVAILABLE = UNAVAILABLE,
+    Safe = OK,
+    Operational = OK,
+    CriticalError = ERROR,
+    ExecutionError = ERROR,
+    UnreachableNetworkError = UNAVAILABLE
 }

@@ -4,6 +4,7 @@ using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.RabbitMQ.Settings;
 
 namespace Gallerel.Agent.RabbitMQ.DataPipelines.AiDiagnostics.Monitoring;
 

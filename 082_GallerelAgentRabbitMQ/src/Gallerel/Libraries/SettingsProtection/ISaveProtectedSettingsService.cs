@@ -7,6 +7,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Primitives;
 
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.RabbitMQ.Settings;
 using Gallerel.Libraries.SecretManagement;
 using Gallerel.Libraries.SecretManagement.Configuration;
 

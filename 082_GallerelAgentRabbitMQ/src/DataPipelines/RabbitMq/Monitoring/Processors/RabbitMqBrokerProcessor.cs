@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.RabbitMQ.DataPipelines.RabbitMq.Monitoring.Models;
 using Gallerel.Agent.RabbitMQ.Services;
-using Gallerel.Agent.RabbitMQ.Services.Monitoring;
+using Gallerel.Agent.RabbitMQ.DataPipelines.RabbitMq.Monitoring;
 using Gallerel.Agent.RabbitMQ.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
@@ -213,7 +213,7 @@ public sealed class RabbitMqBrokerProcessor : IMonitorProcessor<MonitorUnionType
         resource.StatusCode = DetermineBrokerStatus(collected, missingNodes);
 
         // ErrorCode is 1 for any non-operational status, including Warning for missing nodes.
-        resource.ErrorCode = resource.StatusCode != ResourceStatusCodeDto.Operational ? (uint)1 : 0;
+        resource.ErrorCode = resource.StatusCode != ResourceStatusCodeDto.Operational ? 1 : 0;
 
         if (missingNodes.Count > 0)
         {

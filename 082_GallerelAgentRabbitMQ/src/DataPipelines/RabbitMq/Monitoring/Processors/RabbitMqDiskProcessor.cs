@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.RabbitMQ.DataPipelines.RabbitMq.Monitoring.Models;
-using Gallerel.Agent.RabbitMQ.DataPipelines.RabbitMq.Monitoring.Utilities;
+using Gallerel.Agent.RabbitMQ.DataPipelines.RabbitMq.Monitoring.Processors;
 using Gallerel.Agent.RabbitMQ.Services;
 using Gallerel.Agent.RabbitMQ.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
@@ -176,7 +176,7 @@ public sealed class RabbitMqDiskProcessor : IMonitorProcessor<MonitorUnionType, 
             }
 
             // ErrorCode is 0 only for OK. Warning, Error and Unavailable all map to 1.
-            row.ErrorCode = (uint)row.StatusCode == 0 ? (uint)0 : (uint)1;
+            row.ErrorCode = (uint)row.StatusCode == 0 ? 0 : 1;
 
             rows.Add(row);
         }

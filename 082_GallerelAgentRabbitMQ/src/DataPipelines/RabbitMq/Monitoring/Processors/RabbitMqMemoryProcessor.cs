@@ -214,7 +214,7 @@ public sealed class RabbitMqMemoryProcessor : IMonitorProcessor<MonitorUnionType
             }
 
             // Any status other than Safe, including Unavailable, sets error code 1.
-            resource.ErrorCode = resource.StatusCode != ResourceStatusCodeDto.Safe ? (uint)1 : (uint)0;
+            resource.ErrorCode = resource.StatusCode != ResourceStatusCodeDto.Safe ? 1 : 0;
 
             results.Add(resource);
         }

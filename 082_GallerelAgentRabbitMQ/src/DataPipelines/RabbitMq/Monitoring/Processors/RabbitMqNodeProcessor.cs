@@ -192,7 +192,7 @@ public sealed class RabbitMqNodeProcessor : IMonitorProcessor<MonitorUnionType, 
             resource.StatusCode = DetermineNodeStatus(node, activeClusterNodes, out string logText);
             resource.LogText = logText;
             resource.Description = RabbitMqProcessorUtilities.BuildNodeDescription(node);
-            resource.ErrorCode = resource.StatusCode != ResourceStatusCodeDto.Safe ? (uint)1 : (uint)0;
+            resource.ErrorCode = resource.StatusCode != ResourceStatusCodeDto.Safe ? 1 : 0;
 
             // Runs after the status is set; only the name changes if needed.
             RabbitMqProcessorUtilities.EnsureUniqueName(results, resource);

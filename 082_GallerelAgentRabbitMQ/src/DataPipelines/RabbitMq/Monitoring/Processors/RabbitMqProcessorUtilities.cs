@@ -19,16 +19,16 @@ internal static class RabbitMqProcessorUtilities
     /// </summary>
     public static Libraries.Agent.Models.Resource CreateBaseResource(
         string name,
-        int categoryId,
-        string applicationName,
+        int categoryTypeId,
+        string brokerName,
         string applicationDescription)
     {
         return new Libraries.Agent.Models.Resource
         {
             Name = name,
             Description = string.Empty,
-            CategoryId = categoryId,
-            Application = applicationName,
+            CategoryId = categoryTypeId,
+            Application = brokerName,
             ApplicationDescription = applicationDescription,
             StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.OK,
             LogText = string.Empty,
@@ -143,7 +143,7 @@ internal static class RabbitMqProcessorUtilities
     /// <summary>
     /// Formats a byte count into a human-readable size (MB or GB).
     /// </summary>
-    public static string FormatBytes(long bytes)
+    public static string FormatBytes(this long bytes)
     {
         // Negative counts show as "0 MB".
         if (bytes < 0)
