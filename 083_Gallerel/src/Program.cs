@@ -153,7 +153,7 @@ app.Run();
 /// <summary>
 /// Program - Defines the entry point for the Gallerel.Agent.WebServices application.
 /// </summary>
-public class Program
+public partial class Program
 {
 
 }

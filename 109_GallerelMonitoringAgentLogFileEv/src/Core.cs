@@ -1,8 +1,7 @@
-using IM.Libraries.Contracts.DataContracts;
-using IM.Libraries.ServiceApi;
-using VALRITO.Libraries.Api.Types;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Models.Generic;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic;
 using log4net;
 using log4net.Repository.Hierarchy;
 using Gallerel.MonitoringAgent.LogFileEvents.Helpers;

@@ -3,22 +3,22 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Common.RegEx;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using VALRITO.Models.Generic.Common;
-using VALRITO.Models.Generic.Mustache.Actions;
-using VALRITO.Models.Generic.Mustache.Fields;
-using IM.Libraries.Contracts.DataContracts;
-using IM.Libraries.Contracts.ServiceContracts;
-using IM.Libraries.ServiceApi;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Common.RegEx;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Common;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Service;
 using Gallerel.MonitoringAgent.LogFileEvents.Contracts;
 using Gallerel.MonitoringAgent.LogFileEvents.Helpers;
 using Gallerel.MonitoringAgent.LogFileEvents.Models.Settings;
 using File = System.IO.File;
-using Action = VALRITO.Models.Generic.Mustache.Actions.Action;
+using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
 
 namespace Gallerel.MonitoringAgent.LogFileEvents
 {
@@ -277,7 +277,7 @@ namespace Gallerel.MonitoringAgent.LogFileEvents
 
             var applicationId = GetApplicationIdFromName(settingsModel, applicationName);
 
-            VALRITO.Models.Generic.File.Transfer fileTransfer = null;
+            Gallerel.Libraries.Models.Generic.File.Transfer fileTransfer = null;
             fileTransfer = CheckLogFileHelper.GetFile(settingsModel, resourceName, applicationId, identifier);
 
             Collection collection = new Collection()
@@ -306,7 +306,7 @@ namespace Gallerel.MonitoringAgent.LogFileEvents
             SettingsModel settingsModel = LoadSettings(ReadFromSettingsFile());
             var applicationId = GetApplicationIdFromName(settingsModel, applicationName);
 
-            VALRITO.Models.Generic.File.Transfer fileTransfer = null;
+            Gallerel.Libraries.Models.Generic.File.Transfer fileTransfer = null;
             fileTransfer = CheckLogFileHelper.GetAllFilesAsZip(settingsModel, resourceName, applicationId,
                 identifier);
 
@@ -340,7 +340,7 @@ namespace Gallerel.MonitoringAgent.LogFileEvents
         /// <returns></returns>
         private static Template GetTemplate(string name)
         {
-            return VALRITO.Libraries.Common.Assemblies.EmbeddedResources.GetTemplate($"Gallerel.MonitoringAgent.LogFileEvents.Templates.{name}.html",
+            return Gallerel.Libraries.Common.Assemblies.EmbeddedResources.GetTemplate($"Gallerel.MonitoringAgent.LogFileEvents.Templates.{name}.html",
                 Assembly.GetAssembly(typeof(ServiceApi)));
         }
 
@@ -376,6 +376,12 @@ namespace Gallerel.MonitoringAgent.LogFileEvents
         }
 
         #endregion
+
+        protected void LogDebug(string msg)
+        {
+            if (_settings.EnableDebugOutput)
+                Log(msg);
+        }
 
         #region Source Contract
 
@@ -755,11 +761,11 @@ namespace Gallerel.MonitoringAgent.LogFileEvents
         {
             Cache cache = new Cache();
 
-            var remoteConfiguration = (VALRITO.Models.Generic.AutoFields.RemoteConfiguration)cache.Get(_configurationCacheKey);
+            var remoteConfiguration = (Gallerel.Libraries.Models.Generic.AutoFields.RemoteConfiguration)cache.Get(_configurationCacheKey);
 
             if (remoteConfiguration == null)
             {
-                remoteConfiguration = new VALRITO.Models.Generic.AutoFields.RemoteConfiguration();
+                remoteConfiguration = new Gallerel.Libraries.Models.Generic.AutoFields.RemoteConfiguration();
 
                 var settingsModel = ReadFromSettingsFileJson<SettingsModel>();
                 var jobject = Newtonsoft.Json.Linq.JObject.FromObject(settingsModel);

@@ -71,7 +71,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser
             var pageField = new Field
             {
                 Name = "page",
-                FieldType = FieldType.Number,
+                FieldType = FieldType.Int,
                 Description = "Page to show"
             };
 
@@ -751,7 +751,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser
             ref apiConnection, currentUser, ref settings, typeof(ServiceApi))
         {
             _settings = settings;
-            _cache = new CachingService(CacheManager.Instance.GetCache(nameof(ServiceApi)));
+            _cache = new CachingService();
             _configurationCacheKey = Guid.NewGuid().ToString();
             _sourceCacheKey = Guid.NewGuid().ToString();
         }

@@ -1,4 +1,4 @@
-using VALRITO.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
 
 namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
 {

@@ -1,4 +1,4 @@
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.LogFileEvents.Models;
 using System.Collections.Generic;
 

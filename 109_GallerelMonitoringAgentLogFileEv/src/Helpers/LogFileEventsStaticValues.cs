@@ -1,4 +1,4 @@
-using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 using System.Collections.Generic;
 using System.Globalization;
 

@@ -1,11 +1,11 @@
-using VALRITO.Models.Generic.AutoFields;
-using VALRITO.Models.Generic.AutoFields.Attributes;
-using VALRITO.Models.Generic.AutoFields.Attributes.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Messages;
-using VALRITO.Models.Generic.AutoFields.Schemas;
-using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Types;
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Newtonsoft.Json;
 using Gallerel.MonitoringAgent.LogFileEvents.Models.Settings;
 using System.Collections.Generic;
@@ -28,7 +28,7 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
             // names must match the select expressions below.
             AutoFieldsContainer container = new AutoFieldsContainer() { values = new LogFileEventsStaticValues(), schema = new List<ISchema>() };
 
-            var containerTabs = new SchemaContainers(ContainerType.tabset);
+            var containerTabs = new SchemaContainers(ContainerType.tab);
 
             // The LogFileEvent passed here is the template for each newly added entry, so its
             // values are what a user sees first. The time spans use the d.hh:mm:ss text form, for
@@ -102,13 +102,13 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
         private static List<ISchema> RepeatApplicationsSchema()
         {
             var list = new List<ISchema>();
-            var inputGroup = new SchemaContainers(ContainerType.inputGroup);
+            var inputGroup = new SchemaContainers(ContainerType.accordion);
 
             // The required message asks for a positive, unique id, but only the required rule is
             // attached.
-            list.Add(new SchemaInputAttrMsgs("ApplicationId", FieldType.Number, "ApplicationId", "A unique Id, this number must be greater than 0 (zero)", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Unique positive id (integer) for the Application" }));
-            list.Add(new SchemaInputAttrMsgs("Name", FieldType.Text, "Name", "Name of the Application", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Enter a unique name for the Application" }));
-            list.Add(new SchemaInput("Description", FieldType.Textarea, "Description", "A short user friendly description about the Application"));
+            list.Add(new SchemaInputAttrMsgs("ApplicationId", FieldType.number, "ApplicationId", "A unique Id, this number must be greater than 0 (zero)", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Unique positive id (integer) for the Application" }));
+            list.Add(new SchemaInputAttrMsgs("Name", FieldType.text, "Name", "Name of the Application", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Enter a unique name for the Application" }));
+            list.Add(new SchemaInput("Description", FieldType.textarea, "Description", "A short user friendly description about the Application"));
 
             // The accordion header is bound per entry through $index, so it shows the id and name
             // of that row.
@@ -126,7 +126,7 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
             // $AutoField.this directly.
             var scheme = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The name for the type of Environment (e.g Test/Prod/QA)", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Environment name is required" }),
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The name for the type of Environment (e.g Test/Prod/QA)", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Environment name is required" }),
                 new SchemaCheckbox("Debug", "Debug", "When checked, the monitor agent writes detailed debug information to the local log file. This option is disabled by default"),
                 new SchemaSelect("CultureInfo", "Culture Information", "Culture information defines the date and time format used when displaying date and time", "(key) as value for (key,value) in $AutoField.values.CultureInfoList")
             };
@@ -136,30 +136,30 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
 
         private static List<ISchema> RepeatPathsSchema()
         {
-            var inputGroup = new SchemaContainers(ContainerType.inputGroup);
-            var containerTab = new SchemaContainers(ContainerType.tabset);
+            var inputGroup = new SchemaContainers(ContainerType.accordion);
+            var containerTab = new SchemaContainers(ContainerType.tab);
 
             /* General */
             var generalSchema = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Display name", "A user friendly name.", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Display name is required" }),
-                new SchemaInput("Description", FieldType.Textarea, "Description for the monitored log files", ""),
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Display name", "A user friendly name.", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Display name is required" }),
+                new SchemaInput("Description", FieldType.textarea, "Description for the monitored log files", ""),
             };
             // No parent name is passed here, so the field binds to a plain "ApplicationId" on each
             // log file entry.
             generalSchema.AddApplicationIdSchema();
             generalSchema.Add(new SchemaCheckbox("ShowLinesInAction", "Show lines in action", "If the logged line of text should be shown in the result"));
-            generalSchema.Add(new SchemaInput("ClearDateTime", FieldType.Text, "Clear Date Time", "Clear/Ignore all warning(s) and errors(s) that occurred before this time, log files with an older modified/write time will not be opened and evaluated."));
+            generalSchema.Add(new SchemaInput("ClearDateTime", FieldType.text, "Clear Date Time", "Clear/Ignore all warning(s) and errors(s) that occurred before this time, log files with an older modified/write time will not be opened and evaluated."));
 
             containerTab.AddSchemaInContainer("tabGeneral", "<span><i class=\"far fa-fw fa-cog \" title=\"General settings\"></i></span> General", generalSchema);
 
             /* Files */ 
             var pathsSchema = new List<ISchema>()
             {   
-                new SchemaInputAttrMsgs("Folder", FieldType.Text, "Folder", "The folder to look for log files monitor. Provide a valid path reachable for the agent.", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Folder is required" }),
-                new SchemaInput("Filter", FieldType.Text, "Filter", "RegEx format to only get a specific type of files"),
+                new SchemaInputAttrMsgs("Folder", FieldType.text, "Folder", "The folder to look for log files monitor. Provide a valid path reachable for the agent.", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Folder is required" }),
+                new SchemaInput("Filter", FieldType.text, "Filter", "RegEx format to only get a specific type of files"),
                 new SchemaSelect("IncludeFileByTime", "Include files time option", "Which files should be included in the evaluation, using time from the file system", "(key*1) as value for (key,value) in $AutoField.values.IncludeFileByTime"),
-                new SchemaInputAttrMsgs("IncludeFileTimeSpan", FieldType.Text, "File time span", "Time span used to go back in time to evaluate files", new AttributeIfOnSelect("IncludeFileByTime", 4.ToString(), 3.ToString(), 2.ToString()), new MessageRequired() { Required = "File time span is required" }),
+                new SchemaInputAttrMsgs("IncludeFileTimeSpan", FieldType.text, "File time span", "Time span used to go back in time to evaluate files", new AttributeIfOnSelect("IncludeFileByTime", 4.ToString(), 3.ToString(), 2.ToString()), new MessageRequired() { Required = "File time span is required" }),
             };
 
             containerTab.AddSchemaInContainer("tabFiles", "<span><i class=\"far fa-fw fa-folder-open \" title=\"Folder and file settings\"></i></span> Files", pathsSchema);
@@ -177,8 +177,8 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
             /* Thresholds */
             var thresholdSchema = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.Text, "Warning Time Span", "Warn if matching event (Match End) did not happen within this threshold", new AttrShowRequiredOnCheckbox("EndMatch.IsDisabled==false"), new MessageRequired() { Required = "" }),
-                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.Text, "Error Time Span", "Error alert if matching event (Match End) did not happen within this threshold", new AttrShowRequiredOnCheckbox("EndMatch.IsDisabled==false"), new MessageRequired() { Required = "" }),
+                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.text, "Warning Time Span", "Warn if matching event (Match End) did not happen within this threshold", new AttrShowRequiredOnCheckbox("EndMatch.IsDisabled==false"), new MessageRequired() { Required = "" }),
+                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.text, "Error Time Span", "Error alert if matching event (Match End) did not happen within this threshold", new AttrShowRequiredOnCheckbox("EndMatch.IsDisabled==false"), new MessageRequired() { Required = "" }),
             };
 
             // The ban icon marks this tab while the end match of the same entry is disabled,
@@ -200,12 +200,12 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
         {
             var scheme = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs(string.Format("{0}.LineContains", propertyName), FieldType.Text, "Line contains", "RegEx to check if the line contains, 'X' start to check for date, value and error(s)", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Line Contains is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchDate", propertyName), FieldType.Text, "Match date", "RegEx to extract date and time", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Match Date is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchDateGroups", propertyName), FieldType.Text, "Matched date groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. '^([0-9]{4}-[0-9]{2}-[0-9]{2} [0-9]{2}:[0-9]{2}:[0-9]{2}\\.[0-9]{3})', use number 1", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Matched group is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchValue", propertyName), FieldType.Text, "Match value", "RegEx to extract value used to compare with end match", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Match Value is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchValueGroups", propertyName), FieldType.Text, "Matched value groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. 'Loading value '([0-9A-Z]{1,})', use number 1", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Matched group is required" }),
-                new SchemaInput(string.Format("{0}.ErrorIfOnLine", propertyName), FieldType.Text, "Error if found on line", "If the line contains RegEx match 'X' an error will be raised"),
+                new SchemaInputAttrMsgs(string.Format("{0}.LineContains", propertyName), FieldType.text, "Line contains", "RegEx to check if the line contains, 'X' start to check for date, value and error(s)", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Line Contains is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchDate", propertyName), FieldType.text, "Match date", "RegEx to extract date and time", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Match Date is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchDateGroups", propertyName), FieldType.text, "Matched date groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. '^([0-9]{4}-[0-9]{2}-[0-9]{2} [0-9]{2}:[0-9]{2}:[0-9]{2}\\.[0-9]{3})', use number 1", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Matched group is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchValue", propertyName), FieldType.text, "Match value", "RegEx to extract value used to compare with end match", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Match Value is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchValueGroups", propertyName), FieldType.text, "Matched value groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. 'Loading value '([0-9A-Z]{1,})', use number 1", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Matched group is required" }),
+                new SchemaInput(string.Format("{0}.ErrorIfOnLine", propertyName), FieldType.text, "Error if found on line", "If the line contains RegEx match 'X' an error will be raised"),
             };
 
             return scheme;
@@ -217,12 +217,12 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
             var scheme = new List<ISchema>()
             {
                 new SchemaCheckbox(string.Format("{0}.IsDisabled", propertyName), "Is Disabled", "Whether End Match should be validated. This enables to evaluate single rows using RegEx."),
-                new SchemaInputAttrMsgs(string.Format("{0}.LineContains", propertyName), FieldType.Text, "Line contains", "RegEx to check if the line contains, 'X' start to check for date, value and error(s)", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Line Contains is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchDate", propertyName), FieldType.Text, "Match date", "RegEx to extract date and time", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Match Date is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchDateGroups", propertyName), FieldType.Text, "Matched date groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. '^([0-9]{4}-[0-9]{2}-[0-9]{2} [0-9]{2}:[0-9]{2}:[0-9]{2}\\.[0-9]{3})', use number 1", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Matched group is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchValue", propertyName), FieldType.Text, "Match value", "RegEx to extract value used to compare with end match", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Match Value is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.MatchValueGroups", propertyName), FieldType.Text, "Matched value groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. 'Loading value '([0-9A-Z]{1,})', use number 1", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Matched group is required" }),
-                new SchemaInputAttrMsgs(string.Format("{0}.ErrorIfOnLine", propertyName), FieldType.Text, "Error if found on line", "If the line contains RegEx match 'X' an error will be raised", new AttrHideOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { }),
+                new SchemaInputAttrMsgs(string.Format("{0}.LineContains", propertyName), FieldType.text, "Line contains", "RegEx to check if the line contains, 'X' start to check for date, value and error(s)", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Line Contains is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchDate", propertyName), FieldType.text, "Match date", "RegEx to extract date and time", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Match Date is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchDateGroups", propertyName), FieldType.text, "Matched date groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. '^([0-9]{4}-[0-9]{2}-[0-9]{2} [0-9]{2}:[0-9]{2}:[0-9]{2}\\.[0-9]{3})', use number 1", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Matched group is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchValue", propertyName), FieldType.text, "Match value", "RegEx to extract value used to compare with end match", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Match Value is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.MatchValueGroups", propertyName), FieldType.text, "Matched value groups", "The RegEx match group numbers or named groups as a comma separated list for RegEx. E.g. 'Loading value '([0-9A-Z]{1,})', use number 1", new AttrHideRequiredOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { Required = "Matched group is required" }),
+                new SchemaInputAttrMsgs(string.Format("{0}.ErrorIfOnLine", propertyName), FieldType.text, "Error if found on line", "If the line contains RegEx match 'X' an error will be raised", new AttrHideOnCheckbox(string.Format("{0}.IsDisabled", propertyName)), new MessageRequired() { }),
             };
 
             return scheme;
@@ -249,7 +249,7 @@ namespace Gallerel.MonitoringAgent.LogFileEvents.Helpers
                 applicationIdName = $"{parrentObjectName}.";
             }
 
-            schema.Add(new SchemaInputAttrMsgs(applicationIdName + "ApplicationId", FieldType.Number, "Application Id", "", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Application Id is required" }));
+            schema.Add(new SchemaInputAttrMsgs(applicationIdName + "ApplicationId", FieldType.number, "Application Id", "", new AttributeRequired() { Required = true }, new MessageRequired() { Required = "Application Id is required" }));
         }
     }
 

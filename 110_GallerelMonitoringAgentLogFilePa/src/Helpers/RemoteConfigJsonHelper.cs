@@ -10,6 +10,7 @@ using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Gallerel.MonitoringAgent.LogFileParser.Models.RemoteConfiguration;
 using Gallerel.MonitoringAgent.LogFileParser.Models.Settings;
+using LogFileEventsStaticValues = Gallerel.MonitoringAgent.LogFileEvents.Helpers.LogFileEventsStaticValues;
 
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser.Helpers
 				schema = []
 			};
 
-			SchemaContainers schemaContainer = new(ContainerType.Tabs);
+			SchemaContainers schemaContainer = new(ContainerType.tab);
 
 			var repeatSchemaLog = GetLogFileEventsSchemaRepeat();
 			var repeatSchemaLogFile = GetContentLogFileSchemaRepeat();
@@ -140,7 +141,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser.Helpers
 		{
 			List<ISchema> schema = [];
 
-			SchemaContainers repeatContainer = new(ContainerType.Accordion);
+			SchemaContainers repeatContainer = new(ContainerType.accordion);
 
 			// The minimum of 1 keeps 0 out of the Applications list, while new monitoring entries
 			// default to ApplicationId 0.
@@ -286,9 +287,9 @@ namespace Gallerel.MonitoringAgent.LogFileParser.Helpers
 		/// </summary>
 		private static List<ISchema> RepeatPathsSchema(bool isLogFileEvent = false)
 		{
-			SchemaContainers repeatContainer = new(ContainerType.Accordion);
+			SchemaContainers repeatContainer = new(ContainerType.accordion);
 
-			SchemaContainers pathContainer = new(ContainerType.Tabs);
+			SchemaContainers pathContainer = new(ContainerType.tab);
 
 			var generalTabSchema = GetGeneralTabDefaultSchema();
 

@@ -48,8 +48,10 @@ public class SchemaContainers : Schema
 	/// Each call creates a new container, even if one with the same containerId already exists, so
 	/// duplicate ids give duplicate tabs or panels.
 	/// </summary>
-	public void AddSchemaInContainer(string containerId, string containerName, List<ISchema> schemas)
+	public void AddSchemaInContainer(string label, string labelRenderUi, List<ISchema> children)
 	{
+		string containerId = label, containerName = labelRenderUi;
+		var schemas = children;
 		ISchemaContainer? schemaContainer = null;
 
 		if (this.containerType == Gallerel.Libraries.Agent.AutoFields.Types.ContainerType.tab)

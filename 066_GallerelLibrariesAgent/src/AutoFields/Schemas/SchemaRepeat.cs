@@ -13,17 +13,17 @@ namespace Gallerel.Libraries.Agent.AutoFields.Schemas;
 /// </summary>
 public class SchemaRepeat : Schema
 {
-	public SchemaRepeat(string property, string label, string description, List<ISchema> schema, object modelTemplate)
+	public SchemaRepeat(string propertyRepeatInTs, string labelRenderUi, string description, List<ISchema> children, object defaultValue)
 	{
-		this.property = property;
+		this.property = propertyRepeatInTs;
 		this.fieldType = FieldType.repeat;
-		this.label = label;
+		this.label = labelRenderUi;
 		this.description = description;
 		// Double quotes are swapped for single quotes so the JSON can sit inside a double-quoted
 		// HTML attribute. For example {"a":1} becomes {'a':1}. Both Replace calls do the same
 		// thing. Any quote inside a string value is changed as well.
-		this.modelTemplate = JsonSerializer.Serialize(modelTemplate).Replace("\"", "'").Replace('"', '\'');
-		this.schema = schema;
+		this.modelTemplate = JsonSerializer.Serialize(defaultValue).Replace("\"", "'").Replace('"', '\'');
+		this.schema = children;
 	}
 
 	public override string property { get; set; }

@@ -12,13 +12,13 @@ namespace Gallerel.Libraries.Agent.AutoFields.Schemas;
 /// </summary>
 public class SchemaSelect : Schema
 {
-	public SchemaSelect(string property, string label, string description, string list)
+	public SchemaSelect(string property, string label, string description, string options)
 	{
 		this.property = property;
 		this.fieldType = FieldType.select;
 		this.label = label;
 		this.description = description;
-		this.list = list;
+		this.list = options;
 	}
 
 	public IAttribute attr { get; set; }
@@ -44,7 +44,7 @@ public class SchemaSelect : Schema
 
 public class SchemaSelectAttr : SchemaSelect
 {
-	public SchemaSelectAttr(string property, string label, string description, string list, IAttribute attr) : base(property, label, description, list)
+	public SchemaSelectAttr(string property, string label, string description, string options, IAttribute attr) : base(property, label, description, options)
 	{
 		this.attr = attr;
 	}
@@ -58,10 +58,10 @@ public class SchemaSelectAttr : SchemaSelect
 
 public class SchemaSelectAttrMsgs : SchemaSelect
 {
-	public SchemaSelectAttrMsgs(string property, string label, string description, string options, IAttribute attribute, MessageRequired message) : base(property, label, description, options)
+	public SchemaSelectAttrMsgs(string property, string label, string description, string options, IAttribute attr, MessageRequired msgs) : base(property, label, description, options)
 	{
-		this.attr = attribute;
-		this.msgs = message;
+		this.attr = attr;
+		this.msgs = msgs;
 	}
 
 	public new IAttribute attr { get; set; }

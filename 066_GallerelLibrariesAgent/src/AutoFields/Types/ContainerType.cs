@@ -8,6 +8,7 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         tab,
         accordion,
         Tabs = tab,
-        Accordion = accordion
+        Accordion = accordion,
+        NavigationTabset = tab
     }
 }

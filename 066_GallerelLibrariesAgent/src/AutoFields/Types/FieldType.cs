@@ -20,6 +20,7 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         Checkbox = checkbox,
         Input = text,
         Number = number,
-        hidden = password
+        hidden = password,
+        Password = password
     }
 }

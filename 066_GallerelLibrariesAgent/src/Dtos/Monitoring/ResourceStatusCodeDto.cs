@@ -40,5 +40,7 @@ public enum ResourceStatusCodeDto
     Operational = OK,
     CriticalError = ERROR,
     ExecutionError = ERROR,
-    UnreachableNetworkError = UNAVAILABLE
+    UnreachableNetworkError = UNAVAILABLE,
+    Normal = OK,
+    Success = OK
 }

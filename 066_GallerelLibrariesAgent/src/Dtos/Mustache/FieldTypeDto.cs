@@ -10,5 +10,6 @@ public enum FieldTypeDto
     Int,
     String,
     Input = String,
-    Number = Int
+    Number = Int,
+    HiddenInputText
 }

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.Libraries.Common.Assemblies
 {
@@ -21,5 +23,24 @@ namespace Gallerel.Libraries.Common.Assemblies
                 }
             }
         }
+
+        /// <summary>
+        /// The named html templates joined in order into one template; null when one is not embedded.
+        /// </summary>
+        public static Template GetTemplates(List<string> resourceNames, Assembly assembly)
+        {
+            var text = "";
+            foreach (var name in resourceNames)
+            {
+                if (assembly.GetManifestResourceInfo(name) == null)
+                    return null;
+                text += GetString(name, assembly);
+            }
+
+            return new Template { data = new List<object> { text } };
+        }
+
+        public static Template GetTemplate(string resourceName, Assembly assembly) =>
+            GetTemplates(new List<string> { resourceName }, assembly);
     }
 }

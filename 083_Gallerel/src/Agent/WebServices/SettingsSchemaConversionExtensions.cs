@@ -121,7 +121,7 @@ namespace Gallerel.Agent.WebServices
                 Body = oldRequest.Body,
                 AllowRetries = oldRequest.AllowRetries,
                 RetryCount = oldRequest.RetryCount,
-                RetryStatusCode = (int)oldRequest.RetryStatusCode, // cast enum to int
+                RetryStatusCode = oldRequest.RetryStatusCode, // same status numbers
                 HttpsEvaluateCertificate = oldRequest.HttpsEvaluateCertificate,
                 HttpsCertificateWarningDays = oldRequest.HttpsCertificateWarningDays > 0 ? oldRequest.HttpsCertificateWarningDays : 14,
                 HttpsCertificateErrorDays = oldRequest.HttpsCertificateErrorDays > 0 ? oldRequest.HttpsCertificateErrorDays : 7,

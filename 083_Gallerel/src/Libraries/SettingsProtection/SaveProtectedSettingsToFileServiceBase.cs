@@ -2,6 +2,8 @@ using LoggerExtensions = Microsoft.Extensions.Logging.LoggerExtensions;
 using Gallerel.Libraries.SecretManagement;
 using Gallerel.Libraries.SecretManagement.Configuration;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.WebServices.Settings;
+using Settings = Gallerel.Agent.WebServices.Settings;
 
 namespace Gallerel.Libraries.SettingsProtection;
 /// <summary>

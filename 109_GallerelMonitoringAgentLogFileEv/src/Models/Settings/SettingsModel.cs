@@ -1,4 +1,4 @@
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.LogFileEvents.Models.Settings

@@ -1,4 +1,4 @@
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

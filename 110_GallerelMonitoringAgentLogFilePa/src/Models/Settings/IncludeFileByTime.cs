@@ -12,6 +12,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser.Models.Settings
         CreatedClearTimeSpan,
         LastModified,
         LastCreated,
-        EvaluateAll
+        EvaluateAll,
+        MatchDate
     }
 }

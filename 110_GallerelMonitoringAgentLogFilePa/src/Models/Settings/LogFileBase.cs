@@ -5,7 +5,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser.Models.Settings
     /// <summary>
     /// Settings shared by single match and start/end event entries.
     /// </summary>
-    public class LogFileBase
+    public class LogFileBase : IPath, IValidation
     {
         /// <summary>
         /// Correlation ID 

@@ -1,5 +1,4 @@
 using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
-using Gallerel.Libraries.Models.Generic.ViewModels;
 using Gallerel.MonitoringAgent.LogFileParser.Models.Settings;
 using System.Collections.Generic;
 
@@ -23,7 +22,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser.Models.ViewModels
         /// <summary>
         /// Any sort other than Asc shows the down caret.
         /// </summary>
-        public string OrderIcon { get { return (this.Sort == Order.Asc) ? "fa-caret-up" : "fa-caret-down"; } }
+        public string OrderIcon { get { return (this.Sort == Order.ASC) ? "fa-caret-up" : "fa-caret-down"; } }
         public string WarningTimeSpan { get; set; }
         public string ErrorTimeSpan { get; set; }
         public bool IsDateTimeRegexMatches { get; set; }

@@ -1,5 +1,4 @@
 using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
-using Gallerel.Libraries.Models.Generic.ViewModels;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.LogFileParser.Models.ViewModels
@@ -43,7 +42,7 @@ namespace Gallerel.MonitoringAgent.LogFileParser.Models.ViewModels
         /// <summary>
         /// Icon to show in Breadcrum link
         /// </summary>
-        public string OrderIcon { get { return (this.Sort == Order.Asc) ? "fa-caret-up" : "fa-caret-down"; } }
+        public string OrderIcon { get { return (this.Sort == Order.ASC) ? "fa-caret-up" : "fa-caret-down"; } }
 
     }
 }

@@ -5,6 +5,7 @@ using Microsoft.Extensions.Options;
 using Gallerel.Agent.WebServices.DataPipelines;
 using Gallerel.Libraries.Agent.BackgroundServices;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.WebServices.Settings;
 
 using System.Threading.Channels;
 

@@ -10,7 +10,7 @@ using Gallerel.Agent.WebServices.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Agent.WebServices.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Agent.WebServices.DataPipelines.AiDiagnostics.Monitoring.Utilities;
 using Gallerel.Libraries.Agent.Extensions;
-using Gallerel.Libraries.Agent.Logging;
+using Gallerel.Agent.WebServices.Settings;
 using Gallerel.Libraries.Agent.Settings;
 
 using OpenAI;

@@ -2,7 +2,7 @@ using Microsoft.Extensions.Options;
 using Gallerel.Agent.WebServices.Services;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
-using Gallerel.Libraries.Agent.Helpers;
+using Gallerel.Agent.WebServices.Settings;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Agent.Settings;
 

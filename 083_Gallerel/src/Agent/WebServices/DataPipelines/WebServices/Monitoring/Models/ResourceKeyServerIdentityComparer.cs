@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
-using Gallerel.Libraries.Agent.Interfaces;
+using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Agent.WebServices.Settings;
 using Gallerel.Agent.WebServices.DataPipelines.WebServices.Monitoring.Models;
 

@@ -1,0 +1,58 @@
+using Gallerel.Agent.WebServices.Settings;
+using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Libraries.SecretManagement.Configuration;
+
+namespace Gallerel.Libraries.SettingsProtection;
+
+/// <summary>
+/// The whole appsettings.json of the agent, section by section.
+/// </summary>
+public class SettingsRoot
+{
+    public string? Environment { get; set; }
+
+    public string? Version { get; set; }
+
+    public SecretManagementModel? SecretManagement { get; set; }
+
+    public AiDiagnosticsSettingsModel? AiDiagnostics { get; set; }
+
+    public SerilogSettingsModel? Serilog { get; set; }
+
+    public Dictionary<string, string>? ConnectionStrings { get; set; }
+
+    public AgentSettingsModel? Settings { get; set; }
+
+    public RelaySettings? Relay { get; set; }
+
+    public string? AllowedHosts { get; set; }
+
+    public SettingsRoot()
+    {
+    }
+
+    /// <summary>
+    /// Sections are kept by reference, so protecting them in place shows through this root.
+    /// </summary>
+    public SettingsRoot(
+        EnvironmentSettingsModel environmentSettingsModel,
+        VersionSettingsModel versionSettingsModel,
+        SecretManagementModel? secretManagementModel,
+        AiDiagnosticsSettingsModel? aiDiagnosticsSettingsModel,
+        SerilogSettingsModel? serilogSettingsModel,
+        ConnectionStringsSettingsModel connectionStringsSettingsModel,
+        AgentSettingsModel agentSettingsModel,
+        RelaySettings relaySettings,
+        AllowedHostsSettingsModel? allowedHostsSettingsModel)
+    {
+        Environment = environmentSettingsModel.Environment;
+        Version = versionSettingsModel.Version;
+        SecretManagement = secretManagementModel;
+        AiDiagnostics = aiDiagnosticsSettingsModel;
+        Serilog = serilogSettingsModel;
+        ConnectionStrings = connectionStringsSettingsModel.ConnectionStrings;
+        Settings = agentSettingsModel;
+        Relay = relaySettings;
+        AllowedHosts = allowedHostsSettingsModel?.AllowedHosts;
+    }
+}
