@@ -139,18 +139,6 @@ namespace Gallerel.Libraries.DAL.Base
 
 
         /// <summary>
-        /// Executes a stored procedure with a provided connection.
-        /// </summary>
-        /// <param name="dynamicParameters"></param>
-        /// <param name="procedureName"></param>
-        /// <param name="connection"></param>
-        /// <param name="transaction"></param>
-        protected void Execute(DynamicParameters dynamicParameters, string procedureName, DbConnection connection, DbTransaction? transaction = null)
-        {
-            _ = connection.Execute(procedureName, dynamicParameters, transaction, commandTimeout: DefaultCommandTimeoutSeconds, commandType: CommandType.StoredProcedure);
-        }
-
-        /// <summary>
         /// Executes a stored procedure with return value
         /// </summary>
         /// <param name="dynamicParameters"></param>
@@ -457,25 +445,6 @@ namespace Gallerel.Libraries.DAL.Base
         /// </summary>
         /// <param name="connection">The connection.</param>
         /// <param name="storedProcedureName">Name of the stored procedure.</param>
-        /// <param name="sqlParameter">Parameter</param>
-        /// <returns></returns>
-        protected virtual DbCommand GetSqlCommand(DbConnection connection, string storedProcedureName, SqlParameter? sqlParameter)
-        {
-            DbCommand sqlCommand = GetSqlCommand(connection, storedProcedureName);
-
-            if (sqlParameter != null)
-            {
-                sqlCommand.Parameters.Add(sqlParameter);
-            }
-
-            return sqlCommand;
-        }
-
-        /// <summary>
-        /// Gets a SqlCommand with connection and stored procedure name.
-        /// </summary>
-        /// <param name="connection">The connection.</param>
-        /// <param name="storedProcedureName">Name of the stored procedure.</param>
         /// <returns></returns>
         private static DbCommand GetSqlCommand(DbConnection connection, string storedProcedureName)
         {
@@ -571,43 +540,12 @@ namespace Gallerel.Libraries.DAL.Base
             return resultRows.ToList();
         }
 
-        protected virtual void SetDBNullableValue(object? value, SqlParameter sqlParameter)
-        {
-            // Null values are sent as DBNull, because a parameter whose Value is null is not sent
-            // to the server at all.
-            sqlParameter.IsNullable = true;
-            if (value == null)
-            {
-                sqlParameter.Value = DBNull.Value;
-            }
-            else
-            {
-                sqlParameter.Value = value;
-            }
-        }
-
-        protected virtual object GetDBNullableValue(object value)
-        {
-            if (value == null)
-            {
-                return DBNull.Value;
-            }
-            return value;
-        }
-
         internal List<T> QueryLight<T>(DynamicParameters p, string procedureName)
         {
             using DbConnection connection = this.CreateConnection();
             // Passing default as the timeout leaves the provider default in force rather than
             // DefaultCommandTimeoutSeconds.
             var rows = connection.Query<T>(procedureName, p, null, true, default, CommandType.StoredProcedure);
-            return rows.ToList();
-        }
-
-        internal List<T> QueryLight<T>(string procedureName)
-        {
-            using DbConnection connection = this.CreateConnection();
-            var rows = connection.Query<T>(procedureName, null, null, true, default, CommandType.StoredProcedure);
             return rows.ToList();
         }
 

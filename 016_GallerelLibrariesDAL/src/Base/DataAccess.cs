@@ -1092,4 +1092,84 @@ public abstract class DataAccess
     }
 
     #endregion Tag type-locked mixin helpers
+
+    /// <summary>
+    /// Executes a stored procedure with a provided connection.
+    /// </summary>
+    /// <param name="dynamicParameters"></param>
+    /// <param name="procedureName"></param>
+    /// <param name="connection"></param>
+    /// <param name="transaction"></param>
+    protected void Execute(DynamicParameters dynamicParameters, string procedureName, DbConnection connection, DbTransaction? transaction = null)
+    {
+        _ = connection.Execute(procedureName, dynamicParameters, transaction, commandTimeout: DefaultCommandTimeoutSeconds, commandType: CommandType.StoredProcedure);
+    }
+
+    /// <summary>
+    /// Gets a SqlCommand with connection and stored procedure name.
+    /// </summary>
+    /// <param name="connection">The connection.</param>
+    /// <param name="storedProcedureName">Name of the stored procedure.</param>
+    /// <param name="sqlParameter">Parameter</param>
+    /// <returns></returns>
+    protected virtual DbCommand GetSqlCommand(DbConnection connection, string storedProcedureName, SqlParameter? sqlParameter)
+    {
+        DbCommand sqlCommand = GetSqlCommand(connection, storedProcedureName);
+
+        if (sqlParameter != null)
+        {
+            sqlCommand.Parameters.Add(sqlParameter);
+        }
+
+        return sqlCommand;
+    }
+
+    protected virtual void SetDBNullableValue(object? value, SqlParameter sqlParameter)
+    {
+        // Null values are sent as DBNull, because a parameter whose Value is null is not sent
+        // to the server at all.
+        sqlParameter.IsNullable = true;
+        if (value == null)
+        {
+            sqlParameter.Value = DBNull.Value;
+        }
+        else
+        {
+            sqlParameter.Value = value;
+        }
+    }
+
+    protected virtual object GetDBNullableValue(object value)
+    {
+        if (value == null)
+        {
+            return DBNull.Value;
+        }
+        return value;
+    }
+
+    internal List<T> QueryLight<T>(string procedureName)
+    {
+        using DbConnection connection = this.CreateConnection();
+        var rows = connection.Query<T>(procedureName, null, null, true, default, CommandType.StoredProcedure);
+        return rows.ToList();
+    }
+
+    /// <summary>
+    /// Runs SQL text built here, such as QueryBuilder's, and returns the count in its first column.
+    /// </summary>
+    protected int CountRawQuery(string sql, DynamicParameters parameters)
+    {
+        using var conn = CreateConnection();
+        return conn.ExecuteScalar<int>(sql, parameters, null, DefaultCommandTimeoutSeconds, CommandType.Text);
+    }
+
+    /// <summary>
+    /// Runs SQL text built here and returns the number of rows it changed.
+    /// </summary>
+    protected int ExecuteRawAndCount(string sql, DynamicParameters parameters)
+    {
+        using var conn = CreateConnection();
+        return conn.Execute(sql, parameters, null, DefaultCommandTimeoutSeconds, CommandType.Text);
+    }
 }

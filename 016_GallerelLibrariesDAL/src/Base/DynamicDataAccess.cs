@@ -61,7 +61,7 @@ public class DynamicDataAccess<T> : DataAccess where T : ConfigCreatedChangedIte
     /// </summary>
     private List<T> Single_Select(string sql, DynamicParameters p, ItemSelect select)
     {
-        using var conn = GetSqlConnection();
+        using var conn = CreateConnection();
         return conn.Query<T>(sql, p, commandTimeout: 300, commandType: System.Data.CommandType.Text).ToList();
     }
 

@@ -225,11 +225,11 @@ namespace Gallerel.Libraries.DAL.Base
 
             // Only the PerformanceView and PerformanceViewIntegration config types map to a
             // permission object type. Any other type throws.
-            if (messageView.GetConfigItemType() == ConfigItemTypes.PerformanceView)
+            if (messageView.GetConfigItemType() == ConfigItemTypes.MonitorView)
             {
                 permissionObjecType = PermissionObjectTypes.MessageViewFilteredOnApplication;
             }
-            else if (messageView.GetConfigItemType() == ConfigItemTypes.PerformanceViewIntegration)
+            else if (messageView.GetConfigItemType() == ConfigItemTypes.LogView)
             {
                 permissionObjecType = PermissionObjectTypes.MessageViewFilteredOnIntegration;
             }
@@ -274,16 +274,16 @@ namespace Gallerel.Libraries.DAL.Base
                         if (currentView == null || currentView.MessageViewId != mv.MessageViewId)
                         {
                             currentView = mv;
-                            currentView.Tags = new List<ArticleTag>();
+                            currentView.Tags = new List<Tag>();
                             messageViews.Add(currentView);
                         }
 
                         // A view with no tags yields one row whose tag columns are null, so at is
                         // null and the view keeps an empty Tags list. The Any check drops a tag
                         // repeated across rows of the same view.
-                        if (at != null && !currentView.Tags.Any(a => a.ArticleTagId == at.ArticleTagId))
+                        if (at != null && !currentView.Tags.Any(a => a.TagId == at.ArticleTagId))
                         {
-                            currentView.Tags.Add(at);
+                            currentView.Tags.Add(Config.ArticleTags.AsTag(at));
                         }
 
                         return currentView;

@@ -146,7 +146,7 @@ public class ActiveDirectoryGroups : DataAccess
         if (activeDirectoryGroup.Roles != null)
         {
             // Find deleted roles
-            roles = oldRoles.Except(activeDirectoryGroup.Roles, new Role_Id_Comparer()).ToList();
+            roles = oldRoles.Except<Role>(activeDirectoryGroup.Roles, new Role_Id_Comparer()).ToList();
         }
         else
         {

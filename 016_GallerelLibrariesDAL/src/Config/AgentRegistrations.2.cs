@@ -63,18 +63,4 @@ public class AgentRegistrations : DataAccess, IAgentRegistrationsRepository
             parameters,
             commandType: System.Data.CommandType.StoredProcedure);
     }
-
-    public virtual async Task<Gallerel.Libraries.Model.Config.MonitorAgent?> SelectByUniqueIdAsync(Guid uniqueId)
-    {
-        var parameters = new DynamicParameters();
-        parameters.Add("@uniqueId", uniqueId);
-
-        using var connection = this.CreateConnection();
-        // Returns null when no agent has this uniqueId, and throws if more than one row is
-        // returned.
-        return await connection.QuerySingleOrDefaultAsync<Gallerel.Libraries.Model.Config.MonitorAgent>(
-            "cnfg_MonitorAgents_SelectByUniqueId",
-            parameters,
-            commandType: System.Data.CommandType.StoredProcedure);
-    }
 }

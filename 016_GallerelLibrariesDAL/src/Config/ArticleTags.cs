@@ -45,7 +45,7 @@ public class ArticleTags(string connectionString, string currentUser) : DataAcce
     {
         DynamicParameters p = this.MakeSearchParams(numberOfItems, page, filter, orderBy, includeDeleted, includeUses: false);
 
-        return this.QueryMultiSelect<ArticleTag>(p, "cnfg_ArticleTags_Search");
+        return this.QueryMultiSelect<ArticleTag>(p, "cnfg_ArticleTags_Search", null, null);
     }
 
     public class ArticleTagUsage
@@ -345,7 +345,7 @@ public class ArticleTags(string connectionString, string currentUser) : DataAcce
         {
             // Except also removes duplicates by id, so each tag is deleted at most once. An empty
             // newTags deletes every old tag.
-            tagsToDelete = [.. oldTags.Except(newTags, new ArticleTag_Id_Comparer())]; // Delete tags that are not in newTags
+            tagsToDelete = [.. oldTags.Except<ArticleTag>(newTags, new ArticleTag_Id_Comparer())]; // Delete tags that are not in newTags
         }
         else
         {
@@ -389,4 +389,10 @@ public class ArticleTags(string connectionString, string currentUser) : DataAcce
         return conn.Query<ArticleTag>(
                 procedureName, p, commandType: CommandType.StoredProcedure, buffered: true).ToList();
     }
+
+    /// <summary>A message view's tag as the model carries it.</summary>
+    internal static Tag AsTag(ArticleTag articleTag) => new() { TagId = articleTag.ArticleTagId, Name = articleTag.Name, IsDeleted = articleTag.IsDeleted };
+
+    /// <summary>The model's tags as the message view procedures take them.</summary>
+    internal static List<ArticleTag> AsArticleTags(List<Tag> tags) => tags?.Select(tag => new ArticleTag { ArticleTagId = tag.TagId, Name = tag.Name, IsDeleted = tag.IsDeleted }).ToList();
 }

@@ -77,7 +77,7 @@ public class C4DiagramAssistanceSuppressions : DataAccess
             RuleId = row.RuleId,
             SuppressionType = Enum.TryParse<C4DiagramAssistanceSuppressionType>(row.SuppressionType, ignoreCase: true, out var type)
                 ? type
-                : C4DiagramAssistanceSuppressionType.NotAnIssue,
+                : C4DiagramAssistanceSuppressionType.User,
             Reason = row.Reason,
             CreatedBy = row.CreatedBy ?? string.Empty,
             Created = row.Created,

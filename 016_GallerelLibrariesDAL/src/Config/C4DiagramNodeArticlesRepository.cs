@@ -27,7 +27,7 @@ public class C4DiagramNodeArticlesRepository : RepositoryEntitiesInArticles,
     public virtual async Task<List<C4NodeArticleLinkModel>> SelectByC4DiagramNodeIdAsync(int c4DiagramNodeId)
     {
         var links = await this.SelectByEntityAsync(
-            ArticleLinkEntityType.C4DIAGRAMNODE,
+            ArticleLinkEntityType.C4DiagramNode,
             c4DiagramNodeId);
 
         // Nullable title and content type from the shared link row are mapped to an empty string
@@ -47,7 +47,7 @@ public class C4DiagramNodeArticlesRepository : RepositoryEntitiesInArticles,
     {
         return await this.InsertAsync(
             articleId,
-            ArticleLinkEntityType.C4DIAGRAMNODE,
+            ArticleLinkEntityType.C4DiagramNode,
             c4DiagramNodeId,
             C4LinkOriginType.Manual,
             correlationId);
@@ -94,8 +94,8 @@ public class C4DiagramNodeArticlesRepository : RepositoryEntitiesInArticles,
             {
                 tagIds = tagIdList,
                 limit,
-                documentType = (byte)DocumentArticleType.Document,
-                nodeEntityType = (byte)ArticleLinkEntityType.C4DIAGRAMNODE,
+                documentType = (byte)ArticleDocumentType.Document,
+                nodeEntityType = (byte)ArticleLinkEntityType.C4DiagramNode,
                 nodeId = c4DiagramNodeId
             })).ToList();
 
@@ -132,8 +132,8 @@ public class C4DiagramNodeArticlesRepository : RepositoryEntitiesInArticles,
             new
             {
                 limit,
-                documentType = (byte)DocumentArticleType.Document,
-                nodeEntityType = (byte)ArticleLinkEntityType.C4DIAGRAMNODE,
+                documentType = (byte)ArticleDocumentType.Document,
+                nodeEntityType = (byte)ArticleLinkEntityType.C4DiagramNode,
                 nodeId = c4DiagramNodeId
             })).ToList();
 
@@ -143,7 +143,7 @@ public class C4DiagramNodeArticlesRepository : RepositoryEntitiesInArticles,
     /// <summary>
     /// Returns distinct C4 diagrams that contain a node linked to the given article.
     /// </summary>
-    public virtual async Task<List<(int DiagramId, string DiagramName)>> SelectDiagramsByArticleIdAsync(int articleId)
+    public virtual async Task<List<(int C4DiagramId, string Name)>> SelectDiagramsByArticleIdAsync(int articleId)
     {
         using var connection = this.CreateConnection();
 
@@ -160,7 +160,7 @@ public class C4DiagramNodeArticlesRepository : RepositoryEntitiesInArticles,
             {
                 articleId,
                 deletedState = (int)C4DiagramState.Deleted,
-                nodeEntityType = (byte)ArticleLinkEntityType.C4DIAGRAMNODE
+                nodeEntityType = (byte)ArticleLinkEntityType.C4DiagramNode
             })];
     }
 
@@ -184,7 +184,7 @@ public class C4DiagramNodeArticlesRepository : RepositoryEntitiesInArticles,
             new
             {
                 diagramId,
-                nodeEntityType = (byte)ArticleLinkEntityType.C4DIAGRAMNODE
+                nodeEntityType = (byte)ArticleLinkEntityType.C4DiagramNode
             })];
     }
 

@@ -34,11 +34,6 @@ namespace Gallerel.Libraries.DAL.Config
             return SelectAllCoreAsync(numberOfItems, page, filter, orderBy, tagIds, roleIds: null, filterByRoles: false);
         }
 
-        public virtual Task<List<C4DiagramSetModel>> SelectAllByRolesAsync(List<int> roleIds, int numberOfItems, int page, string filter, string orderBy, List<int>? tagIds = null)
-        {
-            return SelectAllCoreAsync(numberOfItems, page, filter, orderBy, tagIds, roleIds, filterByRoles: true);
-        }
-
         /// <summary>
         /// Shared implementation for SelectAllAsync and SelectAllByRolesAsync.
         /// </summary>
@@ -119,11 +114,6 @@ namespace Gallerel.Libraries.DAL.Config
         public virtual Task<int> CountAllAsync(string filter = "", List<int>? tagIds = null)
         {
             return CountAllCoreAsync(filter, tagIds, roleIds: null, filterByRoles: false);
-        }
-
-        public virtual Task<int> CountAllByRolesAsync(List<int> roleIds, string filter = "", List<int>? tagIds = null)
-        {
-            return CountAllCoreAsync(filter, tagIds, roleIds, filterByRoles: true);
         }
 
         /// <summary>
@@ -359,5 +349,15 @@ namespace Gallerel.Libraries.DAL.Config
         }
 
         #endregion
+
+        public virtual Task<List<C4DiagramSetModel>> SelectAllByRolesAsync(List<int> roleIds, int numberOfItems, int page, string filter, string orderBy, List<int>? tagIds = null)
+        {
+            return SelectAllCoreAsync(numberOfItems, page, filter, orderBy, tagIds, roleIds, filterByRoles: true);
+        }
+
+        public virtual Task<int> CountAllByRolesAsync(List<int> roleIds, string filter = "", List<int>? tagIds = null)
+        {
+            return CountAllCoreAsync(filter, tagIds, roleIds, filterByRoles: true);
+        }
     }
 }

@@ -37,23 +37,6 @@ namespace Gallerel.Libraries.DAL.Config
                 diagramSetName, c4DiagramSetId, null, false);
         }
 
-        /// <summary>Role-aware variant of <see cref="SelectAllAsync"/>.</summary>
-        public virtual Task<List<C4DiagramModel>> SelectAllByRolesAsync(
-            List<int> roleIds,
-            int? ownerId = null, bool? isShared = null, int numberOfItems = -1, int page = -1,
-            string filter = "", string orderBy = "Name",
-            int? diagramState = null, int? level = null,
-            List<int> tagIds = null, List<KeyValuePair<int, int>> scopeEntities = null,
-            List<CustomMetaDataFilter> customMetaDataFilters = null,
-            string diagramSetName = null,
-            int? c4DiagramSetId = null)
-        {
-            // Role filtering is turned on with the given role ids.
-            return SelectAllCoreAsync(ownerId, isShared, numberOfItems, page, filter, orderBy,
-                diagramState, level, tagIds, scopeEntities, customMetaDataFilters,
-                diagramSetName, c4DiagramSetId, roleIds, true);
-        }
-
         private async Task<List<C4DiagramModel>> SelectAllCoreAsync(
             int? ownerId, bool? isShared, int numberOfItems, int page, string filter, string orderBy,
             int? diagramState, int? level,
@@ -195,18 +178,6 @@ namespace Gallerel.Libraries.DAL.Config
         {
             // Passes no role ids and turns role filtering off.
             return CountAllCoreAsync(filter, diagramState, level, isShared, tagIds, scopeEntities, customMetaDataFilters, diagramSetName, c4DiagramSetId, null, false);
-        }
-
-        /// <summary>Role-aware variant of <see cref="CountAllAsync"/>.</summary>
-        public virtual Task<int> CountAllByRolesAsync(
-            List<int> roleIds,
-            string filter = "", int? diagramState = null, int? level = null, bool? isShared = null,
-            List<int> tagIds = null, List<KeyValuePair<int, int>> scopeEntities = null,
-            List<CustomMetaDataFilter> customMetaDataFilters = null,
-            string diagramSetName = null,
-            int? c4DiagramSetId = null)
-        {
-            return CountAllCoreAsync(filter, diagramState, level, isShared, tagIds, scopeEntities, customMetaDataFilters, diagramSetName, c4DiagramSetId, roleIds, true);
         }
 
         private async Task<int> CountAllCoreAsync(
@@ -511,31 +482,6 @@ namespace Gallerel.Libraries.DAL.Config
             return await QueryAsync<C4DiagramUsageModel>(parameters, "cnfg_C4DiagramNodes_SelectUsageBySystemId");
         }
 
-        /// <summary>
-        ///   Returns the Map objects and relations aggregated from C4 diagrams; returns empty
-        ///   lists when the stored procedure does not exist.
-        /// </summary>
-        public virtual async Task<(List<MapObject> Objects, List<MapRelation> Relations)> SelectMapRelationsAsync()
-        {
-            try
-            {
-                return await QueryMultipleAsync(
-                    new DynamicParameters(),
-                    "cnfg_C4Diagrams_SelectMapRelations",
-                    async grid =>
-                    {
-                        var objects = (await grid.ReadAsync<MapObject>()).ToList();
-                        var relations = (await grid.ReadAsync<MapRelation>()).ToList();
-                        return (objects, relations);
-                    });
-            }
-            catch (Microsoft.Data.SqlClient.SqlException ex) when (ex.Message.Contains("Could not find stored procedure 'cnfg_C4Diagrams_SelectMapRelations'", StringComparison.OrdinalIgnoreCase))
-            {
-                // With the procedure absent, the map simply shows nothing rather than failing.
-                return (new List<MapObject>(), new List<MapRelation>());
-            }
-        }
-
         // ---------------------------------------------------------------------
         // C4 Diagram Connector CRUD
         // ---------------------------------------------------------------------
@@ -666,6 +612,35 @@ namespace Gallerel.Libraries.DAL.Config
                 // Each id is inserted separately, once per occurrence in tagIds.
                 await InsertTagInC4DiagramAsync(tagId, c4DiagramId, cid);
             }
+        }
+
+        /// <summary>Role-aware variant of <see cref="SelectAllAsync"/>.</summary>
+        public virtual Task<List<C4DiagramModel>> SelectAllByRolesAsync(
+            List<int> roleIds,
+            int? ownerId = null, bool? isShared = null, int numberOfItems = -1, int page = -1,
+            string filter = "", string orderBy = "Name",
+            int? diagramState = null, int? level = null,
+            List<int> tagIds = null, List<KeyValuePair<int, int>> scopeEntities = null,
+            List<CustomMetaDataFilter> customMetaDataFilters = null,
+            string diagramSetName = null,
+            int? c4DiagramSetId = null)
+        {
+            // Role filtering is turned on with the given role ids.
+            return SelectAllCoreAsync(ownerId, isShared, numberOfItems, page, filter, orderBy,
+                diagramState, level, tagIds, scopeEntities, customMetaDataFilters,
+                diagramSetName, c4DiagramSetId, roleIds, true);
+        }
+
+        /// <summary>Role-aware variant of <see cref="CountAllAsync"/>.</summary>
+        public virtual Task<int> CountAllByRolesAsync(
+            List<int> roleIds,
+            string filter = "", int? diagramState = null, int? level = null, bool? isShared = null,
+            List<int> tagIds = null, List<KeyValuePair<int, int>> scopeEntities = null,
+            List<CustomMetaDataFilter> customMetaDataFilters = null,
+            string diagramSetName = null,
+            int? c4DiagramSetId = null)
+        {
+            return CountAllCoreAsync(filter, diagramState, level, isShared, tagIds, scopeEntities, customMetaDataFilters, diagramSetName, c4DiagramSetId, roleIds, true);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace Gallerel.Libraries.DAL.Config
                 // The id list is sent as a table-valued parameter named itemIds so one call covers
                 // every diagram.
                 IdArrayTableType.AddIdTable(tagParams, diagramIds, "itemIds");
-                tagParams.Add("@itemType", (int)ItemType.C4Diagram, DbType.Int32);
+                tagParams.Add("@itemType", (int)ConfigItemTypes.C4Diagram, DbType.Int32);
                 tagParams.Add("@includeDeleted", false, DbType.Boolean);
 
                 // Filled as a side effect of the map callback below; the value Dapper returns from
@@ -713,7 +713,7 @@ namespace Gallerel.Libraries.DAL.Config
                 // CustomValue row; a value id missing from the type lookup is also kept.
                 if (dbValueDataTypes.TryGetValue(removedValueId, out var removedDataType)
                     && removedDataType != CustomMetaDataType.Image
-                    && removedDataType != CustomMetaDataType.URL
+                    && removedDataType != CustomMetaDataType.Link
                     && removedDataType != CustomMetaDataType.Site)
                 {
                     // Every other removed value is hard-deleted by id after it has been unjoined.
@@ -941,7 +941,7 @@ namespace Gallerel.Libraries.DAL.Config
             // type is always sent to keep ids from other item kinds out.
             var parameters = new DynamicParameters();
             parameters.Add("@itemId", c4DiagramId);
-            parameters.Add("@itemType", (int)ItemType.C4Diagram);
+            parameters.Add("@itemType", (int)ConfigItemTypes.C4Diagram);
             parameters.Add("@includeDeleted", false);
             return await this.QueryAsync<Tag>(parameters, "cnfg_Tags_SelectByItemId");
         }
@@ -954,7 +954,7 @@ namespace Gallerel.Libraries.DAL.Config
             var parameters = new DynamicParameters();
             parameters.Add("@tagId", tagId);
             parameters.Add("@itemId", c4DiagramId);
-            parameters.Add("@itemType", (int)ItemType.C4Diagram);
+            parameters.Add("@itemType", (int)ConfigItemTypes.C4Diagram);
             parameters.Add("@domainUser", currentUser);
             parameters.Add("@correlationId", correlationId);
 
@@ -969,7 +969,7 @@ namespace Gallerel.Libraries.DAL.Config
             var parameters = new DynamicParameters();
             parameters.Add("@tagId", tagId);
             parameters.Add("@itemId", c4DiagramId);
-            parameters.Add("@itemType", (int)ItemType.C4Diagram);
+            parameters.Add("@itemType", (int)ConfigItemTypes.C4Diagram);
             parameters.Add("@domainUser", currentUser);
             parameters.Add("@correlationId", correlationId);
 
@@ -983,7 +983,7 @@ namespace Gallerel.Libraries.DAL.Config
         {
             var parameters = new DynamicParameters();
             parameters.Add("@itemId", c4DiagramId);
-            parameters.Add("@itemType", (int)ItemType.C4Diagram);
+            parameters.Add("@itemType", (int)ConfigItemTypes.C4Diagram);
             parameters.Add("@domainUser", currentUser);
             parameters.Add("@correlationId", correlationId);
 
@@ -1004,6 +1004,31 @@ namespace Gallerel.Libraries.DAL.Config
             foreach (var tagId in tagIds)
             {
                 await this.InsertTagInC4DiagramAsync(tagId, c4DiagramId, correlationId);
+            }
+        }
+
+        /// <summary>
+        ///   Returns the Map objects and relations aggregated from C4 diagrams; returns empty
+        ///   lists when the stored procedure does not exist.
+        /// </summary>
+        public virtual async Task<(List<MapObject> Objects, List<MapRelation> Relations)> SelectMapRelationsAsync()
+        {
+            try
+            {
+                return await QueryMultipleAsync(
+                    new DynamicParameters(),
+                    "cnfg_C4Diagrams_SelectMapRelations",
+                    async grid =>
+                    {
+                        var objects = (await grid.ReadAsync<MapObject>()).ToList();
+                        var relations = (await grid.ReadAsync<MapRelation>()).ToList();
+                        return (objects, relations);
+                    });
+            }
+            catch (global::Microsoft.Data.SqlClient.SqlException ex) when (ex.Message.Contains("Could not find stored procedure 'cnfg_C4Diagrams_SelectMapRelations'", StringComparison.OrdinalIgnoreCase))
+            {
+                // With the procedure absent, the map simply shows nothing rather than failing.
+                return (new List<MapObject>(), new List<MapRelation>());
             }
         }
     }

@@ -160,19 +160,19 @@ public class C4NodeEnrichments : DataAccess
                 RelatedArticles AS (
                     SELECT DISTINCT rs.EntityId, ria.[ArticleId]
                     FROM ResourceScope rs
-                    INNER JOIN dbo.[RepositoryEntitiesInArticles] ria ON ria.[EntityType] = {(byte)RepositoryEntityType.Resource} AND ria.[EntityId] = rs.[ResourceId]
+                    INNER JOIN dbo.[RepositoryEntitiesInArticles] ria ON ria.[EntityType] = {(byte)ArticleLinkEntityType.Resource} AND ria.[EntityId] = rs.[ResourceId]
 
                     UNION
 
                     SELECT DISTINCT rs.EntityId, cia.[ArticleId]
                     FROM ResourceScope rs
-                    INNER JOIN dbo.[RepositoryEntitiesInArticles] cia ON rs.[CategoryId] IS NOT NULL AND cia.[EntityType] = {(byte)RepositoryEntityType.Category} AND cia.[EntityId] = rs.[CategoryId]
+                    INNER JOIN dbo.[RepositoryEntitiesInArticles] cia ON rs.[CategoryId] IS NOT NULL AND cia.[EntityType] = {(byte)ArticleLinkEntityType.Category} AND cia.[EntityId] = rs.[CategoryId]
 
                     UNION
 
                     SELECT DISTINCT rs.EntityId, aia.[ArticleId]
                     FROM ResourceScope rs
-                    INNER JOIN dbo.[RepositoryEntitiesInArticles] aia ON rs.[ApplicationId] IS NOT NULL AND aia.[EntityType] = {(byte)RepositoryEntityType.Application} AND aia.[EntityId] = rs.[ApplicationId]
+                    INNER JOIN dbo.[RepositoryEntitiesInArticles] aia ON rs.[ApplicationId] IS NOT NULL AND aia.[EntityType] = {(byte)ArticleLinkEntityType.Application} AND aia.[EntityId] = rs.[ApplicationId]
                 )
                 SELECT DISTINCT ra.EntityId,
                        at.[ArticleTagId],
@@ -228,7 +228,7 @@ public class C4NodeEnrichments : DataAccess
                   WHERE A.[IsDeleted] = 0 AND NA.[EntityType] = @NodeEntityType AND NA.[EntityId] IN @Ids
                   ORDER BY NA.[RepositoryEntityInArticleId] ASC
                   """,
-            new { NodeEntityType = (byte)RepositoryEntityType.C4DiagramNode, Ids = ids });
+            new { NodeEntityType = (byte)ArticleLinkEntityType.C4DiagramNode, Ids = ids });
 
         // Nodes with no live linked article get no key at all, not an empty list.
         return rows
@@ -277,15 +277,15 @@ public class C4NodeEnrichments : DataAccess
                   """,
             new
             {
-                SystemType = (byte)RepositoryEntityType.System,
+                SystemType = (byte)ArticleLinkEntityType.System,
                 SystemIds = systemIds,
-                ServiceType = (byte)RepositoryEntityType.Service,
+                ServiceType = (byte)ArticleLinkEntityType.Service,
                 ServiceIds = serviceIds,
-                IntegrationType = (byte)RepositoryEntityType.Integration,
+                IntegrationType = (byte)ArticleLinkEntityType.Integration,
                 IntegrationIds = integrationIds,
-                ContractType = (byte)RepositoryEntityType.Contract,
+                ContractType = (byte)ArticleLinkEntityType.Contract,
                 ContractIds = contractIds,
-                MessageTypeType = (byte)RepositoryEntityType.MessageType,
+                MessageTypeType = (byte)ArticleLinkEntityType.MessageType,
                 MessageTypeIds = messageTypeIds
             });
 
@@ -339,7 +339,7 @@ public class C4NodeEnrichments : DataAccess
                 ArticleId = row.ArticleId,
                 ArticleTitle = row.ArticleTitle ?? string.Empty,
                 ContentType = row.ContentType,
-                LinkOrigin = C4LinkOriginType.Inferred,
+                LinkOrigin = C4LinkOriginType.InferredAuto,
                 InferredReason = string.IsNullOrWhiteSpace(row.Via) ? null : $"via {row.Via}"
             });
         }
@@ -366,21 +366,21 @@ public class C4NodeEnrichments : DataAccess
                 RelatedArticles AS (
                     SELECT rs.EntityId, ria.[ArticleId], N'Resource ''' + rs.ResourceName + N'''' AS Via, 1 AS Rank
                     FROM ResourceScope rs
-                    INNER JOIN dbo.[RepositoryEntitiesInArticles] ria ON ria.[EntityType] = {(byte)RepositoryEntityType.Resource} AND ria.[EntityId] = rs.[ResourceId]
+                    INNER JOIN dbo.[RepositoryEntitiesInArticles] ria ON ria.[EntityType] = {(byte)ArticleLinkEntityType.Resource} AND ria.[EntityId] = rs.[ResourceId]
 
                     UNION ALL
 
                     SELECT rs.EntityId, cia.[ArticleId], N'Category ''' + c.[Name] + N'''' AS Via, 2 AS Rank
                     FROM ResourceScope rs
                     INNER JOIN dbo.[Categories] c ON c.[CategoryId] = rs.[CategoryId]
-                    INNER JOIN dbo.[RepositoryEntitiesInArticles] cia ON cia.[EntityType] = {(byte)RepositoryEntityType.Category} AND cia.[EntityId] = rs.[CategoryId]
+                    INNER JOIN dbo.[RepositoryEntitiesInArticles] cia ON cia.[EntityType] = {(byte)ArticleLinkEntityType.Category} AND cia.[EntityId] = rs.[CategoryId]
 
                     UNION ALL
 
                     SELECT rs.EntityId, aia.[ArticleId], N'Application ''' + ap.[Name] + N'''' AS Via, 3 AS Rank
                     FROM ResourceScope rs
                     INNER JOIN dbo.[Applications] ap ON ap.[ApplicationId] = rs.[ApplicationId]
-                    INNER JOIN dbo.[RepositoryEntitiesInArticles] aia ON aia.[EntityType] = {(byte)RepositoryEntityType.Application} AND aia.[EntityId] = rs.[ApplicationId]
+                    INNER JOIN dbo.[RepositoryEntitiesInArticles] aia ON aia.[EntityType] = {(byte)ArticleLinkEntityType.Application} AND aia.[EntityId] = rs.[ApplicationId]
                 )
                 SELECT ra.EntityId, a.[ArticleId], a.[Title] AS ArticleTitle, a.[ContentType], ra.Via
                 FROM RelatedArticles ra

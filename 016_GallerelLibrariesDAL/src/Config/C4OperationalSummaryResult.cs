@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using Dapper;
-using Gallerel.Libraries.Common.Constants;
 using Gallerel.Libraries.DAL.Base;
 using Gallerel.Libraries.DAL.TableTypes;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Model.Config.Util;
 
 namespace Gallerel.Libraries.DAL.Config;
 

@@ -96,11 +96,11 @@ namespace Gallerel.Libraries.DAL.Config
 
 			// Go fetch
 			var items = QueryMultiSelect(
-				parameters: parameters,
+				p: parameters,
 				procedureName: "cnfg_Contracts_SelectAll",
 				dataToFetch: GetDataToFetch(withCustomMetaData: true),
-				idProperty: c => c.ContractId.Value,
-				obsoleteOptionalIdProperty: null);
+				itemIdGetter: c => c.ContractId.Value,
+				customInitialReader: null);
 
 			return items;
 		}
@@ -170,11 +170,11 @@ namespace Gallerel.Libraries.DAL.Config
 			// FirstOrDefault returns null when nothing is found, and the hydrate step accepts
 			// null.
 			var obj = QueryMultiSelect(
-				parameters: p,
+				p: p,
 				procedureName: "cnfg_Contracts_SelectByKey",
 				dataToFetch: GetDataToFetch(),
-				idProperty: c => c.ContractId.Value,
-				obsoleteOptionalIdProperty: null).FirstOrDefault();
+				itemIdGetter: c => c.ContractId.Value,
+				customInitialReader: null).FirstOrDefault();
 			HydrateSystemComponentTypeIfMissing(obj);
 			return obj;
 		}
@@ -190,11 +190,11 @@ namespace Gallerel.Libraries.DAL.Config
 			p.Add("@name", name);
 
 			var obj = QueryMultiSelect(
-				parameters: p,
+				p: p,
 				procedureName: "cnfg_Contracts_SelectByName",
 				dataToFetch: GetDataToFetch(),
-				idProperty: c => c.ContractId.Value,
-				obsoleteOptionalIdProperty: null).FirstOrDefault();
+				itemIdGetter: c => c.ContractId.Value,
+				customInitialReader: null).FirstOrDefault();
 			HydrateSystemComponentTypeIfMissing(obj);
 			return obj;
 		}
@@ -261,11 +261,11 @@ namespace Gallerel.Libraries.DAL.Config
 				p.Add("@transportContractId", transportContract.TransportContractId);
 
 				result = QueryMultiSelect(
-					parameters: p,
+					p: p,
 					procedureName: "cnfg_Contracts_Insert",
 					dataToFetch: GetDataToFetch(),
-					idProperty: c => c.ContractId.Value,
-					obsoleteOptionalIdProperty: null).Single();
+					itemIdGetter: c => c.ContractId.Value,
+					customInitialReader: null).Single();
 
 				// The integration, custom field, metadata and resource links below need the new
 				// ContractId as their parent key.
@@ -319,7 +319,7 @@ namespace Gallerel.Libraries.DAL.Config
 				// resource links are left untouched.
 				if (contract.Resources != null)
 				{
-					oldResources = resources.SelectByContractId(null, contract.ContractId.Value);
+					oldResources = resources.SelectByContractId(ResourceAccess.All, contract.ContractId.Value);
 				}
 
 				// Removed links are deleted before the contract row is updated, and new links are
@@ -330,11 +330,11 @@ namespace Gallerel.Libraries.DAL.Config
 				customMetaDatas.WithoutTransaction_DeleteCustomMetaDatasForIRepositoryItem(contract, oldCustomMetaDatas, correlationId);
 				DeleteResourcesInContract(contract, oldResources, correlationId);
 				var obj = QueryMultiSelect(
-					parameters: p,
+					p: p,
 					procedureName: "cnfg_Contracts_Update",
 					dataToFetch: GetDataToFetch(),
-					idProperty: c => c.ContractId.Value,
-					obsoleteOptionalIdProperty: null).Single();
+					itemIdGetter: c => c.ContractId.Value,
+					customInitialReader: null).Single();
 				InsertIntegrationsInContract(contract, oldIntegrations, correlationId);
 				transportContracts.WithoutTransaction_Update(contract.TransportContract, correlationId);
 				customFields.WithoutTransaction_InsertOrUpdateCustomFieldsForIRepositoryItem(contract, oldCustomFields, correlationId);
@@ -392,7 +392,7 @@ namespace Gallerel.Libraries.DAL.Config
 			p.Add("@domainUser", currentUser);
 			p.Add("@correlationId", correlationId);
 
-			Execute(procedureName: "cnfg_Contracts_Delete", parameters: p);
+			Execute(procedureName: "cnfg_Contracts_Delete", dynamicParameters: p);
 		}
 
 		/// <summary>
@@ -407,7 +407,7 @@ namespace Gallerel.Libraries.DAL.Config
 			p.Add("@domainUser", currentUser);
 			p.Add("@correlationId", correlationId);
 
-			Execute(procedureName: "cnfg_Contracts_Restore", parameters: p);
+			Execute(procedureName: "cnfg_Contracts_Restore", dynamicParameters: p);
 		}
 
 		/// <summary>
@@ -457,7 +457,7 @@ namespace Gallerel.Libraries.DAL.Config
 
 			// Go fetch
 			var count = Count(
-				parameters: parameters,
+				dynamicParameters: parameters,
 				procedureName: "cnfg_Contracts_CountAll");
 
 			return count;
@@ -480,7 +480,7 @@ namespace Gallerel.Libraries.DAL.Config
 			// When contract.Integrations is null, every old link counts as removed. Integrations
 			// are matched by Id only. oldIntegrations must not be null here.
 			var diff = (contract.Integrations != null
-				? oldIntegrations.Except(contract.Integrations, new Integration_Id_Comparer())
+				? oldIntegrations.Except<Integration>(contract.Integrations, new Integration_Id_Comparer())
 				: oldIntegrations).ToList();
 
 			if (diff.Count == 0)
@@ -858,14 +858,14 @@ namespace Gallerel.Libraries.DAL.Config
 					MessageType,
 					Integration,
 					CustomMetaData>(
-						r0: null,
 						r1: null,
 						r2: null,
-						r3: EndPointReader,
-						r4: LogAgentReader,
-						r5: MessageTypeReader,
-						r6: null,
-						r7: DefaultReadMethod_CustomMetaDataFilterResult<Contract>);
+						r3: null,
+						r4: EndPointReader,
+						r5: LogAgentReader,
+						r6: MessageTypeReader,
+						r7: null,
+						r8: DefaultReadMethod_CustomMetaDataFilterResult<Contract>);
 
 				// Both read lists are built together on the first call and then cached on this
 				// instance. The list without custom metadata is the first seven read steps of the

@@ -461,7 +461,7 @@ public class CustomFields : DataAccess
 
                         conn.Execute("cnfg_CustomValuesInMessageTypes_Insert", parameters, commandType: CommandType.StoredProcedure);
                         break;
-                    case RepositoryTypes.Endpoint:
+                    case RepositoryTypes.EndPoint:
                         parameters.Add("@endPointId", repositoryItem.GetItemId());
 
                         conn.Execute("cnfg_CustomValuesInEndPoints_Insert", parameters, commandType: CommandType.StoredProcedure);
@@ -523,7 +523,7 @@ public class CustomFields : DataAccess
 
                         conn.Execute("cnfg_CustomValuesInMessageTypes_Delete", parameters, commandType: CommandType.StoredProcedure);
                         break;
-                    case RepositoryTypes.Endpoint:
+                    case RepositoryTypes.EndPoint:
                         parameters.Add("@endPointId", repositoryItem.GetItemId());
 
                         conn.Execute("cnfg_CustomValuesInEndPoints_Delete", parameters, commandType: CommandType.StoredProcedure);
@@ -601,4 +601,18 @@ public class CustomFields : DataAccess
 
     #endregion
 
+
+    /// <summary>
+    /// Returns CustomField
+    /// </summary>
+    /// <param name="customFieldId"></param>
+    /// <param name="basicModel"></param>
+    /// <returns></returns>
+    [System.Obsolete("Use SelectById", true)]
+    public Gallerel.Libraries.Model.Config.CustomField SelectByKey(int customFieldId, bool basicModel = false)
+    {
+        // Kept only for callers already compiled against it. The obsolete error flag stops new
+        // code from calling it.
+        return SelectById(customFieldId, basicModel, false);
+    }
 }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Transactions;
 using Dapper;
 using Gallerel.Libraries.DAL.Base;
-using Gallerel.Libraries.DAL.Utilities.Database;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -345,11 +344,11 @@ namespace Gallerel.Libraries.DAL.Config
 
 			parameters.Add("@filter", filter);
 
-			TableTypes.CustomMetaDataFilterTableType.AddCustomMetaDataFilters(parameters, customMetadataFilters, paramName: "customMetaDataFilters");
+			TableTypes.CustomMetaDataFilterTableType.AddCustomMetaDataFilters(parameters, customMetadataFilters, name: "customMetaDataFilters");
 
 			parameters.Add("@repositoryTypes", repositoryTypes);
 
-			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, paramName: "roleIds");
+			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, name: "roleIds");
 
 			return this.Count(parameters, "cnfg_CustomMetaDatas_CountUses");
 		}
@@ -370,7 +369,7 @@ namespace Gallerel.Libraries.DAL.Config
 			// Null is sent as an empty string.
 			parameters.Add("@filter", filter ?? string.Empty);
 
-			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, paramName: "roleIds");
+			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, name: "roleIds");
 
 			using var conn = this.CreateConnection();
 			var multi = conn.QueryMultiple(sql: "cnfg_CustomMetaDatas_SearchItems",
@@ -395,8 +394,8 @@ namespace Gallerel.Libraries.DAL.Config
 		{
 			var parameters = new DynamicParameters();
 			TableTypes.IntKeyValuePairArrayTableType.AddIntKeyValuePairTable(
-				parameters, items ?? new List<System.Collections.Generic.KeyValuePair<int, int>>(), paramName: "items");
-			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, paramName: "roleIds");
+				parameters, items ?? new List<System.Collections.Generic.KeyValuePair<int, int>>(), name: "items");
+			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, name: "roleIds");
 
 			using var conn = this.CreateConnection();
 			return conn.Query<CustomMetaDataItem>(
@@ -418,11 +417,11 @@ namespace Gallerel.Libraries.DAL.Config
 			// procedure.
 			var parameters = this.GetDefaultParameters(includeDeleted, numberOfItems, page, filter, orderBy);
 
-			TableTypes.CustomMetaDataFilterTableType.AddCustomMetaDataFilters(parameters, customMetadataFilters, paramName: "customMetaDataFilters");
+			TableTypes.CustomMetaDataFilterTableType.AddCustomMetaDataFilters(parameters, customMetadataFilters, name: "customMetaDataFilters");
 
 			parameters.Add("@repositoryTypes", repositoryTypes);
 
-			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, paramName: "roleIds");
+			TableTypes.IdArrayTableType.AddIdTable(parameters, roleIds, name: "roleIds");
 
 			using var conn = this.CreateConnection();
 			var multi = conn.QueryMultiple(sql: "cnfg_CustomMetaDatas_GetUses", param: parameters, commandType: CommandType.StoredProcedure);
@@ -435,7 +434,7 @@ namespace Gallerel.Libraries.DAL.Config
 			// set.
 			var itemDictionary = result.ToDictionary(i => $"{i.Id}_{i.RepositoryType}", i => i);
 
-			foreach (CustomMetaDataRepositoryTypes type in new[] { CustomMetaDataRepositoryTypes.Integration, CustomMetaDataRepositoryTypes.Service, CustomMetaDataRepositoryTypes.MessageType, CustomMetaDataRepositoryTypes.EndPoint, CustomMetaDataRepositoryTypes.System, CustomMetaDataRepositoryTypes.Contract, CustomMetaDataRepositoryTypes.Resource, CustomMetaDataRepositoryTypes.Article, CustomMetaDataRepositoryTypes.BPM, CustomMetaDataRepositoryTypes.Domain, CustomMetaDataRepositoryTypes.Map, CustomMetaDataRepositoryTypes.C4Diagram })
+			foreach (CustomMetaDataRepositoryTypes type in new[] { CustomMetaDataRepositoryTypes.Integrations, CustomMetaDataRepositoryTypes.Services, CustomMetaDataRepositoryTypes.MessageTypes, CustomMetaDataRepositoryTypes.EndPoints, CustomMetaDataRepositoryTypes.Systems, CustomMetaDataRepositoryTypes.Contracts, CustomMetaDataRepositoryTypes.Resources, CustomMetaDataRepositoryTypes.Articles, CustomMetaDataRepositoryTypes.BPMs, CustomMetaDataRepositoryTypes.Domains, CustomMetaDataRepositoryTypes.Maps, CustomMetaDataRepositoryTypes.C4Diagrams })
 			{
 				// One result set per repository type follows the main set, read in exactly the
 				// order of this array. Adding or reordering a type here must match the procedure's
@@ -483,40 +482,40 @@ namespace Gallerel.Libraries.DAL.Config
 		{
 			switch (repositoryType)
 			{
-				case CustomMetaDataRepositoryTypes.Integration:
+				case CustomMetaDataRepositoryTypes.Integrations:
 					return this.SelectByIntegrationId(itemId);
 
-				case CustomMetaDataRepositoryTypes.Service:
+				case CustomMetaDataRepositoryTypes.Services:
 					return this.SelectByServiceId(itemId);
 
-				case CustomMetaDataRepositoryTypes.MessageType:
+				case CustomMetaDataRepositoryTypes.MessageTypes:
 					return this.SelectByMessageTypeId(itemId);
 
-				case CustomMetaDataRepositoryTypes.EndPoint:
+				case CustomMetaDataRepositoryTypes.EndPoints:
 					return this.SelectByEndPointId(itemId);
 
-				case CustomMetaDataRepositoryTypes.System:
+				case CustomMetaDataRepositoryTypes.Systems:
 					return this.SelectBySystemId(itemId);
 
-				case CustomMetaDataRepositoryTypes.Contract:
+				case CustomMetaDataRepositoryTypes.Contracts:
 					return this.SelectByContractId(itemId);
 
-				case CustomMetaDataRepositoryTypes.Resource:
+				case CustomMetaDataRepositoryTypes.Resources:
 					return this.SelectByResourceId(itemId);
 
-				case CustomMetaDataRepositoryTypes.Article:
+				case CustomMetaDataRepositoryTypes.Articles:
 					return this.SelectByArticleId(itemId);
 
-				case CustomMetaDataRepositoryTypes.BPM:
+				case CustomMetaDataRepositoryTypes.BPMs:
 					return this.SelectByBPMId(itemId);
 
-				case CustomMetaDataRepositoryTypes.Domain:
+				case CustomMetaDataRepositoryTypes.Domains:
 					return this.SelectByDomainId(itemId);
 
-				case CustomMetaDataRepositoryTypes.Map:
+				case CustomMetaDataRepositoryTypes.Maps:
 					return this.SelectByMapId(itemId);
 
-				case CustomMetaDataRepositoryTypes.C4Diagram:
+				case CustomMetaDataRepositoryTypes.C4Diagrams:
 					return this.SelectByC4DiagramId(itemId);
 
 				default:
@@ -672,62 +671,62 @@ namespace Gallerel.Libraries.DAL.Config
 
 					switch (customMetaDataItem.GetCustomMetaDataRepositoryType())
 					{
-						case CustomMetaDataRepositoryTypes.Integration:
+						case CustomMetaDataRepositoryTypes.Integrations:
 							parameters.Add("@integrationId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInIntegrations_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Service:
+						case CustomMetaDataRepositoryTypes.Services:
 							parameters.Add("@serviceId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInServices_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.System:
+						case CustomMetaDataRepositoryTypes.Systems:
 							parameters.Add("@systemId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInSystems_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.MessageType:
+						case CustomMetaDataRepositoryTypes.MessageTypes:
 							parameters.Add("@messageTypeId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInMessageTypes_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.EndPoint:
+						case CustomMetaDataRepositoryTypes.EndPoints:
 							parameters.Add("@endPointId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInEndPoints_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Contract:
+						case CustomMetaDataRepositoryTypes.Contracts:
 							parameters.Add("@contractId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInContracts_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Resource:
+						case CustomMetaDataRepositoryTypes.Resources:
 							parameters.Add("@resourceId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInResources_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Article:
+						case CustomMetaDataRepositoryTypes.Articles:
 							parameters.Add("@articleId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInArticles_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.BPM:
+						case CustomMetaDataRepositoryTypes.BPMs:
 							parameters.Add("@bpmId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInBPMs_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Domain:
+						case CustomMetaDataRepositoryTypes.Domains:
 							parameters.Add("@domainId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInDomains_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Map:
+						case CustomMetaDataRepositoryTypes.Maps:
 							parameters.Add("@mapId", customMetaDataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInMaps_Insert", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.C4Diagram:
+						case CustomMetaDataRepositoryTypes.C4Diagrams:
 							parameters.Add("@c4DiagramId", customMetaDataItem.GetItemId());
 							// C4 diagrams use an upsert procedure rather than an insert, with the
 							// same parameters.
@@ -768,62 +767,62 @@ namespace Gallerel.Libraries.DAL.Config
 
 					switch (customMetadataItem.GetCustomMetaDataRepositoryType())
 					{
-						case CustomMetaDataRepositoryTypes.Integration:
+						case CustomMetaDataRepositoryTypes.Integrations:
 							parameters.Add("@integrationId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInIntegrations_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Service:
+						case CustomMetaDataRepositoryTypes.Services:
 							parameters.Add("@serviceId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInServices_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.System:
+						case CustomMetaDataRepositoryTypes.Systems:
 							parameters.Add("@systemId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInSystems_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.MessageType:
+						case CustomMetaDataRepositoryTypes.MessageTypes:
 							parameters.Add("@messageTypeId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInMessageTypes_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.EndPoint:
+						case CustomMetaDataRepositoryTypes.EndPoints:
 							parameters.Add("@endPointId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInEndPoints_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Contract:
+						case CustomMetaDataRepositoryTypes.Contracts:
 							parameters.Add("@contractId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInContracts_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Resource:
+						case CustomMetaDataRepositoryTypes.Resources:
 							parameters.Add("@resourceId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInResources_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Article:
+						case CustomMetaDataRepositoryTypes.Articles:
 							parameters.Add("@articleId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInArticles_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.BPM:
+						case CustomMetaDataRepositoryTypes.BPMs:
 							parameters.Add("@bpmId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInBPMs_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Domain:
+						case CustomMetaDataRepositoryTypes.Domains:
 							parameters.Add("@domainId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInDomains_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.Map:
+						case CustomMetaDataRepositoryTypes.Maps:
 							parameters.Add("@mapId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomValuesInMaps_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
 
-						case CustomMetaDataRepositoryTypes.C4Diagram:
+						case CustomMetaDataRepositoryTypes.C4Diagrams:
 							parameters.Add("@c4DiagramId", customMetadataItem.GetItemId());
 							conn.Execute(sql: "cnfg_CustomFieldsInC4Diagrams_Delete", param: parameters, commandType: CommandType.StoredProcedure);
 							break;
@@ -835,7 +834,7 @@ namespace Gallerel.Libraries.DAL.Config
 					// For Choice, DataCaptureOperation and IDNameTable the value belongs to the
 					// field's shared list, so only the link is removed. For other types the value
 					// is specific to this item and is hard-deleted after unlinking.
-					if (customMetadata.DataType != CustomMetaDataType.Choice &&
+					if (customMetadata.DataType != CustomMetaDataType.Select &&
 						customMetadata.DataType != CustomMetaDataType.DataCaptureOperation &&
 						customMetadata.DataType != CustomMetaDataType.IDNameTable)
 					{

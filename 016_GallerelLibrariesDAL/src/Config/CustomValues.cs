@@ -197,7 +197,7 @@ namespace Gallerel.Libraries.DAL.Config
         {
             List<CustomValue> customValues_To_Be_Deleted = this
                         .SelectByCustomFieldId(customField.CustomFieldId.Value, -1, -1, true, string.Empty, false)
-                        .Except(customField.CustomValues, new CustomValue_Id_Comparer())
+                        .Except<CustomValue>(customField.CustomValues, new CustomValue_Id_Comparer())
                         .ToList();
 
             // Hard Delete if the Custom Value was added and then not saved!
@@ -208,7 +208,7 @@ namespace Gallerel.Libraries.DAL.Config
 
             // Delete, as the instructions says, because they were already saved but then removed from the Import.
             List<CustomValue> currentCustomValuesToBeDeleted = customField.CustomValues
-                .Except(customValues_To_Be_Deleted, new CustomValue_Id_Comparer())
+                .Except<CustomValue>(customValues_To_Be_Deleted, new CustomValue_Id_Comparer())
                 .Where(cv => cv.IsDeleted)
                 .ToList();
 
@@ -274,27 +274,27 @@ namespace Gallerel.Libraries.DAL.Config
                 // If the Key is same as say in CustomField, Delete all those NOT in scope!
                 customValues_To_Be_Deleted = this
                     .SelectByCustomMetaDataId(customMetadata.CustomMetaDataId.Value, -1, -1, true, string.Empty, true, false)
-                    .Except(customMetadata.CustomValues, new CustomValue_Id_Comparer())
+                    .Except<CustomValue>(customMetadata.CustomValues, new CustomValue_Id_Comparer())
                     .ToList();
             }
-            else if (customMetadata.DataType == CustomMetaDataType.CustomTable)
+            else if (customMetadata.DataType == CustomMetaDataType.Table)
             {
                 // Only the default table layout values.
                 customValues_To_Be_Deleted = this
                     .SelectByCustomMetaDataId(customMetadata.CustomMetaDataId.Value, -1, -1, true, string.Empty, true, false)
                     .Where(cv => string.Compare(cv.Description, "Default table layout", true) == 0)
                     .ToList()
-                    .Except(customMetadata.CustomValues, new CustomValue_Id_Comparer())
+                    .Except<CustomValue>(customMetadata.CustomValues, new CustomValue_Id_Comparer())
                     .ToList();
             }
-            else if (customMetadata.DataType == CustomMetaDataType.CustomImage)
+            else if (customMetadata.DataType == CustomMetaDataType.Image)
             {
                 // Only the image field option values.
                 customValues_To_Be_Deleted = this
                     .SelectByCustomMetaDataId(customMetadata.CustomMetaDataId.Value, -1, -1, true, string.Empty, true, false)
                     .Where(cv => string.Compare(cv.Description, "Image field options", true) == 0)
                     .ToList()
-                    .Except(customMetadata.CustomValues, new CustomValue_Id_Comparer())
+                    .Except<CustomValue>(customMetadata.CustomValues, new CustomValue_Id_Comparer())
                     .ToList();
             }
 
@@ -310,7 +310,7 @@ namespace Gallerel.Libraries.DAL.Config
             {
                 // Determine which Items to Delete.
                 List<CustomValue> currentCustomValuesToBeDeleted = customMetadata.CustomValues
-                                    .Except(customValues_To_Be_Deleted, new CustomValue_Id_Comparer())
+                                    .Except<CustomValue>(customValues_To_Be_Deleted, new CustomValue_Id_Comparer())
                                     .Where(cv => cv.IsDeleted)
                                     .ToList();
 
@@ -350,7 +350,7 @@ namespace Gallerel.Libraries.DAL.Config
                 }
                 #endregion
             }
-            else if (customMetadata.DataType == CustomMetaDataType.CustomTable)
+            else if (customMetadata.DataType == CustomMetaDataType.Table)
             {
                 // Zero values also throw here, so an import without the default layout value is
                 // rejected.
@@ -365,7 +365,7 @@ namespace Gallerel.Libraries.DAL.Config
                     v.CustomValueId = this.InsertOrUpdateCustomValue("@customMetaDataId", customMetadata.CustomMetaDataId.Value, v, correlationId);
                 }
             }
-            else if (customMetadata.DataType == CustomMetaDataType.CustomImage)
+            else if (customMetadata.DataType == CustomMetaDataType.Image)
             {
                 if (customMetadata.CustomValues.Count > 1)
                 {

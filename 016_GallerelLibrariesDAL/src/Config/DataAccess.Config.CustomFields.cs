@@ -312,20 +312,6 @@ public class CustomFields : Gallerel.Libraries.DAL.Base.DataAccess
     }
 
     /// <summary>
-    /// Returns CustomField
-    /// </summary>
-    /// <param name="customFieldId"></param>
-    /// <param name="basicModel"></param>
-    /// <returns></returns>
-    [System.Obsolete("Use SelectById", true)]
-    public Gallerel.Libraries.Model.Config.CustomField SelectByKey(int customFieldId, bool basicModel = false)
-    {
-        // Kept only for callers already compiled against it. The obsolete error flag stops new
-        // code from calling it.
-        return SelectById(customFieldId, basicModel, false);
-    }
-
-    /// <summary>
     /// Select By Id
     /// </summary>
     /// <param name="customFieldId"></param>

@@ -67,7 +67,7 @@ namespace Gallerel.Libraries.DAL.Config
 			// when empty.
 			if (!String.IsNullOrEmpty(filter)) p.Add("@filter", filter);
 			// All and TableView both send no view type, so neither narrows the list.
-			if (displayFieldViewType != DisplayFieldViewType.All && displayFieldViewType != DisplayFieldViewType.TableView)
+			if (displayFieldViewType != DisplayFieldViewType.All && displayFieldViewType != DisplayFieldViewType.None)
 			{
 				p.Add("@viewType", displayFieldViewType);
 			}
@@ -85,7 +85,7 @@ namespace Gallerel.Libraries.DAL.Config
 			p.Add("@includeDeleted", includeDeleted);
 			if (!String.IsNullOrEmpty(filter)) p.Add("@filter", filter);
 			// This must use the same rule as SelectAll so the count matches the paged list.
-			if (displayFieldViewType != DisplayFieldViewType.All && displayFieldViewType != DisplayFieldViewType.TableView)
+			if (displayFieldViewType != DisplayFieldViewType.All && displayFieldViewType != DisplayFieldViewType.None)
 			{
 				p.Add("@viewType", displayFieldViewType);
 			}
@@ -191,7 +191,7 @@ namespace Gallerel.Libraries.DAL.Config
 		{
 			// Fields are matched by id only, so a field kept with a new order or renaming is not
 			// deleted here. That change is handled by the insert-or-update step.
-			List<DisplayField> notInNewList = oldDisplayFields.Except(displayFieldConfiguration.DisplayFields, new DisplayField_Id_Comparer()).ToList();
+			List<DisplayField> notInNewList = oldDisplayFields.Except<DisplayField>(displayFieldConfiguration.DisplayFields, new DisplayField_Id_Comparer()).ToList();
 
 			foreach (DisplayField displayField in notInNewList)
 			{
@@ -331,7 +331,7 @@ namespace Gallerel.Libraries.DAL.Config
 						}
 						// Only the first matching child is kept for each field. The type check
 						// stops a joined row of another kind from being attached.
-						if (ed != null && df.DisplayFieldType == DisplayFieldType.Event && currentDisplayField.EventDetail == null)
+						if (ed != null && df.DisplayFieldType == DisplayFieldType.EventDetail && currentDisplayField.EventDetail == null)
 						{
 							currentDisplayField.EventDetail = ed;
 						}
@@ -339,14 +339,14 @@ namespace Gallerel.Libraries.DAL.Config
 						{
 							currentDisplayField.Repository = r;
 						}
-						if (sf != null && df.DisplayFieldType == DisplayFieldType.SearchKey && currentDisplayField.SearchField == null)
+						if (sf != null && df.DisplayFieldType == DisplayFieldType.SearchField && currentDisplayField.SearchField == null)
 						{
 							currentDisplayField.SearchField = sf;
 							// The data type is read from the same row as the search field, so both
 							// are set together.
 							currentDisplayField.SearchField.SearchFieldDataType = sfdt;
 						}
-						if (ec != null && df.DisplayFieldType == DisplayFieldType.Comment && currentDisplayField.EventComment == null)
+						if (ec != null && df.DisplayFieldType == DisplayFieldType.EventComment && currentDisplayField.EventComment == null)
 						{
 							currentDisplayField.EventComment = ec;
 						}

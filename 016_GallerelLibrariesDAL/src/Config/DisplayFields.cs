@@ -3,7 +3,6 @@ using Microsoft.Data.SqlClient;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Common.Sql.DAL.Dapper;
 using Gallerel.Libraries.DAL.Base;
-using Gallerel.Libraries.DAL.Generic;
 using Gallerel.Libraries.DAL.TableTypes;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
@@ -41,7 +40,7 @@ public class DisplayFields : DataAccess
             .FirstOrDefault();
     }
 
-    public List<DisplayField> SelectAll(bool includeDeleted, int numberOfItems, int page, string filter, List<DisplayFieldType> displayFieldTypes, string orderBy)
+    public List<DisplayField> SelectAll(bool includeDeleted, int numberOfItems, int page, string filter, List<DisplayFieldType> displayFieldTypes, string orderBy, IEnumerable<CustomMetaDataType>? customMetaDataTypes = null, CustomMetaDataRepositoryTypes repositoryTypes = CustomMetaDataRepositoryTypes.None)
     {
         var p = new Dapper.DynamicParameters();
         p.Add("@includeDeleted", includeDeleted);
@@ -56,6 +55,7 @@ public class DisplayFields : DataAccess
 
         // The type list is sent as an int table-valued parameter; a null list throws here.
         p.AddIntTable(displayFieldTypes.Select(dft => (int)dft).ToList(), "displayFieldTypes");
+        AddCustomMetaDataFields(p, customMetaDataTypes, repositoryTypes);
 
         // Blank ordering is left out, so the procedure's default order applies.
         if (!string.IsNullOrWhiteSpace(orderBy))
@@ -64,7 +64,7 @@ public class DisplayFields : DataAccess
         return Query(p, "cnfg_DisplayFields_SelectAll").ToList();
     }
 
-    public int CountAll(bool includeDeleted, string filter, List<DisplayFieldType> displayFieldTypes)
+    public int CountAll(bool includeDeleted, string filter, List<DisplayFieldType> displayFieldTypes, IEnumerable<CustomMetaDataType>? customMetaDataTypes = null, CustomMetaDataRepositoryTypes repositoryTypes = CustomMetaDataRepositoryTypes.None)
     {
         var p = new Dapper.DynamicParameters();
         p.Add("@includeDeleted", includeDeleted);
@@ -75,6 +75,7 @@ public class DisplayFields : DataAccess
         }
 
         p.AddIntTable(displayFieldTypes.Select(dft => (int)dft).ToList(), "displayFieldTypes");
+        AddCustomMetaDataFields(p, customMetaDataTypes, repositoryTypes);
 
         return Count(p, "cnfg_DisplayFields_CountAll");
     }
@@ -127,7 +128,7 @@ public class DisplayFields : DataAccess
         // Only group-by links whose display field id is in the old set but not in the new set are
         // deleted. oldGroupByDisplayFields must not be null here, unlike in the insert-or-update
         // counterpart.
-        var groupByFields = oldGroupByDisplayFields.Except(logView.GroupByFields, new DisplayField_Id_Comparer()).ToList();
+        var groupByFields = oldGroupByDisplayFields.Except<DisplayField>(logView.GroupByFields, new DisplayField_Id_Comparer()).ToList();
 
         foreach (var df in groupByFields)
         {
@@ -197,7 +198,7 @@ public class DisplayFields : DataAccess
 
         // Columns whose id is in the old list but absent from the new one are deleted; a null old
         // list throws here.
-        var except = oldCustomizedColumns.Except(customizedColumns, new DisplayField_Id_Comparer()).ToList();
+        var except = oldCustomizedColumns.Except<DisplayField>(customizedColumns, new DisplayField_Id_Comparer()).ToList();
         var customizedColumnsToDelete = except;
 
         foreach (var customizedColumn in customizedColumnsToDelete)
@@ -218,7 +219,7 @@ public class DisplayFields : DataAccess
             fields = [];
 
         // Same id-based difference as for message view columns; oldFields must not be null.
-        var except = oldFields.Except(fields, new DisplayField_Id_Comparer()).ToList();
+        var except = oldFields.Except<DisplayField>(fields, new DisplayField_Id_Comparer()).ToList();
         var fieldsToDelete = except;
 
         foreach (var field in fieldsToDelete)
@@ -390,11 +391,11 @@ public class DisplayFields : DataAccess
                     // A linked detail is attached only when it matches the field's type, so a
                     // non-null join row of another kind is ignored rather than overwriting the
                     // field.
-                    if (ed != null && current.DisplayFieldType == DisplayFieldType.EventDetailField)
+                    if (ed != null && current.DisplayFieldType == DisplayFieldType.EventDetail)
                     {
                         current.EventDetail = ed;
                     }
-                    if (r != null && current.DisplayFieldType == DisplayFieldType.RepositoryField)
+                    if (r != null && current.DisplayFieldType == DisplayFieldType.Repository)
                     {
                         current.Repository = r;
                     }
@@ -405,7 +406,7 @@ public class DisplayFields : DataAccess
                         // data type row gets a null SearchFieldDataType.
                         current.SearchField.SearchFieldDataType = sfdt;
                     }
-                    if (ec != null && current.DisplayFieldType == DisplayFieldType.EventCommentField)
+                    if (ec != null && current.DisplayFieldType == DisplayFieldType.EventComment)
                     {
                         current.EventComment = ec;
                     }
@@ -458,11 +459,11 @@ public class DisplayFields : DataAccess
                         current = df;
                     }
 
-                    if (ed != null && current.DisplayFieldType == DisplayFieldType.EventDetailField)
+                    if (ed != null && current.DisplayFieldType == DisplayFieldType.EventDetail)
                     {
                         current.EventDetail = ed;
                     }
-                    if (r != null && current.DisplayFieldType == DisplayFieldType.RepositoryField)
+                    if (r != null && current.DisplayFieldType == DisplayFieldType.Repository)
                     {
                         current.Repository = r;
                     }
@@ -471,7 +472,7 @@ public class DisplayFields : DataAccess
                         current.SearchField = sf;
                         current.SearchField.SearchFieldDataType = sfdt;
                     }
-                    if (ec != null && current.DisplayFieldType == DisplayFieldType.EventCommentField)
+                    if (ec != null && current.DisplayFieldType == DisplayFieldType.EventComment)
                     {
                         current.EventComment = ec;
                     }
@@ -485,5 +486,20 @@ public class DisplayFields : DataAccess
         }
 
         return displayFields;
+    }
+
+    /// <summary>
+    /// Adds the custom metadata fields of the given data types on the given repository types to the
+    /// listed fields; null adds none.
+    /// </summary>
+    private static void AddCustomMetaDataFields(Dapper.DynamicParameters p, IEnumerable<CustomMetaDataType>? customMetaDataTypes, CustomMetaDataRepositoryTypes repositoryTypes)
+    {
+        if (customMetaDataTypes == null)
+        {
+            return;
+        }
+
+        p.AddIntTable(customMetaDataTypes.Select(type => (int)type).ToList(), "customMetaDataTypes");
+        p.Add("@customMetaDataRepositoryTypes", (int)repositoryTypes);
     }
 }

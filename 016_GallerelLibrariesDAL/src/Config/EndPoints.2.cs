@@ -323,12 +323,6 @@ namespace Gallerel.Libraries.DAL.Config
 			return result;
 		}
 
-		[Obsolete("Use SelectById", true)]
-		public EndPoint SelectByKey(int? endPointId)
-		{
-			return SelectById(endPointId.Value);
-		}
-
 		public EndPoint SelectById(int endPointId)
 		{
 			var parameters = new DynamicParameters();

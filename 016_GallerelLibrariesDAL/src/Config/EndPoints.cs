@@ -606,5 +606,11 @@ namespace Gallerel.Libraries.DAL.Config
 
             return endpoints;
         }
+
+        [Obsolete("Use SelectById", true)]
+        public EndPoint SelectByKey(int? endPointId)
+        {
+            return SelectById(endPointId.Value);
+        }
     }
 }

@@ -440,15 +440,15 @@ namespace Gallerel.Libraries.DAL.Config
             // Algorithm: Populated field determines FilterType
             if (filter.SearchFieldId.HasValue)
             {
-                filter.FilterType = FilterType.Operation;
+                filter.FilterType = FilterType.SearchField;
             }
             else if (filter.EventDetailId.HasValue)
             {
-                filter.FilterType = FilterType.Normal;
+                filter.FilterType = FilterType.EventDetail;
             }
             else if (filter.EventCommentId.HasValue)
             {
-                filter.FilterType = FilterType.Comment;
+                filter.FilterType = FilterType.EventComment;
             }
             else if (filter.MapifyFieldId.HasValue)
             {

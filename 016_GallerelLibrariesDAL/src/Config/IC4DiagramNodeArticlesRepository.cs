@@ -55,14 +55,14 @@ namespace Gallerel.Libraries.DAL.Config
         /// </summary>
         /// <param name="articleId">The article ID to look up.</param>
         /// <returns>List of tuples containing diagram ID and diagram name.</returns>
-        Task<List<(int Id, string Name)>> SelectDiagramsByArticleIdAsync(int articleId);
+        Task<List<(int C4DiagramId, string Name)>> SelectDiagramsByArticleIdAsync(int articleId);
 
         /// <summary>
         /// Gets all articles that are directly linked to a diagram.
         /// </summary>
         /// <param name="diagramId">The diagram ID to look up.</param>
         /// <returns>List of tuples containing article ID and article name.</returns>
-        Task<List<(int Id, string Name)>> SelectArticlesByDiagramIdAsync(int diagramId);
+        Task<List<(int ArticleId, string Title)>> SelectArticlesByDiagramIdAsync(int diagramId);
 
     }
 }

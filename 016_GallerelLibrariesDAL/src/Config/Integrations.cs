@@ -334,7 +334,7 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
         if (integration.Services != null)
         {
             // Fetch ServicesInIntegration that needs to be deleted.
-            servicesToRemove = oldServices.Except(integration.Services, new Service_Id_Comparer()).ToList();
+            servicesToRemove = oldServices.Except<Service>(integration.Services, new Service_Id_Comparer()).ToList();
         }
         else
         {
@@ -403,7 +403,7 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
         if (integration.Contracts != null)
         {
             // Fetch ContractsInIntegration that needs to be deleted.
-            contractsToRemove = oldContracts.Except(integration.Contracts, new Contract_Id_Comparer()).ToList();
+            contractsToRemove = oldContracts.Except<Contract>(integration.Contracts, new Contract_Id_Comparer()).ToList();
         }
         else
         {
@@ -802,7 +802,7 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
                     if (monitorView != null)
                     {
                         monitorView.Tags ??= [];
-                        monitorView.Tags.Add(at);
+                        monitorView.Tags.Add(ArticleTags.AsTag(at));
                     }
                 }
 

@@ -488,7 +488,7 @@ public class LogAgents : DataAccess
 
         // Keeps the old agents for which LogAgent_Id_Comparer finds no match in the new list.
         // Except also drops repeats, so each such agent is unlinked only once.
-        var deletedLogAgents = oldLogAgents.Except(logAgents, new LogAgent_Id_Comparer()).ToList();
+        var deletedLogAgents = oldLogAgents.Except<LogAgent>(logAgents, new LogAgent_Id_Comparer()).ToList();
 
         foreach (var logAgent in deletedLogAgents)
         {

@@ -461,7 +461,7 @@ public class LogDatabases : DataAccess
         using (DbConnection db = CreateConnection())
         {
             using global::Microsoft.Data.SqlClient.SqlDataAdapter dataAdapter =
-                new(GetSqlCommand(AsSqlConnection(db), procedure, sqlParameter));
+                new((global::Microsoft.Data.SqlClient.SqlCommand)GetSqlCommand(AsSqlConnection(db), procedure, sqlParameter));
             try
             {
                 // Fill loads every result set of the procedure as a separate table.

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Transactions;
 using Dapper;
 using Gallerel.Libraries.DAL.Base;
-using Gallerel.Libraries.DAL.Base.DataAccess;
+using static Gallerel.Libraries.DAL.Base.DataAccess;
 using Gallerel.Libraries.DAL.TableTypes;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -92,7 +92,7 @@ public class LogViews : MessageViews
 
         // The tag ids are passed as a table-valued parameter. How a null list is handled depends
         // on AddIntTable.
-        IntArrayTableType.AddIntTable(parameters, tagIds);
+        IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
 
         return QueryMultiSelect<LogView>(parameters, "cnfg_LogViews_SelectAll", GetDataToFetch(), mv => mv.LogViewId!.Value);
     }
@@ -118,7 +118,7 @@ public class LogViews : MessageViews
 
         if (!string.IsNullOrWhiteSpace(orderBy)) parameters.Add("@orderBy", orderBy);
 
-        IntArrayTableType.AddIntTable(parameters, tagIds);
+        IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
 
         return QueryLightWithTags<LogView>(parameters, "cnfg_LogViews_SelectAllLight");
     }
@@ -134,7 +134,7 @@ public class LogViews : MessageViews
         var parameters = new DynamicParameters();
 
         // The search field ids go in as a table-valued parameter, followed by the deleted flag.
-        IntArrayTableType.AddIntTable(parameters, searchFieldIds);
+        IntArrayTableType.AddIntTable(parameters, searchFieldIds, "searchFieldIds");
 
         parameters.Add("@includeDeleted", includeDeleted);
 
@@ -155,7 +155,7 @@ public class LogViews : MessageViews
 
         if (!string.IsNullOrEmpty(filter)) parameters.Add("@filter", filter);
 
-        IntArrayTableType.AddIntTable(parameters, tagIds);
+        IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
 
         // This uses the same filter and tag rules as the paged SelectAll, so the count matches the
         // pages.
@@ -238,11 +238,11 @@ public class LogViews : MessageViews
 
             displayFieldsDataAccess.WithoutTransaction_LogViewGroupBy_InsertOrUpdate(logView, null, correlationId);
 
-            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Search, logView.SearchFields, null, correlationId);
-            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Restriction, logView.Restrictions, null, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Unrestricted, logView.SearchFields, null, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Restricted, logView.Restrictions, null, correlationId);
             // Post-group filter groups are stored with RestrictionType.Search, the same type as
             // ordinary search fields.
-            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Search, logView.PostGroupFilterGroups, null, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Unrestricted, logView.PostGroupFilterGroups, null, correlationId);
 
             InsertEndPointsInMessageView(logView, correlationId);
             InsertIntegrationsInMessageView(logView.LogViewId, logView.Integrations, correlationId);
@@ -250,7 +250,7 @@ public class LogViews : MessageViews
             InsertServicesInMessageView(logView, correlationId);
             InsertSystemsInMessageView(logView, correlationId);
 
-            articleTagsDAL.InsertOrUpdateTagsInMessageView(logView.LogViewId.Value, logView.Tags, null, correlationId);
+            articleTagsDAL.InsertOrUpdateTagsInMessageView(logView.LogViewId.Value, ArticleTags.AsArticleTags(logView.Tags), null, correlationId);
 
             // Committing only at the end means that a failure in any child insert undoes the main
             // row as well.
@@ -295,13 +295,13 @@ public class LogViews : MessageViews
             // Filter groups are split three ways by restriction type and post-group flag. Search
             // and post-group rows share RestrictionType.Search, so IsPostGroup alone keeps them in
             // separate snapshots.
-            var existingSearches = existingFilterGroups.Where(fg => fg.RestrictionType == RestrictionType.Search && !fg.IsPostGroup).ToList();
-            var existingRestrictions = existingFilterGroups.Where(fg => fg.RestrictionType == RestrictionType.Restriction && !fg.IsPostGroup).ToList();
-            var existingPostGroupFilters = existingFilterGroups.Where(fg => fg.RestrictionType == RestrictionType.Search && fg.IsPostGroup).ToList();
+            var existingSearches = existingFilterGroups.Where(fg => fg.RestrictionType == RestrictionType.Unrestricted && !fg.IsPostGroup).ToList();
+            var existingRestrictions = existingFilterGroups.Where(fg => fg.RestrictionType == RestrictionType.Restricted && !fg.IsPostGroup).ToList();
+            var existingPostGroupFilters = existingFilterGroups.Where(fg => fg.RestrictionType == RestrictionType.Unrestricted && fg.IsPostGroup).ToList();
             var existingTags = articleTagsDAL.SelectByMessageViewId(logView.LogViewId.Value, true);
 
             //Delete Existing Tags
-            articleTagsDAL.DeleteTagsInMessageView(logView.LogViewId.Value, logView.Tags, existingTags, correlationId);
+            articleTagsDAL.DeleteTagsInMessageView(logView.LogViewId.Value, ArticleTags.AsArticleTags(logView.Tags), existingTags, correlationId);
 
             //Delete Roles and Permissions
             DeleteRolesAndPermissions(logView, roles, rolesDAL, permissionsDAL, correlationId);
@@ -315,9 +315,9 @@ public class LogViews : MessageViews
 
             logAgentDataAccess.WithoutTransaction_DeleteLogAgentsInLogView(logView.LogViewId.Value, logView.LogAgents, existingLogAgents, correlationId);
 
-            filterGroupsDataAccess.WithoutTransaction_Delete(logView.LogViewId.Value, RestrictionType.Search, logView.SearchFields, existingSearches, correlationId);
-            filterGroupsDataAccess.WithoutTransaction_Delete(logView.LogViewId.Value, RestrictionType.Restriction, logView.Restrictions, existingRestrictions, correlationId);
-            filterGroupsDataAccess.WithoutTransaction_Delete(logView.LogViewId.Value, RestrictionType.Search, logView.PostGroupFilterGroups, existingPostGroupFilters, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_Delete(logView.LogViewId.Value, RestrictionType.Unrestricted, logView.SearchFields, existingSearches, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_Delete(logView.LogViewId.Value, RestrictionType.Restricted, logView.Restrictions, existingRestrictions, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_Delete(logView.LogViewId.Value, RestrictionType.Unrestricted, logView.PostGroupFilterGroups, existingPostGroupFilters, correlationId);
 
             //Update MessageView
             QueryMultiSelect(parameters, "cnfg_LogViews_Update", GetDataToFetch(), mv => mv.LogViewId!.Value).SingleOrDefault();
@@ -332,9 +332,9 @@ public class LogViews : MessageViews
 
             logAgentDataAccess.WithoutTransaction_InsertOrUpdateLogAgentsInLogView(logView.LogViewId.Value, logView.LogAgents, existingLogAgents, correlationId);
 
-            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Search, logView.SearchFields, existingSearches, correlationId);
-            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Restriction, logView.Restrictions, existingRestrictions, correlationId);
-            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Search, logView.PostGroupFilterGroups, existingPostGroupFilters, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Unrestricted, logView.SearchFields, existingSearches, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Restricted, logView.Restrictions, existingRestrictions, correlationId);
+            filterGroupsDataAccess.WithoutTransaction_InsertOrUpdate(logView.LogViewId.Value, RestrictionType.Unrestricted, logView.PostGroupFilterGroups, existingPostGroupFilters, correlationId);
 
             // These inserts take only the incoming lists and no snapshot, and they run on every
             // update.
@@ -345,7 +345,7 @@ public class LogViews : MessageViews
             InsertMessageTypesInMessageView(logView, correlationId);
 
             //Insert or Update Tags
-            articleTagsDAL.InsertOrUpdateTagsInMessageView(logView.LogViewId.Value, logView.Tags, existingTags, correlationId);
+            articleTagsDAL.InsertOrUpdateTagsInMessageView(logView.LogViewId.Value, ArticleTags.AsArticleTags(logView.Tags), existingTags, correlationId);
 
             // If an exception is thrown before this line, Complete is never called and every
             // change made in the scope is rolled back when the scope is disposed.
@@ -404,7 +404,7 @@ public class LogViews : MessageViews
 
         // The display field configuration is read only in custom-set mode, and in that mode it
         // must not be null. In every other mode a null id is sent.
-        if (logView.ShowCustomizedColumns == CustomizedColumsConfigurationType.UseCustomDisplayFieldSet)
+        if (logView.ShowCustomizedColumns == CustomizedColumsConfigurationType.DisplayFieldConfiguration)
             // Add the DisplayFieldConfiguration 
             parameters.Add("@customizedColumnsOnDisplayFieldConfigurationId",
                 logView.CustomizedColumnsDisplayFieldConfiguration.DisplayFieldConfigurationId);
@@ -456,7 +456,7 @@ public class LogViews : MessageViews
         var parameters = new DynamicParameters();
 
         // Role ids are passed as an id table, while tag ids below use the int table type.
-        IdArrayTableType.AddIdTable(parameters, roleIds);
+        IdArrayTableType.AddIdTable(parameters, roleIds, "roleIds");
 
         return QueryLight<LogView>(parameters, "cnfg_LogViews_SelectLightByRoles");
     }
@@ -475,7 +475,7 @@ public class LogViews : MessageViews
     {
         var parameters = new DynamicParameters();
 
-        IdArrayTableType.AddIdTable(parameters, roleIds);
+        IdArrayTableType.AddIdTable(parameters, roleIds, "roleIds");
 
         parameters.Add("@numberOfItems", numberOfItems);
         parameters.Add("@page", page);
@@ -486,7 +486,7 @@ public class LogViews : MessageViews
 
         if (!string.IsNullOrWhiteSpace(orderBy)) parameters.Add("@orderBy", orderBy);
 
-        IntArrayTableType.AddIntTable(parameters, tagIds);
+        IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
 
         return QueryLight<LogView>(parameters, "cnfg_LogViews_SelectLightByRoles");
     }
@@ -502,13 +502,13 @@ public class LogViews : MessageViews
     {
         var parameters = new DynamicParameters();
 
-        IdArrayTableType.AddIdTable(parameters, roleIds);
+        IdArrayTableType.AddIdTable(parameters, roleIds, "roleIds");
 
         // Unlike CountAll, the filter is always sent here, so an empty string reaches the
         // procedure as an empty string and not as a missing parameter.
         parameters.Add("@filter", filter);
 
-        IntArrayTableType.AddIntTable(parameters, tagIds);
+        IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
 
         return Count(parameters, "cnfg_LogViews_CountByRoles");
     }

@@ -31,13 +31,13 @@ namespace Gallerel.Libraries.DAL.Config
         /// are static and shared by every instance and every call, so any change to them would
         /// affect all later field queries.
         /// </summary>
-        private static readonly List<DisplayFieldType> MapifyDisplayFieldTypes = [DisplayFieldType.Type];
+        private static readonly List<DisplayFieldType> MapifyDisplayFieldTypes = [DisplayFieldType.MapifyField];
         /// <summary>
         /// Used instead when includeCustomMetaData is true, together with
         /// CustomMetaData.MapifySearchableTypes and the Mapify repository type, for both listing
         /// and counting fields.
         /// </summary>
-        private static readonly List<DisplayFieldType> MapifyAndCustomMetaDataDisplayFieldTypes = [DisplayFieldType.Type, DisplayFieldType.CustomMetaData];
+        private static readonly List<DisplayFieldType> MapifyAndCustomMetaDataDisplayFieldTypes = [DisplayFieldType.MapifyField, DisplayFieldType.CustomMetaData];
 
         /// <summary>
         /// Reader lists for QueryMultiSelect, built on first use by GetDataToFetch and reused for

@@ -116,12 +116,6 @@ namespace Gallerel.Libraries.DAL.Config
 			return Query(param, "cnfg_MessageTypes_SelectByServiceId").ToList();
 		}
 
-		[Obsolete("Use SelectById", true)]
-		public MessageType SelectByKey(int messageTypeId)
-		{
-			return SelectById(messageTypeId);
-		}
-
 		public MessageType SelectById(int messageTypeId)
 		{
 			var param = new DynamicParameters();

@@ -459,5 +459,11 @@ namespace Gallerel.Libraries.DAL.Config
 
             return QueryLight<MessageType>(p, "cnfg_MessageTypes_SelectLightByArticleId");
         }
+
+        [Obsolete("Use SelectById", true)]
+        public MessageType SelectByKey(int messageTypeId)
+        {
+            return SelectById(messageTypeId);
+        }
     }
 }

@@ -37,15 +37,15 @@ namespace Gallerel.Libraries.DAL.Config
         /// </summary>
         public List<Gallerel.Libraries.Model.Config.Metric> SelectValues(List<Gallerel.Libraries.Model.Config.Metric> metrics, Gallerel.Libraries.Model.Config.MetricIntervalTypes metricIntervalType, Gallerel.Libraries.Models.Generic.Base.Time.DateTimeRange dateTimeRange)
         {
-            var sqlParameters = new List<Microsoft.Data.SqlClient.SqlParameter>();
+            var sqlParameters = new List<global::Microsoft.Data.SqlClient.SqlParameter>();
 
             // Each metric must carry a MetricId, because reading Value on an empty nullable id
             // throws before any query runs.
             Gallerel.Libraries.DAL.TableTypes.IdArrayTableType.AddIdTable(sqlParameters, metrics.Select(m => m.MetricId.Value), "metricIds");
 
-            sqlParameters.Add(new Microsoft.Data.SqlClient.SqlParameter("@metricIntervalType", System.Data.SqlDbType.Int) { Value = System.Convert.ToInt32(metricIntervalType) });
-            sqlParameters.Add(new Microsoft.Data.SqlClient.SqlParameter("@dateTimeStart", System.Data.DbType.DateTime2) { Value = dateTimeRange.Start });
-            sqlParameters.Add(new Microsoft.Data.SqlClient.SqlParameter("@dateTimeEnd", System.Data.DbType.DateTime2) { Value = dateTimeRange.End });
+            sqlParameters.Add(new global::Microsoft.Data.SqlClient.SqlParameter("@metricIntervalType", System.Data.SqlDbType.Int) { Value = System.Convert.ToInt32(metricIntervalType) });
+            sqlParameters.Add(new global::Microsoft.Data.SqlClient.SqlParameter("@dateTimeStart", System.Data.DbType.DateTime2) { Value = dateTimeRange.Start });
+            sqlParameters.Add(new global::Microsoft.Data.SqlClient.SqlParameter("@dateTimeEnd", System.Data.DbType.DateTime2) { Value = dateTimeRange.End });
 
             // Results come back as a DataTable so the table type helper can map the rows onto the
             // metrics passed in, using the interval type.
@@ -61,11 +61,11 @@ namespace Gallerel.Libraries.DAL.Config
         {
             // No id filter is sent here, so the procedure decides which metrics in log points are
             // read for the range.
-            List<Microsoft.Data.SqlClient.SqlParameter>? sqlParameters = new List<Microsoft.Data.SqlClient.SqlParameter>()
+            List<global::Microsoft.Data.SqlClient.SqlParameter>? sqlParameters = new List<global::Microsoft.Data.SqlClient.SqlParameter>()
             {
-                new Microsoft.Data.SqlClient.SqlParameter("@metricIntervalType", System.Data.SqlDbType.Int) { Value = System.Convert.ToInt32(metricIntervalType) },
-                new Microsoft.Data.SqlClient.SqlParameter("@dateTimeStart", System.Data.DbType.DateTime2) { Value = dateTimeRange.Start },
-                new Microsoft.Data.SqlClient.SqlParameter("@dateTimeEnd", System.Data.DbType.DateTime2) { Value = dateTimeRange.End }
+                new global::Microsoft.Data.SqlClient.SqlParameter("@metricIntervalType", System.Data.SqlDbType.Int) { Value = System.Convert.ToInt32(metricIntervalType) },
+                new global::Microsoft.Data.SqlClient.SqlParameter("@dateTimeStart", System.Data.DbType.DateTime2) { Value = dateTimeRange.Start },
+                new global::Microsoft.Data.SqlClient.SqlParameter("@dateTimeEnd", System.Data.DbType.DateTime2) { Value = dateTimeRange.End }
 
             };
 
@@ -109,18 +109,18 @@ namespace Gallerel.Libraries.DAL.Config
         /// Parameters are attached by reference; a SqlParameter can belong to only one command at a
         /// time, so the same list cannot be reused on another command while this one is alive.
         /// </summary>
-        System.Data.DataTable QueryDataTable(List<Microsoft.Data.SqlClient.SqlParameter> p, string procedureName)
+        System.Data.DataTable QueryDataTable(List<global::Microsoft.Data.SqlClient.SqlParameter> p, string procedureName)
         {
             var dataTable = new System.Data.DataTable();
 
             using (var connection = CreateConnection())
-            using (var command = new Microsoft.Data.SqlClient.SqlCommand(procedureName, AsSqlConnection(connection)))
+            using (var command = new global::Microsoft.Data.SqlClient.SqlCommand(procedureName, AsSqlConnection(connection)))
             {
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 command.Parameters.AddRange(p.ToArray());
                 command.CommandTimeout = DefaultCommandTimeoutSeconds;
 
-                using (var adapter = new Microsoft.Data.SqlClient.SqlDataAdapter(command))
+                using (var adapter = new global::Microsoft.Data.SqlClient.SqlDataAdapter(command))
                 {
                     adapter.Fill(dataTable);
                 }
@@ -132,7 +132,7 @@ namespace Gallerel.Libraries.DAL.Config
         /// <summary>
         /// Queries metric values
         /// </summary>
-        List<Gallerel.Libraries.Model.Config.MetricValue> Query(List<Microsoft.Data.SqlClient.SqlParameter> sqlParameters, string procedureName, Gallerel.Libraries.Model.Config.MetricIntervalTypes metricIntervalType)
+        List<Gallerel.Libraries.Model.Config.MetricValue> Query(List<global::Microsoft.Data.SqlClient.SqlParameter> sqlParameters, string procedureName, Gallerel.Libraries.Model.Config.MetricIntervalTypes metricIntervalType)
         {
             var result = new List<Gallerel.Libraries.Model.Config.MetricValue>();
 

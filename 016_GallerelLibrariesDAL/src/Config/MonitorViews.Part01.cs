@@ -1,6 +1,6 @@
 using Dapper;
 
-using Gallerel.Libraries.DAL.Base.DataAccess;
+using static Gallerel.Libraries.DAL.Base.DataAccess;
 using Gallerel.Libraries.DAL.TableTypes;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
@@ -262,7 +262,7 @@ namespace Gallerel.Libraries.DAL.Config
                 InsertIntegrationsInMessageView(monitorView.MonitorViewId, monitorView.Integrations, correlationId);
 
                 // Tags
-                articleTagsDal.InsertOrUpdateTagsInMessageView(monitorView.MonitorViewId!.Value, monitorView.Tags, null, correlationId);
+                articleTagsDal.InsertOrUpdateTagsInMessageView(monitorView.MonitorViewId!.Value, ArticleTags.AsArticleTags(monitorView.Tags), null, correlationId);
 
                 // The view is read back inside the scope, so the result shows the uncommitted
                 // writes made on this transaction.
@@ -301,7 +301,7 @@ namespace Gallerel.Libraries.DAL.Config
                 // Tags, roles, alarms and columns no longer wanted are deleted before the view row
                 // is updated. The matching inserts run after the update and skip items that are
                 // already in the snapshot.
-                articleTagsDal.DeleteTagsInMessageView(monitorView.MonitorViewId!.Value, monitorView.Tags, currentTags, correlationId);
+                articleTagsDal.DeleteTagsInMessageView(monitorView.MonitorViewId!.Value, ArticleTags.AsArticleTags(monitorView.Tags), currentTags, correlationId);
 
                 DeleteRolesAndPermissions(monitorView, currentRoles, rolesDal, permissionsDal, correlationId);
 
@@ -340,7 +340,7 @@ namespace Gallerel.Libraries.DAL.Config
                 InsertIntegrationsInMessageView(monitorView.MonitorViewId, monitorView.Integrations, correlationId);
 
                 // Tags
-                articleTagsDal.InsertOrUpdateTagsInMessageView(monitorView.MonitorViewId!.Value, monitorView.Tags, currentTags, correlationId);
+                articleTagsDal.InsertOrUpdateTagsInMessageView(monitorView.MonitorViewId!.Value, ArticleTags.AsArticleTags(monitorView.Tags), currentTags, correlationId);
 
                 ts.Complete();
             }

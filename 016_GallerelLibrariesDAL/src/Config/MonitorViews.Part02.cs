@@ -1,6 +1,6 @@
 using Dapper;
 
-using Gallerel.Libraries.DAL.Base.DataAccess;
+using static Gallerel.Libraries.DAL.Base.DataAccess;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
 
@@ -102,7 +102,7 @@ namespace Gallerel.Libraries.DAL.Config
             // The list is copied so that it is a fixed snapshot while the deletes run. A null
             // oldAlarms or null Alarms throws here.
             foreach (var oldAlarmWhichIsNotInCurrentMonitorView in
-                oldAlarms.Except(monitorView.Alarms, new Alarm_Id_Comparer()).ToList())
+                oldAlarms.Except<Alarm>(monitorView.Alarms, new Alarm_Id_Comparer()).ToList())
             {
 
                 var d = new DynamicParameters();
@@ -145,7 +145,7 @@ namespace Gallerel.Libraries.DAL.Config
                      current.Alarms = new List<Alarm>();
                      current.Resources = new List<Resource>();
                      current.Roles = new List<Role>();
-                     current.Tags = new List<ArticleTag>();
+                     current.Tags = new List<Tag>();
                      monitorViews.Add(current);
 
                      // New Monitor View Object -> Reset Current Role
@@ -172,8 +172,8 @@ namespace Gallerel.Libraries.DAL.Config
                      currentRole.Users.Add(u);
 
                  // Add Tag
-                 if (at != null && !current.Tags.Any(v => v.ArticleTagId == at.ArticleTagId))
-                     current.Tags.Add(at);
+                 if (at != null && !current.Tags.Any(v => v.TagId == at.ArticleTagId))
+                     current.Tags.Add(ArticleTags.AsTag(at));
 
                  return current;
              }
@@ -261,7 +261,7 @@ namespace Gallerel.Libraries.DAL.Config
 
             // The column configuration is only sent when customizing. It must then be set, or the
             // read throws.
-            if (monitorView.ShowCustomizedColumns == CustomizedColumsConfigurationType.Yes_CustomizeColumns)
+            if (monitorView.ShowCustomizedColumns == CustomizedColumsConfigurationType.DisplayFieldConfiguration)
                 d.Add("@customizedColumnsOnDisplayFieldConfigurationId", monitorView.CustomizedColumnsDisplayFieldConfiguration.DisplayFieldConfigurationId);
             else
                 d.Add("@customizedColumnsOnDisplayFieldConfigurationId", null);

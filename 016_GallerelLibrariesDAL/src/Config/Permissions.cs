@@ -500,4 +500,27 @@ public class Permissions : Base.DataAccess
 
     return returnPermissions;
   }
+
+  /// <summary>
+  /// Without transaction deletes the in roles in object.
+  /// </summary>
+  /// <param name="roles">The roles.</param>
+  /// <param name="oldRoles">The old roles.</param>
+  internal void WithoutTransaction_DeleteInRolesInObject(List<Role> roles, List<Role> oldRoles, Guid correlationId)
+  {
+    foreach (Role oldRole in oldRoles)
+    {
+      // SingleOrDefault throws if the new roles contain the same RoleId twice. A
+      // role missing from the new list loses all of its old permissions.
+      var role = roles.SingleOrDefault(r => r.RoleId == oldRole.RoleId);
+      if (role != null)
+      {
+        WithoutTransaction_Delete(role.Permissions, oldRole.Permissions, correlationId);
+      }
+      else // Delete old roles.
+      {
+        WithoutTransaction_Delete(null, oldRole.Permissions, correlationId);
+      }
+    }
+  }
 }

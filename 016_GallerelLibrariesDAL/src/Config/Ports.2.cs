@@ -53,15 +53,6 @@ namespace Gallerel.Libraries.DAL.Config
             return Query(p, "cnfg_Ports_SelectAll");
         }
 
-        /// <summary>
-        /// Marked as an error, so any call to it fails to compile; it only forwards to SelectById.
-        /// </summary>
-        [Obsolete("Use SelectById", true)]
-        public Port? SelectByKey(int portId)
-        {
-            return SelectById(portId);
-        }
-
         public Port? SelectById(int portId)
         {
             var p = new DynamicParameters();

@@ -159,4 +159,13 @@ public class Ports : DataAccess
 
         return predicate;
     }
+
+    /// <summary>
+    /// Marked as an error, so any call to it fails to compile; it only forwards to SelectById.
+    /// </summary>
+    [Obsolete("Use SelectById", true)]
+    public Port? SelectByKey(int portId)
+    {
+        return SelectById(portId);
+    }
 }

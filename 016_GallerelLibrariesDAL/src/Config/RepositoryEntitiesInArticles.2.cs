@@ -106,12 +106,6 @@ namespace Gallerel.Libraries.DAL.Config
                 "cnfg_RepositoryEntitiesInArticle_SelectOrphans", connection);
         }
 
-        public virtual Task<List<RepositoryEntityInArticle>> SelectOrphansAsync()
-        {
-            return QueryAsync<RepositoryEntityInArticle>(new DynamicParameters(),
-                "cnfg_RepositoryEntitiesInArticle_SelectOrphans");
-        }
-
         /// <summary>
         /// Shared by both insert variants so the sync and async calls send identical parameters.
         /// </summary>

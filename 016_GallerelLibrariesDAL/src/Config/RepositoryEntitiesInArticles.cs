@@ -156,9 +156,9 @@ public class RepositoryEntitiesInArticles(string connectionString, string curren
         // its diagram to the diagram's set id.
         string? sql = entityType switch
         {
-            ArticleLinkEntityType.C4Node =>
+            ArticleLinkEntityType.C4DiagramNode =>
                 @"SELECT d.[C4DiagramSetId] FROM [dbo].[C4DiagramNodes] n INNER JOIN [dbo].[C4Diagrams] d ON d.[C4DiagramId] = n.[C4DiagramId] WHERE n.[C4DiagramNodeId] = @entityId",
-            ArticleLinkEntityType.C4Boundary =>
+            ArticleLinkEntityType.C4DiagramBoundary =>
                 @"SELECT d.[C4DiagramSetId] FROM [dbo].[C4DiagramBoundaries] b INNER JOIN [dbo].[C4Diagrams] d ON d.[C4DiagramId] = b.[C4DiagramId] WHERE b.[C4DiagramBoundaryId] = @entityId",
             _ => null
         };
@@ -207,5 +207,11 @@ public class RepositoryEntitiesInArticles(string connectionString, string curren
         parameters.Add("@correlationId", correlationId);
 
         return parameters;
+    }
+
+    public virtual Task<List<Gallerel.Libraries.Model.Config.RepositoryEntityInArticle>> SelectOrphansAsync()
+    {
+        return QueryAsync<Gallerel.Libraries.Model.Config.RepositoryEntityInArticle>(new DynamicParameters(),
+            "cnfg_RepositoryEntitiesInArticle_SelectOrphans");
     }
 }

@@ -274,28 +274,6 @@ public Resource SelectById(int resourceId)
     return resource;
 }
 
-/// <summary>
-///     Gets a specific <see cref="Resource" /> instance in the database filtered on a
-///     <see cref="Resource.Name" />
-/// </summary>
-/// <param name="name">The intended resource name (<see cref="Resource.Name" />).</param>
-/// <returns>
-///     <see cref="Resource" />
-/// </returns>
-public virtual Resource SelectByName(string name)
-{
-    var parameters = new DynamicParameters();
-
-    parameters.Add("@name", name);
-
-    // Returns null when no resource has this name. If several rows come back, only the first
-    // merged resource is kept.
-    var resource = QueryMultiSelect<Resource>(parameters, "cnfg_Resources_SelectByName",
-        GetDataToFetch_Single(), r => r.ResourceId.Value).FirstOrDefault();
-
-    return resource;
-}
-
 
 /// <summary>
 ///     Gets all <see cref="Resource" /> instances in the database linked to an Article
@@ -708,43 +686,6 @@ public List<Resource> SelectByIds(List<int> resourceIds)
 #endregion
 
 #region Create
-
-/// <summary>
-///     Inserts Resource object to the database.
-/// </summary>
-/// <param name="resource">The <see cref="Resource" /> that should be inserted to the database</param>
-/// <param name="correlationId">The user correlation id to be used in the audit log</param>
-/// <returns>
-///     Inserted <see cref="Resource" /> object. If inserted OK, <see cref="Resource.ResourceId" /> will be populated
-///     with a value representing the PK.
-/// </returns>
-public Resource Insert(Resource resource, Guid correlationId)
-{
-    // Create the dynamic parameters object used by Dapper.
-    var p = new DynamicParameters();
-
-    p.Add("@name", resource.Name);
-    p.Add("@description", resource.Description);
-    // MonitorAgent must not be null, since its id is read without a null check. A null Application
-    // or Category is simply not sent.
-    p.Add("@monitorAgentId", resource.MonitorAgent.MonitorAgentId);
-    if (resource.Application != null) p.Add("@applicationId", resource.Application.ApplicationId);
-    if (resource.Category != null) p.Add("@categoryId", resource.Category.CategoryId);
-    p.Add("@statusCode", resource.StatusCode);
-    p.Add("@logText", resource.LogText);
-    p.Add("@website", resource.WebSite);
-    p.Add("@expectedOkStatusCode", resource.ExpectedOkStatusCode);
-    p.Add("@expectedWarningStatusCode", resource.ExpectedWarningStatusCode);
-    p.Add("@expectedErrorStatusCode", resource.ExpectedErrorStatusCode);
-    p.Add("@expectedUnavailableStatusCode", resource.ExpectedUnavailableStatusCode);
-    p.Add("@domainUser", currentUser);
-    p.Add("@correlationId", correlationId);
-
-    // Execute it (insert Resource to database).
-    var what = Query(p, "cnfg_Resources_Insert").First();
-
-    return what;
-}
 
 /// <summary>
 ///     Inserts <see cref="Resources" /> objects collection (a <see cref="List{Resource}" />) to the database.

@@ -79,7 +79,7 @@ namespace Gallerel.Libraries.DAL.Config
             // rule is applied on the database side.
             p.Add("@andOperator", andOperator);
 
-            p.AddTagIdsFilter(tagIds);
+            AddTagIdsFilter(p, tagIds);
 
             // Uses the reader list that includes custom metadata. The key selector dereferences
             // ResourceId with !.Value, so a row mapped without a ResourceId throws.
@@ -125,7 +125,7 @@ namespace Gallerel.Libraries.DAL.Config
 
             p.Add("@andOperator", andOperator);
 
-            p.AddTagIdsFilter(tagIds);
+            AddTagIdsFilter(p, tagIds);
 
             return Count(p, "cnfg_Resources_CountAll");
         }
@@ -843,7 +843,7 @@ namespace Gallerel.Libraries.DAL.Config
             resource.AutoHealings ??= [];
 
             //Loop the difference between the two lists and delete those autoHealings
-            var differenceQuery = oldAutoHealings.Except(resource.AutoHealings, new Model.Config.Comparers.AutoHealing_Id_Comparer()).ToList();
+            var differenceQuery = oldAutoHealings.Except<AutoHealing>(resource.AutoHealings, new Model.Config.Comparers.AutoHealing_Id_Comparer()).ToList();
 
             var autoHealingData = new AutoHealings(connectionString, currentUser);
             foreach (var autoHealing in differenceQuery)
@@ -1019,5 +1019,64 @@ namespace Gallerel.Libraries.DAL.Config
             AddedToMonitorView = 1 << 1,
         }
 
+
+        /// <summary>
+        ///     Gets a specific <see cref="Resource" /> instance in the database filtered on a
+        ///     <see cref="Resource.Name" />
+        /// </summary>
+        /// <param name="name">The intended resource name (<see cref="Resource.Name" />).</param>
+        /// <returns>
+        ///     <see cref="Resource" />
+        /// </returns>
+        public virtual Resource SelectByName(string name)
+        {
+            var parameters = new DynamicParameters();
+
+            parameters.Add("@name", name);
+
+            // Returns null when no resource has this name. If several rows come back, only the first
+            // merged resource is kept.
+            var resource = QueryMultiSelect<Resource>(parameters, "cnfg_Resources_SelectByName",
+                GetDataToFetch_Single(), r => r.ResourceId.Value).FirstOrDefault();
+
+            return resource;
+        }
+
+        /// <summary>
+        ///     Inserts Resource object to the database.
+        /// </summary>
+        /// <param name="resource">The <see cref="Resource" /> that should be inserted to the database</param>
+        /// <param name="correlationId">The user correlation id to be used in the audit log</param>
+        /// <returns>
+        ///     Inserted <see cref="Resource" /> object. If inserted OK, <see cref="Resource.ResourceId" /> will be populated
+        ///     with a value representing the PK.
+        /// </returns>
+        public Resource Insert(Resource resource, Guid correlationId)
+        {
+            // Create the dynamic parameters object used by Dapper.
+            var p = new DynamicParameters();
+
+            p.Add("@name", resource.Name);
+            p.Add("@description", resource.Description);
+            // MonitorAgent must not be null, since its id is read without a null check. A null Application
+            // or Category is simply not sent.
+            p.Add("@monitorAgentId", resource.MonitorAgent.MonitorAgentId);
+            if (resource.Application != null) p.Add("@applicationId", resource.Application.ApplicationId);
+            if (resource.Category != null) p.Add("@categoryId", resource.Category.CategoryId);
+            p.Add("@statusCode", resource.StatusCode);
+            p.Add("@logText", resource.LogText);
+            p.Add("@website", resource.WebSite);
+            p.Add("@expectedOkStatusCode", resource.ExpectedOkStatusCode);
+            p.Add("@expectedWarningStatusCode", resource.ExpectedWarningStatusCode);
+            p.Add("@expectedErrorStatusCode", resource.ExpectedErrorStatusCode);
+            p.Add("@expectedUnavailableStatusCode", resource.ExpectedUnavailableStatusCode);
+            p.Add("@domainUser", currentUser);
+            p.Add("@correlationId", correlationId);
+
+            // Execute it (insert Resource to database).
+            var what = Query(p, "cnfg_Resources_Insert").First();
+
+            return what;
+        }
     }
 }

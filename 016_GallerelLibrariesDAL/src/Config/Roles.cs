@@ -79,7 +79,7 @@ public class Roles : DataAccess
         using (var connection = CreateConnection())
         {
             var listOfItems =
-                connection.Query<Role>(commandText: "cnfg_Roles_SelectByC4DiagramSetId", param: parameters,
+                connection.Query<Role>(sql: "cnfg_Roles_SelectByC4DiagramSetId", param: parameters,
                     commandType: CommandType.StoredProcedure)
                     .ToList();
 
@@ -385,7 +385,7 @@ public class Roles : DataAccess
         }
 
         // Except also drops duplicate ids, so each link is deleted once.
-        var toDelete = oldRoles.Except(roles, new Role_Id_Comparer()).ToList();
+        var toDelete = oldRoles.Except<Role>(roles, new Role_Id_Comparer()).ToList();
 
         foreach (var role in toDelete)
         {
@@ -434,7 +434,7 @@ public class Roles : DataAccess
             oldRoles = new List<Role>();
         }
 
-        var toDelete = oldRoles.Except(roles, new Role_Id_Comparer()).ToList();
+        var toDelete = oldRoles.Except<Role>(roles, new Role_Id_Comparer()).ToList();
 
         foreach (var role in toDelete)
         {
@@ -727,7 +727,7 @@ public class Roles : DataAccess
     private void DeleteUsersInRole(Role role, List<User> oldUsers, Guid correlationId)
     {
         //Delete users that are no longer in the new List of users
-        foreach (var user in oldUsers.Except(role.Users, new User_Id_Comparer()).ToList())
+        foreach (var user in oldUsers.Except<User>(role.Users, new User_Id_Comparer()).ToList())
         {
             var parameters = new DynamicParameters();
 
@@ -786,7 +786,7 @@ public class Roles : DataAccess
         Guid correlationId)
     {
         //Delete groups that are no longer in the new List of groups
-        foreach (var adg in oldActiveDirectoryGroups.Except(role.ActiveDirectoryGroups, new ActiveDirectoryGroup_Id_Comparer()).ToList())
+        foreach (var adg in oldActiveDirectoryGroups.Except<ActiveDirectoryGroup>(role.ActiveDirectoryGroups, new ActiveDirectoryGroup_Id_Comparer()).ToList())
         {
             var parameters = new DynamicParameters();
 

@@ -167,7 +167,7 @@ public class SearchFieldExpressions : DataAccess
 
                     sfe.SearchFieldExpressionType = sfet;
                     // The assembly is attached only when an expression type is present.
-                    sfe.SearchFieldExpressionType?.Assembly = sfeta;
+                    if (sfe.SearchFieldExpressionType != null) sfe.SearchFieldExpressionType.Assembly = sfeta;
 
                     searchFieldExpressions.Add(sfe);
 
@@ -183,8 +183,8 @@ public class SearchFieldExpressions : DataAccess
 
                 return current!;
             }, p,
-            true,
-            "SearchFieldExpressionTypeId,PluginGuid,MessageTypeId",
+            buffered: true,
+            splitOn: "SearchFieldExpressionTypeId,PluginGuid,MessageTypeId",
             commandType: System.Data.CommandType.StoredProcedure);
         }
 

@@ -478,17 +478,6 @@ public class SearchFields(string connectionString, string currentUser) : DataAcc
 	/// </summary>
 	/// <param name="searchFieldId">SearchFieldId</param>
 	/// <returns>Model item SearchField.</returns>
-	[Obsolete("Use SelectById", true)]
-	public SearchField SelectByKey(int searchFieldId)
-	{
-		return SelectById(searchFieldId);
-	}
-
-	/// <summary>
-	/// Selects SearchField based on SearchFieldId.
-	/// </summary>
-	/// <param name="searchFieldId">SearchFieldId</param>
-	/// <returns>Model item SearchField.</returns>
 	public SearchField SelectById(int searchFieldId)
 	{
 		DynamicParameters p = new DynamicParameters();

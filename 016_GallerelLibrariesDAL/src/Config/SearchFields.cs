@@ -74,9 +74,9 @@ namespace Gallerel.Libraries.DAL.Config
             _dataToFetchForMessageType = new List<DataAccess.QueryMultiSelectData<SearchField>>()
             {
                 this.MakeReadMethod<SearchField, SearchFieldDataType>(),
-                new(readMethod: ReadMathematicalOperators),
-                new(readMethod: ReadSearchFieldExpressions),
-                new(readMethod: ReadSearchFieldExpressionMessageTypes)
+                new(r: ReadMathematicalOperators),
+                new(r: ReadSearchFieldExpressions),
+                new(r: ReadSearchFieldExpressionMessageTypes)
             };
 
             return _dataToFetchForMessageType;
@@ -611,7 +611,7 @@ namespace Gallerel.Libraries.DAL.Config
                 this.MakeReadMethod<SearchField, SearchFieldExpression>(this.ReadExpressions),
                 this.MakeReadMethod<SearchField, MathematicalOperator>(),
                 this.MakeReadMethod<SearchField, MessageType>(this.ReadMessageTypes,
-                    nameOfList: "MessageTypesOnExpressions")
+                    propertyName: "MessageTypesOnExpressions")
             };
             return fetch;
         }
@@ -687,6 +687,17 @@ namespace Gallerel.Libraries.DAL.Config
                     }, "MessageTypeId")
                     .ToList();
             }
+        }
+
+        /// <summary>
+        /// Selects SearchField based on SearchFieldId.
+        /// </summary>
+        /// <param name="searchFieldId">SearchFieldId</param>
+        /// <returns>Model item SearchField.</returns>
+        [Obsolete("Use SelectById", true)]
+        public SearchField SelectByKey(int searchFieldId)
+        {
+            return SelectById(searchFieldId);
         }
     }
 }

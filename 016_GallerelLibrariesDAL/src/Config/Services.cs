@@ -371,7 +371,7 @@ namespace Gallerel.Libraries.DAL.Config
                 List<Resource> oldResources = null;
                 if (service.Resources != null)
                 {
-                    oldResources = r.SelectByServiceId(null, service.ServiceId.Value, -1, -1, true);
+                    oldResources = r.SelectByServiceId(ResourceAccess.All, service.ServiceId.Value, -1, -1, true);
                 }
 
                 //Remove Integrations
@@ -470,11 +470,11 @@ namespace Gallerel.Libraries.DAL.Config
 
             // The service id goes in as the receiver or the sender depending on its direction; any
             // other direction has no relations and returns an empty list.
-            if (service.Direction == Direction.Inbound || service.Direction == Direction.TwoWayReceive)
+            if (service.Direction == Direction.Receive || service.Direction == Direction.TwoWayReceive)
             {
                 p.Add("@receiveServiceId", service.ServiceId);
             }
-            else if (service.Direction == Direction.Outbound || service.Direction == Direction.TwoWaySend)
+            else if (service.Direction == Direction.Send || service.Direction == Direction.TwoWaySend)
             {
                 p.Add("@sendServiceId", service.ServiceId);
             }
@@ -965,7 +965,7 @@ namespace Gallerel.Libraries.DAL.Config
 
             // Contracts are matched by id; old contracts not in the new list are deleted outright,
             // not just unlinked.
-            var forDelete = oldTransportContracts.Except(service.TransportContracts, new Model.Config.Comparers.TransportContract_Id_Comparer()).ToList();
+            var forDelete = oldTransportContracts.Except<TransportContract>(service.TransportContracts, new Model.Config.Comparers.TransportContract_Id_Comparer()).ToList();
 
             var repository = new TransportContracts(base.connectionString, base.currentUser);
             foreach (var itemToDelete in forDelete)
@@ -1010,12 +1010,12 @@ namespace Gallerel.Libraries.DAL.Config
             // The new list for relations outside the system is picked by the service's own
             // direction, and the other list for relations within the system; with no send or
             // receive direction both are empty, so every old relation is deleted.
-            if (service.Direction == Direction.Inbound || service.Direction == Direction.TwoWayReceive)
+            if (service.Direction == Direction.Receive || service.Direction == Direction.TwoWayReceive)
             {
                 c1 = service.ServiceRelationsInbound;
                 c2 = service.ServiceRelationsOutbound;
             }
-            else if (service.Direction == Direction.Outbound || service.Direction == Direction.TwoWaySend)
+            else if (service.Direction == Direction.Send || service.Direction == Direction.TwoWaySend)
             {
                 c1 = service.ServiceRelationsOutbound;
                 c2 = service.ServiceRelationsInbound;
@@ -1026,10 +1026,10 @@ namespace Gallerel.Libraries.DAL.Config
                 c2 = new List<Service>();
             }
 
-            var forDelete = oldServiceRelations.Except(c1, new Model.Config.Comparers.Service_Id_Comparer()).ToList();
+            var forDelete = oldServiceRelations.Except<Service>(c1, new Model.Config.Comparers.Service_Id_Comparer()).ToList();
             this.DeleteServiceRelationsInList(service, false, forDelete, correlationId);
 
-            var forDelete2 = oldServiceRelationsWithinSystem.Except(c2, new Model.Config.Comparers.Service_Id_Comparer()).ToList();
+            var forDelete2 = oldServiceRelationsWithinSystem.Except<Service>(c2, new Model.Config.Comparers.Service_Id_Comparer()).ToList();
             this.DeleteServiceRelationsInList(service, true, forDelete2, correlationId);
         }
 
@@ -1048,12 +1048,12 @@ namespace Gallerel.Libraries.DAL.Config
 
                 // The sender and receiver columns follow this service's direction; a relation to
                 // delete on a service with no send or receive direction throws.
-                if (service.Direction == Direction.Outbound || service.Direction == Direction.TwoWaySend)
+                if (service.Direction == Direction.Send || service.Direction == Direction.TwoWaySend)
                 {
                     serviceIdSend = service.ServiceId;
                     serviceIdReceive = serviceRelation.ServiceId;
                 }
-                else if (service.Direction == Direction.Inbound || service.Direction == Direction.TwoWayReceive)
+                else if (service.Direction == Direction.Receive || service.Direction == Direction.TwoWayReceive)
                 {
                     serviceIdSend = serviceRelation.ServiceId;
                     serviceIdReceive = service.ServiceId;
@@ -1142,7 +1142,7 @@ namespace Gallerel.Libraries.DAL.Config
                 // other pairing throws and rolls back the transaction.
                 if (!withinSystem && service.IsOutboundWithinSystem == false) //Within BusinessArea
                 {
-                    if (service.Direction == Direction.Outbound && serviceRelation.Direction == Direction.Inbound ||
+                    if (service.Direction == Direction.Send && serviceRelation.Direction == Direction.Receive ||
                         service.Direction == Direction.TwoWaySend && serviceRelation.Direction == Direction.TwoWayReceive)
                     {
                         serviceIdSend = service.ServiceId;
@@ -1155,7 +1155,7 @@ namespace Gallerel.Libraries.DAL.Config
                 }
                 else if (!withinSystem && service.IsInboundWithinSystem == false)
                 {
-                    if (serviceRelation.Direction == Direction.Outbound && service.Direction == Direction.Inbound ||
+                    if (serviceRelation.Direction == Direction.Send && service.Direction == Direction.Receive ||
                         serviceRelation.Direction == Direction.TwoWaySend && service.Direction == Direction.TwoWayReceive)
                     {
                         serviceIdSend = serviceRelation.ServiceId;
@@ -1170,9 +1170,9 @@ namespace Gallerel.Libraries.DAL.Config
                 {
                     // Within the system, a service that is outbound within the system must itself
                     // be a receiver and is linked to a sending service.
-                    if (service.Direction == Direction.Inbound || service.Direction == Direction.TwoWayReceive)
+                    if (service.Direction == Direction.Receive || service.Direction == Direction.TwoWayReceive)
                     {
-                        if (serviceRelation.Direction == Direction.Outbound || serviceRelation.Direction == Direction.TwoWaySend)
+                        if (serviceRelation.Direction == Direction.Send || serviceRelation.Direction == Direction.TwoWaySend)
                         {
                             serviceIdSend = serviceRelation.ServiceId;
                             serviceIdReceive = service.ServiceId;
@@ -1189,9 +1189,9 @@ namespace Gallerel.Libraries.DAL.Config
                 }
                 else if (withinSystem && service.IsInboundWithinSystem == true)
                 {
-                    if (serviceRelation.Direction == Direction.Inbound || serviceRelation.Direction == Direction.TwoWayReceive)
+                    if (serviceRelation.Direction == Direction.Receive || serviceRelation.Direction == Direction.TwoWayReceive)
                     {
-                        if (service.Direction == Direction.Outbound || service.Direction == Direction.TwoWaySend)
+                        if (service.Direction == Direction.Send || service.Direction == Direction.TwoWaySend)
                         {
                             serviceIdSend = service.ServiceId;
                             serviceIdReceive = serviceRelation.ServiceId;

@@ -410,9 +410,9 @@ public class SharedAssetRepository(string connectionString, string currentUser) 
         // Only Html maps to the card item type. For example, an Html asset gets
         // SharedCardTagInItem, while any other kind, or a missing asset, gets
         // SharedImageTagInItem.
-        parameters.Add("@itemType", assetKind == AssetKind.Html
-            ? (int)ConfigItemTypes.SharedCardTagInItem
-            : (int)ConfigItemTypes.SharedImageTagInItem);
+        parameters.Add("@itemType", assetKind == AssetKind.File
+            ? (int)ConfigItemTypes.FileAsset
+            : (int)ConfigItemTypes.ImageAsset);
         parameters.Add(DomainUserParameterName, currentUser);
         parameters.Add(CorrelationIdParameterName, correlationId);
 
@@ -432,7 +432,7 @@ public class SharedAssetRepository(string connectionString, string currentUser) 
 
         // The asset's kind is not looked up here, so both item types are cleared with two separate
         // calls. If the second call fails, the first deletion has already run.
-        foreach (var itemType in new[] { ConfigItemTypes.SharedImageTagInItem, ConfigItemTypes.SharedCardTagInItem })
+        foreach (var itemType in new[] { ConfigItemTypes.ImageAsset, ConfigItemTypes.FileAsset })
         {
             // A new parameter set is built on each pass so the item type of one call does not
             // carry into the next.
@@ -465,9 +465,9 @@ public class SharedAssetRepository(string connectionString, string currentUser) 
         var parameters = new DynamicParameters();
         parameters.Add("@tagId", tagId);
         parameters.Add("@itemId", sharedAssetId);
-        parameters.Add("@itemType", assetKind == AssetKind.Html
-            ? (int)ConfigItemTypes.SharedCardTagInItem
-            : (int)ConfigItemTypes.SharedImageTagInItem);
+        parameters.Add("@itemType", assetKind == AssetKind.File
+            ? (int)ConfigItemTypes.FileAsset
+            : (int)ConfigItemTypes.ImageAsset);
         parameters.Add(DomainUserParameterName, currentUser);
         parameters.Add(CorrelationIdParameterName, correlationId);
 

@@ -3,7 +3,6 @@ using Gallerel.Libraries.DAL.Base;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Model.Config.Interfaces;
-using Gallerel.Libraries.Model.Generic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -50,7 +50,7 @@ namespace Gallerel.Libraries.DAL.Config
             // Uses the same procedure as the usage-aware overload, but with includeUses false and
             // no extra read step, so only tags are returned.
             var p = MakeSearchParams(numberOfItems, page, filter, orderBy, includeDeleted, includeUses: false);
-            return QueryMultiSelect<Tag>(p, "cnfg_Tags_Search", null);
+            return QueryMultiSelect<Tag>(p, "cnfg_Tags_Search", null, null);
         }
 
         public List<Tag> Search(out Dictionary<int, List<TagUsage>> includeUses, int numberOfItems, int page, string filter = "",

@@ -281,7 +281,7 @@ namespace Gallerel.Libraries.DAL.Config
             }
 
             // Delete removed end points
-            var deletedEndPoints = oldEndPoints.Except(transportContract.EndPoints, new EndPoint_Id_Comparer()).ToList();
+            var deletedEndPoints = oldEndPoints.Except<EndPoint>(transportContract.EndPoints, new EndPoint_Id_Comparer()).ToList();
 
             foreach (var endPoint in deletedEndPoints)
             {
@@ -305,7 +305,7 @@ namespace Gallerel.Libraries.DAL.Config
 
 
             // Delete removed message types
-            var deletedMessageTypes = oldMessageTypes.Except(transportContract.MessageTypes, new MessageType_Id_Comparer()).ToList();
+            var deletedMessageTypes = oldMessageTypes.Except<MessageType>(transportContract.MessageTypes, new MessageType_Id_Comparer()).ToList();
 
             foreach (var messageType in deletedMessageTypes)
             {

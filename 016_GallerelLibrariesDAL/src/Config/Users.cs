@@ -155,7 +155,7 @@ public class Users(string connectionString, string currentUser) : DataAccess(con
 	{
 		// Roles held before but absent from the requested list are removed; this throws if
 		// user.Roles is null.
-		var useRolesToRemove = oldRoles!.Except(user.Roles!, new Role_Id_Comparer()).ToList();
+		var useRolesToRemove = oldRoles!.Except<Role>(user.Roles!, new Role_Id_Comparer()).ToList();
 
 		foreach (var roleToRemove in useRolesToRemove)
 		{

@@ -38,12 +38,12 @@ namespace Gallerel.Libraries.DAL.Helpers
             { ConfigItemTypes.LogPoint, "{0}.[LogPointId]" },
             { ConfigItemTypes.Article, "{0}.[ArticleId]" },
             { ConfigItemTypes.ArticleTag, "{0}.[ArticleTagId]" },
-            { ConfigItemTypes.MessageViewSearch, "{0}.[MessageViewId]" },
-            { ConfigItemTypes.MessageViewLog, "{0}.[MessageViewId]" },
+            { ConfigItemTypes.MonitorView, "{0}.[MessageViewId]" },
+            { ConfigItemTypes.LogView, "{0}.[MessageViewId]" },
             { ConfigItemTypes.Role, "{0}.[RoleId]" },
-            { ConfigItemTypes.Source, "{0}.[SourceId]" },
+            { ConfigItemTypes.MonitorAgent, "{0}.[SourceId]" },
             {
-                ConfigItemTypes.SourceConfigurationBackup,
+                ConfigItemTypes.MonitorAgentConfigurationBackup,
                 "{0}.[SourceConfigurationBackupId]"
             }
         };
@@ -79,24 +79,24 @@ namespace Gallerel.Libraries.DAL.Helpers
                 ConfigId[ConfigItemTypes.ArticleTag] + ",{0}.[Name]," + ActiveDeletedProperties
             },
             {
-                ConfigItemTypes.MessageViewSearch,
-                ConfigId[ConfigItemTypes.MessageViewSearch] + ",{0}.[ShowCustomizedColumns],{0}.[MessageViewType]," + StandardProperties
+                ConfigItemTypes.MonitorView,
+                ConfigId[ConfigItemTypes.MonitorView] + ",{0}.[ShowCustomizedColumns],{0}.[MessageViewType]," + StandardProperties
             },
             {
-                ConfigItemTypes.MessageViewLog,
-                ConfigId[ConfigItemTypes.MessageViewLog] + ",{0}.[ShowLogText],{0}.[ShowIntegrations],{0}.[ShowSystems],{0}.[ShowServices],{0}.[ShowEndpoints],{0}.[ShowLogAgentSources] AS [ShowLogAgents],{0}.[ShowSearchFields],{0}.[ShowRestrictedSearchFields],{0}.[ShowMessageTypes],{0}.[ShowSeqNo],{0}.[ShowCustomizedColumns],{0}.[DisplaySearchFieldsCollapsed],{0}.[SearchByProcessingStateAllowed],{0}.[SearchByLogStatusAllowed],{0}.[SearchByLocalInterchangeIdAllowed],{0}.[AutoStartSearch],{0}.[MessageViewType],{0}.[LockGroupOnDefaultSearchField] AS [LockGroupByFields],{0}.[GroupByLazyLoading],{0}.[GroupDisplayCollapsed],{0}.[GroupDisplaySummary]," + StandardProperties
+                ConfigItemTypes.LogView,
+                ConfigId[ConfigItemTypes.LogView] + ",{0}.[ShowLogText],{0}.[ShowIntegrations],{0}.[ShowSystems],{0}.[ShowServices],{0}.[ShowEndpoints],{0}.[ShowLogAgentSources] AS [ShowLogAgents],{0}.[ShowSearchFields],{0}.[ShowRestrictedSearchFields],{0}.[ShowMessageTypes],{0}.[ShowSeqNo],{0}.[ShowCustomizedColumns],{0}.[DisplaySearchFieldsCollapsed],{0}.[SearchByProcessingStateAllowed],{0}.[SearchByLogStatusAllowed],{0}.[SearchByLocalInterchangeIdAllowed],{0}.[AutoStartSearch],{0}.[MessageViewType],{0}.[LockGroupOnDefaultSearchField] AS [LockGroupByFields],{0}.[GroupByLazyLoading],{0}.[GroupDisplayCollapsed],{0}.[GroupDisplaySummary]," + StandardProperties
             },
             {
                 ConfigItemTypes.Role,
                 ConfigId[ConfigItemTypes.Role] + ",{0}.[Name],{0}.[Description]," + ActiveDeletedProperties
             },
             {
-                ConfigItemTypes.Source,
-                GetConvertedId(ConfigItemTypes.Source) + ",{0}.[LastPing],{0}.[PollingInterval],{0}.[Timeout],{0}.[RetryCount],{0}.[RetryInterval],{0}.[Server],{0}.[Environment],{0}.[Version],{0}.[AgentType],{0}.[IsSupportingMetrics],{0}.[IsSupportingDynamicValues],{0}.[LogText]," + ConfigCreatedChangedProperties
+                ConfigItemTypes.MonitorAgent,
+                GetConvertedId(ConfigItemTypes.MonitorAgent) + ",{0}.[LastPing],{0}.[PollingInterval],{0}.[Timeout],{0}.[RetryCount],{0}.[RetryInterval],{0}.[Server],{0}.[Environment],{0}.[Version],{0}.[AgentType],{0}.[IsSupportingMetrics],{0}.[IsSupportingDynamicValues],{0}.[LogText]," + ConfigCreatedChangedProperties
             },
             {
-                ConfigItemTypes.SourceConfigurationBackup,
-                GetConvertedId(ConfigItemTypes.SourceConfigurationBackup) + ",{0}.[Hash],{0}.[Size],{0}.[Version],{0}.[Pinned],{0}.[Comment]," + ConfigCreatedChangedProperties
+                ConfigItemTypes.MonitorAgentConfigurationBackup,
+                GetConvertedId(ConfigItemTypes.MonitorAgentConfigurationBackup) + ",{0}.[Hash],{0}.[Size],{0}.[Version],{0}.[Pinned],{0}.[Comment]," + ConfigCreatedChangedProperties
             }
         };
 
@@ -161,8 +161,8 @@ namespace Gallerel.Libraries.DAL.Helpers
                     }
                 },
                 {
-                    new KeyValuePair<ConfigItemTypes, ConfigItemTypes>(ConfigItemTypes.SourceConfigurationBackup,
-                        ConfigItemTypes.Source),
+                    new KeyValuePair<ConfigItemTypes, ConfigItemTypes>(ConfigItemTypes.MonitorAgentConfigurationBackup,
+                        ConfigItemTypes.MonitorAgent),
                     new List<string>
                     {
                         "{0} [Sources] AS {2} ON {2}.[SourceId] = {1}.[SourceId]"
@@ -197,12 +197,12 @@ namespace Gallerel.Libraries.DAL.Helpers
             { ConfigItemTypes.LogPoint, "[LogPoints] AS {0}" },
             { ConfigItemTypes.Article, "[Articles] AS {0}" },
             { ConfigItemTypes.ArticleTag, "[ArticleTags] AS {0}" },
-            { ConfigItemTypes.MessageViewSearch, "[MessageViews] AS {0}" },
-            { ConfigItemTypes.MessageViewLog, "[MessageViews] AS {0}" },
+            { ConfigItemTypes.MonitorView, "[MessageViews] AS {0}" },
+            { ConfigItemTypes.LogView, "[MessageViews] AS {0}" },
             { ConfigItemTypes.Role, "[Roles] AS {0}" },
-            { ConfigItemTypes.Source, "[Sources] AS {0}" },
+            { ConfigItemTypes.MonitorAgent, "[Sources] AS {0}" },
             {
-                ConfigItemTypes.SourceConfigurationBackup,
+                ConfigItemTypes.MonitorAgentConfigurationBackup,
                 "[SourceConfigurationBackups] AS {0}"
             }
         };
@@ -218,22 +218,22 @@ namespace Gallerel.Libraries.DAL.Helpers
             { ConfigItemTypes.LogPoint, "LP" },
             { ConfigItemTypes.Article, "A" },
             { ConfigItemTypes.ArticleTag, "AT" },
-            { ConfigItemTypes.MessageViewSearch, "MV" },
-            { ConfigItemTypes.MessageViewLog, "LV" },
+            { ConfigItemTypes.MonitorView, "MV" },
+            { ConfigItemTypes.LogView, "LV" },
             { ConfigItemTypes.Role, "R" },
-            { ConfigItemTypes.Source, "MA" },
-            { ConfigItemTypes.SourceConfigurationBackup, "MACB" }
+            { ConfigItemTypes.MonitorAgent, "MA" },
+            { ConfigItemTypes.MonitorAgentConfigurationBackup, "MACB" }
         };
 
         private static string GetConvertedId(ConfigItemTypes configItemTypes)
         {
             var convertId = string.Empty;
 
-            if (configItemTypes == ConfigItemTypes.Source)
+            if (configItemTypes == ConfigItemTypes.MonitorAgent)
             {
                 convertId = " AS [MonitorAgentId]";
             }
-            else if (configItemTypes == ConfigItemTypes.SourceConfigurationBackup)
+            else if (configItemTypes == ConfigItemTypes.MonitorAgentConfigurationBackup)
             {
                 convertId = " AS [MonitorAgentConfigurationBackupId]";
             }
@@ -436,7 +436,7 @@ namespace Gallerel.Libraries.DAL.Helpers
                 {
                     return shortName + ".[Title]";
                 }
-                else if (defaultType == ConfigItemTypes.SourceConfigurationBackup)
+                else if (defaultType == ConfigItemTypes.MonitorAgentConfigurationBackup)
                 {
                     return shortName + ".[Created]";
                 }
@@ -517,11 +517,11 @@ namespace Gallerel.Libraries.DAL.Helpers
             List<string> join)
         {
             var where = new List<string>();
-            if (type == ConfigItemTypes.MessageViewSearch)
+            if (type == ConfigItemTypes.MonitorView)
             {
                 where.Add(shortName + ".[MessageViewType] = 2");
             }
-            else if (type == ConfigItemTypes.MessageViewLog)
+            else if (type == ConfigItemTypes.LogView)
             {
                 where.Add(shortName + ".[MessageViewType] < 2");
             }
@@ -562,11 +562,11 @@ namespace Gallerel.Libraries.DAL.Helpers
                         {
                             ArticleWhere(shortName, where, join, group);
                         }
-                        else if (type == ConfigItemTypes.MessageViewSearch)
+                        else if (type == ConfigItemTypes.MonitorView)
                         {
                             MonitorViewWhere(shortName, where, join, group);
                         }
-                        else if (type == ConfigItemTypes.SourceConfigurationBackup)
+                        else if (type == ConfigItemTypes.MonitorAgentConfigurationBackup)
                         {
                             MonitorAgentConfigurationBackupWhere(shortName, where, join, group);
                         }
@@ -816,14 +816,14 @@ namespace Gallerel.Libraries.DAL.Helpers
             {
                 foreach (var innerGroup in group.Cast<ItemWhere>().GroupBy(qw => qw.Type))
                 {
-                    if (innerGroup.Key == ConfigItemTypes.SourceConfigurationBackup)
+                    if (innerGroup.Key == ConfigItemTypes.MonitorAgentConfigurationBackup)
                     {
                         CreateItemWhere(shortName, where, innerGroup, "SourceConfigurationBackupId");
                     }
-                    else if (innerGroup.Key == ConfigItemTypes.Source)
+                    else if (innerGroup.Key == ConfigItemTypes.MonitorAgent)
                     {
-                        var joinShortName = GetShortName(ConfigItemTypes.Source);
-                        var joinTable = GetTable(ConfigItemTypes.Source, joinShortName);
+                        var joinShortName = GetShortName(ConfigItemTypes.MonitorAgent);
+                        var joinTable = GetTable(ConfigItemTypes.MonitorAgent, joinShortName);
                         join.Add(string.Format($"JOIN {joinTable} ON {joinShortName}.[SourceId] = {shortName}.[SourceId]"));
                         CreateItemWhere(joinShortName, where, innerGroup, "SourceId");
                     }
@@ -837,14 +837,14 @@ namespace Gallerel.Libraries.DAL.Helpers
             {
                 foreach (var innerGroup in group.Cast<ItemIdWhere>().GroupBy(qw => qw.Type))
                 {
-                    if (innerGroup.Key == ConfigItemTypes.SourceConfigurationBackup)
+                    if (innerGroup.Key == ConfigItemTypes.MonitorAgentConfigurationBackup)
                     {
                         CreateItemIdWhere(shortName, where, innerGroup, "SourceConfigurationBackupId");
                     }
-                    else if (innerGroup.Key == ConfigItemTypes.Source)
+                    else if (innerGroup.Key == ConfigItemTypes.MonitorAgent)
                     {
-                        var joinShortName = GetShortName(ConfigItemTypes.Source);
-                        var joinTable = GetTable(ConfigItemTypes.Source, joinShortName);
+                        var joinShortName = GetShortName(ConfigItemTypes.MonitorAgent);
+                        var joinTable = GetTable(ConfigItemTypes.MonitorAgent, joinShortName);
                         join.Add(string.Format($"JOIN {joinTable} ON {joinShortName}.[SourceId] = {shortName}.[SourceId]"));
                         CreateItemIdWhere(joinShortName, where, innerGroup, "SourceId");
                     }
@@ -868,7 +868,7 @@ namespace Gallerel.Libraries.DAL.Helpers
             {
                 foreach (var innerGroup in group.Cast<ItemWhere>().GroupBy(qw => qw.Type))
                 {
-                    if (innerGroup.Key == ConfigItemTypes.MessageViewSearch)
+                    if (innerGroup.Key == ConfigItemTypes.MonitorView)
                     {
                         CreateItemWhere(shortName, where, innerGroup, "MessageViewId");
                     }
@@ -898,7 +898,7 @@ namespace Gallerel.Libraries.DAL.Helpers
             {
                 foreach (var innerGroup in group.Cast<ItemIdWhere>().GroupBy(qw => qw.Type))
                 {
-                    if (innerGroup.Key == ConfigItemTypes.MessageViewSearch)
+                    if (innerGroup.Key == ConfigItemTypes.MonitorView)
                     {
                         CreateItemIdWhere(shortName, where, innerGroup, "MessageViewId");
                     }
@@ -1041,7 +1041,7 @@ namespace Gallerel.Libraries.DAL.Helpers
                 {
                     if (string.IsNullOrEmpty(iw.Name) == false &&
                         string.IsNullOrEmpty(iw.Description) == false &&
-                        iw.Name.Compare(iw.Description))
+                        Strings.Compare(iw.Name, iw.Description))
                     {
                         where.Add(CreateLikeEscaped($"({shortName}.[Name] {{0}} OR {shortName}.[Description] {{0}})",
                             iw.Name));

@@ -214,7 +214,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.Integration, ArticleLinkEntityType.Integration),
                                alias: "ILA",
                                joinColumn: ColumnNames[MapType.Integration],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -226,7 +226,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.System, ArticleLinkEntityType.System),
                                alias: "SYLA",
                                joinColumn: ColumnNames[MapType.System],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -236,7 +236,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.Service, ArticleLinkEntityType.Service),
                                alias: "SVLA",
                                joinColumn: ColumnNames[MapType.Service],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -247,17 +247,17 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.Messagetype, ArticleLinkEntityType.MessageType),
                                alias: "MTLA",
                                joinColumn: ColumnNames[MapType.Messagetype],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
         result[(MapType.Endpoint, MapType.Article)] = new DBRelationList(MapType.Endpoint,
             relation: new List<DBRelation>
             {
-                new DBRelation(table: BuildArticleLinkSourceSql(MapType.Endpoint, ArticleLinkEntityType.Endpoint),
+                new DBRelation(table: BuildArticleLinkSourceSql(MapType.Endpoint, ArticleLinkEntityType.EndPoint),
                                alias: "EPLA",
                                joinColumn: ColumnNames[MapType.Endpoint],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -267,7 +267,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.Domain, ArticleLinkEntityType.Domain),
                                alias: "DOLA",
                                joinColumn: ColumnNames[MapType.Domain],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -279,7 +279,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.Resource, ArticleLinkEntityType.Resource),
                                alias: "RIA",
                                joinColumn: ColumnNames[MapType.Resource],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -289,7 +289,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.Application, ArticleLinkEntityType.Application),
                                alias: "AIA",
                                joinColumn: ColumnNames[MapType.Application],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -299,7 +299,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildArticleLinkSourceSql(MapType.Category, ArticleLinkEntityType.Category),
                                alias: "CIA",
                                joinColumn: ColumnNames[MapType.Category],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.Article)
             });
 
@@ -335,7 +335,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(table: BuildAssetArticleReferenceSourceSql(AssetKind.Image),
                                alias: "ARIMG",
                                joinColumn: ColumnNames[MapType.Article],
-                               enterpriseOnly: false),
+                               useNoLock: false),
                 new DBRelation(MapType.AssetArticleReference)
             });
 
@@ -348,7 +348,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                                                new DBRelation(table: BuildAssetArticleReferenceSourceSql(AssetKind.File),
                                                               alias: "ARFIL",
                                                               joinColumn: ColumnNames[MapType.Article],
-                                                              enterpriseOnly: false),
+                                                              useNoLock: false),
                                                new DBRelation(MapType.FileAssetArticleReference)
                                            });
 
@@ -361,7 +361,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                             new DBRelation(table: BuildComponentTypeBridgeSql(MapType.Messagetype),
                                            alias: "MTCTSRC",
                                            joinColumn: ColumnNames[MapType.Messagetype],
-                                           enterpriseOnly: false),
+                                           useNoLock: false),
                             new DBRelation(MapType.Componenttype)
                         });
 
@@ -371,7 +371,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                             new DBRelation(table: BuildComponentTypeBridgeSql(MapType.Endpoint),
                                            alias: "EPCTSRC",
                                            joinColumn: ColumnNames[MapType.Endpoint],
-                                           enterpriseOnly: false),
+                                           useNoLock: false),
                             new DBRelation(MapType.Componenttype)
                         });
 
@@ -381,7 +381,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                             new DBRelation(table: BuildComponentTypeBridgeSql(MapType.Service),
                                            alias: "SCTSRC",
                                            joinColumn: ColumnNames[MapType.Service],
-                                           enterpriseOnly: false),
+                                           useNoLock: false),
                             new DBRelation(MapType.Componenttype)
                         });
 
@@ -393,7 +393,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                             new DBRelation(table: BuildComponentTypeBridgeSql(MapType.System),
                                            alias: "SYCTSRC",
                                            joinColumn: ColumnNames[MapType.System],
-                                           enterpriseOnly: false),
+                                           useNoLock: false),
                             new DBRelation(MapType.Componenttype)
                         });
 
@@ -403,7 +403,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                             new DBRelation(table: BuildComponentTypeBridgeSql(MapType.Integration),
                                            alias: "ICTSRC",
                                            joinColumn: ColumnNames[MapType.Integration],
-                                           enterpriseOnly: false),
+                                           useNoLock: false),
                             new DBRelation(MapType.Componenttype)
                         });
 
@@ -414,7 +414,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                             new DBRelation(table: BuildComponentTypeBridgeSql(MapType.Domain),
                                            alias: "DCTSRC",
                                            joinColumn: ColumnNames[MapType.Domain],
-                                           enterpriseOnly: false),
+                                           useNoLock: false),
                             new DBRelation(MapType.Componenttype)
                         });
 
@@ -437,11 +437,11 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
         result[(MapType.C4Diagram, MapType.System)] = new DBRelationList(MapType.C4Diagram,
                                                                             relation: new List<DBRelation>
                                                                             {
-                                                                                new DBRelation(table: BuildC4DiagramNodeEntityBridgeSql(C4NodeEntityType.SystemEndpoint,
+                                                                                new DBRelation(table: BuildC4DiagramNodeEntityBridgeSql(C4NodeEntityType.System,
                                                                                                                                         ColumnNames[MapType.System]),
                                                                                                alias: "C4DNSY",
                                                                                                joinColumn: ColumnNames[MapType.C4Diagram],
-                                                                                               enterpriseOnly: false),
+                                                                                               useNoLock: false),
                                                                                 new DBRelation(MapType.System)
                                                                             });
 
@@ -454,7 +454,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                                                                                                                                          ColumnNames[MapType.Service]),
                                                                                                 alias: "C4DNS",
                                                                                                 joinColumn: ColumnNames[MapType.C4Diagram],
-                                                                                                enterpriseOnly: false),
+                                                                                                useNoLock: false),
                                                                                  new DBRelation(MapType.Service)
                                                                              });
 
@@ -467,7 +467,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                                                                                                                                              ColumnNames[MapType.Integration]),
                                                                                                     alias: "C4DNI",
                                                                                                     joinColumn: ColumnNames[MapType.C4Diagram],
-                                                                                                    enterpriseOnly: false),
+                                                                                                    useNoLock: false),
                                                                                      new DBRelation(MapType.Integration)
                                                                                  });
 
@@ -488,7 +488,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                             new DBRelation(table: BuildC4DiagramNodeArticleSourceSql(),
                                            alias: "C4DNA",
                                            joinColumn: ColumnNames[MapType.C4Diagram],
-                                           enterpriseOnly: false),
+                                           useNoLock: false),
                             new DBRelation(MapType.Article)
                         });
 
@@ -515,7 +515,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildResourcesInMonitorViewsSourceSql(ColumnNames[MapType.Resource]),
                                        alias: "MVR",
                                        joinColumn: ColumnNames[MapType.Monitorview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Resource)
                     });
 
@@ -525,7 +525,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildResourcesInMonitorViewsSourceSql(ColumnNames[MapType.Application]),
                                        alias: "MVA",
                                        joinColumn: ColumnNames[MapType.Monitorview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Application)
                     });
 
@@ -535,7 +535,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildResourcesInMonitorViewsSourceSql(ColumnNames[MapType.Category]),
                                        alias: "MVC",
                                        joinColumn: ColumnNames[MapType.Monitorview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Category)
                     });
 
@@ -558,7 +558,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildMessageViewProjectedSourceSql("[CustomizedColumnsOnDisplayFieldConfigurationId]", ColumnNames[MapType.Displayfieldconfiguration]),
                                        alias: "MVDFC",
                                        joinColumn: ColumnNames[MapType.Monitorview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Displayfieldconfiguration)
                     });
 
@@ -577,7 +577,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildResourcesInMonitorViewsSourceSql(ColumnNames[MapType.Source]),
                                        alias: "MVS",
                                        joinColumn: ColumnNames[MapType.Monitorview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Source)
                     });
 
@@ -630,7 +630,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildMessageViewProjectedSourceSql("[CustomizedColumnsOnDisplayFieldConfigurationId]", ColumnNames[MapType.Displayfieldconfiguration]),
                                        alias: "LVDFC",
                                        joinColumn: ColumnNames[MapType.Logview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Displayfieldconfiguration)
                     });
 
@@ -642,7 +642,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildEffectiveLogViewDisplayFieldSourceSql(),
                                        alias: "LVDF",
                                        joinColumn: ColumnNames[MapType.Logview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Displayfield)
                     });
 
@@ -654,7 +654,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelation(table: BuildMessageViewProjectedSourceSql(ColumnNames[MapType.Timeintervalconfig], ColumnNames[MapType.Timeintervalconfig]),
                                        alias: "LVTIC",
                                        joinColumn: ColumnNames[MapType.Logview],
-                                       enterpriseOnly: false),
+                                       useNoLock: false),
                         new DBRelation(MapType.Timeintervalconfig)
                     });
 
@@ -824,7 +824,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                                               new DBRelation(table: BuildArticleLinkSourceSql(MapType.Contract, ArticleLinkEntityType.Contract),
                                                              alias: "COLA",
                                                              joinColumn: ColumnNames[MapType.Contract],
-                                                             enterpriseOnly: false),
+                                                             useNoLock: false),
                                               new DBRelation(MapType.Article)
                                           }));
             // Service and System are reached from Contract through foreign keys named after the
@@ -886,7 +886,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                                                new DBRelation(table: BuildComponentTypeBridgeSql(MapType.Contract),
                                                               alias: "CCTSRC",
                                                               joinColumn: ColumnNames[MapType.Contract],
-                                                              enterpriseOnly: false),
+                                                              useNoLock: false),
                                                new DBRelation(MapType.Componenttype)
                                            }));
 
@@ -896,11 +896,11 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                         new DBRelationList(MapType.C4Diagram,
                                            relation: new List<DBRelation>
                                            {
-                                               new DBRelation(table: BuildC4DiagramNodeEntityBridgeSql(C4NodeEntityType.SystemEndpointContract,
+                                               new DBRelation(table: BuildC4DiagramNodeEntityBridgeSql(C4NodeEntityType.Contract,
                                                                                                        ColumnNames[MapType.Contract]),
                                                               alias: "C4DNC",
                                                               joinColumn: ColumnNames[MapType.C4Diagram],
-                                                              enterpriseOnly: false),
+                                                              useNoLock: false),
                                                new DBRelation(MapType.Contract)
                                            }));
         }
@@ -925,7 +925,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                                                    new DBRelation(table: BuildTagsInItemsSourceSql(tag, ColumnNames[type]),
                                                                   alias: Aliases[type] + "TG",
                                                                   joinColumn: ColumnNames[type],
-                                                                  enterpriseOnly: false),
+                                                                  useNoLock: false),
                                                    new DBRelation(MapType.Tag)
                                                }));
             }

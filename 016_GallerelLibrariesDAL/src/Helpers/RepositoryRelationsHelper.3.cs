@@ -26,7 +26,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
     /// Keeps only article links whose EntityType is the diagram-node code.
     /// </summary>
     private static string BuildC4DiagramNodeArticleSourceSql() =>
-        $"(SELECT N.{ColumnNames[MapType.C4DiagramNode]}, NA.{ColumnNames[MapType.Article]} FROM [C4DiagramNodes] N WITH (NOLOCK) INNER JOIN [RepositoryEntitiesInArticles] NA WITH (NOLOCK) ON NA.[EntityType] = {(byte)RepositoryEntityType.C4DiagramNode} AND NA.[EntityId] = N.[C4DiagramNodeId])";
+        $"(SELECT N.{ColumnNames[MapType.C4DiagramNode]}, NA.{ColumnNames[MapType.Article]} FROM [C4DiagramNodes] N WITH (NOLOCK) INNER JOIN [RepositoryEntitiesInArticles] NA WITH (NOLOCK) ON NA.[EntityType] = {(byte)ArticleLinkEntityType.C4DiagramNode} AND NA.[EntityId] = N.[C4DiagramNodeId])";
 
     /// <summary>
     /// EntityId is renamed to the owner's key column so it joins as that owner.

@@ -79,11 +79,6 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
         return allMapTypes;
     }
 
-    public ImmutableList<(MapType, MapType)> GetRelationStructure()
-    {
-        return this.RelationStructure;
-    }
-
     private string BuildPagedSearchQuery(ISearchMapRelationsParameters parameters, List<MapType> selectedTypes,
         List<(MapType FromMapType, MapType ToMapType)> selectedRelations, List<FilterGroup> filterGroups, bool hasFilters)
     {

@@ -16,7 +16,7 @@ namespace Gallerel.Libraries.DAL.Helpers
 	/// <summary>
 	/// Only the static method below is declared here, and it reads no instance or base-class state.
 	/// </summary>
-	public class RepositoryRelationsHelper: FlowSearchHelper
+	public partial class RepositoryRelationsHelper: FlowSearchHelper
 	{
 		/// <summary>
 		/// The result's first element is the source of a link and Dependency is its target. Without

@@ -507,4 +507,9 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
         ) TraversalPair;
         """;
     }
+
+    public ImmutableList<(MapType, MapType)> GetRelationStructure()
+    {
+        return this.RelationStructure;
+    }
 }

@@ -240,65 +240,6 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
     }
 
     /// <summary>
-    /// Builds variables and variable declarations for test.
-    /// </summary>
-    /// <param name="parameters">The search map relations parameters.</param>
-    /// <returns>string.</returns>
-    /// <exception cref="System.ArgumentNullException">parameters</exception>
-    public string VariableDeclarationForTest(ISearchMapRelationsParameters parameters)
-    {
-        if (parameters == null)
-        {
-            throw new ArgumentNullException(nameof(parameters));
-        }
-
-        // Parameters already collected while building the command take precedence, so the declared
-        // @valueN variables line up with the ones the command used; otherwise they are rebuilt
-        // from the selected map types and filter groups.
-        List<string> filterParameters = _filterParameters.Count > 0
-            ? [.. _filterParameters]
-            : GetFilterParameters(parameters.SelectedMapTypes, parameters.FilterGroups);
-
-        List<string> variableDeclaration = [];
-
-        // Names are 1-based: the first filter value becomes @value1.
-        for (int i = 0; i < filterParameters.Count; i++)
-        {
-            string sqlParameterName = $"@value{i + 1}";
-            variableDeclaration.Add($"DECLARE {sqlParameterName} NVARCHAR(MAX);");
-            // Values are rendered as N'...' literals with single quotes doubled; a null value
-            // becomes an empty string.
-            variableDeclaration.Add($"SET {sqlParameterName} = N'{EscapeSqlLiteral(filterParameters[i])}';");
-        }
-
-        // This line has no trailing semicolon, unlike the DECLARE and SET lines above.
-        variableDeclaration.Add($"DECLARE @includeDeleted BIT = {(parameters.IncludeDeleted ? "1" : "0")}");
-
-        return string.Join("\n", variableDeclaration);
-    }
-
-    /// <summary>
-    /// Gets the filter parameter values generated for debug command rendering.
-    /// </summary>
-    /// <param name="filterGroups">Filter groups that were used to build the SQL command.</param>
-    /// <returns>The filter parameter values in SQL parameter order.</returns>
-    private List<string> GetDebugFilterParameters(List<FilterGroup> filterGroups)
-    {
-        // Null or empty filter groups give an empty list without checking filter types.
-        List<string> debugFilterParameters = [];
-        if (filterGroups == null || filterGroups.Count == 0)
-        {
-            return debugFilterParameters;
-        }
-
-        // Filter types are checked before collection, so an unsupported type fails before any
-        // value is added.
-        EnsureSupportedFilterTypes(filterGroups);
-        CollectFilterParameters(filterGroups, debugFilterParameters);
-        return debugFilterParameters;
-    }
-
-    /// <summary>
     /// Escapes a string value for an inline SQL literal.
     /// </summary>
     /// <param name="value">Value to escape.</param>
@@ -462,5 +403,64 @@ CONCAT(
             " UNION SELECT [ArticleId], [SourceTemplateId] FROM [Articles] WITH (NOLOCK) WHERE [SourceTemplateId] IS NOT NULL" +
             " UNION SELECT [ArticleId], [ClonedFromArticleId] FROM [Articles] WITH (NOLOCK) WHERE [ClonedFromArticleId] IS NOT NULL" +
             ")";
+    }
+
+    /// <summary>
+    /// Builds variables and variable declarations for test.
+    /// </summary>
+    /// <param name="parameters">The search map relations parameters.</param>
+    /// <returns>string.</returns>
+    /// <exception cref="System.ArgumentNullException">parameters</exception>
+    public string VariableDeclarationForTest(ISearchMapRelationsParameters parameters)
+    {
+        if (parameters == null)
+        {
+            throw new ArgumentNullException(nameof(parameters));
+        }
+
+        // Parameters already collected while building the command take precedence, so the declared
+        // @valueN variables line up with the ones the command used; otherwise they are rebuilt
+        // from the selected map types and filter groups.
+        List<string> filterParameters = _filterParameters.Count > 0
+            ? [.. _filterParameters]
+            : GetFilterParameters(parameters.SelectedMapTypes, parameters.FilterGroups);
+
+        List<string> variableDeclaration = [];
+
+        // Names are 1-based: the first filter value becomes @value1.
+        for (int i = 0; i < filterParameters.Count; i++)
+        {
+            string sqlParameterName = $"@value{i + 1}";
+            variableDeclaration.Add($"DECLARE {sqlParameterName} NVARCHAR(MAX);");
+            // Values are rendered as N'...' literals with single quotes doubled; a null value
+            // becomes an empty string.
+            variableDeclaration.Add($"SET {sqlParameterName} = N'{EscapeSqlLiteral(filterParameters[i])}';");
+        }
+
+        // This line has no trailing semicolon, unlike the DECLARE and SET lines above.
+        variableDeclaration.Add($"DECLARE @includeDeleted BIT = {(parameters.IncludeDeleted ? "1" : "0")}");
+
+        return string.Join("\n", variableDeclaration);
+    }
+
+    /// <summary>
+    /// Gets the filter parameter values generated for debug command rendering.
+    /// </summary>
+    /// <param name="filterGroups">Filter groups that were used to build the SQL command.</param>
+    /// <returns>The filter parameter values in SQL parameter order.</returns>
+    private List<string> GetDebugFilterParameters(List<FilterGroup> filterGroups)
+    {
+        // Null or empty filter groups give an empty list without checking filter types.
+        List<string> debugFilterParameters = [];
+        if (filterGroups == null || filterGroups.Count == 0)
+        {
+            return debugFilterParameters;
+        }
+
+        // Filter types are checked before collection, so an unsupported type fails before any
+        // value is added.
+        EnsureSupportedFilterTypes(filterGroups);
+        CollectFilterParameters(filterGroups, debugFilterParameters);
+        return debugFilterParameters;
     }
 }

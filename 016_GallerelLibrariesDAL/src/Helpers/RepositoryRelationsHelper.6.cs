@@ -10,10 +10,7 @@
  */
 using Dapper;
 using Microsoft.Extensions.Logging;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.DAL.Config;
-using Gallerel.Libraries.DAL.Log.Config;
-using Gallerel.Libraries.DAL.Log.Connectors.SearchFields;
 using Gallerel.Libraries.DAL.Log.Helpers;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -92,7 +89,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
         // Exact-match handling runs only when the type is ExactMatch and the filter's
         // MapifyFieldId is the repository's ExactMatch field. A filter that fails either test
         // falls through to the metadata check and then to the base implementation.
-        if (filter.FilterType == FilterType.ExactMatch && this.IsExactMatchFilter(filter))
+        if (filter.FilterType == FilterType.MapifyField && this.IsExactMatchFilter(filter))
         {
             return this.BuildExactMatchSql(filter, parameters);
         }
@@ -143,7 +140,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                $"    TraversalPair.[DirectionValue],\r\n" +
                $"    TraversalPair.[NextTypeIsSelected]\r\n" +
                $"FROM (\r\n" +
-               $"{this.IndentSql(sqlExample)}\r\n" +
+               $"{IndentSql(sqlExample)}\r\n" +
                $") BaseTraversal\r\n" +
                $"CROSS APPLY (VALUES\r\n" +
                $"    ({(int)edge.from}, BaseTraversal.[FromId], {(int)edge.to}, BaseTraversal.[ToId], 1, {(forwardNextTypeIsSelected ? 1 : 0)}),\r\n" +
@@ -159,7 +156,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
     {
         // The base SELECT produces parent-child relation rows between the two endpoint types.
         // BuildPathQuery then extends it across every edge of the path.
-        var baseRelationSql = Select(from, to, RelationType.ParentChild);
+        var baseRelationSql = Select(from, to, RelationType.ParentOfOther);
 
         var relationQuerySql = this.BuildPathQuery(path, baseRelationSql, (firstEdge, where) =>
         {

@@ -433,5 +433,15 @@ namespace Gallerel.Libraries.DAL.Helpers
 				yield return ddl;
 			}
 		}
+
+        /// <summary>
+        /// Metadata bundled from a FilterTree JOIN/WHERE subquery construction.
+        /// </summary>
+        private sealed partial record MetadataSource(
+            string TableAlias,
+            string ColumnName,
+            string DisplayName,
+            KnownSearchFieldDataTypes EnumDataType
+        );
 	}
 }

@@ -447,7 +447,7 @@ VALUES
 		private string BuildGetMapItemsInsertSql(MapType mapType)
 		{
 			var whereClauses = new List<string>();
-			this.AddMapTypeBaseWhereClause(mapType, whereClauses);
+			AddMapTypeBaseWhereClause(mapType, whereClauses);
 
 			var whereSql = whereClauses.Count > 0
 				? "\nWHERE " + string.Join("\nAND ", whereClauses)
@@ -530,8 +530,8 @@ INNER JOIN {TableNames[mapType]} {Aliases[mapType]} WITH (NOLOCK) ON Requested.[
 		{
 			// A key/value filter counts only when its field is the Tags field. Every custom
 			// metadata filter counts.
-			return filter.FilterType == Gallerel.Libraries.Model.Config.FilterType.CustomMetaDatas ||
-				(filter.FilterType == Gallerel.Libraries.Model.Config.FilterType.KeyValueSetting &&
+			return filter.FilterType == Gallerel.Libraries.Model.Config.FilterType.CustomMetaData ||
+				(filter.FilterType == Gallerel.Libraries.Model.Config.FilterType.MapifyField &&
 					IsTagsFilter(filter));
 		}
 
@@ -623,7 +623,7 @@ INNER JOIN {TableNames[mapType]} {Aliases[mapType]} WITH (NOLOCK) ON Requested.[
 			MapType mapType)
 		{
 			// Any filter that is not a CustomMetaDatas filter is treated as a Tags filter here.
-			var source = filter.FilterType == Gallerel.Libraries.Model.Config.FilterType.CustomMetaDatas
+			var source = filter.FilterType == Gallerel.Libraries.Model.Config.FilterType.CustomMetaData
 				? ResolveCustomMetaDataSource(filter, mapType)
 				: ResolveTagsSource(mapType);
 
@@ -648,7 +648,7 @@ INNER JOIN {TableNames[mapType]} {Aliases[mapType]} WITH (NOLOCK) ON Requested.[
 				$"WHERE MFI.[ItemType] = {(int)itemType} AND MFI.[ItemId] = {Aliases[mapType]}.{ColumnNames[mapType]}",
 				"MFT.[Name]",
 				valueColumn,
-				KnownSearchFieldDataTypes.nvarchar);
+				KnownSearchFieldDataTypes.Text);
 		}
 
 		private MetadataSource ResolveCustomMetaDataSource(
@@ -690,8 +690,8 @@ INNER JOIN {TableNames[mapType]} {Aliases[mapType]} WITH (NOLOCK) ON Requested.[
 			// comparison. All other types compare the collated text.
 			return CustomMetaData.GetKnownSearchFieldDataType(dataType) switch
 			{
-				KnownSearchFieldDataTypes.uniqueidentifier => "MFV.[CustomValueId]",
-				KnownSearchFieldDataTypes.numeric => "TRY_CONVERT(FLOAT, MFV.[Value])",
+				KnownSearchFieldDataTypes.GUID => "MFV.[CustomValueId]",
+				KnownSearchFieldDataTypes.Double => "TRY_CONVERT(FLOAT, MFV.[Value])",
 				_ => CollateSearchFieldValue("MFV.[Value]")
 			};
 		}

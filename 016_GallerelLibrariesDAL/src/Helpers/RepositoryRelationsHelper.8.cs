@@ -8,7 +8,6 @@
  * builders return parenthesised derived-table SQL for relations that are not plain foreign keys.
  */
 using Dapper;
-using Gallerel.Libraries.Common.Exceptions;
 using Gallerel.Libraries.DAL.Log.Helpers;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -32,8 +31,8 @@ namespace Gallerel.Libraries.DAL.Helpers
 		{
 			return dataType switch
 			{
-				KnownSearchFieldDataTypes.Int32 => int.TryParse(value, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out _),
-				KnownSearchFieldDataTypes.Float => double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _),
+				KnownSearchFieldDataTypes.Integer => int.TryParse(value, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out _),
+				KnownSearchFieldDataTypes.Double => double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _),
 				_ => value is not null
 			};
 		}
@@ -191,8 +190,8 @@ namespace Gallerel.Libraries.DAL.Helpers
 			// is neither Text nor Search.
 			RecursiveForEach(filterGroups, (filter, _) =>
 			{
-				if (filter.FilterType != FilterType.Text &&
-					filter.FilterType != FilterType.Search)
+				if (filter.FilterType != FilterType.MapifyField &&
+					filter.FilterType != FilterType.CustomMetaData)
 				{
 					throw new NotSupportedException($"Filter type {filter.FilterType} is not supported for repository relation queries.");
 				}
@@ -255,7 +254,7 @@ namespace Gallerel.Libraries.DAL.Helpers
 
 			// The branch order matters: exact-match Text filters and metadata filters are handled
 			// before the operator text is examined.
-			if (filter.FilterType == FilterType.Text && IsExactMatchFilter(filter))
+			if (filter.FilterType == FilterType.MapifyField && IsExactMatchFilter(filter))
 			{
 				ParameterizeExactMatchFilter(filter, mathematicalOperator, parameters, currentMapType);
 			}
@@ -454,7 +453,7 @@ namespace Gallerel.Libraries.DAL.Helpers
 				MapType.Article =>
 					Aliases[MapType.Article] + ".[ParentId] IS NULL",
 				MapType.AssetArticleReference =>
-					$"{Aliases[MapType.AssetArticleReference]}.[AssetKind] = {(byte)AssetKind.Share}",
+					$"{Aliases[MapType.AssetArticleReference]}.[AssetKind] = {(byte)AssetKind.Image}",
 				MapType.ArticleReference =>
 					$"{Aliases[MapType.ArticleReference]}.[AssetKind] = {(byte)AssetKind.File}",
 				_ => string.Empty
@@ -591,14 +590,14 @@ namespace Gallerel.Libraries.DAL.Helpers
 			// the enum name in braces followed by a slash.
 			var effectiveUriPrefix = assetKind switch
 			{
-				AssetKind.Share => "{ndi}/",
+				AssetKind.Image => "{ndi}/",
 				AssetKind.File => "{ndf}/",
 				_ => $"{{{assetKind}}}/"
 			};
 
 			// Shares are matched on the Asset id column; every other kind uses the
 			// ArticleReference id column.
-			var assetColumnName = ColumnNames[assetKind == AssetKind.Share
+			var assetColumnName = ColumnNames[assetKind == AssetKind.Image
 				? MapType.Asset
 				: MapType.ArticleReference];
 

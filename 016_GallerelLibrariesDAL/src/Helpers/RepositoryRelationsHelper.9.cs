@@ -12,16 +12,6 @@
 using Dapper;
 using Gallerel.Libraries.DAL.Log.Helpers;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Config.Articles;
-using Gallerel.Libraries.Model.Config.C4;
-using Gallerel.Libraries.Model.Config.Endpoints;
-using Gallerel.Libraries.Model.Config.Log.Agent;
-using Gallerel.Libraries.Model.Config.Log.Messages;
-using Gallerel.Libraries.Model.Config.Log.Search;
-using Gallerel.Libraries.Model.Config.Logic;
-using Gallerel.Libraries.Model.Config.Messages;
-using Gallerel.Libraries.Model.Config.Mvv;
-using Gallerel.Libraries.Model.Config.Systems;
 using Gallerel.Libraries.Model.Config.Types;
 using System.Collections.Immutable;
 
@@ -68,13 +58,13 @@ namespace Gallerel.Libraries.DAL.Helpers
     CAST({alias}.[Quantity] AS NVARCHAR(32)),
     N' ',
     CASE {alias}.[Unit]
-        WHEN {(int)TimeIntervalTypes.Seconds} THEN N'Seconds'
-        WHEN {(int)TimeIntervalTypes.Minutes} THEN N'Minutes'
-        WHEN {(int)TimeIntervalTypes.Hours} THEN N'Hours'
-        WHEN {(int)TimeIntervalTypes.Days} THEN N'Days'
-        WHEN {(int)TimeIntervalTypes.Weeks} THEN N'Weeks'
-        WHEN {(int)TimeIntervalTypes.Months} THEN N'Months'
-        WHEN {(int)TimeIntervalTypes.Years} THEN N'Years'
+        WHEN {(int)TimeUnit.Seconds} THEN N'Seconds'
+        WHEN {(int)TimeUnit.Minutes} THEN N'Minutes'
+        WHEN {(int)TimeUnit.Hours} THEN N'Hours'
+        WHEN {(int)TimeUnit.Days} THEN N'Days'
+        WHEN {(int)TimeUnit.Weeks} THEN N'Weeks'
+        WHEN {(int)TimeUnit.Months} THEN N'Months'
+        WHEN {(int)TimeUnit.Years} THEN N'Years'
         ELSE N'Unknown'
     END,
     CASE
@@ -175,17 +165,17 @@ namespace Gallerel.Libraries.DAL.Helpers
         { MapType.Contract, ConfigItemTypes.Contract },
         { MapType.MessageType, ConfigItemTypes.MessageType },
         { MapType.EndPoint, ConfigItemTypes.EndPoint },
-        { MapType.BPM, ConfigItemTypes.ProcessFlow },
+        { MapType.BPM, ConfigItemTypes.BPM },
         { MapType.Domain, ConfigItemTypes.Domain },
         { MapType.CustomMetaData, ConfigItemTypes.CustomMetaData },
         { MapType.Article, ConfigItemTypes.Article },
-        { MapType.C4DiagramSet, ConfigItemTypes.DiagramSet },
-        { MapType.C4Diagram, ConfigItemTypes.Diagram },
-        { MapType.SharedAsset, ConfigItemTypes.SharedAsset },
-        { MapType.File, ConfigItemTypes.File },
+        { MapType.C4DiagramSet, ConfigItemTypes.C4DiagramSet },
+        { MapType.C4Diagram, ConfigItemTypes.C4Diagram },
+        { MapType.SharedAsset, ConfigItemTypes.ImageAsset },
+        { MapType.File, ConfigItemTypes.FileAsset },
         { MapType.Resource, ConfigItemTypes.Resource },
-        { MapType.MessageView, ConfigItemTypes.MessageView },
-        { MapType.Source, ConfigItemTypes.Source },
+        { MapType.MessageView, ConfigItemTypes.MonitorView },
+        { MapType.Source, ConfigItemTypes.MonitorAgent },
         { MapType.LogMessageView, ConfigItemTypes.LogView },
         { MapType.LogAgentSource, ConfigItemTypes.LogAgent },
         { MapType.SearchField, ConfigItemTypes.SearchField },
@@ -381,14 +371,14 @@ namespace Gallerel.Libraries.DAL.Helpers
     };
 
         /// <summary>
-        /// The value is a complete predicate, with C4DiagramBaseState.Deleted embedded as an int
+        /// The value is a complete predicate, with C4DiagramState.Deleted embedded as an int
         /// literal. Like HasIsDeletedColumn, it relies on TableNames being initialized first and is
         /// looked up by exact table text.
         /// </summary>
         private static readonly Dictionary<string, string> NonStandardNotDeletedPredicates = new()
         {
             // C4Diagram lifecycle is expressed by its DiagramState column, not IsDeleted.
-            { TableNames[MapType.C4Diagram], $"[DiagramState] <> {(int)C4DiagramBaseState.Deleted}" }
+            { TableNames[MapType.C4Diagram], $"[DiagramState] <> {(int)C4DiagramState.Deleted}" }
         };
 
         // Tables that expose a `ComponentType` column worth rendering as the related
@@ -433,11 +423,11 @@ namespace Gallerel.Libraries.DAL.Helpers
             /// article link source. Table reads default to no-lock unless false is passed here,
             /// which the other two constructors never allow.
             /// </summary>
-            public DBRelation(string tableName, string alias, string columnName, bool useNoLock = true)
+            public DBRelation(string table, string alias, string joinColumn, bool useNoLock = true)
             {
-                this.TableName = tableName;
+                this.TableName = table;
                 this.Alias = alias;
-                this.ColumnName = columnName;
+                this.ColumnName = joinColumn;
                 this.UseNoLock = useNoLock;
             }
 
@@ -457,11 +447,11 @@ namespace Gallerel.Libraries.DAL.Helpers
             /// Keeps the table and alias of the given kind but matches on a different column, such
             /// as a foreign key, in place of its own key.
             /// </summary>
-            public DBRelation(MapType self, string columnName)
+            public DBRelation(MapType type, string foreignKeyName)
             {
-                this.TableName = TableNames[self];
-                this.Alias = Aliases[self];
-                this.ColumnName = columnName;
+                this.TableName = TableNames[type];
+                this.Alias = Aliases[type];
+                this.ColumnName = foreignKeyName;
                 this.UseNoLock = true;
             }
         }
@@ -488,9 +478,9 @@ namespace Gallerel.Libraries.DAL.Helpers
             /// Takes table, alias and key column from the MapType lookups, then attaches the
             /// related tables.
             /// </summary>
-            public DBRelationList(MapType self, List<DBRelation> relations) : base(self)
+            public DBRelationList(MapType self, List<DBRelation> relation) : base(self)
             {
-                this.Relations = relations;
+                this.Relations = relation;
             }
         }
 
@@ -606,15 +596,5 @@ namespace Gallerel.Libraries.DAL.Helpers
             ["Does not end with"] = "Ends with",
             ["Not In"] = "In"
         };
-
-        /// <summary>
-        /// Metadata bundled from a FilterTree JOIN/WHERE subquery construction.
-        /// </summary>
-        private sealed partial record MetadataSource(
-            string TableAlias,
-            string ColumnName,
-            string DisplayName,
-            KnownSearchFieldDataTypes EnumDataType
-        );
     }
 }

@@ -10,13 +10,11 @@ using Dapper;
 
 using Microsoft.Data.SqlClient;
 
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.DAL.Helpers;
 using Gallerel.Libraries.DAL.Log.Helpers;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Models.Generic.Results;
 
 using System.Collections.Immutable;
 
@@ -29,7 +27,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
     /// Source and target map type pairs, built in the constructor from the contracts flag passed
     /// in.
     /// </summary>
-    private ImmutableList<(MapType sourceType, MapType targetType)> RelationStructure;
+    private ImmutableList<(MapType from, MapType to)> RelationStructure;
     /// <summary>
     /// Database relation list for each type pair, rebuilt by RefreshRelationStructure from the
     /// current UseContracts value.

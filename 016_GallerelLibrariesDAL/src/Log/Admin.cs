@@ -1,11 +1,9 @@
 using Dapper;
-using Gallerel.Libraries.Common.Configuration;
 using Gallerel.Libraries.DAL.Base;
 using Gallerel.Libraries.DAL.TableTypes;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Log;
 using Gallerel.Libraries.Model.Log.Interfaces;
-using Gallerel.Libraries.Model.Log.MonitorSearch.Config;
 using Gallerel.Libraries.Common.Extensions;
 using Gallerel.Libraries.Common.Generic;
 
@@ -28,7 +26,7 @@ public class Admin : DataAccess
             using (var connection = CreateConnection())
             {
                 using (
-                    var command = GetSqlCommand(connection, "Log_Admin_CleanUpAndShrinkAllLogDatabases", null))
+                    var command = GetSqlCommand(connection, "Log_Admin_CleanUpAndShrinkAllLogDatabases", sqlParameter: null))
                 {
                     command.ExecuteNonQuery();
                 }

@@ -2,7 +2,6 @@ using System.Data;
 using System.Data.Common;
 using System.Transactions;
 using Dapper;
-using Gallerel.Libraries.Common.Configuration;
 using Gallerel.Libraries.DAL.Base;
 using Gallerel.Libraries.DAL.TableTypes;
 using Gallerel.Libraries.Model.Log;

@@ -223,7 +223,7 @@ namespace Gallerel.Libraries.DAL.Log
             // that last second. For example, To of 12:00:05 becomes 12:00:05.9999999. This changes
             // searchParameters.To in place, so the caller's object carries the widened value
             // afterwards.
-            if (searchParameters.To.Millisecond == 0 && searchParameters.To.Microseconds() == 0 && searchParameters.To.Nanoseconds() == 0)
+            if (searchParameters.To.Millisecond == 0 && searchParameters.To.Microsecond == 0 && searchParameters.To.Nanosecond == 0)
             {
                 searchParameters.To = searchParameters.To.AddTicks(9999999);
             }

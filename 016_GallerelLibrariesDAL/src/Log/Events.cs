@@ -13,8 +13,6 @@ using System.Data.Common;
 using System.Linq;
 using Microsoft.Data.SqlClient;
 using System.Transactions;
-using Gallerel.Libraries.Logging;
-using static Gallerel.Libraries.Common.Enums;
 using Gallerel.Libraries.Model.Log.MessageProcessing;
 using TimeSpan = System.TimeSpan;
 using Gallerel.Libraries.Common;

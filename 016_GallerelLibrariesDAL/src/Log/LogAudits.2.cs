@@ -119,47 +119,6 @@ namespace Gallerel.Libraries.DAL.Log
         }
 
         /// <summary>
-        /// Clears log audits in database
-        /// </summary>
-        /// <param name="userName"></param>
-        /// <param name="correlationId"></param>
-        public virtual void Purge(string userName, Guid correlationId)
-        {
-            // Purge records the user passed in, unlike DeleteByDays and Insert, which use the
-            // instance's current user.
-            var userNameParam = new SqlParameter("@domainUser", SqlDbType.NVarChar)
-            { Value = userName };
-            var correlationIdparam = new SqlParameter("@correlationId", SqlDbType.UniqueIdentifier)
-            { Value = correlationId };
-
-            try
-            {
-                // Suppress keeps the purge out of any ambient transaction, so a caller's rollback
-                // cannot undo it and its failure does not doom the caller's transaction.
-                using (var scope = new TransactionScope(TransactionScopeOption.Suppress))
-                {
-                    using (var conn = CreateConnection())
-                    {
-                        using DbCommand cmd = this.GetSqlCommand(conn, "Log_LogAudits_PurgeAll", new List<SqlParameter>() { userNameParam, correlationIdparam });
-                        cmd.ExecuteNonQuery();
-                    }
-
-                    // Without Complete the suppressed scope still disposes cleanly, but Complete
-                    // is required for the pattern and must come after the command has run.
-                    scope.Complete();
-                }
-            }
-            catch (Exception ex)
-            {
-                // Only ex.Message goes into the text; the full original exception is kept as the
-                // inner exception for the stack trace.
-                throw new Exception(
-                    $"Failed to purge LogAudits in current active Log Database using the following configuration database: '{this.DatabaseName} on database server instance: '{this.DatabaseServerName}'. \r\nException details: {ex.Message}",
-                    ex);
-            }
-        }
-
-        /// <summary>
         /// Deletes LogAudits based on how many days of logs to delete.
         /// </summary>
         /// <param name="days"></param>

@@ -163,317 +163,10 @@ GROUP BY [LogDatabaseId]";
         return result;
     }
 
-    /// <summary>
-    /// Builds the search over all log databases, joined by UNION. Excludes the final select.
-    /// </summary>
-    private string BuildQuery_SearchInLogDB(SearchParameters searchParameters, FlowSearchHelper helper, List<string> parameters, DynamicParameters parametersRaw, out bool includeMessageTypeName)
-    {
-        includeMessageTypeName = false;
-
-        List<string> sb = [];
-
-        foreach (var logDatabase in searchParameters.LogDatabases)
-        {
-            // The out value is overwritten on each pass, so only the last database's
-            // MessageTypeName flag reaches the caller.
-            StringBuilder innerSb = GetFlowSearchWhereFilter(searchParameters, helper, logDatabase, parameters, parametersRaw, isCount: false, out includeMessageTypeName);
-            sb.Add(innerSb.ToString());
-        }
-
-        // Joined with UNION, so each database's SELECT DISTINCT must list the same columns in the
-        // same order.
-        return string.Join("\r\nUNION\r\n", [.. sb]);
-    }
-
-    private List<string> BuildQuery_SelectInLogDB(SearchParameters searchParameters, FlowSearchHelper helper, string allEventDetailsInResult, string sortOrderString, string whereFilter = "")
-    {
-        var sb = new List<string>();
-
-        sb.Add("SELECT * FROM (");
-
-        bool isFirst = true;
-        foreach (var logDatabase in searchParameters.LogDatabases)
-        {
-            if (!isFirst)
-            {
-                sb.Add($"UNION");
-            }
-            isFirst = false;
-
-            // Inside the per-database SELECT the alias SR is the events table, so LogDatabaseId
-            // and MessageTypeName, which exist only in @result, are redirected to alias E.
-            string allEventDetailsInResultLocal = allEventDetailsInResult.Replace("[SR].[LogDatabaseId]", "[E].[LogDatabaseId]").Replace("[SR].[MessageTypeName]", "[E].[MessageTypeName]");
-            sb.Add($"SELECT " + allEventDetailsInResultLocal + @" FROM @result E");
-            sb.Add($"JOIN " + helper.GetLogDatabase_Events(logDatabase, "SR") + " ON (SR.[EventId]=E.[EventId])");
-            sb.Add(whereFilter);
-        }
-
-        sb.Add(") E");
-        // SequenceNo DESC breaks ties between events with the same LogDateTime, matching the
-        // ROW_NUMBER order used to page.
-        sb.Add($"ORDER BY [LogDateTime] {sortOrderString}, [SequenceNo] DESC;");
-
-        return sb;
-    }
-
     #region Services
 
     #region Services
-
-    /// <summary>
-    /// Builds the per-service search query. With exactly one service in <paramref name="serviceIds"/> the
-    /// paged event rows are returned as well; otherwise only the status code, oldest and newest event per
-    /// service are returned. The service IDs are passed as a table-valued parameter.
-    /// </summary>
-    private ParametersQuery FlowSearch_BuildQueryForService(SearchParameters searchParameters, DynamicParameters parametersRaw, List<int> serviceIds = null)
-    {
-        FlowSearchHelper helper = new(connectionString, currentUser);
-
-        List<string> parameters = [];
-        string logDatabasesSql = BuildQuery_SearchInLogDB(searchParameters, helper, parameters, parametersRaw, out bool includeMessageTypeName);
-
-        // Paging offsets applied to the query (only meaningful for a single service).
-        int start = searchParameters.NumberOfItems * (searchParameters.Page - 1) + 1;
-        int end = (start - 1) + searchParameters.NumberOfItems;
-
-        helper.GetAllFieldsInResult(includeMessageTypeName, out string allEventDetailsInResult, out string allEventDetailsInResultSelectWhereIn);
-        var groupBy = helper.GetGroupBy(searchParameters, false, out _, out _);
-        string postGroupFilters = GetPostGroupFilters(searchParameters, helper, null, parameters);
-        string postGroupValues = helper.GetPostGroupValues(searchParameters, false);
-        string sortOrderString = GetSortOrderString(searchParameters);
-
-        string messageTypeDefinition = (includeMessageTypeName) ? ", [MessageTypeName] NVARCHAR(256)" : "";
-        string messageTypeField = (includeMessageTypeName) ? ", [MessageTypeName]" : "";
-
-        var sb = new List<string>();
-
-        // @result holds the page and marker rows; RowNumber -1, -2 and -3 mark the status-code,
-        // oldest and newest event of each service.
-        sb.Add($"DECLARE @result TABLE ([EventId] UNIQUEIDENTIFIER, [LogStatusCodeId] INT, [ServiceId] INT, [TransportContractId] INT, [LogDatabaseId] INT, [RowNumber] INT, [NumberOfRows] INT{messageTypeDefinition})");
-
-        string loadColumns = ", [SR].[AgentSourceId], SR.[LogStatusId], SR.[EndPointId], SR.[MessageTypeId]";
-        sb.Add($@"
-{helper.StandardGroupedSelect(groupBy, postGroupValues, postGroupFilters, sortOrderString, $"[SR].[EventId], [SR].[LogDatabaseId], SR.[LogDateTime], SR.[SequenceNo]{messageTypeField}{loadColumns}", logDatabasesSql)}
-
-,[SearchResult_Outer] AS (
-    SELECT 
-        *,
-        ROW_NUMBER() OVER(ORDER BY[LogDateTime] {sortOrderString}, [SequenceNo] DESC) AS [RowNumber] 
-    FROM [SearchResult] SR
-)");
-
-        // Build the filter clause for Services: when serviceIds is provided, restrict to that set.
-        string serviceIdFilter = string.Empty;
-        // The TVP @serviceIds is only added when this filter is, see
-        // FlowSearch_ServicesByTransportContractAsync; both checks must stay equal.
-        if (serviceIds != null && serviceIds.Count > 0)
-        {
-            serviceIdFilter = "AND S.[ServiceId] IN (SELECT [Id] FROM @serviceIds)";
-        }
-
-        sb.Add(@$"
-,[SearchResult_Outer2] AS (
-	SELECT 
-		E.[EventId], LSC.[LogStatusCodeId], S.[ServiceId], TC.[TransportContractId], E.[LogDatabaseId],
-		ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] {sortOrderString}, [SequenceNo] DESC) AS [RowNumber],
-		ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY ISNULL([LogStatusCodeType],(CASE WHEN [LogStatusId]<0 THEN 4 WHEN [LogStatusId]>0 THEN 1 ELSE 0 END)) DESC, [LogDateTime] DESC, [SequenceNo] DESC) AS [RowNumber_StatusCode],
-		ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] DESC, [SequenceNo] DESC) AS [RowNumber_Newest],
-		ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] ASC, [SequenceNo] DESC) AS [RowNumber_Oldest],
-        [LogDateTime], [SequenceNo]
-        {messageTypeField}
-	FROM [SearchResult_Outer] E
-	LEFT JOIN [LogAgentSources] LGS WITH (NOLOCK) ON (LGS.[LogAgentValueId]=[E].[AgentSourceId])
-	LEFT JOIN [LogStatusCodes] LSC WITH (NOLOCK) ON (LSC.[LogAgentSourceId]=LGS.[LogAgentSourceId] AND LSC.[LogStatus]=[E].[LogStatusId])
-	JOIN [EndPointsInTransportContracts] EPITC WITH (NOLOCK) ON (EPITC.[EndPointId]=[E].[EndPointId])
-	JOIN [MessageTypesInTransportContracts] MTITC WITH (NOLOCK) ON (MTITC.[MessageTypeId]=[E].[MessageTypeId])
-	JOIN [TransportContracts] TC WITH (NOLOCK) ON (TC.[TransportContractId]=EPITC.[TransportContractId] AND TC.[TransportContractId]=MTITC.[TransportContractId])
-	JOIN [Services] S WITH (NOLOCK) ON (TC.[ServiceId]=S.[ServiceId] AND S.[IsDeleted]=0 {serviceIdFilter})
-)
-INSERT INTO @result 
-");
-
-        // Exactly one service adds a fourth result set of paged events; the reader checks the same
-        // condition before reading it.
-        if (serviceIds != null && serviceIds.Count == 1)
-        {
-            // Single service – status code (-1), oldest (-2) and newest (-3) event plus the paged rows.
-            parametersRaw.Add("@start", start);
-            parametersRaw.Add("@end", end);
-            sb.Add(@"
-SELECT
-    [EventId], [LogStatusCodeId], [ServiceId], [TransportContractId], [LogDatabaseId], -1 AS RowNumber,
-	(SELECT COUNT(*) FROM [SearchResult_Outer2] E2 WHERE [E].[ServiceId]=[E2].[ServiceId]) AS [NumberOfRows]" + messageTypeField + @"
-FROM [SearchResult_Outer2] E
-WHERE [RowNumber_StatusCode]=1
-
-UNION
-
-SELECT
-    [EventId], [LogStatusCodeId], [ServiceId], [TransportContractId], [LogDatabaseId], -2 AS RowNumber, 0 AS [NumberOfRows]" + messageTypeField + @"
-FROM [SearchResult_Outer2] E
-WHERE [RowNumber_Oldest]=1
-
-UNION
-
-SELECT
-    [EventId], [LogStatusCodeId], [ServiceId], [TransportContractId], [LogDatabaseId], -3 AS RowNumber, 0 AS [NumberOfRows]" + messageTypeField + @"
-FROM [SearchResult_Outer2] E
-WHERE [RowNumber_Newest]=1
-
-UNION
-
-SELECT
-    [EventId], [LogStatusCodeId], [ServiceId], [TransportContractId], [LogDatabaseId], [RowNumber], 0 AS [NumberOfRows]" + messageTypeField + @"
-FROM [SearchResult_Outer2] E
-WHERE [RowNumber] BETWEEN @start AND @end
-");
-            // Marker rows and paged rows are read as separate result sets with different column
-            // lists, so the reader's Read calls must follow this order.
-            sb.AddRange(BuildQuery_SelectInLogDB(searchParameters, helper, "E.[ServiceId],E.[NumberOfRows],E.[RowNumber]," + allEventDetailsInResult, sortOrderString, "WHERE E.[RowNumber] < 0"));
-            sb.AddRange(BuildQuery_SelectInLogDB(searchParameters, helper, "E.[ServiceId]," + allEventDetailsInResult, sortOrderString, "WHERE E.[RowNumber] >= 0"));
-        }
-        else
-        {
-            // Several or no services – only the status code, oldest and newest event per service.
-            sb.Add(@"
-SELECT
-    [EventId], [LogStatusCodeId], [ServiceId], [TransportContractId], [LogDatabaseId], -1 AS [RowNumber],
-	(SELECT COUNT(*) FROM [SearchResult_Outer2] E2 WHERE [E].[ServiceId]=[E2].[ServiceId]) AS [NumberOfRows]" + messageTypeField + @"
-FROM [SearchResult_Outer2] E
-WHERE [RowNumber_StatusCode]=1
-
-UNION
-
-SELECT
-    [EventId], [LogStatusCodeId], [ServiceId], [TransportContractId], [LogDatabaseId], -2 AS RowNumber, 0 AS [NumberOfRows]" + messageTypeField + @"
-FROM [SearchResult_Outer2] E
-WHERE [RowNumber_Oldest]=1
-
-UNION
-
-SELECT
-    [EventId], [LogStatusCodeId], [ServiceId], [TransportContractId], [LogDatabaseId], -3 AS RowNumber, 0 AS [NumberOfRows]" + messageTypeField + @"
-FROM [SearchResult_Outer2] E
-WHERE [RowNumber_Newest]=1
-");
-            // For zero or several services no paged set is produced and the WHERE filter is empty.
-            sb.AddRange(BuildQuery_SelectInLogDB(searchParameters, helper, "E.[ServiceId],E.[NumberOfRows],E.[RowNumber]," + allEventDetailsInResult, sortOrderString, ""));
-        }
-
-        # region LogStatusCodes
-        sb.Add(@"
-
--- get status codes
-SELECT DISTINCT SR.[ServiceId], SR.[EventId], LSC.* 
-FROM @result AS SR
-JOIN [LogStatusCodes] LSC WITH (NOLOCK) ON (LSC.[LogStatusCodeId]=SR.[LogStatusCodeId]);
-");
-        #endregion
-
-        # region Services 
-        sb.Add(@"
--- get services
-SELECT DISTINCT S.* 
-FROM @result AS SR
-JOIN [Services] S WITH (NOLOCK) ON (S.[ServiceId]=SR.[ServiceId])
-WHERE SR.[RowNumber]=-1;
-");
-        #endregion
-
-        #region Transport Contract
-        sb.Add(@"
--- get transportcontracts
-SELECT DISTINCT SR.[ServiceId], TC.* 
-FROM @result AS SR
-JOIN [TransportContracts] TC WITH (NOLOCK) ON (TC.[TransportContractId]=SR.[TransportContractId])
-WHERE SR.[RowNumber]=-1;
-");
-        #endregion
-
-        return new ParametersQuery()
-        {
-            Parameters = parameters,
-            QueryList = sb,
-            LogDatabasesSql = logDatabasesSql
-        };
-    }
     #endregion
-
-    private ParametersQuery FlowSearch_BuildQuery(SearchParameters searchParameters, DynamicParameters parametersRaw)
-    {
-        FlowSearchHelper helper = new(connectionString, currentUser);
-
-        int start = searchParameters.NumberOfItems * (searchParameters.Page - 1) + 1;
-        int end = (start - 1) + searchParameters.NumberOfItems;
-
-        List<string> parameters = [];
-        string logDatabasesSql = BuildQuery_SearchInLogDB(searchParameters, helper, parameters, parametersRaw, out bool includeMessageTypeName);
-
-        helper.GetAllFieldsInResult(includeMessageTypeName, out string allEventDetailsInResult, out string allEventDetailsInResultSelectWhereIn);
-        // Values of 0 or less fall back to 10 search field values and 10 comments.
-        int numberOfSearchFieldValues = DefaultIfNull(searchParameters.NumberOfSearchFieldValues, 10);
-        int numberOfEventComments = DefaultIfNull(searchParameters.NumberOfEventComments, 10);
-
-        var groupBy = helper.GetGroupBy(searchParameters, false, out _, out _);
-        string postGroupFilters = GetPostGroupFilters(searchParameters, helper, null, parameters);
-        string postGroupValues = helper.GetPostGroupValues(searchParameters, false);
-
-        string sortOrderString = GetSortOrderString(searchParameters);
-
-        string messageTypeDefinition = (includeMessageTypeName) ? ", [MessageTypeName] NVARCHAR(256)" : "";
-        string messageTypeField = (includeMessageTypeName) ? ", [MessageTypeName]" : "";
-
-        // Added once here; a second Add with the same name in this query would replace the value.
-        parametersRaw.Add("@start", start);
-        parametersRaw.Add("@end", end);
-
-        var sb = new List<string>();
-
-        sb.Add(@$"DECLARE @result TABLE ([EventId] UNIQUEIDENTIFIER, [LogDatabaseId] INT{messageTypeDefinition})
-
-{helper.StandardGroupedSelect(groupBy, postGroupValues, postGroupFilters, sortOrderString, $"[SR].[EventId], [SR].[LogDatabaseId], SR.[LogDateTime], SR.[SequenceNo]{messageTypeField}", logDatabasesSql)}
-
-,[SearchResult_Outer] AS (
-    SELECT 
-        *,
-        ROW_NUMBER() OVER(ORDER BY [LogDateTime] {sortOrderString}, [SequenceNo] DESC) AS [RowNumber] 
-    FROM [SearchResult] SR
-)
-
-INSERT INTO @result 
-    SELECT DISTINCT [EventId], [LogDatabaseId]{messageTypeField}
-    FROM [SearchResult_Outer]
-    WHERE [RowNumber] BETWEEN @start AND @end");
-        sb.AddRange(BuildQuery_SelectInLogDB(searchParameters, helper, allEventDetailsInResult, sortOrderString));
-
-        # region Search Values
-        // The helper queries read from the table variable @result, which exists only in this
-        // batch, so the reads depend on running in the same command.
-        var withSearchValuesToDisplay = helper.GetWithSearchValuesToDisplay(searchParameters.LogDatabases, searchParameters.SearchFieldsToDisplay, "@result", false);
-        var withCommentsToDisplay = helper.GetWithCommentsToDisplay(searchParameters.LogDatabases, searchParameters.EventCommentsToDisplay, "@result", false);
-        sb.Add($@"
-    -- get search fields
-    ;WITH [SFV] AS ({withSearchValuesToDisplay}) 
-    SELECT * FROM [SFV] WHERE [SFV].[SearchValueNumber] BETWEEN 1 AND {numberOfSearchFieldValues};
-    
-    -- get number of search fields
-    ;WITH [SFV] AS ({withSearchValuesToDisplay})
-    SELECT [EventId], [SearchFieldId], COUNT(*) AS [TotalNumberOfValues]
-    FROM [SFV]
-    GROUP BY [SFV].[EventId], SFV.[SearchFieldId]
-
-    -- get event comments
-    ;WITH [EC] AS ({withCommentsToDisplay}) 
-    SELECT * FROM [EC] WHERE [EC].[EventCommentNumber] BETWEEN 1 AND {numberOfEventComments};");
-        #endregion
-
-        return new ParametersQuery()
-        {
-            Parameters = parameters,
-            QueryList = sb,
-            LogDatabasesSql = logDatabasesSql
-        };
-    }
 
     private string GetSortOrderString(SearchParameters searchParameters)
     {
@@ -564,124 +257,6 @@ INSERT INTO @result
         }
     }
 
-    public async Task<List<FlowSearchResult.FlowSearchResultService>> FlowSearch_ServicesByTransportContractAsync(SearchParameters searchParameters, List<int> serviceIds = null, CancellationToken cancellationToken = default)
-    {
-        cancellationToken.ThrowIfCancellationRequested();
-
-        var parametersRaw = DefaultLogDateTimeParameters(searchParameters);
-        var p = FlowSearch_BuildQueryForService(searchParameters, parametersRaw, serviceIds);
-
-        try
-        {
-            AddParameters(parametersRaw, p.Parameters);
-            if (serviceIds != null && serviceIds.Count > 0)
-            {
-                IdArrayTableType.AddIdTableValuedParameter(parametersRaw, serviceIds, "serviceIds");
-            }
-
-            using DbConnection databaseConnection = CreateConnection();
-
-            using var grid = await databaseConnection.QueryMultipleAsync(SearchCommand(p.Query, parametersRaw, cancellationToken)).ConfigureAwait(false);
-
-            // The result sets below are read synchronously, so cancel the running command when the token fires.
-            using CancellationTokenRegistration registration = cancellationToken.Register(command => ((IDbCommand)command).Cancel(), grid.Command);
-
-            Dictionary<int, FlowSearchResult.FlowSearchResultService> dictByServiceId = [];
-
-            // Status code (-1), oldest (-2) and newest (-3) event per service
-            grid.Read<int, int, int, FlowSearchResult.FlowSearchResultEvent, int>((serviceId, numberOfRows, rowNumber, e) =>
-            {
-                if (!dictByServiceId.ContainsKey(serviceId))
-                {
-                    dictByServiceId[serviceId] = new FlowSearchResult.FlowSearchResultService();
-                }
-
-                if (numberOfRows > 0)
-                {
-                    dictByServiceId[serviceId].TotalNumberOfEvents = numberOfRows;
-                }
-
-                if (rowNumber == -1)
-                {
-                    dictByServiceId[serviceId].Event = e;
-                    // Only the -1 row carries NumberOfRows, the count of matching events in the
-                    // service, and it creates the Events list the paged rows are added to.
-                    dictByServiceId[serviceId].TotalNumberOfEvents = numberOfRows;
-                    dictByServiceId[serviceId].Events = [];
-                }
-                else if (rowNumber == -2)
-                {
-                    dictByServiceId[serviceId].OldestEvent = e;
-                }
-                else if (rowNumber == -3)
-                {
-                    dictByServiceId[serviceId].NewestEvent = e;
-                }
-
-                return 1;
-            }, "ServiceId, NumberOfRows, RowNumber, EventId").ToList();
-
-            // Paged events (single service only)
-            if (serviceIds != null && serviceIds.Count == 1)
-            {
-                grid.Read<int, FlowSearchResult.FlowSearchResultEvent, int>((serviceId, e) =>
-                {
-                    // Paged rows come only for services with a -1 row, so the lookup finds an
-                    // entry and Events is already created.
-                    dictByServiceId[serviceId].Events.Add(e);
-                    return 1;
-                }, "ServiceId, EventId");
-            }
-
-            // Status codes
-            grid.Read<int, Guid, LogStatusCode, int>((serviceId, eventId, LSC) =>
-            {
-                var service = dictByServiceId[serviceId];
-                // Event, OldestEvent and NewestEvent may be the same event; the first match wins,
-                // so a shared status code is attached only once.
-                if (service.Event.EventId == eventId)
-                {
-                    service.Event.LogStatusCode = LSC;
-                }
-                else if (service.OldestEvent.EventId == eventId)
-                {
-                    service.OldestEvent.LogStatusCode = LSC;
-                }
-                else if (service.NewestEvent.EventId == eventId)
-                {
-                    service.NewestEvent.LogStatusCode = LSC;
-                }
-
-                return 1;
-            }, "EventId, LogStatusCodeId");
-
-            // Services
-            foreach (Model.Config.Service service in grid.Read<Model.Config.Service>())
-            {
-                // Service rows come from -1 marker rows, so every ServiceId read here already has
-                // an entry.
-                dictByServiceId[service.ServiceId.Value].Service = service;
-            }
-
-            // Transport contracts
-            grid.Read<int, TransportContract, int>((serviceId, tc) =>
-            {
-                dictByServiceId[serviceId].TransportContract = tc;
-                return 1;
-            }, "TransportContractId");
-
-            // Services are ordered by their most severe event's timestamp, newest first.
-            return dictByServiceId.Values.OrderByDescending(s => s.Event.LogDateTime).ToList();
-        }
-        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
-        {
-            GallerelLoggerFactory.CreateLogger(typeof(LogSearch))
-                .LogError(ex, "SQL Query failed: '\r\nDECLARE @logDateTimeFrom DATETIMEOFFSET(7) = '{searchParameters.From}'\r\n,@logDateTimeTo DATETIMEOFFSET(7) = '{searchParameters.To}'\r\n{p.LogDatabasesSql}\r\n'", searchParameters.From, searchParameters.To, p.LogDatabasesSql);
-
-            throw;
-        }
-    }
-
     public List<RuntimeTraceTcCandidate> RuntimeTrace_ResolveTransportContractCandidates(IEnumerable<int> endpointIds, IEnumerable<int> messageTypeIds)
     {
         using DbConnection databaseConnection = CreateConnection();
@@ -733,33 +308,6 @@ WHERE EPITC.[EndPointId]    IN @endpointIds
         // Dapper expands IN @endpointIds into one parameter per element; an empty list makes the
         // IN clause match nothing.
         return databaseConnection.Query<RuntimeTraceTcCandidate>(sql, new { endpointIds, messageTypeIds }, commandTimeout: 60, commandType: CommandType.Text).ToList();
-    }
-
-    private class ParametersQuery
-    {
-        public List<string> Parameters { get; set; }
-        public List<string> QueryList { get; set; }
-        /// <summary>
-        /// Statements are joined with CRLF so the batch runs as one command.
-        /// </summary>
-        public string Query => string.Join("\r\n", QueryList);
-
-        public string LogDatabasesSql { get; set; }
-    }
-
-    internal class SearchFieldValueInEvent : Gallerel.Libraries.Model.Log.SearchFieldValue
-    {
-        public Guid EventId { get; set; }
-    }
-
-    internal class SearchFieldValueInEventCount : FlowSearchResult.FlowSearchResultSearchFieldValuesCount
-    {
-        public Guid EventId { get; set; }
-    }
-
-    internal class CommentInEvent : EventComment
-    {
-        public Guid EventId { get; set; }
     }
 
     #endregion
@@ -1441,36 +989,6 @@ WHERE [TotalNumberOfItemsAvailable]>0";
     }
 
     /// <summary>
-    /// Runs the LazyGroupBy search (as <see cref="FlowSearch_LazyGroupByAsync"/>) and then the grouped
-    /// count (as <see cref="FlowSearchCount_GroupByAsync"/>), returning both.
-    /// </summary>
-    public async Task<(FlowSearchResult.FlowSearchCountGroupBy GroupByCount, List<FlowSearchResult.FlowSearchResultLazyGroupBy> Groups)> FlowSearch_LazyGroupByWithCountAsync(
-        SearchParameters searchParameters, CancellationToken cancellationToken = default)
-    {
-        cancellationToken.ThrowIfCancellationRequested();
-
-        // Both queries run in sequence, not in parallel; the count re-derives its parameters from
-        // searchParameters, which DefaultLogDateTimeParameters already widened, so To is not
-        // widened twice.
-        string sql = BuildLazyGroupBySql(searchParameters, out DynamicParameters p, out List<string> parameters);
-        try
-        {
-            AddParameters(p, parameters);
-            var groups = await RawQuery_LazyGroupByAsync(sql, p, cancellationToken).ConfigureAwait(false);
-            var groupByCount = await FlowSearchCount_GroupByAsync(searchParameters, cancellationToken).ConfigureAwait(false);
-            return (groupByCount, groups);
-        }
-        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
-        {
-            GallerelLoggerFactory.CreateLogger(typeof(LogSearch))
-                .LogError(ex, $"SQL Query failed: '\r\nDECLARE @logDateTimeFrom DATETIMEOFFSET(7) = '{searchParameters.From}'\r\n,@logDateTimeTo DATETIMEOFFSET(7) = '{searchParameters.To}'\r\n{sql}\r\n'");
-
-            throw;
-#pragma warning restore S3904 
-        }
-    }
-
-    /// <summary>
     /// Builds the LazyGroupBy T-SQL. The matching events are read once into #SearchResult_Inner, the
     /// groups are counted and paged into #PageRows, and #PageGroups (the group numbers of the page)
     /// limits the optional group-summary query to the groups actually shown.
@@ -1950,4 +1468,34 @@ ORDER BY [RowNumber]
     ";
     }
     #endregion
+
+    /// <summary>
+    /// Runs the LazyGroupBy search (as <see cref="FlowSearch_LazyGroupByAsync"/>) and then the grouped
+    /// count (as <see cref="FlowSearchCount_GroupByAsync"/>), returning both.
+    /// </summary>
+    public async Task<(FlowSearchResult.FlowSearchCountGroupBy GroupByCount, List<FlowSearchResult.FlowSearchResultLazyGroupBy> Groups)> FlowSearch_LazyGroupByWithCountAsync(
+        SearchParameters searchParameters, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        // Both queries run in sequence, not in parallel; the count re-derives its parameters from
+        // searchParameters, which DefaultLogDateTimeParameters already widened, so To is not
+        // widened twice.
+        string sql = BuildLazyGroupBySql(searchParameters, out DynamicParameters p, out List<string> parameters);
+        try
+        {
+            AddParameters(p, parameters);
+            var groups = await RawQuery_LazyGroupByAsync(sql, p, cancellationToken).ConfigureAwait(false);
+            var groupByCount = await FlowSearchCount_GroupByAsync(searchParameters, cancellationToken).ConfigureAwait(false);
+            return (groupByCount, groups);
+        }
+        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
+        {
+            GallerelLoggerFactory.CreateLogger(typeof(LogSearch))
+                .LogError(ex, $"SQL Query failed: '\r\nDECLARE @logDateTimeFrom DATETIMEOFFSET(7) = '{searchParameters.From}'\r\n,@logDateTimeTo DATETIMEOFFSET(7) = '{searchParameters.To}'\r\n{sql}\r\n'");
+
+            throw;
+#pragma warning restore S3904 
+        }
+    }
 }

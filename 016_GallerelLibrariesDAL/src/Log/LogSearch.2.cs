@@ -205,7 +205,7 @@ INSERT INTO @result
 
         if (PackagedPage is null)
         {
-            PackagedPage = await DeepPagePerServerAsync(
+            PackagedPage = await DeepPageQueryAsync(
                 searchParameters, helper, dynp, onOwnServers, routes, cancellationToken).ConfigureAwait(false)
                 ?? FlowSearch_BuildQuery(searchParameters, dynp, onOwnServers, routes, helper);
         }
@@ -220,8 +220,8 @@ INSERT INTO @result
 
             using DbConnection connection = CreateConnection();
 
-            using SqlMapper.GridReader grid = await QueryPageAsync(
-                connection, flowSearch, dynp, cancellationToken).ConfigureAwait(false);
+            using SqlMapper.GridReader grid = await RemoteAsync(
+                flowSearch, connection, cancellationToken, dynp).ConfigureAwait(false);
 
             IEnumerable<FlowSearchResultEvent> results =
                 await grid.ReadAsync<FlowSearchResultEvent>().ConfigureAwait(false);
@@ -387,19 +387,19 @@ WHERE EPITC.[EndPointId]    IN @endpointIds
     {
         // Descending is the default. Only a first OrderBy entry with Id 1 and FilterType.Display
         // changes it; for example, an entry with Id 2 leaves DESC.
-        var sortOrder = SearchSort.Descening;
+        var sortOrder = SearchSort.DESC;
 
         if (searchParameters.OrderBy is not null && searchParameters.OrderBy.Count > 0)
         {
             SearchOrderBy orderBy = searchParameters.OrderBy[0];
 
-            if (orderBy is { Id: 1, Type: FilterType.Display })
+            if (orderBy is { Id: 1, Type: FilterType.EventDetail })
             {
                 sortOrder = orderBy.Sort;
             }
         }
         // Any value other than Descening gives ASC.
-        string sortOrderString = sortOrder == SearchSort.Descening ? "DESC" : "ASC";
+        string sortOrderString = sortOrder == SearchSort.DESC ? "DESC" : "ASC";
         return sortOrderString;
     }
 

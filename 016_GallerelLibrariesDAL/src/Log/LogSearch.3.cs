@@ -372,7 +372,7 @@ WHERE [TotalNumberOfItemsAvailable]>0 OPTION (RECOMPILE)";
         // false; anything built by the whole attempt is discarded.
         foreach (LogDatabase logDatabase in searchParameters.LogDatabases)
         {
-            NoteRoute(routes, helper, searchParameters, logDatabase);
+            NoteRoute(routes, helper, searchParameters, logDatabase, onItsOwnServer: false);
         }
         return build(false);
     }

@@ -14,7 +14,6 @@ using System.Runtime.CompilerServices;
 using Dapper;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.DAL.Base;
-using Gallerel.Libraries.DAL.Common.Extensions;
 using Gallerel.Libraries.DAL.Log.Helpers;
 using Gallerel.Libraries.Model.Api.v4.FlowEventDetails;
 using Gallerel.Libraries.Model.Config;
@@ -126,12 +125,12 @@ public partial class LogSearch : DataAccess
         // into #PageRows, and innerSelect is what is read back from #PageRows in the final
         // page-row branch.
         var groupBy = helper.GetGroupBy(searchParameters, true, out var groupBySelect, out string innerSelect,
-            ommitOrderBy: true, logDatabaseNo: false);
+            true, false);
         var lazyGroupBySelect = helper.GetPostGroupValues(searchParameters, true, true);
         // Post-group filters are built against the #SearchResult_Inner temp table and add to the
         // shared where list.
-        var postGroupFilters = GetPostGroupFilters(searchParameters, helper, innerJoins: null, where,
-            preGroupFilterTemporary: "#SearchResult_Inner");
+        var postGroupFilters = GetPostGroupFilters(searchParameters, helper, null, where,
+            "#SearchResult_Inner");
 
         var havingNumberOfEvents = string.Empty;
         // A 0/0 range means no count filter, and any non-zero bound turns it on. The filter is a
@@ -374,7 +373,7 @@ LEFT JOIN [Integrations] I WITH (NOLOCK) ON (I.[IntegrationId]=SI.[IntegrationId
             // Columns. For example, the third column is always Column3, even if the second is
             // skipped.
             joinIndex++;
-            string q_a_1 = helper.CreateColumnSqlVar(column, returnValue: true);
+            string q_a_1 = helper.CreateColumnSqlVar(column, true);
 
             // A column without an expression gets no VALUES row, rank or summary value.
             if (q_a_1 is null)
@@ -399,7 +398,7 @@ LEFT JOIN [Integrations] I WITH (NOLOCK) ON (I.[IntegrationId]=SI.[IntegrationId
                 // Formatting with "EC" and "1" yields [EC_{db}_1], which matches the alias built
                 // for the event comment joins below.
                 q_a_1 =
-                    $"{string.Format(searchFieldValueColumn, "EC", "1", helper.CreateColumnSqlVar(column, returnValue: false))}";
+                    $"{string.Format(searchFieldValueColumn, "EC", "1", helper.CreateColumnSqlVar(column, false))}";
                 hasEventCommentJoin = true;
 
                 // Nothing else to do
@@ -488,7 +487,7 @@ LEFT JOIN [Integrations] I WITH (NOLOCK) ON (I.[IntegrationId]=SI.[IntegrationId
                     selectColumns.Add("[MessageTypeId]");
                 } else {
                     // Regular EventDetail display field (not MessageTypeName)
-                    string eventDetailColumnName = helper.CreateColumnSqlVar(column, returnValue: false);
+                    string eventDetailColumnName = helper.CreateColumnSqlVar(column, false);
                     // The detail column name is kept in the temp table so the summary expression
                     // can read it through E.
                     selectColumns.Add(eventDetailColumnName);
@@ -646,8 +645,8 @@ LEFT JOIN [Integrations] I WITH (NOLOCK) ON (I.[IntegrationId]=SI.[IntegrationId
         // The values are passed as DateTimeOffset so the offset of From and To reaches the server.
         p.Add("@logDateTimeFrom", searchParameters.From, DbType.DateTimeOffset);
         // Deal with Milliseconds, not having a longer time than 59.9 seconds, e.g. missing 59.555
-        if (searchParameters.To.Millisecond == 0 && searchParameters.To.Microseconds() == 0 &&
-            searchParameters.To.Nanoseconds() == 0)
+        if (searchParameters.To.Millisecond == 0 && searchParameters.To.Microsecond == 0 &&
+            searchParameters.To.Nanosecond == 0)
         {
             // Adds one second minus one tick to a whole-second To, so 12:00:59 becomes
             // 12:00:59.9999999 and events within that last second are included. The result has a

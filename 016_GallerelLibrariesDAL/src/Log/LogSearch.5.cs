@@ -401,7 +401,8 @@ namespace Gallerel.Libraries.DAL.Log
             // Both branches wrap the same search statement in GroupFacts(...). For a remote share,
             // the helper names the statement for that share's databases on their own server.
             // SearchStatement fills parameters as it builds the SQL.
-            return new BuiltSearch(there ? helper.NamedOnTheirOwnServer(share.LogDatabases, () => $"GroupFacts({SearchStatement(searchParameters, false, parameters)})") : $"GroupFacts({SearchStatement(searchParameters, false, parameters)})", p, parameters);
+            var sql = there ? helper.NamedOnTheirOwnServer(share.LogDatabases, () => GroupFactsSql(searchParameters, helper, share, parameters, p, true)) : GroupFactsSql(searchParameters, helper, share, parameters, p, false);
+            return sql != null ? new BuiltSearch(sql, p, parameters) : null;
         }
 
         /// <summary>
@@ -427,6 +428,11 @@ namespace Gallerel.Libraries.DAL.Log
             foreach (var share in shares)
             {
                 var statement = GroupFactsStatement(searchParameters, helper, share);
+                if (statement == null)
+                {
+                    return null;
+                }
+
                 var sql = statement.Sql;
                 if (!share.IsHere)
                 {
@@ -467,11 +473,11 @@ namespace Gallerel.Libraries.DAL.Log
                 {
                     if (!share.IsHere)
                     {
-                        facts.Routes.Add(new LogDatabaseRoute(logDatabase, Model.Log.Search.LogSearchRouteKind.Remote, RemoteSearchForm.PerServer));
+                        facts.Routes.Add(new LogDatabaseRoute(logDatabase, Model.Log.Search.LogSearchRouteKind.OwnServer, RemoteSearchForm.PerServer));
                     }
                     else if (searchParameters.Route is not null)
                     {
-                        facts.Routes.Add(new LogDatabaseRoute(logDatabase, helper.IsReadOnConfigInstance(logDatabase) ? Model.Log.Search.LogSearchRouteKind.ReadOnConfigInstance : Model.Log.Search.LogSearchRouteKind.ReadOnGallerelInstance, RemoteSearchForm.Branch));
+                        facts.Routes.Add(new LogDatabaseRoute(logDatabase, helper.IsReadOnConfigInstance(logDatabase) ? Model.Log.Search.LogSearchRouteKind.ConfigurationServer : Model.Log.Search.LogSearchRouteKind.LinkedServer, RemoteSearchForm.Branch));
                     }
                 }
             }

@@ -198,7 +198,7 @@ namespace Gallerel.Libraries.DAL.Log
             return sql != null ? new BuiltSearch(sql, p, parameters) : null;
         }
 
-        private async Task<List<Model.Api.v4.FlowSearchResult.FlowSearchResultGroupByValues>?> GroupSummaryPerServerAsync(Model.Log.Search.SearchParameters searchParameters, FlowSearchHelper helper, List<ServerShare> shares, GroupFacts facts, List<Model.Api.v4.FlowSearchResult.FlowSearchResultGroupByValues> pageRows, CancellationToken cancellationToken)
+        private async Task<List<FlowSearchResultGroupByValues>?> GroupSummaryPerServerAsync(Model.Log.Search.SearchParameters searchParameters, FlowSearchHelper helper, List<ServerShare> shares, GroupFacts facts, List<FlowSearchResultGroupByValues> pageRows, CancellationToken cancellationToken)
         {
             var pageGroups = new List<object?[]>();
 
@@ -226,7 +226,7 @@ namespace Gallerel.Libraries.DAL.Log
             };
 
             columns.AddRange(Enumerable.Range(0, facts.Values).Select((i) => new RemoteLogDatabaseBranch.Column("Value" + i.ToString(CultureInfo.InvariantCulture), "NVARCHAR(" + MaxPageGroupValueLength.ToString(CultureInfo.InvariantCulture) + ")", "Latin1_General_100_CI_AS_SC")));
-            var pageInput = new RemoteLogDatabaseBranch.Table(PageGroupsTable, columns, () => pageGroups);
+            var pageInput = new RemoteLogDatabaseBranch.Table(PageGroupsTable, columns, () => pageGroups, null);
             var statements = new List<(string Sql, Dapper.DynamicParameters Parameters)>();
 
             foreach (var share in shares)
@@ -237,7 +237,7 @@ namespace Gallerel.Libraries.DAL.Log
                 {
                     // A share that yields no statement ends the summary with an empty list, which
                     // differs from null: the page rows are still returned.
-                    return new List<Model.Api.v4.FlowSearchResult.FlowSearchResultGroupByValues>();
+                    return new List<FlowSearchResultGroupByValues>();
                 }
 
                 string sql;
@@ -328,7 +328,7 @@ namespace Gallerel.Libraries.DAL.Log
             {
                 var tile = searchParameters.Columns[i];
 
-                if (tile.DisplayFieldType != Model.Config.DisplayFieldType.LogEventDetail || tile.EventDetail == null)
+                if (tile.DisplayFieldType != Model.Config.DisplayFieldType.EventDetail || tile.EventDetail == null)
                 {
                     continue;
                 }
@@ -337,9 +337,9 @@ namespace Gallerel.Libraries.DAL.Log
                 // other types keep text order.
                 string? type = helper.EventDetailDataType(tile.EventDetail.EventDetailId) switch
                 {
-                    Model.Config.KnownSearchFieldDataTypes.Integer or Model.Config.KnownSearchFieldDataTypes.Decimal or Model.Config.KnownSearchFieldDataTypes.Long => "BIGINT",
-                    Model.Config.KnownSearchFieldDataTypes.DateTime => "DATETIMEOFFSET(7)",
-                    Model.Config.KnownSearchFieldDataTypes.Guid => "UNIQUEIDENTIFIER",
+                    Model.Config.KnownSearchFieldDataTypes.Integer or Model.Config.KnownSearchFieldDataTypes.RealNumberWith2Decimals or Model.Config.KnownSearchFieldDataTypes.LongInteger => "BIGINT",
+                    Model.Config.KnownSearchFieldDataTypes.DateTimeWithOffset => "DATETIMEOFFSET(7)",
+                    Model.Config.KnownSearchFieldDataTypes.GUID => "UNIQUEIDENTIFIER",
                     _ => null,
                 };
 

@@ -24,7 +24,6 @@ using Gallerel.Libraries.DAL.Log.Helpers;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Log.Search;
 using Gallerel.Libraries.StaticLoggerFactory;
-using Gallerel.Libraries.StaticLoggerFactory.Extensions.Dapper;
 
 namespace Gallerel.Libraries.DAL.Log;
 
@@ -82,7 +81,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
 
     private async Task<FlowSearchCount> FlowSearchCountCoreAsync(SearchParameters searchParameters, bool onOwnServers, List<LogDatabaseRoute> routes, CancellationToken cancellationToken)
     {
-        var p = this.DefaultLogDateTimeParameters(searchParameters);
+        var p = DefaultLogDateTimeParameters(searchParameters);
         var parameters = new List<string>();
         // The helper is built per call so the own-server permission it carries matches this
         // attempt; p and parameters collect everything the linked-server branches add, and they
@@ -107,12 +106,12 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
             // abandoning this path leaves the per-database path below untouched.
             var there = helper.NamedOnTheirOwnServer(searchParameters.LogDatabases, () =>
             {
-                var onItsOwn = this.DefaultLogDateTimeParameters(searchParameters);
+                var onItsOwn = DefaultLogDateTimeParameters(searchParameters);
                 var onItsOwnParameters = new List<string>();
                 var branches = string.Empty;
                 foreach (var logDatabase in searchParameters.LogDatabases)
                 {
-                    var branch = this.GetFlowSearchWhereFilter(
+                    var branch = GetFlowSearchWhereFilter(
                         searchParameters,
                         helper,
                         logDatabase,
@@ -176,7 +175,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
             var branchCountParameter = $"@LogDbCount_{logDatabase.LogDatabaseId}";
             // The wrapper turns the branch into one distinct-event count assigned to @nnResult;
             // the BIGINT variable named here is the one the SELECT below reads.
-            if (this.TryRunOnItsOwnServer(searchParameters, helper, logDatabase, parameters, p, true, null,
+            if (TryRunOnItsOwnServer(searchParameters, helper, logDatabase, parameters, p, true, null,
                 branch => $"SELECT @nnResult = COUNT_BIG(DISTINCT [B].[EventId]) FROM ({branch}) AS [B] OPTION (RECOMPILE)",
                 "BIGINT", branchCountParameter,
                 out var branchCountScript))
@@ -192,7 +191,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
             }
 
             NoteRoute(routes, helper, searchParameters, logDatabase, onItsOwnServer: false);
-            var filter = this.GetFlowSearchWhereFilter(searchParameters, helper, logDatabase, parameters, p, true, out _, null, true, false, false);
+            var filter = GetFlowSearchWhereFilter(searchParameters, helper, logDatabase, parameters, p, true, out _, null, true, false, false);
             if (logDatabasesSql.Length == 0)
             {
                 logDatabasesSql = $"({filter})\r\n";
@@ -338,7 +337,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
         }
         foreach (var logDatabase in searchParameters.LogDatabases)
         {
-            routes.Add(new LogDatabaseRoute(logDatabase, LogSearchRouteKind.OnItsOwnServer, RemoteSearchForm.WholeSearch));
+            routes.Add(new LogDatabaseRoute(logDatabase, LogSearchRouteKind.OwnServer, RemoteSearchForm.WholeSearch));
         }
     }
 
@@ -393,7 +392,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
 
     private async Task<bool> FlowSearchAnyCoreAsync(SearchParameters searchParameters, bool onOwnServers, List<LogDatabaseRoute> routes, CancellationToken cancellationToken)
     {
-        var p = this.DefaultLogDateTimeParameters(searchParameters);
+        var p = DefaultLogDateTimeParameters(searchParameters);
         var parameters = new List<string>();
         var helper = new FlowSearchHelper(connectionString, currentUser) { NeverOnItsOwnServer = !onOwnServers };
 
@@ -407,7 +406,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
         foreach (var logDatabase in searchParameters.LogDatabases)
         {
             var branchFoundParameter = $"@LogDbAny_{logDatabase.LogDatabaseId}";
-            if (this.TryRunOnItsOwnServer(searchParameters, helper, logDatabase, parameters, p, true, null,
+            if (TryRunOnItsOwnServer(searchParameters, helper, logDatabase, parameters, p, true, null,
                 branch => $"SELECT TOP (1) @nnResult = 1 FROM ({branch}) AS [B]",
                 "INT", branchFoundParameter,
                 out var branchFoundScript))
@@ -419,7 +418,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
             }
 
             NoteRoute(routes, helper, searchParameters, logDatabase, onItsOwnServer: false);
-            var filter = this.GetFlowSearchWhereFilter(searchParameters, helper, logDatabase, parameters, p, true, out _, null, true, false, false);
+            var filter = GetFlowSearchWhereFilter(searchParameters, helper, logDatabase, parameters, p, true, out _, null, true, false, false);
             logDatabaseSelects.Add($"({filter})");
         }
 
@@ -482,7 +481,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
         if (onItsOwnServer)
         {
             // Without an explicit form, BranchForm derives it from the search.
-            routes.Add(new LogDatabaseRoute(logDatabase, LogSearchRouteKind.OnItsOwnServer, form ?? BranchForm(searchParameters, helper)));
+            routes.Add(new LogDatabaseRoute(logDatabase, LogSearchRouteKind.OwnServer, form ?? BranchForm(searchParameters, helper)));
             return;
         }
         // A linked-server Log Database is recorded only when the search sets Route, unlike
@@ -490,7 +489,7 @@ public partial class LogSearch(string connectionString, string currentUser) : Da
         // Unreachable.
         if (searchParameters.Route != null)
         {
-            routes.Add(new LogDatabaseRoute(logDatabase, helper.IsReadOnConfigInstance(logDatabase) ? LogSearchRouteKind.OverTheLinkedServer : LogSearchRouteKind.Unreachable, RemoteSearchForm.Branch));
+            routes.Add(new LogDatabaseRoute(logDatabase, helper.IsReadOnConfigInstance(logDatabase) ? LogSearchRouteKind.ConfigurationServer : LogSearchRouteKind.LinkedServer, RemoteSearchForm.Branch));
         }
     }
 }

@@ -11,7 +11,6 @@ using Common.Generic;
 
 using Dapper;
 
-using Generic.Interfaces.Log;
 
 using Libraries.Model.Config;
 using Libraries.Model.Log;
@@ -20,13 +19,11 @@ using Libraries.StaticLoggerFactory;
 
 using Helpers;
 
-using Interfaces.Log;
 
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 
 using Model.Api.v4.MonitorSearchResult;
-using Model.Log.Enums;
 
 using TableTypes;
 
@@ -163,7 +160,7 @@ public class MonitorEvents(
         {
             // The log entry repeats the parameters as DECLARE statements ahead of the SQL so the
             // failing query can be rerun by hand; the exception is rethrown.
-            GallerelLoggerFactory.CreateLogger<MonitorEvents>().LogError(ex,
+            GallerelLoggerFactory.CreateLogger(typeof(MonitorEvents)).LogError(ex,
                 $"SQL Query failed: '\r\nDECLARE @logDateTimeFrom DATETIME(2) = '{searchParameters.From}'\r\n,@logDateTimeTo DATETIME(2) = '{searchParameters.To}'\r\n,@monitorViewId INT = '{monitorViewId}'\r\n{sql}\r\n'");
             throw;
         }
@@ -223,7 +220,7 @@ public class MonitorEvents(
         }
 
         // Get from all the results from all LogDatabases
-        p.AddResourcesIdsTable(searchParameters.Resources);
+        p.AddResourcesIdsTable(searchParameters.Resources, "resources");
 
         try
         {
@@ -244,7 +241,7 @@ public class MonitorEvents(
         }
         catch (Exception ex)
         {
-            GallerelLoggerFactory.CreateLogger<MonitorEvents>().LogError(ex,
+            GallerelLoggerFactory.CreateLogger(typeof(MonitorEvents)).LogError(ex,
                 $"SQL Query failed: '\r\nDECLARE @logDateTimeFrom DATETIME(2) = '{searchParameters.From}'\r\n,@logDateTimeTo DATETIME(2) = '{searchParameters.To}'\r\n{unionQueries}\r\n'");
             throw;
         }
@@ -261,7 +258,7 @@ public class MonitorEvents(
             sql,
             p,
             commandType: CommandType.Text,
-            commandTimeout: this.DefaultCommandTimeoutSeconds).ToList();
+            commandTimeout: DefaultCommandTimeoutSeconds).ToList();
     }
 
     private List<MonitorSearchCountLogDatabase> RawQuery_Count(
@@ -275,7 +272,7 @@ public class MonitorEvents(
             sql,
             p,
             commandType: CommandType.Text,
-            commandTimeout: this.DefaultCommandTimeoutSeconds).ToList();
+            commandTimeout: DefaultCommandTimeoutSeconds).ToList();
     }
 
     private static DynamicParameters DefaultLogDateTimeParameters(SearchParameters searchParameters)
@@ -286,7 +283,7 @@ public class MonitorEvents(
         p.Add(
             "@logDateTimeFrom",
             (searchParameters.From),
-            System.Data.DbType.DateTimeOffset);
+            DbType.DateTimeOffset);
 
         // A To value on a whole second is widened to the end of that second so BETWEEN includes
         // rows logged within it; for example 12:00:05.0000000 becomes 12:00:05.9999999. Any
@@ -294,8 +291,8 @@ public class MonitorEvents(
         // searchParameters, so later reads of To, including the error log text, see it.
         if (
             searchParameters.To.Millisecond == 0 &&
-            searchParameters.To.Microseconds() == 0 &&
-            searchParameters.To.Nanoseconds() == 0)
+            searchParameters.To.Microsecond == 0 &&
+            searchParameters.To.Nanosecond == 0)
         {
             // Add 9999999 ticks to grab the whole second.
             searchParameters.To = searchParameters.To.AddTicks(9999999);
@@ -304,7 +301,7 @@ public class MonitorEvents(
         p.Add(
             "@logDateTimeTo",
             (searchParameters.To),
-            System.Data.DbType.DateTimeOffset);
+            DbType.DateTimeOffset);
         return p;
     }
 
@@ -407,7 +404,7 @@ WHERE [RowNumber] BETWEEN {from} AND {to}
 ORDER BY [SR].[RowNumber]
 ";
 
-        p.AddResourcesIdsTable(searchParameters.Resources);
+        p.AddResourcesIdsTable(searchParameters.Resources, "resources");
 
         try
         {
@@ -416,7 +413,7 @@ ORDER BY [SR].[RowNumber]
         }
         catch (Exception ex)
         {
-            GallerelLoggerFactory.CreateLogger<MonitorEvents>()
+            GallerelLoggerFactory.CreateLogger(typeof(MonitorEvents))
                 .LogError(ex,
                     $"SQL Query failed: '\r\nDECLARE @logDateTimeFrom DATETIME(2) = '{searchParameters.From}'\r\n,@logDateTimeTo DATETIME(2) = '{searchParameters.To}'\r\n,@monitorViewId INT = '{monitorViewId}'\r\n{sql}\r\n'",
                     searchParameters.From, searchParameters.To, monitorViewId);

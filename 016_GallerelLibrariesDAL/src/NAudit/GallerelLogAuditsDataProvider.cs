@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.DAL.Base;
 using Gallerel.Libraries.Model.Log;
 using Gallerel.Libraries.Model.Transfigures;
-using Gallerel.Libraries.Common.Logging;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.DAL.Log;
 
@@ -77,7 +76,7 @@ public class GallerelLogAuditsDataProvider : AuditDataProvider
 
         if (auditEvent.Environment.Exception != null)
         {
-            loglevel = LogAuditLevel.Failure;
+            loglevel = LogAuditLevel.Error;
         }
 
         if (auditEvent.CustomFields != null)

@@ -15,6 +15,6 @@ namespace Gallerel.Libraries.Model.Config
         Template = 2,
 
         /// <summary>A documentation profile that composes templates and snippets.</summary>
-        DocumentProfile = 3
+        DocumentProfile = 3, Knowledge = 4, Document = 5
     }
 }

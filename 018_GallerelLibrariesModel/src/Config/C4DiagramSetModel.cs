@@ -62,6 +62,7 @@ public class C4DiagramSetModel
     /// Tags assigned to the diagram set (used by bulk grant selectors).
     /// </summary>
     public List<ArticleTag> ArticleTags { get; set; } = new();
+    public List<Tag> Tags { get; set; } = new();
 
     /// <summary>
     /// Diagrams in Active state.

@@ -12,6 +12,21 @@ namespace Gallerel.Libraries.Model.Config
     public class CustomMetaData : StandardItem
     {
         /// <summary>
+        /// The custom metadata types a Mapify search can compare values of.
+        /// </summary>
+        public static readonly HashSet<CustomMetaDataType> MapifySearchableTypes = [CustomMetaDataType.TextField, CustomMetaDataType.Select, CustomMetaDataType.Number, CustomMetaDataType.Date, CustomMetaDataType.DateTime];
+
+        /// <summary>
+        /// How a value of the type is compared: numbers as numbers, dates as dates, the rest as text.
+        /// </summary>
+        public static KnownSearchFieldDataTypes GetKnownSearchFieldDataType(CustomMetaDataType dataType) => dataType switch
+        {
+            CustomMetaDataType.Number => KnownSearchFieldDataTypes.Double,
+            CustomMetaDataType.Date or CustomMetaDataType.DateTime => KnownSearchFieldDataTypes.DateTimeWithOffset,
+            _ => KnownSearchFieldDataTypes.Text,
+        };
+
+        /// <summary>
         /// Gets or sets the custom meta data identifier.
         /// </summary>
         /// <value>The custom meta data identifier.</value>

@@ -76,5 +76,6 @@ public enum CustomMetaDataRepositoryTypes
     /// <summary>
     /// All.
     /// </summary>
+    Mapify = 0x1000,
     All = 0xFFF
 }

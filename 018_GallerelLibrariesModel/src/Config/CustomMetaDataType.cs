@@ -83,5 +83,11 @@ public enum CustomMetaDataType
     /// <summary>
     /// Documentation link to another documentation object.
     /// </summary>
-    ItemLink = 16
+    ItemLink = 16,
+    CustomStaticSplitTable = 17,
+    CustomStaticTable = 18,
+    CustomStaticBigTable = 19,
+    IDNameTable = 20,
+    DataCaptureOperation = 21,
+    Site = 22
 }

@@ -26,6 +26,6 @@ namespace Gallerel.Libraries.Model.Config
         /// </summary>
         ResourceDetail = 10,
         ResourceDynamicValue = 11,
-        MapifyField = 20
+        MapifyField = 20, CustomMetaData = 21
     }
 }

@@ -56,6 +56,7 @@ namespace Gallerel.Libraries.Model.Config
         /// </summary>
         /// <value>The Mapify Field ID</value>
         public int? MapifyFieldId { get; set; }
+        public int? CustomMetaDataId { get; set; }
 
         /// <summary>
         /// Filter type

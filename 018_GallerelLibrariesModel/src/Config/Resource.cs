@@ -18,7 +18,7 @@ using System.ComponentModel.DataAnnotations;
 namespace Gallerel.Libraries.Model.Config;
 
 [Serializable]
-public class Resource : MonitorItem, IResource, ITaggable
+public class Resource : MonitorItem, IResource, ITaggable, ICustomMetaDataItem
 {
     public List<Tag> Tags { get; set; }
 

@@ -14,4 +14,5 @@ public enum RestrictionType
     /// 🔘 Indicates if restricted
     /// </summary>
     Restricted = 1,
+    FilterGroup = 2,
 }

@@ -263,6 +263,12 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
             return isRoot ? result.ToString() : string.Empty;
         }
 
+        /// <summary>
+        /// Turns one filter into SQL; each search with filters overrides it.
+        /// </summary>
+        protected internal virtual string CreateSQLFromFilter(Filter filter, LogDatabase logDatabase, List<string> parameters)
+            => throw new NotSupportedException($"{this.GetType().Name} does not filter on {filter.FilterType}.");
+
         protected internal string Parameterize(Filter f, MathematicalOperator op, List<string> parameters)
         {
             // Is IN (@value1, @value2, @value2)?

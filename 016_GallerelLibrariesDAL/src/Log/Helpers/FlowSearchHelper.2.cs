@@ -1274,34 +1274,6 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
             return datatype;
         }
 
-        internal System.String ConvertToDataType(SearchGroupBy groupBy)
-        {
-            //When creating the from CTE table its not possible to refer to current row this is why groupBy.DataType is used
-            string else_sql;
-            if (groupBy.Type == FilterType.SearchField)
-            {
-                // groupBy.DataType is used because the CTE cannot refer to the current row's field
-                // type.
-                else_sql = ConvertSfvToDataType(groupBy.DataType, $"SFV{groupBy.Id}");
-            }
-            else if (groupBy.Type == FilterType.MessageMetadata)
-            {
-                var ev = _eventDetailsContext.SelectById(groupBy.Id);
-                else_sql = FormatEventField(ev.Name, true, false);
-            }
-            else if (groupBy.Type == FilterType.Comment)
-            {
-                var ec = _eventCommentsContext.SelectById(groupBy.Id);
-                else_sql = FormatEventCommentField(ec.Name, true, false);
-            }
-            else
-            {
-                throw new System.NotImplementedException($"No implementation for group by event data");
-            }
-
-            return else_sql;
-        }
-
         internal System.String CreatePostGroupSqlVar(Filter filter, int idx)
         {
             var search_as = $" AS PostGroupValue{idx}";
@@ -1369,11 +1341,6 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                 throw new NotImplementedException("No implementation for column type");
             }
             return result;
-        }
-
-        internal System.String GetColumnSqlVar(int idx)
-        {
-            return $"[Column{idx}]";
         }
 
         /// <summary>

@@ -229,7 +229,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                 #region {FIELD}
                 // For mapify masks the operator holds a bitmask expression in which {FIELD} is
                 // swapped for the column. This branch returns early and adds no leading space.
-                if (knownSearchFieldDataTypes == Model.Config.KnownSearchFieldDataTypes.MapifyMask)
+                if (knownSearchFieldDataTypes == Model.Config.KnownSearchFieldDataTypes.BitwiseInteger)
                 {
                     // The operator holds the bitmask expression, {0} and {1} are set per value.
                     string opratorExpression = mathematicalOperator.Operator.Replace("{FIELD}", varname);
@@ -278,8 +278,8 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                 // LIKE on text-like types gets ESCAPE '\' so that a backslash in the value can
                 // mark % or _ as literal; numeric types never get the clause.
                 if (knownSearchFieldDataTypes != Model.Config.KnownSearchFieldDataTypes.Integer
-                    && knownSearchFieldDataTypes != Model.Config.KnownSearchFieldDataTypes.Long
-                    && knownSearchFieldDataTypes != Model.Config.KnownSearchFieldDataTypes.Decimal
+                    && knownSearchFieldDataTypes != Model.Config.KnownSearchFieldDataTypes.LongInteger
+                    && knownSearchFieldDataTypes != Model.Config.KnownSearchFieldDataTypes.RealNumberWith2Decimals
                     && knownSearchFieldDataTypes != Model.Config.KnownSearchFieldDataTypes.Double
                     && mathematicalOperator.Operator.IndexOf("LIKE") > -1)
                     sqlEndAddition = @" ESCAPE '\'";
@@ -300,8 +300,8 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                 var conversions = new Dictionary<Model.Config.KnownSearchFieldDataTypes, string>
                 {
                     { Model.Config.KnownSearchFieldDataTypes.Integer,  "INT" },
-                    { Model.Config.KnownSearchFieldDataTypes.Long,     "BIGINT" },
-                    { Model.Config.KnownSearchFieldDataTypes.Decimal,  "NUMERIC(18,2)" },
+                    { Model.Config.KnownSearchFieldDataTypes.LongInteger,     "BIGINT" },
+                    { Model.Config.KnownSearchFieldDataTypes.RealNumberWith2Decimals,  "NUMERIC(18,2)" },
                     { Model.Config.KnownSearchFieldDataTypes.Double,   "FLOAT" }
                 };
                 if (conversions.ContainsKey(knownSearchFieldDataTypes))
@@ -921,7 +921,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                 case Model.Config.KnownSearchFieldDataTypes.Integer:
                 // MapifyMask values are handled as integers here, so a mask filter gets an integer
                 // replacement the same way.
-                case Model.Config.KnownSearchFieldDataTypes.MapifyMask:
+                case Model.Config.KnownSearchFieldDataTypes.BitwiseInteger:
                     {
                         if (int.TryParse(value, out var tryvalue_int))
                         {
@@ -929,7 +929,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                         }
                         break;
                     }
-                case Model.Config.KnownSearchFieldDataTypes.Long:
+                case Model.Config.KnownSearchFieldDataTypes.LongInteger:
                     {
                         if (long.TryParse(value, out var tryvalue_long))
                         {
@@ -937,7 +937,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                         }
                         break;
                     }
-                case Model.Config.KnownSearchFieldDataTypes.Decimal:
+                case Model.Config.KnownSearchFieldDataTypes.RealNumberWith2Decimals:
                     {
                         if (float.TryParse(value, out var tryvalue_float))
                         {
@@ -953,7 +953,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                         }
                         break;
                     }
-                case Model.Config.KnownSearchFieldDataTypes.DateTime:
+                case Model.Config.KnownSearchFieldDataTypes.DateTimeWithOffset:
                     {
                         if (DateTimeOffset.TryParse(value, out var tryvalue_datetimeoffset))
                         {
@@ -979,7 +979,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                         nullReplaceValue = string.Format(@"'{0}'", nullReplaceValue); 
                         break;
                     }
-                case Model.Config.KnownSearchFieldDataTypes.Guid:
+                case Model.Config.KnownSearchFieldDataTypes.GUID:
                     {
                         if (Guid.TryParse(value, out var tryvalue_guid))
                         {
@@ -1677,15 +1677,15 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                     return string.Format("{0}.[Value]", sfv);
                 case Model.Config.KnownSearchFieldDataTypes.Integer:
                     return string.Format("CONVERT(INT, {0}.[Value])", sfv);
-                case Model.Config.KnownSearchFieldDataTypes.Long:
+                case Model.Config.KnownSearchFieldDataTypes.LongInteger:
                     return string.Format("CONVERT(BIGINT, {0}.[Value])", sfv);
-                case Model.Config.KnownSearchFieldDataTypes.Decimal:
+                case Model.Config.KnownSearchFieldDataTypes.RealNumberWith2Decimals:
                     return string.Format("CONVERT(NUMERIC(18,2), {0}.[Value])", sfv);
-                case Model.Config.KnownSearchFieldDataTypes.Guid:
+                case Model.Config.KnownSearchFieldDataTypes.GUID:
                     return string.Format("CONVERT(UNIQUEIDENTIFIER, {0}.[Value])", sfv);
                 case Model.Config.KnownSearchFieldDataTypes.Double:
                     return string.Format("CONVERT(FLOAT, {0}.[Value])", sfv);
-                case Model.Config.KnownSearchFieldDataTypes.DateTime:
+                case Model.Config.KnownSearchFieldDataTypes.DateTimeWithOffset:
                     return string.Format("CONVERT(DATETIMEOFFSET(7), {0}.[Value])", sfv);
                 default:
                     return string.Format("{0}.[Value]", sfv);
@@ -1833,6 +1833,39 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                 $"    {postGroupFrom_Inner}\r\n" +
                 $"    {postGroupFrom_InnerWhere}\r\n" +
                 ")\r\n";
+        }
+
+        internal System.String ConvertToDataType(Model.Log.Search.SearchGroupBy groupBy)
+        {
+            //When creating the from CTE table its not possible to refer to current row this is why groupBy.DataType is used
+            string else_sql;
+            if (groupBy.Type == Model.Config.FilterType.SearchField)
+            {
+                // groupBy.DataType is used because the CTE cannot refer to the current row's field
+                // type.
+                else_sql = ConvertSfvToDataType(groupBy.DataType, $"SFV{groupBy.Id}");
+            }
+            else if (groupBy.Type == Model.Config.FilterType.EventDetail)
+            {
+                var ev = _eventDetailsContext.SelectById(groupBy.Id);
+                else_sql = FormatEventField(ev.Name, true, false);
+            }
+            else if (groupBy.Type == Model.Config.FilterType.EventComment)
+            {
+                var ec = _eventCommentsContext.SelectById(groupBy.Id);
+                else_sql = FormatEventCommentField(ec.Name, true, false);
+            }
+            else
+            {
+                throw new System.NotImplementedException($"No implementation for group by event data");
+            }
+
+            return else_sql;
+        }
+
+        internal System.String GetColumnSqlVar(int idx)
+        {
+            return $"[Column{idx}]";
         }
     }
 }

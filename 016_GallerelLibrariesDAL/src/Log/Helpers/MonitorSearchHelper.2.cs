@@ -132,24 +132,6 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
         }
 
 
-        /// <summary>
-        /// Excludes the null values.
-        /// </summary>
-        /// <param name="groupBy">The group by.</param>
-        /// <returns>System.String.</returns>
-        /// <exception cref="Exception"></exception>
-        internal String ExcludeNullValues(SearchGroupBy groupBy)
-        {
-            if (groupBy.Type == FilterType.EventField)
-            {
-                // EventField
-
-                var resourceDetail = this._resourceDetailsContext.SelectById(groupBy.Id);
-                return $" AND {FormatEventField(resourceDetail)} IS NOT NULL";
-            }
-            throw new Exception($"Bad groupBy type. Id: {groupBy.Id}");
-        }
-
 
         private Object FormatEventField(ResourceDetail resourceDetail)
         {

@@ -21,7 +21,7 @@ internal class MonitorSearchHelper : BaseLogDatabaseHelper
     {
         string sqlFilter = string.Empty;
 
-        if (filter.FilterType == FilterType.ResourceField)
+        if (filter.FilterType == FilterType.ResourceDetail)
         {
             ResourceDetail resourceDetail = _resourceDetailsContext.SelectById(filter.ResourceDetailId.Value);
             MathematicalOperator mathematicalOperator = _mathematicalOperators.Single(mo => mo.MathematicalOperatorId == filter.MathematicalOperatorId);
@@ -72,7 +72,7 @@ internal class MonitorSearchHelper : BaseLogDatabaseHelper
                 // Parameterize() intentionally won't enclose in single quotes because a LIKE operator requires enclosing the entire string (not just the parameter) in quotes.
                 string parameterString;
 
-                if (dataType == KnownSearchFieldDataTypes.Long || dataType == KnownSearchFieldDataTypes.Int || dataType == KnownSearchFieldDataTypes.Bit || dataType == KnownSearchFieldDataTypes.Date)
+                if (dataType == KnownSearchFieldDataTypes.LongInteger || dataType == KnownSearchFieldDataTypes.Integer || dataType == KnownSearchFieldDataTypes.BitwiseInteger || dataType == KnownSearchFieldDataTypes.DateTimeWithOffset)
                 {
                     parameterString = Parameterize(filter, mathematicalOperator, parameters);
                 }
@@ -142,5 +142,23 @@ internal class MonitorSearchHelper : BaseLogDatabaseHelper
     internal string GetIMLogDatabase_MonitorEvents(LogDatabase logDatabase)
     {
         return FormatLogDatabaseString(logDatabase, "[MonitorEvents] AS [ME]");
+    }
+
+    /// <summary>
+    /// Excludes the null values.
+    /// </summary>
+    /// <param name="groupBy">The group by.</param>
+    /// <returns>System.String.</returns>
+    /// <exception cref="Exception"></exception>
+    internal String ExcludeNullValues(SearchGroupBy groupBy)
+    {
+        if (groupBy.Type == FilterType.ResourceDetail)
+        {
+            // EventField
+
+            var resourceDetail = this._resourceDetailsContext.SelectById(groupBy.Id);
+            return $" AND {FormatEventField(resourceDetail)} IS NOT NULL";
+        }
+        throw new Exception($"Bad groupBy type. Id: {groupBy.Id}");
     }
 }

@@ -218,5 +218,6 @@ public enum MapType
     Unknown = 474,
     View = 475,
     Queue = 476,
-    Alert = 477
+    Alert = 477,
+    subscription = 478
 }

@@ -51,4 +51,14 @@ public class SearchParameters
 	public bool GroupHeaderLastEvent { get; set; }
 	public bool DisplayGroupSummary { get; set; }
 	public Guid? LocalInterchangeId { get; set; }
+	public LogSearchRouteSummary Route { get; set; }
+}
+
+public class LogSearchRouteSummary
+{
+	public LogSearchOwnServerExtent Extent { get; set; }
+	public List<string> OnOwnServer { get; set; } = [];
+	public List<string> ThroughLinkedServer { get; set; } = [];
+	public List<string> OnConfigurationServer { get; set; } = [];
+	public bool HasNames => OnOwnServer.Count + ThroughLinkedServer.Count + OnConfigurationServer.Count > 0;
 }
