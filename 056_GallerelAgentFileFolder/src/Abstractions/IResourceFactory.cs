@@ -1,6 +1,5 @@
 using Gallerel.Agent.FileFolder.DataPipelines.Ftp.Models;
 using Gallerel.Agent.FileFolder.DataPipelines.Nfs.Models;
-using Gallerel.Agent.FileFolder.DataPipelines.Smb.Models;
 using Gallerel.Agent.FileFolder.DataPipelines.Ssh.Models;
 using Gallerel.Agent.FileFolder.Models;
 using Gallerel.Agent.FileFolder.Settings.Configurations;

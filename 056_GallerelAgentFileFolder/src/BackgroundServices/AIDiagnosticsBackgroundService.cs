@@ -1,6 +1,6 @@
 using Gallerel.Agent.FileFolder.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Agent.FileFolder.DataPipelines;
-using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.FileFolder.Settings;
 
 using Microsoft.Extensions.Options;
 

@@ -619,7 +619,7 @@ namespace Gallerel.Agent.FileFolder.Controllers
     private static string UrlEncodedToString(string encodedString)
     {
         return !string.IsNullOrEmpty(encodedString)
-            ? Url.Decode(encodedString, false)
+            ? Flurl.Url.Decode(encodedString, false)
             : string.Empty;
     }
 

@@ -2,7 +2,7 @@ using Microsoft.Extensions.AI;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 
-using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.FileFolder.Settings;
 
 namespace Gallerel.Agent.FileFolder.Extensions;
 

@@ -8,7 +8,7 @@ using Gallerel.Agent.FileFolder.DataPipelines;
 using Gallerel.Agent.FileFolder.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Agent.FileFolder.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Libraries.Agent.Extensions;
-using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.FileFolder.Settings;
 
 using OllamaSharp;
 

@@ -14,6 +14,8 @@ using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
 using Serilog;
 using System.Text;
+using ISshClient = Gallerel.Agent.FileFolder.Abstractions.ISshClient;
+using ConnectionInfo = Renci.SshNet.ConnectionInfo;
 
 namespace Gallerel.Agent.FileFolder.Factories
 {

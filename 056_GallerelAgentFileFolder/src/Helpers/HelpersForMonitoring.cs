@@ -88,7 +88,7 @@ namespace Gallerel.Agent.FileFolder.Helpers
         /// </summary>
         /// <param name="bytes">The bytes.</param>
         /// <returns>System.String.</returns>
-        public static string FormatFileSize(long bytes) {
+        public static string FormatFileSize(this long bytes) {
             // Each suffix is the next power of 1024, and the index is that exponent. A long tops
             // out near 8 EB, so EB is the largest unit ever reached.
             string[] suffix = { "B", "KB", "MB", "GB", "TB", "PB", "EB" };
@@ -116,7 +116,7 @@ namespace Gallerel.Agent.FileFolder.Helpers
         /// <param name="fileTime">The file time.</param>
         /// <param name="timeProvider">The time provider.</param>
         /// <returns>System.String.</returns>
-        public static string FormatDuration(DateTimeOffset fileTime, TimeProvider timeProvider)
+        public static string FormatDuration(this DateTimeOffset fileTime, TimeProvider timeProvider)
         {
             // Age is measured in UTC against the supplied clock. DateTimeOffset subtraction
             // compares instants, so the offset of fileTime does not matter. A file time in the
@@ -131,7 +131,7 @@ namespace Gallerel.Agent.FileFolder.Helpers
         /// </summary>
         /// <param name="statusCode">The status code.</param>
         /// <returns>System.String.</returns>
-        public static string GetStatusIcon(ResourceStatusCodeDto statusCode)
+        public static string GetStatusIcon(this ResourceStatusCodeDto statusCode)
         {
             // Unavailable gets an icon with no colour class. Any value not listed gets no icon at
             // all.
@@ -154,7 +154,7 @@ namespace Gallerel.Agent.FileFolder.Helpers
         /// </summary>
         /// <param name="statusCode">The status code.</param>
         /// <returns>System.String.</returns>
-        public static string GetStatusState(ResourceStatusCodeDto statusCode)
+        public static string GetStatusState(this ResourceStatusCodeDto statusCode)
         {
             // Success deliberately yields an empty string rather than a label. Values not listed
             // fall back to their enum name.

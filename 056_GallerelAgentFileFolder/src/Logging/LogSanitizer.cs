@@ -15,7 +15,7 @@ public static class LogSanitizer
     /// <param name="input">The user-controlled string to sanitize.</param>
     /// <param name="maxLength">Optional maximum length. 0 means no limit.</param>
     /// <returns>A sanitized string safe for structured logging.</returns>
-    public static string SanitizeForLogging(string input, int maxLength = 0)
+    public static string SanitizeForLogging(this string input, int maxLength = 0)
     {
         if (string.IsNullOrEmpty(input))
         {

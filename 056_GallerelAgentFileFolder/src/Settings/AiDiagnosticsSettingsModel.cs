@@ -44,5 +44,10 @@ namespace Gallerel.Agent.FileFolder.Settings
 		/// check; each entry maps a string key to a long offset.
 		/// </summary>
 		public System.Collections.Generic.Dictionary<string, long> Offsets { get; set; } = new();
+
+		/// <summary>
+		/// The scan interval, or 300 seconds when none is set.
+		/// </summary>
+		public int GetIntervalInSeconds() => IntervalInSeconds > 0 ? IntervalInSeconds : 300;
 	}
 }

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.FileFolder.Abstractions;
 using Gallerel.Agent.FileFolder.DataPipelines.Ftp.Models;
-using Gallerel.Agent.FileFolder.DataPipelines.Ftp.Services;
 using Gallerel.Agent.FileFolder.Extensions;
 using Gallerel.Agent.FileFolder.Helpers;
 using Gallerel.Agent.FileFolder.Models;

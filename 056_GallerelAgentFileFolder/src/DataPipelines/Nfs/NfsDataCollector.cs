@@ -699,7 +699,7 @@ public sealed class NfsDataCollector : IDataCollector<MonitorUnionType, AgentSet
     /// </summary>
     private static NfsResourceKey MakeResourceKey(NfsLocationConfiguration location) =>
         new(
-            Transport: "Nfs",
+            MonitorType: "Nfs",
             ApplicationId: location.ApplicationId.ToString(),
             CategoryId: EffectiveCategoryId(location).ToString(),
             ConfigurationName: location.Name);

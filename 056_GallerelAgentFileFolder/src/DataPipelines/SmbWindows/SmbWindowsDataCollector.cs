@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.FileFolder.Abstractions;
 using Gallerel.Agent.FileFolder.DataPipelines.SmbWindows.Models;
-using Gallerel.Agent.FileFolder.DataPipelines.SmbWindows.Schemas;
 using Gallerel.Agent.FileFolder.Exceptions;
 using Gallerel.Agent.FileFolder.Helpers;
 using Gallerel.Agent.FileFolder.Settings;

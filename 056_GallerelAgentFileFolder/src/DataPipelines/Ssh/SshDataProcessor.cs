@@ -365,7 +365,7 @@ public sealed class SshDataProcessor(
       ResourceKey resourceKey = new(resource.Name, resource.CategoryId, applicationId);
 
       // If the resource name changed for an existing configuration, remove the previous row first.
-      if (_configurationIdToResourceKey.TryGetValue(configurationId, out ResourceKey? existingResourceKey)
+      if (_configurationIdToResourceKey.TryGetValue(configurationId, out ResourceKey existingResourceKey)
           && existingResourceKey != resourceKey
           && _resourceByKey.TryRemove(existingResourceKey, out Resource? staleResource))
       {

@@ -13,5 +13,7 @@ public enum FileOrder
 	/// <summary>
 	/// Descending order (e.g. newest first).
 	/// </summary>
-	DESC
+	DESC,
+	// The name FilesDetailsViewModel uses.
+	ByModifiedDateDescending = DESC
 }

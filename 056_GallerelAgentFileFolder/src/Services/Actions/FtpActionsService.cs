@@ -153,7 +153,7 @@ public class FtpActionsService : ActionsServiceBase, IActionsService
             await using var ftpClient = _ftpClientFactory.Create();
             await ftpClient.ConnectAsync(folderConfig, CancellationToken.None);
 
-            var ftpFiles = await FtpFileListingHelper.GetFilesRecursiveAsync(ftpClient, _locationsService, folderConfig, folderConfig.Folder, maxDepth: 0, CancellationToken.None);
+            var ftpFiles = await FtpFileListingHelper.GetFilesRecursiveAsync(ftpClient, _locationsService, folderConfig, folderConfig.Folder, depth: 0, CancellationToken.None);
 
             var nowUtc = _timeProvider.GetUtcNow();
 

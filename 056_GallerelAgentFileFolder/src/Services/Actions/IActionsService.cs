@@ -1,6 +1,5 @@
 using Gallerel.Agent.FileFolder.Models.Legacy;
 using Gallerel.Agent.FileFolder.Models.ViewModels;
-using Gallerel.Libraries.Agent.Exc;
 
 namespace Gallerel.Agent.FileFolder.Services.Actions;
 

@@ -13,5 +13,7 @@ public enum ScheduleType
 	/// <summary>
 	/// Multiple days.
 	/// </summary>
-	MultipleDays
+	MultipleDays,
+	// The name HelpersForMonitoring uses.
+	SingleDay = SingleRange
 }

@@ -42,5 +42,11 @@ public enum ResourceStatusCodeDto
     ExecutionError = ERROR,
     UnreachableNetworkError = UNAVAILABLE,
     Normal = OK,
-    Success = OK
+    Success = OK,
+    Green = OK,
+    Yellow = WARNING,
+    Red = ERROR,
+    Pink = UNAVAILABLE,
+    UnableToConnect = UNAVAILABLE,
+    UNKNOWN = UNAVAILABLE
 }

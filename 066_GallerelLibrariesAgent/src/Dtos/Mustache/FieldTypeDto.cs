@@ -11,5 +11,6 @@ public enum FieldTypeDto
     String,
     Input = String,
     Number = Int,
-    HiddenInputText
+    HiddenInputText,
+    AutoComplete = String
 }

@@ -6,7 +6,7 @@ using Gallerel.Agent.FileFolder.Services;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
-using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.FileFolder.Settings;
 
 namespace Gallerel.Agent.FileFolder.DataPipelines.AiDiagnostics.Monitoring;
 

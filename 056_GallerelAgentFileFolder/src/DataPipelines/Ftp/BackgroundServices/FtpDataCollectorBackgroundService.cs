@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Options;
-using Gallerel.Agent.FileFolder.DataPipelines.Contracts;
 using Gallerel.Agent.FileFolder.Settings;
 using Gallerel.Libraries.Agent.BackgroundServices;
 using System.Threading.Channels;

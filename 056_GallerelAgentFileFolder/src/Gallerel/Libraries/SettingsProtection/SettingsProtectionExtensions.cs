@@ -52,7 +52,7 @@ namespace Gallerel.Libraries.SettingsProtection
 
             // Binding a section directly already registers its own change token source, so no
             // extra registration is needed for these.
-            builder.Services.Configure<Gallerel.Libraries.Agent.Settings.AiDiagnosticsSettingsModel>(builder.Configuration.GetSection("AiDiagnostics"));
+            builder.Services.Configure<Gallerel.Agent.FileFolder.Settings.AiDiagnosticsSettingsModel>(builder.Configuration.GetSection("AiDiagnostics"));
 
             builder.Services.Configure<Gallerel.Libraries.Agent.Settings.SerilogSettingsModel>(builder.Configuration.GetSection("Serilog"));
 
@@ -91,7 +91,7 @@ namespace Gallerel.Libraries.SettingsProtection
                 sp.GetRequiredService<IOptionsSnapshot<Gallerel.Libraries.Agent.Settings.EnvironmentSettingsModel>>().Value,
                 sp.GetRequiredService<IOptionsSnapshot<Gallerel.Libraries.Agent.Settings.VersionSettingsModel>>().Value,
                 sp.GetRequiredService<IOptionsSnapshot<Gallerel.Libraries.SecretManagement.Configuration.SecretManagementModel>>().Value,
-                sp.GetRequiredService<IOptionsSnapshot<Gallerel.Libraries.Agent.Settings.AiDiagnosticsSettingsModel>>().Value,
+                sp.GetRequiredService<IOptionsSnapshot<Gallerel.Agent.FileFolder.Settings.AiDiagnosticsSettingsModel>>().Value,
                 sp.GetRequiredService<IOptionsSnapshot<Gallerel.Libraries.Agent.Settings.SerilogSettingsModel>>().Value,
                 sp.GetRequiredService<IOptionsSnapshot<Gallerel.Agent.FileFolder.Settings.UseLazyLoadingSettingsModel>>().Value,
                 sp.GetRequiredService<IOptionsSnapshot<Gallerel.Agent.FileFolder.Settings.ConnectionStringsSettingsModel>>().Value,

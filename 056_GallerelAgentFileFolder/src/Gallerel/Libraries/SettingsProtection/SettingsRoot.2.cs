@@ -22,7 +22,7 @@ public class SettingsRoot
     /// Single-value models are unwrapped to plain values, while whole models are kept nested, so
     /// the saved shape matches the file's layout. A null wrapper argument throws.
     /// </summary>
-    public SettingsRoot(Gallerel.Libraries.Agent.Settings.EnvironmentSettingsModel environmentSettingsModel, Gallerel.Libraries.Agent.Settings.VersionSettingsModel versionSettingsModel, Gallerel.Libraries.SecretManagement.Configuration.SecretManagementModel secretManagementModel, Gallerel.Libraries.Agent.Settings.AiDiagnosticsSettingsModel aiDiagnosticsSettingsModel, Gallerel.Libraries.Agent.Settings.SerilogSettingsModel serilogSettingsModel, Gallerel.Agent.FileFolder.Settings.UseLazyLoadingSettingsModel useLazyLoadingSettingsModel, Gallerel.Agent.FileFolder.Settings.ConnectionStringsSettingsModel connectionStringsSettingsModel, Gallerel.Agent.FileFolder.Settings.AgentSettingsModel agentSettingsModel, Gallerel.Libraries.Agent.Settings.RelaySettings relaySettings, Gallerel.Libraries.Agent.Settings.AllowedHostsSettingsModel allowedHostsSettingsModel)
+    public SettingsRoot(Gallerel.Libraries.Agent.Settings.EnvironmentSettingsModel environmentSettingsModel, Gallerel.Libraries.Agent.Settings.VersionSettingsModel versionSettingsModel, Gallerel.Libraries.SecretManagement.Configuration.SecretManagementModel secretManagementModel, Gallerel.Agent.FileFolder.Settings.AiDiagnosticsSettingsModel aiDiagnosticsSettingsModel, Gallerel.Libraries.Agent.Settings.SerilogSettingsModel serilogSettingsModel, Gallerel.Agent.FileFolder.Settings.UseLazyLoadingSettingsModel useLazyLoadingSettingsModel, Gallerel.Agent.FileFolder.Settings.ConnectionStringsSettingsModel connectionStringsSettingsModel, Gallerel.Agent.FileFolder.Settings.AgentSettingsModel agentSettingsModel, Gallerel.Libraries.Agent.Settings.RelaySettings relaySettings, Gallerel.Libraries.Agent.Settings.AllowedHostsSettingsModel allowedHostsSettingsModel)
     {
         this.Environment = environmentSettingsModel.Environment;
         this.Version = versionSettingsModel.Version;
@@ -40,7 +40,7 @@ public class SettingsRoot
     public string Version { get; set; }
 
     public Gallerel.Libraries.SecretManagement.Configuration.SecretManagementModel SecretManagement { get; set; }
-    public Gallerel.Libraries.Agent.Settings.AiDiagnosticsSettingsModel AiDiagnostics { get; set; }
+    public Gallerel.Agent.FileFolder.Settings.AiDiagnosticsSettingsModel AiDiagnostics { get; set; }
     public Gallerel.Libraries.Agent.Settings.SerilogSettingsModel Serilog { get; set; }
     public bool UseLazyLoading { get; set; }
     /// <summary>
