@@ -4,6 +4,7 @@ using Gallerel.Agent.Database.DataPipelines;
 using Gallerel.Agent.Database.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Libraries.Agent.BackgroundServices;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.Database.Settings;
 
 namespace Gallerel.Agent.Database.BackgroundServices;
 

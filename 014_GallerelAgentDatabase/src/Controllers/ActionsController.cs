@@ -20,28 +20,15 @@ using Microsoft.Extensions.Options;
 
 using Gallerel.Agent.Database.DataPipelines.AiDiagnostics;
 using Gallerel.Agent.Database.DataPipelines.AiDiagnostics.Monitoring.Models;
-using Gallerel.Agent.Database.DataPipelines.DTOs;
 using Gallerel.Agent.Database.Services;
 using Gallerel.Agent.Database.Settings;
 using Gallerel.Agent.Database.Settings.Database;
-using Gallerel.Agent.Database.Settings.Database.AzureSQL;
-using Gallerel.Agent.Database.Settings.Database.Models;
-using Gallerel.Agent.Database.Settings.Database.SSIS;
-using Gallerel.Agent.Database.Settings.Database.SQLBackups;
-using Gallerel.Agent.Database.Settings.Database.SQLBlocking;
-using Gallerel.Agent.Database.Settings.Database.SQLInstance;
-using Gallerel.Agent.Database.Settings.Database.SQLJobs;
-using Gallerel.Agent.Database.Settings.Database.SQLServerAgent;
-using Gallerel.Agent.Database.Settings.Database.SQLSizeChecks;
-using Gallerel.Agent.Database.Settings.Database.SQLStatements;
 using Gallerel.Agent.Database.Templates.AdditionalParameters;
 using Gallerel.Agent.Database.Utilities;
-using Gallerel.Libraries.Agent.Constants;
 using Gallerel.Libraries.Agent.Settings;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Actions;
 using Gallerel.Libraries.Agent.Dtos.Mustache;
-using Gallerel.Libraries.SecretManagement.Azure.KeyVault.Database.Entities;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Model;
@@ -428,7 +415,7 @@ namespace Gallerel.Agent.Database.Controllers
             {
                 // The second argument, false, keeps '+' as a literal plus rather than a space.
                 // Only %XX escapes are decoded: "Db%20One+2" becomes "Db One+2".
-                return Url.Decode(encodedString, false);
+                return Flurl.Url.Decode(encodedString, false);
             }
 
             return string.Empty;

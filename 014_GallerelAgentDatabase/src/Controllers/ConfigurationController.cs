@@ -16,7 +16,6 @@ using Gallerel.Agent.Database.Settings.Database;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Settings;
-using Gallerel.Libraries.Agent.Settings.Converters;
 using Gallerel.Libraries.SettingsProtection;
 using System.Text.Json;
 

@@ -66,11 +66,11 @@ public class BaseConnectionDataAccess : CommandsAndStatements
     /// Never throws: every failure, including a missing connection string or a failed logon, is
     /// returned in Exception. An empty ExecuteCommand yields a result with only Statement set.
     /// </summary>
-    public async Task<SqlStatementResult> ExecuteSqlStatementAsync(SqlStatement sqlStatement)
+    public async Task<SqlStatementResult> ExecuteSqlStatementAsync(SqlStatement sqlStatement, SqlMonitoringStatement monitoringStatement)
     {
         try
         {
-            if (!string.IsNullOrWhiteSpace(sqlStatement.ExecuteCommand))
+            if (!string.IsNullOrWhiteSpace(monitoringStatement.ExecuteCommand))
             {
                 if (string.IsNullOrWhiteSpace(sqlStatement.ConnectionString))
                     throw new ArgumentException("Sql ConnectionString for the statement '" + sqlStatement.DisplayName +
@@ -89,8 +89,8 @@ public class BaseConnectionDataAccess : CommandsAndStatements
                             {
                                 using (var cmd = connection.CreateCommand())
                                 {
-                                    cmd.CommandText = sqlStatement.ExecuteCommand;
-                                    cmd.CommandType = sqlStatement.CommandType;
+                                    cmd.CommandText = monitoringStatement.ExecuteCommand;
+                                    cmd.CommandType = monitoringStatement.CommandType;
                                     // Collects a stored procedure's RETURN value. It must be added
                                     // before execution.
                                     var returnParameter = cmd.Parameters.Add("@RETURN_VALUE", SqlDbType.Int);
@@ -103,7 +103,7 @@ public class BaseConnectionDataAccess : CommandsAndStatements
                                     var returnValue = (int)returnParameter.Value;
                                     return new SqlStatementResult
                                     {
-                                        Result = $"{result}", ReturnValue = returnValue, Statement = sqlStatement
+                                        Result = $"{result}", ReturnValue = returnValue, Statement = monitoringStatement
                                     };
                                 }
                             }
@@ -115,25 +115,25 @@ public class BaseConnectionDataAccess : CommandsAndStatements
                 {
                     using (var cmd = connection.CreateCommand())
                     {
-                        cmd.CommandText = sqlStatement.ExecuteCommand;
-                        cmd.CommandType = sqlStatement.CommandType;
+                        cmd.CommandText = monitoringStatement.ExecuteCommand;
+                        cmd.CommandType = monitoringStatement.CommandType;
                         var returnParameter = cmd.Parameters.Add("@RETURN_VALUE", SqlDbType.Int);
                         returnParameter.Direction = ParameterDirection.ReturnValue;
                         var result = cmd.ExecuteScalar();
                         var returnValue = (int)returnParameter.Value;
                         return new SqlStatementResult
                         {
-                            Result = $"{result}", ReturnValue = returnValue, Statement = sqlStatement
+                            Result = $"{result}", ReturnValue = returnValue, Statement = monitoringStatement
                         };
                     }
                 }
             }
 
-            return new SqlStatementResult {Statement = sqlStatement};
+            return new SqlStatementResult {Statement = monitoringStatement};
         }
         catch (Exception e)
         {
-            return new SqlStatementResult {Exception = e, Statement = sqlStatement};
+            return new SqlStatementResult {Exception = e, Statement = monitoringStatement};
         }
     }
 

@@ -6,6 +6,8 @@
 using Gallerel.Agent.Database.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Libraries.Agent.Settings;
 using Microsoft.Extensions.AI;
+using Gallerel.Agent.Database.Settings;
+using Microsoft.Extensions.Options;
 
 namespace Gallerel.Agent.Database.Extensions;
 

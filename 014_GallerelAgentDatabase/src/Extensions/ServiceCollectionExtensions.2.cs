@@ -16,6 +16,7 @@ using Gallerel.Libraries.Agent.Settings;
 using OllamaSharp;
 using OpenAI;
 using OpenAI.Chat;
+using Gallerel.Agent.Database.Settings;
 
 namespace Gallerel.Agent.Database.Extensions;
 

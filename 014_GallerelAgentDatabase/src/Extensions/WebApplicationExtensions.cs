@@ -6,6 +6,7 @@
  */
 using Gallerel.Libraries.Agent.Extensions;
 using Gallerel.Libraries.Agent.Settings;
+using Microsoft.Extensions.Options;
 using System.Globalization;
 using System.Text.Json;
 

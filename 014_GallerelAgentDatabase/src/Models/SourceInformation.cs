@@ -6,6 +6,7 @@
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Settings;
+using Microsoft.Extensions.Options;
 
 namespace Gallerel.Agent.Database.Models;
 

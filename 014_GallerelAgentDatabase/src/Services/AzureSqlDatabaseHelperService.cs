@@ -233,7 +233,7 @@ namespace Gallerel.Agent.Database.Services
 
             double currentSize;
 
-            if (settings.SizeCheck.SizeEvaluationType == DatabaseSizeAlertType.Percent)
+            if (settings.SizeCheck.SizeEvaluationType == Models.SizeEvaluationType.Percent)
             {
                 // For example, 0.25 from GetPercent becomes 25 here, which is compared directly
                 // against thresholds written as percents, such as 80 or 90.
@@ -270,7 +270,7 @@ namespace Gallerel.Agent.Database.Services
         private static string GetLogText(AzureSqlDatabaseSettings settings, string type, double maxSize)
         {
             string size;
-            if (settings.SizeCheck.SizeEvaluationType == DatabaseSizeAlertType.Percent)
+            if (settings.SizeCheck.SizeEvaluationType == Models.SizeEvaluationType.Percent)
             {
                 size = $"{maxSize}%";
             }

@@ -1,4 +1,5 @@
 using System.Reflection;
+using LazyCache;
 using Gallerel.Agent.Database.Models;
 using Gallerel.Agent.Database.Utilities;
 

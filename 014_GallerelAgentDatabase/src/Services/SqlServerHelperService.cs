@@ -4,12 +4,11 @@ using Gallerel.Agent.Database.DAL;
 using Gallerel.Agent.Database.Models;
 using Gallerel.Agent.Database.Settings.Database;
 using Gallerel.Agent.Database.Settings.Database.SqlServer;
-using Gallerel.Agent.Database.Settings.SqlJobs.SpecificJobs;
 using Gallerel.Agent.Database.Utilities;
 using Gallerel.Agent.Database.ViewModels;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Common.Sql;
-using Gallerel.Libraries.Model.Jobs;
+using LazyCache;
 using Npgsql;
 using System.Data;
 using System.Text.RegularExpressions;
@@ -1289,10 +1288,10 @@ SELECT @backupFolder AS [BackupFolder]";
     /// <returns>
     /// SqlStatementResult.
     /// </returns>
-    public async Task<SqlStatementResult> ExecuteSqlStatementAsync(string connectionString, SqlStatement sqlStatement)
+    public async Task<SqlStatementResult> ExecuteSqlStatementAsync(string connectionString, SqlStatement sqlStatement, SqlMonitoringStatement monitoringStatement)
     {
         var sqlServerDataAccess = new SqlServerDataAccess(connectionString);
-        var result = await sqlServerDataAccess.ExecuteSqlStatementAsync(sqlStatement);
+        var result = await sqlServerDataAccess.ExecuteSqlStatementAsync(sqlStatement, monitoringStatement);
         return result;
     }
 
@@ -1336,7 +1335,7 @@ SELECT @backupFolder AS [BackupFolder]";
                 var allowedFailJobNames = new HashSet<string>(specificJobsWithFailThresholds.Select(js => js.JobName), StringComparer.OrdinalIgnoreCase);
 
                 var failedJobsWithThresholds = jobs
-                    .Where(j => j.LastRunStatus == Libraries.Model.Jobs.JobStatus.Failed && allowedFailJobNames.Contains(j.Name))
+                    .Where(j => j.LastRunStatus == JobStatus.Failed && allowedFailJobNames.Contains(j.Name))
                     .ToList();
 
                 if (failedJobsWithThresholds.Count > 0)
@@ -1446,7 +1445,7 @@ SELECT @backupFolder AS [BackupFolder]";
             await conn.OpenAsync().ConfigureAwait(false);
 
             await using var cmd = conn.CreateCommand();
-            cmd.CommandText = SSIS.SSIS_SQL.CheckAvailability;
+            cmd.CommandText = SSIS_SQL.CheckAvailability;
             cmd.CommandType = CommandType.Text;
 
             await using var reader = await cmd.ExecuteReaderAsync().ConfigureAwait(false);
@@ -1476,16 +1475,16 @@ SELECT @backupFolder AS [BackupFolder]";
     /// <returns></returns>
     public async Task<List<SqlStatementResult>> ExecuteSqlStatementsAsync(SqlServerSettings connection)
     {
-        var enabledStatements = connection.SqlStatements.Where(s => s.Enabled).ToList();
+        var enabledStatements = connection.GetEnabledMonitoringStatements().ToList();
 
         _logger.LogDebug("SqlServerHelperService: Executing {StatementCount} SQL statements for connection '{ConnectionName}'", enabledStatements.Count, connection.Name);
 
         List<SqlStatementResult> result = new();
         // Statements run one after another in configured order, and disabled ones are skipped. An
         // exception stops the loop and discards the results already collected.
-        foreach (var sqlStatement in enabledStatements)
+        foreach (var (sqlStatement, monitoringStatement) in enabledStatements)
         {
-            var statementResult = await this.ExecuteSqlStatementAsync(connection.ConnectionString, sqlStatement).ConfigureAwait(false);
+            var statementResult = await this.ExecuteSqlStatementAsync(connection.ConnectionString, sqlStatement, monitoringStatement).ConfigureAwait(false);
             result.Add(statementResult);
         }
 
@@ -1511,7 +1510,7 @@ SELECT @backupFolder AS [BackupFolder]";
         // its status is Running. StartsWith with a string argument compares using the current
         // culture. When it is not running, sp_get_sqlagent_properties is never called and only
         // ServiceState is set.
-        serverVersion.IsRunning = result.Any(s => s.Name.StartsWith("SQL Server Agent (") && s.Status == Libraries.Model.Jobs.ServiceStatus.Running);
+        serverVersion.IsRunning = result.Any(s => s.Name.StartsWith("SQL Server Agent (") && s.Status == ServiceStatus.Running);
 
         if (serverVersion.IsRunning)
         {

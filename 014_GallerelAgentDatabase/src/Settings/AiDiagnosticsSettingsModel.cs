@@ -28,5 +28,7 @@ namespace Gallerel.Agent.Database.Settings
         /// </summary>
         public Dictionary<string, long> Offsets { get; set; } = [];
         public bool ReadAllLogFiles { get; set; } = false;
+
+        public int GetIntervalInSeconds() => IntervalInSeconds > 0 ? IntervalInSeconds : 300;
     }
 }

@@ -1,6 +1,5 @@
 using Humanizer;
 using Gallerel.Agent.Database.DAL;
-using Gallerel.Agent.Database.Extras;
 using System.Text.Json.Serialization;
 
 namespace Gallerel.Agent.Database.ViewModels;

@@ -1,3 +1,5 @@
+using ExecutionStatus = Gallerel.Agent.Database.Services.SSISExecutionStatus;
+
 namespace Gallerel.Agent.Database.ViewModels;
 
 /// <summary>

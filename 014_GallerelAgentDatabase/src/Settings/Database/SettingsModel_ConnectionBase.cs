@@ -12,7 +12,6 @@ using System.Text.Json.Serialization;
 using Newtonsoft.Json;
 using Gallerel.Agent.Database.Models;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.SettingsProtection;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.SettingsProtection;
 
@@ -27,6 +26,11 @@ public abstract class ConnectionBase : IPeasantSettings
     /// Setting Enabled = true or false. Makes it possible to disable a monitoring. Default is true.
     /// </summary>
     public bool Enabled { get; set; } = true;
+
+    /// <summary>
+    /// Identifies the entry; the configuration save gives every entry without one a new Guid.
+    /// </summary>
+    public Guid ConfigurationId { get; set; }
 
     /// <summary>
     /// Display name for the Monitoring.

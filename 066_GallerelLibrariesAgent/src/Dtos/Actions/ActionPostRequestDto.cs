@@ -14,5 +14,5 @@ public class ActionPostRequestDto
 
     public required string CategoryName { get; set; }
 
-    public string Data { get; set; }
+    public string? Data { get; set; }
 }

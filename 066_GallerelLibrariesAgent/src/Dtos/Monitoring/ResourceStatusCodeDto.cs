@@ -48,5 +48,15 @@ public enum ResourceStatusCodeDto
     Red = ERROR,
     Pink = UNAVAILABLE,
     UnableToConnect = UNAVAILABLE,
-    UNKNOWN = UNAVAILABLE
+    UNKNOWN = UNAVAILABLE,
+    Degraded = UNAVAILABLE,
+    Timeout = UNAVAILABLE,
+    Unknown = UNAVAILABLE,
+    INFO = OK,
+    PROCESS_OK = OK,
+    PROCESS_WARNING = WARNING,
+    PROCESS_ERROR = ERROR,
+    FAIL = ERROR,
+    Failure = ERROR,
+    NOT_OK = ERROR
 }

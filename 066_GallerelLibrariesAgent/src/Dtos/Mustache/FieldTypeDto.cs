@@ -12,5 +12,6 @@ public enum FieldTypeDto
     Input = String,
     Number = Int,
     HiddenInputText,
-    AutoComplete = String
+    AutoComplete = String,
+    Hidden = HiddenInputText
 }

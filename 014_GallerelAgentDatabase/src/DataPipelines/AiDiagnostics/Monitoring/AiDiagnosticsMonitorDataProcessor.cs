@@ -6,6 +6,7 @@ using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.Database.Settings;
 
 /// <summary>
 /// Publishes a single fixed-name resource that reflects the status of the AI log diagnostics.

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
-using Gallerel.Agent.Database.Constants;
 using Gallerel.Agent.Database.DataPipelines.PostgreSql.Monitoring.Models;
 using Gallerel.Agent.Database.Models;
 using Gallerel.Agent.Database.Services;

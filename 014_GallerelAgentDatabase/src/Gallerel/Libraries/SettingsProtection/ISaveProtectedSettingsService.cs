@@ -57,4 +57,14 @@ public interface ISaveProtectedSettingsService
         AgentSettingsModel agentSettingsModel,
         RelaySettings relaySettings,
         AllowedHostsSettingsModel allowedHostsSettingsModel);
+
+    /// <summary>
+    /// The protected JSON of the whole settings root.
+    /// </summary>
+    string Serialize(SettingsRoot settingsRoot);
+
+    /// <summary>
+    /// The persisted settings text, or null when nothing is persisted.
+    /// </summary>
+    Task<string?> ReadPersistedAsync();
 }

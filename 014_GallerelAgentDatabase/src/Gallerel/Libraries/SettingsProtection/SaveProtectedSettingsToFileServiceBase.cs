@@ -28,6 +28,21 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     /// <param name="protectedSettings">The serialized settings to persist.</param>
     protected abstract Task PersistAsync(string protectedSettings);
 
+    /// <inheritdoc />
+    public abstract Task<string?> ReadPersistedAsync();
+
+    /// <inheritdoc />
+    public string Serialize(SettingsRoot settingsRoot) => Serialize(
+        new EnvironmentSettingsModel { Environment = settingsRoot.Environment },
+        new VersionSettingsModel { Version = settingsRoot.Version },
+        settingsRoot.SecretManagement,
+        settingsRoot.AiDiagnostics,
+        settingsRoot.Serilog,
+        new ConnectionStringsSettingsModel { ConnectionStrings = settingsRoot.ConnectionStrings },
+        settingsRoot.Settings,
+        settingsRoot.Relay,
+        new AllowedHostsSettingsModel { AllowedHosts = settingsRoot.AllowedHosts });
+
     /// <summary>
     /// Protects sensitive configuration data before saving.
     /// </summary>

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
+using Gallerel.Agent.Database.Settings;
 using Gallerel.Libraries.Agent.Settings;
 using Gallerel.Libraries.SecretManagement.Abstractions;
 using Gallerel.Libraries.SecretManagement.BackgroundServices;

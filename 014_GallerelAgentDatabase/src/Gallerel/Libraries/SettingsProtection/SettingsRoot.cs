@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Gallerel.Agent.Database.Endpoints;
 using Gallerel.Agent.Database.Settings;
-using Gallerel.Libraries.Agent.Endpoints;
 using Gallerel.Libraries.Agent.Settings;
 using Gallerel.Libraries.SecretManagement.Configuration;
 

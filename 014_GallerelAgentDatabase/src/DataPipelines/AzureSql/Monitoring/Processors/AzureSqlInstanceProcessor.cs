@@ -81,7 +81,7 @@ public class AzureSqlInstanceProcessor : IMonitorProcessor<MonitorUnionType, Sou
     /// Builds one resource per connection, named and grouped by the application name. It starts as
     /// OK, and a known-unreachable connection turns it to FAIL with the reported log text.
     /// </summary>
-    private void ProcessInstance(DataPipelines.AzureSql.Monitoring.Models.AzureSqlFullStateData data)
+    private void ProcessInstance(DataPipelines.AzureSqlFullStateData data)
     {
         try
         {
@@ -130,7 +130,7 @@ public class AzureSqlInstanceProcessor : IMonitorProcessor<MonitorUnionType, Sou
         }
     }
 
-    private void HandleDeletion(DataPipelines.AzureSql.Monitoring.Models.AzureSqlFullStateData message)
+    private void HandleDeletion(DataPipelines.AzureSqlFullStateData message)
     {
         try
         {

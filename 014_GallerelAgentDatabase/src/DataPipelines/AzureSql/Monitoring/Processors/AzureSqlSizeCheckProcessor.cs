@@ -81,7 +81,7 @@ public class AzureSqlSizeCheckProcessor : IMonitorProcessor<MonitorUnionType, So
         return Task.CompletedTask;
     }
 
-    private void ProcessSizeCheck(DataPipelines.AzureSql.Monitoring.Models.AzureSqlFullStateData data)
+    private void ProcessSizeCheck(DataPipelines.AzureSqlFullStateData data)
     {
         try
         {
@@ -144,7 +144,7 @@ public class AzureSqlSizeCheckProcessor : IMonitorProcessor<MonitorUnionType, So
         }
     }
 
-    private void HandleDeletion(DataPipelines.AzureSql.Monitoring.Models.AzureSqlFullStateData message)
+    private void HandleDeletion(DataPipelines.AzureSqlFullStateData message)
     {
         try
         {

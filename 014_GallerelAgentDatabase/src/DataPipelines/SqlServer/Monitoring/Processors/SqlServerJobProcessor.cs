@@ -101,12 +101,12 @@ namespace Gallerel.Agent.Database.DataPipelines.SqlServer.Monitoring.Processors
                 if (fullStateData.SqlServerInstance != null && !fullStateData.SqlServerInstance.IsConnectionAvailable)
                 {
                     // A missing job payload is treated as having no placeholders.
-                    var unavailableSpecificResources = fullStateData.SqlServerJob?.UnavailableSpecificResources ?? new List<UnavailableResourceData>();
+                    var unavailablePlaceholders = fullStateData.SqlServerJob?.UnavailableSpecificResources ?? new List<UnavailableResourceData>();
 
-                    _logger.LogWarning("SqlServerJobProcessor: Connection '{ConnectionName}' is unavailable - rendering {Count} specific job placeholders", connectionName, unavailableSpecificResources.Count);
+                    _logger.LogWarning("SqlServerJobProcessor: Connection '{ConnectionName}' is unavailable - rendering {Count} specific job placeholders", connectionName, unavailablePlaceholders.Count);
 
                     // Render placeholders for specific jobs using their configured thresholds
-                    foreach (var placeholder in unavailableSpecificResources)
+                    foreach (var placeholder in unavailablePlaceholders)
                     {
                         AddUnavailableSpecificResource(placeholder, connectionName, fullStateData.Description);
                     }

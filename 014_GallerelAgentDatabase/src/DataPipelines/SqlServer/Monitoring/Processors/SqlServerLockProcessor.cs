@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Gallerel.Agent.Database.Dtos.Monitoring;
 using Gallerel.Agent.Database.Services;
 using Gallerel.Agent.Database.Settings;
 using Gallerel.Agent.Database.Settings.Database.SqlServer;

@@ -7,10 +7,8 @@ using Gallerel.Agent.Database.Settings;
 using Gallerel.Agent.Database.Settings.Database.SqlServer;
 using Gallerel.Agent.Database.Utilities;
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.Agent.Client.Avro;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
-using Gallerel.Libraries.Generic;
 
 namespace Gallerel.Agent.Database.DataPipelines.SqlServer.Monitoring.Processors;
 

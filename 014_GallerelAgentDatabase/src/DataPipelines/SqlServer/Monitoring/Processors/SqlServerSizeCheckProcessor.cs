@@ -202,7 +202,7 @@ public class SqlServerSizeCheckProcessor : IMonitorProcessor<MonitorUnionType, S
                     };
 
                     // Specific size checks settings have predence
-                    SizeBase? sizeCheckSettings = connectionSettings.SizeCheck?.SpecificSizeChecks?.FirstOrDefault(t => _stringComparer.Equals(t.DatabaseName, database.Name)) ?? connectionSettings.SizeCheck;
+                    SizeBase? sizeCheckSettings = (SizeBase?)connectionSettings.SizeCheck?.SpecificSizeChecks?.FirstOrDefault(t => _stringComparer.Equals(t.DatabaseName, database.Name)) ?? connectionSettings.SizeCheck;
 
                     // This is reached only when the connection has no SizeCheck section at all.
                     // The database then gets no resource, and any resource it had earlier is left

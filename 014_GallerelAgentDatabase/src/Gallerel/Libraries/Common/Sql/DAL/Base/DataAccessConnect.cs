@@ -1,0 +1,23 @@
+namespace Gallerel.Libraries.Common.Sql.DAL.Base;
+
+/// <summary>
+/// Data access that tests its connection when it is made and keeps the message of a failed test.
+/// </summary>
+public abstract class DataAccessConnect : DataAccess
+{
+    private readonly List<(DateTime time, string message)> _messages = [];
+
+    protected DataAccessConnect(string connectionString) : base(connectionString)
+    {
+        try
+        {
+            using var connection = GetSqlConnection();
+        }
+        catch (Exception ex)
+        {
+            _messages.Add((DateTime.UtcNow, ex.Message));
+        }
+    }
+
+    public List<(DateTime time, string message)> LogGetMessages() => [.. _messages];
+}

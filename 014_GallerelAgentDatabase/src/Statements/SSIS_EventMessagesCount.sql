@@ -1,0 +1,2 @@
+-- Messages of @operation_id.
+SELECT COUNT(*) FROM [SSISDB].[catalog].[event_messages] WHERE [operation_id] = @operation_id
