@@ -143,7 +143,7 @@ public class ArticleBulkManager : BaseManager
         {
             var articleId = article.ArticleId!.Value;
             // Only active tags with an id count as current; tags without an id are skipped.
-            var current = this.tagContext.SelectByItem(articleId, ConfigItemTypes.Article, onlyActive: true)
+            var current = this.tagContext.SelectByItem(articleId, ConfigItemTypes.Article, includeDeleted: false)
                 .Where(tag => tag.TagId.HasValue).Select(tag => tag.TagId!.Value).ToHashSet();
             // Example: current {1, 2}, add [2, 3, 3], remove [1, 4] gives toAdd [3] and toRemove
             // [1], reported as "1 added, 1 removed."

@@ -10,22 +10,6 @@ using Gallerel.Libraries.Utils;
 
 namespace Gallerel.Libraries.Core;
 
-/// <summary>Why a macro token came out unresolved.</summary>
-public enum ArticleCompositionIssueKind
-{
-    UnsupportedSyntax,
-
-    InvalidReference,
-
-    DeletedSnippet,
-
-    Cycle,
-
-    DepthLimitExceeded,
-
-    SnippetMacroNotAllowed,
-}
-
 /// <summary>One token left unresolved while composing.</summary>
 public sealed class ArticleCompositionIssue
 {

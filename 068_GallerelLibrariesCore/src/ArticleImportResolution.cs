@@ -10,7 +10,7 @@ namespace Gallerel.Libraries.Core;
 /// <param name="Destination">The document the import writes to, or null for a create.</param>
 /// <param name="RequestedSlug">The slug the bundle asks for.</param>
 /// <param name="ConflictReason">Null unless refused.</param>
-public sealed record ArticleImportResolution(Model.Config.Article? Destination, string RequestedSlug, string? ConflictReason)
+public sealed record ArticleImportResolution(Model.Config.Article? Destination, string RequestedSlug, string? ConflictReason = null)
 {
     /// <summary>
     /// After IsConflict returns true, the compiler treats ConflictReason as non-null, so callers

@@ -34,7 +34,7 @@ namespace Gallerel.Libraries.Core
         private readonly Systems systemContext;
         private readonly Services serviceContext;
         private readonly Integrations integrationContext;
-        private readonly Contracts contractContext;
+        private readonly DAL.Config.Contracts contractContext;
         private readonly MessageTypes messageTypeContext;
         private readonly EndPoints endPointContext;
         private readonly Domains domainContext;
@@ -48,7 +48,7 @@ namespace Gallerel.Libraries.Core
             systemContext = new Systems(connectionString, domainUser);
             serviceContext = new Services(connectionString, domainUser);
             integrationContext = new Integrations(connectionString, domainUser);
-            contractContext = new Contracts(connectionString, domainUser);
+            contractContext = new DAL.Config.Contracts(connectionString, domainUser);
             messageTypeContext = new MessageTypes(connectionString, domainUser);
             endPointContext = new EndPoints(connectionString, domainUser);
             domainContext = new Domains(connectionString, domainUser);

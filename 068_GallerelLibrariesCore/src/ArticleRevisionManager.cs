@@ -8,7 +8,6 @@
  * methods wrap the revision store's list, copy, purge, delete and count calls, and provide the
  * JSON and comparison helpers these paths share.
  */
-namespace Gallerel.Libraries.Core;
 
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
@@ -18,6 +17,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Transactions;
+
+namespace Gallerel.Libraries.Core;
 
 /// <summary>
 /// Owns <c>ArticleRevision</c>: snapshot composition, capture, history reads, restore, copy and purge of a root document's revisions.

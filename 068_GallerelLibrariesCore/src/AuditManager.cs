@@ -9,7 +9,7 @@ using Gallerel.Libraries.DAL.Log;
 using Gallerel.Libraries.Model.Api.v4.LogAuditSearch;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Log;
-using Gallerel.Libraries.Utils.Log;
+using Gallerel.Libraries.Model.Log;
 
 namespace Gallerel.Libraries.Core
 {

@@ -51,7 +51,7 @@ namespace Gallerel.Libraries.Core
             // finds a service.
             foreach (int added in positions.Keys)
             {
-                foreach (var relation in servicesById[added].ServiceRelationsOutbound ?? new())
+                foreach (var relation in servicesById[added].ServiceRelationsOutbound ?? [])
                 {
                     if (relation.ServiceId is int toServiceId)
                         raw.Add((added, toServiceId, null, 1));

@@ -11,11 +11,11 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using LazyCache;
-using Gallerel.Contracts.Repository.Params.C4ComponentType;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Models.Generic;
+using Gallerel.Libraries.Models.Generic;
 
 namespace Gallerel.Libraries.Core;
 

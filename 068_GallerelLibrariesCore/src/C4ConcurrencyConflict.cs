@@ -22,3 +22,6 @@ public sealed class C4ConcurrencyConflict
     /// <summary>Human-readable reason for the conflict.</summary>
     public string? Reason { get; init; }
 }
+
+/// <summary>Strict optimistic defaults: a mismatch is a conflict, never a silent merge (reconcile-contract section 5).</summary>
+public enum C4ConcurrencyAction { Reload, ApplyAsPatch, CreateBranchFromCurrent }

@@ -351,7 +351,7 @@ namespace Gallerel.Libraries.Core
 
             // ── Rule ADD-003: multiple unbounded nodes → suggest grouping into a boundary ──
             List<C4DiagramNodeModel> unboundNodes = diagram.Nodes
-                .Where(n => n.BoundaryC4DiagramNodeId == null)
+                .Where(n => n.C4DiagramBoundaryId == null)
                 .ToList();
 
             // A single node outside a boundary is not flagged; at least two are needed for

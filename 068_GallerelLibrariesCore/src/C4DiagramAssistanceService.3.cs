@@ -13,8 +13,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gallerel.Libraries.Core.Interfaces;
-using Gallerel.Libraries.DAL.BusinessRule;
-using Gallerel.Libraries.DAL.RelationalDatabase;
+using Gallerel.Libraries.DAL.Config;
+using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
 

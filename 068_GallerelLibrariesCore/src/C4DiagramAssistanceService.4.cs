@@ -473,5 +473,9 @@ namespace Gallerel.Libraries.Core
           isSingleSystemBranch ? singleSystem.ScopeEntityId : null,
           isSingleSystemBranch ? singleSystem.ScopeEntityName : branchLabel));
     }
+
+    /// <summary>A landscape covers a branch when it shows every member of it.</summary>
+    private static bool IsLandscapeBranchSubsetOf(IEnumerable<string> memberKeys, IReadOnlyCollection<string> shownKeys)
+      => memberKeys.All(shownKeys.Contains);
   }
 }

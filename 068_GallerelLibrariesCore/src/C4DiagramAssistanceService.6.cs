@@ -8,7 +8,7 @@
  */
 namespace Gallerel.Libraries.Core;
 
-using Gallerel.Libraries.Common.Helpers;
+using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
@@ -193,4 +193,63 @@ public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
 		DateTime Created,
 		string? ChangedBy,
 		DateTime Changed);
+
+    /// <summary>
+    /// Equality and copying treat the HashSet and List properties by reference. Copies of one
+    /// coverage therefore share the same collections, and a member added through any copy is seen
+    /// by all of them.
+    /// </summary>
+    private readonly record struct LandscapeBranchCoverage(
+        string BranchKey,
+        HashSet<string> MemberKeys,
+        List<string> MemberLabels,
+        List<LandscapeScopeMember> Members,
+        ScopeCoverageSeed RowSeed) : IEquatable<LandscapeBranchCoverage>
+    {
+        public string BranchKey { get; init; } = BranchKey;
+        public HashSet<string> MemberKeys { get; init; } = MemberKeys;
+        public List<string> MemberLabels { get; init; } = MemberLabels;
+        public List<LandscapeScopeMember> Members { get; init; } = Members;
+        public ScopeCoverageSeed RowSeed { get; init; } = RowSeed;
+    }
+
+    /// <summary>
+    /// Unlike SuggestionEntityCandidate, this key leaves out the diagram and the name, so the same
+    /// entity coming from different diagrams compares equal.
+    /// </summary>
+    private readonly record struct ScopeEntityKey(C4NodeEntityType EntityType, int EntityId) : IEquatable<ScopeEntityKey>
+    {
+        public C4NodeEntityType EntityType { get; init; } = EntityType;
+
+        public int EntityId { get; init; } = EntityId;
+    }
+
+    private readonly record struct SuggestionEntityCandidate(
+        int DiagramId,
+        C4NodeEntityType EntityType,
+        int EntityId,
+        string EntityName) : IEquatable<SuggestionEntityCandidate>
+    {
+        public int DiagramId { get; init; } = DiagramId;
+
+        public C4NodeEntityType EntityType { get; init; } = EntityType;
+
+        public int EntityId { get; init; } = EntityId;
+
+        public string EntityName { get; init; } = EntityName;
+    }
+
+    /// <summary>
+    /// A suggestion with what orders it (group, then sort entity) and the key that merges repeats;
+    /// suppressions are matched against its sort entity.
+    /// </summary>
+    private sealed class RankedSuggestion(int group, C4DiagramAssistanceSuggestion suggestion, int? sortEntityType, int? sortEntityId, string? suggestionKey)
+    {
+        public int Group { get; } = group;
+        public C4DiagramAssistanceSuggestion Suggestion { get; } = suggestion;
+        public int? SortEntityId { get; } = sortEntityId;
+        public string? SuggestionKey { get; } = suggestionKey;
+        public int? EntityType { get; } = sortEntityType;
+        public int? EntityId => SortEntityId;
+    }
 }

@@ -34,51 +34,6 @@ public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
         public string ScopeEntityName { get; init; }
     }
 
-    /// <summary>
-    /// Equality and copying treat the HashSet and List properties by reference. Copies of one
-    /// coverage therefore share the same collections, and a member added through any copy is seen
-    /// by all of them.
-    /// </summary>
-    private readonly record struct LandscapeBranchCoverage(
-        string BranchKey,
-        HashSet<string> MemberKeys,
-        List<string> MemberLabels,
-        List<LandscapeScopeMember> Members,
-        ScopeCoverageSeed RowSeed) : IEquatable<LandscapeBranchCoverage>
-    {
-        public string BranchKey { get; init; } = BranchKey;
-        public HashSet<string> MemberKeys { get; init; } = MemberKeys;
-        public List<string> MemberLabels { get; init; } = MemberLabels;
-        public List<LandscapeScopeMember> Members { get; init; } = Members;
-        public ScopeCoverageSeed RowSeed { get; init; } = RowSeed;
-    }
-
-    /// <summary>
-    /// Unlike SuggestionEntityCandidate, this key leaves out the diagram and the name, so the same
-    /// entity coming from different diagrams compares equal.
-    /// </summary>
-    private readonly record struct ScopeEntityKey(C4NodeEntityType EntityType, int EntityId) : IEquatable<ScopeEntityKey>
-    {
-        public C4NodeEntityType EntityType { get; init; } = EntityType;
-
-        public int EntityId { get; init; } = EntityId;
-    }
-
-    private readonly record struct SuggestionEntityCandidate(
-        int DiagramId,
-        C4NodeEntityType EntityType,
-        int EntityId,
-        string EntityName) : IEquatable<SuggestionEntityCandidate>
-    {
-        public int DiagramId { get; init; } = DiagramId;
-
-        public C4NodeEntityType EntityType { get; init; } = EntityType;
-
-        public int EntityId { get; init; } = EntityId;
-
-        public string EntityName { get; init; } = EntityName;
-    }
-
     private sealed class RankedSuggestion(int rank, C4DiagramAssistanceSuggestion suggestion, int? entityType, int? entityId, string deduplicationKey = null)
     {
         public int Rank { get; } = rank;

@@ -11,7 +11,7 @@
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Model.Shared.Types;
+using Gallerel.Libraries.Model.Config.Types;
 
 namespace Gallerel.Libraries.Core;
 
@@ -355,7 +355,7 @@ public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
         // Build a fast lookup: (entityType, entityId) → local node in the selected diagram.
         var entityKeyToLocalNode = diagram.Nodes
             .Where(n => n.RepositoryEntityId.HasValue)
-            .GroupBy(n => (n.RepositoryEntityType!.Value, n.RepositoryEntityId!.Value))
+            .GroupBy(n => (n.RepositoryEntityType, n.RepositoryEntityId!.Value))
             .ToDictionary(g => g.Key, g => g.First());
 
         // Find a connector that serves this pair anywhere in the set.

@@ -1,4 +1,5 @@
 using Gallerel.Libraries.Model.Config;
+using Types = Gallerel.Libraries.Model.Config.Types;
 
 namespace Gallerel.Libraries.Core
 {

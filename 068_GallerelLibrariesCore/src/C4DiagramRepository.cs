@@ -161,6 +161,14 @@ namespace Gallerel.Libraries.Core
         // Diagram Operations
         // ──────────────────────────────────────────────
 
+        /// <summary>The diagrams of a set (null: all) of one diagram type (null: any).</summary>
+        public async Task<List<C4DiagramModel>> GetAllAsync(int? c4DiagramSetId, int? diagramType)
+            => (await GetAllAsync(c4DiagramSetId: c4DiagramSetId)).Where(d => diagramType is null || (int)d.DiagramType == diagramType).ToList();
+
+        /// <summary>Navigation links as a caller without restrictions sees them.</summary>
+        public Task<List<C4DiagramLinkModel>> ResolveNavigationAsync(int c4DiagramId)
+            => ResolveNavigationAsync(c4DiagramId, C4NavigationAccess.Unrestricted);
+
         /// <summary>
         /// Gets all C4 diagrams.
         /// </summary>

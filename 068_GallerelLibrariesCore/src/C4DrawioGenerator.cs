@@ -8,10 +8,10 @@
  * attributes that hold the model's kind, alias, description, technology and similar fields next to
  * the HTML label draw.io displays.
  */
-using Gallerel.Libraries.DiagramGenerators;
-using Gallerel.Libraries.DiagramGenerators.Map;
-using Gallerel.Libraries.Diagrams.Tree;
-using Gallerel.Libraries.Error;
+using Gallerel.Libraries.Model.Config;
+using Gallerel.Libraries.Model.Config;
+using Gallerel.Libraries.Model.Config.Types;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
 using System.Globalization;

@@ -17,3 +17,9 @@ public sealed class C4GraphInvariantViolation
     /// <summary>Alias of the entity associated with this violation.</summary>
     public string? Alias { get; init; }
 }
+
+/// <summary>
+/// The member order sets the numeric values; reordering members changes any persisted or
+/// serialized codes. RuntimeStepReferencesMissingNode is never produced by the validator.
+/// </summary>
+public enum C4GraphInvariantCode { DuplicateNodeId, DuplicateBoundaryId, DuplicateConnectorId, DuplicateNodeAlias, DuplicateBoundaryAlias, EdgeEndpointMissing, NodeBoundaryMissing, BoundaryParentMissing, BoundaryParentCycle, RuntimeStepReferencesMissingNode, DuplicateRuntimeStepOrder, NonPositiveRuntimeStepOrder, DuplicateConnectorRelOrder }

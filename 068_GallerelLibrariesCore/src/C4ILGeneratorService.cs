@@ -12,7 +12,7 @@ using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.DAL;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
-using Gallerel.Libraries.Model.Config.Queries;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
 
 namespace Gallerel.Libraries.Core;

@@ -11,4 +11,4 @@ namespace Gallerel.Libraries.Core;
 public sealed record C4ILNeighbourFlow(
     int InsideServiceId,
     bool InsideSends,
-    IReadOnlyList<(int MtId, int ServiceId)> Relations);
+    IReadOnlyList<(int From, int To)> Relations);

@@ -384,38 +384,6 @@ public class C4ImportMatchingService : IC4ImportMatchingService
         return match;
     }
 
-    private C4ImportEntityMatch MatchBoundary(C4ImportBoundary boundary)
-    {
-        var match = new C4ImportEntityMatch
-        {
-            ImportAlias = boundary.Alias,
-            ImportName = boundary.Name,
-            ImportDescription = string.IsNullOrEmpty(boundary.Description) ? null : boundary.Description,
-            ImportBoundaryType = (int)boundary.BoundaryType,
-            EntityKind = C4ImportEntityKind.Domain,
-            RepositoryEntityType = RepositoryTypeDomain,
-            CandidateEntities = _domainCandidates,
-        };
-
-        // Domains match on the boundary's plain Name, with no qualified-name lookup.
-        var domain = _domains.FirstOrDefault(d =>
-            string.Equals(d.Name, boundary.Name, StringComparison.OrdinalIgnoreCase));
-
-        if (domain == null)
-        {
-            match.MatchStatus = C4ImportMatchStatus.NotFound;
-            return match;
-        }
-
-        // The default boundary type is only reported for a matched domain.
-        match.MatchedDefaultBoundaryType = domain.DefaultBoundaryType;
-
-        PopulateMatchResult(match, domain.DomainId, domain.Name, domain.ComponentTypeId, domain.ComponentTypeName,
-            domain.ComponentTypeIconSource, domain.ComponentTypeIconReference);
-
-        return match;
-    }
-
     private C4ImportEntityMatch MatchActor(C4ImportActor actor)
     {
         var actorRepositoryName = GetRepositoryMatchName(actor.Alias, actor.Name);

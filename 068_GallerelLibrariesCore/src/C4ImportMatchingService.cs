@@ -569,6 +569,65 @@ namespace Gallerel.Libraries.Core
         /// <summary>
         /// Matches an imported actor by name to a repository <b>System</b>.
         /// </summary>
+        /// <summary>
+        /// Matches a boundary the way apply binds it: a non-shell boundary whose type cannot hold a
+        /// Domain matches its allowed entity types by name; one that can, and is no grouping inside the
+        /// subject shell, matches a Domain by its plain Name; shells and inner groupings bind to nothing.
+        /// </summary>
+        private C4ImportEntityMatch MatchBoundary(C4ImportBoundary boundary, C4DiagramType diagramType, IReadOnlyCollection<C4ImportBoundary> boundaries)
+        {
+            var bindingType = BindingBoundaryType(diagramType, boundary);
+            var isSubject = IsSubjectShellBoundary(diagramType, boundary);
+            var match = new C4ImportEntityMatch
+            {
+                ImportAlias = boundary.Alias,
+                ImportName = boundary.Name,
+                ImportDescription = string.IsNullOrEmpty(boundary.Description) ? null : boundary.Description,
+                ImportBoundaryType = (int)boundary.BoundaryType,
+                EntityKind = C4ImportEntityKind.Boundary,
+                IsSubjectBoundary = isSubject,
+            };
+
+            if (isSubject || IsGroupingInsideSubjectBoundary(diagramType, boundary, boundaries))
+            {
+                SetBindingRule(match, []);
+                match.MatchStatus = C4ImportMatchStatus.Matched;
+                return match;
+            }
+
+            if (!C4ModelRules.AllowsDomainBinding(bindingType))
+            {
+                var allowed = C4ModelRules.AllowedBoundaryBindings(bindingType);
+                SetBindingRule(match, allowed);
+                if (!TryMatchByName(match, allowed, GetRepositoryMatchName(boundary.Alias, boundary.Name)))
+                {
+                    SetUnmatchedStatus(match);
+                }
+
+                return match;
+            }
+
+            SetBindingRule(match, [], allowsDomain: true);
+
+            // Domains match on the boundary's plain Name, with no qualified-name lookup.
+            var domain = _domains.FirstOrDefault(d =>
+                string.Equals(d.Name, boundary.Name, StringComparison.OrdinalIgnoreCase));
+
+            if (domain == null)
+            {
+                SetUnmatchedStatus(match);
+                return match;
+            }
+
+            // The default boundary type is only reported for a matched domain.
+            match.MatchedDefaultBoundaryType = domain.DefaultBoundaryType;
+
+            PopulateMatchResult(match, domain.DomainId, domain.Name, domain.ComponentTypeId, domain.ComponentTypeName,
+                domain.ComponentTypeIconSource, domain.ComponentTypeIconReference);
+
+            return match;
+        }
+
         private C4ImportEntityMatch MatchActor(C4ImportActor actor)
         {
             var repositoryName = GetRepositoryMatchName(actor.Alias, actor.Name);

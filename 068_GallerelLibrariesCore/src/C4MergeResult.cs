@@ -74,3 +74,12 @@ public sealed class C4MergeResult
     public C4DiagramModel Merged { get; init; } = new();
     public C4MergeReport Report { get; init; } = new();
 }
+
+public enum C4MergeChangeType { Added, Modified, Retained }
+
+/// <summary>
+/// RuntimeStepOrder is never produced by the merge service.
+/// </summary>
+public enum C4MergeConflictType { ModifyModify, ParentRehome, EdgeRetarget, RuntimeStepOrder }
+
+public enum C4MergeResolution { SourceWins, TargetWins, KeptBoth, Unresolved, KeptSource, KeptTarget, RequiresUser }

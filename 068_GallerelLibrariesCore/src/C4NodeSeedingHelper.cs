@@ -51,7 +51,7 @@ public static class C4NodeSeedingHelper
     /// The node's kind counts as unset only while it holds the enum's default value; Technology is
     /// never touched here.
     /// </summary>
-    public static void SeedFromSystem(C4DiagramNodeModel node, System system)
+    public static void SeedFromSystem(C4DiagramNodeModel node, Model.Config.System system)
     {
         if (node.C4ElementKind != default)
         {
@@ -65,7 +65,7 @@ public static class C4NodeSeedingHelper
 
         // C4Type values outside the eight mapped ones give null, and the node then keeps its
         // default kind.
-        if (MapC4TypeToElementKind(system.C4Type) is { } kind)
+        if (MapC4TypeToElementKind((C4Type)system.C4Type) is { } kind)
         {
             node.C4ElementKind = kind;
         }
@@ -79,7 +79,7 @@ public static class C4NodeSeedingHelper
     {
         if (node.C4ElementKind == default)
         {
-            node.C4ElementKind = MapC4ContainerTypeToElementKind(service.C4ContainerType);
+            node.C4ElementKind = MapC4ContainerTypeToElementKind((C4ContainerType)service.C4ContainerType);
         }
 
         // Technology is copied only into a blank node field and only from a non-blank service
@@ -97,7 +97,7 @@ public static class C4NodeSeedingHelper
 
         if (node.C4ElementKind == default)
         {
-            node.C4ElementKind = MapC4ContainerTypeToElementKind(contract.C4ContainerType);
+            node.C4ElementKind = MapC4ContainerTypeToElementKind((C4ContainerType)contract.C4ContainerType);
         }
 
         if (string.IsNullOrWhiteSpace(node.Technology) && !string.IsNullOrWhiteSpace(contract.C4Technology))

@@ -18,21 +18,6 @@ namespace Gallerel.Libraries.Core
         public List<string> Path { get; set; } = new List<string>();
     }
 
-    /// <summary>
-    /// The member order sets the numeric values; reordering members changes any persisted or
-    /// serialized codes. RuntimeStepReferencesMissingNode is never produced by the validator.
-    /// </summary>
-    public enum C4GraphInvariantCode { DuplicateNodeId, DuplicateBoundaryId, DuplicateConnectorId, DuplicateNodeAlias, DuplicateBoundaryAlias, EdgeEndpointMissing, NodeBoundaryMissing, BoundaryParentMissing, BoundaryParentCycle, RuntimeStepReferencesMissingNode, DuplicateRuntimeStepOrder, NonPositiveRuntimeStepOrder, DuplicateConnectorRelOrder }
-
-    public enum C4MergeChangeType { Added, Modified, Retained }
-
-    /// <summary>
-    /// RuntimeStepOrder is never produced by the merge service.
-    /// </summary>
-    public enum C4MergeConflictType { ModifyModify, ParentRehome, EdgeRetarget, RuntimeStepOrder }
-
-    public enum C4MergeResolution { SourceWins, TargetWins, KeptBoth, Unresolved }
-
     /// <summary>Projection request by stable ids (SaveContract 7.13, section 7.A.4).</summary>
     public sealed class C4ProjectionRequest
     {
@@ -105,7 +90,4 @@ namespace Gallerel.Libraries.Core
         public string ServerETag { get; set; }
         public List<C4ConcurrencyAction> SuggestedActions { get; set; } = new List<C4ConcurrencyAction>();
     }
-
-    /// <summary>Strict optimistic defaults: a mismatch is a conflict, never a silent merge (reconcile-contract section 5).</summary>
-    public enum C4ConcurrencyAction { Reload, ApplyAsPatch, CreateBranchFromCurrent }
 }

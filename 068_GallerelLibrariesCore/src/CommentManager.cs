@@ -4,6 +4,7 @@
  * 60 seconds. Insert and BulkInsert write through the base policy and then evict the keys of the
  * events they touched, so the next read reloads from the database.
  */
+using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Log;
 using Gallerel.Libraries.Model.Log;
 using System;

@@ -36,7 +36,7 @@ public static class ComponentTypeIconHtml
     string applicationBasePath,
     int size,
     string cssClass,
-    bool fallbackCube)
+    bool fallbackCube = false)
   {
     // A non-blank cssClass is trimmed and gets a leading space so it can be appended to a class
     // list; for example, " mr-1 " becomes " mr-1".

@@ -7,11 +7,11 @@
  * compressed contract through the base policy.
  */
 using Gallerel.Libraries.DAL.Config;
-using Gallerel.Libraries.DAL.Exceptions;
-using Gallerel.Libraries.Model.Behaviors;
+using Gallerel.Libraries.DAL.Config;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Model.Logzio;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Utils;
 using System;
 using System.Collections.Generic;
@@ -25,7 +25,7 @@ namespace Gallerel.Libraries.Core
     /// Initialised from the primary constructor parameters when the manager is created, so it
     /// shares their connection string and user.
     /// </summary>
-    private readonly Contracts contractContext = new Contracts(databaseConnectionString, currentUser);
+    private readonly DAL.Config.Contracts contractContext = new DAL.Config.Contracts(databaseConnectionString, currentUser);
 
     /// <summary>
     /// A call with no arguments binds to this overload rather than the all-defaults one below,
@@ -89,14 +89,14 @@ namespace Gallerel.Libraries.Core
     public Contract Save(Contract contract, Guid correlationId)
     {
       // Tags are ensured before the contract write, using the same resolved correlation id.
-      EnsureTagsExist(contract, base.GetGuid(correlationId));
+      EnsureTagsExist(contract, GetGuid(correlationId));
 
       // A null ContractId means a new contract and takes the insert branch; otherwise the contract
       // is updated.
       if (contract.ContractId != null)
       {
         // Update
-        var returnValue = this.policy.Execute(() => contractContext.Update((Contract)contract.CompressNewCustomValuesFileBase64(), base.GetGuid(correlationId)));
+        var returnValue = this.policy.Execute(() => contractContext.Update((Contract)contract.CompressNewCustomValuesFileBase64(), GetGuid(correlationId)));
         // Runs only after the write succeeds, since an exception from policy.Execute skips it.
         DropRepositoryLists(RepositoryLists.Integrations);
 
@@ -105,7 +105,7 @@ namespace Gallerel.Libraries.Core
       else
       {
         // Insert 
-        var returnValue = this.policy.Execute(() => contractContext.Insert((Contract)contract.CompressNewCustomValuesFileBase64(), base.GetGuid(correlationId)));
+        var returnValue = this.policy.Execute(() => contractContext.Insert((Contract)contract.CompressNewCustomValuesFileBase64(), GetGuid(correlationId)));
         DropRepositoryLists(RepositoryLists.Integrations);
 
         return returnValue;

@@ -22,7 +22,7 @@ namespace Gallerel.Libraries.Core
         /// Compresses CustomValues BASE64 files into file when ICustomMetaDataItem.
         /// </summary>
         /// <param name="item">The IRepositoryItem.</param>
-        public static IRepositoryItem CompressNewCustomValuesFileBase64(this IRepositoryItem item)
+        public static T CompressNewCustomValuesFileBase64<T>(this T item) where T : IRepositoryItem
         {
             // When CustomMetaDatas is null the item is returned untouched.
             if (item.CustomMetaDatas != null)

@@ -7,6 +7,7 @@
  * synchronously, because every method of the interface returns a status directly.
  */
 using Gallerel.Libraries.DAL.Config;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
 
 namespace Gallerel.Libraries.Core;
@@ -38,7 +39,7 @@ public sealed class DalDocumentReferenceTargets : IDocumentReferenceTargets
 	/// A cross-document link target: any article, by id or slug.
 	/// </summary>
 	public ReferenceTargetStatus Article(string token)
-		=> ReferenceTargetClassifier.Classify(this.FindArticle(token), expected: null);
+		=> ReferenceTargetClassifier.Classify(this.FindArticle(token), expectedDocumentType: null);
 
 	public ReferenceTargetStatus Image(string token)
 		=> this.Asset(token, AssetKind.Image);

@@ -1,6 +1,7 @@
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Log;
 using Gallerel.Libraries.Model.Api.v4;
+using NotificationSearchResult = Gallerel.Libraries.Model.Api.v4.NotificationSearchResult;
 using Gallerel.Libraries.Model.Log;
 using Gallerel.Libraries.Model.Log.NotificationSearch;
 

@@ -7,7 +7,6 @@
  * static validators and DefaultMasterContentPartIndex need no database, so they can run alone on a
  * list.
  */
-namespace Gallerel.Libraries.Core;
 
 using System;
 using System.Collections.Generic;
@@ -17,6 +16,8 @@ using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
+
+namespace Gallerel.Libraries.Core;
 
 /// <summary>
 /// Manager for the parts of a Document Profile — the ordered sequence the generator renders a

@@ -109,7 +109,7 @@ namespace Gallerel.Libraries.Core
                 var error = $"There is a problem deleting old events and data in the Log Database: {logDatabase.DatabaseOnServerToString()}";
                 GallerelLoggerFactory.CreateLogger(typeof(EventManager)).LogError(x, error);
                 error += $". Error: {x.Message}";
-                _auditManager.Save(logAuditHelper.CreateLog(log: error, status: LogAuditStatus.Error, level: LogAuditLevel.Error));
+                _auditManager.Save(logAuditHelper.CreateLog(error, LogAuditStatus.Error, LogAuditLevel.Error));
             }
         }
         /// <summary>
@@ -148,7 +148,7 @@ namespace Gallerel.Libraries.Core
                 var error = $"There is a problem deleting old events with no data or context in Log Database: '{logDatabase.Database}' on server '{logDatabase.Server}'";
                 GallerelLoggerFactory.CreateLogger(typeof(EventManager)).LogError(x, error);
                 error += $". Error: {x.Message}";
-                _auditManager.Save(logAuditHelper.CreateLog(log: error, status: LogAuditStatus.Error, level: LogAuditLevel.Error));
+                _auditManager.Save(logAuditHelper.CreateLog(error, LogAuditStatus.Error, LogAuditLevel.Error));
             }
         }
 
@@ -180,7 +180,7 @@ namespace Gallerel.Libraries.Core
                 var error = $"There is a problem deleting duplicated data or context in database {logDatabase.Database} on server {logDatabase.Server}";
                 GallerelLoggerFactory.CreateLogger(typeof(EventManager)).LogError(x, error);
                 error += $". Error: {x.Message}";
-                _auditManager.Save(logAuditHelper.CreateLog(log: error, status: LogAuditStatus.Error, level: LogAuditLevel.Error));
+                _auditManager.Save(logAuditHelper.CreateLog(error, LogAuditStatus.Error, LogAuditLevel.Error));
             }
         }
 

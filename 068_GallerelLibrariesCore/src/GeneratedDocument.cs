@@ -8,13 +8,14 @@
  * its embedded hash to flag a hand edit. The export and empty-state helpers reuse the same marker
  * grammar.
  */
-namespace Gallerel.Libraries.Core;
 #nullable enable
 
 using System.Text.RegularExpressions;
-using Gallerel.Libraries.Common.Utilities;
+using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
+
+namespace Gallerel.Libraries.Core;
 
 /// <summary>
 /// Pure decision logic for a Generated Document refresh. Given what is already stored and

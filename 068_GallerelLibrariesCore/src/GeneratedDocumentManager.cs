@@ -412,6 +412,27 @@ public partial class GeneratedDocumentManager : BaseManager, IGeneratedDocumentW
     }
 
     /// <summary>
+    /// Moves the Article's Entity links to the ones the sections produced, as DecideLinks says:
+    /// owned Auto links no longer produced are removed, and missing ones are added as Auto links.
+    /// </summary>
+    private void SyncLinks(int articleId, GeneratedDocumentWriteRequest request, GeneratedDocumentWriteResult result, Guid guid)
+    {
+        var diff = GeneratedDocumentPlanner.DecideLinks(linkContext.SelectByArticle(articleId), request.Links, request.OwnedLinkTypes);
+        foreach (var link in diff.ToRemove)
+        {
+            linkContext.Delete(articleId, link.EntityType, link.EntityId, guid);
+        }
+
+        foreach (var link in diff.ToAdd)
+        {
+            linkContext.Insert(articleId, link.EntityType, link.EntityId, C4LinkOriginType.Auto, guid);
+        }
+
+        result.LinksAdded += diff.ToAdd.Count;
+        result.LinksRemoved += diff.ToRemove.Count;
+    }
+
+    /// <summary>
     /// Adds any of the named tags the Article doesn't carry yet. Tags are additive and a removal is a person's call, so this run never takes one off
     /// an existing document.
     /// </summary>

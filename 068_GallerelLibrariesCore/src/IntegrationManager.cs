@@ -279,7 +279,7 @@ public class IntegrationManager : BaseManager
     /// <param name="numberOfItems">Number of items to return.</param>
     /// <param name="page">The page for integrations to fetch.</param>
     /// <param name="filter">Filter against specified properties.</param>
-    public List<Integration> GetLightBySystemId(int systemId, int numberOfItems, int page, string filter = "", string orderBy = "")
+    public List<Integration> GetLightBySystemId(int systemId, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "")
     {
         // The "All" variant passes true; GetActiveLightBySystemId passes false.
         return integrationContext.SelectLightBySystemId(systemId, true, numberOfItems, page, filter, orderBy);

@@ -8,8 +8,6 @@
  * the C4 diagram count by matching each candidate diagram's inferred Environment against the
  * agent's value id.
  */
-namespace Gallerel.Libraries.Core;
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +20,9 @@ using Gallerel.Libraries.Core.Helpers;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Harvester;
+using Gallerel.Libraries.Model.Config;
+
+namespace Gallerel.Libraries.Core;
 
 /// <summary>
 ///     Used for Data Agents

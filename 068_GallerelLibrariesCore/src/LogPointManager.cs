@@ -8,7 +8,7 @@ using Gallerel.Libraries.Core.Helpers;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Harvester;
+using Gallerel.Libraries.Model.Config;
 
 using System.Collections.Generic;
 

@@ -149,7 +149,7 @@ public class LogSearchManager : BaseManager
 	{
 		// Both results arrive together in a named tuple, so a caller awaits one task instead of
 		// coordinating two.
-		return logSearchContext.FlowSearch_LazyGroupByWithCountAsync(searchParameters, cancellationToken);
+		return logSearchContext.FlowSearchWithCount_GroupByAsync(searchParameters, cancellationToken);
 	}
 
 	/// <summary>

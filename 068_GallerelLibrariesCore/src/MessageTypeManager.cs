@@ -432,7 +432,7 @@ namespace Gallerel.Libraries.Core
             return this.GetByName(messageTypeName) == null;
         }
 
-        public List<MessageType> GetLightByMessageTypeIds(List<int> messageTypeIds, bool includeDeleted)
+        public List<MessageType> GetLightByMessageTypeIds(List<int> messageTypeIds, bool includeDeleted = false)
         {
             return this.messageTypeContext.SelectLightByMessageTypeIds(messageTypeIds, includeDeleted);
         }

@@ -7,7 +7,7 @@
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
-using static Gallerel.Libraries.Model.Config.Permissions;
+using Gallerel.Libraries.Model.Config.Permissions;
 using DALPermissions = Gallerel.Libraries.DAL.Config;
 using ModelPermission = Gallerel.Libraries.Model.Config.Permission;
 

@@ -6,7 +6,7 @@
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Model.Generic;
+using Gallerel.Libraries.Models.Generic;
 
 namespace Gallerel.Libraries.Core;
 

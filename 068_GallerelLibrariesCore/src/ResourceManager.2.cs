@@ -183,11 +183,6 @@ public class ResourceManager : BaseManager, IResourceManager
         return _resourceContext.SelectAllByArticleId(articleId);
     }
 
-    public List<Resource> GetAllWhereAutoHealingHasOccurred()
-    {
-        return _resourceContext.SelectAllWithAutoHealingOccurred();
-    }
-
     #region Delete/Save
 
     public virtual void Delete(int resourceId, Guid correlationId)

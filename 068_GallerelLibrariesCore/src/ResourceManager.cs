@@ -157,6 +157,11 @@ public class ResourceManager : BaseManager, IResourceManager
 		return _resourceContext.SelectByMonitorAgentId(sourceId, true);
 	}
 
+	public List<Resource> GetAllWhereAutoHealingHasOccurred()
+	{
+		return _resourceContext.SelectAllWithAutoHealingOccurred();
+	}
+
 	public List<Resource> GetByArticleId(int articleId)
 	{
 		return _resourceContext.SelectAllByArticleId(articleId);
@@ -346,8 +351,8 @@ public class ResourceManager : BaseManager, IResourceManager
 	public static List<Resource> MergeHiddenResources(IEnumerable<Resource> submitted, IEnumerable<Resource> linked, IEnumerable<Resource> visible)
 	{
 		var comparer = new Resource_Id_Comparer();
-		var hidden = linked.Except(visible, comparer);
-		return submitted.Concat(hidden).Distinct(comparer).ToList();
+		var hidden = linked.Except<Resource>(visible, comparer);
+		return submitted.Concat(hidden).Distinct<Resource>(comparer).ToList();
 	}
 
 	/// <summary>

@@ -118,6 +118,12 @@ namespace Gallerel.Libraries.Core
             };
         }
 
+        /// <summary>The rule ClassifyMatchedParticipant applies: one contract wins over one service; anything else is ambiguous.</summary>
+        public static ParticipantResolutionKind ClassifyParticipant(int serviceCount, int contractCount)
+            => contractCount == 1 ? ParticipantResolutionKind.Contract
+                : serviceCount == 1 ? ParticipantResolutionKind.Service
+                : ParticipantResolutionKind.Ambiguous;
+
         private static void ClassifyMatchedParticipant(DynamicLogViewTraceRow row, Guid eventId)
         {
             var serviceCount = row.ServiceCandidates.Count;

@@ -402,7 +402,7 @@ public class SearchFieldManager(string connectionString, string currentUser, Sea
     {
         // Cached for 20 minutes under the SearchFieldDataTypesManager prefix, which is not one of
         // the prefixes InvalidateCache passes.
-        var key = $"{nameof(SearchFieldDataTypesManager)}_{nameof(GetAllSearchFieldDataTypes)}";
+        var key = $"SearchFieldDataTypesManager_{nameof(GetAllSearchFieldDataTypes)}";
 
         return _cache.GetOrAdd(key, () =>
         {

@@ -4,7 +4,7 @@
  */
 using LazyCache;
 using Gallerel.Libraries.Core.Interfaces;
-using Gallerel.Libraries.Core.Support;
+using Gallerel.Libraries.Core.Helpers;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
 

@@ -231,7 +231,7 @@ public class UserManager : BaseManager
         // Passes the key prefixes of this manager and of RoleManager and
         // ActiveDirectoryGroupManager. The prefixes are built with nameof, so renaming a class
         // keeps its prefix in step.
-        this._cache.Invalidate(tags:
+        this._cache.Invalidate(startFilters:
         [
             $"{nameof(ActiveDirectoryGroupManager)}_",
             $"{nameof(RoleManager)}_",

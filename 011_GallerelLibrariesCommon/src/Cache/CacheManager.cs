@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
-using System.Runtime.Caching;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 
 namespace Gallerel.Libraries.Common.Cache;
 
@@ -9,7 +10,7 @@ namespace Gallerel.Libraries.Common.Cache;
 /// </summary>
 public sealed class CacheManager
 {
-	private readonly ConcurrentDictionary<string, MemoryCache> _caches = new();
+	private readonly ConcurrentDictionary<string, KeyedMemoryCacheProvider> _caches = new();
 
 	private CacheManager()
 	{ }
@@ -20,8 +21,16 @@ public sealed class CacheManager
 	/// The cache for the name, made on first use. The name is only the key: a connection string
 	/// never becomes the MemoryCache's own name.
 	/// </summary>
-	public MemoryCache GetCache(string name)
+	public KeyedMemoryCacheProvider GetCache(string name)
 	{
-		return _caches.GetOrAdd(name, _ => new MemoryCache(nameof(CacheManager)));
+		return _caches.GetOrAdd(name, _ => new KeyedMemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
 	}
+}
+
+/// <summary>
+/// LazyCache's provider over a memory cache whose keys can be listed (for prefix invalidation).
+/// </summary>
+public sealed class KeyedMemoryCacheProvider(MemoryCache cache) : MemoryCacheProvider(cache)
+{
+	public IEnumerable<string> Keys => cache.Keys.OfType<string>();
 }

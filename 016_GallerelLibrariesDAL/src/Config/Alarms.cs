@@ -372,12 +372,13 @@ public class Alarms : DataAccess
     /// <param name="page"></param>
     /// <param name="filter"></param>
     /// <returns></returns>
-    public List<QueuedAlarm> SelectAlarmQueue(int numberOfItems = -1, int page = -1, string filter = "")
+    public List<QueuedAlarm> SelectAlarmQueue(int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "")
     {
         var parameters = new DynamicParameters();
         parameters.Add("@numberOfItems", numberOfItems);
         parameters.Add("@page", page);
         parameters.Add("@filter", filter);
+        if (!string.IsNullOrWhiteSpace(orderBy)) parameters.Add("@orderBy", orderBy);
 
         List<QueuedAlarm> result;
         using (var txScope = new TransactionScope(TransactionScopeOption.Required))
@@ -444,10 +445,11 @@ public class Alarms : DataAccess
     /// Remove queued Alarms.
     /// </summary>
     /// <param name="alarmQueueId"></param>
-    public void RemoveQueuedAlarms(List<int> alarmQueueId, Guid correlationId)
+    public void RemoveQueuedAlarms(List<int> alarmQueueId, Guid correlationId, bool isAdminAction = false)
     {
         var parameters = new DynamicParameters();
         parameters.AddIdTable(alarmQueueId, "alarmQueueIds");
+        parameters.Add("@isAdminAction", isAdminAction);
         parameters.Add("@domainUser", currentUser);
         parameters.Add("@correlationId", correlationId);
 

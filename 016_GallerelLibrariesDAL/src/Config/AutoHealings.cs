@@ -125,6 +125,18 @@ public class AutoHealings : DataAccess
         }
     }
 
+    /// <summary>
+    /// Updates the states of the auto healings after a monitor poll.
+    /// </summary>
+    public virtual void UpdateStates(Guid correlationId)
+    {
+        var p = new DynamicParameters();
+        p.Add("@domainUser", currentUser);
+        p.Add("@correlationId", correlationId);
+
+        Execute(p, "cnfg_AutoHealings_UpdateStates");
+    }
+
     internal void WithoutTransaction_Delete(AutoHealing autoHealing, Guid correlationId)
     {
         var p = new DynamicParameters();

@@ -1,5 +1,6 @@
 using Gallerel.Libraries.DAL.Base;
 using Gallerel.Libraries.Model.Config;
+using Gallerel.Libraries.DAL.TableTypes;
 using Dapper;
 
 namespace Gallerel.Libraries.DAL.Config;
@@ -21,7 +22,8 @@ public class C4ComponentTypes : DataAccess
         string? category = null,
         int numberOfItems = -1,
         int page = -1,
-        string orderBy = "Category ASC, SortOrder ASC, Name ASC")
+        string orderBy = "Category ASC, SortOrder ASC, Name ASC",
+        bool includeDeleted = false)
     {
         var parameters = new DynamicParameters();
         // A null search is sent as an empty string, so the stored procedure always receives a
@@ -34,6 +36,7 @@ public class C4ComponentTypes : DataAccess
         parameters.Add("@page", page);
         // The ordering is passed as a value to the procedure, not joined into the query text here.
         parameters.Add("@orderBy", orderBy);
+        parameters.Add("@includeDeleted", includeDeleted);
 
         return await QueryAsync<C4ComponentTypeModel>(parameters, "cnfg_C4ComponentTypes_SelectAll");
     }
@@ -43,13 +46,15 @@ public class C4ComponentTypes : DataAccess
     /// </summary>
     public virtual async Task<int> CountAllAsync(
         string? search = null,
-        string? category = null)
+        string? category = null,
+        bool includeDeleted = false)
     {
         var parameters = new DynamicParameters();
         // A null search is sent as an empty string, just as SelectAllAsync does, so the count and
         // the listing see the same filter.
         parameters.Add("@filter", search ?? "");
         parameters.Add("@category", category);
+        parameters.Add("@includeDeleted", includeDeleted);
 
         return await ExecuteScalarAsync<int>(parameters, "cnfg_C4ComponentTypes_CountAll");
     }
@@ -148,6 +153,37 @@ public class C4ComponentTypes : DataAccess
         parameters.Add("@correlationId", correlationId);
 
         await ExecuteAsync(parameters, "cnfg_C4ComponentTypes_Delete");
+    }
+
+    public virtual async Task<List<C4ComponentTypeUsageModel>> SelectUsageAsync(int typeId)
+    {
+        var parameters = new DynamicParameters();
+        parameters.Add("@c4ComponentTypeId", typeId);
+
+        return await QueryAsync<C4ComponentTypeUsageModel>(parameters, "cnfg_C4ComponentTypes_SelectUsage");
+    }
+
+    public virtual async Task RestoreAsync(int typeId, Guid correlationId)
+    {
+        var parameters = new DynamicParameters();
+        parameters.Add("@c4ComponentTypeId", typeId);
+        parameters.Add("@domainUser", currentUser);
+        parameters.Add("@correlationId", correlationId);
+
+        await ExecuteAsync(parameters, "cnfg_C4ComponentTypes_Restore");
+    }
+
+    /// <summary>
+    /// The ids go as a table-valued parameter; the procedure returns a row for each id it refused.
+    /// </summary>
+    public virtual async Task<List<HardDeleteRefusal>> HardDeleteAsync(IEnumerable<int> typeIds, Guid correlationId)
+    {
+        var parameters = new DynamicParameters();
+        parameters.AddIdTable(typeIds, "c4ComponentTypeIds");
+        parameters.Add("@domainUser", currentUser);
+        parameters.Add("@correlationId", correlationId);
+
+        return await QueryAsync<HardDeleteRefusal>(parameters, "cnfg_C4ComponentTypes_HardDelete");
     }
 
 }

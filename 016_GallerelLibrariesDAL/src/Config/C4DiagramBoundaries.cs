@@ -32,6 +32,23 @@ public class C4DiagramBoundaries : Base.DataAccess
     }
 
     /// <summary>
+    /// Applies a domain's default boundary type and type label to its boundaries; the diagram types
+    /// the boundary type allows go as a table-valued parameter.
+    /// </summary>
+    public virtual void ApplyDomainDefaults(int domainId, int? boundaryType, List<int> allowedDiagramTypes, string defaultTypeLabel, Guid correlationId)
+    {
+        var parameters = new DynamicParameters();
+        parameters.Add("@domainId", domainId);
+        parameters.Add("@boundaryType", boundaryType);
+        TableTypes.IdArrayTableType.AddIdTable(parameters, allowedDiagramTypes, "allowedDiagramTypes");
+        parameters.Add("@defaultTypeLabel", defaultTypeLabel);
+        parameters.Add("@domainUser", currentUser);
+        parameters.Add("@correlationId", correlationId);
+
+        Execute(parameters, "cnfg_C4DiagramBoundaries_ApplyDomainDefaults");
+    }
+
+    /// <summary>
     /// Inserts a new C4 boundary.
     /// </summary>
     /// <param name="model">Boundary data.</param>

@@ -67,7 +67,7 @@ namespace Gallerel.Libraries.DAL.Config
 		/// <param name="componentTypeCategory">Optional. If provided used to filter Contracts by their ComponentType category.</param>
 		/// <param name="componentTypeId">Optional. If provided used to filter Contracts by their ComponentType.</param>
 		/// <returns>Contracts ordered by Name.</returns>
-		public List<Contract> SelectAll(bool includeDeleted = false, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "", int? systemId = null, int? serviceId = null, int? transportContractId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, string componentTypeCategory = null, int? componentTypeId = null)
+		public List<Contract> SelectAll(bool includeDeleted = false, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "", int? systemId = null, int? serviceId = null, int? transportContractId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, string componentTypeCategory = null, int? componentTypeId = null, List<int> tagIds = null)
 		{
 			// A page or numberOfItems of -1 turns paging off.
 			var parameters = GetDefaultParameters(includeDeleted, numberOfItems, page, filter, orderBy);
@@ -93,6 +93,7 @@ namespace Gallerel.Libraries.DAL.Config
 			// Regardless of null choose to add. The user need to clear the form in order to skip the control.
 			parameters.Add("@componentTypeCategory", componentTypeCategory);
 			parameters.Add("@componentTypeId", componentTypeId);
+			AddTagIdsFilter(parameters, tagIds);
 
 			// Go fetch
 			var items = QueryMultiSelect(
@@ -422,7 +423,7 @@ namespace Gallerel.Libraries.DAL.Config
 		/// <param name="componentTypeCategory">Optional. The ComponentType category.</param>
 		/// <param name="componentTypeId">Optional. The ComponentType id.</param>
 		/// <returns>Count of Contracts meeting the criteria</returns>
-		public int CountAll(bool includeDeleted, string filter = "", int? systemId = null, int? serviceId = null, int? transportContractId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, string componentTypeCategory = null, int? componentTypeId = null)
+		public int CountAll(bool includeDeleted, string filter = "", int? systemId = null, int? serviceId = null, int? transportContractId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, string componentTypeCategory = null, int? componentTypeId = null, List<int> tagIds = null)
 		{
 			var parameters = new DynamicParameters();
 
@@ -454,6 +455,7 @@ namespace Gallerel.Libraries.DAL.Config
 			// Regardless of null choose to add. The user need to clear the form in order to skip the control.
 			parameters.Add("@componentTypeCategory", componentTypeCategory);
 			parameters.Add("@componentTypeId", componentTypeId);
+			AddTagIdsFilter(parameters, tagIds);
 
 			// Go fetch
 			var count = Count(
@@ -875,6 +877,14 @@ namespace Gallerel.Libraries.DAL.Config
 			}
 
 			return withCustomMetaData ? _dataToFetch_withCustomMetaData : _dataToFetch;
+		}
+
+		public List<Contract> SelectLightByArticleId(int articleId)
+		{
+			var p = new DynamicParameters();
+			p.Add("@articleId", articleId);
+
+			return QueryLight<Contract>(p, "cnfg_Contracts_SelectLightByArticleId");
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Gallerel.Libraries.DAL.Config
 		{
 		}
 
-		public List<CustomMetaData> SelectAll(bool includeDeleted, int numberOfItems, int page, string filter = "", CustomMetaDataType? customMetaDataType = null, CustomMetaDataRepositoryTypes? repositoryTypes = null, bool onlySearchable = false, string orderBy = "")
+		public List<CustomMetaData> SelectAll(bool includeDeleted, int numberOfItems, int page, string filter = "", CustomMetaDataType? customMetaDataType = null, CustomMetaDataRepositoryTypes? repositoryTypes = null, bool onlySearchable = false, string orderBy = "", List<int>? tagIds = null)
 		{
 			var parameters = new DynamicParameters();
 			parameters.Add("@includeDeleted", includeDeleted);
@@ -36,6 +36,8 @@ namespace Gallerel.Libraries.DAL.Config
 			if (!string.IsNullOrEmpty(filter)) parameters.Add("@filter", filter);
 
 			if (!string.IsNullOrWhiteSpace(orderBy)) parameters.Add("@orderBy", orderBy);
+
+			AddTagIdsFilter(parameters, tagIds);
 
 			return QueryMultiSelect<CustomMetaData>(parameters, "cnfg_CustomMetaDatas_SelectAll", GetDataToFetch(), (i) => i.CustomMetaDataId!.Value);
 		}
@@ -62,7 +64,7 @@ namespace Gallerel.Libraries.DAL.Config
 			#endregion
 		}
 
-		public int CountAll(bool includeDeleted, string filter = "", CustomMetaDataType? customMetadataType = null, CustomMetaDataRepositoryTypes? repositoryTypes = null, bool onlySearchable = false)
+		public int CountAll(bool includeDeleted, string filter = "", CustomMetaDataType? customMetadataType = null, CustomMetaDataRepositoryTypes? repositoryTypes = null, bool onlySearchable = false, List<int>? tagIds = null)
 		{
 			var parameters = new DynamicParameters();
 			parameters.Add("@includeDeleted", includeDeleted);
@@ -72,6 +74,7 @@ namespace Gallerel.Libraries.DAL.Config
 			parameters.Add("@customMetaDataType", customMetadataType);
 			parameters.Add("@repositoryTypes", repositoryTypes);
 			parameters.Add("@onlySearchable", onlySearchable);
+			AddTagIdsFilter(parameters, tagIds);
 
 			return Count(parameters, "cnfg_CustomMetaDatas_CountAll");
 		}
@@ -336,11 +339,13 @@ namespace Gallerel.Libraries.DAL.Config
 			CustomMetaDataRepositoryTypes repositoryTypes,
 			bool includeDeleted = false,
 			string filter = "",
-			List<int>? roleIds = null)
+			List<int>? roleIds = null,
+			ArticleLinkVisibility? linkVisibility = null)
 		{
 			var parameters = new DynamicParameters();
 
 			parameters.Add("@includeDeleted", includeDeleted);
+			parameters.AddArticleLinkVisibility(linkVisibility);
 
 			parameters.Add("@filter", filter);
 
@@ -411,11 +416,13 @@ namespace Gallerel.Libraries.DAL.Config
 			bool includeDeleted = false,
 			string filter = "",
 			string orderBy = "",
-			List<int>? roleIds = null)
+			List<int>? roleIds = null,
+			ArticleLinkVisibility? linkVisibility = null)
 		{
 			// The -1 defaults for numberOfItems and page are passed through unchanged to the
 			// procedure.
 			var parameters = this.GetDefaultParameters(includeDeleted, numberOfItems, page, filter, orderBy);
+			parameters.AddArticleLinkVisibility(linkVisibility);
 
 			TableTypes.CustomMetaDataFilterTableType.AddCustomMetaDataFilters(parameters, customMetadataFilters, name: "customMetaDataFilters");
 

@@ -103,6 +103,20 @@ namespace Gallerel.Libraries.DAL.Config
             }
         }
 
+        /// <summary>
+        /// How many items of each repository type use each value of the definition.
+        /// </summary>
+        public List<CustomValueUse> SelectUseCounts(int customMetadataId)
+        {
+            DynamicParameters p = new DynamicParameters();
+            p.Add("@customMetaDataId", customMetadataId);
+
+            using (DbConnection conn = this.CreateConnection())
+            {
+                return conn.Query<CustomValueUse>("cnfg_CustomValues_SelectUseCounts", p, commandType: CommandType.StoredProcedure).ToList();
+            }
+        }
+
         public List<CustomValue> SelectDefaultTableValueByCustomMetaDataId(int customMetadataId)
         {
             DynamicParameters p = new DynamicParameters();

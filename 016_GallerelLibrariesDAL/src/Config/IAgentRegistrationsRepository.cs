@@ -30,5 +30,7 @@ namespace Gallerel.Libraries.DAL.Config
         /// <param name="uniqueId">The unique identifier of the agent.</param>
         /// <returns>The monitor agent or null when not found.</returns>
         Task<MonitorAgent> SelectByUniqueIdAsync(Guid uniqueId);
+
+        Task LogAuditAsync(string auditText, Guid correlationId, double duration);
     }
 }

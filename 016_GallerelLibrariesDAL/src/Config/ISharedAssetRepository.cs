@@ -104,5 +104,7 @@ namespace Gallerel.Libraries.DAL.Config
         /// <param name="sharedAssetId">The shared asset unique identifier.</param>
         /// <param name="correlationId">The correlation identifier for tracing.</param>
         Task DeleteTagsByAssetId(int sharedAssetId, System.Guid correlationId);
+
+        Task<Dictionary<string, string>> GetTitlesByNames(IEnumerable<string> names);
     }
 }

@@ -22,13 +22,14 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
     /// The metadata plan is only used when light model is off. The projection key is the
     /// integration id, so every row must carry one.
     /// </summary>
-    public List<Integration> SelectAll(bool includeDeleted, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "", List<CustomMetaDataFilter> customMetaDataFilters = null, bool lightModel = false, string componentTypeCategory = null, int? componentTypeId = null)
+    public List<Integration> SelectAll(bool includeDeleted, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "", List<CustomMetaDataFilter> customMetaDataFilters = null, bool lightModel = false, string componentTypeCategory = null, int? componentTypeId = null, List<int> tagIds = null)
     {
         var p = this.GetDefaultParameters(includeDeleted, numberOfItems, page, filter, orderBy);
         CustomMetaDataFilterTableType.AddCustomMetaDataFilters(p, customMetaDataFilters);
         p.Add("@lightModel", lightModel);
         p.Add("@componentTypeCategory", componentTypeCategory);
         p.Add("@componentTypeId", componentTypeId);
+        AddTagIdsFilter(p, tagIds);
 
         // Passing false for views and true for metadata picks the base plan plus metadata, unless
         // light model is set.
@@ -41,7 +42,7 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
     /// <param name="includeDeleted">Should items that's marked as deleted in database be included in the list or not.</param>
     /// <param name="filter">If the set of items is filtered.</param>
     /// <returns></returns>
-    public int CountAll(bool includeDeleted, string filter = "", List<CustomMetaDataFilter> customMetaDataFilters = null, string componentTypeCategory = null, int? componentTypeId = null)
+    public int CountAll(bool includeDeleted, string filter = "", List<CustomMetaDataFilter> customMetaDataFilters = null, string componentTypeCategory = null, int? componentTypeId = null, List<int> tagIds = null)
     {
         // Filter is only sent when not empty, so an empty string and null both mean no filter.
         var p = new DynamicParameters();
@@ -56,6 +57,7 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
         CustomMetaDataFilterTableType.AddCustomMetaDataFilters(p, customMetaDataFilters);
         p.Add("@componentTypeCategory", componentTypeCategory);
         p.Add("@componentTypeId", componentTypeId);
+        AddTagIdsFilter(p, tagIds);
 
         return this.Count(p, "cnfg_Integrations_CountAll");
     }
@@ -983,4 +985,12 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
         // Return the parsed data.
         return integrations;
     } //end of method
+
+    public List<Integration> SelectLightByArticleId(int articleId)
+    {
+        var p = new DynamicParameters();
+        p.Add("@articleId", articleId);
+
+        return QueryLight<Integration>(p, "cnfg_Integrations_SelectLightByArticleId");
+    }
 }//end of class

@@ -75,7 +75,7 @@ public class LogViews : MessageViews
     /// <param name="orderBy">The order by.</param>
     /// <param name="tagIds">The tag ids.</param>
     /// <returns>List&lt;LogView&gt;.</returns>
-    public List<LogView> SelectAll(bool includeDeleted, int numberOfItems, int page, string filter = "", string orderBy = null, List<int> tagIds = null)
+    public List<LogView> SelectAll(bool includeDeleted, int numberOfItems, int page, string filter = "", string orderBy = null, List<int> tagIds = null, bool excludeAdminView = false)
     {
         var parameters = new DynamicParameters();
         parameters.Add("@includeDeleted", includeDeleted);
@@ -93,6 +93,7 @@ public class LogViews : MessageViews
         // The tag ids are passed as a table-valued parameter. How a null list is handled depends
         // on AddIntTable.
         IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
+        parameters.Add("@excludeAdminView", excludeAdminView);
 
         return QueryMultiSelect<LogView>(parameters, "cnfg_LogViews_SelectAll", GetDataToFetch(), mv => mv.LogViewId!.Value);
     }
@@ -107,7 +108,7 @@ public class LogViews : MessageViews
     /// <param name="orderBy">The order by.</param>
     /// <param name="tagIds">The tag ids.</param>
     /// <returns>List&lt;LogView&gt;.</returns>
-    public List<LogView> SelectAllLight(bool includeDeleted, int numberOfItems, int page, string filter = "", string orderBy = null, List<int> tagIds = null)
+    public List<LogView> SelectAllLight(bool includeDeleted, int numberOfItems, int page, string filter = "", string orderBy = null, List<int> tagIds = null, bool excludeAdminView = false)
     {
         var parameters = new DynamicParameters();
         parameters.Add("@includeDeleted", includeDeleted);
@@ -119,6 +120,7 @@ public class LogViews : MessageViews
         if (!string.IsNullOrWhiteSpace(orderBy)) parameters.Add("@orderBy", orderBy);
 
         IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
+        parameters.Add("@excludeAdminView", excludeAdminView);
 
         return QueryLightWithTags<LogView>(parameters, "cnfg_LogViews_SelectAllLight");
     }
@@ -148,7 +150,7 @@ public class LogViews : MessageViews
     /// <param name="filter">The filter.</param>
     /// <param name="tagIds">The tag ids.</param>
     /// <returns>System.Int32.</returns>
-    public int CountAll(bool includeDeleted, string filter = "", List<int> tagIds = null)
+    public int CountAll(bool includeDeleted, string filter = "", List<int> tagIds = null, bool excludeAdminView = false)
     {
         var parameters = new DynamicParameters();
         parameters.Add("@includeDeleted", includeDeleted);
@@ -156,6 +158,7 @@ public class LogViews : MessageViews
         if (!string.IsNullOrEmpty(filter)) parameters.Add("@filter", filter);
 
         IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
+        parameters.Add("@excludeAdminView", excludeAdminView);
 
         // This uses the same filter and tag rules as the paged SelectAll, so the count matches the
         // pages.
@@ -471,7 +474,7 @@ public class LogViews : MessageViews
     /// <param name="orderBy">The order by.</param>
     /// <param name="tagIds">The tag ids.</param>
     /// <returns>List&lt;LogView&gt;.</returns>
-    public List<LogView> SelectLightByRoles(List<int> roleIds, int numberOfItems, int page, string filter = "", string orderBy = null, List<int> tagIds = null)
+    public List<LogView> SelectLightByRoles(List<int> roleIds, int numberOfItems, int page, string filter = "", string orderBy = null, List<int> tagIds = null, bool excludeAdminView = false)
     {
         var parameters = new DynamicParameters();
 
@@ -487,6 +490,7 @@ public class LogViews : MessageViews
         if (!string.IsNullOrWhiteSpace(orderBy)) parameters.Add("@orderBy", orderBy);
 
         IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
+        parameters.Add("@excludeAdminView", excludeAdminView);
 
         return QueryLight<LogView>(parameters, "cnfg_LogViews_SelectLightByRoles");
     }
@@ -498,7 +502,7 @@ public class LogViews : MessageViews
     /// <param name="filter">The filter.</param>
     /// <param name="tagIds">The tag ids.</param>
     /// <returns>System.Int32.</returns>
-    public int CountByRoles(List<int> roleIds, string filter = "", List<int> tagIds = null)
+    public int CountByRoles(List<int> roleIds, string filter = "", List<int> tagIds = null, bool excludeAdminView = false)
     {
         var parameters = new DynamicParameters();
 
@@ -509,6 +513,7 @@ public class LogViews : MessageViews
         parameters.Add("@filter", filter);
 
         IntArrayTableType.AddIntTable(parameters, tagIds, "tagIds");
+        parameters.Add("@excludeAdminView", excludeAdminView);
 
         return Count(parameters, "cnfg_LogViews_CountByRoles");
     }

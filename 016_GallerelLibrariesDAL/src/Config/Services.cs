@@ -77,7 +77,7 @@ namespace Gallerel.Libraries.DAL.Config
         /// <param name="filter">The filter.</param>
         /// <param name="orderBy">The order by.</param>
         /// <returns>IEnumerable&lt;Service&gt;.</returns>
-        public IEnumerable<Service> SelectAll(bool includeDeleted = false, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "", List<Direction> directions = null, int? systemId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, bool matchNameOnly = false, string componentTypeCategory = null, int? componentTypeId = null)
+        public IEnumerable<Service> SelectAll(bool includeDeleted = false, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "", List<Direction> directions = null, int? systemId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, bool matchNameOnly = false, string componentTypeCategory = null, int? componentTypeId = null, List<int> tagIds = null)
         {
             var p = GetDefaultParameters(includeDeleted, numberOfItems, page, filter, orderBy);
 
@@ -99,6 +99,7 @@ namespace Gallerel.Libraries.DAL.Config
             p.Add("@matchNameOnly", matchNameOnly);
             p.Add("@componentTypeCategory", componentTypeCategory);
             p.Add("@componentTypeId", componentTypeId);
+            AddTagIdsFilter(p, tagIds);
 
             // The read list that includes the custom metadata filter result is used here because
             // only this procedure returns that extra grid.
@@ -111,7 +112,7 @@ namespace Gallerel.Libraries.DAL.Config
         /// </summary>
         /// <param name="includeDeleted">if set to <c>true</c> [include deleted].</param>
         /// <returns>Number of services.</returns>
-        public int CountAll(bool includeDeleted, string filter = "", List<Direction> directions = null, int? systemId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, bool matchNameOnly = false, string componentTypeCategory = null, int? componentTypeId = null)
+        public int CountAll(bool includeDeleted, string filter = "", List<Direction> directions = null, int? systemId = null, List<CustomMetaDataFilter> customMetaDataFilters = null, bool matchNameOnly = false, string componentTypeCategory = null, int? componentTypeId = null, List<int> tagIds = null)
         {
             var p = GetDefaultCountParameters(includeDeleted, filter);
 
@@ -129,6 +130,7 @@ namespace Gallerel.Libraries.DAL.Config
             p.Add("@matchNameOnly", matchNameOnly);
             p.Add("@componentTypeCategory", componentTypeCategory);
             p.Add("@componentTypeId", componentTypeId);
+            AddTagIdsFilter(p, tagIds);
 
             return Count(p, "cnfg_Services_CountAll");
         }
@@ -456,7 +458,7 @@ namespace Gallerel.Libraries.DAL.Config
         /// <param name="service">The service.</param>
         /// <param name="withinSystem">Relations within or outside System</param>
         /// <returns>List&lt;Service&gt;.</returns>
-        public List<Service> SelectServiceRelations(Service service, bool? withinSystem, bool includeDeleted)
+        public List<Service> SelectServiceRelations(Service service, bool? withinSystem, bool includeDeleted = true)
         {
             // A null scope returns an empty list without a database call.
             if (withinSystem == null)
@@ -1295,5 +1297,36 @@ namespace Gallerel.Libraries.DAL.Config
 
         #endregion
 
+        public List<Service> SelectLightByArticleId(int articleId)
+        {
+            var p = new DynamicParameters();
+            p.Add("@articleId", articleId);
+
+            return QueryLight<Service>(p, "cnfg_Services_SelectLightByArticleId");
+        }
+
+        public List<Service> SelectLightByEndPointId(int endPointId)
+        {
+            var p = new DynamicParameters();
+            p.Add("@endPointId", endPointId);
+
+            return QueryLight<Service>(p, "cnfg_Services_SelectLightByEndPointId");
+        }
+
+        public List<Service> SelectLightByMessageTypeId(int messageTypeId)
+        {
+            var p = new DynamicParameters();
+            p.Add("@messageTypeId", messageTypeId);
+
+            return QueryLight<Service>(p, "cnfg_Services_SelectLightByMessageTypeId");
+        }
+
+        public List<ServiceEndPointMatch> SelectLightByEndPointUriPrefix(string uriPrefix)
+        {
+            var p = new DynamicParameters();
+            p.Add("@uriPrefix", uriPrefix);
+
+            return QueryLight<ServiceEndPointMatch>(p, "cnfg_Services_SelectLightByEndPointUriPrefix");
+        }
     }
 }

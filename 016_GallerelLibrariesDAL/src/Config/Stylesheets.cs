@@ -202,6 +202,19 @@ namespace Gallerel.Libraries.DAL.Config
 			}
 		}
 
+		/// <summary>
+		/// Flags the stylesheet as a system (shipped) one.
+		/// </summary>
+		public virtual void SetSystem(int stylesheetId, Guid correlationId)
+		{
+			var parameters = new DynamicParameters();
+			parameters.Add("@stylesheetId", stylesheetId);
+			parameters.Add("@domainUser", currentUser);
+			parameters.Add("@correlationId", correlationId);
+
+			Execute(parameters, "cnfg_Stylesheets_SetSystem");
+		}
+
 		#endregion
 
 		#region Insert methods

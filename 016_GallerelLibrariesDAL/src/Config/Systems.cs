@@ -66,7 +66,7 @@ namespace Gallerel.Libraries.DAL.Config
             bool matchNameOnly = false,
             string componentTypeCategory = null,
             int? componentTypeId = null,
-            int? c4Type = null)
+            int? c4Type = null, List<int> tagIds = null)
         {
             var p = GetDefaultParameters(includeDeleted, numberOfItems, page, filter, orderBy);
 
@@ -78,6 +78,7 @@ namespace Gallerel.Libraries.DAL.Config
             p.Add("@componentTypeCategory", componentTypeCategory);
             p.Add("@componentTypeId", componentTypeId);
             p.Add("@c4Type", c4Type);
+            AddTagIdsFilter(p, tagIds);
 
             // Only this query asks for the custom-metadata reader, matching the metadata filter
             // parameters added above.
@@ -316,7 +317,7 @@ namespace Gallerel.Libraries.DAL.Config
             bool matchNameOnly = false,
             string componentTypeCategory = null,
             int? componentTypeId = null,
-            int? c4Type = null)
+            int? c4Type = null, List<int> tagIds = null)
         {
             var p = new DynamicParameters();
             p.Add("@includeDeleted", includeDeleted);
@@ -331,6 +332,7 @@ namespace Gallerel.Libraries.DAL.Config
             p.Add("@componentTypeCategory", componentTypeCategory);
             p.Add("@componentTypeId", componentTypeId);
             p.Add("@c4Type", c4Type);
+            AddTagIdsFilter(p, tagIds);
 
             return Count(p, "cnfg_Systems_CountAll");
         }
@@ -631,6 +633,14 @@ namespace Gallerel.Libraries.DAL.Config
                     }
                     return 1;
                 }, "EndPointId", true).ToList();
+        }
+
+        public List<Model.Config.System> SelectLightByArticleId(int articleId)
+        {
+            var p = new DynamicParameters();
+            p.Add("@articleId", articleId);
+
+            return QueryLight<Model.Config.System>(p, "cnfg_Systems_SelectLightByArticleId");
         }
     }
 }

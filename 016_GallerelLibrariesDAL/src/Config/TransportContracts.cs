@@ -1,6 +1,7 @@
 using Dapper;
 using Gallerel.Libraries.Common.Sql.DAL.Dapper;
 using Gallerel.Libraries.DAL.Base;
+using Gallerel.Libraries.DAL.TableTypes;
 using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
@@ -53,6 +54,19 @@ namespace Gallerel.Libraries.DAL.Config
             p.Add("@messageTypeId", messageTypeId);
             p.Add("@endPointId", endPointId);
             return Query(p, "cnfg_TransportContracts_SelectByMessageTypeIdAndEndPointId");
+        }
+
+        /// <summary>
+        /// Content rows of the transport contracts the given applications, services and channels own;
+        /// each id list goes as a table-valued parameter.
+        /// </summary>
+        public virtual async System.Threading.Tasks.Task<List<TransportContractContentRow>> SelectContentByOwnersAsync(List<int> applicationIds, List<int> serviceIds, List<int> channelIds)
+        {
+            var p = new DynamicParameters();
+            p.AddIdTable(applicationIds, "applicationIds");
+            p.AddIdTable(serviceIds, "serviceIds");
+            p.AddIdTable(channelIds, "channelIds");
+            return await QueryAsync<TransportContractContentRow>(p, "cnfg_TransportContracts_SelectContentByOwners");
         }
 
         /// <summary>

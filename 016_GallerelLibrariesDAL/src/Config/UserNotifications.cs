@@ -17,9 +17,10 @@ public class UserNotifications(string connectionString, string currentUser) : Da
     ///     Select all UserNotifications
     /// </summary>
     public List<UserNotification> SelectAll(
-        bool includeInactive, int numberOfItems, int page, string filter = "", DateTimeRange dateTimeRange = null, string orderBy = "")
+        bool includeInactive, bool includeDeleted, int numberOfItems, int page, string filter = "", DateTimeRange dateTimeRange = null, string orderBy = "")
     {
         var parameters = CreateDefaultFilter(includeInactive, filter, dateTimeRange);
+        parameters.Add("@includeDeleted", includeDeleted);
 
         //  FETCH NEXT @numberOfItems ROWS ONLY
         parameters.Add("@numberOfItems", numberOfItems);
@@ -80,9 +81,10 @@ public class UserNotifications(string connectionString, string currentUser) : Da
         return parameters;
     }
 
-    public int CountAll(bool includeInactive, string filter, DateTimeRange dateTimeRange = null)
+    public int CountAll(bool includeInactive, bool includeDeleted, string filter, DateTimeRange dateTimeRange = null)
     {
         var parameters = CreateDefaultFilter(includeInactive, filter, dateTimeRange);
+        parameters.Add("@includeDeleted", includeDeleted);
 
         return Count(parameters, "cnfg_UserNotifications_CountAll");
     }
@@ -194,6 +196,18 @@ public class UserNotifications(string connectionString, string currentUser) : Da
         parameters.Add("@correlationId", correlationId);
 
         Execute(parameters, "cnfg_UserNotifications_Delete");
+    }
+
+    public void Delete(int userNotificationId, Guid correlationId) => Delete(new UserNotification { UserNotificationId = userNotificationId }, correlationId);
+
+    public void Restore(int userNotificationId, Guid correlationId)
+    {
+        var parameters = new DynamicParameters();
+        parameters.Add("@userNotificationId", userNotificationId);
+        parameters.Add("@domainUser", currentUser);
+        parameters.Add("@correlationId", correlationId);
+
+        Execute(parameters, "cnfg_UserNotifications_Restore");
     }
 
     #region PrivateMethods

@@ -143,6 +143,29 @@ namespace Gallerel.Libraries.DAL.Log
         }
 
         /// <summary>
+        /// As ReindexMessageType, limited to events processed before processedBefore; cancellable.
+        /// </summary>
+        public Task<int> ReindexMessageTypeAsync(int messageTypeId, LogDatabase logDatabase, DateTime? fromDate, DateTime? toDate, DateTimeOffset processedBefore, Guid correlationId, CancellationToken cancellationToken)
+        {
+            DynamicParameters parameters = new DynamicParameters();
+            parameters.Add("@messageTypeId", messageTypeId, DbType.Int32);
+            parameters.Add("@logServerName", logDatabase.Server, DbType.String);
+            parameters.Add("@logDatabaseName", logDatabase.Database, DbType.String);
+
+            if (fromDate.HasValue && toDate.HasValue)
+            {
+                parameters.Add("@fromDate", fromDate, DbType.DateTime2);
+                parameters.Add("@toDate", toDate, DbType.DateTime2);
+            }
+
+            parameters.Add("@processedBefore", processedBefore, DbType.DateTimeOffset);
+            parameters.Add("@correlationId", correlationId);
+            parameters.Add("@domainUser", currentUser);
+
+            return CountWithLongTimeoutAsync(parameters, "Log_Events_ReindexMessageType", cancellationToken);
+        }
+
+        /// <summary>
         /// Sql Command = [Log_Events_SelectEncodingSourcesByMessageGuid]
         /// </summary>
         /// <param name="messageGuid"></param>

@@ -9,6 +9,8 @@ namespace Gallerel.Libraries.Model.Config
         HTML = 0,
 
         /// <summary>Markdown source.</summary>
-        Markdown = 1
+        Markdown = 1,
+        Html = HTML,
+        PlainText = 2,
     }
 }

@@ -15,6 +15,9 @@ namespace Gallerel.Libraries.Model.Config
         Template = 2,
 
         /// <summary>A documentation profile that composes templates and snippets.</summary>
-        DocumentProfile = 3, Knowledge = 4, Document = 5
+        DocumentProfile = 3, Knowledge = 4, Document = 5,
+        HtmlSnippet = Snippet,
+        Partial = Snippet,
+        Standard = Article,
     }
 }

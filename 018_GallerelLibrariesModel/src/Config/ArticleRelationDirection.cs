@@ -13,6 +13,7 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// B refereced by A.
         /// </summary>
-        ReferencedBy = 1
+        ReferencedBy = 1,
+        Outgoing = Uses,
     }
 }

@@ -28,6 +28,11 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// An article form another artile. 
         /// </summary>
-        CloneLineage = 4
+        CloneLineage = 4,
+        Normal = 5,
+        Excerpt = 6,
+        ExcerptAll = 7,
+        UsesSnippet = SnippetInclusion,
+        UsesDocumentProfile = ProfileAssignment,
     }
 }

@@ -45,6 +45,10 @@ namespace Gallerel.Libraries.Model.Config
         public int? SubjectEntityId { get; set; }
         public string? SubjectEntityName { get; set; }
 
+        public string? VersionBranch { get; set; }
+        public int? VersionNumber { get; set; }
+        public bool IsLatestVersion { get; set; }
+
         public int? ClonedFromC4DiagramId { get; set; }
 
         public string? C4DiagramSetName { get; set; }

@@ -24,6 +24,9 @@ public class C4DiagramSetScopeCoverageDiagramRef
     public int? ScopeEntityType { get; set; }
     public int? ScopeEntityId { get; set; }
     public string? ScopeEntityName { get; set; }
+    public C4NodeEntityType? SubjectEntityType { get; set; }
+    public int? SubjectEntityId { get; set; }
+    public string? SubjectEntityName { get; set; }
     public DateTime Created { get; set; }
     public DateTime Changed { get; set; }
 }

@@ -32,6 +32,10 @@ public class C4DiagramViewModeModel
     public int? ScopeEntityType { get; init; }
     public int? ScopeEntityId { get; init; }
     public string? ScopeEntityName { get; init; }
+    public C4NodeEntityType? SubjectEntityType { get; init; }
+    public int? SubjectEntityId { get; init; }
+    public string? SubjectEntityName { get; init; }
+    public int DynamicStepIssueCount { get; init; }
     /// <summary>
     /// Starts as an empty object, so clients always get a metadata block even when nothing is
     /// filled in.

@@ -17,6 +17,7 @@ public class C4ILGenerationRequest
     /// contracts only when asked for.
     /// </summary>
     public bool GenerateSystemLandscape { get; set; } = true;
+    public bool GenerateContext { get; set; }
     public bool GenerateContainer { get; set; } = true;
     public bool GenerateComponent { get; set; }
     public bool GenerateDynamic { get; set; } = true;

@@ -18,5 +18,6 @@ public class C4ILGenerationResult
     public string? ErrorMessage { get; set; }
     public int DiagramsCreated { get; set; }
     public int DiagramsUpdated { get; set; }
+    public int DiagramsKept { get; set; }
     public List<C4ILGeneratedDiagramSummary> GeneratedDiagrams { get; set; } = new();
 }

@@ -50,4 +50,7 @@ public class C4ImportApplyRequest
     public bool DrawioSplitFlowOnSemicolon { get; set; }
     public int? SelectedSubjectEntityType { get; set; }
     public int? SelectedSubjectEntityId { get; set; }
+    public string? SelectedScopeImportAlias { get; set; }
+    public int? ComponentSubjectEntityType { get; set; }
+    public int? ComponentSubjectEntityId { get; set; }
 }

@@ -27,6 +27,15 @@ namespace Gallerel.Libraries.Model.Config
         };
 
         /// <summary>
+        /// Types whose values are picked from the definition's options.
+        /// </summary>
+        public static bool IsPickedInMapify(CustomMetaDataType dataType) => dataType is CustomMetaDataType.Select or CustomMetaDataType.MultiSelect;
+
+        public SearchFieldDataType SearchFieldDataType { get; set; }
+
+        public IList<MathematicalOperator> MathematicalOperators { get; set; }
+
+        /// <summary>
         /// Gets or sets the custom meta data identifier.
         /// </summary>
         /// <value>The custom meta data identifier.</value>

@@ -9,6 +9,7 @@ namespace Gallerel.Libraries.Model.Config
         Delete = 0,
 
         /// <summary>Move the content into the importing profile's authored body, preserving the author's prose.</summary>
-        Move = 1
+        Move = 1,
+        MoveToContentPart = Move,
     }
 }

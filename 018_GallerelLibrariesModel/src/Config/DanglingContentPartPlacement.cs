@@ -9,6 +9,7 @@ namespace Gallerel.Libraries.Model.Config
         Append = 0,
 
         /// <summary>Prepend the content.</summary>
-        Prepend = 1
+        Prepend = 1,
+        Before = Prepend,
     }
 }

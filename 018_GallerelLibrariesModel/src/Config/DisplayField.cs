@@ -12,6 +12,8 @@ namespace Gallerel.Libraries.Model.Config
     [Serializable]
     public class DisplayField : StandardItem
     {
+        public CustomMetaData CustomMetaData { get; set; }
+
         /// <summary>
         /// Gets or sets the name.
         /// </summary>

@@ -12,6 +12,13 @@ namespace Gallerel.Libraries.Model.Config
         Snippet = 1,
 
         /// <summary>A generated part.</summary>
-        Generated = 2
+        Generated = 2,
+        Standard = Content,
+        ContentPart = Content,
+        ContentSnippet = Snippet,
+        GeneratedContent = Generated,
+        GeneratedSection = Generated,
+        Container = 3,
+        Section = 4,
     }
 }

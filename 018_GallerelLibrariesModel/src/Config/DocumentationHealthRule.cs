@@ -30,6 +30,9 @@ namespace Gallerel.Libraries.Model.Config
         SoftDeleted = 8,
 
         /// <summary>An orphan link.</summary>
-        OrphanLink = 9
+        OrphanLink = 9,
+        Broken = BrokenReference,
+        DriftedGenerated = 10,
+        SensitiveAtSource = 11,
     }
 }

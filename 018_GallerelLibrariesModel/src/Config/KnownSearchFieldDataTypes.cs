@@ -45,5 +45,6 @@ public enum KnownSearchFieldDataTypes
     /// 🔘 Bitwise (Integer) data type (Int32) - Used for flag fields where each bit represents a state (e.g., pub/sub flags, permission flags).
     /// Supports "Flag is set" / "Flag is not set" operator pairs evaluated via bitwise AND.
     /// </summary>
-    BitwiseInteger = 8
+    BitwiseInteger = 8,
+    DateTime = DateTimeWithOffset,
 }

@@ -42,5 +42,9 @@ namespace Gallerel.Libraries.Model.Config
         /// Retrieve metrics aggregated based on user defined day of month
         /// </summary>
         Fixed_DayOfMonth = 32,
+        Minute = 64,
+        Hour = Hourly,
+        Day = Daily,
+        Month = Monthly,
     }
 }

@@ -10,8 +10,10 @@ namespace Gallerel.Libraries.Model.Config
     /// Represents a <see cref="Gallerel.Libraries.Models.Generic.IMonitorAgent"></see> that will report back.
     /// </summary>
     [Serializable]
-    public class MonitorAgent : MonitorItem
+    public class MonitorAgent : MonitorItem, ITaggable
     {
+        public List<Tag> Tags { get; set; }
+
         /// <summary>
         /// Represents the unique id of MonitorAgent object in the config database
         /// </summary>

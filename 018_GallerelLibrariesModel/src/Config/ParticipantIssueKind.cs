@@ -23,5 +23,9 @@ public enum ParticipantIssueKind
     /// <summary>
     /// A contract actually ties two internal systems together inside a single integration.
     /// </summary>
-    CrossSystemTransportContract
+    CrossSystemTransportContract,
+    Ambiguous = AmbiguousTransportContractMatch,
+    NoOwningSystem = MissingSystemAssignment,
+    ContractMismatch = 4,
+    SystemHealthConflict = 5,
 }

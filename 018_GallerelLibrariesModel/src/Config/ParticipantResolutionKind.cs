@@ -23,5 +23,7 @@ public enum ParticipantResolutionKind
     /// <summary>
     /// The endpoint did not match any canonical Service or Contract destination.
     /// </summary>
-    Unknown
+    Unknown,
+    AmbiguousParticipant = Ambiguous,
+    UnknownParticipant = Unknown,
 }

@@ -19,6 +19,9 @@ namespace Gallerel.Libraries.Model.Log
         Started = 0,
         Accepted = 1,
         Succeeded = 2,
-        Failed = 3
+        Failed = 3,
+        Error = Failed,
+        ErrorOccurred = Failed,
+        Failure = Failed,
     }
 }

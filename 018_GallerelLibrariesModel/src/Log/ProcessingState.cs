@@ -12,6 +12,7 @@ namespace Gallerel.Libraries.Model.Log
         Processed,
         CompletedWithWarnings,
         Failed,
-        Counted
+        Counted,
+        Started = 5,
     }
 }

@@ -13,4 +13,10 @@ public enum ContentSearchMode
 
     /// <summary>User-authored pattern; validated, bounded file scan.</summary>
     Regex,
+
+    /// <summary>Same as Words.</summary>
+    Wildcard,
+
+    /// <summary>Same as Words.</summary>
+    Normal,
 }

@@ -3,6 +3,7 @@
  * Invalidation gathers matching keys into a list before removing any, so the cache isn't modified
  * while its entries are enumerated.
  */
+using Gallerel.Libraries.Common.Cache;
 using LazyCache;
 using Newtonsoft.Json;
 
@@ -22,8 +23,7 @@ public static class CachingServiceExtension
     {
         // Matching is a plain StartsWith on the key, so the prefix "Tenant:1" also removes
         // "Tenant:10:Config".
-        var keysToRemove = cache.ObjectCache
-            .Select(kvp => kvp.Key)
+        var keysToRemove = ((KeyedMemoryCacheProvider)cache.CacheProvider).Keys
             .Where(k => k.StartsWith(filterStart))
             .ToList();
 
@@ -42,8 +42,7 @@ public static class CachingServiceExtension
     {
         // A key is removed once even when several prefixes match it. An empty filter list removes
         // nothing.
-        var keysToRemove = cache.ObjectCache
-            .Select(kvp => kvp.Key)
+        var keysToRemove = ((KeyedMemoryCacheProvider)cache.CacheProvider).Keys
             .Where(k => startFilters.Any(f => k.StartsWith(f)))
             .ToList();
 

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
 using Gallerel.Libraries.Common.Cache;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.DAL.Interfaces;
+using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Polly;
 using Polly.Retry;

@@ -15,6 +15,8 @@ public interface IC4DiagramService
     /// never narrowed by owner even when the listing is.
     /// </summary>
     Task<List<C4DiagramModel>> GetAllAsync(int? ownerId = null, bool? isShared = null, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "Name", int? diagramState = null, int? level = null, List<int>? tagIds = null, List<KeyValuePair<int, int>>? scopeEntities = null, List<CustomMetaDataFilter>? customMetaDataFilters = null, string? diagramSetName = null, int? c4DiagramSetId = null, string? generationSource = null);
+    /// <summary>The diagrams of a set (null: all) of one diagram type (null: any).</summary>
+    Task<List<C4DiagramModel>> GetAllAsync(int? c4DiagramSetId, int? diagramType);
     Task<int> CountAllAsync(string filter = "", int? diagramState = null, int? level = null, bool? isShared = null, List<int>? tagIds = null, List<KeyValuePair<int, int>>? scopeEntities = null, List<CustomMetaDataFilter>? customMetaDataFilters = null, string? diagramSetName = null, int? c4DiagramSetId = null, string? generationSource = null);
     Task<C4DiagramModel> GetByIdAsync(int c4DiagramId);
     Task<C4DiagramModel> InsertAsync(C4DiagramModel diagram, Guid correlationId);

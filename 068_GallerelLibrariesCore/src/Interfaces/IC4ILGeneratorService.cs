@@ -4,7 +4,7 @@
  * set of integrations. Both generation methods accept a cancellation token, while the flow and
  * sequence lookups do not.
  */
-using Gallerel.Libraries.Core.Services;
+using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.Libraries.Core.Interfaces;

@@ -26,7 +26,7 @@ public interface IC4LinkCandidateService
     /// load all three before calling; ClassifyLink likewise takes both loaded diagrams.
     /// </summary>
     C4LinkValidationResult ValidateLink(C4DiagramLinkModel proposedLink, List<C4DiagramLinkModel> existingLinks, C4DiagramModel sourceDiagram, C4DiagramModel targetDiagram);
-    (C4LinkStatus, C4LinkStatusReason) ClassifyLink(C4DiagramLinkModel link, C4DiagramModel sourceDiagram, C4DiagramModel targetDiagram);
+    (C4LinkStatus Status, C4LinkStatusReason Reason) ClassifyLink(C4DiagramLinkModel link, C4DiagramModel sourceDiagram, C4DiagramModel targetDiagram);
 
     /// <summary>
     /// Versioned-diagram promotion (C4 provisioning parity A3, dialog-confirmed):

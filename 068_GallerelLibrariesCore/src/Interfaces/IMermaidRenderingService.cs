@@ -1,4 +1,4 @@
-using Gallerel.Libraries.Model.Config.Mermaid;
+using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.Libraries.Core.Interfaces;
 

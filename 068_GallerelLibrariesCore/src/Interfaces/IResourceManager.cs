@@ -6,7 +6,7 @@
  * correlation Guid.
  */
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.DAL.Config.Resources;
+using static Gallerel.Libraries.DAL.Config.Resources;
 using System;
 using System.Collections.Generic;
 

@@ -14,7 +14,7 @@ public interface ISharedAssetManager
 	/// The tuple returns the page items with the total, so one call fills a pager; includeArchived
 	/// defaults to false and assetKind to null.
 	/// </summary>
-	Task<(IEnumerable<SharedAsset> items, int total)> GetAllAsync(string? search, List<int>? tagIds, int page, int pageSize, bool includeArchived = false, AssetKind? assetKind = null);
+	Task<(IEnumerable<SharedAsset> Items, int TotalCount)> GetAllAsync(string? search, List<int>? tagIds, int page, int pageSize, bool includeArchived = false, AssetKind? assetKind = null);
 	Task<SharedAsset?> GetByIdAsync(int id);
 	Task<ImageAssetFile?> GetFileAsync(int id);
 

@@ -63,6 +63,11 @@ namespace Gallerel.Libraries.Model.Config.Types
         /// <summary>
         /// Link to a C4 boundary within a diagram.
         /// </summary>
-        C4DiagramBoundary = 12
+        C4DiagramBoundary = 12,
+        BusinessSystemIntegration = Integration,
+        BusinessSystem = System,
+        BPMProcess = 13,
+        BusinessSystemDomain = Domain,
+        Endpoint = EndPoint,
     }
 }

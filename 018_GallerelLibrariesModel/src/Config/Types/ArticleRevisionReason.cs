@@ -10,6 +10,12 @@ namespace Gallerel.Libraries.Model.Config.Types
         ManualSave = 0,        // Explicit user save
         GeneratorRun = 1,         // Auto-Generate button clicked
         ProfileChange = 2,         // Template profile changed by user
-        Restore = 3          // Reverted from history
+        Restore = 3,         // Reverted from history
+        AdministrativeEdit = 4,
+        BeforeGeneratorWrite = GeneratorRun,
+        DocumentProfileChanged = ProfileChange,
+        Edited = ManualSave,
+        ProfileChanged = ProfileChange,
+        Save = ManualSave,
     }
 }

@@ -17,7 +17,12 @@ public enum C4BoundaryType
     ContainerBoundary = 4,
     /// <summary>A deployment node boundary (used in deployment diagrams).</summary>
     DeploymentNode = 5,
-    Unknown = 6
+    Unknown = 6,
+    Deployment = DeploymentNode,
+    Enterprise = EnterpriseBoundary,
+    Namespace = 7,
+    Service = 8,
+    System = SystemBoundary,
 }
 
 /// <summary>
@@ -42,7 +47,9 @@ public enum C4ComponentType
     /// <summary>A gateway component.</summary>
     Gateway = 7,
     /// <summary>A factory component.</summary>
-    Factory = 8
+    Factory = 8,
+    Contract = 9,
+    Software = 10,
 }
 
 /// <summary>
@@ -75,5 +82,16 @@ public enum C4ContainerType
     /// <summary>A message queue container.</summary>
     Queue = 11,
     /// <summary>A cache container.</summary>
-    Cache = 12
+    Cache = 12,
+    Software = 13,
+    MessageBroker = MessageBus,
+    EventBroker = EventStream,
+    ServerlessFunction = Function,
+    SinglePageApplication = SinglePageApp,
+    WebService = API,
+    WebApplication = WebApp,
+    MessageQueue = Queue,
+    FileStorage = FileStore,
+    ServiceBus = MessageBus,
+    Service = 14,
 }

@@ -15,6 +15,8 @@ namespace Gallerel.Libraries.Model.Config.Types
         Monitoring = 1,
         LogEvents = 2,
         BpmProcess = 3,
-        External = 4
+        External = 4,
+        Model = 5,
+        Semantic = 6,
     }
 }

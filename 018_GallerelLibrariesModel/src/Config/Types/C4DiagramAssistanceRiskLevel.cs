@@ -16,6 +16,7 @@ namespace Gallerel.Libraries.Model.Config.Types
         Low = 1,
         Medium = 2,
         High = 3,
-        Critical = 4
+        Critical = 4,
+        None = 5,
     }
 }

@@ -13,6 +13,9 @@ namespace Gallerel.Libraries.Model.Config.Types
         /// </summary>
         User = 0,
         Global = 1,
-        DiagramSet = 2
+        DiagramSet = 2,
+        Dismiss = 3,
+        DontAskAgain = 4,
+        YouAreHere = 5,
     }
 }

@@ -15,6 +15,17 @@ namespace Gallerel.Libraries.Model.Config.Types
         RelatedView = 3,
 
         /// <summary>Alternative representation of the current view (same level).</summary>
-        AlternateView = 4
+        AlternateView = 4,
+        Parent = ZoomOut,
+        Children = ZoomIn,
+        DrillDown = ZoomIn,
+        Sibling = 5,
+        Peer = Sibling,
+        Alternate = AlternateView,
+        Related = RelatedView,
+        Composition = 6,
+        Area2Area = 7,
+        Reference = 8,
+        Navigation = 9,
     }
 }

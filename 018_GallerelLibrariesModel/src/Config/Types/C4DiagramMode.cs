@@ -9,6 +9,7 @@ namespace Gallerel.Libraries.Model.Config.Types
         FreeDraw = 0,
 
         /// <summary>Layered mode where Person cards are at top, Containers in middle, Components at bottom.</summary>
-        Layered = 1
+        Layered = 1,
+        Functional = 2,
     }
 }

@@ -12,6 +12,12 @@ namespace Gallerel.Libraries.Model.Config.Types
         Draft = 2,
 
         /// <summary>Diagram is soft-deleted, visible only to admins.</summary>
-        Deleted = 3
+        Deleted = 3,
+        Approved = Active,
+        Published = Active,
+        Pending = Draft,
+        Archived = 4,
+        Locked = 5,
+        Zoomed = 6,
     }
 }

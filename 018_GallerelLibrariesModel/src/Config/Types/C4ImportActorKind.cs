@@ -20,5 +20,19 @@ public enum C4ImportActorKind
     /// <summary>System queue.</summary>
     SystemQueue = 6,
     /// <summary>External system queue.</summary>
-    SystemQueueExt = 7
+    SystemQueueExt = 7,
+    Human = Person,
+    Database = SystemDb,
+    Queue = SystemQueue,
+    ExternalActor = Person_Ext,
+    ExternalPerson = Person_Ext,
+    PersonExt = Person_Ext,
+    PersonExternal = Person_Ext,
+    ExternalSystem = System_Ext,
+    SystemExt = System_Ext,
+    SystemExternal = System_Ext,
+    ExternalDatabase = SystemDbExt,
+    ExternalSystemDb = SystemDbExt,
+    ExternalQueue = SystemQueueExt,
+    ExternalSystemQueue = SystemQueueExt,
 }

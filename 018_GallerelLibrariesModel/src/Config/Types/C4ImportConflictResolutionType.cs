@@ -10,5 +10,7 @@ public enum C4ImportConflictResolutionType
     /// <summary>Auto-creating new entity due to slug-only match with case mismatch.</summary>
     CreateNew = 2,
     /// <summary>Entity not found for import — diagram will be saved as draft linked to Import Fixes diagram set. Cannot be resolved.</summary>
-    Unbound = 3
+    Unbound = 3,
+    Create = CreateNew,
+    Skip = 4,
 }

@@ -16,5 +16,6 @@ public enum C4ImportEntityKind
     /// <summary>Relationship between elements.</summary>
     Relationship = 4,
     /// <summary>Contract (Message Exchange Pattern).</summary>
-    Contract = 5
+    Contract = 5,
+    System = Actor,
 }

@@ -12,5 +12,11 @@ public enum C4ImportMatchStatus
     /// <summary>Not found.</summary>
     NotFound = 2,
     /// <summary>Placeholder for future entity.</summary>
-    Placeholder = 3
+    Placeholder = 3,
+    ExactMatch = Matched,
+    NoMatch = NotFound,
+    Unmatched = NotFound,
+    Conflict = NameConflict,
+    Ambiguous = 4,
+    AutoResolved = 5,
 }

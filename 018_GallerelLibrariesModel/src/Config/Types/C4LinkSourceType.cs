@@ -9,6 +9,8 @@ namespace Gallerel.Libraries.Model.Config.Types
         ShapeBound = 1,
 
         /// <summary>Source resolved via repository scope data (e.g. other Systems from SystemIds).</summary>
-        RepositoryBound = 2
+        RepositoryBound = 2,
+        Shape = ShapeBound,
+        Repository = RepositoryBound,
     }
 }

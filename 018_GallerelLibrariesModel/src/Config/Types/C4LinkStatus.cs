@@ -13,6 +13,10 @@ namespace Gallerel.Libraries.Model.Config.Types
         Invalid = 1,
 
         /// <summary>Link is stale: target entity is Archived but not yet Deleted.</summary>
-        Stale = 2
+        Stale = 2,
+        Active = Valid,
+        BrokenTarget = Invalid,
+        StaleLink = Stale,
+        AmbiguousCandidate = 3,
     }
 }

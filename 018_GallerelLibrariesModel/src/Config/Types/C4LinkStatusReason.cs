@@ -21,6 +21,9 @@ namespace Gallerel.Libraries.Model.Config.Types
         ScopeEntityMismatch = 4,
 
         /// <summary>Source boundary element not found on the diagram canvas.</summary>
-        SourceBoundaryMissing = 5
+        SourceBoundaryMissing = 5,
+        ScopeMismatch = ScopeEntityMismatch,
+        SourceContainerMissing = SourceBoundaryMissing,
+        TargetDeleted = 6,
     }
 }

@@ -136,7 +136,7 @@ public static class C4ModelRules
     /// when the diagram cannot be Active without a valid scope; null
     /// otherwise.
     /// </summary>
-    public static string? GetScopeError(C4DiagramType diagramType, int? scopeEntityType, int? scopeEntityId, bool forActive)
+    public static string? GetScopeError(C4DiagramType diagramType, int? scopeEntityType, int? scopeEntityId, bool forActive = false)
     {
         // Built before the checks so that both error sentences end with the values as given; a
         // null value interpolates as empty text, e.g. "ScopeEntityType=, ScopeEntityId=5.".

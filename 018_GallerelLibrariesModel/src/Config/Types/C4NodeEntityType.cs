@@ -24,6 +24,19 @@ namespace Gallerel.Libraries.Model.Config.Types
         /// <summary>Node represents a repository MessageType (scope via MessageTypeIds).</summary>
         MessageType = 5,
         EndPoint = 6,
-        NoEntityType = 7
+        NoEntityType = 7,
+        Unknown = None,
+        Unspecified = None,
+        Microservice = Service,
+        Application = 8,
+        AppGroup = 9,
+        Channel = 10,
+        Container = 11,
+        Component = 12,
+        Person = 13,
+        Custom = 14,
+        ExternalActor = 15,
+        ServiceSystem = 16,
+        TransportContract = 17,
     }
 }

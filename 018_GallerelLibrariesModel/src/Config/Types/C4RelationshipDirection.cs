@@ -20,5 +20,6 @@ public enum C4RelationshipDirection
     /// <summary>Backward direction.</summary>
     Back = 6,
     /// <summary>Neighbor direction (no specific direction).</summary>
-    Neighbor = 7
+    Neighbor = 7,
+    Downstream = Down,
 }

@@ -15,6 +15,10 @@ namespace Gallerel.Libraries.Model.Config.Types
         StructurizrDsl = 2,
 
         /// <summary>draw.io raw mxGraphModel XML.</summary>
-        DrawioXml = 3
+        DrawioXml = 3,
+        Drawio = DrawioXml,
+        DrawioC4 = DrawioXml,
+        PlantUmlC4 = PlantUml,
+        MermaidState = 4,
     }
 }

@@ -22,5 +22,12 @@ public enum C4Type
     /// <summary>System represented as queue with primary attachment.</summary>
     SystemQueue = 7,
     /// <summary>External system queue with secondary attachment.</summary>
-    SystemQueueExt = 8
+    SystemQueueExt = 8,
+    System = InternalSystem,
+    External = ExternalSystem,
+    ExternalPerson = PersonExt,
+    Landscape = 9,
+    TechnicalSystem = 10,
+    ExternalTechnicalSystem = 11,
+    InternalTechnicalSystem = 12,
 }

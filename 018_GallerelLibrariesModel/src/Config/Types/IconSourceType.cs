@@ -28,5 +28,11 @@ public enum IconSourceType
 	/// <summary>
 	/// Mermaid icon.
 	/// </summary>
-	Mermaid = 4
+	Mermaid = 4,
+	AzureIcon = AzureEmbedded,
+	AzureIcons = AzureEmbedded,
+	AzureSvg = AzureEmbedded,
+	Custom = CustomUpload,
+	CustomIcon = CustomUpload,
+	MermaidIcon = Mermaid,
 }

@@ -21,5 +21,6 @@ public enum SharedFileDeliveryBehavior
     /// will save the file rather than render it. The most effective guard
     /// against HTML-document active content executing on the manager's origin.
     /// </summary>
-    ForceDownload = 1
+    ForceDownload = 1,
+    Inline = BrowserDefault,
 }

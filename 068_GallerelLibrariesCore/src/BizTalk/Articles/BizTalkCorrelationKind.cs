@@ -14,5 +14,7 @@ public enum BizTalkCorrelationKind
 {
   SequentialConvoy = 1,
   ParallelConvoy = 2,
-  Reply = 3
+  Reply = 3,
+  Initializes = 4,
+  FollowsReceive = 5
 }
