@@ -13,7 +13,7 @@ namespace Gallerel.Libraries.Utils
             [MarshalAs(UnmanagedType.LPTStr)] StringBuilder remoteName,
             ref int length);
 
-        public static string AddEndingSlashIfNotExists(string uri)
+        public static string AddEndingSlashIfNotExists(this string uri)
         {
             if (uri.EndsWith("/"))
             {

@@ -14,6 +14,7 @@ using System.Data.Common;
         public Uri Endpoint { get; init; }     // e.g. sb://mynamespace.servicebus.windows.net/
         public string EntityPath { get; init; }   // hybrid connection name
         public Uri AudienceUri { get; init; }  // derived https://{host}/{hcName}
+        public string ApiKey { get; init; }    // optional ApiKey entry of Gallerel's own connection strings
     }
 
     public static class RelayConnectionString
@@ -24,9 +25,10 @@ using System.Data.Common;
         /// </summary>
         public static bool TryExtractRelayConnectionParameters(
             string connectionString,
-            out RelayConnectionParameters parameters,
-            out string errors,
-            string requestUrl = null)
+            ref RelayConnectionParameters parameters,
+            ref string errors,
+            string requestUrl = null,
+            IEnumerable<string> extraHostSuffixes = null)
         {
             parameters = null;
             errors = string.Empty;
@@ -64,6 +66,7 @@ using System.Data.Common;
                 // A blank EntityPath is treated the same as an absent one, because
                 // FirstSegmentOrNull returns null for it.
                 kv.TryGetValue("EntityPath", out var entityPath); // optional
+                kv.TryGetValue("ApiKey", out var apiKey); // optional
 
                 // Stop before the URI checks; errors already has one message per missing key.
                 if (!foundEndpoint || !foundSharedAccessKeyName || !foundSharedAccessKeyValue)
@@ -86,7 +89,8 @@ using System.Data.Common;
                 }
 
                 // The endpoint must be a Service Bus Relay host
-                if (!endpoint.Host.EndsWith(".servicebus.windows.net", StringComparison.OrdinalIgnoreCase))
+                if (!endpoint.Host.EndsWith(".servicebus.windows.net", StringComparison.OrdinalIgnoreCase) &&
+                    !(extraHostSuffixes?.Any(suffix => endpoint.Host.EndsWith(suffix, StringComparison.OrdinalIgnoreCase)) ?? false))
                 {
                     errors = Append(errors, $"Endpoint host '{endpoint.Host}' is not a Service Bus Relay host.");
                     return false;
@@ -134,7 +138,8 @@ using System.Data.Common;
                     SharedAccessKey = sasKey,
                     Endpoint = endpoint,
                     EntityPath = hcName,
-                    AudienceUri = audienceUri
+                    AudienceUri = audienceUri,
+                    ApiKey = apiKey
                 };
                 return true;
             }

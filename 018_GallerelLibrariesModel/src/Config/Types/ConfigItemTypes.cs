@@ -211,5 +211,9 @@ public enum ConfigItemTypes
 
     [ImplementsIsDeleted]
     FileAsset = 70,
-    Tag = 71
+    Tag = 71,
+
+    // Other names callers use.
+    Bam = BPM,
+    C4ComponentType = ComponentType
 }

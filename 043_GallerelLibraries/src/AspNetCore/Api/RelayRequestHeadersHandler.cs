@@ -9,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
+using SystemParameters = Gallerel.Libraries.Model.Config.SystemParameters;
 using System.Net.Http.Headers;
 
 namespace Gallerel.Libraries.AspNetCore.Api;

@@ -64,7 +64,7 @@ namespace Gallerel.Libraries.AspNetCore.Helpers
         }
       };
 
-      apiCollection.Collection.Version = Gallerel.Libraries.Utils.Version.GetExecutingAssemblyVersion();
+      apiCollection.Collection.Version = Gallerel.Libraries.AspNetCore.Helpers.Version.GetExecutingAssemblyVersion();
 
       return apiCollection;
     }

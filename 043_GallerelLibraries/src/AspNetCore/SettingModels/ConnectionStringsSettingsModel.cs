@@ -18,6 +18,12 @@ public class ConnectionStringsSettingsModel
     /// <summary>
     ///     Gets the connection string of the source Data Store, eg. Gallerel.Config.
     /// </summary>
+    /// <summary>
+    /// Set by NameConfigConnection; the config database connection then carries it as its Application Name.
+    /// </summary>
+    [JsonIgnore]
+    public string? ApplicationName { get; set; }
+
     [JsonIgnore]
     public string GallerelConfigDatabaseConnectionString
     {
@@ -30,7 +36,9 @@ public class ConnectionStringsSettingsModel
                 return string.Empty;
             }
 
-            return connectionString;
+            return string.IsNullOrWhiteSpace(ApplicationName)
+                ? connectionString
+                : new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(connectionString) { ApplicationName = ApplicationName }.ConnectionString;
         }
     }
 }
