@@ -38,7 +38,7 @@ namespace Gallerel.Libraries.Plugins.Core.Alarms
         /// </summary>
         private static string ConvertContent(object dataToSend, StylesheetTemplateType templateType, out IsProbably isProbably)
         {
-            isProbably = IsProbably.Unknown;
+            isProbably = IsProbably.Other;
 
             if (templateType == StylesheetTemplateType.XSLT)
             {
@@ -80,7 +80,7 @@ namespace Gallerel.Libraries.Plugins.Core.Alarms
 
                 // An Unknown hint is turned into an exception so that it falls through to the
                 // default stylesheet.
-                if (isProbably == IsProbably.Unknown)
+                if (isProbably == IsProbably.Other)
                 {
                     throw new Exception("The provided stylesheet does not contain a valid XSLT or Liquid template.");
                 }

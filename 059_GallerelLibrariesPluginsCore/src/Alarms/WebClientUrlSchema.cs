@@ -5,7 +5,6 @@
  */
 using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
 using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
-using Gallerel.Libraries.Models.Generic.AutoFields.Enums;
 using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
 using Gallerel.Libraries.Models.Generic.AutoFields.Messages.Interfaces;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
@@ -20,7 +19,7 @@ namespace Gallerel.Libraries.Plugins.Core.Alarms
 
 		public static SchemaInputAttrMsgs Create(string property, string description, string ngShow)
 		{
-			return new SchemaInputAttrMsgs(property, FieldType.Str, Label, description,
+			return new SchemaInputAttrMsgs(property, FieldType.text, Label, description,
 				new WebClientBaseUrlAttribute(ngShow),
 				new MessageRequired() { Required = RequiredMessage });
 		}

@@ -6,7 +6,7 @@ namespace Gallerel.Libraries.Authorization.Authentication
     public enum GallerelAuthenticationType
     {
         None,
-        WindowsAuth,
-        OpenId
+        Windows,
+        OAuth
     }
 }

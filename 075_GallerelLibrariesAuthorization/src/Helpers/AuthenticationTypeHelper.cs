@@ -24,7 +24,7 @@ public class AuthenticationTypeHelper
         // never the result.
         _authType = string.IsNullOrWhiteSpace(identityProviderDiscoveryEndpoint)
             ? GallerelAuthenticationType.Windows
-            : GallerelAuthenticationType.KeyCloak;
+            : GallerelAuthenticationType.OAuth;
     }
 
     public GallerelAuthenticationType GetAuthenticationType()

@@ -496,12 +496,6 @@ namespace Gallerel.Libraries.Authorization.Policies
                         policy.Requirements.Add(new GallerelAuthorizeRequirement(ProtectionLevels.Repository_A, [PermissionObjectTypes.Integrations, PermissionObjectTypes.Services, PermissionObjectTypes.Systems]));
                     });
 
-                    // This name joins four levels in one string. The constructor receives the four
-                    // flags ORed into a single value, together with one object type.
-                    options.AddPolicy("Administrator | Repository_A | LogViews | MonitorViews:Repository_Articles", policy =>
-                    {
-                        policy.Requirements.Add(new GallerelAuthorizeRequirement(ProtectionLevels.Administrator | ProtectionLevels.LogViews | ProtectionLevels.MonitorViews | ProtectionLevels.Repository_A, PermissionObjectTypes.Integrations));
-                    });
                 });
 
             // This is the same collection as webApplicationBuilder.Services. Returning it lets

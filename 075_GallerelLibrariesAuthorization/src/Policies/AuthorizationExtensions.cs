@@ -13,6 +13,8 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Gallerel.Libraries.Authorization.Model.Security;
+using Gallerel.Libraries.Model.Config.Permissions;
 
 namespace Gallerel.Libraries.Authorization.Policies
 {
@@ -146,40 +148,40 @@ namespace Gallerel.Libraries.Authorization.Policies
                 options.AddPolicy("Repository_A:Repository_Integrations",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Integrations));
                      });
                 // The two-letter Repository_AC level is a distinct enum member and is passed as
                 // is; it is not built here by OR-ing Repository_A and Repository_C.
                 options.AddPolicy("Repository_AC:Repository_Integrations",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Integrations));
                      });
                 options.AddPolicy("Repository_AC:Repository_Integrations",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Integrations));
                      });
                 // Administrator is OR-ed into the level, so a single combined value travels with
                 // the integrations type. The name's "Administrator | " prefix mirrors that OR.
                 options.AddPolicy("Administrator | Repository_A:Repository_Integrations",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Integrations));
                      });
                 // This is the C variant of the combination above. It has the same object type and
                 // differs only in the second flag.
                 options.AddPolicy("Administrator | Repository_C:Repository_Integrations",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_Integrations));
                      });
                 // This is the M variant, which completes the A, C, M trio that every object type
                 // below also receives with Administrator.
                 options.AddPolicy("Administrator | Repository_M:Repository_Integrations",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Integrations));
                      });
                 // The systems type repeats the integrations set exactly and differs only in the
                 // PermissionObjectTypes argument. Example: "Repository_A:Repository_Systems" and
@@ -188,33 +190,33 @@ namespace Gallerel.Libraries.Authorization.Policies
                 options.AddPolicy("Repository_A:Repository_Systems",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Systems));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Systems));
                      });
                 // This is the AC level scoped to systems. The pair of A and AC policies appears
                 // for every object type in this method.
                 options.AddPolicy("Repository_AC:Repository_Systems",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Systems));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Systems));
                      });
                 // Administrator OR-ed with A, scoped to systems. Each combined value is built anew
                 // in every lambda rather than shared.
                 options.AddPolicy("Administrator | Repository_A:Repository_Systems",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Systems));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Systems));
                      });
                 // Same pattern with C for systems.
                 options.AddPolicy("Administrator | Repository_C:Repository_Systems",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_Systems));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_Systems));
                      });
                 // Same pattern with M for systems, closing the five-policy set for this type.
                 options.AddPolicy("Administrator | Repository_M:Repository_Systems",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Systems));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Systems));
                      });
                 // Endpoints get the same five combinations. The object type is spelled EndPoints
                 // in both the name and the enum member, and attribute strings must match that
@@ -222,146 +224,146 @@ namespace Gallerel.Libraries.Authorization.Policies
                 options.AddPolicy("Repository_A:Repository_EndPoints",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_EndPoints));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_EndPoints));
                      });
                 // This is the AC level for endpoints. Like the other level-plus-type policies, it
                 // has no authenticated-user rule of its own.
                 options.AddPolicy("Repository_AC:Repository_EndPoints",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_EndPoints));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_EndPoints));
                      });
                 // Administrator with A for endpoints. Changing the level here changes what every
                 // endpoint naming this policy accepts.
                 options.AddPolicy("Administrator | Repository_A:Repository_EndPoints",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_EndPoints));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_EndPoints));
                      });
                 options.AddPolicy("Administrator | Repository_C:Repository_EndPoints",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_EndPoints));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_EndPoints));
                      });
                 options.AddPolicy("Administrator | Repository_M:Repository_EndPoints",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_EndPoints));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_EndPoints));
                      });
                 // Message types follow the same five-policy pattern. Only the object type argument
                 // and the text after the colon differ from the sets above.
                 options.AddPolicy("Repository_A:Repository_MessageTypes",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_MessageTypes));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_MessageTypes));
                      });
                 // This is the AC level for message types.
                 options.AddPolicy("Repository_AC:Repository_MessageTypes",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_MessageTypes));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_MessageTypes));
                      });
                 // Administrator with A for message types. The C and M variants follow with the
                 // same object type.
                 options.AddPolicy("Administrator | Repository_A:Repository_MessageTypes",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_MessageTypes));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_MessageTypes));
                      });
                 options.AddPolicy("Administrator | Repository_C:Repository_MessageTypes",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_MessageTypes));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_MessageTypes));
                      });
                 options.AddPolicy("Administrator | Repository_M:Repository_MessageTypes",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_MessageTypes));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_MessageTypes));
                      });
                 // Services follow the same five-policy pattern. This type also appears in the
                 // three-type policy near the end.
                 options.AddPolicy("Repository_A:Repository_Services",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Services));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Services));
                      });
                 // This is the AC level for services.
                 options.AddPolicy("Repository_AC:Repository_Services",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Services));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Services));
                      });
                 // Administrator with A for services, followed by its C and M variants.
                 options.AddPolicy("Administrator | Repository_A:Repository_Services",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Services));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Services));
                      });
                 options.AddPolicy("Administrator | Repository_C:Repository_Services",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_Services));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_Services));
                      });
                 options.AddPolicy("Administrator | Repository_M:Repository_Services",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Services));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Services));
                      });
                 // Contracts use the same five-policy pattern as the types above.
                 options.AddPolicy("Repository_A:Repository_Contracts",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Contracts));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Contracts));
                      });
                 // This is the AC level for contracts.
                 options.AddPolicy("Repository_AC:Repository_Contracts",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Contracts));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Contracts));
                      });
                 // Administrator with A for contracts, then C and M.
                 options.AddPolicy("Administrator | Repository_A:Repository_Contracts",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Contracts));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Contracts));
                      });
                 options.AddPolicy("Administrator | Repository_C:Repository_Contracts",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_Contracts));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_Contracts));
                      });
                 options.AddPolicy("Administrator | Repository_M:Repository_Contracts",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Contracts));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Contracts));
                      });
                 // Custom fields are the last type with exactly the standard five policies.
                 options.AddPolicy("Repository_A:Repository_CustomFields",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomFields));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_CustomFields));
                      });
                 // This is the AC level for custom fields.
                 options.AddPolicy("Repository_AC:Repository_CustomFields",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomFields));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_CustomFields));
                      });
                 // Administrator with A for custom fields, then C and M.
                 options.AddPolicy("Administrator | Repository_A:Repository_CustomFields",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomFields));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_CustomFields));
                      });
                 options.AddPolicy("Administrator | Repository_C:Repository_CustomFields",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomFields));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_CustomFields));
                      });
                 options.AddPolicy("Administrator | Repository_M:Repository_CustomFields",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomFields));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_CustomFields));
                      });
                 // Custom metadata departs from the standard set. Besides A and AC it has
                 // standalone M and C policies, and its Administrator combinations cover only A and
@@ -370,52 +372,52 @@ namespace Gallerel.Libraries.Authorization.Policies
                 options.AddPolicy("Repository_A:Repository_CustomMetaDatas",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomMetaDatas));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_CustomMetaDatas));
                      });
                 options.AddPolicy("Repository_AC:Repository_CustomMetaDatas",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomMetaDatas));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_CustomMetaDatas));
                      });
                 // Plain Repository_M without Administrator appears only for custom metadata,
                 // articles and C4 diagram sets.
                 options.AddPolicy("Repository_M:Repository_CustomMetaDatas",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomMetaDatas));
+                             Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_CustomMetaDatas));
                      });
                 // Plain Repository_C without Administrator appears only here and for C4 diagram
                 // sets.
                 options.AddPolicy("Repository_C:Repository_CustomMetaDatas",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomMetaDatas));
+                             Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_CustomMetaDatas));
                      });
                 // Administrator with A for custom metadata.
                 options.AddPolicy("Administrator | Repository_A:Repository_CustomMetaDatas",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomMetaDatas));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_CustomMetaDatas));
                      });
                 // Administrator with M for custom metadata. There is no Administrator with C for
                 // this type.
                 options.AddPolicy("Administrator | Repository_M:Repository_CustomMetaDatas",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_CustomMetaDatas));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_CustomMetaDatas));
                      });
                 // Articles have A, AC, a standalone M, and Administrator combined with A, C and M,
                 // but no standalone C policy.
                 options.AddPolicy("Repository_A:Repository_Articles",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Articles));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Articles));
                      });
                 // This is the AC level for articles.
                 options.AddPolicy("Repository_AC:Repository_Articles",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Articles));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Articles));
                      });
                 // Administrator with A for articles. The standalone M policy follows before the
                 // other Administrator combinations, and registration order has no effect on lookup
@@ -423,184 +425,184 @@ namespace Gallerel.Libraries.Authorization.Policies
                 options.AddPolicy("Administrator | Repository_A:Repository_Articles",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Articles));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Articles));
                      });
                 // This is the M level alone for articles, without the Administrator flag.
                 options.AddPolicy("Repository_M:Repository_Articles",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Articles));
+                             Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Articles));
                      });
                 // Administrator with C for articles.
                 options.AddPolicy("Administrator | Repository_C:Repository_Articles",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_Articles));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_Articles));
                      });
                 // Administrator with M for articles.
                 options.AddPolicy("Administrator | Repository_M:Repository_Articles",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Articles));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Articles));
                      });
                 // BPMs use six policies. They add "Administrator | Repository_AC", which none of
                 // the earlier types have. Domains and maps repeat this six-policy pattern.
                 options.AddPolicy("Repository_A:Repository_BPMs",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_BPMs));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_BPMs));
                      });
                 // This is the AC level for BPMs.
                 options.AddPolicy("Repository_AC:Repository_BPMs",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_BPMs));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_BPMs));
                      });
                 // Administrator with A for BPMs.
                 options.AddPolicy("Administrator | Repository_A:Repository_BPMs",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_BPMs));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_BPMs));
                      });
                 // OR-ing Administrator with the two-letter AC member still yields one value passed
                 // as the requirement's level argument.
                 options.AddPolicy("Administrator | Repository_AC:Repository_BPMs",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_BPMs));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_BPMs));
                      });
                 // Administrator with C for BPMs.
                 options.AddPolicy("Administrator | Repository_C:Repository_BPMs",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_BPMs));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_BPMs));
                      });
                 // Administrator with M for BPMs, closing this type's six.
                 options.AddPolicy("Administrator | Repository_M:Repository_BPMs",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_BPMs));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_BPMs));
                      });
                 // Domains have the same six policies as BPMs and differ only in the object type.
                 options.AddPolicy("Repository_A:Repository_Domains",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Domains));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Domains));
                      });
                 // This is the AC level for domains.
                 options.AddPolicy("Repository_AC:Repository_Domains",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Domains));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Domains));
                      });
                 // Administrator with A for domains.
                 options.AddPolicy("Administrator | Repository_A:Repository_Domains",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Domains));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Domains));
                      });
                 // Administrator with AC for domains, one of the few types with this combination.
                 options.AddPolicy("Administrator | Repository_AC:Repository_Domains",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Domains));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Domains));
                      });
                 // Administrator with C for domains.
                 options.AddPolicy("Administrator | Repository_C:Repository_Domains",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_Domains));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_Domains));
                      });
                 // Administrator with M for domains.
                 options.AddPolicy("Administrator | Repository_M:Repository_Domains",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Domains));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Domains));
                      });
                 // Maps repeat the six-policy BPMs pattern as well.
                 options.AddPolicy("Repository_A:Repository_Maps",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Maps));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Maps));
                      });
                 // This is the AC level for maps.
                 options.AddPolicy("Repository_AC:Repository_Maps",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Maps));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Maps));
                      });
                 // Administrator with A for maps.
                 options.AddPolicy("Administrator | Repository_A:Repository_Maps",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Maps));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Maps));
                      });
                 // Administrator with AC for maps.
                 options.AddPolicy("Administrator | Repository_AC:Repository_Maps",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_Maps));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Maps));
                      });
                 // Administrator with C for maps.
                 options.AddPolicy("Administrator | Repository_C:Repository_Maps",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_Maps));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_Maps));
                      });
                 // Administrator with M for maps.
                 options.AddPolicy("Administrator | Repository_M:Repository_Maps",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_Maps));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_Maps));
                      });
                 // C4 diagram sets get the fullest set: each level alone (A, AC, C, M) and
                 // Administrator combined with each of the same four, eight policies in all.
                 options.AddPolicy("Repository_A:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // This is the AC level for C4 diagram sets.
                 options.AddPolicy("Repository_AC:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // This is C alone for C4 diagram sets.
                 options.AddPolicy("Repository_C:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // This is M alone for C4 diagram sets.
                 options.AddPolicy("Repository_M:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // Administrator with A for C4 diagram sets.
                 options.AddPolicy("Administrator | Repository_A:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // Administrator with AC for C4 diagram sets.
                 options.AddPolicy("Administrator | Repository_AC:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // Administrator with C for C4 diagram sets.
                 options.AddPolicy("Administrator | Repository_C:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_C, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // Administrator with M for C4 diagram sets, the last object-scoped policy.
                 options.AddPolicy("Administrator | Repository_M:Repository_C4DiagramSets",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets));
+                             Model.Security.ProtectionLevels.Administrator | Model.Security.ProtectionLevels.Repository_M, PermissionObjectTypes.Repository_C4DiagramSets));
                      });
                 // The requirement is built with the Repository_A level and three object types at
                 // once (integrations, services and systems), so one policy covers all three kinds
@@ -609,7 +611,7 @@ namespace Gallerel.Libraries.Authorization.Policies
                 options.AddPolicy("Repository_AC:Repository_Integrations,Repository_Services,Repository_Systems",
                      policy => {
                          policy.Requirements.Add(new GallerelAuthorizeRequirement(
-                             Model.Security.ProtectionLevels.Repository_A, Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations, Model.Config.Permissions.PermissionObjectTypes.Repository_Services, Model.Config.Permissions.PermissionObjectTypes.Repository_Systems));
+                             Model.Security.ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Integrations, PermissionObjectTypes.Repository_Services, PermissionObjectTypes.Repository_Systems));
                      });
                 // Four levels are OR-ed into one value with no object type. This is the broadest
                 // level-only combination here and reuses the same single-argument form as the
@@ -622,6 +624,12 @@ namespace Gallerel.Libraries.Authorization.Policies
                              Model.Security.ProtectionLevels.LogViews |
                              Model.Security.ProtectionLevels.MonitorViews));
                      });
+                    // This name joins four levels in one string. The constructor receives the four
+                    // flags ORed into a single value, together with one object type.
+                    options.AddPolicy("Administrator | Repository_A | LogViews | MonitorViews:Repository_Articles", policy =>
+                    {
+                        policy.Requirements.Add(new GallerelAuthorizeRequirement(ProtectionLevels.Administrator | ProtectionLevels.LogViews | ProtectionLevels.MonitorViews | ProtectionLevels.Repository_A, PermissionObjectTypes.Integrations));
+                    });
             });
 
             // The collection that came in through the builder is returned so that registrations

@@ -14,6 +14,7 @@ using Gallerel.WebAPICore.Exceptions;
 
 namespace Gallerel.Libraries.Authorization.Policies
 {
+    using Settings = Gallerel.Libraries.Model.Api.v5.Settings;
     /// <summary>
     /// Succeeds as soon as any one flagged check passes; fails with a JSON AuthErrorDto reason
     /// listing the missing object types otherwise.

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 
 namespace Gallerel.Libraries.Authorization.Policies
 {
+    using Settings = Gallerel.Libraries.Model.Api.v5.Settings;
     /// <summary>
     /// Implements policy
     /// Authorization in asp.net core is controlled with the AuthorizeAttribute attribute and its various parameters.

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 
 namespace Gallerel.Libraries.Authorization.Policies
 {
+    using Settings = Gallerel.Libraries.Model.Api.v5.Settings;
     /// <summary>
     /// In Policy-based authorization, a policy consists of one or more requirements registered as part of the authorization service configuration. Policy-based roles checks are declarative. The developer adds policies to pages, actions, controllers, etc., controlling when that flavor of authorization should be evaluated.
     /// 

@@ -4,7 +4,6 @@ using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Extensions;
 using Gallerel.Libraries.Model.Config.Permissions;
-using Gallerel.Libraries.Model.Config.Repository.Support;
 using static Gallerel.Libraries.Common.Generic.Enums;
 
 namespace Gallerel.Libraries.Authorization.Services;
@@ -399,28 +398,28 @@ public class PermissionsService
                 if (permType == PermissionObjectTypes.AccessMonitor)
                 {
                     r.Permissions[0].Permissions.AddRange(
-                        new List<Model.Config.Permission>()
+                        new List<Permission>()
                         {
-                            new Model.Config.Permission(){ ObjectType = PermissionObjectTypes.AccessFavorite2, Permitted = true, RoleId = roleId},
-                            new Model.Config.Permission(){ ObjectType = PermissionObjectTypes.DisplayMonitorStatistics, Permitted = true, RoleId = roleId},
-                            new Model.Config.Permission(){ ObjectType = PermissionObjectTypes.RunReports, Permitted = true, RoleId = roleId}
+                            new Permission(){ ObjectType = PermissionObjectTypes.AccessFavorite2, Permitted = true, RoleId = roleId},
+                            new Permission(){ ObjectType = PermissionObjectTypes.DisplayMonitorStatistics, Permitted = true, RoleId = roleId},
+                            new Permission(){ ObjectType = PermissionObjectTypes.RunReports, Permitted = true, RoleId = roleId}
                         });
                 }
                 else if (permType == PermissionObjectTypes.AccessLog)
                 {
                     r.Permissions[0].Permissions.AddRange(
-                        new List<Model.Config.Permission>()
+                        new List<Permission>()
                         {
-                            new Model.Config.Permission(){ ObjectType = PermissionObjectTypes.AccessFavorite1, Permitted = true, RoleId = roleId}
+                            new Permission(){ ObjectType = PermissionObjectTypes.AccessFavorite1, Permitted = true, RoleId = roleId}
                         });
 
                 }
                 else if (permType == PermissionObjectTypes.ResendMessage)
                 {
                     r.Permissions[0].Permissions.AddRange(
-                        new List<Model.Config.Permission>()
+                        new List<Permission>()
                         {
-                            new Model.Config.Permission(){ ObjectType = PermissionObjectTypes.DisplayMessageResendOptions, Permitted = true, RoleId = roleId}
+                            new Permission(){ ObjectType = PermissionObjectTypes.DisplayMessageResendOptions, Permitted = true, RoleId = roleId}
                         });
 
                 }

@@ -101,7 +101,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, $"Failed to protect {nameof(connectionStringsSettingsModel)}.{nameof(LogApiSettings.ConnectionStrings)}");
+            _logger.LogError(ex, $"Failed to protect {nameof(connectionStringsSettingsModel)}.{nameof(connectionStringsSettingsModel.ConnectionStrings)}");
         }
 
         return connectionStringsSettingsModel;

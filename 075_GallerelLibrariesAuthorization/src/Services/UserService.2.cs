@@ -15,6 +15,7 @@ namespace Gallerel.Libraries.Authorization.Services
   using Gallerel.Libraries.Core;
   using Gallerel.Libraries.Model.Config;
   using Gallerel.Libraries.Model.Config.Comparers;
+  using Claim = Gallerel.Libraries.Model.Config.Claim;
 
   /// <summary>
   /// UserService.
@@ -217,7 +218,7 @@ namespace Gallerel.Libraries.Authorization.Services
             var usersGroups = allUsersGroups.Where(a => windowsUserGroups.Any(w => Strings.Compare(w, a.DomainGroupName.Replace(@".\", ""), true))).ToList();
 
             // Return roles from groups.
-            var userRoles = usersGroups.SelectMany(ug => ug.Roles).Distinct(new Role_Id_Comparer()).ToList();
+            var userRoles = usersGroups.SelectMany(ug => ug.Roles).Distinct<Role>(new Role_Id_Comparer()).ToList();
 
             // An unknown user gets a transient User only if the groups grant at least one role.
             // Otherwise the result stays null.
@@ -240,7 +241,7 @@ namespace Gallerel.Libraries.Authorization.Services
                 // object over the stored one.
                 userRoles.AddRange(user.Roles);
 
-                user.Roles = userRoles.Distinct(new Role_Id_Comparer()).ToList();
+                user.Roles = userRoles.Distinct<Role>(new Role_Id_Comparer()).ToList();
               }
             }
           }
