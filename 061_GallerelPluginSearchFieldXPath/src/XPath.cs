@@ -1,5 +1,5 @@
-using IM.Libraries.Plugins.Core;
-using IM.Libraries.Plugins.Exceptions;
+using Gallerel.Libraries.Plugins.Core;
+using Gallerel.Libraries.Plugins.Exceptions;
 using Gallerel.Plugin.SearchField.XPath.Helpers;
 using Gallerel.Plugin.SearchField.XPath.XPathTools;
 using System;
@@ -9,16 +9,16 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Gallerel.Plugin.SearchField.XPath.XPathTools.Writers;
-using IM.Libraries.Plugins.Core.SearchFieldExpressionTypes;
-using IM.Libraries.Plugins.Core.SearchFieldExpressionTypes.Models;
+using Gallerel.Libraries.Plugins.Core.SearchFieldExpressionTypes;
+using Gallerel.Libraries.Plugins.Core.SearchFieldExpressionTypes.Models;
 
-namespace Gallerel.Plugin.SearchField.XPath
+namespace Gallerel.Plugin.SearchField.XPath.SearchFieldExpressionTypes
 {
     /// <summary>
     /// Search-field expression type that extracts values from a message body with XPath and
     /// suggests XPath expressions from a selected position in the body.
     /// </summary>
-    public class XPath : IM.Libraries.Plugins.Core.SearchFieldExpressionTypes.SearchFieldContextBodyResolverExpressionType
+    public class XPath : Gallerel.Libraries.Plugins.Core.SearchFieldExpressionTypes.SearchFieldContextBodyResolverExpressionType
     {
         public override Guid PluginGUID
         {
@@ -71,7 +71,7 @@ namespace Gallerel.Plugin.SearchField.XPath
         }
 
         // Extracts value from stream (body/context) with the expression.
-        public override HashSet<string> ExtractValuesFromEvent(string expression, IDictionary<string, object> contextProperties, Stream bodyStream)
+        public override HashSet<string> ExtractValuesFromEvent(string expression, IDictionary<string, string> contextProperties, Stream bodyStream)
         {
             // Null or empty expressions are rejected before the body is checked, so an empty
             // expression throws even when there is no body.
@@ -104,7 +104,7 @@ namespace Gallerel.Plugin.SearchField.XPath
         }
 
         public override HashSet<string> ResolveExpressions(
-            IDictionary<string, object> contextProperties,
+            IDictionary<string, string> contextProperties,
             Stream bodyStream,
             InputSelection bodyInputSelection,
             string contextKeySelected,

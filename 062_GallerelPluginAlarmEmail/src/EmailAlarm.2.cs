@@ -36,8 +36,6 @@ public sealed class EmailAlarm : AlarmPluginDistribution {
 
     public override string Description => "Sends an email to all users that have access to the view whenever the view's status changes.";
 
-    public override string Version => "7.5.0.0";
-
     public override bool UsingStylesheet => true;
 
     public override LightStylesheet Stylesheet => StylesheetHelper.DefaultStylesheet;

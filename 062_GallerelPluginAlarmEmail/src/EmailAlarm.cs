@@ -14,7 +14,6 @@ using Gallerel.Libraries.Plugins.Core.Alarms;
 using Gallerel.Libraries.Plugins.Core.Alarms.Models;
 using Gallerel.Libraries.Plugins.Core.AlarmPlugin.Models;
 using Gallerel.Libraries.Plugins.Core.EmailPlugin;
-using Gallerel.Libraries.Plugins.Core.WCAG2UrlValidator;
 using Gallerel.Libraries.SecretManagement;
 using Gallerel.Plugin.Alarm.Email.Helpers;
 using Gallerel.Plugin.Alarm.Email.Models;
@@ -47,6 +46,7 @@ namespace Gallerel.Plugin.Alarm.Email
         public override Guid PluginGUID => PluginGuids.Email;
         public override string Name => "Email";
         public override string Description => "Sends an email to all users that have access to the view whenever the view's status changes.";
+        public override string Version => "7.5.0.0";
 
         public override bool UsingStylesheet => true;
         public override LightStylesheet Stylesheet => StylesheetHelper.DefaultStylesheet;

@@ -31,8 +31,6 @@ namespace Gallerel.Plugin.Alarm.EventLog
         public override string Name => "Event Log";
         public override string Description => $"Write alerts to the local Event Log where the Monitoring Service is running ({Environment.MachineName}).";
 
-        public override string Version => "7.3.0.0";
-
         public override bool UsingStylesheet => true;
         public override LightStylesheet Stylesheet => StylesheetHelper.defaultStylesheet;
 

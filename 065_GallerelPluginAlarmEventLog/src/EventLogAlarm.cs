@@ -76,6 +76,8 @@ namespace Gallerel.Plugin.Alarm.EventLog
         /// <summary>
         /// Set to true if plugin is using a stylesheet to format the output message.
         /// </summary>
+        public override string Version => "7.3.0.0";
+
         public override bool UsingStylesheet
         {
             get

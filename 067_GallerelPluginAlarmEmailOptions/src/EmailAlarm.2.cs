@@ -31,8 +31,6 @@ public sealed class EmailAlarm : AlarmPluginDistribution
 
     public override string Description => "Send an e-mail with the alert to the specified recipients.";
 
-    public override string Version => "7.5.0.0";
-
     public override bool UsingStylesheet => true;
 
     public override LightStylesheet Stylesheet => StylesheetHelper.DefaultStylesheet;

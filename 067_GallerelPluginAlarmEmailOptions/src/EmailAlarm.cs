@@ -44,6 +44,7 @@ namespace Gallerel.Plugin.Alarm.EmailOptions
         public override Guid PluginGUID { get => PluginGuids.EmailOptions; }
         public override string Name { get => "Email options"; }
         public override string Description { get => "Send an e-mail with the alert to the specified recipients."; }
+        public override string Version => "7.5.0.0";
         public override bool UsingStylesheet { get => true; }
         public override LightStylesheet Stylesheet { get => StylesheetHelper.DefaultStylesheet; }
         /// <summary>

@@ -28,7 +28,7 @@ public static class SchemaJsonHelper
         var FontAwesomeRecurrenceTab = "<span><i class=\"far fa-fw fa-refresh\" title=\"" + "Recurrence settings" + "\"></i></span> Recurrence";
 
         // Each tab's first argument is its key and the second is HTML shown as the tab header.
-        var tabs = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.Tabs);
+        var tabs = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
         tabs.AddSchemaInContainer("emailBasicTab", FontAwesomeBasicTab.ToString(), GetBasicOptionsTab());
         tabs.AddSchemaInContainer("emailRecipientsTab", FontAwesomeRecipientsTab.ToString(),
             GetRecipientsTab());
@@ -60,7 +60,7 @@ public static class SchemaJsonHelper
 
         ngShow.AddRange([
             // For
-            new SchemaInputAttrMsgs("From", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.Text, "Sender address",
+            new SchemaInputAttrMsgs("From", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text, "Sender address",
                 "The e-mail address of the sender",
                 new AttributeEmailShowRequiredOnCheckbox(ngHide.NgShow), new MessageEmailValidation
                 {
@@ -69,7 +69,7 @@ public static class SchemaJsonHelper
                 }),
 
             // Test Recipient
-            new SchemaInputAttrMsgs("TestMailTo", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.Text, "Test recipient",
+            new SchemaInputAttrMsgs("TestMailTo", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text, "Test recipient",
                 "The Test recipient field is in use only for testing the Alarm plugin. This e-mail plugin uses the e-mail address for Users associated with a Monitor View",
                 new AttributeEmailShowRequiredOnCheckbox(ngHide.NgShow), new MessageEmailValidation
                 {
@@ -91,7 +91,7 @@ public static class SchemaJsonHelper
 
         ngShow.AddRange([
             // Subject
-            new SchemaInputAttrMsgs("Subject", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.Text, "Default subject",
+            new SchemaInputAttrMsgs("Subject", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text, "Default subject",
                 "The default subject for the e-mail (You can use macros like: {Customer}, {Environment}, {Version}, {Status}, {DateTime}, {StatusAndCount} and {Alarm.JsonPath:...})",
                 new AttributeShowRequiredOnCheckbox(string.Empty, false) // this is how you override/implement IAttribute. We only want to change the ngRequired and ngShow properties of this instance of the object.
                 {
@@ -103,7 +103,7 @@ public static class SchemaJsonHelper
                 }),
 
             // WebClientURL
-            new SchemaInputAttrMsgs("WebClientURL", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.Text, "Web Client URL",
+            new SchemaInputAttrMsgs("WebClientURL", Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text, "Web Client URL",
                 "Embed a link to the signaling Monitor View. Enter the URL to this Gallerel instance (NOTE: Do not use 'localhost')",
                 new AttributeShowRequiredOnCheckbox(string.Empty, false) // this is how you override/implement IAttribute.. We only want to change the ngRequired and ngShow properties of this instance of the object.
                 {
@@ -120,7 +120,7 @@ public static class SchemaJsonHelper
 
         // The Stylesheet field is added with an empty label and help text.
         ngShow.Add(new SchemaInputAttr("Stylesheet",
-            Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+            Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
             "",
             "", styleSheetShow));
 
@@ -139,7 +139,7 @@ public static class SchemaJsonHelper
         // AlarmTriggerType is a checkbox: checked means Resource state changes trigger, unchecked
         // means Monitor View state changes trigger.
         ngShow.Add(new SchemaInputAttr("AlarmTriggerType",
-            Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox, "<span><i class=\"far fa-fw fa-bolt text-warning\" title=\"" + "OK" + "\"></i></span> Trigger on changed Resource state",
+            Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox, "<span><i class=\"far fa-fw fa-bolt text-warning\" title=\"" + "OK" + "\"></i></span> Trigger on changed Resource state",
             "When checked, trigger an Alarm when any Resource changes its state. Otherwise, trigger an Alarm when the Monitor View changes its monitoring state",
             ngHide));
 
@@ -159,7 +159,7 @@ public static class SchemaJsonHelper
         // Port is limited to 1 through 65535 and hidden by negating the show condition, because
         // its attribute type works with a hide expression.
         ngHide.AddRange([
-            new SchemaInputAttrMsgs("Server", Libraries.Models.Generic.AutoFields.Types.FieldType.Text, "SMTP Server",
+            new SchemaInputAttrMsgs("Server", Libraries.Models.Generic.AutoFields.Types.FieldType.text, "SMTP Server",
                 "The SMTP server in use to send or relay e-mails (DNS name or IP-address)",
                 new AttributeShowRequiredOnCheckbox(string.Empty, false) // this is how you override/implement IAttribute.. We only want to change the ngRequired and ngShow properties of this instance of the object.
                 {
@@ -170,7 +170,7 @@ public static class SchemaJsonHelper
                     Required = "Server is required"
                 }),
 
-            new SchemaInputAttrMsgs("Port", Libraries.Models.Generic.AutoFields.Types.FieldType.Number, "Port",
+            new SchemaInputAttrMsgs("Port", Libraries.Models.Generic.AutoFields.Types.FieldType.number, "Port",
                 "Specify the port to use connecting with the SMTP server. The default is port 25. For encrypted connections, use port 587 or 465",
                 new AttributeHideRequiredMaxMinOnCheckbox(string.Empty, 65535, 1) // this is how you override/implement IAttribute.. We only want to change the ngHide, ngRequired properties of this instance of the object.
                 {
@@ -183,12 +183,12 @@ public static class SchemaJsonHelper
 
             // EnableSSL
             new SchemaInputAttr("EnableSSL",
-                Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox, "SSL is required",
+                Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox, "SSL is required",
                 "When enabled, the connection must use SSL. When disabled, the connection will automatically determine whether SSL is required or not.", ngShow),
 
             // ForceDisableSSL
             new SchemaInputAttr("ForceDisableSSL",
-                Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox, "Force Disable SSL",
+                Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox, "Force Disable SSL",
                 "<span class=\"text-danger\"><i class=\"far fa-fw fa-triangle-exclamation text-danger\" title=\"" + "Warning" + "\"></i> This option disables SSL/TLS negotiation entirely and is not recommended for security reasons.</span>",
                 new AttributeShowOnCheckbox("")
                 {
@@ -197,7 +197,7 @@ public static class SchemaJsonHelper
 
             // Authentication
             new SchemaInputAttr("Authentication.Enabled",
-                Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox, "Enable Authentication",
+                Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox, "Enable Authentication",
                 "Check when the SMTP server requires authentication to process requests.", ngShow),
 
             new SchemaSelectAttr("Authentication.Type", "Authentication Type",
@@ -205,7 +205,7 @@ public static class SchemaJsonHelper
                 "(key) as value for (key,value) in $AutoField.values.AuthenticationTypes",
                 new AttributeShowOnCheckbox("Authentication.Enabled && " + ngShow.NgShow)),
 
-            new SchemaInputAttrMsgs("Authentication.Username", Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+            new SchemaInputAttrMsgs("Authentication.Username", Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                 "Username", "Basic authentication username",
                 new AttributeShowOnSelect("Authentication.Type",
                         "'basic' && " + ngShow.NgShow + " && $AutoField.this.Authentication.Enabled"
@@ -216,7 +216,7 @@ public static class SchemaJsonHelper
                 }),
 
             new SchemaInputAttrMsgs("Authentication.Password",
-                Libraries.Models.Generic.AutoFields.Types.FieldType.Password, "Password",
+                Libraries.Models.Generic.AutoFields.Types.FieldType.password, "Password",
                 "Basic authentication password",
                 new AttributeShowOnSelect("Authentication.Type",
                         "'basic' && " + ngShow.NgShow + " && $AutoField.this.Authentication.Enabled"
@@ -228,7 +228,7 @@ public static class SchemaJsonHelper
 
             // OAuth2 Client Credentials
 
-            new SchemaInputAttrMsgs("Authentication.ClientId", Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+            new SchemaInputAttrMsgs("Authentication.ClientId", Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                 "Client ID", "Client ID for OAuth2 authentication",
                 new AttributeShowOnSelect("Authentication.Type",
                         "'client_credentials' && " + ngShow.NgShow + " && $AutoField.this.Authentication.Enabled"
@@ -239,7 +239,7 @@ public static class SchemaJsonHelper
                 }),
 
             new SchemaInputAttrMsgs("Authentication.ClientSecret",
-                Libraries.Models.Generic.AutoFields.Types.FieldType.Password, "Client Secret",
+                Libraries.Models.Generic.AutoFields.Types.FieldType.password, "Client Secret",
                 "Client Secret for OAuth2 authentication",
                 new AttributeShowOnSelect("Authentication.Type",
                         "'client_credentials' && " + ngShow.NgShow + " && $AutoField.this.Authentication.Enabled"
@@ -250,7 +250,7 @@ public static class SchemaJsonHelper
                 }),
 
             new SchemaInputAttrMsgs("Authentication.OpenIdEndpointConfiguration",
-                Libraries.Models.Generic.AutoFields.Types.FieldType.Text, "OpenID Endpoint Configuration",
+                Libraries.Models.Generic.AutoFields.Types.FieldType.text, "OpenID Endpoint Configuration",
                 "Endpoint Configuration for OAuth2 authentication",
                 new AttributeShowOnSelect("Authentication.Type",
                         "'client_credentials' && " + ngShow.NgShow + " && $AutoField.this.Authentication.Enabled"
@@ -260,7 +260,7 @@ public static class SchemaJsonHelper
                     Required = "OpenID Endpoint Configuration is required"
                 }),
 
-            new SchemaInputAttrMsgs("Authentication.Scope", Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+            new SchemaInputAttrMsgs("Authentication.Scope", Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                 "Scope", "Scope for OAuth2 authentication. For more than one scope, separate each with a comma.",
                 new AttributeShowOnSelect("Authentication.Type",
                         "'client_credentials' && " + ngShow.NgShow + " && $AutoField.this.Authentication.Enabled"
@@ -289,11 +289,11 @@ public static class SchemaJsonHelper
         // Both recurrence fields share the section show condition; TimeInterval does not also
         // depend on AllowRecurrence.
         ngShow.Add(new SchemaInputAttr("AllowRecurrence",
-            Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox, "Enable Recurrence",
+            Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox, "Enable Recurrence",
             "Configure the recurrence for redistributing alarms", ngHide));
 
         ngShow.Add(new SchemaInputAttr("Recurrence.TimeInterval",
-            Libraries.Models.Generic.AutoFields.Types.FieldType.Text, "",
+            Libraries.Models.Generic.AutoFields.Types.FieldType.text, "",
             "",
             ngHide));
 
@@ -320,7 +320,7 @@ public static class SchemaJsonHelper
         return new List<ISchema>
         {
             new SchemaInputAttr("Override" + optName + "Options",
-                Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox, "Override " + optTitle + " options",
+                Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox, "Override " + optTitle + " options",
                 "When checked, allows configuration of this section. When unchecked, inherits the options for this section from the default Email plugin",
                 new AttributeShowOnCheckbox(string.Empty)
                 {

@@ -87,6 +87,7 @@ public class SettingsModel
     /// </summary>
     public bool EnableSSL { get; set; }
     public bool ForceDisableSSL { get; set; }
+    public bool IgnoreCertificateRevocationErrors { get; set; }
 
     public string TestMailTo { get; set; }
 

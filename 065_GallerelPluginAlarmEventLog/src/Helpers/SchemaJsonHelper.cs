@@ -42,7 +42,7 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
             };
 
             // Tabs appear in the order they are added: Basic, Monitoring state, then Recurrence.
-            var tabs = new SchemaContainers(ContainerType.Tab);
+            var tabs = new SchemaContainers(ContainerType.tab);
 
             tabs.AddSchemaInContainer("eventLogBasicTab", $"<span><i class=\"{basicOptionsTabIcon}\" title=\"Basic Event Log  with options\"></i></span> {basicOptionsTabName}", GetBasicOptionsTab());
             tabs.AddSchemaInContainer("eventLogWriteOptions", "<span><i class=\"" + writeOptionsTabIcon + "\" title=\"Monitoring state options\"></i></span> " + writeOptionsTabName, GetWriteOptions());
@@ -70,15 +70,15 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
 
             result.AddRange(new List<ISchema>
             {
-                new SchemaInputAttrMsgs("webclienturl", FieldType.Text, "Web Client URL", "Write events to the Event Log with a link to the signaling Monitor View. Enter the URL to this Gallerel instance (NOTE: Do not use 'localhost')"
+                new SchemaInputAttrMsgs("webclienturl", FieldType.text, "Web Client URL", "Write events to the Event Log with a link to the signaling Monitor View. Enter the URL to this Gallerel instance (NOTE: Do not use 'localhost')"
                     , new AttributeShowRequiredOnCheckbox("", false) { NgRequired = "true", NgShow = ngShow.NgShow}
                     , new MessageRequired {Required = "Web Client URL is required"}),
 
-                new SchemaInputAttrMsgs("eventid", FieldType.Text, "Event Id", "A positive Integer value between 0 and 65535 for the Event Log being written to the Application Event Log. You can use a macro like: {Alarm.JsonPath:...}"
+                new SchemaInputAttrMsgs("eventid", FieldType.text, "Event Id", "A positive Integer value between 0 and 65535 for the Event Log being written to the Application Event Log. You can use a macro like: {Alarm.JsonPath:...}"
                     , new AttributeShowRequiredOnCheckbox("", false) { NgRequired = "true", NgShow = ngShow.NgShow }
                     , new MessageRequired {Required = "Event Id is required"}),
 
-                new SchemaInputAttrMsgs("source", FieldType.Text, "Event Source", "The name of the 'Event Source'. You can use the macros like: {Customer}, {Environment}, {Alarm.JsonPath:...}. NOTE: '&', '<' or '>' are illegal characters automatically removed by the system"
+                new SchemaInputAttrMsgs("source", FieldType.text, "Event Source", "The name of the 'Event Source'. You can use the macros like: {Customer}, {Environment}, {Alarm.JsonPath:...}. NOTE: '&', '<' or '>' are illegal characters automatically removed by the system"
                     , new AttributeShowRequiredOnCheckbox("", false) { NgRequired = "true", NgShow = ngShow.NgShow }
                     , new MessageRequired {Required = "Event Source is required"})
             });
@@ -90,7 +90,7 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
             // Blank label and help text keep this field invisible; it only carries the stylesheet
             // value.
             result.Add(new SchemaInputAttr("Stylesheet"
-                , FieldType.Text
+                , FieldType.text
                 // NOT VISIBLE, only show Partial
                 , "", ""
                 , ifValueIsTrueShowThisNgShow
@@ -113,25 +113,25 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
             result.AddRange(new List<ISchema>
             {
                 new SchemaInputAttr("AlarmTriggerType"
-                        , FieldType.Checkbox
+                        , FieldType.checkbox
                         , "<span><i class=\"far fa-fw fa-bolt text-warning\" title=\"OK\"></i></span> Trigger on changed Resource state", "When checked, trigger an Alarm when any Resource changes its state. Otherwise, trigger an Alarm when the Monitor View changes its monitoring state"
                         , ifValueIsTrueShowThisNgShow),
-                new SchemaInputAttr("splitbyresource", FieldType.Checkbox, "<span><i class=\"far fa-fw fa-bars\" title=\"Split\"></i></span> Split by Resource", "When checked, separately write each Resource in the Monitor View to the event log  (false is the default)"
+                new SchemaInputAttr("splitbyresource", FieldType.checkbox, "<span><i class=\"far fa-fw fa-bars\" title=\"Split\"></i></span> Split by Resource", "When checked, separately write each Resource in the Monitor View to the event log  (false is the default)"
                     , ifValueIsTrueShowThisNgShow),
 
-                new SchemaInputAttrMsgs("sendonokforeventlog", FieldType.Checkbox, "<span><i class=\"far fa-fw fa-check text-success\" title=\"OK\"></i></span> Send Alarm on OK", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'OK' state"
+                new SchemaInputAttrMsgs("sendonokforeventlog", FieldType.checkbox, "<span><i class=\"far fa-fw fa-check text-success\" title=\"OK\"></i></span> Send Alarm on OK", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'OK' state"
                     , ifValueIsTrueShowThisNgShow, new MessageRequired()),
 
-                new SchemaInputAttrMsgs("sendonwarningforeventlog", FieldType.Checkbox, "<span><i class=\"far fa-fw fa-triangle-exclamation text-warning\" title=\"Warning\"></i></span> Send Alarm on Warning", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Warning' state"
+                new SchemaInputAttrMsgs("sendonwarningforeventlog", FieldType.checkbox, "<span><i class=\"far fa-fw fa-triangle-exclamation text-warning\" title=\"Warning\"></i></span> Send Alarm on Warning", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Warning' state"
                     , ifValueIsTrueShowThisNgShow, new MessageRequired()),
 
-                new SchemaInputAttrMsgs("sendonerrorforeventlog", FieldType.Checkbox, "<span><i class=\"far fa-fw fa-circle-xmark text-danger\" title=\"Error\"></i></span> Send Alarm on Error", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Error' state"
+                new SchemaInputAttrMsgs("sendonerrorforeventlog", FieldType.checkbox, "<span><i class=\"far fa-fw fa-circle-xmark text-danger\" title=\"Error\"></i></span> Send Alarm on Error", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Error' state"
                     , ifValueIsTrueShowThisNgShow, new MessageRequired()),
 
-                new SchemaInputAttrMsgs("sendonunavailableforeventlog", FieldType.Checkbox, "<span><i class=\"far fa-fw fa-octagon-xmark text-secondary\" title=\"Unvailable\"></i></span> Send Alarm on Unavailable", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Unavailable' state"
+                new SchemaInputAttrMsgs("sendonunavailableforeventlog", FieldType.checkbox, "<span><i class=\"far fa-fw fa-octagon-xmark text-secondary\" title=\"Unvailable\"></i></span> Send Alarm on Unavailable", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Unavailable' state"
                     , ifValueIsTrueShowThisNgShow, new MessageRequired()),
 
-                new SchemaInputAttrMsgs("sendonsourceerrorforeventlog", FieldType.Checkbox, "<span><i class=\"far fa-fw fa-hexagon-xmark text-dark\" title=\"Connection Error\"></i></span> Send Alarm on Connection Error", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Connection Error' state"
+                new SchemaInputAttrMsgs("sendonsourceerrorforeventlog", FieldType.checkbox, "<span><i class=\"far fa-fw fa-hexagon-xmark text-dark\" title=\"Connection Error\"></i></span> Send Alarm on Connection Error", "When checked, send alarms to the Event Log for Monitor Views changing its state to the 'Connection Error' state"
                     , ifValueIsTrueShowThisNgShow, new MessageRequired())
                 });
 
@@ -148,10 +148,10 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
             // is the default plugin.
             var result = GetOverrideCheckbox("Recurrence", "Recurrence", out AttributeShowOnCheckbox ngShow);
 
-            result.Add(new SchemaInputAttr("AllowRecurrence", FieldType.Checkbox, "Enable Recurrence", "Configure the recurrence for redistributing alarms", ngShow));
+            result.Add(new SchemaInputAttr("AllowRecurrence", FieldType.checkbox, "Enable Recurrence", "Configure the recurrence for redistributing alarms", ngShow));
             // Empty label and help, so the interval input is laid out by the recurrence partial
             // rather than this schema.
-            result.Add(new SchemaInputAttr("Recurrence.TimeInterval", FieldType.Text, "", "", ngShow));
+            result.Add(new SchemaInputAttr("Recurrence.TimeInterval", FieldType.text, "", "", ngShow));
 
             return result;
         }
@@ -170,7 +170,7 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
             return new List<ISchema>
             {
                 new SchemaInputAttr("Override" + optName + "Options"
-                    , FieldType.Checkbox
+                    , FieldType.checkbox
                     , "Override " + optTitle + " options", "When checked, allows configuration of this section. When unchecked, inherits the options for this section from the default Event Log plugin"
                     , new AttributeShowOnCheckbox("") { NgShow = "!isDefaultAlarmPlugin" }
                 )

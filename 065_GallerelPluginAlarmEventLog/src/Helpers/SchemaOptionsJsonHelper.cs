@@ -29,7 +29,7 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
             };
 
             // Two tabs only; this options schema has no recurrence or stylesheet sections.
-            var tabs = new SchemaContainers(ContainerType.Tab);
+            var tabs = new SchemaContainers(ContainerType.tab);
 
             // Basic tab fields have no required rule or show condition and are always visible.
             tabs.AddSchemaInContainer("tabBasicOptions", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic options\"></i></span> Basic", GetBasicTab());
@@ -51,11 +51,11 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
             return
             [
                 new SchemaInput("eventid"
-                    , FieldType.Text, "Event Id"
+                    , FieldType.text, "Event Id"
                     , "A positive Integer value between 0 and 65535 for the entry being written to the Application Event Log. Macros are supported and available variables are {Alarm.JsonPath:...}"),
 
                 new SchemaInput("source"
-                    , FieldType.Text, "Event Source"
+                    , FieldType.text, "Event Source"
                     , "The name of the 'Event Source'. Macros are supported and available variables are {Customer}, {Environment}, {Alarm.JsonPath:...}. Note: '&', '<' or '>' are illegal characters and will be removed")
             ];
         }
@@ -74,34 +74,34 @@ namespace Gallerel.Plugin.Alarm.EventLog.Helpers
                     , "Use default 'Split By Resource' option", "When checked the default setting for 'Split by Resource' will be used"),
 
                 new SchemaInputAttr("splitbyresource"
-                    , FieldType.Checkbox
+                    , FieldType.checkbox
                     , "Split by Resource <span><i class=\"far fa-fw fa-bars\" title=\"Split\"></i></span>", "When checked each resource is written as a separate log event. NOT DEFAULT"
                     , new AttributeHideOnCheckbox("usedefaultsplitbyresource")),
 
                 new SchemaCheckbox("usedefaultsendonforeventlog", "Use default send state options", "When checked the default settings for this plugin will be used ('Write options' tab)"),
 
                 new SchemaInputAttr("sendonokforeventlog"
-                    , FieldType.Checkbox
+                    , FieldType.checkbox
                     , "Write event on evaluated state = 'OK' <span><i class=\"far fa-fw fa-check text-success\" title=\"OK\"></i></span>", "Checked if alarms for Monitor Views with state change to 'OK' should be written to the event log"
                     , new AttributeHideOnCheckbox("usedefaultsendonforeventlog")),
 
                 new SchemaInputAttr("sendonwarningforeventlog"
-                    , FieldType.Checkbox, "Write event on evaluated state = 'Warning' <span><i class=\"far fa-fw fa-triangle-exclamation text-warning\" title=\"Warning\"></i></span>"
+                    , FieldType.checkbox, "Write event on evaluated state = 'Warning' <span><i class=\"far fa-fw fa-triangle-exclamation text-warning\" title=\"Warning\"></i></span>"
                     , "Checked if alarms for Monitor Views with state change to 'Warning' should be written to the event log"
                     , new AttributeHideOnCheckbox("usedefaultsendonforeventlog")),
 
                 new SchemaInputAttr("sendonerrorforeventlog"
-                    , FieldType.Checkbox, "Write event on evaluated state = 'Error' <span><i class=\"far fa-fw fa-circle-xmark text-danger\" title=\"Error\"></i></span>"
+                    , FieldType.checkbox, "Write event on evaluated state = 'Error' <span><i class=\"far fa-fw fa-circle-xmark text-danger\" title=\"Error\"></i></span>"
                     , "Checked if alarms for Monitor Views with state change to 'Error' should be written to the event log"
                     , new AttributeHideOnCheckbox("usedefaultsendonforeventlog")),
 
                 new SchemaInputAttr("sendonunavailableforeventlog"
-                    , FieldType.Checkbox, "Write event on evaluated state = 'Unavailable' <span><i class=\"far fa-fw fa-octagon-xmark text-secondary\" title=\"Unvailable\"></i></span>"
+                    , FieldType.checkbox, "Write event on evaluated state = 'Unavailable' <span><i class=\"far fa-fw fa-octagon-xmark text-secondary\" title=\"Unvailable\"></i></span>"
                     , "Checked if alarms for Monitor Views state change to 'Unavailable' should be written to the event log"
                     , new AttributeHideOnCheckbox("usedefaultsendonforeventlog")),
 
                 new SchemaInputAttr("sendonsourceerrorforeventlog"
-                    , FieldType.Checkbox, "Write event on evaluated state = 'Connection Error' <span><i class=\"far fa-fw fa-hexagon-xmark text-dark\" title=\"Connection Error\"></i></span>"
+                    , FieldType.checkbox, "Write event on evaluated state = 'Connection Error' <span><i class=\"far fa-fw fa-hexagon-xmark text-dark\" title=\"Connection Error\"></i></span>"
                     , "Checked if alarms for Monitor Views with state change to 'Connection Error' should be written to the event log"
                     , new AttributeHideOnCheckbox("usedefaultsendonforeventlog"))
             ];

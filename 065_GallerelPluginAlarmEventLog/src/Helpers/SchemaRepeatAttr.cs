@@ -1,6 +1,6 @@
-using VALRITO.Models.Generic.AutoFields.Schemas;
-using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
 using System.Collections.Generic;
 
 namespace Gallerel.Plugin.Alarm.EventLog.Helpers

@@ -23,7 +23,7 @@ namespace Gallerel.Plugin.Alarm.EmailOptions.Helpers
             {
                 new SchemaInputAttrMsgs(
                     "Address",
-                    FieldType.Email,
+                    FieldType.text,
                     "Mail to",
                     "The e-mail address to the recipient; please enter one entry per recipient",
                     new AttributeEmailRequired(),

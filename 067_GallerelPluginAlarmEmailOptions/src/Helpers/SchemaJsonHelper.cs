@@ -29,7 +29,7 @@ namespace Gallerel.Plugin.Alarm.EmailOptions.Helpers
                 schema = new List<ISchema>()
             };
 
-            var tabsContainer = new SchemaContainers(ContainerType.tabs);
+            var tabsContainer = new SchemaContainers(ContainerType.tab);
 
             // The first argument is the tab's key and the second is raw HTML for the tab header,
             // so markup in it is not escaped here.

@@ -29,7 +29,7 @@ namespace Gallerel.Plugin.Alarm.EmailOptions.Helpers
 
             // Tab order follows the order of the AddSchemaInContainer calls below, so the mail
             // options tab comes first.
-            var mainTabsContainer = new SchemaContainers(ContainerType.Tabs);
+            var mainTabsContainer = new SchemaContainers(ContainerType.tab);
 
             // General
             mainTabsContainer.AddSchemaInContainer("emailWithOptionsRecipientsTab", "<span><i class=\"far fa-fw fa-envelopes-bulk\" title=\"Manage e-mail send options\"></i></span> Mail options", GetMailOptionsTab());

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.Models.Generic.AutoFields;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
 using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages.Interfaces;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Gallerel.Plugin.SearchField.FlatFile.FlatFileCsv.Models;
@@ -38,47 +39,47 @@ namespace Gallerel.Plugin.SearchField.FlatFile.FlatFileCsv.Helpers
             {
                 // Add the fields
                 new SchemaInput(
-                    input: "HeaderRows",
-                    type: FieldType.Integer,
+                    property: "HeaderRows",
+                    fieldType: FieldType.number,
                     label: "Number of header rows",
                     description: "The number of header rows, if set the name of the header can be used in the Fields"
                 ),
 
                 new SchemaInput(
-                    input: "Delimiter",
-                    type: FieldType.String,
+                    property: "Delimiter",
+                    fieldType: FieldType.text,
                     label: "Delimiter",
                     description: "The delimiter used to separate fields"
                 ),
 
                 new SchemaInput(
-                    input: "Fields",
-                    type: FieldType.String,
+                    property: "Fields",
+                    fieldType: FieldType.text,
                     label: "Fields",
                     description: "Fields to get zero indexed (0,1,2 or 1,3-4 or named header fields field1,field2 to use fields the header must be set)"
                 ),
 
                 new SchemaInput(
-                    input: "IgnoreMissingField",
-                    type: FieldType.Bool,
+                    property: "IgnoreMissingField",
+                    fieldType: FieldType.checkbox,
                     label: "Ignore missing fields",
                     description: "Ignore if the plugin can't find the field, if not set a warning will be set for the event if data is incomplete"
                 ),
 
                 new SchemaInputAttrMsgs(
-                    input: "Quote",
-                    type: FieldType.String,
+                    property: "Quote",
+                    fieldType: FieldType.text,
                     label: "Quote",
                     description: "The quote used to escape fields",
-                    attributes: new AttributeRequierdMaxlength(1)
+                    attr: new AttributeRequierdMaxlength(1), msgs: new IMessage()
                 ),
 
                 new SchemaInputAttrMsgs(
-                    input: "Comment",
-                    type: FieldType.String,
+                    property: "Comment",
+                    fieldType: FieldType.text,
                     label: "Comment",
                     description: "The character used to denote a line that is commented out",
-                    attributes: new AttributeRequierdMaxlength(1)
+                    attr: new AttributeRequierdMaxlength(1), msgs: new IMessage()
                 ),
             };
 

@@ -41,11 +41,11 @@ namespace Gallerel.Plugin.SearchField.FlatFile.FlatFileFixedWidth.Helpers
             // A repeat block lets the user add any number of fields; the example object is what a
             // new entry starts as.
             var repeat = new SchemaRepeat(
-                    input: "ExpressionFields",
+                    property: "ExpressionFields",
                     label: "Expressions",
                     description: string.Empty,
-                    fields: RepeatExpressionFieldsSchema(),
-                    exampleObject:  new ExpressionField { Pos = 0, Len = 1, Rows = new List<ExpressionConfigRowsFromTo>(), SkipRows = new List<ExpressionConfigRowsFromTo>() }
+                    schema: RepeatExpressionFieldsSchema(),
+                    modelTemplate:  new ExpressionField { Pos = 0, Len = 1, Rows = new List<ExpressionConfigRowsFromTo>(), SkipRows = new List<ExpressionConfigRowsFromTo>() }
                 );
 
             schema.schema.Add(repeat);
@@ -60,64 +60,64 @@ namespace Gallerel.Plugin.SearchField.FlatFile.FlatFileFixedWidth.Helpers
             var listFields = new List<ISchema>
             {
                 new SchemaInputAttrMsgs(
-                    input: "Pos",
-                    type: FieldType.Integer,
+                    property: "Pos",
+                    fieldType: FieldType.number,
                     label: "Start position on line",
                     description: string.Empty,
-                    attributes: new AttributeShowOnNull("EndPos", "null")
+                    attr: new AttributeShowOnNull("EndPos", "null"), msgs: new IMessage()
                 ),
                 new SchemaInputAttrMsgs(
-                    input: "Len",
-                    type: FieldType.Integer,
+                    property: "Len",
+                    fieldType: FieldType.number,
                     label: "Length",
                     description: string.Empty,
-                    attributes: new AttributeShowOnNull("EndLen", "null")
+                    attr: new AttributeShowOnNull("EndLen", "null"), msgs: new IMessage()
                 ),
                 new SchemaInput(
-                    input: "Row",
-                    type: FieldType.Integer,
+                    property: "Row",
+                    fieldType: FieldType.number,
                     label: "Row number to include",
                     description: string.Empty
                 ),
                 new SchemaInput(
-                    input: "SkipRow",
-                    type: FieldType.Integer,
+                    property: "SkipRow",
+                    fieldType: FieldType.number,
                     label: "Row number to skip",
                     description: string.Empty
                 ),
                 new SchemaInputAttrMsgs(
-                    input: "EndPos",
-                    type: FieldType.Integer,
+                    property: "EndPos",
+                    fieldType: FieldType.number,
                     label: "Start position from line end",
                     description: string.Empty,
-                    attributes: new AttributeShowOnNull("Pos", "null")
+                    attr: new AttributeShowOnNull("Pos", "null"), msgs: new IMessage()
                 ),
                 new SchemaInputAttrMsgs(
-                    input: "EndLen",
-                    type: FieldType.Integer,
+                    property: "EndLen",
+                    fieldType: FieldType.number,
                     label: "To position from line end",
                     description: string.Empty,
-                    attributes: new AttributeShowOnNull("Len", "null")
+                    attr: new AttributeShowOnNull("Len", "null"), msgs: new IMessage()
                 )
             };
 
             // The two row-range repeaters share one From/To layout, matching
             // ExpressionConfigRowsFromTo.
             var repeatFromTo = new SchemaRepeat(
-                    input: "Rows",
+                    property: "Rows",
                     label: "Rows to include",
                     description: string.Empty,
-                    fields: RepeatFromToSchema(),
-                    exampleObject: new ExpressionConfigRowsFromTo { From = null, To = null }
+                    schema: RepeatFromToSchema(),
+                    modelTemplate: new ExpressionConfigRowsFromTo { From = null, To = null }
                 );
             listFields.Add(repeatFromTo);
 
             var skipRepeatFromTo = new SchemaRepeat(
-                    input: "SkipRows",
+                    property: "SkipRows",
                     label: "Rows to skip",
                     description: string.Empty,
-                    fields: RepeatFromToSchema(),
-                    exampleObject: new ExpressionConfigRowsFromTo { From = null, To = null }
+                    schema: RepeatFromToSchema(),
+                    modelTemplate: new ExpressionConfigRowsFromTo { From = null, To = null }
                 );
             listFields.Add(skipRepeatFromTo);
 
@@ -129,14 +129,14 @@ namespace Gallerel.Plugin.SearchField.FlatFile.FlatFileFixedWidth.Helpers
             return new List<ISchema>
             {
                 new SchemaInput(
-                    input: "From",
-                    type: FieldType.Integer,
+                    property: "From",
+                    fieldType: FieldType.number,
                     label: "From line",
                     description: string.Empty
                 ),
                 new SchemaInput(
-                    input: "To",
-                    type: FieldType.Integer,
+                    property: "To",
+                    fieldType: FieldType.number,
                     label: "To line",
                     description: string.Empty
                 )

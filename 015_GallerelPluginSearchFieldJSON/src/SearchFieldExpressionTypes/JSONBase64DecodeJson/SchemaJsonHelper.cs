@@ -33,8 +33,8 @@ namespace Gallerel.Plugin.SearchField.JSON.SearchFieldExpressionTypes.JSONBase64
 
             // The FieldName values must match the settings property names so the saved expression
             // deserializes back into the same model.
-            schema.schema.Add(new SchemaInput(FieldName: "JsonPath", FieldType: FieldType.Text, FieldLabel: "JsonPath", FieldToolTip: "Expression used to extract data"));
-            schema.schema.Add(new SchemaInput(FieldName: "JsonOnWrapped", FieldType: FieldType.Text, FieldLabel: "Json on Base64 decoded Json Path", FieldToolTip: "Json Path expression used to extract data from the inner Json"));
+            schema.schema.Add(new SchemaInput(property: "JsonPath", fieldType: FieldType.text, label: "JsonPath", description: "Expression used to extract data"));
+            schema.schema.Add(new SchemaInput(property: "JsonOnWrapped", fieldType: FieldType.text, label: "Json on Base64 decoded Json Path", description: "Json Path expression used to extract data from the inner Json"));
 
             return JsonConvert.SerializeObject(schema);
         }

@@ -45,16 +45,16 @@ namespace Gallerel.Plugin.SearchField.JSON.SearchFieldExpressionTypes.JSONBase64
 
             // Add schema for input JsonPath
             autoFieldsContainer.schema.Add(new Gallerel.Libraries.Models.Generic.AutoFields.Schemas.SchemaInput(
-                attributeName: "JsonPath",
-                fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.String,
-                name: "JsonPath",
+                property: "JsonPath",
+                fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
+                label: "JsonPath",
                 description: $"Expression used to extract data"));
 
             // Add schema for input XPathOnWrapped
             autoFieldsContainer.schema.Add(new Gallerel.Libraries.Models.Generic.AutoFields.Schemas.SchemaInput(
-                attributeName: "XPathOnWrapped",
-                fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.String,
-                name: "Xpath on Base64 decoded Json Path",
+                property: "XPathOnWrapped",
+                fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
+                label: "Xpath on Base64 decoded Json Path",
                 description: $"Xpath expression used to extract data from the inner XML"));
 
             // Serialize schema

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -77,4 +76,22 @@ public class ProductKeyService
 
         return false;
     }
+
+    /// <summary>
+    /// True when the stored product key is valid and licenses the feature. Throws as
+    /// <see cref="IsValidProductKey()"/> does when no key can be read.
+    /// </summary>
+    public bool HasFeature(string feature) => IsValidProductKey() && GetProductKey().HasAccessTo(feature);
+
+    /// <summary>The number of items the product key allows for a feature, or null when it sets none.</summary>
+    public int? GetLimit(string feature) => GetProductKey().Data.TryGetValue(feature, out var limit) ? limit : null;
+
+    public int? GetDomainLimit() => GetLimit("Domain");
+
+    /// <summary>The product key as it is stored, encrypted.</summary>
+    public string GetEncryptedProductKey() => ((Parameter)this._systemParameterManager.GetByKey(SystemParameterKeys.ProductKey)).Value;
+
+    /// <summary>A key that is not stored yet is valid when it decrypts and is valid for the customer name.</summary>
+    public bool IsValidProductKey(string customerName, string productKey) =>
+        ProductKeyAES.DecryptAES(productKey)?.IsValid("Gallerel", customerName) == true;
 }

@@ -16,17 +16,17 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
         /// </summary>
         public static List<ISchema> RepeatHTTPHeadersSchema()
         {
-            SchemaContainers accordionContainerSchema = new SchemaContainers(ContainerType.AccordionContainer);
+            SchemaContainers accordionContainerSchema = new SchemaContainers(ContainerType.accordion);
 
             // Key and Value are both required. Enabled has no requirement, so an entry may stay
             // unchecked.
             List<ISchema> accordionContainerSchemaContainers =
             [
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, this entry is added to the HTTP request"),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, this entry is added to the HTTP request"),
 
-                new SchemaInputAttrMsgs("Key", FieldType.Text, "Key", "The name of the HTTP header", new AttributeRequired { Required = true }, new MessageRequired { Required = "Key name is required" }),
+                new SchemaInputAttrMsgs("Key", FieldType.text, "Key", "The name of the HTTP header", new AttributeRequired { Required = true }, new MessageRequired { Required = "Key name is required" }),
 
-                new SchemaInputAttrMsgs("Value", FieldType.Text, "Value", "Value for HTTP header", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Key is required" }),
+                new SchemaInputAttrMsgs("Value", FieldType.text, "Value", "Value for HTTP header", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Key is required" }),
             ];
 
             // The accordion title binds to HTTPHeaders[$index], so the HTTPHeaders property name

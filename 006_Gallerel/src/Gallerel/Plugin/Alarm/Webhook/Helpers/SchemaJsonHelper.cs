@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Gallerel.Libraries.Models.Generic.AutoFields;
 using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
 using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
@@ -25,7 +26,7 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
 
             // Each tab is added below in the order it appears. Every key passed to
             // AddSchemaInContainer names a tab, so changing a key changes the emitted schema.
-            SchemaContainers schemaWebhookOptionsContainer = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers schemaWebhookOptionsContainer = new SchemaContainers(ContainerType.tab);
 
             // Add Schema for Basic Webhook options
             //--------------------------------------
@@ -67,16 +68,16 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
             // requirement along with the field when the section is inherited.
             basicOptionsTab.AddRange(
             [
-                new SchemaInputAttrMsgs("WebClientURL", FieldType.TEXT, "Web Client URL", "Embed a link to the signaling Monitor View. Enter the URL to this Gallerel instance (NOTE: Do not use 'localhost')",
-                        new AttributeShowRequiredOnCheckbox { NgRequired = "true", NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = "Web Client URL is required" }),
+                new SchemaInputAttrMsgs("WebClientURL", FieldType.text, "Web Client URL", "Embed a link to the signaling Monitor View. Enter the URL to this Gallerel instance (NOTE: Do not use 'localhost')",
+                        new AttributeShowRequiredOnCheckbox("") { NgRequired = "true", NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = "Web Client URL is required" }),
 
-                new SchemaInputAttrMsgs("URL", FieldType.TEXT, "URL", "The URL to the Webhook in use to send alarms to",
-                        new AttributeShowRequiredOnCheckbox { NgRequired = "true", NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = "URL is required" }),
+                new SchemaInputAttrMsgs("URL", FieldType.text, "URL", "The URL to the Webhook in use to send alarms to",
+                        new AttributeShowRequiredOnCheckbox("") { NgRequired = "true", NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = "URL is required" }),
 
-                new SchemaInputAttrMsgs("Compress", FieldType.CHECKBOX, "Compress Body", "When checked, the body for the alarm is sent in compressed format", new AttributeShowOnCheckbox("") { NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = string.Empty }),
+                new SchemaInputAttrMsgs("Compress", FieldType.checkbox, "Compress Body", "When checked, the body for the alarm is sent in compressed format", new AttributeShowOnCheckbox("") { NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = string.Empty }),
 
-                new SchemaInputAttrMsgs("TestURL", FieldType.TEXT, "Test URL", "The URL in use to test the Webhook",
-                        new AttributeShowRequiredOnCheckbox { NgRequired = "true", NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = string.Empty }),
+                new SchemaInputAttrMsgs("TestURL", FieldType.text, "Test URL", "The URL in use to test the Webhook",
+                        new AttributeShowRequiredOnCheckbox("") { NgRequired = "true", NgShow = showOnCheckbox.NgShow }, new MessageRequired { Required = string.Empty }),
 
                 new SchemaRepeatAttr("HTTPHeaders", "HTTP Headers", "List of HTTP headers", BaseSchemaJsonHelper.RepeatHTTPHeadersSchema(), new HTTPHeader {Key = string.Empty, Value = string.Empty, Enabled = true }, showOnCheckbox)
             ]);
@@ -92,37 +93,37 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
             List<ISchema> advancedOptionsTab = GetOverrideCheckbox("MonitoringState", "Monitoring state", out showOnCheckbox);
 
             advancedOptionsTab.Add(
-                new SchemaInputAttr("AlarmTriggerType", FieldType.CHECKBOX,
+                new SchemaInputAttr("AlarmTriggerType", FieldType.checkbox,
                     "<span><i class=\"far fa-fw fa-bolt text-warning\" title=\"OK\"></i></span> Trigger on changed Resource state",
                     "When checked, trigger an Alarm when any Resource changes its state. Otherwise, trigger an Alarm when the Monitor View changes its monitoring state",
                     showOnCheckbox));
 
             advancedOptionsTab.Add(
-                new SchemaInputAttrMsgs("SendOnOK", FieldType.CHECKBOX,
+                new SchemaInputAttrMsgs("SendOnOK", FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-check text-success\" title=\"OK\"></i></span> Send Alarm on OK",
                 "When checked, send alarms to the e-mail recipients for Monitor Views changing its state to the 'OK' state",
                 showOnCheckbox, new MessageRequired()));
 
             advancedOptionsTab.Add(
-                new SchemaInputAttrMsgs("SendOnWarning", FieldType.CHECKBOX,
+                new SchemaInputAttrMsgs("SendOnWarning", FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-triangle-exclamation text-warning\" title=\"Warning\"></i></span> Send Alarm on Warning",
                 "When checked, send alarms to the e-mail recipients for Monitor Views changing its state to the 'Warning' state",
                 showOnCheckbox, new MessageRequired()));
 
             advancedOptionsTab.Add(
-                new SchemaInputAttrMsgs("SendOnError", FieldType.CHECKBOX,
+                new SchemaInputAttrMsgs("SendOnError", FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-circle-xmark text-danger\" title=\"Error\"></i></span> Send Alarm on Error",
                 "When checked, send alarms to the e-mail recipients for Monitor Views changing its state to the 'Error' state",
                 showOnCheckbox, new MessageRequired()));
 
             advancedOptionsTab.Add(
-                new SchemaInputAttrMsgs("SendOnUnavailable", FieldType.CHECKBOX,
+                new SchemaInputAttrMsgs("SendOnUnavailable", FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-octagon-xmark text-secondary\" title=\"Unvailable\"></i></span> Send Alarm on Unavailable",
                 "When checked, send alarms to the e-mail recipients for Monitor Views changing its state to the 'Unavailable' state",
                 showOnCheckbox, new MessageRequired()));
 
             advancedOptionsTab.Add(
-               new SchemaInputAttrMsgs("SendOnSourceError", FieldType.CHECKBOX,
+               new SchemaInputAttrMsgs("SendOnSourceError", FieldType.checkbox,
                "<span><i class=\"far fa-fw fa-hexagon-xmark text-dark\" title=\"Connection Error\"></i></span> Send Alarm on Connection Error",
                "When checked, send alarms to the e-mail recipients for Monitor Views changing its state to the 'Connection Error' state",
                showOnCheckbox, new MessageRequired()));
@@ -139,27 +140,27 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
 
             authenticationTab.AddRange(
             [
-                new SchemaInputAttr("Authentication.Enabled", FieldType.CHECKBOX, "Enable Authentication", "Check when the SMTP server requires authentication to process requests.", showOnCheckbox),
+                new SchemaInputAttr("Authentication.Enabled", FieldType.checkbox, "Enable Authentication", "Check when the SMTP server requires authentication to process requests.", showOnCheckbox),
 
                 new SchemaSelectAttr("Authentication.Type", "Authentication Type", "Choose authentication type", "(key) as value for (key,value) in $AutoField.values.AuthenticationTypes",
                     new AttributeShowOnCheckbox($"Authentication.Enabled && {showOnCheckbox.NgShow}")),
 
-                new SchemaInputAttrMsgs("Authentication.Username", FieldType.TEXT, "Username", "Basic authentication username",
+                new SchemaInputAttrMsgs("Authentication.Username", FieldType.text, "Username", "Basic authentication username",
                     new AttributeShowOnSelect("Authentication.Type", $"'basic' && {showOnCheckbox.NgShow} && $AutoField.this.Authentication.Enabled"), new MessageRequired { Required = "Username is required" }),
 
-                new SchemaInputAttrMsgs("Authentication.Password", FieldType.PASSWORD, "Password", "Basic authentication password",
+                new SchemaInputAttrMsgs("Authentication.Password", FieldType.password, "Password", "Basic authentication password",
                     new AttributeShowOnSelect("Authentication.Type", $"'basic' && {showOnCheckbox.NgShow} && $AutoField.this.Authentication.Enabled"), new MessageRequired { Required = "Password is required" }),
 
-                new SchemaInputAttrMsgs("Authentication.ClientId", FieldType.TEXT, "Client ID", "Client ID for OAuth2 authentication",
+                new SchemaInputAttrMsgs("Authentication.ClientId", FieldType.text, "Client ID", "Client ID for OAuth2 authentication",
                     new AttributeShowOnSelect("Authentication.Type", $"'client_credentials' && {showOnCheckbox.NgShow} && $AutoField.this.Authentication.Enabled"), new MessageRequired { Required = "Client ID is required" }),
 
-                new SchemaInputAttrMsgs("Authentication.ClientSecret", FieldType.PASSWORD, "Client Secret", "Client Secret for OAuth2 authentication",
+                new SchemaInputAttrMsgs("Authentication.ClientSecret", FieldType.password, "Client Secret", "Client Secret for OAuth2 authentication",
                     new AttributeShowOnSelect("Authentication.Type", $"'client_credentials' && {showOnCheckbox.NgShow} && $AutoField.this.Authentication.Enabled"), new MessageRequired { Required = "Client Secret is required" }),
 
-                new SchemaInputAttrMsgs("Authentication.OpenIdEndpointConfiguration", FieldType.TEXT, "OpenID Endpoint Configuration", "Endpoint Configuration for OAuth2 authentication",
+                new SchemaInputAttrMsgs("Authentication.OpenIdEndpointConfiguration", FieldType.text, "OpenID Endpoint Configuration", "Endpoint Configuration for OAuth2 authentication",
                     new AttributeShowOnSelect("Authentication.Type", $"'client_credentials' && {showOnCheckbox.NgShow} && $AutoField.this.Authentication.Enabled"), new MessageRequired { Required = "OpenID Endpoint Configuration is required" }),
 
-                new SchemaInputAttrMsgs("Authentication.Scope", FieldType.TEXT, "Scope", "Scope for OAuth2 authentication. For more than one scope, separate each with a comma.",
+                new SchemaInputAttrMsgs("Authentication.Scope", FieldType.text, "Scope", "Scope for OAuth2 authentication. For more than one scope, separate each with a comma.",
                     new AttributeShowOnSelect("Authentication.Type", $"'client_credentials' && {showOnCheckbox.NgShow} && $AutoField.this.Authentication.Enabled"), new MessageRequired { Required = "Scope is required" })
             ]);
 
@@ -177,7 +178,7 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
                 new SchemaSelectAttr("ProxyMode", "Proxy Mode", "Controls whether webhook calls honor a proxy. 'None' sends traffic directly and is the recommended default for server-to-server webhook traffic. 'System' honors the OS / WPAD / PAC proxy (using Windows credentials for NTLM/Kerberos). 'Custom' uses the proxy URL specified below.",
                     "(key) as value for (key,value) in $AutoField.values.ProxyModes",
                     new AttributeShowOnCheckbox("") { NgShow = showOnCheckbox.NgShow }),
-                new SchemaInputAttrMsgs("ProxyUrl", FieldType.TEXT, "Proxy URL", "Format: http(s)://host:port — e.g. http://proxy.example.com:8080",
+                new SchemaInputAttrMsgs("ProxyUrl", FieldType.text, "Proxy URL", "Format: http(s)://host:port — e.g. http://proxy.example.com:8080",
                     new AttributeShowOnSelect("ProxyMode", $"'Custom' && {showOnCheckbox.NgShow}"), new MessageRequired { Required = "Proxy URL is required when Proxy Mode is Custom" })
             ]);
 
@@ -192,10 +193,10 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
             List<ISchema> recurrenceTab = GetOverrideCheckbox("Recurrence", "Recurrence", out showOnCheckbox);
 
             recurrenceTab.Add(
-                new SchemaInputAttr("AllowRecurrence", FieldType.CHECKBOX, "Enable Recurrence", "Configure the recurrence for redistributing alarms", showOnCheckbox));
+                new SchemaInputAttr("AllowRecurrence", FieldType.checkbox, "Enable Recurrence", "Configure the recurrence for redistributing alarms", showOnCheckbox));
 
             recurrenceTab.Add(
-                new SchemaInputAttr("Recurrence.TimeInterval", FieldType.TEXT, "", "", showOnCheckbox));
+                new SchemaInputAttr("Recurrence.TimeInterval", FieldType.text, "", "", showOnCheckbox));
 
             return recurrenceTab;
         }
@@ -220,7 +221,7 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
             // "Override{optName}Options" as well as the expression that points at it.
             return
             [
-                new SchemaInputAttr($"Override{optName}Options", FieldType.CHECKBOX, $"Override {optTitle} options", $"When checked, allows configuration of this section. When unchecked, inherits the options for this section from the default Webhook plugin",
+                new SchemaInputAttr($"Override{optName}Options", FieldType.checkbox, $"Override {optTitle} options", $"When checked, allows configuration of this section. When unchecked, inherits the options for this section from the default Webhook plugin",
             new AttributeShowOnCheckbox("") { NgShow = $"!isDefaultAlarmPlugin" }),
             ];
         }

@@ -32,7 +32,7 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
             };
 
             // Each AddSchemaInContainer call below becomes one tab, in the order added.
-            var schemaContainer = new SchemaContainers(ContainerType.Tabs); // Contains all schemas for the plugin
+            var schemaContainer = new SchemaContainers(ContainerType.tab); // Contains all schemas for the plugin
 
             // The second argument is raw HTML used as the tab title; the icon markup is rendered
             // by the portal, so quotes must stay escaped.
@@ -61,13 +61,13 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
             List<ISchema> schemaContainersWebhookOptions =
             [
                 new SchemaInputAttrMsgs("URL",
-                    FieldType.Text,
+                    FieldType.text,
                     "Override the default URL",
                     "The URL to the Webhook in use for this Monitor View to send alarms to. Leave this field empty to use the default value.",
                     new AttributeRequired { Required = false },
                     new MessageRequired { Required = string.Empty }),
                 new SchemaInputAttrMsgs("Compress",
-                        FieldType.Checkbox,
+                        FieldType.checkbox,
                         "Override Compress Body",
                         "When checked, the body for the alarm is sent in compressed format. This setting is honoured if the 'Override default URL' property is also set.",
                         new AttributeRequired { Required = false },
@@ -114,7 +114,7 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
 
             // Monitoring state
             schemaContainersAdvancedOptions.Add(new SchemaInputAttrMsgs("SendOnOK",
-                FieldType.Checkbox,
+                FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-check text-success\" title=\"OK\"></i></span> Send Alarm on OK",
                 "When checked, send alarms to the Webhook for Monitor Views changing its state to the 'OK' state",
                 useDefaultSendOn,
@@ -123,28 +123,28 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
             // The same attribute instance is reused for every state checkbox; changing it changes
             // all five.
             schemaContainersAdvancedOptions.Add(new SchemaInputAttrMsgs("SendOnWarning",
-                FieldType.Checkbox,
+                FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-triangle-exclamation text-warning\" title=\"Warning\"></i></span> Send Alarm on Warning",
                 "When checked, send alarms to the Webhook for Monitor Views changing its state to the 'Warning' state",
                 useDefaultSendOn,
                 new MessageRequired()));
 
             schemaContainersAdvancedOptions.Add(new SchemaInputAttrMsgs("SendOnError",
-                FieldType.Checkbox,
+                FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-circle-xmark text-danger\" title=\"Error\"></i></span> Send Alarm on Error",
                 "When checked, send alarms to the Webhook for Monitor Views changing its state to the 'Error' state",
                 useDefaultSendOn,
                 new MessageRequired()));
 
             schemaContainersAdvancedOptions.Add(new SchemaInputAttrMsgs("SendOnUnavailable",
-                FieldType.Checkbox,
+                FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-octagon-xmark text-secondary\" title=\"Unvailable\"></i></span> Send Alarm on Unavailable",
                 "When checked, send alarms to the Webhook for Monitor Views changing its state to the 'Unavailable' state",
                 useDefaultSendOn,
                 new MessageRequired()));
 
             schemaContainersAdvancedOptions.Add(new SchemaInputAttrMsgs("SendOnSourceError",
-                FieldType.Checkbox,
+                FieldType.checkbox,
                 "<span><i class=\"far fa-fw fa-hexagon-xmark text-dark\" title=\"Connection Error\"></i></span> Send Alarm on Connection Error",
                 "When checked, send alarms to the Webhook for Monitor Views changing its state to the 'Connection Error' state",
                 useDefaultSendOn,
@@ -176,14 +176,14 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
 
                 // Basic Authentication - conditionally shown
                 new SchemaInputAttrMsgs("Authentication.Username",
-                    FieldType.Text,
+                    FieldType.text,
                     "Username",
                     "Basic authentication username",
                     new AttributeShowOnSelect("Authentication.Type", "'basic' && $AutoField.this.Authentication.Enabled"),
                     new MessageRequired { Required = "Username is required" }),
 
                 new SchemaInputAttrMsgs("Authentication.Password",
-                    FieldType.TextPassword,
+                    FieldType.password,
                     "Password",
                     "Basic authentication password",
                     new AttributeShowOnSelect("Authentication.Type", "'basic' && $AutoField.this.Authentication.Enabled"),
@@ -191,21 +191,21 @@ namespace Gallerel.Plugin.Alarm.Webhook.Helpers
 
                 // OpenID Authentication - conditionally shown
                 new SchemaInputAttrMsgs("Authentication.ClientId",
-                    FieldType.Text,
+                    FieldType.text,
                     "Client ID",
                     "Client ID for OpenID authentication",
                     new AttributeShowOnSelect("Authentication.Type", "'client_credentials' && $AutoField.this.Authentication.Enabled"),
                     new MessageRequired { Required = "Client ID is required" }),
 
                 new SchemaInputAttrMsgs("Authentication.ClientSecret",
-                    FieldType.TextPassword,
+                    FieldType.password,
                     "Client Secret",
                     "Client Secret for OpenID authentication",
                     new AttributeShowOnSelect("Authentication.Type", "'client_credentials' && $AutoField.this.Authentication.Enabled"),
                     new MessageRequired { Required = "Client Secret is required" }),
 
                 new SchemaInputAttrMsgs("Authentication.OpenIdEndpointConfiguration",
-                    FieldType.Text,
+                    FieldType.text,
                     "OpenID Endpoint Configuration",
                     "Endpoint Configuration for OpenID authentication",
                     new AttributeShowOnSelect("Authentication.Type", "'client_credentials' && $AutoField.this.Authentication.Enabled"),

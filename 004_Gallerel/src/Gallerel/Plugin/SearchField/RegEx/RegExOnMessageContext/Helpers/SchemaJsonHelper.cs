@@ -19,9 +19,9 @@ namespace Gallerel.Plugin.SearchField.RegEx.RegExOnMessageContext.Helpers
 
                 schema = new List<ISchema>()
                 {                        
-                    new SchemaInput("RegEx", FieldType.TextArea, "RegEx", "The regular expression to use on the context key for data extraction"),
+                    new SchemaInput("RegEx", FieldType.textarea, "RegEx", "The regular expression to use on the context key for data extraction"),
 
-                    new SchemaInput("Key", FieldType.Text, "Context key", "The name of the context key (case sensitive) the regular expression uses")
+                    new SchemaInput("Key", FieldType.text, "Context key", "The name of the context key (case sensitive) the regular expression uses")
                 }
             };
 

@@ -21,15 +21,15 @@ namespace Gallerel.Plugin.SearchField.RegEx.RegExOnMessageContextWithCapturingGr
 
                 schema = new List<ISchema>()
                 {                        
-                    new SchemaInput("RegEx", FieldType.TextArea, "Expression", "RegEx expression used to extract data from the message body"),
+                    new SchemaInput("RegEx", FieldType.textarea, "Expression", "RegEx expression used to extract data from the message body"),
 
-                    new SchemaInput("RegExGroups", FieldType.Text, "RegEx groups", "RegEx group, leave empty to take all group(s) (1,3,4,5,6 or 1,3-6 or named groups value1,value2)"),
+                    new SchemaInput("RegExGroups", FieldType.text, "RegEx groups", "RegEx group, leave empty to take all group(s) (1,3,4,5,6 or 1,3-6 or named groups value1,value2)"),
 
-                    new SchemaInput("RegExGlobal", FieldType.Checkbox, "Global", "Don't return after first match"),
+                    new SchemaInput("RegExGlobal", FieldType.checkbox, "Global", "Don't return after first match"),
 
-                    new SchemaInput("RegExMultiLine", FieldType.Checkbox, "Multi line", "^ and $ match start/end of line"),
+                    new SchemaInput("RegExMultiLine", FieldType.checkbox, "Multi line", "^ and $ match start/end of line"),
 
-                    new SchemaInput("Key", FieldType.Text, "Context key", "The name of the context key (case sensitive) the regular expression uses")
+                    new SchemaInput("Key", FieldType.text, "Context key", "The name of the context key (case sensitive) the regular expression uses")
                 }
             };
 
