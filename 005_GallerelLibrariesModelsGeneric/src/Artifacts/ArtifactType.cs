@@ -12,6 +12,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		WebApplication,
 		Database,
 		MicrosoftSqlServerDatabase,
-		Service
+		Service,
+		CONFIGURATION
 	}
 }

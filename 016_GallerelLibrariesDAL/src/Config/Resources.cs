@@ -1017,6 +1017,9 @@ namespace Gallerel.Libraries.DAL.Config
             None = 0,
             Edited = 1 << 0,
             AddedToMonitorView = 1 << 1,
+            ChangedStatus = 1 << 2,
+            changed = ChangedStatus,
+            AutoHealed = 1 << 3,
         }
 
 

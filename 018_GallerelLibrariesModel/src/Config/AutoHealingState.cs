@@ -12,6 +12,7 @@ namespace Gallerel.Libraries.Model.Config
         IDLE = 0,
         PENDING = 1,
         SUCCESFUL = 2,
-        ERROR = 3
+        ERROR = 3,
+        Executing = 4
     }
 }

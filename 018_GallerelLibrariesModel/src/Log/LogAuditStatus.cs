@@ -23,5 +23,8 @@ namespace Gallerel.Libraries.Model.Log
         Error = Failed,
         ErrorOccurred = Failed,
         Failure = Failed,
+        Unknown = 4,
+        Pending = 5,
+        Warning = 6,
     }
 }

@@ -5,6 +5,7 @@ namespace Gallerel.Libraries.Model.Log
 {
     public enum NotificationType
     {
-        Alarm = 0
+        Alarm = 0,
+        ThreadQueue = 1
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Gallerel.Libraries.AspNetCore;
 
 namespace Gallerel.Agent.Core.Middlewares;
 

@@ -13,6 +13,8 @@ using Gallerel.Libraries.Model.Queries;
 
 namespace Gallerel.Tests.DAL;
 
+using Service = Gallerel.Libraries.Model.Config.Service;
+
 public class DalTests
 {
     private const string ClosedPort = "Data Source=127.0.0.1,1;Connect Timeout=1;ConnectRetryCount=0;TrustServerCertificate=True";

@@ -61,7 +61,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 		public bool MigrateOneSpecificOption(int monitorViewId, Alarm alarm, Guid correlationId, bool forceOverride = false, Alarm? defaultPlugin = null, MonitorView? monitorView = null, AuthenticationConverter? jsonConverter = null)
 		{
 			// Ensure data is set.
-			defaultPlugin ??= _alarmManager.GetDefaultPlugins(tracked: true).FirstOrDefault(p => p.Assembly.PluginGUID == alarm.Assembly.PluginGUID);
+			defaultPlugin ??= _alarmManager.GetDefaultPlugins(true).FirstOrDefault(p => p.Assembly.PluginGUID == alarm.Assembly.PluginGUID);
 
 			monitorView ??= _monitorViewManager.GetAllLightByIds([monitorViewId]).FirstOrDefault();
 
@@ -195,7 +195,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 			// view.
 			var alarms = _alarmManager.GetAllSpecificOptions(100, 1, monitorViewId, onlyNotMigrated);
 
-			defaultPlugins ??= _alarmManager.GetDefaultPlugins(tracked: true);
+			defaultPlugins ??= _alarmManager.GetDefaultPlugins(true);
 
 			// The view id comes from each returned pair. No view is passed on, so each alarm looks
 			// its view up again.
@@ -223,7 +223,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 			// Holds the current batch
 			var batch = new List<(int monitorViewId, Alarm alarm)>(); 
 
-			var defaultPlugins = _alarmManager.GetDefaultPlugins(tracked: true);
+			var defaultPlugins = _alarmManager.GetDefaultPlugins(true);
 
 			do
 			{
@@ -298,7 +298,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 					// A state-match trigger forces the monitoring-state override even when the old
 					// override used the default send-on flags. Those default flags are then
 					// copied, so the behaviour stays the same.
-					var migrateSpecificSendOn = (!preExistingSpecificSettings.UseDefaultSendOn || a.AlarmTriggerType == AlarmTriggerTypes.TriggerOnMonitoringStateMatch);
+					var migrateSpecificSendOn = (!preExistingSpecificSettings.UseDefaultSendOn || a.AlarmTriggerType == AlarmTriggerTypes.MonitorViewState);
 
 					if (migrateSpecificSendOn)
 					{
@@ -412,7 +412,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 					// Triggered by split-by-resource not defaulted, event-log send flags not
 					// defaulted, or a state-match trigger. Each value falls back to the default
 					// plugin's when its UseDefault flag is set.
-					var migrateSpecificSendOn = (!preExistingSpecificSettings.UseDefaultSplitByResource || !preExistingSpecificSettings.UseDefaultSendOnForEventLog || a.AlarmTriggerType == AlarmTriggerTypes.TriggerOnMonitoringStateMatch);
+					var migrateSpecificSendOn = (!preExistingSpecificSettings.UseDefaultSplitByResource || !preExistingSpecificSettings.UseDefaultSendOnForEventLog || a.AlarmTriggerType == AlarmTriggerTypes.MonitorViewState);
 
 					// Specific MonitorState & SendOn overrides
 					if (migrateSpecificSendOn)
@@ -568,7 +568,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 			}
 
 			// AlarmTriggerType override
-			if (a.AlarmTriggerType == AlarmTriggerTypes.TriggerOnMonitoringStateMatch)
+			if (a.AlarmTriggerType == AlarmTriggerTypes.MonitorViewState)
 			{
 				migrate = true;
 				specificSettings.OverrideMonitoringStateOptions = true;
@@ -632,7 +632,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 			}
 
 			// AlarmTriggerType override
-			if (a.AlarmTriggerType == AlarmTriggerTypes.TriggerOnMonitoringStateMatch)
+			if (a.AlarmTriggerType == AlarmTriggerTypes.MonitorViewState)
 			{
 				migrate = true;
 

@@ -61,6 +61,7 @@ namespace Gallerel.Libraries.Plugins.Core.Alarms.Models
         /// </summary>
         OK,
         Warning,
-        Error
+        Error,
+        BLOCKED
     }
 }

@@ -10,7 +10,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Gallerel.Agent.Core;
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.AspNetCore.Controllers;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Common.Generic;
@@ -74,13 +73,13 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                 // alone is returned as the 400.
                 if (alarm == null)
                 {
-                    var badRequest = ApiCollectionHelper.GetApiCollection(400, "Bad Request, Parameter alarm must be set as an Alarm object", null);
+                    var badRequest = ApiCollectionHelper.GetApiCollection(400, "Bad Request, Parameter alarm must be set as an Alarm object");
                     return BadRequest(badRequest);
                 }
 
                 if (!alarm.AlarmId.HasValue)
                 {
-                    var badRequestAlarmId = ApiCollectionHelper.GetApiCollection(400, "Bad Request, Parameter alarm must be set as an Alarm object with an AlarmId", null);
+                    var badRequestAlarmId = ApiCollectionHelper.GetApiCollection(400, "Bad Request, Parameter alarm must be set as an Alarm object with an AlarmId");
                     return BadRequest(badRequestAlarmId);
                 }
 
@@ -88,7 +87,7 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                 // error. IsDefined turns it away here, before the plugin is called.
                 if (!Enum.IsDefined(typeof(MonitorStatusCode), status))
                 {
-                    var badRequestStatusCode = ApiCollectionHelper.GetApiCollection(400, "Bad Request, Parameter status must be set to a correct MonitorStatusCode Enum value", null);
+                    var badRequestStatusCode = ApiCollectionHelper.GetApiCollection(400, "Bad Request, Parameter status must be set to a correct MonitorStatusCode Enum value");
                     return BadRequest(badRequestStatusCode);
                 }
 
@@ -191,13 +190,13 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                             new Libraries.Models.Generic.Mustache.Fields.Field()
                             {
                                 Name = "alarm",
-                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.STRING,
+                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.String,
                                 Description = "alarm is the Alarm object",
                             },
                             new Libraries.Models.Generic.Mustache.Fields.Field()
                             {
                                 Name = "status",
-                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.INT,
+                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.Int,
                                 Description = "status is a int of enum MonitorStatusCode OK = 0, WARNING = 1, ERROR = 2, UNAVAILABLE = 3, CONNECTION_ERROR = 4",
                             }
                         }
@@ -217,13 +216,13 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                             new Libraries.Models.Generic.Mustache.Fields.Field()
                             {
                                 Name = "sourceId",
-                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.INT,
+                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.Int,
                                 Description = "The id of the Monitoring Agent in this action",
                             },
                             new Libraries.Models.Generic.Mustache.Fields.Field()
                             {
                                 Name = "timeout",
-                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.INT,
+                                FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.Int,
                                 Description = "The number of seconds to wait for the synchronization to complete or leave it to run in the background",
                             }
                         }
@@ -407,7 +406,7 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                 // no record at all.
                 if (agent == null || !agent.MonitorAgentId.HasValue)
                 {
-                    var notFoundResponse = ApiCollectionHelper.GetApiCollection(404, $"Not Found,The specified MonitorAgentId '{monitorAgentDto.monitorAgentId}' does not exist", null);
+                    var notFoundResponse = ApiCollectionHelper.GetApiCollection(404, $"Not Found,The specified MonitorAgentId '{monitorAgentDto.monitorAgentId}' does not exist");
                     return NotFound(notFoundResponse);
                 }
 
@@ -415,7 +414,7 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                 // 400 rather than 404.
                 if (agent.IsDeleted)
                 {
-                    var badRequestAgent = ApiCollectionHelper.GetApiCollection(400, "Bad Request, The Monitoring Agent " + agent.Name + " is deleted", null);
+                    var badRequestAgent = ApiCollectionHelper.GetApiCollection(400, "Bad Request, The Monitoring Agent " + agent.Name + " is deleted");
                     return BadRequest(badRequestAgent);
                 }
 
@@ -427,7 +426,7 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                 if (!status.Item1)
                 {
                     // Disabled
-                    var monitoringBackgroundServiceDisabled = ApiCollectionHelper.GetApiCollection(400, $"Monitoring is paused, The Gallerel Monitoring Service has paused synchronization with Monitoring Agent with Id '{monitorAgentDto.monitorAgentId}'", null);
+                    var monitoringBackgroundServiceDisabled = ApiCollectionHelper.GetApiCollection(400, $"Monitoring is paused, The Gallerel Monitoring Service has paused synchronization with Monitoring Agent with Id '{monitorAgentDto.monitorAgentId}'");
                     return BadRequest(monitoringBackgroundServiceDisabled);
                 }
 
@@ -491,7 +490,7 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
             {
                 // The response error is built without the exception. The exception details go only
                 // to the log line below.
-                var apiCollection = ApiCollectionHelper.GetApiCollection(500, "Failed to migrate specific options", null);
+                var apiCollection = ApiCollectionHelper.GetApiCollection(500, "Failed to migrate specific options");
                 _logger.LogError(ex, "Uri: '{MonitoringService_MigrateSpecificOptions_RequestUri}', {MonitoringService_MigrateSpecificOptions_ErrorMessage}", HttpContext.GetRequestUriString(), apiCollection.Collection.Error!.Message);
                 return StatusCode(500, apiCollection);
             }
@@ -531,7 +530,7 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
             {
                 // The response error is built without the exception. The exception details go only
                 // to the log line below.
-                var apiCollection = ApiCollectionHelper.GetApiCollection(500, "Failed to migrate specific options", null);
+                var apiCollection = ApiCollectionHelper.GetApiCollection(500, "Failed to migrate specific options");
                 _logger.LogError(ex, "Uri: '{MonitoringService_MigrateSpecificOptions_RequestUri}', {MonitoringService_MigrateSpecificOptions_ErrorMessage}", HttpContext.GetRequestUriString(), apiCollection.Collection.Error!.Message);
                 return StatusCode(500, apiCollection);
             }

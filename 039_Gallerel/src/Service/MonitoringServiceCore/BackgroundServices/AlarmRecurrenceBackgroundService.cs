@@ -70,7 +70,7 @@ public class AlarmRecurrenceBackgroundService(ILogger<AlarmRecurrenceBackgroundS
     // Do not need to run each minute
     if (DateTime.UtcNow >= _nextCheckAlarmQueue)
     {
-      var logAuditHelper = new LogAuditHelper("Monitoring Service", "Alarm Recurence Worker")
+      var logAuditHelper = new LogAuditHelper("Monitoring Service", "Alarm Recurence Worker", null)
       {
         CorrelationId = SequentialGuid.NewSequentialGuid()
       };

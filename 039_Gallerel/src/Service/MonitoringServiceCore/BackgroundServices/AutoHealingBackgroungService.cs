@@ -27,7 +27,7 @@ public class AutoHealingBackgroungService(ILogger<AutoHealingBackgroungService> 
   {
     // A new correlation id per tick keeps each run's audit entries grouped apart from earlier
     // runs.
-    var logAuditHelper = new LogAuditHelper("Monitoring Service", "Auto Healing Worker")
+    var logAuditHelper = new LogAuditHelper("Monitoring Service", "Auto Healing Worker", null)
     {
       CorrelationId = SequentialGuid.NewSequentialGuid()
     };

@@ -115,7 +115,7 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
     {
       using var scope = _serviceScopeFactory.CreateScope();
       // One correlation id per tick is shared by all four cleanups below.
-      var logAuditHelper = new LogAuditHelper("Monitoring Service", "Database Cleanup Worker")
+      var logAuditHelper = new LogAuditHelper("Monitoring Service", "Database Cleanup Worker", null)
       {
         CorrelationId = SequentialGuid.NewSequentialGuid()
       };
@@ -193,7 +193,7 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
       }
 
       message = $"Starting the cleanup of Monitor Events older than {daysToKeepMonitorEvents} days from {logDatabases.Count} Log Databases.";
-      auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Informational));
+      auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Information));
 
       foreach (var logDatabase in logDatabases)
       {
@@ -226,7 +226,7 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
       // Written after the loop even when some databases failed or were skipped.
       message = "The cleanup of old Monitor Events ran to completion";
 
-      auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Success, LogAuditLevel.Informational));
+      auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Succeeded, LogAuditLevel.Information));
     }
     catch (Exception ex)
     {
@@ -254,7 +254,7 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
         logAuditHelper.StartTimer();
 
         message = $"Start cleanup of old Monitoring Agent backup configurations";
-        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Informational));
+        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Information));
         var monitorAgentConfigurationBackupManager = scope.ServiceProvider.GetRequiredService<MonitorAgentConfigurationBackupManager>();
 
         // Cleanup old Monitoring Agent backup configurations.
@@ -262,7 +262,7 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
 
         message = "The cleanup of old Monitoring Agent backup configurations ran to completion";
 
-        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Success, LogAuditLevel.Informational));
+        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Succeeded, LogAuditLevel.Information));
       }
     }
     catch (Exception ex)
@@ -289,7 +289,7 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
         logAuditHelper.StartTimer();
 
         message = $"Start cleanup of Resources deleted more than {DaysToKeepDeletedResources} days ago";
-        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Informational));
+        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Information));
         // PurgeStaleDeleted receives the 90-day retention and this tick's correlation id.
         var resourceManager = scope.ServiceProvider.GetRequiredService<ResourceManager>();
 
@@ -298,7 +298,7 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
 
         message = $"The cleanup of Resources deleted more than {DaysToKeepDeletedResources} days ago ran to completion";
 
-        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Success, LogAuditLevel.Informational));
+        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Succeeded, LogAuditLevel.Information));
       }
     }
     catch (Exception ex)
@@ -327,13 +327,13 @@ public class DatabaseCleanupBackgroundService(ILogger<DatabaseCleanupBackgroundS
         logAuditHelper.StartTimer();
 
         message = $"Start cleanup of old Monitoring View History Events";
-        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Informational));
+        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Unknown, LogAuditLevel.Information));
 
         // Cleanup old Monitoring View Status History events.
         monitorViewManager.CleanupStatusHistory((Guid)logAuditHelper.CorrelationId);
 
         message = "The cleanup of old Monitor View History Events ran to completion";
-        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Success, LogAuditLevel.Informational));
+        auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Succeeded, LogAuditLevel.Information));
       }
     }
     catch (Exception ex)

@@ -34,7 +34,7 @@ public class NotifierBackgroundService : AgentBackgroundService<ConnectionString
     protected override Task DoWorkAsync(ConnectionStringsSettingsModel settings, CancellationToken stoppingToken)
     {
         var correlationId = SequentialGuid.NewSequentialGuid();
-        var logAuditHelper = new LogAuditHelper("Monitoring Service", "Source Synchronizer Worker")
+        var logAuditHelper = new LogAuditHelper("Monitoring Service", "Source Synchronizer Worker", null)
         {
             CorrelationId = correlationId
         };
@@ -60,7 +60,7 @@ public class NotifierBackgroundService : AgentBackgroundService<ConnectionString
                 
                 // The success log is created to read Duration but is saved only when the run is
                 // slow; a normal run leaves just the logger entry.
-                var log = logAuditHelper.CreateLog(string.Empty, LogAuditStatus.Success, LogAuditLevel.Informational);
+                var log = logAuditHelper.CreateLog(string.Empty, LogAuditStatus.Succeeded, LogAuditLevel.Information);
 
                 // Log warning if more than 30 seconds.
                 if (log.Duration > 30000)

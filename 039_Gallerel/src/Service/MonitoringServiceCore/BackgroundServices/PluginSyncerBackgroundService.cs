@@ -32,7 +32,7 @@ public class PluginSyncerBackgroundService : AgentBackgroundService<ConnectionSt
     {
         try
         {
-            var logAuditHelper = new LogAuditHelper("Monitoring Service", "Plugin Checker Worker")
+            var logAuditHelper = new LogAuditHelper("Monitoring Service", "Plugin Checker Worker", null)
             {
                 CorrelationId = SequentialGuid.NewSequentialGuid()
             };

@@ -130,14 +130,14 @@ public class SourceConfigurationBackupBackgroundService : AgentBackgroundService
         {
             logAuditHelper.StartTimer();
             operation = $"Start cleanup of {target}";
-            auditManager.Save(logAuditHelper.CreateLog(operation, LogAuditStatus.Pending, LogAuditLevel.Informational));
+            auditManager.Save(logAuditHelper.CreateLog(operation, LogAuditStatus.Pending, LogAuditLevel.Information));
 
             // The manager fills RemovedCount and PinnedRemovedCount on result, and both the
             // success and the failure messages read them.
             monitorAgentConfigurationBackupManager.CleanupSupersededVersions(result);
 
             operation = $"Cleanup {result.RemovedCount} {target}{DescribePinned(result)}";
-            auditManager.Save(logAuditHelper.CreateLog(operation, LogAuditStatus.Success, LogAuditLevel.Informational));
+            auditManager.Save(logAuditHelper.CreateLog(operation, LogAuditStatus.Succeeded, LogAuditLevel.Information));
         }
         catch (Exception ex)
         {
@@ -149,7 +149,7 @@ public class SourceConfigurationBackupBackgroundService : AgentBackgroundService
 
     protected override async Task DoWorkAsync(ConnectionStringsSettingsModel settings, CancellationToken stoppingToken)
     {
-        var logAuditHelper = new LogAuditHelper("Monitoring Service", "Source Configuration Backup Worker")
+        var logAuditHelper = new LogAuditHelper("Monitoring Service", "Source Configuration Backup Worker", null)
         {
             CorrelationId = SequentialGuid.NewSequentialGuid()
         };
@@ -192,7 +192,7 @@ public class SourceConfigurationBackupBackgroundService : AgentBackgroundService
                 _logger.LogError(ex, operation);
                 var auditText = ServiceFailureAuditText.For(
                     "Backup of the agent configurations",
-                    resource: string.Empty,
+                    configuration: string.Empty,
                     ex,
                     "Monitoring Service");
                 auditManager.Save(logAuditHelper.CreateLog(auditText, LogAuditStatus.Failure, LogAuditLevel.Critical));

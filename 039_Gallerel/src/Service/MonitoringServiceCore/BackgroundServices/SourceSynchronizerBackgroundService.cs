@@ -82,7 +82,7 @@ namespace Gallerel.Service.MonitoringServiceCore.BackgroundServices
                 {
                     var monitorAgentManager = scope.ServiceProvider.GetRequiredService<MonitorAgentManager>();
                     // Get all Monitoring Agents for current instance and for all Agents
-                    var monitorAgents = monitorAgentManager.GetAllActive(-1);
+                    var monitorAgents = monitorAgentManager.GetAllActive(-1, -1);
 
                     // Remove agents that no longer exist
                     var sourceETagHelper = scope.ServiceProvider.GetRequiredService<SourceETagHelper>();
@@ -135,7 +135,7 @@ namespace Gallerel.Service.MonitoringServiceCore.BackgroundServices
                             var correlationId = SequentialGuid.NewSequentialGuid();
                             monitorAgentManager.Save(monitorAgent, correlationId);
 
-                            var loggAuditHelper = new LogAuditHelper("Monitoring Service", "Source Synchronizer Worker")
+                            var loggAuditHelper = new LogAuditHelper("Monitoring Service", "Source Synchronizer Worker", null)
                             {
                                 CorrelationId = correlationId
                             };
@@ -262,7 +262,7 @@ namespace Gallerel.Service.MonitoringServiceCore.BackgroundServices
             {
                 // Each run gets a fresh correlation id, shared by its audit entries.
                 var cID = SequentialGuid.NewSequentialGuid();
-                var loggAuditHelper = new LogAuditHelper("Monitoring Service", "Source Synchronizer Worker")
+                var loggAuditHelper = new LogAuditHelper("Monitoring Service", "Source Synchronizer Worker", null)
                 {
                     CorrelationId = cID
                 };

@@ -490,7 +490,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Helpers
                     Name = customMetaData.Name,
                     Description = customMetaData.Description,
                     WebSite = customMetaData.WebSite,
-                    DataType = (Gallerel.Libraries.Plugins.Core.Alarms.Models.CustomMetaDataType)customMetaData.DataType,
+                    DataType = (Gallerel.Libraries.Plugins.Core.Alarms.Models.LightCustomMetaDataType)customMetaData.DataType,
                     CustomValues = customMetaData.CustomValues != null ? customMetaData.CustomValues.Select(x => CreateLightCustomValue(x)).ToList() : new List<LightCustomValue>()
                 };
             }

@@ -25,7 +25,7 @@ public static class AlarmObjectHelper {
         var monitorViews = new List<MonitorView>();
         var resources = new List<Resource>();
 
-        Initialize(ref monitorViews, ref resources, MonitorStatusCode.Error);
+        Initialize(ref monitorViews, ref resources, MonitorStatusCode.ERROR);
 
         return AlarmConvertModelContractHelper.CreateAlarmObject(monitorViews, resources, environment, customerName, version);
     }
@@ -49,7 +49,7 @@ public static class AlarmObjectHelper {
         var monitorViews = new List<MonitorView>();
         var resources = new List<Resource>();
 
-        Initialize(ref monitorViews, ref resources, MonitorStatusCode.SourceError);
+        Initialize(ref monitorViews, ref resources, MonitorStatusCode.CONNECTION_ERROR);
 
         return AlarmConvertModelContractHelper.CreateAlarmObject(monitorViews, resources, environment, customerName, version);
     }
@@ -62,7 +62,7 @@ public static class AlarmObjectHelper {
         var monitorViews = new List<MonitorView>();
         var resources = new List<Resource>();
 
-        Initialize(ref monitorViews, ref resources, MonitorStatusCode.Unavailable);
+        Initialize(ref monitorViews, ref resources, MonitorStatusCode.UNAVAILABLE);
 
         return AlarmConvertModelContractHelper.CreateAlarmObject(monitorViews, resources, environment, customerName, version);
     }
@@ -75,7 +75,7 @@ public static class AlarmObjectHelper {
         var monitorViews = new List<MonitorView>();
         var resources = new List<Resource>();
 
-        Initialize(ref monitorViews, ref resources, MonitorStatusCode.Warning);
+        Initialize(ref monitorViews, ref resources, MonitorStatusCode.WARNING);
 
         return AlarmConvertModelContractHelper.CreateAlarmObject(monitorViews, resources, environment, customerName, version);
     }
@@ -208,18 +208,18 @@ public static class AlarmObjectHelper {
         // Error is the only status that gives the second queue a different status from the
         // requested one. The first queue is Error with 1 250 messages over 1 000, and the second
         // is Warning with 120 over 100.
-        if (statusCode == MonitorStatusCode.Error) {
+        if (statusCode == MonitorStatusCode.ERROR) {
             log1 = "1 250 messages in the queue exceed the error limit of 1 000.";
             log2 = "120 messages in the queue exceed the warning limit of 100, but not the error limit.";
-            secondStatusCode = MonitorStatusCode.Warning;
-        } else if (statusCode == MonitorStatusCode.Warning) {
+            secondStatusCode = MonitorStatusCode.WARNING;
+        } else if (statusCode == MonitorStatusCode.WARNING) {
             log1 = "120 messages in the queue exceed the warning limit of 100, but not the error limit.";
-        } else if (statusCode == MonitorStatusCode.Unavailable) {
+        } else if (statusCode == MonitorStatusCode.UNAVAILABLE) {
             log1 = "Cannot read the queue: access is denied.";
-        } else if (statusCode == MonitorStatusCode.SourceError) {
+        } else if (statusCode == MonitorStatusCode.CONNECTION_ERROR) {
             log1 = "The Monitoring Agent does not answer.";
             log2 = "The Monitoring Agent does not answer.";
-            secondStatusCode = MonitorStatusCode.SourceError;
+            secondStatusCode = MonitorStatusCode.CONNECTION_ERROR;
         }
 
         // Resource 10 always takes the requested status directly, while resource 11 takes

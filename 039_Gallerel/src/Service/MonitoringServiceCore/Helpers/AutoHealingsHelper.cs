@@ -140,7 +140,7 @@ public class AutoHealingsHelper
                                 matchedAutoHealing.UsedAttempts++;
                                 matchedAutoHealing.LastAttempt = currentDateTime;
                                 matchedAutoHealing.ResultMessage = response.Body;
-                                matchedAutoHealing.State = AutoHealingState.Success;
+                                matchedAutoHealing.State = AutoHealingState.SUCCESFUL;
 
                                 _autoHealingManager.Attempt(matchedAutoHealing, logAuditHelper.CorrelationId);
 
@@ -148,14 +148,14 @@ public class AutoHealingsHelper
                                 logger.LogInformation(verboseLevelAuditText);
 
                                 _auditManager.Save(
-                                    logAuditHelper.CreateLog(verboseLevelAuditText));
+                                    logAuditHelper.CreateLog(verboseLevelAuditText, LogAuditStatus.Succeeded, LogAuditLevel.Information));
 
                                 continue;
                             }
 
                             // A null response means the action's Method matched none of the verbs
                             // handled in ExecuteAction.
-                            matchedAutoHealing.State = AutoHealingState.Error;
+                            matchedAutoHealing.State = AutoHealingState.ERROR;
 
                             _autoHealingManager.Attempt(matchedAutoHealing, logAuditHelper.CorrelationId);
 
@@ -163,12 +163,12 @@ public class AutoHealingsHelper
                             logger.LogError(verboseLevelAuditText);
 
                             _auditManager.Save(
-                                logAuditHelper.CreateLog(verboseLevelAuditText, level: LogAuditLevel.Error));
+                                logAuditHelper.CreateLog(verboseLevelAuditText, LogAuditStatus.Failed, LogAuditLevel.Error));
 
                             continue;
                         }
 
-                        matchedAutoHealing.State = AutoHealingState.Error;
+                        matchedAutoHealing.State = AutoHealingState.ERROR;
 
                         _autoHealingManager.Attempt(matchedAutoHealing, logAuditHelper.CorrelationId);
 
@@ -176,7 +176,7 @@ public class AutoHealingsHelper
                         logger.LogError(verboseLevelAuditText);
 
                         _auditManager.Save(
-                            logAuditHelper.CreateLog(verboseLevelAuditText, level: LogAuditLevel.Error));
+                            logAuditHelper.CreateLog(verboseLevelAuditText, LogAuditStatus.Failed, LogAuditLevel.Error));
 
                         continue;
                     }
@@ -185,9 +185,9 @@ public class AutoHealingsHelper
                     // means the exhaustion warning and audit entry are written once per healing,
                     // not on every run. If UsedAttempts has gone past Attempts, this branch never
                     // fires.
-                    if (matchedAutoHealing.UsedAttempts == matchedAutoHealing.Attempts && matchedAutoHealing.State != AutoHealingState.Error)
+                    if (matchedAutoHealing.UsedAttempts == matchedAutoHealing.Attempts && matchedAutoHealing.State != AutoHealingState.ERROR)
                     {
-                        matchedAutoHealing.State = AutoHealingState.Error;
+                        matchedAutoHealing.State = AutoHealingState.ERROR;
 
                         _autoHealingManager.Attempt(matchedAutoHealing, logAuditHelper.CorrelationId);
 

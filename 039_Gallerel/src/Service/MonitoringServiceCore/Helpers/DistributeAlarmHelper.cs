@@ -500,7 +500,7 @@ public class DistributeAlarmHelper
     {
         if (stylesheet != null)
         {
-            if (stylesheet.TemplateType == StylesheetTemplateType.XSL)
+            if (stylesheet.TemplateType == StylesheetTemplateType.XSLT)
             {
                 return new LightStylesheet
                 {
@@ -545,7 +545,7 @@ public class DistributeAlarmHelper
                     AlarmId = alarm.AlarmId,
                     LogDateTime = history.LogDateTime,
                     LogText = history.LogText,
-                    StatusCode = history.StatusCode
+                    StatusCode = (NotificationStatusCode)history.StatusCode
                 };
 
                 // The insert happens before logging, so a logging failure cannot lose the row,
@@ -553,7 +553,7 @@ public class DistributeAlarmHelper
                 _distributedNotificationManager.Insert(distributedNotification, correlationId);
 
                 // Status codes other than these three are stored but not logged.
-                if( history.StatusCode == AlarmHistoryStatusCode.Successful)
+                if( history.StatusCode == AlarmHistoryStatusCode.OK)
                     _logger.LogInformation( logMessage );
                 else if (history.StatusCode == AlarmHistoryStatusCode.Warning)
                     _logger.LogWarning( logMessage );

@@ -411,7 +411,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Helpers
 
                     Resource_Unique_Comparer resourceNameComparer = new();
 
-                    Resource resource = new() { Name = er.Name!, Description = er.Description!, LogText = er.LogText!, StatusCode = er.StatusCode, Category = category!, Application = application!, MonitorAgent = source };
+                    Resource resource = new() { Name = er.Name!, Description = er.Description!, LogText = er.LogText!, StatusCode = (MonitorStatusCode)er.StatusCode, Category = category!, Application = application!, MonitorAgent = source };
 
                     // Duplicates are found using the comparer's own key, not only the name, and
                     // only among resources kept earlier in this loop.
@@ -425,14 +425,14 @@ namespace Gallerel.Service.MonitoringServiceCore.Helpers
                         // The first occurrence stays in the list but is marked failed, and its log
                         // text is replaced by the warning. The later copy gets the same marking
                         // but is never added, so it is dropped.
-                        duplicate.StatusCode = MonitorStatusCode.Failed;
+                        duplicate.StatusCode = MonitorStatusCode.ERROR;
                         duplicate.LogText = message;
                         duplicate.ErrorCode = MonitorConnectionErrorCode.ResourceDuplicates;
 
                         message = $"The response from the Monitoring Agent: '{source.Name}' contains error: Resource duplicates are not allowed, Resource info (Name:'{er.Name}', CategoryId:{er.CategoryId}, ApplicationId:{er.ApplicationId}, Status Code:{er.StatusCode}, Log Text:'{er.LogText}')";
                         _auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Failed, LogAuditLevel.Warning));
 
-                        resource.StatusCode = MonitorStatusCode.Failed;
+                        resource.StatusCode = MonitorStatusCode.ERROR;
                         resource.LogText = message;
                         resource.ErrorCode = MonitorConnectionErrorCode.ResourceDuplicates;
                     }
@@ -749,7 +749,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Helpers
 
                 if (!externalSource.Resources.Any(externalResource => resourceNameComparer.Equals(resource, externalResource)))
                 {
-                    resource.StatusCode = MonitorStatusCode.Failed;
+                    resource.StatusCode = MonitorStatusCode.ERROR;
                     resource.LogText = @"The Resource is no longer included in the response from the Monitoring Agent and is therefore flagged as deleted.";
                     resource.ErrorCode = MonitorConnectionErrorCode.ResourceDeleted;
 

@@ -8,7 +8,6 @@
  * surfaces as an exception, not as an AlarmDistribution.
  */
 using Microsoft.AspNetCore.Authentication;
-using Gallerel.Helpers;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Plugins.Core.Alarms;
@@ -86,10 +85,10 @@ namespace Gallerel.Service.MonitoringServiceCore.Helpers
             // other status, OK included, falls through to the OK sample.
             var alarmObject = status switch
             {
-                MonitorStatusCode.Error => AlarmObjectHelper.GetErrorAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
-                MonitorStatusCode.SourceError => AlarmObjectHelper.GetSourceErrorAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
-                MonitorStatusCode.Unavailable => AlarmObjectHelper.GetUnavailableAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
-                MonitorStatusCode.Warning => AlarmObjectHelper.GetWarningAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
+                MonitorStatusCode.ERROR => AlarmObjectHelper.GetErrorAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
+                MonitorStatusCode.CONNECTION_ERROR => AlarmObjectHelper.GetSourceErrorAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
+                MonitorStatusCode.UNAVAILABLE => AlarmObjectHelper.GetUnavailableAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
+                MonitorStatusCode.WARNING => AlarmObjectHelper.GetWarningAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion),
                 _ => AlarmObjectHelper.GetOkAlarm(environmentNameSysParameter.Value, customerNameSysParameter.Value, gallerelVersion)
             };
 
@@ -111,7 +110,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Helpers
                 // Inherit from PARENT (Stylesheet + Settings).
                 // ---------------------------------------------------------------
                 var defaultAlarms = _alarmManager
-                    .GetDefaultPlugins(useCache: true)
+                    .GetDefaultPlugins(true)
                     .ToDictionary(p => p.Assembly.PluginGUID);
 
                 // Runs before the branch below, so that check sees alarmIn as inheritance left it;

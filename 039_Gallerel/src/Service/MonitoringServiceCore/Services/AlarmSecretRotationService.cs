@@ -17,7 +17,7 @@ using SettingsModelEmail = Gallerel.Plugin.Alarm.Email.Models.SettingsModel;
 using SettingsModelEmailOptions = Gallerel.Plugin.Alarm.EmailOptions.Models.SettingsModel;
 using SettingsModelWebhook = Gallerel.Plugin.Alarm.Webhook.Models.SettingsModel;
 
-using static Gallerel.Libraries.Model.Config.SystemParameters;
+using Gallerel.Libraries.Model.Config.SystemParameters;
 
 namespace Gallerel.Service.MonitoringServiceCore.Services;
 
@@ -120,12 +120,11 @@ public class AlarmSecretRotationService : IDataRotationService
 
             // 3.2) Get batch of Alarms
             var alarms = _alarmManager.GetAll(
-                shortVersion: true,
-                pageSize: PAGESIZE,
+                includeDeleted: false,
+                numberOfItems: PAGESIZE,
                 page: PAGE,
                 orderBy: "",
-                order: "",
-                excludeDisabled: false);
+                onlyDefaults: false);
 
             // 3.3) Process each Alarm
             foreach (var alarm in alarms)

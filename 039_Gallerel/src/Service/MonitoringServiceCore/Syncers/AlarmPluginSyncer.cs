@@ -44,7 +44,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 			_auditManager = auditManager;
 			_stylesheetManager = stylesheetManager;
 			_alarmPlugins = alarmPlugins;
-			isOauth = (authTypeHelper.GetAuthenticationType() == GallerelAuthenticationType.ExternalIdPKCE);
+			isOauth = (authTypeHelper.GetAuthenticationType() == GallerelAuthenticationType.OAuth);
 		}
 
 		/// <summary>
@@ -282,7 +282,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 
 					// Written once per missing plugin on every pass; the row itself is left
 					// untouched.
-					_auditManager.Save(errorText, LogAuditLevel.error);
+					_auditManager.Save(errorText, LogAuditLevel.Error);
 				}
 			}
 		}
@@ -419,7 +419,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 					else
 					{
 						newStylesheet.Template = ap.Stylesheet.XSLT;
-						newStylesheet.TemplateType = StylesheetTemplateType.Xslt;
+						newStylesheet.TemplateType = StylesheetTemplateType.XSLT;
 						newStylesheet.RenderAsHTML = true;
 					}
 
@@ -427,7 +427,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 					return _stylesheetManager.SaveShipped(newStylesheet, correlationId);
 				}
 
-				if (existing.TemplateType == StylesheetTemplateType.Xslt)
+				if (existing.TemplateType == StylesheetTemplateType.XSLT)
 				{
 					// Rewritten when the entry is deleted, is not a system stylesheet, is not set
 					// to render as HTML, or has a description or template that differs from the

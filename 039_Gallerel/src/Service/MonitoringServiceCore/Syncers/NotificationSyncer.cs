@@ -3,7 +3,7 @@ using System.Reflection;
 using LazyCache;
 using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.DAL.Config.Resources;
+using static Gallerel.Libraries.DAL.Config.Resources;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Log;
@@ -978,7 +978,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 		{
 			// Postponing needs an active, undeleted healing that postpones alerts. It must target
 			// the resource's current status and be pending or executing.
-			return resource.AutoHealings != null && resource.AutoHealings.Any(ah => ah.IsActive && !ah.IsDeleted && ah.PostponeAlerts && ah.StatusCode == resource.StatusCode && ah.State is AutoHealingState.Pending or AutoHealingState.Executing);
+			return resource.AutoHealings != null && resource.AutoHealings.Any(ah => ah.IsActive && !ah.IsDeleted && ah.PostponeAlerts && ah.StatusCode == resource.StatusCode && ah.State is AutoHealingState.PENDING or AutoHealingState.Executing);
 		}
 
 		/// <summary>
@@ -1003,7 +1003,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 		}
 
 		/// <summary>
-		/// An alarm notifies on any changed resource when its configuration is <see cref="AlarmTriggerTypes.ResourceChangeTriggered"/>.
+		/// An alarm notifies on any changed resource when its configuration is <see cref="AlarmTriggerTypes.ResourceState"/>.
 		/// </summary>
 		private bool IsAlarmTriggerOnResource(Alarm alarm, Dictionary<Guid, Alarm> defaultAlarms)
 		{
@@ -1011,10 +1011,10 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 			// trigger type of the default alarm for the same plugin, and false when there is none.
 			if (alarm.OverrideMonitoringStateOptions || alarm.IsDefault)
 			{
-				return alarm.AlarmTriggerType == AlarmTriggerTypes.ResourceChangeTriggered;
+				return alarm.AlarmTriggerType == AlarmTriggerTypes.ResourceState;
 			}
 
-			return !alarm.OverrideMonitoringStateOptions && defaultAlarms.ContainsKey(alarm.Assembly.PluginGUID) && defaultAlarms[alarm.Assembly.PluginGUID].AlarmTriggerType == AlarmTriggerTypes.ResourceChangeTriggered;
+			return !alarm.OverrideMonitoringStateOptions && defaultAlarms.ContainsKey(alarm.Assembly.PluginGUID) && defaultAlarms[alarm.Assembly.PluginGUID].AlarmTriggerType == AlarmTriggerTypes.ResourceState;
 		}
 
 		private void EnsureMonitorViewAlarmDataLoaded(MonitorView monitorView)

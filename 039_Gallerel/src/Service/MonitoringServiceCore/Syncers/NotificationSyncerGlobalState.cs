@@ -7,7 +7,7 @@
  * collects these records by resource id, together with tracked views, maintenance flags, alarm
  * groups and transition-judging bookkeeping.
  */
-using Gallerel.Libraries.DAL.Config.Resources;
+using static Gallerel.Libraries.DAL.Config.Resources;
 using Gallerel.Libraries.Model.Config;
 using System;
 using System.Collections.Generic;
@@ -81,8 +81,8 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 				.ToDictionary(
 					monitorViewId => monitorViewId,
 					monitorViewId => MonitorViewsAlreadyAlerted.Contains(monitorViewId)
-						? currentMonitorViewStatusOld.GetValueOrDefault(monitorViewId, MonitorStatusCode.Unknown)
-						: MonitorViewStatusOld.GetValueOrDefault(monitorViewId, MonitorStatusCode.Unknown));
+						? currentMonitorViewStatusOld.GetValueOrDefault(monitorViewId, MonitorStatusCode.NOTHING_TO_MONITOR)
+						: MonitorViewStatusOld.GetValueOrDefault(monitorViewId, MonitorStatusCode.NOTHING_TO_MONITOR));
 		}
 	}
 

@@ -134,7 +134,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
                     // below would then log it and end this sweep.
                     var statusCodeLookup = activeStatuses.ToDictionary(
                         mv => mv.MessageViewId,
-                        mv => mv.StatusCode ?? MonitorStatusCode.ConfigurationError);
+                        mv => mv.StatusCode ?? MonitorStatusCode.NOTHING_TO_MONITOR);
 
                     // Filled on the first due alarm only, so a sweep with nothing due never loads
                     // all alarms. A duplicate PluginGUID among all alarms would throw there and
@@ -177,7 +177,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 
                        // ===== The current status from the batch lookup (MessageViews with Status=1 are always Active) =====
                         if (!statusCodeLookup.TryGetValue(monitorView.MonitorViewId.Value, out var monitorStatusNow))
-                            monitorStatusNow = MonitorStatusCode.ConfigurationError;
+                            monitorStatusNow = MonitorStatusCode.NOTHING_TO_MONITOR;
 
                        // ===== Hydrate each alarm once with its recurrence information =====
                        // Must hydrate BEFORE ShouldSendRecurrence because it depends on alarm.Recurrence being populated.
@@ -214,7 +214,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
                            // The recursive reload supplies the data the plugin send needs. The
                            // hydrated Recurrence is copied over so the send uses the same
                            // recurrence data that made the alarm due.
-                           var alarmInDb = this._alarmManager.GetById(alarm.AlarmId.Value, recursive: true);
+                           var alarmInDb = this._alarmManager.GetById(alarm.AlarmId.Value, false);
                            alarmInDb.Recurrence = alarm.Recurrence;
 
                            // Lazy-load default alarms once per sweep (not per alarm)
@@ -263,11 +263,11 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
             // branch that maps to a null interval also yields null.
             return alarm.Recurrence.LastSentStatusCode switch
             {
-                MonitorStatusCode.Ok => alarm.Recurrence.OkTimeInterval,
-                MonitorStatusCode.Warning => alarm.Recurrence.WarningTimeInterval,
-                MonitorStatusCode.Error => alarm.Recurrence.ErrorTimeInterval,
-                MonitorStatusCode.ConnectionError => alarm.Recurrence.ConnectionErrorTimeInterval,
-                MonitorStatusCode.Unavailable => alarm.Recurrence.UnavailableTimeInterval,
+                MonitorStatusCode.OK => alarm.Recurrence.OkTimeInterval,
+                MonitorStatusCode.WARNING => alarm.Recurrence.WarningTimeInterval,
+                MonitorStatusCode.ERROR => alarm.Recurrence.ErrorTimeInterval,
+                MonitorStatusCode.CONNECTION_ERROR => alarm.Recurrence.ConnectionErrorTimeInterval,
+                MonitorStatusCode.UNAVAILABLE => alarm.Recurrence.UnavailableTimeInterval,
                 _ => null
             };
         }
@@ -387,7 +387,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
                 loggerAlarm.LogError(ex, alarmFailureMessage);
                 // Failures are written both to the log and to the audit trail at ServerSideFailure
                 // level.
-                _auditManager.Save(ServiceFailureAuditText.For("Running the Alarm Plugin", ServiceFailureAuditText.Alarm(alarm.AlarmId.GetValueOrDefault()), ex), LogAuditLevel.ServerSideFailure);
+                _auditManager.Save(ServiceFailureAuditText.For("Running the Alarm Plugin", ServiceFailureAuditText.Alarm(alarm.AlarmId.GetValueOrDefault()), ex, "Monitoring Service"), LogAuditLevel.Critical);
             }
         }
 
@@ -429,7 +429,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
             // IsTrial is true only for the Evaluation key type.
             return new ProductStatus
             {
-                IsTrial = productKey.Type == Gallerel.Libraries.ProductKeysCore.ProductKeyType.Evaluation,
+                IsTrial = productKey.Type == Gallerel.Libraries.ProductKeysCore.ProductKeyType.Trial,
                 ExpirationDate = productKey.ExpiryDate
             };
         }
