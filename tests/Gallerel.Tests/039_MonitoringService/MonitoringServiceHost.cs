@@ -55,5 +55,7 @@ public sealed class MonitoringServiceHost : IAsyncLifetime
         Http.DefaultRequestHeaders.Add("X-ApiKey", ApiKey);
     }
 
-    public async Task DisposeAsync() => await App.StopAsync();
+    // The app stays up until the test process ends: its background timers run async callbacks that must not
+    // outlive a stopped host.
+    public Task DisposeAsync() => Task.CompletedTask;
 }

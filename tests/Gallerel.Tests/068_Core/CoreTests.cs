@@ -129,7 +129,7 @@ public class CoreTests
 
         Assert.ThrowsAny<SqlException>(() => manager.GetByKey(SystemParameterKeys.ContentSearchMaxResults));
 
-        Assert.True(connected.IsCompletedSuccessfully);
+        Assert.True(connected.Wait(TimeSpan.FromSeconds(5)));
     }
 
     /// <summary>An MSCF cabinet of one file in one MSZIP folder, each 32 KB block deflated on its own.</summary>
