@@ -109,6 +109,11 @@ namespace Gallerel.Libraries.Core
         }
 
         /// <summary>
+        /// Moves up to maxRows pending audit rows on; the number moved comes back.
+        /// </summary>
+        public int MovePending(int maxRows) => _logAuditsContext.MovePending(maxRows);
+
+        /// <summary>
         /// Purges the specified correlation identifier.
         /// </summary>
         /// <param name="correlationId">The correlation identifier.</param>

@@ -145,6 +145,11 @@ public static class MessageEncodingManager
         };
     }
 
+    /// <summary>
+    /// The same check on the first bytes of a body, read as Latin-1 so every byte stays one character.
+    /// </summary>
+    public static XmlDeclarationEncoding DetectXmlDeclarationEncoding(byte[] head) => DetectXmlDeclarationEncoding(Encoding.Latin1.GetString(head ?? []));
+
     public static XmlDeclarationEncoding DetectXmlDeclarationEncoding(string? head)
     {
         var match = XmlDeclaration.Match(head ?? string.Empty);

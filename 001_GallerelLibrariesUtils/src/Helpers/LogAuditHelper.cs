@@ -19,7 +19,7 @@ namespace Gallerel.Libraries.Utils.Helpers
         public string RequestSource { get; set; }
 
 
-        public LogAuditHelper(string source, string function, string requestSource)
+        public LogAuditHelper(string source, string function, string requestSource = null)
         {
             Source = source;
             Function = function;

@@ -13,6 +13,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		Database,
 		MicrosoftSqlServerDatabase,
 		Service,
-		CONFIGURATION
+		CONFIGURATION,
+		Process
 	}
 }

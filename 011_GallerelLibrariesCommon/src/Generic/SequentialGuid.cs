@@ -50,4 +50,6 @@ public readonly struct SequentialGuid
     public static implicit operator Guid(SequentialGuid sequentialGuid) => sequentialGuid.value;
 
     public override string ToString() => this.value.ToString();
+
+    public Guid Value => value;
 }

@@ -48,6 +48,8 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// The two way send
         /// </summary>
-        TwoWaySend = 11
+        TwoWaySend = 11,
+        ReceiveEqReceiveRaised = 12,
+        SendEqSendRaised = 13
     }
 }

@@ -47,4 +47,8 @@ public enum KnownSearchFieldDataTypes
     /// </summary>
     BitwiseInteger = 8,
     DateTime = DateTimeWithOffset,
+    Int = Integer,
+    Long = LongInteger,
+    Guid = GUID,
+    Float = RealNumberWith2Decimals,
 }

@@ -17,6 +17,8 @@ namespace Gallerel.Libraries.Model.Log
         Warning = 2,
         Error = 3,
         Critical = 4,
+        Informational = Information,
+        Failed = Error,
 
         //Used only when deletion of audit log items takes place inwhich then and only then a audit log item will be written
         DeleteInformation = 99

@@ -26,5 +26,11 @@ namespace Gallerel.Libraries.Model.Log
         Unknown = 4,
         Pending = 5,
         Warning = 6,
+        Success = Succeeded,
+        Completed = Succeeded,
+        Start = Started,
+        Fail = Failed,
+        Info = 7,
+        None = 8,
     }
 }

@@ -14,5 +14,10 @@ namespace Gallerel.Libraries.Model.Log
         Failed,
         Counted,
         Started = 5,
+        Partial = 6,
+        Overflowed = 7,
+        New = 8,
+        CountedxWithWarnings = 9,
+        ExcludedxCounted = 10,
     }
 }

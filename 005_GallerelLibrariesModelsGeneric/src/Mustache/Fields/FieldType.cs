@@ -8,6 +8,7 @@ namespace Gallerel.Libraries.Models.Generic.Mustache.Fields
 		Object,
 		Bool,
 		Int,
-		String
+		String,
+		JSON
 	}
 }

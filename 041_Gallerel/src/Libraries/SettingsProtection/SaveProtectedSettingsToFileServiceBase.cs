@@ -5,7 +5,6 @@ using Gallerel.Libraries.AspNetCore.SettingModels;
 using Gallerel.Libraries.AspNetCore.SettingsModels;
 using Gallerel.Libraries.SecretManagement;
 using Gallerel.Libraries.SecretManagement.Configuration;
-using Gallerel.Service.LoggingServiceCore.Protection;
 using Gallerel.Service.LoggingServiceCore.SettingModels;
 
 using System;
@@ -371,7 +370,7 @@ namespace Gallerel.Libraries.SettingsProtection
                     allowedHostsSettingsModel);
 
             // Serialize as protected settings model
-            var json = JsonSerializer.Serialize(protectedSettingsObject, SettingsJsonSerializerOptions.JsonSerializerOptions);
+            var json = System.Text.Json.JsonSerializer.Serialize(protectedSettingsObject, SettingsJsonSerializerOptions.JsonSerializerOptions);
 
             // The same SettingsJsonSerializerOptions are used for every save, so the stored layout
             // depends only on those options and the SettingsRoot shape.

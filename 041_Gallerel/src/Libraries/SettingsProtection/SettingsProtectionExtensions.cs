@@ -79,7 +79,7 @@ namespace Gallerel.Libraries.SettingsProtection
             // when its section is missing.
             builder.Services.Configure<ServicesSettingsModel>(model =>
             {
-                var services = builder.Configuration.GetSection("Services").Get<Dictionary<string, EndPoint>>();
+                var services = builder.Configuration.GetSection("Services").Get<Dictionary<string, Gallerel.Libraries.AspNetCore.SettingsModels.EndPoint>>();
                 model.Services = services;
             });
 

@@ -88,7 +88,7 @@ namespace Gallerel.Libraries.SettingsProtection
         /// Configuration settings for external services and endpoints.
         /// Keys represent the service name, values contain endpoint configurations.
         /// </summary>
-        public Dictionary<string, EndPoint> Services { get; set; }
+        public Dictionary<string, Gallerel.Libraries.AspNetCore.SettingsModels.EndPoint> Services { get; set; }
 
         /// <summary>
         /// Logging configuration settings for the application.

@@ -14,7 +14,7 @@ public static class Extensions
     public static IServiceCollection RegisterManager<T>(
         this IServiceCollection services,
         Func<string, string, T> factory,
-        bool isWebApp = true) where T : class
+        bool cachable = true) where T : class
     {
         services.AddScoped(sp =>
         {

@@ -140,9 +140,9 @@ public class CopyTrackedDataRetryBackgroundService :
                             do
                             {
                                 dtaCopyTrackedData = messageDataManager.RetryCopyTrackedData(
-                                    maxNumberOfRows: logAgent.BizTalkLogAgent.MaxNumberOfDataRows,
+                                    maxNumberOfCopiedDataRows: logAgent.BizTalkLogAgent.MaxNumberOfDataRows,
                                     logAgentValueId: (int)logAgent.LogAgentValueId,
-                                    dtaCopyTrackedData: null,
+                                    lastTrackedData: null,
                                     continueOnMissingParts: _continueOnMissingParts,
                                     correlationId: logAuditHelper.CorrelationId);
 

@@ -200,9 +200,9 @@ public class CopyTrackedEventsAndDataBackgroundService :
                     bool continueOnMissingParts = _continueOnMissingParts.GetValueOrDefault((long)logAgent.LogAgentValueId);
 
                     dtaCopyTrackedData = messageDataManager.CopyTrackedData(
-                        maxNumberOfRows: logAgent.BizTalkLogAgent.MaxNumberOfDataRows,
+                        maxNumberOfCopiedDataRows: logAgent.BizTalkLogAgent.MaxNumberOfDataRows,
                         logAgentValueId: (int)logAgent.LogAgentValueId,
-                        dtaCopyTrackedData: dtaCopyTrackedData,
+                        lastTrackedData: dtaCopyTrackedData,
                         continueOnMissingParts: continueOnMissingParts,
                         correlationId: logAuditHelper.CorrelationId);
 
@@ -331,10 +331,10 @@ public class CopyTrackedEventsAndDataBackgroundService :
                     // Durations are first requested at millisecond precision, and every iteration
                     // starts at millisecond again, even after an overflow fallback.
                     dtaCopyTrackedEvents = eventManager.CopyTrackedEvents(
-                        maxNumberOfRows: logAgent.BizTalkLogAgent.MaxNumberOfEvents,
-                        initialDurationType: "millisecond",
-                        logAgentValueId: (int)logAgent.LogAgentValueId,
-                        dtaCopyTrackedEvents: dtaCopyTrackedEvents,
+                        maxNumberOfCopiedEventRows: logAgent.BizTalkLogAgent.MaxNumberOfEvents,
+                        dateDiffUnit: "millisecond",
+                        bizTalkLogAgentValueId: (int)logAgent.LogAgentValueId,
+                        lastRun: dtaCopyTrackedEvents,
                         correlationId: logAuditHelper.CorrelationId);
 
                     string lastDateTimeCacheKey = $"LastDateTimeForTracked_BizTalk_{logAgent.LogAgentValueId}";
@@ -396,10 +396,10 @@ public class CopyTrackedEventsAndDataBackgroundService :
                             // outcome updates the cache exactly as the normal path does, and if it
                             // fails too, the error is audited and the loop goes on to its test.
                             dtaCopyTrackedEvents = eventManager.CopyTrackedEvents(
-                                maxNumberOfRows: logAgent.BizTalkLogAgent.MaxNumberOfEvents,
-                                initialDurationType: "second",
-                                logAgentValueId: (int)logAgent.LogAgentValueId,
-                                dtaCopyTrackedEvents: dtaCopyTrackedEvents,
+                                maxNumberOfCopiedEventRows: logAgent.BizTalkLogAgent.MaxNumberOfEvents,
+                                dateDiffUnit: "second",
+                                bizTalkLogAgentValueId: (int)logAgent.LogAgentValueId,
+                                lastRun: dtaCopyTrackedEvents,
                                 correlationId: logAuditHelper.CorrelationId);
 
                             string lastDateTimeCacheKey = $"LastDateTimeForTracked_BizTalk_{logAgent.LogAgentValueId}";

@@ -12,7 +12,7 @@ using Gallerel.Libraries.DAL.Log;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Log;
 using Gallerel.Libraries.SecretManagement;
-using Gallerel.Libraries.SecretManagement.Interfaces;
+using Gallerel.Libraries.SecretManagement.Abstractions;
 using Gallerel.Libraries.Utils.Helpers;
 using Gallerel.Service.LoggingServiceCore.SettingModels;
 

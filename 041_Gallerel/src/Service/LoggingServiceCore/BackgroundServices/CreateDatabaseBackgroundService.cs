@@ -513,7 +513,7 @@ public class CreateDatabaseBackgroundService(
 
                 // Restore on secondary cluster and join
                 if (alwaysOnHighAvailabilityGroup.GetSecondaryReplicas()
-                    .Any(r => r.SeedingMode == SeedingMode.Manual))
+                    .Any(r => r.SeedingMode == SeedingMode.MANUAL))
                 {
                     // Fixed pause of 2.5 seconds that blocks the worker thread.
                     Thread.Sleep(2500);

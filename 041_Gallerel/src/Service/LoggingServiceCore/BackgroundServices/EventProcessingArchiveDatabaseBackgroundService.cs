@@ -7,7 +7,7 @@ public class EventProcessingArchiveDatabaseBackgroundService(
     IOptionsMonitor<LoggingServiceSettingsModel> optionsMonitor,
     IServiceScopeFactory serviceScopeFactory,
     IEnumerable<ProcessingPlugin> processingPlugins
-    ) : EventProcessingDatabaseBase(logger, optionsMonitor, serviceScopeFactory, processingPlugins, doLoad: true)
+    ) : EventProcessingDatabaseBase(logger, optionsMonitor, serviceScopeFactory, processingPlugins, startImmediately: true)
 {
     protected override List<LogDatabase> GetLogDatabases()
     {

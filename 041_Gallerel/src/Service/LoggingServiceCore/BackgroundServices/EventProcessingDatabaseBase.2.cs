@@ -57,7 +57,7 @@ namespace Gallerel.Service.LoggingServiceCore.BackgroundServices
         ///     How long the cached search fields stay valid before they are read again. Kept short
         ///     so field changes surface within about one minute.
         /// </summary>
-        private static readonly TimeSpan SearchFieldsMaxAge = TimeSpan.FromMinutes(1);
+        public static readonly TimeSpan SearchFieldsMaxAge = TimeSpan.FromMinutes(1);
 
         /// <summary>
         ///     Per batch timings for diagnosing the makespan, written to the log at the end of the batch.

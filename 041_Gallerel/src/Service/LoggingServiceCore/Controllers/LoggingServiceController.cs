@@ -200,9 +200,9 @@ public class LoggingServiceController : ControllerBase
                             // The requested type id is logged. The response that follows carries
                             // status 404 in its body inside a 400 result.
                             _logger.LogError("The search plugin for the {SearchFieldExpressionTypeId} was not found in the Plugins folder for Gallerel Logging Service. ", expressionTest.SearchFieldExpressionTypeId);
-                            ApiCollection apiCollection = ApiCollectionHelper.GetApiCollection(404, "The search plugin was not found in the Plugins folder for Gallerel Logging Service.");
+                            ApiCollection notFound = ApiCollectionHelper.GetApiCollection(404, "The search plugin was not found in the Plugins folder for Gallerel Logging Service.");
 
-                            return BadRequest(apiCollection);
+                            return BadRequest(notFound);
                         }
 
                         // A fresh holder for default context property values. The helper takes it
@@ -278,7 +278,7 @@ public class LoggingServiceController : ControllerBase
             // CleanString, while the audit stores the raw error text.
             if (errors.Length > 0)
             {
-                _logger.LogError(errors.ToString().CleanString());
+                _logger.LogError(LogHelper.CleanString(errors.ToString()));
                 auditManager.Save(errors.ToString(), Libraries.Model.Log.LogAuditLevel.Error);
             }
 
@@ -443,9 +443,9 @@ public class LoggingServiceController : ControllerBase
                     if (processingPlugin == null)
                     {
                         _logger.LogError("The search plugin for the {SearchFieldExpressionTypeId} was not found in the Plugins folder for Gallerel Logging Service. ", resolveExpressions.SearchFieldExpressionTypeId);
-                        ApiCollection apiCollection = ApiCollectionHelper.GetApiCollection(404, "The search plugin was not found in the Plugins folder for Gallerel Logging Service.");
+                        ApiCollection notFound = ApiCollectionHelper.GetApiCollection(404, "The search plugin was not found in the Plugins folder for Gallerel Logging Service.");
 
-                        return BadRequest(apiCollection);
+                        return BadRequest(notFound);
                     }
 
                     // Check if the plugin supports resolving of expressions
@@ -624,9 +624,9 @@ public class LoggingServiceController : ControllerBase
                     {
                         // A plugin that is found but cannot resolve expressions is answered with
                         // 501 and its plugin name, unlike the not-found case.
-                        ApiCollection apiCollection = ApiCollectionHelper.GetApiCollection(501, $"Error, Plugin '{processingPlugin.Plugin.Name}' does not support resolving of expressions");
+                        ApiCollection notSupported = ApiCollectionHelper.GetApiCollection(501, $"Error, Plugin '{processingPlugin.Plugin.Name}' does not support resolving of expressions");
 
-                        return StatusCode(StatusCodes.Status501NotImplemented, apiCollection);
+                        return StatusCode(StatusCodes.Status501NotImplemented, notSupported);
                     }
                 }
             }

@@ -1,4 +1,4 @@
-using Gallerel.Libraries.AspNetCore.DependencyInjection.Extensions;
+using Gallerel.Libraries.AspNetCore.DependencyInjection;
 using Gallerel.Libraries.Common.Sql;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Helpers;

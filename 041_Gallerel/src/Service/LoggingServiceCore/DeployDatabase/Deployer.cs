@@ -24,7 +24,7 @@ public static class Deployer {
         options = tempOptions ?? options;
 
         try {
-            using var package = DacPackage.Load(pathToDacPac, DacSchemaModelStorageType.File);
+            using var package = DacPackage.Load(pathToDacPac, DacSchemaModelStorageType.Memory);
 
             var deployService = new DacServices(connectionString);
 

@@ -77,7 +77,7 @@ public partial class EventProcessingHelper {
     private MessageProcessingBizTalkHelper messageProcessingBizTalkHelper = null;
     private readonly RepositoryBindingHelper _repositoryBindingHelper;
     private readonly LogPointMetricHelper _logPointMetricHelper;
-    protected readonly RetryPolicy policy;
+    protected readonly DeadlockRetryPolicy policy;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="EventProcessingHelper" /> class.
@@ -141,6 +141,13 @@ public partial class EventProcessingHelper {
         _currentMessageBodies = new Dictionary<int, StreamReader>();
         // This is the same deadlock policy as in the static TryMarkEventAsFailed.
         policy = DeadlockRetryPolicy.Instance;
+    }
+
+    /// <summary>
+    /// For the expression tests of the API: plugin failures are thrown as <see cref="PluginExtractException"/>.
+    /// </summary>
+    public EventProcessingHelper(IServiceScopeFactory serviceScopeFactory, string connectionstring, string domainUser)
+        : this(serviceScopeFactory, connectionstring, domainUser, true, 1, new(), new(), new(), new()) {
     }
 
     /// <summary>
@@ -1988,6 +1995,43 @@ public partial class EventProcessingHelper {
                     warnings.AppendLine();
                 }
                 warnings.AppendLine(logText);
+            }
+        }
+
+        return valuesList;
+    }
+
+    /// <summary>
+    /// Context and body plugin that answers several expressions at once; here it gets the one expression, keyed by its Search Field.
+    /// </summary>
+    private Dictionary<int, HashSet<string>> GetValueFromContextBodyMultiplePlugin(ref LogAuditHelper logAuditHelper, Dictionary<int, HashSet<string>> valuesList, SearchFieldExpression searchFieldExpression, ISearchFieldExpressionTypeBase plugin, MemoryStream messageStreamToPlugin, ref Libraries.DAL.Base.DefaultContextPropertyValues defaultContextPropertyValues, IDictionary<string, string> contextPropertiesToPlugin, EventToProcess messageToProcess, StringBuilder warnings) {
+
+        // Exceptions go to the catch around the plugin call in ExtractSearchFieldValuesFromPlugins.
+        var extracted = ((ISearchFieldContextBodyMultipleExpressionType)plugin).ExtractValuesFromEvent(
+            [new(searchFieldExpression.SearchFieldId, searchFieldExpression.Expression)],
+            contextPropertiesToPlugin.ToDictionary(kvp => kvp.Key, kvp => (object)kvp.Value),
+            messageStreamToPlugin);
+
+        var addedValues = 0;
+
+        foreach (var (searchFieldId, values) in extracted ?? []) {
+            foreach (var value in values.Where(v => !string.IsNullOrWhiteSpace(v))) {
+                if (!valuesList.TryGetValue(searchFieldId, out var set)) {
+                    valuesList[searchFieldId] = set = [];
+                }
+                set.Add(value);
+                addedValues++;
+            }
+        }
+
+        if (addedValues == 0 && !searchFieldExpression.IsGlobal && !searchFieldExpression.SuppressWarnings) {
+            defaultContextPropertyValues.ProcessingState = SetCompletedWithWarnings(defaultContextPropertyValues);
+
+            if (!_isTest) {
+                if (warnings.Length > 0) {
+                    warnings.AppendLine();
+                }
+                warnings.AppendLine($"No values were extracted using plugin '{plugin.Name}', Expression='{searchFieldExpression.Expression}', SearchFieldId={searchFieldExpression.SearchFieldId}, MessageTypeId={defaultContextPropertyValues.MessageTypeId}, EventId='{messageToProcess.EventId}'");
             }
         }
 

@@ -21,12 +21,12 @@ public static class LogStatusCodeAutoSyncBehavior
     /// </summary>
     public static LogStatusCodeAutoSyncDecision Resolve(LogStatusCodeAutoSyncMode mode, LogStatusCode? existing, LogStatusCode incoming)
     {
-        if (mode == LogStatusCodeAutoSyncMode.Off)
+        if (mode == LogStatusCodeAutoSyncMode.Disabled)
         {
             return new LogStatusCodeAutoSyncDecision(LogStatusCodeAutoSyncAction.Ignore, false);
         }
 
-        if (mode == LogStatusCodeAutoSyncMode.PushAll)
+        if (mode == LogStatusCodeAutoSyncMode.Upsert)
         {
             return new LogStatusCodeAutoSyncDecision(LogStatusCodeAutoSyncAction.Upsert, false);
         }

@@ -304,7 +304,7 @@ namespace Gallerel.Service.LoggingServiceCore.BizTalk.Helpers
 							{
 								var messageAgentValueId = messageToProcess.LogAgentValueId;
 
-								var messageTypeNameFromURI = new Admin(this.connectionString).GetMessageTypeNameFromURI(newEvent, messageAgentValueId);
+								var messageTypeNameFromURI = new Gallerel.Libraries.DAL.Config.Microsoft.BizTalk.MGMT.Admin(this.connectionString).GetMessageTypeNameFromURI(newEvent, messageAgentValueId);
 
 								if (!string.IsNullOrEmpty(messageTypeNameFromURI))
 								{
