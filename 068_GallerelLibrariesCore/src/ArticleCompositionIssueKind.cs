@@ -25,4 +25,6 @@ public enum ArticleCompositionIssueKind
   MissingContext,
   Link,
   Entity,
+  Macro = ContextMacro,
+  Artifact = UrlBase,
 }

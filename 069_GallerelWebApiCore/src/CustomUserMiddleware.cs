@@ -5,7 +5,6 @@ using Gallerel.Libraries.Authorization.Authentication;
 using Gallerel.Libraries.Authorization.Helpers;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.Exceptions.Utilities;
 using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Utils;
 using Dapper;

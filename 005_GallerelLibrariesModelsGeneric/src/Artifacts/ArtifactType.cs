@@ -14,6 +14,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		MicrosoftSqlServerDatabase,
 		Service,
 		CONFIGURATION,
-		Process
+		Process,
+		Webapi = 7
 	}
 }

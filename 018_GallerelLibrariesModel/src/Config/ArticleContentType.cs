@@ -12,5 +12,6 @@ namespace Gallerel.Libraries.Model.Config
         Markdown = 1,
         Html = HTML,
         PlainText = 2,
+        Asciidoc = 3,
     }
 }

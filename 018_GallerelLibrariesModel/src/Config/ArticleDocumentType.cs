@@ -19,5 +19,12 @@ namespace Gallerel.Libraries.Model.Config
         HtmlSnippet = Snippet,
         Partial = Snippet,
         Standard = Article,
+        Profile = DocumentProfile,
+        KbArticle = Article,
+        Manual = Document,
+        ExampleArticle = Knowledge,
+        ProcedureArticle = Document,
+        BuildingBlock = 6,
+        BizTalkIntegration = 7
     }
 }

@@ -15,5 +15,7 @@ namespace Gallerel.Libraries.Model.Config
         /// </summary>
         ReferencedBy = 1,
         Outgoing = Uses,
+        Inbound = ReferencedBy,
+        Incoming = ReferencedBy,
     }
 }

@@ -34,5 +34,12 @@ namespace Gallerel.Libraries.Model.Config
         ExcerptAll = 7,
         UsesSnippet = SnippetInclusion,
         UsesDocumentProfile = ProfileAssignment,
+        Include = SnippetInclusion,
+        SnippetPart = ProfilePartUsage,
+        DocumentProfile = ProfileAssignment,
+        Template = TemplateLineage,
+        CloneSource = CloneLineage,
+        ProfileElement = ProfileAssignment,
+        DocumentedBy = 8,
     }
 }

@@ -13,6 +13,7 @@ namespace Gallerel.Libraries.Model.Config
         PENDING = 1,
         SUCCESFUL = 2,
         ERROR = 3,
-        Executing = 4
+        Executing = 4,
+        Pending = PENDING
     }
 }

@@ -14,6 +14,8 @@ public class C4DiagramUsageModel
     /// <summary>Diagram primary key.</summary>
     public int C4DiagramId { get; set; }
 
+    public int C4DiagramSetId { get; set; }
+
     /// <summary>Display name of the diagram.</summary>
     public string DiagramName { get; set; } = string.Empty;
 

@@ -50,6 +50,12 @@ public class C4ImportIconEntry(string hostAlias, string svgContent)
     /// </summary>
     public List<string> AdditionalHostAliases { get; } = [];
 
+    public int? MatchedIconAssetId { get; set; }
+
+    public int? MatchedComponentTypeId { get; set; }
+
+    public string? MatchedComponentTypeName { get; set; }
+
     /// <summary>
     /// Adds a shape that carries this icon; an alias already held is not added again.
     /// </summary>

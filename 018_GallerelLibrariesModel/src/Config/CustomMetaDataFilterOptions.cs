@@ -23,5 +23,6 @@ public enum CustomMetaDataFilterOptions
     /// <summary>
     /// Exact filter.
     /// </summary>
-    Exact = 0x4
+    Exact = 0x4,
+    NotInUse = 8
 }

@@ -18,6 +18,18 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// Third kind of configuration, stored as the byte 2.
         /// </summary>
-        DisplayFieldConfiguration = 2
+        DisplayFieldConfiguration = 2,
+        Table = 3,
+        Dashboard = 4,
+        TurnedOn = Advanced,
+        UseDisplayFieldConfiguration = DisplayFieldConfiguration,
+        TurnedOff = Default,
+        None = Default,
+        Off = Default,
+        UseSelection = Advanced,
+        Customized = Advanced,
+        ConfigurationSet = DisplayFieldConfiguration,
+        Individual = Advanced,
+        Custom = Advanced
     }
 }

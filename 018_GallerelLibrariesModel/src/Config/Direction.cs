@@ -50,6 +50,11 @@ namespace Gallerel.Libraries.Model.Config
         /// </summary>
         TwoWaySend = 11,
         ReceiveEqReceiveRaised = 12,
-        SendEqSendRaised = 13
+        SendEqSendRaised = 13,
+        ReceiveSystem = 14,
+        SendSystem = 15,
+        Sender = Send,
+        Inbound = Receive,
+        Outbound = Send
     }
 }

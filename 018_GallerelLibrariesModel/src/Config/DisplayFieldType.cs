@@ -26,6 +26,17 @@ namespace Gallerel.Libraries.Model.Config
         /// </summary>
         ResourceDetail = 10,
         ResourceDynamicValue = 11,
-        MapifyField = 20, CustomMetaData = 21
+        MapifyField = 20, CustomMetaData = 21,
+        MapCustomMetaData = 22,
+        MapMetaData = 23,
+        Source = 24,
+        Address = 25,
+        Destination = 26,
+        RawMessageHeaders = 27,
+        Attachment = 28,
+        MessageViewBodyField = 29,
+        Resource = 30,
+        DynamicValue = ResourceDynamicValue,
+        EventComments = EventComment
     }
 }

@@ -31,6 +31,12 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// All Views
         /// </summary>
-        All = LogView + MonitorView + AvailableFields
+        All = LogView + MonitorView + AvailableFields,
+        AdministrationView = 8,
+        LogSearchView = LogView,
+        LogCallView = 16,
+        Flow = 32,
+        FlowMonitoring = 64,
+        HealthMonitoring = 128
     }
 }

@@ -31,6 +31,9 @@ namespace Gallerel.Libraries.Model.Config
         /// 🔘 Indicates if filtering against Mapify metadata items
         /// </summary>
         MapifyField = 20,
-        CustomMetaData = 21
+        CustomMetaData = 21,
+        MapifyFilter = MapifyField,
+        ResourceIsSameAsResourceAndResourceDetailId = 22,
+        Comment = EventComment
     }
 }

@@ -8,6 +8,7 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// The default display mode.
         /// </summary>
-        Default = 0
+        Default = 0,
+        AllSystems = 1
     }
 }

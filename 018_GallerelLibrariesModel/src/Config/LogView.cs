@@ -23,6 +23,11 @@ namespace Gallerel.Libraries.Model.Config
     public class LogView : MessageView
     {
         /// <summary>
+        /// Name of the default (system) Log View.
+        /// </summary>
+        public const string DefaultName = "Default";
+
+        /// <summary>
         /// Creates a new instance of the LogView class.
         /// </summary>
         public LogView()

@@ -240,6 +240,9 @@ namespace Gallerel.Libraries.Model.Config
         /// </summary>
         [Display(Name = "Base64 Decode into EBCDIC (IBM037)")]
         Base64EBCDIC = 18,
+        Undefined = None,
+        Unknown = None,
+        Original = 19
     }
 
     /// <summary>

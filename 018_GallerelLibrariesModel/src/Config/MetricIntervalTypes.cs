@@ -46,5 +46,7 @@ namespace Gallerel.Libraries.Model.Config
         Hour = Hourly,
         Day = Daily,
         Month = Monthly,
+        DateTime = 128,
+        Year = Yearly
     }
 }

@@ -34,6 +34,7 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// A CONNECTION_ERROR status code of status check.
         /// </summary>
-        CONNECTION_ERROR = 4
+        CONNECTION_ERROR = 4,
+        CriticalError = 5
     };
 }

@@ -15,4 +15,9 @@ public enum RestrictionType
     /// </summary>
     Restricted = 1,
     FilterGroup = 2,
+    Search = 3,
+    Restriction = Restricted,
+    SearchField = 4,
+    None = Unrestricted,
+    LogViewRestriction = 5
 }

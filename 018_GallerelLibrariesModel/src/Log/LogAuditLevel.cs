@@ -21,6 +21,8 @@ namespace Gallerel.Libraries.Model.Log
         Failed = Error,
 
         //Used only when deletion of audit log items takes place inwhich then and only then a audit log item will be written
-        DeleteInformation = 99
+        DeleteInformation = 99,
+        Info = Information,
+        Critical2 = 5
     }
 }

@@ -32,5 +32,9 @@ namespace Gallerel.Libraries.Model.Log
         Fail = Failed,
         Info = 7,
         None = 8,
+        Ok = Succeeded,
+        Executing = 9,
+        Succeded = Succeeded,
+        Undefined = Unknown
     }
 }

@@ -19,5 +19,8 @@ namespace Gallerel.Libraries.Model.Log
         New = 8,
         CountedxWithWarnings = 9,
         ExcludedxCounted = 10,
+        Paused = 11,
+        Error = Failed,
+        Completed = Processed
     }
 }

@@ -108,7 +108,7 @@ public interface IBizTalkToolService
 
     Task<object> GenerateBizTalkC4ContainerDiagramAsync(string applicationName, long? logAgentValueId, bool includeReferencedApplications, CancellationToken ct = default);
 
-    Task<object> GenerateBizTalkC4ComponentDiagramAsync(string applicationName, long? logAgentValueId, bool includeReferencedApplications, CancellationToken ct = default);
+    Task<object> GenerateBizTalkC4ComponentDiagramAsync(string applicationName, long? logAgentValueId, bool includeReferencedApplications, string? serviceName = null, CancellationToken ct = default);
 
     /// <summary>
     /// Without a mode argument the dynamic diagram uses HappyPathSummary, which carries no runtime

@@ -43,7 +43,7 @@ public static class AuthorizationServiceExtensions
     /// <summary>No auth — permissive policy that grants access to everything.</summary>
     private static void AddPermissivePolicies(IServiceCollection services)
     {
-        services.AddAuthorizationCore(options =>
+        services.AddAuthorization(options =>
         {
             // Override the framework default policies (RequireAuthenticatedUser) with permissive ones
             // since there is no auth scheme registered for None mode.

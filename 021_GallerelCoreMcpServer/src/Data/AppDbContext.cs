@@ -44,6 +44,8 @@ public class AppDbContext : DbContext
 
     public virtual DbSet<ArticleTagsInArticle> ArticleTagsInArticles { get; set; }
 
+    public virtual DbSet<ArticleMetaData> ArticleMetaData { get; set; }
+
     public virtual DbSet<AutoHealing> AutoHealings { get; set; }
 
     public virtual DbSet<BPM> BPMs { get; set; }

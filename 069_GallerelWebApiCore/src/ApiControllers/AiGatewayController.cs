@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.AI;
 using Gallerel.AiGateway;
 using Gallerel.WebAPICore.Services.AiGateway;
+using Gallerel.WebClientCore.Services.Mcp;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 
@@ -214,7 +215,7 @@ public sealed partial class AiGatewayController : ControllerBase
         // reasoning setting. A request without tools leaves Tools null, not an empty list.
         ChatOptions options = new ChatOptions
         {
-            Tools = request.Tools?.Select(t => t.ToDeclaration()).ToList(),
+            Tools = request.Tools?.Select(t => t.ToDeclaration()).ToList<AITool>(),
             ToolMode = toolMode,
             AllowMultipleToolCalls = request.AllowMultipleToolCalls,
 

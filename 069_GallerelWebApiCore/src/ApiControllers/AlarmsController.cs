@@ -24,7 +24,6 @@ using Gallerel.Libraries.AspNetCore.Helpers;
 using Microsoft.AspNetCore.Authorization;
 using Gallerel.Libraries.SecretManagement;
 using Newtonsoft.Json;
-using Gallerel.WebAPICore.Helpers.Interfaces;
 using System.Net.Http;
 using Gallerel.Libraries.Model.Config.SystemParameters;
 

@@ -28,7 +28,6 @@ using Gallerel.WebAPICore.Services;
 using static Gallerel.Libraries.AspNetCore.Extensions.ApiCollectionExtensions;
 using static Gallerel.Libraries.AspNetCore.Extensions.HttpExtensions;
 using static Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper;
-using static Gallerel.WebApiCore.ApiControllers.Dtos.ApiRequest;
 namespace Gallerel.WebApiCore.ApiControllers;
 
 /// <summary>

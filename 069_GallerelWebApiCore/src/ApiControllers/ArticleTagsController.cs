@@ -6,10 +6,8 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
-using Gallerel.Libraries.AspNetCore.ActionResults;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.DAL.Config.ArticleTags;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebAPICore.Filters;
@@ -18,6 +16,7 @@ using static Gallerel.WebAPICore.Helpers.ValidationHelper;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.Common.Extensions;
 using Gallerel.Libraries.Common.Generic;
+using static Gallerel.Libraries.DAL.Config.ArticleTags;
 
 namespace Gallerel.WebApiCore.ApiControllers
 {

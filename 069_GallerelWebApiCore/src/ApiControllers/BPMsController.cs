@@ -22,7 +22,6 @@ using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Api.v1_0;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Plugins.Config.De.Serialization;
 using Gallerel.WebAPICore.Filters;
 using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Models;

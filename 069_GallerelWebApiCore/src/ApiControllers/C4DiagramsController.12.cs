@@ -11,7 +11,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-using Gallerel.Libraries.AspNetCore.Authentication;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Authorization.Policies;
 using Gallerel.Libraries.Common.Generic;

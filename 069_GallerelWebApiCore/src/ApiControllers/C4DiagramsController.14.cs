@@ -15,7 +15,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.Authorization.Contracts;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.LogRestApi;
 using Gallerel.Libraries.Core;
@@ -25,24 +24,15 @@ using Gallerel.Libraries.Model.Config.Types;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Plugins;
 using Gallerel.Libraries.Utils;
-using Gallerel.Libraries.Utils.Json;
 using Gallerel.WebAPICore.Filters;
 using Gallerel.WebAPICore.Models;
+using Microsoft.AspNetCore.OutputCaching;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 
 /// <summary>
 /// Public (non-<c>/console/</c>) management API for C4 diagrams.
 /// </summary>
-[ApiController]
-[Route("api/C4Diagrams")]
-[ServiceFilter(typeof(MapifyFeatureRequiredFilter))]
-[ServiceFilter(typeof(C4RepositoryAccessRequiredFilter))]
-[C4RepositoryAccess(C4RepositoryUse.ReadWrite)]
-[ServiceFilter(typeof(C4DiagramAccessRequiredFilter))]
-[ServiceFilter(typeof(C4DiagramExportCacheFilter))]
-[ServiceFilter(typeof(C4DiagramSetCacheFilter))]
-[Authorize(Policy = "Administrator | Repository_A:Repository_C4DiagramSets")]
 public partial class C4DiagramsController : ControllerBase
 {
     /// <summary>
@@ -65,6 +55,7 @@ public partial class C4DiagramsController : ControllerBase
     /// <response code="409">An Active diagram already exists for the same scope, or no free name could be found.</response>
     /// <returns>The cloned diagram envelope.</returns>
     [HttpPost("{id:int}/Clone")]
+    [C4RepositoryAccess(C4RepositoryUse.ReadWrite)]
     [OutputCache(NoStore = true)]
     [Consumes("application/json")]
     [Produces("application/json", Type = typeof(ApiCollection))]
@@ -127,8 +118,8 @@ public partial class C4DiagramsController : ControllerBase
             // because the clone has no ID yet.
             var nameAvailable = await IsDiagramNameAvailableInternalAsync(
                 newName,
-                excludeC4DiagramId: null,
-                existingC4DiagramSetId: source.C4DiagramSetId).ConfigureAwait(false);
+                id: null,
+                c4DiagramSetId: source.C4DiagramSetId).ConfigureAwait(false);
             if (!nameAvailable)
             {
                 // A client-chosen name is never altered; if it is taken, the request ends here as
@@ -161,8 +152,8 @@ public partial class C4DiagramsController : ControllerBase
                     newName = $"{baseName} ({suffix})";
                     var availableProbe = await IsDiagramNameAvailableInternalAsync(
                         newName,
-                        excludeC4DiagramId: null,
-                        existingC4DiagramSetId: source.C4DiagramSetId).ConfigureAwait(false);
+                        id: null,
+                        c4DiagramSetId: source.C4DiagramSetId).ConfigureAwait(false);
                     if (availableProbe)
                     {
                         resolved = true;

@@ -16,14 +16,10 @@ using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Authorization.Policies;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Common;
-using Gallerel.Libraries.Common.Config.Permissions;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Contracts.Api;
-using Gallerel.Libraries.Contracts.LogRestApi.Serialization;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Config.Diagrams;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.WebAPICore.ApiControllers.Dtos;
 using Gallerel.WebAPICore.Extensions;
@@ -31,9 +27,7 @@ using Gallerel.WebAPICore.Filters;
 using LazyCache;
 using System.Text.Json;
 using Gallerel.WebAPICore.Services;
-using Gallerel.Libraries.Core.Dtos;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Contracts.ApplicationInsightsRestApi;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 

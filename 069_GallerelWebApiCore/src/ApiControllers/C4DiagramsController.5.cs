@@ -290,7 +290,7 @@ public partial class C4DiagramsController : ControllerBase
         catch (Exception ex)
         {
             // No operation name is passed here, unlike the "List" and "GetById" calls above.
-            return EndpointError(ex, "Could not load the C4 designer guide");
+            return EndpointError(ex, "Could not load the C4 designer guide", "GetDesignerHelp");
         }
     }
 
@@ -374,7 +374,7 @@ public partial class C4DiagramsController : ControllerBase
         catch (Exception ex)
         {
             // As with the designer guide, no operation name is passed to EndpointError.
-            return EndpointError(ex, "Could not get compare candidates for the C4 diagram");
+            return EndpointError(ex, "Could not get compare candidates for the C4 diagram", "GetCompareCandidates");
         }
     }
 }

@@ -136,53 +136,6 @@ public partial class C4DiagramsController : ControllerBase
     }
 
     /// <summary>
-    /// Clones the specified diagram.
-    /// </summary>
-    /// <param name="id">The identifier.</param>
-    /// <param name="diagramState">Target state of the cloned diagram (defaults to the source diagram's state).</param>
-    /// <param name="data">The payload containing the new diagram name.</param>
-    /// <returns>ActionResult&lt;ApiCollection&gt;.</returns>
-    /// <response code="404">The source diagram could not be found.</response>
-    [ProducesResponseType(201, Type = typeof(C4DiagramModel))]
-    [ProducesResponseType(401, Type = typeof(Error))]
-    [ProducesResponseType(404, Type = typeof(Error))]
-    [ProducesResponseType(500, Type = typeof(Error))]
-    [Route("{id:int}/clone")]
-    [HttpPost]
-    [Authorize(Policy = "Administrator | Repository_C:Repository_C4DiagramSets")]
-    public async Task<ActionResult<ApiCollection>> Clone(int id, [FromQuery] C4DiagramState? diagramState = null, [FromBody] ItemName data = null)
-    {
-        var correlationId = SequentialGuid.NewSequentialGuid();
-
-        try
-        {
-            var existing = await ResolveDiagramAsync(id);
-            if (existing == null)
-                return DiagramNotFound(id);
-
-            // A null body leaves data null, so data.name throws here, and the general catch turns
-            // that into a 500 rather than a 400. When diagramState is null, the clone takes the
-            // source diagram's state.
-            var result = await _c4repository.CloneAsync(data.name, id, cloneC4DiagramState: diagramState, correlationId);
-
-            var coll = ApiCollectionHelper.GetOkApiCollection(HttpContext, result, statusCode: 201);
-            // The Location header needs an atom link with rel "self" on the result. First throws
-            // if there is none, and that also ends in the 500 handler even though the clone was
-            // already created.
-            return Created(result.AtomLinks.First(x => x.Rel == "self").Href, coll);
-        }
-        catch (Exception ex)
-        {
-            var errMessage = ApiCollectionHelper.GetApiCollection(500, "Could not create a C4 diagram", ex);
-            _logger.LogError(ex,
-                "Uri: '{C4Diagrams_Add_RequestUri}', {C4Diagrams_Add_ErrorMessage}",
-                HttpContext.GetRequestUriString(),
-                errMessage.GetErrorMessageForLog());
-            return StatusCode(500, errMessage);
-        }
-    }
-
-    /// <summary>
     /// Duplicates the specified diagram, keeping the source diagram's state.
     /// </summary>
     /// <param name="id">The identifier.</param>

@@ -14,7 +14,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.AspNetCore.Services.AccessControl;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.DAL;
@@ -93,7 +92,7 @@ public partial class C4DiagramsController : ControllerBase
             // The route resolves the authoritative set (C4DiagramId is unknown at create time).
             if (_c4DiagramSetSecurityService != null)
             {
-                (int statusCode, string message, C4DiagramSetModel? set) = await _c4DiagramSetSecurityService.GetC4DiagramSetIfUserHaveAccessAsync(data.C4DiagramSetId, includeSharedSets: false);
+                (int statusCode, string message, C4DiagramSetModel? set) = await _c4DiagramSetSecurityService.GetC4DiagramSetIfUserHaveAccessAsync(data.C4DiagramSetId, includeRestricted: false);
                 // The status code and message produced by the security service are passed through
                 // unchanged, so the caller sees whatever refusal it chose.
                 if (set == null)
@@ -370,4 +369,51 @@ public partial class C4DiagramsController : ControllerBase
     [Authorize(Policy = "Administrator | Repository_C:Repository_C4DiagramSets")]
     [C4RepositoryAccess(C4RepositoryUse.Write)]
     public Task<ActionResult<ApiCollection>> Duplicate(int id, ItemName data) => Clone(id, null, data);
+
+    /// <summary>
+    /// Clones the specified diagram.
+    /// </summary>
+    /// <param name="id">The identifier.</param>
+    /// <param name="diagramState">Target state of the cloned diagram (defaults to the source diagram's state).</param>
+    /// <param name="data">The payload containing the new diagram name.</param>
+    /// <returns>ActionResult&lt;ApiCollection&gt;.</returns>
+    /// <response code="404">The source diagram could not be found.</response>
+    [ProducesResponseType(201, Type = typeof(C4DiagramModel))]
+    [ProducesResponseType(401, Type = typeof(Error))]
+    [ProducesResponseType(404, Type = typeof(Error))]
+    [ProducesResponseType(500, Type = typeof(Error))]
+    // Duplicate calls this; POST {id}/Clone is served by CloneDiagramAsync.
+    [NonAction]
+    [Authorize(Policy = "Administrator | Repository_C:Repository_C4DiagramSets")]
+    public async Task<ActionResult<ApiCollection>> Clone(int id, [FromQuery] C4DiagramState? diagramState = null, [FromBody] ItemName data = null)
+    {
+        var correlationId = SequentialGuid.NewSequentialGuid();
+
+        try
+        {
+            var existing = await ResolveDiagramAsync(id);
+            if (existing == null)
+                return DiagramNotFound(id);
+
+            // A null body leaves data null, so data.name throws here, and the general catch turns
+            // that into a 500 rather than a 400. When diagramState is null, the clone takes the
+            // source diagram's state.
+            var result = await _c4repository.CloneAsync(data.name, id, cloneC4DiagramState: diagramState, correlationId);
+
+            var coll = ApiCollectionHelper.GetOkApiCollection(HttpContext, result, statusCode: 201);
+            // The Location header needs an atom link with rel "self" on the result. First throws
+            // if there is none, and that also ends in the 500 handler even though the clone was
+            // already created.
+            return Created(result.AtomLinks.First(x => x.Rel == "self").Href, coll);
+        }
+        catch (Exception ex)
+        {
+            var errMessage = ApiCollectionHelper.GetApiCollection(500, "Could not create a C4 diagram", ex);
+            _logger.LogError(ex,
+                "Uri: '{C4Diagrams_Add_RequestUri}', {C4Diagrams_Add_ErrorMessage}",
+                HttpContext.GetRequestUriString(),
+                errMessage.GetErrorMessageForLog());
+            return StatusCode(500, errMessage);
+        }
+    }
 }

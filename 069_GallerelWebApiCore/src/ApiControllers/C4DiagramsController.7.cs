@@ -114,7 +114,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 // Every exception, including one from the repository, is turned into the error
                 // response by EndpointError with this message.
-                return EndpointError(ex, "Could not promote the C4 diagram");
+                return EndpointError(ex, "Could not promote the C4 diagram", "Promote");
             }
         }
 

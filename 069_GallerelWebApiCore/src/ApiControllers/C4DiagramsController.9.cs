@@ -11,25 +11,17 @@
  */
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using Gallerel.ActionResults;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Connection;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Permissions;
-using Gallerel.Libraries.Model.Config.Results.C4;
 using Gallerel.Libraries.Model.Config.Types;
 using Gallerel.Libraries.Models.Generic.Api;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.UI.ActivityLogs;
-using Gallerel.Libraries.Models.UI.Common;
-using Gallerel.Libraries.Models.UI.Identity;
 using Gallerel.WebApiCore.Extensions;
-using Gallerel.WebApiCore.Filters;
-using Gallerel.WebApiCore.Services;
 using Gallerel.WebAPICore.Filters;
 using Gallerel.WebAPICore.Models;
 using Swashbuckle.AspNetCore.Annotations;
@@ -38,7 +30,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using static Gallerel.Libraries.AspNetCore.Utilities.ExtendedContent.Common;
 using Microsoft.AspNetCore.Http;
 
 namespace Gallerel.WebApiCore.ApiControllers;

@@ -114,7 +114,7 @@ public partial class C4DiagramsController
 		{
 			// Any exception thrown during checking or preview building becomes an error response
 			// through EndpointError.
-			return EndpointError(ex, "Could not preview next-layer C4 generation");
+			return EndpointError(ex, "Could not preview next-layer C4 generation", "PreviewNextLayer");
 		}
 	}
 
@@ -327,7 +327,7 @@ public partial class C4DiagramsController
 		{
 			// The using scope is disposed before this catch runs, so a failed apply has already
 			// abandoned its transaction when the error is returned.
-			return EndpointError(ex, "Could not create next-layer C4 draft");
+			return EndpointError(ex, "Could not create next-layer C4 draft", "ApplyNextLayer");
 		}
 	}
 }

@@ -30,6 +30,10 @@ namespace Gallerel.WebApiCore.ApiControllers;
 /// </summary>
 public partial class C4DiagramsController : ControllerBase
 {
+    // Name holders for the policy strings below, e.g. "Repository_M:Repository_C4DiagramSets".
+    private enum Repository { C4DiagramSets }
+    private enum RepositoryAccessRight { M, A }
+
     /// <summary>
     /// Updates editable node metadata and visual placement.
     /// </summary>

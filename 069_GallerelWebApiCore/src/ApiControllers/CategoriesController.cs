@@ -9,7 +9,6 @@ using Microsoft.Extensions.Logging;
 using LazyCache;
 
 using Gallerel.WebApiCore.ApiControllers;
-using Gallerel.Libraries.Common.Interfaces.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Api.v1_0;
 using Gallerel.Libraries.Model.Config;

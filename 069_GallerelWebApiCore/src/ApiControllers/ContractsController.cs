@@ -10,7 +10,6 @@
  */
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.Common.Exceptions;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Api.v1_0;
@@ -711,10 +710,10 @@ namespace Gallerel.WebApiCore.ApiControllers
         [Authorize(Policy = "Administrator | Repository_M:Repository_Contracts")]
         public ActionResult<ApiCollection> DeleteBatch([FromBody] IdListRequestDto request) => this.RunBatch(
             request,
-            entityTypeName: "Contract",
+            entityName: "Contract",
             logger: _logger,
-            action: ActionStatus.Deleted,
-            perform: (id, correlationId) => _contractManager.Delete(_contractManager.GetById(id), correlationId));
+            success: ActionStatus.Deleted,
+            action: (id, correlationId) => _contractManager.Delete(_contractManager.GetById(id), correlationId));
 
         /// <summary>
         /// Restores previously soft-deleted Contracts in bulk.
@@ -729,10 +728,10 @@ namespace Gallerel.WebApiCore.ApiControllers
         [Authorize(Policy = "Administrator | Repository_M:Repository_Contracts")]
         public ActionResult<ApiCollection> RestoreBatch([FromBody] IdListRequestDto request) => this.RunBatch(
             request,
-            entityTypeName: "Contract",
+            entityName: "Contract",
             logger: _logger,
-            action: ActionStatus.Restored,
-            perform: (id, correlationId) => _contractManager.Restore(_contractManager.GetById(id), correlationId));
+            success: ActionStatus.Restored,
+            action: (id, correlationId) => _contractManager.Restore(_contractManager.GetById(id), correlationId));
 
         /// <summary>Bulk-affix or detach existing tags onto a set of contracts.</summary>
         [HttpPost]
@@ -743,7 +742,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         [Authorize(Policy = "Administrator | Repository_M:Repository_Contracts")]
         public Task<ActionResult<ApiCollection>> TagsBatch([FromBody] BulkTagChangeRequestDto request) => this.RunTagChangeBatchAsync(
             request,
-            entityTypeName: "Contract",
+            entityName: "Contract",
             logger: _logger,
             actions: Gallerel.WebAPICore.Helpers.TagChangeActions.ForItemType(_tagManager, Libraries.Model.Config.Types.ConfigItemTypes.Contract));
 
@@ -754,7 +753,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         /// <returns>Aggregated <see cref="Gallerel.Libraries.Model.Config.HardDeleteBatchOutcome"/>.</returns>
         [HttpPost]
         [Route("HardDelete/Batch")]
-        [ProducesResponseType(typeof(Gallerel.Libraries.Model.Config.HardDeleteBatchOutcome), 200)]
+        [ProducesResponseType(typeof(Gallerel.Libraries.Core.HardDeleteBatchOutcome), 200)]
         [ProducesResponseType(typeof(Error), 400)]
         [ProducesResponseType(typeof(Error), 401)]
         [ProducesResponseType(typeof(Error), 500)]
@@ -762,7 +761,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         public Task<ActionResult<ApiCollection>> HardDeleteBatch([FromBody] IdListRequestDto request) => this.RunHardDeleteBatchAsync(
             request,
             entityType: Libraries.Model.Config.Types.ArticleLinkEntityType.Contract,
-            entityTypeName: "Contract",
+            entityName: "Contract",
             manager: _repositoryHardDeleteManager,
             logger: _logger);
 
@@ -781,7 +780,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         public Task<ActionResult<ApiCollection>> HardDeleteImpact([FromBody] IdListRequestDto request) => this.RunHardDeleteImpactAsync(
             request,
             entityType: Libraries.Model.Config.Types.ArticleLinkEntityType.Contract,
-            entityTypeName: "Contract",
+            entityName: "Contract",
             manager: _repositoryHardDeleteManager,
             logger: _logger);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Models.Generic.AutoFields;
@@ -16,6 +15,7 @@ using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Services;
 using Microsoft.Extensions.Logging;
+using Gallerel.Libraries.Common.Assemblies;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 

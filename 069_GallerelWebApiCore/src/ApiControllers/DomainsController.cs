@@ -15,7 +15,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Gallerel.Libraries.AspNetCore.ActionResults.ValueResults;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.AspNetCore.SettingModels;
 using Gallerel.Libraries.Common.Cache;
@@ -26,15 +25,10 @@ using Gallerel.Libraries.Model.Api.v1_0;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Model.Repository;
-using Gallerel.Libraries.ProductKeys;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.Utils;
-using Gallerel.WebAPICore.Attributes;
-using Gallerel.WebAPICore.Enums;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
-using Gallerel.WebApiCore.CustomTypes;
 using Gallerel.WebAPICore.Filters;
 using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Models;
@@ -590,7 +584,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         {
             // RunBatch receives the per-id soft delete as a callback taking an id and a
             // correlation id, along with the item label, logger, reported status and action name.
-            var result = this.RunBatch(request, "Domain", _logger, ActionStatus.DBDeleted, (id, correlationId) => _domainManager.Delete(id, correlationId), action: "DeleteBatch");
+            var result = this.RunBatch(request, "Domain", _logger, ActionStatus.DBDeleted, (id, correlationId) => _domainManager.Delete(id, correlationId), logName: "DeleteBatch");
             return result;
 
 
@@ -610,7 +604,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         {
             // The same batch helper as DeleteBatch, with Restore as the per-id operation and
             // Restored as the reported status.
-            var result = this.RunBatch(request, "Domain", _logger, ActionStatus.Restored, (id, correlationId) => _domainManager.Restore(id, correlationId), action: "RestoreBatch");
+            var result = this.RunBatch(request, "Domain", _logger, ActionStatus.Restored, (id, correlationId) => _domainManager.Restore(id, correlationId), logName: "RestoreBatch");
             return result;
 
 
@@ -662,7 +656,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // TagChangeActions.ForItemType binds the TagManager to the Domain config item type,
             // and the batch helper is handed those actions together with the request.
             return await this.RunTagChangeBatchAsync(request, "Domain", _logger,
-                TagChangeActions.ForItemType(_tagManager, Gallerel.Libraries.Model.Config.Types.ConfigItemTypes.Domain), action: "TagsBatch");
+                TagChangeActions.ForItemType(_tagManager, Gallerel.Libraries.Model.Config.Types.ConfigItemTypes.Domain), logName: "TagsBatch");
         }
 
         /// <summary>
@@ -682,7 +676,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // The onDeleted callback invalidates ListCacheKey through ListCache so pages cached in
             // the ten-second window stop listing removed Domains.
             return this.RunHardDeleteBatchAsync(request, ArticleLinkEntityType.Domain, "Domain", _repositoryHardDeleteManager, _logger,
-                onDeleted: () => ListCache.Invalidate(ListCacheKey));
+                onPurged: () => ListCache.Invalidate(ListCacheKey));
         }
 
         /// <summary>

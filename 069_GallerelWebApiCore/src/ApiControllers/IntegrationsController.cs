@@ -26,15 +26,11 @@ using Gallerel.Libraries.Common.Extensions;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Extensions;
-using Gallerel.Libraries.Core.Policies;
 using Gallerel.Libraries.Model.Api.v1_0;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
-using Gallerel.Libraries.Model.Config.Data;
-using Gallerel.Libraries.Model.Config.Filters;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Permissions;
-using Gallerel.Libraries.Model.Config.Scaffolding;
 using Gallerel.Libraries.Model.Config.Types;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Utils.Helpers;
@@ -52,6 +48,8 @@ using System.Data;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using EndPoint = Gallerel.Libraries.Model.Config.EndPoint;
+using Helpers = Gallerel.WebAPICore.Helpers;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 

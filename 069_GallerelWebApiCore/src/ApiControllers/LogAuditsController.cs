@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.Common.Logging;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Api.v4.LogAuditSearch;
 using Gallerel.Libraries.Model.Log;

@@ -23,6 +23,7 @@ using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.Artifacts.Extensions;
 using Gallerel.Libraries.Utils;
 using Gallerel.WebAPICore.Helpers;
+using Version = System.Version;
 
 namespace Gallerel.WebApiCore.ApiControllers
 {

@@ -32,7 +32,6 @@ using Gallerel.Libraries.Models.Generic.Base.Time;
 using Gallerel.Libraries.Utils.Helpers;
 using Gallerel.WebAPICore.Helper;
 using Gallerel.WebAPICore.Helpers;
-using Gallerel.WebAPICore.Models.Log;
 using Gallerel.WebAPICore.Services;
 using System;
 using System.Collections.Generic;

@@ -37,6 +37,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Gallerel.Libraries.Model.Config.Interfaces;
+using EndPoint = Gallerel.Libraries.Model.Config.EndPoint;
 using Collection_Json = Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.WebApiCore.ApiControllers

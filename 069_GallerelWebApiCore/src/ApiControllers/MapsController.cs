@@ -19,7 +19,6 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Authorization.Authentication;
-using Gallerel.Libraries.Authorization.Constants;
 using Gallerel.Libraries.Authorization.Helpers;
 using Gallerel.Libraries.Authorization.Policies;
 using Gallerel.Libraries.Authorization.Services;
@@ -37,6 +36,7 @@ using Gallerel.WebAPICore.Services;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
 
 using Swashbuckle.AspNetCore.Filters;
+using Gallerel.Libraries.Authorization.Constants;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 

@@ -61,12 +61,13 @@ using Gallerel.Libraries.Utils.Extensions;
 using Gallerel.Libraries.Utils.Helpers;
 using Gallerel.WebAPICore.Services;
 using Gallerel.WebAPICore;
-using Gallerel.WebAPICore.Api;
 using Gallerel.WebAPICore.Filters;
 using Gallerel.WebAPICore.Helper;
 using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Processes;
 using Gallerel.WebAPICore.SettingModels;
+using CoreEndPointTypes = Gallerel.Libraries.Contracts.LogApi.Data.EndPointType;
+using EndPoint = Gallerel.Libraries.Model.Config.EndPoint;
 
 namespace Gallerel.WebApiCore.ApiControllers
 {

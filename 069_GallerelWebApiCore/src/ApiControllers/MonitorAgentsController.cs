@@ -12,14 +12,12 @@ namespace Gallerel.WebApiCore.ApiControllers
     using Gallerel.Libraries.Model.Config;
     using Gallerel.Libraries.Model.Core;
     using Gallerel.Libraries.Model.Log;
-    using Gallerel.Libraries.Model.Resources;
     using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
     using Gallerel.Libraries.Models.Generic.Artifacts;
     using Gallerel.Libraries.Models.Generic.Artifacts.Extensions;
     using Gallerel.Libraries.Models.Generic.AutoFields;
     using Gallerel.Libraries.Models.Generic.File;
     using Gallerel.Libraries.Utils.Helpers;
-    using Gallerel.Libraries.Utils.Repairs;
     using Gallerel.WebAPICore.Helpers;
     using Gallerel.WebAPICore.Models;
     using Gallerel.WebAPICore.Services;
@@ -47,7 +45,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
         private readonly ILogger<MonitorAgentsController> _logger;
         private readonly IAppCache _cache;
-        private readonly System.Net.Http.IHttpClientFactory _httpClientFactory;
+        private readonly global::System.Net.Http.IHttpClientFactory _httpClientFactory;
         private readonly Libraries.Core.MonitorAgentManager _monitorAgentManager;
         private readonly Libraries.Core.MonitorAgentConfigurationBackupManager _monitorAgentConfigurationBackupManager;
         private readonly Libraries.Core.ResourceManager _resourceManager;
@@ -74,7 +72,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         public MonitorAgentsController(
             ILogger<MonitorAgentsController> logger,
             IAppCache cache,
-            System.Net.Http.IHttpClientFactory httpClientFactory,
+            global::System.Net.Http.IHttpClientFactory httpClientFactory,
             Libraries.Core.MonitorAgentManager monitorAgentManager,
             Libraries.Core.MonitorAgentConfigurationBackupManager monitorAgentConfigurationBackupManager,
             Libraries.Core.ResourceManager resourceManager,

@@ -9,10 +9,8 @@ using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Api.v4.MonitorSearch;
 using Gallerel.Libraries.Model.Api.v4.MonitorSearchResult;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Config.Enums;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Log;
-using Gallerel.Libraries.Model.Log.Filters;
 using Gallerel.Libraries.Model.Log.MonitorSearch;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebAPICore.Filters;
@@ -24,6 +22,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
+using Collection_Json = Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.WebApiCore.ApiControllers
 {

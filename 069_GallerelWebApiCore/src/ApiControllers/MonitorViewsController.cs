@@ -15,7 +15,6 @@ namespace Gallerel.WebApiCore.ApiControllers
     using Gallerel.Libraries.Common.Generic;
     using Gallerel.Libraries.Core;
     using Gallerel.Libraries.Model.Config;
-    using Gallerel.Libraries.Common.Serializers;
     using Gallerel.Libraries.Core.Extensions;
     using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
     using Gallerel.WebAPICore.Filters;

@@ -157,8 +157,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                             // Relations whose other service cannot be resolved yet are gathered in
                             // serviceRelations. They are saved together after the loop, once every
                             // service in the import exists.
-                            service.ServiceRelationsInbound = UpdateServiceRelationServiceIdsOrAddToUpdate(serviceRelations, service, inbound: true);
-                            service.ServiceRelationsOutbound = UpdateServiceRelationServiceIdsOrAddToUpdate(serviceRelations, service, inbound: false);
+                            service.ServiceRelationsInbound = UpdateServiceRelationServiceIdsOrAddToUpdate(serviceRelations, service, isInbound: true);
+                            service.ServiceRelationsOutbound = UpdateServiceRelationServiceIdsOrAddToUpdate(serviceRelations, service, isInbound: false);
 
                             service.System = UpdateSystemId(service.System);
                             // The stored transport contracts are handed over so that imported ones

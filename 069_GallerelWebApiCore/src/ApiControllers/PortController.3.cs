@@ -1,9 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-using Gallerel.Libraries.AspNetCore.Authorization.Attributes;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.Authorization.Parameters.Configuration;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
@@ -17,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using EndPoint = Gallerel.Libraries.Model.Config.EndPoint;
 
 namespace Gallerel.WebApiCore.ApiControllers
 {

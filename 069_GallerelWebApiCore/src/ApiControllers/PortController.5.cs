@@ -10,16 +10,12 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Gallerel.Exceptions;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
-using Gallerel.Libraries.Model.Models.Generics;
-using Gallerel.Libraries.Model.Models.Version;
 using Gallerel.Libraries.Model.Parcels;
 using Gallerel.Libraries.Model.Parcels.Types;
-using Gallerel.Libraries.Utils.Exceptions;
 using Gallerel.WebAPICore.Helper;
 using Gallerel.WebApiCore.Helper;
 

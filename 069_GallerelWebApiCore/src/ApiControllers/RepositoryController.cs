@@ -5,8 +5,6 @@ using Microsoft.Extensions.Options;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Constants;
-using Gallerel.Libraries.Model.Generic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

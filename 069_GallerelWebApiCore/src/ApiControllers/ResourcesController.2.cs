@@ -17,7 +17,6 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
 using Gallerel.Libraries.AspNetCore.Api;
-using Gallerel.Libraries.AspNetCore.Common.Attributes;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Common.Generic;
@@ -34,8 +33,8 @@ using Gallerel.WebAPICore.Services;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
 
 using System.Security.Claims;
+using HardDeleteBatchOutcome = Gallerel.Libraries.Core.HardDeleteBatchOutcome;
 
-using HardDeleteBatchOutcome = Gallerel.Libraries.Model.Config.HardDeleteBatchOutcome;
 using HardDeleteRefusal = Gallerel.Libraries.Model.Config.HardDeleteRefusal;
 
 namespace Gallerel.WebAPICore.ApiControllers;
@@ -175,7 +174,7 @@ public partial class ResourcesController : ControllerBase
 			_logger,
 			ActionStatus.Deleted,
 			(id, correlationId) => _resourceManager.Delete(new Resource { ResourceId = id }, correlationId),
-			actionName: nameof(DeleteBatch));
+			logName: nameof(DeleteBatch));
 
 		// Called unconditionally once `RunBatch` returns, whatever result it produced.
 		InvalidateListCache();
@@ -204,7 +203,7 @@ public partial class ResourcesController : ControllerBase
 			_logger,
 			ActionStatus.Restored,
 			(id, correlationId) => _resourceManager.Restore(id, correlationId),
-			actionName: nameof(RestoreBatch));
+			logName: nameof(RestoreBatch));
 
 		// As in `DeleteBatch`, this runs after the helper returns regardless of its result.
 		InvalidateListCache();
@@ -232,7 +231,7 @@ public partial class ResourcesController : ControllerBase
 			"Resource",
 			_logger,
 			TagChangeActions.ForItemType(_tagManager, ConfigItemTypes.Resource),
-			actionName: nameof(TagsBatch));
+			logName: nameof(TagsBatch));
 
 		// Like the other batch actions, the cache is reset after the helper finishes whatever the
 		// outcome.

@@ -24,13 +24,14 @@ using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Core;
+using Gallerel.Libraries.Models.Generic.Metrics.Control;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.Artifacts.Extensions;
 using Gallerel.Libraries.Models.Generic.Metrics;
-using Gallerel.Libraries.Models.Generic.Metrics.Control;
 using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Services;
 using Newtonsoft.Json;
+using Gallerel.Libraries.Models.Generic.DynamicValues.Control;
 
 namespace Gallerel.WebAPICore.ApiControllers
 {

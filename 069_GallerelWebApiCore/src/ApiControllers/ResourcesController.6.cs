@@ -32,6 +32,7 @@ using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Models.JsonConverterOutput;
 using Gallerel.WebAPICore.Services;
 using static Microsoft.AspNetCore.Http.StatusCodes;
+using Collection_Json = Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.WebAPICore.ApiControllers
 {
@@ -45,7 +46,7 @@ namespace Gallerel.WebAPICore.ApiControllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
-        [WebApiCustomContractResolverAttribute]
+        [WebApiCustomContractResolver]
         [ProducesResponseType(200, Type = typeof(IEnumerable<MonitorView>))]
         [ProducesResponseType(401, Type = typeof(Error))]
         [ProducesResponseType(404, Type = typeof(Error))]
@@ -172,7 +173,7 @@ namespace Gallerel.WebAPICore.ApiControllers
         /// <param name="numberOfItems"></param>
         /// <param name="page"></param>
         /// <returns></returns>
-        [WebApiCustomContractResolverAttribute]
+        [WebApiCustomContractResolver]
         [ProducesResponseType(200, Type = typeof(IEnumerable<MonitorEvent>))]
         [ProducesResponseType(401, Type = typeof(Error))]
         [ProducesResponseType(404, Type = typeof(Error))]

@@ -14,31 +14,21 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.Common.Constants;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.Core.AzureOps;
 using Gallerel.Libraries.Core.Extensions;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Constants;
 using Gallerel.Libraries.Model.Log;
-using Gallerel.Libraries.Model.UtilityObjects;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebAPICore.Helpers;
 using System.Net.Http.Headers;
 using Gallerel.Libraries.Model.Api;
 using Gallerel.Libraries.Model.Api.v2;
-using Gallerel.Libraries.Authorization.Enums;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.SecretManagement;
 using Gallerel.Libraries.Model.Helpers;
 using Gallerel.Libraries.Common;
-using Gallerel.WebAPICore.Services.ExcelService;
-using Gallerel.Libraries.Plugins.AI;
-using Gallerel.Libraries.Plugins.AI.Controller;
-using Gallerel.Libraries.Plugins.AI.Object;
-using Gallerel.Libraries.Log.Implementations;
 
 namespace Gallerel.WebAPICore.ApiControllers
 {

@@ -20,7 +20,6 @@ using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.Common.Api;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Config;

@@ -8,8 +8,6 @@ using Microsoft.Extensions.Options;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Contracts.FlowView.v4_1Request;
-using Gallerel.Libraries.Contracts.FlowView.v4_1Response;
 using Gallerel.Libraries.Contracts.LogRestApi;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Helpers;
@@ -17,12 +15,9 @@ using Gallerel.Libraries.Model.Api.v4.FlowEventDetails;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Repository;
 using Gallerel.Libraries.SecretManagement;
 using Gallerel.Libraries.Utils.Helpers;
 using Gallerel.WebAPICore;
-using Gallerel.WebApiCore.Helpers;
-using Gallerel.WebApiCore.Providers;
 using Swashbuckle.AspNetCore.Filters;
 using System;
 using System.Collections.Generic;
@@ -35,8 +30,6 @@ namespace Gallerel.WebApiCore.ApiControllers
     /// <summary>
     /// SearchController
     /// </summary>
-    [ApiController]
-    [Route("api/Search")]
     public partial class SearchController : ControllerBase
     {
         #region Search

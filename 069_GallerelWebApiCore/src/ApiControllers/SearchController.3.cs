@@ -9,14 +9,13 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.Authorization.Helpers;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Contracts.LogRestApi.Constants;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Log.Search;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.UserInformationHelpers;
 using Gallerel.WebAPICore.Services;
+using Gallerel.WebAPICore.Helpers;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.Model.Api.Generic;
 using Gallerel.Libraries.Model.Api.v4.FlowSearch;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;

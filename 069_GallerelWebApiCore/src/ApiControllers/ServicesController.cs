@@ -25,7 +25,6 @@ using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Authorization.Policies;
-using Gallerel.Libraries.Common.Authorization;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Extensions;
@@ -560,11 +559,11 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // Nothing is saved while any error has been collected.
                 if(validationErrorMessages.Count > 0)
                 {
-                    var collection = ApiCollectionHelper.GetApiCollection(
+                    var badRequest = ApiCollectionHelper.GetApiCollection(
                         (Int32)HttpStatusCode.BadRequest,
                         "Bad Request, Input error(s)", validationErrorMessages);
 
-                    return BadRequest(collection);
+                    return BadRequest(badRequest);
                 }
 
                 // A new correlation id is made per request and handed to Save.
@@ -627,11 +626,11 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 if(validationErrorMessages.Count > 0)
                 {
-                    var collection = ApiCollectionHelper.GetApiCollection(
+                    var badRequest = ApiCollectionHelper.GetApiCollection(
                         (Int32)HttpStatusCode.BadRequest,
                         "Bad Request, Input error(s)", validationErrorMessages);
 
-                    return BadRequest(collection);
+                    return BadRequest(badRequest);
                 }
 
                 var correlationId = SequentialGuid.NewSequentialGuid();
@@ -692,11 +691,11 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 if (validationErrorMessages.Count > 0)
                 {
-                    var collection = ApiCollectionHelper.GetApiCollection(
+                    var badRequest = ApiCollectionHelper.GetApiCollection(
                         (Int32)HttpStatusCode.BadRequest,
                         "Bad Request, Input error(s)", validationErrorMessages);
 
-                    return BadRequest(collection);
+                    return BadRequest(badRequest);
                 }
 
                 // Copy from old object.
@@ -956,8 +955,8 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 if (name == null || name.Length == 0)
                 {
-                    var collection = ApiCollectionHelper.GetApiCollection((Int32)HttpStatusCode.BadRequest, "Bad Request, name must be set", null);
-                    return BadRequest(collection);
+                    var badRequest = ApiCollectionHelper.GetApiCollection((Int32)HttpStatusCode.BadRequest, "Bad Request, name must be set", null);
+                    return BadRequest(badRequest);
                 }
 
                 var result = false;

@@ -43,6 +43,7 @@ using Gallerel.Libraries.ProductKeysCore;
 using Gallerel.Libraries.Utils;
 using Gallerel.WebAPICore.Models.Database;
 using Gallerel.WebAPICore.Services;
+using SettingModels = Gallerel.Libraries.AspNetCore.SettingModels;
 using Collection = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection;
 
 namespace Gallerel.WebApiCore.ApiControllers;

@@ -28,6 +28,7 @@ using Gallerel.WebAPICore.Services;
 using System.Linq;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
 using Gallerel.WebApiCore.Extensions;
+using Model = Gallerel.Libraries.Model;
 
 namespace Gallerel.WebApiCore.ApiControllers
 {
@@ -404,10 +405,10 @@ namespace Gallerel.WebApiCore.ApiControllers
             // unlike the single-item Delete, which passes the fully loaded record.
             return this.RunBatch(
                 request,
-                targetLabel: "System",
+                entityName: "System",
                 logger: _logger,
-                baseAction: ActionStatus.Deleted,
-                performAction: (id, correlationId) =>
+                success: ActionStatus.Deleted,
+                action: (id, correlationId) =>
                     _systemManager.Delete(new Model.Config.System { SystemId = id }, correlationId));
         }
 
@@ -429,10 +430,10 @@ namespace Gallerel.WebApiCore.ApiControllers
             // restored through a stub System that carries only SystemId.
             return this.RunBatch(
                 request,
-                targetLabel: "System",
+                entityName: "System",
                 logger: _logger,
-                baseAction: ActionStatus.Restored,
-                performAction: (id, correlationId) =>
+                success: ActionStatus.Restored,
+                action: (id, correlationId) =>
                     _systemManager.Restore(new Model.Config.System { SystemId = id }, correlationId));
         }
 
@@ -455,7 +456,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // helper handles the addTagIds/removeTagIds request.
             return this.RunTagChangeBatchAsync(
                 request,
-                targetLabel: "System",
+                entityName: "System",
                 logger: _logger,
                 actions: TagChangeActions.ForItemType(_tagManager, ConfigItemTypes.System));
         }

@@ -23,13 +23,13 @@ using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.DAL.Config.Tags;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebAPICore.Filters;
 using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Services;
+using static Gallerel.Libraries.DAL.Config.Tags;
 
 namespace Gallerel.WebApiCore.ApiControllers;
 

@@ -7,7 +7,6 @@ using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model;
-using Gallerel.Libraries.Model.Api.DTO.Extensions;
 using Gallerel.Libraries.Model.Api.v1_0;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -15,7 +14,6 @@ using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gallerel.Libraries.Models.Generic.Api.V1;
 using Gallerel.WebAPICore.Helpers; 
 
 namespace Gallerel.WebApiCore.ApiControllers;

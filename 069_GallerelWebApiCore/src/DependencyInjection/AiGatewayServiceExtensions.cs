@@ -5,6 +5,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Gallerel.WebAPICore.Services.AiGateway;
+using Gallerel.WebClientCore.Services.Mcp;
 
 namespace Gallerel.WebAPICore.DependencyInjection;
 

@@ -6,8 +6,6 @@ using AgentConfigurationsRepo = Gallerel.Libraries.DAL.Config.AgentConfiguration
 using IAgentConfigurationsRepository = Gallerel.Libraries.DAL.Config.IAgentConfigurationsRepository;
 using ISecretManagementCertificatesRepository = Gallerel.Libraries.DAL.Config.ISecretManagementCertificatesRepository;
 using SecretManagementCertificatesRepo = Gallerel.Libraries.DAL.Config.SecretManagementCertificates;
-using AgentRegistrationsRepo = Gallerel.Libraries.DAL.Config.AgentRegistrations;
-using IAgentRegistrationsRepository = Gallerel.Libraries.DAL.Config.IAgentRegistrationsRepository;
 using Gallerel.WebAPICore.Services;
 using Gallerel.Libraries.Core.Interfaces;
 using C4DiagramNodeArticlesRepo = Gallerel.Libraries.DAL.Config.C4DiagramNodeArticlesRepository;
@@ -34,11 +32,6 @@ public static class RegisterManagerExtensions
         // ============================================================
         // AUTHORED FEATURES
         // ============================================================
-
-        // Article Tags (authored content, DAL only)
-        services.RegisterManager<ArticleTagManager>(
-            (connectionString, domainUser) => new ArticleTagManager(connectionString, domainUser),
-            RegisterWithInterface);
 
         // Article Links (authored content, DAL only)
         services.RegisterManager<ArticleLinkManager>(
@@ -409,12 +402,6 @@ public static class RegisterManagerExtensions
         services.AddScoped<ISecretManagementCertificatesRepository>(sp =>
             sp.GetRequiredService<SecretManagementCertificatesRepo>());
 
-        services.RegisterManager<AgentRegistrationsRepo>(
-            (connectionString, domainUser) => new AgentRegistrationsRepo(connectionString, domainUser),
-            true);
-        // Same forwarding as above, so interface and concrete type yield one object per scope.
-        services.AddScoped<IAgentRegistrationsRepository>(sp =>
-            sp.GetRequiredService<AgentRegistrationsRepo>());
 
         // MonitorAgent update notifier
         services.AddScoped<IMonitorAgentSyncNotifier, MonitorAgentSyncNotifier>();
@@ -448,9 +435,6 @@ public static class RegisterManagerExtensions
         services.RegisterManager<C4DiagramNodeRepository>(
             (connectionString, domainUser) => new C4DiagramNodeRepository(connectionString, domainUser),
             RegisterWithInterface);
-        services.RegisterManager<C4DiagramLinkRepository>(
-            (connectionString, domainUser) => new C4DiagramLinkRepository(connectionString, domainUser),
-            RegisterWithInterface);
         services.RegisterManager<C4DiagramNodeArticlesRepo>(
             (connectionString, domainUser) => new C4DiagramNodeArticlesRepo(connectionString, domainUser),
             RegisterWithInterface);
@@ -458,10 +442,6 @@ public static class RegisterManagerExtensions
         services.AddScoped<IC4DiagramNodeArticlesRepository>(sp =>
             sp.GetRequiredService<C4DiagramNodeArticlesRepo>());
 
-        // IC4DiagramService forwards to C4DiagramRepository, so the resolver works on the same
-        // repository object as everything else in the request that asks for either name.
-        services.AddScoped<IC4DiagramResolver>(sp =>
-            new C4DiagramResolver(sp.GetRequiredService<IC4DiagramService>()));
         services.AddScoped<IC4LinkCandidateService>(sp =>
             new C4LinkCandidateService(sp.GetRequiredService<IC4DiagramService>()));
         // Registered only under its concrete type with no interface, so consumers must request
@@ -472,13 +452,6 @@ public static class RegisterManagerExtensions
             sp.GetRequiredService<IntegrationManager>(),
             sp.GetRequiredService<ContractManager>(),
             sp.GetRequiredService<MessageTypeManager>()));
-        // The resolver passed in is itself built on IC4DiagramService. The sync service and the
-        // resolver therefore see one diagram repository within a request.
-        services.AddScoped<IC4DiagramLinkSyncService>(sp =>
-            new C4DiagramLinkSyncService(
-                sp.GetRequiredService<IC4DiagramService>(),
-                sp.GetRequiredService<C4DiagramNodeRepository>(),
-                sp.GetRequiredService<IC4DiagramResolver>()));
         services.RegisterManager<C4DiagramAssistanceSuppressionStore>(
             (connectionString, domainUser) => new C4DiagramAssistanceSuppressionStore(connectionString, domainUser),
             RegisterWithInterface);

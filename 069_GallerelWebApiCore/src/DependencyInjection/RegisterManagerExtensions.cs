@@ -19,6 +19,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Gallerel.WebAPICore.Services;
 using Gallerel.WebAPICore.Services.BizTalkArticles;
 using Gallerel.WebAPICore.Services.Monitoring;
+using AgentRegistrationsRepo = Gallerel.Libraries.DAL.Config.AgentRegistrations;
+using IAgentRegistrationsRepository = Gallerel.Libraries.DAL.Config.IAgentRegistrationsRepository;
 
 namespace Gallerel.WebAPICore.DependencyInjection
 {
@@ -42,6 +44,10 @@ namespace Gallerel.WebAPICore.DependencyInjection
 			// constructor, so every manager built from these lambdas works with the connection and
 			// user identity supplied at resolve time rather than with values fixed at startup.
 			services.RegisterManager<TagManager>((string connectionString, string domainUser) => new TagManager(connectionString, domainUser), useEncryption);
+			// Article Tags (authored content, DAL only)
+			services.RegisterManager<ArticleTagManager>(
+			    (connectionString, domainUser) => new ArticleTagManager(connectionString, domainUser),
+			    useEncryption);
 			services.RegisterManager<ArticleLinkManager>((string connectionString, string domainUser) => new ArticleLinkManager(connectionString, domainUser), useEncryption);
 			services.RegisterManager<ArticleBulkManager>((string connectionString, string domainUser) => new ArticleBulkManager(connectionString, domainUser), useEncryption);
 			services.RegisterManager<ActiveDirectoryGroupManager>((string connectionString, string domainUser) => new ActiveDirectoryGroupManager(connectionString, domainUser), useEncryption);
@@ -138,6 +144,12 @@ namespace Gallerel.WebAPICore.DependencyInjection
 			services.RegisterManager<SecretManagementCertificates>((string connectionString, string domainUser) => new SecretManagementCertificates(connectionString, domainUser), useEncryption);
 			services.AddScoped<ISecretManagementCertificatesRepository>(sp => sp.GetRequiredService<SecretManagementCertificates>());
 			services.RegisterManager<AgentRegistrationManager>((string connectionString, string domainUser) => new AgentRegistrationManager(connectionString, domainUser), useEncryption);
+			services.RegisterManager<AgentRegistrationsRepo>(
+			    (connectionString, domainUser) => new AgentRegistrationsRepo(connectionString, domainUser),
+			    true);
+			// Same forwarding as above, so interface and concrete type yield one object per scope.
+			services.AddScoped<IAgentRegistrationsRepository>(sp =>
+			    sp.GetRequiredService<AgentRegistrationsRepo>());
 
 			// Plain type mapping. The container picks a public constructor of
 			// MonitorAgentSyncNotifier, fills its parameters from existing registrations, and
@@ -158,6 +170,20 @@ namespace Gallerel.WebAPICore.DependencyInjection
 			services.RegisterManager<C4BoundaryLineageManager>((string connectionString, string domainUser) => new C4BoundaryLineageManager(connectionString, domainUser), useEncryption);
 			services.RegisterManager<C4DiagramNodeArticlesRepository>((string connectionString, string domainUser) => new C4DiagramNodeArticlesRepository(connectionString, domainUser), useEncryption);
 			services.AddScoped<IC4DiagramNodeArticlesRepository>(sp => sp.GetRequiredService<C4DiagramNodeArticlesRepository>());
+			services.RegisterManager<C4DiagramLinkRepository>(
+			    (connectionString, domainUser) => new C4DiagramLinkRepository(connectionString, domainUser),
+			    useEncryption);
+			// IC4DiagramService forwards to C4DiagramRepository, so the resolver works on the same
+			// repository object as everything else in the request that asks for either name.
+			services.AddScoped<IC4DiagramResolver>(sp =>
+			    new C4DiagramResolver(sp.GetRequiredService<IC4DiagramService>()));
+			// The resolver passed in is itself built on IC4DiagramService. The sync service and the
+			// resolver therefore see one diagram repository within a request.
+			services.AddScoped<IC4DiagramLinkSyncService>(sp =>
+			    new C4DiagramLinkSyncService(
+			        sp.GetRequiredService<IC4DiagramService>(),
+			        sp.GetRequiredService<C4DiagramNodeRepository>(),
+			        sp.GetRequiredService<IC4DiagramResolver>()));
 			services.AddScoped<IC4NavigationSource>(sp => sp.GetRequiredService<C4DiagramRepository>());
 			// The link candidate service needs both the diagram service and the navigation source.
 			// Both resolve through C4DiagramRepository, so the two constructor arguments carry the

@@ -6,7 +6,6 @@
 using System;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Filters;
-using Gallerel.Libraries.AspNetCore.Api.Enums;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.WebAPICore.Services;
 

@@ -1,4 +1,3 @@
-using Gallerel.Libraries.DAL.Dapper;
 
 using LazyCache;
 

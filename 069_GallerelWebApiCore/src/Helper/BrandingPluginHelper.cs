@@ -6,12 +6,11 @@
  */
 using LazyCache;
 using Microsoft.Extensions.Configuration;
-using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Common.Cache;
-using Gallerel.Libraries.DAL.Configuration;
 using Gallerel.Libraries.Model.Api.v4.Branding;
 using Gallerel.Libraries.Plugins.Core.BrandingPlugin.Interfaces;
 using Gallerel.WebAPICore.Services;
+using Gallerel.Libraries.Common.Assemblies;
 
 namespace Gallerel.WebAPICore.Helper
 {

@@ -4,10 +4,10 @@ namespace Gallerel.WebAPICore.Helper
 
     using Microsoft.Extensions.Logging;
 
-    using Gallerel.Libraries.Common.Assemblies;
     using Gallerel.Libraries.Core;
     using Gallerel.Libraries.Model.Api.v4.FlowEventDetails;
     using Gallerel.Libraries.Model.Config;
+    using Gallerel.Libraries.Common.Assemblies;
     using Gallerel.Libraries.Plugins.Core.CustomFieldPlugin;
     using Gallerel.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces;
     using Gallerel.Libraries.Plugins.Core.CustomFieldPlugin.Models;
@@ -19,7 +19,6 @@ namespace Gallerel.WebAPICore.Helper
     using System.Reflection;
     using System.Runtime.CompilerServices;
 
-    using static Gallerel.Libraries.Utils.Helpers.DataSerializationHelper;
     using static System.IO.Path;
 
     #endregion using

@@ -5,26 +5,22 @@ using System.Linq;
 using LazyCache;
 
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.DAL.SqlClient.Model;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Models.Generic;
-using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Api.ResponseData;
-using Gallerel.Libraries.Models.Generic.Base.Time;
-using Gallerel.Libraries.Models.Generic.Metrics.Colors;
 using Gallerel.Libraries.Models.Generic.Metrics.Control;
 using Gallerel.Libraries.Models.Generic.Metrics.DataSet;
-using Gallerel.Libraries.Models.Generic.Metrics.Interfaces;
 using Gallerel.Libraries.Models.Generic.Metrics.Options;
 using Gallerel.Libraries.Models.Generic.Metrics.Options.DisplayFormat;
 using Gallerel.Libraries.Models.Generic.Metrics.Options.Scales;
 using Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.XAxesScale;
 using Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale;
 using Gallerel.Libraries.Models.Generic.Metrics.Response;
-using Gallerel.Libraries.Plugins.Interfaces;
-using Gallerel.Libraries.Utils.Generic;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Base.Time;
+using Gallerel.Libraries.Models.Generic.Metrics.Colors;
+using Gallerel.Libraries.Models.Generic.Metrics.Interfaces;
 
 
 namespace Gallerel.WebAPICore.Helper

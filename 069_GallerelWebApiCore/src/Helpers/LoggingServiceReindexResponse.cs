@@ -7,6 +7,7 @@ using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 using Newtonsoft.Json;
+using Gallerel.Libraries.AspNetCore.Api;
 
 namespace Gallerel.WebAPICore.Helpers
 {

@@ -1,18 +1,10 @@
-using Gallerel.Contracts;
 using Gallerel.Libraries.AspNetCore;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.Generic.Extensions;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.Messaging;
-using Gallerel.Libraries.Model.Api.Core.ArticleTags.v2;
 using Gallerel.Libraries.Model.Api.v4.FlowSearch;
-using Gallerel.Libraries.Model.Api.v4.NewLogItem;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Plugin;
-using Gallerel.WebAPICore.DataAccessLayer;
-using static Gallerel.Libraries.Common.Generic.Constants;
 
 namespace Gallerel.WebAPICore.Helpers
 {

@@ -11,7 +11,6 @@ using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Validation;
 
 namespace Gallerel.WebAPICore.Helpers;
 

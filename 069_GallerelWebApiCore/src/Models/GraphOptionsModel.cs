@@ -1,4 +1,3 @@
-using Gallerel.Libraries.Common.Graph;
 using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.WebAPICore.Models

@@ -14,6 +14,7 @@ using System.Net;
 using System.Transactions;
 using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.StaticLoggerFactory;
+using ISession = Apache.NMS.ISession;
 
 #nullable disable
 
@@ -129,7 +130,7 @@ namespace Gallerel.WebAPICore.Processes
                 connection.RequestTimeout = TimeSpan.FromSeconds(10);
                 connection.Start();
                 using ISession session = connection.CreateSession();
-                IDestination destination = SessionUtil.GetDestination(session, messageToActiveMq.Destination, messageToActiveMq.DestinationType);
+                IDestination destination = SessionUtil.GetDestination(session, messageToActiveMq.Destination, (DestinationType)messageToActiveMq.DestinationType);
                 using (IMessageProducer producer = session.CreateProducer(destination))
                 {
                     // Messages read from SQL Server files usually have a Byte Order Mark (BOM) in the beginning of the Body

@@ -18,12 +18,9 @@ using Dapper;
 
 using Microsoft.Data.SqlClient;
 
-using Gallerel.Contract;
-using Gallerel.Contracts.LogRestApi.Generated;
 using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.BizTalk.Articles;
-using Gallerel.Libraries.Core.Mermaid;
 using Gallerel.Libraries.DAL;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -38,7 +35,7 @@ namespace Gallerel.WebAPICore.Services;
 /// Integration diagrams persist stable-only nodes and rewrite subject relation edges to their configured INSIDE endpoints.
 /// Valid placed sections use RenderMode 0, whereas technically invalid placed sections are persisted as RenderMode 1.
 /// </summary>
-public partial class BizTalkC4PersistenceService : Gallerel.Libraries.Core.BizTalk.Articles.IBizTalkArticleBindingSupport, IBizTalkC4PersistenceService
+public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport, IBizTalkC4PersistenceService
 {
     /// <summary>
     /// Picks the first usable source. For a SendPort with no Technology and TransportType

@@ -162,4 +162,22 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
     /// BoundaryKey names the ServiceComponentBoundary whose Key this node sits in.
     /// </summary>
     public sealed record ServiceComponentNode(BizTalkTopologyNodeDto Node, C4ElementKind ElementKind, ServiceComponentRole Role, string BoundaryKey);
+    // The per-run state the helpers above carry by ref.
+    private struct MessageTypeResolutionState
+    {
+        public IReadOnlyDictionary<string, BizTalkTopologyNodeDto> topologyNodesById;
+        public Dictionary<string, int?> messageTypeIdByNodeId;
+        public bool generateGallerelRepositoryArtifacts;
+    }
+    private struct TopologyTunnelState
+    {
+        public IReadOnlyDictionary<string, List<string>> mapsByReceivePort, mapsBySendPort, outputMessageTypesByMap, inputMessageTypesByMap, inboundMessageTypesByLocation, locationsByReceivePort;
+        public ISet<string> receivePortIds;
+        public HashSet<string> seen;
+        public List<BizTalkTopologyEdgeDto> result;
+    }
+    private struct EvalState
+    {
+        public List<string> terms;
+    }
 }

@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gallerel.Libraries.Contracts.Log.Repositories.Services;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.BizTalk.Articles;
 using Gallerel.Libraries.Model.Config.Types;
@@ -23,6 +22,11 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 {
     private sealed partial class ServiceComponentPlanBuilder
     {
+        // This part names the builder's subject, index and topology glm, gln and gll.
+        private BizTalkTopologyNodeDto glm => subject;
+        private ServiceComponentTopologyIndex gln => index;
+        private BizTalkTopologyGraphDto gll => topology;
+
         /// <summary>
         /// Walks <c>address -> pipeline -> receive port maps -> subscribers</c> for a receive location, drawn
         /// inside the boundary of its receive port.

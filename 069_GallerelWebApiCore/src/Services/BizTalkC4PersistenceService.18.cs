@@ -23,18 +23,12 @@ namespace Gallerel.WebAPICore.Services
     using LazyCache;
     using Microsoft.Data.SqlClient;
     using Newtonsoft.Json;
-    using Gallerel.Models;
     using Gallerel.Libraries.Authorization;
     using Gallerel.Libraries.Core;
     using Gallerel.Libraries.Model;
     using Gallerel.Libraries.Model.Config;
-    using Gallerel.Libraries.Model.Tables;
-    using Gallerel.Libraries.Plugins.BizTalk;
-    using Gallerel.Libraries.Plugins.BizTalk.Models;
-    using Gallerel.Licensing;
     using Gallerel.Libraries.Common;
     using Gallerel.Libraries.SecretManagement;
-    using Gallerel.Models.ArticleAggregation;
     using Gallerel.WebApiCore.ApiControllers.Dtos;
 
     public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport, IBizTalkC4PersistenceService

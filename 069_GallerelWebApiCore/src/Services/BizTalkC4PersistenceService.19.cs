@@ -22,7 +22,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
-using Gallerel.WebApiCore.Interfaces;
 
 namespace Gallerel.WebAPICore.Services
 {

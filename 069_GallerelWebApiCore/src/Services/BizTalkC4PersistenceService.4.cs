@@ -93,8 +93,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 		}
 
 		// Internal ingress: receive ports and their receive locations.
-		var receivePorts = this.GetOrderedNodes(topology, "ReceivePort");
-		var allReceiveLocations = this.GetOrderedNodes(topology, "ReceiveLocation");
+		var receivePorts = GetOrderedNodes(topology, "ReceivePort");
+		var allReceiveLocations = GetOrderedNodes(topology, "ReceiveLocation");
 		// The ingress boundary is created only when there is something to put in it.
 		if (receivePorts.Count > 0 || allReceiveLocations.Count > 0)
 		{
@@ -149,7 +149,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 		}
 
 		// Internal processing: orchestrations (subject boundary).
-		var orchestrations = this.GetOrderedNodes(topology, "Orchestration");
+		var orchestrations = GetOrderedNodes(topology, "Orchestration");
 		// Orchestrations are inserted with the boundary type "BizTalk Service"; the other
 		// container elements pass null.
 		if (orchestrations.Count > 0)
@@ -174,8 +174,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 		}
 
 		// Internal egress: send ports / send port groups (subject boundary).
-		var sendPortGroups = this.GetOrderedNodes(topology, "SendPortGroup");
-		var sendPorts = this.GetOrderedNodes(topology, "SendPort");
+		var sendPortGroups = GetOrderedNodes(topology, "SendPortGroup");
+		var sendPorts = GetOrderedNodes(topology, "SendPort");
 		if (sendPortGroups.Count > 0 || sendPorts.Count > 0)
 		{
 			int egressBoundaryId = await this.CreateBoundaryAsync(

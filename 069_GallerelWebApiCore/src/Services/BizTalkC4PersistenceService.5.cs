@@ -15,16 +15,11 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.HelperClasses.Helpers;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Config.Enums;
-using Gallerel.Libraries.Model.Config.LogHandlers;
-using Gallerel.Libraries.Model.Config.MessageFlow;
 using Gallerel.Libraries.Model.Config.Types;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
-using Gallerel.WebApiCore.ApiControllers.v2;
 
 namespace Gallerel.WebAPICore.Services
 {

@@ -18,15 +18,11 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Helpers;
 using Gallerel.Libraries.Core.Interfaces;
-using Gallerel.Libraries.Core.Utils;
 using Gallerel.Libraries.DAL;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Plugins.Attributes;
 using Gallerel.Libraries.Utils;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
-using Gallerel.WebApiCore.Constants;
-using Gallerel.WebApiCore.QueryStores;
 
 namespace Gallerel.WebAPICore.Services;
 

@@ -11,9 +11,7 @@
 using Microsoft.Extensions.AI;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using Gallerel.Libraries.AI;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Contracts.LogRestApi.Common;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model.Config;

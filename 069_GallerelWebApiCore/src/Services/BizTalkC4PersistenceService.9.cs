@@ -20,24 +20,11 @@ using Microsoft.Extensions.Options;
 
 using Newtonsoft.Json;
 
-using Gallerel.Core;
-using Gallerel.Log;
-using Gallerel.Libraries.AspNetCore.Security;
-using Gallerel.Libraries.Common.Plugins.Product;
-using Gallerel.Libraries.Common.ServiceContracts;
 using Gallerel.Libraries.Contracts.LogRestApi;
 using Gallerel.Libraries.Core.BizTalk.Articles;
-using Gallerel.Libraries.Core.ExceptionHandling;
-using Gallerel.Libraries.Core.Sorting;
-using Gallerel.Libraries.DAL.Common;
-using Gallerel.Libraries.DAL.Management;
-using Gallerel.Libraries.DataTransferObjects;
 using Gallerel.Libraries.Model;
-using Gallerel.Libraries.Model.Common;
-using Gallerel.Libraries.Model.Common.Capabilities;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.Libraries.Model.ProductKeys;
 using Gallerel.Libraries.SecretManagement;
 using Gallerel.Libraries.Utils;
 using Gallerel.WebApiCore.ApiControllers;

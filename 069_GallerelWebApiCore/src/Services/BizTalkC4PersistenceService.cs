@@ -17,7 +17,6 @@ using Microsoft.Extensions.AI;
 using Microsoft.Extensions.Logging;
 
 using Gallerel.Libraries.Core.Interfaces;
-using Gallerel.Libraries.Core.Utils;
 using Gallerel.Libraries.Model;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
 using Gallerel.Libraries.Core;

@@ -1,8 +1,6 @@
 using System.Data;
 using Dapper;
 using Microsoft.Extensions.Options;
-using Gallerel.Models;
-using Gallerel.Models.BizTalk;
 using Gallerel.WebAPICore.Helpers;
 using Gallerel.WebAPICore.Models;
 

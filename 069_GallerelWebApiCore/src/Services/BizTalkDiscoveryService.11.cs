@@ -479,69 +479,6 @@ public sealed partial class BizTalkDiscoveryService
         return environments.FirstOrDefault(e => e.LogAgentValueId == logAgentValueId);
     }
 
-    private async Task<BizTalkSqlScope> ResolveSqlScopeAsync(
-        BizTalkDiscoveryEnvironmentDto environment,
-        CancellationToken ct) {
-        // A separate connection is opened for each lookup. The query runs on the configuration
-        // database, so the local-instance check reflects whichever server that connection string
-        // points to.
-        await using var connection = new SqlConnection(_configConnectionString);
-        await connection.OpenAsync(ct);
-
-        await using var cmd = connection.CreateCommand();
-        // LOWER makes the instance name lower-case, which keeps it consistent with the
-        // case-insensitive server comparison below.
-        cmd.CommandText = "SELECT LOWER(dbo.cnfg_ufnInstanceName())";
-        var instanceNameResult = await cmd.ExecuteScalarAsync(ct);
-        // A null or DBNull scalar becomes an empty string, and BuildOptimizedServerDatabasePath
-        // then keeps the fully qualified server.database path.
-        var localInstanceName = Convert.ToString(instanceNameResult, CultureInfo.InvariantCulture) ?? string.Empty;
-
-        var mgmtDatabasePath = BuildOptimizedServerDatabasePath(
-            environment.MgmtServerName,
-            environment.MgmtDatabaseName,
-            localInstanceName);
-        var dtaDatabasePath = BuildOptimizedServerDatabasePath(
-            environment.DTAServerName,
-            environment.DTADatabaseName,
-            localInstanceName);
-
-        return new BizTalkSqlScope(mgmtDatabasePath, dtaDatabasePath);
-    }
-
-    private static string BuildOptimizedServerDatabasePath(
-        string serverName,
-        string databaseName,
-        string localInstanceName) {
-        var escapedServerName = EscapeSqlIdentifier(serverName);
-        var escapedDatabaseName = EscapeSqlIdentifier(databaseName);
-        var serverDatabasePath = $"[{escapedServerName}].[{escapedDatabaseName}]";
-
-        if (string.IsNullOrWhiteSpace(localInstanceName)) {
-            return serverDatabasePath;
-        }
-
-        // The comparison assumes that the scalar in ResolveSqlScopeAsync returns the instance
-        // suffix with its separator included, so that appending it to "localhost" yields the same
-        // form as a stored server name. An empty instance name never shortens the path.
-        var localServerAndInstance = $"[localhost{localInstanceName}]";
-        // When the stored server is this local instance, only the database name is returned. For
-        // example, a stored server "localhost" with instance suffix "\bts" becomes "[MyDb]" rather
-        // than "[localhost\bts].[MyDb]". The name comparison ignores case, matching the LOWER
-        // applied in the query.
-        if (string.Equals($"[{escapedServerName}]", localServerAndInstance, StringComparison.OrdinalIgnoreCase)) {
-            return $"[{escapedDatabaseName}]";
-        }
-
-        return serverDatabasePath;
-    }
-
-    private static string EscapeSqlIdentifier(string identifier) {
-        // Doubling "]" lets a name containing a closing bracket stay inside one bracketed
-        // identifier; for example, "a]b" becomes "[a]]b]".
-        return identifier.Replace("]", "]]", StringComparison.Ordinal);
-    }
-
     private static string QualifyManagementSql(string sql, BizTalkSqlScope sqlScope) {
         return QualifySqlTableReferences(sql, sqlScope.MgmtDatabasePath, MgmtTableNames);
     }
@@ -554,24 +491,4 @@ public sealed partial class BizTalkDiscoveryService
         return QualifySqlTableReferences(qualifiedMgmtSql, sqlScope.DtaDatabasePath, DtaTableNames);
     }
 
-    private static string QualifySqlTableReferences(string sql, string databasePath, IEnumerable<string> tableNames) {
-        var qualifiedSql = sql;
-        // Each table name rewrites the result of the one before it. A short name that also appears
-        // as a whole word inside an inserted database path would be matched again on a later pass.
-        foreach (var tableName in tableNames) {
-            // The lookbehind skips names already preceded by a dot, so a table that is already
-            // qualified is not prefixed twice; \b keeps a table name from matching inside a longer
-            // identifier. Matching ignores case, so lower-case table references in SQL text are
-            // rewritten as well.
-            var pattern = $@"(?<!\.)\b{Regex.Escape(tableName)}\b";
-            var replacement = $"{databasePath}.dbo.{tableName}";
-            qualifiedSql = Regex.Replace(
-                qualifiedSql,
-                pattern,
-                replacement,
-                RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-        }
-
-        return qualifiedSql;
-    }
 }

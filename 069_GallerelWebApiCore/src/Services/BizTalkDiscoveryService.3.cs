@@ -10,7 +10,6 @@
 using Microsoft.Data.SqlClient;
 
 using Gallerel.WebApiCore.ApiControllers.Dtos;
-using Gallerel.WebApiCore.Classes;
 
 namespace Gallerel.WebAPICore.Services;
 

@@ -349,12 +349,6 @@ ORDER BY MIN(observed.EventTimestamp),
             };
 
         /// <summary>
-        /// Database prefixes for the Mgmt and DTA sides of one environment, in the form the Build*
-        /// query methods accept.
-        /// </summary>
-        private sealed record BizTalkSqlScope(string MgmtDatabasePath, string DtaDatabasePath);
-
-        /// <summary>
         /// Returns the id of an external endpoint node for the given direction, transport and
         /// address, adding the node when none exists. Existing nodes are matched on NodeType
         /// "ExternalEndpoint" and a stored EndpointKey, both case-insensitive, so repeated calls

@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
-using Gallerel.Logging;
 using Gallerel.WebApiCore.ApiControllers;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
 

@@ -15,8 +15,6 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.Core.BizTalk;
 using Gallerel.Libraries.Core.BizTalk.Articles;
-using Gallerel.Libraries.Core.BizTalk.Filters;
-using Gallerel.Libraries.Core.BizTalk.Topology;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
 
 namespace Gallerel.WebAPICore.Services;

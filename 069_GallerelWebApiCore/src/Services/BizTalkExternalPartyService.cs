@@ -59,7 +59,7 @@ public sealed class BizTalkExternalPartyService : IBizTalkExternalPartyService
         // discovery.
         foreach (var applicationName in applicationNames.Where(name => !string.IsNullOrWhiteSpace(name)).Distinct(StringComparer.OrdinalIgnoreCase))
         {
-            var graph = await _discoveryService.BuildTopologyGraphAsync(logAgentValueId, applicationName.Trim(), ct: ct);
+            var graph = await _discoveryService.BuildTopologyGraphAsync(logAgentValueId, applicationName.Trim(), includeReferencedApplications: false, ct: ct);
             // An application without a graph contributes no parties, and the call carries on with
             // the others.
             if (graph is null) continue;

@@ -1,9 +1,6 @@
-using Gallerel.Libraries.Core.BusinessLogic;
-using Gallerel.Libraries.DAL.Configuration;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Config.Types;
-using Gallerel.WebAPICore.Controllers;
 
 using Microsoft.AspNetCore.Http;
 

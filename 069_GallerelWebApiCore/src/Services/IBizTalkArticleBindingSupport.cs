@@ -53,7 +53,7 @@ public interface IBizTalkArticleBindingSupport
     /// The monitoring resource matching this topology node.
     /// </summary>
     /// <param name="topologyNode">The topology node to resolve.</param>
-    System.Nullable<ValueTuple<int, string>> ResolveMonitoringResource(BizTalkTopologyNodeDto topologyNode);
+    (int ResourceId, string ResourceName)? ResolveMonitoringResource(BizTalkTopologyNodeDto topologyNode);
 
     /// <summary>
     /// Gets or creates the Integration with the given service ids linked.
@@ -69,7 +69,7 @@ public interface IBizTalkArticleBindingSupport
         string name,
         string description,
         IReadOnlyCollection<int> serviceIds,
-        IReadOnlyCollection<ValueTuple<int, int>> relations,
+        IReadOnlyCollection<(int SourceServiceId, int TargetServiceId)> relations,
         bool createIfMissing,
         Guid correlationId);
 

@@ -5,7 +5,6 @@
  */
 namespace Gallerel.WebAPICore.Services;
 
-using Gallerel.Libraries.Monitoring.Api.LogAgent;
 using Gallerel.WebApiCore.ApiControllers.Dtos;
 
 /// <summary>

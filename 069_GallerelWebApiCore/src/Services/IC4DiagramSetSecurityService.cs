@@ -52,4 +52,19 @@ public interface IC4DiagramSetSecurityService
         var ids = await GetAccessibleC4DiagramSetIdsAsync();
         return ids.Contains(c4DiagramSetId);
     }
+
+    /// <summary>
+    /// Keeps, in order, the items whose C4 diagram set the current user may read; items without a
+    /// set are kept. Administrators read every set.
+    /// </summary>
+    public async Task<List<T>> KeepReadableC4DiagramSetsAsync<T>(IEnumerable<T> items, Func<T, int?> c4DiagramSetId)
+    {
+        if (CurrentUserIsAdministrator())
+        {
+            return items.ToList();
+        }
+
+        var ids = (await GetAccessibleC4DiagramSetIdsAsync()).ToHashSet();
+        return items.Where(item => c4DiagramSetId(item) is not { } id || ids.Contains(id)).ToList();
+    }
 }

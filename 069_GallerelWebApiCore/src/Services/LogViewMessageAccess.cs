@@ -42,7 +42,7 @@ namespace Gallerel.WebAPICore.Services
         /// System-property views return true before any lookup, so an event filter is never built
         /// for them and missing ids are not rejected.
         /// </summary>
-        public async Task<bool> IsInLogViewAsync(LogView logView, LogDatabase logDatabase, Guid? eventId, Guid? messageId)
+        public async Task<bool> IsInLogViewAsync(LogView logView, LogDatabase logDatabase, Guid? eventId = null, Guid? messageId = null)
         {
             if (logView.IsSystemProperty)
             {

@@ -6,9 +6,9 @@
 using System.Reflection;
 
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Model.Log;
 using Gallerel.Libraries.Utils.Helpers;
+using Gallerel.Libraries.Common.Assemblies;
 
 namespace Gallerel.WebAPICore.Services;
 

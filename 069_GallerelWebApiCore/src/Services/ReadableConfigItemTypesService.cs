@@ -65,6 +65,7 @@ public class ReadableConfigItemTypesService
 		IEnumerable<string> productKeys = _productKeyService.GetProductKey().Data?.Keys ?? Enumerable.Empty<string>();
 
 		// If GetProductKey returns no data, the key list is empty rather than null.
-		return ReadableConfigItemTypes.ForTagUses(userPermissions, canSeeHiddenTags, productKeys, useContracts);
+		bool useActiveDirectoryGroups = _cache.GetOrAdd("BaseApiController_UseActiveDirectoryGroups", () => bool.Parse(_systemParameterManager.GetByKey(SystemParameterKeys.UseActiveDirectoryGroups).Value!));
+		return ReadableConfigItemTypes.ForTagUses(userPermissions, canSeeHiddenTags, productKeys, useContracts, useActiveDirectoryGroups);
 	}
 }

@@ -7,6 +7,7 @@ namespace Gallerel.Libraries.Authorization.Authentication
     {
         None,
         Windows,
-        OAuth
+        OAuth,
+        OpenIdAuth = OAuth
     }
 }

@@ -32,6 +32,12 @@ namespace Gallerel.Libraries.Authorization.Policies
         }
 
         protected abstract Task<Settings> GetSettingsAsync(AuthorizationHandlerContext context);
+
+        /// <summary>
+        /// Lets a host decide modify access for the object the route names; null leaves it to the user's permissions.
+        /// </summary>
+        protected virtual Task<bool?> IsPermittedToModifyRouteObjectAsync(AuthorizationHandlerContext context,
+            PermissionObjectTypes[] permissionObjectTypes) => Task.FromResult<bool?>(null);
         
         protected override async Task HandleRequirementAsync(AuthorizationHandlerContext context,
             GallerelAuthorizeRequirement requirement)
@@ -169,7 +175,10 @@ namespace Gallerel.Libraries.Authorization.Policies
 
                 if (protectionLevel.HasFlag(ProtectionLevels.Repository_M))
                 {
-                    var permissionObjectType = IsUserPermitted(userPermissions, permissionObjectType_Modify);
+                    var routeObjectPermitted = await IsPermittedToModifyRouteObjectAsync(context, permissionObjectTypes);
+                    var permissionObjectType = routeObjectPermitted is null
+                        ? IsUserPermitted(userPermissions, permissionObjectType_Modify)
+                        : routeObjectPermitted.Value ? [] : permissionObjectType_Modify;
                     if (permissionObjectType.Count == 0)
                     {
                         context.Succeed(requirement);

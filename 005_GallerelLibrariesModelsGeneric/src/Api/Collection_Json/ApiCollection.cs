@@ -187,6 +187,14 @@ namespace Gallerel.Libraries.Models.Generic.Api.Collection_Json
 			this.NumberOfItems = numberOfItems;
 		}
 
+		/// <summary>
+		/// Page <paramref name="currentPage"/> holding <paramref name="numberOfItems"/> items, or all <paramref name="totalItems"/> when not given.
+		/// </summary>
+		public Pagination(long totalItems, int currentPage = 1, int? numberOfItems = null)
+			: this(totalItems, currentPage, numberOfItems ?? (int)totalItems)
+		{
+		}
+
 		[System.ComponentModel.DataAnnotations.Required]
 		public long TotalNumberOfItemsAvailable { get; set; }
 

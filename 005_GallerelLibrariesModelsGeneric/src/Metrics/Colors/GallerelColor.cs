@@ -44,5 +44,6 @@ public enum GallerelColor
     White = 23,
     Gray = 24,
     GrayDark = 25,
-    Black = 26
+    Black = 26,
+    mixed = 27
 }

@@ -21,7 +21,29 @@ namespace Gallerel.Libraries.Model.Api.v1_0
         /// <summary>
         /// Cloned
         /// </summary>
-        Cloned = 2
+        Cloned = 2,
+        Restored = 3,
+        Failed = 4,
+        Success = 5,
+        restored = Restored,
+        deleted = Deleted,
+        DELETED = Deleted,
+        RESTORED = Restored,
+        Failure = Failed,
+        DBDeleted = 6,
+        OK = 7,
+        ok = OK,
+        removed = Deleted,
+        Completed = 8,
+        Restore = Restored,
+        Delete = Deleted,
+        Created = 9,
+        RoleDeleted = 10,
+        RoleActivated = 11,
+        OnHold = 12,
+        Active = 13,
+        Ok = OK,
+        NokTransient = 14
     }
 
     /// <summary>

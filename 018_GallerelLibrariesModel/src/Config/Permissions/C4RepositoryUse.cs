@@ -14,5 +14,12 @@ public enum C4RepositoryUse
     ImportC4 = Import,
     ApplyImport = Import,
     View = Read,
-    Modify = Design
+    Modify = Design,
+    Manage = Design,
+    Write = Design,
+    Writable = Design,
+    ReadWrite = Design,
+    Mutate = Design,
+    DiagramsManage = Design,
+    Active = Read
 }

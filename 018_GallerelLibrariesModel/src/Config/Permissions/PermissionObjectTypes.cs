@@ -903,5 +903,6 @@ public enum PermissionObjectTypes
     CUSTOM_METADATA_CREATE_OR_MODIFY = 1065,
     CUSTOM_METADATA_MODIFY_DEFINITION = 1066,
     EndPoint = 1067,
-    Domain = 1068
+    Domain = 1068,
+    XMLEventView = 1069
 }

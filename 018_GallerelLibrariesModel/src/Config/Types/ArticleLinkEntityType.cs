@@ -69,5 +69,17 @@ namespace Gallerel.Libraries.Model.Config.Types
         BPMProcess = 13,
         BusinessSystemDomain = Domain,
         Endpoint = EndPoint,
+        C4ContextDiagram = 14,
+        C4ViewPointDiagram = 15,
+        Organization = 16,
+        ConnectedSystem = 17,
+        Host = 18,
+        Operation = 19,
+        LogDashboard = 20,
+        C4Node = C4DiagramNode,
+        C4LinkVertex = 21,
+        C4Diagram = 22,
+        Node = C4DiagramNode,
+        ResourceId = Resource
     }
 }

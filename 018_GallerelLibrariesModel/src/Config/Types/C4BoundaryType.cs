@@ -23,6 +23,10 @@ public enum C4BoundaryType
     Namespace = 7,
     Service = 8,
     System = SystemBoundary,
+    Subject = ContainerBoundary,
+    Generic = Boundary,
+    Unspecified = None,
+    Project = 9
 }
 
 /// <summary>

@@ -27,5 +27,7 @@ namespace Gallerel.Libraries.Model.Config.Types
         Area2Area = 7,
         Reference = 8,
         Navigation = 9,
+        OpenDownwards = ZoomIn,
+        OpenUpwards = ZoomOut
     }
 }

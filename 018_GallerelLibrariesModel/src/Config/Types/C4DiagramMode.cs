@@ -11,5 +11,9 @@ namespace Gallerel.Libraries.Model.Config.Types
         /// <summary>Layered mode where Person cards are at top, Containers in middle, Components at bottom.</summary>
         Layered = 1,
         Functional = 2,
+        Standard = 3,
+        Composite = 4,
+        BizTalk = 5,
+        Sandbox = 6
     }
 }

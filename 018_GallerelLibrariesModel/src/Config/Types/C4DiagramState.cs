@@ -19,5 +19,8 @@ namespace Gallerel.Libraries.Model.Config.Types
         Archived = 4,
         Locked = 5,
         Zoomed = 6,
+        Stable = Active,
+        ReadyForReview = 7,
+        Design = Draft
     }
 }

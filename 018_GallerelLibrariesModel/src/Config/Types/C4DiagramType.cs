@@ -52,5 +52,14 @@ namespace Gallerel.Libraries.Model.Config.Types
         Legacy = 12,
         None = 13,
         View = 14,
+        L2 = Container,
+        L3 = Component,
+        Application = 15,
+        ComponentDiagram = Component,
+        ContextDiagram = Context,
+        Generic = 16,
+        ServiceComponent = 17,
+        DistributionItem = 18,
+        SoftwareComponent = 19
     }
 }

@@ -13,4 +13,5 @@ public enum C4ImportConflictResolutionType
     Unbound = 3,
     Create = CreateNew,
     Skip = 4,
+    Override = 5
 }

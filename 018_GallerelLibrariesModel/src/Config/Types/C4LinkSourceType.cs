@@ -12,5 +12,6 @@ namespace Gallerel.Libraries.Model.Config.Types
         RepositoryBound = 2,
         Shape = ShapeBound,
         Repository = RepositoryBound,
+        Source = 3
     }
 }

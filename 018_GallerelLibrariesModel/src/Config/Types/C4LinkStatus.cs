@@ -18,5 +18,6 @@ namespace Gallerel.Libraries.Model.Config.Types
         BrokenTarget = Invalid,
         StaleLink = Stale,
         AmbiguousCandidate = 3,
+        NotAllowed = 4
     }
 }

@@ -38,5 +38,9 @@ namespace Gallerel.Libraries.Model.Config.Types
         ExternalActor = 15,
         ServiceSystem = 16,
         TransportContract = 17,
+        Resource = 18,
+        C4NodeNotSpecified = None,
+        Unresolved = 19,
+        SoftwareSystem = System
     }
 }

@@ -22,4 +22,6 @@ public enum C4RelationshipDirection
     /// <summary>Neighbor direction (no specific direction).</summary>
     Neighbor = 7,
     Downstream = Down,
+    DTR = Right,
+    RTL = Left,
 }

@@ -18,5 +18,6 @@ public enum FlowRole
     Transformation = 3,
 
     /// <summary>Outbound artifact, such as a send port.</summary>
-    Egress = 4
+    Egress = 4,
+    Validation = 5
 }

@@ -35,4 +35,5 @@ public enum IconSourceType
 	Custom = CustomUpload,
 	CustomIcon = CustomUpload,
 	MermaidIcon = Mermaid,
+	FixedStock = 5
 }

@@ -21,6 +21,8 @@ namespace Gallerel.Libraries.Model.Log.Search
     public enum SearchSort
     {
         ASC = 0,
-        DESC = 1
+        DESC = 1,
+        Descending = DESC,
+        Ascending = ASC
     }
 }

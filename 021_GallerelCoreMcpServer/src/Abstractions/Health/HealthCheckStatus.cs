@@ -9,4 +9,5 @@ public enum HealthCheckStatus
     Healthy,
     Degraded,
     Unhealthy,
+    Skipped,
 }

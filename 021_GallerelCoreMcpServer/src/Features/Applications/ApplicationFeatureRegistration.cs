@@ -1,7 +1,6 @@
 using Gallerel.Core.McpServer.Abstractions;
 using Gallerel.Core.McpServer.Features.Applications.Application;
 using Gallerel.Core.McpServer.Features.Applications.Presentation;
-using Gallerel.Core.McpServer.Features.Common.Infrastructure.Services.File;
 using Gallerel.Core.McpServer.Tools;
 
 namespace Gallerel.Core.McpServer.Features.Applications;

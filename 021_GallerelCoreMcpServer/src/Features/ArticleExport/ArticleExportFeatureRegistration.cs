@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Gallerel.Core.McpServer.Features.ArticleExport.Application;
 using Gallerel.Core.McpServer.Features.ArticleExport.Presentation;
+using Gallerel.Core.McpServer.Features.ArticleExport.Infrastructure;
 
 namespace Gallerel.Core.McpServer.Features.ArticleExport;
 

@@ -1,8 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Gallerel.Core.McpServer.Abstractions;
-using Gallerel.Core.McpServer.Features.BusinessApplicationGroups.Application;
-using Gallerel.Core.McpServer.Features.BusinessApplicationGroups.Presentation;
 using Gallerel.Core.McpServer.Features.CustomFields.Application;
 using Gallerel.Core.McpServer.Features.CustomFields.Presentation;
 

@@ -1138,3 +1138,8 @@ public sealed class BulkArticleDocumentProfileRequestDto : IdListRequestDto
     /// </summary>
     public int DocumentProfileId { get; set; }
 }
+
+public sealed class BulkArticleTagRequestDto : IdListRequestDto
+{
+    public int ArticleTagId { get; set; }
+}

@@ -7,11 +7,6 @@ namespace Gallerel.WebApiCore.ApiControllers.Dtos
         public required List<int> Ids { get; set; }
     }
 
-    public sealed class BulkArticleTagRequestDto : IdListRequestDto
-    {
-        public int ArticleTagId { get; set; }
-    }
-
     public sealed class BulkArticleDocumentProfileRequestDto : IdListRequestDto
     {
         public int DocumentProfileId { get; set; }

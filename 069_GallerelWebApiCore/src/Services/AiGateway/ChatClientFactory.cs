@@ -10,6 +10,7 @@ using System.ClientModel;
 using System.Net.Http.Headers;
 using Microsoft.Extensions.AI;
 using Gallerel.Libraries.Model.Config.SystemParameters;
+using Gallerel.WebClientCore.Services.Mcp;
 using OllamaSharp;
 using OpenAI;
 

@@ -17,5 +17,5 @@ public interface IBizTalkArticleGenerationSettingsService
 
     Task<BizTalkArticleGenerationSettingsDto> GetSettingsAsync(long logAgentValueId, CancellationToken ct = default);
 
-    (Article, string) ResolveProfile(string profileKind, int? requestedProfileId);
+    (Article Article, string? FailureReason) ResolveProfile(string profileKind, int? requestedProfileId);
 }

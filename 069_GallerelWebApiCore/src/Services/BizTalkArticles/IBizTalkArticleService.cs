@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json;
 using Microsoft.Extensions.Caching.Memory;
-using Gallerel.Libraries.DAL.BizTalk;
 using Gallerel.WebAPICore.Services;
 
 namespace Gallerel.WebAPICore.Services.BizTalkArticles

@@ -19,6 +19,13 @@ namespace Gallerel.Libraries.Model.Api.v4.FlowEventDetails
         Global = 16,
         Optional = 32,
         Hidden = 64,
-        HiddenForcedVisible = 128
+        HiddenForcedVisible = 128,
+        Inactive = 256,
+        HiddenValues = 512,
+        ValuesOmitted = 1024,
+        SuppressWarnings = 2048,
+        MissingHighValue = 4096,
+        CompletedWithoutHighValue = 8192,
+        HighValue = 16384
     }
 }

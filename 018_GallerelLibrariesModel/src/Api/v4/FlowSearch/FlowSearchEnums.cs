@@ -7,6 +7,7 @@ public enum FlowSearchLogicalOperator
 {
     AND = 1,
     OR = 2,
+    And = AND
 }
 
 public enum FlowSearchSort

@@ -25,5 +25,7 @@ namespace Gallerel.Libraries.Model.Api.v4.MessageControl
         /// A destination pointing to a Webhook
         /// </summary>
         Webhook = 3,
+        Msmq = MSMQ,
+        ActiveMq = ActiveMQ
     }
 }

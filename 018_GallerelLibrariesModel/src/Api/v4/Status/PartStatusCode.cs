@@ -25,6 +25,12 @@ namespace Gallerel.Libraries.Model.Api.v4.Status
         /// <summary>
         /// 32 + 4 = 36, so this value also tests true for ERROR.
         /// </summary>
-        CONNECTION_ERROR = 32 + ERROR
+        CONNECTION_ERROR = 32 + ERROR,
+        Critical = CRITICAL,
+        Warning = WARNING,
+        Error = ERROR,
+        None = 64,
+        Unavailable = UNAVAILABLE,
+        Failed = ERROR
     };
 }

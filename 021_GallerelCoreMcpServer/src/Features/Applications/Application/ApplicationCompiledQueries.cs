@@ -8,7 +8,6 @@ namespace Gallerel.Core.McpServer.Features.Applications.Application
     using Gallerel.Core.McpServer.Abstractions;
     using Gallerel.Core.McpServer.Data;
     using Gallerel.Core.McpServer.Data.Entities.Scaffolded;
-    using Gallerel.Core.McpServer.Data.Repositories;
 
     internal static class ApplicationCompiledQueries
     {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Security.Claims;
 
 using Gallerel.Core.McpServer.Abstractions;
-using Gallerel.Core.McpServer.Infrastructure.Services;
 using Gallerel.Core.McpServer.Tools;
 
 using Microsoft.AspNetCore.Authorization;

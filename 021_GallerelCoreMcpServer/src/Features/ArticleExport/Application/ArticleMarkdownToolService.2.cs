@@ -192,7 +192,7 @@ public sealed class ArticleMarkdownToolService : IArticleMarkdownToolService
             context,
             entity,
             node.ResolvedComponentTypeName ?? node.ComponentTypeName,
-            node.ComponentTypeIconSource.GetValueOrDefault(),
+            (Gallerel.Libraries.Model.Config.Types.IconSourceType)node.ComponentTypeIconSource.GetValueOrDefault(),
             node.ComponentTypeIconReference,
             $"{urlBase}/",
             urlBase);

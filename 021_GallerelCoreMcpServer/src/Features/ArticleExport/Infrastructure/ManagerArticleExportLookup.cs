@@ -2,6 +2,7 @@ using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
+using Gallerel.Core.McpServer.Features.ArticleExport.Application;
 
 namespace Gallerel.Core.McpServer.Features.ArticleExport.Infrastructure;
 

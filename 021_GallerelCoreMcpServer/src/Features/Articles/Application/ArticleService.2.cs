@@ -194,13 +194,9 @@ internal sealed class ArticleService : IArticleService
             .OrderBy(a => a.DocumentType).ThenBy(a => a.ArticleId)
             .Skip(skip).Take(take)
             .Select(a => new ArticleDto(
-                a.ArticleId, a.Title, a.Content, a.ContentType,
+                a.ArticleId, a.Title, a.ContentType,
                 a.DocumentType, a.StartDate, a.EndDate, a.ReviewDate,
                 a.IsActive, a.Created,
-                a.ArticleTagsInArticles
-                    .Where(ata => ata.IsActive)
-                    .Select(ata => ata.ArticleTag.Name)
-                    .ToList(),
                 null,
                 a.GenerationSource, a.GenerationKey))
 
@@ -236,14 +232,10 @@ internal sealed class ArticleService : IArticleService
             .ThenBy(m => m.ArticleId)
             .Skip(skip).Take(take)
             .Select(m => new ArticleDto(
-                m.Article.ArticleId, m.Article.Title, m.Article.Content,
+                m.Article.ArticleId, m.Article.Title,
                 m.Article.ContentType, m.Article.DocumentType,
                 m.Article.StartDate, m.Article.EndDate, m.Article.ReviewDate,
                 m.Article.IsActive, m.Article.Created,
-                m.Article.ArticleTagsInArticles
-                    .Where(ata => ata.IsActive)
-                    .Select(ata => ata.ArticleTag.Name)
-                    .ToList(),
                 null,
                 m.Article.GenerationSource, m.Article.GenerationKey))
 

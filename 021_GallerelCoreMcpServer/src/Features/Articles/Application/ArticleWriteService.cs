@@ -306,7 +306,7 @@ public sealed class ArticleWriteService : IArticleWriteService
             .ToList();
 
         return new ArticleDetailDto(
-            ArticleId: article.ArticleId ?? 0,
+            Id: article.ArticleId ?? 0,
             Title: article.Title,
             Content: article.Content,
             ContentType: (byte)article.ContentType,
@@ -315,10 +315,10 @@ public sealed class ArticleWriteService : IArticleWriteService
             EndDate: article.EndDate,
             ReviewDate: article.ReviewDate,
             IsActive: article.IsActive,
-            Created: article.Created,
+            CreatedUtc: article.Created,
             Tags: tagNames,
             Slug: article.Slug,
-            GenerationSource: (int)article.GenerationSource,
+            GenerationSource: article.GenerationSource,
             GenerationKey: article.GenerationKey);
     }
 }

@@ -2,7 +2,6 @@ namespace Gallerel.Core.McpServer.Features.Articles.Application;
 
 using Gallerel.Core.McpServer.Abstractions;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Config.Versioning;
 
 /// <summary>Application service behind the MCP article write tools (create, update, duplicate).</summary>
 public interface IArticleWriteService

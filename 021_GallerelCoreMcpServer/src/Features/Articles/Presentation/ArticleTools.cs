@@ -108,7 +108,7 @@ internal sealed class ArticleTools {
     CancellationToken ct = default) {
     if (string.IsNullOrWhiteSpace(title)) throw new InvalidOperationException("Article title is required.");
     try {
-      var result = await _service.GetByTitleAsync(title, cancellationToken: ct);
+      var result = await _service.GetByTitleAsync(title, ct: ct);
       // A missing title is returned as text instead of thrown, so the assistant gets a readable
       // answer rather than an error. The return type is object for this reason.
       return result is null ? $"No article found with title '{title}'." : result;
@@ -217,7 +217,7 @@ internal sealed class ArticleTools {
       var result = await _service.GetByTitleAsync(title, expectedDocumentType, ct);
       if (result is not null) return result;
 
-      var anyTypeResult = await _service.GetByTitleAsync(title, cancellationToken: ct);
+      var anyTypeResult = await _service.GetByTitleAsync(title, ct: ct);
       return anyTypeResult is null
         ? $"No {expectedDocumentTypeName} found with title '{title}'."
         : $"Found article '{title}', but it is a {GetDocumentTypeName(anyTypeResult.DocumentType)} and not a {expectedDocumentTypeName}.";

@@ -112,7 +112,7 @@ public sealed class BizTalkApplicationExplainerService : IBizTalkApplicationExpl
             Pipelines: pipelines,
             EndPoints: endPoints,
             MessageTypes: messageTypes,
-            ArtifactStatusSummary: artifactStatusSummary,
+            StatusSummary: artifactStatusSummary,
             ActivitySummary: activitySummary,
             MigrationNotes: migrationNotes);
     }

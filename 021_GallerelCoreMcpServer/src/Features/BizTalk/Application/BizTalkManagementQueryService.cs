@@ -1,6 +1,5 @@
 using Microsoft.Data.SqlClient;
 using System.Xml.Linq;
-using Gallerel.Core.McpServer.Features.BizTalk.Contracts;
 
 namespace Gallerel.Core.McpServer.Features.BizTalk.Application;
 
@@ -1112,7 +1111,7 @@ public sealed class BizTalkManagementQueryService : IBizTalkManagementQueryServi
             while (await spReader.ReadAsync(ct))
             {
                 spBindings.Add(new SendPortTransportBindingDto(
-                    Name: spReader.GetString(spReader.GetOrdinal("Name")),
+                    SendPortName: spReader.GetString(spReader.GetOrdinal("Name")),
                     Status: MapSendPortStatus(spReader.GetInt32(spReader.GetOrdinal("StatusCode"))),
                     IsDynamic: spReader.GetBoolean(spReader.GetOrdinal("IsDynamic")),
                     PrimaryAddress: GetNullableString(spReader, "PrimaryAddress"),

@@ -124,9 +124,9 @@ public sealed class BizTalkMigrationAssessmentService : IBizTalkMigrationAssessm
             TargetPlatform: NormalizePlatform(targetPlatform),
             Classification: classification,
             Score: score,
-            Factors: factors,
+            ContributingFactors: factors,
             PlatformRiskNotes: riskNotes,
-            DtaUsageAvailable: dtaAvailable,
+            DtaDataAvailable: dtaAvailable,
             Warnings: warnings);
     }
 
@@ -327,7 +327,7 @@ public sealed class BizTalkMigrationAssessmentService : IBizTalkMigrationAssessm
         return new BizTalkMigrationWorklistDto(
             ApplicationName: applicationName,
             TargetPlatform: normalizedTarget,
-            Classification: assessment.Classification,
+            ComplexityClassification: assessment.Classification,
             Sections: sections,
             Warnings: assessment.Warnings);
     }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Gallerel.Core.McpServer.Abstractions;
 using Gallerel.Core.McpServer.Common;
-using Gallerel.Core.McpServer.Features.BizTalk.Abstractions;
 
 namespace Gallerel.Core.McpServer.Features.BizTalk.Application;
 

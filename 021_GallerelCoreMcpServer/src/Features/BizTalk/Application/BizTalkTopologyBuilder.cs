@@ -1,6 +1,4 @@
 using System.Text.RegularExpressions;
-using Gallerel.Core.McpServer.Features.BizTalk.Infrastructure;
-using Gallerel.Libraries.DAL.BizTalk.Services.Topology.Dtos;
 
 namespace Gallerel.Core.McpServer.Features.BizTalk.Application;
 
@@ -163,7 +161,7 @@ public sealed class BizTalkTopologyBuilder : IBizTalkTopologyBuilder
         return new BizTalkTopologyGraph(
             ApplicationName: applicationName,
             Description: overview.Description,
-            IncludeReferencedApplications: includeReferencedApplications,
+            IncludesReferencedApplications: includeReferencedApplications,
             Nodes: nodes,
             Edges: edges,
             Scope: scope);

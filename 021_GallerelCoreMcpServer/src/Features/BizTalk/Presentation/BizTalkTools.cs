@@ -1230,7 +1230,7 @@ internal sealed class BizTalkTools
                     applicationName.Trim(),
                     logAgentValueId,
                     includeReferencedApplications,
-                    ct);
+                    ct: ct);
 
             return result;
         }

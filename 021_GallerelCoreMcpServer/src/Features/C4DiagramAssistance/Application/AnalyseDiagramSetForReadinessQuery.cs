@@ -1,9 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Models;
-using Models.Core;
-using Models.MCP;
-using Gallerel.Core.McpServer.Features.C2ModelInspection.Application;
-using Gallerel.Core.McpServer.Features.GetAssistance.Application;
 using System.Collections.Concurrent;
 using System.Text.Json;
 namespace Gallerel.Core.McpServer.Features.C4DiagramAssistance.Application;

@@ -34,7 +34,7 @@ public sealed class C4DiagramAssistanceToolService : IC4DiagramAssistanceToolSer
         }
 
         // Diagrams are found by set name, not id, so sets sharing a name would mix their diagrams.
-        var diagrams = await _diagramService.GetAllAsync(filterBySetName: diagramSet.Name);
+        var diagrams = await _diagramService.GetAllAsync(diagramSetName: diagramSet.Name);
         var summaries = await _assistanceService.GetSetSummaryAsync(setId);
 
         var overviewItems = diagrams.Select(d => new C4DiagramOverviewItemDto(
@@ -107,7 +107,7 @@ public sealed class C4DiagramAssistanceToolService : IC4DiagramAssistanceToolSer
             return new C4EntityUsageDto(setId, []);
         }
 
-        var diagrams = await _diagramService.GetAllAsync(filterBySetName: diagramSet.Name);
+        var diagrams = await _diagramService.GetAllAsync(diagramSetName: diagramSet.Name);
 
         var entityMap = new Dictionary<string, (int? EntityId, int? EntityType, string EntityName, List<C4EntityDiagramRefDto> Diagrams)>();
 
@@ -292,7 +292,7 @@ public sealed class C4DiagramAssistanceToolService : IC4DiagramAssistanceToolSer
             return new C4DiagramScopeComparisonDto(setId, []);
         }
 
-        var diagrams = await _diagramService.GetAllAsync(filterBySetName: diagramSet.Name);
+        var diagrams = await _diagramService.GetAllAsync(diagramSetName: diagramSet.Name);
 
         // Diagrams with no scope fall into one group whose type and id are both null. The group
         // name comes from its first diagram.

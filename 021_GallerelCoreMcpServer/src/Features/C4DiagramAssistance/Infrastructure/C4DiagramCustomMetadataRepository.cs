@@ -1,4 +1,4 @@
-using Gallerel.Core.McpServer.Features.C4DiagramAssistance.Application;
+using Gallerel.Core.McpServer.Features.C4DiagramCrud.Application;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 

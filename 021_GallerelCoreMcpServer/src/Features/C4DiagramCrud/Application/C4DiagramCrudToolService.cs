@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using Gallerel.Core.McpServer.Common;
+using Gallerel.Core.McpServer.Features.C4DiagramAssistance.Infrastructure;
 
 namespace Gallerel.Core.McpServer.Features.C4DiagramCrud.Application;
 

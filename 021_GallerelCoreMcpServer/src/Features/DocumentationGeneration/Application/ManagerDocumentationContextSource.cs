@@ -53,7 +53,7 @@ namespace Gallerel.Core.McpServer.Features.DocumentationGeneration.Application
 
         /// <inheritdoc />
         public List<Article> GetLiveArticles()
-            => articles.GetAll(showInManual: false, take: -1, skip: -1, orderBy: "", searchString: "", resourceIds: null, customMetaDataFilters: null, status: ArticleDocumentType.Manual)
+            => articles.GetAll(numberOfItems: -1, page: -1, filter: "", orderBy: "", customMetaDataFilters: null, documentType: ArticleDocumentType.Manual)
                        .Where(a => a.ParentId is null && !a.IsDeleted)
                        .ToList();
 

@@ -6,14 +6,14 @@ namespace Gallerel.Core.McpServer.Features.LogViews.Application;
 /// "read this view" answer.
 /// </summary>
 public record LogViewExplainResult(
-    LogViewInfo LogView,
-    IReadOnlyList<IntegrationInfo> Integrations,
-    IReadOnlyList<SystemInfo> Systems,
-    IReadOnlyList<ServiceInfo> Services,
-    IReadOnlyList<EndPointInfo> EndPoints,
-    IReadOnlyList<MessageTypeInfo> MessageTypes,
-    IReadOnlyList<LogAgentSourceInfo> LogAgentSources,
-    IReadOnlyList<LogActivityInfo> LogActivity)
+    LogViewExplainResult.LogViewInfo LogView,
+    IReadOnlyList<LogViewExplainResult.IntegrationInfo> Integrations,
+    IReadOnlyList<LogViewExplainResult.SystemInfo> Systems,
+    IReadOnlyList<LogViewExplainResult.ServiceInfo> Services,
+    IReadOnlyList<LogViewExplainResult.EndPointInfo> EndPoints,
+    IReadOnlyList<LogViewExplainResult.MessageTypeInfo> MessageTypes,
+    IReadOnlyList<LogViewExplainResult.LogAgentSourceInfo> LogAgentSources,
+    IReadOnlyList<LogViewExplainResult.LogActivityInfo> LogActivity)
 {
     /// <summary>
     /// A single Log View's identity and summary flags.

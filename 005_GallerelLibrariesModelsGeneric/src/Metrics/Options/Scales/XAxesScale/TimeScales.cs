@@ -1,0 +1,26 @@
+using Gallerel.Libraries.Models.Generic.Metrics.Options.DisplayFormat;
+
+namespace Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.XAxesScale
+{
+    public interface IXAxesScale
+    {
+    }
+
+    /// <summary>
+    /// A stacked bar x axis over time.
+    /// </summary>
+    public class BarXAxesStackedTimeScale : IXAxesScale
+    {
+        public string type { get; } = "time";
+        public bool stacked { get; set; }
+        public TimeScale time { get; set; }
+    }
+
+    public class TimeScale
+    {
+        public string unit { get; set; }
+        public int unitStepSize { get; set; }
+        public IDisplayFormat displayFormats { get; set; }
+        public string tooltipFormat { get; set; }
+    }
+}

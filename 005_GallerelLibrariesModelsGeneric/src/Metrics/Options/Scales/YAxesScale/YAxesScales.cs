@@ -1,0 +1,21 @@
+namespace Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale
+{
+    public interface IYAxesScale
+    {
+    }
+
+    /// <summary>
+    /// A labelled, stacked line y axis whose ticks start at zero.
+    /// </summary>
+    public class LineYAxesStackedLableTicksBeginAtZeroScale : IYAxesScale
+    {
+        public LineYAxesStackedLableTicksBeginAtZeroScale(string labelString)
+        {
+            scaleLabel = new { display = true, labelString };
+        }
+
+        public bool stacked { get; set; }
+        public object scaleLabel { get; }
+        public object ticks { get; } = new { beginAtZero = true };
+    }
+}
