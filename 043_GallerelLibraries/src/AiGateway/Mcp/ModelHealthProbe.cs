@@ -1,6 +1,7 @@
 namespace Gallerel.WebClientCore.Services.Mcp;
 
 using Gallerel.Libraries.Model.Config.SystemParameters;
+using Gallerel.AiGateway;
 
 /// <summary>
 /// Checks whether the configured language model is reachable from here.

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Extensions.AI;
 using Gallerel.Libraries.Model.Config;
+using SystemParameters = Gallerel.Libraries.Model.Config.SystemParameters;
 
 namespace Gallerel.WebClientCore.Services.Mcp;
 
