@@ -38,7 +38,7 @@ public sealed class McpHost
 
         var root = Directory.CreateTempSubdirectory("mcp").FullName;
         File.WriteAllText(Path.Combine(root, "appsettings.json"), $$"""
-            { "ConnectionStrings": { "GallerelConfig": "Server=127.0.0.1,{{((IPEndPoint)sql.LocalEndpoint).Port}};Database=Gallerel.Config;User Id=gallerel;Password=gallerel;Encrypt=False;Connect Timeout=3" },
+            { "ConnectionStrings": { "GallerelConfig": "Server=127.0.0.1,{{((IPEndPoint)sql.LocalEndpoint).Port}};Database=Gallerel.Config;User Id=gallerel;Password=gallerel;Encrypt=False;Connect Timeout=3;Pooling=False" },
               "Services": { "identity-provider-discovery-endpoint": { "http": [ "{{Issuer}}/.well-known/openid-configuration" ] } },
               "Authentication": { "RequireHttpsMetadata": false, "Audiences": [ "gallerel-mcp" ] } }
             """);

@@ -8,6 +8,8 @@ namespace Gallerel.Tests.McpServer;
 
 public class McpServerTests
 {
+    private const string AllScopes = "mcp:monitoragents.read mcp:monitorviews.read mcp:integrations.read mcp:repository.read mcp:logviews.read";
+
     private static McpHost Host => McpHost.Instance;
 
     private static Task<McpClient> ConnectAsync(string scope) => McpClient.CreateAsync(new HttpClientTransport(new HttpClientTransportOptions
@@ -31,9 +33,59 @@ public class McpServerTests
     [Fact]
     public async Task Initialize_and_tools_list_show_the_tool_groups()
     {
-        await using var client = await ConnectAsync("mcp:repository.read");
+        await using var client = await ConnectAsync(AllScopes);
+        Assert.NotNull(client.ServerCapabilities.Prompts);
         var groups = (await client.ListToolsAsync()).Select(t => (string?)t.ProtocolTool.Meta?["com.gallerel/group"]?["id"]).ToHashSet();
         Assert.Superset(new HashSet<string?> { "health", "monitor-agents", "log-views", "repository", "documentation", "c4-diagrams", "biztalk" }, groups);
+    }
+
+    [Fact]
+    public async Task Prompts_list_and_get_fill_in_the_arguments()
+    {
+        await using var client = await ConnectAsync(AllScopes);
+        Assert.Equal(["document-c4-node", "document-resource"], (await client.ListPromptsAsync()).Select(p => p.Name).Order());
+
+        var resource = await client.GetPromptAsync("document-resource", new Dictionary<string, object?> { ["resourceId"] = 42 });
+        Assert.Contains("resourceIds [42]", ((TextContentBlock)resource.Messages[0].Content).Text);
+        var node = await client.GetPromptAsync("document-c4-node", new Dictionary<string, object?> { ["diagramId"] = 3, ["nodeId"] = 7 });
+        Assert.Contains("diagramId 3, nodeId 7", ((TextContentBlock)node.Messages[0].Content).Text);
+    }
+
+    [Fact]
+    public async Task The_health_tool_answers()
+    {
+        await using var client = await ConnectAsync(AllScopes);
+        var result = await client.CallToolAsync("health", new Dictionary<string, object?>());
+        Assert.NotEqual(true, result.IsError);
+        Assert.Contains("Configuration database not reachable.", ((TextContentBlock)result.Content[0]).Text);
+    }
+
+    [Fact]
+    public async Task A_mistake_in_the_arguments_gets_the_tools_own_answer()
+    {
+        await using var client = await ConnectAsync(AllScopes);
+        var result = await client.CallToolAsync("list_failed_log_events", new Dictionary<string, object?> { ["from"] = "2026-10-02T08:00:00Z" });
+        Assert.Equal("Give both 'from' and 'to', or neither (then 'period' is used).", ((TextContentBlock)result.Content[0]).Text);
+    }
+
+    [Theory]
+    [InlineData("c4_list_diagrams", null, "Failed to list C4 diagrams.")]
+    [InlineData("get_domain_by_name", "name", "Failed to retrieve domain 'x'.")]
+    [InlineData("list_biz_talk_environments", null, "{\"message\":\"The EnableAiForBizTalk feature flag is not enabled.")]
+    [InlineData("get_document_profile", "slug", "Failed to get document profile.")]
+    [InlineData("get_log_view_by_name", "name", "Failed to retrieve log view 'x'.")]
+    [InlineData("get_source_by_name", "name", "Failed to retrieve source 'x'.")]
+    public async Task Each_tool_group_reaches_sql_server_at_the_configured_address(string tool, string? argument, string answer)
+    {
+        await using var client = await ConnectAsync(AllScopes);
+        var before = Host.SqlConnections;
+
+        var result = await client.CallToolAsync(tool, argument is null ? new Dictionary<string, object?>() : new() { [argument] = "x" });
+
+        // The manager or EF context opened the configured connection; with no SQL Server behind it the tool answers with its own error
+        // (BizTalk: the feature flag could not be read, so the capability is off).
+        Assert.StartsWith(answer, ((TextContentBlock)result.Content[0]).Text);
+        Assert.True(Host.SqlConnections > before);
     }
 
     [Fact]
@@ -55,19 +107,5 @@ public class McpServerTests
         var response = await PostAsync(Host.Token("mcp:logviews.read"), call);
         Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
         Assert.Contains("insufficient_scope", response.Headers.WwwAuthenticate.ToString());
-    }
-
-    [Fact]
-    public async Task A_tool_call_reaches_sql_server_through_its_manager_and_the_dal()
-    {
-        await using var client = await ConnectAsync("mcp:repository.read");
-        var before = Host.SqlConnections;
-
-        var result = await client.CallToolAsync("c4_list_diagrams", new Dictionary<string, object?>());
-
-        // The repository opened the configured connection; with no SQL Server behind it the tool answers with its own error.
-        Assert.True(result.IsError);
-        Assert.Equal("Failed to list C4 diagrams. Please try again.", ((TextContentBlock)result.Content[0]).Text);
-        Assert.True(Host.SqlConnections > before);
     }
 }
