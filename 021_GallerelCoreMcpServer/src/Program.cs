@@ -25,12 +25,16 @@ using Gallerel.Core.McpServer.Features.DocumentProfiles;
 using Gallerel.Core.McpServer.Features.Domains;
 using Gallerel.Core.McpServer.Features.EndPoints;
 using Gallerel.Core.McpServer.Features.Health;
+using Gallerel.Core.McpServer.Features.Integrations;
 using Gallerel.Core.McpServer.Features.LogEvents;
 using Gallerel.Core.McpServer.Features.LogViews;
 using Gallerel.Core.McpServer.Features.MessageTypes;
+using Gallerel.Core.McpServer.Features.MonitorViews;
 using Gallerel.Core.McpServer.Features.Recommendations;
 using Gallerel.Core.McpServer.Features.Resources;
+using Gallerel.Core.McpServer.Features.Services;
 using Gallerel.Core.McpServer.Features.Sources;
+using Gallerel.Core.McpServer.Features.Systems;
 using Gallerel.Core.McpServer.Models.Options;
 using Gallerel.Core.McpServer.Tools;
 
@@ -97,12 +101,16 @@ builder.Services
     .AddDomainFeature()
     .AddEndPointFeature()
     .AddHealthFeature()
+    .AddIntegrationFeature()
     .AddLogEventFeature()
     .AddLogViewFeature()
     .AddMessageTypeFeature()
+    .AddMonitorViewFeature()
     .AddRecommendationFeature(builder.Configuration)
     .AddResourceFeature()
-    .AddSourceFeature();
+    .AddServiceFeature()
+    .AddSourceFeature()
+    .AddSystemFeature();
 
 builder.Services.AddSingleton<ToolGroupRegistry>();
 builder.Services.AddSingleton<SecretRedaction>();

@@ -18,5 +18,5 @@ namespace Gallerel.Core.McpServer.Abstractions
         string Description,
         bool IsActive,
         DateTime CreatedUtc,
-        string WebSite);
+        string? WebSite = null);
 }

@@ -269,6 +269,56 @@ public class AppDbContext : DbContext
 
     public virtual DbSet<UsersInRole> UsersInRoles { get; set; }
 
+    public virtual DbSet<MonitorViewInIntegration> MonitorViewInIntegrationSet { get; set; }
+
+    public virtual DbSet<MonitorView> MessageViewSet { get; set; }
+
+    public virtual DbSet<MonitorIntegration> IntegrationSet { get; set; }
+
+    public virtual DbSet<IntegrationInformation> IntegrationInformationSet { get; set; }
+
+    public virtual DbSet<MetadataTypeInformation> MetadataTypeInformationSet { get; set; }
+
+    public virtual DbSet<Information> InformationSet { get; set; }
+
+    public virtual DbSet<ClientInformation> ClientInformationSet { get; set; }
+
+    public virtual DbSet<CategoryRegistration> CategoryRegistrationSet { get; set; }
+
+    public virtual DbSet<MessageViewType> MessageViewTypeSet { get; set; }
+
+    public virtual DbSet<CollectionGrouping> CollectionGroupingSet { get; set; }
+
+    public virtual DbSet<ActionContainer> ActionContainerSet { get; set; }
+
+    public virtual DbSet<AlarmDestination> AlarmDestinationSet { get; set; }
+
+    public virtual DbSet<AlarmMessage> AlarmMessageSet { get; set; }
+
+    public virtual DbSet<AlarmType> AlarmTypeSet { get; set; }
+
+    public virtual DbSet<AlarmRuleMatch> AlarmRuleMatchSet { get; set; }
+
+    public virtual DbSet<MonitorResource> ResourceSet { get; set; }
+
+    public virtual DbSet<MetadataValuesOnIntegration> MetadataValuesOnIntegrations { get; set; }
+
+    public virtual DbSet<EndPointsOnTransport> EndPointsOnTransports { get; set; }
+
+    public virtual DbSet<MessageTypesOnTransport> MessageTypesOnTransports { get; set; }
+
+    public virtual DbSet<MonitorViewFilter> MonitorViewFilters { get; set; }
+
+    public virtual DbSet<Message> Messages { get; set; }
+
+    public virtual DbSet<ServiceRelation> ServiceRelations { get; set; }
+
+    public virtual DbSet<SystemServiceMessage> SystemServices { get; set; }
+
+    public virtual DbSet<SystemMetadata> SystemMetadata { get; set; }
+
+    public virtual DbSet<ServiceMetadata> ServiceMetadatas { get; set; }
+
     /// <summary>
     /// Runs once per context type, and the built model is cached and reused by every later
     /// instance. A change here takes effect only on the next process start.

@@ -481,6 +481,32 @@ public static class ScaffoldedModelConfiguration
             entity.HasKey(e => new { e.IntegrationId, e.ServiceId });
         });
 
+        modelBuilder.Entity<MetadataValuesOnIntegration>(entity =>
+        {
+            entity.HasKey(e => new { e.IntegrationId, e.MetadataId });
+        });
+
+        modelBuilder.Entity<EndPointsOnTransport>(entity =>
+        {
+            entity.HasKey(e => new { e.EndPointId, e.TransportContractId });
+        });
+
+        modelBuilder.Entity<MessageTypesOnTransport>(entity =>
+        {
+            entity.HasKey(e => new { e.MessageTypeId, e.TransportContractId });
+        });
+
+        modelBuilder.Entity<SystemServiceMessage>(entity =>
+        {
+            entity.HasKey(e => new { e.ServiceId, e.MessageId });
+        });
+
+        // The integrations of a service are those ServicesInIntegrations links it to.
+        modelBuilder.Entity<Service>().HasMany(e => e.Integrations).WithMany()
+            .UsingEntity<ServicesInIntegration>(
+                r => r.HasOne<Integration>().WithMany(e => e.ServicesInIntegrations).HasForeignKey(e => e.IntegrationId),
+                l => l.HasOne(e => e.Service).WithMany().HasForeignKey(e => e.ServiceId));
+
         modelBuilder.Entity<SourcesInMessageView>(entity =>
         {
             entity.HasKey(e => new { e.SourceId, e.MessageViewId });

@@ -36,7 +36,7 @@ public class McpServerTests
         await using var client = await ConnectAsync(AllScopes);
         Assert.NotNull(client.ServerCapabilities.Prompts);
         var groups = (await client.ListToolsAsync()).Select(t => (string?)t.ProtocolTool.Meta?["com.gallerel/group"]?["id"]).ToHashSet();
-        Assert.Superset(new HashSet<string?> { "health", "monitor-agents", "log-views", "repository", "documentation", "c4-diagrams", "biztalk" }, groups);
+        Assert.Superset(new HashSet<string?> { "health", "monitor-agents", "log-views", "repository", "documentation", "c4-diagrams", "biztalk", "integrations", "monitor-views" }, groups);
     }
 
     [Fact]
@@ -75,6 +75,8 @@ public class McpServerTests
     [InlineData("get_document_profile", "slug", "Failed to get document profile.")]
     [InlineData("get_log_view_by_name", "name", "Failed to retrieve log view 'x'.")]
     [InlineData("get_source_by_name", "name", "Failed to retrieve source 'x'.")]
+    [InlineData("explain_integration", "name", "Failed to explain integration 'x'.")]
+    [InlineData("explain_monitor_view", "name", "Failed to explain monitor view 'x'.")]
     public async Task Each_tool_group_reaches_sql_server_at_the_configured_address(string tool, string? argument, string answer)
     {
         await using var client = await ConnectAsync(AllScopes);

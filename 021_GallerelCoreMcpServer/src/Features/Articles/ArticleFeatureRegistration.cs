@@ -26,7 +26,8 @@ public static class ArticleFeatureRegistration
         services.AddMcpServer()
             .WithTools<ArticleTools>()
             .WithTools<ArticleWriteTools>()
-            .WithTools<ArticleLifecycleTools>();
+            .WithTools<ArticleLifecycleTools>()
+            .WithTools<ContentSearchTools>();
 
         return services;
     }

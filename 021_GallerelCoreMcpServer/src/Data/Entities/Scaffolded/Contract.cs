@@ -52,4 +52,8 @@ public class Contract
     public virtual System? System { get; set; }
 
     public virtual TransportContract TransportContract { get; set; } = null!;
+
+    public virtual ICollection<Transport> Transports { get; set; } = new List<Transport>();
+
+    public virtual ContractType? ContractType { get; set; }
 }

@@ -53,4 +53,18 @@ public partial class Integration
     public virtual ICollection<IntegrationsInMessageView> IntegrationsInMessageViews { get; set; } = new List<IntegrationsInMessageView>();
 
     public virtual ICollection<ServicesInIntegration> ServicesInIntegrations { get; set; } = new List<ServicesInIntegration>();
+
+    public virtual ICollection<MetadataValuesOnIntegration> MetadataValuesOnIntegrations { get; set; } = new List<MetadataValuesOnIntegration>();
+
+    public int? FromSystem { get; set; }
+
+    public int? FromService { get; set; }
+
+    public int? ToSystem { get; set; }
+
+    public int? ToService { get; set; }
+
+    public virtual ICollection<IntegrationSource> Sources { get; set; } = new List<IntegrationSource>();
+
+    public virtual RuntimeIntegrationType? RuntimeIntegrationType { get; set; }
 }

@@ -84,4 +84,16 @@ public class Resource
     public virtual ICollection<ResourcesInService> ResourcesInServices { get; set; } = new List<ResourcesInService>();
 
     public virtual Source? Source { get; set; }
+
+    public int ServiceId { get; set; }
+
+    public bool IsActive { get; set; }
+
+    public virtual ProcessLog? ProcessLog { get; set; }
+
+    public int? PickUpFrom { get; set; }
+
+    public int? DeliverTo { get; set; }
+
+    public string? EndpointCategory { get; set; }
 }

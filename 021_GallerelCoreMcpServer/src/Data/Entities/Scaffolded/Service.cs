@@ -33,4 +33,6 @@ public class Service
     public virtual ICollection<ServicesRelation> ServicesRelationReceiveServices { get; set; } = new List<ServicesRelation>();
 
     public virtual ICollection<ServicesRelation> ServicesRelationSendServices { get; set; } = new List<ServicesRelation>();
+
+    public virtual ICollection<Integration> Integrations { get; set; } = new List<Integration>();
 }

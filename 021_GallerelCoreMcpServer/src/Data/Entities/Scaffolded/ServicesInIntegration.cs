@@ -10,4 +10,6 @@ public class ServicesInIntegration
     public int IntegrationId { get; set; }
 
     public int ServiceId { get; set; }
+
+    public virtual Service Service { get; set; } = null!;
 }

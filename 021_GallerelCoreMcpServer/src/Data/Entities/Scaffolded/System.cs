@@ -20,4 +20,6 @@ public class System
     public bool IsDeleted { get; set; }
 
     public DateTime Created { get; set; }
+
+    public virtual ICollection<Service> Services { get; set; } = new List<Service>();
 }

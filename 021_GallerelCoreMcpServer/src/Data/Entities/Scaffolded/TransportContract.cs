@@ -8,4 +8,8 @@ namespace Gallerel.Core.McpServer.Data.Entities.Scaffolded;
 public class TransportContract
 {
     public int TransportContractId { get; set; }
+
+    public string Name { get; set; } = null!;
+
+    public string? Description { get; set; }
 }

@@ -6,20 +6,21 @@ namespace Gallerel.Core.McpServer.Features.Integrations.Application;
 /// lists.
 /// </summary>
 public record IntegrationExplainResult(
-    IntegrationExplainResult.IntegrationInfo Integration,
-    IReadOnlyList<IntegrationExplainResult.MetadataEntry> Metadata,
+    string Name,
+    string? Description,
+    bool IsActive,
+    DateTime Created,
     IReadOnlyList<IntegrationExplainResult.SystemInfo> Systems,
     IReadOnlyList<IntegrationExplainResult.ServiceInfo> Services,
     IReadOnlyList<IntegrationExplainResult.ContractInfo> Contracts,
-    IReadOnlyList<IntegrationExplainResult.FlowInfo> Flows,
-    IReadOnlyList<IntegrationExplainResult.LogViewInfo> LogViews,
     IReadOnlyList<IntegrationExplainResult.MonitorViewInfo> MonitorViews,
     IReadOnlyList<IntegrationExplainResult.ResourceInfo> Resources,
+    IReadOnlyList<IntegrationExplainResult.MetadataEntry> Metadata,
     IReadOnlyList<IntegrationExplainResult.ServiceRelationInfo> ServiceRelations)
 {
     public record IntegrationInfo(int Id, string Name, string? Description, bool IsActive, DateTime CreatedUtc);
 
-    public record MetadataEntry(string Name, string Value);
+    public record MetadataEntry(string Name, string Value, string? Description);
 
     public record SystemInfo(int Id, string Name, bool IsActive, string? Description, string? WebSite);
 

@@ -391,14 +391,14 @@ internal sealed class IntegrationService : IIntegrationService
         // inactive or deleted contribute no resources. When serviceIds is empty, Contains never
         // matches and the list comes back empty.
         var resources = await context.Resources
-            .Where(r => serviceIds.Contains(r.ServiceId) && r.IsActive && !r.IsDeleted)
+            .Where(r => serviceIds.Contains(r.ServiceId) && r.IsActive && r.IsDeleted != true)
             .Select(r => new
             {
                 r.ResourceId,
                 r.Name,
                 Description = (string?)r.Description,
                 r.StatusCode,
-                ErrorCode = r.Errorcode,
+                ErrorCode = r.ErrorCode,
                 PreviousStatusCode = (int?)r.PreviousStatusCode,
                 LogText = (string?)r.LogText,
                 ApplicationName = (string?)(r.ProcessLog != null && r.ProcessLog.Application != null ? r.ProcessLog.Application.Name : null),

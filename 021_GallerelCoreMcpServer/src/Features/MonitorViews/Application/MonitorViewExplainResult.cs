@@ -5,14 +5,16 @@ namespace Gallerel.Core.McpServer.Features.MonitorViews.Application;
 /// a health tally. Lists are read-only views; an empty list means nothing of that kind is linked.
 /// </summary>
 public record MonitorViewExplainResult(
-    MonitorViewExplainResult.MonitorViewInfo MonitorView,
+    string Name,
+    int MessageViewType,
+    string? Description,
+    bool Persist,
+    bool Found,
+    DateTime Created,
     IReadOnlyList<MonitorViewExplainResult.IntegrationInfo> Integrations,
-    IReadOnlyList<MonitorViewExplainResult.ResourceInfo> Resources,
     IReadOnlyList<MonitorViewExplainResult.ApplicationInfo> Applications,
-    IReadOnlyList<MonitorViewExplainResult.CategoryInfo> Categories,
-    IReadOnlyList<MonitorViewExplainResult.SourceInfo> Sources,
-    IReadOnlyList<MonitorViewExplainResult.AlarmInfo> Alarms,
-    MonitorViewExplainResult.HealthSummary Health)
+    IReadOnlyList<MonitorViewExplainResult.ResourceInfo> Resources,
+    IReadOnlyList<MonitorViewExplainResult.AlarmInfo> Alarms)
 {
     public record MonitorViewInfo(
         int Id,
@@ -21,7 +23,9 @@ public record MonitorViewExplainResult(
         bool IsActive,
         DateTime CreatedUtc);
 
-    public record IntegrationInfo(int Id, string Name, string Description);
+    public record IntegrationInfo(int? Id, string Name, int Direction, IReadOnlyList<AppliedMetadata> Metadata);
+
+    public record AppliedMetadata(string Name, string? Value, DateTime? ValueSetAt);
 
     /// <summary>
     /// StatusCode and PreviousStatusCode are raw integers; PreviousStatusCode is null when no
@@ -38,17 +42,21 @@ public record MonitorViewExplainResult(
         string ApplicationName,
         string CategoryName);
 
-    public record ApplicationInfo(int Id, string Name, string? Description);
+    public record ApplicationInfo(int? ResourceId, string Name, IReadOnlyList<AppliedIntegration> Integrations, int? ClientInformationId = null, IReadOnlyList<CategoryInfo>? Categories = null, IReadOnlyList<SourceInfo>? Sources = null);
 
-    public record CategoryInfo(int Id, string Name, string? Description);
+    public record AppliedIntegration(int? IntegrationId, string IntegrationName, string MetadataName, string? MetadataValue);
+
+    public record CategoryInfo(string Name, string RuleName);
 
     /// <summary>
     /// IsAlive and LastPing are nullable, so a source that never reported stays distinct from one
     /// reported dead.
     /// </summary>
-    public record SourceInfo(int Id, string Name, string? Description, bool? IsAlive, DateTime? LastPing);
+    public record SourceInfo(string Name, string? ReceiveFolder, int? Port);
 
-    public record AlarmInfo(int Id, string Name, string Description, int TriggerType, bool AllowRecurrence);
+    public record AlarmInfo(string Id, string Name, bool IsRuleId, bool IsResolved, string? AlarmType, IReadOnlyList<AlarmRuleInfo> Rules);
+
+    public record AlarmRuleInfo(string MetadataName, string MatchValue, string MatchOperator);
 
     /// <summary>
     /// Counts resources by state for the same view.

@@ -76,4 +76,25 @@ internal static class ServiceCompiledQueries
                         s.Created,
                         s.System != null ? s.System.Name : null))
                 .FirstOrDefault());
+
+    /// <summary>
+    /// The service and its system for the explain view; null when no active service has the name.
+    /// </summary>
+    public static readonly Func<AppDbContext, string, Task<ServiceExplainRow?>> ExplainByName =
+        EF.CompileAsyncQuery((AppDbContext ctx, string name) =>
+            Base(ctx.Services)
+                .Where(s => s.Name == name)
+                .OrderBy(s => s.ServiceId)
+                .Select(s => (ServiceExplainRow?)new ServiceExplainRow(
+                    s.ServiceId,
+                    s.Name,
+                    s.Description,
+                    s.Direction,
+                    s.IsActive,
+                    s.Created,
+                    s.SystemId,
+                    s.System != null ? s.System.Name : null))
+                .FirstOrDefault());
+
+    internal readonly record struct ServiceExplainRow(int ServiceId, string Name, string? Description, int Direction, bool IsActive, DateTime Created, int? SystemId, string? SystemName);
 }

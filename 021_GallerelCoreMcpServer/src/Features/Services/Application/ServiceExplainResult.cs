@@ -5,8 +5,14 @@ namespace Gallerel.Core.McpServer.Features.Services.Application;
 /// contracts, relationships, and metadata.
 /// </summary>
 public record ServiceExplainResult(
-    ServiceExplainResult.ServiceInfo Service,
-    ServiceExplainResult.SystemInfo System,
+    int Id,
+    string Name,
+    string? Description,
+    short Direction,
+    bool IsActive,
+    DateTime Created,
+    int? SystemId,
+    string? SystemName,
     IReadOnlyList<ServiceExplainResult.IntegrationInfo> Integrations,
     IReadOnlyList<ServiceExplainResult.ContractInfo> Contracts,
     IReadOnlyList<ServiceExplainResult.ServiceRelationInfo> Relations,
@@ -27,7 +33,7 @@ public record ServiceExplainResult(
     /// <summary>
     /// Provides basic information about an integration, including its unique identifier, name, and description.
     /// </summary>
-    public record IntegrationInfo(int Id, string Name, string Description);
+    public record IntegrationInfo(int Id, string Name, string? Description, string? RuntimeIntegrationType);
 
     /// <summary>
     /// Represents information about a contract, including its unique identifier, name, description, and associated system
@@ -39,7 +45,7 @@ public record ServiceExplainResult(
     /// Represents the relationship between two services, indicating the sending and receiving services and whether they
     /// operate within the same system.
     /// </summary>
-    public record ServiceRelationInfo(string SendServiceName, string ReceiveServiceName, bool WithinSystem);
+    public record ServiceRelationInfo(int Id, int LhsServiceId, int RhsServiceId, string? Description, string? RelationType, string? MetadataRelationKey, string? MetadataRelationValue);
 
     /// <summary>
     /// Represents a metadata entry consisting of a name and a corresponding value.

@@ -2,12 +2,13 @@ namespace Gallerel.Core.McpServer.Features.Systems.Application;
 
 using System;
 using System.Collections.Generic;
+using Gallerel.Core.McpServer.Abstractions;
 
 /// <summary>
 /// Composite result returned by <see cref="SystemQueryService.ExplainAsync"/>.
 /// </summary>
 public record SystemExplainResult(
-    SystemExplainResult.SystemInfo System,
+    SystemDto System,
     IReadOnlyList<SystemExplainResult.ServiceInfo> Services,
     IReadOnlyList<SystemExplainResult.ContractInfo> Contracts,
     IReadOnlyList<SystemExplainResult.IntegrationInfo> Integrations,
@@ -21,7 +22,7 @@ public record SystemExplainResult(
     public record ServiceInfo(int Id, string Name, string Description, int Direction);
 
     /// <summary>A named data contract that belongs to a service.</summary>
-    public record ContractInfo(int Id, string Name, string Description, string? ServiceName);
+    public record ContractInfo(int ServiceId, int MessageId, string Name, string? MessageType, string? ProcessingDescription);
 
     /// <summary>An integration that is contextually assigned to the system.</summary>
     public record IntegrationInfo(int Id, string Name, string Description);
@@ -30,5 +31,5 @@ public record SystemExplainResult(
     public record ResourceInfo(int Id, string Name, int StatusCode, string Description, string? ApplicationName, string? CategoryName);
 
     /// <summary>A custom metadata key/value pair.</summary>
-    public record MetadataEntry(string Name, string Value);
+    public record MetadataEntry(int Id, string Name, string Value, bool IsEncrypted, string? Description, string? Category, DateTime Created);
 }

@@ -173,7 +173,7 @@ internal sealed class SystemService : ISystemService
         var resourceRows = await db.Resources
             .AsNoTracking()
             .Where(r =>
-                r.IsActive && !r.IsDeleted &&
+                r.IsActive && r.IsDeleted != true &&
                 (
                     (r.PickUpFrom != null && serviceIds.Contains(r.PickUpFrom.Value)) ||
                     (r.DeliverTo != null && serviceIds.Contains(r.DeliverTo.Value))
@@ -182,7 +182,7 @@ internal sealed class SystemService : ISystemService
             {
                 r.ResourceId,
                 r.Name,
-                StatusCode = r.Status,
+                StatusCode = r.StatusCode,
                 r.Description,
                 ApplicationName = r.Application!.Name,
                 CategoryName = r.EndpointCategory
