@@ -48,7 +48,7 @@ public class SqlPort
     {
         var root = Directory.CreateTempSubdirectory("loggingservice").FullName;
         File.WriteAllText(Path.Combine(root, "appsettings.json"), $$"""
-            { "SecretManagement": { "DefaultCertificateStoreId": "FileCertificateStore" },
+            { "SecretManagement": { "AutoGenerateCertificate": true, "DefaultCertificateStoreId": "FileCertificateStore" },
               "ConnectionStrings": { "GallerelConfig": "{{ConnectionString}}" },
               "LoggingServiceSettings": { "CreateDatabaseInterval": 3600, "DacpacPath": "{{root}}" } }
             """);
@@ -76,8 +76,8 @@ public class LoggingServiceHost : SqlPort
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = Root, ApplicationName = "Gallerel.Service.LoggingServiceCore" });
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         // Each service builds its own settings-protection classes (039 and 040 have theirs too): this service's one.
-        typeof(LoggingServiceGlobalState).Assembly.GetType("Gallerel.Libraries.SettingsProtection.SettingsProtectionExtensions")!
-            .GetMethod("AddSettingsProtection")!.Invoke(null, [builder, "SecretManagement"]);
+        var settingsProtection = typeof(LoggingServiceGlobalState).Assembly.GetType("Gallerel.Libraries.SettingsProtection.SettingsProtectionExtensions")!;
+        settingsProtection.GetMethod("AddSettingsProtection")!.Invoke(null, [builder, "SecretManagement"]);
         builder.AddHybridCacheForAgent();
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddSingleton<IAppCache>(new CachingService());
@@ -93,6 +93,8 @@ public class LoggingServiceHost : SqlPort
         builder.Services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true).AddApplicationPart(typeof(LoggingServiceController).Assembly);
 
         var app = builder.Build();
+        // As Program.cs: the saved settings hold the connection strings protected; this reads them decrypted.
+        settingsProtection.GetMethod("AddDecryption")!.Invoke(null, [builder.Configuration, app.Services]);
         app.MapControllers();
         app.Services.GetRequiredService<LoggingServiceGlobalState>().XApiKey = ApiKey;
         app.StartAsync().GetAwaiter().GetResult();

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Microsoft.SqlServer.Dac;
 using Microsoft.SqlServer.Dac.Model;
+using Gallerel.Libraries.AspNetCore.SettingModels;
 using Gallerel.Libraries.Common.EDI;
 using Gallerel.Libraries.Model.BizTalkLogAgent;
 using Gallerel.Libraries.Model.Config;
@@ -113,11 +114,25 @@ public class LoggingServiceTests(LoggingServiceHost host) : IClassFixture<Loggin
         await Assert.ThrowsAsync<Microsoft.Data.SqlClient.SqlException>(() => (Task)typeof(EventProcessingDatabaseBase).GetMethod("DoWorkAsync", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(processing, [options.CurrentValue, CancellationToken.None])!);
         Assert.True(host.Connections > before);
 
-        // The DacFx deploy the new log database is made with, from a dacpac built here.
-        before = host.Connections;
-        var log = Deployer.DeployWithSqlPackage(host.ConnectionString, "Gallerel.Log.Test", BuildDacpac(Directory.CreateTempSubdirectory().FullName), () => new DacDeployOptions());
-        Assert.Contains("Error : ", log);
-        Assert.True(host.Connections > before, log);
+        // The DacFx deploy the new log database is made with, from a dacpac built here. DacFx retries a failed
+        // connection ten times over some five minutes, so only its first try is waited for.
+        var sql = new SqlPort();
+        var dacpac = BuildDacpac(Directory.CreateTempSubdirectory().FullName);
+        _ = Task.Run(() => Deployer.DeployWithSqlPackage(sql.ConnectionString, "Gallerel.Log.Test", dacpac, () => new DacDeployOptions()));
+        for (var i = 0; i < 100 && sql.Connections == 0; i++) await Task.Delay(200);
+        Assert.True(sql.Connections > 0);
+    }
+
+    [Fact]
+    public async Task Saved_settings_are_protected_and_read_back_decrypted()
+    {
+        var file = Path.Combine(host.Root, "appsettings.json");
+        for (var i = 0; i < 100 && !File.ReadAllText(file).Contains("PROTECTED_"); i++) await Task.Delay(200);
+        await Task.Delay(1000);
+
+        Assert.DoesNotContain("Password=gallerel", File.ReadAllText(file));
+        using var scope = host.Services.CreateScope();
+        Assert.Equal(host.ConnectionString, scope.ServiceProvider.GetRequiredService<IOptionsSnapshot<ConnectionStringsSettingsModel>>().Value.GallerelConfigDatabaseConnectionString);
     }
 
     [Fact]
