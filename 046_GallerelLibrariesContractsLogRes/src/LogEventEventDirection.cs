@@ -115,4 +115,9 @@ public enum LogEventEventDirection
     /// The process outgoing
     /// </summary>
     ProcessOutgoing = Process | Outgoing,
+
+    /// <summary>
+    /// Every direction and endpoint type bit above (a mask).
+    /// </summary>
+    EndpointTypeInformation = Incoming | Outgoing | Request | Response | External | Internal | Process,
 }

@@ -227,7 +227,7 @@ namespace Gallerel.Libraries.Core
         /// <param name="includeDeleted">The include deleted.</param>
         /// <param name="cacheKey">Optional cache key; when null the result is not cached.</param>
         /// <returns>Roles with eagerly fetched claims, policies, and nested claims.</returns>
-        public List<Role> GetClaimsPoliciesRolesMultiQuery(bool includeDeleted, string cacheKey)
+        public List<Role> GetClaimsPoliciesRolesMultiQuery(bool includeDeleted, string cacheKey = null)
         {
             // A null key bypasses the cache entirely and always queries the database.
             if (cacheKey is null)

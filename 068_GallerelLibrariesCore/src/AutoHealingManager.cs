@@ -25,6 +25,14 @@ namespace Gallerel.Libraries.Core
         }
 
         /// <summary>
+        /// The auto-healing state filter of a list query, from comma-separated state numbers.
+        /// </summary>
+        public List<AutoHealingState> GetAutoHealingStates(string autoHealingStates)
+        {
+            return ParseIdList(autoHealingStates)?.ConvertAll(state => (AutoHealingState)state) ?? new List<AutoHealingState>();
+        }
+
+        /// <summary>
         /// Updates an auto-healing row.
         /// </summary>
         /// <param name="autoHealing">The auto-healing row.</param>

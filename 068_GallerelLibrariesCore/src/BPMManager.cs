@@ -31,16 +31,16 @@ public class BPMManager : BaseManager
 
     public List<BPM> GetAll(bool includeDeleted = false, int numberOfItems = -1, int page = -1,
         string filter = "", List<int> domainIds = null, List<int> serviceIds = null,
-        List<CustomMetaDataFilter> customMetaDataFilters = null, string orderBy = "", int? logViewId = null)
+        List<CustomMetaDataFilter> customMetaDataFilters = null, string orderBy = "", int? logViewId = null, List<int> tagIds = null)
     {
         return bpmContext.SelectAll(includeDeleted, numberOfItems, page, filter, domainIds, serviceIds,
-            customMetaDataFilters, orderBy, logViewId).ToList();
+            customMetaDataFilters, orderBy, logViewId, tagIds).ToList();
     }
 
     public int CountAll(bool includeDeleted = false, string filter = "", List<int> domainIds = null,
-        List<int> serviceIds = null, List<CustomMetaDataFilter> customMetaDataFilters = null, int? logViewId = null)
+        List<int> serviceIds = null, List<CustomMetaDataFilter> customMetaDataFilters = null, int? logViewId = null, List<int> tagIds = null)
     {
-        return bpmContext.CountAll(includeDeleted, filter, domainIds, serviceIds, customMetaDataFilters, logViewId);
+        return bpmContext.CountAll(includeDeleted, filter, domainIds, serviceIds, customMetaDataFilters, logViewId, tagIds);
     }
 
     /// <summary>

@@ -58,6 +58,14 @@ namespace Gallerel.Libraries.Core
             return this._c4DiagramNodesContext.SelectBySetExcludingDiagramAsync(setId, excludeDiagramId);
 		}
 
+		/// <summary>
+		/// Returns every node of the diagrams in the set (no diagram has id 0, so none is excluded).
+		/// </summary>
+		public virtual Task<List<C4DiagramNodeModel>> GetBySetAsync(int setId)
+		{
+            return this._c4DiagramNodesContext.SelectBySetExcludingDiagramAsync(setId, 0);
+		}
+
 		public virtual Task UpdateAsync(C4DiagramNodeModel model, Guid correlationId)
 		{
             return this._c4DiagramNodesContext.UpdateAsync(model, correlationId);

@@ -230,6 +230,66 @@ namespace Gallerel.Libraries.Core
         }
 
         /// <summary>
+        /// Copies a diagram under a new name with its boundaries, nodes, connectors and links (ids
+        /// remapped to the copies) in one transaction; a null state keeps the source's state.
+        /// </summary>
+        public async Task<C4DiagramModel> CloneAsync(string name, int c4DiagramId, C4DiagramState? cloneC4DiagramState, Guid correlationId)
+        {
+            var source = await GetByIdAsync(c4DiagramId) ?? throw new ArgumentException($"C4 diagram {c4DiagramId} does not exist.", nameof(c4DiagramId));
+            var boundaries = new C4DiagramBoundaries(_connectionString, _currentUser);
+            var nodes = new C4DiagramNodes(_connectionString, _currentUser);
+            int cloneId;
+            using (var tx = new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Required, System.Transactions.TransactionScopeAsyncFlowOption.Enabled))
+            {
+                var links = source.Links;
+                var copy = source;
+                copy.Name = name;
+                copy.DiagramState = cloneC4DiagramState ?? source.DiagramState;
+                copy.ClonedFromC4DiagramId = c4DiagramId;
+                // The copy is not the generated diagram, so it does not take over its generation key.
+                copy.GenerationKey = null;
+                copy.IsGenerated = false;
+                cloneId = (await c4DiagramsContext.InsertAsync(copy, correlationId)).C4DiagramId;
+
+                // The source was read for this call only, so its children are re-pointed and inserted as they are.
+                var boundaryIdMap = new Dictionary<int, int>();
+                foreach (var boundary in source.Boundaries)
+                {
+                    var oldId = boundary.C4DiagramBoundaryId;
+                    boundary.C4DiagramId = cloneId;
+                    if (boundary.ParentC4DiagramBoundaryId is int parent && boundaryIdMap.TryGetValue(parent, out var newParent))
+                        boundary.ParentC4DiagramBoundaryId = newParent;
+                    boundaryIdMap[oldId] = await boundaries.InsertAsync(boundary, correlationId);
+                }
+
+                var nodeIdMap = new Dictionary<int, int>();
+                foreach (var node in source.Nodes)
+                {
+                    var oldId = node.C4DiagramNodeId;
+                    node.C4DiagramId = cloneId;
+                    if (node.C4DiagramBoundaryId is int boundaryId && boundaryIdMap.TryGetValue(boundaryId, out var newBoundary))
+                        node.C4DiagramBoundaryId = newBoundary;
+                    nodeIdMap[oldId] = await nodes.InsertAsync(node, correlationId);
+                }
+
+                foreach (var connector in source.Connectors)
+                {
+                    connector.C4DiagramId = cloneId;
+                    connector.SourceC4DiagramNodeId = nodeIdMap.GetValueOrDefault(connector.SourceC4DiagramNodeId, connector.SourceC4DiagramNodeId);
+                    connector.TargetC4DiagramNodeId = nodeIdMap.GetValueOrDefault(connector.TargetC4DiagramNodeId, connector.TargetC4DiagramNodeId);
+                    await InsertConnectorAsync(connector, correlationId);
+                }
+
+                foreach (var link in C4ManualLinks.CopyForClone(links, c4DiagramId, cloneId, nodeIdMap, boundaryIdMap))
+                    await CreateLinkAsync(link, correlationId);
+
+                tx.Complete();
+            }
+
+            return await GetByIdAsync(cloneId);
+        }
+
+        /// <summary>
         /// Resolves the diagram with the generation key inside the set.
         /// Returns <c>null</c> when no diagram in the set has that key.
         /// </summary>

@@ -51,7 +51,7 @@ namespace Gallerel.Libraries.Core
         /// The first argument true includes deleted fields; GetAllActive passes false. Paging,
         /// filter, type list and ordering are handled by the DAL.
         /// </summary>
-        public List<DisplayField> GetAll(int numberOfItems, int page, string filter, List<DisplayFieldType> displayFieldTypes, string orderBy)
+        public List<DisplayField> GetAll(int numberOfItems, int page, string filter, List<DisplayFieldType> displayFieldTypes, string orderBy = null)
         {
             return this.displayFieldContext.SelectAll(true, numberOfItems, page, filter, displayFieldTypes, orderBy);
         }

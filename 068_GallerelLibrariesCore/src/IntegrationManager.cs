@@ -302,9 +302,9 @@ public class IntegrationManager : BaseManager
     /// <summary>
     /// Get total number of Integration
     /// </summary>
-    public int CountActiveBySystemId(int systemId, string filter)
+    public int CountActiveBySystemId(int systemId, string filter = "")
     {
-        // Passes false to match GetActiveLightBySystemId, and filter has no default.
+        // Passes false to match GetActiveLightBySystemId.
         return integrationContext.CountBySystemId(systemId, false, filter);
     }
 

@@ -63,12 +63,12 @@ public class LogAgentManager : BaseManager
     /// <summary>
     /// </summary>
     /// <returns></returns>
-    public List<LogAgent> GetAll(int numberOfItems, int page, string filter, long? filterByLogAgentValueId, string orderBy = null, List<int> tagIds = null) => this.logAgentsContext.SelectAll(true, numberOfItems, page, filter, filterByLogAgentValueId, orderBy, tagIds);
+    public List<LogAgent> GetAll(int numberOfItems, int page, string filter, long? filterByLogAgentValueId = null, string orderBy = null, List<int> tagIds = null) => this.logAgentsContext.SelectAll(true, numberOfItems, page, filter, filterByLogAgentValueId, orderBy, tagIds);
 
     /// <summary>
     /// </summary>
     /// <returns></returns>
-    public List<LogAgent> GetAllActive(int numberOfItems, int page, string filter, long? filterByLogAgentValueId, string orderBy = null, List<int> tagIds = null) => this.logAgentsContext.SelectAll(false, numberOfItems, page, filter, filterByLogAgentValueId, orderBy, tagIds);
+    public List<LogAgent> GetAllActive(int numberOfItems, int page, string filter, long? filterByLogAgentValueId = null, string orderBy = null, List<int> tagIds = null) => this.logAgentsContext.SelectAll(false, numberOfItems, page, filter, filterByLogAgentValueId, orderBy, tagIds);
 
     /// <summary>
     /// </summary>
@@ -112,13 +112,13 @@ public class LogAgentManager : BaseManager
     /// Gets the count all.
     /// </summary>
     /// <returns></returns>
-    public int CountAll(string filter, long? filterByLogAgentValueId, List<int> tagIds = null) => this.logAgentsContext.CountAll(true, filter, filterByLogAgentValueId, tagIds);
+    public int CountAll(string filter = null, long? filterByLogAgentValueId = null, List<int> tagIds = null) => this.logAgentsContext.CountAll(true, filter, filterByLogAgentValueId, tagIds);
 
     /// <summary>
     /// Gets the count all Active.
     /// </summary>
     /// <returns></returns>
-    public int CountAllActive(string filter, long? filterByLogAgentValueId, List<int> tagIds = null) => this.logAgentsContext.CountAll(false, filter, filterByLogAgentValueId, tagIds);
+    public int CountAllActive(string filter = null, long? filterByLogAgentValueId = null, List<int> tagIds = null) => this.logAgentsContext.CountAll(false, filter, filterByLogAgentValueId, tagIds);
 
     /// <summary>
     /// </summary>

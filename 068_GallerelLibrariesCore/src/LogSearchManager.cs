@@ -47,7 +47,7 @@ public class LogSearchManager : BaseManager
 	/// <param name="logDatabase">The log database configuration object that contains LogDatabaseId and Service type.</param>
 	/// <param name="numberOfSearchFieldValues">Number of search fields values to return (0 is all).</param>
 	/// <returns>Flow Event details.</returns>
-	public FlowEventDetailsEvent FlowEvent(Guid eventId, LogDatabase logDatabase, int numberOfSearchFieldValues)
+	public FlowEventDetailsEvent FlowEvent(Guid eventId, LogDatabase logDatabase, int numberOfSearchFieldValues = 0)
 	{
 		// No range check on numberOfSearchFieldValues happens here; negative values reach
 		// LogSearch untouched.

@@ -42,8 +42,8 @@ public class MapManager : BaseManager
     /// <param name="orderBy">The order by.</param>
     /// <param name="customMetaDataFilters">Custom metadata and system-parameter filters that must all match.</param>
     /// <returns></returns>
-    public List<Mapify> GetAll(bool includeDeleted = false, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = null, List<CustomMetaDataFilter> customMetaDataFilters = null)
-        => _maps.SelectAll(includeDeleted, numberOfItems, page, filter, orderBy, customMetaDataFilters);
+    public List<Mapify> GetAll(bool includeDeleted = false, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = null, List<CustomMetaDataFilter> customMetaDataFilters = null, List<int> tagIds = null)
+        => _maps.SelectAll(includeDeleted, numberOfItems, page, filter, orderBy, customMetaDataFilters, tagIds);
 
     /// <summary>
     /// Counts all saved maps.
@@ -52,8 +52,8 @@ public class MapManager : BaseManager
     /// <param name="filter">The filter.</param>
     /// <param name="customMetaDataFilters">Custom metadata and system-parameter filters that must all match.</param>
     /// <returns></returns>
-    public int CountAll(bool includeDeleted = false, string filter = "", List<CustomMetaDataFilter> customMetaDataFilters = null)
-        => _maps.CountAll(includeDeleted, filter, customMetaDataFilters);
+    public int CountAll(bool includeDeleted = false, string filter = "", List<CustomMetaDataFilter> customMetaDataFilters = null, List<int> tagIds = null)
+        => _maps.CountAll(includeDeleted, filter, customMetaDataFilters, tagIds);
 
     /// <summary>
     /// Searches the map relations.
@@ -140,11 +140,11 @@ public class MapManager : BaseManager
     /// <param name="page">The page.</param>
     /// <param name="filter">The filter.</param>
     /// <returns></returns>
-    public List<DisplayField> GetMapifyFields(int numberOfItems = -1, int page = -1, string filter = "")
+    public List<DisplayField> GetMapifyFields(int numberOfItems = -1, int page = -1, string filter = "", bool includeCustomMetaData = false)
     {
         // Deleted fields are always left out here, and CountMapifyFields uses the same rule, so
         // the count matches the list for the same filter.
-        var fields = _maps.GetMapifyFields(includeDeleted: false, numberOfItems: numberOfItems, page: page, filter: filter);
+        var fields = _maps.GetMapifyFields(includeDeleted: false, numberOfItems: numberOfItems, page: page, filter: filter, includeCustomMetaData: includeCustomMetaData);
         // Operators are loaded once and reused for every field, rather than fetched per field.
         var mathematicalOperators = _mathematicalOperatorsManager.GetAll();
         foreach (var field in fields)
@@ -160,8 +160,8 @@ public class MapManager : BaseManager
     /// </summary>
     /// <param name="filter">The filter.</param>
     /// <returns></returns>
-    public int CountMapifyFields(string filter = "")
-        => _maps.CountMapifyFields(includeDeleted: false, filter);
+    public int CountMapifyFields(string filter = "", bool includeCustomMetaData = false)
+        => _maps.CountMapifyFields(includeDeleted: false, filter, includeCustomMetaData);
 
     /// <summary>
     /// Gets the saved map by identifier.

@@ -41,6 +41,10 @@ public static class MessageEncodingManager
             })
             .Select(type => new MessageEncodingInfo { MessageEncodingType = type, Name = GetName(type) });
 
+    /// <summary>No usage (null) gives every type, as the default arm above does.</summary>
+    public static IEnumerable<MessageEncodingInfo> GetAll(MessageEncodingUsage? usage)
+        => usage.HasValue ? GetAll(usage.Value) : Enum.GetValues<MessageEncodingType>().Select(type => new MessageEncodingInfo { MessageEncodingType = type, Name = GetName(type) });
+
     public static bool KeepsByteOrderMark(MessageEncodingType type) => type is MessageEncodingType.UTF8WithBom or MessageEncodingType.UTF16WithBom
         or MessageEncodingType.Base64UTF8WithBom or MessageEncodingType.Base64UTF16WithBom;
 

@@ -93,9 +93,22 @@ namespace Gallerel.Libraries.Core
         /// </summary>
         /// <param name="monitorAgentId">The monitor agent id.</param>
         /// <param name="basicModel">if set to <c>true</c> load only basic information (MonitorAgentId, Name, CreatedBy, etc)</param>
+        /// <param name="includeDeleted">false gives null for a deleted agent.</param>
+        /// <param name="useCache">true keeps the read for 15 seconds.</param>
+        /// <param name="shouldReturnAuthenticationKeyIfSetAndEnabled">false leaves the authentication key out.</param>
         /// <returns></returns>
-        public MonitorAgent GetById(int monitorAgentId, bool basicModel = false)
-            => monitorAgentContext.SelectById(monitorAgentId, basicModel);
+        public MonitorAgent GetById(int monitorAgentId, bool basicModel = false, bool includeDeleted = true, bool useCache = false, bool shouldReturnAuthenticationKeyIfSetAndEnabled = true)
+        {
+            // A read that blanks the key is never cached, so cached agents keep theirs.
+            var agent = useCache && shouldReturnAuthenticationKeyIfSetAndEnabled
+                ? _cache.GetOrAdd($"MonitorAgentManager_GetById_{monitorAgentId}_{basicModel}", () => monitorAgentContext.SelectById(monitorAgentId, basicModel), DateTimeOffset.Now.AddSeconds(15))
+                : monitorAgentContext.SelectById(monitorAgentId, basicModel);
+            if (agent == null || (!includeDeleted && agent.IsDeleted))
+                return null;
+            if (!shouldReturnAuthenticationKeyIfSetAndEnabled)
+                agent.AuthenticationKey = null;
+            return agent;
+        }
 
         /// <summary>
         /// Gets by MonitorAgentId (PK)

@@ -16,6 +16,7 @@ using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Resources = Gallerel.Libraries.DAL.Config.Resources;
 
 namespace Gallerel.Libraries.Core;
@@ -414,5 +415,51 @@ public class ResourceManager : BaseManager, IResourceManager
     public void SetStatusCodeAndLogTextByMonitorAgentId(int monitorAgentId, MonitorStatusCode statusCode, string logText, int errorCode, Guid correlationId)
     {
 		_resourceContext.SetStatusCodeAndLogTextByMonitorAgentId(monitorAgentId, statusCode, logText, errorCode, GetGuid(correlationId));
+    }
+
+    /// <summary>
+    /// One page of the wide list and its filtered total, plus the unfiltered total as the
+    /// X-Unfiltered-Number-Of-Items header. Excluded resource ids arrive as text and are read as ids.
+    /// </summary>
+    public (Collection collection, Dictionary<string, string> headers) GetListItemsCount(bool includeDeleted, string filter, List<int> monitorAgentIds, List<int> categoryIds, List<int> applicationIds, List<int> resourceIds,
+        List<MonitorStatusCode> statusCodes, List<string> includedNames, List<string> includedApplicationNames, List<string> excludedResourceIds, List<AutoHealingState> autoHealingStates,
+        List<CustomMetaDataFilter> customMetaDataFilters, int numberOfItems, int page, string orderBy, bool andOperator, List<int> tagIds)
+    {
+        var excludedIds = ParseIdList(string.Join(",", excludedResourceIds ?? []));
+        var resources = GetAll(includeDeleted, numberOfItems, page, filter, statusCodes, monitorAgentIds, categoryIds, applicationIds, autoHealingStates, customMetaDataFilters, resourceIds, includedNames, includedApplicationNames, excludedIds, orderBy ?? "", andOperator, tagIds);
+        var total = CountAll(includeDeleted, filter, statusCodes, monitorAgentIds, categoryIds, applicationIds, autoHealingStates, customMetaDataFilters, resourceIds, includedNames, includedApplicationNames, excludedIds, andOperator, tagIds);
+        var collection = new Collection
+        {
+            Items = resources.Select(r => new Item { Data = r }).ToList(),
+            Pagination = new Pagination(total, page, numberOfItems)
+        };
+        var headers = new Dictionary<string, string> { { "X-Unfiltered-Number-Of-Items", CountAll(includeDeleted).ToString() } };
+        return (collection, headers);
+    }
+
+    /// <summary>The monitor agent ids of a list query; paging applies to the resources, not to these ids.</summary>
+    public List<int> GetMonitorAgents(int numberOfItems, int page, string monitorAgentIds) => ParseIdList(monitorAgentIds);
+
+    public List<int> GetCategories(string categoryIds) => ParseIdList(categoryIds);
+
+    public List<int> GetApplications(string applicationIds) => ParseIdList(applicationIds);
+
+    public List<int> GetResources(string resourceIds) => ParseIdList(resourceIds);
+
+    /// <summary>The status code filter: one code, or none when not given.</summary>
+    public List<MonitorStatusCode> GetMonitorStatusCodes(int? statusCode) => statusCode.HasValue ? [(MonitorStatusCode)statusCode.Value] : [];
+
+    /// <summary>The entries of a comma-separated list query value (names or ids), trimmed, empty ones left out.</summary>
+    public List<string> GetMonitorStatusCodes(string values)
+        => (values ?? string.Empty).Split(',').Select(v => v.Trim()).Where(v => v.Length > 0).ToList();
+
+    /// <summary>
+    /// Resources of the given services or contracts; the single-id filters take the first id of
+    /// their list, none gives -1 (no filter).
+    /// </summary>
+    public List<Resource> GetResourcesByServiceIdsOrContractIds(ResourceAccess access, List<int> serviceIds, List<int> contractIds, List<int> monitorAgentIds, List<int> categoryIds, List<int> applicationIds, bool includeDeleted, int numberOfItems, string filter, int page, string orderBy)
+    {
+        static int First(List<int> ids) => ids is { Count: > 0 } ? ids[0] : -1;
+        return _resourceContext.SelectByServiceIdsOrContractIds(access, serviceIds, contractIds, First(monitorAgentIds), First(categoryIds), First(applicationIds), numberOfItems, page, filter, orderBy, includeDeleted);
     }
 }

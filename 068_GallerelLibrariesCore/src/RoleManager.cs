@@ -68,7 +68,7 @@ public class RoleManager : BaseManager
 	///     Counts all active Roles
 	/// </summary>
 	/// <returns></returns>
-	public virtual int CountAllActive(string filter)
+	public virtual int CountAllActive(string filter = "")
 	{
 		return rolesContext.CountAllRoles(false, filter);
 	}
@@ -77,7 +77,7 @@ public class RoleManager : BaseManager
 	///     Counts all Roles
 	/// </summary>
 	/// <returns></returns>
-	public virtual int CountAll(string filter)
+	public virtual int CountAll(string filter = "")
 	{
 		return rolesContext.CountAllRoles(includeDeleted: true, filter);
 	}

@@ -121,7 +121,7 @@ public class SearchFieldManager(string connectionString, string currentUser, Sea
     /// <param name="messageTypeId">The message type identifier.</param>
     /// <param name="includeDeleted">Include deleted search fields.</param>
     /// <returns>List of SearchFields linked to MessageType.</returns>
-    public IList<SearchField> GetAllByMessageType(int messageTypeId, bool includeDeleted)
+    public IList<SearchField> GetAllByMessageType(int messageTypeId, bool includeDeleted = false)
     {
         // The query sits in a lambda, so the policy decides when it runs and whether it runs
         // again; this method adds nothing else.

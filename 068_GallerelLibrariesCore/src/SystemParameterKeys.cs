@@ -48,6 +48,7 @@ public static class SystemParameterKeys
     public static readonly string LogStatusCodeAutoSyncPolicy = "LogStatusCodeAutoSyncPolicy";
     public static readonly string LogDatabaseName = "LogDatabaseName";
     public static readonly string LogDatabaseRecovery = "LogDatabaseRecovery";
+    public static readonly string MaintenanceMode = "MaintenanceMode";
     public static readonly string MaxNumberOfRowsReturnedInClientQuery = "MaxNumberOfRowsReturnedInClientQuery";
     public static readonly string MessageProcessingBatchSize = "MessageProcessingBatchSize";
     public static readonly string MessageProcessingMaxBodySize = "MessageProcessingMaxBodySize";

@@ -92,6 +92,11 @@ public class TagManager : BaseManager
     }
 
     /// <summary>
+    /// The tag id filter of a list query, from comma-separated tag ids; none gives null (no filter).
+    /// </summary>
+    public List<int> GetTagIds(string tagIds) => ParseIdList(tagIds);
+
+    /// <summary>
     /// Count search.
     /// </summary>
     /// <param name="filter">The filter.</param>

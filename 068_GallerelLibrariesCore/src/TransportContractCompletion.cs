@@ -30,7 +30,10 @@ public enum TransportContractCompletionAction
     /// <summary>
     /// No service contract held the pair; a new service contract was created.
     /// </summary>
-    Created
+    Created,
+
+    /// <summary>Same as AlreadyComplete.</summary>
+    Unchanged = AlreadyComplete
 }
 
 /// <summary>

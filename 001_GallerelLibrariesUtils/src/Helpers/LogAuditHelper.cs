@@ -57,8 +57,8 @@ namespace Gallerel.Libraries.Utils.Helpers
         /// <param name="logOperation"></param>
         /// <param name="logAuditStatus"></param>
         /// <param name="logAuditLevel"></param>
-        /// <returns></returns>
-        public LogAudit CreateLog(string logOperation, LogAuditStatus logAuditStatus, LogAuditLevel logAuditLevel)
+        /// <returns>Without status and level: Info and Information.</returns>
+        public LogAudit CreateLog(string logOperation, LogAuditStatus logAuditStatus = LogAuditStatus.Info, LogAuditLevel logAuditLevel = LogAuditLevel.Information)
         {
             // Duration is the elapsed time in milliseconds at this call. If the timer is still
             // running, it is a snapshot.

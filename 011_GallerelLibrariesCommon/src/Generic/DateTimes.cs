@@ -78,7 +78,7 @@ public static class DateTimes
     /// <param name="dateTime"></param>
     /// <param name="unit"></param>
     /// <returns></returns>
-    public static DateTime EndOf(this DateTime dateTime, Unit unit)
+    public static DateTime EndOf(this DateTime dateTime, Unit unit = Unit.Day)
     {
         int year = dateTime.Year;
         int month = dateTime.Month;
@@ -302,6 +302,15 @@ public static class DateTimes
         var val = $"{dateTime.ToString(cultureInfo.DateTimeFormat.ShortDatePattern, cultureInfo)} {dateTime.ToString($@"{longTimePatternWithMilliseconds} zzz", cultureInfo)}";
 
         return val;
+    }
+
+    /// <summary>
+    /// Converts a <see cref="DateTime"/> to its short date in the <see cref="CultureInfo"/> supplied, e.g. sv-SE gives 2023-09-20.
+    /// </summary>
+    public static string ToFormatedShortDate(this DateTime dateTime, string cultureInfoName)
+    {
+        var cultureInfo = cultureInfoName.ToCultureInfo();
+        return dateTime.ToString(cultureInfo.DateTimeFormat.ShortDatePattern, cultureInfo);
     }
 
     private static CultureInfo ToCultureInfo(this string cultureInfoName) => CultureInfo.GetCultureInfo(cultureInfoName);

@@ -9,6 +9,9 @@ namespace Gallerel.Libraries.DAL.Config
 {
     public class LogicalOperators : DataAccess
     {
+        /// <summary>LogicalOperatorId of AND.</summary>
+        public const int AND = 1;
+
         /// <summary>
         /// The current user is passed as an empty string, because this class only reads and never
         /// records who made a change.

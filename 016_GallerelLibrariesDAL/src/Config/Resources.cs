@@ -385,11 +385,11 @@ namespace Gallerel.Libraries.DAL.Config
         }
 
         /// <summary>
-        /// Ids not given default to -1 and are sent as they are, while deleted resources are always
-        /// excluded. Ordering defaults to StatusCode DESC and is dropped only when the caller
+        /// Ids not given default to -1 and are sent as they are, while deleted resources are
+        /// excluded unless includeDeleted is set. Ordering defaults to StatusCode DESC and is dropped only when the caller
         /// passes a blank string.
         /// </summary>
-        public List<Resource> SelectByServiceIdsOrContractIds(ResourceAccess access, List<int> serviceIds, List<int> contractIds, int monitorAgentId = -1, int categoryId = -1, int applicationId = -1, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "StatusCode DESC")
+        public List<Resource> SelectByServiceIdsOrContractIds(ResourceAccess access, List<int> serviceIds, List<int> contractIds, int monitorAgentId = -1, int categoryId = -1, int applicationId = -1, int numberOfItems = -1, int page = -1, string filter = "", string orderBy = "StatusCode DESC", bool includeDeleted = false)
         {
             var p = new DynamicParameters();
 
@@ -401,7 +401,7 @@ namespace Gallerel.Libraries.DAL.Config
             p.Add("@applicationId", applicationId);
             p.Add("@numberOfItems", numberOfItems);
             p.Add("@page", page);
-            p.Add("@includeDeleted", false);
+            p.Add("@includeDeleted", includeDeleted);
 
             if (!string.IsNullOrWhiteSpace(filter))
             {

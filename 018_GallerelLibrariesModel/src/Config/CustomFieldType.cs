@@ -15,6 +15,11 @@ namespace Gallerel.Libraries.Model.Config
         /// </summary>
         /// <value>The custom field type identifier.</value>
         public int? CustomFieldTypeId { get; set; }
+
+        /// <summary>
+        /// The CustomFieldTypeId of file values.
+        /// </summary>
+        public const int File = 2;
         
         /// <summary>
         /// Gets or sets the plugin GUID.

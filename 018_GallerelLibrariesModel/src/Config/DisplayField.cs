@@ -15,6 +15,11 @@ namespace Gallerel.Libraries.Model.Config
         public CustomMetaData CustomMetaData { get; set; }
 
         /// <summary>
+        /// Removes the custom metadata, for callers who may not read it.
+        /// </summary>
+        public void RedactCustomMetaData() => CustomMetaData = null;
+
+        /// <summary>
         /// Gets or sets the name.
         /// </summary>
         /// <value>The name.</value>

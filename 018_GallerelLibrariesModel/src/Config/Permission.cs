@@ -141,6 +141,20 @@ namespace Gallerel.Libraries.Model.Config
         public bool Permitted { get; set; }
 
         /// <summary>
+        /// True when a role denies this object (not merely no permission row).
+        /// </summary>
+        public bool DeniedByRole { get; set; }
+
+        /// <summary>
+        /// The effective permission node for an object: permitted only when the parent is permitted and the rows permit it.
+        /// </summary>
+        public static Permission Effective(List<Permission> permissions, PermissionObjectTypes objectType, bool parentPermitted, int? objectId = null)
+        {
+            var _state = ResolvePermitted(permissions, objectType, objectId);
+            return new Permission { ObjectType = objectType, ObjectId = objectId, Permitted = parentPermitted && _state == true, DeniedByRole = _state == false };
+        }
+
+        /// <summary>
         /// Gets the unique item identifier for this configuration item.
         /// </summary>
         /// <returns>

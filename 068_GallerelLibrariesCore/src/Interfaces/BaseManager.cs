@@ -176,4 +176,19 @@ public abstract class BaseManager
         // receives the caller's correlation id so the tag writes share it.
         new TagManager(this._connectionString, this._currentUser).EnsureTagsExist(item.Tags, correlationId);
     }
+
+    /// <summary>
+    /// Reads a comma-separated id list from a query value, e.g. "3,x, 5" gives [3, 5]; no ids gives
+    /// null, which the data layer treats as no filter.
+    /// </summary>
+    protected static System.Collections.Generic.List<int> ParseIdList(string ids)
+    {
+        var list = new System.Collections.Generic.List<int>();
+        foreach (var token in (ids ?? string.Empty).Split(','))
+        {
+            if (int.TryParse(token.Trim(), out var id))
+                list.Add(id);
+        }
+        return list.Count > 0 ? list : null;
+    }
 }

@@ -300,5 +300,30 @@ namespace Gallerel.Libraries.Authorization.Services
       // Role id 0 is the administrator role. With no resolved user, the answer is false.
       return currentUser.Roles.Any(r => r.RoleId == 0);
     }
+
+    /// <summary>
+    /// Whether the current user still holds the Administrators role (id 0) when the given roles,
+    /// with their edited policies and claims, replace the stored ones.
+    /// </summary>
+    public virtual bool KeepsAdministratorsRole(List<Role> roles)
+    {
+      return this.GetRolesForUser(roles: roles).Any(r => r.RoleId == 0);
+    }
+
+    /// <summary>
+    /// The resource scope of the current user: unrestricted for administrators and callers with
+    /// no resolved user or no roles, otherwise the user's role ids.
+    /// </summary>
+    public virtual ResourceAccess GetCurrentResourceAccess()
+    {
+      var roles = this.GetCurrentUser()?.Roles;
+
+      if (roles == null || roles.Count == 0 || roles.Any(r => r.RoleId == 0))
+      {
+        return ResourceAccess.All;
+      }
+
+      return ResourceAccess.ForRoles(roles.Where(r => r.RoleId.HasValue).Select(r => r.RoleId.Value));
+    }
   }
 }

@@ -32,7 +32,7 @@ public class CustomValue_Data_Comparer : IEqualityComparer<CustomValue>
     /// <remarks>
     /// Custom Value has CustomValueType - should be included in some scenarios and not in others.
     /// </remarks>
-    public CustomValue_Data_Comparer(bool includeCustomValueType)
+    public CustomValue_Data_Comparer(bool includeCustomValueType = true)
     {
         // The flag is fixed for the comparer's lifetime. Equals and GetHashCode both read it, so
         // they always take the same branch.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.Libraries.Model.Config.Comparers;
@@ -7,6 +8,10 @@ namespace Gallerel.Libraries.Model.Config.Comparers;
 /// objects that determines equality based on their DisplayFieldId property.
 /// </summary>
 
-public class DisplayField_Id_Comparer : Standard_Id_Comparer
+public class DisplayField_Id_Comparer : Standard_Id_Comparer, IEqualityComparer<DisplayField>
 {
+    // Typed twin of the IConfigItem comparison, so Distinct/Except on DisplayField lists keep DisplayField.
+    public bool Equals(DisplayField x, DisplayField y) => Equals((Interfaces.IConfigItem)x, y);
+
+    public int GetHashCode(DisplayField obj) => GetHashCode((Interfaces.IConfigItem)obj);
 }

@@ -8,5 +8,7 @@ public enum BizTalkPortBindingKind
   Unknown = 0,
   Physical = 1,
   Direct = 3,
-  Dynamic = 4
+  Dynamic = 4,
+  Logical = Physical,
+  LogicalDynamic = Dynamic
 }

@@ -7,5 +7,7 @@ public enum BizTalkPortPolarity
 {
   Unknown = 0,
   Send = 1,
-  Receive = 2
+  Receive = 2,
+  Sender = Send,
+  Receiver = Receive
 }

@@ -9,7 +9,10 @@ public enum BizTalkRouteSourceKind
     Filter = 1,
 
     /// <summary>The receive port is bound directly to an orchestration logical port.</summary>
-    Binding = 2
+    Binding = 2,
+
+    /// <summary>A receive port named by a subscription filter (same as Filter).</summary>
+    ReceivePort = Filter
 }
 
 /// <summary>
