@@ -14,12 +14,24 @@ public static class Extensions
 {
     private const string HealthEndpointPath = "/health";
 
+    /// <summary>
+    /// Resilience-context key for a per-request attempt (and total) timeout, e.g. for long-running
+    /// POSTs; requests without it keep the standard handler's timeouts.
+    /// </summary>
+    public static readonly Polly.ResiliencePropertyKey<TimeSpan> RequestTimeoutKey = new("Gallerel.RequestTimeout");
+
     public static TBuilder AddServiceDefaults<TBuilder>(this TBuilder builder) where TBuilder : IHostApplicationBuilder
     {
         builder.Services.AddServiceDiscovery();
         builder.Services.ConfigureHttpClientDefaults(http =>
         {
-            http.AddStandardResilienceHandler();
+            http.AddStandardResilienceHandler(options =>
+            {
+                options.AttemptTimeout.TimeoutGenerator = args => ValueTask.FromResult(
+                    args.Context.Properties.TryGetValue(RequestTimeoutKey, out var t) ? t : options.AttemptTimeout.Timeout);
+                options.TotalRequestTimeout.TimeoutGenerator = args => ValueTask.FromResult(
+                    args.Context.Properties.TryGetValue(RequestTimeoutKey, out var t) && t > options.TotalRequestTimeout.Timeout ? t : options.TotalRequestTimeout.Timeout);
+            });
             http.AddServiceDiscovery();
         });
         builder.Services.AddHealthChecks().AddCheck("self", () => HealthCheckResult.Healthy());

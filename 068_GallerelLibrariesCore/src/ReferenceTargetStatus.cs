@@ -8,5 +8,6 @@ public enum ReferenceTargetStatus
   Resolved = 0,
   Missing = 1,
   Deleted = 2,
-  WrongType = 3
+  WrongType = 3,
+  TypeMismatch = WrongType
 }

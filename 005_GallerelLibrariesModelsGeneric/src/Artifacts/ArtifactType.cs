@@ -15,6 +15,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		Service,
 		CONFIGURATION,
 		Process,
-		Webapi = 7
+		Webapi = 7,
+		ParticipatingIntegrationEndPoint = 8
 	}
 }

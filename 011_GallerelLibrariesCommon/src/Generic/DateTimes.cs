@@ -327,5 +327,7 @@ public static class DateTimes
         Minutes = Minute,
         Second = 9,
         Millisecond = 10,
+        DAY = Day,
+        SECOND = Second
     }
 }

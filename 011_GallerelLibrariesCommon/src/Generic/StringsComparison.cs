@@ -155,4 +155,10 @@ public static class StringsComparison
 
         return sequenceBuilder.ToString();
     }
+
+    /// <summary>
+    /// Extension form of <see cref="Strings.Compare(string, string)"/>: equal ignoring case.
+    /// </summary>
+    public static bool Compare(this string firstString, string secondString) =>
+        Strings.Compare(firstString, secondString);
 }

@@ -13,7 +13,9 @@ public static class TimeSpans
         Minimal,
         None,
         // clock form, hours:minutes:seconds
-        HoursMinutesSeconds
+        HoursMinutesSeconds,
+        Classic = Full,
+        Display = Short
     }
 
     private enum FD

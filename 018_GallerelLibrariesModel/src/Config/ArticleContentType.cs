@@ -13,5 +13,6 @@ namespace Gallerel.Libraries.Model.Config
         Html = HTML,
         PlainText = 2,
         Asciidoc = 3,
+        MarkDown = Markdown
     }
 }

@@ -25,6 +25,14 @@ namespace Gallerel.Libraries.Model.Config
         ExampleArticle = Knowledge,
         ProcedureArticle = Document,
         BuildingBlock = 6,
-        BizTalkIntegration = 7
+        BizTalkIntegration = 7,
+        All = 8,
+        BizTalkError = 9,
+        Menu = 10,
+        Text = 11,
+        Repository = 12,
+        DynamicArticle = 13,
+        ContentPart = 14,
+        ArticleTemplate = Template
     }
 }

@@ -93,5 +93,10 @@ public enum CustomMetaDataRepositoryTypes
     Map = Maps,
     MessageType = MessageTypes,
     Resource = Resources,
-    System = Systems
+    System = Systems,
+    APPLICATION_INTEGRATION_BUS = Services,
+    Environment = 32768,
+    MapDefinition = Maps,
+    SystemNode = Systems,
+    BPM = BPMs
 }

@@ -121,5 +121,7 @@ public enum CustomMetaDataType
     Text = TextField,
     List = 35,
     User = 36,
-    UserGroup = 37
+    UserGroup = 37,
+    Select_Value = Select,
+    Tags = 38
 }

@@ -30,6 +30,10 @@ namespace Gallerel.Libraries.Model.Config
         Customized = Advanced,
         ConfigurationSet = DisplayFieldConfiguration,
         Individual = Advanced,
-        Custom = Advanced
+        Custom = Advanced,
+        Standard = Advanced,
+        Specific = DisplayFieldConfiguration,
+        UseDefaultMonitorViewConfiguration = Advanced,
+        UseResourceIdentifierMonitorViewConfiguration = DisplayFieldConfiguration
     }
 }

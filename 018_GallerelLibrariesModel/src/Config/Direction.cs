@@ -55,6 +55,9 @@ namespace Gallerel.Libraries.Model.Config
         SendSystem = 15,
         Sender = Send,
         Inbound = Receive,
-        Outbound = Send
+        Outbound = Send,
+        InboundOutbound = TwoWayReceive,
+        OutboundInbound = TwoWaySend,
+        BiDirectional = 16
     }
 }

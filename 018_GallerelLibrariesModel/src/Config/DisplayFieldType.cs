@@ -37,6 +37,15 @@ namespace Gallerel.Libraries.Model.Config
         MessageViewBodyField = 29,
         Resource = 30,
         DynamicValue = ResourceDynamicValue,
-        EventComments = EventComment
+        EventComments = EventComment,
+        Event = EventDetail,
+        ConfigItem = Repository,
+        EventProperty = SearchField,
+        Comment = EventComment,
+        EventMetadataType = EventDetail,
+        SearchDimensionType = SearchField,
+        EventCommentType = EventComment,
+        StandardField = EventDetail,
+        System = SearchField
     }
 }

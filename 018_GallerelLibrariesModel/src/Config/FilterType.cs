@@ -34,6 +34,7 @@ namespace Gallerel.Libraries.Model.Config
         CustomMetaData = 21,
         MapifyFilter = MapifyField,
         ResourceIsSameAsResourceAndResourceDetailId = 22,
-        Comment = EventComment
+        Comment = EventComment,
+        Event = EventDetail
     }
 }

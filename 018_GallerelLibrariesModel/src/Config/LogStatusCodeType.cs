@@ -33,5 +33,13 @@ namespace Gallerel.Libraries.Model.Config
         /// There was an error, something has gone wrong.
         /// </summary>
         Error = 4,
+        Unknown = None,
+        Warning_NotOK = Warning,
+        Information_OK = Information,
+        NotSet = None,
+        AlmostFailedProcess = 5,
+        FailedProcess = 6,
+        OutOfSequence = 7,
+        Debug = 8
     }
 }

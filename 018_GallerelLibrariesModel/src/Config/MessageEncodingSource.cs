@@ -265,5 +265,6 @@ namespace Gallerel.Libraries.Model.Config
         /// Used in DownloadTarget - only shows Base64 encodings (binary output for disk writes).
         /// </summary>
         DownloadTarget = 2,
+        Both = 3
     }
 }

@@ -19,6 +19,9 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// Used when the view is part of an original input message involved with a Monitoring instance (e.g., <see cref="Event">Event</see> object), such as maintained in the MessagePump and shown within a Monitor Alert.
         /// </summary>
-        MonitorView
+        MonitorView,
+        Log = LogView,
+        Monitor = MonitorView,
+        Monitoring = MonitorView
     }
 }

@@ -13,6 +13,7 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// Liquid template format (F#Plus.Data.LiquidParser NuGet package)
         /// </summary>
-        Liquid = 1
+        Liquid = 1,
+        DotLiquid = Liquid
     }
 }

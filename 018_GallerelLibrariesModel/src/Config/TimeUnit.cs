@@ -39,5 +39,6 @@ namespace Gallerel.Libraries.Model.Config
         /// Unit years (time interval)
         /// </summary>
         Years,
+        Minute = Minutes
     };
 }

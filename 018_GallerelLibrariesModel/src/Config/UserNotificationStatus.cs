@@ -34,6 +34,8 @@ namespace Gallerel.Libraries.Model.Config
         /// <summary>
         /// A Maintenance state about the system. Will set a flag that the system is temporary disabled from usage.
         /// </summary>
-        Maintenance = 16
+        Maintenance = 16,
+        INACTIVE = 32,
+        Offline = INACTIVE
     }
 }

@@ -206,5 +206,10 @@ namespace Gallerel.Libraries.Model.Log
         /// The user that initiated/performed this task.
         /// </summary>
         public string ProcessingUser { get; set; }
+
+        /// <summary>
+        /// True when at least one message body is stored for this event (NumberOfMessageBodies above zero).
+        /// </summary>
+        public bool HasStoredMessageBody() => NumberOfMessageBodies > 0;
     }
 }

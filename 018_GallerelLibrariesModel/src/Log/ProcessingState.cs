@@ -21,6 +21,8 @@ namespace Gallerel.Libraries.Model.Log
         ExcludedxCounted = 10,
         Paused = 11,
         Error = Failed,
-        Completed = Processed
+        Completed = Processed,
+        OkWithWarning = CompletedWithWarnings,
+        Reindex = Reindexing
     }
 }

@@ -8,6 +8,8 @@ namespace Gallerel.Libraries.Authorization.Authentication
         None,
         Windows,
         OAuth,
-        OpenIdAuth = OAuth
+        OpenIdAuth = OAuth,
+        WindowsAuth = Windows,
+        OpenId = OAuth
     }
 }

@@ -21,5 +21,6 @@ public enum C4RepositoryUse
     ReadWrite = Design,
     Mutate = Design,
     DiagramsManage = Design,
-    Active = Read
+    Active = Read,
+    Render = Read
 }

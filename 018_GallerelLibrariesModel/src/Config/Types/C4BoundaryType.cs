@@ -26,7 +26,10 @@ public enum C4BoundaryType
     Subject = ContainerBoundary,
     Generic = Boundary,
     Unspecified = None,
-    Project = 9
+    Project = 9,
+    SystemInstall = 10,
+    Domain = 11,
+    Environment = 12
 }
 
 /// <summary>
@@ -98,4 +101,12 @@ public enum C4ContainerType
     FileStorage = FileStore,
     ServiceBus = MessageBus,
     Service = 14,
+    Api = API,
+    MicroService = Microservice,
+    MobileApplicaton = MobileApp,
+    SingleApplication = SinglePageApp,
+    StaticFile = 15,
+    WebForm = 16,
+    Logic = 17,
+    File = FileStore
 }

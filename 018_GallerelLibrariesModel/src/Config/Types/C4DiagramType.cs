@@ -60,6 +60,7 @@ namespace Gallerel.Libraries.Model.Config.Types
         Generic = 16,
         ServiceComponent = 17,
         DistributionItem = 18,
-        SoftwareComponent = 19
+        SoftwareComponent = 19,
+        C4ViewConfiguration = View
     }
 }

@@ -30,4 +30,6 @@ public enum C4Type
     TechnicalSystem = 10,
     ExternalTechnicalSystem = 11,
     InternalTechnicalSystem = 12,
+    SoftwareSystem = InternalSystem,
+    ExternalSoftwareSystem = ExternalSystem
 }

@@ -90,6 +90,7 @@ namespace Gallerel.Libraries.Model.Parcels.Types // Required due to API and part
         IsGenericDeleted = 119,
         IsGenericUpdated = 120,
         IsEnvelope = 121,
-        IsContent = 122
+        IsContent = 122,
+        CustomMetadata = CustomMetaDatas
     }
 }

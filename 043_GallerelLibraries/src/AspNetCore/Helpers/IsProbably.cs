@@ -9,5 +9,8 @@ public enum IsProbably
 {
     Other,
     XML,
-    JSON
+    JSON,
+    Xml = XML,
+    Json = JSON,
+    TextBased = Other
 }

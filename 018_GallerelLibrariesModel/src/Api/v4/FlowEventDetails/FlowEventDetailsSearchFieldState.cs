@@ -26,6 +26,17 @@ namespace Gallerel.Libraries.Model.Api.v4.FlowEventDetails
         SuppressWarnings = 2048,
         MissingHighValue = 4096,
         CompletedWithoutHighValue = 8192,
-        HighValue = 16384
+        HighValue = 16384,
+        IsHidden = Hidden,
+        ShowHiddenForTesting = HiddenForcedVisible,
+        ExcludeHideOnDefault = Hidden,
+        Protected = HiddenValues,
+        Private = HiddenValues,
+        ExtractionFailedNoValue = Warning,
+        ExtractionFailedThrewException = Error,
+        DataExistsInDatabase = Processed,
+        DisplayFlowLink = 32768,
+        DoesNotExist = 65536,
+        ShowOnDefault = 131072
     }
 }
