@@ -148,7 +148,7 @@ public class CustomUserMiddleware
 
 							// Roles granted by several matching groups are kept only once, using
 							// Role_Id_Comparer.
-							var roles = adGroupMatching.SelectMany(ug => ug.Roles).Distinct(new Role_Id_Comparer()).ToList();
+							var roles = adGroupMatching.SelectMany(ug => ug.Roles).Distinct<Model.Role>(new Role_Id_Comparer()).ToList();
 
 							if (user == null)
 							{
@@ -170,7 +170,7 @@ public class CustomUserMiddleware
 									// Distinct keeps the group's instance.
 									roles.AddRange(user.Roles);
 
-									user.Roles = roles.Distinct(new Role_Id_Comparer()).ToList();
+									user.Roles = roles.Distinct<Model.Role>(new Role_Id_Comparer()).ToList();
 								}
 							}
 						}

@@ -1,6 +1,7 @@
 // Start of the Gallerel Web API: the registrations the part already has, plus the output-cache
 // policy, exception handler, product-key filter and CORS policy the controllers expect.
 using Gallerel.Libraries.AspNetCore;
+using Gallerel.Libraries.AspNetCore.Extensions;
 using Gallerel.Libraries.Authorization.Authentication.Registration;
 using Gallerel.Libraries.SettingsProtection;
 using Gallerel.WebAPICore.Authorization;
@@ -12,11 +13,14 @@ var builder = WebApplication.CreateBuilder(args);
 
 builder.AddServiceDefaults();
 builder.AddSettingsProtection();
+// Started from the source folder (dotnet run), the settings writers would rewrite the shipped appsettings.json.
+builder.Services.RemoveSettingsFileWritersOutsideTheApplicationFolder(builder.Environment.ContentRootPath);
 builder.AddWebApiAuthentication();
 builder.AddAuthorizationPoliciesAndRegisterGallerelAuthorizationHandler();
 builder.AddGallerelWebApiCoreServices();
 builder.Services.RegisterManagers();
 builder.AddHttpClientForWebApi();
+builder.AddAiGatewayServices();
 builder.AddSwagger();
 builder.AddCors();
 builder.Services.AddHttpContextAccessor();

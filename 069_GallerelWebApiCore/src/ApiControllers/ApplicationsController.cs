@@ -117,7 +117,7 @@ public class ApplicationsController : ControllerBase
                         numberOfItems: numberOfItems,
                         page: page,
                         filter: filter,
-                        monitorAgentIds: monitorAgentIds,
+                        sourceIds: monitorAgentIds,
                         orderBy: orderBy);
                 }
             }
@@ -132,7 +132,7 @@ public class ApplicationsController : ControllerBase
                         numberOfItems: numberOfItems,
                         page: page,
                         filter: filter,
-                        monitorAgentIds: monitorAgentIds,
+                        sourceIds: monitorAgentIds,
                         orderBy: orderBy);
                 }
             }
@@ -140,10 +140,10 @@ public class ApplicationsController : ControllerBase
             // applications is never null here, because it starts as an empty list and is only
             // replaced by manager results.
             var collection = ApiCollectionHelper.GetOkApiCollection(
-                context: this.HttpContext,
+                httpContext: this.HttpContext,
                 items: applications!.ToList(),
                 pagination: new Pagination(totalItems: numberOfApplications, currentPage: page, numberOfItems: numberOfItems),
-                metadata: new Dictionary<string, string> { { "X-Unfiltered-Number-Of-Items", unfilteredNumberOfApplications.ToString() } });
+                headers: new Dictionary<string, string> { { "X-Unfiltered-Number-Of-Items", unfilteredNumberOfApplications.ToString() } });
 
             return Ok(collection);
         }
@@ -182,10 +182,10 @@ public class ApplicationsController : ControllerBase
             }
 
             var collection = ApiCollectionHelper.GetOkApiCollection(
-                context: this.HttpContext,
+                httpContext: this.HttpContext,
                 item: application,
                 pagination: default,
-                metadata: default);
+                headers: default);
 
             return Ok(collection);
         }
@@ -270,10 +270,10 @@ public class ApplicationsController : ControllerBase
             application = _applicationManager.Save(data, correlationId ?? SequentialGuid.NewSequentialGuid());
 
             var collection = ApiCollectionHelper.GetOkApiCollection(
-                context: this.HttpContext,
+                httpContext: this.HttpContext,
                 item: application,
                 pagination: default,
-                metadata: default);
+                headers: default);
 
             return Ok(collection);
         }
@@ -305,10 +305,10 @@ public class ApplicationsController : ControllerBase
             _applicationManager.Restore(id, correlationId ?? SequentialGuid.NewSequentialGuid());
 
             var collection = ApiCollectionHelper.GetOkApiCollection(
-                context: this.HttpContext,
+                httpContext: this.HttpContext,
                 item: ActionStatus.Failed.ToString(),
                 pagination: default,
-                metadata: default);
+                headers: default);
 
             return Ok(collection);
         }
@@ -346,10 +346,10 @@ public class ApplicationsController : ControllerBase
                     correlationId ?? SequentialGuid.NewSequentialGuid());
 
         var collection = ApiCollectionHelper.GetOkApiCollection(
-            context: this.HttpContext,
+            httpContext: this.HttpContext,
             item: ActionStatus.Success.ToString(),
             pagination: default,
-            metadata: default);
+            headers: default);
 
         return Ok(collection);
     }
@@ -412,10 +412,10 @@ public class ApplicationsController : ControllerBase
             }
 
             var collection = ApiCollectionHelper.GetOkApiCollection(
-                context: this.HttpContext,
+                httpContext: this.HttpContext,
                 item: AreNameAvailable,
                 pagination: default,
-                metadata: default);
+                headers: default);
 
             return Ok(collection);
         }
@@ -463,7 +463,7 @@ public class ApplicationsController : ControllerBase
                 key: $"{RoutePrefix}_{nameof(GetByServiceIdsOrContractIds)}_{hashId}",
                 addItemFactory: () =>
                 {
-                    var itemCollection = _applicationManager.GetAllByServiceIdsOrContractIds(serviceIds: serviceIds.GetIntListFromString(), contractIds: contractIds.GetIntListFromString(), numberOfItems: numberOfItems, page: page, filter: filter);
+                    var itemCollection = _applicationManager.GetAllByServiceIdsOrContractIds(serviceIds: Other.GetIntListFromString(serviceIds), contractIds: Other.GetIntListFromString(contractIds), numberOfItems: numberOfItems, page: page, filter: filter);
 
                     var collection = new Collection
                     {
@@ -520,10 +520,10 @@ public class ApplicationsController : ControllerBase
             var items = _applicationManager.GetLightByApplicationIds(applicationIds, includeDeleted);
 
             var collection = ApiCollectionHelper.GetOkApiCollection(
-                context: this.HttpContext,
+                httpContext: this.HttpContext,
                 items: items,
                 pagination: new Pagination(totalItems: items.Count(), currentPage: 1, numberOfItems: items.Count()),
-                metadata: default);
+                headers: default);
 
             return Ok(collection);
         }
@@ -557,13 +557,13 @@ public class ApplicationsController : ControllerBase
         {
             // With a filter, a second query counts everything with no filter and no
             // monitorAgentIds restriction, deleted items included.
-            unfilteredNumberOfFiles = _applicationManager.CountAll(filter: null, monitorAgentIds: string.Empty);
+            unfilteredNumberOfFiles = _applicationManager.CountAll(filter: null, sourceIds: string.Empty);
         }
         else
         {
             // Same as above but active items only, so the unfiltered figure matches the
             // includeDeleted choice of the listing.
-            unfilteredNumberOfFiles = _applicationManager.CountAllActive(filter: null, monitorAgentIds: string.Empty);
+            unfilteredNumberOfFiles = _applicationManager.CountAllActive(filter: null, sourceIds: string.Empty);
         }
 
         return unfilteredNumberOfFiles;

@@ -472,7 +472,7 @@ public class ArticleLinksController(
 		// '{ArticleLinks_AddLink_RequestUri}', {ArticleLinks_AddLink_ErrorMessage}, because the
 		// doubled braces in the interpolated string become single braces.
 		logger.LogError(ex, $"Uri: '{{ArticleLinks_{action}_RequestUri}}', {{ArticleLinks_{action}_ErrorMessage}}",
-			GetRequestUriString(HttpContext), GetErrorMessageForLog(error));
+			HttpContext.GetRequestUriString(), error.GetErrorMessageForLog());
 		// The body logged above is the same body sent to the client.
 		return StatusCode(500, error);
 	}

@@ -1990,7 +1990,7 @@ public class ArticlesController : ControllerBase
         var boundEntity = this.GetReadableBoundEntity(boundEntityType, boundEntityId, issues);
         // A node's entity is applied after the explicit one, through the node context, which also
         // receives the component type.
-        NodeEntityMacroContext.Apply(context, boundEntity, nodeComponentType, urlBase + "/", urlBase);
+        NodeEntityMacroContext.Apply(context, boundEntity, nodeComponentType, Gallerel.Libraries.Model.Config.Types.IconSourceType.None, null, urlBase + "/", urlBase);
 
         // The subject entity link is looked up only when neither input gave an entity context, so
         // explicit input always wins.

@@ -197,7 +197,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                         Items = bPMs.Select(i => new Libraries.Models.Generic.Api.Collection_Json.Item
                         {
                             Data = i,
-                            Href = i.GetHrefForItem(this.HttpContext)
+                            Href = ApiCollectionHelper.GetHrefForItem(i, this.HttpContext)
                         }).ToList(),
                         Href = this.HttpContext.GetRequestUri(),
                         Pagination = new Libraries.Models.Generic.Api.Collection_Json.Pagination(totalNumberOfBPMs, page, numberOfItems)

@@ -8,6 +8,7 @@
  * element kinds into family labels and seeds a draft node's C4 properties from the repository
  * entity it references.
  */
+using LazyCache;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;

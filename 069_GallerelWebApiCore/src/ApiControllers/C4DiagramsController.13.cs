@@ -273,6 +273,13 @@ namespace Gallerel.WebApiCore.ApiControllers
                 HasRepositoryAccessRule(activePermissions, C4RepositoryAccessRule.DomainsReadRight));
         }
 
+        /// <summary>An entity type with no Repository read right is readable; otherwise the permissions must grant it.</summary>
+        private static bool CanReadEntityType(List<Permission> permissions, C4NodeEntityType entityType)
+            => C4RepositoryAccessRule.ReadRightFor(entityType) is not { } right || HasRepositoryAccessRule(permissions, right);
+
+        private static bool HasRepositoryAccessRule(List<Permission> permissions, PermissionObjectTypes right)
+            => Permission.IsPermitted(permissions, right);
+
         /// <summary>
         /// Returns the resource ids the current user can reach through role-based monitor views.
         /// Null is returned only for administrators, while an empty list means no access, so the

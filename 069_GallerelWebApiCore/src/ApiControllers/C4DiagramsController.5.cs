@@ -104,13 +104,13 @@ public partial class C4DiagramsController : ControllerBase
             if (_c4DiagramSetSecurityService.CanIncludeRestrictedC4DiagramSets(includeRestricted))
             {
                 // Full admin: use unfiltered query (existing behavior)
-                totalCount = await _c4repository.CountAllAsync(filter, diagramState, level, isShared, tagIds: articleTagIds, scopeEntityKeys: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
+                totalCount = await _c4repository.CountAllAsync(filter, diagramState, level, isShared, tagIds: articleTagIds, scopeEntities: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
 
                 // The count runs first so ValidationHelper can skip the page query when the
                 // requested page cannot be served. The response still reports the real totalCount.
                 if (ValidationHelper.ValidPaginationGetAll(totalCount, numberOfItems, page))
                 {
-                    serviceResult = await _c4repository.GetAllAsync(isActive: null, isShared: isShared, numberOfItems, page, filter: filter, orderBy: orderBy, diagramState: diagramState, level: level, tagIds: articleTagIds, scopeEntityKeys: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
+                    serviceResult = await _c4repository.GetAllAsync(ownerId: null, isShared: isShared, numberOfItems, page, filter: filter, orderBy: orderBy, diagramState: diagramState, level: level, tagIds: articleTagIds, scopeEntities: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
                 }
                 else
                 {
@@ -125,11 +125,11 @@ public partial class C4DiagramsController : ControllerBase
                 var readableSetIds = await _c4DiagramSetSecurityService.GetAccessibleC4DiagramSetIdsAsync();
                 // The count and the page query take the same readableSetIds, so the reported total
                 // matches the rows the caller can actually page through.
-                totalCount = await _c4repository.CountAllInSetsAsync(readableSetIds, filter, diagramState, level, isShared, tagIds: articleTagIds, scopeEntityKeys: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
+                totalCount = await _c4repository.CountAllInSetsAsync(readableSetIds, filter, diagramState, level, isShared, tagIds: articleTagIds, scopeEntities: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
 
                 if (ValidationHelper.ValidPaginationGetAll(totalCount, numberOfItems, page))
                 {
-                    serviceResult = await _c4repository.GetAllInSetsAsync(readableSetIds, isShared: isShared, numberOfItems, page, filter: filter, orderBy: orderBy, diagramState: diagramState, level: level, tagIds: articleTagIds, scopeEntityKeys: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
+                    serviceResult = await _c4repository.GetAllInSetsAsync(readableSetIds, isShared: isShared, numberOfItems, page, filter: filter, orderBy: orderBy, diagramState: diagramState, level: level, tagIds: articleTagIds, scopeEntities: scopeEntities, customMetaDataFilters: customMetaDataFilters, diagramSetName: diagramSetName, c4DiagramSetId: c4DiagramSetId, generationSource: generationSource);
                 }
                 else
                 {
@@ -338,12 +338,12 @@ public partial class C4DiagramsController : ControllerBase
             {
                 // A page size of -1 with page 1 loads every diagram into memory. The repository
                 // ordering is then replaced by the sort below, apart from which duplicate is kept.
-                allDiagrams = await _c4repository.GetAllAsync(isActive: null, isShared: null, -1, 1, filter: "", orderBy: "Changed desc", diagramState: null, level: null, tagIds: null, scopeEntityKeys: null, customMetaDataFilters: null, diagramSetName: null, c4DiagramSetId: null, generationSource: null);
+                allDiagrams = await _c4repository.GetAllAsync(ownerId: null, isShared: null, -1, 1, filter: "", orderBy: "Changed desc", diagramState: null, level: null, tagIds: null, scopeEntities: null, customMetaDataFilters: null, diagramSetName: null, c4DiagramSetId: null, generationSource: null);
             }
             else
             {
                 var readableSetIds = await _c4DiagramSetSecurityService.GetAccessibleC4DiagramSetIdsAsync();
-                allDiagrams = await _c4repository.GetAllInSetsAsync(readableSetIds, isShared: null, -1, 1, filter: "", orderBy: "Changed desc", diagramState: null, level: null, tagIds: null, scopeEntityKeys: null, customMetaDataFilters: null, diagramSetName: null, c4DiagramSetId: null, generationSource: null);
+                allDiagrams = await _c4repository.GetAllInSetsAsync(readableSetIds, isShared: null, -1, 1, filter: "", orderBy: "Changed desc", diagramState: null, level: null, tagIds: null, scopeEntities: null, customMetaDataFilters: null, diagramSetName: null, c4DiagramSetId: null, generationSource: null);
             }
             // Repeated rows for one C4DiagramId collapse to the first one in repository order,
             // which is newest first by Changed. The requested diagram itself is excluded before
@@ -368,7 +368,7 @@ public partial class C4DiagramsController : ControllerBase
 
             // The list is returned whole, so the pagination reports page -1 and size -1 with the
             // total equal to the candidate count.
-            var collection = ApiCollectionHelper.GetOkApiCollection(HttpContext, compareCandidates, new Pagination(totalItems: compareCandidates.Count, page: -1, numberOfItems: -1));
+            var collection = ApiCollectionHelper.GetOkApiCollection(HttpContext, compareCandidates, new Pagination(compareCandidates.Count, -1, -1));
             return Ok(collection);
         }
         catch (Exception ex)

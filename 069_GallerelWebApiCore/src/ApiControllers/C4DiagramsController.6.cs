@@ -398,13 +398,13 @@ public partial class C4DiagramsController : ControllerBase
             // A null body leaves data null, so data.name throws here, and the general catch turns
             // that into a 500 rather than a 400. When diagramState is null, the clone takes the
             // source diagram's state.
-            var result = await _c4repository.CloneAsync(data.name, id, cloneC4DiagramState: diagramState, correlationId);
+            var result = await _c4repository.CloneAsync(data.Name, id, cloneC4DiagramState: diagramState, correlationId);
 
-            var coll = ApiCollectionHelper.GetOkApiCollection(HttpContext, result, statusCode: 201);
+            var coll = ApiCollectionHelper.GetOkApiCollection(HttpContext, result);
             // The Location header needs an atom link with rel "self" on the result. First throws
             // if there is none, and that also ends in the 500 handler even though the clone was
             // already created.
-            return Created(result.AtomLinks.First(x => x.Rel == "self").Href, coll);
+            return Created(ApiCollectionHelper.GetHrefForItem(result, HttpContext), coll);
         }
         catch (Exception ex)
         {

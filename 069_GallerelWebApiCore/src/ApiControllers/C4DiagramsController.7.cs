@@ -78,7 +78,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // false. Because of the ?? operator, the subject is only checked when the scope
                 // passes, so at most one message is reported; with a missing scope, for example,
                 // the subject rules never run.
-                var scopeError = C4ModelRules.GetScopeError(diagram.DiagramType, diagram.ScopeEntityType, diagram.ScopeEntityId, required: true)
+                var scopeError = C4ModelRules.GetScopeError(diagram.DiagramType, diagram.ScopeEntityType, diagram.ScopeEntityId, forActive: true)
                                  ?? C4ModelRules.GetSubjectError(diagram.DiagramType, diagram.SubjectEntityType, diagram.SubjectEntityId);
 
                 if (scopeError != null)
@@ -126,7 +126,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         {
             // This uses the same rules as Promote but with required: false, so a missing scope
             // does not block saving and is only enforced when the diagram is promoted.
-            return C4ModelRules.GetScopeError(diagram.DiagramType, diagram.ScopeEntityType, diagram.ScopeEntityId, required: false);
+            return C4ModelRules.GetScopeError(diagram.DiagramType, diagram.ScopeEntityType, diagram.ScopeEntityId, forActive: false);
         }
 
         /// <summary>

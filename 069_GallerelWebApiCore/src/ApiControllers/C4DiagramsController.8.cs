@@ -217,7 +217,7 @@ public partial class C4DiagramsController : ControllerBase
             if (neighbourEnd == null) continue;
 
             // Only flows in the stored direction of the neighbour are asked for.
-            foreach (var flow in contracts.ComponentFlows(subject, neighbourEnd, outgoing: subjectSends))
+            foreach (var flow in contracts.ComponentFlows(subject, neighbourEnd, subjectSends: subjectSends))
             {
                 // Maps the contract's end point id to the node created for it above.
                 var endPointNodeId = nodeByEndPointId[flow.EndPointId].C4DiagramNodeId;

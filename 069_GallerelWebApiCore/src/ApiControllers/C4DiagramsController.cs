@@ -186,7 +186,7 @@ public partial class C4DiagramsController : ControllerBase
             // current state in the message, before any preview or write happens.
             if (diagram.DiagramState != C4DiagramState.Draft)
             {
-                var conflictCollection = ApiCollectionHelper.GetApiCollection(HttpStatusCode.Conflict,
+                var conflictCollection = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.Conflict,
                     $"Cannot apply assistance to diagram '{diagramId}' because it is not in Draft state. Current state: {diagram.DiagramState}.", null);
                 return StatusCode((int)HttpStatusCode.Conflict, conflictCollection);
             }
@@ -200,7 +200,7 @@ public partial class C4DiagramsController : ControllerBase
                 var unsafeRules = request.RuleIds.Where(r => !C4DiagramAssistanceService.IsSafeAddRule(r)).ToList();
                 if (unsafeRules.Count > 0)
                 {
-                    var rejected = ApiCollectionHelper.GetApiCollection(HttpStatusCode.UnprocessableEntity,
+                    var rejected = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.UnprocessableEntity,
                         $"The following rule IDs are not safe add-only actions and cannot be applied: {string.Join(", ", unsafeRules)}.", null);
                     return UnprocessableEntity(rejected);
                 }
@@ -327,7 +327,7 @@ public partial class C4DiagramsController : ControllerBase
     {
         // The 404 body is built as an API collection like every other error here, carrying only
         // the requested id.
-        var collection = ApiCollectionHelper.GetApiCollection(HttpStatusCode.NotFound,
+        var collection = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.NotFound,
             $"The provided C4 diagram id '{id}' does not match with any of the existing diagrams.", null);
         return NotFound(collection);
     }
@@ -340,7 +340,7 @@ public partial class C4DiagramsController : ControllerBase
     {
         // The exception is passed to the collection builder, and the resulting error text is what
         // gets logged.
-        var collection = ApiCollectionHelper.GetApiCollection(HttpStatusCode.InternalServerError, message, ex);
+        var collection = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.InternalServerError, message, ex);
         // The doubled braces survive interpolation as literal braces, so the action becomes part
         // of the placeholder names; for action "UpdateNode" the template contains
         // {C4Diagrams_UpdateNode_RequestUri}. Diagram and entity ids fill the last two
@@ -353,7 +353,7 @@ public partial class C4DiagramsController : ControllerBase
     /// <summary>Standard endpoint error: logs Uri + error summary.</summary>
     private ObjectResult EndpointError(System.Exception ex, string message, string action)
     {
-        var collection = ApiCollectionHelper.GetApiCollection(HttpStatusCode.InternalServerError, message, ex);
+        var collection = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.InternalServerError, message, ex);
         // Same structured template as the child variant, but without the diagram and entity ids;
         // the action name still becomes part of each placeholder name.
         _logger.LogError(ex, $"Uri: '{{C4Diagrams_{action}_RequestUri}}', {{C4Diagrams_{action}_ErrorMessage}}",

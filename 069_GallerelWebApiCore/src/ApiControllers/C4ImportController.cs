@@ -513,7 +513,7 @@ public class C4ImportController : ControllerBase
       // A new apply service per request, given the same preloaded reference data plus managers and
       // repositories for writing.
       C4ImportApplyService applyService = new(
-          repository: _repository,
+          diagramService: _repository,
           boundaryRepository: _boundaryRepository,
           nodeRepository: _nodeRepository,
           layoutService: _layoutService,
@@ -526,9 +526,9 @@ public class C4ImportController : ControllerBase
           contracts: contracts,
           logger: _loggerFactory.CreateLogger<C4ImportApplyService>(),
           _loggerFactory.CreateLogger<C4ImportMatchingService>(),
-          getMessageTypes: await GetMessageTypeLookupAsync(),
-          getEndPoints: await GetEndPointLoaderAsync(),
-          maximumInternalDomainsInProductKey: productKeyService?.GetDomainLimit());
+          findMessageTypeId: await GetMessageTypeLookupAsync(),
+          loadEndPoints: await GetEndPointLoaderAsync(),
+          domainLimit: productKeyService?.GetDomainLimit());
 
       // An empty icon map is passed as null, so the apply service sees no icon map at all when no
       // suggestions produced or matched a component type.

@@ -88,7 +88,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
 				var links = await _nodeArticlesRepository.SelectByC4DiagramNodeIdAsync(nodeId);
                 // Drop rows whose underlying article is currently hidden for the caller.
-                C4DiagramsController.RemoveHiddenArticleLinks(links, articleManager, linkAccess.Visibility());
+                C4DiagramsController.RemoveHiddenArticleLinks([links], articleManager, linkAccess.Visibility());
 				// The list may be empty when the node has no links or when all of them are hidden.
 				return Ok(links);
 			}

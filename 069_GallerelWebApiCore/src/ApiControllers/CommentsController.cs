@@ -44,7 +44,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 var response = this._logViewService.GetLogViewIfUserHaveAccess(logViewId);
                 int statusCode = response.StatusCode;
                 string message = response.Message;
-                var logView = response.LogView;
+                var logView = response.logview;
 
                 if (logView is null)
                     return this.StatusCode(statusCode, message);
@@ -86,7 +86,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 var response = this._logViewService.GetLogViewIfUserHaveAccess(logViewId);
                 int statusCode = response.StatusCode;
                 string message = response.Message;
-                var logView = response.LogView;
+                var logView = response.logview;
 
                 if (logView is null)
                     return this.StatusCode(statusCode, message);
@@ -126,7 +126,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 var response = this._logViewService.GetLogViewIfUserHaveAccess(logViewId);
                 int statusCode = response.StatusCode;
                 string message = response.Message;
-                var logView = response.LogView;
+                var logView = response.logview;
 
                 if (logView is null)
                     return this.StatusCode(statusCode, message);

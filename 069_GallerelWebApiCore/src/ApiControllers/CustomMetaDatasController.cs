@@ -909,7 +909,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 bool nameIsAvailable;
                 // When the name is unchanged by the Compare extension, no availability lookup is
                 // made. A changed name is checked against the stored names.
-                if (currentCustomMetaData.Name.Compare(data.Name))
+                if (Strings.Compare(currentCustomMetaData.Name, data.Name))
                     nameIsAvailable = true; // No name change, so name is available...
                 else
                     nameIsAvailable = this._customMetaDataManager.IsNameAvailable(data.Name);

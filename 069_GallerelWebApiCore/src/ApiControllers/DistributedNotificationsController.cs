@@ -1,5 +1,6 @@
 namespace Gallerel.WebAPICore.ApiControllers
 {
+    using LazyCache;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -159,7 +160,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                             // The alarm is loaded with sensitive data and cached per AlarmId for 2
                             // minutes, so repeated notifications for the same alarm cost one
                             // lookup. The returned value is not used further in this loop.
-                            var alarmPlugin = _cache.GetOrAdd($"NotificationSearchResultDistributedNotification_AlarmPlugin_{distributedNotification.AlarmId}", () => _alarmManager.GetById((int)distributedNotification.AlarmId, loadSensitiveData: true), DateTimeOffset.Now.AddMinutes(2));
+                            var alarmPlugin = _cache.GetOrAdd($"NotificationSearchResultDistributedNotification_AlarmPlugin_{distributedNotification.AlarmId}", () => _alarmManager.GetById((int)distributedNotification.AlarmId, lightModel: false), DateTimeOffset.Now.AddMinutes(2));
                         }
 
                         // Add to result

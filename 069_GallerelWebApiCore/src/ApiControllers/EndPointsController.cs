@@ -10,6 +10,7 @@
  * URI, direction, type and log agent. Batch actions and the permanent-delete dry run are handed to
  * shared helpers that report successes and failures per id.
  */
+using LazyCache;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -619,7 +620,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             var result = BatchActionsControllerExtensions.RunBatch(
                 this, request, "End Point", _logger, ActionStatus.removed,
                 (id, correlationId) => _endPointManager.Delete(new EndPoint { EndPointId = id }, correlationId),
-                extraRefusal: IsDefaultEndPoint);
+                isProtected: IsDefaultEndPoint);
             // Runs once RunBatch has returned, whatever the per-id outcomes were, and is skipped
             // only if RunBatch throws.
             InvalidateListCache();
@@ -647,7 +648,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             var result = BatchActionsControllerExtensions.RunBatch(
                 this, request, "End Point", _logger, ActionStatus.ok,
                 (id, correlationId) => _endPointManager.Restore(_endPointManager.GetById(id), correlationId),
-                extraRefusal: IsDefaultEndPoint);
+                isProtected: IsDefaultEndPoint);
             // Cleared after the batch for the same reason as DeleteBatch: restored rows change
             // both the active and the all pages.
             InvalidateListCache();

@@ -10,6 +10,7 @@
  * a change set to services, contracts and relations before saving the positions.
  */
 #nullable disable
+using LazyCache;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

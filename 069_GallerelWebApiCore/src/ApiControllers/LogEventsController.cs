@@ -218,7 +218,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 						var mv = metrics.FirstOrDefault(mv => mv.DateTime == firstOfStartDay.AddDays(-periodSize * i));
 						if (mv != null)
 						{
-							sum = mv.Value.SafeInt64();
+							sum = MetricsHelper.SafeInt64(mv.Value);
 						}
 
 						periodSum.Add(sum);
@@ -606,7 +606,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 			}
 			catch (Exception messageReadException)
 			{
-				_logger.LogError(messageReadException, "Unable to get the message Body. Log event Id {eventId}, Message Id: {messageId}", eventId.ToString().CleanString(), messageId.Value.ToString().CleanString());
+				_logger.LogError(messageReadException, "Unable to get the message Body. Log event Id {eventId}, Message Id: {messageId}", LogHelper.CleanString(eventId.ToString()), LogHelper.CleanString(messageId.Value.ToString()));
 				throw new Exception("Unable to get the message Body.");
 			}
 			if (body == null)

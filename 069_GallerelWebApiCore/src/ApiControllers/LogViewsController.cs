@@ -270,15 +270,15 @@ namespace Gallerel.WebApiCore.ApiControllers
                             if (includeDeleted != null && (bool)includeDeleted)
                             {
                                 // Including deleted items
-                                logViewsResult = light ?
+                                logViewsResult = (light ?
                                     _logViewManager.GetAllLight(numberOfItems, page, filter, orderBy, tagIdsAsList, excludeAdminView) :
-                                    _logViewManager.GetAll(numberOfItems, page, filter, orderBy, tagIdsAsList, excludeAdminView);
+                                    _logViewManager.GetAll(numberOfItems, page, filter, orderBy, tagIdsAsList, excludeAdminView)).ToList();
                             }
                             else
                             {
-                                logViewsResult = light ?
+                                logViewsResult = (light ?
                                     _logViewManager.GetAllLightActive(numberOfItems, page, filter, orderBy, tagIdsAsList, excludeAdminView) :
-                                    _logViewManager.GetAllActive(numberOfItems, page, filter, orderBy, tagIdsAsList, excludeAdminView);
+                                    _logViewManager.GetAllActive(numberOfItems, page, filter, orderBy, tagIdsAsList, excludeAdminView)).ToList();
                             }
                         }
                         else
@@ -631,7 +631,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // helper's result is discarded.
                     foreach (var role in tmpLogView.Roles)
                     {
-                        _ = Other.PermissionsClearIdOnDuplicate(role.Permissions);
+                        Other.PermissionsClearIdOnDuplicate(role.Permissions);
                     }
                 }
 
@@ -887,9 +887,9 @@ namespace Gallerel.WebApiCore.ApiControllers
             // response.
             var result = this.RunBatch(
                 request,
-                resourceName: "Log View",
+                entityName: "Log View",
                 logger: _logger,
-                status: ActionStatus.Delete,
+                success: ActionStatus.Delete,
                 action: (id, correlationId) =>
                 {
                     // Each id gets the same treatment as Delete: a stub view with the correlation
@@ -897,8 +897,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                     _logViewManager.Delete(new LogView { LogViewId = id }, correlationId);
                     _logViewService.RemoveCacheForUser(id);
                 },
-                refuseId: IsAdminView,
-                callerName: nameof(DeleteBatch));
+                isProtected: IsAdminView,
+                logName: nameof(DeleteBatch));
 
             // The list cache is invalidated once, after the whole batch, whatever the batch result
             // was.
@@ -926,9 +926,9 @@ namespace Gallerel.WebApiCore.ApiControllers
             // status.
             var result = this.RunBatch(
                 request,
-                resourceName: "Log View",
+                entityName: "Log View",
                 logger: _logger,
-                status: ActionStatus.OK,
+                success: ActionStatus.OK,
                 action: (id, correlationId) =>
                 {
                     // Each restored id gets its per-view cache cleared right after its own restore
@@ -936,8 +936,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                     _logViewManager.Restore(new LogView { LogViewId = id }, correlationId);
                     _logViewService.RemoveCacheForUser(id);
                 },
-                refuseId: IsAdminView,
-                callerName: nameof(RestoreBatch));
+                isProtected: IsAdminView,
+                logName: nameof(RestoreBatch));
 
             _cache.Invalidate("LogViews_List");
             return result;
@@ -967,10 +967,10 @@ namespace Gallerel.WebApiCore.ApiControllers
             // runs asynchronously before the cache call.
             var result = await this.RunTagChangeBatchAsync(
                 request,
-                resourceName: "Log View",
+                entityName: "Log View",
                 logger: _logger,
-                resolve: TagChangeActions.ForItemType(_tagManager, ConfigItemTypes.MessageView, refuseId: BatchActionsControllerExtensions.RefuseIdZero),
-                callerName: nameof(TagsBatch));
+                actions: TagChangeActions.ForItemType(_tagManager, ConfigItemTypes.MessageView, refuse: BatchActionsControllerExtensions.RefuseIdZero),
+                logName: nameof(TagsBatch));
 
             // The list cache is cleared after the batch, because cached list pages would otherwise
             // keep the old tags.
@@ -1368,8 +1368,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                         numberOfTotalItems = includeDeleted ? _messageTypeManager.CountAll(filter) : _messageTypeManager.CountAllActive(filter);
 
                         messageTypes = includeDeleted ?
-                            _messageTypeManager.GetAll(numberOfItems, page, filter, orderBy).ToList() :
-                            _messageTypeManager.GetAllActive(numberOfItems, page, filter, orderBy).ToList();
+                            _messageTypeManager.GetAll(numberOfItems, page, filter, orderBy: orderBy).ToList() :
+                            _messageTypeManager.GetAllActive(numberOfItems, page, filter, orderBy: orderBy).ToList();
                     }
                     else
                     {
@@ -1454,7 +1454,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                     int numberOfTotalItems = 0;
 
-                    List<EndPoint> endpoints;
+                    List<Gallerel.Libraries.Model.Config.EndPoint> endpoints;
 
                     if (logView.IsSystemProperty)
                     {
@@ -1997,8 +1997,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                         numberOfTotalItems = includeDeleted ? _logAgentManager.CountAll(filter) : _logAgentManager.CountAllActive(filter);
 
                         logAgents = includeDeleted ?
-                            _logAgentManager.GetAll(numberOfItems, page, filter, orderBy).ToList() :
-                            _logAgentManager.GetAllActive(numberOfItems, page, filter, orderBy).ToList();
+                            _logAgentManager.GetAll(numberOfItems, page, filter, orderBy: orderBy).ToList() :
+                            _logAgentManager.GetAllActive(numberOfItems, page, filter, orderBy: orderBy).ToList();
                     }
                     else
                     {

@@ -1010,7 +1010,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         var result = ApiCollectionHelper.GetOkApiCollection(
          this.HttpContext,
          messageDestinations,
-         new(count: messageDestinations.Count, top: -1, skip: -1)
+         new(messageDestinations.Count, -1, -1)
         );
 
         return this.Ok(result);

@@ -166,7 +166,7 @@ public class MessageTypesController : ControllerBase
         // connection string in a LazyCache CachingService. The wrapper is rebuilt for every
         // request, so cached entries last across requests only through that underlying
         // ObjectCache.
-        _cache = new CachingService((System.Runtime.Caching.ObjectCache)CacheManager.Instance.GetCache(gallerelConfigDatabaseConnectionString));
+        _cache = new CachingService(CacheManager.Instance.GetCache(gallerelConfigDatabaseConnectionString));
     }
 
     /// <summary>

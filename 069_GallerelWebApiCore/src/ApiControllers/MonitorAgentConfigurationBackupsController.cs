@@ -89,7 +89,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // These filter arguments must stay identical to the ones given to GetAll, so the total
             // used for pagination describes the same set of rows as the page.
             numberOfItemsTotal = _monitorAgentConfigurationBackupManager.CountAll(
-               include60DaysBackupForRecovery: false, monitorAgentConfigurationBackupId: null, monitorAgents: monitorAgentsFilter);
+               includeDeleted: false, monitorAgentIds: monitorAgentsFilter);
             // This value is sent in the X-Unfiltered-Number-Of-Items header, so a client can show
             // the overall total while a filter is active.
             unfilteredNumberOfItemsTotal = this.UnfilteredMonitorAgentConfigurationBackupCount(monitorAgentsFilter, numberOfItemsTotal);
@@ -100,11 +100,10 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
 
                monitorAgentConfigurations = _monitorAgentConfigurationBackupManager.GetAll(
-                  include60DaysBackupForRecovery: false,
-                  take: numberOfItems,
+                  includeDeleted: false,
+                  numberOfItems: numberOfItems,
                   page: page,
-                  monitorAgentConfigurationBackupId: null,
-                  monitorAgents: monitorAgentsFilter,
+                  monitorAgentIds: monitorAgentsFilter,
                   orderBy: orderBy);
 
             }
@@ -385,9 +384,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // This counts with the same arguments as List, except that the agent filter is left
             // out.
             return _monitorAgentConfigurationBackupManager.CountAll(
-               include60DaysBackupForRecovery: false,
-               monitorAgentConfigurationBackupId: null,
-               monitorAgents: null);
+               includeDeleted: false);
          }
       }
    }

@@ -510,7 +510,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                                 // setCustomMetaDataTypeFile is passed as false here, unlike the
                                 // custom-field comparer, which uses its default.
-                                var comparerData = new CustomValue_Data_Comparer(setCustomMetaDataTypeFile: false);
+                                var comparerData = new CustomValue_Data_Comparer(includeCustomValueType: false);
 
                                 foreach (var oldCV in customValuesThatMightHaveChanged)
                                 {

@@ -109,7 +109,7 @@ public partial class PortController : ControllerBase
     ///     Exports Parcels, complemented with their Item data, to an external instance.
     /// </summary>
     [HttpPost]
-    [Route("ExportToExternalInstance/{externalInstanceId: int}")]
+    [Route("ExportToExternalInstance/{externalInstanceId:int}")]
     public async Task<ActionResult<ApiCollection>> ExportToExternalInstance(int externalInstanceId,
         [FromServices] IHttpClientFactory httpClientFactory, [FromServices] ExportHelper exportHelper,
         [FromBody] List<Parcel> parcels)

@@ -154,7 +154,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 }
             }
 
-            var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, ports, new Pagination(totalNumberOfPorts, page: page, itemsPerPage: numberOfItems));
+            var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, ports, new Pagination(totalNumberOfPorts, page, numberOfItems));
 
             return Ok(apiCollection);
         }
@@ -223,7 +223,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
             // Page and itemsPerPage of -1 describe a single unpaged result holding every parcel,
             // for example 12 parcels give a total of 12 on one page.
-            var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, parcels, new Pagination(parcels.Count, page: -1, itemsPerPage: -1));
+            var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, parcels, new Pagination(parcels.Count, -1, -1));
 
             return Ok(apiCollection);
         }

@@ -214,7 +214,7 @@ namespace Gallerel.WebAPICore.ApiControllers
             // entry. It is reused for every entry this request writes. If RemoteIpAddress is null,
             // the environment is just "IP-address: ", because concatenating a null string adds
             // nothing.
-            var logAuditHelper = new LogAuditHelper(source: "Web API", messageType: "Execute Download Action", environment: "IP-address: " + HttpContext.Connection.RemoteIpAddress?.ToString())
+            var logAuditHelper = new LogAuditHelper(source: "Web API", function: "Execute Download Action", requestSource: "IP-address: " + HttpContext.Connection.RemoteIpAddress?.ToString())
             {
                 CorrelationId = SequentialGuid.NewSequentialGuid()
             };
@@ -265,7 +265,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                     // The Executing entry is saved before the agent is contacted, so every attempt
                     // that passes the checks leaves a record. The success, offline and
                     // outer-exception paths add a Completed entry through the same helper.
-                    _auditManager.Save(logAuditHelper.CreateLog(message: message, logAuditStatus: LogAuditStatus.Executing, logAuditLevel: LogAuditLevel.Information));
+                    _auditManager.Save(logAuditHelper.CreateLog(logOperation: message, logAuditStatus: LogAuditStatus.Executing, logAuditLevel: LogAuditLevel.Information));
                     var apiConnectionAgent = new ApiConnectionManagerCore(_httpClientFactory, monitorAgent.ServiceURL, monitorAgent.AuthenticationKey);
 
                     var isAlive = await apiConnectionAgent.IsAlive();
@@ -391,7 +391,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                             var message2 = $"The executed action '{actionName}' completed for Resource '{resource.Name}', Id: '{resource.ResourceId}', Identifier: '{identifier}'.";
                             // The Completed entry is written before the file is returned, so it is
                             // recorded even if sending the stream later fails.
-                            _auditManager.Save(logAuditHelper.CreateLog(message: message2, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Information));
+                            _auditManager.Save(logAuditHelper.CreateLog(logOperation: message2, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Information));
 
                             // Lets return the file and the proper filename, both of if is required
                             var stream = new MemoryStream(transferObject.Content)
@@ -421,7 +421,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                         // the earlier Executing entry, and the client receives 400 asking for the
                         // agent to be started.
                         var message2 = $"The executed action '{actionName}' failed for Resource '{resource.Name}' with ResourceId {resource.ResourceId}, the Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!";
-                        _auditManager.Save(logAuditHelper.CreateLog(message: message2, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Warning));
+                        _auditManager.Save(logAuditHelper.CreateLog(logOperation: message2, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Warning));
 
                         var errorCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status400BadRequest, $"Monitoring Agent '{monitorAgent.Name}' is not available. Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!");
                         return BadRequest(errorCollection);
@@ -436,7 +436,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                 // exception's messages.
                 var message = $"Unable to execute action: '{actionName}' ResourceId: {id}, MonitorViewId: {monitorViewId}, Identifier: {identifier}";
 
-                _auditManager.Save(logAuditHelper.CreateLog(message: message + " " + REVIEW_DIAG, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Error));
+                _auditManager.Save(logAuditHelper.CreateLog(logOperation: message + " " + REVIEW_DIAG, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Error));
                 _logger.LogError(LogHelper.CleanString($"Uri: '{HttpContext.GetBaseRequestUri()}', {message}"), ex);
 
                 var errorCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status500InternalServerError, ex.GetInnerExceptionMessages(message), ex);

@@ -46,7 +46,7 @@ public partial class ResourcesController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<ActionResult<ApiCollection>> ExecuteDownloadAction(int id, int monitorViewId, ExecuteAction data)
     {
-        var logAuditHelper = new LogAuditHelper(logSource: "Web API", logOperation: "Execute Download Action", logMessage: "IP-address: " + HttpContext.Connection.RemoteIpAddress) { CorrelationId = SequentialGuid.NewSequentialGuid() };
+        var logAuditHelper = new LogAuditHelper(source: "Web API", function: "Execute Download Action", requestSource: "IP-address: " + HttpContext.Connection.RemoteIpAddress) { CorrelationId = SequentialGuid.NewSequentialGuid() };
 
         logAuditHelper.StartTimer();
 
@@ -93,7 +93,7 @@ public partial class ResourcesController : ControllerBase
             string query = data.Query != null ? data.Query : string.Empty;
             string logOperation = CreateLogMessage(data, resource, monitorView, monitorAgent, body, query);
 
-            _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Started));
+            _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Started));
 
             var apiConnectionAgent = new ApiConnectionManagerCore(_httpClientFactory, monitorAgent.ServiceURL, monitorAgent.AuthenticationKey);
 
@@ -107,7 +107,7 @@ public partial class ResourcesController : ControllerBase
 
                 logOperation = $"The executed action '{data.Name}' completed for Resource '{resource.Name}', ResourceId: '{resource.ResourceId}', MonitorViewId: {monitorViewId}";
 
-                _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Information));
+                _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Information));
 
                 Response.Headers["Content-Type"] = "text/plain";
 
@@ -117,7 +117,7 @@ public partial class ResourcesController : ControllerBase
             {
                 logOperation = $"The executed action '{data.Name}' failed for Resource '{resource.Name}' (ID: {resource.ResourceId}). Monitoring Agent '{monitorAgent.Name}' (ID: {monitorAgent.MonitorAgentId}) is off-line. Start to enable the use of Remote Actions!";
 
-                _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Warning));
+                _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Warning));
 
                 var errorResultCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status400BadRequest, $"Monitoring Agent '{monitorAgent.Name}' is not available, Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!");
 
@@ -130,7 +130,7 @@ public partial class ResourcesController : ControllerBase
 
             _logger.LogError(LogHelper.CleanString(logOperation), ex);
 
-            _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Error));
+            _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Error));
 
             var resultCollection = ApiCollectionHelper.GetApiCollection(500, "Internal Server Error. " + logOperation + " Please review the diagnostics file for additional information.", ex);
 
@@ -160,7 +160,7 @@ public partial class ResourcesController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<ActionResult<ApiCollection>> ExecuteAction([FromBody] ExecuteAction data, int id, int monitorViewId)
     {
-        var logAuditHelper = new LogAuditHelper(logSource: "Web API", logOperation: "Execute Action", logMessage: "IP-address: " + HttpContext.Connection.RemoteIpAddress) { CorrelationId = SequentialGuid.NewSequentialGuid() };
+        var logAuditHelper = new LogAuditHelper(source: "Web API", function: "Execute Action", requestSource: "IP-address: " + HttpContext.Connection.RemoteIpAddress) { CorrelationId = SequentialGuid.NewSequentialGuid() };
 
         logAuditHelper.StartTimer();
 
@@ -229,7 +229,7 @@ public partial class ResourcesController : ControllerBase
             string query = data.Query != null ? data.Query : string.Empty;
             string logOperation = CreateLogMessage(data, resource, monitorView, monitorAgent, body, query);
 
-            _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Started));
+            _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Started));
 
             var apiConnectionAgent = new ApiConnectionManagerCore(_httpClientFactory, monitorAgent.ServiceURL, monitorAgent.AuthenticationKey);
 
@@ -274,7 +274,7 @@ public partial class ResourcesController : ControllerBase
 
                     _logger.LogError(LogHelper.CleanString(errorMessage + ", Response: " + responseString), ex);
                      
-                    _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation + errorMessage, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
+                    _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation + errorMessage, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
 
                     var resultCollectionError = ApiCollectionHelper.GetApiCollection(500, errorMessage +  " Please review the diagnostics file for additional information.", ex);
                      
@@ -287,7 +287,7 @@ public partial class ResourcesController : ControllerBase
 
                     logOperation = $"The executed action '{data.Name}' failed for Resource '{resource.Name}' (ID: {resource.ResourceId}). Exception: {exception}";
 
-                    _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
+                    _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
                     
                     var errorResultCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status500InternalServerError,  "Internal Server Error, " + exception);
                     
@@ -295,7 +295,7 @@ public partial class ResourcesController : ControllerBase
                 }
 
                 logOperation = $"The executed action '{data.Name}' completed for Resource '{resource.Name}' (ID: {resource.ResourceId})";
-                _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Information));
+                _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Information));
 
                 var col = collection.Collection;
                 col.Href = HttpContext.GetBaseRequestUri();
@@ -308,7 +308,7 @@ public partial class ResourcesController : ControllerBase
             {
                 logOperation = $"The executed action '{data.Name}' failed for Resource '{resource.Name}' (ID: '{resource.ResourceId}'), the Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!";
 
-                _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Warning));
+                _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Warning));
 
                 var errorResultCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status400BadRequest, $"Monitoring Agent '{monitorAgent.Name}' is not available, Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!");
 
@@ -321,7 +321,7 @@ public partial class ResourcesController : ControllerBase
 
             _logger.LogError(LogHelper.CleanString(logOperation), ex);
 
-            _auditManager.Save(logAuditHelper.CreateLog(logMessage: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
+            _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
 
             var resultCollection = ApiCollectionHelper.GetApiCollection(500,  logOperation + " Please review the diagnostics file for additional information.", ex);
 

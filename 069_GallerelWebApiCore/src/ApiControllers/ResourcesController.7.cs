@@ -111,7 +111,7 @@ namespace Gallerel.WebAPICore.ApiControllers
 							HttpContext.GetLinkForCurrentController()
 						},
 						Template = Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper.CreateTemplate<Resource>(),
-						Queries = new List<Query>
+						Queries = new List<object>
 						{
 							HttpContext.GetAllQueryForCurrentController(access)
 						}

@@ -687,7 +687,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             var logViews = _logViewManager.GetLogViewsLightByRoles(new List<Role>() { role });
             // getAllViewsAsUser is false, so the views are limited to those tied to the given
             // role.
-            var monitorViews = _monitorViewManager.GetMonitorViewsLightByRoles(getAllViewsAsUser: false,
+            var monitorViews = _monitorViewManager.GetMonitorViewsLightByRoles(includeDeleted: false,
                 roles: new List<Role>() { role });
 
             _permissionsService.PermissionsUpdateWithObject(role.Permissions, logViews, monitorViews);

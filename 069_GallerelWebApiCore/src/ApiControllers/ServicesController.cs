@@ -293,8 +293,8 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 var serviceA = _serviceManager.GetById(serviceIdA);
 
-                var inbounds = _serviceManager.GetAllServiceRelations(serviceA, directionIsInbound: false);
-                var outbounds = _serviceManager.GetAllServiceRelations(serviceA, directionIsInbound: true);
+                var inbounds = _serviceManager.GetAllServiceRelations(serviceA, withinSystem: false);
+                var outbounds = _serviceManager.GetAllServiceRelations(serviceA, withinSystem: true);
                 
                 // B counts as linked if it appears in either of A's relation lists.
                 if (inbounds.Any(s => s.ServiceId == serviceIdB) ||

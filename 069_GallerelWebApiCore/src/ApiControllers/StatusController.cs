@@ -1077,7 +1077,7 @@ public class StatusController : ControllerBase
                 var us = new PartStatus
                 {
                     Message = userNotification.Title,
-                    Status = userNotification.Status,
+                    Status = (Libraries.Model.Api.v4.Status.PartStatusCode)userNotification.Status,
                     IsPromoted = userNotification.IsPromoted,
                     Count = 1,
                     Link = link?.ToString()

@@ -526,7 +526,7 @@ public class TimeIntervalConfigurationsController(ILogger<TimeIntervalConfigurat
 					return NotFound(_apiCollection1);
 				}
 
-				if (_timeIntervalConfig.Name.Compare(name, true))
+				if (Strings.Compare(_timeIntervalConfig.Name, name, true))
 				{
 					isAvailable = true;
 				}

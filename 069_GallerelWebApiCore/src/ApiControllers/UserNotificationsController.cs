@@ -594,8 +594,8 @@ public class UserNotificationsController(ILogger<UserNotificationsController> lo
         // removed stay until their own expiry.
         try
         {
-            foreach (var cachedItem in _cache.ObjectCache.Select(kvp => kvp.Key).Where(k => Regex.Match(k, $@"User\/.*\/{RoutePrefix}").Success))
-                _cache.ObjectCache.Remove(cachedItem);
+            foreach (var cachedItem in ((Gallerel.Libraries.Common.Cache.KeyedMemoryCacheProvider)_cache.CacheProvider).Keys.Where(k => Regex.Match(k, $@"User\/.*\/{RoutePrefix}").Success).ToList())
+                _cache.Remove(cachedItem);
         }
         catch
         {

@@ -196,7 +196,7 @@ public class UsersController : ControllerBase
                 HttpContext,
                 users.ToList(),
                 new Pagination(totalNumberOfUsers, page, numberOfItems),
-                additionalApiLinks: new Dictionary<string, string>()
+                headers: new Dictionary<string, string>()
                 {
                     { "X-Unfiltered-Number-Of-Items", totalNumberOfUnfilteredUsers.ToString() }
                 });

@@ -21,7 +21,7 @@ public static class AuthorizationExtensions
     /// <param name="builder">The builder.</param>
     public static void AddAuthorizationPoliciesAndRegisterGallerelAuthorizationHandler(this WebApplicationBuilder builder)
     {
-        builder.AddAuthorizationPolicies(useGallerelDefaultPolicy: true);
+        builder.AddAuthorizationPolicies(webapi: true);
 
         // Scoped so that each request gets its own handler, matching the lifetime of the
         // ScopedSettings it depends on.

@@ -34,7 +34,7 @@ namespace Gallerel.WebAPICore.DependencyInjection
 
 			// The factory creates one CachingService on first resolution, and all requests share
 			// it, so entries stored in it outlive individual requests.
-			builder.Services.AddSingleton<IAppCache>(_ => new CachingService());
+			builder.Services.AddSingleton<IAppCache>(_ => new CachingService(new Gallerel.Libraries.Common.Cache.KeyedMemoryCacheProvider(new Microsoft.Extensions.Caching.Memory.MemoryCache(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions()))));
 
 			builder.Services.AddScoped<MonitorViewService>();
 			builder.Services.AddScoped<LogViewService>();

@@ -222,7 +222,7 @@ namespace Gallerel.WebAPICore.Helper
                 // range is not range-checked here.
                 eventContract.Size = (int?)flowEvent.Size;
                 eventContract.LogText = flowEvent.LogText;
-                eventContract.ProcessingState = flowEvent.ProcessingState;
+                eventContract.ProcessingState = (Gallerel.Libraries.Plugins.Core.CustomFieldPlugin.Models.ProcessingState)flowEvent.ProcessingState;
                 eventContract.LogStatusId = flowEvent.LogStatusId;
                 eventContract.ReceiptStatusId = flowEvent.ReceiptStatusId;
                 eventContract.ServiceInstanceActivityId = flowEvent.ServiceInstanceActivityId;

@@ -76,7 +76,7 @@ namespace Gallerel.WebAPICore.Helpers
 				// Views with no tags keep whatever Tags value they already had.
 				if (tagsDictionary.ContainsKey(mView.MessageViewId.Value))
 				{
-					mView.Tags = tagsDictionary[mView.MessageViewId.Value];
+					mView.Tags = tagsDictionary[mView.MessageViewId.Value].Select(t => new Tag { TagId = t.ArticleTagId, Name = t.Name }).ToList();
 				}
 			}
 		}

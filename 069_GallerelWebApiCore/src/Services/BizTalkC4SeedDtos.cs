@@ -28,4 +28,5 @@ public record BizTalkDiscoveryApplicationDto(
     int SchemaCount,
     int PipelineCount,
     int AssemblyCount,
-    int ReferencedApplicationCount);
+    int ReferencedApplicationCount,
+    int ApplicationId = 0);

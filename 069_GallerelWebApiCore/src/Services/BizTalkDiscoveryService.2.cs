@@ -518,5 +518,8 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
                         OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
                         """);
         }
+
+        // Loads one receive-port query into this step's lists.
+        Task ExecuteAddReceivePortsAsync(string sql) => new ReceivePortTopologyLoader { nodes = nodes, edges = edges, appNodeId = appNodeId, sqlScope = sqlScope, applicationIds = applicationIds, connection = connection, ct = ct }.LoadReceivePortsAsync(sql);
     }
 }

@@ -322,7 +322,7 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
         // Recommended is false only when every counted total is zero.
         recommendations.Add(new BizTalkDiscoveryRecommendationDto(
             DiagramType: "Context",
-            Recommended: hasContext,
+            IsSuitable: hasContext,
             Reason: hasContext
                 ? "Application has artifacts and/or referenced applications."
                 : "Application has no artifacts — Context diagram has minimal value."));
@@ -335,7 +335,7 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
         var containerRecommended = hasOrchestrations || hasBothPortTypes;
         recommendations.Add(new BizTalkDiscoveryRecommendationDto(
             DiagramType: "Container",
-            Recommended: containerRecommended,
+            IsSuitable: containerRecommended,
             Reason: containerRecommended
                 ? "Application has clear internal processing boundaries (orchestrations or bidirectional port flow)."
                 : "No clear internal processing boundaries — Container diagram not recommended."));
@@ -349,7 +349,7 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
         var hasSignificantInternalStructure = totalComponentArtifacts >= ComponentArtifactThreshold;
         recommendations.Add(new BizTalkDiscoveryRecommendationDto(
             DiagramType: "Component",
-            Recommended: hasSignificantInternalStructure,
+            IsSuitable: hasSignificantInternalStructure,
             Reason: hasSignificantInternalStructure
                 ? $"Application has {totalComponentArtifacts} artifacts — one Component diagram per receive location and send port ({app.ReceiveLocationCount + app.SendPortCount}) provides useful detail."
                 : $"Application has only {totalComponentArtifacts} artifact(s) — Component diagrams not recommended."));
@@ -358,7 +358,7 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
         // query gives false, and the evidence status travels with the entry.
         recommendations.Add(new BizTalkDiscoveryRecommendationDto(
             DiagramType: "Dynamic",
-            Recommended: runtimeEvidence.HasActivity,
+            IsSuitable: runtimeEvidence.HasActivity,
             Reason: BuildDynamicRecommendationReason(runtimeEvidence),
             RuntimeEvidence: runtimeEvidence.ToStatusDto()));
 

@@ -82,7 +82,8 @@ public static class BizTalkPipelineDefinitionParser
                     return new BizTalkPipelineComponentDto(
                         DisplayName: ResolveComponentDisplayName(rawName),
                         RawName: NormalizeRawComponentName(rawName),
-                        DocumentSpecName: ExtractDocumentSpecName(e));
+                        DocumentSpecName: ExtractDocumentSpecName(e),
+                        Properties: ExtractProperties(e));
                 })
                 .ToList();
 
@@ -153,6 +154,13 @@ public static class BizTalkPipelineDefinitionParser
             : ("Pipeline Stage", 99);
     }
 
+    /// <summary>The component's configured properties (children of its Properties element) by name; the last of a repeated name wins.</summary>
+    private static Dictionary<string, string?>? ExtractProperties(XElement componentElement)
+        => componentElement.Elements().FirstOrDefault(e => string.Equals(e.Name.LocalName, "Properties", StringComparison.Ordinal))?
+            .Elements()
+            .GroupBy(e => e.Name.LocalName, StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(g => g.Key, g => (string?)g.Last().Value, StringComparer.OrdinalIgnoreCase);
+
     private static string? ExtractDocumentSpecName(XElement componentElement)
     {
         // Only a Properties element directly under the component is searched, and within it only a
@@ -187,7 +195,8 @@ public static class BizTalkPipelineDefinitionParser
 public sealed record BizTalkPipelineComponentDto(
     string DisplayName,
     string RawName,
-    string? DocumentSpecName = null);
+    string? DocumentSpecName = null,
+    IReadOnlyDictionary<string, string?>? Properties = null);
 
 public sealed record BizTalkPipelineStageDto(
     string StageName,

@@ -39,6 +39,16 @@ public sealed record BizTalkRuntimeEvidenceQueryResult(
 	/// </summary>
 	public IReadOnlyList<BizTalkRuntimeFlowSummary> RuntimeFlows { get; init; } = Array.Empty<BizTalkRuntimeFlowSummary>();
 
+	/// <summary>Flows found in the window; reaching the bound's maximum marks the result truncated.</summary>
+	public static BizTalkRuntimeEvidenceQueryResult WithActivity(BizTalkRuntimeEvidenceBounds bounds, IReadOnlyList<BizTalkRuntimeFlowSummary> flows)
+	{
+		var hitEntryLimit = flows.Count >= bounds.MaxEntries;
+		return new(bounds, true, flows.Count, hitEntryLimit, hitEntryLimit ? "Truncated" : "Available", null) { RuntimeFlows = flows };
+	}
+
+	public static BizTalkRuntimeEvidenceQueryResult Skipped(BizTalkRuntimeEvidenceBounds bounds, string skipReason)
+		=> new(bounds, false, 0, false, "Skipped", skipReason);
+
 	/// <summary>
 	/// Flattens the bounds into the status DTO; runtime flows are not carried over.
 	/// </summary>

@@ -8,7 +8,11 @@ namespace Gallerel.WebAPICore.Services;
 /// Database prefixes for the Mgmt and DTA sides of one environment, in the form the Build*
 /// query methods accept.
 /// </summary>
-public sealed record BizTalkSqlScope(string MgmtDatabasePath, string DtaDatabasePath);
+public sealed record BizTalkSqlScope(string MgmtDatabasePath, string DtaDatabasePath)
+{
+    /// <summary>The management database the scope reads, as named in messages.</summary>
+    public string MgmtDatabase => MgmtDatabasePath;
+}
 
 /// <summary>
 /// Works out, over the configuration database, how the BizTalk Mgmt and DTA databases of one

@@ -21,4 +21,7 @@ public enum CachePriority
     /// fails - not just slows.
     /// </summary>
     NotRemovable,
+
+    /// <summary>Name used by older callers for <see cref="NotRemovable"/>.</summary>
+    NeverRemove = NotRemovable,
 }

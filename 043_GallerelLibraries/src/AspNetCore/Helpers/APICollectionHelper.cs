@@ -12,6 +12,7 @@ namespace Gallerel.Libraries.AspNetCore.Helpers
 {
   public static class ApiCollectionHelper
   {
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
     public static ApiCollection GetApiCollection(int statusCode, string message, List<Error> errors = null)
     {
       string errorTitle;
@@ -74,6 +75,9 @@ namespace Gallerel.Libraries.AspNetCore.Helpers
       return GetApiCollection(statusCode, exception.GetInnerExceptionMessages(message));
     }
 
+    public static ApiCollection GetApiCollection(int statusCode, string title, Exception exception = null, List<Error> errors = null)
+      => exception != null ? GetApiCollection(statusCode, title, exception) : GetApiCollection(statusCode, title, errors);
+
     public static ApiCollection GetApiCollectionFromCollection(HttpContext httpContext, Collection collection, Dictionary<string, string> headers = null)
     {
       var apiCollection = new ApiCollection
@@ -109,6 +113,15 @@ namespace Gallerel.Libraries.AspNetCore.Helpers
     public static ApiCollection GetOkApiCollection<T>(HttpContext httpContext, T item, Pagination pagination = null, Dictionary<string, string> headers = null)
     {
       return GetOkApiCollection(httpContext, [item], pagination, headers);
+    }
+
+    /// <summary>Collection+JSON template of T: one empty entry per public property.</summary>
+    public static Template CreateTemplate<T>()
+    {
+      return new Template
+      {
+        data = [.. typeof(T).GetProperties().Where(p => p.CanWrite).Select(p => (object)new { name = p.Name, value = "" })]
+      };
     }
 
     public static Uri GetHrefForItem(object item, HttpContext httpContext)

@@ -41,4 +41,11 @@ public class ConnectionStringsSettingsModel
                 : new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(connectionString) { ApplicationName = ApplicationName }.ConnectionString;
         }
     }
+
+    /// <summary>
+    ///     The config database connection string as configured, without the Application Name.
+    /// </summary>
+    [JsonIgnore]
+    public string GallerelConfigDatabaseConnectionStringUnnamed =>
+        ConnectionStrings?.TryGetValue("GallerelConfig", out var connectionString) == true ? connectionString : string.Empty;
 }

@@ -899,7 +899,7 @@ namespace Gallerel.WebAPICore.Services.BizTalkArticles
          // The model is created empty first. A filter whose groups all come back without
          // statements therefore yields a model with no groups, never null.
          BizTalkFilterModel filter = new();
-         BizTalkFilterDto dto = BizTalkSubscriptionFilterParser.Parse(filterXml);
+         BizTalkSubscriptionFilterDto dto = BizTalkSubscriptionFilterParser.Parse(filterXml);
 
          // Groups are copied in parser order, and each group's statements stay together.
          foreach (BizTalkFilterGroupDto group in dto.Groups)

@@ -245,7 +245,7 @@ public sealed class BizTalkSystemArticleService : IBizTalkSystemArticleService
 		var skip = 0;
 		while (true)
 		{
-			var applications = await _discovery.GetApplicationsAsync(logAgentValueId, search: null, top: ApplicationPageSize, skip: skip, ct: ct);
+			var applications = await _discovery.GetApplicationsAsync(logAgentValueId, term: null, take: ApplicationPageSize, skip: skip, ct: ct);
 			names.AddRange(applications.Select(app => app.Name));
 			// A short page ends paging: 450 applications take pages of 200, 200 and 50, and
 			// exactly 400 take a fourth call that returns none. If any page throws, nothing is
