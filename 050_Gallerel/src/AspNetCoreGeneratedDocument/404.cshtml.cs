@@ -8,6 +8,7 @@
  */
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Microsoft.AspNetCore.Mvc.Rendering;
     using System;
     
     // View lookup matches this identifier, so this class is what renders

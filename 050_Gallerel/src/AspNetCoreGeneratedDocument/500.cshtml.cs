@@ -8,6 +8,7 @@
  */
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Microsoft.AspNetCore.Mvc.Rendering;
     using System;
     
     // View lookup matches this identifier to resolve Views/Shared/Error/500.cshtml to this class.

@@ -18,20 +18,9 @@ namespace AspNetCoreGeneratedDocument
     using global::Gallerel.WebClientCore.Extensions;
     using global::Gallerel.WebClientCore.Models;
     using global::Gallerel.WebClientCore.Models.Panels;
-    using global::Gallerel.WebClientCore.Models.Panels.Channels;
-    using global::Gallerel.WebClientCore.Models.Panels.Environments;
-    using global::Gallerel.WebClientCore.Models.Panels.Gallerels;
-    using global::Gallerel.WebClientCore.Models.Panels.Persons;
-    using global::Gallerel.WebClientCore.Models.Panels.ProductKeys;
     using global::Gallerel.WebClientCore.Models.Parts;
-    using global::Gallerel.WebClientCore.Models.Parts.Header;
-    using global::Gallerel.WebClientCore.Models.Parts.Activities;
-    using global::Gallerel.WebClientCore.Models.Parts.Checks;
     using global::Gallerel.WebClientCore.Models.Parts.Filters;
-    using global::Gallerel.WebClientCore.Models.Parts.Map;
-    using global::Gallerel.WebClientCore.Models.Parts.RowCards;
     using global::Gallerel.WebClientCore.Models.Parts.Tables;
-    using global::Gallerel.WebClientCore.Models.Parts.Validation;
     using global::System.Threading.Tasks;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Admin/AlarmQueues.cshtml")]
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]

@@ -15,11 +15,8 @@ namespace AspNetCoreGeneratedDocument
 #line (1,2)-(9,1) "/Users/jdoe/Source/Repos/gallerel/src/Gallerel.Dashboard/Views/Shared/Modals/ArticleCompareModal.cshtml"
 
     using Gallerel.Libraries.Authorization.Policies;
-    using Gallerel.Libraries.Authorization.Authorization;
-    using Gallerel.WebClientCore.Models.Insight;
     using Gallerel.WebClientCore.Models.Parts;
     using Gallerel.WebClientCore.Models.Parts.Filters;
-    using Gallerel.WebClientCore.Models.Validators;
 
 #line default
 #line hidden

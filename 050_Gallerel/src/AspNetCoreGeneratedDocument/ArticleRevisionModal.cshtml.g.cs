@@ -23,19 +23,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Gallerel.WebClientCore.Extensions;
     using global::Gallerel.WebClientCore.Models;
     using global::Gallerel.WebClientCore.Models.Cards;
-    using global::Gallerel.WebClientCore.Models.Components;
-    using global::Gallerel.WebClientCore.Models.Feedback;
-    using global::Gallerel.WebClientCore.Models.Groups;
-    using global::Gallerel.WebClientCore.Models.Members;
-    using global::Gallerel.WebClientCore.Models.Settings;
-    using global::Gallerel.WebClientCore.Models.Versioning;
-    using global::Gallerel.WebClientCore.Models.ViewModels;
-    using global::Gallerel.WebClientCore.Models.ViewModels.Common;
-    using global::Gallerel.WebClientCore.Models.ViewModels.Components;
-    using global::Gallerel.WebClientCore.Models.ViewModels.EventModels;
-    using global::Gallerel.WebClientCore.Models.ViewModels.Groups;
-    using global::Gallerel.WebClientCore.Models.ViewModels.Settings;
-    using global::Gallerel.WebClientCore.Models.ViewModels.Views.Components;
     using global::Microsoft.AspNetCore.Mvc.Razor;
 
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Modals/ArticleRevisionModal.cshtml")]

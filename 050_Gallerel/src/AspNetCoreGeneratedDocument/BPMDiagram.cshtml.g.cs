@@ -45,7 +45,6 @@ using Microsoft.AspNetCore.Authentication;
 #nullable disable
 #nullable restore
 #line 6 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Syncfusion.EJ2;
 
 #line default
 #line hidden
@@ -115,14 +114,12 @@ using Gallerel.WebClientCore.Models;
 #nullable disable
 #nullable restore
 #line 17 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Reports;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 18 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.SideBar;
 
 #line default
 #line hidden
@@ -136,7 +133,6 @@ using Gallerel.WebClientCore.Models.Modals;
 #nullable disable
 #nullable restore
 #line 20 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Statistics;
 
 #line default
 #line hidden
@@ -150,231 +146,198 @@ using Gallerel.WebClientCore.Models.Parts;
 #nullable disable
 #nullable restore
 #line 22 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Security;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 23 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Security.Administrative;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Tracking;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 25 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 26 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Appearance;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 27 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Files;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 28 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Email;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 29 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Containers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 30 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Metrics;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 31 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Sql;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 32 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Collection;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 33 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Email.Environment;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 34 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.HistoricalData;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 35 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Integration;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 36 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Integration.Tracking;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 37 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Integration.Teams;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 38 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Integration.Jira;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 39 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Integration.AppInsights;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 40 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Integration.ServiceNow;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 41 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.WorkList;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 42 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.System;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 43 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Security.OAuth;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 44 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Security.SaaS;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 45 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Security.AsymmetricKeys;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 46 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Links;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 47 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Logic;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 48 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Logic.Statistics.Data;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 49 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Models.Generic.Repository;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 50 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Customization;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 51 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Customization.UnitTestFramework;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 52 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Integration.Jira.Administration;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 53 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.CustomWorks;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 54 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings.Security.LicenseKey;
 
 #line default
 #line hidden
@@ -388,28 +351,24 @@ using Gallerel.Libraries.Model.Config.Permissions;
 #nullable disable
 #nullable restore
 #line 56 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Security.Users;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 57 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Security.Tasks;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 58 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Security.Roles;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 59 "D:\Repositories\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.DataProtection;
 
 #line default
 #line hidden

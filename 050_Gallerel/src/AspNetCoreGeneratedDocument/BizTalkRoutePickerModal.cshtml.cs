@@ -57,14 +57,12 @@ using Gallerel.WebClientCore.Controllers;
 #nullable disable
 #nullable restore
 #line 6 "/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Generated;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 7 "/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.RestApi;
 
 #line default
 #line hidden
@@ -78,21 +76,18 @@ using Gallerel.Libraries.Authorization.Policies;
 #nullable disable
 #nullable restore
 #line 10 "/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Base;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 11 "/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Base.Forms;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 12 "/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Generated.Constants;
 
 #line default
 #line hidden
@@ -113,7 +108,6 @@ using Gallerel.WebClientCore.Models.Parts;
 #nullable disable
 #nullable restore
 #line 15 "/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Charts;
 
 #line default
 #line hidden

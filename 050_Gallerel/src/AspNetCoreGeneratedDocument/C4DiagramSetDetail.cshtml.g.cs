@@ -17,14 +17,12 @@ using Gallerel;
 #nullable disable
 #nullable restore
 #line 2 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.LogMessages;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 3 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Views.Home;
 
 #line default
 #line hidden
@@ -38,14 +36,12 @@ using Gallerel.WebClientCore.Models.Parts;
 #nullable disable
 #nullable restore
 #line 5 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.LogDashboard;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 6 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Views.EventLog;
 
 #line default
 #line hidden
@@ -66,7 +62,6 @@ using Gallerel.WebClientCore.Models;
 #nullable disable
 #nullable restore
 #line 9 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Components;
 
 #line default
 #line hidden
@@ -80,7 +75,6 @@ using Gallerel.WebClientCore.Models.Modals;
 #nullable disable
 #nullable restore
 #line 11 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Repository;
 
 #line default
 #line hidden
@@ -94,63 +88,54 @@ using Gallerel.Libraries.Model.Config;
 #nullable disable
 #nullable restore
 #line 13 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Deployment;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 14 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.DatabaseMonitoring;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 15 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Endpoints;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 16 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Endpoints.Monitoring;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 17 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.LoadBalancing;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 18 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.FileMonitoring;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 19 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.HealthMonitoring;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 20 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Listeners;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 21 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.MessageFlows;
 
 #line default
 #line hidden
@@ -164,42 +149,36 @@ using Gallerel.Libraries.Model.Config.Permissions;
 #nullable disable
 #nullable restore
 #line 23 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.ServiceMonitoring;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.WebMonitoring;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 25 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Pipelines;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 26 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Severity;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 27 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Messages;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 28 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.QueueMonitoring;
 
 #line default
 #line hidden
@@ -220,21 +199,18 @@ using Gallerel.Libraries.Authorization.Policies;
 #nullable disable
 #nullable restore
 #line 31 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.ToolBox.Exchange;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 32 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Views.Mapify;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 33 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Listeners;
 
 #line default
 #line hidden
@@ -262,28 +238,24 @@ using Gallerel.WebClientCore.Helpers;
 #nullable disable
 #nullable restore
 #line 37 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Core.Feature;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 38 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Admin;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 39 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Wizards;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 40 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.R2WebModels;
 
 #line default
 #line hidden

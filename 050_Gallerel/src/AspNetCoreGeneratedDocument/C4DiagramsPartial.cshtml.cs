@@ -27,7 +27,6 @@ using Gallerel.WebClientCore.Models;
 #nullable disable
 #nullable restore
 #line 4 "wwwroot\Gallerel.WebClientCore\Views\Shared\Admin\Repository\C4DiagramsPartial.cshtml"
-using Gallerel.WebClientCore.Models.Custom;
 
 #line default
 #line hidden
@@ -55,7 +54,6 @@ using Gallerel.WebClientCore.Models.Parts;
 #nullable disable
 #nullable restore
 #line 8 "wwwroot\Gallerel.WebClientCore\Views\Shared\Admin\Repository\C4DiagramsPartial.cshtml"
-using Gallerel.WebClientCore.Models.Settings;
 
 #line default
 #line hidden

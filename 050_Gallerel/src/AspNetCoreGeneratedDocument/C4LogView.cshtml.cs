@@ -20,9 +20,7 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
-    using Gallerel.Libraries.Authorization.Extensions;
     using Gallerel.Libraries.Authorization.Policies;
-    using Gallerel.Libraries.Authorization.TagHelpers;
     using Gallerel.Libraries.Model.Config.Permissions;
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Extensions;
@@ -30,12 +28,10 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.WebClientCore.Models.Modals;
     using Gallerel.WebClientCore.Models.Parts;
     #line 1 "..\..\Views\Shared\Parts\C4LogView.cshtml"
-using Gallerel.WebClientCore.Models.Parts.ActionButtons;
 
 #line default
 #line hidden
     #line 2 "..\..\Views\Shared\Parts\C4LogView.cshtml"
-using Gallerel.WebClientCore.Models.Parts.HtmlHeaders;
 
 #line default
 #line hidden

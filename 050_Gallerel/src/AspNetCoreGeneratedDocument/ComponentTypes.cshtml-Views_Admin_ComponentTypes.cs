@@ -54,77 +54,66 @@ using Gallerel.Libraries.Model;
 #nullable disable
 #nullable restore
 #line (7,2)-(7,35) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Alert;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (8,2)-(8,29) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.C4;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (9,2)-(9,27) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.IAM;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (10,2)-(10,38) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.ManagementModule;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (11,2)-(11,34) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Mapify;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (12,2)-(12,36) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Monitor;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (13,2)-(13,28) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.OS;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (14,2)-(14,52) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Repository.Artifacts;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (15,2)-(15,53) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Repository.Receipts;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (16,2)-(16,42) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Services;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (17,2)-(17,39) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Update;
 
 #line default
 #line hidden
@@ -138,14 +127,12 @@ using Gallerel.Libraries.Models.Generic;
 #nullable disable
 #nullable restore
 #line (19,2)-(19,29) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Syncfusion.EJ2;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (20,2)-(20,56) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Syncfusion.EJ2.Navigations;
 
 #line default
 #line hidden
@@ -159,42 +146,36 @@ using Gallerel.Libraries.Model.Config.Permissions;
 #nullable disable
 #nullable restore
 #line (22,2)-(22,35) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Helpers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (23,2)-(23,35) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Commons;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (24,2)-(24,42) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.ProductModules;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (25,2)-(25,34) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Exceptions;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (26,2)-(26,39) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Services;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (27,2)-(27,55) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Alert.Notifiers;
 
 #line default
 #line hidden
@@ -215,7 +196,6 @@ using Gallerel.WebClientCore.Models.Parts.Filters;
 #nullable disable
 #nullable restore
 #line (30,2)-(30,53) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Servicebuses;
 
 #line default
 #line hidden
@@ -243,14 +223,12 @@ using Gallerel.WebClientCore.Models.Panels;
 #nullable disable
 #nullable restore
 #line (34,2)-(34,55) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.DataProtection;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (35,2)-(35,53) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Tabstrip;
 
 #line default
 #line hidden
@@ -271,7 +249,6 @@ using Microsoft.AspNetCore.Authorization;
 #nullable disable
 #nullable restore
 #line (39,2)-(39,48) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Messages;
 
 #line default
 #line hidden
@@ -285,14 +262,12 @@ using Microsoft.Extensions.Configuration;
 #nullable disable
 #nullable restore
 #line (41,2)-(41,43) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Removed;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (42,2)-(42,56) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.UserFavorites;
 
 #line default
 #line hidden
@@ -306,14 +281,12 @@ using Gallerel.WebClientCore.Extensions;
 #nullable disable
 #nullable restore
 #line (44,2)-(44,59) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.ProductKeys;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (45,2)-(45,55) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Notifications;
 
 #line default
 #line hidden
@@ -327,14 +300,12 @@ using Gallerel.WebClientCore.Helpers;
 #nullable disable
 #nullable restore
 #line (47,2)-(47,70) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.ManagementModule.DataProtection;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (48,2)-(48,43) 1 "C:\Gallerel API\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Interfaces;
 
 #line default
 #line hidden

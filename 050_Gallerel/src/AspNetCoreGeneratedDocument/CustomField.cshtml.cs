@@ -34,7 +34,6 @@ using Microsoft.Extensions.Configuration;
 #nullable disable
 #nullable restore
 #line 7 "C:\Projects\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Core.ProductKeys;
 
 #line default
 #line hidden
@@ -153,7 +152,6 @@ using Gallerel.WebClientCore.Extensions;
 #nullable disable
 #nullable restore
 #line 24 "C:\Projects\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Localizer;
 
 #line default
 #line hidden
@@ -167,7 +165,6 @@ using Gallerel.WebClientCore.Services;
 #nullable disable
 #nullable restore
 #line 26 "C:\Projects\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Settings;
 
 #line default
 #line hidden

@@ -18,7 +18,6 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.Libraries.Authorization;
 
     #line default
-    using Gallerel.Libraries.Authorization.Attributes;
 
     #line default
     using Gallerel.Libraries.Authorization.Policies;
@@ -27,70 +26,52 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.Libraries.Common;
 
     #line default
-    using Gallerel.Libraries.Common.Tasks;
 
     #line default
-    using Gallerel.Libraries.Common.Config;
 
     #line default
-    using Gallerel.Libraries.Common.CustomMessages;
 
     #line default
-    using Gallerel.Libraries.Common.Model;
 
     #line default
-    using Gallerel.Libraries.Core.NugetHelper;
 
     #line default
-    using Gallerel.Libraries.ErrorHandling;
 
     #line default
-    using Gallerel.Libraries.Model.Db.Generated;
 
     #line default
-    using Gallerel.Libraries.Model.Config.License;
 
     #line default
     using Gallerel.Libraries.Model;
 
     #line default
-    using Gallerel.Libraries.Model.Config.Filters;
 
     #line default
-    using Gallerel.Libraries.Model.Enums;
 
     #line default
     using Gallerel.Libraries.Model.Config.Permissions;
 
     #line default
-    using Gallerel.Libraries.Model.Config.Settings;
 
     #line default
-    using Gallerel.Libraries.Model.Generic;
 
     #line default
-    using Gallerel.Libraries.Model.Config.Tools.TransformTest;
 
     #line default
-    using Gallerel.Libraries.Model.Config.Tools.FileFormatIdentifier;
 
     #line default
     using Gallerel.Libraries.Models.Generic;
 
     #line default
-    using Gallerel.Libraries.Model.Schedule;
 
     #line default
-    using Gallerel.Libraries.Model.Sso;
 
     #line default
     using Gallerel.Libraries.AspNetCore.Extensions;
 
     #line default
-    using Gallerel.Libraries.AspNetCore.Menu;
 
     #line default
-    using Gallerel.WebClientCore.Configuration;
 
     #line default
     using Microsoft.AspNetCore.Mvc.TagHelpers;
@@ -99,7 +80,6 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.WebClientCore.Views;
 
     #line default
-    using Gallerel.WebClientCore.TagHelpers;
 
     #line default
     using Gallerel.WebClientCore.Extensions;
@@ -143,7 +123,6 @@ using Gallerel.WebClientCore.Models.Parts.Tables;
 
 #line default
 #line 7 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\CustomFieldsPartial.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Tables.TableParams;
 
 #line default
 #line 7 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\CustomFieldsPartial.cshtml"
@@ -187,11 +166,9 @@ using AspNetCoreGeneratedDocument;
 
 #line default
 #line 3 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.ServiceClient.ApiClient;
 
 #line default
 #line 4 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Configuration.Exceptions;
 
 #line default
 #line 5 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -219,15 +196,12 @@ using Gallerel.WebClientCore.Models.Parts.Tables;
 
 #line default
 #line 11 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Tables.TableParams;
 
 #line default
 #line 12 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Syncfusion.EJ2;
 
 #line default
 #line 13 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Agent.AddressBook;
 
 #line default
 #line 14 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -235,7 +209,6 @@ using Gallerel.Libraries.AspNetCore.Extensions;
 
 #line default
 #line 15 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.Security.Sso;
 
 #line default
 #line 16 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -243,11 +216,9 @@ using Gallerel.WebClientCore.Views;
 
 #line default
 #line 17 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Views.DesignMasterPages;
 
 #line default
 #line 18 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Agent.Source;
 
 #line default
 #line 19 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -255,11 +226,9 @@ using Microsoft.AspNetCore.Mvc.RazorPages;
 
 #line default
 #line 20 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.Security;
 
 #line default
 #line 21 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Admin.AddressBook;
 
 #line default
 #line 22 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -267,7 +236,6 @@ using Gallerel.Libraries.Authorization.Policies;
 
 #line default
 #line 23 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Configuration;
 
 #line default
 #line 24 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -275,35 +243,27 @@ using Microsoft.Net.Http.Headers;
 
 #line default
 #line 25 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Admin.Settings;
 
 #line default
 #line 26 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.DesignTime;
 
 #line default
 #line 27 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Security;
 
 #line default
 #line 28 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Syncfusion.EJ2.Buttons;
 
 #line default
 #line 29 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Syncfusion.EJ2.DropDowns;
 
 #line default
 #line 30 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.Security.Sso.Common;
 
 #line default
 #line 31 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.Common.Config.Settings;
 
 #line default
 #line 32 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Headers;
 
 #line default
 #line 33 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -311,23 +271,18 @@ using Gallerel.Libraries.Models.Generic;
 
 #line default
 #line 34 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Inputs;
 
 #line default
 #line 35 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Inputs.Selects;
 
 #line default
 #line 36 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Navs;
 
 #line default
 #line 37 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.Security.Jwt;
 
 #line default
 #line 38 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Configuration.InfoMessages;
 
 #line default
 #line 39 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
@@ -335,7 +290,6 @@ using Gallerel.WebClientCore.Models.Panels.Footers;
 
 #line default
 #line 40 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.TagHelpers;
 
 #line default
 #nullable restore

@@ -26,7 +26,6 @@ using Gallerel.WebClientCore.Models;
 #line default
 #line hidden
     #line 3 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Authorization.Attributes;
 
     #line default
     #line hidden
@@ -41,42 +40,34 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 6 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Common.Tasks;
 
     #line default
     #line hidden
     #line 7 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Common.Config;
 
     #line default
     #line hidden
     #line 8 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Common.CustomMessages;
 
     #line default
     #line hidden
     #line 9 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Common.Model;
 
     #line default
     #line hidden
     #line 10 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Core.NugetHelper;
 
     #line default
     #line hidden
     #line 11 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.ErrorHandling;
 
     #line default
     #line hidden
     #line 12 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Db.Generated;
 
     #line default
     #line hidden
     #line 13 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.License;
 
     #line default
     #line hidden
@@ -86,12 +77,10 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 15 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Filters;
 
     #line default
     #line hidden
     #line 16 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Enums;
 
     #line default
     #line hidden
@@ -101,22 +90,18 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 18 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Settings;
 
     #line default
     #line hidden
     #line 19 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Generic;
 
     #line default
     #line hidden
     #line 20 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Tools.TransformTest;
 
     #line default
     #line hidden
     #line 21 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Tools.FileFormatIdentifier;
 
     #line default
     #line hidden
@@ -126,12 +111,10 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 23 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Schedule;
 
     #line default
     #line hidden
     #line 24 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Sso;
 
     #line default
     #line hidden
@@ -141,12 +124,10 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 26 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.AspNetCore.Menu;
 
     #line default
     #line hidden
     #line 27 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Configuration;
 
     #line default
     #line hidden
@@ -161,7 +142,6 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 30 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.TagHelpers;
 
     #line default
     #line hidden
@@ -246,12 +226,10 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 3 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.ServiceClient.ApiClient;
 
     #line default
     #line hidden
     #line 4 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Configuration.Exceptions;
 
     #line default
     #line hidden
@@ -286,17 +264,14 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 11 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.Parts.Tables.TableParams;
 
     #line default
     #line hidden
     #line 12 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Syncfusion.EJ2;
 
     #line default
     #line hidden
     #line 13 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Agent.AddressBook;
 
     #line default
     #line hidden
@@ -306,7 +281,6 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 15 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.AspNetCore.Security.Sso;
 
     #line default
     #line hidden
@@ -316,12 +290,10 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 17 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Views.DesignMasterPages;
 
     #line default
     #line hidden
     #line 18 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Agent.Source;
 
     #line default
     #line hidden
@@ -331,12 +303,10 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 20 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.AspNetCore.Security;
 
     #line default
     #line hidden
     #line 21 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Admin.AddressBook;
 
     #line default
     #line hidden
@@ -346,7 +316,6 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 23 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Configuration;
 
     #line default
     #line hidden
@@ -356,42 +325,34 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 25 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Config.Admin.Settings;
 
     #line default
     #line hidden
     #line 26 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.DesignTime;
 
     #line default
     #line hidden
     #line 27 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.Model.Security;
 
     #line default
     #line hidden
     #line 28 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Syncfusion.EJ2.Buttons;
 
     #line default
     #line hidden
     #line 29 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Syncfusion.EJ2.DropDowns;
 
     #line default
     #line hidden
     #line 30 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.AspNetCore.Security.Sso.Common;
 
     #line default
     #line hidden
     #line 31 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.Common.Config.Settings;
 
     #line default
     #line hidden
     #line 32 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.Headers;
 
     #line default
     #line hidden
@@ -401,27 +362,22 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 34 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.Parts.Inputs;
 
     #line default
     #line hidden
     #line 35 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.Parts.Inputs.Selects;
 
     #line default
     #line hidden
     #line 36 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.Parts.Navs;
 
     #line default
     #line hidden
     #line 37 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.Libraries.AspNetCore.Security.Jwt;
 
     #line default
     #line hidden
     #line 38 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Configuration.InfoMessages;
 
     #line default
     #line hidden
@@ -431,7 +387,6 @@ using Gallerel.WebClientCore.Models;
     #line default
     #line hidden
     #line 40 "D:\CODE\Gallerel\Beta\WebClientCore\Gallerel.WebClientCore.Views\Views\Shared\Admin\Repository\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.TagHelpers;
 
     #line default
     #line hidden

@@ -11,6 +11,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using Permissions = global::Gallerel.Libraries.Model.Config.Permissions;
     #line default
     using global::System;
     using global::System.Collections.Generic;
@@ -21,7 +22,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Gallerel.WebClientCore;
     using global::Gallerel.WebClientCore.Models;
     using global::Gallerel.WebClientCore.Models.Parts;
-    using global::Gallerel.WebClientCore.Repository;
     using global::Gallerel.WebClientCore.Services;
     using global::Gallerel.WebClientCore.Extensions;
     using global::Gallerel.WebClientCore.Helpers;

@@ -10,6 +10,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using Permissions = global::Gallerel.Libraries.Model.Config.Permissions;
     #line default
     using global::System;
     using global::System.Collections.Generic;
@@ -20,7 +21,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Gallerel.WebClientCore;
     using global::Gallerel.WebClientCore.Models;
     using global::Gallerel.WebClientCore.Models.Modals;
-    using global::Gallerel.WebClientCore.Repository;
     using global::Gallerel.WebClientCore.Services;
     using global::Gallerel.WebClientCore.Extensions;
     using global::Gallerel.Libraries.Model.Config;

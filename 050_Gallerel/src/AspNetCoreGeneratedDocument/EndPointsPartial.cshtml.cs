@@ -14,6 +14,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using Permissions = global::Gallerel.Libraries.Model.Config.Permissions;
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;

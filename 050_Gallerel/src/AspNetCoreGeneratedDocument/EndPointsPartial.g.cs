@@ -29,7 +29,6 @@ using Gallerel.WebClientCore.Models;
 #nullable disable
 #nullable restore
 #line 4 "S:\Dev\Gallerel\sources\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Admin;
 
 #line default
 #line hidden
@@ -43,7 +42,6 @@ using Gallerel.WebClientCore.Models.Parts;
 #nullable disable
 #nullable restore
 #line 6 "S:\Dev\Gallerel\sources\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Views;
 
 #line default
 #line hidden
@@ -71,7 +69,6 @@ using Gallerel.WebClientCore.Models.Parts.Tables;
 #nullable disable
 #nullable restore
 #line 10 "S:\Dev\Gallerel\sources\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Events;
 
 #line default
 #line hidden
@@ -85,7 +82,6 @@ using Gallerel.WebClientCore.Models.Parts.Filters;
 #nullable disable
 #nullable restore
 #line 12 "S:\Dev\Gallerel\sources\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Navigation;
 
 #line default
 #line hidden
@@ -106,21 +102,18 @@ using Gallerel.WebClientCore.Helpers;
 #nullable disable
 #nullable restore
 #line 15 "S:\Dev\Gallerel\sources\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Graphs;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 16 "S:\Dev\Gallerel\sources\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Messages;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 17 "S:\Dev\Gallerel\sources\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.API;
 
 #line default
 #line hidden

@@ -35,27 +35,13 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.DependencyInjection;
     using Gallerel.Libraries.Model;
-    using Gallerel.Libraries.Model.Constants;
-    using Gallerel.Libraries.Model.Dto;
-    using Gallerel.Libraries.Model.Logic;
     using Gallerel.WebClientCore;
-    using Gallerel.WebClientCore.Code.TagHelpers;
-    using Gallerel.WebClientCore.AppConfiguration;
     using Gallerel.WebClientCore.Helpers;
     using Gallerel.WebClientCore.Models;
-    using Gallerel.WebClientCore.Models.Detail;
-    using Gallerel.WebClientCore.Models.Home;
-    using Gallerel.WebClientCore.Models.Logic;
     using Gallerel.WebClientCore.Models.Parts;
     using Gallerel.WebClientCore.Models.Parts.Select2;
-    using Gallerel.WebClientCore.Models.Parts.Select2.Searching;
-    using Gallerel.WebClientCore.Models.Parts.Select2.Sorting;
     using Gallerel.WebClientCore.Models.Search;
-    using Gallerel.WebClientCore.Models.Services;
-    using Gallerel.WebClientCore.Models.SharedActions;
-    using Gallerel.WebClientCore.Models.Shared;
     using static Microsoft.AspNetCore.Razor.TagHelpers.TagHelperOutput;
-    using static Gallerel.WebClientCore.Code.TagHelpers.Select2Base;
 
     /// <summary>
     /// Registers the page under its view path, so that a request for the shared

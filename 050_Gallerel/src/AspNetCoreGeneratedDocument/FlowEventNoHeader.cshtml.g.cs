@@ -16,10 +16,7 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.Libraries.Model.Log;
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Extensions;
-    using Gallerel.WebClientCore.Handlers;
     using Gallerel.WebClientCore.Helpers;
-    using Gallerel.WebClientCore.Models.AppSettings;
-    using Gallerel.WebClientCore.Models.Navigation;
 
     #nullable restore
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Log/FlowEventNoHeader.cshtml")]
@@ -105,7 +102,7 @@ WriteLiteral(" ");
 WriteLiteral("</div>\r\n            </div>\r\n        </div>\r\n        <div class=\"card-body p-2\">\r\n            <div class=\"row\">\r\n                <div class=\"col-12 col-lg-4 mb-2 mb-xl-0\">\r\n                    <div title=\"Log Date Time\">\r\n                        <i class=\"far fa-fw fa-clock\"></i>\r\n                        <span");
 BeginWriteAttribute("title", " title=\"", 1049, "\"", 1104, 1);
 #line (21,40)-(21,111) "/Views/Shared/Log/FlowEventNoHeader.cshtml"
-WriteAttributeValue("", 1057, Model.FlowEvent.LogDateTimeWithUtcOffset(includeSeconds: true), 1057, 47, false);
+WriteAttributeValue("", 1057, Model.FlowEvent.LogDateTimeWithUtcOffset(showMilliseconds: false), 1057, 47, false);
 
 #line default
 #line hidden
@@ -548,7 +545,7 @@ WriteLiteral("\r\n                        </div>\r\n");
 #nullable disable
 WriteLiteral("                </div>\r\n                <div class=\"col-12 col-lg-4 pl-xl-2 mb-2 mb-xl-0\">\r\n                    <i class=\"far fa-fw fa-right-to-bracket\"></i> End Point\r\n                    <div>\r\n                        ");
 #line (150,29)-(150,115) "/Views/Shared/Log/FlowEventNoHeader.cshtml"
-                   Write(Html.AddDirectionIcon(Model.FlowEvent.EndpointDirection, includeText: false));
+                   Write(Html.AddDirectionIcon(Model.FlowEvent.EndpointDirection, isPrintMode: false));
 
 #line default
 #line hidden

@@ -20,7 +20,6 @@ using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Permissions;
-using Gallerel.WebClientCore.Controllers.Account;
 using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Models.Modals;

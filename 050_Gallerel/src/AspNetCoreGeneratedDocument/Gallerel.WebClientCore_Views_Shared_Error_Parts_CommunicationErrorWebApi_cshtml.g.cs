@@ -16,7 +16,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
     #nullable restore
 #line (1,2)-(1,52) "C:\Users\builder\source\repos\Gallerel4\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Syncfusion.EJ2;
 
 #line default
 #line hidden

@@ -38,7 +38,6 @@ using Gallerel.Libraries.Model;
 #nullable disable
 #nullable restore
 #line 5 "C:\Program Files (x86)\Gallerel\SoftwareAsAService\WebClientCore\Views\Shared\_ModalNested.cshtml"
-using Gallerel.Libraries.Model.Enums;
 
 #line default
 #line hidden

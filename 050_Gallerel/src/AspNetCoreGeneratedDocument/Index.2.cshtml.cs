@@ -25,14 +25,12 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.Razor;
     #nullable restore
 #line (1,2)-(2,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Cache;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (2,8)-(3,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Core.Tag;
 
 #line default
 #line hidden
@@ -46,14 +44,12 @@ using Gallerel.Libraries.Core;
 #nullable disable
     #nullable restore
 #line (4,8)-(5,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.ProductKeys;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (5,8)-(6,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Domain.Model;
 
 #line default
 #line hidden
@@ -95,21 +91,18 @@ using Gallerel.WebClientCore.Extensions;
 #nullable disable
     #nullable restore
 #line (11,8)-(12,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Components;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (12,8)-(13,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Grid;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (13,8)-(14,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Navigation;
 
 #line default
 #line hidden
@@ -130,7 +123,6 @@ using Gallerel.WebClientCore.Models.Modals;
 #nullable disable
     #nullable restore
 #line (16,8)-(17,1) "/_/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Cards;
 
 #line default
 #line hidden

@@ -395,24 +395,24 @@ WriteLiteral("\t\t\t\t    </tr>\r\n\t\t\t    </thead>\r\n                <tbody>
                    // ngHref all null, and the permission type is MonitorView. canEdit is true, and
                    // tableName ties the link to tableParams.
                    Write(Html.NameViewEditUrl(
-                        url: Url,
-                        settings: _scopedSettings.Settings,
-                        nameAndIdPermissions: Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.MonitorView,
-                        name: "monitorView",
-                        id: null,
-                        ngId: null,
-                        ngHref: null,
-                        view: "MonitorView",
-                        showTags: false,
-                        showValuePath: false,
-                        textBoxWithCopyButtons: false,
-                        action: null,
-                        canEdit: true,
-                        tableName: "tableParams",
-                        pageBookmarks: null,
-                        isPreview: false,
-                        valueTooltip: null,
-                        canNavigate: true));
+                        Url,
+                        _scopedSettings.Settings,
+                        Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.MonitorView,
+                        "monitorView",
+                        null,
+                        null,
+                        null,
+                        "MonitorView",
+                        false,
+                        false,
+                        false,
+                        null,
+                        true,
+                        "tableParams",
+                        null,
+                        false,
+                        null,
+                        true));
 
 #line default
 #line hidden
@@ -455,27 +455,27 @@ WriteLiteral("                            <td class=\"d-none d-md-table-cell\" s
                                    // IntegrationLandscape URL with
                                    // "/{{integration.IntegrationId}}" for each integration.
                                    Write(Html.NameViewEditUrl(
-                                    url: Url,
-                                    settings: _scopedSettings.Settings,
-                                    nameAndIdPermissions: Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryIntegration,
-                                    name: "integration",
-                                    id: null,
-                                    ngId: null,
-                                    ngHref: "{{integration.Name}}",
-                                    view: "Integration",
-                                    showTags: false,
-                                    showValuePath: true,
-                                    textBoxWithCopyButtons: true,
-                                    action: "Repository",
-                                    canEdit: false,
-                                    tableName: "tableParams",
-                                    pageBookmarks: new List<(string OptionalText, string OptionalLink, string OptionalIcon)>
+                                    Url,
+                                    _scopedSettings.Settings,
+                                    Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryIntegration,
+                                    "integration",
+                                    null,
+                                    null,
+                                    "{{integration.Name}}",
+                                    "Integration",
+                                    false,
+                                    true,
+                                    true,
+                                    "Repository",
+                                    false,
+                                    "tableParams",
+                                    new List<(string OptionalText, string OptionalLink, string OptionalIcon)>
                                     {
                                         ("Show Landscape", @Url.Action("IntegrationLandscape", "Repository") + "/{{integration.IntegrationId}}", "far fa-fw fa-map")
                                     },
-                                    isPreview: false,
-                                    valueTooltip: null,
-                                    canNavigate: true));
+                                    false,
+                                    null,
+                                    true));
 
 #line default
 #line hidden

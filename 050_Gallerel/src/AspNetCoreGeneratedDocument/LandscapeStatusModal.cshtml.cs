@@ -61,42 +61,36 @@ using Gallerel.Libraries.Authorization.Policies;
 #nullable disable
     #nullable restore
 #line (9,1)-(9,54) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Headers;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (10,1)-(10,49) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Users;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (11,1)-(11,48) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Icons;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (12,1)-(12,50) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Panels;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (13,1)-(13,49) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Panels;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (14,1)-(14,58) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Footers.Buttons;
 
 #line default
 #line hidden
@@ -110,21 +104,18 @@ using Gallerel.WebClientCore.Models.Panels;
 #nullable disable
     #nullable restore
 #line (16,1)-(16,46) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Panels.Cards;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (17,1)-(17,57) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Panels.Footers.Buttons;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (18,1)-(18,53) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Footers;
 
 #line default
 #line hidden
@@ -145,7 +136,6 @@ using Gallerel.WebClientCore.Models.Parts.Filters;
 #nullable disable
     #nullable restore
 #line (21,1)-(21,56) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Columns.Cards;
 
 #line default
 #line hidden
@@ -159,14 +149,12 @@ using Gallerel.WebClientCore.Models.Parts.Tables;
 #nullable disable
     #nullable restore
 #line (23,1)-(23,48) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Generic;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (24,1)-(24,58) "/_ViewImports.cshtml"
-using SyncfusionEJ2 = Syncfusion.EJ2.Inputs;
 
 #line default
 #line hidden
@@ -180,14 +168,12 @@ using Gallerel.WebClientCore.Models.Modals;
 #nullable disable
     #nullable restore
 #line (26,1)-(26,52) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Dashboards;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line (27,1)-(27,53) "/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Monitoring;
 
 #line default
 #line hidden

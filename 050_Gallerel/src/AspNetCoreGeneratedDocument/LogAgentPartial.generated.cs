@@ -2,6 +2,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using Models = global::Gallerel.WebClientCore.Models;
     using global::System;
     using global::System.Collections.Generic;
     using global::System.Linq;
@@ -12,7 +13,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Razor;
     using global::Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
 #line (15,1)-(17,1) "C:\Users\builder\Source\Repos\Gallerel\Framework\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Syncfusion.EJ2;
 
 #line default
 #line hidden
@@ -44,7 +44,6 @@ using Gallerel.WebClientCore.Models;
 #line default
 #line hidden
 #line 41 "C:\Users\builder\Source\Repos\Gallerel\Framework\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.AspNet;
 
 #line default
 #line hidden
@@ -59,7 +58,6 @@ using System.Net;
 #line default
 #line hidden
 #line 15 "C:\Users\builder\Source\Repos\Gallerel\Framework\Gallerel.WebClientCore\Views\Shared\Admin\LogAgents\LogAgentPartial.cshtml"
-using Gallerel.Libraries.Model.Schemas.V1;
 
 #line default
 #line hidden
@@ -69,12 +67,10 @@ using Newtonsoft.Json.Converters;
 #line default
 #line hidden
 #line 27 "C:\Users\builder\Source\Repos\Gallerel\Framework\Gallerel.WebClientCore\Views\Shared\Admin\LogAgents\LogAgentPartial.cshtml"
-using Syncfusion.JavaScript;
 
 #line default
 #line hidden
 #line (28,1)-(28,124) "C:\Users\builder\Source\Repos\Gallerel\Framework\Gallerel.WebClientCore\Views\Shared\Admin\LogAgents\LogAgentPartial.cshtml"
-using static Gallerel.WebClientCore.Helpers.MarkdownWrapper;
 
 #line default
 #line hidden

@@ -41,14 +41,12 @@ using Gallerel.Libraries.Authorization;
 #nullable disable
 #nullable restore
 #line 7 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.Libraries.Client;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 8 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.Libraries.Core.Cache;
 
 #line default
 #line hidden
@@ -69,7 +67,6 @@ using Gallerel.Libraries.Core.Interfaces;
 #nullable disable
 #nullable restore
 #line 11 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.Libraries.Core.Models.Relation;
 
 #line default
 #line hidden
@@ -90,7 +87,6 @@ using Gallerel.Libraries.Model.Config.Permissions;
 #nullable disable
 #nullable restore
 #line 14 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.Repository.MicrosoftExtensions;
 
 #line default
 #line hidden
@@ -111,14 +107,12 @@ using Gallerel.WebClientCore.Helpers;
 #nullable disable
 #nullable restore
 #line 17 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.WebClientCore.Models.Cookie;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 18 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.WebClientCore.Models.Layouts;
 
 #line default
 #line hidden
@@ -139,14 +133,12 @@ using Gallerel.WebClientCore.Models.Parts;
 #nullable disable
 #nullable restore
 #line 21 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.WebClientCore.Models.Sections;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 22 "C:\Program Files\Gallerel\WebClient\Views\Repository\MapDiagram.cshtml"
-using Gallerel.WebClientCore.Options;
 
 #line default
 #line hidden

@@ -241,7 +241,6 @@ using Gallerel.Libraries.Core;
 #line default
 #line hidden
 #line 8 "/Pages/Shared/Parts/MessageTypeRetentionPart.cshtml"
-using Gallerel.WebClientCore.Assets;
 
 #line default
 #line hidden

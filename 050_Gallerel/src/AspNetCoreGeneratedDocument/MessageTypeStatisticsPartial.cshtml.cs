@@ -13,6 +13,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using Permissions = global::Gallerel.Libraries.Model.Config.Permissions;
     using global::System;
     using global::System.Collections.Generic;
     using global::System.Linq;
@@ -40,10 +41,8 @@ using Gallerel.WebClientCore.Extensions
 ;
 #nullable restore
 #line 4 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.MVC
 
 #nullable disable
-;
 #nullable restore
 #line 5 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\_ViewImports.cshtml"
 using Gallerel.WebClientCore.Models.Parts
@@ -52,24 +51,18 @@ using Gallerel.WebClientCore.Models.Parts
 ;
 #nullable restore
 #line 6 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Generic
 
 #nullable disable
-;
 #nullable restore
 #line 1 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\Shared\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Database.Repository
 
 #line default
 #line hidden
-;
 #nullable restore
 #line 2 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\Shared\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Database.Repository.Filters
 
 #line default
 #line hidden
-;
     using global::Gallerel.WebClientCore.Models.Parts.Filters;
     using global::Gallerel.WebClientCore.Models.Parts.Tables;
     using global::Gallerel.Libraries.Model.Config;

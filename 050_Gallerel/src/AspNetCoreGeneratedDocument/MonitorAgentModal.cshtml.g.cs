@@ -25,56 +25,48 @@ using Gallerel.WebClientCore.Models;
 #nullable disable
 #nullable restore
 #line 2 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Common;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 3 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Common.Enums;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 4 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.DataTables.CustomTableFilters;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 5 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.DataTables.MaintenanceScheduleSummary;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 6 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.DataTables.MessageSummary;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 7 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.DataTables.ProblemSummary;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 8 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Interfaces;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 9 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.ViewModels;
 
 #line default
 #line hidden
@@ -88,14 +80,12 @@ using Gallerel.WebClientCore.Models.Panels;
 #nullable disable
 #nullable restore
 #line 11 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Settings;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 12 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.User;
 
 #line default
 #line hidden
@@ -123,42 +113,36 @@ using Gallerel.WebClientCore.Models.Parts.Filters;
 #nullable disable
 #nullable restore
 #line 16 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Flyouts;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 17 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Graphs;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 18 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Forms;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 19 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Textbox;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 20 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Maintenance;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 21 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.SelectionList;
 
 #line default
 #line hidden
@@ -172,175 +156,150 @@ using Gallerel.WebClientCore.Models.Modals;
 #nullable disable
 #nullable restore
 #line 23 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Utilities;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Policies.ContextMenu;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 25 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.QueryBuilders.DateTimeRange;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 26 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.QueryBuilders.EventLogEntries.Revision1;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 27 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.QueryBuilders.KeyValue.Revision1;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 28 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.DataTables.KeyValueSummary;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 29 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Tables.Composite;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 30 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Policies.ContextMenu.Parts.Entities;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 31 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Add;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 32 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Headers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 33 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Footers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 34 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Modals.Bodies;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 35 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Tables.MessageStates;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 36 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.Gallerel.ties.EntityExplorerStatistics;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 37 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.Gallerel.ties.MonitoringAgents;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 38 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.Gallerel.ties.DatabaseHealth;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 39 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.Gallerel.Installation.Agents;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 40 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.SelfMonitoringAgent;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 41 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.MetricInstance;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 42 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.SubscribersSummary;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 43 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.PublishersSummary;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 44 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.Evaluators;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 45 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.DatabaseCleanupAgents;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 46 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Widgets.EntityLogEntry;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 47 "C:\Code\Gallerel\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.QueryBuilders.EventLogEntry.Revision1;
 
 #line default
 #line hidden

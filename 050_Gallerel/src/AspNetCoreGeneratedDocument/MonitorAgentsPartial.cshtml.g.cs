@@ -13,7 +13,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Mvc.Rendering;
     using global::Microsoft.AspNetCore.Mvc.TagHelpers;
     using global::Gallerel.WebClientCore;
-    using global::Gallerel.WebClientCore.Binders;
     #nullable restore
     #line (1,2)-(2,143) "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml"
 using Microsoft.AspNetCore.Mvc.Routing
@@ -39,19 +38,15 @@ using Gallerel.WebClientCore.Models
     #nullable disable
     #nullable restore
     #line (5,2)-(5,47) "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml"
-using Gallerel.WebClientCore.Models.Menus
 
     #line default
     #line hidden
-    ;
     #nullable disable
     #nullable restore
     #line (6,2)-(6,53) "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml"
-using Gallerel.WebClientCore.Models.Menus.Tabbed
 
     #line default
     #line hidden
-    ;
     #nullable disable
     #nullable restore
     #line (7,2)-(7,46) "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml"
@@ -63,11 +58,9 @@ using Gallerel.WebClientCore.Models.Panels
     #nullable disable
     #nullable restore
     #line (8,2)-(8,53) "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Portal
 
     #line default
     #line hidden
-    ;
     #nullable disable
     #nullable restore
     #line (9,2)-(9,51) "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml"
@@ -87,10 +80,8 @@ using Gallerel.WebClientCore.Models.Parts.Tables
     #nullable disable
     #nullable restore
     #line (11,2)-(11,44) "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Paging
     #line default
     #line hidden
-    ;
     #nullable disable
     using Gallerel.WebClientCore.Models.Parts.Filters;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Admin/MonitorAgents/MonitorAgentsPartial.cshtml")]

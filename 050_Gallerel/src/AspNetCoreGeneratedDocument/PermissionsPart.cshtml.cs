@@ -21,21 +21,9 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.WebClientCore.Models;
     using Gallerel.WebClientCore.Extensions;
     using Gallerel.Libraries;
-    using Gallerel.Libraries.ApplicationContext;
-    using Gallerel.Libraries.Database.Schemas;
     using Gallerel.Libraries.Model;
-    using Gallerel.Libraries.Model.Common;
     using Gallerel.Libraries.Model.Config;
-    using Gallerel.Libraries.Model.Domain;
-    using Gallerel.Libraries.Model.Execution;
-    using Gallerel.Libraries.Model.Info;
-    using Gallerel.Libraries.Client.ConfigurationDatabase;
-    using Gallerel.Libraries.Client.Execution;
-    using Gallerel.Libraries.Client.Info;
     using Gallerel.WebClientCore.Controllers;
-    using Gallerel.WebClientCore.Models.Pages.Base;
-    using Gallerel.Libraries.AspNetCore.MenuTree;
-    using Gallerel.WebClientCore.Models.Pages.Info;
     using Gallerel.Libraries.Core;
     using Newtonsoft.Json;
 #line 1 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
@@ -208,13 +196,11 @@ using Gallerel.Libraries;
 #line hidden
 #nullable restore
 #line 33 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.ApplicationContext;
 
 #line default
 #line hidden
 #nullable restore
 #line 34 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Database.Schemas;
 
 #line default
 #line hidden
@@ -226,7 +212,6 @@ using Gallerel.Libraries.Model;
 #line hidden
 #nullable restore
 #line 36 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Model.Common;
 
 #line default
 #line hidden
@@ -238,37 +223,31 @@ using Gallerel.Libraries.Model.Config;
 #line hidden
 #nullable restore
 #line 38 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Model.Domain;
 
 #line default
 #line hidden
 #nullable restore
 #line 39 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Model.Execution;
 
 #line default
 #line hidden
 #nullable restore
 #line 40 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Model.Info;
 
 #line default
 #line hidden
 #nullable restore
 #line 41 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Client.ConfigurationDatabase;
 
 #line default
 #line hidden
 #nullable restore
 #line 42 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Client.Execution;
 
 #line default
 #line hidden
 #nullable restore
 #line 43 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.Client.Info;
 
 #line default
 #line hidden
@@ -280,19 +259,16 @@ using Gallerel.WebClientCore.Controllers;
 #line hidden
 #nullable restore
 #line 45 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.WebClientCore.Models.Pages.Base;
 
 #line default
 #line hidden
 #nullable restore
 #line 46 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.Libraries.AspNetCore.MenuTree;
 
 #line default
 #line hidden
 #nullable restore
 #line 47 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Gallerel.WebClientCore.Models.Pages.Info;
 
 #line default
 #line hidden
@@ -310,7 +286,6 @@ using WebOptimizer;
 #line hidden
 #nullable restore
 #line 52 "C:\dev\Gallerel.Net\web\Gallerel.WebClientCore\_Imports.razor"
-using Microsoft.AspNetCore.ViewFeatures;
 
 #line default
 #line hidden

@@ -2,6 +2,8 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Microsoft.AspNetCore.Mvc;
+    using global::Microsoft.AspNetCore.Mvc.Rendering;
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Modals/RepositoryCustomValuesModal.cshtml")]
     [System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
     internal sealed class Views_Shared_Modals_RepositoryCustomValuesModal : Microsoft.AspNetCore.Mvc.Razor.RazorPage<Gallerel.WebClientCore.Models.Modals.StandardEditModal>

@@ -27,7 +27,6 @@ using Microsoft.AspNetCore.Routing;
 #nullable restore
 #line (3,1)-(4,43) 3 "C:\Instant\Gallerel\src\Gallerel.WebClientCore\Views\Shared\Modals\ResourceModal.cshtml"
 using Microsoft.Extensions.Configuration;
-using Gallerel.Libraries.Authorization.Constants;
 
 #line default
 #line hidden

@@ -12,6 +12,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using PermitPart = global::Gallerel.WebClientCore.Models.Parts.Select2.PermitPart;
     using System;
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Mvc;
@@ -22,60 +23,12 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.WebClientCore;
     using Gallerel;
     using Gallerel.WebClientCore.Models;
-    using Gallerel.WebClientCore.Models.Enums;
-    using Gallerel.WebClientCore.Extensions.Html;
     using Gallerel.WebClientCore.Models.Panels;
-    using Gallerel.WebClientCore.Extensions.IServiceCollection;
-    using Gallerel.WebClientCore.Extensions.Core;
-    using Gallerel.WebClientCore.Models.Dashboards;
-    using Gallerel.WebClientCore.Models.Elements;
-    using Gallerel.WebClientCore.Models.Elements.DataCards;
     using Gallerel.WebClientCore.Models.Modals;
-    using Gallerel.WebClientCore.Models.Nav;
-    using Gallerel.WebClientCore.Models.Panels.Sections;
     using Gallerel.WebClientCore.Models.Parts;
-    using Gallerel.WebClientCore.Models.Parts.Artifacts;
-    using Gallerel.WebClientCore.Models.Parts.Artifacts.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Bots;
-    using Gallerel.WebClientCore.Models.Parts.Bots.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Cards;
-    using Gallerel.WebClientCore.Models.Parts.Cards.Metrics;
-    using Gallerel.WebClientCore.Models.Parts.C4Diagram.Tables;
-    using Gallerel.WebClientCore.Models.Parts.C4Diagram.Trees;
-    using Gallerel.WebClientCore.Models.Parts.DataChart;
-    using Gallerel.WebClientCore.Models.Parts.Editors;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Connections;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Events;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Forms;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Forms.Start;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Forms.Teams;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Forms.Teams.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Forms.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Operations;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Rules;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Suspend;
-    using Gallerel.WebClientCore.Models.Parts.Editors.Tables;
     using Gallerel.WebClientCore.Models.Parts.Filters;
-    using Gallerel.WebClientCore.Models.Parts.MSMQ.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Navbar;
-    using Gallerel.WebClientCore.Models.Parts.Notifications;
-    using Gallerel.WebClientCore.Models.Parts.NSB.NamespaceTypes;
-    using Gallerel.WebClientCore.Models.Parts.NSB.Settings;
-    using Gallerel.WebClientCore.Models.Parts.NSB.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Picker;
-    using Gallerel.WebClientCore.Models.Parts.Permissions;
-    using Gallerel.WebClientCore.Models.Parts.Roles.Tables;
     using Gallerel.WebClientCore.Models.Parts.Select2;
-    using Gallerel.WebClientCore.Models.Parts.ServiceBus;
-    using Gallerel.WebClientCore.Models.Parts.ServiceBus.Tables;
-    using Gallerel.WebClientCore.Models.Parts.AI.Prompt;
     using Gallerel.WebClientCore.Models.Parts.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Tables.Filters;
-    using Gallerel.WebClientCore.Models.Parts.Tabs;
-    using Gallerel.WebClientCore.Models.Parts.UserEntities;
-    using Gallerel.WebClientCore.Models.Parts.UserEntities.Tables;
-    using Gallerel.WebClientCore.Models.Parts.Users.Tables;
-    using Gallerel.WebClientCore.Models.Templates;
 
 #line default
 #line hidden

@@ -13,6 +13,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Microsoft.AspNetCore.Mvc;
     using Gallerel.WebClientCore.Extensions;
 
     // Razor page typed to FlowSearchResultRowViewModel, so Model, Html and Url are available to

@@ -11,6 +11,8 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using Permissions = global::Gallerel.Libraries.Model.Config.Permissions;
+    using Types = global::Gallerel.Libraries.Model.Config.Types;
     #line default
     using System;
     using Microsoft.AspNetCore.Mvc;
@@ -24,7 +26,7 @@ namespace AspNetCoreGeneratedDocument
     /// Records the view path as this page's identifier, which is how view lookup finds it.
     /// </summary>
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Admin/Repository/ServicePartial.cshtml")]
-    [System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
+    [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
     internal sealed class Views_Shared_Admin_Repository_ServicePartial : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Gallerel.WebClientCore.Models.RepositoryServiceViewModel>
     {
         #pragma warning disable 1998

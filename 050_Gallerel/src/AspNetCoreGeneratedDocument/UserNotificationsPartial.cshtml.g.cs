@@ -62,14 +62,10 @@ using Gallerel;
 using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Models;
-using Gallerel.WebClientCore.Models.Maps;
 using Gallerel.WebClientCore.Models.Panels;
 using Gallerel.WebClientCore.Models.Parts;
 using Gallerel.WebClientCore.Models.Parts.Filters;
-using Gallerel.WebClientCore.Models.Parts.Forms;
 using Gallerel.WebClientCore.Models.Parts.Tables;
-using Gallerel.WebClientCore.Resources;
-using Syncfusion.EJ2;
 #nullable restore
 #line (1,2)-(1,37) "D:\source\Gallerel\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
 using Microsoft.AspNetCore.Mvc.TagHelpers;
@@ -107,7 +103,6 @@ using Gallerel.WebClientCore.Models;
 #nullable disable
 #nullable restore
 #line (6,2)-(6,53) "D:\source\Gallerel\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Maps;
 
 #line default
 #line hidden
@@ -135,7 +130,6 @@ using Gallerel.WebClientCore.Models.Parts.Filters;
 #nullable disable
 #nullable restore
 #line (10,2)-(10,60) "D:\source\Gallerel\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Forms;
 
 #line default
 #line hidden
@@ -149,14 +143,12 @@ using Gallerel.WebClientCore.Models.Parts.Tables;
 #nullable disable
 #nullable restore
 #line (12,2)-(12,31) "D:\source\Gallerel\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Resources;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (13,2)-(13,26) "D:\source\Gallerel\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Syncfusion.EJ2;
 
 #line default
 #line hidden

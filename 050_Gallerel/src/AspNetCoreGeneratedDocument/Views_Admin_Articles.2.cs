@@ -17,7 +17,6 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Controllers;
     using Gallerel.WebClientCore.Extensions;
-    using Gallerel.WebClientCore.Providers;
     using Gallerel.WebClientCore.Services;
     
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Admin/Articles.cshtml")]

@@ -106,7 +106,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
 
     #line 19 "C:\Repositories\GallerelDev\src\Gallerel.WebClientCore\Views\Admin\Index.cshtml"
-    using Gallerel.WebClientCore.Constants;
 
     #line default
     #line hidden

@@ -10,6 +10,7 @@
  */
 namespace AspNetCoreGeneratedDocument
 {
+    using ComponentTypeIconHtml = global::Gallerel.WebClientCore.Helpers.ComponentTypeIconHtml;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;

@@ -31,8 +31,6 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.WebClientCore.Models.Parts.Tables;
     using Gallerel.WebClientCore.Extensions;
     using Gallerel.WebClientCore.Models;
-    using Gallerel.WebClientCore.Models.Account;
-    using Gallerel.WebClientCore.Models.Controls;
     using Gallerel.WebClientCore.Models.Parts;
     using Gallerel.WebClientCore.Models.Parts.Filters;
     using Gallerel.WebClientCore.Models.Modals;

@@ -28,7 +28,6 @@ using Gallerel.WebClientCore.Extensions;
 #nullable restore
 #line (7,2)-(24,25) "Views/Shared/Admin/MonitorViews/MonitorViewsPartial.cshtml"
 using Gallerel.WebClientCore.Models;
-using Gallerel.WebClientCore.Models.Generic;
 using Gallerel.WebClientCore.Models.Modals;
 using Gallerel.WebClientCore.Models.Panels;
 using Gallerel.WebClientCore.Models.Parts;

@@ -64,28 +64,24 @@ using Gallerel.Libraries.Authorization.Policies;
 #nullable disable
 #nullable restore
 #line 9 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.Logic.Extensions;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 10 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.Logic.Helpers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 11 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.TagHelpers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 12 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.TagHelpers.Cards;
 
 #line default
 #line hidden
@@ -106,49 +102,42 @@ using Gallerel.Libraries.Model.Config.Permissions;
 #nullable disable
 #nullable restore
 #line 16 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Settings;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 17 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Model.Config.Filters;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 18 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Core.Logic.Reporters.Communication;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 20 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Core.Models;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 21 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Core.Logic.Extensions;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 22 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Core.Services;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "/sources/Gallerel/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Core.Logic.Managers;
 
 #line default
 #line hidden

@@ -50,12 +50,9 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.Libraries.Core.Helpers;
     using Gallerel.Libraries.Model.Config.Permissions;
     using Gallerel.Libraries.Model.Helpers;
-    using Gallerel.Libraries.Model.Logging.Args;
-    using Gallerel.Libraries.Model.Models;
     using Gallerel.Libraries.Models.Generic;
     using Gallerel.Libraries.ProductKeysCore;
     using Gallerel.Libraries.Model.Config;
-    using Gallerel.Libraries.Model.Config.Dashboard;
     using Gallerel.Libraries.SecretManagement;
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Models;

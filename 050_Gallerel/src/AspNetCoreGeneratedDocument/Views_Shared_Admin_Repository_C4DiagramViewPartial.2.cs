@@ -13,7 +13,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 2 "D:\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Client;
     
     #line default
     #line hidden
@@ -37,7 +36,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 6 "D:\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.Navigation;
     
     #line default
     #line hidden
@@ -49,7 +47,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 8 "D:\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-    using Syncfusion.EJ2;
     
     #line default
     #line hidden
@@ -97,7 +94,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 3 "D:\Gallerel\WebClientCore\Views\Shared\Admin\Repository\C4DiagramViewPartial.cshtml"
-    using Gallerel.WebClientCore.Models.Routes;
     
     #line default
     #line hidden

@@ -34,20 +34,14 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel;
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Authorization;
-    using Gallerel.WebClientCore.Configuration;
     using Gallerel.WebClientCore.Extensions;
     using Gallerel.WebClientCore.Helpers;
     using Gallerel.WebClientCore.Models;
-    using Gallerel.WebClientCore.Models.Configuration;
-    using Gallerel.WebClientCore.Models.Generic;
     using Gallerel.WebClientCore.Models.Modals;
     using Gallerel.WebClientCore.Models.Panels;
     using Gallerel.WebClientCore.Models.Parts;
     using Gallerel.WebClientCore.Models.Parts.Filters;
     using Gallerel.WebClientCore.Models.Parts.Tables;
-    using Gallerel.WebClientCore.Models.Repository;
-    using Gallerel.WebClientCore.Models.TagHelpers;
-    using Gallerel.WebClientCore.Models.Translation;
     using Gallerel.WebClientCore.Services;
     using System.Security.Claims;
     #line default

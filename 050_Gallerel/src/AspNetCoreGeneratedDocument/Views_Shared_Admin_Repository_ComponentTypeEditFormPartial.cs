@@ -14,7 +14,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 2 "D:\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-    using Gallerel.Libraries.Client;
     
     #line default
     #line hidden
@@ -38,7 +37,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 6 "D:\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-    using Gallerel.WebClientCore.Models.Navigation;
     
     #line default
     #line hidden
@@ -50,7 +48,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 8 "D:\Gallerel\WebClientCore\Views\_ViewImports.cshtml"
-    using Syncfusion.EJ2;
     
     #line default
     #line hidden
@@ -98,7 +95,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 3 "D:\Gallerel\WebClientCore\Views\Shared\Admin\Repository\ComponentTypeEditFormPartial.cshtml"
-    using Gallerel.WebClientCore.Models.Routes;
     
     #line default
     #line hidden

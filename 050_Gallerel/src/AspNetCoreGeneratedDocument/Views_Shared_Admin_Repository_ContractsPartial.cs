@@ -95,7 +95,6 @@ using Gallerel.Libraries.Model.Config.Permissions;
 #nullable disable
 #nullable restore
 #line (1,1)-(1,1) "/Views/Shared/Repository/Contracts.cshtml"
-using Gallerel.WebClientCore.Models.Parts.Report;
 
 #line default
 #line hidden

@@ -117,7 +117,6 @@ using Gallerel.WebClientCore.Models.Modals;
 #line default
 #line hidden
 #line 204 "D:\code\Gallerel\src\Gallerel.WebClientCore\Views\Shared\Admin\Repository\_C4ArticleEditorModal.cshtml"
-using Gallerel.WebClientCore.Models.Navigation;
 
 #line default
 #line hidden

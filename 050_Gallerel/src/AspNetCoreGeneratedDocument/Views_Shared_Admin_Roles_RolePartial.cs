@@ -16,16 +16,11 @@ using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Helpers;
 using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Models.Modals;
-using Gallerel.WebClientCore.Models.Modals.Buttons;
 using Gallerel.WebClientCore.Services;
 using Gallerel.WebClientCore.Models.Cards;
-using Gallerel.WebClientCore.Models.Columns;
 using Gallerel.WebClientCore.Models.Panels;
 using Gallerel.WebClientCore.Models.Parts;
-using Gallerel.WebClientCore.Models.Parts.Alerts;
-using Gallerel.WebClientCore.Models.Parts.Charts;
 using Gallerel.WebClientCore.Models.Parts.Filters;
-using Gallerel.WebClientCore.Models.Parts.Select;
 using Gallerel.WebClientCore.Models.Parts.Select2;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Admin/Roles/RolePartial.cshtml")]
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]

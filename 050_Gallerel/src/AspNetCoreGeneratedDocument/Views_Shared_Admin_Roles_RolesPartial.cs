@@ -65,7 +65,6 @@ using Gallerel.Libraries.Core;
 #nullable disable
 #nullable restore
 #line (18,9)-(19,1) "Admin/RolesPartial.cshtml"
-using Gallerel.Libraries.Core.Utilities;
 
 
 #line default

@@ -20,7 +20,6 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
     using global::Microsoft.AspNetCore.Razor.TagHelpers;
     using global::Gallerel;
-    using global::Gallerel.Libraries.LocalizationCore;
     using global::Gallerel.WebClientCore.Extensions;
     using global::System;
     using global::System.Collections.Generic;

@@ -15,7 +15,6 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 #nullable restore
 #line (1,2)-(3,1) "C:\src\Gallerel\WebClientCore\Views\Shared\Admin\Users\UserPartial.cshtml"
-using _Environment = Gallerel.Libraries.Core.Environment;
 using _Culture = System.Globalization.CultureInfo;
 
 #line default

@@ -6,7 +6,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
     using Gallerel.Libraries.Model.Config;
 
-    using Syncfusion.EJ2;
 
     using System;
     using System.IO;

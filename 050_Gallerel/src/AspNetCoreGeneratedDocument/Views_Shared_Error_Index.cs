@@ -20,39 +20,7 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Controllers;
-    using Gallerel.WebClientCore.Classes;
-    using Gallerel.WebClientCore.Models.About;
-    using Gallerel.WebClientCore.Models.API;
-    using Gallerel.WebClientCore.Models.AuditItem;
-    using Gallerel.WebClientCore.Models.BizTalk.Assembly;
-    using Gallerel.WebClientCore.Models.BizTalk.Component;
-    using Gallerel.WebClientCore.Models.BizTalk.Databases;
-    using Gallerel.WebClientCore.Models.BizTalk.Global;
-    using Gallerel.WebClientCore.Models.BizTalk.Host;
-    using Gallerel.WebClientCore.Models.BizTalk.HostInstance;
-    using Gallerel.WebClientCore.Models.BizTalk.Operations;
-    using Gallerel.WebClientCore.Models.BizTalk.ReceiveLocation;
-    using Gallerel.WebClientCore.Models.BizTalk.ScheduledTask;
-    using Gallerel.WebClientCore.Models.BizTalk.Send;
-    using Gallerel.WebClientCore.Models.BizTalk.Services;
-    using Gallerel.WebClientCore.Models.BizTalk.Timeline;
-    using Gallerel.WebClientCore.Models.ClientMetrics;
-    using Gallerel.WebClientCore.Models.Environment;
     using Gallerel.WebClientCore.Models.Error;
-    using Gallerel.WebClientCore.Models.Home;
-    using Gallerel.WebClientCore.Models.MessageLoggingText;
-    using Gallerel.WebClientCore.Models.MessageViewer;
-    using Gallerel.WebClientCore.Models.ModelContextProtocol;
-    using Gallerel.WebClientCore.Models.MonitorAlert;
-    using Gallerel.WebClientCore.Models.NotificationServices;
-    using Gallerel.WebClientCore.Models.ProductKeys;
-    using Gallerel.WebClientCore.Models.Reporting;
-    using Gallerel.WebClientCore.Models.SecureDeployAlert;
-    using Gallerel.WebClientCore.Models.Settings;
-    using Gallerel.WebClientCore.Models.SetupOfGallerel;
-    using Gallerel.WebClientCore.Models.SnoozeAlerts;
-    using Gallerel.WebClientCore.Models.Subscriptions;
-    using Gallerel.WebClientCore.Models.User;
     
     #line default
     #line hidden

@@ -10,6 +10,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Gallerel.WebClientCore.Extensions;
     using global::Microsoft.AspNetCore.Mvc;
     using global::Microsoft.AspNetCore.Mvc.Rendering;
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;

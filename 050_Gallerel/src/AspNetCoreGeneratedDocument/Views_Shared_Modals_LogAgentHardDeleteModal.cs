@@ -11,6 +11,8 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Microsoft.AspNetCore.Mvc;
+    using global::Microsoft.AspNetCore.Mvc.Rendering;
     /// <summary>
     /// Registers this page under its view path, so that rendering
     /// "/Views/Shared/Modals/LogAgentHardDeleteModal.cshtml", or the shorter "Modals/..." name from

@@ -23,12 +23,8 @@ namespace AspNetCoreGeneratedDocument
     using global::Gallerel.WebClientCore;
     using global::Gallerel.WebClientCore.Helpers;
     using global::Gallerel.WebClientCore.Models;
-    using global::Gallerel.WebClientCore.Models.Enums;
-    using global::Gallerel.WebClientCore.Models.Inputs;
     using global::Gallerel.WebClientCore.Models.Modals;
     using global::Gallerel.WebClientCore.Models.Panels;
-    using global::Gallerel.WebClientCore.Models.TagHelpers;
-    using global::Gallerel.WebClientCore.Models.ViewComponents;
     using global::Gallerel.WebClientCore.ViewComponents;
     #line hidden
     // The Identifier is the application-relative path of the view and the key by which the view

@@ -22,11 +22,7 @@ namespace AspNetCoreGeneratedDocument
     using global::Gallerel.WebClientCore;
     using global::Gallerel.WebClientCore.Helpers;
     using global::Gallerel.WebClientCore.Models;
-    using global::Gallerel.WebClientCore.Models.Enums;
-    using global::Gallerel.WebClientCore.Models.Inputs;
     using global::Gallerel.WebClientCore.Models.Panels;
-    using global::Gallerel.WebClientCore.Models.TagHelpers;
-    using global::Gallerel.WebClientCore.Models.ViewComponents;
     using global::Gallerel.WebClientCore.ViewComponents;
     #line hidden
     // As the view's lookup key, this Identifier path changes if the .cshtml is moved or renamed,

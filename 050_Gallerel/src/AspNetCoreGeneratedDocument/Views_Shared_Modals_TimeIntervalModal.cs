@@ -12,6 +12,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Microsoft.AspNetCore.Mvc.Rendering;
     #line default
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.Extensions.DependencyInjection;

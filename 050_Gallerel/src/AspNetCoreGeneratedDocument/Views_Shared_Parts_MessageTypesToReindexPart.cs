@@ -8,6 +8,7 @@
  */
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Microsoft.AspNetCore.Mvc;
     using scg = global::System.Collections.Generic;
     
     

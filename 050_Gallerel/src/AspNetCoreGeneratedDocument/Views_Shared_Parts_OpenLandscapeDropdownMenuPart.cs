@@ -7,6 +7,8 @@
  */
 namespace AspNetCoreGeneratedDocument
 {
+    using global::Gallerel.WebClientCore.Extensions;
+    using global::Microsoft.AspNetCore.Mvc;
     using scg = global::System.Collections.Generic;
     
     

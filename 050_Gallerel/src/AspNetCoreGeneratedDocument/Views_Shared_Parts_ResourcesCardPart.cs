@@ -27,7 +27,6 @@ using Gallerel.WebClientCore.Models.Parts;
 #nullable disable
 #nullable restore
 #line 1 "/Views/Shared/Parts/ResourcesCardPart.cshtml"
-    using Gallerel.Libraries.Model.Repository;
 
 #line default
 #line hidden
@@ -41,7 +40,6 @@ using Gallerel.WebClientCore.Extensions;
 #nullable disable
 #nullable restore
 #line 1 "/Views/Shared/Parts/ResourcesCardPart.cshtml"
-using Gallerel.WebClientCore.Extensions.TagHelpers;
 
 #line default
 #line hidden

@@ -26,7 +26,6 @@ using Gallerel.WebClientCore.Extensions;
 #nullable disable
 #nullable restore
 #line 1 "/Views/Shared/Parts/SearchFieldExpressionsPart.cshtml"
-using Gallerel.WebClientCore.Extensions.TagHelpers;
 
 #line default
 #line hidden

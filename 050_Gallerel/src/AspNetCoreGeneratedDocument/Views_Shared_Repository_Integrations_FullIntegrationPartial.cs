@@ -22,7 +22,6 @@ namespace AspNetCoreGeneratedDocument
     using System.Threading.Tasks;
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Extensions;
-    using Gallerel.WebClientCore.Globalization;
     using WebOptimizer.Taghelpers;
     using WebOptimizer;
 

@@ -23,13 +23,8 @@ namespace AspNetCoreGeneratedDocument
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Extensions;
     using Gallerel.WebClientCore.Models;
-    using Gallerel.WebClientCore.Models.Authorization;
-    using Gallerel.WebClientCore.Models.DirectorPanels;
-    using Gallerel.WebClientCore.Models.Interfaces;
-    using Gallerel.WebClientCore.Models.Misc;
     using Gallerel.WebClientCore.Models.Modals;
     using Gallerel.WebClientCore.Models.Parts;
-    using Gallerel.WebClientCore.Models.Repository;
     #line hidden
 
     /// <summary>

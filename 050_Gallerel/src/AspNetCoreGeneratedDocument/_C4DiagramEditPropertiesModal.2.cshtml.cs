@@ -49,7 +49,6 @@ using Gallerel.Libraries.Model;
 #nullable disable
 #nullable restore
 #line (6,2)-(6,36) "C:\Gallerel\Gallerel2026\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Network.Http;
 
 #line default
 #line hidden
@@ -70,21 +69,18 @@ using Gallerel.Libraries.SecretManagement;
 #nullable disable
 #nullable restore
 #line (9,2)-(9,34) "C:\Gallerel\Gallerel2026\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Libraries.Security;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (10,2)-(10,24) "C:\Gallerel\Gallerel2026\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClient;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line (11,2)-(11,48) "C:\Gallerel\Gallerel2026\src\Gallerel.WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Controllers.Views;
 
 #line default
 #line hidden

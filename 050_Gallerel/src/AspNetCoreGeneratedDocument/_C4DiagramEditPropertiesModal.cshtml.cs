@@ -29,9 +29,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.TagHelpers;
     using Gallerel.WebClientCore.Helpers;
     using Microsoft.AspNetCore.Http;
-    using Gallerel.WebClientCore.Models.PartialModels;
-    using Gallerel.WebClientCore.Models.Parts.Chart;
-    using Gallerel.WebClientCore.Models.NLogModels;
 #line 1 "C:\GitHub\Gallerel\Gallerel.WebClientCore\Views\Shared\Admin\Repository\_C4DiagramEditPropertiesModal.cshtml"
 using Gallerel.Libraries.Authorization.Policies;
 
@@ -41,7 +38,6 @@ using Gallerel.Libraries.Authorization.Policies;
 
 #nullable restore
 #line 2 "C:\GitHub\gallerel\Gallerel.WebClientCore\Views\Shared\Admin\Repository\_C4DiagramEditPropertiesModal.cshtml"
-using static Gallerel.Libraries.Authorization.Definitions.ResourceTypes;
 
 #line default
 #line hidden

@@ -28,68 +28,15 @@ namespace AspNetCoreGeneratedDocument
     using global::Newtonsoft.Json;
     using global::Gallerel.WebClientCore;
     using global::Gallerel.Libraries.Model.Config;
-    using global::Gallerel.Libraries.Models.Admin.Search;
     using global::Gallerel.Libraries.Models.Generic;
-    using global::Gallerel.Libraries.Models.Generic.Graphs;
-    using global::Gallerel.Libraries.Models.Generic.Messages;
-    using global::Gallerel.Libraries.Models.ServicesC4;
-    using global::Gallerel.Libraries.Models.StatisticModels;
-    using global::Gallerel.Libraries.Services.Config;
     using global::Gallerel.Libraries.SecretManagement;
     using global::Gallerel.Libraries.Authorization;
     using global::Gallerel.WebClientCore.Authorization;
-    using global::Gallerel.WebClientCore.BackgroundServices;
     using global::Gallerel.WebClientCore.Controllers;
-    using global::Gallerel.WebClientCore.Controllers.Admin;
-    using global::Gallerel.WebClientCore.Controllers.Account;
-    using global::Gallerel.WebClientCore.Controllers.Api;
-    using global::Gallerel.WebClientCore.Controllers.Api.Config;
-    using global::Gallerel.WebClientCore.Controllers.Api.Config.Repository;
-    using global::Gallerel.WebClientCore.Controllers.Api.Config.Repository.Delete;
-    using global::Gallerel.WebClientCore.Controllers.Api.Extensions;
-    using global::Gallerel.WebClientCore.Controllers.Api.Admin;
-    using global::Gallerel.WebClientCore.Controllers.Api.Admin.Configuration;
-    using global::Gallerel.WebClientCore.Controllers.Api.Admin.Configuration.Export;
-    using global::Gallerel.WebClientCore.Controllers.Api.Admin.Configuration.Import;
-    using global::Gallerel.WebClientCore.Controllers.Api.Admin.Configuration.Clone;
-    using global::Gallerel.WebClientCore.Controllers.Api.Admin.Configuration.Export.Models;
-    using global::Gallerel.WebClientCore.Controllers.Api.Admin.Configuration.Import.Models;
-    using global::Gallerel.WebClientCore.Controllers.Api.CommandLog;
-    using global::Gallerel.WebClientCore.Controllers.Api.DiagramReports;
-    using global::Gallerel.WebClientCore.Controllers.Api.DiagramReports.Export;
-    using global::Gallerel.WebClientCore.Controllers.Api.DiagramReports.Import;
-    using global::Gallerel.WebClientCore.Controllers.Api.DiagramReports.Export.Models;
-    using global::Gallerel.WebClientCore.Controllers.Api.DiagramReports.Import.Models;
-    using global::Gallerel.WebClientCore.Controllers.Api.GallerelMcpServer;
-    using global::Gallerel.WebClientCore.Controllers.Api.Config.Processing;
-    using global::Gallerel.WebClientCore.Controllers.Api.Repository;
-    using global::Gallerel.WebClientCore.Controllers.Api.Repository.C4;
-    using global::Gallerel.WebClientCore.Controllers.Api.Repository.Import;
-    using global::Gallerel.WebClientCore.Controllers.HealthChecks;
-    using global::Gallerel.WebClientCore.Controllers.Monitor;
-    using global::Gallerel.WebClientCore.Controllers.Statistics.Repository;
-    using global::Gallerel.WebClientCore.Controllers.Statistics.Transactions;
-    using global::Gallerel.WebClientCore.Controllers.Tracking;
     using global::Gallerel.WebClientCore.Models;
-    using global::Gallerel.WebClientCore.Models.Admin;
-    using global::Gallerel.WebClientCore.Models.Admin.Configuration;
-    using global::Gallerel.WebClientCore.Models.Admin.Configuration.Export;
-    using global::Gallerel.WebClientCore.Models.Admin.Configuration.Import;
-    using global::Gallerel.WebClientCore.Models.Admin.Configuration.Clone;
-    using global::Gallerel.WebClientCore.Models.Account;
     using global::Gallerel.WebClientCore.Models.Config;
-    using global::Gallerel.WebClientCore.Models.DiagramStatistics;
-    using global::Gallerel.WebClientCore.Models.DiagramReports;
-    using global::Gallerel.WebClientCore.Models.IntegrationInventory;
-    using global::Gallerel.WebClientCore.Models.NewsFeed;
-    using global::Gallerel.WebClientCore.Models.Monitor;
     using global::Gallerel.WebClientCore.Models.Parts;
-    using global::Gallerel.WebClientCore.Models.ServicesC4;
-    using global::Gallerel.WebClientCore.Models.StatisticModels;
-    using global::Gallerel.WebClientCore.Models.Tracking;
-    using global::Gallerel.WebClientCore.Models.Widgets;
     using global::Gallerel.WebClientCore.Extensions;
-    using global::Gallerel.WebClientCore.Resources;
     using global::Microsoft.AspNetCore.Http;
     using global::Microsoft.AspNetCore.Mvc.Rendering;
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
@@ -97,10 +44,7 @@ namespace AspNetCoreGeneratedDocument
 #line (1,2)-(22,6) "Views/Shared/Admin/Repository/_C4StepsToolbox.cshtml"
 using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Models.Parts;
-using Gallerel.WebClientCore.Models.ServicesC4;
-using Gallerel.WebClientCore.Models.Tracking;
 using Gallerel.WebClientCore.Extensions;
-using Gallerel.WebClientCore.Resources;
 
 #line default
 #line hidden
@@ -114,7 +58,7 @@ using Gallerel.WebClientCore.Resources;
     /// </summary>
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Admin/Repository/_C4StepsToolbox.cshtml")]
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
-    internal sealed class Views_Shared_Admin_Repository__C4StepsToolbox : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<System.Object>
+    internal sealed class Views_Shared_Admin_Repository__C4StepsToolbox : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<global::System.Object>
     {
         #line hidden
 #pragma warning disable 0169

@@ -7,7 +7,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
-    using Syncfusion.EJ2;
     using WebOptimizer;
     using Gallerel.WebClientCore;
     using Gallerel.WebClientCore.Models.Modals;

@@ -37,10 +37,8 @@ using Gallerel.WebClientCore.Extensions
 ;
 #nullable restore
 #line 4 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.MVC
 
 #nullable disable
-;
 #nullable restore
 #line 5 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\_ViewImports.cshtml"
 using Gallerel.WebClientCore.Models.Parts
@@ -49,24 +47,18 @@ using Gallerel.WebClientCore.Models.Parts
 ;
 #nullable restore
 #line 6 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Generic
 
 #nullable disable
-;
 #nullable restore
 #line 1 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\Shared\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Database.Repository
 
 #line default
 #line hidden
-;
 #nullable restore
 #line 2 "C:\Projects\GallerelV3\Gallerel_Web_Client\WebClientCore\Views\Shared\Repository\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Database.Repository.Filters
 
 #line default
 #line hidden
-;
 #line default
 #line hidden
 #nullable restore

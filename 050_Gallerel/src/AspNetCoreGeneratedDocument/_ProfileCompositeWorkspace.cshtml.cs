@@ -24,12 +24,10 @@ using Gallerel;
 #line default
 #line hidden
 #line 1 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Helpers;
 
 #line default
 #line hidden
 #line 2 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Model;
 
 #line default
 #line hidden
@@ -44,17 +42,14 @@ using Gallerel.Libraries.Model.Config.Permissions;
 #line default
 #line hidden
 #line 5 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.Model.Preferences;
 
 #line default
 #line hidden
 #line 6 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.TagHelpers.Icons;
 
 #line default
 #line hidden
 #line 7 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.TagHelpers.Logic;
 
 #line default
 #line hidden
@@ -69,7 +64,6 @@ using Gallerel.WebClientCore.Controllers;
 #line default
 #line hidden
 #line 10 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Model;
 
 #line default
 #line hidden
@@ -79,22 +73,18 @@ using Gallerel.WebClientCore.Models;
 #line default
 #line hidden
 #line 12 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Admin.Monitoring;
 
 #line default
 #line hidden
 #line 13 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Alarms;
 
 #line default
 #line hidden
 #line 14 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Documentation;
 
 #line default
 #line hidden
 #line 15 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Attributes;
 
 #line default
 #line hidden
@@ -104,17 +94,14 @@ using Gallerel.WebClientCore.Authorization;
 #line default
 #line hidden
 #line 17 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Controllers.Admin.Monitoring;
 
 #line default
 #line hidden
 #line 18 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Controllers.Alarm;
 
 #line default
 #line hidden
 #line 19 "C:\build\src\WebClientCore\Views\_ViewImports.cshtml"
-using Gallerel.WebClientCore.Controllers.Documentation;
 
 #line default
 #line hidden

@@ -21,17 +21,11 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Mvc.Rendering;
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Gallerel;
-    using Gallerel.Enums;
     using Gallerel.Libraries.Authorization.Policies;
     using Gallerel.WebClientCore;
-    using Gallerel.WebClientCore.Enums;
     using Gallerel.WebClientCore.Extensions;
     using Gallerel.WebClientCore.Models;
-    using Gallerel.WebClientCore.Models.Menus;
-    using Gallerel.WebClientCore.Models.Settings;
     using Gallerel.WebClientCore.Services;
-    using Gallerel.WebClientCore.Services.Products;
-    using Gallerel.WebClientCore.TagHelpers;
     
     #line 1 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/_ViewImports.cshtml"
     using Microsoft.AspNetCore.Mvc.TagHelpers;
@@ -40,7 +34,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 1 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.Model;
     
     #line default
     #line hidden
@@ -52,19 +45,16 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 3 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.Buttons;
     
     #line default
     #line hidden
     
     #line 4 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.Fields;
     
     #line default
     #line hidden
     
     #line 5 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.Lists;
     
     #line default
     #line hidden
@@ -82,13 +72,11 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 8 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.Partials;
     
     #line default
     #line hidden
     
     #line 9 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.TagHelpers;
     
     #line default
     #line hidden
@@ -106,7 +94,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 13 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.Enums;
     
     #line default
     #line hidden
@@ -118,7 +105,6 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 15 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Enums;
     
     #line default
     #line hidden
@@ -136,13 +122,11 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 18 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.Menus;
     
     #line default
     #line hidden
     
     #line 19 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.Settings;
     
     #line default
     #line hidden
@@ -154,13 +138,11 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 21 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Services.Products;
     
     #line default
     #line hidden
     
     #line 22 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.TagHelpers;
     
     #line default
     #line hidden
@@ -177,13 +159,11 @@ namespace AspNetCoreGeneratedDocument
     #line hidden
     
     #line 3 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Models.Partials;
     
     #line default
     #line hidden
     
     #line 4 "/mnt/e/git/Gallerel/Gallerel/WebClientCore/Views/Shared/Modals/_RepositoryHardDeleteModal.cshtml"
-    using Gallerel.WebClientCore.Services.Products;
     
     #line default
     #line hidden

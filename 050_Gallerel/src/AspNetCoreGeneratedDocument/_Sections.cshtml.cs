@@ -56,43 +56,13 @@ namespace AspNetCoreGeneratedDocument
     using ICSharpCode.SharpZipLib.Core;
     using ICSharpCode.SharpZipLib.Zip;
     using Gallerel;
-    using Gallerel.Core;
-    using Gallerel.EventHandlers;
-    using Gallerel.ExceptionHandler;
-    using Gallerel.Log.ApplicationInsights;
-    using Gallerel.Log.FileSystem;
-    using Gallerel.Log.FlatFile;
-    using Gallerel.Log.NLogProducers;
-    using Gallerel.MessageProcessing;
-    using Gallerel.Model;
-    using Gallerel.Model.Config;
-    using Gallerel.Objects;
     using Gallerel.WebClientCore;
-    using Gallerel.WebClientCore.Apis.Admin;
-    using Gallerel.WebClientCore.Apis.Routes;
-    using Gallerel.WebClientCore.Apis.Routes.Admin;
-    using Gallerel.WebClientCore.Apis.Routes.ChatApi;
-    using Gallerel.WebClientCore.Apis.Routes.Dashboards;
-    using Gallerel.WebClientCore.Apis.Routes.LogApi;
-    using Gallerel.WebClientCore.Apis.Routes.McpServerApi;
-    using Gallerel.WebClientCore.Apis.Routes.MetaData;
-    using Gallerel.WebClientCore.Apis.Routes.Monitor;
-    using Gallerel.WebClientCore.Apis.Routes.Reports;
-    using Gallerel.WebClientCore.Apis.Routes.Repository;
-    using Gallerel.WebClientCore.Apis.Routes.Tracking;
-    using Gallerel.WebClientCore.Apis.Routes.Users;
-    using Gallerel.WebClientCore.Apis.V2;
     using Gallerel.WebClientCore.Controllers;
-    using Gallerel.WebClientCore.Controllers.Notifications;
     using Gallerel.WebClientCore.Extensions;
     using Gallerel.WebClientCore.Filters;
     using Gallerel.WebClientCore.Helpers;
-    using Gallerel.WebClientCore.Helpers.ReportTableHelpers;
-    using Gallerel.WebClientCore.Hubs;
     using Gallerel.WebClientCore.Middlewares;
     using Gallerel.WebClientCore.Models;
-    using Gallerel.WebClientCore.Models.SmartInsights;
-    using Gallerel.WebClientCore.Services.ImpactMapService;
     using Gallerel.WebClientCore.ViewComponents;
     using Newtonsoft.Json.Linq;
     using Microsoft.AspNetCore.Mvc.Razor;
@@ -114,7 +84,6 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 #nullable disable
 #nullable restore
 #line 3 "/src/WebClient_core/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.AspNetCore.Navigation;
 
 #line default
 #line hidden

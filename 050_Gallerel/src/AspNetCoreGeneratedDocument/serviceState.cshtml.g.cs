@@ -32,7 +32,6 @@ using Gallerel.WebClientCore.Models;
 #nullable disable
 #nullable restore
 #line 4 "/home/runner/work/DEVOPS/DEVOPS/291/Gallerel.WebClientCore/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.WebClientCore.Models.Connect;
 
 #line default
 #line hidden
@@ -60,7 +59,6 @@ using Microsoft.AspNetCore.Http;
 #nullable disable
 #nullable restore
 #line 8 "/home/runner/work/DEVOPS/DEVOPS/291/Gallerel.WebClientCore/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Model.OM;
 
 #line default
 #line hidden
@@ -74,21 +72,18 @@ using Gallerel.Libraries.Model.Config;
 #nullable disable
 #nullable restore
 #line 10 "/home/runner/work/DEVOPS/DEVOPS/291/Gallerel.WebClientCore/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Model.OM.ApplicationErrors;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 11 "/home/runner/work/DEVOPS/DEVOPS/291/Gallerel.WebClientCore/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Model.OM.Feedbacks;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 12 "/home/runner/work/DEVOPS/DEVOPS/291/Gallerel.WebClientCore/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Libraries.Model.OM.Filters;
 
 #line default
 #line hidden
@@ -102,7 +97,6 @@ using System.Net;
 #nullable disable
 #nullable restore
 #line 14 "/home/runner/work/DEVOPS/DEVOPS/291/Gallerel.WebClientCore/Gallerel.WebClientCore/Views/_ViewImports.cshtml"
-using Gallerel.Models;
 
 #line default
 #line hidden

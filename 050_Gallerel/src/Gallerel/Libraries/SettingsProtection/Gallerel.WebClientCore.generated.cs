@@ -63,6 +63,7 @@ namespace Gallerel.WebClientCore.Helpers {
         /// DashboardPlugins(64).
         /// </summary>
         All = 127,
+        Metrify = 128,
     }
 }
 namespace Gallerel.WebClientCore.Models {
@@ -125,7 +126,7 @@ namespace Gallerel.WebClientCore.Services.Mcp {
         System.Threading.Tasks.Task<AiSaveResult> SaveAsync(AssistantCaller caller, Gallerel.Libraries.Model.Config.SystemParameters.AiConfig config, System.Threading.CancellationToken ct);
     }
     public interface IChatClientFactory {
-        ChatClientBuild Build(Gallerel.Libraries.Model.Config.SystemParameters.AiConfig config, string apiKey);
+        Microsoft.Extensions.AI.IChatClient Build(AssistantCaller caller);
     }
     /// <summary>
     /// Every member is keyed by both owner and id, so the same id under two owners names two
@@ -146,6 +147,6 @@ namespace Gallerel.WebClientCore.Services.Mcp {
         /// <summary>
         /// The scope defaults to no cancellation when ct is omitted.
         /// </summary>
-        System.Threading.Tasks.Task<string> GetAccessTokenAsync(string scope, System.Threading.CancellationToken ct = default);
+        System.Threading.Tasks.Task<string?> GetAccessTokenAsync(string scope, AssistantSessionTokens? session, System.Threading.CancellationToken ct = default);
     }
 }

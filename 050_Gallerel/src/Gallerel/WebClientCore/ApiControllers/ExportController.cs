@@ -13,8 +13,8 @@ using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Processes;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Models.Generic.Artifacts;
-using Gallerel.Libraries.Model.Export;
-using Gallerel.Libraries.Model.RealTime;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
 
 namespace Gallerel.WebClientCore.ApiControllers;
 
@@ -156,7 +156,7 @@ public class ExportController : ControllerBase
         // seconds, so the returned link must be fetched within that time.
         var toFileName = SequentialGuid.NewSequentialGuid().ToString();
 
-        _ = cache.Add(toFileName, download, Libraries.AspNetCore.Api.CachePriority.NotRemovable, seconds: 60);
+        cache.Add(toFileName, download, Libraries.AspNetCore.Api.CachePriority.NotRemovable, ttlSeconds: 60);
 
         Collection collection = new()
         {
@@ -214,7 +214,7 @@ public class ExportController : ControllerBase
 
         var toFileName = SequentialGuid.NewSequentialGuid().ToString();
 
-        _ = cache.Add(toFileName, download, Libraries.AspNetCore.Api.CachePriority.NotRemovable, seconds: 60);
+        cache.Add(toFileName, download, Libraries.AspNetCore.Api.CachePriority.NotRemovable, ttlSeconds: 60);
 
         Collection collection = new()
         {

@@ -110,7 +110,7 @@ namespace Gallerel.WebClientCore.ApiControllers
 
       // Response is passed so the service can copy paging headers from the service reply onto this
       // response.
-      var result = await _getDataService.GetDataInApiCollection(queryString, Response: Response);
+      var result = await _getDataService.GetDataInApiCollection(queryString, forwardXHeadersTo: Response);
 
       // Item data is converted in place on the returned collection before serialisation.
       result.ConvertItemDataToType<LogView>();
@@ -147,7 +147,7 @@ namespace Gallerel.WebClientCore.ApiControllers
       // All arguments default to "omit", so a bare call lists every message type for the view.
       var queryString = QueryParams(numberOfItems, page, filter, includeDeleted, orderBy);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/MessageTypes{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/MessageTypes{queryString}", forwardXHeadersTo: Response);
 
       result.ConvertItemDataToType<MessageType>();
 
@@ -196,9 +196,9 @@ namespace Gallerel.WebClientCore.ApiControllers
 
       var queryString = QueryParams(numberOfItems, page, filter, includeDeleted, orderBy, extras);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints{queryString}", forwardXHeadersTo: Response);
 
-      result.ConvertItemDataToType<EndPoint>();
+      result.ConvertItemDataToType<Libraries.Model.Config.EndPoint>();
 
       return Ok(result);
     }
@@ -231,7 +231,7 @@ namespace Gallerel.WebClientCore.ApiControllers
       // QueryParams then sends numberOfItems=0&page=0, since only -1 is omitted.
       var queryString = QueryParams(numberOfItems, page, filter);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints/EndPointTypes{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints/EndPointTypes{queryString}", forwardXHeadersTo: Response);
 
       result.ConvertItemDataToType<EndPointType>();
 
@@ -265,7 +265,7 @@ namespace Gallerel.WebClientCore.ApiControllers
       // Same binding as EndPointTypesInEndPoints: missing paging values go out as 0.
       var queryString = QueryParams(numberOfItems, page, filter);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints/LogAgents{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints/LogAgents{queryString}", forwardXHeadersTo: Response);
 
       result.ConvertItemDataToType<LogAgent>();
 
@@ -300,7 +300,7 @@ namespace Gallerel.WebClientCore.ApiControllers
     {
       var queryString = QueryParams(numberOfItems, page, filter, includeDeleted, orderBy);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Integrations{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Integrations{queryString}", forwardXHeadersTo: Response);
 
       result.ConvertItemDataToType<Integration>();
 
@@ -335,7 +335,7 @@ namespace Gallerel.WebClientCore.ApiControllers
     {
       var queryString = QueryParams(numberOfItems, page, filter, includeDeleted, orderBy);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Systems{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Systems{queryString}", forwardXHeadersTo: Response);
 
       // The type is fully qualified because System also names the root namespace.
       result.ConvertItemDataToType<Gallerel.Libraries.Model.Config.System>();
@@ -383,7 +383,7 @@ namespace Gallerel.WebClientCore.ApiControllers
 
       var queryString = QueryParams(numberOfItems, page, filter, includeDeleted, orderBy, extras);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Services{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Services{queryString}", forwardXHeadersTo: Response);
 
       result.ConvertItemDataToType<Service>();
 
@@ -429,7 +429,7 @@ namespace Gallerel.WebClientCore.ApiControllers
 
       var queryString = QueryParams(numberOfItems, page, filter, includeDeleted, orderBy, extras);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Contracts{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/Contracts{queryString}", forwardXHeadersTo: Response);
 
       result.ConvertItemDataToType<Contract>();
 
@@ -464,7 +464,7 @@ namespace Gallerel.WebClientCore.ApiControllers
     {
       var queryString = QueryParams(numberOfItems, page, filter, includeDeleted, orderBy);
 
-      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/LogAgents{queryString}", Response: Response);
+      var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/LogAgents{queryString}", forwardXHeadersTo: Response);
 
       // Same item type as LogAgentsInEndPoints but from a separate upstream route.
       result.ConvertItemDataToType<LogAgent>();

@@ -56,8 +56,8 @@ namespace Gallerel.WebClientCore.ApiControllers
                 // The policy is fetched on every call rather than held by the controller.
                 var policy = await _articleSecurityPolicy.GetAsync();
                 // keepContextMacros is false when the query string omits it.
-                var result = MarkdownConverter.Convert(markdown, false, pathBase, host, context: null,
-                    articleSecurityPolicy: policy, keepContextMacros: keepContextMacros);
+                var result = MarkdownConverter.Convert(markdown, false, pathBase, host, documentMacroContext: null,
+                    securityPolicy: policy, keepUnresolvedContextMacros: keepContextMacros);
                 return Content(result, "text/html");
             }
             catch (Exception ex)

@@ -30,6 +30,7 @@ using Gallerel.Libraries.Models.Generic.Api;
 using Gallerel.WebClientCore.Extensions;
 
 using Polly;
+using Collection_Json = Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.WebClientCore.ApiControllers;
 

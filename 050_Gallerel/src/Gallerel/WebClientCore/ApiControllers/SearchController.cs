@@ -6,12 +6,12 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
-using Gallerel.Libraries.AspNetCore.Filters;
+using Gallerel.Libraries.AspNetCore;
 using Gallerel.Libraries.AspNetCore.Helpers;
 using Gallerel.Libraries.Core.Extensions;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
-using Gallerel.Libraries.Model.Generic;
+using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.SettingsProtection;
 using Gallerel.WebClientCore.Helpers;
@@ -139,7 +139,7 @@ namespace Gallerel.WebClientCore.ApiControllers
             catch (Exception ex)
             {
                 // CleanString is applied to the query before it is written to the log.
-                this._logger.LogError(ex, "Failed to search for '{SearchQuery}'", q.CleanString());
+                this._logger.LogError(ex, "Failed to search for '{SearchQuery}'", LogHelper.CleanString(q));
 
                 // The literal placeholder text is returned as the body, not the query value.
                 return StatusCode(500, "Failed to search for '{SearchQuery}'");

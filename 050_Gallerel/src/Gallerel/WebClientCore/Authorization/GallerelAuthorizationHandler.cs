@@ -3,9 +3,9 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
 using Gallerel.Libraries.Authorization.Policies;
-using Gallerel.Libraries.Authorization.Requirements;
+using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Model.Api.v5;
-using Gallerel.Libraries.Model.Bindings;
+using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebAPICore.Exceptions;

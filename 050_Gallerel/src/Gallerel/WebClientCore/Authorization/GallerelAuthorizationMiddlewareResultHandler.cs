@@ -58,7 +58,7 @@ public class GallerelAuthorizationMiddlewareResultHandler : IAuthorizationMiddle
                     // default handler.
                     case 401:
                         // Redirect to the Unauthorized page
-                        redirectPath = $"/Error?you=true&statusCode={authErrorDto.StatusCode}&messageEncoded={Url.Encode(authErrorDto.Message.TrimForQuery())}&useLayout=false";
+                        redirectPath = $"/Error?you=true&statusCode={authErrorDto.StatusCode}&messageEncoded={Url.Encode(QueryStringHelper.TrimForQuery(authErrorDto.Message))}&useLayout=false";
                         break;
 
                     case 403:
@@ -70,7 +70,7 @@ public class GallerelAuthorizationMiddlewareResultHandler : IAuthorizationMiddle
                             ErrorAccessLevel(authErrorDto.MissingPermissionObjectTypes);
 
                         // Redirect to the Access denied page
-                        redirectPath = $"/Error?you=true&statusCode={authErrorDto.StatusCode}&messageEncoded={Url.Encode(errorMessage.TrimForQuery())}&useLayout=false";
+                        redirectPath = $"/Error?you=true&statusCode={authErrorDto.StatusCode}&messageEncoded={Url.Encode(QueryStringHelper.TrimForQuery(errorMessage))}&useLayout=false";
                         break;
                 }
             }

@@ -38,7 +38,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Chart JS
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptChartJs()
+        public static (string outputUrl, string[] scripts) ScriptChartJs()
         {
             // The local is the static array itself, not a copy. The returned tuple therefore
             // shares that array with every later call, so any change a caller makes to it is seen
@@ -65,7 +65,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Gets the bundle name and bundle javascript files
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptFontAwesomeJs()   // HomeController
+        public static (string outputUrl, string[] scripts) ScriptFontAwesomeJs()   // HomeController
         {
             // Same pattern as the other getters: the shared static array is passed on as it is,
             // with nothing filtered or copied.
@@ -95,7 +95,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Gets the bundle name and bundle javascript files
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptBanner()   // HomeController
+        public static (string outputUrl, string[] scripts) ScriptBanner()   // HomeController
         {
             // The banner list is read as is; its single entry is the only content of this bundle.
             string[] arrBundleContent = ScriptBannerJSFiles;
@@ -119,7 +119,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Gets the bundle name and bundle javascript files
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptsUser() // "~/user")
+        public static (string outputUrl, string[] scripts) ScriptsUser() // "~/user")
         {
             // The largest list, the shared client application, is passed through without change.
             string[] arrBundleContent = userScripts;
@@ -134,7 +134,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Gets the repository bundle name and bundle javascript files
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptsRepository()
+        public static (string outputUrl, string[] scripts) ScriptsRepository()
         {
             // Repository pages get their own list, served separately from the shared user bundle.
             string[] arrBundleContent = repositoryScripts;
@@ -148,7 +148,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Gets the administration bundle name and bundle javascript files
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptsAdmin()
+        public static (string outputUrl, string[] scripts) ScriptsAdmin()
         {
             // The administration list, passed on unchanged like the others.
             string[] arrBundleContent = adminScripts;
@@ -162,7 +162,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// jQuery and jQuery plugins
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptsJquery()
+        public static (string outputUrl, string[] scripts) ScriptsJquery()
         {
             // jQuery and its plugins travel together so the plugins always come after the core
             // library in one file.
@@ -177,7 +177,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Base scripts
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptsBase()
+        public static (string outputUrl, string[] scripts) ScriptsBase()
         {
             // The base library list, passed through like every other list.
             string[] arrBundleContent = baseScripts;
@@ -191,7 +191,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// CodeMirror scripts
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptsCodeMirrorJs()
+        public static (string outputUrl, string[] scripts) ScriptsCodeMirrorJs()
         {
             // The editor core and its modes and add-ons are returned as one list.
             string[] arrBundleContent = CodeMirrorJsFiles;
@@ -205,7 +205,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// JS Plumb toolkit scripts
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) ScriptsJsPlumbtoolkit()
+        public static (string outputUrl, string[] scripts) ScriptsJsPlumbtoolkit()
         {
             // The diagram toolkit and its plugins are returned as one list.
             string[] arrBundleContent = JsPlumbtoolkit;
@@ -1097,7 +1097,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Loads the base CSS.
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) StylesBase()
+        public static (string outputUrl, string[] styles) StylesBase()
         {
             // For style bundles, the tuple element named BundleJSFiles actually carries CSS paths;
             // the tuple names are reused as is.
@@ -1113,7 +1113,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// CodeMirror styles
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) StylesCodeMirror()
+        public static (string outputUrl, string[] styles) StylesCodeMirror()
         {
             // Editor style sheets, returned as the shared static array.
             string[] arrBundleContent = CodeMirrorCSSFiles;
@@ -1127,7 +1127,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Handle Print CSS 
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) StylesPrint()
+        public static (string outputUrl, string[] styles) StylesPrint()
         {
             // The print list has a single sheet, passed through unchanged.
             string[] arrBundleContent = StylePrintCSSFiles;
@@ -1201,7 +1201,7 @@ namespace Gallerel.WebClientCore.Bundles
         /// Plugins /js/scripts/pluginContentScripts.js
         /// </summary>
         /// <returns></returns>
-        public static (string BundleName, string[] BundleJSFiles) GetPluginContentScripts()
+        public static (string outputUrl, string[] scripts) GetPluginContentScripts()
         {
             // Unlike the other getters, this builds a new one-element array on every call instead
             // of returning a shared static field, so callers never share it.

@@ -19,15 +19,15 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.AspNetCore;
 using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Model;
-using Gallerel.Model;
-using Gallerel.Model.CapabilityDiscovery;
-using Gallerel.Model.ContentSecurityPolicy;
-using Gallerel.Model.Generic;
-using Gallerel.Model.License;
-using Gallerel.WebClientCore.Areas.Identity.Services;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Models;
-using Gallerel.WebClientCore.Options;
+using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Services;
 
 namespace Gallerel.WebClientCore.Controllers

@@ -11,17 +11,17 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using Gallerel.Libraries.AspNetCore.Controllers;
+using Gallerel.Libraries.AspNetCore;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.Libraries.AspNetCore.Telemetry;
+using Gallerel.Libraries.AspNetCore;
 using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.WebClientCore.AppCode.Bgrunners;
-using Gallerel.WebClientCore.AppCode.Helper;
+using Gallerel.WebClientCore;
+using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Helpers;
 using Gallerel.WebClientCore.Models;
@@ -65,7 +65,7 @@ public partial class AdminController : Controller
             {
                 // The cleaned message is the default output; if transformation throws, this
                 // untransformed text is what the error view shows as the body.
-                resultMessage.Content = transformedMessage.RemoveBom().Replace("\0", "");
+                resultMessage.Content = Strings.RemoveBom(transformedMessage).Replace("\0", "");
 
                 // The stream is built from the raw message, before BOM and null characters are
                 // stripped, so content-type and format detection see the original text.
@@ -185,7 +185,7 @@ public partial class AdminController : Controller
 
             // Any other failure, including a missing list entry, is reported as a generic
             // preparation error.
-            var errorViewModelResult = ErrorHelper.CreateError500ViewModelFromException(ex, true, $"Error preparing message");
+            var errorViewModelResult = ErrorHelper.CreateError500ViewModelFromException(ex, true, $"Error preparing message", new List<string>());
 
             return PartialView("Error/500", errorViewModelResult);
         }

@@ -52,7 +52,7 @@ namespace Gallerel.WebClientCore.Controllers
 
                     // The stream is built from the raw content, not the BOM-stripped and NUL-free
                     // text in cr.Content, so detection sees the original bytes.
-                    var memStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content));
+                    var memStream = new MemoryStream(global::System.Text.Encoding.UTF8.GetBytes(content));
                     var contentType = Gallerel.WebClientCore.Processes.MessageActions.GetContentType(memStream, out var isProtobuf, out var probablyIsXmlSchemaRepresentation);
                     // The same stream feeds GetContentType and then GetIsProbably, so the second
                     // call may start where the first one left the position.
@@ -146,7 +146,7 @@ namespace Gallerel.WebClientCore.Controllers
                 ViewBag.Title = "Error preparing message";
                 ViewBag.UseLayout = true;
 
-                var error = Helpers.ErrorHelper.CreateError500ViewModelFromException(he, true, "Error preparing message");
+                var error = Helpers.ErrorHelper.CreateError500ViewModelFromException(he, true, "Error preparing message", new List<string>());
 
                 return PartialView("Error/500", error);
             }

@@ -16,7 +16,7 @@ using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Models;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Model;
-using Gallerel.Libraries.Model.Config.MonitorAgents;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Permissions;
 using System.Net.Http;
 
@@ -312,7 +312,7 @@ namespace Gallerel.WebClientCore.Controllers
         {
             // The shared custom metadata partial is reused, bound to the resource repository type
             // for this id.
-            return PartialView("Log/CustomMetaDatas", new CustomMetaDataViewItemModel(id, CustomMetaDataRepositoryTypes.Resource, entityName: "resource"));
+            return PartialView("Log/CustomMetaDatas", new CustomMetaDataViewItemModel(id, CustomMetaDataRepositoryTypes.Resource, uniqueName: "resource"));
         }
 
         /// <summary>

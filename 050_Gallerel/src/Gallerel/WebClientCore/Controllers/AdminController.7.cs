@@ -81,6 +81,8 @@ public partial class AdminController : Controller
 	/// Opens the repository article editor.
 	/// </summary>
 	/// <returns>A <see cref="Microsoft.AspNetCore.Mvc.ActionResult"/> for: /Admin/Article</returns>
+	[GallerelActivePart(Gallerel.Libraries.Models.Generic.ProductSecurity.IntegrationManager.IntegrationManagerLight.Configuration)]
+	[Authorize(Policy = "Repository_AC:Repository_Articles")]
 	public async Task<Microsoft.AspNetCore.Mvc.ActionResult> Article(int? id, int? resourceId, int? categoryId, int? applicationId, int? templateId, int? profileId)
 	{
 		// Hose ViewBag with Data for use in views.

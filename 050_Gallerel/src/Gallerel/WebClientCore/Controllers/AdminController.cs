@@ -148,21 +148,6 @@ namespace Gallerel.WebClientCore.Controllers
             return View("~/Views/Repository/DocumentationHealth.cshtml");
         }
 
-        /// <summary>
-        /// Single-item pages use the Repository_AC policies and list pages use the Repository_A
-        /// policies, so the two can grant different access to the same area.
-        /// </summary>
-        [GallerelActivePart(IntegrationManagerLight.Configuration)]
-        [Authorize(Policy = "Repository_AC:Repository_Articles")]
-        public async Task<ActionResult> Article(int? id, int? resourceId = null, int? categoryId = null, int? applicationId = null, int? templateId = null, int? profileId = null)
-        {
-            // The reserved tag names must be awaited before View() so the editor template finds
-            // them on the ViewBag; the id and other parameters are bound but not used in this
-            // method.
-            await SetReservedArticleTagNamesOnViewBagAsync();
-            return View();
-        }
-
         [GallerelActivePart(IntegrationManagerLight.Configuration)]
         [Authorize(Policy = "Repository_AC:Repository_Articles")]
         public async Task<ActionResult> Snippet(int? id, int? resourceId = null, int? categoryId = null, int? applicationId = null)

@@ -68,7 +68,7 @@ namespace Gallerel.WebClientCore.Controllers
 			}
 			else
 			{
-				return File(downloadModel.Data.GenerateStreamFromString(), "application/json", downloadModel.Filename);
+				return File(Strings.GenerateStreamFromString(downloadModel.Data), "application/json", downloadModel.Filename);
 			}
 		}
 
@@ -380,7 +380,7 @@ namespace Gallerel.WebClientCore.Controllers
 					}
 					else if (column.EventDetail.Name == "EndPointDirection")
 					{
-						row = NameHelper.GetDirectionText(model.Event.EndpointDirection);
+						row = NameHelper.GetDirectionText((Direction)model.Event.EndpointDirection);
 					}
 					else if (column.EventDetail.Name == "EventDirection")
 					{

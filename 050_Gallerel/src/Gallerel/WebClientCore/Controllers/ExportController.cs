@@ -56,7 +56,7 @@ namespace Gallerel.WebClientCore.Controllers
 
             // The cached string data is streamed as JSON, and the stored file name becomes the
             // download name.
-            return this.File(cachedItems.Data.GenerateStreamFromString(), "application/json", cachedItems.Filename);
+            return this.File(Strings.GenerateStreamFromString(cachedItems.Data), "application/json", cachedItems.Filename);
         }
     }
 }

@@ -26,9 +26,9 @@ using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Helpers;
 using Gallerel.WebClientCore.Services;
 
-using Syncfusion.EJ2;
+using Gallerel.WebClientCore.Controllers;
 using Microsoft.Extensions.Options;
-using Gallerel.Libraries.AspNetCore.Caching;
+using Gallerel.Libraries.AspNetCore;
 using Gallerel.Libraries.AspNetCore.SettingsModels;
 
 namespace Gallerel.WebClientCore.Controllers
@@ -316,7 +316,7 @@ namespace Gallerel.WebClientCore.Controllers
         {
             try
             {
-                var systemParameters = await _getDataService.GetDataInApiCollection(address: "api/systemParameters/DashboardPluginSettings");
+                var systemParameters = await _getDataService.GetDataInApiCollection(url: "api/systemParameters/DashboardPluginSettings");
                 if (systemParameters is not null)
                 {
                     return systemParameters.ToObject<Gallerel.Libraries.Model.Config.SystemParameters.DashboardPluginSettings>();

@@ -6,9 +6,9 @@ using Newtonsoft.Json.Linq;
 using Gallerel.Libraries.Authorization.Policies;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Api.Error;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebClientCore.Models.Error;
-using Gallerel.WebClientCore.Models.Import;
+using Gallerel.WebClientCore.Models;
 using System;
 
 namespace Gallerel.WebClientCore.Controllers

@@ -210,16 +210,6 @@ namespace Gallerel.WebClientCore.Controllers
                        .Replace(">", "&gt;");
         }
 
-        class PrintInfo
-        {
-            public int PageSize { get; set; }
-            public long MaxNumberOfItemsToDownload { get; set; }
-            public FlowSearchJson FlowSearchJson { get; set; }
-            public int logViewId { get; set; }
-            public long? groupNumber { get; set; }
-            public string groupByValuesJson { get; set; }
-        }
-
         /// <summary>
         /// PageSize starts at 5000 and MaxNumberOfItemsToDownload at -1, which means no cap. A
         /// print value that is not a number, or is -1, keeps both defaults.
@@ -270,7 +260,7 @@ namespace Gallerel.WebClientCore.Controllers
 
             while (moreToFetch)
             {
-                var model = await FlowSearchInternal(pf.logViewId, JsonConvert.SerializeObject(pf.FlowSearchJson), cancellationToken: cancellationToken);
+                var model = await GetSearchResultForLogViewAsync(pf.logViewId, JsonConvert.SerializeObject(pf.FlowSearchJson), cancellationToken: cancellationToken);
                 // The page number is advanced before the result is checked, so the next pass asks
                 // for the following page whatever this one returned.
                 pf.FlowSearchJson.Page += 1;
@@ -297,7 +287,7 @@ namespace Gallerel.WebClientCore.Controllers
                         // The per-group search JSON is HTML-encoded in the model and must be
                         // decoded before it can be sent as a search.
                         var groupSearchJson = System.Web.HttpUtility.HtmlDecode(lazyGroupSearchJson);
-                        var groupByResult = await FlowSearchInternal(pf.logViewId, groupSearchJson, cancellationToken: cancellationToken);
+                        var groupByResult = await GetSearchResultForLogViewAsync(pf.logViewId, groupSearchJson, cancellationToken: cancellationToken);
                         // Round-tripping through JSON converts plain result events into group-by
                         // events so they can carry a row number within their group.
                         var groupByEvents = JsonConvert.DeserializeObject<List<FlowSearchResultGroupByEvent>>(JsonConvert.SerializeObject(groupByResult.SearchResult)); ;
@@ -410,7 +400,7 @@ namespace Gallerel.WebClientCore.Controllers
                     urlSearch = urlSearch + "&serviceIds=" + serviceIds;
                 }
 
-                var model = await FlowSearchInternal(logViewId, searchJson, getServicesByTransportContracts, serviceIds, cancellationToken);
+                var model = await GetSearchResultForLogViewAsync(logViewId, searchJson, getServicesByTransportContracts, serviceIds, cancellationToken);
 
                 if (model == null)
                 {
@@ -454,7 +444,7 @@ namespace Gallerel.WebClientCore.Controllers
                     GetWebApiUri($"api/LogViews/{logViewId}")
                 };
 
-                var (viewName, errorModel) = httpRequestException.CreatePartialViewErrorFromWebException(showDetailedError: false, urisToLog);
+                var (viewName, errorModel) = httpRequestException.CreatePartialViewErrorFromWebException(useLayout: false, urisToLog);
                 return PartialView(viewName, errorModel);
             }
             catch (Exception ex)
@@ -469,7 +459,7 @@ namespace Gallerel.WebClientCore.Controllers
                 _logger.LogError(ex, "Error in Search Result, API: " + JsonConvert.SerializeObject(urisToLog));
 
                 // Set view bag with error parameters
-                var errorModel = ex.CreatePartialViewError500FromException(showDetailedError: false, "Error in Search Result", urisToLog);
+                var errorModel = ex.CreatePartialViewError500FromException(useLayout: false, "Error in Search Result", urisToLog);
                 return PartialView("Error/500", errorModel);
             }
 

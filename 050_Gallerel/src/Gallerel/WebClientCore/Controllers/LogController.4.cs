@@ -3,16 +3,16 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
-using Gallerel.Extensions;
+using Gallerel.Libraries.Core.Extensions;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Model.Api.v1_0;
 using Gallerel.Libraries.Model.Api.v4.FlowSearch;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Permissions;
-using Gallerel.Libraries.Models.Generic.Search;
-using Gallerel.Models;
-using Gallerel.Models.Reflection;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Models;
 using System;
@@ -165,7 +165,7 @@ namespace Gallerel.WebClientCore.Controllers
 
                 if (model.SearchResultGroupBy != null || model.SearchResultLazyGroupBy != null)
                 {
-                    SearchFilterRange groupCountFilter = model.GroupCountFilter;
+                    GroupCountFilter groupCountFilter = model.GroupCountFilter;
 
                     // From and To both zero is treated as "no filter set", so the row is only
                     // added when either bound is set.

@@ -9,38 +9,38 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
-using Gallerel.Libraries.AspNetCore.Models.Error;
-using Gallerel.Libraries.Authorization.Attributes;
+using Gallerel.Libraries.AspNetCore;
+using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Core;
-using Gallerel.Libraries.Core.Intefaces;
+using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Api.v4.FlowEventDetails;
 using Gallerel.Libraries.Model.Api.v4.MessageControl;
-using Gallerel.Libraries.Model.Api.v4.MessageLog;
-using Gallerel.Libraries.Model.Api.v4.MetaDataList;
-using Gallerel.Libraries.Model.Api.v4.Search.Model;
-using Gallerel.Libraries.Model.Api.v4.Search.Model.QueryObjects;
-using Gallerel.Libraries.Model.Artifacts;
-using Gallerel.Libraries.Model.Artifacts.Constants;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
+using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Log;
-using Gallerel.Libraries.Model.Search;
+using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Helpers;
 using Gallerel.WebClientCore.Models;
-using Gallerel.WebClientCore.Models.Analytics;
-using Gallerel.WebClientCore.Models.DisplayFieldTypes;
-using Gallerel.WebClientCore.Models.Endpoint;
+using Gallerel.WebClientCore.Models;
+using Gallerel.WebClientCore.Models;
+using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Models.Error;
-using Gallerel.WebClientCore.Models.FlowChart;
-using Gallerel.WebClientCore.Models.LogViewModels;
+using Gallerel.WebClientCore.Models;
+using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Models.Search;
-using Gallerel.WebClientCore.Models.SearchFields;
+using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Services;
-using Syncfusion.EJ2.DiagramEditor.Implementation;
+using Gallerel.WebClientCore.Controllers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -148,7 +148,7 @@ public partial class LogController : Controller
         var logView = logViewTask.Result.ToObject<LogView>();
 
         // Get message encoding resolution for proper binary message display
-        var messageEncodingTask = GetMessageEncodingAsync(logView, flowEvent, logViewId, logDatabaseId);
+        var messageEncodingTask = GetMessageEncodingResolutionAsync(logView, flowEvent, logViewId, logDatabaseId);
 
         MessageDestination defaultMessageDestination = null;
         MessageDestination defaultMessageDestinationAlternative = null;
@@ -221,7 +221,7 @@ public partial class LogController : Controller
 
             CopyUrl = $"{HttpContext.GetBaseRequestUri()}Log/ViewDetails?eventId={eventId}&logViewId={logViewId}&logDatabaseId={logDatabaseId}",
             DisplayFields = displayFields,
-            MessageWrapperJson = ConvertMessageWrapperToJson(message: defaultMessageDestination, messageAlternative: defaultMessageDestinationAlternative),
+            MessageWrapperJson = ConvertMessageWrapperToJson(defaultMessageDestination: defaultMessageDestination, defaultMessageDestinationAlternative: defaultMessageDestinationAlternative),
             HiddenAdditionalFieldValues = hiddenAdditionalFieldValues,
             MessageEncoding = messageEncoding
         };

@@ -151,7 +151,7 @@ namespace Gallerel.WebClientCore.Controllers
                     .Select(f =>
                     {
                         var json = $"{{FilterId:null,FilterGroupId:null,{StringLogicalOperator(f.LogicalOperatorId)}," +
-                            $"Field:{StringField(logView, f, displayFields, out var operatorString, out var postGroupOperatorString, showSelect2:true)}," +
+                            $"Field:{StringField(logView, f, displayFields, out var operatorString, out var postGroupOperatorString)}," +
                             $"MathematicalOperator:{(operatorString)}," +
                             $"PostGroupOperator:{(postGroupOperatorString)}," +
                             $"Value:'{JsonSafe(f.Value ?? "")}',DisplayOrder:{f.DisplayOrder},ShowSelect2:true," + 
@@ -234,7 +234,7 @@ namespace Gallerel.WebClientCore.Controllers
             {
                 if (defaultMessageDestination.ActiveMq.Context != null && defaultMessageDestination.ActiveMq.Context.Count > 0)
                 {
-                    var contextStrings = defaultMessageDestination.ActiveMq.Context.Select(c => $"{{Key:'{JsonSafe(c.Key)}',Value:'{JsonSafe(c.Value)}'}}").ToList();
+                    var contextStrings = defaultMessageDestination.ActiveMq.Context.Select(c => $"{{Key:'{JsonSafe(c.Key?.ToString())}',Value:'{JsonSafe(c.Value?.ToString())}'}}").ToList();
 
                     contextJson = string.Join(",", contextStrings);
                 }
@@ -263,7 +263,7 @@ namespace Gallerel.WebClientCore.Controllers
 
             if (defaultMessageDestination.Webhook != null && defaultMessageDestination.Webhook.Context != null && defaultMessageDestination.Webhook.Context.Count > 0)
             {
-                var contextStrings = defaultMessageDestination.Webhook.Context.Select(c => $"{{Key:'{JsonSafe(c.Key)}',Value:'{JsonSafe(c.Value)}'}}").ToList();
+                var contextStrings = defaultMessageDestination.Webhook.Context.Select(c => $"{{Key:'{JsonSafe(c.Key?.ToString())}',Value:'{JsonSafe(c.Value?.ToString())}'}}").ToList();
 
                 contextJson = string.Join(",", contextStrings);
             }

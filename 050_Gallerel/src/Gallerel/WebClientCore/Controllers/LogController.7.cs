@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
-using Gallerel.Libraries.Authorization.Extensions;
+using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Model.Api.v4.FlowEventDetails;
 using Gallerel.Libraries.Model.Api.v4.FlowSearch;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
@@ -24,7 +24,7 @@ using Gallerel.WebClientCore.Exceptions;
 using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Models;
-using Gallerel.WebClientCore.Models.EWS;
+using Gallerel.WebClientCore.Models;
 
 /// <summary>
 /// Displays searches results for Log Views.
@@ -44,7 +44,7 @@ public partial class LogController : Controller
     {
         // The same relative URL is both requested and shown as the copyable API link, so any
         // parameter added here also appears in that link.
-        var relativeUrl = $"api/Search/FlowSearch?logViewId={logViewId}&searchJson={Url.Encode(searchJson)}";
+        var relativeUrl = $"api/Search/FlowSearch?logViewId={logViewId}&searchJson={(global::System.Net.WebUtility.UrlEncode(searchJson))}";
 
         if (getServicesByTransportContracts)
         {
@@ -124,7 +124,7 @@ public partial class LogController : Controller
             LogView = logView,
             ActiveSearchFields = new List<SearchFieldConfiguration>(),
             CopyApiUrl = $"{this.GetWebApiBaseUrl()}{relativeUrl}",
-            CopyUrl = $"{this.HttpContext.GetBaseRequestUri()}Log/LogView/{logViewId}?searchJson={Url.Encode(searchJson)}{copyUrlAdditionalData}",
+            CopyUrl = $"{this.HttpContext.GetBaseRequestUri()}Log/LogView/{logViewId}?searchJson={(global::System.Net.WebUtility.UrlEncode(searchJson))}{copyUrlAdditionalData}",
             DisplayGroupSummary = searchData.DisplayGroupSummary,
             GroupCountFilter = searchData.GroupCountFilter,
             GroupHeaderLastEvent = groupHeaderLastEvent,
@@ -144,7 +144,7 @@ public partial class LogController : Controller
         {
             // Started only here, after the other requests, because it is needed only for this
             // column mode.
-            var defaultColumnsTask = this._getDataService.GetDataInApiCollection($"api/LogViews/{logViewId}/DefaultColumns?flowSearchJson={Url.Encode(searchJson)}", cancellationToken: cancellationToken);
+            var defaultColumnsTask = this._getDataService.GetDataInApiCollection($"api/LogViews/{logViewId}/DefaultColumns?flowSearchJson={(global::System.Net.WebUtility.UrlEncode(searchJson))}", cancellationToken: cancellationToken);
 
             // All other LogView Types get Default/Default Columns.
             var columns = await defaultColumnsTask;
@@ -187,15 +187,15 @@ public partial class LogController : Controller
                     {
                         // Locked fields are matched against the view's fields by id; when no match
                         // exists FirstOrDefault adds a null entry to the list.
-                        if (groupByField.DisplayFieldType == Libraries.Model.Config.FilterType.Event)
+                        if (groupByField.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.Event)
                         {
                             viewModel.GroupByField.Add(displayFields.FirstOrDefault(df => df.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.Event && df.EventDetail.EventDetailId == groupByField.EventDetail.EventDetailId));
                         }
-                        else if (groupByField.DisplayFieldType == Libraries.Model.Config.FilterType.SearchField)
+                        else if (groupByField.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.SearchField)
                         {
                             viewModel.GroupByField.Add(displayFields.FirstOrDefault(df => df.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.SearchField && df.SearchField.SearchFieldId == groupByField.SearchField.SearchFieldId));
                         }
-                        else if (groupByField.DisplayFieldType == Libraries.Model.Config.FilterType.Comment)
+                        else if (groupByField.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.Comment)
                         {
                             viewModel.GroupByField.Add(displayFields.FirstOrDefault(df => df.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.Comment && df.EventComment.EventCommentId == groupByField.EventComment.EventCommentId));
                         }
@@ -281,9 +281,9 @@ public partial class LogController : Controller
                         if (link.Rel == "events" && link.Name == "next")
                         {
                             // Store the lazy Search JSON for each element
-                            var queryString = System.Web.HttpUtility.ParseQueryString(link.Href.Query);
+                            var queryString = global::System.Web.HttpUtility.ParseQueryString(link.Href.Query);
                             var searchJsonLocal = queryString["searchJson"];
-                            viewModel.SearchResultLazyGroupBySearchJson.Add(searchJsonLocal.ToAngularAttributeJson());
+                            viewModel.SearchResultLazyGroupBySearchJson.Add(AngularSafeHtml.AttributeJson(searchJsonLocal));
                         }
                     }
                 }

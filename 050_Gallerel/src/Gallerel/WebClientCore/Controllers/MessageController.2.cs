@@ -23,6 +23,7 @@ using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Helpers;
 using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Processes;
+using ProductSecurity = Gallerel.Libraries.Models.Generic.ProductSecurity;
 
 namespace Gallerel.WebClientCore.Controllers;
 

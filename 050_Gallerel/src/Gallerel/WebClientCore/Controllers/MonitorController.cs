@@ -8,7 +8,7 @@ using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Authorization.Policies;
 using Gallerel.Libraries.Model.Config.SystemParameters;
-using Gallerel.Libraries.Model.Security.AccessControl;
+using Gallerel.Libraries.Model;
 using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Filters;

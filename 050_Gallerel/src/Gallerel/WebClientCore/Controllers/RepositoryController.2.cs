@@ -22,7 +22,7 @@ using Newtonsoft.Json.Linq;
 
 using Gallerel.Libraries;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Config.Models;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.AspNetCore.Extensions;
@@ -67,7 +67,7 @@ namespace Gallerel.WebClientCore.Controllers
                     ErrorFromWebClient = false,
                     MessageHtml = $"<i class=\"fas fa-fw fa-do-not-enter text-danger\"></i> You have no access to this page. Permit error: {permitErrorString}; please get in touch with an Administrator for further assistance. <div class=\"mt-4 alert alert-secondary\"><samp ng-non-bindable>{HttpUtility.HtmlEncode(this.HttpContext.Request.Method)} {HttpUtility.HtmlEncode(this.HttpContext.GetRequestUriString())}</samp><div class=\"text-alert-version\">{HtmlExtensions.AssemblyVersion()}</div></div>",
                     Title = "Forbidden",
-                    StatusCode = (int)System.Net.HttpStatusCode.Forbidden,
+                    StatusCode = (int)global::System.Net.HttpStatusCode.Forbidden,
                     ApiUrls = new List<string> { "abc" },
                 };
                 // This returns a full view, while the catch blocks below return partial views.

@@ -24,8 +24,8 @@ using Microsoft.AspNetCore.Authorization;
 using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Models.Generic.ProductSecurity;
 using Gallerel.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
-using Gallerel.WebClientCore.Serialisation;
-using Gallerel.Libraries.Model.Config.Releases;
+using Gallerel.WebClientCore;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Core;
 
 namespace Gallerel.WebClientCore.Controllers
@@ -233,7 +233,7 @@ namespace Gallerel.WebClientCore.Controllers
         {
             // The mode is URL-encoded into the query; with id 7, the default mode and resourceId
             // 3, the path becomes api/Articles/7/Markdown?mode=composed&resourceId=3.
-            var apiCall = $"api/Articles/{id}/Markdown?mode={System.Net.WebUtility.UrlEncode(mode)}";
+            var apiCall = $"api/Articles/{id}/Markdown?mode={(global::System.Net.WebUtility.UrlEncode(mode))}";
             // Each optional id is appended only when it has a value, and resourceId always comes
             // before monitorViewId when both are given.
             if (resourceId.HasValue) apiCall += $"&resourceId={resourceId.Value}";
@@ -255,21 +255,21 @@ namespace Gallerel.WebClientCore.Controllers
         {
             // A snippet loads as an Article entity; nameof(Article) passes the string "Article" as
             // selectedArticle, the same as Template and DocumentProfile do.
-            return await this.GetReadOnlyView<Article>(id, selectedArticle: nameof(Article));
+            return await this.GetReadOnlyView<Article>(id, name: nameof(Article));
         }
 
         [GallerelActivePart(integrationManagerParts: IntegrationManagerLight.C4ModelDiagram)]
         [Authorize(Policy = "Repository_AC:Repository_Articles")]
         public async Task<ViewResult> Template(int id)
         {
-            return await this.GetReadOnlyView<Article>(id, selectedArticle: nameof(Article));
+            return await this.GetReadOnlyView<Article>(id, name: nameof(Article));
         }
 
         [GallerelActivePart(integrationManagerParts: IntegrationManagerLight.C4ModelDiagram)]
         [Authorize(Policy = "Repository_AC:Repository_Articles")]
         public async Task<ViewResult> DocumentProfile(int id)
         {
-            return await this.GetReadOnlyView<Article>(id, selectedArticle: nameof(Article));
+            return await this.GetReadOnlyView<Article>(id, name: nameof(Article));
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace Gallerel.WebClientCore.Controllers
             {
                 // The normalized slug is URL-encoded into the query string, so characters such as
                 // & or spaces can't split or change the query.
-                var data = await _getDataService.GetDataInApiCollection("api/Articles/GetBySlug?slug=" + System.Net.WebUtility.UrlEncode(normalizedSlug), _jSettings);
+                var data = await _getDataService.GetDataInApiCollection("api/Articles/GetBySlug?slug=" + global::System.Net.WebUtility.UrlEncode(normalizedSlug), _jSettings);
                 return data.ToObject<Article>();
             });
 
@@ -358,7 +358,7 @@ namespace Gallerel.WebClientCore.Controllers
         {
             // Map passes nameof(Map), the string "Map", as selectedArticle, while the article
             // detail actions pass "Article".
-            return await this.GetReadOnlyView<Mapify>(id, selectedArticle: nameof(Map));
+            return await this.GetReadOnlyView<Mapify>(id, name: nameof(Map));
         }
         /// <summary>
         /// The gate combines the Mapify and Metrify flags with AnyOf set to true; Domains and

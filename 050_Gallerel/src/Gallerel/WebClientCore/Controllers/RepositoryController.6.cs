@@ -18,15 +18,15 @@ using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Config.SystemParameters;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Api.Collection_Json.Argument;
-using Gallerel.Libraries.Models.Generic.Diagrams;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.AspNetCore.Helpers;
-using Gallerel.WebClientCore.Configurations;
+using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Helpers;
 using Gallerel.WebClientCore.Models.Error;
-using Gallerel.WebClientCore.Models.Messages;
+using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Services;
 using System;
 using System.Collections.Generic;
@@ -393,7 +393,7 @@ namespace Gallerel.WebClientCore.Controllers
             article.ContentType = composition.ContentType;
             article.Content = string.IsNullOrWhiteSpace(composition.Content)
                 ? composition.Content
-                : await composer.ExpandSnippetsAsync(composition.Content, composition.ContentType, documentMacroContext, options);
+                : await composer.ExpandSnippetsAsync(composition.Content, composition.ContentType, documentMacroContext, options, new List<ArticleCompositionIssue>());
         }
 
         /// <summary>

@@ -477,11 +477,11 @@ namespace Gallerel.WebClientCore.Controllers
             // published filter applied.
             if (int.TryParse(token, out var articleId))
             {
-                requestUri = $"api/Articles/{articleId}{ArticleReaderContextQuery(resourceId, monitorViewId, skipPublishedFilter: true)}";
+                requestUri = $"api/Articles/{articleId}{ArticleReaderContextQuery(resourceId, monitorViewId)}";
             }
             else
             {
-                requestUri = $"api/Articles/GetBySlug?slug={WebUtility.UrlEncode(token)}{ArticleReaderContextQuery(resourceId, monitorViewId, skipPublishedFilter: false)}";
+                requestUri = $"api/Articles/GetBySlug?slug={WebUtility.UrlEncode(token)}{ArticleReaderContextQuery(resourceId, monitorViewId)}";
             }
 
             var result = await _getDataService.GetDataInApiCollection(requestUri, _jSettings);

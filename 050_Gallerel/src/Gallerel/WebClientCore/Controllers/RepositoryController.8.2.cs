@@ -15,19 +15,19 @@ using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Core.Interfaces;
 using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Generic;
-using Gallerel.Libraries.Models.Enums;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Services;
-using Gallerel.WebClientCore.ViewModels;
+using Gallerel.WebClientCore.Models;
 
-using Syncfusion.EJ2.Linq;
+using Gallerel.WebClientCore.Controllers;
 
 using WebOptimizer;
 
-using static Gallerel.Libraries.Models.Interfaces.IConfig;
+using static Gallerel.WebClientCore.Controllers.RepositoryController;
 
 namespace Gallerel.WebClientCore.Controllers;
 

@@ -13,10 +13,10 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.OutputCaching;
 
 using Gallerel.Libraries.Authorization;
-using Gallerel.Libraries.Core.Configuration;
-using Gallerel.Libraries.Core.Configuration.Replacement;
+using Gallerel.Libraries.Core;
+using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Generic;
+using Gallerel.Libraries.Model;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Services;
 
@@ -103,7 +103,7 @@ namespace Gallerel.WebClientCore.Controllers
 
                 // Configures the shared ViewBag for the mapped document type. This step is skipped
                 // for non-article types, which leaves their ViewBag untouched.
-                Services.RepositoryService.ConfigureArticleWorkspace(
+                global::Gallerel.WebClientCore.Services.RepositoryService.ConfigureArticleWorkspace(
                     this.ViewBag,
                     workspaceDocumentType);
             }

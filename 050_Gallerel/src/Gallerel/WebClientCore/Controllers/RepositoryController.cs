@@ -120,10 +120,10 @@ namespace Gallerel.WebClientCore.Controllers
                 var exception = new Exception("The requested item was not found.");
                 var errorModel = ErrorHelper.CreateError404ViewModel(
                     exception: exception,
-                    fromWebClient: true,
+                    useLayout: true,
                     title: "Not found",
                     new List<string>(),
-                    msg: exception.Message);
+                    message: exception.Message);
 
                 errorResult = View("Error/404", errorModel);
             }

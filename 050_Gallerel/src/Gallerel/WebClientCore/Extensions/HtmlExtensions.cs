@@ -8,6 +8,7 @@
  * structure and access while the browser fills in the values. Article content runs through token
  * resolution, document macros and sanitizing, or through the Markdown converter.
  */
+using LazyCache;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -1742,7 +1743,7 @@ public static class HtmlExtensions
         { C4BoundaryType.SystemInstall, "far fa-fw fa-square" },
         { C4BoundaryType.Domain, "far fa-fw fa-square" },
         { C4BoundaryType.Environment, "far fa-fw fa-square" },
-        { C4BoundaryType.Deployment, "far fa-fw fa-square" },
+        // C4BoundaryType.Deployment is DeploymentNode = 5 in 018, the RestrictedBoundaryType key below.
         { RestrictedBoundaryType, "far fa-fw fa-building-lock" }
     };
 
@@ -1856,7 +1857,7 @@ public static class HtmlExtensions
     /// Only the numeric direction is emitted. directionHelper.getIcon in the page's Angular scope
     /// turns it into icon HTML through ng-bind-html.
     /// </summary>
-    internal static string GetDirectionIcon(Direction direction)
+    internal static string GetDirectionIcon(this Direction direction)
     {
         var sb = new StringBuilder();
         sb.Append(
@@ -2151,6 +2152,14 @@ public static class HtmlExtensions
     {
         return str.Substring(0, 1).ToUpperInvariant() + str.Substring(1);
     }
+
+    /// <summary>NameViewEditUrl whose Created/Changed badges follow the sort of table sortBy; showNgSortBy false leaves them out.</summary>
+    public static HtmlString NameViewEditUrl(this IHtmlHelper helper, IUrlHelper url, Settings settings, PermissionObjectTypes permission, string angularItem, string sortBy, bool showNgSortBy) =>
+        helper.NameViewEditUrl(url, settings, permission, angularItem, ngTable: sortBy, includeChangedCreated: showNgSortBy);
+
+    /// <summary>NameViewEditUrl plus searchableText in a hidden span, so the table's text filter also finds it.</summary>
+    public static HtmlString NameViewEditUrl(this IHtmlHelper helper, IUrlHelper url, Settings settings, PermissionObjectTypes permission, string angularItem, string angularId, string angularName, string searchableText, bool includeChangedCreated = true) =>
+        new(helper.NameViewEditUrl(url, settings, permission, angularItem, angularId, angularName, includeChangedCreated: includeChangedCreated) + $"<span class='d-none'>{searchableText}</span>");
 
     /// <summary>
     /// Indentation of Artifact Renaming and Name!

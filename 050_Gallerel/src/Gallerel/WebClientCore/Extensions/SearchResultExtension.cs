@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Model;
-using Gallerel.Libraries.Model.Api.v4.Entity;
+using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Api.v4.FlowEventDetails;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
@@ -210,7 +210,7 @@ namespace Gallerel.WebClientCore.Extensions
 		}
 
 
-		internal static string GetProcessingStateIcon(Gallerel.Libraries.Model.Log.ProcessingState processingState)
+		internal static string GetProcessingStateIcon(this Gallerel.Libraries.Model.Log.ProcessingState processingState)
 		{
 			return $"<div class=\"d-inline\" ng-bind-html=\"processingStateHelper.getIcon({(int)processingState})\"></div>";
 		}
@@ -732,7 +732,7 @@ namespace Gallerel.WebClientCore.Extensions
 			return false;
 		}
 
-		internal static String MsToSec(Int32 miliseconds, Boolean addTitle)
+		internal static String MsToSec(this Int32 miliseconds, Boolean addTitle)
 		{
 			var returnValue = String.Empty;
 
@@ -754,7 +754,9 @@ namespace Gallerel.WebClientCore.Extensions
 			return returnValue;
 		}
 
-		internal static String SizeToTGMK(Int64 size, Boolean addTitle)
+		internal static String SizeToTGMK(this Int32 size, Boolean addTitle) => SizeToTGMK((Int64)size, addTitle);
+
+		internal static String SizeToTGMK(this Int64 size, Boolean addTitle)
 		{
 			var returnValue = String.Empty;
 
@@ -825,7 +827,7 @@ namespace Gallerel.WebClientCore.Extensions
 
 			if (customvalue.ValueType.CustomFieldTypeId.GetValueOrDefault() == (int)CustomFieldTypeId.File)
 			{
-				link = IUrlHelper.Action("File", "CustomValues", new { customValueId = customvalue.CustomValueId.Value } );
+				link = Microsoft.AspNetCore.Mvc.UrlHelperExtensions.Action(IUrlHelper, "File", "CustomValues", new { customValueId = customvalue.CustomValueId.Value } );
 
 				if (customvalue.IsContentTypeWebSafeImage())
 				{

@@ -29,14 +29,14 @@ namespace Gallerel.WebClientCore.Filters
         }
 
         [Obsolete("Please use the 2025 next-gen licensing model and Gallerel.WebClientCore.Helpers.GallerelFeatures type")]
-        public GallerelActivePartAttribute(IntegrationManagerLight productPart) : this()
+        public GallerelActivePartAttribute(IntegrationManagerLight integrationManagerParts) : this()
         {
-            this.productPartOld = productPart;
+            this.productPartOld = integrationManagerParts;
         }
 
-        public GallerelActivePartAttribute(GallerelFeatures productPart) : this()
+        public GallerelActivePartAttribute(GallerelFeatures integrationManagerParts) : this()
         {
-            this.productPart = productPart;
+            this.productPart = integrationManagerParts;
         }
 
         /// <summary>

@@ -20,6 +20,7 @@ using Gallerel.Libraries.Authorization.Services;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
+using Permissions = Gallerel.Libraries.Model.Config.Permissions;
 
 namespace Gallerel.WebClientCore.Helpers
 {
@@ -212,6 +213,12 @@ namespace Gallerel.WebClientCore.Helpers
             }
 
             if (light.HasFlag(IntegrationManagerLight.MonitorView) && this.IsEnabled(GallerelFeatures.Monitor) == false)
+            {
+                return false;
+            }
+
+            // BizTalk (Integrations) is a sub-bit of Repository no check below catches; it needs its own part.
+            if (light == IntegrationManagerLight.BizTalk && !this.activeParts.ContainsKey("BizTalk"))
             {
                 return false;
             }

@@ -1,4 +1,4 @@
-using Gallerel.Libraries.Core.Misc;
+using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Config.Types;
 using Gallerel.Libraries.Model.Config;

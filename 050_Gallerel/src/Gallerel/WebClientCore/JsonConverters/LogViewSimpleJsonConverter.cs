@@ -40,7 +40,7 @@ public class LogViewSimpleJsonConverter : JsonConverter
       writer.WriteStartArray();
 
       // Every element is cast to ArticleTag, so any other element type throws here.
-      foreach (ArticleTag tag in logView.Tags)
+      foreach (Tag tag in logView.Tags)
       {
         tagConverter.WriteJson(writer, tag, serializer);
       }

@@ -169,7 +169,7 @@ namespace Gallerel.WebClientCore.Models
                     {
                         Id = item.Value.Id - 1,
                         Group = item.Value.Group,
-                        Content = item.Value.Start.Subtract(last.Start).Floor(_Precision: 1).ToReadableString(),
+                        Content = item.Value.Start.Subtract(last.Start).Floor(precision: 1).ToReadableString(),
                         Start = last.Start,
                         End = item.Value.Start,
                         ClassName = "inactive-time small",
@@ -405,7 +405,7 @@ namespace Gallerel.WebClientCore.Models
                 // Remove some parts of the displaytext, when using as Header.
                 if (!isTitle)
                 {
-                    duration = duration.Floor(_Precision: 1);
+                    duration = duration.Floor(precision: 1);
                 }
 
                 return duration.ToReadableString(0, TimeSpans.DisplayFormat.Display);
@@ -436,7 +436,7 @@ namespace Gallerel.WebClientCore.Models
                 // Remove some parts of the displaytext, when using as Header.
                 if (!isTitle)
                 {
-                    duration = duration.Floor(_Precision: 1);
+                    duration = duration.Floor(precision: 1);
                 }
 
                 return new HtmlString(duration.ToReadableString(0, TimeSpans.DisplayFormat.Display));
@@ -570,7 +570,7 @@ namespace Gallerel.WebClientCore.Models
                     }
 
                     columnValue = System.Web.HttpUtility.HtmlDecode(
-                        firstEvent.PrintSearchFieldValues(_SearchField: column.SearchField, _SearchResultMaxLength: 10, _InnerSeparator: " | ").ToString()
+                        firstEvent.PrintSearchFieldValues(searchField: column.SearchField, maxStringLength: 10, valueDivider: " | ").ToString()
                         );
                 }
                 else if (column.DisplayFieldType == DisplayFieldType.StandardField)
@@ -642,11 +642,11 @@ namespace Gallerel.WebClientCore.Models
                             }
                             else if (column.EventDetail.Name == nameof(FlowSearchResultEvent.ProcessingTime))
                             {
-                                columnValue = firstEvent.ProcessingTime.HasValue ? firstEvent.ProcessingTime.Value.MsToSec(returnAsShortString: true) : "N/A";
+                                columnValue = firstEvent.ProcessingTime.HasValue ? firstEvent.ProcessingTime.Value.MsToSec(false) : "N/A";
                             }
                             else if (column.EventDetail.Name == nameof(FlowSearchResultEvent.Size))
                             {
-                                columnValue = firstEvent.Size.HasValue ? firstEvent.Size.Value.SizeToTGMK() : "N/A";
+                                columnValue = firstEvent.Size.HasValue ? firstEvent.Size.Value.SizeToTGMK(false) : "N/A";
                             }
                             else if (column.EventDetail.Name == "EndPointName")
                             {
@@ -681,7 +681,7 @@ namespace Gallerel.WebClientCore.Models
                     }
 
                     columnValue = System.Web.HttpUtility.HtmlDecode(
-                        firstEvent.PrintEventComments(_EventComment: column.EventComment, _CommentResultMaxLength: 10, _InnerSeparator: " | ").ToString()
+                        firstEvent.PrintEventComments(eventComment: column.EventComment, maxStringLength: 10, valueDivider: " | ").ToString()
                         );
                 }
 

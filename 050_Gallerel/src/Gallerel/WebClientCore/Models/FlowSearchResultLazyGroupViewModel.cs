@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Html;
 
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Model.Api.v4;
+using FlowSearchResult = Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Helpers;
@@ -156,13 +157,13 @@ namespace Gallerel.WebClientCore.Models
 
                         var isSpecialCase = false;
 
-                        if (this.GroupByField[i].DisplayFieldType == Config.DisplayFieldType.EventMetadataType)
+                        if (this.GroupByField[i].DisplayFieldType == Libraries.Model.Config.DisplayFieldType.EventMetadataType)
                         {
                             if (this.GroupByField[i].EventDetail.Name == "ProcessingState")
                             {
                                 // Enum.TryParse accepts an enum name or a numeric string. A value
                                 // that fails to parse falls through to plain encoded text.
-                                var isPSValid = Enum.TryParse(this.Group.Values[i], out Log.ProcessingState processingState);
+                                var isPSValid = Enum.TryParse(this.Group.Values[i], out Libraries.Model.Log.ProcessingState processingState);
 
                                 if (isPSValid)
                                 {
@@ -227,11 +228,11 @@ namespace Gallerel.WebClientCore.Models
 
                     var isSpecialCase = false;
 
-                    if (field.DisplayFieldType == Config.DisplayFieldType.EventMetadataType)
+                    if (field.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.EventMetadataType)
                     {
                         if (field.EventDetail.Name == "ProcessingState")
                         {
-                            var isPSValid = Enum.TryParse(this.Group.Values[fieldIndex], out Log.ProcessingState processingState);
+                            var isPSValid = Enum.TryParse(this.Group.Values[fieldIndex], out Libraries.Model.Log.ProcessingState processingState);
 
                             if (isPSValid)
                             {
@@ -244,7 +245,7 @@ namespace Gallerel.WebClientCore.Models
 
                                 value +=
                                     asText
-                                        ? $"{psLabel}: {processingState.GetProcessingStateText()}"
+                                        ? $"{psLabel}: {NameHelper.GetProcessingStateText(processingState)}"
                                         : $"{AngularSafeHtml.NonBindable(psLabel)} <span class=\"badge badge-secondary\">=</span> {processingState.GetProcessingStateIcon()}";
                             }
                         }
@@ -260,7 +261,7 @@ namespace Gallerel.WebClientCore.Models
 
                                 value +=
                                     asText
-                                        ? $"{directionLabel}: {direction.GetDirectionText()}"
+                                        ? $"{directionLabel}: {NameHelper.GetDirectionText(direction)}"
                                         : $"{AngularSafeHtml.NonBindable(directionLabel)} <span class=\"badge badge-secondary\">=</span> {direction.GetDirectionIcon()}";
 
                             }
@@ -277,15 +278,15 @@ namespace Gallerel.WebClientCore.Models
                         // evaluates both operands, which has no side effects here.
                         if (string.IsNullOrWhiteSpace(field.ArtifactRenaming) | realNames)
                         {
-                            if (field.DisplayFieldType == Config.DisplayFieldType.EventMetadataType)
+                            if (field.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.EventMetadataType)
                             {
                                 prefix += System.Web.HttpUtility.HtmlEncode(field.EventDetail.DisplayName);
                             }
-                            else if (field.DisplayFieldType == Config.DisplayFieldType.SearchDimensionType)
+                            else if (field.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.SearchDimensionType)
                             {
                                 prefix += System.Web.HttpUtility.HtmlEncode(field.SearchField.Name);
                             }
-                            else if (field.DisplayFieldType == Config.DisplayFieldType.EventCommentType)
+                            else if (field.DisplayFieldType == Libraries.Model.Config.DisplayFieldType.EventCommentType)
                             {
                                 prefix += System.Web.HttpUtility.HtmlEncode(field.EventComment.DisplayName);
                             }

@@ -4,6 +4,7 @@
  * mode, collapsed display and lazy group loading.
  */
 using Gallerel.Libraries.Model.Api.v4;
+using FlowSearchResult = Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Log;
 using Gallerel.WebClientCore.Extensions;

@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Model.Api.v4;
+using FlowSearchResult = Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Log.Search;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
@@ -295,7 +296,7 @@ namespace Gallerel.WebClientCore.Models
                 serializer.Serialize(jsonWriter, objectToSerialize);
             }
 
-            return sb.ToString().AttributeJson();
+            return AngularSafeHtml.AttributeJson(sb.ToString());
         }
 
         /// <summary>

@@ -247,7 +247,7 @@ namespace Gallerel.WebClientCore.Processes
             markdown = ResolveNdfTokens(markdown, pathBase);
             markdown = ResolveNdaTokens(markdown, pathBase);
             markdown = ResolveNdxTokens(markdown, pathBase);
-            markdown = DocumentMacroRegistry.ResolveDocumentMacros(markdown, documentMacroContext, keepUnresolvedContextMacros);
+            markdown = DocumentMacroRegistry.ResolveDocumentMacros(markdown, documentMacroContext, keepUnresolvedContextMacros, new List<ArticleCompositionIssue>());
             markdown = NormalizeImageSizeModifiers(markdown);
             markdown = NormalizeMermaidContainers(markdown);
 

@@ -24,7 +24,7 @@ using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Api.v5;
 using Gallerel.Libraries.Model.Config;
-using Gallerel.Libraries.Model.Config.Enums;
+using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Config.Types;

@@ -60,7 +60,7 @@ namespace Gallerel.WebClientCore.Models.Error
         {
             if (!string.IsNullOrWhiteSpace(Title))
             {
-                return new HtmlString(KeepPlainTags(Title.Attribute()));
+                return new HtmlString(KeepPlainTags(AngularSafeHtml.Attribute(Title)));
             }
 
             return new HtmlString(defaultTitle);
@@ -82,7 +82,7 @@ namespace Gallerel.WebClientCore.Models.Error
                 // Encoding turns the inserted tags into entity text, and KeepPlainTags turns them
                 // back, along with any allow-listed tags already in the message. Other markup
                 // stays encoded. The result then passes through NonBindable.
-                return new HtmlString(KeepPlainTags(HttpUtility.HtmlEncode(CheckClientError)).NonBindable());
+                return new HtmlString(AngularSafeHtml.NonBindable(KeepPlainTags(HttpUtility.HtmlEncode(CheckClientError))));
             }
 
             // When neither message is set, the default goes out raw.

@@ -4,9 +4,9 @@
  * item at 0,0 is sent without coordinates.
  */
 using Microsoft.AspNetCore.Html;
-using Gallerel.WebClientCore.Authentication;
+using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Extensions;
-using Gallerel.WebClientCore.Models.Security;
+using Gallerel.WebClientCore.Models;
 using Newtonsoft.Json;
 using System;
 

@@ -3,9 +3,9 @@
  * Width and height go out as w and h and are left out when 0.
  */
 using Microsoft.AspNetCore.Html;
-using Gallerel.WebClientCore.Authentication;
+using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Extensions;
-using Gallerel.WebClientCore.Models.Security;
+using Gallerel.WebClientCore.Models;
 using Newtonsoft.Json;
 
 namespace Gallerel.WebClientCore.Models.Landscape

@@ -2,9 +2,9 @@
  * Node shape on the landscape diagram that names its group and its display type.
  */
 using Microsoft.AspNetCore.Html;
-using Gallerel.WebClientCore.Authentication;
+using Gallerel.WebClientCore;
 using Gallerel.WebClientCore.Extensions;
-using Gallerel.WebClientCore.Models.Security;
+using Gallerel.WebClientCore.Models;
 using Newtonsoft.Json;
 
 namespace Gallerel.WebClientCore.Models.Landscape

@@ -2,7 +2,7 @@
  * Edit modal for finding related items, where BPMs are shown by default.
  */
 using Gallerel.WebClientCore.Models.Modals.Contracts;
-using Gallerel.WebClientCore.Models.Security;
+using Gallerel.WebClientCore.Models;
 
 namespace Gallerel.WebClientCore.Models.Modals
 {

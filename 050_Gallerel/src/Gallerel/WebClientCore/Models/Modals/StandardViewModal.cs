@@ -2,7 +2,7 @@
  * Edit modal used for viewing, which adds nothing to EditModal.
  */
 using Gallerel.WebClientCore.Models.Modals.Contracts;
-using Gallerel.WebClientCore.Models.Security;
+using Gallerel.WebClientCore.Models;
 
 namespace Gallerel.WebClientCore.Models.Modals
 {

@@ -4,7 +4,7 @@
  * default. StartLoading decides whether the area starts hidden.
  */
 using Microsoft.AspNetCore.Html;
-using Gallerel.Libraries.Authorization.Exceptions;
+using Gallerel.Libraries.Authorization;
 using System.Linq;
 
 namespace Gallerel.WebClientCore.Models.Panels

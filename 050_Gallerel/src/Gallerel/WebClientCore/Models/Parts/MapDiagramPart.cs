@@ -31,7 +31,6 @@ internal sealed class MapDiagramPart : BasePart
 
     public bool CanCreateMaps { get; set; }
 
-    public string? CreateMapUrl { get; set; }
 
     public string NgManager { get; set; } = "null";
 

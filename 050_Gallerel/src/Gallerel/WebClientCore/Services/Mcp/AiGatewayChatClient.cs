@@ -148,6 +148,20 @@ public sealed partial class AiGatewayChatClient : IChatClient, IDisposable
         // client must never dispose of it (MoR-127).
     }
 
+    /// <summary>
+    /// Refuses options the gateway request cannot carry (it sends messages and tools only), so
+    /// none is dropped without notice.
+    /// </summary>
+    private static void EnsureSupported(ChatOptions options)
+    {
+        if (options.ResponseFormat is not null || options.Temperature is not null || options.TopP is not null
+            || options.TopK is not null || options.MaxOutputTokens is not null || options.Seed is not null
+            || options.FrequencyPenalty is not null || options.PresencePenalty is not null || options.StopSequences is { Count: > 0 })
+        {
+            throw new NotSupportedException("The AI gateway takes messages and tools only; sampling, stop and response-format options are not sent.");
+        }
+    }
+
     /// <summary>The gateway request a chat request becomes.</summary>
     public static AiGatewayChatRequest ToRequest(IEnumerable<ChatMessage> messages, ChatOptions? options)
     {

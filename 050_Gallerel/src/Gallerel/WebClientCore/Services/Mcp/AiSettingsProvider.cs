@@ -204,7 +204,7 @@ public sealed class AiSettingsProvider : IAiSettingsProvider
     /// <summary>Sends a request to the Web API as the signed-in user.</summary>
     private Task<HttpResponseMessage> SendAsync(AssistantCaller caller, Func<HttpRequestMessage> request, CancellationToken ct)
     {
-        return webApi.SendAsync(caller, request, AssistantWebApiClient, cancellationToken: ct);
+        return webApi.SendAsync(caller, request, AssistantWebApiClient, HttpCompletionOption.ResponseContentRead, ct);
     }
 
     /// <summary>The message of the Web API error response, or null when the body has none.</summary>

@@ -5,6 +5,11 @@ using OllamaSharp;
 namespace Gallerel.WebClientCore.Services.Mcp;
 
 /// <summary>
+/// A configured chat client plus the reason it could not be built when it does not exist.
+/// </summary>
+public sealed record ChatClientBuild(IChatClient? Client, string? Problem);
+
+/// <summary>
 /// Builds a chat client from the stored AI settings.
 /// </summary>
 public sealed class ChatClientFactory : IChatClientFactory

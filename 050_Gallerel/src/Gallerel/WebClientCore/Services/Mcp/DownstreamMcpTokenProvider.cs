@@ -7,6 +7,7 @@
  * logged and thrown.
  */
 using System.Text.Json.Serialization;
+using LazyCache;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.Options;
 using Gallerel.Libraries.AspNetCore.SettingsModels;

@@ -11,11 +11,6 @@ using ModelContextProtocol;
 namespace Gallerel.WebClientCore.Services.Mcp;
 
 /// <summary>
-/// A configured chat client plus the reason it could not be built when it does not exist.
-/// </summary>
-public sealed record ChatClientBuild(IChatClient? Client, string? Problem);
-
-/// <summary>
 /// Failure codes for a tool call that could not reach the MCP server. Kept apart from tool results so a webpage can be
 /// told <i>why</i> nothing came back instead of receiving empty content.
 /// </summary>

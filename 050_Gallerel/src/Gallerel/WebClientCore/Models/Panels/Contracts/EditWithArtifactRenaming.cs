@@ -2,7 +2,7 @@
  * Panel base with a JS manager, a remove action and an artifact renaming switch.
  */
 using Microsoft.AspNetCore.Html;
-using Gallerel.Libraries.Model.Repositories;
+using Gallerel.Libraries.Model;
 
 namespace Gallerel.WebClientCore.Models.Panels.Contracts
 {

@@ -129,6 +129,31 @@ namespace Gallerel.WebClientCore.Models.Parts.Tables
             return actions;
         }
 
+        /// <summary>The documentation list's form: hardDeleteShipProtected false leaves the Permanently Delete entry unguarded.</summary>
+        public static List<WithSelectedAction> BatchDeleteRestore(string batch, string hardDeleteModalId, bool hardDeleteShipProtected, string shipProtectedReason, string deleteLabel = "Delete", string restoreLabel = "Restore")
+        {
+            var actions = BatchDeleteRestore(batch, deleteLabel, restoreLabel, hardDeleteModalId, true, shipProtectedReason);
+            if (!hardDeleteShipProtected && !string.IsNullOrEmpty(hardDeleteModalId))
+                actions[^1] = BatchDeleteRestore(batch, deleteLabel, restoreLabel, hardDeleteModalId)[^1];
+            return actions;
+        }
+
+        /// <summary>Restore and Delete, plus Permanently Delete through the scope object hardDeleteNgClick names.</summary>
+        public static List<WithSelectedAction> BatchDeleteRestore(string batch, string hardDeleteNgClick) => BatchDeleteRestore(batch, "Delete", "Restore", hardDeleteNgClick);
+
+        /// <summary>lockBuiltIn with lockedReason guards every entry: blocked items stay visible, disabled, with the reason.</summary>
+        public static List<WithSelectedAction> BatchDeleteRestore(string batch, string deleteLabel, string restoreLabel, string hardDelete, string lockedReason, bool lockBuiltIn) =>
+            BatchDeleteRestore(batch, deleteLabel, restoreLabel, hardDelete, true, lockBuiltIn ? lockedReason : null);
+
+        /// <summary>hardDeleteCount false drops the live count from the Permanently Delete label.</summary>
+        public static List<WithSelectedAction> BatchDeleteRestore(string ngModel, string deleteText, string restoreText, bool hardDeleteCount, string confirmAction)
+        {
+            var actions = BatchDeleteRestore(ngModel, deleteText, restoreText, confirmAction);
+            if (!hardDeleteCount && !string.IsNullOrEmpty(confirmAction))
+                actions[^1].Label = "Permanently Delete";
+            return actions;
+        }
+
         /// <summary>
         /// Goes into the Shared group, so Sections places it after any Own actions; its NgShow is
         /// empty, so the first section then always shows.

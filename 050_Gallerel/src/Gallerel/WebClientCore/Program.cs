@@ -1,0 +1,56 @@
+// Start of the web client: service defaults, sign-in (075), policies, the Web API client and the
+// part's own registrations; MVC views, Blazor components and the assistant's SignalR hub.
+using Gallerel.Libraries.AspNetCore.SettingsModels;
+using Gallerel.Libraries.Authorization.Authentication.Extensions;
+using Gallerel.Libraries.Authorization.Authentication.HttpHandlers;
+using Gallerel.ServiceDefaults.Constants;
+using Gallerel.WebClientCore.Authorization;
+using Gallerel.WebClientCore.Controllers;
+using Gallerel.WebClientCore.DependencyInjection;
+using Gallerel.WebClientCore.Hubs;
+using Gallerel.WebClientCore.Services;
+using Gallerel.WebClientCore.SettingsModel;
+
+var builder = WebApplication.CreateBuilder(args);
+
+builder.AddServiceDefaults();
+builder.Services.Configure<AuthenticationSettingsModel>(builder.Configuration.GetSection("Authentication"));
+builder.Services.Configure<ServicesSettingsModel>(builder.Configuration);
+builder.Services.Configure<BrandingSettingsModel>(builder.Configuration.GetSection("Branding"));
+builder.Services.Configure<McpSettingsModel>(builder.Configuration.GetSection("Mcp"));
+builder.Services.AddHttpContextAccessor();
+
+builder.AddWebClientAuthentication();
+builder.AddGallerelAuthorization();
+
+// "WebApiClient": the Web API at services:gallerel-webapicore:http:0 (service discovery), with the
+// user's token when an identity provider signs in, else the process's Windows credentials.
+var webApiClient = builder.Services.AddHttpClient("WebApiClient", client => client.BaseAddress = ProjectConstants.WebApiCore.BaseAddressUri);
+if (string.IsNullOrWhiteSpace(builder.Configuration["services:identity-provider-discovery-endpoint:http:0"]))
+    webApiClient.ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler { UseDefaultCredentials = true, UseProxy = false });
+else
+    webApiClient.AddHttpMessageHandler<BearerTokenHandler>();
+builder.Services.AddTransient<BearerTokenHandler>();
+
+builder.AddGallerelWebClientCoreServices();
+builder.Services.AddScoped<DownloadHandler>();
+builder.Services.AddScoped<ArticleSecurityPolicyService>();
+builder.AddMcpChatServices();
+builder.AddWebOptimizer();
+builder.Services.AddControllersWithViews().AddNewtonsoftJson();
+builder.Services.AddServerSideBlazor();
+
+var app = builder.Build();
+
+app.UseWebOptimizer();
+app.UseStaticFiles();
+app.UseRouting();
+app.UseAuthentication();
+app.UseAuthorization();
+
+app.MapDefaultEndpoints();
+app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+app.MapBlazorHub();
+app.MapHub<McpChatHub>("/hubs/mcpchat");
+
+app.Run();

@@ -1,0 +1,110 @@
+using System.Net;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Abstractions;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.DependencyInjection;
+using Gallerel.WebClientCore.DependencyInjection;
+using Gallerel.WebClientCore.Filters;
+using Gallerel.WebClientCore.Helpers;
+
+namespace Gallerel.Tests.WebClient;
+
+public class WebClientJobTests
+{
+    [Fact]
+    public async Task SignIn_AsConfigured_ChallengesWithNegotiate()
+    {
+        using var host = new WebClientHost(signedIn: false);
+        var response = await host.CreateClient().GetAsync("/");
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        Assert.Contains("Negotiate", response.Headers.WwwAuthenticate.ToString());
+    }
+
+    [Fact]
+    public async Task Dashboard_RendersForSignedInUser()
+    {
+        using var host = new WebClientHost();
+        var html = await host.CreateClient().GetStringAsync("/");
+        Assert.Contains("<title>Dashboard - Gallerel</title>", html);
+        Assert.Contains("GET /api/settings", host.Calls);
+    }
+
+    [Fact]
+    public async Task LogSearch_GoesToTheWebApiAndBack()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/Search/FlowSearch"] = (200, WebClientHost.Item("""{"LogViewId":1,"Count":2}"""));
+        var json = await host.CreateClient().GetStringAsync("/api/Search/FlowSearch?logViewId=1&searchJson=%7B%7D");
+        Assert.Contains("\"Count\":2", json);
+        Assert.Contains("GET /api/Search/FlowSearch?logViewId=1&searchJson=%7B%7D", host.Calls);
+    }
+
+    [Fact]
+    public async Task LicenceRefusal_FromTheWebApi_IsPassedOn()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/MonitorViews/7"] = (426, WebClientHost.Error(426, "The product key has expired"));
+        var response = await host.CreateClient().GetAsync("/api/MonitorViews/7");
+        Assert.Equal((HttpStatusCode)426, response.StatusCode);
+        Assert.Contains("The product key has expired", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task MessageView_ShowsTheEventTheWebApiReturned()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders"}"""));
+        host.Answers["/api/Search/FlowEvent"] = (200, WebClientHost.Item("""{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFields":[],"Comments":[],"Integrations":[],"Services":[]}"""));
+        var html = await host.CreateClient().GetStringAsync("/Log/FlowEvent?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1");
+        Assert.Contains("Order 4711 received", html);
+        Assert.Contains(host.Calls, c => c.StartsWith("GET /api/Search/FlowEvent?logViewId=1&eventId=00000000-0000-0000-0000-000000000001"));
+    }
+
+    [Theory]
+    [InlineData("/Log/LogView/1", "Could not find Log View matching the provided id: 1")]
+    [InlineData("/Monitor/MonitorView/1", "Page Not Found")]
+    public async Task LogAndMonitorViews_ShowWhatTheWebApiAnswered(string path, string shown)
+    {
+        using var host = new WebClientHost(); // the stand-in answers with empty collections
+        Assert.Contains(shown, await host.CreateClient().GetStringAsync(path));
+        Assert.Contains(host.Calls, c => c.StartsWith(path.StartsWith("/Log") ? "GET /api/LogViews/1" : "GET /api/MonitorViews/1", StringComparison.OrdinalIgnoreCase));
+    }
+
+    [Theory]
+    [InlineData("/Admin", "Admin - Gallerel")]
+    [InlineData("/Admin/ManageLicense", "Manage License - Gallerel")]
+    public async Task AdministrationPages_Render(string path, string title)
+    {
+        using var host = new WebClientHost();
+        Assert.Contains($"<title>{title}</title>", await host.CreateClient().GetStringAsync(path));
+    }
+
+    [Fact]
+    public void UnlicensedPart_RedirectsToUpgradeRequired()
+    {
+        var services = new ServiceCollection().AddSingleton(new DependencyInjectionExtensions.ActivePartsSettings
+        {
+            Helper = new GallerelFeaturesHelper(WebClientHost.Items("""{"Key":"Log","Value":1}"""))
+        }).BuildServiceProvider();
+        var http = new DefaultHttpContext { RequestServices = services };
+        var context = new ActionExecutingContext(new ActionContext(http, new RouteData(), new ActionDescriptor()), [], new Dictionary<string, object?>(), new object());
+
+        new GallerelActivePartAttribute(GallerelFeatures.Mapify).OnActionExecuting(context);
+        Assert.StartsWith("/Error/Index?statusCode=426", Assert.IsType<RedirectResult>(context.Result).Url);
+
+        context.Result = null;
+        new GallerelActivePartAttribute(GallerelFeatures.Log).OnActionExecuting(context);
+        Assert.Null(context.Result);
+    }
+
+    [Fact]
+    public void ActiveParts_FromWebApi_DecideEachFeature()
+    {
+        var parts = new GallerelFeaturesHelper(WebClientHost.Items("""{"Key":"Log","Value":1}""", """{"Key":"Monitor","Value":1}"""));
+        Assert.True(parts.IsEnabled(GallerelFeatures.Log | GallerelFeatures.Monitor));
+        Assert.False(parts.IsEnabled(GallerelFeatures.Log | GallerelFeatures.BPM));
+        Assert.True(parts.IsAnyEnabled(GallerelFeatures.Log | GallerelFeatures.BPM));
+    }
+}
