@@ -9,7 +9,7 @@ public class ViewsTests
     [Fact]
     public void EveryBuiltView_IsRegisteredUnderItsPath()
     {
-        var assembly = typeof(Program).Assembly;
+        var assembly = typeof(Gallerel.WebClientCore.Controllers.HomeController).Assembly;
         var items = new RazorCompiledItemLoader().LoadItems(assembly);
         var views = assembly.GetTypes().Where(t => t.Namespace == "AspNetCoreGeneratedDocument" && typeof(RazorPageBase).IsAssignableFrom(t));
 
