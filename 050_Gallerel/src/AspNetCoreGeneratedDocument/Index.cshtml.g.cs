@@ -30,7 +30,7 @@ namespace AspNetCoreGeneratedDocument
                 {RepositoryTypes.MessageType, "A Message Type describes the message exchange format for structure and content"},
                 {RepositoryTypes.EndPoint, "All messages arrive at or leave a Service via one communication End Point"},
                 {RepositoryTypes.Map, "Maps are used to render overviews of your entire Gallerel installation."},
-                {RepositoryTypes.BAM, "BPMs link services and log events"},
+                {RepositoryTypes.BPM, "BPMs link services and log events"},
                 {RepositoryTypes.Domain, "Domains are organizational boundaries: lanes in BPMs, boundaries in C4 diagrams"},
                 {RepositoryTypes.C4Diagram, "C4 Diagrams let you visualise and explore your integration landscape as interactive C4 architecture models"},
                 {RepositoryTypes.Group, "Link selected entities to act as a coordinated whole"}
@@ -44,7 +44,7 @@ namespace AspNetCoreGeneratedDocument
                 {RepositoryTypes.MessageType, PermissionObjectTypes.ModifyRepositoryMessageTypes},
                 {RepositoryTypes.EndPoint, PermissionObjectTypes.ModifyRepositoryEndpoints},
                 {RepositoryTypes.Map, PermissionObjectTypes.ModifyMaps},
-                {RepositoryTypes.BAM, PermissionObjectTypes.ModifyBAM},
+                {RepositoryTypes.BPM, PermissionObjectTypes.ModifyBAM},
                 {RepositoryTypes.Domain, PermissionObjectTypes.ModifyDomains},
                 {RepositoryTypes.C4Diagram, PermissionObjectTypes.ModifyC4Diagrams},
                 {RepositoryTypes.Group, PermissionObjectTypes.ModifyGroups}

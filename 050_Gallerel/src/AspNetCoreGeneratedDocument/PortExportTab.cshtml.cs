@@ -69,7 +69,7 @@ using Gallerel.Libraries.Authorization.Policies;
 #line 15 "/build/src/Gallerel.WebClientCore/Views/Shared/Admin/Port/Tabs/PortExportTab.cshtml"
              foreach (var part in Html!.OrderedActiveParts(_scopedSettings.Settings))
             {
-                if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.Integrations)
+                if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.Integration)
                 {
 
 #line default
@@ -90,7 +90,7 @@ WriteAttributeValue("", 519, Url.Action("Index", "Export", new { parcelType = Ga
 #nullable restore
 #line 19 "/build/src/Gallerel.WebClientCore/Views/Shared/Admin/Port/Tabs/PortExportTab.cshtml"
                 }
-                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.Services)
+                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.Service)
                 {
 
 #line default
@@ -111,7 +111,7 @@ WriteAttributeValue("", 895, Url.Action("Index", "Export", new { parcelType = Ga
 #nullable restore
 #line 22 "/build/src/Gallerel.WebClientCore/Views/Shared/Admin/Port/Tabs/PortExportTab.cshtml"
                 }
-                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.Contracts)
+                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.Contract)
                 {
 
 #line default
@@ -132,7 +132,7 @@ WriteAttributeValue("", 1256, Url.Action("Index", "Export", new { parcelType = G
 #nullable restore
 #line 25 "/build/src/Gallerel.WebClientCore/Views/Shared/Admin/Port/Tabs/PortExportTab.cshtml"
                 }
-                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.MessageTypes)
+                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.MessageType)
                 {
 
 #line default
@@ -153,7 +153,7 @@ WriteAttributeValue("", 1627, Url.Action("Index", "Export", new { parcelType = G
 #nullable restore
 #line 28 "/build/src/Gallerel.WebClientCore/Views/Shared/Admin/Port/Tabs/PortExportTab.cshtml"
                 }
-                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.EndPoints)
+                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.EndPoint)
                 {
 
 #line default
@@ -174,7 +174,7 @@ WriteAttributeValue("", 1997, Url.Action("Index", "Export", new { parcelType = G
 #nullable restore
 #line 31 "/build/src/Gallerel.WebClientCore/Views/Shared/Admin/Port/Tabs/PortExportTab.cshtml"
                 }
-                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.Systems)
+                else if (part == Gallerel.Libraries.Model.Config.RepositoryTypes.System)
                 {
 
 #line default

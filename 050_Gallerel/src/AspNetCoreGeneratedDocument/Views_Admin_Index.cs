@@ -353,7 +353,7 @@ WriteAttributeValue("", 5327, Url.Action("Applications", "Admin"), 5327, 36, fal
                     {
                         // CustomField1 is never listed here. Custom fields have their own link on
                         // the attributes card, which is gated separately.
-                        if (repository != RepositoryTypes.CustomField1)
+                        if (repository != RepositoryTypes.CustomField)
                         {
                             // Enum.GetName returns null for a value with no named member, such as
                             // an undefined number. Such values are skipped instead of producing a

@@ -663,7 +663,7 @@ WriteAttributeValue(" ", 40979, Html.GetIcon(repoType), 40980, 29, false);
                                                                 case Gallerel.Libraries.Model.Config.RepositoryTypes.DiagramSet:
                                                                     objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryDiagramSetGlobal;
                                                                     break;
-                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.Endpoint:
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.EndPoint:
                                                                     objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryEndpointGlobal;
                                                                     break;
                                                                 case Gallerel.Libraries.Model.Config.RepositoryTypes.Metadata:

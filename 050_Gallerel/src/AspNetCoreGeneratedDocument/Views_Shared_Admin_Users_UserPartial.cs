@@ -698,7 +698,7 @@ Write(await Html.PartialAsync("Parts/PermissionsPart", new Gallerel.WebClientCor
                         case RepositoryTypes.Integration:
                             permissionObjectType = PermissionObjectTypes.RepositoryEventSourceIntegration;
                             break;
-                        case RepositoryTypes.Endpoint:
+                        case RepositoryTypes.EndPoint:
                             permissionObjectType = PermissionObjectTypes.RepositoryEventSourceEndpoint;
                             break;
                         case RepositoryTypes.Action:

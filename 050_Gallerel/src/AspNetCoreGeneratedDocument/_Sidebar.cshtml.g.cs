@@ -527,12 +527,12 @@ WriteAttributeValue("", 5604, Url.Action("Maps", "Repository"), 5604, 33, false)
             bool useContracts = ViewBag.UseContracts is true;
             bool repositoryItemsAreInMenuToShow = permittedAndActiveParts.Exists(
                 repositoryType =>
-                    repositoryType == RepositoryTypes.ESBs ||
-                    repositoryType == RepositoryTypes.Connectivity ||
-                    repositoryType == RepositoryTypes.Services ||
-                    (repositoryType == RepositoryTypes.Contracts && useContracts) ||
-                    repositoryType == RepositoryTypes.MessageTypes ||
-                    repositoryType == RepositoryTypes.EndPoints
+                    repositoryType == RepositoryTypes.Integration ||
+                    repositoryType == RepositoryTypes.System ||
+                    repositoryType == RepositoryTypes.Service ||
+                    (repositoryType == RepositoryTypes.Contract && useContracts) ||
+                    repositoryType == RepositoryTypes.MessageType ||
+                    repositoryType == RepositoryTypes.EndPoint
             );
 
             // Check documentation things in menu...
@@ -641,7 +641,7 @@ WriteAttributeValue("", 11283, Url.Action("Index", "Repository"), 11283, 34, fal
                     {
                         switch (r)
                         {
-                            case RepositoryTypes.ESBs:
+                            case RepositoryTypes.Integration:
 
 #line default
 #line hidden
@@ -673,7 +673,7 @@ WriteAttributeValue(" ", 11995, Html.IfTrueAddClass(isRepositoryIntegration, "ac
 #line default
 #line hidden
 #nullable disable
-                            case RepositoryTypes.Connectivity:
+                            case RepositoryTypes.System:
 
 #line default
 #line hidden
@@ -705,7 +705,7 @@ WriteAttributeValue(" ", 12453, Html.IfTrueAddClass(isRepositorySystem, "active"
 #line default
 #line hidden
 #nullable disable
-                            case RepositoryTypes.Services:
+                            case RepositoryTypes.Service:
 
 #line default
 #line hidden
@@ -737,7 +737,7 @@ WriteAttributeValue(" ", 12895, Html.IfTrueAddClass(isRepositoryService, "active
 #line default
 #line hidden
 #nullable disable
-                            case RepositoryTypes.Contracts:
+                            case RepositoryTypes.Contract:
                                     if (useContracts == true)
                                     {
 
@@ -777,7 +777,7 @@ WriteAttributeValue(" ", 13439, Html.IfTrueAddClass(isRepositoryContract, "activ
 #line default
 #line hidden
 #nullable disable
-                            case RepositoryTypes.MessageTypes:
+                            case RepositoryTypes.MessageType:
 
 #line default
 #line hidden
@@ -809,7 +809,7 @@ WriteAttributeValue(" ", 13937, Html.IfTrueAddClass(isRepositoryMessageType, "ac
 #line default
 #line hidden
 #nullable disable
-                            case RepositoryTypes.EndPoints:
+                            case RepositoryTypes.EndPoint:
 
 #line default
 #line hidden
@@ -841,7 +841,7 @@ WriteAttributeValue(" ", 14392, Html.IfTrueAddClass(isRepositoryEndPoint, "activ
 #line default
 #line hidden
 #nullable disable
-                            case RepositoryTypes.C4Diagrams when _activePartsSettings.Helper.IsEnabled(GallerelFeatures.Mapify) && isAdmin:
+                            case RepositoryTypes.C4Diagram when _activePartsSettings.Helper.IsEnabled(GallerelFeatures.Mapify) && isAdmin:
 
 #line default
 #line hidden

@@ -247,7 +247,7 @@ public static class HtmlExtensions
                 if (helper.IsPartActive(MessageTypesAndEndPointsPart) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.EndPoint_View, settings)))
                     parts.Add(repositoryType);
             }
-            else if (repositoryType == RepositoryTypes.Bpm)
+            else if (repositoryType == RepositoryTypes.BPM)
             {
                 if (helper.IsPartActive(GallerelFeatures.BPM) && (ignoreIsPermitted || helper.IsPermitted(BpmViewPermission, settings)))
                     parts.Add(repositoryType);
@@ -1687,7 +1687,7 @@ public static class HtmlExtensions
         { RepositoryTypes.Contract, "fa-handshake"},
         { RepositoryTypes.MessageType, "fa-file"},
         { RepositoryTypes.EndPoint, "fa-right-to-bracket"},
-        { RepositoryTypes.Bpm, "fa-arrow-progress" },
+        { RepositoryTypes.BPM, "fa-arrow-progress" },
         { RepositoryTypes.Domain, "fa-users-between-lines"},
         { RepositoryTypes.Map, "fa-chart-network"},
         { RepositoryTypes.C4Diagram, "fa-chart-diagram"}

@@ -217,12 +217,6 @@ namespace Gallerel.WebClientCore.Helpers
                 return false;
             }
 
-            // BizTalk (Integrations) is a sub-bit of Repository no check below catches; it needs its own part.
-            if (light == IntegrationManagerLight.BizTalk && !this.activeParts.ContainsKey("BizTalk"))
-            {
-                return false;
-            }
-
             if (light.HasFlag(IntegrationManagerLight.RepositoryView | IntegrationManagerLight.RepositoryUpdate | IntegrationManagerLight.RepositoryCreate | IntegrationManagerLight.RepositoryDelete)
                 || light.HasFlag(IntegrationManagerLight.RepositoryView)
                 || light.HasFlag(IntegrationManagerLight.RepositoryUpdate)
