@@ -32,6 +32,13 @@ namespace Gallerel.WebClientCore.Models
             DeferredLoading = deferLoading;
         }
 
+        public CustomMetaDataViewItemModel(string uniqueName, bool showRuntimeRules, bool isInOverview, bool previewMode = true, bool deferLoading = true)
+            : this(uniqueName, previewMode, deferLoading)
+        {
+            ShowRuntimeRules = showRuntimeRules;
+            IsInOverview = isInOverview;
+        }
+
         public int? Id { get; set; }
 
         public CustomMetaDataRepositoryTypes Types { get; set; }
@@ -41,5 +48,9 @@ namespace Gallerel.WebClientCore.Models
         public bool DeferredLoading { get; set; } = true;
 
         public string UniqueName { get; set; } = string.Empty;
+
+        public bool ShowRuntimeRules { get; set; }
+
+        public bool IsInOverview { get; set; }
     }
 }
