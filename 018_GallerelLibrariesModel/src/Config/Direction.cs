@@ -53,11 +53,6 @@ namespace Gallerel.Libraries.Model.Config
         SendEqSendRaised = 13,
         ReceiveSystem = 14,
         SendSystem = 15,
-        Sender = Send,
-        Inbound = Receive,
-        Outbound = Send,
-        InboundOutbound = TwoWayReceive,
-        OutboundInbound = TwoWaySend,
         BiDirectional = 16
     }
 }

@@ -38,6 +38,7 @@ namespace AspNetCoreGeneratedDocument
 
             Dictionary<RepositoryTypes, PermissionObjectTypes> permissions = new Dictionary<RepositoryTypes, PermissionObjectTypes>
             {
+                {RepositoryTypes.Integration, PermissionObjectTypes.Integration_Modify},
                 {RepositoryTypes.System, PermissionObjectTypes.ModifyRepositorySystems },
                 {RepositoryTypes.Service, PermissionObjectTypes.ModifyRepositoryServices},
                 {RepositoryTypes.Contract, PermissionObjectTypes.ModifyRepositoryContracts},
@@ -157,7 +158,7 @@ namespace AspNetCoreGeneratedDocument
                         WriteLiteral(">\r\n                                    <h5 class=\"card-title\">");
                         Write(Html.GetDisplayName(repositoryType));
                         WriteLiteral("</h5>\r\n                                </a>\r\n                            </div>\r\n                        </div>\r\n                        <div class=\"card-body pt-0 d-flex flex-column\">\r\n                            <div class=\"small\">");
-                        Write(descriptions[repositoryType]);
+                        Write(descriptions.GetValueOrDefault(repositoryType));
                         WriteLiteral("</div>\r\n                            <div class=\"d-flex mt-auto\">\r\n                                ");
                         Write(await Html.PartialAsync("Parts/SumBadge", new BasePart { DisplayName = repositoryTypeName + "s", NgModel = "repository." + repositoryTypeName.ToLower() + "s" }));
                         WriteLiteral("\r\n");

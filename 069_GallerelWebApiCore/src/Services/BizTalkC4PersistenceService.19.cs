@@ -77,7 +77,7 @@ namespace Gallerel.WebAPICore.Services
                 partyNode.Label?.Replace('\\', ' ').Replace('/', ' '),
                 "External party"
             });
-            var directionLabel = direction == Gallerel.Libraries.Model.Config.Direction.Sender ? "sends to BizTalk" : "receives from BizTalk";
+            var directionLabel = direction == Gallerel.Libraries.Model.Config.Direction.Send ? "sends to BizTalk" : "receives from BizTalk";
 
             // Four segments joined with '/' produce names such as "Prod/EnvA/External file/Acme
             // (sends to BizTalk)". The whole string is the lookup key for an existing Service.
@@ -115,7 +115,7 @@ namespace Gallerel.WebAPICore.Services
                 var service = new Gallerel.Libraries.Model.Config.Service
                 {
                     Name = serviceName,
-                    Description = direction == Gallerel.Libraries.Model.Config.Direction.Sender
+                    Description = direction == Gallerel.Libraries.Model.Config.Direction.Send
                         ? $"External party '{partyNode.Label}' sends messages to BizTalk ({partyNode.Description})."
                         : $"External party '{partyNode.Label}' receives messages from BizTalk ({partyNode.Description}).",
                     Direction = direction,

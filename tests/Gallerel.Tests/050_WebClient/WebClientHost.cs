@@ -28,7 +28,7 @@ public sealed class WebClientHost : WebApplicationFactory<Gallerel.WebClientCore
     public WebClientHost(bool signedIn = true)
     {
         _signedIn = signedIn;
-        Answers["/api/settings"] = (200, Item("""{"CurrentUser":{"UserId":1,"Name":"tester","Roles":[{"RoleId":0,"Name":"Administrator"}]},"UserPermissions":[{"ObjectType":110,"Permitted":true},{"ObjectType":210,"Permitted":true},{"ObjectType":982,"Permitted":true}],"CustomerName":"Test","Environment":"Test"}"""));
+        Answers["/api/settings"] = (200, Item("""{"CurrentUser":{"UserId":1,"Name":"tester","Roles":[{"RoleId":0,"Name":"Administrator"}]},"UserPermissions":[{"ObjectType":110,"Permitted":true},{"ObjectType":210,"Permitted":true},{"ObjectType":982,"Permitted":true},{"ObjectType":837,"Permitted":true},{"ObjectType":842,"Permitted":true}],"CustomerName":"Test","Environment":"Test"}"""));
         Answers["/api/settings/repository/permissions"] = (200, Item("""{"UserPermissions":[]}"""));
         Answers["/api/Settings/ActiveParts"] = (200, Items("""{"Key":"Log","Value":1}""", """{"Key":"Monitor","Value":1}""", """{"Key":"Repository","Value":1}"""));
         var b = WebApplication.CreateSlimBuilder();

@@ -72,6 +72,25 @@ public class WebClientJobTests
         Assert.Contains(host.Calls, c => c.StartsWith(path.StartsWith("/Log") ? "GET /api/LogViews/1" : "GET /api/MonitorViews/1", StringComparison.OrdinalIgnoreCase));
     }
 
+    [Fact]
+    public async Task Repository_ShowsACardForEachTypeTheUserMayView()
+    {
+        using var host = new WebClientHost(); // Repository active; the user may view Integrations and End Points
+        var html = await host.CreateClient().GetStringAsync("/Repository");
+        Assert.Contains("<title>Repository - Gallerel</title>", html);
+        Assert.Contains("All messages arrive at or leave a Service via one communication End Point", html);
+        Assert.Contains("href=\"/Repository/Integrations\"", html);
+    }
+
+    [Fact]
+    public async Task EndPoints_DirectionChoicesCarryOneNamePerValue()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":410,"Permitted":true}]}"""));
+        var html = await host.CreateClient().GetStringAsync("/Repository/EndPoints");
+        Assert.Contains("{ Value: 0, Name:\"Receive\"},{ Value: 1, Name:\"Send\"}", html);
+    }
+
     [Theory]
     [InlineData("/Admin", "Admin - Gallerel")]
     [InlineData("/Admin/ManageLicense", "Manage License - Gallerel")]

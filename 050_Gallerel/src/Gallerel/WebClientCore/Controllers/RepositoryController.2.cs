@@ -443,10 +443,10 @@ namespace Gallerel.WebClientCore.Controllers
                                     // InboundOutbound service with IsOutboundWithinSystem true,
                                     // pointing to an Outbound or OutboundInbound service, gives
                                     // "internal".
-                                    if (tService.Direction == Direction.Inbound || tService.Direction == Direction.InboundOutbound)
+                                    if (tService.Direction == Direction.Receive || tService.Direction == Direction.TwoWayReceive)
                                     {
                                         //Detta är interna services som kollar på varandra inom en system om tService?.IsOutboundWithinSystem är true
-                                        if (tService.IsOutboundWithinSystem.Value && (outboundService.Direction == Direction.Outbound || outboundService.Direction == Direction.OutboundInbound))
+                                        if (tService.IsOutboundWithinSystem.Value && (outboundService.Direction == Direction.Send || outboundService.Direction == Direction.TwoWaySend))
                                         {
                                             //Skapa en connection mellan service-parent och service-child (i endpoints)
                                             edges.Add(new
@@ -460,12 +460,12 @@ namespace Gallerel.WebClientCore.Controllers
                                             });
                                         }
                                     }
-                                    else if (tService.Direction == Direction.Outbound)
+                                    else if (tService.Direction == Direction.Send)
                                     {
                                         // An Outbound service pointing to an Inbound service gives
                                         // "external-one-way". Any other target direction gives no
                                         // edge.
-                                        if (outboundService.Direction == Direction.Inbound)
+                                        if (outboundService.Direction == Direction.Receive)
                                         {
 
                                             //Skapa en connection mellan service-parent och service-child (i endpoints)
@@ -480,13 +480,13 @@ namespace Gallerel.WebClientCore.Controllers
                                             });
                                         }
                                     }
-                                    else if (tService.Direction == Direction.OutboundInbound)
+                                    else if (tService.Direction == Direction.TwoWaySend)
                                     {
                                         // An OutboundInbound service pointing to an
                                         // InboundOutbound service gives "external-two-way". Every
                                         // pairing not listed in these three branches draws no edge
                                         // at all.
-                                        if (outboundService.Direction == Direction.InboundOutbound)
+                                        if (outboundService.Direction == Direction.TwoWayReceive)
                                         {
 
                                             //Skapa en connection mellan service-parent och service-child (i endpoints)
