@@ -133,7 +133,7 @@ namespace Gallerel.Libraries.Authorization.Policies
                     permissionObjectTypes4.AddRange(permissionObjectType);
                 }
 
-                if (protectionLevel.HasFlag(ProtectionLevels.Repository_C))
+                if (protectionLevel.HasFlag(ProtectionLevels.Repository_C) || protectionLevel.HasFlag(ProtectionLevels.Repository_AC))
                 {
                     // Route specific? Then Access/Modify else Create? (except GetAll)
                     var pots = HasRouteObjectIdentifier(context) ? permissionObjectType_Access : permissionObjectType_Create;
