@@ -6,10 +6,12 @@ namespace Gallerel.Tests.WebApi;
 
 public class WebApiTests(WebApiHost host) : IClassFixture<WebApiHost>
 {
-    private async Task<(HttpStatusCode Status, string Body, int Sql)> GetAsync(string url, string? user = "tester")
+    private async Task<(HttpStatusCode Status, string Body, int Sql)> GetAsync(string url, string? user = "tester", string? json = null)
     {
         var before = host.SqlConnections;
-        var response = await host.Client(user).GetAsync(url);
+        var client = host.Client(user);
+        var response = json is null ? await client.GetAsync(url)
+            : await client.PostAsync(url, new StringContent(json, System.Text.Encoding.UTF8, "application/json"));
         var body = await response.Content.ReadAsStringAsync();
         await Task.Delay(50);
         return (response.StatusCode, body, host.SqlConnections - before);
@@ -68,33 +70,40 @@ public class WebApiTests(WebApiHost host) : IClassFixture<WebApiHost>
         Assert.True(sql > 0);
     }
 
-    // Import/export: the controller reads UseContracts through SystemParameterManager and the DAL while it is created.
-    [Fact]
-    public async Task Port_ReachesTheConfigDatabaseThroughItsManager()
+    // A good request reaches its manager and the DAL before any key check: routes the key filter leaves out (administration),
+    // and controllers that read UseContracts through SystemParameterManager while they are created (import/export, repository).
+    [Theory]
+    [InlineData("api/SystemParameters/UseContracts")]
+    [InlineData("api/Port")]
+    [InlineData("api/Services")]
+    public async Task GoodRequest_ReachesTheConfigDatabaseThroughItsManager(string url)
     {
-        var (status, _, sql) = await GetAsync("api/Port");
+        var (status, _, sql) = await GetAsync(url);
 
         Assert.Equal(HttpStatusCode.InternalServerError, status);
         Assert.True(sql > 0);
     }
 
-    // A bad request is refused by model binding before the key check, so the config database is not asked.
+    // A bad request is refused before the key check, so the config database is not asked: by the validation rules of the
+    // bound model (the code's own message where it gives one), or by model binding where a group's routes bind no rules.
     [Theory]
-    [InlineData("api/Systems?page=x", "page")]
-    [InlineData("api/Articles?page=x", "page")]
-    [InlineData("api/GallerelSearch", "Q")]
-    [InlineData("api/C4DiagramSets?page=x", "page")]
-    [InlineData("api/C4/BizTalk/Discovery/environments/1/applications?take=x", "take")]
-    [InlineData("api/LogViews?numberOfItems=x", "numberOfItems")]
-    [InlineData("api/LogAgents?page=x", "page")]
-    [InlineData("api/MonitorViews?numberOfItems=x", "numberOfItems")]
-    [InlineData("api/Users?page=x", "page")]
-    public async Task BadRequest_IsRefusedByModelBinding(string url, string field)
+    [InlineData("api/Contracts", "{}", "The TransportContract field is required.")]
+    [InlineData("api/C4ComponentTypes", "{\"Name\":\"Queue\",\"SortOrder\":-1}", "Sort order must be zero or a positive number.")]
+    [InlineData("api/Articles", "{}", "The Title field is required.")]
+    [InlineData("api/LogDatabases", "{}", "The Server field is required.")]
+    [InlineData("api/Users", "{}", "The Name field is required.")]
+    [InlineData("api/Systems?page=x", null, "The value 'x' is not valid.")]
+    [InlineData("api/GallerelSearch", null, "The Q field is required.")]
+    [InlineData("api/C4/BizTalk/Discovery/environments/1/applications?take=x", null, "The value 'x' is not valid.")]
+    [InlineData("api/LogViews?numberOfItems=x", null, "The value 'x' is not valid.")]
+    [InlineData("api/LogAgents?page=x", null, "The value 'x' is not valid.")]
+    [InlineData("api/MonitorViews?numberOfItems=x", null, "The value 'x' is not valid.")]
+    public async Task BadRequest_IsRefusedBeforeTheKeyCheck(string url, string? json, string message)
     {
-        var (status, body, sql) = await GetAsync(url);
+        var (status, body, sql) = await GetAsync(url, json: json);
 
         Assert.Equal(HttpStatusCode.BadRequest, status);
-        Assert.NotNull(JObject.Parse(body)["errors"]![field]);
+        Assert.Contains(message, JObject.Parse(body)["errors"]!.SelectTokens("$..*").Select(t => t.ToString()));
         Assert.Equal(0, sql);
     }
 
