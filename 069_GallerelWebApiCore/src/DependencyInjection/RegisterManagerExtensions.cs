@@ -261,7 +261,6 @@ namespace Gallerel.WebAPICore.DependencyInjection
 				sp.GetRequiredService<BPMManager>(),
 				sp.GetRequiredService<MessageTypeManager>()));
 
-#if BIZTALK_SERVICES // left out with the classes they register (csproj: does not compile yet)
 			// The persistence service takes seventeen dependencies, all resolved when the service
 			// is first requested in a scope. The logger comes from the logging infrastructure. If
 			// any argument has no registration, GetRequiredService throws
@@ -290,7 +289,6 @@ namespace Gallerel.WebAPICore.DependencyInjection
 			// between the two views.
 			services.AddScoped<IBizTalkC4PersistenceService>(sp => sp.GetRequiredService<BizTalkC4PersistenceService>());
 			services.AddScoped<IBizTalkArticleBindingSupport>(sp => sp.GetRequiredService<BizTalkC4PersistenceService>());
-#endif
 
 			// The remaining BizTalk services are plain type mappings. The container builds each
 			// one through its constructor, injecting whatever interfaces it declares. Because
@@ -304,9 +302,7 @@ namespace Gallerel.WebAPICore.DependencyInjection
 			services.AddScoped<IBizTalkArticleExtractionService, BizTalkArticleExtractionService>();
 			services.AddScoped<IBizTalkRouteSearchService, BizTalkRouteSearchService>();
 			services.AddScoped<IBizTalkArticleGenerationSettingsService, BizTalkArticleGenerationSettingsService>();
-#if BIZTALK_SERVICES
 			services.AddScoped<IBizTalkArticleBindingService, BizTalkArticleBindingService>();
-#endif
 			// A scoped mapping like its neighbours: each request gets its own RemoteActionInvoker,
 			// constructed with dependencies from that request's scope.
 			services.AddScoped<IRemoteActionInvoker, RemoteActionInvoker>();

@@ -412,7 +412,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             Y = y,
             GenerationKey = generationKey,
             GenerationSource = GenerationSourceBizTalk,
-            LifecycleState = (int)C4NodeLifecycleState.Stable,
+            LifecycleState = (int)LifecycleState.Active,
             NodeOrder = order
         };
 
@@ -647,8 +647,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         return new BizTalkSnapshotProvenance(
             Source: GenerationSourceBizTalk,
             EnvironmentIdentifier: environmentIdentifier,
-            ArtifactRefreshProfile: applicationNames,
-            SnapshotGeneratedAtUtc: DateTimeOffset.UtcNow,
-            TopologyIncludesRuntimeEvidence: topologyGraphs.Any(HasRuntimeEvidence));
+            SelectedApplications: applicationNames,
+            GeneratedAtUtc: DateTimeOffset.UtcNow,
+            RuntimeEvidenceContributed: topologyGraphs.Any(HasRuntimeEvidence));
     }
 }

@@ -195,7 +195,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             }, _generationCorrelationId);
 
             _serviceIdByTopologyNodeKey[topologyNodeKey] = createdService.ServiceId;
-            _generatedServiceIds.Add(createdService.ServiceId);
+            _generatedServiceIds.Add(createdService.ServiceId.Value);
             return createdService.ServiceId;
         }
         catch (Exception exception)
@@ -578,13 +578,13 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         if (direction.Equals("Inbound", StringComparison.OrdinalIgnoreCase)
             || direction.Equals("Both", StringComparison.OrdinalIgnoreCase))
         {
-            await ResolveOrCreateExternalPartyServiceIdAsync(partyNode, Direction.SendSystem);
+            await ResolveExternalPartyServiceIdAsync(partyNode, Direction.SendSystem);
         }
 
         if (direction.Equals("Outbound", StringComparison.OrdinalIgnoreCase)
             || direction.Equals("Both", StringComparison.OrdinalIgnoreCase))
         {
-            await ResolveOrCreateExternalPartyServiceIdAsync(partyNode, Direction.ReceiveSystem);
+            await ResolveExternalPartyServiceIdAsync(partyNode, Direction.ReceiveSystem);
         }
     }
 }

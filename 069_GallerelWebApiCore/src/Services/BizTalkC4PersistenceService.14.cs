@@ -157,7 +157,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
     /// ParentKey links a boundary to its enclosing boundary's Key, and IsSubject marks the subject
     /// boundary.
     /// </summary>
-    public sealed record ServiceComponentBoundary(string Key, string DisplayName, C4BoundaryType BoundaryType, string TypeLabel, string ParentKey, bool IsSubject);
+    public sealed record ServiceComponentBoundary(string Key, string DisplayName, C4BoundaryType BoundaryType, string? TypeLabel = null, string? ParentKey = null, bool IsSubject = false);
     /// <summary>
     /// BoundaryKey names the ServiceComponentBoundary whose Key this node sits in.
     /// </summary>

@@ -426,8 +426,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 ServiceComponentSubjectBoundaryKey,
                 glm.Label,
                 C4BoundaryType.Boundary,
-                parent: parentKey,
-                subjectMarker: true));
+                ParentKey: parentKey,
+                IsSubject: true));
 
         /// <summary>
         /// Returns without adding when the node is the subject or its id is already in _nodeIds.

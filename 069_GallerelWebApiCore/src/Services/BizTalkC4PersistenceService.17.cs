@@ -165,21 +165,21 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         // receive port's message types; dropping the qualifier collapsed those parallel edges so that only one
         // flow survived, while duplicating a subscription's outputs yields a flow per message type. Generation
         // always concerns message-type nodes, so a flow is produced per child (bare flow when there are none).
-        private void AddFlowPerMessageType(string sourceId, string targetId, string? label, string? technology, IReadOnlyList<string> messageTypeNodeIds, int? relOrder = null, bool dashed = false)
+        private void AddFlowPerMessageType(string sourceId, string targetId, string? label, string? technology = null, IReadOnlyList<string>? messageTypes = null, int? stage = null, bool dashed = false)
         {
             // With no message-type nodes, exactly one flow is added, and it has no message-type
             // property.
-            if (messageTypeNodeIds.Count == 0)
+            if (messageTypes is not { Count: > 0 })
             {
-                AddFlow(sourceId, targetId, label, technology, null, relOrder, dashed);
+                AddFlow(sourceId, targetId, label, technology, null, stage, dashed);
                 return;
             }
 
             // Each message-type id becomes part of the dedupe key, so two ids give two parallel
             // flows with the same source, target and label instead of one.
-            foreach (var messageTypeNodeId in messageTypeNodeIds)
+            foreach (var messageTypeNodeId in messageTypes)
             {
-                AddFlow(sourceId, targetId, label, technology, messageTypeNodeId, relOrder, dashed);
+                AddFlow(sourceId, targetId, label, technology, messageTypeNodeId, stage, dashed);
             }
         }
 
@@ -187,7 +187,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         // consumers can reconstruct a Port-to-Port subscription route (connector -> port -> Route -> message
         // type / orchestration) by joining member -> Route -> flow, instead of repeating the same flow per
         // member. Null keeps the member-agnostic flows (stage chain, Location relay).
-        private void AddFlow(string sourceId, string targetId, string? label, string? technology, string? messageTypeNodeId, int? relOrder = null, bool dashed = false)
+        private void AddFlow(string sourceId, string targetId, string? label, string? technology = null, string? messageTypeNodeId = null, int? stage = null, bool dashed = false)
         {
             // Never mint a flow onto a pseudo-node (self-flow), and never add the same flow twice.
             if (string.Equals(sourceId, targetId, StringComparison.OrdinalIgnoreCase)
@@ -202,10 +202,10 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             {
                 properties[MessageTypeNodeEdgePropertyKey] = messageTypeNodeId;
             }
-            if (relOrder is not null)
+            if (stage is not null)
             {
                 // Stored with the invariant culture, so the order reads back as plain digits.
-                properties[RelOrderEdgePropertyKey] = relOrder.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                properties[RelOrderEdgePropertyKey] = stage.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             if (dashed)
             {

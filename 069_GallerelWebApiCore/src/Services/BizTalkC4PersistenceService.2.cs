@@ -99,7 +99,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 nodeOrder++,
                 shouldCreateRepositoryArtifact,
                 boundContractLabel,
-                entityBinding: node.Role == ServiceComponentRole.Address ? addressBinding : null);
+                bindingOverride: node.Role == ServiceComponentRole.Address ? addressBinding : null);
 
             // A duplicate node id keeps the last inserted id, so connectors attach to that one.
             nodeIdMap[node.Node.Id] = insertedNodeId;
@@ -162,7 +162,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
     {
         // Cache shared by every edge in this call, so each node's message type is resolved at most
         // once per call.
-        var messageTypeIdByNodeId = new Dictionary<string, int?>(StringComparer.OrdinalIgnoreCase);
+        var messageTypeState = new MessageTypeResolutionState { topologyNodesById = topologyNodesById, messageTypeIdByNodeId = new(StringComparer.OrdinalIgnoreCase), generateGallerelRepositoryArtifacts = generateGallerelRepositoryArtifacts };
         // Sorting by source, target, type and label, ignoring case, makes the insert order the
         // same whatever order the edges arrive in.
         foreach (var edge in edges.OrderBy(edge => edge.SourceId, StringComparer.OrdinalIgnoreCase)
@@ -182,8 +182,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 TargetC4DiagramNodeId = targetId,
                 Label = edge.Label ?? edge.EdgeType,
                 Protocol = edge.Technology,
-                MessageTypeId = ResolveOptionalMessageTypeId(edge, messageTypeIdByNodeId, topologyNodesById, generateGallerelRepositoryArtifacts),
-                Direction = MapDirection(edge),
+                MessageTypeId = ResolveEdgeMessageTypeId(edge, ref messageTypeState),
+                Direction = ResolveConnectorDirection(edge),
                 RelOrder = int.TryParse(edge.Properties?.GetValueOrDefault(RelOrderEdgePropertyKey),
                     NumberStyles.Integer, CultureInfo.InvariantCulture, out var relOrder)
                     ? relOrder
@@ -310,6 +310,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         var result = new List<BizTalkTopologyEdgeDto>();
         // One set shared by every TryAddConnector call in this pass.
         var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var state = new TopologyTunnelState { mapsByReceivePort = mapsByReceivePort, mapsBySendPort = mapsBySendPort, outputMessageTypesByMap = outputMessageTypesByMap, inputMessageTypesByMap = inputMessageTypesByMap, inboundMessageTypesByLocation = inboundMessageTypesByLocation, locationsByReceivePort = locationsByReceivePort, receivePortIds = receivePortIds, seen = seen, result = result };
 
         foreach (var edge in topology.Edges.Where(edge => ShouldPersistEdge(edge, C4DiagramType.DistributionItem)))
         {
@@ -321,20 +322,20 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 
             // Each end may expand to several ids, and every source-target pair of the expansions
             // is considered.
-            foreach (var sourceNodeId in ExpandContextConnectorEndpointIds(edge.SourceId, inboundMessageTypesByLocation, outputMessageTypesByMap))
+            foreach (var sourceNodeId in ResolveDataSourceIds(edge.SourceId, ref state))
             {
-                foreach (var targetNodeId in ExpandContextConnectorEndpointIds(edge.TargetId, inboundMessageTypesByLocation, outputMessageTypesByMap))
+                foreach (var targetNodeId in ResolveDataSourceIds(edge.TargetId, ref state))
                 {
                     // Candidates are looked up from the original receive port id as well as the
                     // expanded pair; other edges get none.
                     var messageTypeCandidates = isReceivePortRouting
-                        ? ResolveMessageTypeCandidates(edge.SourceId, sourceNodeId, targetNodeId, inputMessageTypesByMap, mapsByReceivePort, locationsByReceivePort, inboundMessageTypesByLocation)
+                        ? ResolveTunnelMessageTypes(edge.SourceId, sourceNodeId, targetNodeId, ref state)
                         : [];
 
                     // With no candidate, the pair still gets one connector with no message type.
                     if (messageTypeCandidates.Count == 0)
                     {
-                        TryAddConnector(edge, sourceNodeId, targetNodeId, null, result, seen);
+                        AddTunnelEdge(edge, sourceNodeId, targetNodeId, null, ref state);
                         continue;
                     }
 
@@ -342,7 +343,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                     // yield several connectors.
                     foreach (var messageTypeNodeId in messageTypeCandidates)
                     {
-                        TryAddConnector(edge, sourceNodeId, targetNodeId, messageTypeNodeId, result, seen);
+                        AddTunnelEdge(edge, sourceNodeId, targetNodeId, messageTypeNodeId, ref state);
                     }
                 }
             }

@@ -137,16 +137,14 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 SourceId = sourceComponentId,
                 TargetId = messageTypeNodeId,
                 EdgeType = "component-messagetype-flow",
-                FlowOrder = commandFlowToCounterpartOrder,
-                IsDashed = false
+                Properties = new() { [RelOrderEdgePropertyKey] = commandFlowToCounterpartOrder.ToString(System.Globalization.CultureInfo.InvariantCulture) }
             });
             AddConnector(new BizTalkTopologyEdgeDto
             {
                 SourceId = messageTypeNodeId,
                 TargetId = targetComponentId,
                 EdgeType = "component-messagetype-flow",
-                FlowOrder = commandFlowToCounterpartOrder,
-                IsDashed = false
+                Properties = new() { [RelOrderEdgePropertyKey] = commandFlowToCounterpartOrder.ToString(System.Globalization.CultureInfo.InvariantCulture) }
             });
         }
 

@@ -66,7 +66,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 		// coordinates (see SeedContainerOutsideBoundaryPositions).
 		var externalNodes = topology.Nodes
 			.Where(node => IsContainerDiagramExternal(node, generateGallerelRepositoryArtifacts))
-			.OrderBy(node => this.GetContextNodeSortRank(topology, node))
+			.OrderBy(node => GetContextNodeSortRank(topology, node))
 			.ThenBy(node => node.Label, StringComparer.OrdinalIgnoreCase)
 			.ThenBy(node => node.Id, StringComparer.OrdinalIgnoreCase)
 			.ToList();
@@ -104,6 +104,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 				"Ingress Messaging",
 				C4BoundaryType.Boundary,
 				boundaryOrder++,
+				BuildBoundaryGenerationKey(C4DiagramType.Container, diagramSubjectKey, "ingress"),
 				parentBoundaryId: appBoundaryId);
 
 			foreach (var receivePort in receivePorts)
@@ -160,6 +161,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 				"Processing and Orchestration",
 				C4BoundaryType.Boundary,
 				boundaryOrder++,
+				BuildBoundaryGenerationKey(C4DiagramType.Container, diagramSubjectKey, "processing"),
 				parentBoundaryId: appBoundaryId);
 
 			foreach (var orch in orchestrations)
@@ -184,6 +186,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 				"Egress Messaging",
 				C4BoundaryType.Boundary,
 				boundaryOrder++,
+				BuildBoundaryGenerationKey(C4DiagramType.Container, diagramSubjectKey, "egress"),
 				parentBoundaryId: appBoundaryId);
 
 			// Groups are inserted before individual send ports, so they get lower sort orders.
@@ -333,8 +336,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 	{
 		var nodeIdMap = new Dictionary<string, int>();
 		var contextNodes = topology.Nodes
-			.Where(this.ShouldIncludeInContextDiagram)
-			.OrderBy(n => this.GetContextNodeSortRank(topology, n))
+			.Where(ShouldIncludeInContextDiagram)
+			.OrderBy(n => GetContextNodeSortRank(topology, n))
 			.ThenBy(n => n.Label, StringComparer.OrdinalIgnoreCase)
 			.ThenBy(n => n.Id, StringComparer.OrdinalIgnoreCase)
 			.ToList();
@@ -368,12 +371,12 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 				diagramId,
 				setId,
 				tNode,
-				parentBoundaryId: null,
+				boundaryId: null,
 				elementKind: kind,
-				sortOrder: order++,
+				order: order++,
 				generateGallerelRepositoryArtifacts,
-				seededXCoordinate: seededPosition.X,
-				seededYCoordinate: seededPosition.Y);
+				x: seededPosition.X,
+				y: seededPosition.Y);
 
 			nodeIdMap[tNode.Id] = insertedId;
 		}
@@ -417,12 +420,12 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 				diagramId,
 				setId,
 				node,
-				parentBoundaryId: null,
+				boundaryId: null,
 				elementKind: C4ElementKind.System,
-				sortOrder: order++,
+				order: order++,
 				generateGallerelRepositoryArtifacts,
-				seededXCoordinate: seededPosition.X,
-				seededYCoordinate: seededPosition.Y);
+				x: seededPosition.X,
+				y: seededPosition.Y);
 
 			nodeIdMap[node.Id] = insertedId;
 		}

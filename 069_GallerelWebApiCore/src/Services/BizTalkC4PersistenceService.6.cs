@@ -80,7 +80,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         Guid correlationId,
         BizTalkSnapshotProvenance provenance)
     {
-        var existingDiagrams = await this._diagramService.GetAllAsync(isActive: null, isShared: null, environment: -1, hostServer: -1, freeTextSearch: "", orderBy: "Name", page: null, pageSize: null, customMetaDataFilters: null, sortByCustomMetaData: null, customMetaDataFiltersToInclude: null, description: null, c4DiagramSetId: setId);
+        var existingDiagrams = await this._diagramService.GetAllAsync(c4DiagramSetId: setId, diagramType: null);
         // Names already used in the target set are added to the instance-wide reserved set, so
         // ReserveUniqueDiagramName will not reuse them. The set only grows and carries over to
         // later calls on the same instance.
@@ -216,7 +216,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         // comes back.
         if (componentSubject != null && generateGallerelRepositoryArtifacts)
         {
-            var subjectServiceId = await this.ResolveOrCreateBizTalkServiceIdAsync(componentSubject, createIfMissing: true);
+            var subjectServiceId = await this.ResolveOrCreateBizTalkServiceIdAsync(componentSubject, null, true);
             if (subjectServiceId.HasValue)
             {
                 diagram.SubjectEntityType = C4NodeEntityType.SoftwareSystem;
@@ -256,7 +256,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 diagramId,
                 setId,
                 topology,
-                this.BuildServiceComponentPlan(topology, componentSubject!),
+                BuildServiceComponentPlan(topology, componentSubject!),
                 diagramSubjectKey,
                 generateGallerelRepositoryArtifacts),
             C4DiagramType.Dynamic => await this.GenerateDynamicDiagramContentAsync(diagramId, setId, topology, generateGallerelRepositoryArtifacts),
@@ -420,7 +420,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             return null;
         }
 
-        return await this.ResolveOrCreateBizTalkServiceIdAsync(subjectNode, createIfMissing: true);
+        return await this.ResolveOrCreateBizTalkServiceIdAsync(subjectNode, null, true);
     }
 
     private int? ResolveOrCreateSystemScopeIdForTopology(BizTalkTopologyGraphDto topology)

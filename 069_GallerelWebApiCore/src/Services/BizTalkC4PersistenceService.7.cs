@@ -79,9 +79,9 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 diagramId,
                 setId,
                 topologyNode,
-                parentNodeId: null,
+                boundaryId: null,
                 elementKind: MapNodeTypeToDynamicElement(topologyNode.NodeType),
-                relOrder: order++,
+                order: order++,
                 generateGallerelRepositoryArtifacts: generateGallerelRepositoryArtifacts);
             // Keyed by the node's own Id as stored in the topology, which is the value edges are
             // later looked up against.
@@ -187,25 +187,25 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 // of property, edge, source node and target node. MessageTypeCount starts at 0
                 // because it is summed below.
                 bucket = new DynamicRuntimeEdgeAccumulator(
-                    SourceId: edge.SourceId,
-                    TargetId: edge.TargetId,
-                    EdgeType: edge.EdgeType,
-                    Order: order,
-                    Action: BizTalkTopologyLabelHelper.FirstNonBlank(
+                    sourceId: edge.SourceId,
+                    targetId: edge.TargetId,
+                    edgeType: edge.EdgeType,
+                    order: order,
+                    action: BizTalkTopologyLabelHelper.FirstNonBlank(
                         edge.Properties?.GetValueOrDefault(RuntimeFlowActionPropertyKey),
                         BizTalkTopologyLabelHelper.GetFirstLabelSegment(edge.Label),
                         edge.EdgeType),
-                    Segment: BizTalkTopologyLabelHelper.FirstNonBlank(
+                    segment: BizTalkTopologyLabelHelper.FirstNonBlank(
                         edge.Properties?.GetValueOrDefault(RuntimeFlowSegmentPropertyKey),
                         "Observed"),
-                    Technology: BizTalkTopologyLabelHelper.FirstNonBlank(
+                    technology: BizTalkTopologyLabelHelper.FirstNonBlank(
                         edge.Properties?.GetValueOrDefault(RuntimeFlowTechnologyPropertyKey),
                         edge.Technology,
                         sourceNode.Technology,
                         targetNode.Technology),
-                    MessageType: directMessageType,
-                    MessageIdentifier: directMessageIdentifier,
-                    MessageTypeCount: 0);
+                    messageTypeKey: directMessageType,
+                    messageTypeDisplay: directMessageIdentifier,
+                    messageTypeCount: 0);
                 buckets.Add(key, bucket);
             }
 
@@ -345,7 +345,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         // A zero or negative id is ignored, and resolution falls through to the name.
         if (integrationOptions.TargetIntegrationId.HasValue && integrationOptions.TargetIntegrationId.Value > 0)
         {
-            Integration? byId = _integrationManager.GetById(integrationOptions.TargetIntegrationId.Value, includeServices: false);
+            Integration? byId = _integrationManager.GetById(integrationOptions.TargetIntegrationId.Value);
             if (byId is null)
             {
                 throw new KeyNotFoundException($"Integration {integrationOptions.TargetIntegrationId.Value} was not found.");

@@ -183,23 +183,7 @@ using Gallerel.WebApiCore.ApiControllers.Dtos;
                 // Each term runs its own search, limited to the node's agent and to 200 rows.
                 // Results from different terms are appended, so the same resource can appear more
                 // than once.
-                List<Gallerel.Libraries.Model.Config.Resource> partialCandidates = _resourceManager.GetAll(
-                    skipPropertyFill: false,
-                    maxRows: 200,
-                    startRowIndex: 1,
-                    search: searchTerm,
-                    monitorAgents: [monitoringAgentId.Value],
-                    resourceIds: null,
-                    databaseids: null,
-                    autoHealingState: null,
-                    customMetaDataFilter: null,
-                    customMetaDataTypeIds: null,
-                    categoryNames: null,
-                    tags: null,
-                    sourceCategoryIds: null,
-                    virtualFilter: string.Empty,
-                    waitForRunning: true,
-                    sourceInstanceIds: null);
+                List<Gallerel.Libraries.Model.Config.Resource> partialCandidates = _resourceManager.GetAll(numberOfItems: 200, page: 1, filter: searchTerm, monitorAgentIds: [monitoringAgentId.Value]);
 
                 if (partialCandidates.Count > 0)
                 {
@@ -276,21 +260,22 @@ using Gallerel.WebApiCore.ApiControllers.Dtos;
             // Terms are collected in a fixed order: the node label first, then the observed and
             // normalized endpoint identities and display names, then the raw addresses.
             List<string> terms = [];
-            AddSearchTerm(terms, topologyNode.Label);
+            var state = new EvalState { terms = terms };
+            AddTerm(topologyNode.Label, ref state);
 
             // Properties may be null. In that case the null-conditional lookups hand null to
             // AddSearchTerm for every property, and only the label can contribute.
             Dictionary<string, string> properties = topologyNode.Properties;
-            AddSearchTerm(terms, properties?.GetValueOrDefault("ObservedEndPointName"));
-            AddSearchTerm(terms, properties?.GetValueOrDefault("NormalizedEndpointIdentity"));
-            AddSearchTerm(terms, properties?.GetValueOrDefault("NormalizedEndpointDisplayName"));
-            AddSearchTerm(terms, properties?.GetValueOrDefault(
-                "NormalizedSecondaryEndpointIdentity"));
-            AddSearchTerm(terms, properties?.GetValueOrDefault(
-                "NormalizedSecondaryEndpointDisplayName"));
-            AddSearchTerm(terms, properties?.GetValueOrDefault("Address"));
-            AddSearchTerm(terms, properties?.GetValueOrDefault("PrimaryAddress"));
-            AddSearchTerm(terms, properties?.GetValueOrDefault("SecondaryAddress"));
+            AddTerm(properties?.GetValueOrDefault("ObservedEndPointName"), ref state);
+            AddTerm(properties?.GetValueOrDefault("NormalizedEndpointIdentity"), ref state);
+            AddTerm(properties?.GetValueOrDefault("NormalizedEndpointDisplayName"), ref state);
+            AddTerm(properties?.GetValueOrDefault(
+                "NormalizedSecondaryEndpointIdentity"), ref state);
+            AddTerm(properties?.GetValueOrDefault(
+                "NormalizedSecondaryEndpointDisplayName"), ref state);
+            AddTerm(properties?.GetValueOrDefault("Address"), ref state);
+            AddTerm(properties?.GetValueOrDefault("PrimaryAddress"), ref state);
+            AddTerm(properties?.GetValueOrDefault("SecondaryAddress"), ref state);
 
             return terms;
         }
@@ -543,7 +528,7 @@ using Gallerel.WebApiCore.ApiControllers.Dtos;
                 // generation forced on, and the party service is requested with the direction of
                 // this particular edge.
                 int? portServiceId = await ResolveOrCreateBizTalkServiceIdAsync(portNode, null, true);
-                int? partyServiceId = await ResolveOrCreateExternalPartyServiceIdAsync(
+                int? partyServiceId = await ResolveExternalPartyServiceIdAsync(
                     partyNode,
                     isIngress ? Direction.Inbound : Direction.Outbound);
 

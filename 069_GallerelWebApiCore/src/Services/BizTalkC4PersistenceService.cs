@@ -396,7 +396,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             // path runs; the value stays on the instance after this call returns and is
             // overwritten by the next create call.
             _generationCorrelationId = correlationId;
-            return await ResolveOrCreateBizTalkServiceIdAsync(topologyNode, resource: null);
+            return await ResolveOrCreateBizTalkServiceIdAsync(topologyNode, null, true);
         }
 
         // On the read-only path the resolved monitoring resource is an input to the service name,
@@ -533,7 +533,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         int? systemsIntegrationPlatformTypeId = await ResolveComponentTypeIdAsync("Systems Integration Platform");
         // The name is trimmed here as well, so a System created now is found again by the trimmed
         // lookup in the non-create branch.
-        return ResolveOrCreateSystemIdByName(systemName.Trim(), createIfMissing: true, systemsIntegrationPlatformTypeId);
+        return ResolveOrCreateSystemIdByName(systemName.Trim(), allowCreate: true, systemsIntegrationPlatformTypeId);
     }
 
     /// <summary>

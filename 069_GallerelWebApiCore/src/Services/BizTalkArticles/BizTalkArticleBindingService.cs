@@ -108,8 +108,7 @@ public sealed class BizTalkArticleBindingService : IBizTalkArticleBindingService
         // relies on this when it dereferences DiagramSetId with the null-forgiving operator.
         var bindNodes = context.DiagramSetId.HasValue;
         // A request that leaves BindEndPoints null gets the request type's default.
-        var bindEndPoints = request.BindEndPoints
-            ?? BizTalkArticleGenerationRequest.DefaultBindEndPoints;
+        var bindEndPoints = request.BindEndPoints;
 
         // Repository binding follows the run's Repository-artifacts flag. The same flag later lets
         // the support create missing Integrations and Services.
@@ -131,14 +130,14 @@ public sealed class BizTalkArticleBindingService : IBizTalkArticleBindingService
 
             try {
                 // Any key other than the three grounding constants is treated as a building block.
-                switch (planned.Document.GenerationKey) {
-                    case BizTalkArticleGroundingService.IntegrationKey:
+                switch (planned.Document.Kind) {
+                    case GeneratedSectionCatalog.IntegrationKind:
                         await BindIntegrationAsync(state, routes, planned);
                         break;
-                    case BizTalkArticleGroundingService.EntryPointKey:
+                    case GeneratedSectionCatalog.EntryPointKind:
                         await BindEntryPointAsync(state, planned);
                         break;
-                    case BizTalkArticleGroundingService.ApplicationOverviewKey:
+                    case GeneratedSectionCatalog.ApplicationKind:
                         await BindApplicationOverviewAsync(state, planned);
                         break;
                     default:
