@@ -166,7 +166,7 @@ namespace AspNetCoreGeneratedDocument
             }
 
             WriteLiteral("                        ");
-            Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, ServiceConfiguration_ServicesPage_AdminPage, "service", isTooltip: true, ngTableName: "tableParams"));
+            Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, ServiceConfiguration_ServicesPage_AdminPage, "service", ngTable: "tableParams"));
 
             WriteLiteral("\r\n");
             if (hasMapify)
@@ -184,7 +184,7 @@ namespace AspNetCoreGeneratedDocument
             Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFiltersTablePart", new CustomMetaDataFilterPart { NgModel = "service"}));
 
             WriteLiteral("\r\n\r\n");
-            if (Html.IsPermitted(Service, _scopedSettings.Settings))
+            if (Html.IsPermitted(PermissionObjectTypes.Service, _scopedSettings.Settings))
             { 
                 WriteLiteral("                        <td class=\"table-col-md-action text-right align-middle text-nowrap\">\r\n");
                 if (Html.IsPermitted(Message, _scopedSettings.Settings))
@@ -193,7 +193,7 @@ namespace AspNetCoreGeneratedDocument
                 }
 
                 WriteLiteral("\r\n");
-                if (Html.IsPermitted(TransportContract, _scopedSettings.Settings) && Html.IsPermitted(ServiceConfiguration_TransportContractsArea_Page, _scopedSettings.Settings))
+                if (Html.IsPermitted(PermissionObjectTypes.TransportContract, _scopedSettings.Settings) && Html.IsPermitted(ServiceConfiguration_TransportContractsArea_Page, _scopedSettings.Settings))
                 {
                     WriteLiteral("                                <a ng-if=\"service.TransportContracts.length > 0\" class=\"btn btn-primary btn-xs my-1 my-md-0 mr-1\"\r\n                                   title=\"Transport Contracts\"");
                     BeginWriteAttribute("href", "\r\n                                   href=\"", 13050, "\"", 13166, 2);

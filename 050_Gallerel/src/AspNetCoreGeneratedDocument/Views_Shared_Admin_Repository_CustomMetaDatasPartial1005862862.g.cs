@@ -180,10 +180,10 @@ namespace AspNetCoreGeneratedDocument
             }
 
             WriteLiteral("            </thead>\r\n            <tbody>\r\n                <tr ng-repeat=\"customMetaData in $data track by customMetaData.CustomMetaDataId\" ng-class=\"{'deleted':(customMetaData.IsDeleted == true)}\">\r\n                    <td ng-if=\"filters.includeDeleted\" class=\"table-col-deleted\">\r\n                        <span class=\"badge badge-danger\" ng-show=\"customMetaData.IsDeleted\" title=\"This Custom Metadata is deleted\"><i class=\"fal fa-fw fa-trash-can\"></i> Deleted</span>\r\n                        <span class=\"badge badge-success\" ng-show=\"!customMetaData.IsDeleted\" title=\"This Custom Metadata is available\"><i class=\"far fa-fw fa-check\"></i> Available</span>\r\n                    </td>\r\n                    <td class=\"table-col-break-all\">\r\n                        ");
-            Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.WriteCustomMetaData, "customMetaData", hasPermissionViewObjectType: null,
-                controller: null, ngNameVariable: null, ngIdVariable: null, openInNewWindow: false, isReadable: false, isWritable: false, idVariable: null,
-                useIcon: true, tableParams: "tableParams",
-                isSelf: false, permissionParameters: null, hasPermissionViewObjectTypePerspective: true));
+            Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.WriteCustomMetaData, "customMetaData", null,
+                null, null, null, false, false, false, null,
+                true, "tableParams",
+                null, false, null, true));
 
             WriteLiteral("\r\n                    </td>\r\n                    <td>\r\n                        ");
             content = await Html.PartialAsync("Parts/Filters/TagButton", new Gallerel.WebClientCore.Models.Parts.TagsPart()

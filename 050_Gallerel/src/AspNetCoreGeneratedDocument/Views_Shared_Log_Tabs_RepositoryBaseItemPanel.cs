@@ -152,14 +152,14 @@ WriteLiteral(")}}\r\n\t\t\t</span>\r\n\t\t</div>\r\n        <div class=\"reposit
 "tem-other-nowrap\" title=\"System\">\r\n\t\t\t");
        // This overload asks for size 18, no extra CSS class and a trailing space. It is called
        // whether or not a System exists.
-       Write(Html.Raw(ComponentTypeIconHtml.Build((IconSourceType)tTypeIconSource, tTypeIconReference, Url.Content("~/"), 18, cssClass: string.Empty, spaceAfter: true)));
+       Write(Html.Raw(Gallerel.WebClientCore.Helpers.ComponentTypeIconHtml.Build((IconSourceType)tTypeIconSource, tTypeIconReference, Url.Content("~/"), 18, cssClass: string.Empty, spaceAfter: true)));
 WriteLiteral("\r\n");
          if (service.System != null)
 		{
        // The system name is HTML-encoded here before it is passed, together with the id as a
        // string. The helper decides from the settings whether to offer view or edit.
        Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.System, null, service.System.SystemId.ToString(),
-		   Html.Encode(service.System.Name), class2: "System", dataSrc: "tableParams", displayDisabled: true));
+		   Html.Encode(service.System.Name), controllerName: "System", includeChangedCreated: false));
 		}
 		else
 		{
@@ -176,11 +176,11 @@ else if (Model.RepositoryItem.IsContract())
 	var tTypeIconReference = contract.System?.ComponentTypeIconReference ?? "";
 WriteLiteral("        <div class=\"repository-item-other repository-item-other-nowrap\">\r\n\t\t" +
 "\t<span title=\"System\">\r\n\t\t\t\t");
-           Write(Html.Raw(ComponentTypeIconHtml.Build((IconSourceType)tTypeIconSource, tTypeIconReference, Url.Content("~/"), 18, cssClass: string.Empty, spaceAfter: true)));
+           Write(Html.Raw(Gallerel.WebClientCore.Helpers.ComponentTypeIconHtml.Build((IconSourceType)tTypeIconSource, tTypeIconReference, Url.Content("~/"), 18, cssClass: string.Empty, spaceAfter: true)));
 WriteLiteral("\r\n\t\t\t</span> \r\n");
          if (contract.System != null)
 		{
-       Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.System, null, contract.System.SystemId.ToString(), Html.Encode(contract.System.Name), class2:  "System", dataSrc: "tableParams", displayDisabled: true));
+       Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.System, null, contract.System.SystemId.ToString(), Html.Encode(contract.System.Name), controllerName: "System", includeChangedCreated: false));
 		}
 		else
 		{
@@ -192,7 +192,7 @@ WriteLiteral("\t\t</div>\r\n        <div class=\"repository-item-other repositor
 			// permission object type and the service id.
 			if (contract.Service != null)
             {
-       Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.Service, null, contract.Service.ServiceId.ToString(), Html.Encode(contract.Service.Name), class2:  "Service", dataSrc: "tableParams", displayDisabled: true));
+       Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.Service, null, contract.Service.ServiceId.ToString(), Html.Encode(contract.Service.Name), controllerName: "Service", includeChangedCreated: false));
 			}
 			else
 			{

@@ -10,6 +10,7 @@ namespace AspNetCoreGeneratedDocument
 {
     using global::Microsoft.AspNetCore.Mvc;
     using scg = global::System.Collections.Generic;
+    using Gallerel.WebClientCore.Extensions;
     
     
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Shared/Parts/MessageTypesToReindexPart.cshtml")]

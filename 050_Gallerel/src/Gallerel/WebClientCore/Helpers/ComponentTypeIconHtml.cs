@@ -17,9 +17,9 @@ public static class ComponentTypeIconHtml
 
 	/// <summary>
 	/// Adds size, CSS class and cube fallback, all passed through as given; any checking of these
-	/// values happens in the core library, not here.
+	/// values happens in the core library, not here. spaceAfter adds a trailing space.
 	/// </summary>
 	public static string Build(IconSourceType iconSource, string iconReference, string applicationBasePath,
-		int size, string cssClass, bool fallbackCube) =>
-		Gallerel.Libraries.Core.ComponentTypeIconHtml.Build(iconSource, iconReference, applicationBasePath, size, cssClass, fallbackCube);
+		int size, string cssClass, bool fallbackCube = false, bool spaceAfter = false) =>
+		Gallerel.Libraries.Core.ComponentTypeIconHtml.Build(iconSource, iconReference, applicationBasePath, size, cssClass, fallbackCube) + (spaceAfter ? " " : "");
 }

@@ -1,3 +1,4 @@
+using Gallerel.Libraries.AspNetCore.SettingsModels;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Config.Types;
@@ -20,15 +21,24 @@ public static class MapTypePermissionTable
     /// <summary>
     /// Builds the permission table for one user: one entry per <see cref="OrderedMapTypes"/> row, holding whether the user may view, edit or
     /// make the type visible in a map, and whether the type is covered by the licensed features. A null permission list behaves as a user
-    /// without any permissions.
+    /// without any permissions. An authenticationMode leaves out the map types that mode does not use.
     /// </summary>
-    public static IReadOnlyList<Entry> Build(List<Permission> userPermissions, bool isAdministrator, ISet<string> licensedFeatures)
+    public static IReadOnlyList<Entry> Build(List<Permission> userPermissions, bool isAdministrator, ISet<string> licensedFeatures, (bool WindowsAuthentication, bool UseActiveDirectoryGroups)? authenticationMode = null)
     {
         var permissions = userPermissions ?? [];
 
         // Entries follow OrderedMapTypes order. ToList runs the checks once, so repeated reads of
         // the result do not repeat them.
-        return OrderedMapTypes.Select(mapType => new Entry(mapType, MapTypePermissions.CanView(mapType, permissions, isAdministrator), MapTypePermissions.CanEdit(mapType, permissions, isAdministrator), MapTypePermissions.CanBeVisibleInMap(mapType, permissions, isAdministrator), MapTypePermissions.IsLicensed(mapType, licensedFeatures))).ToList();
+        return OrderedMapTypes.Where(mapType => authenticationMode is not { } mode || MapTypePermissions.IsUsedByAuthentication(mapType, mode.WindowsAuthentication, mode.UseActiveDirectoryGroups)).Select(mapType => new Entry(mapType, MapTypePermissions.CanView(mapType, permissions, isAdministrator), MapTypePermissions.CanEdit(mapType, permissions, isAdministrator), MapTypePermissions.CanBeVisibleInMap(mapType, permissions, isAdministrator), MapTypePermissions.IsLicensed(mapType, licensedFeatures))).ToList();
+    }
+
+    /// <summary>
+    /// Windows authentication when no identity provider is set (as the start picks Negotiate); Active Directory groups count only under it.
+    /// </summary>
+    public static (bool WindowsAuthentication, bool UseActiveDirectoryGroups) GetAuthenticationMode(ServicesSettingsModel servicesSettings, bool useActiveDirectoryGroups)
+    {
+        var windowsAuthentication = servicesSettings?.Authenticationtype != "OpenId";
+        return (windowsAuthentication, windowsAuthentication && useActiveDirectoryGroups);
     }
 
     /// <summary>

@@ -37,8 +37,6 @@ namespace Gallerel.WebClientCore.Models.Parts
 		/// <summary>When true, the diagram is initialized in Mapify mode. Defaults to <c>false</c>.</summary>
 		public bool MapifyMode { get; set; } = false;
 
-		public string? CreateMapUrl { get; set; }
-
 		/// <summary>
 		/// True when the rendered page is the modal Compare-to-Map dialog. Default <c>false</c>.
 		/// </summary>

@@ -31,6 +31,7 @@ internal sealed class MapDiagramPart : BasePart
 
     public bool CanCreateMaps { get; set; }
 
+    public string? CreateMapUrl { get; set; }
 
     public string NgManager { get; set; } = "null";
 
