@@ -1,0 +1,26 @@
+using System.Net;
+
+namespace Gallerel.Tests.WebClient;
+
+public class PageViewsTests
+{
+    [Theory]
+    [InlineData("/Admin/Users", "Users")]
+    [InlineData("/Admin/Roles", "Roles")]
+    [InlineData("/Admin/LogAgents", "Log Agents")]
+    [InlineData("/Admin/Services", "Services")]
+    [InlineData("/Admin/Systems", "Systems")]
+    [InlineData("/Admin/AiSettings", "AI Settings")]
+    [InlineData("/Export/Index?type=0", "Export")]
+    [InlineData("/Import/Index?portId=1", "Import")]
+    public async Task Page_RendersWithItsTitle(string url, string title)
+    {
+        using var host = new WebClientHost();
+        // Systems (330) and Services (350) pages ask for repository access to that object type.
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":330,"Permitted":true},{"ObjectType":350,"Permitted":true}]}"""));
+        var response = await host.CreateClient().GetAsync(url);
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains($"<h1>{title}</h1>", html);
+    }
+}
