@@ -530,7 +530,7 @@ using Gallerel.WebApiCore.ApiControllers.Dtos;
                 int? portServiceId = await ResolveOrCreateBizTalkServiceIdAsync(portNode, null, true);
                 int? partyServiceId = await ResolveExternalPartyServiceIdAsync(
                     partyNode,
-                    isIngress ? Direction.Inbound : Direction.Outbound);
+                    isIngress ? Direction.Receive : Direction.Send);
 
                 // If either side yields no id, the edge contributes nothing. The pair follows the
                 // message flow: party then port for ingress, and port then party for egress.

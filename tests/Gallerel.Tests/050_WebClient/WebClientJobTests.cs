@@ -82,6 +82,17 @@ public class WebClientJobTests
         Assert.Contains("href=\"/Repository/Integrations\"", html);
     }
 
+    // A single-item page is guarded by a Repository_AC policy: a user with access to the type passes it and the page asks the Web API.
+    [Fact]
+    public async Task RepositoryItemPage_PassesItsAccessPolicyAndAsksTheWebApi()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings"] = (200, WebClientHost.Item("""{"CurrentUser":{"UserId":2,"Name":"reader","Roles":[{"RoleId":3,"Name":"Reader"}]},"UserPermissions":[{"ObjectType":410,"Permitted":true}],"CustomerName":"Test","Environment":"Test"}"""));
+        var response = await host.CreateClient().GetAsync("/Repository/EndPoint/7");
+        Assert.NotEqual(HttpStatusCode.Forbidden, response.StatusCode);
+        Assert.Contains(host.Calls, c => c.Contains("/7", StringComparison.Ordinal) && c.Contains("EndPoint", StringComparison.OrdinalIgnoreCase));
+    }
+
     [Fact]
     public async Task EndPoints_DirectionChoicesCarryOneNamePerValue()
     {
