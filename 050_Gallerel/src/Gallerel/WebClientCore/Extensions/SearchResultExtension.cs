@@ -825,7 +825,7 @@ namespace Gallerel.WebClientCore.Extensions
 
 			string link = "";
 
-			if (customvalue.ValueType.CustomFieldTypeId.GetValueOrDefault() == (int)CustomFieldTypeId.File)
+			if (customvalue.ValueType.CustomFieldTypeId.GetValueOrDefault() == (int)Services.CustomFieldTypes.File)
 			{
 				link = Microsoft.AspNetCore.Mvc.UrlHelperExtensions.Action(IUrlHelper, "File", "CustomValues", new { customValueId = customvalue.CustomValueId.Value } );
 

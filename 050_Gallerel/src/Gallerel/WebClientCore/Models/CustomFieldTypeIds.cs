@@ -7,12 +7,3 @@ namespace Gallerel.WebClientCore.Services
         File = 2
     }
 }
-
-namespace Gallerel.WebClientCore.Extensions
-{
-    public enum CustomFieldTypeId
-    {
-        Text = 1,
-        File = 2
-    }
-}
