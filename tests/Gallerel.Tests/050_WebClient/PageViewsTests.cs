@@ -13,11 +13,16 @@ public class PageViewsTests
     [InlineData("/Admin/AiSettings", "AI Settings")]
     [InlineData("/Export/Index?type=0", "Export")]
     [InlineData("/Import/Index?portId=1", "Import")]
+    [InlineData("/Admin/MonitorViews", "Monitor Views")]
+    [InlineData("/Home/About", "About")]
+    [InlineData("/Log/ViewFlow?logViewId=1&events=[]", "View Flow")]
     public async Task Page_RendersWithItsTitle(string url, string title)
     {
         using var host = new WebClientHost();
         // Systems (330) and Services (350) pages ask for repository access to that object type.
         host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":330,"Permitted":true},{"ObjectType":350,"Permitted":true}]}"""));
+        // View Flow needs search permission (781) on log view 1.
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"UserPermissions":[{"ObjectType":781,"Permitted":true}]}"""));
         var response = await host.CreateClient().GetAsync(url);
         var html = await response.Content.ReadAsStringAsync();
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
