@@ -13,6 +13,9 @@ public class PageViewsTests
     [InlineData("/Admin/AiSettings", "AI Settings")]
     [InlineData("/Export/Index?type=0", "Export")]
     [InlineData("/Import/Index?portId=1", "Import")]
+    [InlineData("/Admin/Domains", "Domains")]
+    [InlineData("/Repository/ItemEdit?item=Service&id=1", "Service")]
+    [InlineData("/Admin/System/1", "System")]
     public async Task Page_RendersWithItsTitle(string url, string title)
     {
         using var host = new WebClientHost();
