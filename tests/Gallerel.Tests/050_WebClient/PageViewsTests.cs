@@ -16,6 +16,9 @@ public class PageViewsTests
     [InlineData("/Admin/MonitorViews", "Monitor Views")]
     [InlineData("/Home/About", "About")]
     [InlineData("/Log/ViewFlow?logViewId=1&events=[]", "View Flow")]
+    [InlineData("/Admin/Domains", "Domains")]
+    [InlineData("/Repository/ItemEdit?item=Service&id=1", "Service")]
+    [InlineData("/Admin/System/1", "System")]
     public async Task Page_RendersWithItsTitle(string url, string title)
     {
         using var host = new WebClientHost();
