@@ -19,6 +19,7 @@ public class PageViewsTests
     [InlineData("/Admin/Domains", "Domains")]
     [InlineData("/Repository/ItemEdit?item=Service&id=1", "Service")]
     [InlineData("/Admin/System/1", "System")]
+    [InlineData("/Admin/Service/1", "Service")]
     public async Task Page_RendersWithItsTitle(string url, string title)
     {
         using var host = new WebClientHost();

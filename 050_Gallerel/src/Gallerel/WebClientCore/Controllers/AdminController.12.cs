@@ -7,15 +7,15 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
-using Gallerel.Libraries.AspNetCore;
-using Gallerel.Libraries.Authorization;
-using Gallerel.Libraries.Core.Extensions;
-using Gallerel.Libraries.Model;
+using Gallerel.Libraries.AspNetCore.Hubs;
+using Gallerel.Libraries.Authorization.Extensions;
+using Gallerel.Libraries.Extensions;
+using Gallerel.Model;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Models;
 using Gallerel.WebClientCore.Services;
 
-using static Gallerel.WebClientCore.Authorization.UserRoleOption;
+using static Gallerel.Libraries.Authorization.UserClaims;
 
 #pragma warning disable IDE0060
 
@@ -31,7 +31,45 @@ namespace Gallerel.WebClientCore.Controllers
             return View("~/Views/Admin/Service.cshtml", repositoryItemViewModel);
         }
 
+        public async Task<Microsoft.AspNetCore.Mvc.ActionResult> Environment(int? id, bool showRelations)
+        {
+            var repositoryItemViewModel = await _repositoryService.EditEnvironmentAsync(id, showRelations, ViewBag);
 
+            return View("~/Views/Admin/Environment.cshtml", repositoryItemViewModel);
+        }
+
+        /// <summary>
+        /// Opens the endpoint edit view. Resource, category and application ids from the query take
+        /// precedence; any left null are filled from the loaded item so the page keeps its context
+        /// when opened by id alone.
+        /// </summary>
+        public async Task<Microsoft.AspNetCore.Mvc.ActionResult> Endpoint(int? id, int? resourceId, int? categoryId, int? applicationId)
+        {
+            RepositoryItemViewModel repositoryItemViewModel = await _repositoryService.EditEndpoint(id, resourceId, categoryId, applicationId, ViewBag);
+
+#pragma warning disable IDE0040 // Add accessibility modifiers
+            // Must run after EditEndpoint, since the fallback values come from the returned view
+            // model; a null here stays null if the item has no dependent resource either.
+            if (resourceId == null)
+                resourceId = repositoryItemViewModel.DependentObjectResourceId;
+
+            // Always set, even when null, so the view can read ViewBag.ResourceId without checking
+            // for presence.
+            ViewBag.ResourceId = resourceId;
+
+            if (categoryId == null)
+                categoryId = repositoryItemViewModel.DependentCategoryId;
+
+            ViewBag.CategoryId = categoryId;
+
+            if (applicationId == null)
+                applicationId = repositoryItemViewModel.DependentObjectApplicationId;
+
+            ViewBag.ApplicationId = applicationId;
+#pragma warning restore IDE0040 // Add accessibility modifiers
+
+            return View("~/Views/Admin/Endpoint.cshtml", repositoryItemViewModel);
+        }
 
         /// <summary>
         /// The resource, category and application ids are accepted but not passed on; only id
