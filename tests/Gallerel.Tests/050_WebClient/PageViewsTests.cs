@@ -20,11 +20,13 @@ public class PageViewsTests
     [InlineData("/Repository/ItemEdit?item=Service&id=1", "Service")]
     [InlineData("/Admin/System/1", "System")]
     [InlineData("/Admin/Service/1", "Service")]
+    [InlineData("/Admin/CustomMetaDatas", "Custom Meta Datas")]
+    [InlineData("/LogAudit", "Log Audit Search")]
     public async Task Page_RendersWithItsTitle(string url, string title)
     {
         using var host = new WebClientHost();
-        // Systems (330) and Services (350) pages ask for repository access to that object type.
-        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":330,"Permitted":true},{"ObjectType":350,"Permitted":true}]}"""));
+        // Systems (330), Services (350) and Custom Metadata (450) pages ask for repository access to that object type.
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":330,"Permitted":true},{"ObjectType":350,"Permitted":true},{"ObjectType":450,"Permitted":true}]}"""));
         // View Flow needs search permission (781) on log view 1.
         host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"UserPermissions":[{"ObjectType":781,"Permitted":true}]}"""));
         var response = await host.CreateClient().GetAsync(url);

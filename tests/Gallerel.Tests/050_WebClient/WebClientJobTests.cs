@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Abstractions;
@@ -109,6 +110,29 @@ public class WebClientJobTests
     {
         using var host = new WebClientHost();
         Assert.Contains($"<title>{title}</title>", await host.CreateClient().GetStringAsync(path));
+    }
+
+    [Fact]
+    public async Task LogAuditSearch_ListsTheAuditsTheWebApiFound()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/LogAudits/Search"] = (200, WebClientHost.Item("""{"Operation":"Saved System 3","Level":1,"Source":"WebApi","CreatedBy":"tester"}"""));
+        var html = await host.CreateClient().GetStringAsync("/LogAudit/Search?searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A10%7D");
+        Assert.Contains("<td>tester</td><td>Saved System 3</td><td>Information</td>", html);
+        Assert.Contains(host.Calls, c => c.StartsWith("GET /api/LogAudits/Search?searchJson=", StringComparison.Ordinal));
+    }
+
+    // A stylesheet that does not compile comes back as the error view, with the place of the error and the lines around it.
+    [Fact]
+    public async Task StylesheetPreview_ShowsWhereTheXsltFails()
+    {
+        using var host = new WebClientHost();
+        var xslt = "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">\n<xsl:template match=\"/\"><xsl:value-of select=\"((\"/></xsl:template>\n</xsl:stylesheet>";
+        var response = await host.CreateClient().PostAsync("/Admin/StylesheetPreviewXslt", JsonContent.Create(new[] { xslt, "<a>1</a>" }));
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.Contains("Line: 2, Position: 25", html);
+        Assert.Contains("Unexpected token", html);
     }
 
     [Fact]
