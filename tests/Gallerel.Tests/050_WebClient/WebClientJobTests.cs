@@ -94,6 +94,19 @@ public class WebClientJobTests
         Assert.Contains(host.Calls, c => c.Contains("/7", StringComparison.Ordinal) && c.Contains("EndPoint", StringComparison.OrdinalIgnoreCase));
     }
 
+    // A map node opens its repository item as a read-only partial; an article's Markdown is rendered to HTML.
+    [Fact]
+    public async Task RepositoryItem_RendersTheArticleTheWebApiReturned()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings"] = (200, WebClientHost.Item("""{"CurrentUser":{"UserId":1,"Name":"tester","Roles":[]},"UserPermissions":[{"ObjectType":810,"Permitted":true}]}""")); // ArticlesManage
+        host.Answers["/api/Settings/ActiveParts"] = (200, WebClientHost.Items("""{"Key":"Repository","Value":1}""", """{"Key":"Mapify","Value":1}"""));
+        host.Answers["/api/articles/4"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Runbook","Content":"Restart the **ERP** adapter.","ContentType":1}"""));
+        var html = await host.CreateClient().GetStringAsync("/Repository/RenderRepositoryItem?id=4&what=article");
+        Assert.Contains("<h2>Runbook</h2>", html);
+        Assert.Contains("<p>Restart the <strong>ERP</strong> adapter.</p>", html);
+    }
+
     [Fact]
     public async Task EndPoints_DirectionChoicesCarryOneNamePerValue()
     {
