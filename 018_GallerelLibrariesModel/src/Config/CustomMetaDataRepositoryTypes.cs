@@ -78,25 +78,7 @@ public enum CustomMetaDataRepositoryTypes
     /// </summary>
     Mapify = 0x1000,
     All = 0xFFF,
-    C4Diagram = C4Diagrams,
-    Article = Articles,
-    BPMRepository = BPMs,
-    RepositoryType_C4 = C4Diagrams,
-    DiagramsC4 = C4Diagrams,
-    Contract = Contracts,
-    Unknown = None,
     Users = 8192,
     C4DiagramSets = 16384,
-    Domain = Domains,
-    EndPoint = EndPoints,
-    Integration = Integrations,
-    Map = Maps,
-    MessageType = MessageTypes,
-    Resource = Resources,
-    System = Systems,
-    APPLICATION_INTEGRATION_BUS = Services,
-    Environment = 32768,
-    MapDefinition = Maps,
-    SystemNode = Systems,
-    BPM = BPMs
+    Environment = 32768
 }

@@ -611,7 +611,7 @@ namespace AspNetCoreGeneratedDocument
        Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart
            {
                NgModel = "filters.customMetaDatas",
-               RepositoryTypes = CustomMetaDataRepositoryTypes.EndPoint
+               RepositoryTypes = CustomMetaDataRepositoryTypes.EndPoints
            }));
 
             

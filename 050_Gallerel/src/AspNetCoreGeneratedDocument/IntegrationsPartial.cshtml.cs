@@ -393,7 +393,7 @@ Write(await Html.PartialAsync("Modals/BlankModal", new StandardViewModal()
        Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart()
         {
             NgModel = "filters.customMetaDatas",
-            RepositoryTypes = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.Integration
+            RepositoryTypes = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.Integrations
         }));
 
 #line default

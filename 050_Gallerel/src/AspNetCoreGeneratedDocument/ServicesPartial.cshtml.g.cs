@@ -118,7 +118,7 @@ namespace AspNetCoreGeneratedDocument
             Write(await Html.PartialAsync("Parts/Filters/IncludeDeleted", new IncludeDeletedPart { NgModel = "filters", DisplayName = "Services" }));
 
             WriteLiteral("\r\n        </div>\r\n\t\t");
-            Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart { NgModel = "filters.customMetaDatas", RepositoryTypes = CustomMetaDataRepositoryTypes.APPLICATION_INTEGRATION_BUS }));
+            Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart { NgModel = "filters.customMetaDatas", RepositoryTypes = CustomMetaDataRepositoryTypes.Services }));
 
             WriteLiteral("\r\n        </div>\r\n    </div>\r\n</div>\r\n\r\n");
             Write(await Html.PartialAsync("Panels/ApiMessageTablePanel", new ApiMessagePanel

@@ -1225,7 +1225,7 @@ WriteAttributeValue("", 16643, templateArticleId.Value, 16643, 24, false);
                            // ViewData returns object, so this cast throws InvalidCastException
                            // when "Action" holds a non-string. A missing entry is passed on as
                            // null.
-                           Write(await Html.PartialAsync("Repository/CustomMetaDatas/_EditorDynamic", new CustomMetaDatasEditorViewModel { ParentNameId = (string?)ViewData["Action"], CurrentRepositoryType = CustomMetaDataRepositoryTypes.Article, PermittedCreateOrModify = new PermittedCreateOrModify { NgShowCreate = "", IsPermittedCreate = true, NgShowModify = "", IsPermittedModify = true } }));
+                           Write(await Html.PartialAsync("Repository/CustomMetaDatas/_EditorDynamic", new CustomMetaDatasEditorViewModel { ParentNameId = (string?)ViewData["Action"], CurrentRepositoryType = CustomMetaDataRepositoryTypes.Articles, PermittedCreateOrModify = new PermittedCreateOrModify { NgShowCreate = "", IsPermittedCreate = true, NgShowModify = "", IsPermittedModify = true } }));
 
 #line default
 #line hidden

@@ -120,7 +120,7 @@ namespace AspNetCoreGeneratedDocument
             WriteLiteral("\r\n        </div>\r\n        ");
             // Custom metadata filters bind to a nested property, filters.customMetaDatas, and are
             // limited to metadata defined for domains.
-            Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart { NgModel = "filters.customMetaDatas", RepositoryTypes = CustomMetaDataRepositoryTypes.Domain }));
+            Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart { NgModel = "filters.customMetaDatas", RepositoryTypes = CustomMetaDataRepositoryTypes.Domains }));
             WriteLiteral(@"
         </div>
     </div>

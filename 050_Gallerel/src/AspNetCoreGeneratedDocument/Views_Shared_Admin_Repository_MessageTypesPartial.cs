@@ -211,7 +211,7 @@ namespace AspNetCoreGeneratedDocument
             // Custom metadata filters go to filters.customMetaDatas for message-type repositories.
             // The same part type renders the matching header (IsHeader) and the per-row cells, so
             // those three stay aligned.
-            Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new Gallerel.WebClientCore.Models.Parts.Filters.CustomMetaDataFilterPart { NgModel = "filters.customMetaDatas", RepositoryTypes= CustomMetaDataRepositoryTypes.MessageType }));
+            Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new Gallerel.WebClientCore.Models.Parts.Filters.CustomMetaDataFilterPart { NgModel = "filters.customMetaDatas", RepositoryTypes= CustomMetaDataRepositoryTypes.MessageTypes }));
             WriteLiteral("\r\n        </div>\r\n    </div>\r\n</div>\r\n\r\n");
             // Loading and error panel for the table data. It exposes the item count as
             // numberOfItems, which both the table wrapper below and the no-results part at the end

@@ -309,7 +309,7 @@ Write(await Html.PartialAsync("Parts/_BizTalkArticleRun",
        Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart
             {
                 NgModel = "filters.customMetaDatas",
-                RepositoryTypes = CustomMetaDataRepositoryTypes.SystemNode
+                RepositoryTypes = CustomMetaDataRepositoryTypes.Systems
             }));
 
 #line default

@@ -335,7 +335,7 @@ using Gallerel.Libraries.Authorization.Policies;
                                    await Html.RenderPartialAsync("Repository/CustomMetaDatas/_EditorDynamic", new CustomMetaDatasEditorViewModel()
                                     {
                                         ParentNameId = "c4EditModal",
-                                        CurrentRepositoryType = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.C4Diagram,
+                                        CurrentRepositoryType = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.C4Diagrams,
                                         PermittedCreateOrModify = Model.PermittedCreateOrModify
                                     });
 

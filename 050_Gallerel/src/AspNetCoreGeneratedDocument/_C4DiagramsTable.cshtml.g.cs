@@ -219,7 +219,7 @@ WriteAttributeValue(" ", 599, scopedSetId, 600, 12, false);
 #line 90 "C:\gitroot\Gallerel\Gallerel.WebClientCore\Views\Shared\Admin\Repository\_C4DiagramsTable.cshtml"
        Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new Gallerel.WebClientCore.Models.Parts.Filters.CustomMetaDataFilterPart()
             {
-                NgModel = "filters.customMetaDatas", RepositoryTypes = CustomMetaDataRepositoryTypes.C4Diagram, OnlySearchable = false
+                NgModel = "filters.customMetaDatas", RepositoryTypes = CustomMetaDataRepositoryTypes.C4Diagrams, OnlySearchable = false
             }));
 
 #line default

@@ -1553,7 +1553,7 @@ public class ArticlesController : ControllerBase
         {
             // Only the definitions for the Article repository type, the same set Edit checks
             // required values against.
-            var customMetaDatas = this._customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Article);
+            var customMetaDatas = this._customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Articles);
             var payload = Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetOkApiCollection(HttpContext, customMetaDatas, new Pagination(customMetaDatas.Count, -1, -1), null);
 
             return this.Ok(payload);

@@ -725,7 +725,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 // Returns the custom metadata definitions for the BPM repository type, not values
                 // attached to any BPM.
-                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.BPMRepository);
+                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.BPMs);
                 // Pagination uses -1 for both page and page size alongside the count, because the
                 // whole list is returned at once.
                 var result = ApiCollectionHelper.GetOkApiCollection<CustomMetaData>(HttpContext, customMetaDatas, new Pagination(customMetaDatas.Count, -1, -1));

@@ -342,7 +342,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             try
             {
                 // Only custom metadata registered for the C4 repository type is returned.
-                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.RepositoryType_C4);
+                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.C4Diagrams);
 
                 // The whole result goes out in one collection, and the pagination is built from
                 // its full count.

@@ -255,7 +255,7 @@ public partial class C4DiagramsController : ControllerBase
       // Required custom metadata is validated on every update, whether or not scope or subject
       // changed, and all problems are collected into one list for a single 400 response.
       List<Error> errors = new();
-      ValidationHelper.ValidateRequiredCustomMetaDatas(_customMetaDataManager, CustomMetaDataRepositoryTypes.DiagramsC4, data.CustomMetaDatas, errors);
+      ValidationHelper.ValidateRequiredCustomMetaDatas(_customMetaDataManager, CustomMetaDataRepositoryTypes.C4Diagrams, data.CustomMetaDatas, errors);
       if (errors.Count > 0)
       {
         return BadRequest(ApiCollectionHelper.GetApiCollection(StatusCodes.Status400BadRequest, "Bad Request, Input error(s)", errors));

@@ -942,7 +942,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             try
             {
                 // Only metadata definitions for the Contract repository type are returned.
-                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Contract);
+                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Contracts);
                 // The whole list goes back in one response; Pagination gets the list's length as
                 // the total and -1 for both page and page size.
                 var collection = ApiCollectionHelper.GetOkApiCollection(HttpContext, customMetaDatas, new Pagination(customMetaDatas.Count, -1, -1));
@@ -983,7 +983,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
             // HttpContext, the Contract repository type, fromDate and the optional toDate go to
             // WidgetPerMonth, which returns the monthly Collection.
-            numberOfItemsPerMonth = _widgetService.WidgetPerMonth(function, HttpContext, CustomMetaDataRepositoryTypes.Contract, fromDate, toDate);
+            numberOfItemsPerMonth = _widgetService.WidgetPerMonth(function, HttpContext, CustomMetaDataRepositoryTypes.Contracts, fromDate, toDate);
 
             // The widget's Collection is wrapped unchanged into an ApiCollection.
             var collection = ApiCollectionHelper.GetApiCollectionFromCollection(HttpContext, numberOfItemsPerMonth);

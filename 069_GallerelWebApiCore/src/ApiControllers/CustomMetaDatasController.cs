@@ -231,7 +231,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             try
             {
                 // Type 0 means all types, treat it as the default.
-                if (repositoryTypes == CustomMetaDataRepositoryTypes.Unknown)
+                if (repositoryTypes == CustomMetaDataRepositoryTypes.None)
                     repositoryTypes = CustomMetaDataRepositoryTypes.All;
 
                 // The active permissions of the current user are read once and used only to strip
@@ -265,7 +265,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 // The mask is empty here only when the user may view none of the requested types.
                 // In that case no query runs at all.
-                if (repositoryTypes != CustomMetaDataRepositoryTypes.Unknown)
+                if (repositoryTypes != CustomMetaDataRepositoryTypes.None)
                 {
                     // Resolved once per request, so article domains are checked without a query per article.
                     var linkVisibility = linkAccess?.Visibility() ?? ArticleLinkVisibility.Unrestricted;
@@ -371,7 +371,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 }
 
                 // Type 0 means all item types, treat it as the default.
-                if (repositoryTypes == CustomMetaDataRepositoryTypes.Unknown)
+                if (repositoryTypes == CustomMetaDataRepositoryTypes.None)
                     repositoryTypes = CustomMetaDataRepositoryTypes.All;
 
                 // Only the item types the user may view are searched.
@@ -463,7 +463,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 }
 
                 // Only the item types the user may view are resolved.
-                var viewableReferences = uniqueReferences.Where(r => (r.RepositoryType & permittedToView) != CustomMetaDataRepositoryTypes.Unknown).ToList();
+                var viewableReferences = uniqueReferences.Where(r => (r.RepositoryType & permittedToView) != CustomMetaDataRepositoryTypes.None).ToList();
 
                 // The database is not queried when no reference is viewable. Otherwise the pairs
                 // are sent as the type cast to int with the id, together with the caller's role
@@ -487,7 +487,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 var results = new List<CustomMetaDataItemResult>(uniqueReferences.Count);
                 foreach (var reference in uniqueReferences)
                 {
-                    if ((reference.RepositoryType & permittedToView) == CustomMetaDataRepositoryTypes.Unknown)
+                    if ((reference.RepositoryType & permittedToView) == CustomMetaDataRepositoryTypes.None)
                     {
                         results.Add(new CustomMetaDataItemResult { Id = reference.Id, RepositoryType = reference.RepositoryType, Status = 403, Message = $"You do not have permission to view {CustomMetaDataRepositoryTypePermissions.GetDisplayName(reference.RepositoryType)}." });
                     }
@@ -1087,7 +1087,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // Rejects Unknown and any value with more than one bit set. Clearing the lowest set
             // bit with n & (n - 1) leaves a nonzero result only for multi-bit values. For example,
             // 6 & 5 is 4, so it is rejected, while 4 & 3 is 0, so it is accepted.
-            if (repositoryType == CustomMetaDataRepositoryTypes.Unknown || ((int)repositoryType & ((int)repositoryType - 1)) != 0)
+            if (repositoryType == CustomMetaDataRepositoryTypes.None || ((int)repositoryType & ((int)repositoryType - 1)) != 0)
             {
                 var badRequestApiCollection = ApiCollectionHelper.GetApiCollection(400, "Bad Request. Input error(s)", [new Error { Title = "Repository type", Message = "Exactly one Custom Metadata repository type must be specified" }]);
                 return this.BadRequest(badRequestApiCollection);

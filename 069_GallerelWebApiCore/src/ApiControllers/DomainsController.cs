@@ -854,7 +854,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 // Loads the custom meta data definitions registered for the Domain repository
                 // type, not the values of any one Domain.
-                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Domain);
+                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Domains);
 
                 // The number of definitions becomes the pagination total, and every definition is
                 // returned in one response.

@@ -1100,7 +1100,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // _endPointManager.GetAll is passed as a method group, so C# picks the overload that
             // fits the delegate WidgetPerMonth expects. The service calls it and builds the
             // per-month collection for fromDate through toDate. This action has no try/catch.
-            var collection = _widgetService.WidgetPerMonth(_endPointManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.EndPoint, fromDate, toDate);
+            var collection = _widgetService.WidgetPerMonth(_endPointManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.EndPoints, fromDate, toDate);
 
             // GetApiCollectionFromCollection wraps a collection the service has already built,
             // rather than wrapping raw items as GetOkApiCollection does elsewhere.
@@ -1194,7 +1194,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 // Not paged: every custom metadata definition for the End Point repository type is
                 // returned.
-                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.EndPoint);
+                var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.EndPoints);
 
                 // The pagination carries the full list count, with -1 passed for both page and
                 // page size.

@@ -2055,7 +2055,7 @@ public class IntegrationsController : ControllerBase, IListCacheOwner
         // GetAll is passed as a method group, so WidgetService decides when to load the
         // integrations and how to bucket them by month between fromDate and an optional toDate.
         // This action has no try/catch, so failures surface through the pipeline.
-        Collection retVal = _widgetService.WidgetPerMonth(_integrationManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.Integration, fromDate, toDate);
+        Collection retVal = _widgetService.WidgetPerMonth(_integrationManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.Integrations, fromDate, toDate);
         ApiCollection apiCollection = ApiCollectionHelper.GetApiCollectionFromCollection(HttpContext, retVal);
         return Ok(apiCollection);
     }
@@ -2187,7 +2187,7 @@ public class IntegrationsController : ControllerBase, IListCacheOwner
         {
             // These are the custom meta data definitions available for the integration repository
             // type, returned unpaged.
-            List<CustomMetaData> retVal = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Integration);
+            List<CustomMetaData> retVal = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Integrations);
             ApiCollection apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, retVal, new Pagination(retVal.Count, -1, -1));
             return Ok(apiCollection);
         }

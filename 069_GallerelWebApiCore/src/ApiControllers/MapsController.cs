@@ -681,7 +681,7 @@ public class MapsController : ControllerBase
 		try
 		{
 			// Only custom meta data definitions for the map repository type are returned.
-			var customMetaDatas = this._customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Map);
+			var customMetaDatas = this._customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Maps);
 
 			// The whole list is returned at once. The total is the list count, and page and size
 			// are passed as -1.

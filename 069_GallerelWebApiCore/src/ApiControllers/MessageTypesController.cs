@@ -1425,7 +1425,7 @@ public class MessageTypesController : ControllerBase
     {
         // Passes the manager's GetAll method itself rather than its result, so the widget service
         // makes the calls for the date range. A null toDate is passed through unchanged.
-        Collection model = _widgetService.WidgetPerMonth(_messageTypeManager.GetAll, HttpContext, Libraries.Model.Config.CustomMetaDataRepositoryTypes.MessageType, fromDate, toDate);
+        Collection model = _widgetService.WidgetPerMonth(_messageTypeManager.GetAll, HttpContext, Libraries.Model.Config.CustomMetaDataRepositoryTypes.MessageTypes, fromDate, toDate);
         ApiCollection apiCollection = ApiCollectionHelper.GetApiCollectionFromCollection(HttpContext, model);
         return Ok(apiCollection);
     }
@@ -1477,7 +1477,7 @@ public class MessageTypesController : ControllerBase
         {
             // Returns the metadata definitions for the MessageType repository type, not the values
             // of any one Message Type. The total is the count, and page and size are both -1.
-            List<CustomMetaData> customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.MessageType);
+            List<CustomMetaData> customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.MessageTypes);
             ApiCollection apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, customMetaDatas, new Pagination(customMetaDatas.Count, -1, -1));
             return Ok(apiCollection);
         }

@@ -281,7 +281,7 @@ namespace Gallerel.WebAPICore.ApiControllers
 			{
 				// Only the Resource repository type is requested, so definitions for other
 				// repository types never appear in this response.
-				var capabilities = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Resource); // Only Resource type right now
+				var capabilities = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Resources); // Only Resource type right now
 
 				// All definitions go back in one page; the pagination total is their count.
 				var collection = ApiCollectionHelper.GetOkApiCollection(HttpContext, capabilities,

@@ -1186,7 +1186,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 // Returns the metadata definitions registered for the System repository type, not
                 // the values held by any one system.
-                var collection = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.System);
+                var collection = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Systems);
                 // The total is the collection size, and -1 is passed for page and size because the
                 // whole set is returned at once.
                 var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, collection, new Pagination(collection.Count, -1, -1), null);

@@ -107,6 +107,18 @@ public class WebClientJobTests
         Assert.Contains("<p>Restart the <strong>ERP</strong> adapter.</p>", html);
     }
 
+    // Services (2) and End Points (8): one badge each, whatever names the enum holds.
+    [Fact]
+    public async Task CustomMetaData_ShowsOneBadgePerRepositoryType()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":450,"Permitted":true}]}"""));
+        host.Answers["/api/CustomMetaDatas/1"] = (200, WebClientHost.Item("""{"CustomMetaDataId":1,"Name":"Owner","RepositoryTypes":10,"CustomValues":[]}"""));
+        var html = await host.CreateClient().GetStringAsync("/Repository/CustomMetaData/1");
+        Assert.Equal(2, html.Split("<span>{{CustomMetaDataRepositoryTypeHelper.getName(").Length - 1);
+        Assert.Contains("getName(2)}}</span>", html);
+    }
+
     [Fact]
     public async Task EndPoints_DirectionChoicesCarryOneNamePerValue()
     {

@@ -26,7 +26,7 @@ internal sealed class C4DiagramCustomMetadataRepository : IC4DiagramCustomMetada
     /// </summary>
     public IReadOnlyList<CustomMetaData> GetDefinitions()
     {
-        return _manager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.C4Diagram);
+        return _manager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.C4Diagrams);
     }
 
     public IReadOnlyList<CustomMetaData> GetByDiagramId(int diagramId)

@@ -312,7 +312,7 @@ namespace Gallerel.WebClientCore.Controllers
         {
             // The shared custom metadata partial is reused, bound to the resource repository type
             // for this id.
-            return PartialView("Log/CustomMetaDatas", new CustomMetaDataViewItemModel(id, CustomMetaDataRepositoryTypes.Resource, uniqueName: "resource"));
+            return PartialView("Log/CustomMetaDatas", new CustomMetaDataViewItemModel(id, CustomMetaDataRepositoryTypes.Resources, uniqueName: "resource"));
         }
 
         /// <summary>
