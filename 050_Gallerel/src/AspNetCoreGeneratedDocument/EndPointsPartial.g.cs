@@ -388,7 +388,7 @@ Write(await Html.PartialAsync("Panels/ApiMessagePanel", new ApiMessagePanel
        Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFilters", new CustomMetaDataFilterPart
        {
            NgModel = $"filters.customMetaDatas",
-           RepositoryTypes = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.EndPoints
+           RepositoryTypes = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.EndPoint
        }));
 
 #line default

@@ -1063,7 +1063,7 @@ Write(await Html.PartialAsync("Panels/ApiMessagePanel", new ApiMessagePanel()
                            Write(await Html.PartialAsync("Repository/CustomMetaDatas/_EditorDynamic", new CustomMetaDatasEditorViewModel()
 								{
 								    ParentNameId = (string)ViewData["Action"],
-								    CurrentRepositoryType = CustomMetaDataRepositoryTypes.Articles,
+								    CurrentRepositoryType = CustomMetaDataRepositoryTypes.Article,
 								    PermittedCreateOrModify = new PermittedCreateOrModify()
 									{
 										NgShowCreate = string.Empty,

@@ -306,7 +306,7 @@ Write(await Html.PartialAsync("Parts/Tags", new Gallerel.WebClientCore.Models.Pa
 #line (136,41)-(136,327) "C:\Gallerel\Gallerel2026\src\Gallerel.WebClientCore\Views\Shared\Admin\Repository\_C4DiagramEditPropertiesModal.cshtml"
 // The editor takes its create and modify permission from the page model. ParentNameId and the
 // repository type fix which metadata set it edits.
-Write(await Html.PartialAsync("Repository/CustomMetaDatas/_EditorDynamic", new Gallerel.WebClientCore.Models.CustomMetaDatasEditorViewModel() { ParentNameId = "c4EditModal" , CurrentRepositoryType = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.C4Diagrams , PermittedCreateOrModify = Model.PermittedCreateOrModify }));
+Write(await Html.PartialAsync("Repository/CustomMetaDatas/_EditorDynamic", new Gallerel.WebClientCore.Models.CustomMetaDatasEditorViewModel() { ParentNameId = "c4EditModal" , CurrentRepositoryType = Gallerel.Libraries.Model.Config.CustomMetaDataRepositoryTypes.C4Diagram , PermittedCreateOrModify = Model.PermittedCreateOrModify }));
 
 #line default
 #line hidden

@@ -46,7 +46,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 			try
 			{
 				// Only definitions for the BPM repository type are returned.
-				var customMetaDatas = this._customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.BPMs);
+				var customMetaDatas = this._customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.BPM);
 
 				// The whole list is returned in one response. The pagination carries the item
 				// count, with -1 for both page and page size.

@@ -157,7 +157,7 @@ public partial class C4DiagramsController : ControllerBase
 		{
 			// Returns the metadata definitions for the C4 diagram repository type, not the values
 			// on any one diagram.
-			var result = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.C4Diagrams);
+			var result = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.C4Diagram);
 
 			var pagination = new Pagination(result.Count, -1, -1);
 

@@ -44,7 +44,7 @@ public class CustomMetaDatasController : ControllerBase
         (PermissionObjectTypes.Repository_Artifact, CustomMetaDataRepositoryTypes.Artifact),
         (PermissionObjectTypes.Repository_Endpoint, CustomMetaDataRepositoryTypes.Endpoint),
         (PermissionObjectTypes.Repository_Files, CustomMetaDataRepositoryTypes.CertificateIssuer),
-        (PermissionObjectTypes.Repository_Integration, CustomMetaDataRepositoryTypes.Integrations),
+        (PermissionObjectTypes.Repository_Integration, CustomMetaDataRepositoryTypes.Integration),
         (PermissionObjectTypes.Repository_Log, CustomMetaDataRepositoryTypes.Log),
         (PermissionObjectTypes.Repository_Mapping, CustomMetaDataRepositoryTypes.Mapping),
         (PermissionObjectTypes.Repository_Resource, CustomMetaDataRepositoryTypes.ResourceGroup),

@@ -645,7 +645,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         {
             // The widget service gets the unfiltered GetAll as a delegate and does the grouping by
             // month between fromDate and toDate itself. A null toDate is passed through unchanged.
-            Collection collection = _widgetService.WidgetPerMonth(new Func<IEnumerable<RepositoryItem>>(_endPointManager.GetAll), HttpContext, CustomMetaDataRepositoryTypes.EndPoints, fromDate, toDate);
+            Collection collection = _widgetService.WidgetPerMonth(new Func<IEnumerable<RepositoryItem>>(_endPointManager.GetAll), HttpContext, CustomMetaDataRepositoryTypes.EndPoint, fromDate, toDate);
             ApiCollection apiCollection = ApiCollectionHelper.GetApiCollectionFromCollection(HttpContext, collection, null);
             return Ok(apiCollection);
         }
@@ -677,7 +677,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         {
             try
             {
-                List<CustomMetaData> customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.EndPoints);
+                List<CustomMetaData> customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.EndPoint);
                 // The page and page size of -1 mark this as one unpaged result whose total equals
                 // the item count.
                 ApiCollection apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, customMetaDatas, new Pagination(customMetaDatas.Count, -1, -1), null);

@@ -1722,7 +1722,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         [ProducesResponseType(typeof(Error), 500)]
         public ActionResult<ApiCollection> GetIntegrationsPerMonth(DateTime fromDate, DateTime? toDate = null)
         {
-            var collection = _widgetService.WidgetPerMonth(_integrationManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.Integrations, fromDate, toDate);
+            var collection = _widgetService.WidgetPerMonth(_integrationManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.Integration, fromDate, toDate);
 
             var apiCollection = ApiCollectionHelper.GetApiCollectionFromCollection(HttpContext, collection);
 
@@ -1852,7 +1852,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         {
             try
             {
-                List<CustomMetaData> metaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Integrations);
+                List<CustomMetaData> metaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.Integration);
 
                 var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, metaDatas, new Pagination(metaDatas.Count, -1, -1));
 

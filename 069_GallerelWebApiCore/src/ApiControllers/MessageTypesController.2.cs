@@ -1021,7 +1021,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 		[Authorize(Policy = "Authenticated")]
 		public ActionResult<ApiCollection> WidgetMessageTypesPerMonth(DateTime fromDate, DateTime? toDate = null)
 		{
-			var collection = _widgetService.WidgetPerMonth(_messageTypeManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.MessageTypes, fromDate, toDate);
+			var collection = _widgetService.WidgetPerMonth(_messageTypeManager.GetAll, HttpContext, CustomMetaDataRepositoryTypes.MessageType, fromDate, toDate);
 			var apiCollection = ApiCollectionHelper.GetApiCollectionFromCollection(HttpContext, collection);
 
 			return Ok(apiCollection);
@@ -1070,7 +1070,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 		{
 			try
 			{
-				var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.MessageTypes);
+				var customMetaDatas = _customMetaDataManager.GetCustomMetaDatasForRepositoryTypes(CustomMetaDataRepositoryTypes.MessageType);
 
 				var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, customMetaDatas, new Pagination(customMetaDatas.Count, -1, -1));
 				return Ok(apiCollection);

@@ -141,8 +141,9 @@ public class WebClientJobTests
     public async Task LogAuditSearch_ListsTheAuditsTheWebApiFound()
     {
         using var host = new WebClientHost();
-        host.Answers["/api/LogAudits/Search"] = (200, WebClientHost.Item("""{"Operation":"Saved System 3","Level":1,"Source":"WebApi","CreatedBy":"tester"}"""));
+        host.Answers["/api/LogAudits/Search"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":1},"Items":[{"Data":{"Operation":"Saved System 3","Level":1,"Source":"WebApi","CreatedBy":"tester"}}]}}""");
         var html = await host.CreateClient().GetStringAsync("/LogAudit/Search?searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A10%7D");
+        Assert.Contains("1 Log Audit found. Showing 1 of 1 Log Audit, on page 1 of 1", html);
         Assert.Contains("<td>tester</td><td>Saved System 3</td><td>Information</td>", html);
         Assert.Contains(host.Calls, c => c.StartsWith("GET /api/LogAudits/Search?searchJson=", StringComparison.Ordinal));
     }

@@ -184,7 +184,7 @@ namespace Gallerel.WebClientCore.Extensions
 
             foreach (var repo in repositoryOrderList)
             {
-                if (repo.Value == RepositoryTypes.Integration)
+                if (repo.Value == RepositoryTypes.Integrations)
                 {
                     if (
                         helper.IsPartActive(IntegrationManagerLight.Integrations)
@@ -193,7 +193,7 @@ namespace Gallerel.WebClientCore.Extensions
                         )
                         listToReturn.Add(repo.Value);
                 }
-                else if (repo.Value == RepositoryTypes.System)
+                else if (repo.Value == RepositoryTypes.Systems)
                 {
                     if (
                         helper.IsPartActive(IntegrationManagerLight.EndPoints)
@@ -202,7 +202,7 @@ namespace Gallerel.WebClientCore.Extensions
                         )
                         listToReturn.Add(repo.Value);
                 }
-                else if (repo.Value == RepositoryTypes.Service)
+                else if (repo.Value == RepositoryTypes.Services)
                 {
                     if (
                         helper.IsPartActive(IntegrationManagerLight.EndPoints)
@@ -211,7 +211,7 @@ namespace Gallerel.WebClientCore.Extensions
                         )
                         listToReturn.Add(repo.Value);
                 }
-                else if (repo.Value == RepositoryTypes.Contract)
+                else if (repo.Value == RepositoryTypes.Contracts)
                 {
                     if (
                         helper.ViewBag.UseContracts is true
@@ -222,7 +222,7 @@ namespace Gallerel.WebClientCore.Extensions
                         )
                         listToReturn.Add(repo.Value);
                 }
-                else if (repo.Value == RepositoryTypes.MessageType)
+                else if (repo.Value == RepositoryTypes.MessageTypes)
                 {
                     if (
                         helper.IsPartActive(IntegrationManagerLight.MessageTypes)
@@ -231,7 +231,7 @@ namespace Gallerel.WebClientCore.Extensions
                         )
                         listToReturn.Add(repo.Value);
                 }
-                else if (repo.Value == RepositoryTypes.EndPoint)
+                else if (repo.Value == RepositoryTypes.EndPoints)
                 {
                     if (
                         helper.IsPartActive(IntegrationManagerLight.MessageTypes)
@@ -240,7 +240,7 @@ namespace Gallerel.WebClientCore.Extensions
                         )
                         listToReturn.Add(repo.Value);
                 }
-                else if (repo.Value == RepositoryTypes.BPM)
+                else if (repo.Value == RepositoryTypes.BusinessProcesses)
                 {
                     if (
                         helper.IsPartActive(GallerelFeatures.BPM)
@@ -1867,16 +1867,16 @@ namespace Gallerel.WebClientCore.Extensions
         /// </summary>
         private static Dictionary<RepositoryTypes, string> icons = new Dictionary<RepositoryTypes, string>
         {
-            { RepositoryTypes.Integration, "fa-puzzle-piece" },
-            { RepositoryTypes.System, "fa-cube" },
-            { RepositoryTypes.Service, "fa-gear" },
-            { RepositoryTypes.Contract, "fa-handshake" },
-            { RepositoryTypes.MessageType, "fa-file" },
-            { RepositoryTypes.EndPoint, "fa-sign-in-alt" },
-            {RepositoryTypes.BPM, "fa-arrow-progress"},
+            { RepositoryTypes.Integrations, "fa-puzzle-piece" },
+            { RepositoryTypes.Systems, "fa-cube" },
+            { RepositoryTypes.Services, "fa-gear" },
+            { RepositoryTypes.Contracts, "fa-handshake" },
+            { RepositoryTypes.MessageTypes, "fa-file" },
+            { RepositoryTypes.EndPoints, "fa-sign-in-alt" },
+            {RepositoryTypes.BusinessProcesses, "fa-arrow-progress"},
             {RepositoryTypes.BusinessProcessMonitors, "fa-users-between-lines"},
-            { RepositoryTypes.Map, "fa-chart-network" },
-            { RepositoryTypes.C4Diagram, "fa-chart-diagram" }
+            { RepositoryTypes.Maps, "fa-chart-network" },
+            { RepositoryTypes.C4Diagrams, "fa-chart-diagram" }
         };
 
         public static string GetIcon(RepositoryTypes repositoryType)
@@ -1894,12 +1894,12 @@ namespace Gallerel.WebClientCore.Extensions
 
         public static string GetDisplayName(this IHtmlHelper helper, RepositoryTypes repositoryType)
         {
-            if (repositoryType == RepositoryTypes.MessageType)
+            if (repositoryType == RepositoryTypes.MessageTypes)
             {
                 return "Message Types";
             }
 
-            if (repositoryType == RepositoryTypes.EndPoint)
+            if (repositoryType == RepositoryTypes.EndPoints)
             {
                 return "End Points";
             }

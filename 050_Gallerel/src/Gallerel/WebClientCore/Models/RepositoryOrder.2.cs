@@ -20,7 +20,7 @@ public static class RepositoryOrder
        { 5, RepositoryTypes.System },
        { 6, RepositoryTypes.BPM },
        { 7, RepositoryTypes.SLA },
-       { 8, RepositoryTypes.BPM },
+       { 8, RepositoryTypes.BAM },
        { 9, RepositoryTypes.C4Diagram }
    };
 }
