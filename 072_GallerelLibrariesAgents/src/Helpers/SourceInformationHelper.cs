@@ -22,9 +22,9 @@ namespace Gallerel.Libraries.Agents.Helpers
             string _version,
             List<ApiConnection> _apiConnections)
         {
-            // BaseDirectory ends with a separator, so GetDirectoryName returns the folder itself
-            // rather than its parent.
-            string path = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+            // BaseDirectory ends with a separator on some hosts and not under mono-service, so a file
+            // name is joined to it as a path and GetDirectoryName returns the folder itself.
+            string path = Path.GetDirectoryName(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "README.txt"));
             SourceInformationModel sim = GenerateModel(
                 _settings,
                 _version,

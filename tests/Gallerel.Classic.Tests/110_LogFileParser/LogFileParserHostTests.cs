@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.MonitoringAgent.LogFileParserHost;
 using Newtonsoft.Json;
@@ -65,6 +66,25 @@ namespace Gallerel.Classic.Tests.LogFileParser
                 var events = report["Collection"]["Items"][0]["Data"]["Events"];
                 Assert.Equal(new[] { "ERROR #1 disk", "ERROR #2 net" }, events.Select(e => (string)e["StartMatchLine"]).OrderBy(l => l));
                 Assert.Equal(new[] { "2", "4" }, events.Select(e => (string)e["StartMatchLineNumber"]).OrderBy(l => l));
+            }
+        }
+
+        [Fact]
+        public void ActionsAnswerWithATemplateForTheirData()
+        {
+            using (var agent = new Agent(
+                ",\"LogFiles\":[{" + Content + ",\"Name\":\"Errors\",\"Match\":{\"LineContains\":\"ERROR\"}}]" +
+                ",\"LogFileEvents\":[{" + Content + ",\"Name\":\"Jobs\",\"WarningTimeSpan\":\"00:10:00\",\"ErrorTimeSpan\":\"01:00:00\",\"StartMatch\":" + Match + ",\"EndMatch\":" + Match.Replace("Start", "End") + "}]"))
+            {
+                agent.Log("a.log", "2024-01-01 10:00:00 Start #1", "2024-01-01 10:06:00 ERROR disk", "2024-01-01 10:30:00 End #1");
+                var content = "resourceName=Errors&categoryName=Content%20File&applicationName=Logs";
+                var events = "resourceName=Jobs&categoryName=Log%20File%20Events&applicationName=Logs";
+
+                foreach (var route in new[] { $"Edit?{events}", $"ShowErrorReport?{content}&page=1", $"ShowErrorReport?{events}&page=1" })
+                    ActionTemplate.NamesItsData(agent.Call(route, Key).Body);
+                ActionTemplate.NamesItsData(agent.Call("ClearErrors", Key, "POST", "{\"resourceName\":\"Errors\",\"categoryName\":\"Content File\",\"applicationName\":\"Logs\"}").Body);
+                // Last: its rows load System.Web, after which Mono reads this test domain's appSettings no more.
+                ActionTemplate.NamesItsData(agent.Call($"ShowLogFiles?{content}&page=1", Key).Body);
             }
         }
 
@@ -177,6 +197,22 @@ namespace Gallerel.Classic.Tests.LogFileParser
             }
 
             public void Stop() => _host.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The answer of an action carries a template, and each {{name}} in it is a member of the
+    /// answer's data, so the page shows what the action computed.
+    /// </summary>
+    internal static class ActionTemplate
+    {
+        public static void NamesItsData(string body)
+        {
+            var collection = JObject.Parse(body)["Collection"];
+            var template = collection["Template"].HasValues ? (string)collection["Template"]["data"][0] : null;
+            Assert.False(string.IsNullOrWhiteSpace(template), body);
+            var names = ((JContainer)collection["Items"][0]["Data"]).DescendantsAndSelf().OfType<JProperty>().Select(p => p.Name).ToList();
+            Assert.All(Regex.Matches(template, @"{{[#/^]?(\w+)}}").Cast<System.Text.RegularExpressions.Match>(), m => Assert.Contains(m.Groups[1].Value, names));
         }
     }
 }
