@@ -681,6 +681,14 @@ WriteAttributeValue(" ", 40979, Html.GetIcon(repoType), 40980, 29, false);
                                                                 case Gallerel.Libraries.Model.Config.RepositoryTypes.ConfidentialContent:
                                                                     objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryConfidentialContentGlobal;
                                                                     break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.Integration: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_Integrations; break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.System: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_Systems; break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.Contract: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_Contracts; break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.MessageType: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_MessageTypes; break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.BPM: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_BPMs; break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.Domain: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_Domains; break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.Map: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_Maps; break;
+                                                                case Gallerel.Libraries.Model.Config.RepositoryTypes.C4Diagram: objectType = Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Repository_C4DiagramSets; break;
                                                                 default:
                                                                     throw new NotImplementedException("Unknown repository type");
                                                             }

@@ -722,6 +722,14 @@ Write(await Html.PartialAsync("Parts/PermissionsPart", new Gallerel.WebClientCor
                         case RepositoryTypes.C4DescriptionSets:
                             permissionObjectType = PermissionObjectTypes.RepositoryC4DescriptionSets;
                             break;
+                        case RepositoryTypes.System: permissionObjectType = PermissionObjectTypes.Repository_Systems; break;
+                        case RepositoryTypes.Service: permissionObjectType = PermissionObjectTypes.Repository_Services; break;
+                        case RepositoryTypes.Contract: permissionObjectType = PermissionObjectTypes.Repository_Contracts; break;
+                        case RepositoryTypes.MessageType: permissionObjectType = PermissionObjectTypes.Repository_MessageTypes; break;
+                        case RepositoryTypes.BPM: permissionObjectType = PermissionObjectTypes.Repository_BPMs; break;
+                        case RepositoryTypes.Domain: permissionObjectType = PermissionObjectTypes.Repository_Domains; break;
+                        case RepositoryTypes.Map: permissionObjectType = PermissionObjectTypes.Repository_Maps; break;
+                        case RepositoryTypes.C4Diagram: permissionObjectType = PermissionObjectTypes.Repository_C4DiagramSets; break;
                         default:
                             // Any unmapped type aborts rendering of the whole page, not just this
                             // section.

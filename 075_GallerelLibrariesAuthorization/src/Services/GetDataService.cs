@@ -210,13 +210,15 @@ namespace Gallerel.Libraries.Authorization.Services
         public async Task<ApiCollection> GetDataInApiCollection(string url, JsonSerializerSettings jsonSerializerSettings = null, HttpResponse forwardXHeadersTo = null, CancellationToken cancellationToken = default)
         {
             HttpResponseMessage response = await _httpClientFactory.CreateClient(HttpClientNames.WebApiClient).GetAsync(url, cancellationToken);
-            // The status is not checked; error bodies are deserialized as if they were valid data.
             var stringResult = await response.Content.ReadAsStringAsync(cancellationToken);
 
-            // X-headers are copied before deserialization, so they reach the outgoing response
-            // even if the JSON then fails to parse.
+            // X-headers are copied before the status check and deserialization, so they reach the
+            // outgoing response even if the call failed or the JSON then fails to parse.
             if (forwardXHeadersTo is not null)
                 ForwardXHeaders(response, forwardXHeadersTo);
+
+            // A failed call throws an HttpRequestException carrying the Web API's status (404, 426 ...).
+            response.EnsureSuccessStatusCode();
 
             var messages = JsonConvert.DeserializeObject<ApiCollection>(stringResult, jsonSerializerSettings);
 

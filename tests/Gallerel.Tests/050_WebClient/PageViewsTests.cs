@@ -7,6 +7,8 @@ public class PageViewsTests
     [Theory]
     [InlineData("/Admin/Users", "Users")]
     [InlineData("/Admin/Roles", "Roles")]
+    [InlineData("/Admin/Role/3", "Add Role")]
+    [InlineData("/Admin/User/3", "Add User")]
     [InlineData("/Admin/LogAgents", "Log Agents")]
     [InlineData("/Admin/Services", "Services")]
     [InlineData("/Admin/Systems", "Systems")]

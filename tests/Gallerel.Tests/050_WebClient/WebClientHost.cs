@@ -16,7 +16,8 @@ namespace Gallerel.Tests.WebClient;
 /// <summary>
 /// The web client as Program starts it, its "WebApiClient" pointed at a loopback stand-in Web API
 /// that answers from <see cref="Answers"/> (path → status, Collection+JSON) and records each call.
-/// With <c>signedIn</c> the Negotiate scheme signs every request in as "tester".
+/// With <c>signedIn</c> the Negotiate scheme signs every request in as "tester". The "WebApiClient" carries the
+/// user (X-User, as the bearer token would); the stand-in refuses a call without it, as the Web API does.
 /// </summary>
 public sealed class WebClientHost : WebApplicationFactory<Gallerel.WebClientCore.Controllers.HomeController>
 {
@@ -37,6 +38,7 @@ public sealed class WebClientHost : WebApplicationFactory<Gallerel.WebClientCore
         _api.Run(async ctx =>
         {
             Calls.Enqueue(ctx.Request.Method + " " + ctx.Request.Path + ctx.Request.QueryString);
+            if (!ctx.Request.Headers.ContainsKey("X-User")) { ctx.Response.StatusCode = 401; return; }
             var (status, json) = Answers.TryGetValue(ctx.Request.Path, out var a) ? a : (200, Items());
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = "application/json";
@@ -58,6 +60,7 @@ public sealed class WebClientHost : WebApplicationFactory<Gallerel.WebClientCore
         builder.UseSetting("services:gallerel-webapicore:http:0", _api.Urls.First());
         builder.ConfigureTestServices(services =>
         {
+            services.AddHttpClient("WebApiClient", c => c.DefaultRequestHeaders.Add("X-User", "tester"));
             if (!_signedIn) return;
             // The configured Windows (Negotiate) scheme signs "tester" in, as Kerberos would.
             services.PostConfigure<AuthenticationOptions>(o => o.SchemeMap["Negotiate"].HandlerType = typeof(TestUser));

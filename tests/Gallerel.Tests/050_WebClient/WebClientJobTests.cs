@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Abstractions;
@@ -186,5 +187,60 @@ public class WebClientJobTests
         Assert.True(parts.IsEnabled(GallerelFeatures.Log | GallerelFeatures.Monitor));
         Assert.False(parts.IsEnabled(GallerelFeatures.Log | GallerelFeatures.BPM));
         Assert.True(parts.IsAnyEnabled(GallerelFeatures.Log | GallerelFeatures.BPM));
+    }
+
+    // The operators come through the user's Web API client and the default empty filter passes; the form's search finds the event.
+    [Fact]
+    public async Task LogView_ShowsItsSearchFormAndTheFormSearches()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","UserPermissions":[{"ObjectType":100,"Permitted":true},{"ObjectType":110,"Permitted":true}],"CustomizedColumns":[],"AvailableDisplayFields":[],"GroupByFields":[]}"""));
+        host.Answers["/api/MathematicalOperators"] = (200, WebClientHost.Items("""{"MathematicalOperatorId":1,"DisplayName":"Equals"}"""));
+        host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":1,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFieldValues":[]}}]}}""");
+        var client = host.CreateClient();
+        var form = await client.GetStringAsync("/Log/LogView/1");
+        Assert.Contains("<option value=\"1\">Equals</option>", form);
+        var searchJson = WebUtility.HtmlDecode(Regex.Match(form, "name=\"searchJson\" value=\"([^\"]*)\"").Groups[1].Value);
+        Assert.Contains("1 event found", await client.GetStringAsync("/Log/FlowSearch?logViewId=1&searchJson=" + Uri.EscapeDataString(searchJson)));
+    }
+
+    [Fact]
+    public async Task ResourceHistory_ShowsTheResourceTheWebApiReturned()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/Resources/5"] = (200, WebClientHost.Item("""{"ResourceId":5,"Name":"ERP inbound queue","MonitorAgent":{"Name":"MSMQ agent"}}"""));
+        var html = await host.CreateClient().GetStringAsync("/Monitor/ResourceHistoryDetails/5");
+        Assert.Contains("<h2>ERP inbound queue</h2>", html);
+        Assert.Contains("<dd>MSMQ agent</dd>", html);
+    }
+
+    // A failed Web API call reaches the Error page with its status: an unknown resource is not found, a refused key is the licence refusal.
+    [Theory]
+    [InlineData(404, "Page Not Found")]
+    [InlineData(426, "Your product key is either invalid or has expired")]
+    public async Task WebApiError_ShowsTheErrorPageOfItsStatus(int status, string shown)
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/Resources/99"] = (status, WebClientHost.Error(status, "Refused"));
+        Assert.Contains(shown, await host.CreateClient().GetStringAsync("/Monitor/ResourceHistoryDetails/99"));
+    }
+
+    [Fact]
+    public async Task Proxy_PassesACollectionRootThrough()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/LogViews"] = (200, WebClientHost.Items("""{"LogViewId":1,"Name":"Orders"}"""));
+        Assert.Contains("\"Name\":\"Orders\"", await host.CreateClient().GetStringAsync("/api/LogViews"));
+    }
+
+    [Theory]
+    [InlineData("/Admin/Users", true)]
+    [InlineData("/", false)]
+    public async Task Layout_LoadsTheBundlesOfItsPage(string path, bool adminPage)
+    {
+        using var host = new WebClientHost();
+        var html = await host.CreateClient().GetStringAsync(path);
+        Assert.Contains("<script src=\"/weboptimizer/js/GallerelScripts.js\"></script>", html);
+        Assert.Equal(adminPage, html.Contains("<script src=\"/weboptimizer/js/GallerelScriptsAdmin.js\"></script>"));
     }
 }

@@ -8,6 +8,7 @@ using Gallerel.WebClientCore.Authorization;
 using Gallerel.WebClientCore.Controllers;
 using Gallerel.WebClientCore.DependencyInjection;
 using Gallerel.WebClientCore.Hubs;
+using Gallerel.WebClientCore.Infrastructure;
 using Gallerel.WebClientCore.Services;
 using Gallerel.WebClientCore.SettingsModel;
 
@@ -39,9 +40,13 @@ builder.AddMcpChatServices();
 builder.AddWebOptimizer();
 builder.Services.AddControllersWithViews().AddNewtonsoftJson();
 builder.Services.AddServerSideBlazor();
+// An exception a request leaves unhandled goes to the Error page with the Web API's status (404, 426 ...).
+builder.Services.AddExceptionHandler<GlobalExceptionHandler>();
+builder.Services.AddProblemDetails();
 
 var app = builder.Build();
 
+app.UseExceptionHandler();
 app.UseWebOptimizer();
 app.UseStaticFiles();
 app.UseRouting();

@@ -65,7 +65,7 @@ public class RouteController : ControllerBase
 
     // GET api/{apiController}/{*segments}
     [HttpGet]
-    public async Task<IActionResult> Get(string apiController, string segments)
+    public async Task<IActionResult> Get(string apiController, string? segments)
     {
         // Binary icon requests: /api/icons/{azure|mermaid|custom|resolve...}
         // are routed through our own Web API client so every icon read carries the
@@ -121,7 +121,7 @@ public class RouteController : ControllerBase
     // Forwards a HEAD request to the Web API and returns only the status code
     // and the X-* headers, without a body.
     [HttpHead]
-    public async Task<IActionResult> Head(string apiController, string segments)
+    public async Task<IActionResult> Head(string apiController, string? segments)
     {
         // Only the status and the X-headers are used; the body string from ApiData is discarded.
         var (_, statusCode, headers) = await HeadApiData();
@@ -369,7 +369,7 @@ public class RouteController : ControllerBase
 
     // PUT api/{apiController}/{*segments}
     [HttpPut]
-    public async Task<IActionResult> Put(string apiController, string segments)
+    public async Task<IActionResult> Put(string apiController, string? segments)
     {
         // The body is read as text; a failed read gives an empty string, which is still forwarded.
         var body = await TryGetBody();
@@ -403,7 +403,7 @@ public class RouteController : ControllerBase
     // POST api/{apiController}/{*segments}
     [HttpPost]
     [RequestSizeLimit(10 * 1024 * 1024)] // 10 MB — multipart file uploads (LIME shared assets).
-    public async Task<IActionResult> Post(string apiController, string segments)
+    public async Task<IActionResult> Post(string apiController, string? segments)
     {
         // Multipart form data forwarding (LIME shared-asset uploads). Keeps the JSON path
         // untouched; only requests with a multipart Content-Type take this branch.
@@ -442,7 +442,7 @@ public class RouteController : ControllerBase
 
     // DELETE api/{apiController}/{*segments}
     [HttpDelete]
-    public async Task<IActionResult> Delete(string apiController, string segments)
+    public async Task<IActionResult> Delete(string apiController, string? segments)
     {
         var body = await TryGetBody();
 
@@ -461,7 +461,7 @@ public class RouteController : ControllerBase
 
     // PATCH api/{apiController}/{*segments}
     [HttpPatch]
-    public async Task<IActionResult> Patch(string apiController, string segments)
+    public async Task<IActionResult> Patch(string apiController, string? segments)
     {
         var body = await TryGetBody();
 

@@ -151,7 +151,7 @@ namespace Gallerel.WebClientCore.Controllers
                     .Select(f =>
                     {
                         var json = $"{{FilterId:null,FilterGroupId:null,{StringLogicalOperator(f.LogicalOperatorId)}," +
-                            $"Field:{StringField(logView, f, displayFields, out var operatorString, out var postGroupOperatorString)}," +
+                            $"Field:{StringField(logView, f, displayFields, out var operatorString, out var postGroupOperatorString, failSilently: f.SearchFieldId == null && f.EventDetailId == null && f.EventCommentId == null)}," +
                             $"MathematicalOperator:{(operatorString)}," +
                             $"PostGroupOperator:{(postGroupOperatorString)}," +
                             $"Value:'{JsonSafe(f.Value ?? "")}',DisplayOrder:{f.DisplayOrder},ShowSelect2:true," + 

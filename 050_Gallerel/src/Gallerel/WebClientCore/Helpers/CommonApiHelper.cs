@@ -39,7 +39,8 @@ public class CommonApiHelper
         {
             var apiManager = new ApiConnectionManagerCore(_httpClientFactory, _webApiBaseAddress, "")
             {
-                UseDefaultCredentials = true
+                UseDefaultCredentials = true,
+                HttpClientName = Gallerel.Libraries.Authorization.HttpClientNames.WebApiClient
             };
 
             var response = await apiManager.GetRequest("api/MathematicalOperators");
@@ -66,7 +67,8 @@ public class CommonApiHelper
         {
             var apiManager = new ApiConnectionManagerCore(_httpClientFactory, _webApiBaseAddress, "")
             {
-                UseDefaultCredentials = true
+                UseDefaultCredentials = true,
+                HttpClientName = Gallerel.Libraries.Authorization.HttpClientNames.WebApiClient
             };
 
             var response = await apiManager.GetRequest("api/LogicalOperators");
@@ -94,7 +96,8 @@ public class CommonApiHelper
         {
             var apiManager = new ApiConnectionManagerCore(_httpClientFactory, _webApiBaseAddress, "")
             {
-                UseDefaultCredentials = true
+                UseDefaultCredentials = true,
+                HttpClientName = Gallerel.Libraries.Authorization.HttpClientNames.WebApiClient
             };
 
             var response = await apiManager.GetRequest($"api/LogAgents/GetByValueId?logAgentValueId={logAgentValueId}");
