@@ -45,7 +45,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQHost
         var model = Gallerel.MonitoringAgent.RabbitMQ.ServiceApi.ReadFromSettingsFileJson<SettingsModel>();
 
         // Update model to latest version
-        model = Gallerel.MonitoringAgent.RabbitMQ.Core.RefreshToLatestVersion(model);
+        model = Gallerel.MonitoringAgent.RabbitMQ.ServiceApi.RefreshToLatestVersion(model);
 
         // The upgraded model is saved before it is applied or verified, so the file is already in
         // the current format even if a later step throws.
@@ -55,7 +55,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQHost
         RabbitMQ.ServiceApi.UpdateServiceSettingsFromModel(ref _settings, model);
 
         // Verify Configuration Settings
-        new Gallerel.MonitoringAgent.RabbitMQ.Core(ref _settings);
+        new Gallerel.MonitoringAgent.RabbitMQ.Core(ref _settings, false);
 
         VerifyEnvironment();
 

@@ -17,7 +17,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ
 			try
 			{
 				LogInformation("Init");
-				VerifyIfSettingsFileExists();
+				VerifyIfSettingsFileExists("SettingsFile");
 				VerifyEnvironment();
 
 				var serviceApi = new ServiceApi(_version, ref _apiConnection, _currentUser, ref _settings);

@@ -24,15 +24,15 @@ public interface IRabbitMQContract : IMonitorAgentService
     /// elsewhere and is not checked by this contract.
     /// </summary>
     [OperationContract]
-    [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+    [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
     ApiCollection SaveQueueThresholds(string resourceName, string categoryName, string applicationName, string data);
 
     [OperationContract]
-    [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+    [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
     ApiCollection SaveDiskThresholds(string resourceName, string categoryName, string applicationName, string data);
 
     [OperationContract]
-    [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+    [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
     ApiCollection SaveMemoryThresholds(string resourceName, string categoryName, string applicationName, string data);
 
     [OperationContract]

@@ -7,7 +7,6 @@ using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Gallerel.Libraries.Models.Generic.AutoFields.Values;
-using Gallerel.Libraries.Models.Generic.AutoFields.Values.Interfaces;
 using System.Collections.Generic;
 using System;
 using Newtonsoft.Json;
@@ -41,7 +40,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
                 values = new AValues.MQStaticValues()
             };
 
-            var containerTabsSchema = new SchemaContainers(ContainerType.Tab);
+            var containerTabsSchema = new SchemaContainers(ContainerType.tab);
 
             // The tab title is HTML: the span's title gives the hover text and the embedded logo
             // appears before the label.
@@ -50,7 +49,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
             //Settings
             var settingsSchema = new List<ISchema>()
                 {
-                new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The name for the type of environment (Test/Prod/QA)",
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The name for the type of environment (Test/Prod/QA)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Environment is Required"}),
                 new SchemaCheckbox("Debug", "Debug", "When checked, the agent will write detailed debug information to the local log file. This option is disabled by default"),
@@ -124,10 +123,10 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
         {
             var brokersSchema = new List<ISchema>();
 
-            var containerAccordions = new SchemaContainers(ContainerType.Accordion);
+            var containerAccordions = new SchemaContainers(ContainerType.accordion);
 
             // ** Basic **
-            var connectionSchema = new SchemaContainers(ContainerType.Tab);
+            var connectionSchema = new SchemaContainers(ContainerType.tab);
 
             // Field names inside these tabs are relative to the current broker entry, so "Name"
             // binds to Brokers[i].Name.
@@ -149,10 +148,10 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
         {
             return new List<ISchema>
                 {
-                    new SchemaInputAttrMsgs("Username", FieldType.Text,"User name","User name in use to authenticate the API connection", new AttributeRequired()
+                    new SchemaInputAttrMsgs("Username", FieldType.text,"User name","User name in use to authenticate the API connection", new AttributeRequired()
                     { Required = true },
                     new MessageRequired { Required = "User name is required"}),
-                    new SchemaInputAttrMsgs("Password", FieldType.Password,"Password","Password for user", new AttributeRequired()
+                    new SchemaInputAttrMsgs("Password", FieldType.password,"Password","Password for user", new AttributeRequired()
                     { Required = true },
                     new MessageRequired { Required = "Password is required"})
             };
@@ -162,15 +161,15 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
         {
             return new List<ISchema>
                 {
-                    new SchemaInput("Enabled", FieldType.Checkbox, "Enable Monitoring","When checked, the resources from this monitoring configuration are actively monitored"),
-                    new SchemaInputAttrMsgs("Name", FieldType.Text,"Display name", "Display name for this monitoring configuration (Application name)", new AttributeRequired()
+                    new SchemaInput("Enabled", FieldType.checkbox, "Enable Monitoring","When checked, the resources from this monitoring configuration are actively monitored"),
+                    new SchemaInputAttrMsgs("Name", FieldType.text,"Display name", "Display name for this monitoring configuration (Application name)", new AttributeRequired()
                     { Required = true },
                     new MessageRequired { Required = "Broker name is required"}),
-                    new SchemaInput("Description", FieldType.Textarea,"Description", "User-friendly short description for this monitoring configuration"),
-                    new SchemaInputAttrMsgs("APIUri", FieldType.Text,"API Uri","Address to the management URI ( http://localhost:15672/api)", new AttributeRequired()
+                    new SchemaInput("Description", FieldType.textarea,"Description", "User-friendly short description for this monitoring configuration"),
+                    new SchemaInputAttrMsgs("APIUri", FieldType.text,"API Uri","Address to the management URI ( http://localhost:15672/api)", new AttributeRequired()
                     { Required = true },
                     new MessageRequired { Required = "API Address is required"}),
-                    new SchemaInputAttrMsgs("Timeout", FieldType.Text,"Timeout", "Max time to wait on API calls (0-300). Default=10", new AttributeRequiredMaxMin
+                    new SchemaInputAttrMsgs("Timeout", FieldType.text,"Timeout", "Max time to wait on API calls (0-300). Default=10", new AttributeRequiredMaxMin
                     { Required = true, Min=0,Max= 300},
                     new MessageRequired { Required = "Timeout is required"})
                 };
@@ -272,10 +271,10 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
             // The limit is measured in addition to the broker's own disk limit. With a broker
             // limit of 50 MB and a warning limit of 500 MB, the warning starts below 550 MB free.
             // The valid range is 0 to Int32.MaxValue.
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningLimit", FieldType.Number, "Early Warning threshold (MB)", "The minimum amount of free disk space (before the RabbitMQ disk limit is met) to trigger the warning alert (for example, the RabbitMQ disk limit is 50 MB and the warning limit is 500 MB, trigger the warning when less than 550 MB is free)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningLimit", FieldType.number, "Early Warning threshold (MB)", "The minimum amount of free disk space (before the RabbitMQ disk limit is met) to trigger the warning alert (for example, the RabbitMQ disk limit is 50 MB and the warning limit is 500 MB, trigger the warning when less than 550 MB is free)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
             { Min = 0L, Max = Int32.MaxValue },
             new MessageRequired { Required = "Early Warning Limit is required (global)" }));
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorLimit", FieldType.Number, "Early Error threshold (MB)", "The minimum amount of free disk space (before the RabbitMQ disk limit is met) to trigger the error alert (for example, the RabbitMQ disk limit is 50 MB and the error limit is 200 MB, trigger the warning when less than 250 MB is free)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorLimit", FieldType.number, "Early Error threshold (MB)", "The minimum amount of free disk space (before the RabbitMQ disk limit is met) to trigger the error alert (for example, the RabbitMQ disk limit is 50 MB and the error limit is 200 MB, trigger the warning when less than 250 MB is free)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
             { Min = 0L, Max = Int32.MaxValue },
             new MessageRequired { Required = "Early Error Limit is required (global)" }));
 
@@ -294,17 +293,17 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
 
             // Example: with a broker memory limit of 2000 MB and a 500 MB warning limit, the
             // warning starts above 1500 MB used.
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningLimit", FieldType.Number, "Early Warning threshold (MB)", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the warning alert (for example, the RabbitMQ memory limit is 2000 MB and the warning limit is 500 MB, trigger the warning when more than 1500 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningLimit", FieldType.number, "Early Warning threshold (MB)", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the warning alert (for example, the RabbitMQ memory limit is 2000 MB and the warning limit is 500 MB, trigger the warning when more than 1500 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
             { Min = 0L, Max = Int32.MaxValue },
             new MessageRequired { Required = "Warning Limit is required" }));
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorLimit", FieldType.Number, "Early Error threshold (MB)", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the error alert (for example, the RabbitMQ memory limit is 2000 MB and the error limit is 200 MB, trigger the error when more than 1800 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorLimit", FieldType.number, "Early Error threshold (MB)", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the error alert (for example, the RabbitMQ memory limit is 2000 MB and the error limit is 200 MB, trigger the error when more than 1800 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (1).ToString())
             { Min = 0L, Max = Int32.MaxValue },
             new MessageRequired { Required = "Error Limit is required" }));
 
             /// Percent values
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningQuota", FieldType.Number, "Early Warning threshold %", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the warning alert (for example, the RabbitMQ memory limit is 2000 MB and the warning limit is 25%, trigger the warning when more than 1500 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (2).ToString()) { Min = 0L, Max = Int32.MaxValue },
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningQuota", FieldType.number, "Early Warning threshold %", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the warning alert (for example, the RabbitMQ memory limit is 2000 MB and the warning limit is 25%, trigger the warning when more than 1500 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (2).ToString()) { Min = 0L, Max = Int32.MaxValue },
                 new MessageRequired { Required = "Warning Limit is required" }));
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorQuota", FieldType.Number, "Early Error threshold %", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the error alert (for example, the RabbitMQ memory limit is 2000 MB and the error limit is 10%, trigger the error when more than 1800 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (2).ToString())
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorQuota", FieldType.number, "Early Error threshold %", "The minimum amount of free memory (before the RabbitMQ memory limit is met) to trigger the error alert (for example, the RabbitMQ memory limit is 2000 MB and the error limit is 10%, trigger the error when more than 1800 MB is used)", new AttrShowRequiredMaxMinOnSelect(name + "EvaluationType", (2).ToString())
             { Min = 0L, Max = Int32.MaxValue },
             new MessageRequired { Required = "Error Limit is required" }));
 
@@ -315,14 +314,14 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
         #region *** Repeats
         private static List<ISchema> RepeatFreeDiskSpecificsSchema()
         {
-            var containerAccordionSchema = new SchemaContainers(ContainerType.Accordion);
+            var containerAccordionSchema = new SchemaContainers(ContainerType.accordion);
 
             var settingsSchema = new List<ISchema>
                 {
-                    new SchemaInputAttrMsgs("Name", FieldType.Text,"Name","Name of the node for this specific disk configuration ( rabbit@node1)", new AttributeRequired()
+                    new SchemaInputAttrMsgs("Name", FieldType.text,"Name","Name of the node for this specific disk configuration ( rabbit@node1)", new AttributeRequired()
                     { Required = true },
                     new MessageRequired { Required = "Node name is required (specific disk)"}),
-                    new SchemaInput("Description", FieldType.Textarea,"Description", "The user-friendly short description for this specific disk configuration"),
+                    new SchemaInput("Description", FieldType.textarea,"Description", "The user-friendly short description for this specific disk configuration"),
                 };
 
             // The prefix inside each specific-node entry is "FreeDisk.", so the fields bind to a
@@ -337,14 +336,14 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
         }
         private static List<ISchema> RepeatMemorySpecificsSchema()
         {
-            var containerAccordionSchema = new SchemaContainers(ContainerType.Accordion);
+            var containerAccordionSchema = new SchemaContainers(ContainerType.accordion);
 
             var settingsSchema = new List<ISchema>
                 {
-                    new SchemaInputAttrMsgs("Name", FieldType.Text,"Name","Name of the node for this specific memory configuration ( rabbit@node1)", new AttributeRequired()
+                    new SchemaInputAttrMsgs("Name", FieldType.text,"Name","Name of the node for this specific memory configuration ( rabbit@node1)", new AttributeRequired()
                     { Required = true },
                     new MessageRequired { Required = "Node name is required (specific memory)"}),
-                    new SchemaInput("Description", FieldType.Textarea,"Description", "The user-friendly short description for this specific memory configuration"),
+                    new SchemaInput("Description", FieldType.textarea,"Description", "The user-friendly short description for this specific memory configuration"),
                 };
 
             // The empty prefix binds the memory thresholds directly to each SpecificFreeMemory
@@ -390,15 +389,15 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
 
         private static List<ISchema> RepeatSpecificQueueSettingsSchema()
         {
-            var containerAccordionSchema = new SchemaContainers(ContainerType.Accordion);
+            var containerAccordionSchema = new SchemaContainers(ContainerType.accordion);
 
             var settingsSchema = new List<ISchema>
                 {
-                    new SchemaInputAttrMsgs("VirtualHostName", FieldType.Text,"Virtual Host Name","Name of the Virtual Host",new AttributeRequired { Required = true },
+                    new SchemaInputAttrMsgs("VirtualHostName", FieldType.text,"Virtual Host Name","Name of the Virtual Host",new AttributeRequired { Required = true },
                         new MessageRequired { Required = "Virtual Host Name is required."}),
-                    new SchemaInputAttrMsgs("Name", FieldType.Text,"Name","Name of the Queue",new AttributeRequired { Required = true },
+                    new SchemaInputAttrMsgs("Name", FieldType.text,"Name","Name of the Queue",new AttributeRequired { Required = true },
                         new MessageRequired { Required = "Name is required."}),
-                    new SchemaInput("Description", FieldType.Textarea,"Description","A user friendly description for this specific queue Monitoring configuration"),
+                    new SchemaInput("Description", FieldType.textarea,"Description","A user friendly description for this specific queue Monitoring configuration"),
                 };
 
             // The empty prefix binds the limit fields directly to each SpecificQueue entry.
@@ -423,21 +422,21 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
                       new SchemaSelect(name + "EvaluationType", "Count Evaluation Type", "The type of monitoring evaluation to use, based on the queue depth", "(key*1) as value for (key,value) in $AutoField.values.EvaluationType"),
                 };
 
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningLimit", FieldType.Number, "Warning Count", "The number of messages to go above on the queue to trigger the Warning alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (1).ToString(), (3).ToString()),
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningLimit", FieldType.number, "Warning Count", "The number of messages to go above on the queue to trigger the Warning alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (1).ToString(), (3).ToString()),
                 new MessageRequired { Required = "Warning Limit is required" }));
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorLimit", FieldType.Number, "Error Count", "The number of messages to go above on the queue, to trigger the Error alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (1).ToString(), (3).ToString()),
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorLimit", FieldType.number, "Error Count", "The number of messages to go above on the queue, to trigger the Error alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (1).ToString(), (3).ToString()),
             new MessageRequired { Required = "Error Limit is required" }));
 
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningQuota", FieldType.Number, "Warning Count Limit %", "The percentage of messages to go above on the queue, to trigger the Warning alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (2).ToString(), (3).ToString()),
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningQuota", FieldType.number, "Warning Count Limit %", "The percentage of messages to go above on the queue, to trigger the Warning alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (2).ToString(), (3).ToString()),
                 new MessageRequired { Required = "Warning Quota is required" }));
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorQuota", FieldType.Number, "Error Count Limit %", "The percentage of messages to go above on the queue, to trigger the Error alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (2).ToString(), (3).ToString()),
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorQuota", FieldType.number, "Error Count Limit %", "The percentage of messages to go above on the queue, to trigger the Error alert", new AttributeShowRequiredOnSelect(name + "EvaluationType", (2).ToString(), (3).ToString()),
             new MessageRequired { Required = "Error Quota is required" }));
 
             // The value is entered as text in the days.hours:minutes:seconds form; for example,
             // 7.12:30:59 is 7 days, 12 h, 30 min and 59 s.
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningTimeSpan", FieldType.Text, "Warning Time Span", "The longest allowed timespan for the oldest message (days.hours:minutes:seconds e.g 7.12:30:59)", new AttributeRequired { Required = true },
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "WarningTimeSpan", FieldType.text, "Warning Time Span", "The longest allowed timespan for the oldest message (days.hours:minutes:seconds e.g 7.12:30:59)", new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Warning Time Span" }));
-            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorTimeSpan", FieldType.Text, "Error Time Span", "The longest allowed timespan for the oldest message (days.hours:minutes:seconds e.g 7.12:30:59)", new AttributeRequired { Required = true },
+            queueSchema.Add(new SchemaInputAttrMsgs(name + "ErrorTimeSpan", FieldType.text, "Error Time Span", "The longest allowed timespan for the oldest message (days.hours:minutes:seconds e.g 7.12:30:59)", new AttributeRequired { Required = true },
             new MessageRequired { Required = "Error Time Span" }));
 
             return queueSchema;
@@ -445,12 +444,12 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
 
         private static List<ISchema> RepeatExcludeFilterSchema()
         {
-            var containerAccordionSchema = new SchemaContainers(ContainerType.Accordion);
+            var containerAccordionSchema = new SchemaContainers(ContainerType.accordion);
 
             var settingsSchema = new List<ISchema>
                 {
-                    new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, this RegEx is in use"),
-                    new SchemaInputAttrMsgs("Filter", FieldType.Text,"Filter expression","Provide a RegEx filter to exclude queues where there is a match", new AttributeRequired { Required = true }, new MessageRequired { Required = "Filter is required" })};
+                    new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, this RegEx is in use"),
+                    new SchemaInputAttrMsgs("Filter", FieldType.text,"Filter expression","Provide a RegEx filter to exclude queues where there is a match", new AttributeRequired { Required = true }, new MessageRequired { Required = "Filter is required" })};
 
             // ng-hide adds the ban icon while the filter is disabled, which is the inverse of the
             // broker header's ng-show on !Enabled.

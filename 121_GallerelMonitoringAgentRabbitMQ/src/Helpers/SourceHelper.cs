@@ -1,6 +1,6 @@
 using System;
 using Newtonsoft.Json;
-using VALRITO.Libraries.Common;
+using Gallerel.Libraries.Common;
 using System.Globalization;
 
 namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers

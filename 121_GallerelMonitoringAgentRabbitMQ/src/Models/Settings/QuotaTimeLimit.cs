@@ -5,8 +5,6 @@ using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Contracts.ServiceContracts;
-using Gallerel.Libraries.Agents.ServiceHost;
-using Gallerel.Libraries.Contracts.ObjectModelContracts;
 
 namespace Gallerel.MonitoringAgent.RabbitMQ.Models.Settings
 {

@@ -29,7 +29,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Models.ViewModels
 		{ 
 			get 
 			{
-				if (Sort == Order.Asc)
+				if (Sort == Order.ASC)
 				{
 					return "fa-sort-asc";
 				}

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Gallerel.MonitoringAgent.RabbitMQ.IISHost.Global" Language="C#" %>
