@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using LazyCache;
-using log4net;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Common.Generic;
@@ -41,7 +40,6 @@ namespace Gallerel.MonitoringAgent.RabbitMQ
 		/// </summary>
 		public const string LatestVersion = "1.7";
 
-		private static readonly ILog _log = LogManager.GetLogger("ServiceApi");
 		internal readonly IAppCache _cache;
 		private readonly string _configurationCacheKey;
 		private readonly string _sourceCacheKey;
@@ -169,7 +167,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ
 		/// The broker resource, then its nodes with their disk and memory, then its queues. When the
 		/// management API cannot be read, only the broker resource is returned, Unavailable.
 		/// </summary>
-		internal List<Resource> GetBrokerResources(SettingsModel settingsModel, int applicationId, QueueManager broker)
+		private List<Resource> GetBrokerResources(SettingsModel settingsModel, int applicationId, QueueManager broker)
 		{
 			var brokerResource = new Resource
 			{
@@ -302,7 +300,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ
 		/// ComesFirst, and the age of the first message (its timestamp property) always. A queue
 		/// whose first message has no timestamp cannot be too old.
 		/// </summary>
-		internal static ResourceStatusCode EvaluateQueue(QuotaTimeLimit limit, Queue queue, string cultureInfo, out string logText)
+		private static ResourceStatusCode EvaluateQueue(QuotaTimeLimit limit, Queue queue, string cultureInfo, out string logText)
 		{
 			var evaluationType = limit?.EvaluationType ?? EvaluationType.None;
 			int? depth = evaluationType == EvaluationType.Fixed || evaluationType == EvaluationType.ComesFirst ? queue.Messages : (int?)null;
@@ -691,7 +689,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ
 		/// A queue in the default virtual host "/" is named by its name alone, any other as
 		/// "vhost/name".
 		/// </summary>
-		internal static string ResourceName(string virtualHost, string name)
+		private static string ResourceName(string virtualHost, string name)
 		{
 			return virtualHost == "/" ? name : virtualHost + "/" + name;
 		}

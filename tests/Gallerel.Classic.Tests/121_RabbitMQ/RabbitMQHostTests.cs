@@ -42,6 +42,12 @@ namespace Gallerel.Classic.Tests.RabbitMQ
                 Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Source", null).Status);
                 Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Information", Guid.NewGuid().ToString()).Status);
                 Assert.Equal(HttpStatusCode.OK, agent.Call("Information", Key).Status);
+
+                // Init wrote the settings back with the password protected; /setenvironment= keeps it.
+                agent.SetEnvironment("Prod");
+                var settings = JObject.Parse(File.ReadAllText(agent.SettingsFile));
+                Assert.Equal("Prod", (string)settings["Environment"]);
+                Assert.NotNull(settings["Brokers"][0]["Password"]["Protected"]);
             }
         }
 
@@ -186,12 +192,16 @@ namespace Gallerel.Classic.Tests.RabbitMQ
                 _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
                 listener.Stop();
                 var folder = ClassicDomain.NewFolder();
-                var settingsFile = Path.Combine(folder, "settings.json");
+                var settingsFile = SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(settingsFile, "{\"Environment\":\"Test\",\"Version\":\"1.7\",\"CultureInfo\":\"en-US\",\"Brokers\":[" + broker + "]}");
                 _runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
                     $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.RabbitMQ.ServiceApi\"><endpoint address=\"{_url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.RabbitMQ.Contracts.IRabbitMQContract\"/></service></services></system.serviceModel>");
                 _runner.Start();
             }
+
+            public string SettingsFile { get; }
+
+            public void SetEnvironment(string environment) => _runner.SetEnvironment(environment);
 
             public (HttpStatusCode Status, string Body) Call(string path, string apiKey, string method = "GET", string body = null)
             {
@@ -233,6 +243,8 @@ namespace Gallerel.Classic.Tests.RabbitMQ
                 _host = new RabbitMQHost();
                 _host.Init();
             }
+
+            public void SetEnvironment(string environment) => RabbitMQHost.SetEnvironment(environment);
 
             public void Stop() => _host.Stop();
         }
