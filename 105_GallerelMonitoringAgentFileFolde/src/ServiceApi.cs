@@ -8,25 +8,20 @@ using Gallerel.MonitoringAgent.FileFolder.Models.Settings;
 using Gallerel.MonitoringAgent.FileFolder.Models.ViewModels;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Api.Extensions;
-using Gallerel.Libraries.Client.Helpers;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.Helpers;
-using Gallerel.Libraries.Common.Runtime.Web;
 using Gallerel.Libraries.Contracts;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.AutoFields;
 using Gallerel.Libraries.Models.Generic.Converters;
 using Gallerel.Libraries.Models.Generic.File;
-using Gallerel.Libraries.Models.Generic.Iam;
 using Gallerel.Libraries.Models.Generic.Mustache.Actions;
 using Gallerel.Libraries.Models.Generic.Mustache.Fields;
-using Gallerel.Libraries.Models.Generic.Protocols.Web;
-using Gallerel.Libraries.Models.Generic.Scripts;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
+using LazyCache;
 
 namespace Gallerel.MonitoringAgent.FileFolder
 {
@@ -53,19 +48,19 @@ namespace Gallerel.MonitoringAgent.FileFolder
 
             var resourceName = new Field()
             {
-                Name = "resourceName", FieldType = FieldType.Text, Description = "Name of the resource"
+                Name = "resourceName", FieldType = FieldType.String, Description = "Name of the resource"
             };
             var categoryName = new Field()
             {
-                Name = "categoryName", FieldType = FieldType.Text, Description = "Name of the category"
+                Name = "categoryName", FieldType = FieldType.String, Description = "Name of the category"
             };
             var applicationName = new Field()
             {
-                Name = "applicationName", FieldType = FieldType.Text, Description = "Name of the application"
+                Name = "applicationName", FieldType = FieldType.String, Description = "Name of the application"
             };
             var pageField = new Field()
             {
-                Name = "page", FieldType = FieldType.Numeric, Description = "Page to show"
+                Name = "page", FieldType = FieldType.Int, Description = "Page to show"
             };
 
             if (Strings.Compare(filter, "SFTP (SSH)", true))
@@ -901,7 +896,7 @@ namespace Gallerel.MonitoringAgent.FileFolder
         {
             if (_settings.EnableDebugOutput)
             {
-                Log(msg, Gallerel.Libraries.Models.Generic.Diagnostics.LogLevel.Debug);
+                Log(msg, Gallerel.Libraries.Models.Generic.Diagnostics.LogLevel.DEBUG);
             }
         }
 
@@ -1016,7 +1011,7 @@ namespace Gallerel.MonitoringAgent.FileFolder
                     return Response_Unauthorized();
                 }
 
-                var settingsModel = RefreshToLatestVersion(JsonToSettings<RemoteConfigurationSettingsModel>(settings, Libraries.Models.Generic.Converters.ProtectedStringConverterSettings.Clear));
+                var settingsModel = RefreshToLatestVersion(JsonToSettings<RemoteConfigurationSettingsModel>(settings, Libraries.Models.Generic.Converters.ProtectedStringConverterSettings.None));
 
                 if (!settingsModel.IsValidConfiguration(out var errors))
                 {
@@ -1357,7 +1352,7 @@ namespace Gallerel.MonitoringAgent.FileFolder
                 }
                 
                 remoteConfiguration.Settings =
-                    SettingsToJson(origSettingsModel, Newtonsoft.Json.Formatting.None, ProtectedStringConverterSettings.Clear);
+                    SettingsToJson(origSettingsModel, Newtonsoft.Json.Formatting.None, ProtectedStringConverterSettings.None);
                 remoteConfiguration.Schema = RemoteConfigJsonHelper.GetSchema();
 
                 cache.Add(_configurationCacheKey, remoteConfiguration, Gallerel.Libraries.Api.Extensions.CachePriority.Default, _settings.DefaultCacheTime);

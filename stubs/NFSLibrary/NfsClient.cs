@@ -1,4 +1,4 @@
-// Stand-in for NFSLibrary (not served): the client members 056 calls. Connect opens the TCP connection a real client starts with (portmapper 111, or 2049 for NFSv4) and fails as that client would when no server answers; this stand-in speaks no ONC RPC, so it never gets further.
+// Stand-in for NFSLibrary (not served): the client members 056 and 105 call (105 by the client's older name, NFSClient.NFSClient). Connect opens the TCP connection a real client starts with (portmapper 111, or 2049 for NFSv4) and fails as that client would when no server answers; this stand-in speaks no ONC RPC, so it never gets further.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -14,6 +14,10 @@ namespace NFSLibrary.NFSClient
         V3,
         V4
     }
+
+    public class NFSClient(NFSVersion version) : NfsClient(version)
+    {
+    }
 }
 
 namespace NFSLibrary.Protocols.Commons
@@ -21,7 +25,8 @@ namespace NFSLibrary.Protocols.Commons
     public enum NFSItemTypes
     {
         NFREG,
-        NFDIR
+        NFDIR,
+        NFFIFO
     }
 
     public class NFSAttributes
@@ -41,7 +46,10 @@ namespace NFSLibrary
         {
             var port = nfsPort > 0 ? nfsPort : version == NFSVersion.V4 ? 2049 : 111;
             using var socket = new TcpClient();
-            socket.ConnectAsync(address, port).WaitAsync(TimeSpan.FromMilliseconds(commandTimeout)).GetAwaiter().GetResult();
+            var connect = socket.ConnectAsync(address, port);
+            if (Task.WhenAny(connect, Task.Delay(commandTimeout)).GetAwaiter().GetResult() != connect)
+                throw new TimeoutException($"{address}:{port} did not answer within {commandTimeout} ms.");
+            connect.GetAwaiter().GetResult();
             throw new NotSupportedException($"{address}:{port} answered, but this NFSLibrary stand-in speaks no ONC RPC.");
         }
 

@@ -9,5 +9,8 @@ public enum FileFormat // https://en.wikipedia.org/wiki/Media_type
 	/// </summary>
 	RAW, // application/octet-stream
 	ZIP,	 // application/zip
-	Zip = ZIP
+	Zip = ZIP,
+	GZip,   // application/gzip
+	XML,    // application/xml
+	Stream  // application/octet-stream, read as a stream
 }

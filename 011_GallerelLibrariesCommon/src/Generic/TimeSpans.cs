@@ -14,8 +14,11 @@ public static class TimeSpans
         None,
         // clock form, hours:minutes:seconds
         HoursMinutesSeconds,
+        // the largest whole unit alone, a year being 365 days
+        Years,
         Classic = Full,
-        Display = Short
+        Display = Short,
+        Long = Full
     }
 
     private enum FD
@@ -33,6 +36,13 @@ public static class TimeSpans
         if (displayFormat == DisplayFormat.HoursMinutesSeconds)
         {
             return string.Format(CultureInfo.InvariantCulture, "{0}{1:00}:{2:00}:{3:00}", span < TimeSpan.Zero ? "-" : string.Empty, (int)span.Duration().TotalHours, span.Duration().Minutes, span.Duration().Seconds);
+        }
+
+        if (displayFormat == DisplayFormat.Years)
+        {
+            var duration = span.Duration();
+            var (value, unit) = duration.TotalDays >= 365 ? ((int)(duration.TotalDays / 365), "year") : duration.Days > 0 ? (duration.Days, "day") : duration.Hours > 0 ? (duration.Hours, "hour") : duration.Minutes > 0 ? (duration.Minutes, "minute") : (duration.Seconds, "second");
+            return $"{(span < TimeSpan.Zero ? "-" : string.Empty)}{value} {unit}{(value == 1 ? string.Empty : "s")}";
         }
 
         if (DoubleTimeSpanValuesToShow > 0)

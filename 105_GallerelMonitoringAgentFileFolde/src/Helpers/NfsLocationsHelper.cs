@@ -3,7 +3,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
     using JetBrains.Annotations;
     using LazyCache;
     using log4net;
-    using NFSLibrary;
+    using NFSLibrary.NFSClient;
     using Gallerel.Libraries.Common.Generic;
     using Gallerel.Libraries.Common.Mustache;
     using Gallerel.Libraries.Contracts.DataContracts;
@@ -767,15 +767,15 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // any connection is made.
             switch (version)
             {
-                case NFSClient.NFSVersion.NFSv2:
+                case NFSVersion.V2:
                     blockSize = 8064;
                     break;
 
-                case NFSClient.NFSVersion.NFSv3:
+                case NFSVersion.V3:
                     blockSize = 8000;
                     break;
 
-                case NFSClient.NFSVersion.NFSv4:
+                case NFSVersion.V4:
                     blockSize = 7900;
                     break;
 

@@ -37,7 +37,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 schema = new List<ISchema>()
             };
 
-            var tabs = new SchemaContainers(ContainerType.Tabs);
+            var tabs = new SchemaContainers(ContainerType.tab);
 
             // Each repeat key, such as "Folders" or "NFSLocations", must equal the settings
             // property name. The same key is used in the tab title counts and in every
@@ -79,14 +79,14 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> repeat = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
-                new SchemaInput("Description", FieldType.TextArea, "Description", "A short, user-friendly description of this configuration entry"),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
+                new SchemaInput("Description", FieldType.textarea, "Description", "A short, user-friendly description of this configuration entry"),
             };
 
             AddApplicationIdSchema(repeat);
 
-            SchemaContainers tabs = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers tabs = new SchemaContainers(ContainerType.tab);
             // The tab container is added to the list before it is filled. This works because the
             // list holds a reference to it, so later AddSchemaInContainer calls still appear in
             // the output.
@@ -100,7 +100,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // checked for this SFTP entry. Both may be checked at once.
             tabs.AddSchemaInContainer("tabSSHAuthentication", "<span ng-show=\"$AutoField.this.SSHLocations[$index].UseUsernamePasswordEnabled\" title=\"This configuration uses a username and a password to authenticate\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span> Authentication <span ng-show=\"$AutoField.this.SSHLocations[$index].UsePrivateKeyEnabled\" title=\"Private Key is used to authenticate\"><i class=\"far fa-file-certificate text-success\"></i></span>", GetSSHAuthenticationTab());
 
-            SchemaContainers accordion = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
             accordion.AddSchemaInContainer("accordionSsh", "<span ng-show=\"!$AutoField.this.SSHLocations[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> SFTP: {{$AutoField.this.SSHLocations[$index].Name}}", repeat);
 
             return new List<ISchema>() { accordion };
@@ -110,10 +110,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                   new SchemaInputAttrMsgs("Host", FieldType.Text, "Host", "The server address (DNS name or IP-address)", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Host is Required"}),
-                   new SchemaInputAttrMsgs("Port", FieldType.Number, "Port", "The TCP Port to use when connecting with the FTP service", new AttributeRequiredMaxMin() { Required = true, Min=1, Max=65535}, new MessageRequired(){Required = "Port is Required" }),
-                   new SchemaInputAttrMsgs("Folder", FieldType.Text, "Folder", "The folder/path to monitor", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Folder is Required"}),
-                   new SchemaInput("Filter", FieldType.Text, "Filter", "Include the files matching the provided filter (Note: RegEx format)"),
+                   new SchemaInputAttrMsgs("Host", FieldType.text, "Host", "The server address (DNS name or IP-address)", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Host is Required"}),
+                   new SchemaInputAttrMsgs("Port", FieldType.number, "Port", "The TCP Port to use when connecting with the FTP service", new AttributeRequiredMaxMin() { Required = true, Min=1, Max=65535}, new MessageRequired(){Required = "Port is Required" }),
+                   new SchemaInputAttrMsgs("Folder", FieldType.text, "Folder", "The folder/path to monitor", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Folder is Required"}),
+                   new SchemaInput("Filter", FieldType.text, "Filter", "Include the files matching the provided filter (Note: RegEx format)"),
                    new SchemaSelect("TimeZone", "Time zone", "The time zone for the server", "(key) as value for (key,value) in $AutoField.values.TimeZones"),
             };
         }
@@ -123,10 +123,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             return new List<ISchema>()
             {
                 new SchemaSelect("ProxyType", "Proxy type", "The type of Proxy setting to use, select 'None' (default) to disable the use of a Proxy", "(key*1) as value for (key,value) in $AutoField.values.ProxyTypes"),
-                new SchemaInputAttrMsgs("ProxyHost", FieldType.Text, "Proxy host address", "The Proxy address (DNS name or IP-address)", new AttributeRequired() { Required = false }, new MessageRequired() { Required = "SSH Proxy host is Required" }),
-                new SchemaInputAttrMsgs("ProxyPort", FieldType.Number, "Proxy port", "The TCP Port to use when connecting with the Proxy service", new AttributeRequiredMaxMin() { Required = true, Min=1, Max=65535}, new MessageRequired(){Required = "SSH Proxy Port is Required" }),
-                new SchemaInput("ProxyUserName", FieldType.Text, "User name", "Proxy user name to authenticate with Proxy service"),
-                new SchemaInputAttrMsgs("ProxyPassword", FieldType.Password, "Proxy password", "Specify the password with which to authenticate the user", new AttributeRequired() { Required = false }, new MessageRequired() { Required = "Proxy Password is Required" }),
+                new SchemaInputAttrMsgs("ProxyHost", FieldType.text, "Proxy host address", "The Proxy address (DNS name or IP-address)", new AttributeRequired() { Required = false }, new MessageRequired() { Required = "SSH Proxy host is Required" }),
+                new SchemaInputAttrMsgs("ProxyPort", FieldType.number, "Proxy port", "The TCP Port to use when connecting with the Proxy service", new AttributeRequiredMaxMin() { Required = true, Min=1, Max=65535}, new MessageRequired(){Required = "SSH Proxy Port is Required" }),
+                new SchemaInput("ProxyUserName", FieldType.text, "User name", "Proxy user name to authenticate with Proxy service"),
+                new SchemaInputAttrMsgs("ProxyPassword", FieldType.password, "Proxy password", "Specify the password with which to authenticate the user", new AttributeRequired() { Required = false }, new MessageRequired() { Required = "Proxy Password is Required" }),
             };
         }
 
@@ -152,13 +152,13 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("UseUsernamePasswordEnabled", FieldType.Checkbox, "User name and password", "When checked, use user name and password for the authentication"),
-                new SchemaInputAttrMsgs("Username", FieldType.Text, "User name", "Specify the  User name to identify with", new AttributeShowRequiredOnCheckboxsOr("UseUsernamePasswordEnabled", "UsePrivateKeyEnabled"), new MessageRequired(){Required = "The SFTP user name is Required" }),
-                new SchemaInputAttrMsgs("Password", FieldType.Password, "Password", "Specify the password with which to authenticate the user", new AttributeShowRequiredOnCheckbox("UseUsernamePasswordEnabled"), new MessageRequired(){Required = "SFTP Password is Required" }),
+                new SchemaInput("UseUsernamePasswordEnabled", FieldType.checkbox, "User name and password", "When checked, use user name and password for the authentication"),
+                new SchemaInputAttrMsgs("Username", FieldType.text, "User name", "Specify the  User name to identify with", new AttributeShowRequiredOnCheckboxsOr("UseUsernamePasswordEnabled", "UsePrivateKeyEnabled"), new MessageRequired(){Required = "The SFTP user name is Required" }),
+                new SchemaInputAttrMsgs("Password", FieldType.password, "Password", "Specify the password with which to authenticate the user", new AttributeShowRequiredOnCheckbox("UseUsernamePasswordEnabled"), new MessageRequired(){Required = "SFTP Password is Required" }),
 
-                new SchemaInput("UsePrivateKeyEnabled", FieldType.Checkbox, "Use a Private Key", "When checked, use the Private Key for the authentication"),
-                new SchemaInputAttrMsgs("PrivateKey", FieldType.TextArea, "Private Key", "Specify the Private key to use for the authentication", new AttributeShowRequiredOnCheckbox("UsePrivateKeyEnabled"), new MessageRequired(){Required = "Private Key is Required" }),
-                new SchemaInputAttrMsgs("PassPhrase", FieldType.Password, "Passphrase", "When required; Enter the Passphrase for the specified Private Key, otherwise, leave this field empty", new AttributeShowOnCheckbox("UsePrivateKeyEnabled"), null),
+                new SchemaInput("UsePrivateKeyEnabled", FieldType.checkbox, "Use a Private Key", "When checked, use the Private Key for the authentication"),
+                new SchemaInputAttrMsgs("PrivateKey", FieldType.textarea, "Private Key", "Specify the Private key to use for the authentication", new AttributeShowRequiredOnCheckbox("UsePrivateKeyEnabled"), new MessageRequired(){Required = "Private Key is Required" }),
+                new SchemaInputAttrMsgs("PassPhrase", FieldType.password, "Passphrase", "When required; Enter the Passphrase for the specified Private Key, otherwise, leave this field empty", new AttributeShowOnCheckbox("UsePrivateKeyEnabled"), null),
             };
         }
         #endregion
@@ -172,14 +172,14 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> nfsFieldSchema = new List<ISchema>()
                 {
-                    new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
-                    new SchemaInputAttrMsgs("Name", FieldType.Text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
-                    new SchemaInput("Description", FieldType.TextArea, "Description", "A short, user-friendly description of this configuration entry"),
+                    new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
+                    new SchemaInputAttrMsgs("Name", FieldType.text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
+                    new SchemaInput("Description", FieldType.textarea, "Description", "A short, user-friendly description of this configuration entry"),
                 };
 
             AddApplicationIdSchema(nfsFieldSchema);
 
-            SchemaContainers tabs = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers tabs = new SchemaContainers(ContainerType.tab);
             nfsFieldSchema.Add(tabs);
             tabs.AddSchemaInContainer("tabNFSConfig", "<span title=\"Basic settings\"><i class=\"far fa-fw fa-gear\"></i></span> Basic", GetNFSFolderBasicSettingsTab());
             tabs.AddSchemaInContainer("tabNFSAdvanced", "<span title=\"Advanced settings\"><i class=\"far fa-fw fa-gears\"></i></span> Advanced", GetNFSAdvancedFolderTabs());
@@ -189,7 +189,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // prefix, unlike the Impersonation.Enabled check beside it.
             tabs.AddSchemaInContainer("tabNFSAuthentication", "<span ng-show=\"UseIdEnabled || $AutoField.this.NFSLocations[$index].Impersonation.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span>Authentication", GetNFSFoldersAuthenticationTab());
 
-            SchemaContainers accordion = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
             accordion.AddSchemaInContainer("accordionNFSPath", "<span ng-show=\"!$AutoField.this.NFSLocations[$index].Enabled\" title=\"Disabled\"><i class=\"far fa-fw fa-ban text-danger\"></i></span> Path: {{$AutoField.this.NFSLocations[$index].Name}}", nfsFieldSchema);
 
             return new List<ISchema>() { accordion };
@@ -203,10 +203,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Host", FieldType.Text, "Host", "The server address (DNS name or IP-address)", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Host is Required" }),
-                new SchemaInputAttrMsgs("Folder", FieldType.Text, "Folder", "The NFS folder to monitor. Provide a valid NFS location reachable from the monitoring agent", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Folder is Required" }),
+                new SchemaInputAttrMsgs("Host", FieldType.text, "Host", "The server address (DNS name or IP-address)", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Host is Required" }),
+                new SchemaInputAttrMsgs("Folder", FieldType.text, "Folder", "The NFS folder to monitor. Provide a valid NFS location reachable from the monitoring agent", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Folder is Required" }),
                 new SchemaSelect("Version", "Version for the NFS", "The NFS version number to use for connection", "(key*1) as value for (key,value) in $AutoField.values.NfsVersionList"),
-                new SchemaInput("Filter", FieldType.Text, "Filter", "Include only files matching the provided filter (Note: RegEx format)"),
+                new SchemaInput("Filter", FieldType.text, "Filter", "Include only files matching the provided filter (Note: RegEx format)"),
             };
         }
 
@@ -246,13 +246,13 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("UseIdEnabled", FieldType.Checkbox, "Use Group and User Id", "When checked, access the folder with the impersonated account using the group- and user id"),
-                new SchemaInputAttrMsgs("GroupId", FieldType.Number, "Group Id", "Group Id to use for connection", new AttrShowRequiredMaxMinOnCheckbox("UseIdEnabled", int.MaxValue, int.MinValue), new MessageRequired(){ Required = "Group Id is Required"}),
-                new SchemaInputAttrMsgs("UserId", FieldType.Number, "User Id", "User Id to use for connection", new AttrShowRequiredMaxMinOnCheckbox("UseIdEnabled", int.MaxValue, int.MinValue), new MessageRequired(){ Required = "User Id is Required"}),
+                new SchemaInput("UseIdEnabled", FieldType.checkbox, "Use Group and User Id", "When checked, access the folder with the impersonated account using the group- and user id"),
+                new SchemaInputAttrMsgs("GroupId", FieldType.number, "Group Id", "Group Id to use for connection", new AttrShowRequiredMaxMinOnCheckbox("UseIdEnabled", int.MaxValue, int.MinValue), new MessageRequired(){ Required = "Group Id is Required"}),
+                new SchemaInputAttrMsgs("UserId", FieldType.number, "User Id", "User Id to use for connection", new AttrShowRequiredMaxMinOnCheckbox("UseIdEnabled", int.MaxValue, int.MinValue), new MessageRequired(){ Required = "User Id is Required"}),
 
-                new SchemaInput("Impersonation.Enabled", FieldType.Checkbox, "Impersonate using Windows authentication", "When checked, access the folder with the impersonated Windows account"),
-                new SchemaInputAttrMsgs("Impersonation.DomainUser", FieldType.Text, "Domain User", "The name of the Windows user account. Format: DOMAIN\\User", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Domain User is Required" }),
-                new SchemaInputAttrMsgs("Impersonation.Password", FieldType.Password, "Password", "Specify the password with which to authenticate the user", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Password is Required" }),
+                new SchemaInput("Impersonation.Enabled", FieldType.checkbox, "Impersonate using Windows authentication", "When checked, access the folder with the impersonated Windows account"),
+                new SchemaInputAttrMsgs("Impersonation.DomainUser", FieldType.text, "Domain User", "The name of the Windows user account. Format: DOMAIN\\User", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Domain User is Required" }),
+                new SchemaInputAttrMsgs("Impersonation.Password", FieldType.password, "Password", "Specify the password with which to authenticate the user", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Password is Required" }),
             };
         }
         #endregion
@@ -266,14 +266,14 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> repeat = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
-                new SchemaInput("Description", FieldType.TextArea, "Description", "A short, user-friendly description of this configuration entry"),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
+                new SchemaInput("Description", FieldType.textarea, "Description", "A short, user-friendly description of this configuration entry"),
             };
 
             AddApplicationIdSchema(repeat);
 
-            SchemaContainers tabs = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers tabs = new SchemaContainers(ContainerType.tab);
             repeat.Add(tabs);
             tabs.AddSchemaInContainer("tabFTPConfig", "<span><i class=\"far fa-fw fa-gear\" title=\"Advanced settings\"></i></span> Basic", GetFTPBasicSettingsTab());
             tabs.AddSchemaInContainer("tabFTPAdvanced", "<span><i class=\"far fa-fw fa-gears\" title=\"Advanced settings\"></i></span> Advanced", GetFTPAdvancedFolderTab());
@@ -281,7 +281,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             tabs.AddSchedulingTab("FTPLocations");
             tabs.AddSchemaInContainer("tabFTPAuthentication", "<span><i class=\"far fa-fw fa-user-secret\" title=\"Authentication settings\"></i></span> Authentication", GetFTPAuthenticationTab());
 
-            SchemaContainers accordion = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
             accordion.AddSchemaInContainer("accordionFtp", "<span ng-show=\"!$AutoField.this.FTPLocations[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> FTP: {{$AutoField.this.FTPLocations[$index].Name}}", repeat);
 
             return new List<ISchema>() { accordion };
@@ -291,10 +291,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                   new SchemaInputAttrMsgs("Host", FieldType.Text, "Host", "The FTP service address (DNS name or IP-address)", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Host is Required"}),
-                   new SchemaInputAttrMsgs("Port", FieldType.Number, "Port", "The TCP Port to use when connecting with the FTP service", new AttributeRequiredMaxMin() { Required = true, Min=1, Max=65535}, new MessageRequired(){Required = "Port is Required" }),
-                   new SchemaInputAttrMsgs("Folder", FieldType.Text, "Folder", "The FTP folder/path to monitor (root path in the Monitoring), should have a trailing '/'", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Folder is Required"}),
-                   new SchemaInput("Filter", FieldType.Text, "Filter", "Include files matching the provided filter (NOTE: RegEx format)"),
+                   new SchemaInputAttrMsgs("Host", FieldType.text, "Host", "The FTP service address (DNS name or IP-address)", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Host is Required"}),
+                   new SchemaInputAttrMsgs("Port", FieldType.number, "Port", "The TCP Port to use when connecting with the FTP service", new AttributeRequiredMaxMin() { Required = true, Min=1, Max=65535}, new MessageRequired(){Required = "Port is Required" }),
+                   new SchemaInputAttrMsgs("Folder", FieldType.text, "Folder", "The FTP folder/path to monitor (root path in the Monitoring), should have a trailing '/'", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Folder is Required"}),
+                   new SchemaInput("Filter", FieldType.text, "Filter", "Include files matching the provided filter (NOTE: RegEx format)"),
                    new SchemaSelect("TimeZone", "Time zone", "Specify the time zone of the FTP service to evaluate the monitoring thresholds correctly. The default time zone is that of the monitoring agent's installation location.", "(key) as value for (key,value) in $AutoField.values.TimeZones"),
             };
         }
@@ -325,8 +325,8 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                  new SchemaInputAttrMsgs("Username", FieldType.Text, "Username", "Specify the  User Name to identify with", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "User is Required" }),
-                  new SchemaInputAttrMsgs("Password", FieldType.Password, "Password", "Specify the password with which to authenticate the user", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Password is Required" }),
+                  new SchemaInputAttrMsgs("Username", FieldType.text, "Username", "Specify the  User Name to identify with", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "User is Required" }),
+                  new SchemaInputAttrMsgs("Password", FieldType.password, "Password", "Specify the password with which to authenticate the user", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Password is Required" }),
             };
         }
         #endregion
@@ -340,9 +340,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> repeat = new List<ISchema>()
                 {
-                    new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
-                    new SchemaInputAttrMsgs("Name", FieldType.Text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
-                    new SchemaInput("Description", FieldType.TextArea, "Description", "A short, user-friendly description of this configuration entry"),
+                    new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, include this configuration entry in the Monitoring"),
+                    new SchemaInputAttrMsgs("Name", FieldType.text, "Display name", "A user-friendly name for this configuration, which also serves as the Resource name in Monitor Views", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Display name is Required" }),
+                    new SchemaInput("Description", FieldType.textarea, "Description", "A short, user-friendly description of this configuration entry"),
                 };
 
             AddApplicationIdSchema(repeat);
@@ -350,7 +350,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // application id.
             AddCategoryIdSchema(repeat);
 
-            SchemaContainers tabs = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers tabs = new SchemaContainers(ContainerType.tab);
             repeat.Add(tabs);
             tabs.AddSchemaInContainer("tabConfig", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetSMBFolderBasicSettingsTab());
             tabs.AddSchemaInContainer("tabAdvanced", "<span><i class=\"far fa-fw fa-gears\" title=\"Advanced settings\"></i></span> Advanced", GetAdvancedFolderTab());
@@ -358,7 +358,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             tabs.AddSchedulingTab("Folders");
             tabs.AddSchemaInContainer("tabAuthentication", "<span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span><span ng-show=\"$AutoField.this.Folders[$index].Impersonation.Enabled||$AutoField.this.Folders[$index].NetworkCredential.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span> Authentication", GetSMBFoldersAuthenticationTab());
 
-            SchemaContainers accordion = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
             accordion.AddSchemaInContainer("accordionPath", "<span ng-show=\"!$AutoField.this.Folders[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Path: {{$AutoField.this.Folders[$index].Name}}", repeat);
 
             return new List<ISchema>() { accordion };
@@ -400,10 +400,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> repeat = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Folder name", "The name of the folder to exclude (NOTE: The full path is required including the root path, do not end with trailing '/')", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Name is Required" }),
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Folder name", "The name of the folder to exclude (NOTE: The full path is required including the root path, do not end with trailing '/')", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Name is Required" }),
             };
 
-            SchemaContainers accordion = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
             // The quadrupled braces give literal "{{ }}" in the output. The path uses
             // "$parent.$index" because this accordion sits inside the location repeat, so
             // propertyName must be the exact top-level collection key, such as "Folders" or
@@ -422,11 +422,11 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> repeat = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Expression", FieldType.Text, "Expression", "The regular expression in use to match the full path or a part of the name for the folders to exclude", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Name is Required" }),
+                new SchemaInputAttrMsgs("Expression", FieldType.text, "Expression", "The regular expression in use to match the full path or a part of the name for the folders to exclude", new AttributeRequired() { Required = true}, new MessageRequired(){Required = "Name is Required" }),
                 new SchemaCheckbox("IgnoreCase", "Ignore Case", "When checked, use case-insensitive matching")
             };
 
-            SchemaContainers accordion = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
             // Same nesting rule as the name-based exclusions: propertyName must match the
             // collection key that the enclosing repeat binds, or the header resolves to nothing.
             accordion.AddSchemaInContainer($"accordion{propertyName}ExcludeChildFolderRegEx", $"Expression: {{{{$AutoField.this.{propertyName}[$parent.$index].ExcludeChildFoldersByRegEx[$index].Expression}}}}", repeat);
@@ -442,9 +442,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("IsDFSShare", FieldType.Checkbox, "Is DFS share", "When selected, the specified folder is recognized as a DFS share. If this is a DFS file share, you can include a path with sub folders directly in the Folder input field"),
-                new SchemaInputAttrMsgs("Folder", FieldType.Text, "Folder", "Specify the folder that you want to monitor. Please provide a valid path that is reachable from the monitoring agent. You can use local file system paths, UNC paths, and DFS relative paths (note that this requires the 'Is DFS Share' option to be checked and a registered DFS root to be established). Additionally, you can choose to include subfolders by adjusting the relevant setting in the 'Advanced' tab", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Folder is Required" }),
-                new SchemaInput("Filter", FieldType.Text, "File name filter", "Limit the results to files that match the provided filter ('NOTE': the format should be in RegEx)"),
+                new SchemaInput("IsDFSShare", FieldType.checkbox, "Is DFS share", "When selected, the specified folder is recognized as a DFS share. If this is a DFS file share, you can include a path with sub folders directly in the Folder input field"),
+                new SchemaInputAttrMsgs("Folder", FieldType.text, "Folder", "Specify the folder that you want to monitor. Please provide a valid path that is reachable from the monitoring agent. You can use local file system paths, UNC paths, and DFS relative paths (note that this requires the 'Is DFS Share' option to be checked and a registered DFS root to be established). Additionally, you can choose to include subfolders by adjusting the relevant setting in the 'Advanced' tab", new AttributeRequired(){Required= true}, new MessageRequired(){Required = "Folder is Required" }),
+                new SchemaInput("Filter", FieldType.text, "File name filter", "Limit the results to files that match the provided filter ('NOTE': the format should be in RegEx)"),
             };
         }
 
@@ -456,13 +456,13 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("Impersonation.Enabled", FieldType.Checkbox, "Use Windows impersonation", "When checked, access the folder with the impersonated Windows account"),
-                new SchemaInputAttrMsgs("Impersonation.DomainUser", FieldType.Text, "Domain User", "The name of the Windows user account. Format: DOMAIN\\User", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Domain User is Required." }),
-                new SchemaInputAttrMsgs("Impersonation.Password", FieldType.Password, "Password", "Specify the password with which to authenticate the domain user", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Domain Password is Required." }),
+                new SchemaInput("Impersonation.Enabled", FieldType.checkbox, "Use Windows impersonation", "When checked, access the folder with the impersonated Windows account"),
+                new SchemaInputAttrMsgs("Impersonation.DomainUser", FieldType.text, "Domain User", "The name of the Windows user account. Format: DOMAIN\\User", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Domain User is Required." }),
+                new SchemaInputAttrMsgs("Impersonation.Password", FieldType.password, "Password", "Specify the password with which to authenticate the domain user", new AttrShowRequiredOnCheckbox("Impersonation.Enabled"), new MessageRequired(){Required = "Domain Password is Required." }),
 
-                new SchemaInput("NetworkCredential.Enabled", FieldType.Checkbox, "Use network credentials", "When checked, access the folder with the network credential"),
-                new SchemaInputAttrMsgs("NetworkCredential.DomainUser", FieldType.Text, "Network User", "The name of the user account. Common formats: 'User', 'DOMAIN\\User' or 'HOST\\User'", new AttrShowRequiredOnCheckbox("NetworkCredential.Enabled"), new MessageRequired(){Required = "Network User is Required." }),
-                new SchemaInputAttrMsgs("NetworkCredential.Password", FieldType.Password, "Password", "Specify the password with which to authenticate the network user", new AttrShowRequiredOnCheckbox("NetworkCredential.Enabled"), new MessageRequired(){Required = "Network Password is Required." }),
+                new SchemaInput("NetworkCredential.Enabled", FieldType.checkbox, "Use network credentials", "When checked, access the folder with the network credential"),
+                new SchemaInputAttrMsgs("NetworkCredential.DomainUser", FieldType.text, "Network User", "The name of the user account. Common formats: 'User', 'DOMAIN\\User' or 'HOST\\User'", new AttrShowRequiredOnCheckbox("NetworkCredential.Enabled"), new MessageRequired(){Required = "Network User is Required." }),
+                new SchemaInputAttrMsgs("NetworkCredential.Password", FieldType.password, "Password", "Specify the password with which to authenticate the network user", new AttrShowRequiredOnCheckbox("NetworkCredential.Enabled"), new MessageRequired(){Required = "Network Password is Required." }),
             };
         }
         #endregion
@@ -486,7 +486,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         private static List<ISchema> GetSchedulingTab(string propertyName)
         {
             List<ISchema> schema = new List<ISchema>() {
-                new SchemaInput("SchedulingEnabled", FieldType.Checkbox, "Enabled", "When checked, perform the Monitoring according to the specified intervals"),
+                new SchemaInput("SchedulingEnabled", FieldType.checkbox, "Enabled", "When checked, perform the Monitoring according to the specified intervals"),
             };
 
             var repeatSchedulingIntervals = new SchemaRepeat("SchedulingIntervals", "Schedule configurations:", string.Empty, RepeatSchedulesSchema(propertyName), ScheduleInterval.DefaultSettings());
@@ -501,11 +501,11 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         /// <returns>List ISchema</returns>
         private static List<ISchema> RepeatSchedulesSchema(string propertyName)
         {
-            SchemaContainers accordion = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
 
             List<ISchema> repeat = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("DisplayName", FieldType.Text, "Display Name", "Display Name for the schedule, if not set the name will be set like: [Auto generated name: Schedule: 'Monday 08:00:00 - Monday 16:59:59']", new AttributeRequired() { Required = false}, new MessageRequired(){Required = "Display name is required" }),
+                new SchemaInputAttrMsgs("DisplayName", FieldType.text, "Display Name", "Display Name for the schedule, if not set the name will be set like: [Auto generated name: Schedule: 'Monday 08:00:00 - Monday 16:59:59']", new AttributeRequired() { Required = false}, new MessageRequired(){Required = "Display name is required" }),
             };
 
             repeat.AddRange(GetSchedulesDaysSettingsTab(propertyName));
@@ -539,10 +539,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             schema.Add(new SchemaSelect("Start.DayOfWeek", "Start day", "Select start day for schedule", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek") { attr = new AttributeShowRequiredOnSelect("Type", "0") });
             // The message is empty because the field is never required. The time text format is
             // not validated here.
-            schema.Add(new SchemaInputAttrMsgs("Start.Time", FieldType.Text, "Start time", "Time of day. Format (hours:minutes:seconds e.g 10:10:00)", new AttributeRequired() { Required = false }, new MessageRequired() { Required = string.Empty }));
+            schema.Add(new SchemaInputAttrMsgs("Start.Time", FieldType.text, "Start time", "Time of day. Format (hours:minutes:seconds e.g 10:10:00)", new AttributeRequired() { Required = false }, new MessageRequired() { Required = string.Empty }));
 
             schema.Add(new SchemaSelect("End.DayOfWeek", "End day", "Select end day for schedule", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek") { attr = new AttributeShowRequiredOnSelect("Type", "0") });
-            schema.Add(new SchemaInputAttrMsgs("End.Time", FieldType.Text, "End time", "Time of day. Format (hours:minutes:seconds e.g 13:37:42)", new AttributeRequired() { Required = false }, new MessageRequired() { Required = string.Empty }));
+            schema.Add(new SchemaInputAttrMsgs("End.Time", FieldType.text, "End time", "Time of day. Format (hours:minutes:seconds e.g 13:37:42)", new AttributeRequired() { Required = false }, new MessageRequired() { Required = string.Empty }));
 
             return schema;
         }
@@ -560,7 +560,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // of MultipleDays.
             string name = $"{((int)type)}";
 
-            SchemaContainers tabs = new SchemaContainers(ContainerType.Acordeon);
+            SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
             List<ISchema> schemaDaysOfWeek = new List<ISchema>()
             {
                 new SchemaCheckbox("DaysOfWeek.Monday", "Monday", "When checked, Evaluation is performed on Mondays"),
@@ -606,9 +606,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("FilterSizeEnabled", FieldType.Checkbox, "Filter on size", "When checked, filter files by size"),
-                new SchemaInputAttrMsgs("FilterSizeMax", FieldType.Number, "Max size filter", "Set the maximum size filter in bytes; if it's less than the minimum, that range will be excluded", new AttrShowRequiredMaxMinOnCheckbox("FilterSizeEnabled", long.MaxValue, 0), new MessageRequired() { Required = "Max Size filter is Required" }),
-                new SchemaInputAttrMsgs("FilterSizeMin", FieldType.Number, "Min size filter", "Minimum size filter in bytes: if Max is less than Min, the range between them will be excluded", new AttrShowRequiredMaxMinOnCheckbox("FilterSizeEnabled", long.MaxValue, 0), new MessageRequired() { Required = "Min Size filter is Required" })
+                new SchemaInput("FilterSizeEnabled", FieldType.checkbox, "Filter on size", "When checked, filter files by size"),
+                new SchemaInputAttrMsgs("FilterSizeMax", FieldType.number, "Max size filter", "Set the maximum size filter in bytes; if it's less than the minimum, that range will be excluded", new AttrShowRequiredMaxMinOnCheckbox("FilterSizeEnabled", long.MaxValue, 0), new MessageRequired() { Required = "Max Size filter is Required" }),
+                new SchemaInputAttrMsgs("FilterSizeMin", FieldType.number, "Min size filter", "Minimum size filter in bytes: if Max is less than Min, the range between them will be excluded", new AttrShowRequiredMaxMinOnCheckbox("FilterSizeEnabled", long.MaxValue, 0), new MessageRequired() { Required = "Min Size filter is Required" })
             };
         }
         #endregion
@@ -619,12 +619,12 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> repeatCategories = new List<ISchema>()
                 {
-                    new SchemaInputAttrMsgs("CategoryId", FieldType.Number, "CategoryId", "A unique Id for this Category, this number must be a positive integer", new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0}, new MessageRequired(){Required = "Unique positive id (integer) for the Category" }),
-                    new SchemaInputAttrMsgs("Name", FieldType.Text, string.Empty, "Name of the Category", new AttributeRequired() { Required = true}, new MessageRequired() { Required = "Enter a unique name for the Category" }),
-                    new SchemaInput("Description", FieldType.TextArea, string.Empty, "Description about the Category"),
+                    new SchemaInputAttrMsgs("CategoryId", FieldType.number, "CategoryId", "A unique Id for this Category, this number must be a positive integer", new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0}, new MessageRequired(){Required = "Unique positive id (integer) for the Category" }),
+                    new SchemaInputAttrMsgs("Name", FieldType.text, string.Empty, "Name of the Category", new AttributeRequired() { Required = true}, new MessageRequired() { Required = "Enter a unique name for the Category" }),
+                    new SchemaInput("Description", FieldType.textarea, string.Empty, "Description about the Category"),
                 };
 
-            var containers = new SchemaContainers(ContainerType.Acordeon);
+            var containers = new SchemaContainers(ContainerType.accordion);
             containers.AddSchemaInContainer("accordionsCategory", "{{$AutoField.this.Categories[$index].CategoryId}}: {{$AutoField.this.Categories[$index].Name}}", repeatCategories);
 
             return new List<ISchema>() { containers };
@@ -634,12 +634,12 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> repeatCategories = new List<ISchema>()
                 {
-                    new SchemaInputAttrMsgs("ApplicationId", FieldType.Number, "ApplicationId", "A unique Id, this number must be greater than 0 (zero)", new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 1}, new MessageRequired(){Required = "Unique positive id (integer) for the Application" }),
-                    new SchemaInputAttrMsgs("Name", FieldType.Text, "Name", "Name of the Application", new AttributeRequired() { Required = true}, new MessageRequired() { Required = "Enter a unique name for the Application" }),
-                    new SchemaInput("Description", FieldType.TextArea, "Description", "A brief, user-friendly description of the application."),
+                    new SchemaInputAttrMsgs("ApplicationId", FieldType.number, "ApplicationId", "A unique Id, this number must be greater than 0 (zero)", new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 1}, new MessageRequired(){Required = "Unique positive id (integer) for the Application" }),
+                    new SchemaInputAttrMsgs("Name", FieldType.text, "Name", "Name of the Application", new AttributeRequired() { Required = true}, new MessageRequired() { Required = "Enter a unique name for the Application" }),
+                    new SchemaInput("Description", FieldType.textarea, "Description", "A brief, user-friendly description of the application."),
                 };
 
-            var containers = new SchemaContainers(ContainerType.Acordeon);
+            var containers = new SchemaContainers(ContainerType.accordion);
             containers.AddSchemaInContainer("accordionsApplication", "{{$AutoField.this.Applications[$index].ApplicationId}}: {{$AutoField.this.Applications[$index].Name}}", repeatCategories);
 
             return new List<ISchema>() { containers };
@@ -652,7 +652,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The name of the Environment (Test/Prod/QA)", new AttributeRequired() { Required = true}, new MessageRequired() { Required = "Environment name is required" }),
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The name of the Environment (Test/Prod/QA)", new AttributeRequired() { Required = true}, new MessageRequired() { Required = "Environment name is required" }),
                 new SchemaCheckbox("Debug", "Debug", "When this option is enabled, the agent will write detailed debug information to the local log file. By default, this option is disabled"),
                 new SchemaSelect("CultureInfo", "Culture Information", "Defines the culture information for displaying dates and times appropriately", "(key) as value for (key,value) in $AutoField.values.CultureInfoList"),
             };
@@ -667,14 +667,14 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         {
             List<ISchema> schema = new List<ISchema>()
             {
-                new SchemaInput("WarningTimeSpan", FieldType.Text, "Warning time span", "The maximum permitted duration before a Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)"),
-                new SchemaInput("ErrorTimeSpan", FieldType.Text, "Error time span", "The maximum permitted duration before an Error alert (days.hours:minutes:seconds e.g 7.12:30:59)"),
-                new SchemaInput("CountEvaluationEnabled", FieldType.Checkbox, "Enable count evaluation", "When this option is checked, the number of files will be evaluated"),
-                new SchemaInputAttrMsgs("WarningCount", FieldType.Number, "Warning count", "The Warning threshold for the maximum number of allowed files", new AttrShowRequiredMaxMinOnCheckbox("CountEvaluationEnabled", int.MaxValue, 0), new MessageRequired(){ Required = "Warning count is Required"}),
-                new SchemaInputAttrMsgs("ErrorCount", FieldType.Number, "Error count", "The Error threshold for the maximum number of allowed files", new AttrShowRequiredMaxMinOnCheckbox("CountEvaluationEnabled", int.MaxValue, 0), new MessageRequired(){ Required = "Error count is Required"}),
-                new SchemaInput("SuccessMessage", FieldType.Text, "Success message", "Prefix the 'Log text' for the Resource when the monitoring evaluation is in the OK state"),
-                new SchemaInput("WarningMessage", FieldType.Text, "Warning message", "Prefix the 'Log text' for the Resource when the monitoring evaluation is in the Warning state"),
-                new SchemaInput("ErrorMessage", FieldType.Text, "Error message", "Prefix the 'Log text' for the Resource when the monitoring evaluation is in the Error state"),
+                new SchemaInput("WarningTimeSpan", FieldType.text, "Warning time span", "The maximum permitted duration before a Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)"),
+                new SchemaInput("ErrorTimeSpan", FieldType.text, "Error time span", "The maximum permitted duration before an Error alert (days.hours:minutes:seconds e.g 7.12:30:59)"),
+                new SchemaInput("CountEvaluationEnabled", FieldType.checkbox, "Enable count evaluation", "When this option is checked, the number of files will be evaluated"),
+                new SchemaInputAttrMsgs("WarningCount", FieldType.number, "Warning count", "The Warning threshold for the maximum number of allowed files", new AttrShowRequiredMaxMinOnCheckbox("CountEvaluationEnabled", int.MaxValue, 0), new MessageRequired(){ Required = "Warning count is Required"}),
+                new SchemaInputAttrMsgs("ErrorCount", FieldType.number, "Error count", "The Error threshold for the maximum number of allowed files", new AttrShowRequiredMaxMinOnCheckbox("CountEvaluationEnabled", int.MaxValue, 0), new MessageRequired(){ Required = "Error count is Required"}),
+                new SchemaInput("SuccessMessage", FieldType.text, "Success message", "Prefix the 'Log text' for the Resource when the monitoring evaluation is in the OK state"),
+                new SchemaInput("WarningMessage", FieldType.text, "Warning message", "Prefix the 'Log text' for the Resource when the monitoring evaluation is in the Warning state"),
+                new SchemaInput("ErrorMessage", FieldType.text, "Error message", "Prefix the 'Log text' for the Resource when the monitoring evaluation is in the Error state"),
             };
 
             if (useTimeEvaluationType)
@@ -701,7 +701,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 objectName = $"{parentObjectName}.";
             }
 
-            schema.Add(new SchemaInputAttrMsgs($"{objectName}CategoryId", FieldType.Number, $"Category ID", string.Empty, new AttributeRequired() { Required = true }, new MessageRequired() { Required = $"Category ID is required" }));
+            schema.Add(new SchemaInputAttrMsgs($"{objectName}CategoryId", FieldType.number, $"Category ID", string.Empty, new AttributeRequired() { Required = true }, new MessageRequired() { Required = $"Category ID is required" }));
         }
 
         /// <summary>
@@ -718,7 +718,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 objectName = $"{objectName}{parentObjectName}.";
             }
 
-            schema.Add(new SchemaInputAttrMsgs($"{objectName}ApplicationId", FieldType.Number, $"Application ID", "To effectively organize this configuration entry by Application Name in Monitor Views, kindly provide the ID of an existing Application entry. Your input is essential for streamlined management and clarity", new AttributeRequired() { Required = true }, new MessageRequired() { Required = $"Application Id is required" }));
+            schema.Add(new SchemaInputAttrMsgs($"{objectName}ApplicationId", FieldType.number, $"Application ID", "To effectively organize this configuration entry by Application Name in Monitor Views, kindly provide the ID of an existing Application entry. Your input is essential for streamlined management and clarity", new AttributeRequired() { Required = true }, new MessageRequired() { Required = $"Application Id is required" }));
         }
         #endregion
 

@@ -2,12 +2,10 @@ using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Common.Mustache;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.File;
-using Gallerel.Libraries.Models.Generic.Infrastructure;
 using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using Gallerel.MonitoringAgent.FileFolder.Models;
 using Gallerel.MonitoringAgent.FileFolder.Models.Settings;
 using Gallerel.MonitoringAgent.FileFolder.Models.ViewModels;
-using Gallerel.MonitoringAgent.NFSLibrary;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -77,7 +75,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                             rp.Impersonation.DomainUser.GetDomain(),
                             rp.Impersonation.DomainUser.GetUser(),
                             rp.Impersonation.Password,
-                            LogonTypes.Interactive,
+                            Gallerel.Libraries.Common.Windows.Security.Impersonation.LogonTypes.Interactive,
                             () =>
                             {
                                 // Run protected code
@@ -564,7 +562,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 {
                     try
                     {
-                        Gallerel.Libraries.Common.Windows.Security.Impersonation.ImpersonateUser(localLocation.Impersonation.DomainUser.GetDomain(), localLocation.Impersonation.DomainUser.GetUser(), localLocation.Impersonation.Password, LogonTypes.Interactive, () =>
+                        Gallerel.Libraries.Common.Windows.Security.Impersonation.ImpersonateUser(localLocation.Impersonation.DomainUser.GetDomain(), localLocation.Impersonation.DomainUser.GetUser(), localLocation.Impersonation.Password, Gallerel.Libraries.Common.Windows.Security.Impersonation.LogonTypes.Interactive, () =>
                         {
                             log.Debug("Running as impersonation user: " + WindowsIdentity.GetCurrent().Name);
 

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading.Tasks;
+using Impersonation = Gallerel.Libraries.Common.Windows.Security.Impersonation;
 
 namespace Gallerel.MonitoringAgent.FileFolder.Helpers
 {
@@ -283,7 +284,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                     Impersonation.ImpersonateUser(
                         nfsConnectionGroup.Key.ImpersonationDomainUser.GetDomain(),
                         nfsConnectionGroup.Key.ImpersonationDomainUser.GetUser(),
-                        nfsConnectionGroup.Key.ImpersonationPassword, LogonTypes.LOGON32_LOGON_INTERACTIVE, () =>
+                        nfsConnectionGroup.Key.ImpersonationPassword, Impersonation.LogonTypes.Interactive, () =>
                         {
                             // Perform operations under the impersonated identity.
                             var impersonatedUserName = WindowsIdentity.GetCurrent().Name;

@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using log4net;
-using Gallerel.Libraries.Common.Constants;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Common.Mustache;
 using Gallerel.Libraries.Contracts.DataContracts;
@@ -243,10 +242,10 @@ internal class SshLocationsHelper : BaseLocationsHelper
         ConnectionInfo connectionInfo;
 
         // No proxy.
-        if (sshLocation.ProxyType == ProxyTypes.None)
+        if (sshLocation.ProxyType == ProxyTypesEnum.None)
             connectionInfo = new ConnectionInfo(host, port, username, authenticationMethods.ToArray());
         else
-            connectionInfo = new ConnectionInfo(host, port, username, sshLocation.ProxyType, sshLocation.ProxyHost,
+            connectionInfo = new ConnectionInfo(host, port, username, (ProxyTypes)sshLocation.ProxyType, sshLocation.ProxyHost,
                 sshLocation.ProxyPort, sshLocation.ProxyUsername, $"{sshLocation.ProxyPassword}",
                 authenticationMethods.ToArray());
 

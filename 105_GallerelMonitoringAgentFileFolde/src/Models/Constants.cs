@@ -1,4 +1,4 @@
-using System.Net.FtpClient;
+using FluentFTP;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.FileFolder.Models

@@ -1,7 +1,7 @@
 using Gallerel.MonitoringAgent.FileFolder.Models.Settings;
 using Gallerel.Libraries.Common.Generic;
 using System.Collections.Generic;
-using System.Net.FtpClient;
+using FluentFTP;
 
 namespace Gallerel.MonitoringAgent.FileFolder.Models
 {

@@ -1,6 +1,6 @@
 using Gallerel.MonitoringAgent.FileFolder.Models.Interfaces;
 
-using System.Net.FtpClient;
+using FluentFTP;
 using Gallerel.Libraries.Models.Generic.Base.Windows;
 using Gallerel.Libraries.Models.Generic.Base.Data;
 using System.Collections.Generic;

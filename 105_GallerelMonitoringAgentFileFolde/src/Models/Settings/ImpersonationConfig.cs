@@ -1,4 +1,4 @@
-using VALRITO.Models.Generic.Base.Windows;
+using Gallerel.Libraries.Models.Generic.Base.Windows;
 
 namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
 {

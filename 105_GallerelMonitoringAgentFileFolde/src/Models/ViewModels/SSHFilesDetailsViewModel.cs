@@ -36,7 +36,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models.ViewModels
         {
             get
             {
-                if (Sort == FileOrder.Ascending)
+                if (Sort == FileOrder.ASC)
                 {
                     return "fa-sort-up";
                 }
