@@ -6,12 +6,21 @@ using System.ServiceProcess;
 using Gallerel.Libraries.Agents.Core;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Contracts.ServiceContracts;
+using Gallerel.MonitoringAgent.FileFolder.Models;
 using Gallerel.MonitoringAgent.FileFolder.Models.Settings;
 
 namespace Gallerel.MonitoringAgent.FileFolderHost {
     public class FileFolderHost : MonitorAgentHostServiceBase {
         private System.ComponentModel.IContainer components;
         private ServiceController serviceController1;
+
+        /// <summary>
+        /// The agent's ServiceApi works on ExtendedServiceSettings; debug output and environment
+        /// come from the settings file, as the IIS host fills them.
+        /// </summary>
+        public FileFolderHost() : base("File Folder", typeof(Gallerel.MonitoringAgent.FileFolder.ServiceApi), new ExtendedServiceSettings { DefaultCacheTime = 30, EnableDebugOutput = Gallerel.MonitoringAgent.FileFolder.ServiceApi.ReadFromSettingsFileJson<SettingsModel>().Debug, Environment = Gallerel.MonitoringAgent.FileFolder.ServiceApi.ReadFromSettingsFileJson<SettingsModel>().Environment }) {
+            InitializeComponent();
+        }
 
         /// <summary>
         /// Start the service.

@@ -25,6 +25,19 @@ internal class FtpLocationsHelper : BaseLocationsHelper
     private static readonly ILog log = LogManager.GetLogger("FTP Helper");
 
     /// <summary>
+    /// The settings number the connection modes as FileFolderStaticValues.FtpDataConnectionTypeList
+    /// offers them (0 Auto Passive to 6 EPRT); FluentFTP numbers them differently.
+    /// </summary>
+    private static readonly FtpDataConnectionType[] ConnectionModes =
+    [
+        FtpDataConnectionType.AutoPassive, FtpDataConnectionType.PASV, FtpDataConnectionType.PASVEX, FtpDataConnectionType.EPSV,
+        FtpDataConnectionType.AutoActive, FtpDataConnectionType.PORT, FtpDataConnectionType.EPRT
+    ];
+
+    private static FtpDataConnectionType ConnectionMode(FtpLocationConfiguration ftpLocation) =>
+        ConnectionModes[(int)ftpLocation.ConnectionMode];
+
+    /// <summary>
     /// One resource per location in the group. A connection failure marks every location
     /// Unavailable, a listing failure only its own location.
     /// </summary>
@@ -113,7 +126,7 @@ internal class FtpLocationsHelper : BaseLocationsHelper
         var ftpClient = new FtpClient(ftpLocation.Host, ftpLocation.Username, $"{ftpLocation.Password}", ftpLocation.Port);
 
         ftpClient.Config.EncryptionMode = ftpLocation.EncryptionMode;
-        ftpClient.Config.DataConnectionType = ftpLocation.ConnectionMode;
+        ftpClient.Config.DataConnectionType = ConnectionMode(ftpLocation);
 
         return ftpClient;
     }
@@ -161,7 +174,7 @@ internal class FtpLocationsHelper : BaseLocationsHelper
             Description = model.Description,
             Host = model.Host,
             Port = model.Port,
-            ConnectionMode = Constants.FtpDataConnectionTypeList.TryGetValue(model.ConnectionMode, out var connectionMode) ? connectionMode : model.ConnectionMode.ToString(),
+            ConnectionMode = Constants.FtpDataConnectionTypeList[ConnectionMode(model)],
             EncryptionMode = model.EncryptionMode.ToString(),
             ApplicationName = applicationName,
             CategoryName = categoryName,
