@@ -6,7 +6,7 @@ using System.ServiceModel.Web;
 using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.FileFolder.Models;
 using Gallerel.MonitoringAgent.FileFolder.Models.Settings;
-using Gallerel.MonitoringAgent.FileFolder.Service;
+using Gallerel.MonitoringAgent.FileFolder;
 
 namespace Gallerel.MonitoringAgent.FileFolder.IISHost
 {

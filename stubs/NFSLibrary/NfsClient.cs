@@ -8,11 +8,12 @@ using NFSLibrary.Protocols.Commons;
 
 namespace NFSLibrary.NFSClient
 {
+    // Numbered as 105's settings store them (its NfsVersionList: 2, 3, 4).
     public enum NFSVersion
     {
-        V2,
-        V3,
-        V4
+        V2 = 2,
+        V3 = 3,
+        V4 = 4
     }
 
     public class NFSClient(NFSVersion version) : NfsClient(version)
