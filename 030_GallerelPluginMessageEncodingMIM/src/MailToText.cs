@@ -119,6 +119,11 @@ namespace Gallerel.Plugin.MessageEncoding.MIME
                         // Thread has been canceled.
                         System.Diagnostics.Trace.WriteLine("Operation was cancelled");
                     }
+                    catch (FormatException)
+                    {
+                        // Not a MIME mail: outData stays null and the input is returned unchanged.
+                        System.Diagnostics.Trace.WriteLine("The data is not a MIME mail");
+                    }
 
                 });
 

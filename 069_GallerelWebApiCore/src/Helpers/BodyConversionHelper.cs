@@ -38,6 +38,12 @@ namespace Gallerel.WebAPICore.Helpers
             // stored bytes untouched.
             var resolvedSource = source ?? MessageEncodingType.Unknown;
 
+            // A MIME mail is first reduced by the MIME plug-in to its text, which it writes as UTF-8.
+            if (resolvedSource == MessageEncodingType.MimeMailToText)
+            {
+                stored = new Gallerel.Plugin.MessageEncoding.MIME.MailToText().Convert(new MemoryStream(stored), out _).ToArray();
+            }
+
             // A conversion was asked for.
             if (target is not null)
             {

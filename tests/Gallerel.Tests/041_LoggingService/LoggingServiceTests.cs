@@ -144,4 +144,24 @@ public class LoggingServiceTests(LoggingServiceHost host) : IClassFixture<Loggin
         Assert.Equal(["ORDERS", "D", "96A", "UN", "EAN008", ""], new[] { unh["MessageType"], unh["MessageVersionNumber"], unh["MessageReleaseNumber"], unh["ControllingAgencyCoded"], unh["AssociationAssignedCode"], unh["CodeListDirectoryVersionNumber"] });
         Assert.Null(new EDIParser("").ParseEdifactUNHHeader("<Order/>"));
     }
+
+    private static readonly byte[] MimeMail = Encoding.ASCII.GetBytes("From: shop@example.com\r\nSubject: Order\r\nMIME-Version: 1.0\r\n" +
+        "Content-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Order 42 shipped to Malmö")) + "\r\n");
+
+    [Fact]
+    public void Mime_mail_body_is_read_as_the_text_of_the_mail()
+    {
+        using var reader = Gallerel.Service.LoggingServiceCore.Helpers.MessageBodyEncodingHelper.ToUtf8Reader(MimeMail, MessageEncodingType.MimeMailToText);
+
+        Assert.Equal("Order 42 shipped to Malmö", reader.ReadToEnd());
+    }
+
+    [Fact]
+    public void Body_that_is_not_a_mime_mail_is_read_as_stored()
+    {
+        // MimeKit throws FormatException on its worker thread; uncaught there it would end the process.
+        using var reader = Gallerel.Service.LoggingServiceCore.Helpers.MessageBodyEncodingHelper.ToUtf8Reader(Encoding.UTF8.GetBytes("Order 42 shipped"), MessageEncodingType.MimeMailToText);
+
+        Assert.Equal("Order 42 shipped", reader.ReadToEnd());
+    }
 }

@@ -115,4 +115,15 @@ public class WebApiTests(WebApiHost host) : IClassFixture<WebApiHost>
         Assert.Equal("Bad Request", collection.Collection.Error.Title);
         Assert.Empty(collection.Collection.Items);
     }
+
+    [Fact]
+    public void Mime_mail_body_converts_to_the_text_of_the_mail()
+    {
+        var mail = System.Text.Encoding.ASCII.GetBytes("From: shop@example.com\r\nSubject: Order\r\nMIME-Version: 1.0\r\n" +
+            "Content-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Order 42 shipped to Malmö")) + "\r\n");
+
+        var (bytes, charset, warning) = Gallerel.WebAPICore.Helpers.BodyConversionHelper.Convert(mail, Gallerel.Libraries.Model.Config.MessageEncodingType.MimeMailToText, true, null);
+
+        Assert.Equal(("Order 42 shipped to Malmö", "utf-8", null), (System.Text.Encoding.UTF8.GetString(bytes), charset, warning));
+    }
 }

@@ -184,6 +184,12 @@ public static class MessageBodyEncodingHelper
     /// </summary>
     public static StreamReader ToUtf8Reader(byte[] body, MessageEncodingType messageEncodingType)
     {
+        // A MIME mail is first reduced by the MIME plug-in to its text, which it writes as UTF-8.
+        if (messageEncodingType == MessageEncodingType.MimeMailToText)
+        {
+            body = new Gallerel.Plugin.MessageEncoding.MIME.MailToText().Convert(new MemoryStream(body), out _).ToArray();
+        }
+
         // The text is decoded with the resolved encoding first; its declaration's encoding is then
         // blanked, because the bytes below are UTF-8 whatever it named.
         var contentDeclare = RemoveXmlDeclarationEncoding(MessageEncodingManager.DecodeToString(body, messageEncodingType));
