@@ -45,9 +45,11 @@ namespace Gallerel.Agent.FileFolder
 
             builder.AddServiceDefaults();
 
-            // AddCommonAgentServices needs the remote configuration service, which is left out of
-            // the build; the diagnostics service it also registers is registered here.
-            builder.Services.AddScoped<IDiagnosticsService, DiagnosticsService>();
+            builder.AddCommonAgentServices<RemoteConfigJsonService>();
+
+            // ConfigurationController takes the concrete service and the settings checks.
+            builder.Services.AddScoped<RemoteConfigJsonService>();
+            builder.Services.AddSingleton<ISettingsValidationService, SettingsValidationService>();
 
             builder.AddSettingsProtection("SecretManagement");
 

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
-using Gallerel.Agent.FileFolder.FileHandler;
 using Gallerel.Agent.FileFolder.Settings;
 using Gallerel.Agent.FileFolder.Settings.Configurations;
 using Gallerel.Libraries.Agent.AutoFields;
@@ -14,14 +13,12 @@ using Gallerel.Libraries.Agent.AutoFields.Messages.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Agent.Services.Remote.V2;
+using Gallerel.Libraries.SecretManagement.Configuration;
+using Gallerel.Libraries.SettingsProtection;
 using Serilog.Events;
 using SchemaContainers = Gallerel.Libraries.Agent.AutoFields.Schemas.SchemaContainers;
 using System.Linq.Expressions;
 using System.Security.Cryptography.X509Certificates;
-using Gallerel.Libraries.SecretManagement.Certificates.Helpers;
-using Gallerel.Libraries.SecretManagement.Vault.Configuration;
-using Gallerel.Libraries.Agent.LLM;
 
 namespace Gallerel.Agent.FileFolder.Services;
 
@@ -491,7 +488,7 @@ public class RemoteConfigJsonService
 		AddSchedulingTab(tabContent, "Settings.Monitoring.Folders", $"{nameof(SmbFolderConfiguration.IntervalInSeconds)}", "smb-folder");
 		tabContent.AddSchemaInContainer("tabAuthentication", "<span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span><span ng-show=\"$AutoField.this.Settings.Monitoring.Folders[$index].Impersonation.Enabled||$AutoField.this.Settings.Monitoring.Folders[$index].NetworkCredential.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span> Authentication", GetSmbWindowsAuthenticationTab());
 
-		SchemaContainers tabs = new SchemaContainers(ContainerType.Accordions);
+		SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
 
 		tabs.AddSchemaInContainer("accordionPath", "<span ng-show=\"!$AutoField.this.Settings.Monitoring.Folders[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Path: {{$AutoField.this.Settings.Monitoring.Folders[$index].Name}}", test);
 
@@ -616,7 +613,7 @@ public class RemoteConfigJsonService
 		AddSchedulingTab(tabContent, "Settings.Monitoring.NfsLocations", $"{nameof(NfsLocationConfiguration.IntervalInSeconds)}", "nfs-location");
 		tabContent.AddSchemaInContainer("tabNFSAuthentication", "<span ng-show=\"UseIdEnabled || $AutoField.this.Settings.Monitoring.NfsLocations[$index].Impersonation.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span>Authentication", GetNfsAuthenticationTab());
 
-		SchemaContainers tabs = new SchemaContainers(ContainerType.Accordions);
+		SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
 
 		tabs.AddSchemaInContainer("accordionNFSPath", "<span ng-show=\"!$AutoField.this.Settings.Monitoring.NfsLocations[$index].Enabled\" title=\"Disabled\"><i class=\"far fa-fw fa-ban text-danger\"></i></span> Path: {{$AutoField.this.Settings.Monitoring.NfsLocations[$index].Name}}", test);
 
@@ -660,7 +657,7 @@ public class RemoteConfigJsonService
 		var schema = new List<ISchema>
 		{
 			new SchemaSelect(nameof(NfsLocationConfiguration.Encoding), "Encoding for the NFS", "The encoding used to connect", "(key*1) as value for (key,value) in $AutoField.values.NfsEncodingList"),
-			new SchemaCheckboxAttr(nameof(NfsLocationConfiguration.UsePrivilegedPorts), FieldType.Boolean, "Use privileged ports", "When checked, the connections use dynamic ports from 665 to 1024. Not applicable for NFS V4.", new AttrHideOnSelectValue(nameof(NfsLocationConfiguration.Version), 4))
+			new SchemaCheckboxAttr(nameof(NfsLocationConfiguration.UsePrivilegedPorts), FieldType.checkbox, "Use privileged ports", "When checked, the connections use dynamic ports from 665 to 1024. Not applicable for NFS V4.", new AttrHideOnSelectValue(nameof(NfsLocationConfiguration.Version), 4))
 		};
 
 		schema.AddRange(GetSizeFilter());
@@ -752,7 +749,7 @@ public class RemoteConfigJsonService
 		AddSchedulingTab(tabContent, "Settings.Monitoring.SshLocations", $"{nameof(SshLocationConfiguration.IntervalInSeconds)}", "ssh-location");
 		tabContent.AddSchemaInContainer("tabSSHAuthentication", "<span ng-show=\"$AutoField.this.Settings.Monitoring.SshLocations[$index].UseUsernamePasswordEnabled\" title=\"This configuration uses a username (and optionally a password) to authenticate\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span> Authentication <span ng-show=\"$AutoField.this.Settings.Monitoring.SshLocations[$index].UsePrivateKeyEnabled\" title=\"Private Key is used to authenticate\"><i class=\"far fa-file-certificate text-success\"></i></span>", GetSshAuthenticationTab());
 
-		SchemaContainers tabs = new SchemaContainers(ContainerType.Accordions);
+		SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
 
 		tabs.AddSchemaInContainer("accordionSsh", "<span ng-show=\"!$AutoField.this.Settings.Monitoring.SshLocations[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> SFTP: {{$AutoField.this.Settings.Monitoring.SshLocations[$index].Name}}", test);
 
@@ -916,7 +913,7 @@ public class RemoteConfigJsonService
 		AddSchedulingTab(tabContent, "Settings.Monitoring.FtpLocations", $"{nameof(FtpLocationConfiguration.IntervalInSeconds)}", "ftp-location");
 		tabContent.AddSchemaInContainer("tabFTPAuthentication", "<span><i class=\"far fa-fw fa-user-secret\" title=\"Authentication settings\"></i></span> Authentication", GetFtpAuthenticationTab());
 
-		SchemaContainers tabs = new SchemaContainers(ContainerType.Accordions);
+		SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
 
 		tabs.AddSchemaInContainer("accordionFtp", "<span ng-show=\"!$AutoField.this.Settings.Monitoring.FtpLocations[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> FTP: {{$AutoField.this.Settings.Monitoring.FtpLocations[$index].Name}}", test);
 
@@ -1028,7 +1025,7 @@ public class RemoteConfigJsonService
 			new SchemaInput(nameof(ApplicationConfig.Description), FieldType.TextArea, "Description", "A brief, user-friendly description of the application."),
 		};
 
-		SchemaContainers tabs = new SchemaContainers(ContainerType.Accordions);
+		SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
 
 		tabs.AddSchemaInContainer("accordionsApplication", "{{$AutoField.this.Settings.Monitoring.Applications[$index].ApplicationId}}: {{$AutoField.this.Settings.Monitoring.Applications[$index].Name}}", test);
 
@@ -1062,7 +1059,7 @@ public class RemoteConfigJsonService
 			new SchemaInput(nameof(CategoryConfig.Description), FieldType.TextArea, "Description", "Description about the Category"),
 		};
 
-		SchemaContainers tabs = new SchemaContainers(ContainerType.Accordions);
+		SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
 
 		tabs.AddSchemaInContainer("accordionsCategory", "{{$AutoField.this.Settings.Monitoring.Categories[$index].CategoryId}}: {{$AutoField.this.Settings.Monitoring.Categories[$index].Name}}", test);
 
@@ -1168,7 +1165,7 @@ public class RemoteConfigJsonService
 			})
 		};
 
-		var tabs = new SchemaContainers(ContainerType.Accordions);
+		var tabs = new SchemaContainers(ContainerType.accordion);
 		// The doubled braces in the interpolated string give literal "{{" and "}}". For
 		// "Settings.Monitoring.FtpLocations" the label becomes "Name:
 		// {{$AutoField.this.Settings.Monitoring.FtpLocations[$parent.$index].ExcludeChildFolders[$index].Name!=null&&...length>0?...Name:('')}}".
@@ -1198,7 +1195,7 @@ public class RemoteConfigJsonService
 			new SchemaCheckbox(nameof(ExcludeChildFolderRegEx.IgnoreCase), "Ignore Case", "When checked, use case-insensitive matching")
 		};
 
-		var tabs = new SchemaContainers(ContainerType.Accordions);
+		var tabs = new SchemaContainers(ContainerType.accordion);
 		var namePath = $"Expression: {{{{$AutoField.this.{propertyName}[$parent.$index].{nameof(SmbFolderConfiguration.IncludeChildFoldersByRegEx)}[$index].{nameof(IncludeChildFolderRegEx.Expression)}!=null&&$AutoField.this.{propertyName}[$parent.$index].{nameof(SmbFolderConfiguration.IncludeChildFoldersByRegEx)}[$index].{nameof(IncludeChildFolderRegEx.Expression)}.length>0?$AutoField.this.{propertyName}[$parent.$index].{nameof(SmbFolderConfiguration.IncludeChildFoldersByRegEx)}[$index].{nameof(IncludeChildFolderRegEx.Expression)}:('')}}}}";
 
 		tabs.AddSchemaInContainer("accordion" + propertyName.Replace(".", "") + nameof(IncludeChildFolderRegEx), namePath, list);
@@ -1219,7 +1216,7 @@ public class RemoteConfigJsonService
 			new SchemaCheckbox(nameof(ExcludeChildFolderRegEx.IgnoreCase), "Ignore Case", "When checked, use case-insensitive matching")
 		};
 
-		var tabs = new SchemaContainers(ContainerType.Accordions);
+		var tabs = new SchemaContainers(ContainerType.accordion);
 		var namePath = $"Expression: {{{{$AutoField.this.{propertyName}[$parent.$index].{nameof(SmbFolderConfiguration.ExcludeChildFoldersByRegEx)}[$index].{nameof(ExcludeChildFolderRegEx.Expression)}!=null&&$AutoField.this.{propertyName}[$parent.$index].{nameof(SmbFolderConfiguration.ExcludeChildFoldersByRegEx)}[$index].{nameof(ExcludeChildFolderRegEx.Expression)}.length>0?$AutoField.this.{propertyName}[$parent.$index].{nameof(SmbFolderConfiguration.ExcludeChildFoldersByRegEx)}[$index].{nameof(ExcludeChildFolderRegEx.Expression)}:('')}}}}";
 
 		tabs.AddSchemaInContainer("accordion" + propertyName.Replace(".", "") + nameof(ExcludeChildFolderRegEx), namePath, list);
@@ -1254,7 +1251,7 @@ public class RemoteConfigJsonService
 
 	private List<ISchema> RepeatSchedulesSchema(string propertyName)
 	{
-		var tabs = new SchemaContainers(ContainerType.Accordions);
+		var tabs = new SchemaContainers(ContainerType.accordion);
 		// The display name is optional. When it is empty the accordion label falls back to an
 		// empty string.
 		var list = new List<ISchema>{
@@ -1299,13 +1296,13 @@ public class RemoteConfigJsonService
 		AddMultipleDaysSchemaForIntervalType(ref schema, ScheduleType.MultipleDays, propertyName);
 
 		// Single range settings
-		schema.Add(new SchemaSelect($"{nameof(ScheduleInterval.Start)}.{nameof(Schedule.DayOfWeek)}", "Start day", "Select start day for schedule", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek")
+		schema.Add(new SchemaSelect($"{nameof(ScheduleInterval.Start)}.{nameof(DayTime.DayOfWeek)}", "Start day", "Select start day for schedule", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek")
 		{
 			attr = new AttributeShowRequiredOnSelect(nameof(ScheduleInterval.Type), $"{ScheduleType.SingleRange.ToString("D")}")
 		});
 		// The start and end times carry no show condition. They stay visible and optional for both
 		// schedule types, while only the day selects depend on the type.
-		schema.Add(new SchemaInputAttrMsgs($"{nameof(ScheduleInterval.Start)}.{nameof(Schedule.Time)}", FieldType.Text, "Start time", "Time of day. Format (hours:minutes:seconds e.g 10:10:00)", new AttributeRequired
+		schema.Add(new SchemaInputAttrMsgs($"{nameof(ScheduleInterval.Start)}.{nameof(DayTime.Time)}", FieldType.Text, "Start time", "Time of day. Format (hours:minutes:seconds e.g 10:10:00)", new AttributeRequired
 		{
 			Required = false
 		}, new MessageRequired
@@ -1314,11 +1311,11 @@ public class RemoteConfigJsonService
 		}));
 		// The end day, like the start day, is shown and required only for a single range. It is
 		// compared with the numeric string from ScheduleType.SingleRange.ToString("D").
-		schema.Add(new SchemaSelect($"{nameof(ScheduleInterval.End)}.{nameof(Schedule.DayOfWeek)}", "End day", "Select end day for schedule", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek")
+		schema.Add(new SchemaSelect($"{nameof(ScheduleInterval.End)}.{nameof(DayTime.DayOfWeek)}", "End day", "Select end day for schedule", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek")
 		{
 			attr = new AttributeShowRequiredOnSelect(nameof(ScheduleInterval.Type), $"{ScheduleType.SingleRange.ToString("D")}")
 		});
-		schema.Add(new SchemaInputAttrMsgs($"{nameof(ScheduleInterval.End)}.{nameof(Schedule.Time)}", FieldType.Text, "End time", "Time of day. Format (hours:minutes:seconds e.g 13:37:42)", new AttributeRequired
+		schema.Add(new SchemaInputAttrMsgs($"{nameof(ScheduleInterval.End)}.{nameof(DayTime.Time)}", FieldType.Text, "End time", "Time of day. Format (hours:minutes:seconds e.g 13:37:42)", new AttributeRequired
 		{
 			Required = false
 		}, new MessageRequired
@@ -1338,21 +1335,21 @@ public class RemoteConfigJsonService
 		// The numeric string of the enum, e.g. "1", is what the Type select stores through
 		// "(key*1)" and what the show condition compares against.
 		var value = $"{(int)type}";
-		var tabs = new SchemaContainers(ContainerType.Accordions);
+		var tabs = new SchemaContainers(ContainerType.accordion);
 		var days = new List<ISchema> {
-			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(IScheduleWithMultipleDays.Monday)}",
+			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(DaysOfWeek.Monday)}",
 			"Monday", "When checked, Evaluation is performed on Mondays"),
-			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(IScheduleWithMultipleDays.Tuesday)}", "Tuesday",
+			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(DaysOfWeek.Tuesday)}", "Tuesday",
 			"When checked, Evaluation is performed on Tuesdays"),
-			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(IScheduleWithMultipleDays.Wednesday)}",
+			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(DaysOfWeek.Wednesday)}",
 			"Wednesday", "When checked, Evaluation is performed on Wednesdays"),
-			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(IScheduleWithMultipleDays.Thursday)}",
+			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(DaysOfWeek.Thursday)}",
 			"Thursday", "When checked, Evaluation is performed on Thursdays"),
-			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(IScheduleWithMultipleDays.Friday)}", "Friday",
+			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(DaysOfWeek.Friday)}", "Friday",
 			"When checked, Evaluation is performed on Fridays"),
-			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(IScheduleWithMultipleDays.Saturday)}",
+			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(DaysOfWeek.Saturday)}",
 			"Saturday", "When checked, Evaluation is performed on Saturdays"),
-			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(IScheduleWithMultipleDays.Sunday)}", "Sunday",
+			new SchemaCheckbox($"{nameof(ScheduleInterval.DaysOfWeek)}.{nameof(DaysOfWeek.Sunday)}", "Sunday",
 			"When checked, Evaluation is performed on Sundays")
 		};
 		var propertyNameAccordion = propertyName.Replace(".", "");
@@ -1360,7 +1357,7 @@ public class RemoteConfigJsonService
 		// The label joins the checked days in fixed Monday-to-Sunday order. Every day except
 		// Sunday carries a trailing ", ". Monday and Friday checked gives "Days: Monday, Friday,
 		// ", Monday and Sunday gives "Days: Monday, Sunday", and nothing checked gives "Days: ".
-		var schemaAccordionAttributeShowOnSelect = new SchemaAccordionAttributeShowOnSelect($"accordionDaysOfWeek_{propertyNameAccordion}", $"Days: {{{{({intervalPath}.{nameof(IScheduleWithMultipleDays.Monday)}?'Monday, ':'') + ({intervalPath}.{nameof(IScheduleWithMultipleDays.Tuesday)}?'Tuesday, ':'') + ({intervalPath}.{nameof(IScheduleWithMultipleDays.Wednesday)}?'Wednesday, ':'') + ({intervalPath}.{nameof(IScheduleWithMultipleDays.Thursday)}?'Thursday, ':'') + ({intervalPath}.{nameof(IScheduleWithMultipleDays.Friday)}?'Friday, ':'') + ({intervalPath}.{nameof(IScheduleWithMultipleDays.Saturday)}?'Saturday, ':'') + ({intervalPath}.{nameof(IScheduleWithMultipleDays.Sunday)}?'Sunday':'')}}}}", nameof(ScheduleInterval.Type), value);
+		var schemaAccordionAttributeShowOnSelect = new SchemaAccordionAttributeShowOnSelect($"accordionDaysOfWeek_{propertyNameAccordion}", $"Days: {{{{({intervalPath}.{nameof(DaysOfWeek.Monday)}?'Monday, ':'') + ({intervalPath}.{nameof(DaysOfWeek.Tuesday)}?'Tuesday, ':'') + ({intervalPath}.{nameof(DaysOfWeek.Wednesday)}?'Wednesday, ':'') + ({intervalPath}.{nameof(DaysOfWeek.Thursday)}?'Thursday, ':'') + ({intervalPath}.{nameof(DaysOfWeek.Friday)}?'Friday, ':'') + ({intervalPath}.{nameof(DaysOfWeek.Saturday)}?'Saturday, ':'') + ({intervalPath}.{nameof(DaysOfWeek.Sunday)}?'Sunday':'')}}}}", nameof(ScheduleInterval.Type), value);
 		// The accordion is built by hand instead of through AddSchemaInContainer, so that the
 		// container holds the subclass whose attr hides the day checkboxes unless Type matches.
 		schemaAccordionAttributeShowOnSelect.schema.AddRange(days);
@@ -1385,10 +1382,10 @@ public class RemoteConfigJsonService
 	public List<ISchema> GetSecretManagementFields()
 	{
 		// "Encryption Algorithm"
-		SchemaSelectAttrMsgs schemaEncryptionAlgorithm = new SchemaSelectAttrMsgs($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.DefaultAlgorithmId)}",
-			 name: "Encryption Algorithm",
+		SchemaSelectAttrMsgs schemaEncryptionAlgorithm = new SchemaSelectAttrMsgs($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.DefaultAlgorithmId)}",
+			 label: "Encryption Algorithm",
 			 description: "Select the encryption algorithm used to protect secrets. This defines how the data is encrypted (symmetric) and how the encryption key is secured (asymmetric).",
-			 selectValues: $"key as value for (key,value) in $AutoField.values.{nameof(IValues.EncryptionAlgorithmList)}",
+			 options: $"key as value for (key,value) in $AutoField.values.{nameof(IValues.EncryptionAlgorithmList)}",
 			 attr: new AttributeRequired()
 			 {
 				 Required = true
@@ -1399,10 +1396,10 @@ public class RemoteConfigJsonService
 			 });
 
 
-		SchemaSelectAttrMsgs schemaCertificateStoreProviderId = new SchemaSelectAttrMsgs($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.DefaultCertificateStoreId)}",
-			name: "Certificate Store Location",
+		SchemaSelectAttrMsgs schemaCertificateStoreProviderId = new SchemaSelectAttrMsgs($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.DefaultCertificateStoreId)}",
+			label: "Certificate Store Location",
 			description: "Choose where the app should store or look for certificates. On Windows, the certificate is saved under the Personal store of the service account running the app.",
-			selectValues: $"key as value for (key,value) in $AutoField.values.{nameof(IValues.CertificateStoreList)}",
+			options: $"key as value for (key,value) in $AutoField.values.{nameof(IValues.CertificateStoreList)}",
 			attr: new AttributeRequired()
 			{
 				Required = true
@@ -1431,7 +1428,7 @@ public class RemoteConfigJsonService
 	{
 		// The subject, key size, validity and expiration fields below are shown and required only
 		// while this checkbox is on.
-		var autoGenerate = new SchemaCheckboxOverrideWithTestId($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.AutoGenerateCertificate)}",
+		var autoGenerate = new SchemaCheckboxOverrideWithTestId($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.AutoGenerateCertificate)}",
 			 label: "Automatically Manage Certificate",
 			 description: "When enabled, the app will generate and manage the certificate lifecycle automatically. No manual certificate creation or import is needed.",
 			 testId: TestIdPrefix + "checkbox-windowscertificatestore-autogeneratecertificate");
@@ -1439,11 +1436,11 @@ public class RemoteConfigJsonService
 		// nameof of a member chain yields only its last segment. Each segment is therefore written
 		// separately and joined with dots, giving
 		// "SecretManagement.CertificateProvider.WindowsCertificateStore.Subject".
-		var subject = new SchemaInputAttrMsgsWithTestId($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.CertificateProvider)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore.Subject)}",
+		var subject = new SchemaInputAttrMsgsWithTestId($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.CertificateProvider)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore.Subject)}",
 			fieldType: FieldType.Text,
 			label: "Subject Name (CN)",
 			description: "The subject name for the generated certificate. It should be unique to avoid conflicts. Must start with CN=",
-			attr: new AttributeShowRequiredOnCheckbox($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.AutoGenerateCertificate)}", true),
+			attr: new AttributeShowRequiredOnCheckbox($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.AutoGenerateCertificate)}", true),
 			msgs: new MessageRequired()
 			{
 				Required = "Certificate subject is required"
@@ -1452,31 +1449,31 @@ public class RemoteConfigJsonService
 		);
 
 		// The key size is stored as a number through "(key*1)", e.g. 3072, not the string "3072".
-		var keySize = new SchemaSelectAttrMsgs($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.CertificateProvider)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore.KeySize)}",
-			name: $"Key Size",
+		var keySize = new SchemaSelectAttrMsgs($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.CertificateProvider)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore.KeySize)}",
+			label: $"Key Size",
 			description: "Select the size of the key used in certificate generation. Larger keys offer more security but may affect performance.",
-			selectValues: $"(key*1) as value for (key,value) in $AutoField.values.{nameof(IValues.CertificateKeySizeList)}",
-			attr: new AttributeShowRequiredOnCheckbox($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.AutoGenerateCertificate)}"),
+			options: $"(key*1) as value for (key,value) in $AutoField.values.{nameof(IValues.CertificateKeySizeList)}",
+			attr: new AttributeShowRequiredOnCheckbox($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.AutoGenerateCertificate)}"),
 			msgs: new MessageRequired()
 			{
 				Required = "Please select the certificate key size"
 			});
 
 
-		var validity = new SchemaInputAttrMsgsWithTestId($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.CertificateProvider)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore.CertificateValidityDays)}",
+		var validity = new SchemaInputAttrMsgsWithTestId($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.CertificateProvider)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore.CertificateValidityDays)}",
 			fieldType: FieldType.Integer,
 			label: "Validity (Days)",
 			description: $"Number of days the generated certificate will be valid before expiration.",
-			attr: new AttributeShowRequiredOnCheckbox($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.AutoGenerateCertificate)}"),
+			attr: new AttributeShowRequiredOnCheckbox($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.AutoGenerateCertificate)}"),
 			msgs: new MessageRequired(),
 			testId: TestIdPrefix + "input-windowscertificatestore-certificatevaliditydays"
 		);
 
-		var expiration = new SchemaInputAttrMsgsWithTestId($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.CertificateProvider)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementSettings.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays)}",
+		var expiration = new SchemaInputAttrMsgsWithTestId($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.CertificateProvider)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore)}.{nameof(SecretManagementModel.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays)}",
 			fieldType: FieldType.Integer,
 			label: "Expiration Warning Threshold (Days)",
 			description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
-			attr: new AttributeShowRequiredOnCheckbox($"{nameof(AgentSettingsModel.SecretManagement)}.{nameof(SecretManagementSettings.AutoGenerateCertificate)}"),
+			attr: new AttributeShowRequiredOnCheckbox($"{nameof(SettingsRoot.SecretManagement)}.{nameof(SecretManagementModel.AutoGenerateCertificate)}"),
 			msgs: new MessageRequired(),
 			testId: TestIdPrefix + "input-windowscertificatestore-expirationthresholddays"
 		);
@@ -1500,11 +1497,11 @@ public class RemoteConfigJsonService
 	{
 		return
 		[
-			new SchemaInputAttrMsgsWithTestId(nameof(AgentSettingsModel.Environment), FieldType.Text, "Environment", "The name of the Environment (Test/Prod/QA)", new AttributeRequired
+			new SchemaInputAttrMsgsWithTestId(nameof(SettingsRoot.Environment), FieldType.Text, "Environment", "The name of the Environment (Test/Prod/QA)", new AttributeRequired
 			{
 				Required = true
 			}, new MessageRequired(), testId: TestIdPrefix + "settings-environment"),
-			new SchemaInputAttrMsgsWithTestId($"{nameof(AgentSettingsModel.Settings)}.{nameof(AgentSettings.Monitoring)}.{nameof(AgentSettings.Monitoring.IntervalInSeconds)}", FieldType.Integer,
+			new SchemaInputAttrMsgsWithTestId($"{nameof(SettingsRoot.Settings)}.{nameof(AgentSettingsModel.Monitoring)}.{nameof(AgentSettingsModel.Monitoring.IntervalInSeconds)}", FieldType.Integer,
 				"Global polling interval", "Set the polling interval in seconds", new AttributeRequiredMaxMin
 				{
 					Required = true,
@@ -1514,19 +1511,19 @@ public class RemoteConfigJsonService
 				{
 					Required = "Polling interval is mandatory"
 				}, testId: TestIdPrefix + "settings-intervalinseconds"),
-			new SchemaInputAttrMsgsWithTestId(nameof(AgentSettingsModel.AllowedHosts), FieldType.Text,
+			new SchemaInputAttrMsgsWithTestId(nameof(SettingsRoot.AllowedHosts), FieldType.Text,
 				"Allowed Hosts", "Specifies which host headers are accepted by the application. Use '*' to allow all hosts, or provide a semicolon-separated list of allowed hostnames (e.g., 'example.com;*.example.com'). This is a security feature to prevent host header attacks.", new AttributeRequired
 				{
 					Required = true
 				}, new MessageRequired(), testId: TestIdPrefix + "settings-allowedhosts"),
 
-			new SchemaSelectAttrMsgs($"{nameof(AgentSettingsModel.Serilog)}.{nameof(AgentSettingsModel.Serilog.LogLevel)}.{nameof(AgentSettingsModel.Serilog.LogLevel.MinimumLevel)}.{nameof(AgentSettingsModel.Serilog.LogLevel.MinimumLevel.Override)}.{nameof(AgentSettingsModel.Serilog.LogLevel.MinimumLevel.Override.Gallerel)}",
-				name: "Log Level", description: "Select the minimum log level for the agent", selectValues: $"key as value for (key,value) in $AutoField.values.{nameof(IValues.LogLevels)}",
+			new SchemaSelectAttrMsgs("Serilog.LogLevel.MinimumLevel.Override.Gallerel",
+				label: "Log Level", description: "Select the minimum log level for the agent", options: $"key as value for (key,value) in $AutoField.values.{nameof(IValues.LogLevels)}",
 				attr: new AttributeRequired
 				{
 					Required = true
 				}, new MessageRequired()),
-			new SchemaCheckboxOverrideWithTestId(nameof(AgentSettings.UseLazyLoading), "Enable Lazy Loading",
+			new SchemaCheckboxOverrideWithTestId(nameof(SettingsRoot.UseLazyLoading), "Enable Lazy Loading",
 				"When checked, enables lazy loading and pagination for better performance with large configurations. Recommended for agents with many folders or locations.", testId: TestIdPrefix + "settings-uselazyloading")
 		];
 	}

@@ -142,6 +142,32 @@ public class FileFolderAgentTests(FileFolderAgentHost host) : IClassFixture<File
         for (var i = 0; i < 40 && (await host.GetAsync("ListFiles", "FTP fresh", "FTP/FTPS")).ValueKind != JsonValueKind.Object; i++) await Task.Delay(250);
     }
 
+    [Fact]
+    public async Task Configuration_is_read_saved_protected_and_used_and_a_bad_value_is_refused()
+    {
+        await host.ResourcesAsync();
+        var read = await host.Http.GetFromJsonAsync<JsonElement>("configuration");
+        var settings = System.Text.Json.Nodes.JsonNode.Parse(read.GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data").GetProperty("Settings").GetString()!)!;
+        var sftp = settings["Settings"]!["Monitoring"]!["SshLocations"]!.AsArray().First(l => (string?)l!["Name"] == "SFTP fresh")!;
+        Assert.StartsWith("PROTECTED_", (string?)sftp["Password"]);
+
+        sftp["ApplicationId"] = 9;
+        var refused = await host.Http.PutAsJsonAsync("saveconfiguration", settings.ToJsonString());
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        var errors = (await refused.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Collection").GetProperty("Items").EnumerateArray().Select(e => e.GetProperty("Data").GetProperty("Message").GetString());
+        Assert.Contains("SSH configuration SFTP fresh is set to use ApplicationId '9', which is not present in the Applications collection", errors);
+
+        sftp["ApplicationId"] = 1;
+        sftp["WarningTimeSpan"] = "00:05:00";
+        (await host.Http.PutAsJsonAsync("saveconfiguration", settings.ToJsonString())).EnsureSuccessStatusCode();
+        var saved = File.ReadAllText(Path.Combine(host.Root, "appsettings.json"));
+        Assert.Contains("\"00:05:00\"", saved);
+        Assert.DoesNotContain("Sftp-056-pass", saved);
+        // The collector reloads the saved file and uses it on its next pass (within the 60-second interval).
+        for (var i = 0; i < 140 && !(await host.ResourcesAsync())["SFTP fresh"].GetProperty("Description").GetString()!.Contains("Warning time span: 5 minutes"); i++) await Task.Delay(500);
+        Assert.Contains("Warning time span: 5 minutes", (await host.ResourcesAsync())["SFTP fresh"].GetProperty("Description").GetString());
+    }
+
     [Theory]
     [InlineData("/../../etc/passwd", "is not allowed: it contains a '..' segment")]
     [InlineData("", "The requested URI is invalid for this FTP command")]
