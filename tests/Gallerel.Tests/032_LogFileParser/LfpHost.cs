@@ -50,14 +50,19 @@ public sealed class LfpHost
         Write("Dated", "a.log", $"{At(-7200)} ERROR before the clear time");
         Write("Clearable", "a.log", $"{At(-100)} ERROR disk full");
 
+        Http = Start(Root);
+    }
+
+    public static HttpClient Start(string root)
+    {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
 
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.LogFileParser"];
+        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.LogFileParser"];
         new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
-        Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+        return new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 
     public string Folder(string name) => Directory.CreateDirectory(Path.Combine(Root, name)).FullName;
@@ -87,5 +92,28 @@ public sealed class LfpHost
         }
 
         return resource;
+    }
+}
+
+/// <summary>
+/// Starts the agent with the appsettings.json it ships with, its log folders moved into a temporary content root.
+/// </summary>
+public sealed class ShippedLfpHost
+{
+    public string Root { get; } = Directory.CreateTempSubdirectory("lfp-shipped").FullName;
+
+    public string ErrorLine { get; } = $"{LfpHost.At(-90)} ERROR disk full";
+
+    public HttpClient Http { get; }
+
+    public ShippedLfpHost()
+    {
+        var repo = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(repo.FullName, "Gallerel.sln"))) repo = repo.Parent!;
+        var shipped = File.ReadAllText(Path.Combine(repo.FullName, "032_GallerelAgentLogFileParser", "appsettings.json"));
+        File.WriteAllText(Path.Combine(Root, "appsettings.json"), shipped.Replace("/tmp/gallerel-lfp", Root));
+        Directory.CreateDirectory(Path.Combine(Root, "events"));
+        File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(Root, "content")).FullName, "a.log"), [$"{LfpHost.At(-100)} INFO started", ErrorLine]);
+        Http = LfpHost.Start(Root);
     }
 }

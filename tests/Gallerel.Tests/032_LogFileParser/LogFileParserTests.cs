@@ -2,6 +2,9 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.Extensions.Logging.Abstractions;
+using Gallerel.Agent.LogFileParser.Helpers;
+using Gallerel.Agent.LogFileParser.Models.Settings.LogFileParser;
 
 namespace Gallerel.Tests.LogFileParser;
 
@@ -116,5 +119,30 @@ public class LogFileParserTests(LfpHost host) : IClassFixture<LfpHost>
     {
         using var result = JsonDocument.Parse(await host.Http.GetStringAsync(url));
         return result.RootElement.GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data").Clone();
+    }
+}
+
+public class ShippedSettingsTests(ShippedLfpHost host) : IClassFixture<ShippedLfpHost>
+{
+    [Fact]
+    public async Task Shipped_settings_save_back_unchanged_and_the_error_report_dates_its_rows()
+    {
+        HttpResponseMessage read;
+        for (var i = 0; !(read = await TryGet("configuration")).IsSuccessStatusCode && i < 60; i++) await Task.Delay(500);
+        var settings = (await read.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data").GetProperty("Settings").GetString()!;
+
+        var save = await host.Http.PutAsJsonAsync("saveconfiguration", settings);
+
+        Assert.True(save.IsSuccessStatusCode, await save.Content.ReadAsStringAsync());
+        // The error report action gives its rows from this helper (its template is read from disk in a Debug build).
+        var logFile = JsonDocument.Parse(settings).RootElement.GetProperty("Settings").GetProperty("Monitoring").GetProperty("LogFiles")[0].Deserialize<LogFile>()!;
+        var report = new LfpServiceHelper(NullLogger<LfpServiceHelper>.Instance).GetDetails_ContentLogFile(logFile, "Content File", 10, 1, "Local");
+        Assert.Equal(host.ErrorLine.Split(' ')[0].Replace('T', ' '), Assert.Single(report.Events).Time);
+    }
+
+    private async Task<HttpResponseMessage> TryGet(string url)
+    {
+        try { return await host.Http.GetAsync(url); }
+        catch (HttpRequestException) { return new HttpResponseMessage(HttpStatusCode.ServiceUnavailable); }
     }
 }
