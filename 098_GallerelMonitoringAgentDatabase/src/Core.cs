@@ -28,7 +28,7 @@ namespace Gallerel.MonitoringAgent.Database
     {
         private readonly SourceManager _sourceManager;
 
-        public Core(ref IServiceSettings settings) : base(typeof(Core), ref settings)
+        public Core(ref IServiceSettings settings, bool openWebServiceHost = true) : base(typeof(Core), ref settings)
         {
             LogInformation("Init");
 
@@ -69,7 +69,7 @@ namespace Gallerel.MonitoringAgent.Database
             try
             {
                 var serviceApi = new ServiceApi(ref _sourceManager, _version, ref _apiConnection, _currentUser, ref _settings);
-                StartWebServiceHost(typeof(ServiceApi), serviceApi);
+                StartWebServiceHost(typeof(ServiceApi), serviceApi, openWebServiceHost);
             }
             catch (Exception e)
             {

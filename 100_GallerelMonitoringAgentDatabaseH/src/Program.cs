@@ -9,6 +9,7 @@ using System.ServiceProcess;
 namespace Gallerel.MonitoringAgent.DatabaseHost
 {
     using Gallerel.Libraries.Common;
+    using Gallerel = Gallerel.Libraries.Common.Gallerel;
 
     public static class Service
     {

@@ -313,6 +313,15 @@ public static class DateTimes
         return dateTime.ToString(cultureInfo.DateTimeFormat.ShortDatePattern, cultureInfo);
     }
 
+    /// <summary>
+    /// Converts a <see cref="DateTime"/> to its long time in the <see cref="CultureInfo"/> supplied, e.g. en-US gives 2:30:00 PM.
+    /// </summary>
+    public static string ToFormattedTime(this DateTime dateTime, string cultureInfoName)
+    {
+        var cultureInfo = cultureInfoName.ToCultureInfo();
+        return dateTime.ToString(cultureInfo.DateTimeFormat.LongTimePattern, cultureInfo);
+    }
+
     private static CultureInfo ToCultureInfo(this string cultureInfoName) => CultureInfo.GetCultureInfo(cultureInfoName);
 
     /// <summary>

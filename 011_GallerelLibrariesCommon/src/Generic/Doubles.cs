@@ -19,4 +19,10 @@ public static class Doubles
 
         return $"{Math.Round(byteSize, decimals).ToString(CultureInfo.InvariantCulture)} {units[unit]}";
     }
+
+    /// <summary>
+    /// Extension form of <see cref="ConvertByteSizeToString(double, int)"/> for a whole byte count.
+    /// </summary>
+    public static string ConvertByteSizeToString(this long byteSize, int decimals = 1) =>
+        ConvertByteSizeToString((double)byteSize, decimals);
 }

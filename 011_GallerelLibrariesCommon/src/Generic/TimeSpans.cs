@@ -15,7 +15,11 @@ public static class TimeSpans
         // clock form, hours:minutes:seconds
         HoursMinutesSeconds,
         Classic = Full,
-        Display = Short
+        Display = Short,
+        Verbose = Full,
+        TwoWords = Full,
+        Concatenate = Minimal,
+        Days = Short
     }
 
     private enum FD

@@ -1485,7 +1485,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
                 throw new NotImplementedException($"Bad connection type ({connection.GetType()})");
             }
 
-            var sqlSizeCheck = JsonConvert.DeserializeObject<AzureDatabaseSizeCheck>(x.Json);
+            var sqlSizeCheck = JsonConvert.DeserializeObject<AzureSqlSizeCheck>(x.Json);
 
             azureSqlDatabaseSettings.SizeCheck.WarningSize = sqlSizeCheck.WarningSize;
             azureSqlDatabaseSettings.SizeCheck.ErrorSize = sqlSizeCheck.ErrorSize;

@@ -87,7 +87,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         // In percentage mode the fraction from GetPercent is scaled by 100, so the thresholds are
         // whole percentages: 0.85 becomes 85 and is compared with, say, ErrorSize 80. Otherwise
         // UsedSpace is compared directly with the thresholds.
-        if (azureSqlDatabase.SizeCheck.SizeEvaluationType == SizeEvaluationType.Percentage)
+        if (azureSqlDatabase.SizeCheck.SizeEvaluationType == Models.Settings.SizeEvaluationType.Percent)
         {
           maxSize = azureDatabaseSize.AzureDatabaseSize.GetPercent() * 100;
         }
@@ -135,7 +135,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
     private string GetLogText(AzureSqlDatabaseSettings azureSqlDatabase, string type, double maxSize)
     {
       string valueText;
-      if (azureSqlDatabase.SizeCheck.SizeEvaluationType == SizeEvaluationType.Percentage)
+      if (azureSqlDatabase.SizeCheck.SizeEvaluationType == Models.Settings.SizeEvaluationType.Percent)
       {
         // The culture's percent format prints the threshold as a whole percentage: 80 becomes 0.8
         // and prints as "80 %" or "80%", depending on the culture.

@@ -1,5 +1,4 @@
 using log4net;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.Database.Models;
 using Gallerel.MonitoringAgent.Database.Models.Settings;

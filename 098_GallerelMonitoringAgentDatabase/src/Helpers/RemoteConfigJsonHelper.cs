@@ -54,7 +54,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
                 values = new SqlStaticValues()
             };
 
-            var tabsSchemaContainers = new SchemaContainers(ContainerType.Tab);
+            var tabsSchemaContainers = new SchemaContainers(ContainerType.tab);
 
             // Tabs
             tabsSchemaContainers.AddSchemaInContainer("tabSQLServer", "SQL Servers ({{$AutoField.this.Connections.length}})",
@@ -90,7 +90,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         private static List<ISchema> RepeatSqlDatabasesSchema()
         {
             var schemasInShieldsList = new List<ISchema>();
-            var containersInShieldsList = new SchemaContainers(ContainerType.Tab);
+            var containersInShieldsList = new SchemaContainers(ContainerType.tab);
 
             // The General tab's ID and field texts depend on "Connections". This string must also
             // be a DisplayName key.
@@ -123,7 +123,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             // Create Repeat
             schemasInShieldsList.Add(containersInShieldsList);
 
-            var containersInConfigurations = new SchemaContainers(ContainerType.Accordion);
+            var containersInConfigurations = new SchemaContainers(ContainerType.accordion);
 
             containersInConfigurations.AddSchemaInContainer("accordionServer",
                 "<span ng-show=\"!$AutoField.this.Connections[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> SQL Server Instance: {{$AutoField.this.Connections[$index].Name}}",
@@ -148,7 +148,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var advancedTabSchemasList = new List<ISchema>
             {
-                new SchemaInput("Agent.Enabled", FieldType.Checkbox, "SQL Agent - Enabled",
+                new SchemaInput("Agent.Enabled", FieldType.checkbox, "SQL Agent - Enabled",
                     "When checked, monitoring for Agent is enabled")
             };
 
@@ -159,16 +159,16 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var advancedTabSchemasList = new List<ISchema>
             {
-                new SchemaInput("Lock.Enabled", FieldType.Checkbox, "SQL Blocking - Enabled",
+                new SchemaInput("Lock.Enabled", FieldType.checkbox, "SQL Blocking - Enabled",
                     "When checked, monitoring for Blocking is enabled"),
 
-                new SchemaInputAttrMsgs("Lock.DurationWarning", FieldType.Number, "SQL Blocking - Duration Warning",
+                new SchemaInputAttrMsgs("Lock.DurationWarning", FieldType.number, "SQL Blocking - Duration Warning",
                     "The longest allowed duration for SQL Blocking in seconds before Warning arise",
                     new AttrShowRequiredMaxMinOnCheckbox("Lock.Enabled", int.MaxValue, 0),
                     new MessageRequired { Required = "Duration Warning" }
                 ),
 
-                new SchemaInputAttrMsgs("Lock.DurationError", FieldType.Number, "SQL Blocking - Duration Error",
+                new SchemaInputAttrMsgs("Lock.DurationError", FieldType.number, "SQL Blocking - Duration Error",
                     "The longest allowed duration for SQL Blocking in seconds before Error arise",
                     new AttrShowRequiredMaxMinOnCheckbox("Lock.Enabled", int.MaxValue, 0),
                     new MessageRequired { Required = "Duration Error" }
@@ -184,13 +184,13 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
         private static List<ISchema> GetSQLJobs()
         {
-            var containersInTabSQLJobs = new SchemaContainers(ContainerType.Tab);
+            var containersInTabSQLJobs = new SchemaContainers(ContainerType.tab);
 
             var schemaList = new List<ISchema>
             {
                 new SchemaInputAttrMsgs(
                     "Job.WarningTimeSpan",
-                    FieldType.Text,
+                    FieldType.text,
                     "Warning Time Span",
                     "The longest allowed period since the last run (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttrShowRequiredOnCheckbox("Job.Enabled"),
@@ -199,26 +199,26 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
                 new SchemaInputAttrMsgs(
                     "Job.ErrorTimeSpan",
-                    FieldType.Text,
+                    FieldType.text,
                     "Error Time Span",
                     "The longest allowed period since the last run (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttrShowRequiredOnCheckbox("Job.Enabled"),
                     new MessageRequired { Required = "Error Time Span" }
                 ),
 
-                new SchemaInputAttrMsgs("Job.DurationWarning", FieldType.Number, "Duration Warning",
+                new SchemaInputAttrMsgs("Job.DurationWarning", FieldType.number, "Duration Warning",
                     "The longest allowed duration for SQL Job in seconds (set value -1 to disable this check)",
                     new AttrShowRequiredMaxMinOnCheckbox("Job.Enabled", int.MaxValue, -1),
                     new MessageRequired { Required = "Duration Warning" }
                 ),
 
-                new SchemaInputAttrMsgs("Job.DurationError", FieldType.Number, "Duration Error",
+                new SchemaInputAttrMsgs("Job.DurationError", FieldType.number, "Duration Error",
                     "The longest allowed duration for SQL Job in seconds (set value -1 to disable this check)",
                     new AttrShowRequiredMaxMinOnCheckbox("Job.Enabled", int.MaxValue, -1),
                     new MessageRequired { Required = "Duration Error" }
                 ),
 
-                new SchemaInput("Job.Description", FieldType.Description, "Description",
+                new SchemaInput("Job.Description", FieldType.textarea, "Description",
                     "User friendly description for resource")
             };
 
@@ -233,7 +233,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             // Return Tabs
             return
             [
-                new SchemaInputAttrMsgs("Job.Enabled", FieldType.Checkbox, "Enable SQL Jobs Monitoring",
+                new SchemaInputAttrMsgs("Job.Enabled", FieldType.checkbox, "Enable SQL Jobs Monitoring",
             "When checked, the SQL Jobs Monitoring is enabled, otherwise it is not"),
 
                 containersInTabSQLJobs
@@ -244,54 +244,54 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var repeatSpecificJobsList = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("JobName", FieldType.Text, "Job Name", "The name of the specific job",
+                new SchemaInputAttrMsgs("JobName", FieldType.text, "Job Name", "The name of the specific job",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Job Name is required" }
                 ),
 
-                new SchemaInput("ExpectedState", FieldType.Checkbox, "Expected State is Enabled",
+                new SchemaInput("ExpectedState", FieldType.checkbox, "Expected State is Enabled",
                     "When checked, the SQL Job is expected to be enabled, otherwise, disabled"),
 
-                new SchemaInputAttrMsgs("NumberOfAllowedFails", FieldType.Number, "Number of retries",
+                new SchemaInputAttrMsgs("NumberOfAllowedFails", FieldType.number, "Number of retries",
                     "Use this feature to suppress occasional errors. Enter the maximum number of consecutive fails before raising the alert",
                     new AttrShowRequiredMaxMinOnCheckbox("ExpectedState", 100, -1),
                     new MessageRequired { Required = "Number of retries" }
                 ),
 
-                new SchemaInputAttrMsgs("LastClearDateTimeUTC", FieldType.Text, "Last Clear DateTime (UTC)", "",
+                new SchemaInputAttrMsgs("LastClearDateTimeUTC", FieldType.text, "Last Clear DateTime (UTC)", "",
                     new AttributeShowOnCheckbox("ExpectedState"),
                     new MessageRequired { Required = "Last Clear DateTime (UTC)" }
                 ),
 
-                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.Text, "Warning Time Span",
+                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.text, "Warning Time Span",
                     "The longest allowed period since the last run (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttrShowRequiredOnCheckbox("ExpectedState"),
                     new MessageRequired { Required = "Warning Time Span" }
                 ),
 
-                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.Text, "Error Time Span",
+                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.text, "Error Time Span",
                     "The longest allowed period since the last run (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttrShowRequiredOnCheckbox("ExpectedState"),
                     new MessageRequired { Required = "Error Time Span" }
                 ),
 
-                new SchemaInputAttrMsgs("DurationWarning", FieldType.Number, "Duration Warning",
+                new SchemaInputAttrMsgs("DurationWarning", FieldType.number, "Duration Warning",
                     "The longest allowed duration for SQL Job in seconds (set value -1 to disable this check)",
                     new AttrShowRequiredMaxMinOnCheckbox("ExpectedState", int.MaxValue, -1),
                     new MessageRequired { Required = "Duration Warning" }
                 ),
 
-                new SchemaInputAttrMsgs("DurationError", FieldType.Number, "Duration Error",
+                new SchemaInputAttrMsgs("DurationError", FieldType.number, "Duration Error",
                     "The longest allowed duration for SQL Job in seconds (set value -1 to disable this check)",
                     new AttrShowRequiredMaxMinOnCheckbox("ExpectedState", int.MaxValue, -1),
                     new MessageRequired { Required = "Duration Error" }
                 ),
 
-                new SchemaInput("Description", FieldType.Description, "Description",
+                new SchemaInput("Description", FieldType.textarea, "Description",
                     "User friendly description for resource")
             };
 
-            var containersInRepeatSpecificJobs = new SchemaContainers(ContainerType.Accordion);
+            var containersInRepeatSpecificJobs = new SchemaContainers(ContainerType.accordion);
 
             // Specific jobs are nested inside a Connections item. $parent.$index therefore picks
             // the SQL Server instance and $index picks the job.
@@ -312,7 +312,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var schemaList = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("SizeCheck.Enabled", FieldType.Checkbox, "Enable Database Size Check Monitoring",
+                new SchemaInputAttrMsgs("SizeCheck.Enabled", FieldType.checkbox, "Enable Database Size Check Monitoring",
                     "When checked, Monitor the size of databases")
             };
 
@@ -346,18 +346,18 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var RepeatSpecificSizeChecksList = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("DatabaseName", FieldType.Text, "Database Name", "The name of the specific database",
+                new SchemaInputAttrMsgs("DatabaseName", FieldType.text, "Database Name", "The name of the specific database",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Database Name is required" }
                 ),
 
-                new SchemaInput("Description", FieldType.Description, "Description",
+                new SchemaInput("Description", FieldType.textarea, "Description",
                     "User friendly description for resource")
             };
 
             RepeatSpecificSizeChecksList.AddRange(GetSizeBase(string.Empty));
 
-            var containersInRepeat = new SchemaContainers(ContainerType.Accordion);
+            var containersInRepeat = new SchemaContainers(ContainerType.accordion);
 
             // This uses the same two-level indexing as the job titles: the instance first, then
             // the size-check entry.
@@ -377,22 +377,22 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             return
             [
-                new SchemaInputAttrMsgs($"{propertyName}WarningSizeMB", FieldType.Number, "Warning Size", "The size in MB of the database to trigger a Warning alert",
+                new SchemaInputAttrMsgs($"{propertyName}WarningSizeMB", FieldType.number, "Warning Size", "The size in MB of the database to trigger a Warning alert",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 },
                     new MessageRequired { Required = "Warning Size" }
                 ),
 
-                new SchemaInputAttrMsgs($"{propertyName}ErrorSizeMB", FieldType.Number, "Error Size", "The size in MB of the database to trigger an Error alert",
+                new SchemaInputAttrMsgs($"{propertyName}ErrorSizeMB", FieldType.number, "Error Size", "The size in MB of the database to trigger an Error alert",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 },
                     new MessageRequired { Required = "Error Size" }
                 ),
 
-                new SchemaInputAttrMsgs($"{propertyName}TransactionLogWarningSizeMB", FieldType.Number, "Warning Size for Transaction Log", "The size in MB of the transaction log to trigger a Warning alert",
+                new SchemaInputAttrMsgs($"{propertyName}TransactionLogWarningSizeMB", FieldType.number, "Warning Size for Transaction Log", "The size in MB of the transaction log to trigger a Warning alert",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 },
                     new MessageRequired { Required = "Warning Size for Transaction Log" }
                 ),
 
-                new SchemaInputAttrMsgs($"{propertyName}TransactionLogErrorSizeMB", FieldType.Number, "Error Size for Transaction Log", "The size in MB of the transaction log to trigger an Error alert",
+                new SchemaInputAttrMsgs($"{propertyName}TransactionLogErrorSizeMB", FieldType.number, "Error Size for Transaction Log", "The size in MB of the transaction log to trigger an Error alert",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 },
                     new MessageRequired { Required = "Error Size for Transaction Log" }
                 ),
@@ -407,9 +407,9 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var SSISList = new List<ISchema>
             {
-                new SchemaInput("SSIS.Enabled", FieldType.Checkbox, "Enable SSIS Monitoring", "When checked, SSIS Monitoring is enabled, otherwise it is not"),
+                new SchemaInput("SSIS.Enabled", FieldType.checkbox, "Enable SSIS Monitoring", "When checked, SSIS Monitoring is enabled, otherwise it is not"),
 
-                new SchemaInput("SSIS.Description", FieldType.Description, "Description", "User friendly description for resource")
+                new SchemaInput("SSIS.Description", FieldType.textarea, "Description", "User friendly description for resource")
             };
 
             var specificSSISProjectHistory =
@@ -427,34 +427,34 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
         private static List<ISchema> RepeatSSISProjectSchema()
         {
-            var TabsContainer = new SchemaContainers(ContainerType.Tab);
+            var TabsContainer = new SchemaContainers(ContainerType.tab);
 
             var RepeatSpecificSSISProjectHistoryList =
                 new List<ISchema>
                 {
-                    new SchemaInput("Enabled", FieldType.Checkbox, "Enable monitoring of specific SSIS Project",
+                    new SchemaInput("Enabled", FieldType.checkbox, "Enable monitoring of specific SSIS Project",
                         "Enabled when checked"),
 
-                    new SchemaInputAttrMsgs("FolderName", FieldType.Text, "SSIS Folder Name", "The name of the Specific SSIS Folder",
+                    new SchemaInputAttrMsgs("FolderName", FieldType.text, "SSIS Folder Name", "The name of the Specific SSIS Folder",
                         new AttributeRequired { Required = true },
                         new MessageRequired { Required = "SSIS Folder Name is required" }
                     ),
 
-                    new SchemaInputAttrMsgs("ProjectName", FieldType.Text, "SSIS Project Name", "The name of the specific SSIS Project",
+                    new SchemaInputAttrMsgs("ProjectName", FieldType.text, "SSIS Project Name", "The name of the specific SSIS Project",
                         new AttributeRequired { Required = true },
                         new MessageRequired { Required = "SSIS Project Name is required" }
                     ),
 
-                    new SchemaInput("Description", FieldType.Description, "Description",
+                    new SchemaInput("Description", FieldType.textarea, "Description",
                         "User friendly description for resource"),
 
-                    new SchemaInput("ClearDateTime", FieldType.Text, "Clear Date Time",
+                    new SchemaInput("ClearDateTime", FieldType.text, "Clear Date Time",
                         "Clear/Ignore all warning(s) and errors(s) that occurred before this time, events with an older date time will not be evaluated/displayed")
                 };
 
             TabsContainer.AddSchemaInContainer("tabView", "Configuration", RepeatSpecificSSISProjectHistoryList);
 
-            var containersInRepeat = new SchemaContainers(ContainerType.Accordion);
+            var containersInRepeat = new SchemaContainers(ContainerType.accordion);
 
             containersInRepeat.AddSchemaInContainer("accordionsSSISProject",
                 "<span ng-show=\"!$AutoField.this.Connections[$parent.$index].SSIS.SSISProjects[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Project: {{$AutoField.this.Connections[$parent.$index].SSIS.SSISProjects[$index].FolderName}}/{{$AutoField.this.Connections[$parent.$index].SSIS.SSISProjects[$index].ProjectName}}", TabsContainer);
@@ -479,20 +479,20 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var repeatSpecificSizeChecksList = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Enabled", FieldType.Checkbox, "Enable partial interval for evaluation of the SSIS Project", "Enabled when checked"),
-                new SchemaInputAttrMsgs("DisplayName", FieldType.Text, "Display Name", "Display Name for the partial interval",
+                new SchemaInputAttrMsgs("Enabled", FieldType.checkbox, "Enable partial interval for evaluation of the SSIS Project", "Enabled when checked"),
+                new SchemaInputAttrMsgs("DisplayName", FieldType.text, "Display Name", "Display Name for the partial interval",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Display name is required" }
                 ),
                 new SchemaSelect("Type", "Partial interval type", "Choose the type of evaluation for this partial interval", "(key*1) as value for (key,value) in $AutoField.values.PartialIntervalType"),
-                new SchemaInputAttrMsgs("FloatingTimeSpan", FieldType.Text, "Floating interval (timespan)",
+                new SchemaInputAttrMsgs("FloatingTimeSpan", FieldType.text, "Floating interval (timespan)",
                     "Determines how far back in time to perform the evaluation. (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeIfOnSelect("Type", "1", "2"),
                     new MessageRequired { Required = "Security Name is required" }
                 )
             };
 
-            var containersInRepeat = new SchemaContainers(ContainerType.Accordion);
+            var containersInRepeat = new SchemaContainers(ContainerType.accordion);
 
             // This accordion only appears when Type is "2". Its title joins the names of the
             // checked days, so Monday plus Friday renders as "Monday, Friday, ".
@@ -502,19 +502,19 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
             List<ISchema> dayOfWeekSchema =
             [
-                new SchemaInputAttrMsgs("DaysOfWeek.Monday", FieldType.Checkbox, "Monday", "When checked evaluation is performed for Mondays", new AttributeShowOnSelect("Type", "2")),
+                new SchemaInputAttrMsgs("DaysOfWeek.Monday", FieldType.checkbox, "Monday", "When checked evaluation is performed for Mondays", new AttributeShowOnSelect("Type", "2")),
 
-                new SchemaInputAttrMsgs("DaysOfWeek.Tuesday", FieldType.Checkbox, "Tuesday", "When checked evaluation is performed for Tuesdays", new AttributeShowOnSelect("Type", "2")),
+                new SchemaInputAttrMsgs("DaysOfWeek.Tuesday", FieldType.checkbox, "Tuesday", "When checked evaluation is performed for Tuesdays", new AttributeShowOnSelect("Type", "2")),
 
-                new SchemaInputAttrMsgs("DaysOfWeek.Wednesday", FieldType.Checkbox, "Wednesday", "When checked evaluation is performed for Wednesdays", new AttributeShowOnSelect("Type", "2")),
+                new SchemaInputAttrMsgs("DaysOfWeek.Wednesday", FieldType.checkbox, "Wednesday", "When checked evaluation is performed for Wednesdays", new AttributeShowOnSelect("Type", "2")),
 
-                new SchemaInputAttrMsgs("DaysOfWeek.Thursday", FieldType.Checkbox, "Thursday", "When checked evaluation is performed for Thursdays", new AttributeShowOnSelect("Type", "2")),
+                new SchemaInputAttrMsgs("DaysOfWeek.Thursday", FieldType.checkbox, "Thursday", "When checked evaluation is performed for Thursdays", new AttributeShowOnSelect("Type", "2")),
 
-                new SchemaInputAttrMsgs("DaysOfWeek.Friday", FieldType.Checkbox, "Friday", "When checked evaluation is performed for Fridays", new AttributeShowOnSelect("Type", "2")),
+                new SchemaInputAttrMsgs("DaysOfWeek.Friday", FieldType.checkbox, "Friday", "When checked evaluation is performed for Fridays", new AttributeShowOnSelect("Type", "2")),
 
-                new SchemaInputAttrMsgs("DaysOfWeek.Saturday", FieldType.Checkbox, "Saturday", "When checked evaluation is performed for Saturdays", new AttributeShowOnSelect("Type", "2")),
+                new SchemaInputAttrMsgs("DaysOfWeek.Saturday", FieldType.checkbox, "Saturday", "When checked evaluation is performed for Saturdays", new AttributeShowOnSelect("Type", "2")),
 
-                new SchemaInputAttrMsgs("DaysOfWeek.Sunday", FieldType.Checkbox, "Sunday", "When checked evaluation is performed for Sundays", new AttributeShowOnSelect("Type", "2"))
+                new SchemaInputAttrMsgs("DaysOfWeek.Sunday", FieldType.checkbox, "Sunday", "When checked evaluation is performed for Sundays", new AttributeShowOnSelect("Type", "2"))
             ];
 
             // The days are added straight to the accordion schema, because
@@ -528,19 +528,19 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
             // The start day, like the end day, is only used when Type is "0" or "1".
             repeatSpecificSizeChecksList.Add(new SchemaSelect("Start.DayOfWeek", "Start day", "Choose start day for interval", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek") { attr = new AttributeIfOnSelect("Type", "0", "1") });
-            repeatSpecificSizeChecksList.Add(new SchemaInputAttrMsgs("Start.Time", FieldType.Text, "Start time", "Time of day",
+            repeatSpecificSizeChecksList.Add(new SchemaInputAttrMsgs("Start.Time", FieldType.text, "Start time", "Time of day",
                     new AttributeRequired { Required = false },
                     new MessageRequired { Required = "Warning log text is required" }
                 )
             );
             repeatSpecificSizeChecksList.Add(new SchemaSelect("End.DayOfWeek", "End day", "Choose end day for interval", "(key*1) as value for (key,value) in $AutoField.values.DayOfWeek") { attr = new AttributeIfOnSelect("Type", "0", "1") });
-            repeatSpecificSizeChecksList.Add(new SchemaInputAttrMsgs("End.Time", FieldType.Text, "End time", "Time of day",
+            repeatSpecificSizeChecksList.Add(new SchemaInputAttrMsgs("End.Time", FieldType.text, "End time", "Time of day",
                     new AttributeRequired { Required = false },
                     new MessageRequired { Required = "Warning log text is required" }
                 )
             );
 
-            var repeatContainersInAccordion = new SchemaContainers(ContainerType.Accordion);
+            var repeatContainersInAccordion = new SchemaContainers(ContainerType.accordion);
 
             repeatContainersInAccordion.AddSchemaInContainer("accordionInterval",
                 "<span ng-show=\"!$AutoField.this.Connections[$parent.$parent.$index].SSIS.SSISProjects[$parent.$index].TimeConfiguration.Intervals[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Partial Interval: {{$AutoField.this.Connections[$parent.$parent.$index].SSIS.SSISProjects[$parent.$index].TimeConfiguration.Intervals[$index].DisplayName!=null&&$AutoField.this.Connections[$parent.$parent.$index].SSIS.SSISProjects[$parent.$index].TimeConfiguration.Intervals[$index].DisplayName.length>0?$AutoField.this.Connections[$parent.$parent.$index].SSIS.SSISProjects[$parent.$index].TimeConfiguration.Intervals[$index].DisplayName:('#' + ($index + 1))}}", repeatSpecificSizeChecksList);
@@ -580,7 +580,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             List<ISchema> SSISList =
            [
-               new SchemaInputAttrMsgs("ConnectionString", FieldType.Certificate, "Connection String", "The connection string in use for this SQL Statement.", new AttributeRequired { Required = false },
+               new SchemaInputAttrMsgs("ConnectionString", FieldType.password, "Connection String", "The connection string in use for this SQL Statement.", new AttributeRequired { Required = false },
                    new MessageRequired { Required = "You must enter a connection string for the SQL statement" })
            ];
 
@@ -589,11 +589,11 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             // connection string alone.
             if (propertyName.Equals("Connections"))
             {
-                SSISList.Add(new SchemaInputAttrMsgs("UserName", FieldType.Text, "Domain User", "The name of the Windows user account. Format: DOMAIN\\User",
+                SSISList.Add(new SchemaInputAttrMsgs("UserName", FieldType.text, "Domain User", "The name of the Windows user account. Format: DOMAIN\\User",
                     new AttributeRequired { Required = false },
                     new MessageRequired { Required = "DOMAIN\\User is required" }));
 
-                SSISList.Add(new SchemaInputAttrMsgs("Password", FieldType.Certificate, "Password", "The password for the provided domain user",
+                SSISList.Add(new SchemaInputAttrMsgs("Password", FieldType.password, "Password", "The password for the provided domain user",
                     new AttributeRequired { Required = false },
                     new MessageRequired { Required = "Password is required" }));
             }
@@ -603,7 +603,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
         private static List<ISchema> RepeatSqlStatementsSchema(string propertyName)
         {
-            var containersInRepeatSqlStatementsList = new SchemaContainers(ContainerType.Tab);
+            var containersInRepeatSqlStatementsList = new SchemaContainers(ContainerType.tab);
 
             containersInRepeatSqlStatementsList.AddSchemaInContainer($"tab{propertyName}SqlStatementGeneral", "<i class=\"far fa-fw fa-gear\"></i> General",
                 GetSqlStatmentGeneralTab());
@@ -618,7 +618,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             containersInRepeatSqlStatementsList.AddSchemaInContainer($"tab{propertyName}Authentication", "<i class=\"far fa-fw fa-user-secret\"></i> Authentication",
                  GetSqlStatementAuthenticationTab(propertyName));
 
-            var accordionContainersInTabSqlStatements = new SchemaContainers(ContainerType.Accordion);
+            var accordionContainersInTabSqlStatements = new SchemaContainers(ContainerType.accordion);
 
             accordionContainersInTabSqlStatements.AddSchemaInContainer("accordionsSQLStatements",
                 $"<span ng-show=\"!$AutoField.this.{propertyName}[$parent.$index].SqlStatements[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> SQL Statement: {{{{$AutoField.this.{propertyName}[$parent.$index].SqlStatements[$index].DisplayName}}}}",
@@ -634,15 +634,15 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             return
             [
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, this SQL Statement is monitored"),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, this SQL Statement is monitored"),
 
-                new SchemaInputAttrMsgs("DisplayName", FieldType.Text,
+                new SchemaInputAttrMsgs("DisplayName", FieldType.text,
                     "Display Name",
                     "The user friendly name of this resource as provided to end-users within Monitor Views",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Display Name is required" }),
 
-                new SchemaInput("Description", FieldType.Description, "Description", "User friendly description for SQL Statement resource")
+                new SchemaInput("Description", FieldType.textarea, "Description", "User friendly description for SQL Statement resource")
             ];
         }
 
@@ -675,7 +675,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
         private static List<ISchema> GetSqlStatmentUserActionScriptsSchema(string propertyName)
         {
-            var repeatContainersInAccordion = new SchemaContainers(ContainerType.Accordion);
+            var repeatContainersInAccordion = new SchemaContainers(ContainerType.accordion);
 
             // Accordion Title 
             string? AccordionTitle =
@@ -685,13 +685,13 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             var repeatSpecificSqlActionScriptsList =
                 new List<ISchema>
                 {
-                    new SchemaInput("Visible", FieldType.Checkbox, "Enabled", "When checked, this SQL Action Script is visible in the end-user list of executable scripts"),
+                    new SchemaInput("Visible", FieldType.checkbox, "Enabled", "When checked, this SQL Action Script is visible in the end-user list of executable scripts"),
 
-                    new SchemaInputAttrMsgs("DisplayName", FieldType.Text, "Display Name", "The user friendly name of this action script",
+                    new SchemaInputAttrMsgs("DisplayName", FieldType.text, "Display Name", "The user friendly name of this action script",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Display Name is required" }),
 
-                    new SchemaInput("Description", FieldType.Description, "Description", "User friendly description for this SQL Action Script"),
+                    new SchemaInput("Description", FieldType.textarea, "Description", "User friendly description for this SQL Action Script"),
 
                     new SchemaSelect("CommandType", "Command Type", "The type of SQL command", "(key*1) as value for (key,value) in $AutoField.values.ExecuteCommands"),
 
@@ -720,8 +720,8 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         private static List<ISchema> RepeatPostgreSQLDatabasesSchema()
         {
             var schemasInShieldsList = new List<ISchema>();
-            var containersInShieldsList = new SchemaContainers(ContainerType.Accordion);
-            var containersInTabs = new SchemaContainers(ContainerType.Tab);
+            var containersInShieldsList = new SchemaContainers(ContainerType.accordion);
+            var containersInTabs = new SchemaContainers(ContainerType.tab);
 
             // PostgreSQL gets only the General and SQL Statements tabs. Its statement
             // authentication has no domain user fields.
@@ -756,7 +756,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             List<ISchema> schemaList = [];
 
-            var containersInTabs = new SchemaContainers(ContainerType.Tab);
+            var containersInTabs = new SchemaContainers(ContainerType.tab);
 
             // Azure SQL Database uses its own size check on percent or MB, in place of the
             // per-database MB checks used for SQL Server.
@@ -769,7 +769,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
             schemaList.Add(containersInTabs);
 
-            var containersInAccordion = new SchemaContainers(ContainerType.Accordion);
+            var containersInAccordion = new SchemaContainers(ContainerType.accordion);
 
             containersInAccordion.AddSchemaInContainer("accordionServer",
                 "<span ng-show=\"!$AutoField.this.AzureSqlDatabases[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Azure SQL Database: {{$AutoField.this.AzureSqlDatabases[$index].Name}}",
@@ -787,16 +787,16 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             return
             [
-                new SchemaInputAttrMsgs("SizeCheck.Enabled", FieldType.Checkbox, "Enable feature Monitoring for database Size Check", "Enabled when checked"),
+                new SchemaInputAttrMsgs("SizeCheck.Enabled", FieldType.checkbox, "Enable feature Monitoring for database Size Check", "Enabled when checked"),
 
                 new SchemaSelectAttr("SizeCheck.SizeEvaluationType", "Size Evaluation Type", "The type of evaluation to use for the size check", "(key*1) as value for (key,value) in $AutoField.values.SizeEvaluationType", new AttributeShowOnCheckbox("SizeCheck.Enabled")),
 
-                new SchemaInputAttrMsgs("SizeCheck.WarningSize", FieldType.Number, "Warning Size", "The size (in MB or %) of the database to trigger a Warning alert",
+                new SchemaInputAttrMsgs("SizeCheck.WarningSize", FieldType.number, "Warning Size", "The size (in MB or %) of the database to trigger a Warning alert",
                     new AttrShowRequiredMaxMinOnCheckbox("SizeCheck.Enabled", int.MaxValue, 0),
                     new MessageRequired { Required = "Warning Size" }
                 ),
 
-                new SchemaInputAttrMsgs("SizeCheck.ErrorSize", FieldType.Number, "Error Size", "The size (in MB or %) of the database to trigger an Error alert",
+                new SchemaInputAttrMsgs("SizeCheck.ErrorSize", FieldType.number, "Error Size", "The size (in MB or %) of the database to trigger an Error alert",
                     new AttrShowRequiredMaxMinOnCheckbox("SizeCheck.Enabled", int.MaxValue, 0),
                     new MessageRequired { Required = "Error Size" }
                 )
@@ -851,15 +851,15 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
             return
             [
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enabled",
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled",
             "When checked, Monitor the '" + DisplayName[propertyName] + "' configuration, otherwise do not"),
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Configuration name",
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Configuration name",
                 "Unique name for this connection (configuration)",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Configuration name is required" }),
-                new SchemaInput("Description", FieldType.Description, "Description",
+                new SchemaInput("Description", FieldType.textarea, "Description",
                 "Logical short description for this configuration"),
-                new SchemaInputAttrMsgs("ConnectionString", FieldType.Certificate, "Connection String",
+                new SchemaInputAttrMsgs("ConnectionString", FieldType.password, "Connection String",
                 "The connection string in use for this configuration " + " (default is: '" + defaultConnectionString + "')",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Connection string is required" })
@@ -874,14 +874,14 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var schemaList = new List<ISchema>
             {
-                new SchemaInput("Backup.Enabled", FieldType.Checkbox, "Enable Monitoring of SQL Backups",
+                new SchemaInput("Backup.Enabled", FieldType.checkbox, "Enable Monitoring of SQL Backups",
                     "When checked, Monitor for SQL Server backups is enabled, otherwise it is not")
             };
 
             schemaList.Add(
                 new SchemaInputAttrMsgs(
                     "Backup.WarningTimeSpan",
-                    FieldType.Text,
+                    FieldType.text,
                     "Warning Time Span",
                     "The longest allowed timespan for warning on last backup (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttrShowRequiredOnCheckbox("Backup.Enabled"),
@@ -892,7 +892,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             schemaList.Add(
                 new SchemaInputAttrMsgs(
                     "Backup.ErrorTimeSpan",
-                    FieldType.Text,
+                    FieldType.text,
                     "Error Time Span",
                     "The longest allowed timespan for error on last backup (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttrShowRequiredOnCheckbox("Backup.Enabled"),
@@ -903,7 +903,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             schemaList.Add(
                 new SchemaInput(
                     "Backup.Description",
-                    FieldType.Description,
+                    FieldType.textarea,
                     "Description",
                     "User friendly description for resource"
                 )
@@ -921,14 +921,14 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         private static List<ISchema> RepeatSpecificBackupsSchema()
         {
             var repeatSpecificBackupsList = new List<ISchema> {
-             new SchemaInputAttrMsgs("DatabaseName", FieldType.Text, "Database name", "The name of the specific database",
+             new SchemaInputAttrMsgs("DatabaseName", FieldType.text, "Database name", "The name of the specific database",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Database Name is required" }
                 ),
 
               new SchemaInputAttrMsgs(
                 "WarningTimeSpan",
-                 FieldType.Text,
+                 FieldType.text,
                  "Warning Time Span",
                  "The longest allowed timespan before state 'Warning' is set for this specific database. (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                  new AttributeRequired {Required = true},
@@ -937,17 +937,17 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
               new SchemaInputAttrMsgs(
                  "ErrorTimeSpan",
-                 FieldType.Text,
+                 FieldType.text,
                  "Error Time Span",
                  "The longest allowed timespan before state 'error' is set for this specific database. (Format days.hours:minutes:seconds e.g 7.12:30:59)",
                  new AttributeRequired {Required = true},
                  new MessageRequired { Required = "Error Time Span" }
                              ),
 
-             new SchemaInput("Description", FieldType.Description, "Description", "User friendly description for specific SQL backup configuration")
+             new SchemaInput("Description", FieldType.textarea, "Description", "User friendly description for specific SQL backup configuration")
             };
 
-            var containersInRepeat = new SchemaContainers(ContainerType.Accordion);
+            var containersInRepeat = new SchemaContainers(ContainerType.accordion);
 
             // This uses the same two-level indexing: the instance first, then the specific backup
             // entry.
@@ -983,7 +983,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         {
             var schemaList = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The name for the type of environment (Test/Prod/QA)",
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The name for the type of environment (Test/Prod/QA)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Environment is required" }
                 ),

@@ -44,7 +44,7 @@ namespace Gallerel.MonitoringAgent.Database.WorkerItems
             _settings = (ExtendedServiceSettings)settings;
             _self = obj;
             _self.Reset();
-            _cache = new CachingService(new System.Runtime.Caching.MemoryCache(WorkItemName));
+            _cache = new CachingService(new LazyCache.Providers.MemoryCacheProvider(new Microsoft.Extensions.Caching.Memory.MemoryCache(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions())));
         }
 
         protected override void Run()

@@ -11,7 +11,7 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Schemas
     /// </summary>
     public class SchemaInputAttrMsgs : SchemaInput
     {
-        public SchemaInputAttrMsgs(string property, FieldType fieldType, string label, string description, IAttribute attr, IMessage msgs) : base(property, fieldType, label, description)
+        public SchemaInputAttrMsgs(string property, FieldType fieldType, string label, string description, IAttribute attr = null, IMessage msgs = null) : base(property, fieldType, label, description)
         {
             this.attr = attr;
             // Stored by reference. A null msgs is kept as null.

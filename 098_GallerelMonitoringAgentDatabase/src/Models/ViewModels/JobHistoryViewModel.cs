@@ -153,8 +153,8 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
             this.StepId = j.StepNumber;
             this.StepName = j.StepName;
             this.RunStatus = j.RunStatus.Humanize();
-            this.RunStatusIcon = j.RunStatus.GetRunStatusIcon();
-            this.RunStatusTitle = j.RunStatus.GetStepRunStatusTitle();
+            this.RunStatusIcon = SqlJobHelper.GetRunStatusIcon(j.RunStatus);
+            this.RunStatusTitle = SqlJobHelper.GetStepRunStatusTitle(j.RunStatus);
             this.RunDateTime = j.RunDateTime.ToUniversalTime();
             // The short duration is floored to one unit before it is formatted, and the title
             // keeps one decimal of precision in two words.

@@ -10,7 +10,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
             this.Applications = new List<FormSelectValue>();
         }
 
-        public Settings.DatabaseConnection DatabaseConnection { get; set; }
+        public DatabaseConnection DatabaseConnection { get; set; }
         public Settings.SqlServer.SqlServerSpecificJob Job { get; set; }
 
         public List<FormSelectValue> Applications { get; set; }

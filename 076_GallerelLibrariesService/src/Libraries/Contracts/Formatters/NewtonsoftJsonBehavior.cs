@@ -40,6 +40,22 @@ namespace Gallerel.Libraries.Contracts.Formatters
 
             return new NewtonsoftJsonDispatchFormatter(operationDescription, base.GetReplyDispatchFormatter(operationDescription, endpoint), null);
         }
+
+        /// <summary>
+        /// On Mono only the binding is checked: Mono's check of each operation refuses a bare body
+        /// with several parts, which the formatter below reads from one Json object (.NET Framework
+        /// makes that check in the formatters this class replaces).
+        /// </summary>
+        public override void Validate(ServiceEndpoint endpoint)
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                ValidateBinding(endpoint);
+                return;
+            }
+
+            base.Validate(endpoint);
+        }
     }
 
     internal class NewtonsoftJsonDispatchFormatter : IDispatchMessageFormatter

@@ -1,3 +1,4 @@
+using Gallerel.Libraries.Common.Generic;
 using Gallerel.MonitoringAgent.Database.Models.Settings.SqlServer;
 using System;
 using System.Collections.Generic;

@@ -12,6 +12,7 @@ public abstract class DataAccessConnect : DataAccess
         try
         {
             using var connection = GetSqlConnection();
+            CanConnect = true;
         }
         catch (Exception ex)
         {
@@ -19,5 +20,20 @@ public abstract class DataAccessConnect : DataAccess
         }
     }
 
+    /// <summary>
+    /// Whether the test connection made by the constructor opened.
+    /// </summary>
+    public bool CanConnect { get; }
+
     public List<(DateTime time, string message)> LogGetMessages() => [.. _messages];
+
+    /// <summary>
+    /// The kept messages, which are then forgotten.
+    /// </summary>
+    public List<(DateTime time, string message)> LogDequeMessages()
+    {
+        var messages = LogGetMessages();
+        _messages.Clear();
+        return messages;
+    }
 }

@@ -8,7 +8,16 @@ namespace Gallerel.Libraries.Common.Windows.Security;
 /// </summary>
 public enum LogonTypes
 {
-    LOGON32_LOGON_BATCH = 4
+    LOGON32_LOGON_BATCH = 4,
+    Batch = LOGON32_LOGON_BATCH
+}
+
+/// <summary>
+/// Win32 logon providers (LOGON32_PROVIDER_*); the numbers are Windows'.
+/// </summary>
+public enum LogonProviderTypes
+{
+    WinNT50 = 3
 }
 
 /// <summary>

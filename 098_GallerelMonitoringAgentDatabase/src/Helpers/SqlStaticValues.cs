@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.MonitoringAgent.Database.Models.Settings;
+
+namespace Gallerel.MonitoringAgent.Database.Helpers
+{
+    /// <summary>
+    /// The option lists the configuration schema's selects read through $AutoField.values.
+    /// </summary>
+    public class SqlStaticValues : IValues
+    {
+        /// <summary>
+        /// The command types a statement can run as (SqlClient has no TableDirect).
+        /// </summary>
+        public Dictionary<int, string> ExecuteCommands = new Dictionary<int, string>
+        {
+            { (int)CommandType.Text, nameof(CommandType.Text) },
+            { (int)CommandType.StoredProcedure, nameof(CommandType.StoredProcedure) }
+        };
+
+        public Dictionary<int, string> DayOfWeek = ToDictionary<DayOfWeek>();
+
+        public Dictionary<int, string> PartialIntervalType = ToDictionary<PartialIntervalType>();
+
+        public Dictionary<int, string> SizeEvaluationType = ToDictionary<SizeEvaluationType>();
+
+        /// <summary>
+        /// Specific cultures by name, shown with their native name, e.g. "English (United States) (en-US)".
+        /// </summary>
+        public Dictionary<string, string> CultureInfoList = CultureInfo.GetCultures(CultureTypes.SpecificCultures)
+            .ToDictionary(c => c.Name, c => $"{c.NativeName} ({c.Name})");
+
+        private static Dictionary<int, string> ToDictionary<T>() where T : Enum =>
+            Enum.GetValues(typeof(T)).Cast<T>().ToDictionary(v => Convert.ToInt32(v), v => v.ToString());
+    }
+}
