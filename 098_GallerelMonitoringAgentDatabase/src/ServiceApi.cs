@@ -113,7 +113,7 @@ namespace Gallerel.MonitoringAgent.Database
 
 					// Each statement flavour gets its own pair of action IDs. These IDs identify
 					// the actions to callers, so they must stay stable.
-					if (filter.Compare("SQL Statements", true))
+					if (Strings.Compare(filter, "SQL Statements", true))
 					{
 						viewMonitorStatementActionId = Guid.Parse("364150D9-D3F2-42FE-9EA4-CC6D00E2076A");
 						executeActionScriptActionId = Guid.Parse("E3C277D7-6910-4BE5-9AB1-9249064A7DB5");

@@ -153,7 +153,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         /// <summary>
         /// The instance itself: OK when it answered, Unknown with the reason when not.
         /// </summary>
-        internal ResourcesApplications EvaluateInstance(SqlServerState state, SqlServerSettings connection, Application application)
+        public ResourcesApplications EvaluateInstance(SqlServerState state, SqlServerSettings connection, Application application)
         {
             var resource = NewResource(connection.Name, DatabaseCategoryId.SQLSERVER_INSTANCE, application, connection.Description);
 
@@ -174,7 +174,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         /// <summary>
         /// The SQL Server Agent service: an error when it is not running.
         /// </summary>
-        internal ResourcesApplications EvaluateSqlServerAgent(SqlServerState state, SqlServerSettings connection, Application application)
+        public ResourcesApplications EvaluateSqlServerAgent(SqlServerState state, SqlServerSettings connection, Application application)
         {
             if (!connection.Agent.Enabled)
             {
@@ -206,7 +206,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         /// <summary>
         /// The longest wait of a blocked process, in milliseconds, against the thresholds in seconds.
         /// </summary>
-        internal ResourcesApplications EvaluateLocks(SqlServerState state, SqlServerSettings connection, Application application)
+        public ResourcesApplications EvaluateLocks(SqlServerState state, SqlServerSettings connection, Application application)
         {
             if (!connection.Lock.Enabled)
             {
@@ -241,7 +241,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         /// The data and log files of each database against its specific thresholds, or the common
         /// ones (MB; 0 turns a check off).
         /// </summary>
-        internal ResourcesApplications EvaluateSizeCheck(SqlServerState state, SqlServerSettings connection, Application application)
+        public ResourcesApplications EvaluateSizeCheck(SqlServerState state, SqlServerSettings connection, Application application)
         {
             var result = new ResourcesApplications();
 
@@ -296,7 +296,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         /// The last full backup of each database against its specific time spans, or the common
         /// ones; a database never backed up counts from when it was created.
         /// </summary>
-        internal ResourcesApplications EvaluateBackups(SqlServerState state, SqlServerSettings connection, Application application)
+        public ResourcesApplications EvaluateBackups(SqlServerState state, SqlServerSettings connection, Application application)
         {
             var result = new ResourcesApplications();
 
@@ -360,7 +360,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         /// the allowed consecutive fails and the last clear), how long ago it last ran and how long
         /// it ran or has been running.
         /// </summary>
-        internal ResourcesApplications EvaluateJobs(SqlServerState state, SqlServerSettings connection, Application application)
+        public ResourcesApplications EvaluateJobs(SqlServerState state, SqlServerSettings connection, Application application)
         {
             var result = new ResourcesApplications();
 

@@ -33,13 +33,13 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
 
             // For duplicate detection, identity is only Name and connection string. Checks,
             // description and enabled state are ignored.
-            if (!x.Name.Compare(y.Name, true))
+            if (!Strings.Compare(x.Name, y.Name, true))
             {
                 return false;
             }
 
             // The connection string is compared as text through the explicit conversion.
-            if (!((string)x.ConnectionString).Compare((string)y.ConnectionString, true))
+            if (!Strings.Compare((string)x.ConnectionString, (string)y.ConnectionString, true))
             {
                 return false;
             }
