@@ -18,7 +18,11 @@ public static class TimeSpans
         Years,
         Classic = Full,
         Display = Short,
-        Long = Full
+        Long = Full,
+        Verbose = Full,
+        TwoWords = Full,
+        Concatenate = Minimal,
+        Days = Short
     }
 
     private enum FD

@@ -1,6 +1,5 @@
 using Microsoft.Data.SqlClient;
 using Microsoft.Win32.SafeHandles;
-using Gallerel.Libraries.Common.Windows.Security;
 using Gallerel.Libraries.Models.Generic.Base.Windows;
 using Gallerel.MonitoringAgent.Database.Models.Base;
 using Gallerel.MonitoringAgent.Database.Models.Settings;
