@@ -133,7 +133,7 @@ public static class SettingsSchemaConversionExtensions
     /// <summary>Ensures the log-level section
     /// (<c>Serilog:LogLevel:MinimumLevel:Override</c>) exists; returns whether
     /// anything was added.</summary>
-    public static bool EnsureSerilogOverrideSection(SettingsRoot settingsRoot)
+    public static bool EnsureSerilogOverrideSection(this SettingsRoot settingsRoot)
     {
         // Each level is created only when it is null, so existing Serilog settings and override
         // entries are kept. The result is true if at least one level had to be created.

@@ -8,7 +8,7 @@
  * configuration reloaded only when something moved. Last, a freshly imported legacy Settings.json
  * is retired, or leftovers of an earlier import are reconciled.
  */
-using Gallerel.Agent.NonEvents.Agent.Extensions;
+using Gallerel.Libraries.Agent.Settings;
 using Gallerel.Agent.NonEvents.Models.Settings;
 using Gallerel.Agent.NonEvents.Services;
 using Gallerel.Agent.NonEvents.Settings;

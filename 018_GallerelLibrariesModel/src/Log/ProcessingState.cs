@@ -23,6 +23,8 @@ namespace Gallerel.Libraries.Model.Log
         Error = Failed,
         Completed = Processed,
         OkWithWarning = CompletedWithWarnings,
-        Reindex = Reindexing
+        Reindex = Reindexing,
+        Pending = Reindexing,
+        Unset = Unprocessed
     }
 }

@@ -16,6 +16,7 @@ using Newtonsoft.Json;
 using Gallerel.Agent.NonEvents.Abstractions;
 using Gallerel.Agent.NonEvents.DataPipelines.Abstractions;
 using Gallerel.Agent.NonEvents.DataPipelines.AiDiagnostics.Monitoring.Models;
+using Gallerel.Agent.NonEvents.Exceptions;
 using Gallerel.Agent.NonEvents.Extensions;
 using Gallerel.Agent.NonEvents.Models;
 using Gallerel.Agent.NonEvents.Models.Requests;
@@ -27,8 +28,8 @@ using Gallerel.Libraries.Agent.Dtos.Actions;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Mustache;
 using Gallerel.Libraries.Agent.Settings;
-using Gallerel.Libraries.Agent.Settings.ActionControllerBase;
 using Gallerel.Libraries.SettingsProtection;
+using IntervalType = Gallerel.Agent.NonEvents.Models.Settings.PartialIntervalType;
 
 using System.Net;
 
@@ -445,7 +446,7 @@ public class ActionsController : Gallerel.SourceGenerators.ActionControllerBase.
 
     if (isMultipleDaysConfiguration)
     {
-      if (string.IsNullOrEmpty(posted.DaysOfWeek?.FirstOrDefault()))
+      if (string.IsNullOrEmpty(posted.DaysOfWeek?.First()))
       {
         errors.Add(posted.Type == (int)IntervalType.SlidingWindowMultipleDays
           ? $"You must select at least one day to be evaluated using 'Sliding Window - Multiple days' Non Events partial configuration"
@@ -676,8 +677,8 @@ public class ActionsController : Gallerel.SourceGenerators.ActionControllerBase.
 
       return PartialIntervalError(EvaluationErrorText.Compose(
         $"There is a problem presenting the missing ACK/NAKs for the Log View: '{resourceName}'",
-        ErrorDetails: "See the agent diagnostics for details.",
-        Reason: exception.Reason));
+        genericTrailer: "See the agent diagnostics for details.",
+        reason: exception.Reason));
     }
     catch (Exception exception)
     {
@@ -711,8 +712,8 @@ public class ActionsController : Gallerel.SourceGenerators.ActionControllerBase.
 
       return PartialIntervalError(EvaluationErrorText.Compose(
         $"There is a problem presenting the delayed ACK/NAKs for the Log View: '{resourceName}'",
-        ErrorDetails: "See the agent diagnostics for details.",
-        Reason: exception.Reason));
+        genericTrailer: "See the agent diagnostics for details.",
+        reason: exception.Reason));
     }
     catch (Exception exception)
     {
@@ -762,8 +763,8 @@ public class ActionsController : Gallerel.SourceGenerators.ActionControllerBase.
 
       return PartialIntervalError(EvaluationErrorText.Compose(
         $"There is a problem diagnosing the Log Events for the Log View: '{resourceName}'",
-        ErrorDetails: "See the agent diagnostics for details.",
-        Reason: exception.Reason));
+        genericTrailer: "See the agent diagnostics for details.",
+        reason: exception.Reason));
     }
     catch (Exception exception)
     {
@@ -806,8 +807,8 @@ public class ActionsController : Gallerel.SourceGenerators.ActionControllerBase.
 
       return PartialIntervalError(EvaluationErrorText.Compose(
         $"There is a problem diagnosing the Log Events for the '{categoryName}' configuration: '{resourceName}'",
-        ErrorDetails: "See the agent diagnostics for details.",
-        Reason: exception.Reason));
+        genericTrailer: "See the agent diagnostics for details.",
+        reason: exception.Reason));
     }
     catch (Exception exception)
     {

@@ -34,4 +34,9 @@ public static class AckNackViewExtensions
             ? view.MatchingEvents[1].WarningTimeSpan
             : view.MatchingEvents[1].ErrorTimeSpan;
     }
+
+    /// <summary>
+    /// True when advanced segmentation is on and at least one segment is configured.
+    /// </summary>
+    public static bool IsSegmented(this AckNackView view) => view.AdvancedSegmentation && view.Segments is { Count: > 0 };
 }

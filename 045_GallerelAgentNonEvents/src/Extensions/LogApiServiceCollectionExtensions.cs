@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Http;
 using Microsoft.Extensions.Options;
+using Gallerel.Agent.NonEvents.Http;
 using Gallerel.Agent.NonEvents.Services;
 
 namespace Gallerel.Agent.NonEvents.Extensions;

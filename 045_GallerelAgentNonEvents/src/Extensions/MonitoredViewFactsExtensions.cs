@@ -25,9 +25,9 @@ public static class MonitoredViewFactsExtensions
             : (false, false, false);
 
         return new MonitoredViewFacts(
-            Schedule: view.SchedulingEnabled && view.SchedulingIntervals.Count > 0,
-            FullInterval: fullInterval,
-            Partial: partial,
-            Monthly: monthly);
+            HasSchedule: view.SchedulingEnabled && view.SchedulingIntervals.Count > 0,
+            IsFullInterval: fullInterval,
+            HasPartialIntervals: partial,
+            HasMonthlyIntervals: monthly);
     }
 }

@@ -17,6 +17,7 @@ using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Settings;
 using Gallerel.Libraries.Model.Api.v4;
+using FlowSearchResult = Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.Agent.NonEvents.Models;

@@ -125,7 +125,7 @@ internal static class AckNakReportBuilder
         // /app/api/v4/... keeps everything up to /app/. When "/api/" is absent, IndexOf returns
         // -1, the slice becomes [..0], and the format is only the relative
         // "Repository/MessageType/{0}".
-        return uri[..(uri.ToLowerInvariant().IndexOf("/api/", System.StringComparison.Ordinal) + 1)]
+        return uri[..(uri.ToLowerInvariant().IndexOf("/api/", StringComparison.Ordinal) + 1)]
                + "Repository/MessageType/{0}";
     }
 

@@ -1,7 +1,5 @@
 using Microsoft.Extensions.Options;
 
-using Gallerel.Libraries.Agent.Execution;
-using Gallerel.Libraries.Agent.Mapping;
 using Gallerel.Libraries.Model;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 
@@ -12,5 +10,15 @@ namespace Gallerel.Agent.NonEvents.Services
     /// Record equality compares Events by list reference, so equal contents alone don't make groups
     /// equal.
     /// </summary>
-    internal sealed record AckNakReportGroup(string Values, List<FlowSearchResultEvent> Events);
+        /// <remarks>
+    /// GroupValues are the group's separate values (Values joins them); EventCount and the two log
+    /// times are the ones the Log API reported for the group, when it did.
+    /// </remarks>
+    internal sealed record AckNakReportGroup(
+        string Values,
+        List<FlowSearchResultEvent> Events,
+        IReadOnlyList<string>? GroupValues = null,
+        int? EventCount = null,
+        DateTimeOffset? FirstLogDateTime = null,
+        DateTimeOffset? LastLogDateTime = null);
 }

@@ -16,7 +16,7 @@ internal static class DisplayFieldLookup
         {
             FilterType.EventDetail   => displayFields.FirstOrDefault(df => df.DisplayFieldType == DisplayFieldType.EventDetail   && df.EventDetail?.EventDetailId == id),
             FilterType.SearchField   => displayFields.FirstOrDefault(df => df.DisplayFieldType == DisplayFieldType.SearchField   && df.SearchField?.SearchFieldId == id),
-            FilterType.EventComments => displayFields.FirstOrDefault(df => df.DisplayFieldType == DisplayFieldType.EventComment && df.EventComment?.EventCommentId == id),
+            FilterType.EventComment  => displayFields.FirstOrDefault(df => df.DisplayFieldType == DisplayFieldType.EventComment && df.EventComment?.EventCommentId == id),
             _ => null,
         };
 }

@@ -87,7 +87,7 @@ public sealed class DurationStatisticsService : IMonitoredViewReporter, IDuratio
     public void RequestClear() => _pendingUpdatesChannel.Writer.TryWrite(ClearStatisticsRequest.Instance);
 
     /// <inheritdoc />
-    public void SetConfiguredViews(IReadOnlyDictionary<(ViewType ViewType, string ViewName), MonitoredViewFacts> configuredViews)
+    public void SetConfiguredViews(IReadOnlyDictionary<(ViewType ViewType, string Name), MonitoredViewFacts> configuredViews)
     {
         ArgumentNullException.ThrowIfNull(configuredViews);
         // Queued behind any earlier samples, which are applied first. Rows they create for views
@@ -290,7 +290,7 @@ public sealed class DurationStatisticsService : IMonitoredViewReporter, IDuratio
             // The with expression makes a new DurationStatistic, so later in-place updates by
             // RecordDuration or ApplyFacts cannot change a snapshot already given to readers.
             var entry = statistic with { };
-            (viewType == ViewType.NonEvents ? row.NonEvents : row.AckNaks).Add(entry);
+            (viewType == ViewType.NonEvent ? row.NonEvents : row.AckNaks).Add(entry);
         }
 
         // Pairs with the Volatile.Read in Current, so a reader on another thread sees the snapshot

@@ -18,7 +18,6 @@ using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Caching.Hybrid;
 using Gallerel.Agent.NonEvents.Models.Settings.Interfaces;
-using Gallerel.Agent.NonEvents.Models.Settings.Providers;
 using Gallerel.Libraries.Agent.Abstractions;
 
 /// <summary>

@@ -82,5 +82,11 @@ public enum FlowSearchFailureReason
     /// ClientSecret and Scope) are missing or incomplete at request build
     /// time.
     /// </summary>
-    OAuth2SettingsIncomplete
+    OAuth2SettingsIncomplete,
+
+    /// <summary>
+    /// The Log View's time interval configuration decides the searched window (a preset is
+    /// selected, or detailed time search is not allowed), not the agent.
+    /// </summary>
+    PresetTimeInterval
 }

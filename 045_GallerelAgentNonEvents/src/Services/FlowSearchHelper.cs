@@ -25,32 +25,6 @@ using Gallerel.Libraries.Model.Config;
 namespace Gallerel.Agent.NonEvents.Services;
 
 /// <summary>
-///     Failure reasons for Flow Search requests.
-/// </summary>
-public enum FlowSearchFailureReason
-{
-    LogViewPageUrl,   // URI points to the Log View web page, not the Web API search URI
-    MissingSearchJson // URI has no searchJson, so it is not a Web API search URI
-}
-
-/// <summary>
-///     Exception type for Flow Search requests that fail due to a bad target URI.
-/// </summary>
-public sealed class FlowSearchRequestException : Exception
-{
-    /// <summary>
-    /// The reason lets callers tell a web page URL apart from a URI that lacks searchJson, without
-    /// having to parse the message.
-    /// </summary>
-    public FlowSearchRequestException(FlowSearchFailureReason reason, string message, Exception innerException = null) : base(message, innerException)
-    {
-        Reason = reason;
-    }
-
-    public FlowSearchFailureReason Reason { get; }
-}
-
-/// <summary>
 ///     Helper for building Flow Search API URIs and queries.
 /// </summary>
 public static class FlowSearchHelper

@@ -1,4 +1,3 @@
-using Gallerel.Libraries.Common.Http.Resilience;
 
 namespace Gallerel.Agent.NonEvents.Services;
 

@@ -23,7 +23,7 @@ public interface INonEventsViewModelService
     /// <param name="resourceName">Agents Name e.g "MyAgent"</param>
     /// <param name="cancellationToken">The cancellation token to observe.</param>
     /// <returns>A fully populated ViewModel ready for View rendering.</returns>
-    Task<FullIntervalViewModel> BuildFullIntervalDetailsAsync(string resourceName, CancellationToken cancellationToken = default);
+    Task<FullIntervalViewModel> BuildFullIntervalDetailsAsync(string resourceName, bool showNames = false, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Builds a FullIntervalEditViewModel for displaying Full Interval edit form.
@@ -37,8 +37,8 @@ public interface INonEventsViewModelService
     /// Builds the log view link parameters for Full Interval configurations.
     /// </summary>
     /// <param name="resourceName">Agents Name e.g "MyAgent"</param>
-    /// <returns>Log view ID and event-id query parameters.</returns>
-    (string logViewId, string eventIds) BuildFullIntervalLogViewLink(string resourceName);
+    /// <returns>The Log View search URL and the Log View id.</returns>
+    (string LogViewSearchUrl, string LogViewId) BuildFullIntervalLogViewLink(string resourceName);
 
     /// <summary>
     /// Builds a PartialIntervalViewModel for displaying Partial Interval details.
@@ -47,7 +47,7 @@ public interface INonEventsViewModelService
     /// <param name="applicationName"> Applications Name e.g "MyApplication"</param>
     /// <param name="cancellationToken">The cancellation token to observe.</param>
     /// <returns>A fully populated ViewModel ready for View rendering.</returns>
-    Task<PartialIntervalViewModel> BuildPartialIntervalDetailsAsync(string resourceName, string applicationName, CancellationToken cancellationToken = default);
+    Task<PartialIntervalViewModel> BuildPartialIntervalDetailsAsync(string resourceName, string applicationName, bool showNames = false, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Builds a PartialIntervalEditViewModel for displaying Partial Interval edit form.
@@ -63,8 +63,8 @@ public interface INonEventsViewModelService
     /// </summary>
     /// <param name="resourceName">Agents Name e.g "MyAgent"</param>
     /// <param name="applicationName">Applications Name e.g "MyApplication"</param>
-    /// <returns>Log view ID and event-id query parameters.</returns>
-    (string logViewId, string eventIds) BuildPartialIntervalLogViewLink(string resourceName, string applicationName);
+    /// <returns>The Log View search URL and the Log View id.</returns>
+    (string LogViewSearchUrl, string LogViewId) BuildPartialIntervalLogViewLink(string resourceName, string applicationName);
 
     /// <summary>
     /// Builds a MonthlyIntervalViewModel for displaying Monthly Interval details.
@@ -73,7 +73,7 @@ public interface INonEventsViewModelService
     /// <param name="applicationName">Applications Name e.g "MyApplication".</param>
     /// <param name="cancellationToken">The cancellation token to observe.</param>
     /// <returns>A fully populated ViewModel ready for View rendering.</returns>
-    Task<MonthlyIntervalViewModel> BuildMonthlyIntervalDetailsAsync(string resourceName, string applicationName, CancellationToken cancellationToken = default);
+    Task<MonthlyIntervalViewModel> BuildMonthlyIntervalDetailsAsync(string resourceName, string applicationName, bool showNames = false, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Builds a MonthlyIntervalEditViewModel for displaying Monthly Interval edit form.
@@ -89,8 +89,10 @@ public interface INonEventsViewModelService
     /// </summary>
     /// <param name="resourceName">Agents Name e.g "MyAgent".</param>
     /// <param name="applicationName">Applications Name e.g "MyApplication".</param>
-    /// <returns>Log view ID and event-id query parameters.</returns>
-    (string logViewId, string eventIds) BuildMonthlyIntervalLogViewLink(string resourceName, string applicationName);
+    /// <returns>The Log View search URL and the Log View id.</returns>
+    (string LogViewSearchUrl, string LogViewId) BuildMonthlyIntervalLogViewLink(string resourceName, string applicationName);
+
+    string BuildMonthlyIntervalNextPeriod(string resourceName, string applicationName);
 
     /// <summary>
     /// Builds an EventGroupListViewModel for displaying AckNak details.
@@ -98,7 +100,7 @@ public interface INonEventsViewModelService
     /// <param name="resourceName">Agents Name e.g "MyAgent"</param>
     /// <param name="cancellationToken">The cancellation token to observe.</param>
     /// <returns>A fully populated ViewModel ready for View rendering.</returns>
-    Task<EventGroupListResult> BuildAckNakDetailsAsync(string resourceName, CancellationToken cancellationToken = default);
+    Task<EventGroupListResult> BuildAckNakDetailsAsync(string resourceName, bool showNames = false, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Builds an EventGroupListViewModel for displaying AckNak missing events.
@@ -106,7 +108,7 @@ public interface INonEventsViewModelService
     /// <param name="resourceName">Agents Name e.g "MyAgent"</param>
     /// <param name="cancellationToken">The cancellation token to observe.</param>
     /// <returns>A fully populated ViewModel ready for View rendering.</returns>
-    Task<EventGroupListResult> BuildAckNakMissingAsync(string resourceName, CancellationToken cancellationToken = default);
+    Task<EventGroupListResult> BuildAckNakMissingAsync(string resourceName, AckNakPageRequest request, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Builds an EventGroupListViewModel for displaying delayed AckNak events.
@@ -114,7 +116,7 @@ public interface INonEventsViewModelService
     /// <param name="resourceName">Agents Name e.g "MyAgent"</param>
     /// <param name="cancellationToken">The cancellation token to observe.</param>
     /// <returns>A fully populated ViewModel ready for View rendering.</returns>
-    Task<EventGroupListResult> BuildAckNakDelayedAsync(string resourceName, CancellationToken cancellationToken = default);
+    Task<EventGroupListResult> BuildAckNakDelayedAsync(string resourceName, AckNakPageRequest request, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Builds an AckNakDiagnosticsViewModel for the read-only diagnostics
@@ -131,6 +133,6 @@ public interface INonEventsViewModelService
     /// Builds the log view link for AckNak configurations.
     /// </summary>
     /// <param name="resourceName">Agents Name e.g "MyAgent"</param>
-    /// <returns>Log view ID and event-id query parameters.</returns>
-    (string logViewId, string eventIds) BuildAckNakLogViewLink(string resourceName);
+    /// <returns>The Log View search URL and the Log View id.</returns>
+    (string LogViewSearchUrl, string LogViewId) BuildAckNakLogViewLink(string resourceName);
 }

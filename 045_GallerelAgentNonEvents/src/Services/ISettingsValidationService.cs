@@ -1,5 +1,6 @@
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.SettingsProtection;
+using Gallerel.Agent.NonEvents.Models.Settings;
 
 namespace Gallerel.Agent.NonEvents.Services;
 
@@ -41,4 +42,8 @@ public interface ISettingsValidationService
     /// <param name="settings">The settings to repair.</param>
     /// <returns>True when identifiers were regenerated; otherwise false.</returns>
     bool FixDuplicateConfigurationIds(SettingsRoot settings);
+
+    List<ErrorDto> ValidateNonEventView(NonEventView view, int intervalInSeconds);
+
+    List<ErrorDto> ValidateMonthlyInterval(NonEventView view, MonthlyInterval monthlyInterval);
 }

@@ -132,7 +132,7 @@ public static class IntervalDecisionDiagrams
 
         // With no resolution, the outcome is taken as no start in the window, so the last gate
         // fires unless an earlier one did.
-        var outcome = evaluation?.Outcome ?? PartialIntervalWindowResolver.PartialWindowOutcome.NoStartInWindow;
+        var outcome = evaluation?.Outcome ?? PartialIntervalWindowResolver.PartialWindowOutcome.NoStartDay;
         // The last gate fires only when every earlier gate passed; otherwise it would repeat a
         // stop already shown.
         var slidingWindowClosed = !cleared && ignoredDate is null;
@@ -141,7 +141,7 @@ public static class IntervalDecisionDiagrams
             outcome == PartialIntervalWindowResolver.PartialWindowOutcome.OutsideSlidingWindow
                 ? "OK: outside the sliding window"
                 : "OK: no start day this cycle",
-            slidingWindowClosed && outcome != PartialIntervalWindowResolver.PartialWindowOutcome.Evaluated,
+            slidingWindowClosed && outcome != PartialIntervalWindowResolver.PartialWindowOutcome.Resolved,
             DisabledEndsPath: false));
 
         // A resolved window can end after now (up to a day ahead); without one the chart ends at

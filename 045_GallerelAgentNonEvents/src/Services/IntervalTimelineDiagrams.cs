@@ -120,7 +120,7 @@ public static partial class IntervalTimelineDiagrams
     /// still carries one.
     /// </summary>
     private static bool HasWindow(PartialIntervalWindowResolver.PartialWindowResolution resolution)
-        => resolution.Outcome is PartialIntervalWindowResolver.PartialWindowOutcome.Evaluated
+        => resolution.Outcome is PartialIntervalWindowResolver.PartialWindowOutcome.Resolved
             or PartialIntervalWindowResolver.PartialWindowOutcome.OutsideSlidingWindow;
 
     /// <summary>

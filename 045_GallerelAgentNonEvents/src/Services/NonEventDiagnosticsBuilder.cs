@@ -106,7 +106,7 @@ public static class NonEventDiagnosticsBuilder
         // Only these two gates let blocks be counted; under any other gate every block gets the
         // "Not evaluated" verdict from Classify, and the tick adjustment at the span's End below
         // is skipped.
-        var evaluates = plan.Gate == NonEventWindowGate.None || plan.Gate == NonEventWindowGate.ScheduleSkipped;
+        var evaluates = plan.Gate == NonEventWindowGate.Evaluate || plan.Gate == NonEventWindowGate.ScheduleSkipped;
 
         // Both bounds are nullable: a plan whose gate finds no window may carry neither, and then
         // no Start or End marker is added.

@@ -10,11 +10,12 @@
  */
 using System.Globalization;
 using Microsoft.Extensions.Options;
+using Gallerel.Agent.NonEvents.DataPipelines.NonEvent;
 using Gallerel.Agent.NonEvents.Helpers;
 using Gallerel.Agent.NonEvents.Models;
 using Gallerel.Agent.NonEvents.Models.Settings;
 using Gallerel.Agent.NonEvents.Models.ViewModels;
-using Gallerel.Agent.NonEvents.Services.Configuration;
+using Gallerel.Agent.NonEvents.Exceptions;
 using Gallerel.Agent.NonEvents.Settings;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
@@ -156,9 +157,9 @@ public class NonEventDiagnosticsService(IOptionsSnapshot<AgentSettingsModel> set
                                    "queries the Resource keeps the state of its last one. A schedule never decides WHICH events are counted " +
                                    "— the next query counts every event inside the counted span, including those logged while no query ran.";
 
-        // A window is reported only when the plan has both bounds and its gate is Open; any other
+        // A window is reported only when the plan has both bounds and its gate is Evaluate; any other
         // gate leaves HasWindow false and no count is made.
-        if (plan?.WindowFrom is { } windowFrom && plan.WindowTo is { } windowTo && plan.Gate == NonEventWindowGate.Open)
+        if (plan?.WindowFrom is { } windowFrom && plan.WindowTo is { } windowTo && plan.Gate == NonEventWindowGate.Evaluate)
         {
             model.HasWindow = true;
 

@@ -669,5 +669,38 @@ namespace Gallerel.Agent.NonEvents.Services
             // A colon separates the number from its suffix, so 22 renders as "22:nd".
             return $"{day}:{ordinalSuffix}";
         }
+
+        /// <summary>
+        /// True for a time of day, 00:00:00 up to but not including 24:00:00.
+        /// </summary>
+        public static bool IsTimeOfDay(TimeSpan time) => time >= TimeSpan.Zero && time < TimeSpan.FromDays(1);
+
+        /// <summary>
+        /// True when the candidate day (the day a window or a chain starts) is one of the ignored
+        /// dates, resolved against <paramref name="now"/>.
+        /// </summary>
+        public static bool SkipIfStartsOnThisDate(List<IgnoreDate>? ignoreDates, DateTimeOffset now, DateTimeOffset candidate)
+            => MatchIgnoredDate(ignoreDates, now, candidate).HasValue;
+
+        /// <summary>
+        /// True when a whole group falls on one ignored date: its first and its last log event are
+        /// both on that day.
+        /// </summary>
+        public static bool IsOnIgnoreDate(DateTimeOffset firstLogDateTime, DateTimeOffset lastLogDateTime, List<IgnoreDate>? ignoreDates)
+            => MatchIgnoredDate(ignoreDates, firstLogDateTime, firstLogDateTime) is { } first
+               && MatchIgnoredDate(ignoreDates, lastLogDateTime, lastLogDateTime) is { } last
+               && first.Resolved.Date == last.Resolved.Date;
+
+        /// <summary>
+        /// The days a monthly interval spans, in the wording of <see cref="GetMonthlyResourceName"/>,
+        /// for example "1:st - last day of month", or a single day when both ends read the same.
+        /// </summary>
+        public static string GetMonthlyDayRange(MonthlyInterval monthlyInterval)
+        {
+            var start = monthlyInterval.StartDay > 0 ? AddOrdinalNumberSuffix(monthlyInterval.StartDay) : AddNegativeDaySuffix(monthlyInterval.StartDay);
+            var end = monthlyInterval.EndDay > 0 ? AddOrdinalNumberSuffix(monthlyInterval.EndDay) : AddNegativeDaySuffix(monthlyInterval.EndDay);
+
+            return start != end ? $"{start} - {end}" : start;
+        }
     }
 }

@@ -10,11 +10,12 @@ using Gallerel.Libraries.Agent.AutoFields.Messages.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Agent.Models.SecretManagement;
+using SecretManagementSettings = Gallerel.Libraries.SecretManagement.Configuration.SecretManagementModel;
 using System.Globalization;
 using System.Linq;
 
 using IGallerelRemoteConfigJsonService = Gallerel.Libraries.Agent.Abstractions.IRemoteConfigJsonService;
+using DataSource = Gallerel.Agent.NonEvents.Models.Settings.BaseView;
 
 namespace Gallerel.Agent.NonEvents.Services;
 
@@ -214,7 +215,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
         return
         [
             new SchemaInputAttrMsgsWithTestId(
-                property: $"{nameof(Settings.Environment)}",
+                property: $"{nameof(Gallerel.Libraries.SettingsProtection.SettingsRoot.Environment)}",
                 fieldType: FieldType.text,
                 label: "Environment",
                 description: "Environment",
@@ -421,8 +422,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                 property: nameof(NonEventView.ConfigurationId),
                 label: "Configuration ID",
                 description: "Unique identifier for this configuration entry. Used internally to track which configuration produced which Resource.",
-                accordionHeader: string.Empty,
-                shouldBeSent: true,
+                placeholder: string.Empty,
+                hidden: true,
                 attr: new AttributeRequired() { Required = false },
                 msgs: new MessageRequired());
 
@@ -529,8 +530,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                 GetNonEventsFullIntervalTab());
 
             var schemaPartialIntervals = new SchemaRepeat(
-                property: "TimeConfiguration.Intervals",
-                label: "Partial interval configurations",
+                propertyRepeatInTs: "TimeConfiguration.Intervals",
+                labelRenderUi: "Partial interval configurations",
                 description: "List of partial interval configurations using a sub-set of the data included in the whole time-span (Basic tab).",
                 children: RepeatPartialIntervalsSchema(),
                 defaultValue: new PartialInterval
@@ -566,8 +567,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                 schemaPartialIntervals);
 
             var schemaMonthlyIntervals = new SchemaRepeat(
-                property: "MonthlyIntervals",
-                label: "Monthly interval configurations",
+                propertyRepeatInTs: "MonthlyIntervals",
+                labelRenderUi: "Monthly interval configurations",
                 description: "List of monthly interval configurations using a sub-set of the data included in the whole time-span (Basic tab).",
                 children: RepeatMonthlyIntervalsSchema(),
                 defaultValue: new MonthlyInterval
@@ -595,8 +596,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                 schemaMonthlyIntervals);
 
             var schemaIgnoreDates = new SchemaRepeat(
-                property: "TimeConfiguration.IgnoreDates",
-                label: "Ignore dates",
+                propertyRepeatInTs: "TimeConfiguration.IgnoreDates",
+                labelRenderUi: "Ignore dates",
                 description: "Configuration of dates to exclude from monitoring. NOTE: Does not apply to Monthly Intervals",
                 children: RepeatIgnoreDatesSchema(),
                 defaultValue: new IgnoreDate()
@@ -647,42 +648,42 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                     fieldType: FieldType.text,
                     label: "Domain User",
                     description: "Format DOMAIN\\User",
-                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.Impersonation}"),
+                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.WindowsImpersonation}"),
                     new MessageRequired { Required = "Domain User is required" }),
                 new SchemaInputAttrMsgs(
                     property: $"{nameof(NonEventView.Impersonation)}.{nameof(Impersonation.Password)}",
                     fieldType: FieldType.password,
                     label: "Password",
                     description: "Enter the password for the account",
-                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.Impersonation}"),
+                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.WindowsImpersonation}"),
                     new MessageRequired { Required = "Password is required" }),
                 new SchemaInputAttrMsgs(
                     property: $"{nameof(NonEventView.OAuthSettings)}.{nameof(OAuthSettings.TokenUrl)}",
                     fieldType: FieldType.text,
                     label: "Token URL",
                     description: "The OAuth 2.0 token endpoint URL (e.g. https://login.microsoftonline.com/{tenant}/oauth2/v2.0/token)",
-                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth}"),
+                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth2ClientCredentials}"),
                     new MessageRequired { Required = "Token URL is required" }),
                 new SchemaInputAttrMsgs(
                     property: $"{nameof(NonEventView.OAuthSettings)}.{nameof(OAuthSettings.ClientId)}",
                     fieldType: FieldType.text,
                     label: "Client ID",
                     description: "The application/client ID registered with the identity provider",
-                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth}"),
+                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth2ClientCredentials}"),
                     new MessageRequired { Required = "Client ID is required" }),
                 new SchemaInputAttrMsgs(
                     property: $"{nameof(NonEventView.OAuthSettings)}.{nameof(OAuthSettings.ClientSecret)}",
                     fieldType: FieldType.password,
                     label: "Client Secret",
                     description: "The client secret for the registered application",
-                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth}"),
+                    attr: new AttributeIfOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth2ClientCredentials}"),
                     new MessageRequired { Required = "Client Secret is required" }),
                 new SchemaInputAttrMsgs(
                     property: $"{nameof(NonEventView.OAuthSettings)}.{nameof(OAuthSettings.Scope)}",
                     fieldType: FieldType.text,
                     label: "Scope",
                     description: "Optional. The OAuth scope to request (e.g. api://your-app/.default)",
-                    attr: new AttributeShowOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth}"),
+                    attr: new AttributeShowOnSelect(nameof(NonEventView.AuthenticationType), $"{(int)AuthenticationType.OAuth2ClientCredentials}"),
                     new MessageRequired { Required = "" })
             ];
         }
@@ -1369,8 +1370,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
             };
 
             var schemaAckNakViews = new SchemaRepeat(
-                property: "Settings.Monitoring.AckNackViews", //Repeat the settings in Settings.Monitoring.AckNackViews
-                label: "ACK/NAK configurations",
+                propertyRepeatInTs: "Settings.Monitoring.AckNackViews", //Repeat the settings in Settings.Monitoring.AckNackViews
+                labelRenderUi: "ACK/NAK configurations",
                 description: "Use a grouped Log View to evaluate whether you get the expected message in sequence within the correct time",
                 children: RepeatAckNackViewsSchema(),
                 defaultValue: ackNakView);
@@ -1388,8 +1389,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
             var containerMultipleAckNakView = new SchemaContainers(ContainerType.multiple);
 
             var schemaMatchingEvent = new SchemaRepeat(
-                property: "MatchingEvents",
-                label: "Grouped Events (occur in the following order)",
+                propertyRepeatInTs: "MatchingEvents",
+                labelRenderUi: "Grouped Events (occur in the following order)",
                 description: "",
                 children: RepeatMatchingEventSchema(),
                 defaultValue: new ExpectedEvent()
@@ -1444,8 +1445,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                 schemaEvaluation);
 
             var schemaIgnoreDates = new SchemaRepeat(
-                property: "IgnoreDates",
-                label: "Ignore dates",
+                propertyRepeatInTs: "IgnoreDates",
+                labelRenderUi: "Ignore dates",
                 description: "Configuration of dates to exclude from monitoring",
                 children: RepeatIgnoreDatesSchema(),
                 defaultValue: new IgnoreDate()
@@ -1636,8 +1637,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
             // Bound to SchedulingIntervals relative to the view row. Its children need the full
             // source path only for the accordion titles.
             var repeatSchema = new SchemaRepeat(
-                property: nameof(DataSource.SchedulingIntervals),
-                label: "Interval schedule configurations:",
+                propertyRepeatInTs: nameof(DataSource.SchedulingIntervals),
+                labelRenderUi: "Interval schedule configurations:",
                 description: "This configuration limits how often the query runs. All queries will run on the next cycle when you change the configuration in any way, unless 'Don't trigger when agent restarts or settings are changed' is ticked above.",
                 children: RepeatSchedulesSchema(propertyName),
                 defaultValue: ScheduleInterval.DefaultSettings());
@@ -1708,7 +1709,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                 description: "Select the start day for the interval",
                 options: "item.value as item.label for item in $AutoField.values.DayOfWeek")
             {
-                attr = new AttributeShowRequiredOnSelect(nameof(ScheduleInterval.Type), $"{(int)ScheduleType.Default}")
+                attr = new AttributeShowRequiredOnSelect(nameof(ScheduleInterval.Type), $"{(int)ScheduleType.SingleRange}")
             });
             schema.Add(new SchemaInputAttrMsgs(
                 property: $"{nameof(ScheduleInterval.Start)}.{nameof(ScheduleInterval.Start.Time)}",
@@ -1724,7 +1725,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                 description: "Select the end day for the interval",
                 options: "item.value as item.label for item in $AutoField.values.DayOfWeek")
             {
-                attr = new AttributeShowRequiredOnSelect(nameof(ScheduleInterval.Type), $"{(int)ScheduleType.Default}")
+                attr = new AttributeShowRequiredOnSelect(nameof(ScheduleInterval.Type), $"{(int)ScheduleType.SingleRange}")
             });
             schema.Add(new SchemaInputAttrMsgs(
                 property: $"{nameof(ScheduleInterval.End)}.{nameof(ScheduleInterval.Start.Time)}",
@@ -1778,7 +1779,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
         public Dictionary<int, string> ScheduleIntervalType { get; set; } = new Dictionary<int, string>
         {
             {
-                (int)ScheduleType.Default, // 0
+                (int)ScheduleType.SingleRange, // 0
                 "Single range"
             },
             {
@@ -1827,8 +1828,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
         public Dictionary<int, string> AuthenticationType { get; set; } = new Dictionary<int, string>
         {
             { (int)Models.Settings.AuthenticationType.ServiceAccount, "Windows" },
-            { (int)Models.Settings.AuthenticationType.Impersonation, "Windows Impersonation" },
-            { (int)Models.Settings.AuthenticationType.OAuth, "OAuth 2.0 Client Credentials" }
+            { (int)Models.Settings.AuthenticationType.WindowsImpersonation, "Windows Impersonation" },
+            { (int)Models.Settings.AuthenticationType.OAuth2ClientCredentials, "OAuth 2.0 Client Credentials" }
         };
 
         /// <summary>

@@ -57,7 +57,7 @@ public class ScheduleLifecycleService : IScheduleLifecycleService
             // Suppression applies only when scheduling is on, the flag is set and the view is
             // outside every window. In all other cases the first cycle collects.
             if (schedulingEnabled && view.SuppressRestartAndSaveTrigger && !withinSchedule)
-                return new ScheduleEvaluation(CanEverOpen(view, clock) ? ScheduleDecision.SkipSuppressedOutOfWindow : ScheduleDecision.SkipSuppressedNoFutureWindow, effectiveInterval);
+                return new ScheduleEvaluation(CanEverOpen(view, clock) ? ScheduleDecision.SkipStartupSuppressed : ScheduleDecision.InvalidSettingsSuppressed, effectiveInterval);
 
             return new ScheduleEvaluation(ScheduleDecision.CollectFirstCycle, effectiveInterval);
         }
@@ -68,7 +68,7 @@ public class ScheduleLifecycleService : IScheduleLifecycleService
             // Unlike the first pass, a view outside its window that can still open collects here.
             // Only a view with no possible future window is suppressed.
             if (schedulingEnabled && view.SuppressRestartAndSaveTrigger && !withinSchedule)
-                return new ScheduleEvaluation(CanEverOpen(view, clock) ? ScheduleDecision.CollectAfterReset : ScheduleDecision.SkipSuppressedNoFutureWindow, effectiveInterval);
+                return new ScheduleEvaluation(CanEverOpen(view, clock) ? ScheduleDecision.CollectAfterReset : ScheduleDecision.InvalidSettingsSuppressed, effectiveInterval);
 
             return new ScheduleEvaluation(ScheduleDecision.CollectAfterReset, effectiveInterval);
         }
@@ -110,12 +110,12 @@ public class ScheduleLifecycleService : IScheduleLifecycleService
         // s interval, a run at 10:00:00.000 followed by a cycle at 10:00:59.900 shows a 60.0 s gap
         // and is not throttled.
         if (clock.Utc - lastRunLocal < effectiveInterval)
-            return new ScheduleEvaluation(enteredSinceLastRun && !scheduledNow ? ScheduleDecision.SkipThrottledAtWindowEdge : ScheduleDecision.SkipSinceLastRun, effectiveInterval);
+            return new ScheduleEvaluation(enteredSinceLastRun && !scheduledNow ? ScheduleDecision.SkipThrottledAtWindowEdge : ScheduleDecision.SkipThrottled, effectiveInterval);
 
         if (!schedulingEnabled)
             return new ScheduleEvaluation(ScheduleDecision.CollectSchedulingDisabled, effectiveInterval);
 
-        return new ScheduleEvaluation(enteredSinceLastRun && !scheduledNow ? ScheduleDecision.CollectWindowEntered : ScheduleDecision.CollectScheduled, effectiveInterval);
+        return new ScheduleEvaluation(enteredSinceLastRun && !scheduledNow ? ScheduleDecision.CollectWindowEdge : ScheduleDecision.CollectInWindow, effectiveInterval);
     }
 
     private static bool HasWindowOpenedSinceLastRun(BaseView view, CycleClock clock, System.DateTime lastRunLocal)

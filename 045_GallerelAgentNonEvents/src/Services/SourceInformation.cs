@@ -1,6 +1,5 @@
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
-using Gallerel.Libraries.Agent.Helpers;
 using Gallerel.Libraries.Agent.Settings;
 using Microsoft.Extensions.Options;
 

@@ -54,7 +54,7 @@ public class Monitoring
 	/// <remarks>
 	/// Section: <c>Settings.Monitoring</c> · Key: <c>MonitorPipelinesConfiguration</c>.
 	/// </remarks>
-	public MonitorPipelinesConfiguration MonitorPipelinesConfiguration { get; set; } = new();
+	public NonEventsPipelinesConfiguration MonitorPipelinesConfiguration { get; set; } = new();
 
 	/// <summary>
 	/// Thresholds for long-running ACK/NACK queries reported by this agent.

@@ -50,6 +50,21 @@ public class CertificateProviderOptions
     /// Options used to create a new certificate into a file.
     /// </summary>
     public FileCertificateStoreOptions FileCertificateStore { get; set; } = new();
+
+    /// <summary>
+    /// Options of the certificate store the Gallerel Web API keeps for a remotely configured agent.
+    /// </summary>
+    public ApiCertificateStoreOptions ApiCertificateStore { get; set; } = new();
+}
+
+/// <summary>
+/// Url is the Web API that keeps the agent's certificate.
+/// </summary>
+public class ApiCertificateStoreOptions : CertificateCreationData
+{
+    public string Url { get; set; } = string.Empty;
+
+    public int ExpirationThresholdDays { get; set; } = 30;
 }
 
 /// <summary>

@@ -195,6 +195,27 @@ internal static class AckNakEvaluator
         }
 
     /// <summary>
+    /// The group's verdict on the flat chain together with its evaluation by the view's segments, for
+    /// the segments report.
+    /// </summary>
+    public static (AckNakGroupVerdict Verdict, AckNakSegmentedEvaluation Evaluation) EvaluateSegmentedGroup(
+        AckNackView view,
+        AckNakCorrelationGroup group,
+        CycleClock clock)
+        => (EvaluateGroup(view, group, clock), AckNakSegmentEvaluator.EvaluateGroupSegments(view, group, clock.UtcNow));
+
+    /// <summary>
+    /// The status and log text the view's MaxEventsInGroup thresholds give a group of
+    /// <paramref name="eventCount"/> events: Ok with no text when no threshold is exceeded.
+    /// </summary>
+    public static (ResourceStatusCodeDto Status, string LogText) EvaluateMaxEventsInGroup(AckNackView view, long eventCount, string groupByValues)
+        {
+        var resource = new Resource { Name = string.Empty, StatusCode = ResourceStatusCodeDto.Ok, LogText = string.Empty };
+        CheckMaxEventsInGroup(eventCount, view, groupByValues, resource, out _);
+        return (resource.StatusCode, resource.LogText ?? string.Empty);
+        }
+
+    /// <summary>
     /// Checks whether a correlation group has too many events (flooding)
     /// </summary>
     /// <param name="view">The ACK/NAK view containing the configured <see cref="AckNackView.MaxEventsInGroupErrorThreshold"/>.</param>

@@ -116,39 +116,6 @@ internal static class AckNakHelper
     public static string JoinMessageTypeNames(ExpectedEvent expectedEvent, string separator) =>
         string.Join(separator, GetMessageTypeNames(expectedEvent).Where(name => !string.IsNullOrWhiteSpace(name)));
 
-    /// <summary>
-    /// Parses the comma-separated EndPointId list into int ids. Returns false if any value isn't a valid integer.
-    /// </summary>
-    public static bool TryParseEndpointIds(string? endPointId, out List<int> endpointIds)
-    {
-        endpointIds = new List<int>();
-
-        // A null or blank config returns false with an empty list.
-        if (string.IsNullOrWhiteSpace(endPointId))
-        {
-            return false;
-        }
-
-        var endpointValues = endPointId.Split(',');
-
-        foreach (var endpointValue in endpointValues)
-        {
-            // Values are trimmed before parsing, so " 1, 2" parses to [1, 2]. Any bad value,
-            // including an empty item from "1,,2", rejects the whole list.
-            if (int.TryParse(endpointValue.Trim(), out var parsedId))
-            {
-                endpointIds.Add(parsedId);
-                continue;
-            }
-
-            // The partial list is discarded, so a caller never sees a half-parsed id set.
-            endpointIds = new List<int>();
-            return false;
-        }
-
-        return endpointIds.Count > 0;
-    }
-
     /// <summary>Joins a correlation group's group-by values into the log text used for per-group error reporting.</summary>
     public static string GetGroupByValues(AckNakCorrelationGroup group) => GetGroupByValues(group.Values);
 

@@ -16,7 +16,6 @@ using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
-using Gallerel.Libraries.Model.Api.v4.FlowSearchResult.Objects;
 using System.Data;
 using System.Text.Json;
 
@@ -173,4 +172,51 @@ internal static class AckNakHelper
     /// </summary>
     public static string GetDelayThreshold(ExpectedEvent expectedEvent)
         => (expectedEvent.WarningTimeSpan < expectedEvent.ErrorTimeSpan ? expectedEvent.WarningTimeSpan : expectedEvent.ErrorTimeSpan).ToReadableString(1);
+
+    /// <summary>
+    /// Parses the comma-separated EndPointId list into int ids. Returns false if any value isn't a valid integer.
+    /// </summary>
+    public static bool TryParseEndpointIds(string? endPointId, out List<int> endpointIds)
+    {
+        endpointIds = new List<int>();
+
+        // A null or blank config returns false with an empty list.
+        if (string.IsNullOrWhiteSpace(endPointId))
+        {
+            return false;
+        }
+
+        var endpointValues = endPointId.Split(',');
+
+        foreach (var endpointValue in endpointValues)
+        {
+            // Values are trimmed before parsing, so " 1, 2" parses to [1, 2]. Any bad value,
+            // including an empty item from "1,,2", rejects the whole list.
+            if (int.TryParse(endpointValue.Trim(), out var parsedId))
+            {
+                endpointIds.Add(parsedId);
+                continue;
+            }
+
+            // The partial list is discarded, so a caller never sees a half-parsed id set.
+            endpointIds = new List<int>();
+            return false;
+        }
+
+        return endpointIds.Count > 0;
+    }
+
+    /// <summary>The smaller of two optional limits; null only when neither is configured.</summary>
+    public static int? SmallerOfConfigured(int? first, int? second)
+        => first is { } a && second is { } b ? Math.Min(a, b) : first ?? second;
+
+    /// <summary>The trimmed value, or <paramref name="fallback"/> when it is null or blank.</summary>
+    public static string TrimmedOrFallback(string? value, string fallback)
+        => string.IsNullOrWhiteSpace(value) ? fallback : value.Trim();
+
+    /// <summary>The noun as is for a count of one, otherwise with a trailing "s".</summary>
+    public static string PluralizeNoun(int count, string noun) => count == 1 ? noun : noun + "s";
+
+    /// <summary>A duration in words, for example "2 min 10 s".</summary>
+    public static string FormatDuration(TimeSpan duration) => duration.ToReadableString(1);
 }

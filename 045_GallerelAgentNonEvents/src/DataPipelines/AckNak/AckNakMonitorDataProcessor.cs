@@ -11,7 +11,6 @@ using Gallerel.Agent.NonEvents.DataPipelines.AckNak.Models;
 using Gallerel.Agent.NonEvents.DataPipelines.Abstractions;
 using Gallerel.Agent.NonEvents.Models;
 using Gallerel.Agent.NonEvents.Services;
-using Gallerel.Libraries.Agent.DataPipelines.Abstractions;
 using Gallerel.Libraries.Agent.Models;
 
 namespace Gallerel.Agent.NonEvents.DataPipelines.AckNak;

@@ -10,6 +10,7 @@
 using Gallerel.Agent.NonEvents.DataPipelines.AckNak.Models;
 using Gallerel.Agent.NonEvents.Models.Settings;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
+using Gallerel.Libraries.Model.Log;
 
 namespace Gallerel.Agent.NonEvents.DataPipelines.AckNak;
 
@@ -208,7 +209,8 @@ internal static class AckNakQueryHelper
     /// </summary>
     /// <param name="events">The log rows the queue search returned for the group, or <see langword="null"/> when it returned none.</param>
     /// <returns>One <see cref="AckNakCorrelationEvent"/> per log row; empty when <paramref name="events"/> is <see langword="null"/>.</returns>
-    public static IReadOnlyList<AckNakCorrelationEvent> ProjectEvents(IEnumerable<FlowSearchResultEvent>? events)
+    /// <param name="searchFieldNames">Search Field names by id, for the values the Log API returned without a name.</param>
+    public static IReadOnlyList<AckNakCorrelationEvent> ProjectEvents(IEnumerable<FlowSearchResultEvent>? events, IReadOnlyDictionary<int, string>? searchFieldNames = null)
     {
         // A null event set projects to an empty list, which Project turns into a group with
         // EventCount 0.
@@ -225,7 +227,11 @@ internal static class AckNakQueryHelper
             LogDateTime = e.LogDateTime,
             EndpointId = e.EndpointId,
             EndpointName = AckNakHelper.EndpointNameOf(e),
-            MessageTypeName = AckNakHelper.MessageTypeNameOf(e)
+            MessageTypeName = AckNakHelper.MessageTypeNameOf(e),
+            ProcessingState = e.ProcessingState,
+            SearchFieldValues = [.. (e.SearchFieldValues ?? []).Select(value => string.IsNullOrEmpty(value.Name) && searchFieldNames?.GetValueOrDefault(value.SearchFieldId) is { } name
+                ? new SearchFieldValue { SearchFieldValueId = value.SearchFieldValueId, SearchFieldId = value.SearchFieldId, Name = name, Value = value.Value }
+                : value)]
         })];
     }
 }

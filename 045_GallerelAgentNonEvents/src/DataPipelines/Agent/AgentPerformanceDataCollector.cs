@@ -33,7 +33,7 @@ namespace Gallerel.Agent.NonEvents.DataPipelines.Agent
         /// </summary>
         private const int MinimumIntervalSeconds = 60;
         private readonly ILogger<AgentPerformanceDataCollector> _logger;
-        private readonly Abstractions.IDurationStatisticsPipeline _durationStatistics;
+        private readonly NonEvents.Abstractions.IDurationStatisticsPipeline _durationStatistics;
         private bool _enabled;
         private int _thresholdSeconds;
         private int _globalIntervalInSeconds;
@@ -41,7 +41,7 @@ namespace Gallerel.Agent.NonEvents.DataPipelines.Agent
         public AgentPerformanceDataCollector(
             ILogger<AgentPerformanceDataCollector> logger,
             IOptions<AgentSettingsModel> settings,
-            Abstractions.IDurationStatisticsPipeline durationStatistics)
+            NonEvents.Abstractions.IDurationStatisticsPipeline durationStatistics)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _durationStatistics = durationStatistics ?? throw new ArgumentNullException(nameof(durationStatistics));

@@ -568,13 +568,13 @@ public sealed partial class NonEventMonitorDataCollector(
     }
 
     /// <summary>
-    /// Prior-state result: re-emits the resource without querying — PriorState when an evaluated
-    /// state exists, NotObserved otherwise.
+    /// Prior-state result: re-emits the resource without querying — ReusePriorState when an
+    /// evaluated state exists, None (evaluated as never observed) otherwise.
     /// </summary>
     private NonEventMonitoringUnionType BuildPriorStateResult(string application, string name, string description, string? applicationDescription, int categoryId, Guid configurationId)
     {
-        // Count stays null; Outcome is PriorState when the resource already has an evaluated state
-        // and NotObserved when it has never been evaluated.
+        // Count stays null; Outcome is ReusePriorState when the resource already has an evaluated
+        // state and None when it has never been evaluated.
         return new NonEventMonitoringUnionType
         {
             Application = application,
@@ -584,7 +584,7 @@ public sealed partial class NonEventMonitorDataCollector(
             ApplicationDescription = applicationDescription,
             CategoryId = categoryId,
             Count = null,
-            Outcome = HasEvaluatedState(configurationId) ? CollectorOutcome.PriorState : CollectorOutcome.NotObserved
+            Outcome = HasEvaluatedState(configurationId) ? CollectorOutcome.ReusePriorState : CollectorOutcome.None
         };
     }
 

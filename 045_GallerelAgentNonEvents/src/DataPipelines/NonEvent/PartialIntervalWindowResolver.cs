@@ -149,7 +149,7 @@ public static class PartialIntervalWindowResolver
     public static bool IsSlidingWindowNotWarmed(PartialInterval interval, CycleClock clock, DateTimeOffset currentFrom)
     {
         // Non-sliding shapes are never considered warming up.
-        if (interval.Type is not (PartialIntervalType.SlidingWindowInterval or
+        if (interval.Type is not (PartialIntervalType.SlidingWindow or
                                   PartialIntervalType.SlidingWindowMultipleDays))
             return false;
 
@@ -190,7 +190,7 @@ public static class PartialIntervalWindowResolver
         // an end time earlier than the start time on the end day.
         var localEnd = localStart.AddDays(dayDifference).Date + intervalEndTime;
 
-        if (interval.Type is PartialIntervalType.SlidingWindowInterval or
+        if (interval.Type is PartialIntervalType.SlidingWindow or
                              PartialIntervalType.SlidingWindowMultipleDays)
         {
             var lookback = ParseFloatingTimeSpan(interval);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Gallerel.Agent.NonEvents.DataPipelines.NonEvent;
-using Gallerel.Agent.NonEvents.Helpers.Chart;
 
 namespace Gallerel.Agent.NonEvents.Helpers.Mermaid;
 

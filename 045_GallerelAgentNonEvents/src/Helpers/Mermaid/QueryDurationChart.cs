@@ -114,7 +114,6 @@ public static partial class QueryDurationChart
             ? WideCharacterWidth
             : SupplementaryCharacterWidth;
     [GeneratedRegex("#\\d+;")]
-    [GeneratedCode("System.Text.RegularExpressions.Generator", "10.0.15.7010")]
     private static partial Regex EncodedCharacter();
     private static string Format(decimal value) =>
         value.ToString("0.###", CultureInfo.InvariantCulture);

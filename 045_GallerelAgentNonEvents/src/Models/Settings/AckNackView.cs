@@ -36,5 +36,10 @@ namespace Gallerel.Agent.NonEvents.Models.Settings
         /// </summary>
         public TimeSpan SearchTimeSpan { get; set; }
         public List<ExpectedEvent> MatchingEvents { get; set; } = [];
+
+        // Advanced segmentation: the expected events grouped into ordered segments, each of which
+        // may repeat within a correlation group.
+        public bool AdvancedSegmentation { get; set; }
+        public List<MatchingSegment> Segments { get; set; } = [];
     }
 }

@@ -43,5 +43,27 @@ namespace Gallerel.Agent.NonEvents.Models.Settings
     /// Time span after which Gallerel will generate a warning if no event has been recieved.
     /// </summary>
     public TimeSpan WarningTimeSpan { get; set; }
+
+    // How a log event is recognised as this event: by its Message Type only, also by its
+    // endpoint, or by the value of a Search Field.
+    public EventIdentificationType IdentificationType { get; set; }
+
+    public string? SearchFieldName { get; set; }
+
+    public string? ValueSought { get; set; }
+
+    // How many matching events one segment instance may hold; null leaves that side open.
+    public int? OccurrencesWarningMin { get; set; }
+
+    public int? OccurrencesWarningMax { get; set; }
+
+    public int? OccurrencesErrorMin { get; set; }
+
+    public int? OccurrencesErrorMax { get; set; }
+
+    // The single Message Type of a schema-9.0.0 file; only the settings migration reads it (by
+    // name), and it is never written back.
+    [System.Text.Json.Serialization.JsonIgnore]
+    public string? MessageType { get; set; }
   }
 }

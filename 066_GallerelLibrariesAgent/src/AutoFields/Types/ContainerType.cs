@@ -9,6 +9,8 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         accordion,
         Tabs = tab,
         Accordion = accordion,
-        NavigationTabset = tab
+        NavigationTabset = tab,
+        tabs = tab,
+        multiple = accordion
     }
 }

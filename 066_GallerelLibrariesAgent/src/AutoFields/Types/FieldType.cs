@@ -21,6 +21,8 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         Input = text,
         Number = number,
         hidden = password,
-        Password = password
+        Password = password,
+        textArea = textarea,
+        integer = number
     }
 }

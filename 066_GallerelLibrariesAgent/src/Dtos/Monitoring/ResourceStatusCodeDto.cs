@@ -58,5 +58,11 @@ public enum ResourceStatusCodeDto
     PROCESS_ERROR = ERROR,
     FAIL = ERROR,
     Failure = ERROR,
-    NOT_OK = ERROR
+    NOT_OK = ERROR,
+    GREEN = OK,
+    YELLOW = WARNING,
+    RED = ERROR,
+    Gallerel_Ok = OK,
+    Fault = ERROR,
+    Bad = ERROR
 }

@@ -1,4 +1,5 @@
 using Gallerel.Agent.NonEvents.Services;
+using Gallerel.Libraries.Model.Log;
 
 namespace Gallerel.Agent.NonEvents.DataPipelines.AckNak.Models;
 
@@ -32,4 +33,9 @@ public sealed class AckNakCorrelationEvent
     /// Gets the Message Type name from the ClaimCheck metadata, or null when the metadata carried none.
     /// </summary>
     public string? MessageTypeName { get; init; }
+
+    public ProcessingState ProcessingState { get; init; }
+
+    /// <summary>The event's Search Field values, named.</summary>
+    public IReadOnlyList<SearchFieldValue> SearchFieldValues { get; init; } = [];
 }

@@ -74,4 +74,10 @@ public class NonEventMonitoringUnionType : MonitoringResultBase
     /// End of the evaluation window in UTC.
     /// </summary>
     public DateTimeOffset WindowEndUtc { get; set; }
+
+    /// <summary>
+    /// The instant of the collection cycle that counted; the lower bounds apply once it has reached
+    /// <see cref="WindowEndUtc"/>.
+    /// </summary>
+    public DateTimeOffset CycleUtc { get; set; }
 }

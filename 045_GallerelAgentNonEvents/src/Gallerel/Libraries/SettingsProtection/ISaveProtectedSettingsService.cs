@@ -20,6 +20,12 @@ public interface ISaveProtectedSettingsService
     /// <param name="settingsRoot"></param>
     Task SaveAsync(SettingsRoot settingsRoot);
 
+    /// <summary>
+    /// The persisted settings document when this service keeps it somewhere else than the
+    /// settings file; null when the settings file itself is the persisted copy.
+    /// </summary>
+    Task<string?> ReadPersistedAsync();
+
     #region Single save operations
 
     /// <summary>

@@ -31,6 +31,11 @@ namespace Gallerel.Libraries.SettingsProtection
         protected abstract Task PersistAsync(string protectedSettings);
 
         /// <summary>
+        /// The settings file is the persisted copy, which the caller reads itself.
+        /// </summary>
+        public virtual Task<string?> ReadPersistedAsync() => Task.FromResult<string?>(null);
+
+        /// <summary>
         /// Returns the provided <see cref="SecretManagementModel"/> unchanged; it holds no fields that are encrypted.
         /// </summary>
         /// <param name="secretManagementModel">The secret management settings.</param>
