@@ -23,8 +23,6 @@ namespace Gallerel.Libraries.Model.Log
         Error = Failed,
         Completed = Processed,
         OkWithWarning = CompletedWithWarnings,
-        Reindex = Reindexing,
-        Pending = Reindexing,
-        Unset = Unprocessed
+        Reindex = Reindexing
     }
 }

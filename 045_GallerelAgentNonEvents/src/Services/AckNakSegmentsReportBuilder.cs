@@ -69,7 +69,7 @@ internal static class AckNakSegmentsReportBuilder
     /// evaluation window and fresh, necessarily healthy enough to be cached. The classification is still computed — just not the
     /// evaluation, which is the expensive part and whose result the cache retains.
     /// </summary>
-    public static SegmentedGroupClass CachedHealthyClass() => new() { Status = ResourceStatusCodeDto.GREEN, Ok = true };
+    public static SegmentedGroupClass CachedHealthyClass() => new() { Status = ResourceStatusCodeDto.OK, Ok = true };
 
     /// <summary>
     /// Creates the report filters, with a <paramref name="filter"/> active.
@@ -334,10 +334,10 @@ internal static class AckNakSegmentsReportBuilder
     /// </summary>
     private static (string StatusIcon, string StatusWord, string StatusText) DescribeGroupStatus(SegmentedGroupClass classification, AckNakSegmentedEvaluation evaluation, CycleClock clock)
     {
-        if (classification.Status != ResourceStatusCodeDto.GREEN)
+        if (classification.Status != ResourceStatusCodeDto.OK)
         {
             // Every non-green status other than RED is worded "Warning".
-            return (StatusIcon(classification.Status), classification.Status == ResourceStatusCodeDto.RED ? "Error" : "Warning", classification.Text);
+            return (StatusIcon(classification.Status), classification.Status == ResourceStatusCodeDto.ERROR ? "Error" : "Warning", classification.Text);
         }
 
         // Checked before any deadline, so a group skipped this way never shows a next deadline.
@@ -400,7 +400,7 @@ internal static class AckNakSegmentsReportBuilder
 
         // A non-green segment with no verdict text falls through to the waiting or count text,
         // while its icon still shows the non-green status.
-        if (segment.Status != ResourceStatusCodeDto.GREEN && !string.IsNullOrEmpty(verdictText))
+        if (segment.Status != ResourceStatusCodeDto.OK && !string.IsNullOrEmpty(verdictText))
         {
             statusText = $"{countText} — {verdictText}";
         }
@@ -415,7 +415,7 @@ internal static class AckNakSegmentsReportBuilder
 
         // The hourglass appears only for a green segment with something waiting. A non-green
         // segment shows its status icon even while it also waits.
-        string statusIcon = segment.Status == ResourceStatusCodeDto.GREEN && nextDeadline is not null
+        string statusIcon = segment.Status == ResourceStatusCodeDto.OK && nextDeadline is not null
             ? IconWaiting
             : StatusIcon(segment.Status);
 
@@ -481,11 +481,11 @@ internal static class AckNakSegmentsReportBuilder
             {
                 if (definition.InstancesErrorMax is { } errorMax && instance.Number > errorMax)
                 {
-                    yield return (instance, new SegmentFinding(ResourceStatusCodeDto.RED, SegmentFindingKind.TooManyInstances, AckNakSegmentEvaluator.TooManySegmentsText(segment.Name, "Error", errorMax)));
+                    yield return (instance, new SegmentFinding(ResourceStatusCodeDto.ERROR, SegmentFindingKind.TooManyInstances, AckNakSegmentEvaluator.TooManySegmentsText(segment.Name, "Error", errorMax)));
                 }
                 else if (definition.InstancesWarningMax is { } warningMax && instance.Number > warningMax)
                 {
-                    yield return (instance, new SegmentFinding(ResourceStatusCodeDto.YELLOW, SegmentFindingKind.TooManyInstances, AckNakSegmentEvaluator.TooManySegmentsText(segment.Name, "Warning", warningMax)));
+                    yield return (instance, new SegmentFinding(ResourceStatusCodeDto.WARNING, SegmentFindingKind.TooManyInstances, AckNakSegmentEvaluator.TooManySegmentsText(segment.Name, "Warning", warningMax)));
                 }
             }
         }
@@ -517,7 +517,7 @@ internal static class AckNakSegmentsReportBuilder
             Heading = $"Segment instance #{instance.Number}",
             Opened = FormatOffset(instance.Opened),
             OpenedUTC = FormatUtc(instance.Opened),
-            StatusIcon = ownStatus == ResourceStatusCodeDto.GREEN && nextDeadline is not null ? IconWaiting : StatusIcon(ownStatus),
+            StatusIcon = ownStatus == ResourceStatusCodeDto.OK && nextDeadline is not null ? IconWaiting : StatusIcon(ownStatus),
             StatusText = shown.Count > 0
                 ? string.Join(" ", shown.Select(finding => finding.Text))
                 : nextDeadline is not null
@@ -537,9 +537,9 @@ internal static class AckNakSegmentsReportBuilder
     {
         int matchedCount = definition.Matched.Count;
         SegmentFinding? nextDeadline = definition.Waiting.OrderBy(finding => finding.Deadline).FirstOrDefault();
-        string ownIcon = definition.Status == ResourceStatusCodeDto.GREEN && nextDeadline is not null ? IconWaiting : StatusIcon(definition.Status);
+        string ownIcon = definition.Status == ResourceStatusCodeDto.OK && nextDeadline is not null ? IconWaiting : StatusIcon(definition.Status);
         ResourceStatusCodeDto effectiveStatus = SegmentOutcome.Worst([definition.Status, .. marks.Select(finding => finding.Status)]);
-        string icon = marks.Count > 0 && effectiveStatus != ResourceStatusCodeDto.GREEN ? StatusIcon(effectiveStatus) : ownIcon;
+        string icon = marks.Count > 0 && effectiveStatus != ResourceStatusCodeDto.OK ? StatusIcon(effectiveStatus) : ownIcon;
         string markText = string.Join(" ", marks.Select(finding => finding.Text));
         string verdict;
 
@@ -649,7 +649,7 @@ internal static class AckNakSegmentsReportBuilder
                 row.MatchedTo = $"{outcome.Segment.Name} · segment instance #{outcome.Instance.Number} · {AckNakSegmentEvaluator.EventIdentification(outcome.Definition.Definition)}";
                 // The hourglass shows when the definition is green but still waiting; otherwise
                 // the row shows its status icon.
-                row.StatusIcon = outcome.Definition.Status == ResourceStatusCodeDto.GREEN && outcome.Definition.Waiting.Count > 0
+                row.StatusIcon = outcome.Definition.Status == ResourceStatusCodeDto.OK && outcome.Definition.Waiting.Count > 0
                     ? IconWaiting
                     : StatusIcon(outcome.Definition.Status);
                 // Default note: how the event joined its instance. It is replaced below for an
@@ -943,8 +943,8 @@ internal static class AckNakSegmentsReportBuilder
     /// <summary>Maps a resource status to the icon the report renders it with.</summary>
     private static string StatusIcon(ResourceStatusCodeDto status) => status switch
     {
-        ResourceStatusCodeDto.RED => IconError,
-        ResourceStatusCodeDto.YELLOW => IconWarning,
+        ResourceStatusCodeDto.ERROR => IconError,
+        ResourceStatusCodeDto.WARNING => IconWarning,
         _ => IconOk,
     };
 

@@ -585,7 +585,7 @@ public static class NonEventDiagnosticsBuilder
     /// <summary>The status icon for an evaluation, shared by the page and the export.</summary>
     public static string EvaluationIcon(ResourceStatusCodeDto status) => status switch
     {
-        ResourceStatusCodeDto.Bad => "far fa-fw fa-times-circle text-danger",
+        ResourceStatusCodeDto.ERROR => "far fa-fw fa-times-circle text-danger",
         ResourceStatusCodeDto.Warning => "far fa-fw fa-triangle-exclamation text-warning",
         ResourceStatusCodeDto.Unavailable => "far fa-fw fa-circle-question text-secondary",
         _ => "far fa-fw fa-circle-check text-success"

@@ -66,7 +66,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
         };
 
         //Root - Tab control
-        var tabs = new SchemaContainersWithTestId(ContainerType.tabs, TestIdPrefix + "tabs-root");
+        var tabs = new SchemaContainersWithTestId(ContainerType.tab, TestIdPrefix + "tabs-root");
 
         // Non-Event views
         tabs.AddSchemaInContainer("tabNonEventViews",
@@ -102,7 +102,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
     /// <returns></returns>
     private List<ISchema> GetGlobalSettings()
     {
-        var settingsTabs = new SchemaContainersWithTestId(ContainerType.tabs, TestIdPrefix + "tabs-root");
+        var settingsTabs = new SchemaContainersWithTestId(ContainerType.tab, TestIdPrefix + "tabs-root");
 
         // Log API monitoring
         settingsTabs.AddSchemaInContainer("tabLogApiMonitoring", LogApiMonitoringTabLabel, GetLogApiMonitoringFields());
@@ -134,7 +134,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                         attr: new AttributeRequired() { Required = true },
                         msgs: new MessageRequired() { Required = "Please select a default certificate store" });
 
-        var schemaWindowsCertificateStoreFields = new SchemaContainersWithTestId(ContainerType.tabs, TestIdPrefix + "tabs-root");
+        var schemaWindowsCertificateStoreFields = new SchemaContainersWithTestId(ContainerType.tab, TestIdPrefix + "tabs-root");
 
         schemaWindowsCertificateStoreFields.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
 
@@ -516,8 +516,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
         /// </summary>
         private static List<ISchema> RepeatNonEventViewsSchema()
         {
-            var containerRoot = new SchemaContainers(ContainerType.tabs);
-            var accordionNonEventsView = new SchemaContainers(ContainerType.multiple);
+            var containerRoot = new SchemaContainers(ContainerType.tab);
+            var accordionNonEventsView = new SchemaContainers(ContainerType.accordion);
 
             containerRoot.AddSchemaInContainer("NonEventsBasicConfigTab",
                 "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic",
@@ -706,7 +706,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                     new MessageRequired { Required = "Name is required" }),
                 new SchemaInputAttrMsgs(
                     property: $"{nameof(NonEventView.Description)}",
-                    fieldType: FieldType.textArea,
+                    fieldType: FieldType.textarea,
                     label: "Description",
                     description: "Describe this Non-Event configuration",
                     attr: new AttributeRequired() { Required = false },
@@ -854,7 +854,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
             // e.g. "4" for MultipleDays per the StaticValues comments.
             var selectValue = $"{(int)type}";
 
-            var containerAccordionDaysOfWeek = new SchemaContainers(ContainerType.multiple);
+            var containerAccordionDaysOfWeek = new SchemaContainers(ContainerType.accordion);
 
             List<ISchema> schemaDaysOfWeek =
             [
@@ -931,7 +931,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
             // Only ScheduleType.MultipleDays is passed in, so this accordion shows only for that
             // schedule type.
             var selectValue = $"{(int)type}";
-            var container = new SchemaContainers(ContainerType.multiple);
+            var container = new SchemaContainers(ContainerType.accordion);
 
             List<ISchema> schemaDaysOfWeek =
             [
@@ -1007,7 +1007,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
 
         private static List<ISchema> RepeatPartialIntervalsSchema()
         {
-            var repeatSchema = new SchemaContainers(ContainerType.multiple);
+            var repeatSchema = new SchemaContainers(ContainerType.accordion);
 
             var schema = new List<ISchema>
             {
@@ -1026,7 +1026,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                     description: "When set, the monitoring is disabled for events older than the clear date. Users can update this field by using a 'Clear the alert' Remote Action."),
             };
 
-            var tabs = new SchemaContainers(ContainerType.tabs);
+            var tabs = new SchemaContainers(ContainerType.tab);
 
             tabs.AddSchemaInContainer(
                 "tabDaysPartialConfig",
@@ -1085,7 +1085,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
 
                     new SchemaInput(
                         property: nameof(MonthlyInterval.Description),
-                        fieldType: FieldType.textArea,
+                        fieldType: FieldType.textarea,
                         label: "Description",
                         description: "Description for this Monthly interval configuration"),
 
@@ -1149,10 +1149,10 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
 
         private static List<ISchema> RepeatMonthlyIntervalsSchema()
         {
-            var repeatSchema = new SchemaContainers(ContainerType.multiple);
+            var repeatSchema = new SchemaContainers(ContainerType.accordion);
             var schema = new List<ISchema>();
 
-            var tabs = new SchemaContainers(ContainerType.tabs);
+            var tabs = new SchemaContainers(ContainerType.tab);
 
             tabs.AddSchemaInContainer(
                 "tabDaysMonthlyIntervalConfig",
@@ -1227,7 +1227,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
 
         private static List<ISchema> RepeatMatchingEventSchema()
         {
-            var repeatSchema = new SchemaContainers(ContainerType.multiple);
+            var repeatSchema = new SchemaContainers(ContainerType.accordion);
 
             repeatSchema.AddSchemaInContainer("accordionMatchingEvent",
                 MatchingEventAccordionName(),
@@ -1385,8 +1385,8 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
         /// </summary>
         private static List<ISchema> RepeatAckNackViewsSchema()
         {
-            var containerRoot = new SchemaContainers(ContainerType.tabs);
-            var containerMultipleAckNakView = new SchemaContainers(ContainerType.multiple);
+            var containerRoot = new SchemaContainers(ContainerType.tab);
+            var containerMultipleAckNakView = new SchemaContainers(ContainerType.accordion);
 
             var schemaMatchingEvent = new SchemaRepeat(
                 propertyRepeatInTs: "MatchingEvents",
@@ -1484,7 +1484,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
             [
                 new SchemaInputAttrMsgs(
                     property: $"{nameof(AckNackView.SearchMaxNumberOfGroups)}",
-                    fieldType: FieldType.integer,
+                    fieldType: FieldType.number,
                     label: "Maximum number of groups to evaluate",
                     description: "The maximum number of groups to evaluate. Higher values may impact performance and may waste valuable resources",
                     attr: new AttributeRequiredMaxMin() { Required = true, Max = int.MaxValue, Min = 1 },
@@ -1515,7 +1515,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                     new MessageRequired { Required = "Name is required" }),
                 new SchemaInputAttrMsgs(
                     property: "Description",
-                    fieldType: FieldType.textArea,
+                    fieldType: FieldType.textarea,
                     label: "Description",
                     description: "Describe this ACK/NAK configuration",
                     attr: new AttributeRequired() { Required = false },
@@ -1650,7 +1650,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
 
         private static List<ISchema> RepeatSchedulesSchema(string propertyName)
         {
-            var repeatSchema = new SchemaContainers(ContainerType.multiple);
+            var repeatSchema = new SchemaContainers(ContainerType.accordion);
 
             var schemaSchedulingIntervals = new List<ISchema>
             {

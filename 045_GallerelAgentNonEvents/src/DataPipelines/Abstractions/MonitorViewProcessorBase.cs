@@ -227,7 +227,7 @@ public abstract class MonitorViewProcessorBase<TResult> : IMonitorProcessor<Moni
             // exception. No API message is passed on this path.
             _logger.LogError(exception, "Failed to evaluate {DisplayName} {Resource}", DisplayName, resource.Name);
 
-            resource.StatusCode = ResourceStatusCodeDto.Fault;
+            resource.StatusCode = ResourceStatusCodeDto.ERROR;
             resource.LogText = EvaluationErrorLogText(EvaluationErrorText.ReasonOf(exception));
         }
 
@@ -263,7 +263,7 @@ public abstract class MonitorViewProcessorBase<TResult> : IMonitorProcessor<Moni
         switch (data.Outcome)
         {
             case CollectorOutcome.EvaluationError:
-                resource.StatusCode = ResourceStatusCodeDto.Fault;
+                resource.StatusCode = ResourceStatusCodeDto.ERROR;
                 // The collector's typed reason and its verbatim API message are passed through
                 // unchanged and composed with the lead-in and the trailer.
                 resource.LogText = EvaluationErrorLogText(data.EvaluationErrorReason, data.EvaluationErrorLogApiMessage);
@@ -275,7 +275,7 @@ public abstract class MonitorViewProcessorBase<TResult> : IMonitorProcessor<Moni
                 return true;
 
             case CollectorOutcome.InvalidSettingsSuppressed:
-                resource.StatusCode = ResourceStatusCodeDto.Fault;
+                resource.StatusCode = ResourceStatusCodeDto.ERROR;
                 resource.LogText = InvalidSettingsSuppressedLogText;
                 return true;
 

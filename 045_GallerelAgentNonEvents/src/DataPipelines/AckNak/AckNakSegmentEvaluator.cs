@@ -165,12 +165,12 @@ internal static class AckNakSegmentEvaluator
         {
             Events = events,
             MaximumEvents = maximumEvents,
-            HoldsReindexingEvent = searchFieldNames.Count > 0 && events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Pending),
+            HoldsReindexingEvent = searchFieldNames.Count > 0 && events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Reindexing),
 
             // A Pending event whose search fields cannot be read waits for reindexing whatever the
             // rest of the group holds.
-            SkippedForValuelessReindexingEvent = searchFieldNames.Count > 0 && events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Pending && logEvent.SearchFieldValues.Count == 0),
-            HoldsUnprocessedEvent = searchFieldNames.Count > 0 && !events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Pending) && events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Unset)
+            SkippedForValuelessReindexingEvent = searchFieldNames.Count > 0 && events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Reindexing && logEvent.SearchFieldValues.Count == 0),
+            HoldsUnprocessedEvent = searchFieldNames.Count > 0 && !events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Reindexing) && events.Any(logEvent => logEvent.ProcessingState == ProcessingState.Unprocessed)
         };
 
         // Pending starts from the event states. AddFindingOnceDeadlinePassed can switch it on

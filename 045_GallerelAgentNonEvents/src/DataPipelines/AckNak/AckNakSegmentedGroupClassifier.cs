@@ -30,7 +30,7 @@ internal static class AckNakSegmentedGroupClassifier
 		// Taken only for a failing date-ignored group that is inside the monitored set and not
 		// wholly before the Clear Time. The result carries the verdict's status and text flagged
 		// TooMany, with no Items and no Exclusion text.
-		if (verdict.Outcome == AckNakGroupOutcome.IgnoredByDate && verdict.StatusCode != ResourceStatusCodeDto.Gallerel_Ok && !beyondMonitoredGroups && !PredatesClearTime(view, group.LastLogDateTime))
+		if (verdict.Outcome == AckNakGroupOutcome.IgnoredByDate && verdict.StatusCode != ResourceStatusCodeDto.OK && !beyondMonitoredGroups && !PredatesClearTime(view, group.LastLogDateTime))
 		{
 			return new SegmentedGroupClass
 			{
@@ -61,9 +61,9 @@ internal static class AckNakSegmentedGroupClassifier
 			Text = logText,
 			Missing = evaluation.Findings.Any(finding => finding.Kind is SegmentFindingKind.TooFewInstances or SegmentFindingKind.Missing or SegmentFindingKind.TooFewOccurrences),
 			Late = evaluation.Findings.Any(finding => finding.Kind is SegmentFindingKind.LateStart or SegmentFindingKind.Late),
-			TooMany = groupLimit != ResourceStatusCodeDto.Gallerel_Ok || evaluation.Findings.Any(finding => finding.Kind is SegmentFindingKind.TooManyEvents or SegmentFindingKind.TooManyInstances or SegmentFindingKind.TooManyOccurrences),
-			Waiting = status == ResourceStatusCodeDto.Gallerel_Ok && evaluation.Pending,
-			Ok = status == ResourceStatusCodeDto.Gallerel_Ok && !evaluation.Pending,
+			TooMany = groupLimit != ResourceStatusCodeDto.OK || evaluation.Findings.Any(finding => finding.Kind is SegmentFindingKind.TooManyEvents or SegmentFindingKind.TooManyInstances or SegmentFindingKind.TooManyOccurrences),
+			Waiting = status == ResourceStatusCodeDto.OK && evaluation.Pending,
+			Ok = status == ResourceStatusCodeDto.OK && !evaluation.Pending,
 			Exclusion = DescribeExclusion(view, group, verdict, evaluation, clock, beyondMonitoredGroups, out var reason),
 			ExclusionReason = reason,
 			Items = CreateItems(evaluation),

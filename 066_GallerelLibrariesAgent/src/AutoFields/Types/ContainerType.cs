@@ -9,8 +9,6 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         accordion,
         Tabs = tab,
         Accordion = accordion,
-        NavigationTabset = tab,
-        tabs = tab,
-        multiple = accordion
+        NavigationTabset = tab
     }
 }

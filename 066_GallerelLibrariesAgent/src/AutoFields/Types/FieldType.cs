@@ -21,8 +21,6 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         Input = text,
         Number = number,
         hidden = password,
-        Password = password,
-        textArea = textarea,
-        integer = number
+        Password = password
     }
 }

@@ -58,11 +58,5 @@ public enum ResourceStatusCodeDto
     PROCESS_ERROR = ERROR,
     FAIL = ERROR,
     Failure = ERROR,
-    NOT_OK = ERROR,
-    GREEN = OK,
-    YELLOW = WARNING,
-    RED = ERROR,
-    Gallerel_Ok = OK,
-    Fault = ERROR,
-    Bad = ERROR
+    NOT_OK = ERROR
 }
