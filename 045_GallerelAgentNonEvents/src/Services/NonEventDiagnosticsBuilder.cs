@@ -106,7 +106,7 @@ public static class NonEventDiagnosticsBuilder
         // Only these two gates let blocks be counted; under any other gate every block gets the
         // "Not evaluated" verdict from Classify, and the tick adjustment at the span's End below
         // is skipped.
-        var evaluates = plan.Gate == NonEventWindowGate.None || plan.Gate == NonEventWindowGate.ScheduleSkipped;
+        var evaluates = plan.Gate == NonEventWindowGate.Evaluate || plan.Gate == NonEventWindowGate.ScheduleSkipped;
 
         // Both bounds are nullable: a plan whose gate finds no window may carry neither, and then
         // no Start or End marker is added.
@@ -585,7 +585,7 @@ public static class NonEventDiagnosticsBuilder
     /// <summary>The status icon for an evaluation, shared by the page and the export.</summary>
     public static string EvaluationIcon(ResourceStatusCodeDto status) => status switch
     {
-        ResourceStatusCodeDto.Bad => "far fa-fw fa-times-circle text-danger",
+        ResourceStatusCodeDto.ERROR => "far fa-fw fa-times-circle text-danger",
         ResourceStatusCodeDto.Warning => "far fa-fw fa-triangle-exclamation text-warning",
         ResourceStatusCodeDto.Unavailable => "far fa-fw fa-circle-question text-secondary",
         _ => "far fa-fw fa-circle-check text-success"
