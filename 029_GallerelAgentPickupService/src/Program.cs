@@ -1,9 +1,9 @@
 using Microsoft.Extensions.Configuration;
 
 using Gallerel.Agent.PickupService.Extensions;
-using Gallerel.Agent.PickupService.ServiceDefaults;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Extensions;
+using Gallerel.Libraries.Agent.Services;
 using Gallerel.Libraries.SecretManagement.Extensions;
 using Gallerel.Libraries.SettingsProtection;
 

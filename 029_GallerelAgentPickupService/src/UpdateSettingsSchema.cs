@@ -9,6 +9,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
+using Gallerel.Libraries.Agent.Settings;
 using Gallerel.Libraries.SettingsProtection;
 
 namespace Gallerel.Agent.PickupService;
@@ -52,7 +53,7 @@ public static class UpdateSettingsSchema
         }
 
         var settingsRaw = await File.ReadAllTextAsync(filePath);
-        var settingsRoot = System.Text.Json.JsonSerializer.Deserialize<SettingsRoot>(settingsRaw) ?? throw new ArgumentNullException(nameof(settingsRoot), $"Deserialization of settings file '{filePath}' returned null.");
+        var settingsRoot = System.Text.Json.JsonSerializer.Deserialize<SettingsRoot>(settingsRaw) ?? throw new ArgumentNullException("settingsRoot", $"Deserialization of settings file '{filePath}' returned null.");
 
         // Keep the original file string, it is needed for easier migration of the settings file to the new schema version.
         var rawFile = Newtonsoft.Json.Linq.JObject.Parse(settingsRaw);

@@ -65,6 +65,7 @@ namespace Apache.NMS.ActiveMQ.Commands
         public IDestination NMSReplyTo { get; set; }
         public string NMSType { get; set; }
         public IPrimitiveMap Properties { get; } = new PrimitiveMap();
+        public TimeSpan NMSTimeToLive { get; set; }
 
         /// <summary>An advisory's content (a DestinationInfo); null for other messages.</summary>
         public object DataStructure { get; set; }
@@ -125,7 +126,7 @@ namespace Apache.NMS.ActiveMQ.Commands
         public string Text { get; set; }
     }
 
-    public class ActiveMQBytesMessage : ActiveMQMessage { }
+    public class ActiveMQBytesMessage : ActiveMQMessage, IBytesMessage { }
 
     public class ActiveMQMapMessage : ActiveMQMessage { }
 

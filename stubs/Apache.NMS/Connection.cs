@@ -307,6 +307,17 @@ namespace Apache.NMS.ActiveMQ
 
         public ITextMessage CreateTextMessage(string text) => new ActiveMQTextMessage { Text = text };
 
+        public Task<IQueue> GetQueueAsync(string name) => Task.FromResult(GetQueue(name));
+
+        public Task<ITextMessage> CreateTextMessageAsync() => Task.FromResult<ITextMessage>(new ActiveMQTextMessage());
+
+        public Task<ITextMessage> CreateTextMessageAsync(string text) => Task.FromResult(CreateTextMessage(text));
+
+        public Task<IBytesMessage> CreateBytesMessageAsync(byte[] body) => Task.FromResult<IBytesMessage>(new ActiveMQBytesMessage { Content = body });
+
+        /// <summary>No caller recovers an ActiveMQ session; over STOMP an unacknowledged message returns to the queue when its subscription closes.</summary>
+        public Task RecoverAsync() => throw new NotSupportedException("Session recovery is not available over STOMP");
+
         internal MessageConsumer Subscribe(IDestination destination, string selector, bool browser)
         {
             var consumer = _connection.Subscribe(this, destination, selector, browser);

@@ -53,6 +53,12 @@ namespace Apache.NMS
         IQueueBrowser CreateBrowser(IQueue queue);
         Task<IQueueBrowser> CreateBrowserAsync(IQueue queue);
         ITextMessage CreateTextMessage(string text);
+        Task<IQueue> GetQueueAsync(string name);
+        Task<ITextMessage> CreateTextMessageAsync();
+        Task<ITextMessage> CreateTextMessageAsync(string text);
+        Task<IBytesMessage> CreateBytesMessageAsync(byte[] body);
+        /// <summary>Hands every message delivered and not yet acknowledged back to the broker for redelivery.</summary>
+        Task RecoverAsync();
         void Close();
     }
 
@@ -98,7 +104,13 @@ namespace Apache.NMS
         IDestination NMSReplyTo { get; set; }
         string NMSType { get; set; }
         IPrimitiveMap Properties { get; }
+        TimeSpan NMSTimeToLive { get; set; }
         Task AcknowledgeAsync();
+    }
+
+    public interface IBytesMessage : IMessage
+    {
+        byte[] Content { get; set; }
     }
 
     public interface ITextMessage : IMessage

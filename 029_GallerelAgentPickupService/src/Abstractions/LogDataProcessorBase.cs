@@ -43,6 +43,12 @@ public abstract class LogDataProcessorBase<TConfiguration> : IBatchProcessor<Log
     protected abstract Dictionary<Guid, TConfiguration> GetConfigurationDictionary(Settings.Logging loggingConfiguration);
     protected abstract Task<string> ExtractPayloadAsync(LogUnionType message, CancellationToken cancellationToken);
 
+    /// <summary>
+    /// True when the receipts of a sent batch are still acknowledged or failed after the stop of
+    /// message handling has been requested, so no message sent to the Log API stays unsettled.
+    /// </summary>
+    protected virtual bool SettlesAfterStopRequested => false;
+
     protected LogDataProcessorBase(Microsoft.Extensions.Logging.ILogger logger,
         IOptionsMonitor<AgentSettingsModel> agentSettingsModelOptionsMonitor,
         ILogDatabaseService logDatabaseService,
@@ -187,7 +193,7 @@ public abstract class LogDataProcessorBase<TConfiguration> : IBatchProcessor<Log
                     var receiptEventNumbers = receipts.Select(receipt => receipt.EventNumber).ToHashSet();
 
                     // Parallel Ack/Err handling
-                    await Parallel.ForEachAsync(receipts, new ParallelOptions { MaxDegreeOfParallelism = MaxParallelism, CancellationToken = cancellationToken }, async (receipt, innerCt) => {
+                    await Parallel.ForEachAsync(receipts, new ParallelOptions { MaxDegreeOfParallelism = MaxParallelism, CancellationToken = SettlesAfterStopRequested ? CancellationToken.None : cancellationToken }, async (receipt, innerCt) => {
                         // A receipt whose EventNumber was not sent is only logged; no message is
                         // acknowledged or failed for it.
                         if (!map.TryGetValue(receipt.EventNumber, out LogUnionType? original)) {
@@ -198,7 +204,7 @@ public abstract class LogDataProcessorBase<TConfiguration> : IBatchProcessor<Log
                         }
 
                         try {
-                            if (receipt.Status == LogReceiptStatusDto.Success) {
+                            if (receipt.Status == LogReceiptStatusDto.Ok) {
                                 await HandleAck(original, innerCt).ConfigureAwait(false);
                                 return;
                             }

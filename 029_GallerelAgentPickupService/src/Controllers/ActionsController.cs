@@ -228,7 +228,7 @@ public class ActionsController : ActionsControllerGenerated
 	/// turned into spaces.
 	/// </summary>
 	private static string UrlEncodedToString(string encodedString) =>
-		string.IsNullOrEmpty(encodedString) ? string.Empty : Url.Decode(encodedString, false);
+		string.IsNullOrEmpty(encodedString) ? string.Empty : Flurl.Url.Decode(encodedString, false);
 
 	/// <summary>
 	/// Validate Ai Diagnostics configuration

@@ -1,4 +1,5 @@
 using Gallerel.Agent.PickupService.Abstractions;
+using Gallerel.Agent.PickupService.Agents.Amqp.Models;
 using Gallerel.Agent.PickupService.DataPipelines.ActiveMq.Logging.Models;
 using Gallerel.Agent.PickupService.DataPipelines.AnypointMq.Logging.Models;
 using Gallerel.Agent.PickupService.DataPipelines.BlobContainers.Logging.Models;

@@ -263,7 +263,7 @@ public static class GlobalExtensions
             receipts.Add(new LogReceiptDto
             {
                 EventNumber = logEvent.EventNumber,
-                Status = LogReceiptStatusDto.Failed,
+                Status = LogReceiptStatusDto.Error,
                 ErrorMessage = errorMessage
             });
         }

@@ -1,3 +1,4 @@
+using Gallerel.Libraries.Agent.Abstractions;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Logging;
 using Gallerel.Agent.PickupService.Models;

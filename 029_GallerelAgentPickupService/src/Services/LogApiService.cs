@@ -1,3 +1,4 @@
+using Gallerel.Libraries.Agent.Abstractions;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -209,7 +210,7 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
             }
 
             // Optional: Log summary of operation acknowledgments
-            var succeededCount = receipts.Count(r => r.Status == LogReceiptStatusDto.OK);
+            var succeededCount = receipts.Count(r => r.Status == LogReceiptStatusDto.Ok);
             // Every status other than OK counts as failed.
             var failedCount = receipts.Count - succeededCount;
 

@@ -24,19 +24,19 @@ public class RemoteConfigBuilders
         // on the defaults named in the help text.
         return
         [
-            new SchemaInputAttrMsgsWithTestId("Folder", FieldType.TextBox, "Folder Path",
+            new SchemaInputAttrMsgsWithTestId("Folder", FieldType.text, "Folder Path",
                 "Path to monitor.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Folder is required" },
                 TestIdPrefix + "input-folders-folder"),
 
-            new SchemaInputAttrMsgsWithTestId("BackoutFolder", FieldType.TextBox, "Backout Folder",
+            new SchemaInputAttrMsgsWithTestId("BackoutFolder", FieldType.text, "Backout Folder",
                 "Specifies the backout folder where the Pickup Service automatically moves failed or invalid messages for further review and troubleshooting.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "BackoutFolder is required" },
                 TestIdPrefix + "input-folders-backoutfolder"),
 
-            new SchemaInputAttrMsgsWithTestId("Filter", FieldType.TextBox, "Filter",
+            new SchemaInputAttrMsgsWithTestId("Filter", FieldType.text, "Filter",
                 "File pattern to include (e.g. *.txt, *.log). Leave empty for all files.",
                 new AttributeRequired { Required = false },
                 new MessageRequired(),
@@ -50,13 +50,13 @@ public class RemoteConfigBuilders
                 "When checked, include child folders.",
                 TestIdPrefix + "checkbox-folders-includechildfolders"),
 
-            new SchemaInputAttrMsgsWithTestId("LargeFileThresholdMegabytes", FieldType.NumericBox, "Large File Threshold (MB)",
+            new SchemaInputAttrMsgsWithTestId("LargeFileThresholdMegabytes", FieldType.number, "Large File Threshold (MB)",
                 "Files at or above this size (in MB) are treated as large and only processed after the quiet period has passed without modification. Default 1 MB.",
                 new AttributeRequiredMaxMin { Min = 1, Max = 10240, Required = true },
                 new MessageRequired { Required = "Large File Threshold is required" },
                 TestIdPrefix + "input-folders-largefilethresholdmegabytes"),
 
-            new SchemaInputAttrMsgsWithTestId("LargeFileQuietPeriodSeconds", FieldType.NumericBox, "Large File Quiet Period (seconds)",
+            new SchemaInputAttrMsgsWithTestId("LargeFileQuietPeriodSeconds", FieldType.number, "Large File Quiet Period (seconds)",
                 "Large files must be unmodified for this many seconds before processing, ensuring the writer has finished. Default 5 seconds.",
                 new AttributeRequiredMaxMin { Min = 1, Max = 3600, Required = true },
                 new MessageRequired { Required = "Large File Quiet Period is required" },
@@ -86,13 +86,13 @@ public class RemoteConfigBuilders
                 new MessageRequired { Required = "Broker URI is required" },
                 TestIdPrefix + "input-activemqs-connectionstring"),
 
-            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.TextBox, "Queue",
+            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.text, "Queue",
                 "ActiveMQ queue name to fetch messages.",
                 new AttributeRequired { Required = true },
                 new MessageRequired(),
                 TestIdPrefix + "input-activemqs-queue"),
 
-            new SchemaInputAttrMsgsWithTestId("DeadLetterQueue", FieldType.TextBox, "Dead Letter Queue",
+            new SchemaInputAttrMsgsWithTestId("DeadLetterQueue", FieldType.text, "Dead Letter Queue",
                 "Specifies the dead letter queue (DLQ) where the Pickup Service automatically moves failed or invalid messages for further review and troubleshooting.",
                 new AttributeRequired { Required = true },
                 new MessageRequired(),
@@ -109,19 +109,19 @@ public class RemoteConfigBuilders
         // Here the dead letter queue carries its own required message, alongside the URI.
         return
         [
-            new SchemaInputAttrMsgsWithTestId("ConnectionString", FieldType.TextBox, "Broker URI",
+            new SchemaInputAttrMsgsWithTestId("ConnectionString", FieldType.text, "Broker URI",
                 "URI used to connect to your AMQP broker. Supports plain and failover connections for high availability setups.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Broker URI is required" },
                 TestIdPrefix + "input-amqps-connectionstring"),
 
-            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.TextBox, "Queue",
+            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.text, "Queue",
                 "AMQP queue name to fetch messages.",
                 new AttributeRequired { Required = true },
                 new MessageRequired(),
                 TestIdPrefix + "input-amqps-queue"),
 
-            new SchemaInputAttrMsgsWithTestId("DeadLetterQueue", FieldType.TextBox, "Dead Letter Queue",
+            new SchemaInputAttrMsgsWithTestId("DeadLetterQueue", FieldType.text, "Dead Letter Queue",
                 "Specifies the dead letter queue (DLQ) where the Pickup Service automatically moves failed or invalid messages for further review and troubleshooting.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Dead Letter Queue is required" },
@@ -138,19 +138,19 @@ public class RemoteConfigBuilders
         // The consumer count is required and limited to the range 1 to 1000000.
         return
         [
-            new SchemaInputAttrMsgsWithTestId("ActiveConsumers", FieldType.NumericBox, "Active Consumers",
+            new SchemaInputAttrMsgsWithTestId("ActiveConsumers", FieldType.number, "Active Consumers",
                 "Specifies how many consumers process messages in parallel from the AnypointMQ queue. Adjust this value to balance throughput and resource usage (1-10), default is 3",
                 new AttributeRequiredMaxMin { Min = 1, Max = 1000000, Required = true },
                 new MessageRequired { Required = "Active Consumers is required" },
                 TestIdPrefix + "input-anypointmqs-activeconsumers"),
 
-            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.TextBox, "Queue",
+            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.text, "Queue",
                 "Anypoint MQ queue name to fetch messages.",
                 new AttributeRequired { Required = true },
                 new MessageRequired(),
                 TestIdPrefix + "input-anypointmqs-queue"),
 
-            new SchemaInputAttrMsgsWithTestId("DeadLetterQueue", FieldType.TextBox, "Dead Letter Queue",
+            new SchemaInputAttrMsgsWithTestId("DeadLetterQueue", FieldType.text, "Dead Letter Queue",
                 "Specifies the dead letter queue (DLQ) where the Pickup Service automatically moves failed or invalid messages for further review and troubleshooting.",
                 new AttributeRequired { Required = true },
                 new MessageRequired(),
@@ -171,13 +171,13 @@ public class RemoteConfigBuilders
         // delete option.
         return
         [
-            new SchemaInputAttrMsgsWithTestId("ContainerName", FieldType.TextBox, "Container Name",
+            new SchemaInputAttrMsgsWithTestId("ContainerName", FieldType.text, "Container Name",
                 "The unique name of the Azure Blob Storage container where log files or data will be stored and accessed. This should match the container name configured in your Azure Storage account.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Container Name is required" },
                 TestIdPrefix + "input-blobcontainers-containername"),
 
-            new SchemaInputAttrMsgsWithTestId("BackoutContainerName", FieldType.TextBox, "Backout Container",
+            new SchemaInputAttrMsgsWithTestId("BackoutContainerName", FieldType.text, "Backout Container",
                 "Name of the blob backout container. This is the Azure Blob Storage container where failed or invalid blobs are moved for further review and troubleshooting.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Backout Container is required" },
@@ -198,19 +198,19 @@ public class RemoteConfigBuilders
         // The event hub name and the storage container are both required.
         return
         [
-            new SchemaInputAttrMsgsWithTestId("EventHubName", FieldType.TextBox, "Event Hub Name",
+            new SchemaInputAttrMsgsWithTestId("EventHubName", FieldType.text, "Event Hub Name",
                 "The name of the Azure Event Hub instance to connect",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Event Hub Name is required" },
                 TestIdPrefix + "input-eventhubs-eventhubname"),
 
-            new SchemaInputAttrMsgsWithTestId("StorageContainerName", FieldType.TextBox, "Storage Container",
+            new SchemaInputAttrMsgsWithTestId("StorageContainerName", FieldType.text, "Storage Container",
                 "The name of the Azure Storage container where log files or data will be stored and accessed. This should match the container name configured in your Azure Storage account.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Storage Container is required" },
                 TestIdPrefix + "input-eventhubs-storagecontainername"),
 
-            new SchemaInputAttrMsgsWithTestId("ConsumerGroup", FieldType.TextBox, "Consumer Group",
+            new SchemaInputAttrMsgsWithTestId("ConsumerGroup", FieldType.text, "Consumer Group",
                 "The Event Hub consumer group name. Leave empty to use the default ($Default). Use a dedicated consumer group when other applications read from the same Event Hub.",
                 new AttributeRequired { Required = false },
                 new MessageRequired(),
@@ -234,7 +234,7 @@ public class RemoteConfigBuilders
                 new MessageRequired { Required = "Connection String is required" },
                 TestIdPrefix + "input-postgresqls-connectionstring"),
 
-            new SchemaInputAttrMsgsWithTestId("MaxRowsLimit", FieldType.NumericBox, "Max Rows Limit",
+            new SchemaInputAttrMsgsWithTestId("MaxRowsLimit", FieldType.number, "Max Rows Limit",
                 "Maximum rows per query.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "MaxRowsLimit is required" },
@@ -252,13 +252,13 @@ public class RemoteConfigBuilders
         // MessageRequired, matching its Required = false.
         return
         [
-            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.TextBox, "Queue",
+            new SchemaInputAttrMsgsWithTestId("Queue", FieldType.text, "Queue",
                 "Service Bus Queue name.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Queue is required" },
                 TestIdPrefix + "input-servicebusqueues-queue"),
 
-            new SchemaInputAttrMsgsWithTestId("BackoutQueue", FieldType.TextBox, "Backout Queue",
+            new SchemaInputAttrMsgsWithTestId("BackoutQueue", FieldType.text, "Backout Queue",
                 "Specifies the backout queue where the Pickup Service automatically moves failed or invalid messages.",
                 new AttributeRequired { Required = false },
                 new MessageRequired(), // Not required to be checked
@@ -283,7 +283,7 @@ public class RemoteConfigBuilders
                 new MessageRequired { Required = "Connection String is required — please see the example below." },
                 TestIdPrefix + "input-sqlservers-connectionstring"),
 
-            new SchemaInputAttrMsgsWithTestId("MaxRowsLimit", FieldType.NumericBox, "Max Rows Limit",
+            new SchemaInputAttrMsgsWithTestId("MaxRowsLimit", FieldType.number, "Max Rows Limit",
                 "Maximum rows per query.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "MaxRowsLimit is required" },
@@ -303,7 +303,7 @@ public class RemoteConfigBuilders
         // folder form asks for.
         return
         [
-            new SchemaInputAttrMsgsWithTestId("Name", FieldType.TextBox, "Name",
+            new SchemaInputAttrMsgsWithTestId("Name", FieldType.text, "Name",
                 "Folder name to exclude (Full Path).",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Name is required" },

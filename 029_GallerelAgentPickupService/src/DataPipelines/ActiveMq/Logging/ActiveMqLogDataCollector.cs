@@ -26,6 +26,7 @@ using System.Collections.Immutable;
 using System.Threading.Channels;
 
 using ConnectionFactory = Apache.NMS.ActiveMQ.ConnectionFactory;
+using ISession = Apache.NMS.ISession;
 
 namespace Gallerel.Agent.PickupService.DataPipelines.ActiveMq.Logging;
 
@@ -76,7 +77,7 @@ public class ActiveMqLogDataCollector : IDataCollector<LogUnionType, AgentSettin
     /// <summary>
     /// Read only in the constructor; Reload works from the settings passed to it.
     /// </summary>
-    private Logging _loggingConfig;
+    private Settings.Logging _loggingConfig;
     private readonly ILogApiService _logApiService;
     private readonly ISequenceNumberGeneratorService _sequenceNumberGenerator;
     private readonly ISettingsHashService _settingsHashService;

@@ -1,5 +1,7 @@
 using Microsoft.Extensions.Options;
+using Gallerel.Agent.PickupService.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Agent.PickupService.Services;
+using Gallerel.Agent.PickupService.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Agent.Settings;
@@ -64,7 +66,7 @@ public class AiDiagnosticsMonitorDataProcessor : IMonitorProcessor<MonitorUnionT
         // Set appropriate LogText based on status
         resource.LogText = resource.StatusCode switch
         {
-            Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.ALARM
+            Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.ERROR
                 => "AI detected errors in the system logs. Click Details to view analysis and recommended actions.",
             Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.WARNING
                 => "AI detected warnings in the system logs. Click Details to view analysis and recommended actions.",

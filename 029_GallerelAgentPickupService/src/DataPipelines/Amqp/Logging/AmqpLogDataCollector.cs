@@ -10,6 +10,7 @@
  */
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.PickupService.Abstractions;
+using Gallerel.Agent.PickupService.Agents.Amqp.Models;
 using Gallerel.Agent.PickupService.Extensions;
 using Gallerel.Agent.PickupService.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
@@ -17,6 +18,8 @@ using Gallerel.Libraries.Models;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Threading.Channels;
+
+using NMS = Apache.NMS;
 
 namespace Gallerel.Agent.PickupService.DataPipelines.Amqp.Logging;
 
@@ -27,7 +30,7 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
     /// Read only in the constructor to seed the enabled list; Reload works from the settings passed
     /// to it instead.
     /// </summary>
-    private Logging _loggingConfig;
+    private Settings.Logging _loggingConfig;
     private readonly ILogApiService _logApiService;
     private readonly ISequenceNumberGeneratorService _sequenceNumberGenerator;
     // Dependency injection field for settings hash service

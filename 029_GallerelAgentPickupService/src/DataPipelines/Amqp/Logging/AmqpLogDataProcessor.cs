@@ -54,7 +54,7 @@ public class AmqpLogDataProcessor : LogDataProcessorBase<AMQPConfiguration>
     /// </summary>
     /// <param name="loggingConfiguration">Specific configuration to handle log data.</param>
     protected override Dictionary<Guid, AMQPConfiguration> GetConfigurationDictionary(
-        Logging loggingConfiguration)
+        Settings.Logging loggingConfiguration)
     {
         _logger.LogDebug(
             "Getting configuration dictionary for AMQP with {Count} configurations",

@@ -323,7 +323,7 @@ namespace Gallerel.Agent.PickupService.DataPipelines.FileSource.Logging
                                 },
                                 SourceConfigId = cfg.ConfigurationId,
                                 EventNumber = _sequenceNumberGenerator.GetNext(),
-                                OnProcessingComplete = () => _activeClaims.TryRemove(claimPath, out _)
+                                OnProcessingComplete = () => _activeClaims.TryRemove(claimPath, out var _)
                             };
 
                             // Pre-compute size - reused for metrics, buffer, batching.

@@ -200,7 +200,7 @@ public class FileSourceDataHandler : IErrorHandler, ILogAcknowledgementHandler
         {
             // The file is moved onto its own full name with overwrite; an empty or whitespace
             // result means the move did not take place.
-            var quarantinedPath = _fileHelper.SafeMoveFile(fileInfoType.File, fileInfoType.File.FullName, forceOverwrite: true, token);
+            var quarantinedPath = _fileHelper.SafeMoveFile(fileInfoType.File, fileInfoType.File.FullName, forBackout: true, token);
             if (string.IsNullOrWhiteSpace(quarantinedPath))
             {
                 return false;

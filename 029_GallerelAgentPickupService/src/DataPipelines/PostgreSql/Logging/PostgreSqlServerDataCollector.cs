@@ -11,7 +11,6 @@ using Gallerel.Agent.PickupService.Extensions;
 using Gallerel.Agent.PickupService.Helpers;
 using Gallerel.Agent.PickupService.Services;
 using Gallerel.Agent.PickupService.Settings;
-using Gallerel.Contracts.Common;
 using Gallerel.Libraries.Agent.Abstractions;
 
 namespace Gallerel.Agent.PickupService.DataPipelines.PostgreSql.Logging;

@@ -4,7 +4,6 @@ using Gallerel.Agent.PickupService.DataPipelines.PostgreSql.Logging.Models;
 using Gallerel.Agent.PickupService.Factory;
 using Gallerel.Agent.PickupService.Services;
 using Gallerel.Agent.PickupService.Settings;
-using Gallerel.Contracts.Common;
 
 namespace Gallerel.Agent.PickupService.DataPipelines.PostgreSql.Logging;
 

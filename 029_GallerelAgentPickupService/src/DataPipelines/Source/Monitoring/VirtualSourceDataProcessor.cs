@@ -2,7 +2,6 @@ using Gallerel.Agent.PickupService.Services;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Logging;
 using Gallerel.Libraries.Agent.Models;
-using Gallerel.Libraries.Common.Helpers;
 namespace Gallerel.Agent.PickupService.DataPipelines.Source.Monitoring;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using Gallerel.Agent.PickupService.Settings;
 using Gallerel.Libraries.Agent.Settings;
 using Gallerel.Libraries.SecretManagement.Configuration;
 

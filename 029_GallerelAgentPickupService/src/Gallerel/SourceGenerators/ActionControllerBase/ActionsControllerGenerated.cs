@@ -70,7 +70,7 @@ public abstract class ActionsControllerGenerated : ActionsControllerBase
         bool async = false;
 
         // Template names follow "<category>_Details", alongside the shared "_CommonScripts".
-        var templates = GetTemplates(additionalParameters: ["_CommonScripts", "Agent Configuration_Details"], async);
+        var templates = GetTemplates(["_CommonScripts", "Agent Configuration_Details"], async);
 
         // Version is the file version of the assembly holding the runtime (derived) type, not this
         // base class. Href echoes the request URL.
@@ -97,7 +97,7 @@ public abstract class ActionsControllerGenerated : ActionsControllerBase
 
         bool async = false;
 
-        var templates = GetTemplates(additionalParameters: ["_CommonScripts", "AI Diagnostics_Details"], async);
+        var templates = GetTemplates(["_CommonScripts", "AI Diagnostics_Details"], async);
 
         ApiCollectionDto apiCollectionDto = new() { Collection = new CollectionDto { Items = new List<ItemDto> { new() { Data = data } }, Template = templates, Href = new Uri(HttpContext.Request.GetDisplayUrl()), Version = FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetAssembly(GetType())?.Location).FileVersion } };
 
@@ -161,17 +161,17 @@ public abstract class ActionsControllerGenerated : ActionsControllerBase
         List<FieldDto> fields = [
           new FieldDto {
             Name = "resourceName",
-            FieldType = FieldTypeDto.hidden,
+            FieldType = FieldTypeDto.Hidden,
             Description = "Name of the Resource"
         },
          new FieldDto {
             Name = "categoryName",
-            FieldType = FieldTypeDto.hidden,
+            FieldType = FieldTypeDto.Hidden,
             Description = "Name of the Category"
         },
           new FieldDto {
             Name = "applicationName",
-            FieldType = FieldTypeDto.hidden,
+            FieldType = FieldTypeDto.Hidden,
             Description = "Name of the Application"
         }
         ];

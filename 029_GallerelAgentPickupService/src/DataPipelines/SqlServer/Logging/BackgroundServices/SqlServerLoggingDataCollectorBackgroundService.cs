@@ -6,8 +6,6 @@ using Gallerel.Libraries.Agent.BackgroundServices;
 
 using System.Threading.Channels;
 
-using LogType = Gallerel.Libraries.Core.LogType;
-
 namespace Gallerel.Agent.PickupService.DataPipelines.SqlServer.Logging.BackgroundServices;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Newtonsoft.Json;
 
-namespace Gallerel.WebAPICore.Helpers;
+namespace Gallerel.Libraries.Common.Generic;
 
 public static class Jsons
 {
