@@ -128,7 +128,7 @@ namespace Gallerel.MonitoringAgent.WebServices
                     }
                     else
                     {
-                        if (eval.LogicalOperator == LogicalOperator.And)
+                        if (eval.LogicalOperator == LogicalOperator.AND)
                             overallResult = overallResult.Value && testResult;
                         else
                             overallResult = overallResult.Value || testResult;

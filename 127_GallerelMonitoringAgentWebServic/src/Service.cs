@@ -7,7 +7,8 @@ namespace Gallerel.MonitoringAgent.WebServicesHost
     using System.Runtime.InteropServices;
     using System.Threading;
     using System.Linq;
-    using Gallerel.Libraries.Common;
+    using Gallerel.Libraries.Common.Gallerel;
+    using Gallerel = Gallerel.Libraries.Common.Gallerel;
 
     public static class Service
     {

@@ -11,6 +11,7 @@ public enum LogLevel
 	ERROR,
 	FATAL,
 	Trace = -1,
+	Debug = DEBUG,
 	Information = INFO,
 	Warning = WARNING,
 	Error = ERROR,

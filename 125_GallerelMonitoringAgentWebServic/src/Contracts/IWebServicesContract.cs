@@ -36,7 +36,7 @@ namespace Gallerel.MonitoringAgent.WebServices.Contracts
         ApiCollection Details(string resourceName, string categoryName, string applicationName);
 
         [OperationContract]
-        [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+        [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         ApiCollection Save(string resourceName, string categoryName, string applicationName, string data);
 
         #endregion

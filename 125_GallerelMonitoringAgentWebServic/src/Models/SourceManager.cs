@@ -230,9 +230,9 @@ public class SourceManager : Log4NetLogger
     {
         // read JSON directly from a file
         string json;
-        // Metrics.json lives next to the running executable, not in the working directory.
-        using (var sr = new StreamReader(Path.Combine(
-                   Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Metrics.json")))
+        // Metrics.json lives in the program's folder, not in the working directory (under Mono the
+        // process's main module is the runtime, not the program).
+        using (var sr = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Metrics.json")))
         {
             json = sr.ReadToEnd();
             sr.Close();
@@ -244,7 +244,7 @@ public class SourceManager : Log4NetLogger
     private static void WriteToMetricsFile(string metrics)
     {
         System.IO.File.WriteAllText(
-            Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Metrics.json"),
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Metrics.json"),
             metrics);
     }
 

@@ -26,11 +26,11 @@ namespace Gallerel.Libraries.Contracts.DataContracts
         OperationalWarning = WARNING, Transient = WARNING,
         ERROR = 2,
         Error = ERROR, Failure = ERROR, Failed = ERROR, Fault = ERROR, Critical = ERROR, FatalError = ERROR,
-        ErrorPerformance = ERROR, ErrorMalfunction = ERROR, UnknowError = ERROR, URLFailure = ERROR,
+        ErrorPerformance = ERROR, ErrorMalfunction = ERROR, URLFailure = ERROR,
         ReceivingNOK = ERROR, Unhealthy = ERROR, Red = ERROR, Misconfigured = ERROR, Invalid = ERROR,
         UNAVAILABLE = 3,
         Unavailable = UNAVAILABLE, UnAvailable = UNAVAILABLE, Unknown = UNAVAILABLE, UNKNOWN = UNAVAILABLE,
         UNEVALUATED = UNAVAILABLE, Undefined = UNAVAILABLE, Offline = UNAVAILABLE, STOPPED = UNAVAILABLE,
-        NotActivated = UNAVAILABLE, NotFound = UNAVAILABLE, Initializing = UNAVAILABLE
+        NotActivated = UNAVAILABLE, NotFound = UNAVAILABLE, Initializing = UNAVAILABLE, UnknowError = UNAVAILABLE
     }
 }

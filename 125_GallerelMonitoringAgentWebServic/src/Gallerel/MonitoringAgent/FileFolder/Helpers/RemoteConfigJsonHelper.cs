@@ -36,7 +36,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 schema = new List<ISchema>()
             };
 
-            var SchemaContainerTabWebServices = new SchemaContainers(ContainerType.Tab);
+            var SchemaContainerTabWebServices = new SchemaContainers(ContainerType.tab);
 
             // The repeat name "WebServices" must match the $AutoField.this.WebServices path used
             // in the accordion and tab titles, or those bindings resolve to nothing.
@@ -151,7 +151,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         /// </summary>
         private static List<ISchema> GetSettingsTab() => new List<ISchema>
         {
-            new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The name for the type of environment (Test/Prod/QA)",
+            new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The name for the type of environment (Test/Prod/QA)",
                 new AttributeRequired { Required = true},
                 new MessageRequired{Required = "Environment is Required"}),
 
@@ -188,19 +188,19 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             new SchemaSelect("ExpressionType", "Expression Type", "The type of expression to use for the validation",
                 "(key*1) as value for (key,value) in $AutoField.values.ExpressionTypes"),
 
-            new SchemaInput(name: "Expression", type: FieldType.Text, title: "Expression",
-                desc: "The actual evaluation expression of the selected 'Expression Type' to apply on the Response body"),
+            new SchemaInput(property: "Expression", fieldType: FieldType.text, label: "Expression",
+                description: "The actual evaluation expression of the selected 'Expression Type' to apply on the Response body"),
 
-            new SchemaInput(name: "ExpectNoMatch", type: FieldType.Checkbox, title: "Expect no match",
-                desc: "When this option is enabled, if the Expression Type is 'regex match' or 'regex', it will be successful when the regex does not match anything. If the Expression Type 'XPath' or 'JSON Path', it will be successful when the path is not present in the XML or JSON structure (Or, in JSON, if the value is null)."),
+            new SchemaInput(property: "ExpectNoMatch", fieldType: FieldType.checkbox, label: "Expect no match",
+                description: "When this option is enabled, if the Expression Type is 'regex match' or 'regex', it will be successful when the regex does not match anything. If the Expression Type 'XPath' or 'JSON Path', it will be successful when the path is not present in the XML or JSON structure (Or, in JSON, if the value is null)."),
 
-            new SchemaInputAttr(name: "ExpectedResult", type: FieldType.Text, title: "Expected Result",
-                desc: "Value to expect.",
-                attr: new AttributeHideOnCheckbox("ExpectNoMatch")),
+            new SchemaInputAttr(property: "ExpectedResult", fieldType: FieldType.text, label: "Expected Result",
+                description: "Value to expect.",
+                attribute: new AttributeHideOnCheckbox("ExpectNoMatch")),
 
-            new SchemaSelectAttr(name: "LogicalOperator", title: "Logical Operator",
-                desc: "The 'Logical Operator' to use for nested evaluations",
-                listKey: "(key*1) as value for (key,value) in $AutoField.values.LogicalOperators",
+            new SchemaSelectAttr(property: "LogicalOperator", label: "Logical Operator",
+                description: "The 'Logical Operator' to use for nested evaluations",
+                list: "(key*1) as value for (key,value) in $AutoField.values.LogicalOperators",
                 attr: new AttributeRequired { Required = true })
         };
 
@@ -214,7 +214,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             var Schemas = new List<ISchema>();
             // The tab container is placed in a list because AddSchemaInContainer takes a list of
             // schemas for the accordion body.
-            var SchemaContainerTabWebService = new SchemaContainers(ContainerType.Tab);
+            var SchemaContainerTabWebService = new SchemaContainers(ContainerType.tab);
             Schemas.Add(SchemaContainerTabWebService);
 
             SchemaContainerTabWebService.AddSchemaInContainer("tabBasicConfig", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetBasicSettingsTab());
@@ -228,7 +228,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // Enabling OAuth2, token or certificate authentication does not show it.
             SchemaContainerTabWebService.AddSchemaInContainer("tabAuthentication", "<span><i class=\"far fa-fw fa-user-secret\" title=\"Authentication settings\"></i></span> Authentication {{$AutoField.this.WebServices[$index].Request.Impersonation.Enabled||$AutoField.this.WebServices[$index].Request.BasicAuthentication.Enabled?'(*)':''}}", GetAuthentication());
 
-            var schemaWebService = new SchemaContainers(ContainerType.Accordion);
+            var schemaWebService = new SchemaContainers(ContainerType.accordion);
             // The panel header shows a red ban icon while the entry's Enabled flag is false,
             // followed by its Name.
             schemaWebService.AddSchemaInContainer("accordionWebService",
@@ -245,25 +245,25 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         /// </summary>
         private static List<ISchema> GetAdvancedTab() => new List<ISchema>
         {
-            new SchemaInputAttrMsgs(name: "PollingInterval", type: FieldType.Number, title: "Polling Interval",
-                desc: "Polling interval is the interval in seconds at which the Monitoring Agent will trigger the execution of the Web Service configuration",
+            new SchemaInputAttrMsgs(property: "PollingInterval", fieldType: FieldType.number, label: "Polling Interval",
+                description: "Polling interval is the interval in seconds at which the Monitoring Agent will trigger the execution of the Web Service configuration",
                 attr: new AttributeRequiredMaxMin { Max = Int32.MaxValue, Min = 0 },
-                msg: new MessageRequired { Required = "Polling Interval is required" }),
+                msgs: new MessageRequired { Required = "Polling Interval is required" }),
 
-            new SchemaInputAttrMsgs(name: "Request.Timeout", type: FieldType.Number, title: "Request Timeout",
-                desc: "Maximum allowed time in seconds the request is prepared to wait. Should be a value much less than the polling interval",
+            new SchemaInputAttrMsgs(property: "Request.Timeout", fieldType: FieldType.number, label: "Request Timeout",
+                description: "Maximum allowed time in seconds the request is prepared to wait. Should be a value much less than the polling interval",
                 attr: new AttributeRequiredMaxMin { Max = Int32.MaxValue, Min = 0 },
-                msg: new MessageRequired { Required = "Request Timeout is required" }),
+                msgs: new MessageRequired { Required = "Request Timeout is required" }),
 
             new SchemaCheckbox(
-                name: "Request.AllowRetries",
-                text: "Allow Retries",
-                desc: "When checked, you can alter the returned 'Status Code' during the retries"),
+                property: "Request.AllowRetries",
+                label: "Allow Retries",
+                description: "When checked, you can alter the returned 'Status Code' during the retries"),
 
-            new SchemaInputAttrMsgs(name: "Request.RetryCount", type: FieldType.Number, title: "Number of retries",
-                desc: "Number of retries to perform before returning an Error as Status Code. Total time for retrying (Polling Interval * Number of retries): {{$AutoField.this.WebServices[$index].Request.RetryCount * $AutoField.this.WebServices[$index].PollingInterval}} seconds",
+            new SchemaInputAttrMsgs(property: "Request.RetryCount", fieldType: FieldType.number, label: "Number of retries",
+                description: "Number of retries to perform before returning an Error as Status Code. Total time for retrying (Polling Interval * Number of retries): {{$AutoField.this.WebServices[$index].Request.RetryCount * $AutoField.this.WebServices[$index].PollingInterval}} seconds",
                 attr: new AttrShowRequiredOnCheckbox("Request.AllowRetries"),
-                msg: new MessageRequired { Required = "Number of retries is required" }),
+                msgs: new MessageRequired { Required = "Number of retries is required" }),
 
             new SchemaSelect("Request.RetryStatusCode", "Retry Status Code", "Status Code while retrying",
                 "(key*1) as value for (key,value) in $AutoField.values.RetryStatusCodes")
@@ -275,26 +275,26 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             List<ISchema> tabOptions = new List<ISchema>
             {
                  new SchemaInput(
-                    name: "Enabled",
-                    type: FieldType.Checkbox,
-                    title: "Enable Web Services monitoring",
-                    desc:
+                    property: "Enabled",
+                    fieldType: FieldType.checkbox,
+                    label: "Enable Web Services monitoring",
+                    description:
                         "When checked, the configured Web Service will be monitored"),
             };
 
             // Name for resource
-            tabOptions.Add(new SchemaInputAttrMsgs(name: "Name",
-                                                type: FieldType.Text,
-                                                title: "Display name",
-                                                desc: "User friendly resource name for the Web Service",
+            tabOptions.Add(new SchemaInputAttrMsgs(property: "Name",
+                                                fieldType: FieldType.text,
+                                                label: "Display name",
+                                                description: "User friendly resource name for the Web Service",
                                                 attr: new AttributeRequired { Required = true },
-                                                msg: new MessageRequired { Required = "Display name is required" }));
+                                                msgs: new MessageRequired { Required = "Display name is required" }));
 
             // Description for resource
-            tabOptions.Add(new SchemaInput(name: "Description",
-                                                type: FieldType.TextArea,
-                                                title: "Description",
-                                                desc: "User friendly description for the Web Service to monitor"));
+            tabOptions.Add(new SchemaInput(property: "Description",
+                                                fieldType: FieldType.textarea,
+                                                label: "Description",
+                                                description: "User friendly description for the Web Service to monitor"));
 
             // Called with no prefix, so the field binds to "ApplicationId" directly on the web
             // service entry.
@@ -308,31 +308,31 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             List<ISchema> tabOptions = new List<ISchema>
             {
                  new SchemaInputAttrMsgs(
-                    name: "Uri",
-                    type: FieldType.Text,
-                    title: "URI",
-                    desc:
+                    property: "Uri",
+                    fieldType: FieldType.text,
+                    label: "URI",
+                    description:
                         "The HTTP/HTTPS address to invoke: {{$AutoField.this.WebServices[$index].GeneratedURI}}",
                     attr:new AttributeRequired { Required = true },
-                    msg:new MessageRequired { Required = "URI is required" }),
+                    msgs:new MessageRequired { Required = "URI is required" }),
 
                 new SchemaInputAttrMsgs(
-                            name: "Request.Method",
-                            type: FieldType.Text,
-                            title: "Method",
-                            desc: "The method used to perform the call. Most common are (GET, POST, PUT, DELETE, OPTIONS, HEAD, TRACE or CONNECT) from RFC 7232 but you may use others (https://tools.ietf.org/html/rfc7231#section-4.3)",
+                            property: "Request.Method",
+                            fieldType: FieldType.text,
+                            label: "Method",
+                            description: "The method used to perform the call. Most common are (GET, POST, PUT, DELETE, OPTIONS, HEAD, TRACE or CONNECT) from RFC 7232 but you may use others (https://tools.ietf.org/html/rfc7231#section-4.3)",
                             attr: new AttributeRequired { Required = true },
-                            msg: new MessageRequired { Required = "Method is required" }),
+                            msgs: new MessageRequired { Required = "Method is required" }),
 
                 new SchemaCheckbox(
-                    name: "Request.IsSoapRequest",
-                    text: "SOAP",
-                    desc: "When checked, the target Web Service is SOAP and you must provide a Body with proper and valid content"),
+                    property: "Request.IsSoapRequest",
+                    label: "SOAP",
+                    description: "When checked, the target Web Service is SOAP and you must provide a Body with proper and valid content"),
 
-                new SchemaInput(name: "Request.Body",
-                    type: FieldType.TextArea,
-                    title: "Body",
-                    desc: "Body to use for the request (required for SOAP based Web Services)")
+                new SchemaInput(property: "Request.Body",
+                    fieldType: FieldType.textarea,
+                    label: "Body",
+                    description: "Body to use for the request (required for SOAP based Web Services)")
             };
 
             // New query parameters start as UTC date-times. TimeZoneId defaults to the local zone
@@ -367,125 +367,125 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
 
         private static void ImpersonateAuth(List<ISchema> schema)
         {
-            schema.Add(new SchemaInput(name: "Request.Impersonation.Enabled",
-                                        type: FieldType.Checkbox,
-                                        title: "Use Windows authentication",
-                                        desc: "When checked, the connection uses a Windows account to authenticate the Request with the Web Service"));
+            schema.Add(new SchemaInput(property: "Request.Impersonation.Enabled",
+                                        fieldType: FieldType.checkbox,
+                                        label: "Use Windows authentication",
+                                        description: "When checked, the connection uses a Windows account to authenticate the Request with the Web Service"));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.Impersonation.DomainUser",
-                                                type: FieldType.Text,
-                                                title: "Domain user name",
-                                                desc: "Format: DOMAIN\\User",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.Impersonation.DomainUser",
+                                                fieldType: FieldType.text,
+                                                label: "Domain user name",
+                                                description: "Format: DOMAIN\\User",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.Impersonation.Enabled"),
-                                                msg: new MessageRequired { Required = "Domain User is required" }));
+                                                msgs: new MessageRequired { Required = "Domain User is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.Impersonation.Password",
-                                                type: FieldType.Password,
-                                                title: "Password",
-                                                desc: "The password for the account",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.Impersonation.Password",
+                                                fieldType: FieldType.password,
+                                                label: "Password",
+                                                description: "The password for the account",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.Impersonation.Enabled"),
-                                                msg: new MessageRequired { Required = "Password is required" }));
+                                                msgs: new MessageRequired { Required = "Password is required" }));
         }
 
         private static void BasicAuth(List<ISchema> schema)
         {
-            schema.Add(new SchemaInput(name: "Request.BasicAuthentication.Enabled",
-                                        type: FieldType.Checkbox,
-                                        title: "Use basic authentication",
-                                        desc: "When checked, the connection uses basic credentials to authenticate the Request with the Web Service"));
+            schema.Add(new SchemaInput(property: "Request.BasicAuthentication.Enabled",
+                                        fieldType: FieldType.checkbox,
+                                        label: "Use basic authentication",
+                                        description: "When checked, the connection uses basic credentials to authenticate the Request with the Web Service"));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.BasicAuthentication.User",
-                                                type: FieldType.Text,
-                                                title: "User name",
-                                                desc: "The user name for the account",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.BasicAuthentication.User",
+                                                fieldType: FieldType.text,
+                                                label: "User name",
+                                                description: "The user name for the account",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.BasicAuthentication.Enabled"),
-                                                msg: new MessageRequired { Required = "User is required" }));
+                                                msgs: new MessageRequired { Required = "User is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.BasicAuthentication.Password",
-                                                type: FieldType.Password,
-                                                title: "Password",
-                                                desc: "The password for the account",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.BasicAuthentication.Password",
+                                                fieldType: FieldType.password,
+                                                label: "Password",
+                                                description: "The password for the account",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.BasicAuthentication.Enabled"),
-                                                msg: new MessageRequired { Required = "Password is required" }));
+                                                msgs: new MessageRequired { Required = "Password is required" }));
         }
 
         private static void OAuth(List<ISchema> schema)
         {
-            schema.Add(new SchemaInput(name: "Request.OAuth2Authentication.Enabled",
-                                        type: FieldType.Checkbox,
-                                        title: "Use OAuth2 authentication",
-                                        desc: "When checked, the connection uses a OAuth2 scheme to authenticate the Request with the Web Service"));
+            schema.Add(new SchemaInput(property: "Request.OAuth2Authentication.Enabled",
+                                        fieldType: FieldType.checkbox,
+                                        label: "Use OAuth2 authentication",
+                                        description: "When checked, the connection uses a OAuth2 scheme to authenticate the Request with the Web Service"));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.OAuth2Authentication.ClientId",
-                                                type: FieldType.Text,
-                                                title: "Client Id",
-                                                desc: "The client id",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.OAuth2Authentication.ClientId",
+                                                fieldType: FieldType.text,
+                                                label: "Client Id",
+                                                description: "The client id",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.OAuth2Authentication.Enabled"),
-                                                msg: new MessageRequired { Required = "Client Id is required" }));
+                                                msgs: new MessageRequired { Required = "Client Id is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.OAuth2Authentication.ClientSecret",
-                                                type: FieldType.Password,
-                                                title: "Client Secret",
-                                                desc: "The client secret for the client",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.OAuth2Authentication.ClientSecret",
+                                                fieldType: FieldType.password,
+                                                label: "Client Secret",
+                                                description: "The client secret for the client",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.OAuth2Authentication.Enabled"),
-                                                msg: new MessageRequired { Required = "Client Secret is required" }));
+                                                msgs: new MessageRequired { Required = "Client Secret is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.OAuth2Authentication.AuthorizeUrl",
-                                                type: FieldType.Text,
-                                                title: "Authorize URL",
-                                                desc: "The authorize URL to receive an authorization code",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.OAuth2Authentication.AuthorizeUrl",
+                                                fieldType: FieldType.text,
+                                                label: "Authorize URL",
+                                                description: "The authorize URL to receive an authorization code",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.OAuth2Authentication.Enabled"),
-                                                msg: new MessageRequired { Required = "Authorize URL is required" }));
+                                                msgs: new MessageRequired { Required = "Authorize URL is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.OAuth2Authentication.TokenUrl",
-                                                type: FieldType.Text,
-                                                title: "Token URL",
-                                                desc: "The token URL to redeem the authorization code for an access token.",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.OAuth2Authentication.TokenUrl",
+                                                fieldType: FieldType.text,
+                                                label: "Token URL",
+                                                description: "The token URL to redeem the authorization code for an access token.",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.OAuth2Authentication.Enabled"),
-                                                msg: new MessageRequired { Required = "Token URL is required" }));
+                                                msgs: new MessageRequired { Required = "Token URL is required" }));
 
-            schema.Add(new SchemaInputAttr(name: "Request.OAuth2Authentication.Scope",
-                                            type: FieldType.Text,
-                                            title: "Scope",
-                                            desc: "Add a scope to limit the access token. The data you enter is the value part of the 'scope={your scope}' parameter. Separate multiple scope entries with the space character",
-                                            attr: new AttributeShowOnCheckbox("Request.OAuth2Authentication.Enabled")));
+            schema.Add(new SchemaInputAttr(property: "Request.OAuth2Authentication.Scope",
+                                            fieldType: FieldType.text,
+                                            label: "Scope",
+                                            description: "Add a scope to limit the access token. The data you enter is the value part of the 'scope={your scope}' parameter. Separate multiple scope entries with the space character",
+                                            attribute: new AttributeShowOnCheckbox("Request.OAuth2Authentication.Enabled")));
         }
 
         private static void TokenAuth(List<ISchema> schema)
         {
-            schema.Add(new SchemaInput(name: "Request.TokenUserNamePasswordAuthentication.Enabled",
-                                        type: FieldType.Checkbox,
-                                        title: "Use User name and a token based authentication",
-                                        desc: "When checked, the connection uses a user name, password and a token to authenticate the Request with the Web Service"));
+            schema.Add(new SchemaInput(property: "Request.TokenUserNamePasswordAuthentication.Enabled",
+                                        fieldType: FieldType.checkbox,
+                                        label: "Use User name and a token based authentication",
+                                        description: "When checked, the connection uses a user name, password and a token to authenticate the Request with the Web Service"));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.TokenUserNamePasswordAuthentication.User",
-                                                type: FieldType.Text,
-                                                title: "User name",
-                                                desc: "The user name for the account",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.TokenUserNamePasswordAuthentication.User",
+                                                fieldType: FieldType.text,
+                                                label: "User name",
+                                                description: "The user name for the account",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.TokenUserNamePasswordAuthentication.Enabled"),
-                                                msg: new MessageRequired { Required = "User name is required" }));
+                                                msgs: new MessageRequired { Required = "User name is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.TokenUserNamePasswordAuthentication.Password",
-                                                type: FieldType.Password,
-                                                title: "Password",
-                                                desc: "The password for the account",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.TokenUserNamePasswordAuthentication.Password",
+                                                fieldType: FieldType.password,
+                                                label: "Password",
+                                                description: "The password for the account",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.TokenUserNamePasswordAuthentication.Enabled"),
-                                                msg: new MessageRequired { Required = "Password is required" }));
+                                                msgs: new MessageRequired { Required = "Password is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.TokenUserNamePasswordAuthentication.TokenUrl",
-                                                type: FieldType.Text,
-                                                title: "Token URL",
-                                                desc: "The URL to receive an access token.",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.TokenUserNamePasswordAuthentication.TokenUrl",
+                                                fieldType: FieldType.text,
+                                                label: "Token URL",
+                                                description: "The URL to receive an access token.",
                                                 attr: new AttrShowRequiredOnCheckbox("Request.TokenUserNamePasswordAuthentication.Enabled"),
-                                                msg: new MessageRequired { Required = "Token URL is required" }));
+                                                msgs: new MessageRequired { Required = "Token URL is required" }));
         }
 
         private static void CertificateAuth(List<ISchema> schema)
         {
-            schema.Add(new SchemaInput(name: "Request.CertificateAuthentication.Enabled",
-                                        type: FieldType.Checkbox,
-                                        title: "Use certificate authentication",
-                                        desc: "When checked, the connection uses certificate to authenticate the Request with the Web Service"));
+            schema.Add(new SchemaInput(property: "Request.CertificateAuthentication.Enabled",
+                                        fieldType: FieldType.checkbox,
+                                        label: "Use certificate authentication",
+                                        description: "When checked, the connection uses certificate to authenticate the Request with the Web Service"));
 
             // The selected source type decides which of the File, Input or Store fields below are
             // shown. Its value is numeric because of the "(key*1)" conversion.
@@ -496,63 +496,63 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
 
             // The attribute compares the select value with the enum's integer written as a string,
             // so renumbering SourceType changes which fields appear.
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.CertificateAuthentication.File",
-                                                                type: FieldType.Text,
-                                                                title: "File",
-                                                                desc: "Filename of the certificate, placed in the agents folder",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.CertificateAuthentication.File",
+                                                                fieldType: FieldType.text,
+                                                                label: "File",
+                                                                description: "Filename of the certificate, placed in the agents folder",
                                                                 attr: new AttributeShowRequiredOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.File).ToString()),
-                                                                msg: new MessageRequired { Required = "File is required" }));
+                                                                msgs: new MessageRequired { Required = "File is required" }));
 
             // The certificate password is shown for file sources but is not required, since a
             // certificate file may be unprotected.
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.CertificateAuthentication.CertificatePassword",
-                                                                type: FieldType.Password,
-                                                                title: "Password",
-                                                                desc: "The password required to access the certificate information (Only required if its protected)",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.CertificateAuthentication.CertificatePassword",
+                                                                fieldType: FieldType.password,
+                                                                label: "Password",
+                                                                description: "The password required to access the certificate information (Only required if its protected)",
                                                                 attr: new AttributeShowOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.File).ToString()),
-                                                                msg: new MessageRequired { Required = "Password is required" }));
+                                                                msgs: new MessageRequired { Required = "Password is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.CertificateAuthentication.Input",
-                                                                type: FieldType.TextArea,
-                                                                title: "Input",
-                                                                desc: "Raw input of the certificate",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.CertificateAuthentication.Input",
+                                                                fieldType: FieldType.textarea,
+                                                                label: "Input",
+                                                                description: "Raw input of the certificate",
                                                                 attr: new AttributeShowRequiredOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.Input).ToString()),
-                                                                msg: new MessageRequired { Required = "Input is required" }));
+                                                                msgs: new MessageRequired { Required = "Input is required" }));
 
             // OnlyValidCertificate and the store fields that follow apply only when the source
             // type is Store.
-            schema.Add(new SchemaInputAttr(name: "Request.CertificateAuthentication.Store.OnlyValidCertificate", type: FieldType.Checkbox,
-                title: "Only Valid Certificate",
-                desc: "When checked, only valid certificates to be returned from the search",
-                attr: new AttributeShowOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.Store).ToString())));
+            schema.Add(new SchemaInputAttr(property: "Request.CertificateAuthentication.Store.OnlyValidCertificate", fieldType: FieldType.checkbox,
+                label: "Only Valid Certificate",
+                description: "When checked, only valid certificates to be returned from the search",
+                attribute: new AttributeShowOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.Store).ToString())));
 
             schema.Add(new SchemaSelect(
-                name: "Request.CertificateAuthentication.Store.Location",
-                title: "Location",
-                desc: "One of the enumeration values that specifies the location of certificate store",
-                listKey: "(key*1) as value for (key,value) in $AutoField.values.CertificateStorLocation")
+                property: "Request.CertificateAuthentication.Store.Location",
+                label: "Location",
+                description: "One of the enumeration values that specifies the location of certificate store",
+                list: "(key*1) as value for (key,value) in $AutoField.values.CertificateStorLocation")
             { attr = new AttributeShowRequiredOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.Store).ToString()) });
 
             schema.Add(new SchemaSelect(
-                name: "Request.CertificateAuthentication.Store.Name",
-                title: "Store Name",
-                desc: "One of the enumeration values that specifies the name of certificate store",
-                listKey: "(key*1) as value for (key,value) in $AutoField.values.CertificateStorName")
+                property: "Request.CertificateAuthentication.Store.Name",
+                label: "Store Name",
+                description: "One of the enumeration values that specifies the name of certificate store",
+                list: "(key*1) as value for (key,value) in $AutoField.values.CertificateStorName")
             { attr = new AttributeShowRequiredOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.Store).ToString()) });
 
             schema.Add(new SchemaSelect(
-                name: "Request.CertificateAuthentication.Store.FindType",
-                title: "Find Type",
-                desc: "One of the System.Security.Cryptography.X509Certificates.X509FindType values",
-                listKey: "(key*1) as value for (key,value) in $AutoField.values.CertificateFindType")
+                property: "Request.CertificateAuthentication.Store.FindType",
+                label: "Find Type",
+                description: "One of the System.Security.Cryptography.X509Certificates.X509FindType values",
+                list: "(key*1) as value for (key,value) in $AutoField.values.CertificateFindType")
             {attr = new AttributeShowRequiredOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.Store).ToString())});
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Request.CertificateAuthentication.Store.Value",
-                            type: FieldType.TextArea,
-                            title: "Value",
-                            desc: "The search criteria (Only valid certificates will be returned from the search)",
+            schema.Add(new SchemaInputAttrMsgs(property: "Request.CertificateAuthentication.Store.Value",
+                            fieldType: FieldType.textarea,
+                            label: "Value",
+                            description: "The search criteria (Only valid certificates will be returned from the search)",
                             attr: new AttributeShowRequiredOnCheckboxAndSelect("Request.CertificateAuthentication.Enabled", "Request.CertificateAuthentication.SourceType", ((int)SourceType.Store).ToString()),
-                            msg: new MessageRequired { Required = "Value is required" }));
+                            msgs: new MessageRequired { Required = "Value is required" }));
         }
 
         /// <summary>
@@ -562,35 +562,35 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         private static ISchema GetQueryParamsAccordion()
         {
             var Schemas = new List<ISchema>();
-            var schema = new SchemaContainers(ContainerType.Accordion);
+            var schema = new SchemaContainers(ContainerType.accordion);
 
-            Schemas.Add(new SchemaInputAttrMsgs(name: "Name", type: FieldType.Text, title: "Name",
-                desc: "Name of the query parameter",
+            Schemas.Add(new SchemaInputAttrMsgs(property: "Name", fieldType: FieldType.text, label: "Name",
+                description: "Name of the query parameter",
                 attr: new AttributeRequired { Required = true },
-                msg: new MessageRequired { Required = "Query parameter name is required" }));
+                msgs: new MessageRequired { Required = "Query parameter name is required" }));
 
-            Schemas.Add(new SchemaInputAttrMsgs(name: "Value", type: FieldType.Text, title: "Value",
-                desc: "Value of the query parameter. NOTE: Review the documentation to learn about how to perform dynamic date-time replacements",
+            Schemas.Add(new SchemaInputAttrMsgs(property: "Value", fieldType: FieldType.text, label: "Value",
+                description: "Value of the query parameter. NOTE: Review the documentation to learn about how to perform dynamic date-time replacements",
                 attr: new AttributeRequired { Required = true },
-                msg: new MessageRequired { Required = "Value for query parameter is required" }));
+                msgs: new MessageRequired { Required = "Value for query parameter is required" }));
 
-            Schemas.Add(new SchemaInput(name: "IsDateTime", type: FieldType.Checkbox, title: "Is Date Time",
-                desc: "When checked, additional options must be set, generating the date-time"));
+            Schemas.Add(new SchemaInput(property: "IsDateTime", fieldType: FieldType.checkbox, label: "Is Date Time",
+                description: "When checked, additional options must be set, generating the date-time"));
 
             // IsUTC and Format appear only when IsDateTime is checked. TimeZoneId is hidden while
             // IsUTC is checked, because a UTC time needs no zone.
-            Schemas.Add(new SchemaInputAttr(name: "IsUTC", type: FieldType.Checkbox, title: "Is UTC",
-                desc: "When checked, the generated date-time is in UTC",
-                attr: new AttributeShowOnCheckbox("IsDateTime")));
+            Schemas.Add(new SchemaInputAttr(property: "IsUTC", fieldType: FieldType.checkbox, label: "Is UTC",
+                description: "When checked, the generated date-time is in UTC",
+                attribute: new AttributeShowOnCheckbox("IsDateTime")));
 
-            Schemas.Add(new SchemaSelectAttr(name: "TimeZoneId", title: "Time Zone",
-                desc: "Choose the Time Zone of the time to generate",
-                listKey: "(key) as value for (key,value) in $AutoField.values.TimeZoneList",
+            Schemas.Add(new SchemaSelectAttr(property: "TimeZoneId", label: "Time Zone",
+                description: "Choose the Time Zone of the time to generate",
+                list: "(key) as value for (key,value) in $AutoField.values.TimeZoneList",
                 attr: new AttributeHideOnCheckbox("IsUTC")));
 
-            Schemas.Add(new SchemaInputAttr(name: "Format", type: FieldType.Text, title: "Format",
-                desc: "for example yyyy-MM-dd",
-                attr: new AttributeShowOnCheckbox("IsDateTime")));
+            Schemas.Add(new SchemaInputAttr(property: "Format", fieldType: FieldType.text, label: "Format",
+                description: "for example yyyy-MM-dd",
+                attribute: new AttributeShowOnCheckbox("IsDateTime")));
 
             // $parent.$index is the index of the enclosing web service, and $index is the index of
             // the query parameter within it, since this accordion sits inside the WebServices
@@ -602,15 +602,15 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         private static ISchema GetHeadersAccordion()
         {
             var Schemas = new List<ISchema>();
-            var schema = new SchemaContainers(ContainerType.Accordion);
+            var schema = new SchemaContainers(ContainerType.accordion);
 
-            Schemas.Add(new SchemaInputAttrMsgs(name: "Name", type: FieldType.Text, title: "Name",
-                desc: "Name/Key of the header",
+            Schemas.Add(new SchemaInputAttrMsgs(property: "Name", fieldType: FieldType.text, label: "Name",
+                description: "Name/Key of the header",
                 attr: new AttributeRequired { Required = true },
-                msg: new MessageRequired { Required = "Name is required" }));
+                msgs: new MessageRequired { Required = "Name is required" }));
 
-            Schemas.Add(new SchemaInput(name: "Value", type: FieldType.Text, title: "Value",
-                desc: "Value for this header"));
+            Schemas.Add(new SchemaInput(property: "Value", fieldType: FieldType.text, label: "Value",
+                description: "Value for this header"));
 
             // This uses the same two-level indexing as the query parameter header: web service
             // first, then header.
@@ -634,40 +634,40 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // Each time threshold and its samples count are shown and required only while the
             // matching Enabled checkbox is checked.
             schema.Add(new SchemaInput(
-                name: "Response.WarningTimeEnabled",
-                type: FieldType.Checkbox,
-                title: "Use Warning Time",
-                desc: "When checked, the Response time is evaluated"));
+                property: "Response.WarningTimeEnabled",
+                fieldType: FieldType.checkbox,
+                label: "Use Warning Time",
+                description: "When checked, the Response time is evaluated"));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Response.WarningTime", type: FieldType.Number,
-                title: "Warning Time",
-                desc: "Maximum allowed Response time in milliseconds",
+            schema.Add(new SchemaInputAttrMsgs(property: "Response.WarningTime", fieldType: FieldType.number,
+                label: "Warning Time",
+                description: "Maximum allowed Response time in milliseconds",
                 attr: new AttrShowRequiredOnCheckbox("Response.WarningTimeEnabled"),
-                msg: new MessageRequired { Required = "Warning Time is required" }));
+                msgs: new MessageRequired { Required = "Warning Time is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Response.WarningSamplesCount", type: FieldType.Number,
-                title: "Warning samples count",
-                desc: "Number of samples allowed above threshold before raising a Warning alert",
+            schema.Add(new SchemaInputAttrMsgs(property: "Response.WarningSamplesCount", fieldType: FieldType.number,
+                label: "Warning samples count",
+                description: "Number of samples allowed above threshold before raising a Warning alert",
                 attr: new AttrShowRequiredOnCheckbox("Response.WarningTimeEnabled"),
-                msg: new MessageRequired { Required = "Warning Samples Count is required" }));
+                msgs: new MessageRequired { Required = "Warning Samples Count is required" }));
 
             schema.Add(new SchemaInput(
-                name: "Response.ErrorTimeEnabled",
-                type: FieldType.Checkbox,
-                title: "Use Error Time",
-                desc: "When checked, the Response time is evaluated"));
+                property: "Response.ErrorTimeEnabled",
+                fieldType: FieldType.checkbox,
+                label: "Use Error Time",
+                description: "When checked, the Response time is evaluated"));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Response.ErrorTime", type: FieldType.Number,
-                title: "Error Time",
-                desc: "Maximum allowed Response time in milliseconds",
+            schema.Add(new SchemaInputAttrMsgs(property: "Response.ErrorTime", fieldType: FieldType.number,
+                label: "Error Time",
+                description: "Maximum allowed Response time in milliseconds",
                 attr: new AttrShowRequiredOnCheckbox("Response.ErrorTimeEnabled"),
-                msg: new MessageRequired { Required = "Error Time is required" }));
+                msgs: new MessageRequired { Required = "Error Time is required" }));
 
-            schema.Add(new SchemaInputAttrMsgs(name: "Response.ErrorSamplesCount", type: FieldType.Number,
-                title: "Error samples count",
-                desc: "Number of samples allowed above threshold before raising an Error alert",
+            schema.Add(new SchemaInputAttrMsgs(property: "Response.ErrorSamplesCount", fieldType: FieldType.number,
+                label: "Error samples count",
+                description: "Number of samples allowed above threshold before raising an Error alert",
                 attr: new AttrShowRequiredOnCheckbox("Response.ErrorTimeEnabled"),
-                msg: new MessageRequired { Required = "Error Samples Count is required" }));
+                msgs: new MessageRequired { Required = "Error Samples Count is required" }));
 
             return schema;
         }
@@ -675,7 +675,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         private static ISchema GetResponseExpectedHttpStatusCodesAccordion()
         {
             var Schemas = new List<ISchema>();
-            var schema = new SchemaContainers(ContainerType.Accordion);
+            var schema = new SchemaContainers(ContainerType.accordion);
 
             Schemas.Add( new SchemaSelect("HttpStatusCode", "Status Code", "Expected Status Code(s) for the Response", "(key*1) as value for (key,value) in $AutoField.values.HttpStatusCodes"));
 
@@ -690,26 +690,26 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         /// </summary>
         private static List<ISchema> GetCertificateTab() => new List<ISchema>
         {
-           new SchemaInput(name: "Request.HttpsEvaluateCertificate", type: FieldType.Checkbox, title: "Evaluate certificate",
-           desc: "When checked, the certificate for this HTTPS endpoint is evaluated"),
+           new SchemaInput(property: "Request.HttpsEvaluateCertificate", fieldType: FieldType.checkbox, label: "Evaluate certificate",
+           description: "When checked, the certificate for this HTTPS endpoint is evaluated"),
 
-           new SchemaInputAttrMsgs(name: "Request.HttpsCertificateWarningDays", type: FieldType.Number,
-                title: "Warning Days",
-                desc: "Trigger the warning state, if the number of days left until the certificate expires is less than 'Warning Days'",
+           new SchemaInputAttrMsgs(property: "Request.HttpsCertificateWarningDays", fieldType: FieldType.number,
+                label: "Warning Days",
+                description: "Trigger the warning state, if the number of days left until the certificate expires is less than 'Warning Days'",
                 attr: new AttrShowRequiredMaxMinOnCheckbox("Request.HttpsEvaluateCertificate",100000,0),
-                msg: new MessageRequired { Required = "Warning Days parameter for certificates is required" }),
+                msgs: new MessageRequired { Required = "Warning Days parameter for certificates is required" }),
 
-           new SchemaInputAttrMsgs(name: "Request.HttpsCertificateErrorDays", type: FieldType.Number,
-                title: "Error Days",
-                desc: "Trigger the error state, if the number of days left until the certificate expires is less than 'Error Days'",
+           new SchemaInputAttrMsgs(property: "Request.HttpsCertificateErrorDays", fieldType: FieldType.number,
+                label: "Error Days",
+                description: "Trigger the error state, if the number of days left until the certificate expires is less than 'Error Days'",
                 attr: new AttrShowRequiredMaxMinOnCheckbox("Request.HttpsEvaluateCertificate",100000,0),
-                msg: new MessageRequired { Required = "Error Days parameter for certificates is required" }),
+                msgs: new MessageRequired { Required = "Error Days parameter for certificates is required" }),
 
-                 new SchemaInput(name: "Request.HttpsForce", type: FieldType.Checkbox, title: "Certificate is required",
-                desc: "When checked, the call is required to use the certificate (HTTPS). If there is no certificate, the state is evaluated as an error"),
+                 new SchemaInput(property: "Request.HttpsForce", fieldType: FieldType.checkbox, label: "Certificate is required",
+                description: "When checked, the call is required to use the certificate (HTTPS). If there is no certificate, the state is evaluated as an error"),
 
-                 new SchemaInput(name: "Request.HttpsAllowInvalid", type: FieldType.Checkbox, title: "Allow connection for invalid certificates",
-                desc: "When checked, allow the connection and continue with the response evaluation even if the certificate is invalid"),
+                 new SchemaInput(property: "Request.HttpsAllowInvalid", fieldType: FieldType.checkbox, label: "Allow connection for invalid certificates",
+                description: "When checked, allow the connection and continue with the response evaluation even if the certificate is invalid"),
         };
 
         private static List<ISchema> GetResponseBodyTab()
@@ -734,26 +734,26 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         private static ISchema GetApplicationsAccordion()
         {
             var Schemas = new List<ISchema>();
-            var container = new SchemaContainers(ContainerType.Accordion);
+            var container = new SchemaContainers(ContainerType.accordion);
 
             // The minimum of 1 rejects the -1 placeholder given to new Application entries, and it
             // rejects 0.
-            Schemas.Add(new SchemaInputAttrMsgs(name: "ApplicationId", type: FieldType.Number, title: "Application ID",
-                desc: "A unique ID, this number must be greater than 0 (zero)",
+            Schemas.Add(new SchemaInputAttrMsgs(property: "ApplicationId", fieldType: FieldType.number, label: "Application ID",
+                description: "A unique ID, this number must be greater than 0 (zero)",
                 attr: new AttributeRequiredMaxMin { Required = true, Max = Int32.MaxValue, Min = 1 },
-                msg: new MessageRequired
+                msgs: new MessageRequired
                 { Required = "You must set a unique positive ID (integer) for the Application field" }));
 
-            Schemas.Add(new SchemaInputAttrMsgs(name: "Name", type: FieldType.Text, title: "Name",
-                desc: "Name of the Application",
+            Schemas.Add(new SchemaInputAttrMsgs(property: "Name", fieldType: FieldType.text, label: "Name",
+                description: "Name of the Application",
                 attr: new AttributeRequired { Required = true },
-                msg: new MessageRequired
+                msgs: new MessageRequired
                 {
                     Required = "Enter a unique name for the Application"
                 }));
 
-            Schemas.Add(new SchemaInput(name: "Description", type: FieldType.TextArea, title: "Description",
-                desc: "A short user-friendly description about the Application"));
+            Schemas.Add(new SchemaInput(property: "Description", fieldType: FieldType.textarea, label: "Description",
+                description: "A short user-friendly description about the Application"));
 
             // The panel header shows the application as "Name (ApplicationId)".
             container.AddSchemaInContainer("accordionsApplication", "{{$AutoField.this.Applications[$index].Name}} ({{$AutoField.this.Applications[$index].ApplicationId}})", Schemas);
