@@ -371,13 +371,13 @@ namespace Gallerel.MonitoringAgent.WebServices
                     var now = DateTime.Now;
                     if (leaf.NotAfter < now)
                     {
-                        alert.Expire += "This certificate expired " + TimeSpans.ToReadableString(now - leaf.NotAfter) + " ago.";
+                        alert.Expire += "This certificate expired " + TimeSpans.ToReadableString(TimeSpan.FromMinutes(Math.Floor((now - leaf.NotAfter).TotalMinutes))) + " ago.";
                         alert.ExpireStatus = ResourceStatusCode.Error;
                     }
                     else
                     {
                         var left = leaf.NotAfter - now;
-                        alert.Expire += "The certificate expires in " + TimeSpans.ToReadableString(left);
+                        alert.Expire += "The certificate expires in " + TimeSpans.ToReadableString(TimeSpan.FromMinutes(Math.Floor(left.TotalMinutes)));
                         if (left.TotalDays < webService.Request.HttpsCertificateErrorDays)
                             alert.ExpireStatus = ResourceStatusCode.Error;
                         else if (left.TotalDays < webService.Request.HttpsCertificateWarningDays)

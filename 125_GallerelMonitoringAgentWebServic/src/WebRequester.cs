@@ -252,12 +252,13 @@ namespace Gallerel.MonitoringAgent.WebServices
         }
 
         /// <summary>
-        /// The server's chain, leaf first. The leaf carries the TLS policy errors.
+        /// The server's chain, leaf first. The leaf carries the TLS policy errors. Mono leaves the
+        /// status of an element it did not verify null.
         /// </summary>
         private static List<ServerDataCertificate> GetCertificates(X509Certificate2 certificate, X509Chain chain, SslPolicyErrors errors)
         {
             var elements = chain != null && chain.ChainElements.Count > 0
-                ? chain.ChainElements.Cast<X509ChainElement>().Select(e => new { e.Certificate, Status = e.ChainElementStatus.Select(s => s.StatusInformation.Trim()).ToList() }).ToList()
+                ? chain.ChainElements.Cast<X509ChainElement>().Select(e => new { e.Certificate, Status = (e.ChainElementStatus ?? new X509ChainStatus[0]).Select(s => s.StatusInformation.Trim()).ToList() }).ToList()
                 : new[] { new { Certificate = certificate, Status = new List<string>() } }.ToList();
 
             return elements.Select((e, i) => new ServerDataCertificate
