@@ -161,7 +161,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                             // Enum.Parse throws on a name that is not a member and is
                             // case-sensitive by default. The result is discarded because only the
                             // validity of the name matters.
-                            _ = (VALRITO.Libraries.IBM.MQ.Models.CipherSpecEnum)Enum.Parse(typeof(VALRITO.Libraries.IBM.MQ.Models.CipherSpecEnum), queueManager.SSLCipherSpec);
+                            _ = (Gallerel.Libraries.IBM.MQ.Models.CipherSpecEnum)Enum.Parse(typeof(Gallerel.Libraries.IBM.MQ.Models.CipherSpecEnum), queueManager.SSLCipherSpec);
                         }
                         catch (Exception parseException)
                         {

@@ -29,8 +29,7 @@ using Gallerel.Libraries.Service.Models;
 using Error = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error;
 using IBM.WMQ;
 using Gallerel.Libraries.Service;
-using Gallerel.MonitoringAgent.IBMMQ.Helpers.Config;
-using Topic = VALRITO.Libraries.IBM.MQ.Models.Topic;
+using Topic = Gallerel.Libraries.IBM.MQ.Models.Topic;
 using Polly;
 using System.Threading;
 using System.Diagnostics;
@@ -208,11 +207,11 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
             var localQueueIsInhibited = false;
 
-            using (var mqHandler = new VALRITO.Libraries.IBM.MQ.MQHandler())
+            using (var mqHandler = new Gallerel.Libraries.IBM.MQ.MQHandler())
             {
                 var cancellationToken = new CancellationToken();
 
-                MQHelper.ConnectToQueueManager(queueManager, mqHandler, ref cancellationToken, retryCountMax: 1);
+                MQHelper.ConnectToQueueManager(queueManager, mqHandler, ref cancellationToken, tryCount: 1);
 
                 try
                 {
@@ -780,7 +779,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
             resources.Add(queueManagerResource);
 
-            using (var mqHandler = new VALRITO.Libraries.IBM.MQ.MQHandler())
+            using (var mqHandler = new Gallerel.Libraries.IBM.MQ.MQHandler())
             {
                 try
                 {
@@ -819,9 +818,9 @@ namespace Gallerel.MonitoringAgent.IBMMQ
         }
 
         private void Queues_TopicsResources(SettingsModel settingsModel, int applicationId, QueueManager queueManager, List<Resource> resources,
-            VALRITO.Libraries.IBM.MQ.MQHandler mQHandler, CancellationToken token, bool enableDebugOutput)
+            Gallerel.Libraries.IBM.MQ.MQHandler mQHandler, CancellationToken token, bool enableDebugOutput)
         {
-            var queues = mQHandler.GetQueues(4, queueManager.FilterSystemEnabled) ?? new List<VALRITO.Libraries.IBM.MQ.Models.QueueInformation>();
+            var queues = mQHandler.GetQueues(4, queueManager.FilterSystemEnabled) ?? new List<Gallerel.Libraries.IBM.MQ.Models.QueueInformation>();
             var topics = mQHandler.GetTopics(queueManager.FilterSystemEnabled) ?? new List<Topic>();
 
             foreach (var queue in queues.OrderBy(q => q.Name))
@@ -838,11 +837,11 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                         StatusCode = ResourceStatusCode.Null
                     };
 
-                    if (queue.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Local) resource.CategoryId = MessageQueueCategories.WebSphereMqLocalQueue;
-                    else if (queue.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Alias) resource.CategoryId = MessageQueueCategories.WebSphereMqAliasQueue;
-                    else if (queue.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Cluster) resource.CategoryId = MessageQueueCategories.WebSphereMqClusterQueue;
-                    else if (queue.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Remote) resource.CategoryId = MessageQueueCategories.WebSphereMqRemoteQueue;
-                    else if (queue.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Model) resource.CategoryId = MessageQueueCategories.WebSphereMqModelQueue;
+                    if (queue.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Local) resource.CategoryId = MessageQueueCategories.WebSphereMqLocalQueue;
+                    else if (queue.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Alias) resource.CategoryId = MessageQueueCategories.WebSphereMqAliasQueue;
+                    else if (queue.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Cluster) resource.CategoryId = MessageQueueCategories.WebSphereMqClusterQueue;
+                    else if (queue.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Remote) resource.CategoryId = MessageQueueCategories.WebSphereMqRemoteQueue;
+                    else if (queue.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Model) resource.CategoryId = MessageQueueCategories.WebSphereMqModelQueue;
                     
                     var uniqueName = GetUniqueNameAndCount(resources.Where(r => r.CategoryId != MessageQueueCategories.WebSphereMqTopic).Select(r => r.Name), queue.Name, out int nameCount);
 
@@ -854,17 +853,17 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
                     resources.Add(resource);
 
-                    if (queue.QueueType != VALRITO.Libraries.IBM.MQ.Models.QueueType.Remote)
+                    if (queue.QueueType != Gallerel.Libraries.IBM.MQ.Models.QueueType.Remote)
                     {
-                        if (queue.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Alias)
+                        if (queue.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Alias)
                         {
                             if (queue.Properties != null)
                             {
-                                var baseQueueName = ((VALRITO.Libraries.IBM.MQ.Models.AliasQueueProperties)queue.Properties).BaseQueueName;
+                                var baseQueueName = ((Gallerel.Libraries.IBM.MQ.Models.AliasQueueProperties)queue.Properties).BaseQueueName;
                                 if (string.IsNullOrWhiteSpace(baseQueueName))
                                 {
                                     resource.StatusCode = ResourceStatusCode.Warning;
-                                    if (((VALRITO.Libraries.IBM.MQ.Models.AliasQueueProperties)queue.Properties).BaseQueueType == VALRITO.Libraries.IBM.MQ.Models.BaseQueueTypeEnum.Queue)
+                                    if (((Gallerel.Libraries.IBM.MQ.Models.AliasQueueProperties)queue.Properties).BaseQueueType == Gallerel.Libraries.IBM.MQ.Models.BaseQueueTypeEnum.Queue)
                                     {
                                         resource.LogText = "Missing base object of queue type";
                                     }
@@ -880,9 +879,9 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                                     var Found = false;
                                     var FoundTopic = false;
                                     var ErrMessage = $"An invalid configuration has been detected, or there is an access rights issue. The base queue '{baseQueueName}' no longer exists or cannot be accessed";
-                                    if (((VALRITO.Libraries.IBM.MQ.Models.AliasQueueProperties)queue.Properties).BaseQueueType == VALRITO.Libraries.IBM.MQ.Models.BaseQueueTypeEnum.Queue)
+                                    if (((Gallerel.Libraries.IBM.MQ.Models.AliasQueueProperties)queue.Properties).BaseQueueType == Gallerel.Libraries.IBM.MQ.Models.BaseQueueTypeEnum.Queue)
                                     {
-                                        Found = queues.Any(q => q.Name.Trim().Compare(baseQueueName) && (q.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Local || q.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Remote || q.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Cluster));
+                                        Found = queues.Any(q => q.Name.Trim().Compare(baseQueueName) && (q.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Local || q.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Remote || q.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Cluster));
                                     }
                                     else
                                     {
@@ -911,7 +910,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                                 resource.LogText = $"The system cannot retrieve properties and, hence, cannot determine the queue's state.";
                             }
                         }
-                        else if (queue.QueueType == VALRITO.Libraries.IBM.MQ.Models.QueueType.Local && queue.Properties != null && !queue.Properties.AllowGetMessages && !queue.Properties.AllowPutMessages)
+                        else if (queue.QueueType == Gallerel.Libraries.IBM.MQ.Models.QueueType.Local && queue.Properties != null && !queue.Properties.AllowGetMessages && !queue.Properties.AllowPutMessages)
                         {
                             resource.StatusCode = ResourceStatusCode.Warning;
                             resource.LogText = $"Inhibited - The queue is not operational";
@@ -963,9 +962,9 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                                         if (quotaTimeLimit.EvaluationType == EvaluationType.Percent || quotaTimeLimit.EvaluationType == EvaluationType.ComesFirst)
                                         {
                                             // Check quota and set status accordingly
-                                            if (queue.Properties != null && ((VALRITO.Libraries.IBM.MQ.Models.LocalQueueProperties)queue.Properties).MaxDepth.HasValue)
+                                            if (queue.Properties != null && ((Gallerel.Libraries.IBM.MQ.Models.LocalQueueProperties)queue.Properties).MaxDepth.HasValue)
                                             {
-                                                var usagePercentage = MQHelper.GetUsagePercentage(numberOfMessagesInQueue, ((VALRITO.Libraries.IBM.MQ.Models.LocalQueueProperties)queue.Properties).MaxDepth.Value);
+                                                var usagePercentage = MQHelper.GetUsagePercentage(numberOfMessagesInQueue, ((Gallerel.Libraries.IBM.MQ.Models.LocalQueueProperties)queue.Properties).MaxDepth.Value);
 
                                                 if (quotaTimeLimit.ErrorQuota > 0 &&
                                                     usagePercentage > quotaTimeLimit.ErrorQuota)
@@ -1109,7 +1108,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
         }
 
         private static void ListenersResources(int applicationId, QueueManager queueManager, List<Resource> resources,
-            VALRITO.Libraries.IBM.MQ.MQHandler mQHandler, CancellationToken token, bool enableDebugOutput)
+            Gallerel.Libraries.IBM.MQ.MQHandler mQHandler, CancellationToken token, bool enableDebugOutput)
         {
             foreach (var listener in mQHandler.GetListeners(queueManager.FilterSystemEnabled).OrderBy(l => l.Name))
             {
@@ -1132,7 +1131,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
         }
 
         private static void ChannelsResources(int applicationId, QueueManager queueManager, List<Resource> resources,
-            VALRITO.Libraries.IBM.MQ.MQHandler mQHandler, CancellationToken token, bool enableDebugOutput)
+            Gallerel.Libraries.IBM.MQ.MQHandler mQHandler, CancellationToken token, bool enableDebugOutput)
         {
             foreach (var channel in mQHandler.GetChannels(queueManager.FilterSystemEnabled).OrderBy(l => l.Name))
             {
@@ -1142,7 +1141,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                 {
                     var resource = new Resource { ApplicationId = applicationId, Name = channel.Name };
 
-                    if (channel.ChannelType == VALRITO.Libraries.IBM.MQ.Models.ChannelType.ClientConnection)
+                    if (channel.ChannelType == Gallerel.Libraries.IBM.MQ.Models.ChannelType.ClientConnection)
                     {
                         resource.CategoryId = MessageQueueCategories.WebSphereMqClientConnection;
                     }
@@ -1151,17 +1150,17 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                         resource.CategoryId = MessageQueueCategories.WebSphereMqChannel;
                     }
 
-                    if (channel.Status == VALRITO.Libraries.IBM.MQ.Models.ChannelInformationStatus.Stopped)
+                    if (channel.Status == Gallerel.Libraries.IBM.MQ.Models.ChannelInformationStatus.Stopped)
                     {
                         resource.StatusCode = ResourceStatusCode.Error;
                         resource.LogText = "Stopped";
                     }
-                    else if (channel.Status == VALRITO.Libraries.IBM.MQ.Models.ChannelInformationStatus.Paused)
+                    else if (channel.Status == Gallerel.Libraries.IBM.MQ.Models.ChannelInformationStatus.Paused)
                     {
                         resource.StatusCode = ResourceStatusCode.Error;
                         resource.LogText = "Paused";
                     }
-                    else if (channel.Status == VALRITO.Libraries.IBM.MQ.Models.ChannelInformationStatus.Retrying)
+                    else if (channel.Status == Gallerel.Libraries.IBM.MQ.Models.ChannelInformationStatus.Retrying)
                     {
                         resource.StatusCode = ResourceStatusCode.Error;
                         resource.LogText = "Retrying";

@@ -30,5 +30,6 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         All = Secure,
         CurrentVersionSerialization = 0x40,
         AddSensitiveDataExceptMasked = 0x80,
+        Decrypt = IgnoreEncrypt, // reading decrypts what is encrypted
     }
 }

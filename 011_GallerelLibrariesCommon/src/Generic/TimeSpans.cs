@@ -15,7 +15,8 @@ public static class TimeSpans
         // clock form, hours:minutes:seconds
         HoursMinutesSeconds,
         Classic = Full,
-        Display = Short
+        Display = Short,
+        Milliseconds = Full
     }
 
     private enum FD

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.IBM.MQ;
+using Gallerel.Libraries.IBM.MQ;
 using IBM.WMQ;
 using Gallerel.Libraries.Common.Extensions;
 using Gallerel.Libraries.Common.Generic;

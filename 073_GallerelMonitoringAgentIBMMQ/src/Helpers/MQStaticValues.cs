@@ -1,5 +1,5 @@
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
-using VALRITO.Libraries.IBM.MQ.Models;
+using Gallerel.Libraries.IBM.MQ.Models;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

@@ -6,6 +6,8 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Types
 		/// Lowercase names, likely emitted as is.
 		/// </summary>
 		tab,
-		accordion
+		accordion,
+		Tabs = tab,
+		Accordion = accordion
 	}
 }

@@ -12,6 +12,11 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Types
 		textarea,
 		codemirror,
 		select,
-		password
+		password,
+		Input = text,
+		InputInteger = number,
+		Textarea = textarea,
+		Password = password,
+		CheckboxEnabled = checkbox
 	}
 }

@@ -11,4 +11,17 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Models.Settings
 
         public TimeSpan ErrorTimeSpan { get; set; }
     }
+
+    /// <summary>
+    /// The quotas are checked by EvaluateQuota to lie in 0-100, with WarningQuota no larger than
+    /// ErrorQuota.
+    /// </summary>
+    public class QuotaTimeLimit : TimeLimit
+    {
+        public EvaluationType EvaluationType { get; set; }
+
+        public int WarningQuota { get; set; }
+
+        public int ErrorQuota { get; set; }
+    }
 }

@@ -58,7 +58,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Models.ViewModels
         /// <summary>
         /// Sort order CSS Icon
         /// </summary>
-        public string OrderIcon => this.Sort == Order.Asc ? "fa-sort-up" : "fa-sort-down";
+        public string OrderIcon => this.Sort == Order.ASC ? "fa-sort-up" : "fa-sort-down";
 
         /// <summary>
         /// Used Warning Limit for Quota
