@@ -21,6 +21,7 @@ public enum LogEventEndPointType
     AppFabricAzure = 30,
     IBMMQ = 40,
     IBMIntegrationBus = 41,
+    IBM_IIB = IBMIntegrationBus,
     IBMDataQueue = 42,
     IBMAPIConnect = 43,
     IBMDataPowerGateway = 44,

@@ -11,4 +11,8 @@ public enum LogEventEndPointDirection
     Send = 1,
     TwoWayReceive = 10,
     TwoWaySend = 11,
+    // the IBM Integration Bus node terminals: out, in, catch (091)
+    Reply,
+    Request,
+    Exception,
 }

@@ -120,4 +120,9 @@ public enum LogEventEventDirection
     /// Every direction and endpoint type bit above (a mask).
     /// </summary>
     EndpointTypeInformation = Incoming | Outgoing | Request | Response | External | Internal | Process,
+
+    // the IBM Integration Bus event directions (091)
+    Unknown = Default,
+    Input = Incoming,
+    Output = Outgoing,
 }

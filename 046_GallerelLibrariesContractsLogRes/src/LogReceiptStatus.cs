@@ -13,5 +13,8 @@ public enum LogReceiptStatus
     /// <summary>
     /// The error action
     /// </summary>
-    Error
+    Error,
+
+    OK = Ok,
+    Failed = Error
 }

@@ -10,7 +10,7 @@ using Gallerel.LogAgent.IBMIntegrationBus.Models;
 using Gallerel.LogAgent.IBMIntegrationBus.Models.Settings;
 using Gallerel.LogAgent.IBMIntegrationBus.WorkItems;
 
-using VALRITO.Libraries.IBM.MQ.Models;
+using Gallerel.Libraries.IBM.MQ.Models;
 using log4net;
 
 namespace Gallerel.LogAgent.IBMIntegrationBus
@@ -53,7 +53,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus
 
                 // 3 Start WorkItem for this config
                 IBMIntegrationBusWorkItem item = new(TimeHelper.SecondsToMilliseconds(checkForNew), _currentUser,
-                    ref _settings, apiConnection : null, settings : eachConfiguration);
+                    ref _settings, null, eachConfiguration);
 
                 // 4 Start background service
                 workItemController.AddWorkItem(item, true);

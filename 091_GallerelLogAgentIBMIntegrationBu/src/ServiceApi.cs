@@ -1,5 +1,6 @@
 using System;
 using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.LogAgent.IBMIntegrationBus.Models;
@@ -52,6 +53,13 @@ namespace Gallerel.LogAgent.IBMIntegrationBus
         }
 
         #endregion
+
+        // The log agent starts no web host (its Core runs work items only), so nothing calls these.
+        public override ApiCollection Actions(string filter = "") => Response_NotImplemented();
+
+        public override ApiCollection Configuration() => Response_NotImplemented();
+
+        public override ApiCollection SaveConfiguration(string configuration) => Response_NotImplemented();
 
         /// <summary>
         ///     Updates the service settings from model.

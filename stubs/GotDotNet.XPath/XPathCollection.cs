@@ -5,6 +5,15 @@ public class XPathCollection
 {
     internal readonly List<string> Expressions = new();
 
+    public XPathCollection()
+    {
+    }
+
+    // Resolves the prefixes the expressions use.
+    public XPathCollection(System.Xml.XmlNamespaceManager namespaceManager) => NamespaceManager = namespaceManager;
+
+    public System.Xml.XmlNamespaceManager? NamespaceManager { get; }
+
     public int Count => Expressions.Count;
 
     public int Add(string expression)

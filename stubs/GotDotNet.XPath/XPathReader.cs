@@ -16,7 +16,7 @@ public class XPathReader : IDisposable
         document.Load(reader);
         Collect(document);
         foreach (var expression in xpaths.Expressions)
-            _matches.Add(new HashSet<XmlNode>(document.SelectNodes(expression)!.Cast<XmlNode>()));
+            _matches.Add(new HashSet<XmlNode>((xpaths.NamespaceManager == null ? document.SelectNodes(expression) : document.SelectNodes(expression, xpaths.NamespaceManager))!.Cast<XmlNode>()));
     }
 
     public ReadState ReadState { get; private set; } = ReadState.Initial;

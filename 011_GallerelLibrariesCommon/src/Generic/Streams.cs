@@ -12,6 +12,8 @@ using System.Text;
 [Serializable]
 public static class Streams
 {
+    public static MemoryStream GenerateStreamFromString(this string str) => Strings.GenerateStreamFromString(str);
+
     public static void CopyTo(Stream source, Stream destination)
     {
         byte[] buffer = new byte[4096]; // Fixed size buffer    

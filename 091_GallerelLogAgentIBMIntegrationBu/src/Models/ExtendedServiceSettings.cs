@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Gallerel.LogAgent.IBMIntegrationBus.Models.Settings;
-using Gallerel.Libraries.Common.Validations;
-using Gallerel.Libraries.Common.PropertyGrid;
 using Gallerel.Libraries.Service.Models;
 
 namespace Gallerel.LogAgent.IBMIntegrationBus.Models
