@@ -21,7 +21,6 @@ public enum LogEventEndPointType
     AppFabricAzure = 30,
     IBMMQ = 40,
     IBMIntegrationBus = 41,
-    IBM_IIB = IBMIntegrationBus,
     IBMDataQueue = 42,
     IBMAPIConnect = 43,
     IBMDataPowerGateway = 44,

@@ -13,8 +13,5 @@ public enum LogReceiptStatus
     /// <summary>
     /// The error action
     /// </summary>
-    Error,
-
-    OK = Ok,
-    Failed = Error
+    Error
 }

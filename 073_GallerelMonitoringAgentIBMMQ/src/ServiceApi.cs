@@ -67,7 +67,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
             var fieldResourceName = new Field() { Name = "resourceName", FieldType = FieldType.String, Description = "Name of the resource" };
             var fieldCategoryName = new Field() { Name = "categoryName", FieldType = FieldType.String, Description = "Name of the category" };
             var fieldApplicationName = new Field() { Name = "applicationName", FieldType = FieldType.String, Description = "Name of the application" };
-            var fieldPageNumber = new Field() { Name = "page", FieldType = FieldType.Number, Description = "Page to show" };
+            var fieldPageNumber = new Field() { Name = "page", FieldType = FieldType.Int, Description = "Page to show" };
 
             // Local Queue
             if (Gallerel.Libraries.Common.Generic.Strings.Compare(filter, "Local Queue", true))
@@ -609,7 +609,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
         {
             if (_settings.EnableDebugOutput)
             {
-                Log(msg, Gallerel.Libraries.Models.Generic.Diagnostics.LogLevel.Debug);
+                Log(msg, Gallerel.Libraries.Models.Generic.Diagnostics.LogLevel.DEBUG);
             }
         }
 

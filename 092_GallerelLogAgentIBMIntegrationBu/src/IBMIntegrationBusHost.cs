@@ -30,6 +30,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBusHost
 
 		protected override void OnStop()
 		{
+			_core?.Stop();
 			base.OnStop();
 		}
 

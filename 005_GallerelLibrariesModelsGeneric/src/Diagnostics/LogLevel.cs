@@ -14,6 +14,5 @@ public enum LogLevel
 	Information = INFO,
 	Warning = WARNING,
 	Error = ERROR,
-	Fatal = FATAL,
-	Debug = DEBUG
+	Fatal = FATAL
 }

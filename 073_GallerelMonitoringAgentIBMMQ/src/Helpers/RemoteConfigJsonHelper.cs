@@ -30,7 +30,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
                 values = new MQStaticValues()
             };
 
-            var tabMain = new SchemaContainers(ContainerType.Tabs);
+            var tabMain = new SchemaContainers(ContainerType.tab);
             tabMain.AddSchemaInContainer("tabIBMMQ", "IBM MQ", GetIBMMQConnections());
             // The tab title shows a warning bug icon whenever Debug is enabled.
             tabMain.AddSchemaInContainer("tabSettings", @"<span ng-show=""$AutoField.this.Debug""><i class=""far fa-fw fa-bug text-warning"" title=""Disabled""></i></span> Settings", GetSettings());
@@ -45,7 +45,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Environment", FieldType.Input, "Environment",
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment",
                     "The name for the type of Environment (i.e. Test/Prod/QA)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Environment is required" }),
@@ -107,7 +107,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
                 CONTAINER
             */
 
-            var tabContainer = new SchemaContainers(ContainerType.Tabs);
+            var tabContainer = new SchemaContainers(ContainerType.tab);
 
             // Put in a list so that the Repeat add container end up inside of the schema with Name (SchemaRepeat) instead of outside.
             repeatQueueManagers.Add(tabContainer);
@@ -146,7 +146,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
                 ACCORDION QUEUE MANAGER: {NAME}
             */
 
-            var accordionContainer = new SchemaContainers(ContainerType.Accordion);
+            var accordionContainer = new SchemaContainers(ContainerType.accordion);
             // The tab container built above goes into this accordion, so each queue manager
             // renders as one collapsible panel headed by its Name. The panel shows a ban icon
             // while Enabled is false. The $index inside the header is the position of the current
@@ -162,11 +162,11 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput("AuthenticationEnabled", FieldType.CheckboxEnabled, "Use authentication", "When checked, authenticate connection using the provided credentials"),
-                new SchemaInputAttrMsgs("Username", FieldType.Input, "User name", "The name of the 'User' account with proper access rights",
+                new SchemaInput("AuthenticationEnabled", FieldType.checkbox, "Use authentication", "When checked, authenticate connection using the provided credentials"),
+                new SchemaInputAttrMsgs("Username", FieldType.text, "User name", "The name of the 'User' account with proper access rights",
                     new AttrShowRequiredOnCheckbox("AuthenticationEnabled"),
                     new MessageRequired { Required = "User name is required" }),
-                new SchemaInputAttrMsgs("Password", FieldType.Password, "Password","The password for the user",
+                new SchemaInputAttrMsgs("Password", FieldType.password, "Password","The password for the user",
                     new AttrShowRequiredOnCheckbox("AuthenticationEnabled"),
                     new MessageRequired { Required = "Password is required" }),
             };
@@ -181,40 +181,40 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput("Enabled", FieldType.CheckboxEnabled, "Enable IBM MQ monitoring",
+                new SchemaInput("Enabled", FieldType.checkbox, "Enable IBM MQ monitoring",
                     "When checked, monitor the specified IBM MQ queue manager"),
-                new SchemaInputAttrMsgs("Name", FieldType.Input, "Display name",
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Display name",
                     "Display name for the configuration of the specified Queue Manager",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Queue Manager Display name is required" }),
-                 new SchemaInputAttrMsgs("Description", FieldType.Textarea, "Description",
+                 new SchemaInputAttrMsgs("Description", FieldType.textarea, "Description",
                     "Description for this configuration",
                     new AttributeRequired { Required = false },
                     new MessageRequired { Required = string.Empty }),
-                new SchemaInputAttrMsgs("Server", FieldType.Input, "Server", "Address of the Queue Manager",
+                new SchemaInputAttrMsgs("Server", FieldType.text, "Server", "Address of the Queue Manager",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Address is required" }),
-                new SchemaInputAttrMsgs("Manager", FieldType.Input, "Manager", "Name of the Queue Manager",
+                new SchemaInputAttrMsgs("Manager", FieldType.text, "Manager", "Name of the Queue Manager",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Queue Manager name is required" }),
-                new SchemaInputAttrMsgs("Port", FieldType.InputInteger, "Port",
+                new SchemaInputAttrMsgs("Port", FieldType.number, "Port",
                     "Set the Port number to use, the default is 1414", new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Port is required" }),
-                new SchemaInputAttrMsgs("Channel", FieldType.Input, "Channel", "Channel",
+                new SchemaInputAttrMsgs("Channel", FieldType.text, "Channel", "Channel",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Channel is required" }),
-                new SchemaInput("UseSSL", FieldType.CheckboxEnabled, "Use SSL",
+                new SchemaInput("UseSSL", FieldType.checkbox, "Use SSL",
                     "When checked, the active channel requires a TLS/SSL connection. You might also need to specify the cipher to use, along with the full path to the key file"),
                 new SchemaSelect("SSLCipherSpec", "SSL CipherSpec",
                         "Select the CipherSpec to use in the SSL conversation with the broker",
                         "(key) as value for (key,value) in $AutoField.values.SSHSSLCipherSpecs")
                     {attr = new AttrShowRequiredOnCheckbox("UseSSL")},
-                new SchemaInputAttrMsgs("SSLKeyRepository", FieldType.Input, "SSL Key Repository Path",
+                new SchemaInputAttrMsgs("SSLKeyRepository", FieldType.text, "SSL Key Repository Path",
                     @"Specify the full path to the folder with the key file, i.e. 'c:\MQ\KeyDB\key'",
                     new AttributeShowRequiredOnCheckbox("UseSSL", false),
                     new MessageRequired { Required = "SSL Key Path is required" }),
-                new SchemaInputAttr("SSLPeerNameProperty", FieldType.Textarea, "SSL Peer Name Property", @"Accept only certificates with Distinguished Names matching these values", new AttributeShowOnCheckbox("UseSSL")),
-                new SchemaInputAttr("SSLCertificateLabel", FieldType.Input, "SSL Certificate Label",
+                new SchemaInputAttr("SSLPeerNameProperty", FieldType.textarea, "SSL Peer Name Property", @"Accept only certificates with Distinguished Names matching these values", new AttributeShowOnCheckbox("UseSSL")),
+                new SchemaInputAttr("SSLCertificateLabel", FieldType.text, "SSL Certificate Label",
                     "The label name of the SSL Certificate (usually in lowercase)",
                     new AttributeShowOnCheckbox("UseSSL"))
             };
@@ -226,7 +226,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInputAttrMsgs("PollTimeout", FieldType.InputInteger, "Poll Timeout",
+                new SchemaInputAttrMsgs("PollTimeout", FieldType.number, "Poll Timeout",
                     "The number of seconds to wait before timing out on this Queue Manager",
                     new AttributeRequiredMaxMin { Required = true, Max = 600, Min = 5 },
                     new MessageRequired { Required = "Poll Timeout is required" })
@@ -241,7 +241,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
         {
             var filterSchemas = new List<ISchema>
             {
-                new SchemaInput("FilterSystemEnabled", FieldType.CheckboxEnabled,
+                new SchemaInput("FilterSystemEnabled", FieldType.checkbox,
                     "Filter System Queues, Topics, Listeners and Channels",
                     @"When checked, exclude Queues, Topics, Listeners and Channels starting with the name 'SYSTEM.'. Usually, the 'SYSTEM.' are for internal use only. NOTE: The agent inquires using '*'; if the account is not allowed access to the SYSTEM namespace, information with access errors may yield in the logs on the broker")
             };
@@ -300,7 +300,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
             */
 
             List<ISchema> repeatFilters = new List<ISchema>();
-            var accordionContainer = new SchemaContainers(ContainerType.Accordion);
+            var accordionContainer = new SchemaContainers(ContainerType.accordion);
 
             /*
                 ACCORDION ENTRIES
@@ -309,7 +309,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
             List<ISchema> entries = new List<ISchema>
             {
                 new SchemaCheckbox("Enabled", "Enabled", "When checked, this filter entry is active."),
-                new SchemaInputAttrMsgs("Filter",FieldType.Input,"Filter expression", @"The RegEx filter to use matching names (for example remove all entries that starts with TEST; use '^TEST'. The filter is case insensitive)",
+                new SchemaInputAttrMsgs("Filter",FieldType.text,"Filter expression", @"The RegEx filter to use matching names (for example remove all entries that starts with TEST; use '^TEST'. The filter is case insensitive)",
                     new AttributeRequired { Required = true }, new MessageRequired
                     {
                         Required = @"Filter is required"
@@ -340,7 +340,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
             */
 
             List<ISchema> repeat = new List<ISchema>();
-            var accordionContainerDb = new SchemaContainers(ContainerType.Accordion);
+            var accordionContainerDb = new SchemaContainers(ContainerType.accordion);
 
             /*
                 ACCORDION ENTRIES
@@ -348,12 +348,12 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
 
             List<ISchema> entries = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Name", FieldType.Input, "Queue Name", "Name of the Queue",
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Queue Name", "Name of the Queue",
                     new AttributeRequired { Required = true }, new MessageRequired
                     {
                         Required = @"Queue Name is required."
                     }),
-                new SchemaInput("Description", FieldType.Textarea, "Description",
+                new SchemaInput("Description", FieldType.textarea, "Description",
                                 "User friendly short description for this configuration.")
             };
 
@@ -383,20 +383,20 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
              // compare against "1", "2" and "3".
              List<ISchema> schemaLimitSettings = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("WarningTimeSpan",FieldType.Input,"Warning Time Span","The longest allowed timespan for first message on queue (days.hours:minutes:seconds e.g 7.12:30:59)",
+                new SchemaInputAttrMsgs("WarningTimeSpan",FieldType.text,"Warning Time Span","The longest allowed timespan for first message on queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning Time Span" }),
-                 new SchemaInputAttrMsgs("ErrorTimeSpan",FieldType.Input, "Error Time Span", "The longest allowed timespan for first message on queue (days.hours:minutes:seconds e.g 7.12:30:59)",
+                 new SchemaInputAttrMsgs("ErrorTimeSpan",FieldType.text, "Error Time Span", "The longest allowed timespan for first message on queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                      new AttributeRequired { Required = true }, new MessageRequired { Required = "Error Time Span" }),
                  new SchemaSelect($"{name}EvaluationType","Queue depth evaluation type", "Select option for how to perform queue depth evaluation "
                      ,"(key*1) as value for (key,value) in $AutoField.values.EvaluationType"),
-                 new SchemaInputAttrMsgs($"{name}WarningLimit", FieldType.InputInteger, "Warning Count", "Set the threshold for maximum number of messages (if the value is set to less than zero will the evaluation be disabled)",
+                 new SchemaInputAttrMsgs($"{name}WarningLimit", FieldType.number, "Warning Count", "Set the threshold for maximum number of messages (if the value is set to less than zero will the evaluation be disabled)",
                      new AttributeShowRequiredOnSelect($"{name}EvaluationType", 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Limit is required" }),
-                 new SchemaInputAttrMsgs($"{name}ErrorLimit", FieldType.InputInteger, "Error Count", "Set the threshold for maximum number of messages (if the value is set to less than zero will the evaluation be disabled)",
+                 new SchemaInputAttrMsgs($"{name}ErrorLimit", FieldType.number, "Error Count", "Set the threshold for maximum number of messages (if the value is set to less than zero will the evaluation be disabled)",
                      new AttributeShowRequiredOnSelect($"{name}EvaluationType", 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Limit is required" }),
-                 new SchemaInputAttrMsgs($"{name}WarningQuota", FieldType.InputInteger, "Warning Limit %", "Set the threshold quota value in percentage (0-100)",
+                 new SchemaInputAttrMsgs($"{name}WarningQuota", FieldType.number, "Warning Limit %", "Set the threshold quota value in percentage (0-100)",
                      new AttributeShowRequiredOnSelect($"{name}EvaluationType", 2.ToString(), 3.ToString()),
                      new MessageRequired { Required = "Warning Quota is required" }),
-                  new SchemaInputAttrMsgs($"{name}ErrorQuota", FieldType.InputInteger, "Error Limit %", "Set the threshold quota value in percentage (0-100)",
+                  new SchemaInputAttrMsgs($"{name}ErrorQuota", FieldType.number, "Error Limit %", "Set the threshold quota value in percentage (0-100)",
                       new AttributeShowRequiredOnSelect($"{name}EvaluationType", 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Quota is required" })
             };
 

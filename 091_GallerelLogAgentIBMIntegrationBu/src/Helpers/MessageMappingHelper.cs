@@ -53,7 +53,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.Helpers
     {
       var logEvent = new LogEvent()
       {
-        EndPointTypeId = LogEventEndPointType.IBM_IIB,
+        EndPointTypeId = LogEventEndPointType.IBMIntegrationBus,
         OriginalMessageTypeName = defaultMessageTypeName,
         Context = new Dictionary<string, string>(),
         EndPointDirection = LogEventEndPointDirection.Unknown,

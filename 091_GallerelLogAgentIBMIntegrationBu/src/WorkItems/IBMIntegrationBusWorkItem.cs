@@ -420,7 +420,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
             if (postResult.StatusCode == HttpStatusCode.OK)
             {
                 // Get the Processed status for the received List of Log Events, we need to find out if Some Events need to be resend...
-                var logReceipt = JsonConvert.DeserializeObject<List<LogReceipt>>(postResult.Body).Select((a, b) => (logEvents[b].message, a)).Where(l => l.a.Status == LogReceiptStatus.Failed);
+                var logReceipt = JsonConvert.DeserializeObject<List<LogReceipt>>(postResult.Body).Select((a, b) => (logEvents[b].message, a)).Where(l => l.a.Status == LogReceiptStatus.Error);
 
                 if (logReceipt.Count() == 0)
                 {
@@ -457,7 +457,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
             {
                 var logReceipt = JsonConvert.DeserializeObject<LogReceipt>(apiResult.Body);
 
-                if (logReceipt.Status == LogReceiptStatus.OK)
+                if (logReceipt.Status == LogReceiptStatus.Ok)
                 {
                     Log4NetDebug("Successful post of LogEvent");
                 }

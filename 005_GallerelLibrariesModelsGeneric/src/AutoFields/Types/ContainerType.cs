@@ -6,8 +6,6 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Types
 		/// Lowercase names, likely emitted as is.
 		/// </summary>
 		tab,
-		accordion,
-		Tabs = tab,
-		Accordion = accordion
+		accordion
 	}
 }

@@ -12,11 +12,6 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Types
 		textarea,
 		codemirror,
 		select,
-		password,
-		Input = text,
-		InputInteger = number,
-		Textarea = textarea,
-		Password = password,
-		CheckboxEnabled = checkbox
+		password
 	}
 }

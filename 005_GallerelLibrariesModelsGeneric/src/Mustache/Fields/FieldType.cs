@@ -9,7 +9,6 @@ namespace Gallerel.Libraries.Models.Generic.Mustache.Fields
 		Bool,
 		Int,
 		String,
-		JSON,
-		Number = Int
+		JSON
 	}
 }
