@@ -84,7 +84,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
         public static SettingsModel RefreshToLatestVersion(SettingsModel settingsModel)
         {
             // Upgrades from 1.0 to 1.1
-            if (settingsModel.Version.Compare("1.0", true))
+            if (settingsModel.Version.Compare("1.0"))
             {
                 // Each upgrade block sets Version to the value the next block tests, so a 1.0
                 // settings file passes through every later block in a single call. The blocks must
@@ -100,7 +100,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
             }
 
             // Upgrade from 1.1 to 1.2, NEW property FilterSystemEnabled
-            if (settingsModel.Version.Compare("1.1", true))
+            if (settingsModel.Version.Compare("1.1"))
             {
                 settingsModel.Version = "1.2";
                 foreach (var queueManager in settingsModel.QueueManagers)
@@ -110,7 +110,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                 }
             }
 
-            if (settingsModel.Version.Compare("1.2", true))
+            if (settingsModel.Version.Compare("1.2"))
             {
                 settingsModel.Version = "1.3";
 
@@ -120,7 +120,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                 }
             }
 
-            if (settingsModel.Version.Compare("1.3", true))
+            if (settingsModel.Version.Compare("1.3"))
             {
                 settingsModel.Version = "1.4";
 

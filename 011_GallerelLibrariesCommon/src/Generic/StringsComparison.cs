@@ -162,8 +162,5 @@ public static class StringsComparison
     public static bool Compare(this string firstString, string secondString) =>
         Strings.Compare(firstString, secondString);
 
-    public static bool Compare(this string firstString, string secondString, bool ignoreCase) =>
-        Strings.Compare(firstString, secondString, ignoreCase);
-
     public static string ByteArrayToHexString(this byte[] bytes) => Strings.ByteArrayToHexString(bytes);
 }

@@ -431,15 +431,15 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.Helpers
       // Comparison ignores case; any other terminal leaves it Unknown.
       if (endPointDirection.Value != null && logEvent.EndPointDirection == LogEventEndPointDirection.Unknown)
       {
-        if (endPointDirection.Value.Compare("out", true))
+        if (endPointDirection.Value.Compare("out"))
         {
           logEvent.EndPointDirection = LogEventEndPointDirection.Reply;
         }
-        else if (endPointDirection.Value.Compare("in", true))
+        else if (endPointDirection.Value.Compare("in"))
         {
           logEvent.EndPointDirection = LogEventEndPointDirection.Request;
         }
-        else if (endPointDirection.Value.Compare("catch", true))
+        else if (endPointDirection.Value.Compare("catch"))
         {
           logEvent.EndPointDirection = LogEventEndPointDirection.Exception;
 
