@@ -161,4 +161,6 @@ public static class StringsComparison
     /// </summary>
     public static bool Compare(this string firstString, string secondString) =>
         Strings.Compare(firstString, secondString);
+
+    public static string ByteArrayToHexString(this byte[] bytes) => Strings.ByteArrayToHexString(bytes);
 }

@@ -22,7 +22,8 @@ public static class TimeSpans
         Verbose = Full,
         TwoWords = Full,
         Concatenate = Minimal,
-        Days = Short
+        Days = Short,
+        Milliseconds = Full
     }
 
     private enum FD

@@ -7,9 +7,8 @@ using System.Net;
 using System.Text.RegularExpressions;
 using IBM.WMQ;
 using Gallerel.LogAgent.IBMIntegrationBus.Models;
-using VALRITO.Libraries.IBM.MQ;
-using VALRITO.Libraries.IBM.MQ.Exceptions;
-using VALRITO.Libraries.IBM.MQ.Models;
+using Gallerel.Libraries.IBM.MQ;
+using Gallerel.Libraries.IBM.MQ.Models;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.LogRestApi;
@@ -421,7 +420,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
             if (postResult.StatusCode == HttpStatusCode.OK)
             {
                 // Get the Processed status for the received List of Log Events, we need to find out if Some Events need to be resend...
-                var logReceipt = JsonConvert.DeserializeObject<List<LogReceipt>>(postResult.Body).Select((a, b) => (logEvents[b].message, a)).Where(l => l.a.Status == LogReceiptStatus.Failed);
+                var logReceipt = JsonConvert.DeserializeObject<List<LogReceipt>>(postResult.Body).Select((a, b) => (logEvents[b].message, a)).Where(l => l.a.Status == LogReceiptStatus.Error);
 
                 if (logReceipt.Count() == 0)
                 {
@@ -458,7 +457,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
             {
                 var logReceipt = JsonConvert.DeserializeObject<LogReceipt>(apiResult.Body);
 
-                if (logReceipt.Status == LogReceiptStatus.OK)
+                if (logReceipt.Status == LogReceiptStatus.Ok)
                 {
                     Log4NetDebug("Successful post of LogEvent");
                 }
