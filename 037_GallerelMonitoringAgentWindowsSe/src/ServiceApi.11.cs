@@ -19,11 +19,9 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 
 using IMetrics = Gallerel.Libraries.Contracts.ServiceContracts.MonitorAgent.IMetrics;
 using CertificateHelper = Gallerel.MonitoringAgent.WindowsServer.Helpers.CertificateHelper;
-using ContractsCertHelper = Gallerel.Libraries.Contracts.Helpers.CertificateHelper;
 using NetworkHelper = Gallerel.MonitoringAgent.WindowsServer.Helpers.NetworkHelper;
 using PowerShellHelper = Gallerel.MonitoringAgent.WindowsServer.Helpers.PowerShellHelper;
 using IisHelper = Gallerel.MonitoringAgent.WindowsServer.Helpers.IisHelper;
-using SettingsHelper = Gallerel.MonitoringAgent.WindowsServer.Helpers.SettingsHelper;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {

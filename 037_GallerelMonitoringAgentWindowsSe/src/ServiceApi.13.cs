@@ -1,29 +1,20 @@
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Contracts.DataContracts;
-using Gallerel.Libraries.Contracts.DataContracts.SystemMonitor;
 using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Models.Generic.Metrics.DataSet;
 using Gallerel.Libraries.Models.Generic.Metrics.Response;
 using Gallerel.Libraries.Service;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
-using Gallerel.MonitoringAgent.WindowsServer.Models.HttpPing;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using Gallerel.Libraries.Contracts.ServiceContracts.MonitorAgent;
 using Gallerel.MonitoringAgent.WindowsServer.Models;
 using Gallerel.Libraries.Models.Generic.Metrics.Colors;
-using Gallerel.MonitoringAgent.WindowsServer.Models.Diagnostics;
-using Gallerel.MonitoringAgent.WindowsServer.Models.Options;
 using System.Collections;
 using Newtonsoft.Json.Schema;
-using Gallerel.Libraries.Contracts.DataContracts.Exceptions;
-using Gallerel.MonitoringAgent.WindowsServer.Data;
-using Gallerel.MonitoringAgent.WindowsServer.Data.Dynamic;
 using Gallerel.MonitoringAgent.WindowsServer.Helpers;
 using System.Security.AccessControl;
-using Gallerel.Libraries.Models.Generic.Metrics.DataSet.ColorRange;
-using WindowsServer;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {

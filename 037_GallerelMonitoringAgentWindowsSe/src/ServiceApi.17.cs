@@ -1,4 +1,3 @@
-using VALRITO.Libraries.Extensions;
 
 using log4net;
 
@@ -8,9 +7,6 @@ using System.Collections.Generic;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Api.Params;
-using Gallerel.Libraries.Models.Generic.Api.Query;
-using Gallerel.Libraries.Models.Generic.MessageFlow.Event;
 using Gallerel.Libraries.Models.Generic.Metrics.Control;
 using Gallerel.Libraries.Models.Generic.Metrics.Response;
 using Gallerel.Libraries.Service;
@@ -22,15 +18,12 @@ using Gallerel.MonitoringAgent.WindowsServer.Helpers;
 using Gallerel.MonitoringAgent.WindowsServer.Models;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
-using Gallerel.MonitoringAgent.WindowsServer.Models.Settings.Catalog;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 
-using Gallerel.Libraries.Contracts.Configuration;
 
 using System.Text.Json;
 
 using Microsoft.Win32.TaskScheduler;
-using System.Management.Automation;
 using System.Net.NetworkInformation;
 using System.Management;
 using System.Linq.Expressions;

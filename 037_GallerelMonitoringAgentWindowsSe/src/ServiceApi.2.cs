@@ -4,21 +4,17 @@ using System.Globalization;
 using System.Linq;
 using System.ServiceModel;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.Settings;
 using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Contracts.ServiceContracts.MonitorAgent;
-using Gallerel.Libraries.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
-using Gallerel.Libraries.Service.HostFiltering;
 using Gallerel.MonitoringAgent.WindowsServer.Contracts;
 using Gallerel.MonitoringAgent.WindowsServer.Helpers;
 using Gallerel.MonitoringAgent.WindowsServer.Models;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 using Gallerel.MonitoringAgent.WindowsServer.Models.ViewModels;
-using Gallerel.Libraries.Models.Generic.Api.Metrics;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {

@@ -14,9 +14,9 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 using Newtonsoft.Json;
 
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Contracts.Attributes;
 using Gallerel.Libraries.Models.Generic.Api;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.WindowsServer.Contracts;
 using Gallerel.MonitoringAgent.WindowsServer.Models;

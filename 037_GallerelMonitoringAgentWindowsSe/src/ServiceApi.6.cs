@@ -8,15 +8,12 @@ using Newtonsoft.Json;
 
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Contracts.Models;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.WindowsServer.Contracts;
-using Gallerel.MonitoringAgent.WindowsServer.Framework;
 using Gallerel.MonitoringAgent.WindowsServer.Helpers;
 using Gallerel.MonitoringAgent.WindowsServer.Models;
-using Gallerel.MonitoringAgent.WindowsServer.Validators;
 using Gallerel.MonitoringAgent.WindowsServer.WorkerItems;
 
 using System;

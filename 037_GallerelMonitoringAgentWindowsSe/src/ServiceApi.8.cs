@@ -11,18 +11,15 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Contracts.ServiceContracts.MonitorAgent;
-using Gallerel.Libraries.LazyCache.Policies;
 using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
-using Gallerel.MonitoringAgent.ReleaseNotes;
 using Gallerel.MonitoringAgent.WindowsServer.Contracts;
 using Gallerel.MonitoringAgent.WindowsServer.Helpers;
 using Gallerel.MonitoringAgent.WindowsServer.Models;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
-using Gallerel.MonitoringAgent.WindowsServer.Models.Temp;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {
@@ -483,10 +480,10 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                     Data = EventLogHelper.ActionList(group, server, logToView, page, defaultRowsPerPage,
                         filterLogText: filterLogText,
                         serverName: serverName,
-                        filterProviderName: filterProviderName, eventId: EventId,
+                        providerName: filterProviderName, eventId: EventId,
                         dateTimeFrom: dateTimeFrom, dateTimeTo: dateTimeTo,
                         levelInformation: brinfLevelInformation, levelWarning: levelWarn, levelError: levelErr, levelCritical: levelCrit,
-                        includeInformationMessages: includeInfo, includeWarningMessages: includeWarn)
+                        includeInformationInMonitoring: includeInfo, includeWarningInMonitoring: includeWarn)
                 });
 
                 // Add Template

@@ -10,23 +10,14 @@ using log4net;
 
 using Newtonsoft.Json;
 
-using Gallerel.Libraries.AgentConfig;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.DataContracts;
-using Gallerel.Libraries.Exceptions;
-using Gallerel.Libraries.Exceptions.Client;
-using Gallerel.Libraries.Exceptions.Server;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.DynamicValues.Collection_Json;
 using Gallerel.Libraries.Models.Generic.DynamicValues.Control;
 using Gallerel.Libraries.Models.Generic.DynamicValues.Response;
 using Gallerel.Libraries.Models.Generic.Mustache.Actions;
-using Gallerel.Libraries.Models.Generic.Mustache.CoreDownload;
 using Gallerel.Libraries.Models.Generic.Mustache.Fields;
-using Gallerel.Libraries.Models.Generic.Mustache.Menu;
-using Gallerel.Libraries.Models.Generic.Mustache.ModelArgs;
 using Gallerel.Libraries.Service;
-using Gallerel.Libraries.Uri;
 using Gallerel.MonitoringAgent.WindowsServer.Contracts;
 using Gallerel.MonitoringAgent.WindowsServer.Helpers;
 using Gallerel.MonitoringAgent.WindowsServer.Models;
@@ -34,8 +25,6 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Metrics;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
-using Gallerel.MonitoringAgent.WindowsServer.Models.Windows;
-using Gallerel.MonitoringAgent.WindowsServer.GallerelAgent___WindowsServer;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {
@@ -570,7 +559,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                 Datasets = []
             };
 
-            foreach (Libraries.Models.Generic.Metrics.Control.ControlResource resource in graphAction.Resources)
+            foreach (Libraries.Models.Generic.DynamicValues.Control.ControlResource resource in graphAction.Resources)
             {
                 (GroupConfiguration group, WindowsServerEntry resourceWindowsServer) = GetGroupAndServerMetrics(resource.ApplicationName);
 

@@ -13,7 +13,6 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 using Gallerel.MonitoringAgent.WindowsServer.Models.ViewModels;
 using Gallerel.Libraries.Service;
-using Gallerel.Libraries.Service.Models.MonitorAgent;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {

@@ -23,7 +23,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer
 				// Recorded statistics for the requested span come first; this lookup indexes
 				// CpuCoresMetrics by the key that was only checked against CpuUsageCoresHistory,
 				// so both dictionaries must hold the core.
-				var cpuUsageCoresHistory = (List<Models.Data.Interfaces.IStatistic>)GetMetrics(typeof(ServiceApi), graphAction, crm.CpuCoresMetrics[key]);
+				var cpuUsageCoresHistory = (List<Models.Data.Interfaces.IStatistic>)GetMetrics(graphAction, crm.CpuCoresMetrics[key]);
 
 				// A null result means no recorded statistics, so the in-memory history for this
 				// core is used instead.

@@ -10,8 +10,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using System.Management;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
-using Gallerel.MonitoringAgent.WindowsServer.Models.Cache;
-using Gallerel.MonitoringAgent.WindowsServer.Core;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {

@@ -10,6 +10,7 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 using Gallerel.Libraries.Common.Generic;
 using Newtonsoft.Json;
+using CertificateThreshold = Gallerel.MonitoringAgent.WindowsServer.Models.Settings.CertificateThreshold;
 
 namespace Gallerel.MonitoringAgent.WindowsServer
 {

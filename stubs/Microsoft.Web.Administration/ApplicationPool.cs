@@ -10,6 +10,8 @@ public sealed class ApplicationPool : ConfigurationElement
 	public StartMode StartMode { get; set; }
 	public ApplicationPoolProcessModel ProcessModel { get; } = new();
 
+	public ObjectState State => throw ServerManager.NotSupported();
+
 	public void Start() => throw ServerManager.NotSupported();
 
 	public void Stop() => throw ServerManager.NotSupported();
@@ -43,4 +45,13 @@ public enum StartMode
 public enum ProcessModelIdentityType
 {
 	SpecificUser = 3
+}
+
+public enum ObjectState
+{
+	Starting,
+	Started,
+	Stopping,
+	Stopped,
+	Unknown
 }

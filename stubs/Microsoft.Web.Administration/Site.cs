@@ -8,6 +8,7 @@ public sealed class Site : ConfigurationElement
 	public string Name { get; set; } = "";
 	public ApplicationCollection Applications { get; } = new();
 	public BindingCollection Bindings { get; } = new();
+	public ObjectState State => throw ServerManager.NotSupported();
 }
 
 public sealed class SiteCollection : ConfigurationElementCollectionBase<Site>

@@ -30,5 +30,8 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         All = Secure,
         CurrentVersionSerialization = 0x40,
         AddSensitiveDataExceptMasked = 0x80,
+        ProtectedStringUnchanged = Secure, // Stored protected values are written as they are stored, never as plain text
+        AddProtection = 0x100, // Incoming plain values are read into ProtectedString, to be protected when saved
+        IncludeTransportSecurityNoEncryption = 0x200, // The incoming values came over the secured transport without encryption
     }
 }

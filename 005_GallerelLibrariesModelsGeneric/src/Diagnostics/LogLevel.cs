@@ -14,5 +14,6 @@ public enum LogLevel
 	Information = INFO,
 	Warning = WARNING,
 	Error = ERROR,
-	Fatal = FATAL
+	Fatal = FATAL,
+	Debug = DEBUG
 }

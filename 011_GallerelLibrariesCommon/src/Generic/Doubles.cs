@@ -19,4 +19,20 @@ public static class Doubles
 
         return $"{Math.Round(byteSize, decimals).ToString(CultureInfo.InvariantCulture)} {units[unit]}";
     }
+
+    /// <summary>
+    /// Writes a bit rate in the largest decimal unit that keeps it at 1 or more, e.g. 1500000 gives "1.5 Mbps".
+    /// </summary>
+    public static string ConvertBitsToString(this double bits, int decimals = 1)
+    {
+        string[] units = ["bps", "Kbps", "Mbps", "Gbps", "Tbps"];
+        var unit = 0;
+        while (Math.Abs(bits) >= 1000 && unit < units.Length - 1)
+        {
+            bits /= 1000;
+            unit++;
+        }
+
+        return $"{Math.Round(bits, decimals).ToString(CultureInfo.InvariantCulture)} {units[unit]}";
+    }
 }

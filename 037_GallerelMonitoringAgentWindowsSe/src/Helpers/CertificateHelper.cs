@@ -13,7 +13,6 @@ using Gallerel.MonitoringAgent.WindowsServer.Models;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 
-using Gallerel.Libraries.Contracts.Extensions;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 {

@@ -371,6 +371,21 @@ public abstract class HelperBase
         return idFilter;
     }
 
+    /// <summary>
+    /// Reads an event log clear time as EventLog_Clear stores it (round-trip "O" text) and gives
+    /// it in UTC; false for a missing or unreadable value.
+    /// </summary>
+    internal static bool TryParseClearDateTimeUtc(string clearDateTime, out DateTime clearDateTimeUtc)
+    {
+        if (DateTime.TryParse(clearDateTime, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out clearDateTimeUtc))
+        {
+            clearDateTimeUtc = clearDateTimeUtc.ToUniversalTime();
+            return true;
+        }
+
+        return false;
+    }
+
     private static string BuildDateTimeFilter(string address, EventLogOptions eventLogOption, DateTime? fromDateTime, DateTime? toDateTime)
     {
         // This logic will be true when started from Event Collector, first time
@@ -506,7 +521,7 @@ public abstract class HelperBase
 
     private static string GetEventDataOperatorValue(string prefix, EventLogEventData eventData)
     {
-        if (eventData.Operator == EventLogEventDataOperators.EqualTo)
+        if (eventData.Operator == EventLogEventDataOperators.Equals)
         {
             return prefix + "='" + eventData.Value + "'";
         }

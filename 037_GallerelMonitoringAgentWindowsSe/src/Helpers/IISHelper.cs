@@ -1,6 +1,6 @@
 namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 {
-    using VALRITO.Libraries.Cloned.ORMi;
+    using ORMi;
     using log4net;
     using Microsoft.Win32;
     using Gallerel.Libraries.Common.Generic;
@@ -19,6 +19,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
     using System.Runtime.InteropServices;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
+    using IISApplicationPool = Gallerel.MonitoringAgent.WindowsServer.Models.Query.IISApplicationPool;
 
     /// <summary>
     /// Public helper methods for IIS.

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
-using Log4NetHelper;
 
-using Gallerel.Libraries.Api.Helpers.GenericJson;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
@@ -19,7 +17,7 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Query;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 
-using VALRITO.Libraries.Cloned.ORMi;
+using ORMi;
 
 using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
 

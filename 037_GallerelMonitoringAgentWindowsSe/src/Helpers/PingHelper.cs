@@ -22,7 +22,7 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Query;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
-using Gallerel.MonitoringAgent.WindowsServer.Models.ValidationAttributes;
+using IPAddress = System.Net.IPAddress;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Helpers;
 

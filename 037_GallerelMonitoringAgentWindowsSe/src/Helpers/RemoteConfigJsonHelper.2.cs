@@ -262,7 +262,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                             "Warning Limit (MB)",
                             "The minimum amount of free " + text + " in Megabyte before the Warning alert is triggered",
                             new AttributeMaxMinShowOnSelect(name + "EvaluationType",
-                                           ((int)FreeEvaluationType.Megabyte).ToString(),
+                                           ((int)FreeEvaluationType.Fixed).ToString(),
                                            0,
                                            int.MaxValue),
                             new MessageRequired { Required = "Warning Limit is required" }),
@@ -273,7 +273,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                             "Error Limit (MB)",
                             "The minimum amount of free " + text + " in Megabyte before the Error alert is triggered",
                             new AttributeMaxMinShowOnSelect(name + "EvaluationType",
-                                           ((int)FreeEvaluationType.Megabyte).ToString(),
+                                           ((int)FreeEvaluationType.Fixed).ToString(),
                                            0,
                                            int.MaxValue),
                             new MessageRequired { Required = "Error Limit is required" }),
@@ -353,7 +353,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                             "Warning Threshold (Mbit/s)",
                             "When the " + text + " usage has been over this Mbit/s threshold for more than {{$AutoField.this.Groups[$index].NetworkUsageLimit.Duration}} seconds (Duration) the Warning is triggered",
                             new AttributeMaxMinShowOnSelect(name + "EvaluationType",
-                                                   ((int)FreeEvaluationType.Megabyte).ToString())
+                                                   ((int)FreeEvaluationType.Fixed).ToString())
                             {
                                 // This attribute takes its range through lowercase min and max in
                                 // an initializer, not through constructor arguments.
@@ -368,7 +368,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                             "Error Threshold (Mbit/s)",
                             "When the " + text + " usage has been over this Mbit/s threshold for more than {{$AutoField.this.Groups[$index].NetworkUsageLimit.Duration}} seconds (Duration) the Error is triggered",
                             new AttributeMaxMinShowOnSelect(name + "EvaluationType",
-                                                   ((int)FreeEvaluationType.Megabyte).ToString())
+                                                   ((int)FreeEvaluationType.Fixed).ToString())
                             {
                                 min = 0, 
                                 max = int.MaxValue

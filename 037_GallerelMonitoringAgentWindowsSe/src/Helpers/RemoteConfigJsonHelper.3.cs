@@ -25,14 +25,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             {
                 new SchemaSelect("CertificateUsage.RevocationMode", "Revocation Mode", "Controls how certificate revocation is checked. NoCheck = skip revocation checks (fastest, least secure). Offline = check using cached CRLs only (no network access). Online = check via CRL/OCSP over the network (recommended for production, slowest).", "(key*1) as value for (key,value) in $AutoField.values.X509RevocationModes"),
                 new SchemaSelect("CertificateUsage.RevocationFlag", "Revocation Flag", "Which certificates to check for revocation. EndCertificateOnly = check only the end certificate (faster). EntireChain = check all certificates in chain (most thorough). ExcludeRoot = check all except root CA (recommended - balances security and performance).", "(key*1) as value for (key,value) in $AutoField.values.X509RevocationFlags"),
-                new SchemaInput("CertificateUsage.EnhancedRevocationChecking", FieldType.Checkbox, "Enhanced Revocation Checking", "When checked, enables advanced revocation monitoring with detailed CRL/OCSP diagnostics. This master switch controls all sub-options below (Alert on Expired CRL, Alert on OCSP Failure, OCSP Timeout). When unchecked, revocation diagnostics are disabled regardless of sub-option settings."),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExpiredCRL", FieldType.Checkbox, "Alert on Expired CRL", "Generate alerts when Certificate Revocation List (CRL) is past its NextUpdate date", 
+                new SchemaInput("CertificateUsage.EnhancedRevocationChecking", FieldType.checkbox, "Enhanced Revocation Checking", "When checked, enables advanced revocation monitoring with detailed CRL/OCSP diagnostics. This master switch controls all sub-options below (Alert on Expired CRL, Alert on OCSP Failure, OCSP Timeout). When unchecked, revocation diagnostics are disabled regardless of sub-option settings."),
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExpiredCRL", FieldType.checkbox, "Alert on Expired CRL", "Generate alerts when Certificate Revocation List (CRL) is past its NextUpdate date", 
                     new AttributeShowOnCheckbox("CertificateUsage.EnhancedRevocationChecking"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnOCSPFailure", FieldType.Checkbox, "Alert on OCSP Responder Failure", "Generate alerts when Online Certificate Status Protocol (OCSP) responder is unavailable or unreachable", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnOCSPFailure", FieldType.checkbox, "Alert on OCSP Responder Failure", "Generate alerts when Online Certificate Status Protocol (OCSP) responder is unavailable or unreachable", 
                     new AttributeShowOnCheckbox("CertificateUsage.EnhancedRevocationChecking"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.OCSPTimeoutThresholdMs", FieldType.Number, "OCSP Timeout Threshold (ms)", "Alert if OCSP response takes longer than this threshold in milliseconds (default: 5000ms = 5 seconds)", 
+                new SchemaInputAttrMsgs("CertificateUsage.OCSPTimeoutThresholdMs", FieldType.number, "OCSP Timeout Threshold (ms)", "Alert if OCSP response takes longer than this threshold in milliseconds (default: 5000ms = 5 seconds)", 
                     new AttrShowRequiredMaxMinOnCheckbox("CertificateUsage.EnhancedRevocationChecking", 30000L, 100L),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "OCSP timeout threshold is required" }),
             };
@@ -50,14 +50,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // rendered form.
             return new List<ISchema>
             {
-                new SchemaInput("CertificateUsage.MonitorPrivateKeyHealth", FieldType.Checkbox, "Monitor Private Key Health", "When checked, monitors private key presence, accessibility, and security posture for certificates"),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMissingPrivateKey", FieldType.Checkbox, "Alert on Missing Private Key (Personal/My Store Only)", "Generate ERROR alert when a certificate in the Personal/My store does not have an associated private key. This check applies to: (1) Local Machine → Personal (My) store if monitored, (2) Agent Service Account → Personal (My) store if monitored, (3) Impersonated Users → Personal (My) stores if monitored. Root CA and intermediate CA certificates are excluded as they don't require private keys. At least one Personal/My store must be enabled in Store Name (Folders) or User Accounts tabs.", 
+                new SchemaInput("CertificateUsage.MonitorPrivateKeyHealth", FieldType.checkbox, "Monitor Private Key Health", "When checked, monitors private key presence, accessibility, and security posture for certificates"),
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMissingPrivateKey", FieldType.checkbox, "Alert on Missing Private Key (Personal/My Store Only)", "Generate ERROR alert when a certificate in the Personal/My store does not have an associated private key. This check applies to: (1) Local Machine → Personal (My) store if monitored, (2) Agent Service Account → Personal (My) store if monitored, (3) Impersonated Users → Personal (My) stores if monitored. Root CA and intermediate CA certificates are excluded as they don't require private keys. At least one Personal/My store must be enabled in Store Name (Folders) or User Accounts tabs.", 
                     new AttributeShowOnCheckbox("CertificateUsage.MonitorPrivateKeyHealth"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExportablePrivateKey", FieldType.Checkbox, "Alert on Exportable Private Key (Security Risk)", "Generate WARNING alert when a private key is marked as exportable (applies to all stores). Exportable keys can be stolen and represent a security risk.", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExportablePrivateKey", FieldType.checkbox, "Alert on Exportable Private Key (Security Risk)", "Generate WARNING alert when a private key is marked as exportable (applies to all stores). Exportable keys can be stolen and represent a security risk.", 
                     new AttributeShowOnCheckbox("CertificateUsage.MonitorPrivateKeyHealth"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.MinimumPrivateKeyLength", FieldType.Number, "Minimum Private Key Length (bits)", "Generate WARNING alert when key length is below this value (applies to all stores) - recommended: 2048 for RSA, 256 for ECDSA (valid range: 1024-16384)", 
+                new SchemaInputAttrMsgs("CertificateUsage.MinimumPrivateKeyLength", FieldType.number, "Minimum Private Key Length (bits)", "Generate WARNING alert when key length is below this value (applies to all stores) - recommended: 2048 for RSA, 256 for ECDSA (valid range: 1024-16384)", 
                     new AttrShowRequiredMaxMinOnCheckbox("CertificateUsage.MonitorPrivateKeyHealth", 16384L, 1024L),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "Minimum key length is required" }),
             };
@@ -76,20 +76,20 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // sub-options, then the numeric minimums with their bounds.
             return new List<ISchema>
             {
-                new SchemaInput("CertificateUsage.DetectWeakCryptography", FieldType.Checkbox, "Detect Weak Cryptography", "When checked, monitors certificate signature algorithms and public key strength to detect deprecated or insecure cryptographic standards"),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMD5", FieldType.Checkbox, "Alert on MD5 Signatures", "Generate ERROR alert when a certificate uses the MD5 hash algorithm which is cryptographically broken and insecure (applies to all stores)", 
+                new SchemaInput("CertificateUsage.DetectWeakCryptography", FieldType.checkbox, "Detect Weak Cryptography", "When checked, monitors certificate signature algorithms and public key strength to detect deprecated or insecure cryptographic standards"),
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMD5", FieldType.checkbox, "Alert on MD5 Signatures", "Generate ERROR alert when a certificate uses the MD5 hash algorithm which is cryptographically broken and insecure (applies to all stores)", 
                     new AttributeShowOnCheckbox("CertificateUsage.DetectWeakCryptography"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnSHA1", FieldType.Checkbox, "Alert on SHA-1 Signatures", "Generate WARNING/ERROR alert when a certificate uses the deprecated SHA-1 hash algorithm. ERROR if issued after 2017-01-01, WARNING if issued before (applies to all stores)", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnSHA1", FieldType.checkbox, "Alert on SHA-1 Signatures", "Generate WARNING/ERROR alert when a certificate uses the deprecated SHA-1 hash algorithm. ERROR if issued after 2017-01-01, WARNING if issued before (applies to all stores)", 
                     new AttributeShowOnCheckbox("CertificateUsage.DetectWeakCryptography"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnWeakRSA", FieldType.Checkbox, "Alert on Weak RSA Keys", "Generate ERROR alert when RSA public key size is below the minimum threshold - modern browsers reject RSA keys < 2048 bits (applies to all stores)", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnWeakRSA", FieldType.checkbox, "Alert on Weak RSA Keys", "Generate ERROR alert when RSA public key size is below the minimum threshold - modern browsers reject RSA keys < 2048 bits (applies to all stores)", 
                     new AttributeShowOnCheckbox("CertificateUsage.DetectWeakCryptography"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.MinimumRSAKeySize", FieldType.Number, "Minimum RSA Public Key Size (bits)", "Alert when RSA public key size is below this value (applies to all stores) - NIST recommendation: 2048 bits minimum, 3072 bits recommended (valid range: 1024-16384)", 
+                new SchemaInputAttrMsgs("CertificateUsage.MinimumRSAKeySize", FieldType.number, "Minimum RSA Public Key Size (bits)", "Alert when RSA public key size is below this value (applies to all stores) - NIST recommendation: 2048 bits minimum, 3072 bits recommended (valid range: 1024-16384)", 
                     new AttrShowRequiredMaxMinOnCheckbox("CertificateUsage.DetectWeakCryptography", 16384L, 1024L),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "Minimum RSA key size is required" }),
-                new SchemaInputAttrMsgs("CertificateUsage.MinimumECCKeySize", FieldType.Number, "Minimum ECC Public Key Size (bits)", "Alert when ECC (Elliptic Curve) public key size is below this value (applies to all stores) - NIST recommendation: 256 bits minimum (valid range: 160-521)", 
+                new SchemaInputAttrMsgs("CertificateUsage.MinimumECCKeySize", FieldType.number, "Minimum ECC Public Key Size (bits)", "Alert when ECC (Elliptic Curve) public key size is below this value (applies to all stores) - NIST recommendation: 256 bits minimum (valid range: 160-521)", 
                     new AttrShowRequiredMaxMinOnCheckbox("CertificateUsage.DetectWeakCryptography", 521L, 160L),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "Minimum ECC key size is required" }),
             };
@@ -107,20 +107,20 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // other sub-options in this group.
             return new List<ISchema>
             {
-                new SchemaInput("CertificateUsage.EnhancedChainValidation", FieldType.Checkbox, "Enhanced Chain Validation", "When checked, performs detailed certificate chain validation with categorized error reporting and actionable recommendations"),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnUntrustedRoot", FieldType.Checkbox, "Alert on Untrusted Root Certificates", "Generate alerts when the root CA certificate is not in the Trusted Root Certification Authorities store", 
+                new SchemaInput("CertificateUsage.EnhancedChainValidation", FieldType.checkbox, "Enhanced Chain Validation", "When checked, performs detailed certificate chain validation with categorized error reporting and actionable recommendations"),
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnUntrustedRoot", FieldType.checkbox, "Alert on Untrusted Root Certificates", "Generate alerts when the root CA certificate is not in the Trusted Root Certification Authorities store", 
                     new AttributeShowOnCheckbox("CertificateUsage.EnhancedChainValidation"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnPartialChain", FieldType.Checkbox, "Alert on Partial Chains (Missing Intermediates)", "Generate alerts when intermediate CA certificates are missing from the chain - this is a common configuration error", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnPartialChain", FieldType.checkbox, "Alert on Partial Chains (Missing Intermediates)", "Generate alerts when intermediate CA certificates are missing from the chain - this is a common configuration error", 
                     new AttributeShowOnCheckbox("CertificateUsage.EnhancedChainValidation"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExpiredIntermediate", FieldType.Checkbox, "Alert on Expired Intermediate Certificates", "Generate alerts when intermediate CA certificates in the chain have expired", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExpiredIntermediate", FieldType.checkbox, "Alert on Expired Intermediate Certificates", "Generate alerts when intermediate CA certificates in the chain have expired", 
                     new AttributeShowOnCheckbox("CertificateUsage.EnhancedChainValidation"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnRevocationFailure", FieldType.Checkbox, "Alert on Revocation Check Failures", "Generate alerts when revocation status cannot be determined (CRL/OCSP unavailable). This applies when RevocationMode is set to Online or Offline and the revocation data cannot be retrieved.", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnRevocationFailure", FieldType.checkbox, "Alert on Revocation Check Failures", "Generate alerts when revocation status cannot be determined (CRL/OCSP unavailable). This applies when RevocationMode is set to Online or Offline and the revocation data cannot be retrieved.", 
                     new AttributeShowOnCheckbox("CertificateUsage.EnhancedChainValidation"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AllowSelfSignedCertificates", FieldType.Checkbox, "Allow Self-Signed Certificates (Dev/Test)", "Reduce alert severity for self-signed certificates - useful in development/test environments where self-signed certs are expected", 
+                new SchemaInputAttrMsgs("CertificateUsage.AllowSelfSignedCertificates", FieldType.checkbox, "Allow Self-Signed Certificates (Dev/Test)", "Reduce alert severity for self-signed certificates - useful in development/test environments where self-signed certs are expected", 
                     new AttributeShowOnCheckbox("CertificateUsage.EnhancedChainValidation"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
             };
@@ -137,20 +137,20 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // configurable values.
             return new List<ISchema>
             {
-                new SchemaInput("CertificateUsage.ValidateCertificatePurpose", FieldType.Checkbox, "Validate Certificate Purpose & EKU", "When checked, validates that certificates have appropriate Enhanced Key Usage (EKU) extensions and Key Usage flags"),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMissingKeyUsage", FieldType.Checkbox, "Alert on Missing Key Usage Extension", "Generate WARNING alert when a certificate lacks the Key Usage extension - this may cause compatibility issues with some applications", 
+                new SchemaInput("CertificateUsage.ValidateCertificatePurpose", FieldType.checkbox, "Validate Certificate Purpose & EKU", "When checked, validates that certificates have appropriate Enhanced Key Usage (EKU) extensions and Key Usage flags"),
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMissingKeyUsage", FieldType.checkbox, "Alert on Missing Key Usage Extension", "Generate WARNING alert when a certificate lacks the Key Usage extension - this may cause compatibility issues with some applications", 
                     new AttributeShowOnCheckbox("CertificateUsage.ValidateCertificatePurpose"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnAnyPurposeEKU", FieldType.Checkbox, "Alert on 'Any Purpose' EKU (Security Risk)", "Generate WARNING alert when a certificate uses the 'Any Purpose' EKU (2.5.29.37.0) which is overly permissive and violates the principle of least privilege", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnAnyPurposeEKU", FieldType.checkbox, "Alert on 'Any Purpose' EKU (Security Risk)", "Generate WARNING alert when a certificate uses the 'Any Purpose' EKU (2.5.29.37.0) which is overly permissive and violates the principle of least privilege", 
                     new AttributeShowOnCheckbox("CertificateUsage.ValidateCertificatePurpose"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.RequireServerAuthForWebCertificates", FieldType.Checkbox, "Require Server Auth EKU for Detected Web Certificates", "When enabled, alerts if a certificate appears to be for web/SSL use (Personal store + private key + web naming patterns) but lacks Server Authentication EKU (1.3.6.1.5.5.7.3.1). Auto-detects based on store location and naming.", 
+                new SchemaInputAttrMsgs("CertificateUsage.RequireServerAuthForWebCertificates", FieldType.checkbox, "Require Server Auth EKU for Detected Web Certificates", "When enabled, alerts if a certificate appears to be for web/SSL use (Personal store + private key + web naming patterns) but lacks Server Authentication EKU (1.3.6.1.5.5.7.3.1). Auto-detects based on store location and naming.", 
                     new AttributeShowOnCheckbox("CertificateUsage.ValidateCertificatePurpose"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.RequireCodeSigningForExecutables", FieldType.Checkbox, "Require Code Signing EKU for Detected Code Signing Certificates", "When enabled, alerts if a certificate appears to be for code signing (contains 'Code Signing' in name) but lacks Code Signing EKU (1.3.6.1.5.5.7.3.3). Auto-detects based on naming patterns.", 
+                new SchemaInputAttrMsgs("CertificateUsage.RequireCodeSigningForExecutables", FieldType.checkbox, "Require Code Signing EKU for Detected Code Signing Certificates", "When enabled, alerts if a certificate appears to be for code signing (contains 'Code Signing' in name) but lacks Code Signing EKU (1.3.6.1.5.5.7.3.3). Auto-detects based on naming patterns.", 
                     new AttributeShowOnCheckbox("CertificateUsage.ValidateCertificatePurpose"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.SkipEKUValidationForCACertificates", FieldType.Checkbox, "Skip EKU Validation for CA Certificates (Root/Intermediate)", "When enabled, skips Key Usage extension checks for certificates in Root or CA stores. CA certificates don't typically have end-entity EKUs and this prevents false warnings.", 
+                new SchemaInputAttrMsgs("CertificateUsage.SkipEKUValidationForCACertificates", FieldType.checkbox, "Skip EKU Validation for CA Certificates (Root/Intermediate)", "When enabled, skips Key Usage extension checks for certificates in Root or CA stores. CA certificates don't typically have end-entity EKUs and this prevents false warnings.", 
                     new AttributeShowOnCheckbox("CertificateUsage.ValidateCertificatePurpose"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
             };
@@ -167,14 +167,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // string, so this checkbox must keep exactly that key for the sub-options to appear.
             return new List<ISchema>
             {
-                new SchemaInput("CertificateUsage.MonitorIISCertificateBindings", FieldType.Checkbox, "Monitor IIS Certificate Bindings", "When checked, cross-references IIS HTTPS bindings with installed certificates. Requires IIS to be installed on the monitored server. Gracefully skips if IIS is not detected. Uses the existing Warning/Error TimeSpan thresholds for expiration alerts."),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMissingBoundCertificate", FieldType.Checkbox, "Alert on Missing Bound Certificate (Orphaned Binding)", "Generate ERROR alert when an IIS HTTPS binding references a certificate that does not exist in the certificate store. This indicates a broken HTTPS configuration that will fail at runtime.", 
+                new SchemaInput("CertificateUsage.MonitorIISCertificateBindings", FieldType.checkbox, "Monitor IIS Certificate Bindings", "When checked, cross-references IIS HTTPS bindings with installed certificates. Requires IIS to be installed on the monitored server. Gracefully skips if IIS is not detected. Uses the existing Warning/Error TimeSpan thresholds for expiration alerts."),
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnMissingBoundCertificate", FieldType.checkbox, "Alert on Missing Bound Certificate (Orphaned Binding)", "Generate ERROR alert when an IIS HTTPS binding references a certificate that does not exist in the certificate store. This indicates a broken HTTPS configuration that will fail at runtime.", 
                     new AttributeShowOnCheckbox("CertificateUsage.MonitorIISCertificateBindings"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExpiredBoundCertificate", FieldType.Checkbox, "Alert on Expired Bound Certificate", "Generate ERROR/WARNING alert when a certificate bound to an IIS HTTPS site is expired or expiring soon. Uses the existing Warning/Error TimeSpan thresholds configured in the General tab.", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnExpiredBoundCertificate", FieldType.checkbox, "Alert on Expired Bound Certificate", "Generate ERROR/WARNING alert when a certificate bound to an IIS HTTPS site is expired or expiring soon. Uses the existing Warning/Error TimeSpan thresholds configured in the General tab.", 
                     new AttributeShowOnCheckbox("CertificateUsage.MonitorIISCertificateBindings"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("CertificateUsage.AlertOnHostnameMismatch", FieldType.Checkbox, "Alert on Hostname Mismatch", "Generate WARNING alert when the IIS binding hostname does not match the certificate's Subject or Subject Alternative Names (SAN). Supports wildcard certificates (*.example.com).", 
+                new SchemaInputAttrMsgs("CertificateUsage.AlertOnHostnameMismatch", FieldType.checkbox, "Alert on Hostname Mismatch", "Generate WARNING alert when the IIS binding hostname does not match the certificate's Subject or Subject Alternative Names (SAN). Supports wildcard certificates (*.example.com).", 
                     new AttributeShowOnCheckbox("CertificateUsage.MonitorIISCertificateBindings"),
                     new Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "" }),
             };

@@ -26,14 +26,14 @@ public static partial class RemoteConfigJsonHelper
         // old and a new certificate can coexist during renewal.
         List<ISchema> returnValue =
         [
-            new SchemaInput("CertificateUsage.DetectDuplicateCertificates", FieldType.Checkbox, "Detect Duplicate Certificates", "When checked, detects multiple certificates with identical Subject + SAN combination (different thumbprints). Helps identify renewal confusion or misconfigurations."),
-            new SchemaInputAttrMsgs("CertificateUsage.AlertOnDuplicatesWithPrivateKey", FieldType.Checkbox, "Alert on Duplicates with Private Keys (Higher Severity)", "Generate ERROR alert when multiple certificates with the same Subject+SAN both have private keys. This is more serious as it creates ambiguous certificate selection for applications.",
+            new SchemaInput("CertificateUsage.DetectDuplicateCertificates", FieldType.checkbox, "Detect Duplicate Certificates", "When checked, detects multiple certificates with identical Subject + SAN combination (different thumbprints). Helps identify renewal confusion or misconfigurations."),
+            new SchemaInputAttrMsgs("CertificateUsage.AlertOnDuplicatesWithPrivateKey", FieldType.checkbox, "Alert on Duplicates with Private Keys (Higher Severity)", "Generate ERROR alert when multiple certificates with the same Subject+SAN both have private keys. This is more serious as it creates ambiguous certificate selection for applications.",
                 new AttributeShowOnCheckbox("CertificateUsage.DetectDuplicateCertificates"),
                 new MessageRequired { Required = "" }),
-            new SchemaInputAttrMsgs("CertificateUsage.AlertOnDuplicatesAcrossStores", FieldType.Checkbox, "Alert on Duplicates Across Different Stores", "Generate WARNING alert when duplicate certificates are found in different certificate stores (e.g., LocalMachine\\My and CurrentUser\\My). This can cause confusion about which certificate is being used.",
+            new SchemaInputAttrMsgs("CertificateUsage.AlertOnDuplicatesAcrossStores", FieldType.checkbox, "Alert on Duplicates Across Different Stores", "Generate WARNING alert when duplicate certificates are found in different certificate stores (e.g., LocalMachine\\My and CurrentUser\\My). This can cause confusion about which certificate is being used.",
                 new AttributeShowOnCheckbox("CertificateUsage.DetectDuplicateCertificates"),
                 new MessageRequired { Required = "" }),
-            new SchemaInputAttrMsgs("CertificateUsage.MaxAllowedDuplicates", FieldType.Number, "Maximum Allowed Duplicates", "Alert when the number of certificates with the same Subject+SAN exceeds this threshold. Default: 1 (alert when more than 1 certificate exists). Set to 2 to allow old+new during renewal overlap.",
+            new SchemaInputAttrMsgs("CertificateUsage.MaxAllowedDuplicates", FieldType.number, "Maximum Allowed Duplicates", "Alert when the number of certificates with the same Subject+SAN exceeds this threshold. Default: 1 (alert when more than 1 certificate exists). Set to 2 to allow old+new during renewal overlap.",
                 new AttrShowRequiredMaxMinOnCheckbox("CertificateUsage.DetectDuplicateCertificates", 10, 1),
                 new MessageRequired { Required = "Maximum allowed duplicates is required" })
         ];
@@ -47,12 +47,12 @@ public static partial class RemoteConfigJsonHelper
     /// </summary>
     private static List<ISchema> GeneralSettings()
     {
-        SchemaContainers container = new(ContainerType.Accordion);
+        SchemaContainers container = new(ContainerType.accordion);
         List<ISchema> returnValue =
         [
             new SchemaGuid("Guid", "Internal Id", "Stable internal identifier used to track this group across renames.", "", true, new AttributeRequired { Required = true }, new MessageRequired { Required = "Id is required" }),
-            new SchemaInputAttrMsgs("Name", FieldType.Text, "Group Name", "The name of this Group configuration.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Group Name is required" }),
-            new SchemaInputAttrMsgs("Description", FieldType.Textarea, "Group description", "Provide a brief and user-friendly description of this group configuration.", new AttributeRequired { Required = false }, null)
+            new SchemaInputAttrMsgs("Name", FieldType.text, "Group Name", "The name of this Group configuration.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Group Name is required" }),
+            new SchemaInputAttrMsgs("Description", FieldType.textarea, "Group description", "Provide a brief and user-friendly description of this group configuration.", new AttributeRequired { Required = false }, null)
         ];
         // RestartDuration is shown and required only when EnabledRestartServer is checked, and it
         // must be between 0 and 3600 seconds (one hour). The uptime thresholds are free text in
@@ -60,13 +60,13 @@ public static partial class RemoteConfigJsonHelper
         // one year.
         List<ISchema> tab =
         [
-            new SchemaInput("EnabledRestartServer", FieldType.Checkbox, "Allow restart server", "When checked, the feature to restart the Windows Server is Enabled / Allowed."),
-            new SchemaInputAttrMsgs("RestartDuration", FieldType.Number, "Restart server duration", "Duration in seconds until restart of the Windows Server",
+            new SchemaInput("EnabledRestartServer", FieldType.checkbox, "Allow restart server", "When checked, the feature to restart the Windows Server is Enabled / Allowed."),
+            new SchemaInputAttrMsgs("RestartDuration", FieldType.number, "Restart server duration", "Duration in seconds until restart of the Windows Server",
                 new AttrShowRequiredMaxMinOnCheckbox("EnabledRestartServer", 3600, 0),
                 new MessageRequired { Required = "Duration is required" }),
-            new SchemaInput("UptimeWarningTimeSpan", FieldType.Text, "Uptime Warning TimeSpan", "Trigger an alert with a Warning when the server uptime exceeds the specified duration (days.hours:minutes:seconds, e.g., 365.00:00:00)"),
-            new SchemaInput("UptimeErrorTimeSpan", FieldType.Text, "Uptime Error TimeSpan", "Trigger an alert with an Error when the server uptime exceeds the specified duration (days.hours:minutes:seconds, e.g., 365.00:00:00)"),
-            new SchemaInput("RebootCheckPendingFileRenames", FieldType.Checkbox, "Include 'PendingFileRenameOperations' in reboot check", "When checked, the registry value 'PendingFileRenameOperations' is included in the reboot pending check. This is disabled by default because print spooler drivers, antivirus, and installers commonly leave stale entries that do not indicate a real reboot requirement.")
+            new SchemaInput("UptimeWarningTimeSpan", FieldType.text, "Uptime Warning TimeSpan", "Trigger an alert with a Warning when the server uptime exceeds the specified duration (days.hours:minutes:seconds, e.g., 365.00:00:00)"),
+            new SchemaInput("UptimeErrorTimeSpan", FieldType.text, "Uptime Error TimeSpan", "Trigger an alert with an Error when the server uptime exceeds the specified duration (days.hours:minutes:seconds, e.g., 365.00:00:00)"),
+            new SchemaInput("RebootCheckPendingFileRenames", FieldType.checkbox, "Include 'PendingFileRenameOperations' in reboot check", "When checked, the registry value 'PendingFileRenameOperations' is included in the reboot pending check. This is disabled by default because print spooler drivers, antivirus, and installers commonly leave stale entries that do not indicate a real reboot requirement.")
         ];
         // This accordion is placed directly in the group repeat, so $index here is the group
         // index. The restart icon appears only while EnabledRestartServer is checked for that
@@ -103,16 +103,16 @@ public static partial class RemoteConfigJsonHelper
         // groups can therefore be saved without a user name or password.
         List<ISchema> fields =
         [
-            new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, Include this Windows Server in the Monitoring."),
-            new SchemaInputAttrMsgs("Name", FieldType.Text, "Display Name", "Provided Name is used as the user-friendly Application name (parent for the collection of Resources). Changing the name may require reconfiguration of affected Monitor Views.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is required" }),
-            new SchemaInputAttrMsgs("Description", FieldType.Textarea, "Description", "Specify a User-friendly short description about this Windows Server.", new AttributeRequired { Required = false }, null),
-            new SchemaInputAttrMsgs("Address", FieldType.Text, "Host name or IP-address", "The host name or IP-address of the Windows Server to monitor.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Address is required" }),
-            new SchemaInput("UseAuthentication", FieldType.Checkbox, "Use explicit credentials (for Task Scheduler)", "When checked, use the username and password below for remote connections. Required for Task Scheduler folder enumeration on domain controllers and some remote servers, even when running as Domain Admin."),
-            new SchemaInputAttrMsgs("UserName", FieldType.Text, "Domain User", "The Windows user account for remote access. Format: DOMAIN\\User", new AttributeShowRequiredOnCheckbox("UseAuthentication", false) { NgRequired = "$data.UseAuthentication && $data.Enabled && $AutoField.this.Groups[$parent.$index].Enabled" }, new MessageRequired { Required = "DOMAIN\\User is required (Account in use for Task Scheduler)" }),
-            new SchemaInputAttrMsgs("Password", FieldType.Password, "Password", "The password for the provided domain user", new AttributeShowRequiredOnCheckbox("UseAuthentication", false) { NgRequired = "$data.UseAuthentication && $data.Enabled && $AutoField.this.Groups[$parent.$index].Enabled" }, new MessageRequired { Required = "Password is required (Account in use for Task Scheduler)" })
+            new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, Include this Windows Server in the Monitoring."),
+            new SchemaInputAttrMsgs("Name", FieldType.text, "Display Name", "Provided Name is used as the user-friendly Application name (parent for the collection of Resources). Changing the name may require reconfiguration of affected Monitor Views.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is required" }),
+            new SchemaInputAttrMsgs("Description", FieldType.textarea, "Description", "Specify a User-friendly short description about this Windows Server.", new AttributeRequired { Required = false }, null),
+            new SchemaInputAttrMsgs("Address", FieldType.text, "Host name or IP-address", "The host name or IP-address of the Windows Server to monitor.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Address is required" }),
+            new SchemaInput("UseAuthentication", FieldType.checkbox, "Use explicit credentials (for Task Scheduler)", "When checked, use the username and password below for remote connections. Required for Task Scheduler folder enumeration on domain controllers and some remote servers, even when running as Domain Admin."),
+            new SchemaInputAttrMsgs("UserName", FieldType.text, "Domain User", "The Windows user account for remote access. Format: DOMAIN\\User", new AttributeShowRequiredOnCheckbox("UseAuthentication", false) { NgRequired = "$data.UseAuthentication && $data.Enabled && $AutoField.this.Groups[$parent.$index].Enabled" }, new MessageRequired { Required = "DOMAIN\\User is required (Account in use for Task Scheduler)" }),
+            new SchemaInputAttrMsgs("Password", FieldType.password, "Password", "The password for the provided domain user", new AttributeShowRequiredOnCheckbox("UseAuthentication", false) { NgRequired = "$data.UseAuthentication && $data.Enabled && $AutoField.this.Groups[$parent.$index].Enabled" }, new MessageRequired { Required = "Password is required (Account in use for Task Scheduler)" })
         ];
 
-        SchemaContainers container = new(ContainerType.Accordion);
+        SchemaContainers container = new(ContainerType.accordion);
         // The header sits inside two nested repeats, so $index is the server row and
         // $parent.$index is the owning group; swapping them shows another group's server name and
         // address.
@@ -127,7 +127,7 @@ public static partial class RemoteConfigJsonHelper
     /// </summary>
     private static List<ISchema> IISSettings()
     {
-        SchemaContainers container = new(ContainerType.Tabs);
+        SchemaContainers container = new(ContainerType.tab);
         List<ISchema> schema = [container];
 
         container.AddSchemaInContainer("tabBasic", "<span><i class=\"fa fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", IISBasic());
@@ -140,8 +140,8 @@ public static partial class RemoteConfigJsonHelper
     {
         List<ISchema> iisBasic =
         [
-            new SchemaInput("IISOptions.Enabled", FieldType.Checkbox, "Enable IIS Monitoring", "When checked, Monitor the state of the IIS, Web Sites and Application Pools"),
-            new SchemaInputAttrMsgs("IISOptions.Description", FieldType.Textarea, "Description", "User-friendly short description for this configuration", new AttributeRequired { Required = false }, null)
+            new SchemaInput("IISOptions.Enabled", FieldType.checkbox, "Enable IIS Monitoring", "When checked, Monitor the state of the IIS, Web Sites and Application Pools"),
+            new SchemaInputAttrMsgs("IISOptions.Description", FieldType.textarea, "Description", "User-friendly short description for this configuration", new AttributeRequired { Required = false }, null)
         ];
         return iisBasic;
     }
@@ -151,10 +151,10 @@ public static partial class RemoteConfigJsonHelper
         // Both size thresholds are in megabytes and must be between 0 and 10,000,000.
         List<ISchema> iisLogFiles =
         [
-            new SchemaInput("IISOptions.LogFiles.Enabled", FieldType.Checkbox, "Monitor IIS Log Files Size", "Track IIS log file growth and enable log cleanup management. When disabled, log monitoring and cleanup features are unavailable"),
-            new SchemaInputAttrMsgs("IISOptions.LogFiles.Description", FieldType.Textarea, "Description", "User-friendly short description for this configuration", new AttributeRequired { Required = false }, null),
-            new SchemaInputAttrMsgs("IISOptions.LogFiles.WarningLimit", FieldType.Number, "Total size (MB) - Warning", "When the total size exceed this threshold, a Warning is triggered", new AttrShowRequiredMaxMinOnCheckbox("Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Warning threshold is required" }),
-            new SchemaInputAttrMsgs("IISOptions.LogFiles.ErrorLimit", FieldType.Number, "Total size (MB) - Error", "When the total size exceed this threshold, an Error is triggered", new AttrShowRequiredMaxMinOnCheckbox("Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Error threshold is required" })
+            new SchemaInput("IISOptions.LogFiles.Enabled", FieldType.checkbox, "Monitor IIS Log Files Size", "Track IIS log file growth and enable log cleanup management. When disabled, log monitoring and cleanup features are unavailable"),
+            new SchemaInputAttrMsgs("IISOptions.LogFiles.Description", FieldType.textarea, "Description", "User-friendly short description for this configuration", new AttributeRequired { Required = false }, null),
+            new SchemaInputAttrMsgs("IISOptions.LogFiles.WarningLimit", FieldType.number, "Total size (MB) - Warning", "When the total size exceed this threshold, a Warning is triggered", new AttrShowRequiredMaxMinOnCheckbox("Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Warning threshold is required" }),
+            new SchemaInputAttrMsgs("IISOptions.LogFiles.ErrorLimit", FieldType.number, "Total size (MB) - Error", "When the total size exceed this threshold, an Error is triggered", new AttrShowRequiredMaxMinOnCheckbox("Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Error threshold is required" })
         ];
 
         return iisLogFiles;
@@ -166,7 +166,7 @@ public static partial class RemoteConfigJsonHelper
     /// </summary>
     private static List<ISchema> WindowsServicesSettings()
     {
-        SchemaContainers container = new(ContainerType.Tabs);
+        SchemaContainers container = new(ContainerType.tab);
 
         List<ISchema> tab = [];
         tab.Add(new SchemaCheckbox("WindowsServicesOptions.Enabled", "Enabled", "When checked, Windows Services are included in the Monitoring for Windows Servers in this group."));
@@ -188,7 +188,7 @@ public static partial class RemoteConfigJsonHelper
         // least once an hour.
         List<ISchema> tab =
         [
-            new SchemaInputAttrMsgs("WindowsServicesOptions.PollingInterval", FieldType.Number, "Min polling interval", "Specify the minimum polling interval in seconds between attempts to Monitor Windows Services.", new AttrShowRequiredMaxMinOnCheckbox("WindowsServicesOptions.Enabled", 3600, 30), new MessageRequired { Required = "Windows Service Polling Interval is required" })
+            new SchemaInputAttrMsgs("WindowsServicesOptions.PollingInterval", FieldType.number, "Min polling interval", "Specify the minimum polling interval in seconds between attempts to Monitor Windows Services.", new AttrShowRequiredMaxMinOnCheckbox("WindowsServicesOptions.Enabled", 3600, 30), new MessageRequired { Required = "Windows Service Polling Interval is required" })
         ];
         return tab;
     }
@@ -227,7 +227,7 @@ public static partial class RemoteConfigJsonHelper
     /// </summary>
     private static List<ISchema> WindowsScheduledTasksSettings()
     {
-        SchemaContainers container = new(ContainerType.Tabs);
+        SchemaContainers container = new(ContainerType.tab);
 
         List<ISchema> tab = [];
         tab.Add(new SchemaCheckbox("WindowsScheduledTaskOptions.Enabled", "Enable Windows Scheduled Tasks monitoring", "When checked, include Windows Scheduled Tasks in the Monitoring"));

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Gallerel.Libraries.Models.Generic.AutoFields.ComparisonValidator;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Models.Generic.AutoFields.Types;
@@ -21,7 +20,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInputAttrMsgs(
                         "WindowsScheduledTaskOptions.PollingInterval",
-                        FieldType.Number,
+                        FieldType.number,
                         "Min polling interval",
                         "Specify the minimum polling interval in seconds between attempts to Monitor Scheduled Tasks",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttrShowRequiredMaxMinOnCheckbox("WindowsScheduledTaskOptions.Enabled", 3600, 30),
@@ -29,7 +28,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInputAttrMsgs(
                         "WindowsScheduledTaskOptions.WarningTimeSpan",
-                        FieldType.Text,
+                        FieldType.text,
                         "<i class='far fa-fw fa-exclamation-triangle text-warning'></i> Warning Time Span",
                         "The longest allowed timespan since last run (days.hours:minutes:seconds e.g 7.12:30:59)",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -37,7 +36,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInputAttrMsgs(
                         "WindowsScheduledTaskOptions.ErrorTimeSpan",
-                        FieldType.Text,
+                        FieldType.text,
                         "<i class='far fa-fw fa-times text-danger'></i> Error Time Span",
                         "The longest allowed timespan since last run (days.hours:minutes:seconds e.g 7.12:30:59)",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -45,7 +44,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInputAttrMsgs(
                         "WindowsScheduledTaskOptions.MaxLookBackTime",
-                        FieldType.Text,
+                        FieldType.text,
                         "Max look back time",
                         "Maximum time window to evaluate scheduled task history (days.hours:minutes:seconds e.g 7.00:00:00)",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -147,8 +146,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             // The tab panel wraps the whole item, so each ping entry renders as one accordion
             // section whose header shows the entry's Name and a disabled icon.
-            var containerTab = new SchemaContainers(ContainerType.TabPanel);
-            var containerUl = new SchemaContainers(ContainerType.Ul);
+            var containerTab = new SchemaContainers(ContainerType.accordion);
+            var containerUl = new SchemaContainers(ContainerType.tab);
 
             // In the templates below, $parent.$index is the index of the enclosing group and
             // $index is the index of this ping entry. Moving this repeat to a different nesting
@@ -157,7 +156,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInput(
                         "Enabled",
-                        FieldType.Checkbox,
+                        FieldType.checkbox,
                         "Enable Ping Monitoring for this configuration",
                         "When checked, the '{{$AutoField.this.Groups[$parent.$index].Address}}' performs the ping operation against '{{$AutoField.this.Groups[$parent.$index].PingOptions[$index].Address}}'."),
 
@@ -198,7 +197,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInputAttrMsgs(
                         "Name",
-                        FieldType.Text,
+                        FieldType.text,
                         "Name",
                         "The display name for this Ping configuration, also becomes the Resource name in Monitor Views",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -213,7 +212,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInputAttrMsgs(
                         "Address",
-                        FieldType.Text,
+                        FieldType.text,
                         "Target (Host name or IP-address)",
                         "The target Host Name or IP-address of the device to ping",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttrShowRequiredOnCheckbox("Enabled"),
@@ -234,7 +233,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInputAttrMsgs(
                         "WarningLimit",
-                        FieldType.Number,
+                        FieldType.number,
                         "Response time Warning threshold (ms)",
                         @"When the response time exceed this threshold for more than {{$AutoField.this.Groups[$parent.$index].PingOptions[$index].Duration}} seconds (Duration) a Warning is triggered",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttrShowRequiredMaxMinOnCheckbox("Enabled", 4000, 0),
@@ -242,7 +241,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInputAttrMsgs(
                         "ErrorLimit",
-                        FieldType.Number,
+                        FieldType.number,
                         "Response time Error threshold (ms)",
                         @"When the response time exceed this threshold for more than {{$AutoField.this.Groups[$parent.$index].PingOptions[$index].Duration}} seconds (Duration) an Error is triggered",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttrShowRequiredMaxMinOnCheckbox("Enabled", 4000, 0),
@@ -250,7 +249,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInputAttrMsgs(
                         "Duration",
-                        FieldType.Number,
+                        FieldType.number,
                         "Lookback time",
                         "Alert when the ping response times consistently breaches the Monitoring thresholds looking this far back in time (30-3600)",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttrShowRequiredMaxMinOnCheckbox("Enabled", 3600, 30),
@@ -288,7 +287,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInputAttrMsgs(
                         "Filter",
-                        FieldType.Text,
+                        FieldType.text,
                         "RegEx filter expression",
                         "RegEx pattern matched against 'Folder\\Task Name'. Examples: '^\\\\Microsoft\\Windows\\.*' (all Microsoft\\Windows tasks), '^(?!.*\\\\Microsoft\\Windows).*' (exclude Microsoft\\Windows folder using negative lookahead), 'Backup|Maintenance' (tasks with Backup OR Maintenance in name), '^\\\\MyFolder\\(?!Test).*' (MyFolder tasks except those starting with Test). Full .NET regex syntax supported.",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -321,7 +320,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         /// </summary>
         private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatWindowsScheduledTaskSpecificsSchema()
         {
-            var container = new SchemaContainers(ContainerType.TabPanel);
+            var container = new SchemaContainers(ContainerType.accordion);
 
             // These keys are relative to one WindowsScheduledTaskSpecific entry, matching the
             // properties set in WindowsScheduledTaskSpecificModel.
@@ -329,7 +328,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInputAttrMsgs(
                         "Name",
-                        FieldType.Text,
+                        FieldType.text,
                         "Fully qualified name",
                         @"Path and Name of the task for this specific i.e. \Folder\Task Name",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -337,13 +336,13 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInput(
                         "AllowDisabled",
-                        FieldType.Checkbox,
+                        FieldType.checkbox,
                         "Allow disabled",
                         "When checked, the task being disabled is not treated as an Error"),
 
                     new SchemaInputAttrMsgs(
                         "WarningTimeSpan",
-                        FieldType.Text,
+                        FieldType.text,
                         "<i class='far fa-fw fa-exclamation-triangle text-warning'></i> Warning time span",
                         "The longest allowed timespan since last run (days.hours:minutes:seconds e.g 7.12:30:59)",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -351,7 +350,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                     new SchemaInputAttrMsgs(
                         "ErrorTimeSpan",
-                        FieldType.Text,
+                        FieldType.text,
                         "<i class='far fa-fw fa-times text-danger'></i> Error time span",
                         "The longest allowed timespan since last run (days.hours:minutes:seconds e.g 7.12:30:59)",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
@@ -384,14 +383,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInputAttrMsgs(
                         "Value",
-                        FieldType.Text,
+                        FieldType.text,
                         "Exit code",
                         "HEX or decimal exit code for the task (default OK values are 0, -2147479295, 267009 or -2147023840)",
                         new Gallerel.Libraries.Models.Generic.AutoFields.Attributes.AttributeRequired { Required = true },
                         new Gallerel.Libraries.Models.Generic.AutoFields.Messages.MessageRequired { Required = "Value is required" }),
                 };
 
-            var container = new SchemaContainers(ContainerType.TabPanel);
+            var container = new SchemaContainers(ContainerType.accordion);
 
             // The header path walks up two levels: $parent.$parent.$index is the group,
             // $parent.$index is the task specific, and $index is the exit code.
@@ -412,8 +411,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         /// </summary>
         private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatEventLogsListSchema()
         {
-            var containerTab = new SchemaContainers(ContainerType.TabPanel);
-            var containerUl = new SchemaContainers(ContainerType.Ul);
+            var containerTab = new SchemaContainers(ContainerType.accordion);
+            var containerUl = new SchemaContainers(ContainerType.tab);
 
             // The UL container is inserted here and filled afterwards, which relies on the list
             // holding the same container instance.
@@ -421,7 +420,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     new SchemaInput(
                         "Enabled",
-                        FieldType.Checkbox,
+                        FieldType.checkbox,
                         "Enable Event Log Monitoring for this configuration",
                         "When checked, Monitoring is enabled. Otherwise, it is disabled."),
 

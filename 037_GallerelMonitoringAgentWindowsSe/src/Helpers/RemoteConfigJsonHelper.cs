@@ -50,7 +50,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             container.values = new MyStaticValues(); // Assign drop down values
             container.schema = new List<ISchema>();
 
-            SchemaContainers tabsResources = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers tabsResources = new SchemaContainers(ContainerType.tab);
             // New items in the Groups repeat are initialized from WindowsServerModel(). Any
             // property missing there starts out with its type's default.
             SchemaRepeat repeatResources = new SchemaRepeat("Groups", // JSON field name
@@ -86,7 +86,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             {
                 new SchemaInputAttrMsgs(
                     "Environment",
-                    FieldType.String,
+                    FieldType.text,
                     "<i class=\"far fa-fw fa-leaf\" title=\"The type of Environment where this Monitoring Agent is installed.\"></i> Environment",
                     "The name for the type of Environment (e.g Test/Prod/QA)",
                     new AttributeRequired()
@@ -241,8 +241,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         /// </summary>
         private static List<ISchema> RepeatWindowsServersSchema()
         {
-            SchemaContainers mainAccordion = new SchemaContainers(ContainerType.Accordion);
-            SchemaContainers tabsParent = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers mainAccordion = new SchemaContainers(ContainerType.accordion);
+            SchemaContainers tabsParent = new SchemaContainers(ContainerType.tab);
 
             tabsParent.AddSchemaInContainer("tabGeneral",
                 "<span><i class=\"far fa-fw fa-folder-gear\" title=\"Group with Windows Servers to include in the Monitoring\"></i></span> General",
@@ -311,7 +311,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             {
                 new SchemaInput(
                     "Enabled",
-                    FieldType.Bool,
+                    FieldType.checkbox,
                     "Enabled",
                     "When checked, enable the Monitoring of this group of Windows servers." + PsPasswordWarning(PsGroupWarnEnabledCheckbox)),
                 tabsParent,
@@ -345,7 +345,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         /// </summary>
         private static List<ISchema> RepeatPowerShellScriptCollectionsSchema()
         {
-            SchemaContainers tabsCollection = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers tabsCollection = new SchemaContainers(ContainerType.tab);
 
             tabsCollection.AddSchemaInContainer("tabPowerShellCollectionGeneral",
                 "<i class=\"far fa-fw fa-folder-open\"></i></span> Collection",
@@ -359,7 +359,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 "<i class=\"far fa-fw fa-terminal\"></i></span> Scripts",
                 GetPowerShellScriptsTab());
 
-            SchemaContainers accordionCollection = new SchemaContainers(ContainerType.Accordion);
+            SchemaContainers accordionCollection = new SchemaContainers(ContainerType.accordion);
             // This header is drawn inside the group repeat, so $parent.$index is the group's index
             // and $index is the collection's. Moving this repeat to another depth would make the
             // header point at the wrong group.
@@ -391,12 +391,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     new MessageRequired() { Required = "Id is required" }),
                 new SchemaInput(
                     "Enabled",
-                    FieldType.Bool,
+                    FieldType.checkbox,
                     "Enabled",
                     "When checked, this PowerShell Script Collection is enabled" + PsPasswordWarning(PsCollectionWarnEnabledCheckbox)),
                 new SchemaInputAttrMsgs(
                     "Name",
-                    FieldType.String,
+                    FieldType.text,
                     "Group Name",
                     "Mandatory display name for this PowerShell Script Collection",
                     new AttributeRequired()
@@ -409,7 +409,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     }),
                 new SchemaInput(
                     "Description",
-                    FieldType.Text,
+                    FieldType.text,
                     "Description",
                     "Optional user-friendly description for this PowerShell Script Collection")
             };
@@ -421,12 +421,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             {
                 new SchemaInput(
                     "Authentication.IsRemote",
-                    FieldType.Bool,
+                    FieldType.checkbox,
                     "Is remote server",
                     "When checked, these PowerShell Scripts run on a remote server." + PsPasswordWarning(PsWarnGeneral)),
                 new SchemaInputAttrMsgs(
                     "Authentication.Address",
-                    FieldType.String,
+                    FieldType.text,
                     "Address",
                     "The address for the remote server" + PsPasswordWarning(PsWarnGeneral),
                     new AttributeShowOnCheckbox(
@@ -437,7 +437,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     }),
                 new SchemaInputAttrMsgs(
                     "Authentication.UserName",
-                    FieldType.String,
+                    FieldType.text,
                     "Domain User",
                     "The name of the Windows user account. Format: DOMAIN\\User",
                     new AttributeRequiredOnCheckbox("Enabled && $AutoField.this.Groups[$parent.$index].Enabled", false),
@@ -447,7 +447,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     }),
                 new SchemaInputAttrMsgs(
                     "Authentication.Password",
-                    FieldType.PasswordCheck,
+                    FieldType.password,
                     "Password",
                     "The password for the provided domain user",
                     new AttributeRequiredOnCheckbox("Enabled && $AutoField.this.Groups[$parent.$index].Enabled", false),
@@ -470,7 +470,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
         private static List<ISchema> RepeatPowerShellScriptsSchema()
         {
-            SchemaContainers tabsScript = new SchemaContainers(ContainerType.Tabs);
+            SchemaContainers tabsScript = new SchemaContainers(ContainerType.tab);
 
             tabsScript.AddSchemaInContainer("tabPowerShellGeneral",
                 "<i class=\"far fa-fw fa-gear\"></i></span> General",
@@ -480,7 +480,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             "<i class=\"far fa-fw fa-user-ninja\"></i></span> User Action Scripts",
             GetPowerShellScriptsUserActionsTab());
 
-            SchemaContainers accordionScript = new SchemaContainers(ContainerType.Accordion);
+            SchemaContainers accordionScript = new SchemaContainers(ContainerType.accordion);
             // Two levels up ($parent.$parent.$index) is the group and one level up is the
             // collection, so this header only resolves while the script repeat stays nested as
             // group → collection → script.
@@ -512,12 +512,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     new MessageRequired() { Required = "Id is required" }),
                 new SchemaInput(
                     "Enabled",
-                    FieldType.Bool,
+                    FieldType.checkbox,
                     "Enabled",
                     "When checked, this PowerShell Script is in use" + PsPasswordWarning(PsScriptWarnEnabledCheckbox)),
                 new SchemaInputAttrMsgs(
                     "DisplayName",
-                    FieldType.String,
+                    FieldType.text,
                     "Display Name",
                     "The user-friendly name of this entry",
                     new AttributeRequired()
@@ -530,7 +530,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     }),
                 new SchemaInput(
                     "Description",
-                    FieldType.Text,
+                    FieldType.text,
                     "Description",
                     "Specify a user-friendly short description about this configuration entry."),
                 new SchemaCodemirror(

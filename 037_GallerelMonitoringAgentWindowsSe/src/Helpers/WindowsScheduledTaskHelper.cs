@@ -4,7 +4,6 @@ using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Common.Mustache;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.Mustache.Actions;
-using Gallerel.Libraries.Models.Generic.Mustache.Enums;
 using Gallerel.Libraries.Models.Generic.Mustache.Fields;
 using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using Gallerel.MonitoringAgent.WindowsServer.Models;
@@ -38,7 +37,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
 		private static void LogDebug(string msg)
 		{
-			if (Gallerel.DebugFlag.DebugMode)
+			if (DebugFlag.DebugMode)
 				log4net.LogManager.GetLogger(LoggerName).Debug(msg);
 		}
 
@@ -46,7 +45,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 		{
 			// NDC is per thread, so the logging context is captured here and pushed again on the
 			// pool thread.
-			var ndcContext = Gallerel.Utilities.NdcScope.Capture();
+			var ndcContext = NdcScope.Capture();
 			return await System.Threading.Tasks.Task.Run(() =>
 			{
 				using (log4net.NDC.Push(ndcContext))
@@ -71,14 +70,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 				LogDebug($"Attempting to connect to TaskService on server: '{server.Address}' (target: '{targetServer}')");
 
 			// Add timeout wrapper to prevent indefinite hanging on unresponsive servers
-			var ndcContext = Gallerel.Utilities.NdcScope.Capture();
+			var ndcContext = NdcScope.Capture();
 					var connectionTask = System.Threading.Tasks.Task.Run(() =>
 					{
 						using (log4net.NDC.Push(ndcContext))
 						{
 							LogDebug($"Connecting with current process credentials to '{targetServer ?? "local"}'");
 
-							using (TaskService tasksrvc = new TaskService(targetServer, null /* user */, null /* domain */, null /* password */))
+							using (TaskService tasksrvc = new TaskService(targetServer, null /* user */, null /* domain */, (string)null /* password */))
 							{
 								if (!tasksrvc.Connected)
 								{
@@ -203,6 +202,17 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 			
 			// Return the original address - TaskService will handle name resolution
 			return serverAddress;
+		}
+
+		/// <summary>
+		/// Connects to the Task Scheduler of the target (null for this machine) as the account, or as
+		/// the process identity when no account is given. The caller disposes it.
+		/// </summary>
+		internal static TaskService OpenTaskService(string targetServer, IIS.ServerAccount account)
+		{
+			return account == null
+				? new TaskService(targetServer, null, null, (string)null)
+				: new TaskService(targetServer, account.User, account.Domain, account.Password);
 		}
 
 		private static List<WindowsScheduledTask> LoopManaged(TaskFolder rootfolder, string path, GroupConfiguration group)
@@ -392,7 +402,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 		/// </summary>
 		internal static void RunTask(WindowsServerEntry windowsServer, string taskName)
 		{
-			using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, null /* password */))
+			using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, (string)null /* password */))
 			{
 				if (!tasksrvc.Connected)
 				{
@@ -414,7 +424,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
 		internal static void EnableTask(WindowsServerEntry windowsServer, string taskName)
 		{
-			using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, null /* password */))
+			using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, (string)null /* password */))
 			{
 				if (!tasksrvc.Connected)
 				{
@@ -438,7 +448,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
 		internal static void DisableTask(WindowsServerEntry windowsServer, string taskName)
 		{
-			using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, null /* password */))
+			using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, (string)null /* password */))
 			{
 				if (!tasksrvc.Connected)
 				{
@@ -1332,7 +1342,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
 			try
 			{
-				using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(address), null /* user */, null /* domain */, null /* password */))
+				using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(address), null /* user */, null /* domain */, (string)null /* password */))
 				{
 					if (!tasksrvc.Connected)
 					{
@@ -1373,7 +1383,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
 			try
 			{
-				using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, null /* password */))
+				using (TaskService tasksrvc = new TaskService(GetTargetServerAddress(windowsServer.Address), null /* user */, null /* domain */, (string)null /* password */))
 				{
 					if (!tasksrvc.Connected)
 					{

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Threading.Tasks;
-using VALRITO.Libraries.Cloned.ORMi;
+using ORMi;
 using log4net;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -25,6 +25,7 @@ using Gallerel.MonitoringAgent.WindowsServer.Models;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.ViewModels;
 using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
+using WindowsServerInfo = Gallerel.MonitoringAgent.WindowsServer.Models.ViewModels.WindowsServerInfo;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 {
@@ -162,7 +163,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
             // Uptime is now minus last boot, for example 3 days 5 hours. The difference is passed
             // through TimeSpans.Floor and then formatted with at most one part.
-            var uptime = TimeSpans.ToReadableString(TimeSpans.Floor(DateTime.UtcNow - lastBootUTC, 1), maxNumberOfParts: 1);
+            var uptime = TimeSpans.ToReadableString(TimeSpans.Floor(DateTime.UtcNow - lastBootUTC, 1), DoubleTimeSpanValuesToShow: 1);
 
             // A missing CurrentVersion or ProductName value throws a NullReferenceException on
             // ToString.

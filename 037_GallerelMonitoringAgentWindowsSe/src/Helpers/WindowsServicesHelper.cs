@@ -29,6 +29,7 @@ using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using log4net;
 using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
+using WindowsServiceDetails = Gallerel.Libraries.Models.Generic.Windows.Services.WindowsServiceDetails;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 {
@@ -105,7 +106,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             switch (startMode)
             {
                 case "Auto":
-                    return WindowsServiceStartupType.Auto;
+                    return WindowsServiceStartupType.Automatic;
                 case "Manual":
                     return WindowsServiceStartupType.Manual;
                 case "Disabled":
@@ -481,7 +482,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                                 break;
                             case WindowsServiceStatus.Stopped:
                                 {
-                                    if (service.StartupType == WindowsServiceStartupType.Auto)
+                                    if (service.StartupType == WindowsServiceStartupType.Automatic)
                                     {
                                         resource.StatusCode = Libraries.Contracts.DataContracts.ResourceStatusCode.Warning;
                                         resource.LogText = "Service is stopped. This may be expected for Trigger Start services.";
@@ -676,7 +677,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
                 if (startupType == -1 || startupType == 0)
                 {
-                    newStartupType = WindowsServiceStartupType.Auto;
+                    newStartupType = WindowsServiceStartupType.Automatic;
                 }
                 else if (startupType == 1)
                 {
@@ -748,7 +749,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             return new List<object>()
             {
-                new { DisplayValue = "Automatic or Automatic (Delayed Start)", Value = "0", Title = string.Empty, Attributes =  serviceInformation.StartupType.Value == WindowsServiceStartupType.Auto ? "selected" : string.Empty},
+                new { DisplayValue = "Automatic or Automatic (Delayed Start)", Value = "0", Title = string.Empty, Attributes =  serviceInformation.StartupType.Value == WindowsServiceStartupType.Automatic ? "selected" : string.Empty},
                 new { DisplayValue = "Manual", Value = "2", Title = string.Empty, Attributes =  serviceInformation.StartupType.Value == WindowsServiceStartupType.Manual ? "selected" : string.Empty},
                 new { DisplayValue = "Disabled", Value = "1", Title = string.Empty, Attributes =  serviceInformation.StartupType.Value == WindowsServiceStartupType.Disabled ? "selected" : string.Empty},
             };
@@ -924,7 +925,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             if (serviceInformation.StartupType.HasValue)
             {
-                if (serviceInformation.StartupType.Value == WindowsServiceStartupType.Auto)
+                if (serviceInformation.StartupType.Value == WindowsServiceStartupType.Automatic)
                 {
                     if (serviceInformation.DelayedAutoStart)
                     {

@@ -21,6 +21,7 @@ using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Metrics;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Query;
+using IISApplicationPool = Gallerel.MonitoringAgent.WindowsServer.Models.Query.IISApplicationPool;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models
 {

@@ -2,7 +2,7 @@ using LazyCache;
 using Newtonsoft.Json;
 using Gallerel.MonitoringAgent.WindowsServer.Helpers;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Interfaces;
-using Gallerel.MonitoringAgent.WindowsServer.Queries;
+using Gallerel.MonitoringAgent.WindowsServer.Models.Query;
 using System;
 namespace Gallerel.MonitoringAgent.WindowsServer.Models
 {

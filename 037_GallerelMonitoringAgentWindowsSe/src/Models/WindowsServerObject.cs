@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using VALRITO.Libraries.Models.Generic.Queues;
+using Gallerel.Libraries.Models.Generic.Queues;
 
 using Newtonsoft.Json;
-using VALRITO.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Metrics;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 using Gallerel.MonitoringAgent.WindowsServer.Helpers;
-using Gallerel.MonitoringAgent.WindowsServer.Queries;
+using Gallerel.MonitoringAgent.WindowsServer.Models.Query;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models
 {
@@ -147,7 +147,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
         public Dictionary<String, ValueMetrics>	PingResponseTimesMetrics		{ get; set; }
 
         [JsonIgnore]
-        public IIS IIS { get; set; }
+        public Data.IIS IIS { get; set; }
 
         [JsonIgnore]
         public List<ApplicationPoolDetails> ApplicationPools { get; set; }

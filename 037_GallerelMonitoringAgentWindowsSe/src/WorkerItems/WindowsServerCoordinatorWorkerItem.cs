@@ -172,7 +172,7 @@ public class WindowsServerCoordinatorWorkerItem : WorkItem
                 _windowsServerWorkerItems.Add(managedServer, createdWorker);
                 workItemController.AddWorkItem(createdWorker, false);
                 LogDebug("Start new Worker");
-                createdWorker.Start(immediateRun: true);
+                createdWorker.Start(runInstantOnStart: true);
             }
             catch (Exception ex)
             {

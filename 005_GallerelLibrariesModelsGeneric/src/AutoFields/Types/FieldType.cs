@@ -12,6 +12,8 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Types
 		textarea,
 		codemirror,
 		select,
-		password
+		password,
+		NotSet,
+		guid
 	}
 }

@@ -79,6 +79,12 @@ namespace Gallerel.Libraries.Models.Generic.Metrics.Colors
             else if (color == DefaultColor.Gray)
                 colorStr = "201,203,207";
 
+            else if (color == DefaultColor.Olive)
+                colorStr = "128,128,0";
+
+            else if (color == DefaultColor.TealBlue)
+                colorStr = "54,117,136";
+
             return colorStr;
         }
 

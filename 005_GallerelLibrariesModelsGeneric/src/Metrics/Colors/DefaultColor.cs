@@ -17,5 +17,9 @@ public enum DefaultColor
     Green = 23,
     Purple = 24,
     Orange = 25,
-    Gray = 26
+    Gray = 26,
+    Black = 27,
+    Default = 28,
+    Olive = 29,
+    TealBlue = 30
 }

@@ -23,7 +23,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Data
             Name = ap.Name;
             // If reading the pool name throws, the exception propagates, and no partially filled
             // instance is returned.
-            State = ap.State;
+            State = (IISResourceState)ap.State;
         }
 
         /// <summary>

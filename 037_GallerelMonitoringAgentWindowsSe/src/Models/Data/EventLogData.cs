@@ -16,4 +16,14 @@ public class EventLogData : NamedUsage
     public string LogName { get; set; }
 
     public string OldestLogText { get; set; }
+
+    /// <summary>
+    /// Monitored records by level (1 critical, 2 error, 3 warning) and whether any matched at error
+    /// or warning level; EventLogHelper.ProcessEventInstance sets them.
+    /// </summary>
+    public int CriticalCount { get; set; }
+    public int ErrorCount { get; set; }
+    public int WarningCount { get; set; }
+    public bool HasMonitoringErrorMatch { get; set; }
+    public bool HasMonitoringWarningMatch { get; set; }
 }

@@ -10,4 +10,5 @@ public class IIS : NamedUsage
     public string LogDirectory { get; set; }
     public long LogTotalSizeBytes { get; set; }
     public int LogFileCount { get; set; }
+    public string LogError { get; set; }
 }

@@ -1,3 +1,6 @@
+using System;
+using Gallerel.Libraries.Contracts.DataContracts;
+
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 
 /// <summary>
@@ -54,4 +57,41 @@ public class IISCertificateBinding
     /// The reason why the hostname doesn't match (e.g., "Hostname is not covered by any SAN in the certificate")
     /// </summary>
     public string MismatchReason { get; set; }
+
+    /// <summary>
+    /// Thumbprint of the bound certificate and the resource built for the binding (IISBindingHelper.BuildBindings).
+    /// </summary>
+    public string Thumbprint { get; set; }
+
+    public string ResourceName { get; set; }
+
+    /// <summary>
+    /// The bound certificate as found among the collected certificates (EnrichWithCertificateSummary).
+    /// </summary>
+    public bool CertificateFound { get; set; }
+
+    public bool IsSelfSignedCertificate { get; set; }
+
+    public string CertificateFriendlyName { get; set; }
+
+    public string CertificateSubject { get; set; }
+
+    public string CertificateIssuer { get; set; }
+
+    public string CertificateStoreLocation { get; set; }
+
+    public string CertificateStoreName { get; set; }
+
+    public DateTime? CertificateValidToDateTime { get; set; }
+
+    public bool CertificateHasExpired { get; set; }
+
+    public int CertificateDaysUntilExpiry { get; set; }
+
+    /// <summary>
+    /// Result of IISBindingHelper.EvaluateBinding.
+    /// </summary>
+    public ResourceStatusCode EvaluationStatus { get; set; }
+
+    public string EvaluationLogText { get; set; }
 }

@@ -21,7 +21,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Data
             {
                 // A failure reading the state still yields an object, marked Unavailable and
                 // logged with the name already read.
-                this.State = webSite.State;
+                this.State = (IISResourceState)webSite.State;
             }
             catch (Exception ex)
             {

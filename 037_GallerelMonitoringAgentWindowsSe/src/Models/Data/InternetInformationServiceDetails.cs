@@ -26,4 +26,5 @@ public class InternetInformationServiceDetails : BaseUsage
     public string LogDirectory { get; set; }
     public long LogTotalSizeBytes { get; set; }
     public int LogFileCount { get; set; }
+    public string LogError { get; set; }
 }

@@ -8,5 +8,5 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 /// </summary>
 public class WindowsServiceDetail : BaseUsage
 {
-    public List<WindowsServiceDetails> WindowsServiceDetails { get; set; }
+    public List<Gallerel.Libraries.Models.Generic.Windows.Services.WindowsServiceDetails> WindowsServiceDetails { get; set; }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using IM.Libraries.Contracts.Models.Data;
-using VALRITO.Models.Generic.Windows.Services;
+using Gallerel.Libraries.Models.Generic.Windows.Services;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Data
 {
@@ -10,7 +9,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Data
         /// Same simple name as this class, so the element type must be fully qualified to avoid
         /// ambiguity.
         /// </summary>
-        public List<VALRITO.Models.Generic.Windows.Services.WindowsServiceDetails> windowsServiceDetails { get; set; }
+        public List<Gallerel.Libraries.Models.Generic.Windows.Services.WindowsServiceDetails> windowsServiceDetails { get; set; }
 
         public string Name { get; set; }
     }

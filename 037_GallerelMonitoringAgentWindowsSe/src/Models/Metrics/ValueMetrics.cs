@@ -2,7 +2,6 @@ using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Models.Generic.Queues;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data.Interfaces;
-using Gallerel.MonitoringAgent.WindowsServer.Models.Data.StatisticsData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

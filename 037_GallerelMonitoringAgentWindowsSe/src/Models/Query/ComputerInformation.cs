@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Cloned.ORMi;
+using ORMi;
 using System;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Query;

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Cloned.ORMi;
+using ORMi;
 using System;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Query;
@@ -77,6 +77,9 @@ public class IISWebsite : IISBase
 
     [WMIProperty("IsFTP")]
     public bool IsFTP { get; internal set; }
+
+    [WMIProperty("Id")]
+    public string SiteId { get; internal set; }
 
 }
 

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Cloned.ORMi;
+using ORMi;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Query;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VALRITO.Libraries.Cloned.ORMi;
+using ORMi;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Query
 {

@@ -1,5 +1,4 @@
 using System;
-using Gallerel.MonitoringAgent.WindowsServer.Json;
 using Newtonsoft.Json;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Settings;

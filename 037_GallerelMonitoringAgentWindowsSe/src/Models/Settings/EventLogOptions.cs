@@ -4,7 +4,6 @@ using System.Diagnostics.Eventing.Reader;
 using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.MonitoringAgent.WindowsServer.Json;
 using Newtonsoft.Json;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Settings;

@@ -1,4 +1,3 @@
-using Gallerel.MonitoringAgent.WindowsServer.Json;
 using Newtonsoft.Json;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.Settings;

@@ -17,6 +17,11 @@ public class IISOptions : BasicOptions
     }
 
     public IISLogFilesOption LogFiles { get; set; }
+
+    /// <summary>
+    /// HTTPS binding checks (IISBindingHelper); null leaves them off.
+    /// </summary>
+    public IISBindingOptions Bindings { get; set; }
 }
 
 /// <summary>

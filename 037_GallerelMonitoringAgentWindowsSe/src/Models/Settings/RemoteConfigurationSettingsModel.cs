@@ -1,5 +1,4 @@
 using Gallerel.Libraries.Models.Generic.Base.Data;
-using Gallerel.MonitoringAgent.WindowsServer.Json;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings.Interfaces;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Gallerel.MonitoringAgent.WindowsServer.Json;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Settings.Interfaces;
 using Newtonsoft.Json;
 using System;

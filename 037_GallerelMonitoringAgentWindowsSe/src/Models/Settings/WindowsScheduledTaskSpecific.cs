@@ -1,4 +1,3 @@
-using Gallerel.MonitoringAgent.WindowsServer.Json;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

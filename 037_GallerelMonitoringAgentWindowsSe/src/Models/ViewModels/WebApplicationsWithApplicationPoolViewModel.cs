@@ -8,6 +8,7 @@ using System.Linq;
 
 using Gallerel.MonitoringAgent.WindowsServer.Models.Data;
 using Gallerel.MonitoringAgent.WindowsServer.Models.Query;
+using IISApplicationPool = Gallerel.MonitoringAgent.WindowsServer.Models.Query.IISApplicationPool;
 
 namespace Gallerel.MonitoringAgent.WindowsServer.Models.ViewModels
 {

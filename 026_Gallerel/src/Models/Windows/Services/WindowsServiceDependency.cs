@@ -9,6 +9,7 @@ namespace Gallerel.Libraries.Models.Generic.Windows.Services
     {
         public string ServiceName { get; set; }
         public string DisplayName { get; set; }
+        public WindowsServiceStatus? Status { get; set; }
         public List<WindowsServiceDependency> WindowsServiceDependencies { get; set; }
     }
 }

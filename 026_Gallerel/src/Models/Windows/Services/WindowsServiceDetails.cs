@@ -10,8 +10,8 @@ namespace Gallerel.Libraries.Models.Generic.Windows.Services
         public string Description { get; set; }
         public string PathToExecutable { get; set; }
         public string AccountName { get; set; }
-        public WindowsServiceStatus Status { get; set; }
-        public WindowsServiceStartupType StartupType { get; set; }
+        public WindowsServiceStatus? Status { get; set; }
+        public WindowsServiceStartupType? StartupType { get; set; }
         public bool DelayedAutoStart { get; set; }
     }
 }

@@ -48,6 +48,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer.IIS
             return options;
         }
 
+        /// <summary>Connection options for the account on fresh defaults.</summary>
+        public static ConnectionOptions ConnectionOptionsFor(ServerAccount account) => ConnectionOptionsFor(account, null);
+
         /// <summary>
         /// Runs an action under the network identity of an account.
         /// </summary>

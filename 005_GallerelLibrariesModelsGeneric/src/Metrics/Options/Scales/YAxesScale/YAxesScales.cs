@@ -18,4 +18,29 @@ namespace Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale
         public object scaleLabel { get; }
         public object ticks { get; } = new { beginAtZero = true };
     }
+
+    /// <summary>
+    /// A y axis with a shown label.
+    /// </summary>
+    public class LineYAxesLable : IYAxesScale
+    {
+        public LineYAxesLable(string labelString)
+        {
+            scaleLabel = new { display = true, labelString };
+        }
+
+        public object scaleLabel { get; }
+    }
+
+    /// <summary>
+    /// A y axis with a shown label that starts at zero.
+    /// </summary>
+    public class LineYAxesLableTicksBeginAtZeroScale : LineYAxesLable
+    {
+        public LineYAxesLableTicksBeginAtZeroScale(string labelString) : base(labelString)
+        {
+        }
+
+        public object ticks { get; } = new { beginAtZero = true };
+    }
 }
