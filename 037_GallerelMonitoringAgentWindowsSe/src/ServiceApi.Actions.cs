@@ -25,9 +25,10 @@ namespace Gallerel.MonitoringAgent.WindowsServer
 {
     /// <summary>
     /// The action list, the IIS list and counter actions, and the shared lookups and responses the
-    /// other ServiceApi parts call.
+    /// other ServiceApi parts call. IWindowsServerContract gathers every operation for the one
+    /// endpoint the hosts open.
     /// </summary>
-    public partial class ServiceApi
+    public partial class ServiceApi : Contracts.IWindowsServerContract
     {
         #region Actions
 

@@ -13,7 +13,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Contracts
     /// endpoint exposes them all.
     /// </summary>
     [ServiceContract]
-    public interface IWindowsServerContract : IActionsWindowsServices, IActionsWindowsScheduledTasks, IActionsEventLog, IActionsNetwork, IActionsPowerShell, IMonitorAgentService_Metrics_DynamicValues, IBaseContract, IMonitorAgentService, IMetrics, IDynamicValues
+    public interface IWindowsServerContract : IActionsWindowsServices, IActionsWindowsScheduledTasks, IActionsEventLog, IActionsNetwork, IActionsPowerShell, IMonitorAgentService_Metrics_DynamicValues, IBaseContract, IMonitorAgentService, IMetrics, IDynamicValues, IActionsIis, IActionsDiagnostics
     {
         /// <summary>
         /// The WebGet operations take their arguments from the query string. The three resource
@@ -59,6 +59,18 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Contracts
         [OperationContract]
         [WebGet]
         ApiCollection RestartServer(string resourceName, string categoryName, string applicationName);
+
+        /// <summary>
+        /// The removals of a specific certificate or disk configuration (IActionsCertificate,
+        /// IActionsDisk), whose save operations this contract declares itself.
+        /// </summary>
+        [OperationContract]
+        [WebGet]
+        ApiCollection Certificate_RemoveSpecific(string resourceName, string categoryName, string applicationName);
+
+        [OperationContract]
+        [WebGet]
+        ApiCollection Disk_RemoveSpecific(string resourceName, string categoryName, string applicationName);
 
     }
 }

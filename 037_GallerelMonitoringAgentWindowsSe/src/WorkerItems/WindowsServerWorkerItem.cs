@@ -239,7 +239,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.WorkerItems
             server.DisksUsage = Run(() => WmiHelper().Query<LogicalDisk>("SELECT DeviceID, DriveType, VolumeName, FileSystem, Size, FreeSpace FROM Win32_LogicalDisk WHERE DriveType = 3")
                     .Select(d => new DiskUsage { Name = d.Name, DriveType = (System.IO.DriveType)d.DriveType, VolumeLabel = d.VolumeLabel, DriveFormat = d.DriveFormat, TotalSize = d.TotalSize, TotalFreeSpace = d.TotalFreeSpace })
                     .ToList(),
-                ex => new List<DiskUsage>());
+                ex => new List<DiskUsage> { new DiskUsage { Name = "Disks", Exception = ex } });
 
             foreach (var disk in server.DisksUsage.Where(d => !d.HasException))
             {
@@ -265,7 +265,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.WorkerItems
                     DebugMode = DebugFlag.DebugMode,
                     PreviousNetworkUsage = server.NetworkUsage
                 });
-            }, ex => new List<NetworkUsage>());
+            }, ex => new List<NetworkUsage> { new NetworkUsage { Name = "Network usage", Exception = ex } });
 
             foreach (var network in server.NetworkUsage.Where(n => !n.HasException))
             {
@@ -631,11 +631,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.WorkerItems
             }
             catch (Exception ex)
             {
-                if (DebugFlag.DebugMode)
-                {
-                    Log($"Windows Server '{_windowsServer.Name}': {ex.Message}", LogLevel.Debug, ex);
-                }
-
+                LogWarning($"Windows Server '{_windowsServer.Name}' ({_windowsServer.Address}): {ex.Message}", ex);
                 return onError(ex);
             }
         }

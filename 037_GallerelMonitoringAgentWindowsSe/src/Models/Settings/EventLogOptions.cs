@@ -108,7 +108,8 @@ public class EventLogOptions
     /// </summary>
     /// <param name="eventInstance"></param>
     /// <returns>True if these EventLogEventData instances is a match</returns>
-    internal bool IsMatch(EventRecord eventInstance)
+    /// <remarks>Takes the EventRecord as object, so that the signature names no event log type: the settings can still be read where System.Diagnostics.Eventing.Reader is missing (Mono).</remarks>
+    internal bool IsMatch(object eventInstance)
     {
         // Any failure, such as malformed XML or an invalid pattern, makes the record count as no
         // match rather than throwing.
@@ -129,7 +130,7 @@ public class EventLogOptions
             {
                 // Control characters are stripped first because they are illegal in XML and would
                 // make XPathDocument throw.
-                var xDoc = new XPathDocument(Strings.GenerateStreamFromString(Regex.Replace(eventInstance.ToXml(), "[\x00-\x08\x0B\x0C\x0E-\x1F\x7F]", "")));
+                var xDoc = new XPathDocument(Strings.GenerateStreamFromString(Regex.Replace(((EventRecord)eventInstance).ToXml(), "[\x00-\x08\x0B\x0C\x0E-\x1F\x7F]", "")));
                 var xNav = xDoc.CreateNavigator();
 
                 var xnm = new System.Xml.XmlNamespaceManager(xNav.NameTable);

@@ -18,6 +18,19 @@ namespace Gallerel.Libraries.Contracts.Formatters
     /// </summary>
     public class NewtonsoftJsonBehavior : WebHttpBehavior
     {
+        /// <summary>
+        /// Mono's WebHttpBehavior rejects, while validating, a bare POST with several body
+        /// parameters; the JSON formatter below reads such a body as an object of the parameters,
+        /// as on .NET Framework, where that check is left to the formatter.
+        /// </summary>
+        public override void Validate(ServiceEndpoint endpoint)
+        {
+            if (!NewtonsoftJsonDispatchFormatter.IsMono)
+            {
+                base.Validate(endpoint);
+            }
+        }
+
         protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operationDescription,
             ServiceEndpoint endpoint)
         {
@@ -44,7 +57,7 @@ namespace Gallerel.Libraries.Contracts.Formatters
 
     internal class NewtonsoftJsonDispatchFormatter : IDispatchMessageFormatter
     {
-        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+        internal static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
 
         private readonly OperationDescription _operation;
         private readonly IDispatchMessageFormatter _webReplyFormatter;
