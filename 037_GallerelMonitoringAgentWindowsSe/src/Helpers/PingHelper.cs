@@ -212,7 +212,8 @@ internal class PingHelper : HelperBase
             out var timeoutInSeconds);
 
         //Wait until timeout is reached. It is important to set a timeout for the query to avoid for long blocking calls.
-        if (!pingsTask.Wait(timeout))
+        // Waiting on WhenAny does not rethrow a failed query, so its exception is recorded below.
+        if (!Task.WhenAny(pingsTask).Wait(timeout))
         {
             // Identified failed ping as failure
             pingResponses.Add(

@@ -118,8 +118,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.WorkerItems
             server.HostName ??= server.Name;
             Try(() => server.LastBootUpTime = WindowsServerHelper.GetLastBootTimeUTC(server));
 
-            CollectWindowsServices(startTime);
-            CollectWindowsScheduledTasks(startTime);
+            Try(() => CollectWindowsServices(startTime));
+            Try(() => CollectWindowsScheduledTasks(startTime));
 
             if (group.EventLogOptions?.Any(e => e.Enabled) == true)
             {
@@ -127,44 +127,17 @@ namespace Gallerel.MonitoringAgent.WindowsServer.WorkerItems
                     ex => new List<EventLogData> { new EventLogData { Name = "Event Log", Exception = ex } });
             }
 
-            if (group.FreeMemory?.EvaluationType != FreeEvaluationType.None)
-            {
-                CollectMemory();
-            }
-
-            if (group.CpuUsageLimitOverall?.Enabled == true || group.CpuUsageLimitCores?.Enabled == true)
-            {
-                CollectCpu();
-            }
-
-            if (group.FreeDisk?.EvaluationType != FreeEvaluationType.None || group.FreeDiskSpecifics?.Count > 0)
-            {
-                CollectDisks();
-            }
-
-            if (group.NetworkUsageLimit?.EvaluationType != FreeEvaluationType.None)
-            {
-                CollectNetwork(startTime);
-            }
-
-            if (group.PingOptions?.Any(p => p.Enabled) == true)
-            {
-                CollectPing(startTime);
-            }
-
-            if (group.CertificateUsage?.Enabled == true)
-            {
-                CollectCertificates();
-            }
-
-            if (group.IISOptions?.Enabled == true)
-            {
-                CollectIIS(startTime);
-            }
+            if (group.FreeMemory?.EvaluationType != FreeEvaluationType.None) Try(CollectMemory);
+            if (group.CpuUsageLimitOverall?.Enabled == true || group.CpuUsageLimitCores?.Enabled == true) Try(CollectCpu);
+            if (group.FreeDisk?.EvaluationType != FreeEvaluationType.None || group.FreeDiskSpecifics?.Count > 0) Try(CollectDisks);
+            if (group.NetworkUsageLimit?.EvaluationType != FreeEvaluationType.None) Try(() => CollectNetwork(startTime));
+            if (group.PingOptions?.Any(p => p.Enabled) == true) Try(() => CollectPing(startTime));
+            if (group.CertificateUsage?.Enabled == true) Try(CollectCertificates);
+            if (group.IISOptions?.Enabled == true) Try(() => CollectIIS(startTime));
 
             if (group.PowerShellScriptCollections?.Any(c => c.Enabled) == true)
             {
-                server.PowerShellsUsages = PowerShellHelper.QueryAsync(group, server).GetAwaiter().GetResult();
+                Try(() => server.PowerShellsUsages = PowerShellHelper.QueryAsync(group, server).GetAwaiter().GetResult());
             }
         }
 
@@ -311,7 +284,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.WorkerItems
                         TimeToLive = reply.Options?.Ttl ?? 0
                     });
                 }
-                catch (PingException)
+                catch (Exception ex) when (ex is PingException || ex is System.Net.Sockets.SocketException)
                 {
                     // The name could not be resolved (11001: host not found).
                     results.Add(new Ping { Address = address, PrimaryAddressResolutionStatus = 11001 });

@@ -1,0 +1,283 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Gallerel.Classic.Tests.Service;
+using Gallerel.Libraries.Service.WorkItems;
+using Gallerel.Libraries.Service.WorkItems.Base;
+using Gallerel.MonitoringAgent.WindowsServer.WorkerItems;
+using Gallerel.MonitoringAgent.WindowsServerHost;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Gallerel.Classic.Tests.WindowsServer
+{
+    /// <summary>
+    /// Each test starts the Windows Server service host (042) on its own port, monitoring this
+    /// machine (127.0.0.1) with the checks the test turns on.
+    /// </summary>
+    public class WindowsServerHostTests
+    {
+        private const string Key = "00000000-0000-0000-0000-000000000000";
+        private const int Ping = 12, Disk = 2, Memory = 5, Service = 1, EventLog = 11, Iis = 13, CurrentUserCertificate = 18, Server = 10;
+
+        private static string Group(string ping = "[]", bool windowsChecks = false, bool currentUserCertificates = false) =>
+            "{\"Enabled\":true,\"Name\":\"Local\",\"Description\":\"i41\",\"UptimeWarningTimeSpan\":\"\",\"UptimeErrorTimeSpan\":\"\"," +
+            "\"Servers\":[{\"Enabled\":true,\"Name\":\"localhost\",\"Address\":\"127.0.0.1\"}]," +
+            $"\"WindowsServicesOptions\":{{\"Enabled\":{Bool(windowsChecks)},\"WindowsServiceFilters\":[]}}," +
+            "\"WindowsScheduledTaskOptions\":{\"Enabled\":false}," +
+            (windowsChecks ? "\"EventLogOptions\":[{\"Enabled\":true,\"Name\":\"Errors\",\"LogName\":\"Application\",\"LevelError\":true,\"Sources\":[],\"InstanceIds\":[],\"EventData\":[],\"MaxLookBackTime\":1}]," : "\"EventLogOptions\":[],") +
+            $"\"FreeMemory\":{{\"EvaluationType\":{(windowsChecks ? 2 : 0)},\"WarningQuota\":10,\"ErrorQuota\":5}}," +
+            $"\"FreeDisk\":{{\"EvaluationType\":{(windowsChecks ? 2 : 0)},\"WarningQuota\":10,\"ErrorQuota\":5}},\"FreeDiskSpecifics\":[]," +
+            "\"CpuUsageLimitOverall\":{\"Enabled\":false},\"CpuUsageLimitCores\":{\"Enabled\":false},\"NetworkUsageLimit\":{\"EvaluationType\":0}," +
+            "\"PingOptions\":" + ping + "," +
+            $"\"CertificateUsage\":{{\"Enabled\":{Bool(currentUserCertificates)},\"ErrorTimeSpan\":30,\"WarningTimeSpan\":90,\"CertificateExpirationDateRange\":30," +
+            $"\"StoreLocationLocalMachine\":false,\"StoreLocationCurrentUser\":true,\"CurrentUserDisplayName\":\"agent\",\"SpecificCertificate\":[],\"OtherUsers\":[]}}," +
+            $"\"IISOptions\":{{\"Enabled\":{Bool(windowsChecks)},\"LogFiles\":{{\"Enabled\":true,\"WarningLimit\":512,\"ErrorLimit\":1024}}}},\"PowerShellScriptCollections\":[]}}";
+
+        private static string Bool(bool value) => value ? "true" : "false";
+
+        [Fact]
+        public void BaseRoutesAnswerOnlyWithTheApiKeyAndSetEnvironmentRewritesTheSettings()
+        {
+            using (var agent = new Agent(Group()))
+            {
+                Assert.Equal("true", agent.Call("IsAlive", null).Body);
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Source", null).Status);
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Information", Guid.NewGuid().ToString()).Status);
+                Assert.Equal(HttpStatusCode.OK, agent.Call("Information", Key).Status);
+
+                var actions = JObject.Parse(agent.Call("Actions?filter=Ping", Key).Body)["Collection"]["Items"].Select(i => (string)i["Data"]["Name"]);
+                Assert.Equal(new[] { "Details", "Edit" }, actions);
+
+                agent.SetEnvironment("Prod");
+                Assert.Equal("Prod", (string)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Environment"]);
+            }
+        }
+
+        [Fact]
+        public void ConfigurationIsReadSavedExportedAndImportedAndASavedRemovalDropsTheServer()
+        {
+            using (var agent = new Agent(Group()))
+            {
+                var configuration = JObject.Parse(agent.Call("Configuration", Key).Body)["Collection"]["Items"][0]["Data"];
+                var settings = JObject.Parse((string)configuration["Settings"]);
+                Assert.Equal("Test", (string)settings["Environment"]);
+                Assert.Contains("\"Groups\"", (string)configuration["Schema"]);
+
+                Assert.Contains(agent.Source(), r => (int)r["CategoryId"] == Server);
+
+                settings["Environment"] = "QA";
+                settings["Groups"][0]["Enabled"] = false;
+                Assert.Equal(HttpStatusCode.OK, agent.Call("SaveConfiguration", Key, "PUT", JsonConvert.SerializeObject(settings.ToString())).Status);
+                Assert.Equal(("QA", false), ((string)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Environment"], (bool)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Groups"][0]["Enabled"]));
+                agent.RunCoordinator();
+                agent.Source(resources => resources.All(r => (int)r["CategoryId"] != Server));
+
+                var exported = (string)JObject.Parse(agent.Call("ExportConfiguration", Key).Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("QA", (string)JObject.Parse(exported)["Environment"]);
+
+                settings["Environment"] = "Imported";
+                Assert.Equal(HttpStatusCode.OK, agent.Call("ImportConfiguration", Key, "PUT", JsonConvert.SerializeObject(settings.ToString())).Status);
+                Assert.Equal("Imported", (string)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Environment"]);
+            }
+        }
+
+        [Fact]
+        public void PingRunsForRealAndAnUnknownHostIsReported()
+        {
+            var ping = "[{\"Enabled\":true,\"Name\":\"Loopback\",\"Address\":\"127.0.0.1\",\"Duration\":60,\"WarningLimit\":100,\"ErrorLimit\":500}," +
+                "{\"Enabled\":true,\"Name\":\"Nowhere\",\"Address\":\"i41-no-such-host.invalid\",\"Duration\":60,\"WarningLimit\":100,\"ErrorLimit\":500}]";
+            using (var agent = new Agent(Group(ping)))
+            {
+                var pings = agent.Source().Where(r => (int)r["CategoryId"] == Ping).ToDictionary(r => (string)r["Name"], r => (int)r["StatusCode"]);
+
+                Assert.Equal(0, pings["Loopback"]);
+                Assert.NotEqual(0, pings["Nowhere"]);
+            }
+        }
+
+        [Fact]
+        public void CurrentUserCertificatesAreRatedByTheirExpiry()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var files = new[] { ("i41-soon-" + tag, 10), ("i41-later-" + tag, 60), ("i41-fine-" + tag, 400) }.Select(c => AddCertificate(c.Item1, c.Item2)).ToList();
+            try
+            {
+                using (var agent = new Agent(Group(currentUserCertificates: true)))
+                {
+                    var certificates = agent.Source().Where(r => (int)r["CategoryId"] == CurrentUserCertificate && ((string)r["Name"]).Contains(tag))
+                        .ToDictionary(r => ((string)r["Name"]).Split(new[] { "Issued To: " }, StringSplitOptions.None)[1], r => (int)r["StatusCode"]);
+
+                    Assert.Equal(2, certificates["i41-soon-" + tag]);
+                    Assert.Equal(1, certificates["i41-later-" + tag]);
+                    Assert.Equal(0, certificates["i41-fine-" + tag]);
+                }
+            }
+            finally
+            {
+                files.ForEach(File.Delete);
+            }
+        }
+
+        [Fact]
+        public void WindowsChecksAreFollowedToTheirWindowsCallAndReportItsFailure()
+        {
+            using (var agent = new Agent(Group(windowsChecks: true)))
+            {
+                var resources = agent.Source();
+
+                foreach (var category in new[] { Service, Memory, Disk, EventLog, Iis })
+                {
+                    var resource = resources.First(r => (int)r["CategoryId"] == category);
+                    Assert.NotEqual(0, (int)resource["StatusCode"]);
+                    Assert.False(string.IsNullOrWhiteSpace((string)resource["LogText"]));
+                }
+
+                Assert.Equal(0, (int)resources.Single(r => (int)r["CategoryId"] == Server)["StatusCode"]);
+            }
+        }
+
+        /// <summary>
+        /// Makes a self-signed certificate with openssl that expires in the given days and puts it
+        /// in the current user's My store, which Mono keeps as files.
+        /// </summary>
+        private static string AddCertificate(string name, int days)
+        {
+            var folder = ClassicDomain.NewFolder();
+            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout \"{folder}/key.pem\" -out \"{folder}/cert.pem\" -days {days} -subj /CN={name}");
+            Run("openssl", $"x509 -in \"{folder}/cert.pem\" -outform der -out \"{folder}/cert.cer\"");
+
+            var store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "certs", "My");
+            Directory.CreateDirectory(store);
+            var bytes = File.ReadAllBytes(Path.Combine(folder, "cert.cer"));
+            var file = Path.Combine(store, new X509Certificate2(bytes).Thumbprint + ".cer");
+            File.WriteAllBytes(file, bytes);
+            return file;
+        }
+
+        private static void Run(string program, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// The 042 host in its own AppDomain, with its app.config endpoint and a settings file
+        /// holding the group.
+        /// </summary>
+        private sealed class Agent : IDisposable
+        {
+            private readonly HostRunner _runner;
+            private readonly string _url;
+
+            public Agent(string group)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+                listener.Stop();
+                var folder = ClassicDomain.NewFolder();
+                SettingsFile = Path.Combine(folder, "settings.json");
+                File.WriteAllText(SettingsFile, "{\"Environment\":\"Test\",\"Debug\":false,\"Version\":\"4.3\",\"Groups\":[" + group + "]}");
+                _runner = ClassicDomain.Create<HostRunner>(folder, SettingsFile,
+                    $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.WindowsServer.ServiceApi\"><endpoint address=\"{_url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.WindowsServer.Contracts.IWindowsServerContract\"/></service></services></system.serviceModel>");
+                _runner.Start();
+            }
+
+            public string SettingsFile { get; }
+
+            public void SetEnvironment(string environment) => _runner.SetEnvironment(environment);
+
+            public void RunCoordinator() => _runner.RunCoordinator();
+
+            /// <summary>
+            /// The Source's resources once they meet the condition, by default once the server's
+            /// worker has published them (Source is cached for ten seconds).
+            /// </summary>
+            public List<JToken> Source(Func<List<JToken>, bool> until = null)
+            {
+                until = until ?? (resources => resources.Any(r => (int)r["CategoryId"] == Server));
+                for (var tries = 0; ; tries++)
+                {
+                    var resources = JObject.Parse(Call("Source", Key).Body)["Resources"].ToList();
+                    if (until(resources))
+                        return resources;
+                    Assert.True(tries < 120, "Source did not show the expected resources");
+                    Thread.Sleep(250);
+                }
+            }
+
+            public (HttpStatusCode Status, string Body) Call(string path, string apiKey, string method = "GET", string body = null)
+            {
+                var request = WebRequest.CreateHttp(_url + path);
+                request.Method = method;
+                if (apiKey != null)
+                    request.Headers.Add("X-ApiKey", apiKey);
+                if (body != null)
+                {
+                    request.ContentType = "application/json";
+                    using (var writer = new StreamWriter(request.GetRequestStream()))
+                        writer.Write(body);
+                }
+
+                HttpWebResponse response;
+                try
+                {
+                    response = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException ex) when (ex.Response != null)
+                {
+                    response = (HttpWebResponse)ex.Response;
+                }
+
+                using (response)
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return (response.StatusCode, reader.ReadToEnd());
+            }
+
+            public void Dispose() => _runner.Stop();
+        }
+
+        public class HostRunner : MarshalByRefObject
+        {
+            private WindowsServerHost _host;
+
+            public void Start()
+            {
+                _host = new WindowsServerHost();
+                _host.Init();
+                RunCoordinator();
+            }
+
+            /// <summary>
+            /// Runs the coordinator now, so that the servers' workers start without its first
+            /// minute's wait.
+            /// </summary>
+            public void RunCoordinator()
+            {
+                var threads = (IEnumerable)typeof(WorkItemController).GetField("workThreadItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(WorkItemController.Instance);
+                foreach (WorkThread thread in threads)
+                {
+                    if (thread.WorkItem is WindowsServerCoordinatorWorkerItem coordinator)
+                        coordinator.RunNow();
+                }
+            }
+
+            public void SetEnvironment(string environment) => WindowsServerHost.SetEnvironment(environment);
+
+            public void Stop() => _host.Stop();
+        }
+    }
+}
