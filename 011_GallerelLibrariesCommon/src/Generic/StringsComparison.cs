@@ -161,10 +161,4 @@ public static class StringsComparison
     /// </summary>
     public static bool Compare(this string firstString, string secondString) =>
         Strings.Compare(firstString, secondString);
-
-    /// <summary>
-    /// Extension form of <see cref="Strings.Compare(string, string, bool)"/>.
-    /// </summary>
-    public static bool Compare(this string firstString, string secondString, bool ignoreCase) =>
-        Strings.Compare(firstString, secondString, ignoreCase);
 }
