@@ -6,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Diagnostics;
 using Gallerel.Libraries.Models.Generic.Queues;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.WorkItems.Base;
