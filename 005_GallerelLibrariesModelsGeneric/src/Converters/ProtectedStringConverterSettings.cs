@@ -31,5 +31,8 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         CurrentVersionSerialization = 0x40,
         AddSensitiveDataExceptMasked = 0x80,
         Decrypt = IgnoreEncrypt, // reading decrypts what is encrypted
+        ProtectedStringUnchanged = Secure, // Stored protected values are written as they are stored, never as plain text
+        AddProtection = 0x100, // Incoming plain values are read into ProtectedString, to be protected when saved
+        IncludeTransportSecurityNoEncryption = 0x200, // The incoming values came over the secured transport without encryption
     }
 }

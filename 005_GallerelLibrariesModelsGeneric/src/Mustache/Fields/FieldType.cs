@@ -10,6 +10,7 @@ namespace Gallerel.Libraries.Models.Generic.Mustache.Fields
 		Int,
 		String,
 		JSON,
-		HiddenField
+		HiddenField,
+		Hidden
 	}
 }

@@ -60,7 +60,7 @@ namespace Gallerel.Libraries.Contracts.Formatters
 
     internal class NewtonsoftJsonDispatchFormatter : IDispatchMessageFormatter
     {
-        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+        internal static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
 
         private readonly OperationDescription _operation;
         private readonly IDispatchMessageFormatter _webReplyFormatter;
