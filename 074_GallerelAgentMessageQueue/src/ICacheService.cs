@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Gallerel.Libraries.Api.Caching;
 
 /// <summary>
 /// Cache abstraction over the hybrid cache, keyed by string with optional tag-based invalidation.

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Agent.MessageQueue.DataPipelines;
 using Gallerel.Agent.MessageQueue.DataPipelines.AiDiagnostics.Monitoring;
 using Gallerel.Libraries.Agent.BackgroundServices;

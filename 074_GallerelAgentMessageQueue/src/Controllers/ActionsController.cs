@@ -28,6 +28,7 @@ using Gallerel.Agent.MessageQueue.Models.ViewModels;
 using Gallerel.Agent.MessageQueue.Services.ActiveMq;
 using Gallerel.Agent.MessageQueue.Services.ServiceBus;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Agent.MessageQueue.Templates.AdditionalParameters;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Mustache;

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Agent.MessageQueue.Settings;
 
 namespace Gallerel.Agent.MessageQueue.Extensions;
 

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Agent.MessageQueue.DataPipelines.AiDiagnostics.Monitoring.Models;
 
 using Gallerel.Libraries.Agent.Dtos.Monitoring;

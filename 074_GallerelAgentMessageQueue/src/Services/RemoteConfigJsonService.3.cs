@@ -4,11 +4,8 @@ using Gallerel.Libraries.Agent.AutoFields.Attributes.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Messages;
 using Gallerel.Libraries.Agent.AutoFields.Messages.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
-using Gallerel.Libraries.Agent.AutoFields.Schemas.Enums;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Models.Generic.Authentication;
-using Gallerel.Models.Monitoring.Contracts;
 
 using QueueSettings = Gallerel.Agent.MessageQueue.Settings;
 

@@ -3,26 +3,16 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.Agent.Attributes;
 using Gallerel.Libraries.Agent.AutoFields;
 using Gallerel.Libraries.Agent.AutoFields.Attributes;
 using Gallerel.Libraries.Agent.AutoFields.Containers;
 using Gallerel.Libraries.Agent.AutoFields.Containers.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Messages;
-using Gallerel.Libraries.Agent.AutoFields.Processors;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
-using Gallerel.Libraries.Agent.AutoFields.Services;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Agent.Constants;
-using Gallerel.Libraries.Api.ClientSetup.Trace;
-using Gallerel.Libraries.Azure.Constants;
-using Gallerel.Libraries.Common.Security;
-using Gallerel.Libraries.Generic;
 using Gallerel.Libraries.SecretManagement;
-using Gallerel.Libraries.SecretManagement.Enums;
 using System.Text.RegularExpressions;
-using static Gallerel.Libraries.Agent.Constants.AgentConstants;
 
 namespace Gallerel.Agent.MessageQueue.Services;
 

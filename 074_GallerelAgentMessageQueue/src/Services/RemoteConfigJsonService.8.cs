@@ -2,8 +2,6 @@ using Gallerel.Agent.MessageQueue.Models;
 
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
-using Gallerel.Libraries.Agent.AutoFields.Services;
-using Gallerel.Libraries.Agent.AutoFields.Services.Interfaces;
 
 using Serilog.Events;
 

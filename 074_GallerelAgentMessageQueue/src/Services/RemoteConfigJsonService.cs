@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.Agent.Hosting.Extensions;
 using Gallerel.Libraries.Agent.AutoFields;
 using Gallerel.Libraries.Agent.AutoFields.Attributes;
 using Gallerel.Libraries.Agent.AutoFields.Attributes.Interfaces;

@@ -34,4 +34,9 @@ public class AiDiagnosticsSettingsModel
     public Dictionary<string, long> Offsets { get; set; } = new();
 
     public bool ReadAllLogFiles { get; set; }
+
+    /// <summary>
+    /// The scan interval, or 300 seconds when none is set.
+    /// </summary>
+    public int GetIntervalInSeconds() => IntervalInSeconds > 0 ? IntervalInSeconds : 300;
 }

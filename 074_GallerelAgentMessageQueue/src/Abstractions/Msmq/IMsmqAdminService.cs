@@ -15,7 +15,7 @@ namespace Gallerel.Agent.MessageQueue.Abstractions.Msmq
         /// <summary>
         /// Lists MSMQ messages with paging metadata.
         /// </summary>
-        Task<(PaginationViewModel Pagination, List<ListQueueMessagesRowViewModel> Messages)> ListMessagesAsync(
+        Task<(PaginationViewModel pagination, List<ListQueueMessagesRowViewModel> messages)> ListMessagesAsync(
             string computerName,
             string queueName,
             string categoryName,
@@ -50,7 +50,7 @@ namespace Gallerel.Agent.MessageQueue.Abstractions.Msmq
         /// <summary>
         /// Deletes selected messages by identifier.
         /// </summary>
-        Task<(bool Success, string ErrorMessage)> DeleteMessagesAsync(
+        Task<(bool success, string message)> DeleteMessagesAsync(
             string computerName,
             string queueName,
             string categoryName,
@@ -73,7 +73,7 @@ namespace Gallerel.Agent.MessageQueue.Abstractions.Msmq
         /// <summary>
         /// Purges all messages from queue.
         /// </summary>
-        Task<(bool Success, string ErrorMessage)> PurgeQueueAsync(
+        Task<(bool success, string message)> PurgeQueueAsync(
             string computerName,
             string queueName,
             string categoryName,

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Models;
+using Gallerel.Agent.MessageQueue.Services.Msmq;
 
 namespace Gallerel.Agent.MessageQueue.Abstractions.Msmq
 {

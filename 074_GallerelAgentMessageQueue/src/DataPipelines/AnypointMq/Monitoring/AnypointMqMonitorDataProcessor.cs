@@ -25,7 +25,9 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 	private readonly CategoryTypeService _categoryTypes;
 	private readonly AnypointMqQueueEvaluationHelper _evaluationHelper;
 
-	public List<Resource> Resources { get; } = [];
+	public ResourceCollection Resources { get; } = [];
+
+	public bool InitialProsessingComplete { get; private set; }
 
 	/// <summary>
 	/// Initializes the processor with the services needed for category lookup and evaluation.
@@ -39,7 +41,7 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 	/// <summary>
 	/// Gets the source type handled by this processor.
 	/// </summary>
-	public SourceType HandledType => SourceType.MonitoringAnypointMq;
+	public SourceType HandledType => SourceType.MonitoringAnypointMqQueue;
 
 	/// <summary>
 	/// Converts a monitoring message to zero or more agent resources depending on its payload.

@@ -7,6 +7,7 @@ using Services;
 
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Helpers;
+using Gallerel.Agent.MessageQueue.Services;
 
 /// <summary>
 /// Processes MSMQ queue monitoring messages for public queues and converts them to Gallerel Resources.

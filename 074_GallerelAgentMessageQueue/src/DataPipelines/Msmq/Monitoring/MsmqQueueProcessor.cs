@@ -4,7 +4,6 @@ using Models;
 
 using Microsoft.Extensions.Logging;
 
-using Dtos.Monitoring;
 
 using Services;
 
@@ -13,6 +12,7 @@ using Gallerel.Libraries.Agent.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.Models;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Helpers;
+using Gallerel.Agent.MessageQueue.Services;
 
 /// <summary>
 /// Processes MSMQ queue monitoring messages and converts them to Gallerel Resources.

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Gallerel.Agent.MessageQueue.Constants;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Helpers;

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
-using Gallerel.Agent.MessageQueue.Models.Constants;
 using Gallerel.Agent.MessageQueue.Services;
 using Gallerel.Agent.MessageQueue.Settings;
 

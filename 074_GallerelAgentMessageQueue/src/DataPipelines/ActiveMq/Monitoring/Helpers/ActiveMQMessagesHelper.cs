@@ -13,10 +13,12 @@ using Apache.NMS.ActiveMQ;
 using Apache.NMS.ActiveMQ.Commands;
 using Apache.NMS.Util;
 using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Models;
+using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Libraries.Agent.Dtos.Diagnostics;
+using ISession = Apache.NMS.ISession;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Helpers;
 

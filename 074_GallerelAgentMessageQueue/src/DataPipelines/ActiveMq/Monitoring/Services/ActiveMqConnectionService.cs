@@ -5,7 +5,6 @@ using Apache.NMS.Util;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Settings;
-using Gallerel.Libraries.Agent.Models.ApplicationSettings.ApplicationSettings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,7 +16,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.AnypointMq.Monitoring.Backgr
     /// </remarks>
     public class AnypointMqMonitoringDataCollectorBackgroundService : DataCollectorBackgroundService<
         AnypointMqMonitorDataCollector,
-        DataPipelines.Models.Monitoring.MonitorUnionType,
+        MonitorUnionType,
         AgentSettingsModel
     >
     {
@@ -28,10 +28,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.AnypointMq.Monitoring.Backgr
         /// <param name="sourceService">The collector service responsible for retrieving queue metrics from AnypointMq instances at regular intervals.</param>
         /// <param name="channelWriter">The ChannelWriter used to publish collected monitoring data for asynchronous processing by downstream consumers.</param>
         public AnypointMqMonitoringDataCollectorBackgroundService(
-            ILogger<DataCollectorBackgroundService<AnypointMqMonitorDataCollector, DataPipelines.Models.Monitoring.MonitorUnionType, AgentSettingsModel>> logger,
+            ILogger<DataCollectorBackgroundService<AnypointMqMonitorDataCollector, MonitorUnionType, AgentSettingsModel>> logger,
             IOptionsMonitor<AgentSettingsModel> optionsMonitor,
             AnypointMqMonitorDataCollector sourceService,
-            ChannelWriter<DataPipelines.Models.Monitoring.MonitorUnionType> channelWriter)
+            ChannelWriter<MonitorUnionType> channelWriter)
             : base(logger, optionsMonitor, sourceService, channelWriter)
         {
         }

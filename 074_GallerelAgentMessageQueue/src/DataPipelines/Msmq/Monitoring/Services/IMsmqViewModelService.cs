@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using Gallerel.Agent.MessageQueue.Enums;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.ViewModels;
 using Gallerel.Agent.MessageQueue.Models;
@@ -19,7 +18,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Services
     {
         // ========== Queue List View ==========
 
-        Task<(MsmqListMessagesViewModel msmqViewModel, string viewName)> GetMsmqQueueListMessagesViewModelAsync(
+        Task<(MsmqListMessagesViewModel ListMessagesViewModel, string Error)> GetMsmqQueueListMessagesViewModelAsync(
             string resourceName,
             string applicationName,
             string categoryName,
@@ -30,7 +29,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Services
 
         // ========== Queue Edit View ==========
 
-        (object contextViewModel, string viewName)
+        (object ViewModel, string Error)
             GetMsmqQueueEditViewModel(
                     string resourceName,
                     string applicationName,
@@ -40,7 +39,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Services
         /// Async because details need queue data from the server; returns the view name to render
         /// together with the model.
         /// </summary>
-        Task<(object contextViewModel, string viewName)>
+        Task<(object ViewModel, string Error)>
             GetMsmqQueueDetailsViewModelAsync(
                     string resourceName,
                     string applicationName,

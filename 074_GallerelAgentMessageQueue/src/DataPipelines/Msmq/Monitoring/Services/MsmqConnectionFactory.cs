@@ -1,4 +1,4 @@
-using Gallerel.Agent.MessageQueue.Services.Msmq;
+using Gallerel.Agent.MessageQueue.Abstractions.Msmq;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Services;
 

@@ -11,11 +11,10 @@ using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Exceptions;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.ViewModels;
 using Gallerel.Agent.MessageQueue.Helpers;
-using Gallerel.Agent.MessageQueue.ImportFeatures;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Libraries.Agent.Dtos.Actions;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Models.Generic;
 using Polly;
 

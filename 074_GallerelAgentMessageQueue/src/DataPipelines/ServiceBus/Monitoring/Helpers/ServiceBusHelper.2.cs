@@ -8,14 +8,12 @@ using Azure.Messaging.ServiceBus.Administration;
 
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Exceptions;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
-using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models.Configuration;
 using Gallerel.Agent.MessageQueue.Settings;
 
 using Gallerel.Libraries.Agent;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Interface.Agent.Monitoring;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
 

@@ -6,7 +6,6 @@ using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Agent.MessageQueue.ViewModels.ServicsBus;
 using Gallerel.Libraries.Azure.Managers;
-using Gallerel.Libraries.Azure.Models.ServiceBus.SharedAccessSignatures;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Models.Generic;
 using System;

@@ -17,7 +17,6 @@ using Gallerel.Libraries.Azure.Models.Base;
 using Gallerel.Libraries.Azure.Models.ServiceBus.Namespaces;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.Messages;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
 

@@ -15,10 +15,10 @@ using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Extensions;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Models;
-using Gallerel.Agent.MessageQueue.Resources;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Libraries.Agent.Dtos.Actions;
-using Gallerel.Agent.MessageQueue.MemberMessages;
+using EntityStatus = Azure.Messaging.ServiceBus.Administration.EntityStatus;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
 

@@ -1,5 +1,4 @@
 using Azure.Messaging.ServiceBus;
-using Gallerel.Agent.MessageQueue.Common;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.ViewModels;
 using Gallerel.Agent.MessageQueue.Models.ViewModels;

@@ -7,6 +7,7 @@ using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.ViewModels;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Common.Generic;
 

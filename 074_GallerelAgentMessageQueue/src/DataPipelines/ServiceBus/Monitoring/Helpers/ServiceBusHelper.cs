@@ -4,7 +4,6 @@ using Azure.Messaging.ServiceBus;
 using Azure.Messaging.ServiceBus.Administration;
 using Microsoft.Extensions.Logging;
 
-using Gallerel.Agent.MessageQueue.Constants;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Exceptions;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Helpers;

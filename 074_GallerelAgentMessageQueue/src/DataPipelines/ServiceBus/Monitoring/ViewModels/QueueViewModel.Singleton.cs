@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
-using Gallerel.Agent.MessageQueue.Interfaces;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Models.ViewModels;
 using Gallerel.Agent.MessageQueue.Settings;
