@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Gallerel.Libraries.Api.Caching;
 
 /// <summary>
 /// Cache abstraction over the hybrid cache, keyed by string with optional tag-based invalidation.

@@ -17,6 +17,8 @@ public class MonitorUnionType : UnionTypeBase<SourceType>
     // Common properties for monitoring (used by all pipelines)
     public TimeSpan ResourceUpdateInterval { get; set; }
 
+    public TimeSpan TimeItTookToCreate { get; set; }
+
     // Pipeline-specific properties
     public ActiveMqQueueMonitoringUnionType? MonitoringActiveMqQueueType { get; set; }
 

@@ -3,6 +3,13 @@ namespace Gallerel.Agent.MessageQueue.Helpers;
 public static class CommonHelper
 {
     /// <summary>
+    /// True when this settings version is below the other; a missing or unreadable version counts
+    /// as lower than any.
+    /// </summary>
+    public static bool IsLowerThan(this string? version, string other)
+        => !Version.TryParse(version, out var parsed) || parsed < Version.Parse(other);
+
+    /// <summary>
     /// Never returns null and never throws on unexpected JSON kinds.
     /// </summary>
     public static Settings.OldSettingsModelSchemaBeforeDevKit.ProtectedString NormalizeProtectedString(System.Text.Json.JsonElement? el)

@@ -13,6 +13,13 @@ public static class ResourceLifetimeHelper
     private const int MinimumEffectiveIntervalInSeconds = 60;
 
     /// <summary>
+    /// When a resource that is no longer reported may be dropped: now plus twice the time its
+    /// report took plus one update interval.
+    /// </summary>
+    public static DateTime ComputeDeleteAfter(TimeSpan timeItTookToCreate, TimeSpan resourceUpdateInterval)
+        => DateTime.UtcNow + (timeItTookToCreate * 2) + resourceUpdateInterval;
+
+    /// <summary>
     /// Returns the effective lifetime, in seconds, for one WatchedResource entry.
     /// The resource interval is used when it is at least one minute and not below the global interval.
     /// Otherwise the larger of the global interval and one minute is returned.

@@ -32,22 +32,22 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 			GetActiveMqSpecificQueuesSchema());
 
 		var repeatActiveMqSpecificQueues = new SchemaRepeatWithTestId(
-			configName: "SpecificQueues",
+			repeatProperty: "SpecificQueues",
 			label: "Specific Queue Settings",
-			takeText: "Settings for specific queues.",
-			repeatableSchemas: [schemaRepeatActiveMqSpecificQueueContainers],
-			emptyModel: ActiveMqSpecificQueueModelTemplate,
-			testIdBaseValue: $"{TestIdPrefix}activemq-repeat-specificqueues");
+			description: "Settings for specific queues.",
+			children: [schemaRepeatActiveMqSpecificQueueContainers],
+			defaultValue: ActiveMqSpecificQueueModelTemplate,
+			testId: $"{TestIdPrefix}activemq-repeat-specificqueues");
 
 		// A new filter starts enabled with an empty Filter. Because Filter is required, the row
 		// cannot be saved until a pattern is entered.
 		var repeatExcludeFilters = new SchemaRepeatWithTestId(
-			configName: "ExcludeFilters",
+			repeatProperty: "ExcludeFilters",
 			label: "Queue Filters",
-			takeText: "RegEx pattern for filtering queues. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Examples: '^SYSTEM\\.' excludes items starting with SYSTEM. '^(?!PROD)' includes only items starting with PROD. Case insensitive.",
-			repeatableSchemas: GetActiveMqExcludeFilterSchema(),
-			emptyModel: new QueueSettings.ExcludeFilter { Filter = string.Empty, Enabled = true },
-			testIdBaseValue: $"{TestIdPrefix}activemq-repeat-excludefilters");
+			description: "RegEx pattern for filtering queues. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Examples: '^SYSTEM\\.' excludes items starting with SYSTEM. '^(?!PROD)' includes only items starting with PROD. Case insensitive.",
+			children: GetActiveMqExcludeFilterSchema(),
+			defaultValue: new QueueSettings.ExcludeFilter { Filter = string.Empty, Enabled = true },
+			testId: $"{TestIdPrefix}activemq-repeat-excludefilters");
 
 		// "(key*1)" turns each option key into a number. The count fields below are tied to this
 		// select through the integer value of EvaluationType.Fixed, passed as a string. Counts
@@ -122,11 +122,11 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 		// 5/9, while the count check is None. ConfigurationId starts as Guid.Empty.
 		ISchema repeatableServiceBuses =
 			new SchemaRepeatWithTestId(
-				configName: "Settings.Monitoring.ServiceBuses",
+				repeatProperty: "Settings.Monitoring.ServiceBuses",
 				label: "Azure Service Bus configurations",
-				takeText: "List of Resource Groups to include in monitoring",
-				repeatableSchemas: [schemaRepeatServiceBusOptionContainers],
-				emptyModel: new QueueSettings.ServiceBusOption
+				description: "List of Resource Groups to include in monitoring",
+				children: [schemaRepeatServiceBusOptionContainers],
+				defaultValue: new QueueSettings.ServiceBusOption
 				{
 					ConfigurationId = Guid.Empty,
 					WarningLimit = 100,
@@ -152,7 +152,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 					EnabledTopicMonitoring = true,
 					EvaluationType = QueueSettings.EvaluationType.Fixed
 				},
-				testIdBaseValue: TestIdPrefix + "servicebus-repeat-ServiceBusOption");
+				testId: TestIdPrefix + "servicebus-repeat-ServiceBusOption");
 
 		return [repeatableServiceBuses];
 	}

@@ -121,10 +121,10 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     new MessageRequired() { Required = "Error TimeSpan is mandatory." },
                     TestIdPrefix + "servicebuses-specifictopics-errorage"),
                 new SchemaRepeatWithTestId(
-                    key: "SpecificTopicSubscriptions",
-                    title: "Specific Subscription Settings",
+                    repeatProperty: "SpecificTopicSubscriptions",
+                    label: "Specific Subscription Settings",
                     description: "List of Subscriptions with specific settings",
-                    schema: RepeatSpecificSubscriptionInTopicSBSettingsSchema(),
+                    children: RepeatSpecificSubscriptionInTopicSBSettingsSchema(),
                     defaultValue: new SpecificTopicSubscription()
                     {
                         SubscriptionName = string.Empty,
@@ -190,10 +190,10 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             new SchemaCheckboxOverrideWithTestId("EnabledTopicMonitoring", "Enable Topic Monitoring", "Enable monitoring for Service Bus Topics", TestIdPrefix + "servicebuses-enabledtopicmonitoring"),
             defaultthresholds_tabs,
             new SchemaRepeatWithTestId(
-                key: "SpecificTopics",
-                title: "Specific Topics Settings",
+                repeatProperty: "SpecificTopics",
+                label: "Specific Topics Settings",
                 description: "List of specific topic configurations. These topics do not use global settings",
-                schema: [accordion_servicebuses_specifictopics],
+                children: [accordion_servicebuses_specifictopics],
                 defaultValue: new SpecificTopic()
                 {
                     TopicName = string.Empty,
@@ -203,10 +203,10 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 },
                 testId: TestIdPrefix + "servicebuses-specifictopics"),
             new SchemaRepeatWithTestId(
-                key: "TopicExcludeFilter",
-                title: "Topic Filters",
+                repeatProperty: "TopicExcludeFilter",
+                label: "Topic Filters",
                 description: "RegEx pattern for filtering topics. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Examples: '^SYSTEM\\.' excludes items starting with SYSTEM. '^(?!PROD)' includes only items starting with PROD. Case insensitive.",
-                schema: [accordion_servicebuses_topicexcludefilter],
+                children: [accordion_servicebuses_topicexcludefilter],
                 defaultValue: new ExcludeFilter()
                 {
                     Enabled = true,
@@ -376,9 +376,9 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         var heading = "Subscription: {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].ServiceBusName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].TopicName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].SpecificTopicSubscriptions[$index].SubscriptionName}}";
 
         accordion_servicebuses_specificsubscriptions.AddSchemaInContainer(
-            containerId: "accordion-servicebuses-specificsubscriptions",
-            heading: heading,
-            schemas: schemas);
+            "accordion-servicebuses-specificsubscriptions",
+            heading,
+            schemas);
 
         // The repeat expects a schema list, so the single accordion is wrapped in one.
         return [accordion_servicebuses_specificsubscriptions];

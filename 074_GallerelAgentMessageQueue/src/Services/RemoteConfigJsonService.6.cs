@@ -13,6 +13,7 @@ using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
 using Gallerel.Libraries.SecretManagement;
 using System.Text.RegularExpressions;
+using static Gallerel.Libraries.Agent.Constants.AgentConstants;
 
 namespace Gallerel.Agent.MessageQueue.Services;
 

@@ -9,5 +9,7 @@ public enum EvaluationType
     None,
     Fixed,
     Percent,
-    ComesFirst
+    ComesFirst,
+    // The settings form's name for ComesFirst (count and quota fields both shown).
+    AgentDowntime = ComesFirst
 }

@@ -9,6 +9,9 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         accordion,
         Tabs = tab,
         Accordion = accordion,
-        NavigationTabset = tab
+        NavigationTabset = tab,
+        tabs = tab,
+        Tab = tab,
+        Div = accordion
     }
 }

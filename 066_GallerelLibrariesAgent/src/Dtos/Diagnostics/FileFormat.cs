@@ -6,5 +6,6 @@ namespace Gallerel.Libraries.Agent.Dtos.Diagnostics;
 public enum FileFormat
 {
     RAW,
-    ZIP
+    ZIP,
+    Zip = ZIP
 }

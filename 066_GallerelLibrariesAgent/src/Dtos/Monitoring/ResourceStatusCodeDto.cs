@@ -58,5 +58,9 @@ public enum ResourceStatusCodeDto
     PROCESS_ERROR = ERROR,
     FAIL = ERROR,
     Failure = ERROR,
-    NOT_OK = ERROR
+    NOT_OK = ERROR,
+    SUCCESS = OK,
+    Fail = ERROR,
+    NotAvailable = UNAVAILABLE,
+    Misconfigured = UNAVAILABLE
 }

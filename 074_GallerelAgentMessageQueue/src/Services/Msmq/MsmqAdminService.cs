@@ -2,6 +2,7 @@ using Microsoft.Extensions.Options;
 using Gallerel.Agent.MessageQueue.Abstractions.Msmq;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.Models.ViewModels;
 using Gallerel.Agent.MessageQueue.Helpers;
+using Gallerel.Agent.MessageQueue.Logging;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.MsmqLibrary.Messaging;
 using Gallerel.Agent.MessageQueue.Settings;

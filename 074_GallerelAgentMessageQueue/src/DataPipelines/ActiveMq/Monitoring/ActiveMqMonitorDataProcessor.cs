@@ -1,3 +1,5 @@
+using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Configuration.Models;
+using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Messaging.Helpers;
 using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Extensions;
 using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Helpers;
 using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Models;
@@ -6,6 +8,8 @@ using Gallerel.Agent.MessageQueue.Services;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
+using Gallerel.Libraries.Contracts.Messaging;
+using Gallerel.Libraries.Contracts.Processors;
 using Gallerel.Libraries.Models.Generic;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring

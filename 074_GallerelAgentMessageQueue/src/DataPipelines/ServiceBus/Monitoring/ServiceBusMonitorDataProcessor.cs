@@ -10,6 +10,7 @@ using Gallerel.Agent.MessageQueue.Services;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
+using Gallerel.Libraries.Agent.Helpers;
 using Gallerel.Libraries.Agent.Models;
 using Microsoft.Extensions.Logging;
 using Gallerel.Agent.MessageQueue.Helpers;

@@ -11,6 +11,7 @@ using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.Models.ViewModels;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.ViewModels;
+using Gallerel.Agent.MessageQueue.Logging;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Services.Msmq;
 using Gallerel.Agent.MessageQueue.Settings;

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Helpers;
+using Gallerel.Agent.MessageQueue.Logging;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Models.ViewModels;
 using Gallerel.Agent.MessageQueue.Settings;

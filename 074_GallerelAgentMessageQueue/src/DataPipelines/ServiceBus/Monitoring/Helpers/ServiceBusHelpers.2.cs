@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Agent.Logic;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Common.Generic;
 

@@ -1,4 +1,5 @@
 using Azure.Messaging.ServiceBus.Administration;
+using Gallerel.Agent.MessageQueue.ConfigurationProviders;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Settings;

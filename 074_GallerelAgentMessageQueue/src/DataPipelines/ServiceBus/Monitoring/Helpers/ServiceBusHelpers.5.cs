@@ -11,6 +11,7 @@ using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Contracts.DataPipelines;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers
 {

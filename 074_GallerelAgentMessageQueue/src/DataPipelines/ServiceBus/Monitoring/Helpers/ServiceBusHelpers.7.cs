@@ -9,6 +9,8 @@ using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Azure.Helpers;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Models.Contracts.Settings.ServiceBus;
+using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models.ServiceBus;
 using EntityStatus = Azure.Messaging.ServiceBus.Administration.EntityStatus;
 using ServiceBusMessage = Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models.ServiceBusMessage;
 

@@ -10,6 +10,7 @@ using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Libraries.Common.Extensions;
 using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Service.Models;
 
 using Newtonsoft.Json;

@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 
 using Newtonsoft.Json;
 
+using Gallerel.Agent.Core.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Models;

@@ -17,6 +17,8 @@ using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.ServiceBus.Namespaces;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Contracts.Adapters;
+using Gallerel.Libraries.Contracts.AzureApiManager;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers
 {
