@@ -9,6 +9,12 @@ namespace MSMQ.Messaging
         public string Label { get; set; }
         public Stream BodyStream { get; set; }
         public IMessageFormatter Formatter { get; set; }
+        public string Id { get; set; } = string.Empty;
+        public string CorrelationId { get; set; } = string.Empty;
+        public DateTime SentTime { get; set; }
+        public DateTime ArrivedTime { get; set; }
+        public bool Recoverable { get; set; }
+        public int Priority { get; set; }
     }
 
     public interface IMessageFormatter : ICloneable

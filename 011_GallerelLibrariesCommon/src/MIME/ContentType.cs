@@ -33,6 +33,15 @@ namespace Gallerel.Libraries.Common.MIME
 		};
 
 		/// <summary>
+		/// The file suffix (without the dot) that stands for a content type, or null when none is known.
+		/// </summary>
+		public static string GetFileSuffix(string contentType)
+		{
+			var type = contentType?.Split(';')[0].Trim();
+			return Extensions.FirstOrDefault(e => string.Equals(e.Value, type, StringComparison.OrdinalIgnoreCase)).Key?.TrimStart('.');
+		}
+
+		/// <summary>
 		/// The type of the stream's first bytes; with trustBody the whole text is parsed as XML or JSON too. The position is kept.
 		/// </summary>
 		public static string Get(Stream stream, bool trustBody = false)

@@ -2607,7 +2607,7 @@ public class ActionsController(
                     {
                         // The queue state is checked before the background work starts, so a
                         // disabled queue is refused at once.
-                        if (queue.Value.Status == EntityStatus.Disabled)
+                        if (queue.Value.Status == Azure.Messaging.ServiceBus.Administration.EntityStatus.Disabled)
                         {
                             status.StatusOk = false;
                             status.Message = $"Failed to resubmit dead-letter messages for '{resourceName}' because the queue is disabled.";

@@ -241,9 +241,10 @@ public class ActiveMqViewModelHelper
                 var (code, message) = _queueEvaluationHelper.EvaluateMessages(
                     effectiveLimits,
                     vn.Timestamp.DateTime,     // Monitored resource timestamp
+                    messageCount: null,
                     evaluationType: ActiveMqEvaluationType.Fixed,
-                    warningTimeSpanTextMessage: "{0}: the message is older than the Monitoring threshold ({1})",
-                    warningSizeTextMessage: "{0}: the queue depth is above the Monitoring threshold (>{1} messages)");
+                    timeText: "{0}: the message is older than the Monitoring threshold ({1})",
+                    deepText: "{0}: the queue depth is above the Monitoring threshold (>{1} messages)");
 
                 viewModel.QueueMessages.Add(new ListQueueMessagesRowViewModel
                 {

@@ -84,6 +84,47 @@ public class RepairMessageRequest
 }
 
 /// <summary>
+/// The messages a delete action removes, with the queue tab (MSMQ) they are listed on.
+/// </summary>
+public class DeleteMessageRequest
+{
+    public string[] Identifiers { get; set; } = [];
+    public string? Tab { get; set; }
+}
+
+/// <summary>
+/// The messages a repair action opens.
+/// </summary>
+public class MessageToManageProperties
+{
+    public List<string> Identifiers { get; set; } = [];
+}
+
+/// <summary>
+/// The resource groups of one Azure subscription that are to be monitored.
+/// </summary>
+public class MonitoredResourceGroups
+{
+    public string SubscriptionId { get; set; } = string.Empty;
+    public List<string> ResourceGroupNames { get; set; } = [];
+}
+
+/// <summary>
+/// The Service Bus messages a repair action opens: sequence numbers, tab and body encoding.
+/// </summary>
+public class EditMessageProperties
+{
+    [Newtonsoft.Json.JsonProperty("identifiers")]
+    public List<long> Identifiers { get; set; } = [];
+
+    [Newtonsoft.Json.JsonProperty("encoding")]
+    public string Encoding { get; set; }
+
+    [Newtonsoft.Json.JsonProperty("tab")]
+    public string Tab { get; set; }
+}
+
+/// <summary>
 /// The DownloadMessages action's body, for payloads too long for the query string.
 /// </summary>
 public class DownloadMessagesRequest
@@ -107,4 +148,14 @@ public class DownloadProperties
 
     [Newtonsoft.Json.JsonProperty("tab")]
     public string Tab { get; set; }
+
+    [Newtonsoft.Json.JsonProperty("identifiers")]
+    public List<string> Identifiers { get; set; } = [];
+
+    [Newtonsoft.Json.JsonProperty("useSession")]
+    public bool UseSession { get; set; }
+
+    [Newtonsoft.Json.JsonProperty("withSessionIdentifiers")]
+    public List<DataPipelines.ServiceBus.Monitoring.Models.WithSessionData> WithSessionIdentifiers { get; set; } = [];
+
 }

@@ -29,9 +29,21 @@ public class QueueMessage
     public string Type { get; set; }
 
     /// <summary>
-    /// Number of characters of the UTF-8 decoded body.
+    /// The JMS body kind of an ActiveMQ message; only text bodies can be shown and repaired.
     /// </summary>
-    public double Size => MessageBodyString.Length;
+    public DataPipelines.ActiveMq.Monitoring.Models.JmsMessageType MessageType { get; set; }
+
+    public bool IsTextMessage => MessageType == DataPipelines.ActiveMq.Monitoring.Models.JmsMessageType.Text;
+
+    /// <summary>
+    /// Body size of a message browsed without its body (ActiveMQ).
+    /// </summary>
+    public long BodySize { get; set; }
+
+    /// <summary>
+    /// Number of characters of the UTF-8 decoded body, or BodySize when the body was not read.
+    /// </summary>
+    public double Size => Body == null ? BodySize : MessageBodyString.Length;
 
     public string MessageBodyString => Body == null ? string.Empty : Encoding.UTF8.GetString(Body);
 }

@@ -473,7 +473,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Passing nameof for the interval keeps the field key in step with the
         // ActiveMqConfiguration property if it is renamed. The "activemq-broker" string matches
         // the test id segment used by the other broker fields.
-        var advancedTab = GetAdvancedTab(nameof(ActiveMqConfiguration.IntervalInSeconds), "activemq-broker");
+        var advancedTab = GetAdvancedTab(nameof(ActiveMqBroker.IntervalInSeconds), "activemq-broker");
 
         monitoringContainer.AddSchemaInContainer("tabActiveMQConnection",
             """<span><i class="far fa-fw fa-gear" title="Basic settings"></i></span> Basic""",
@@ -527,12 +527,12 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Description is not.
         return
         [
-            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqConfiguration.Enabled),
+            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqBroker.Enabled),
                 "Enable ActiveMQ Monitoring",
                 "When checked, ActiveMQ broker monitoring is enabled.",
                 $"{TestIdPrefix}servicebus-queues-enabled"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.Name),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Name),
                 FieldType.Text,
                 "Configuration Name",
                 "A user-friendly name for this ActiveMQ connection. This is also the application name for monitored resources from this configuration.",
@@ -540,7 +540,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 new MessageRequired(),
                 $"{TestIdPrefix}activemq-broker-name"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.Description),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Description),
                 FieldType.MultilineText,
                 "Description",
                 "A user-friendly short description for this configuration.",
@@ -548,7 +548,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 new MessageRequired(),
                 $"{TestIdPrefix}activemq-broker-description"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.ConnectionString),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.ConnectionString),
                 FieldType.Text,
                 "Connection String",
                 "The connection string used to connect to the ActiveMQ broker.",
@@ -568,12 +568,12 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // form masks what is typed.
         return
         [
-            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqConfiguration.UseAuthentication),
+            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqBroker.UseAuthentication),
                 "Use Authentication",
                 "When checked, the connection will be authenticated with the specified credentials.",
                 $"{TestIdPrefix}activemq-broker-useauth"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.User),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.User),
                 FieldType.Text,
                 "User Name",
                 "The name of the user account with proper access rights.",
@@ -581,7 +581,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 new MessageRequired(),
                 $"{TestIdPrefix}activemq-broker-user"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.Password),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Password),
                 FieldType.Password,
                 "Password",
                 "The password for the user.",

@@ -38,8 +38,8 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // spans and delivery counts of 5 for warning and 8 for error, with delivery-count
         // evaluation set to None.
         accordion_servicebuses_specifictopics.AddSchemaInContainer(
-            containerId: "accordion-servicebus-specifictopics",
-            heading: "<span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Specific Topic\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].ServiceBusName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].TopicName}}",
+            "accordion-servicebus-specifictopics",
+            "<span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Specific Topic\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].ServiceBusName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].TopicName}}",
             [
                 new SchemaInputAttrMsgsWithTestId(
                     "ServiceBusName",
@@ -152,8 +152,8 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // listed but are marked. The '!' prefix rule described in the field help is the convention
         // users are told to follow for include versus exclude.
         accordion_servicebuses_topicexcludefilter.AddSchemaInContainer(
-            containerId: "accordion-servicebuses-topicexcludefilter",
-            heading: "<span ng-show=\"!$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> <span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Exclude Topic Filter\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Filter}}",
+            "accordion-servicebuses-topicexcludefilter",
+            "<span ng-show=\"!$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> <span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Exclude Topic Filter\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Filter}}",
             [
                 new SchemaCheckboxOverrideWithTestId(
                     "Enabled",

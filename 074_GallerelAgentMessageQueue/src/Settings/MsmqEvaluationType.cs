@@ -9,5 +9,7 @@ public enum MsmqEvaluationType
     None,
     Fixed,
     Percent,
-    ComesFirst
+    ComesFirst,
+    // Count and age only, no quota: the metrics of remote private queues are then not read.
+    Standard = Fixed
 }

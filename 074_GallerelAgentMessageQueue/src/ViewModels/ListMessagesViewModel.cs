@@ -23,6 +23,12 @@ namespace Gallerel.Agent.MessageQueue.ViewModels
 
         public long ActiveCount { get; set; }
 
+        public bool ShowMessageCounts { get; set; }
+
+        public bool HideNonTextMessages { get; set; }
+
+        public int NonTextCount { get; set; }
+
         public string ConfigurationDescription { get; set; }
 
         public string IgnoreDateTimeLocal { get; set; } = string.Empty;

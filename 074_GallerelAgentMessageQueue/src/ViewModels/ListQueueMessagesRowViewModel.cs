@@ -22,6 +22,8 @@ namespace Gallerel.Agent.MessageQueue.ViewModels
         public DateTimeOffset DateTime { get; internal set; }
         public string Size { get; internal set; }
 
+        public DataPipelines.ActiveMq.Monitoring.Models.JmsMessageType MessageType { get; internal set; }
+
         public object StatusCode { get; set; }
 
         public string LogText { get; internal set; }

@@ -12,6 +12,8 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         NavigationTabset = tab,
         tabs = tab,
         Tab = tab,
-        Div = accordion
+        Div = accordion,
+        Container = accordion,
+        Tabset = tab
     }
 }

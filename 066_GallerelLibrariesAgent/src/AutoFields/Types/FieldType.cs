@@ -27,6 +27,7 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         InputNumber = number,
         input_number = number,
         MultilineText = textarea,
-        InputPassword = password
+        InputPassword = password,
+        LongText = textarea
     }
 }

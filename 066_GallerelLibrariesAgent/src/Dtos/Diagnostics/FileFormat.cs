@@ -7,5 +7,7 @@ public enum FileFormat
 {
     RAW,
     ZIP,
-    Zip = ZIP
+    Zip = ZIP,
+    Gzip = ZIP,
+    Normal = RAW
 }

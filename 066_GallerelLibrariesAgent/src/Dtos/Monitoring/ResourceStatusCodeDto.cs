@@ -62,5 +62,10 @@ public enum ResourceStatusCodeDto
     SUCCESS = OK,
     Fail = ERROR,
     NotAvailable = UNAVAILABLE,
-    Misconfigured = UNAVAILABLE
+    Misconfigured = UNAVAILABLE,
+    Danger = ERROR,
+    FAILED = UNAVAILABLE,
+    Bad = UNAVAILABLE,
+    MissingResource = UNAVAILABLE,
+    Disabled = UNAVAILABLE
 }

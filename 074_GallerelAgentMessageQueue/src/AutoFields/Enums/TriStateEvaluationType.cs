@@ -10,3 +10,11 @@ public enum TriStateEvaluationType
     MessagePercentageQuotaEvaluation = 2,
     MessageCountAndPercentageQuotaEvaluation = 3
 }
+
+/// <summary>
+/// The journal's evaluation types (None 0, Percent 2) that show its quota fields.
+/// </summary>
+public enum SimpleEvaluationType
+{
+    MessagePercentageQuotaEvaluation = 2
+}

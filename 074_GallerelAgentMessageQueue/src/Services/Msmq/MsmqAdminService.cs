@@ -172,7 +172,7 @@ public class MsmqAdminService(
 				var queuePath = _msmqDataService.BuildDirectQueuePath(computer.ConnectionString, queueName, categoryName);
 				using var mq = _msmqDataService.OpenQueue(queuePath);
 
-				var enc = EncodingHelper.ResolveEncoding(encoding, writeBOM: false);
+				var enc = EncodingHelper.ResolveEncoding(encoding);
 				var formatter = MsmqFormatterRegistry.ResolveFormatter(formatterName, enc);
 				var msg = new Message
 				{
@@ -287,7 +287,7 @@ public class MsmqAdminService(
 		{
 			var computer = ResolveComputer(computerName);
 			var queuePath = _msmqDataService.BuildQueuePath(computer.ConnectionString, queueName, categoryName);
-			var enc = EncodingHelper.ResolveEncoding(encoding, writeBOM: false);
+			var enc = EncodingHelper.ResolveEncoding(encoding);
 
 				using var mq = _msmqDataService.OpenQueue(queuePath);
 				mq.MessageReadPropertyFilter.ClearAll();

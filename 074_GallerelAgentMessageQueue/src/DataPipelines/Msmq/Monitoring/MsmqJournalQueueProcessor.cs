@@ -115,7 +115,7 @@ public class MsmqJournalQueueProcessor(
 
         // Remote private journals skip threshold evaluation. They stay Ok with an explanatory
         // text, but still pass through the misconfiguration check below.
-        if (data.IsRemote && data.QueueType == QueueType.Private)
+        if (data.IsRemote && data.QueueType == Client.Models.MsmqType.Private)
         {
             result.LogText = RemotePrivateJournalMessage;
         }

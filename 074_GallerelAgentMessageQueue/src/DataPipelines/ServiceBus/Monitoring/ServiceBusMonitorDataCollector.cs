@@ -385,7 +385,7 @@ public class ServiceBusMonitorDataCollector : IDataCollector<MonitorUnionType, A
             var topicUnion = GetTopicUnionType(sbOption, ns, appName, topic, topicsProp, specificTopic);
 
             // Mark subscriptions as not existing atm
-            var subscriptions = await _serviceBusHelper.GetTopicSubscriptionsModelAsync(sbOption, ns.Name, topic.Name, showDisabled: false);
+            var subscriptions = await _serviceBusHelper.GetTopicSubscriptionsModelAsync(sbOption, ns.Name, topic.Name, includeRules: false);
 
             // Reset per topic after the fetch, so flags from another topic cannot leak in. If the
             // fetch throws, the exception reaches the namespace catch, and this topic and the rest

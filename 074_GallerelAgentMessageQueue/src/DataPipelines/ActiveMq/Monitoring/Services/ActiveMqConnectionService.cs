@@ -41,7 +41,7 @@ public class ActiveMqConnectionService(
         using IConnection connection = factory.CreateConnection();
         // The connection must be started before the consumer can receive messages.
         connection.Start();
-        using ISession session = connection.CreateSession();
+        using Apache.NMS.ISession session = connection.CreateSession();
 
         // Listen to advisory topic for queues
         IDestination advisoryTopic = session.GetTopic("ActiveMQ.Advisory.Queue");

@@ -11,10 +11,12 @@ public class MsmqConnectionFactory : IMsmqConnectionFactory
     /// Shared by every service this factory creates.
     /// </summary>
     private IMsmqDataService _dataService;
+    private readonly ILogger<MsmqConnectionService> _logger;
 
-    public MsmqConnectionFactory(IMsmqDataService _dataService)
+    public MsmqConnectionFactory(IMsmqDataService _dataService, ILogger<MsmqConnectionService> logger)
     {
         this._dataService = _dataService;
+        _logger = logger;
     }
 
     /// <summary>
@@ -22,6 +24,6 @@ public class MsmqConnectionFactory : IMsmqConnectionFactory
     /// </summary>
     public IMsmqConnectionService Create(string hostname)
     {
-        return new MsmqConnectionService(this._dataService);
+        return new MsmqConnectionService(this._dataService, _logger);
     }
 }

@@ -99,7 +99,7 @@ public partial class ServiceBusHelper
             deleteMessageOnResubmit = specificQueue.DeleteMessageOnResubmit;
         }
 
-        Libraries.Azure.Managers.ISubscriptionsManager subscriptionsManager = this.SubscriptionsManager;
+        ISubscriptionsManager subscriptionsManager = this.SubscriptionsManager;
         // One admin client serves both forwarding checks below, and each check lists all topics
         // and queues of the namespace.
         Azure.Messaging.ServiceBus.Administration.ServiceBusAdministrationClient admin = this.CreateServiceBusAdminClient(sbOption!, namespaceName);

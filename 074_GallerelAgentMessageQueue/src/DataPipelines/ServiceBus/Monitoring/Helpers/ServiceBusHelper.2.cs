@@ -424,9 +424,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 
             var messages = this.ReadServiceBusReceivedMessages(
                 serviceBusReceiver,
-                settings: null,
-                peek: false,
-                messageSampleSize: sampleSize);
+                batchAmount: sampleSize);
 
             // Counts only the messages this read returned, and only those enqueued strictly after
             // ignoreUtc. A message enqueued exactly at ignoreUtc is not counted. For example, if

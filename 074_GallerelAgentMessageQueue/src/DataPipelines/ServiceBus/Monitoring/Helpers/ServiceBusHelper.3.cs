@@ -1,6 +1,7 @@
 using Azure.Messaging.ServiceBus.Administration;
 using Microsoft.Extensions.Logging;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;

@@ -215,10 +215,10 @@ public partial class ServiceBusHelper : IServiceBusHelper
         var resourceGroupInfo = SubscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroup);
 
         // Resolve forward-to display values from the live topic subscription and check forward-chain status
-        var forwardToResolved = CheckForwardToStatus(serviceBusOption, resourceGroup, namespaceName, topicSubscription.ForwardTo, ServiceBusResourceType.Topic, adminClient: adminClient);
+        var forwardToResolved = CheckForwardToStatus(serviceBusOption, resourceGroup, namespaceName, topicSubscription.ForwardTo, ServiceBusResourceType.Topic, false, adminClient);
         // The dead-letter target is checked separately from the normal forward target, so each can
         // report its own state.
-        var deadLetterForwardToResolved = CheckForwardToStatus(serviceBusOption, resourceGroup, namespaceName, topicSubscription.ForwardDeadLetteredMessagesTo, ServiceBusResourceType.Topic, true, adminClient: adminClient);
+        var deadLetterForwardToResolved = CheckForwardToStatus(serviceBusOption, resourceGroup, namespaceName, topicSubscription.ForwardDeadLetteredMessagesTo, ServiceBusResourceType.Topic, true, adminClient);
 
         // The ignore time stays null unless a matching subscription override has a value. The
         // display fields below turn null into empty strings.
@@ -261,12 +261,12 @@ public partial class ServiceBusHelper : IServiceBusHelper
             RequiresSession = topicSubscription.RequiresSession,
             ForwardTo = topicSubscription.ForwardTo?.Replace($"https://{namespaceName}.servicebus.windows.net/", "").Replace($"sb://{namespaceName}.servicebus.windows.net/", ""),
             ForwardToLink = topicSubscription.ForwardTo ?? "Disabled",
-            ForwardToExists = forwardToResolved.Link,
-            ForwardToExistsText = forwardToResolved.Text,
+            ForwardToExists = forwardToResolved.Item2,
+            ForwardToExistsText = forwardToResolved.Item1,
             ForwardDeadLetterMessagesTo = topicSubscription.ForwardDeadLetteredMessagesTo?.Replace($"https://{namespaceName}.servicebus.windows.net/", "").Replace($"sb://{namespaceName}.servicebus.windows.net/", ""),
             ForwardDeadLetterMessagesToLink = topicSubscription.ForwardDeadLetteredMessagesTo,
-            ForwardDeadLetterMessagesToExists = deadLetterForwardToResolved.Link,
-            ForwardDeadLetterMessagesToExistsText = deadLetterForwardToResolved.Text,
+            ForwardDeadLetterMessagesToExists = deadLetterForwardToResolved.Item2,
+            ForwardDeadLetterMessagesToExistsText = deadLetterForwardToResolved.Item1,
             DeadLetteringMessagesOnExpiration = topicSubscription.DeadLetteringOnMessageExpiration,
             DeadLetteringMessagesOnExpirationIcon = _messageQueueHelper.DeadLetteringOnMessageExpirationIcon(topicSubscription.DeadLetteringOnMessageExpiration),
             DeadLetteringMessagesOnExpirationStatusTitle = _messageQueueHelper.DeadLetteringOnMessageExpirationStatusTitle(topicSubscription.DeadLetteringOnMessageExpiration),

@@ -234,7 +234,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
         {
             // Queue names match exactly and case-sensitively. With no match, queue is null and the
             // ignore date stays null.
-            var queue = sbOption.SpecificQueues.FirstOrDefault(q => q.Queue == entityName);
+            var queue = sbOption.SpecificQueues.FirstOrDefault(q => q.QueueName == entityName);
 
             timeLimit = this.EvaluateTimeLimits(queue, sbOption, (limit, _) => limit);
             ignoreDateTime = queue?.IgnoreDateTimeUtc;
@@ -245,12 +245,12 @@ public partial class ServiceBusHelper : IServiceBusHelper
             // entry wins, evaluated against TopicSubscriptionDefault. Next comes the matching
             // topic entry, and with no topic entry, TopicSubscriptionDefault. Names are compared
             // with exact, case-sensitive equality, and the first match is used.
-            var topic = sbOption.SpecificTopics.FirstOrDefault(t => t.Topic == entityName);
+            var topic = sbOption.SpecificTopics.FirstOrDefault(t => t.TopicName == entityName);
             if (topic != null)
             {
                 timeLimit = topic;
 
-                var subscription = topic.SpecificTopicSubscriptions?.FirstOrDefault(s => s.SpecificTopicSubscription == topicSubscriptionName);
+                var subscription = topic.SpecificTopicSubscriptions?.FirstOrDefault(s => s.SubscriptionName == topicSubscriptionName);
 
                 if (subscription is not null)
                 {
@@ -273,12 +273,12 @@ public partial class ServiceBusHelper : IServiceBusHelper
         // TopicSubscriptionDefault for its limits. The ignore date taken above is kept.
         if (!string.IsNullOrWhiteSpace(topicSubscriptionName))
         {
-            var topic = sbOption.SpecificTopics.FirstOrDefault(t => t.Topic == entityName);
+            var topic = sbOption.SpecificTopics.FirstOrDefault(t => t.TopicName == entityName);
 
             // Validate if TopicSubscription has ONLY IgnoreDateTime Set, then its not defined on the specific so fallback to default.
             if (topic != null)
             {
-                var subscription = topic.SpecificTopicSubscriptions?.FirstOrDefault(s => s.SpecificTopicSubscription == topicSubscriptionName);
+                var subscription = topic.SpecificTopicSubscriptions?.FirstOrDefault(s => s.SubscriptionName == topicSubscriptionName);
 
                 if (subscription is not null)
                 {

@@ -214,7 +214,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
     {
         // An unknown encoding name does not throw here; ResolveEncoding decides which encoding is
         // used instead.
-        var effectiveEncoding = EncodingHelper.ResolveEncoding(encoding, throwIfNotFound: false);
+        var effectiveEncoding = EncodingHelper.ResolveEncoding(encoding, throwOnError: false);
         byte[] bytes = effectiveEncoding.GetBytes(messageBody);
         BinaryData binaryData = BinaryData.FromBytes(bytes);
 

@@ -70,7 +70,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
 
                         // Each session's identifier list must be non-empty, since its first entry
                         // sets the starting sequence number.
-                        messages.AddRange(this.ReadServiceBusReceivedMessages(sessionMessageReceiver, session.Identifiers, downloadProperties.Tab == "Scheduled", count: session.Identifiers.Count, fromSequenceNumber: session.Identifiers.First()));
+                        messages.AddRange(this.ReadServiceBusReceivedMessages(sessionMessageReceiver, session.Identifiers, downloadProperties.Tab == "Scheduled", batchAmount: session.Identifiers.Count, startSequenceNumber: session.Identifiers.First()));
                     }
                     finally
                     {
@@ -95,7 +95,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                                                                       topicSubscriptionName);
                     // Reading starts at the first listed identifier, so callers are expected to
                     // put the lowest sequence number first.
-                    messages = this.ReadServiceBusReceivedMessages(messageReceiver, convertSeq, downloadProperties.Tab == "Scheduled", count: convertSeq.Count, fromSequenceNumber: convertSeq.First());
+                    messages = this.ReadServiceBusReceivedMessages(messageReceiver, convertSeq, downloadProperties.Tab == "Scheduled", batchAmount: convertSeq.Count, startSequenceNumber: convertSeq.First());
                 }
                 finally
                 {
@@ -309,7 +309,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                                                                   topicSubscriptionNameName);
                 // Identifiers must be non-empty; First throws otherwise, and the lowest requested
                 // sequence number is the first element.
-                messages = this.ReadServiceBusReceivedMessages(messageReceiver, sp.Identifiers, fromSequenceNumber: sp.Identifiers.First());
+                messages = this.ReadServiceBusReceivedMessages(messageReceiver, sp.Identifiers, startSequenceNumber: sp.Identifiers.First());
             }
             finally
             {
@@ -491,21 +491,21 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                     if (countOnEntity.CountDeadLetter > 0)
                     {
                         // A single call returns at most 1000 messages.
-                        messages.AddRange(this.ReadServiceBusReceivedMessages(messageReceiver, sequenceNumbers, count: 1000));
+                        messages.AddRange(this.ReadServiceBusReceivedMessages(messageReceiver, sequenceNumbers, batchAmount: 1000));
                     }
                 }
                 else if (queueType == ServiceBusResourceMessageType.Scheduled)
                 {
                     if (countOnEntity.CountScheduled > 0)
                     {
-                        messages.AddRange(this.ReadServiceBusReceivedMessages(messageReceiver, sequenceNumbers, scheduledOnly: true, count: 1000));
+                        messages.AddRange(this.ReadServiceBusReceivedMessages(messageReceiver, sequenceNumbers, scheduledOnly: true, batchAmount: 1000));
                     }
                 }
                 else
                 {
                     if (countOnEntity.CountActive > 0)
                     {
-                        messages.AddRange(this.ReadServiceBusReceivedMessages(messageReceiver, sequenceNumbers, count: 1000));
+                        messages.AddRange(this.ReadServiceBusReceivedMessages(messageReceiver, sequenceNumbers, batchAmount: 1000));
                     }
                 }
             }

@@ -24,7 +24,8 @@ public enum ServiceBusResourceMessageType
     /// </summary>
     Active,
     DeadLetter,
-    Scheduled
+    Scheduled,
+    Custom
 }
 
 /// <summary>

@@ -7,6 +7,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.Models.ViewModel
 /// </summary>
 public class ListQueueMessagesRowViewModel
 {
+    /// <summary>
+    /// Position of the row in the whole queue, counted from 0.
+    /// </summary>
+    public int Index { get; set; }
     public string MessageId { get; set; }
     public string Label { get; set; }
     public DateTime DateTime { get; set; }
@@ -40,5 +44,7 @@ public class QueuePropertiesViewModel
     public string Name { get; set; }
     public string Path { get; set; }
     public string QueueLimit { get; set; }
+    public string Subject { get; set; }
+    public Guid TypeId { get; set; }
     public bool UseJournalQueue { get; set; }
 }
