@@ -48,6 +48,20 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 	/// </summary>
 	public Task ProcessAsync(MonitorUnionType message, CancellationToken token)
 	{
+		// The collector's end-of-first-cycle marker and its deletions of queues no longer listed.
+		var queue = message.MonitoringAnypointMqQueueType;
+		if (queue?.InitialCollectionComplete == true)
+		{
+			InitialProsessingComplete = true;
+			return Task.CompletedTask;
+		}
+
+		if (queue?.Delete == true)
+		{
+			Resources.RemoveAll(r => r.Application == queue.BrokerName && r.Name == queue.QueueName);
+			return Task.CompletedTask;
+		}
+
 		try
 		{
 			// Only a queue payload flagged IsMissing counts; a null queue payload falls through to
