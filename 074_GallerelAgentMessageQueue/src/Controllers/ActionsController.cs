@@ -981,7 +981,7 @@ public class ActionsController(
                 var transfer = new Transfer
                 {
                     ContentType = "application/octet-stream",
-                    Format = FileFormat.Gzip,
+                    Format = FileFormat.ZIP,
                     Name = $"{SanitizeForFileName(msmqTarget.BaseQueueName)}_{SanitizeForFileName(messageId)}.out"
                 };
 
@@ -1202,7 +1202,7 @@ public class ActionsController(
                 transfer = new Transfer
                 {
                     ContentType = "application/octet-stream",
-                    Format = FileFormat.Zip,
+                    Format = FileFormat.ZIP,
                     Name = $"{SanitizeForFileName(msmqTarget.BaseQueueName)}_{timestampStamp}.zip",
                     Content = gzipBytes,
                     Size = gzipBytes.Length

@@ -195,7 +195,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     private static List<ISchema> GetMsmqSpecificQueuesSchema()
     {
         // Create tab container with two tabs
-        var thresholdsContainer = new SchemaContainersWithTestId(ContainerType.Tab, $"{TestIdPrefix}msmq-specificqueue-tabs");
+        var thresholdsContainer = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}msmq-specificqueue-tabs");
         // The specific queue uses two tabs, message queue thresholds first and journal thresholds
         // second, and the tab container is appended after the four plain fields.
         thresholdsContainer.AddSchemaInContainer("tabMsmqSpecificQueueMessageQueueThresholds", """<span><i class="far fa-fw fa-layer-group" title="Message queue thresholds"></i></span> Message Queue Thresholds""", GetMsmqSpecificQueueMessageQueueThresholdsSchema());
@@ -221,7 +221,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 $"{TestIdPrefix}msmq-specificqueue-name"),
 
             new SchemaInputAttrMsgsWithTestId("Description",
-                FieldType.MultilineText,
+                FieldType.textarea,
                 "Description",
                 "User-friendly short description for this configuration",
                 new AttributeRequired
@@ -459,7 +459,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     {
         // The tab container starts with an empty list, so the tabs appear in the order they are
         // added below: Basic, Thresholds, Authentication, Advanced.
-        var monitoringContainer = new SchemaContainers(ContainerType.Tab)
+        var monitoringContainer = new SchemaContainers(ContainerType.tab)
         {
             containers = []
         };
@@ -541,7 +541,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 $"{TestIdPrefix}activemq-broker-name"),
 
             new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Description),
-                FieldType.MultilineText,
+                FieldType.textarea,
                 "Description",
                 "A user-friendly short description for this configuration.",
                 new AttributeRequired(){Required = false},

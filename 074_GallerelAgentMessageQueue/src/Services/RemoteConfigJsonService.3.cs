@@ -22,7 +22,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 	/// </summary>
 	private static (List<ISchema> schemaActiveMqs, SchemaRepeatWithTestId repeatActiveMqSpecificQueues, SchemaRepeatWithTestId repeatActiveMqExcludeFilters) GetActiveMqThresholdsTab()
 	{
-		var schemaRepeatActiveMqSpecificQueueContainers = new SchemaContainersWithTestId(ContainerType.Div, $"{TestIdPrefix}monitoring-accordion-activemq-specificqueue");
+		var schemaRepeatActiveMqSpecificQueueContainers = new SchemaContainersWithTestId(ContainerType.accordion, $"{TestIdPrefix}monitoring-accordion-activemq-specificqueue");
 
 		// Nested repeat, so the header binds through two indices: $parent.$index picks the
 		// ActiveMQ broker and $index the entry within its SpecificQueues. The path must stay in
@@ -87,7 +87,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 	/// </summary>
 	private static List<ISchema> GetActiveMqExcludeFilterSchema()
 	{
-		var schemaContainers = new SchemaContainers(ContainerType.Div);
+		var schemaContainers = new SchemaContainers(ContainerType.accordion);
 
 		// Same two-level path as the specific-queue header, here under ExcludeFilters. The ban
 		// icon shows only while the filter's Enabled flag is false.
@@ -108,7 +108,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 	/// </summary>
 	private List<ISchema> SettingsMonitoringServiceBusConfigurationUI()
 	{
-		var schemaRepeatServiceBusOptionContainers = new SchemaContainersWithTestId(ContainerType.Div, TestIdPrefix + "accordion-servicebuses-root");
+		var schemaRepeatServiceBusOptionContainers = new SchemaContainersWithTestId(ContainerType.accordion, TestIdPrefix + "accordion-servicebuses-root");
 
 		// Single-level repeat, so only $index is used. It must match the
 		// "Settings.Monitoring.ServiceBuses" configName given to the repeat below.
@@ -159,7 +159,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
 	private ISchema RepeatServiceBusesSchema()
 	{
-		var schemaQueueTabContainer = new SchemaContainersWithTestId(ContainerType.Container, TestIdPrefix + "servicebusconfigtabs-inner");
+		var schemaQueueTabContainer = new SchemaContainersWithTestId(ContainerType.accordion, TestIdPrefix + "servicebusconfigtabs-inner");
 
 		schemaQueueTabContainer.AddSchemaInContainer("tabBasic", "<i class=\"far fa-gear\"></i> Basic", GetSbBasicTab());
 		schemaQueueTabContainer.AddSchemaInContainer("tabServiceBusQueues", "<i class=\"far fa-sliders\"></i> Queue Thresholds", GetQueueThresholdsTab());

@@ -37,7 +37,7 @@ namespace Gallerel.Agent.MessageQueue.Services
 				// Queue Name
 				new SchemaInputAttrMsgsWithTestId("QueueName", FieldType.Text, "Queue Name", "Provide the exact name of the Queue. Update this configuration if the queue name changes.",new AttributeRequired { Required = true },new MessageRequired { Required = "Queue Name is mandatory." },$"{TestIdPrefix}servicebuses-specificqueues-queuename"),
 				// Queue Description
-				new SchemaInputAttrMsgsWithTestId("Description", FieldType.LongText, "Description", "Provide a short description for this configuration", new AttributeRequired { Required = false },new MessageRequired(),$"{TestIdPrefix}servicebuses-specificqueues-description"),
+				new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "Provide a short description for this configuration", new AttributeRequired { Required = false },new MessageRequired(),$"{TestIdPrefix}servicebuses-specificqueues-description"),
 				new SchemaSelectAttrMsgs("EvaluationType", "Count Evaluation Type", "The type of monitoring and evaluation being utilized for the Queue", "(key*1) as value for (key,value) in $AutoField.values.EvaluationType", new AttributeRequired () { Required = true },new MessageRequired { Required = "Please select an evaluation type" }),
 
 				new SchemaInputAttrMsgsWithTestId("WarningLimit", FieldType.Number, "Warning Count", "The number of messages to exceed on the queue to trigger a Warning alert", new AttrShowRequiredMaxMinOnSelect("EvaluationType", 1.ToString(), 3.ToString()){ Min = 0, Max = int.MaxValue },new MessageRequired { Required = "Warning Count is mandatory." },$"{TestIdPrefix}servicebuses-specificqueues-warningdepth"),

@@ -43,7 +43,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             [
                 new SchemaInputAttrMsgsWithTestId(
                     "ServiceBusName",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Service Bus Namespace",
                     "Provide the name of the Service Bus Namespace",
                     new AttributeRequired() { Required = true },
@@ -51,7 +51,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-specifictopics-servicebusname"),
                 new SchemaInputAttrMsgsWithTestId(
                     "TopicName",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Topic Name",
                     "Provide the exact name of the {messagingSystemType}. Update this configuration if the {messagingSystemType} name changes",
                     new AttributeRequired() { Required = true },
@@ -106,7 +106,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-specifictopics-errorquota"),
                 new SchemaInputAttrMsgsWithTestId(
                     "WarningTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Warning TimeSpan",
                     "The age of the first message on the Topic to trigger a Warning alert",
                     new AttributeRequired() { Required = true },
@@ -114,7 +114,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-specifictopics-warningage"),
                 new SchemaInputAttrMsgsWithTestId(
                     "ErrorTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Error TimeSpan",
                     "The age of the first message on the Topic to trigger an Error alert",
                     new AttributeRequired() { Required = true },
@@ -162,7 +162,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebus-topicexcludefilter-enabled"),
                 new SchemaInputAttrMsgsWithTestId(
                     "Filter",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Filter Expression",
                     "RegEx pattern for filtering. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Case insensitive.",
                     new AttributeRequired() { Required = true },
@@ -307,7 +307,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-errorquota"),
                 new SchemaInputAttrMsgsWithTestId(
                     "TopicSubscriptionDefault.WarningTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Subscription Warning TimeSpan (default)",
                     "The longest allowed timespan for the first message of the Topic (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired() { Required = true },
@@ -315,7 +315,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-warningtimespan"),
                 new SchemaInputAttrMsgsWithTestId(
                     "TopicSubscriptionDefault.ErrorTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Error TimeSpan (default)",
                     "The longest allowed timespan for the first message of the Topic (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired() { Required = true },

@@ -135,7 +135,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
     private List<ISchema> SettingsMonitoringAnypointMqConfigurationUI()
     {
-        SchemaContainers schemaContainer = new(ContainerType.Tabset)
+        SchemaContainers schemaContainer = new(ContainerType.tab)
         {
             containers = new List<ISchemaContainer>()
         };

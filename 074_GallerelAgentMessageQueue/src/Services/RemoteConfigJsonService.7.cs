@@ -171,7 +171,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgs(
                 property: nameof(AnypointMqBroker.Name),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Configuration Name",
                 description:
                 "Provide a user-friendly name for this configuration. This is also the application name for resources.",
@@ -186,7 +186,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgs(
                 property: "OrganizationId",
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Organization ID",
                 description: "Provide the GUID for the Organization.",
                 new AttributeRequired { Required = true },
@@ -194,7 +194,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgs(
                 property: "Environment",
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Environment",
                 description: "Provide the name of the Environment (e.g., Prod, Test, QA).",
                 new AttributeRequired { Required = true },
@@ -202,7 +202,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgs(
                 property: "EnvironmentId",
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Environment ID",
                 description: "Provide the GUID for the Environment.",
                 new AttributeRequired { Required = true },
@@ -210,7 +210,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgs(
                 property: "RegionId",
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Region ID",
                 description: "The Region ID (for example, us-east-1, eu-west-1).",
                 new AttributeRequired { Required = true },
@@ -233,7 +233,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.Username),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Client ID",
                 description: "Provide the Client ID for Anypoint Platform",
                 new AttributeShowRequiredOnCheckbox("UseConnectedAppsAuth"),
@@ -242,7 +242,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.Password),
-                fieldType: FieldType.InputPassword,
+                fieldType: FieldType.password,
                 label: "Client Secret",
                 description: "Provide the Client Secret for Anypoint Platform",
                 new AttributeShowRequiredOnCheckbox("UseConnectedAppsAuth"),
@@ -251,7 +251,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.Username),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Username",
                 description: "Provide the username with proper access rights to the Cloudhub AnypointMQ APIs",
                 new AttributeHideOnCheckbox("UseConnectedAppsAuth"),
@@ -260,7 +260,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.Password),
-                fieldType: FieldType.InputPassword,
+                fieldType: FieldType.password,
                 label: "Password",
                 description: "Provide the password for the user",
                 new AttributeHideOnCheckbox("UseConnectedAppsAuth"),
@@ -314,7 +314,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             // Global Thresholds with TestId attributes
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.WarningLimit),
-                fieldType: FieldType.InputNumber,
+                fieldType: FieldType.number,
                 label: "Warning Count",
                 description:
                 "Set the maximum number of allowed messages (>0) to trigger a Warning alert.",
@@ -324,7 +324,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.ErrorLimit),
-                fieldType: FieldType.InputNumber,
+                fieldType: FieldType.number,
                 label: "Error Count",
                 description:
                 "Set the maximum number of allowed messages (>0) to trigger an Error alert.",
@@ -334,7 +334,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.WarningTimeSpan),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Warning TimeSpan",
                 description:
                 $"Specify the age of the first message on the queue to trigger a Warning alert.",
@@ -351,7 +351,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqBroker.ErrorTimeSpan),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Error TimeSpan",
                 description:
                 $"Specify the age of the first message on the queue to trigger an Error alert.",
@@ -424,7 +424,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         return [
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqSpecificQueue.Name),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Queue Name",
                 description:
                 "Provide the exact name of the queue. If the queue name changes, update this configuration to match.",
@@ -443,7 +443,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqSpecificQueue.WarningLimit),
-                fieldType: FieldType.InputNumber,
+                fieldType: FieldType.number,
                 label: "Warning Count",
                 description:
                 "Set the maximum number of allowed messages (>0) to trigger a Warning alert.",
@@ -453,7 +453,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqSpecificQueue.ErrorLimit),
-                fieldType: FieldType.InputNumber,
+                fieldType: FieldType.number,
                 label: "Error Count",
                 description:
                 "Set the maximum number of allowed messages (>0) to trigger an Error alert.",
@@ -463,7 +463,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqSpecificQueue.WarningTimeSpan),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Warning TimeSpan",
                 description:
                 $"Specify the age of the first message on the queue to trigger a Warning alert.",
@@ -477,7 +477,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             new SchemaInputAttrMsgsWithTestId(
                 property: nameof(AnypointMqSpecificQueue.ErrorTimeSpan),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Error TimeSpan",
                 description:
                 $"Specify the age of the first message on the queue to trigger an Error alert.",
@@ -507,7 +507,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 testId: TestIdPrefix + "anypointmq-excludefilter-enabled"),
             new SchemaInputAttrMsgs(
                 property: nameof(ExcludeFilter.Filter),
-                fieldType: FieldType.InputText,
+                fieldType: FieldType.text,
                 label: "Filter Expression",
                 description:
                 "RegEx pattern for filtering. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Case insensitive.",

@@ -51,7 +51,7 @@ namespace Gallerel.Agent.MessageQueue.Services
                 schema = new List<ISchema>()
             };
 
-            var containerRoot = new SchemaContainersWithTestId(ContainerType.tabs, $"{TestIdPrefix}tabs-root");
+            var containerRoot = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}tabs-root");
 
             // Tab labels embed client-side expressions that count the configured entries. The
             // paths (Settings.Monitoring.ActiveMQs and the others) must match the settings model,
@@ -76,7 +76,7 @@ namespace Gallerel.Agent.MessageQueue.Services
 
         private List<ISchema> GetGlobalSettings()
         {
-            var container = new SchemaContainersWithTestId(ContainerType.tabs, $"{TestIdPrefix}tabs-root");
+            var container = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}tabs-root");
             container.AddSchemaInContainer("tabBasic", "<i class=\"far fa-cog\"></i> Basic", GetGeneralFileds());
             container.AddSchemaInContainer("tabSecretManagement", "<i class=\"far fa-shield-alt\"></i> Secret Management", GetSectetManagementFields());
 
@@ -98,7 +98,7 @@ namespace Gallerel.Agent.MessageQueue.Services
                 new MessageRequired { Required = "Please select a default certificate store" });
 
 
-            var certificateStoreAccordions = new SchemaContainersWithTestId(ContainerType.tabs, $"{TestIdPrefix}tabs-root");
+            var certificateStoreAccordions = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}tabs-root");
             certificateStoreAccordions.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
 
             return new List<ISchema>(3)
@@ -117,7 +117,7 @@ namespace Gallerel.Agent.MessageQueue.Services
             // the link.
             var checkboxAutoGenerateCertificate = new SchemaCheckboxOverrideWithTestId("SecretManagement.AutoGenerateCertificate", "Automatically Manage Certificate",
                 "When checked, a new certificate will be generated and managed automatically", $"{TestIdPrefix}checkbox-windowscertificatestore-autogeneratecertificate");
-            var inputSubject = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.Subject", FieldType.input_text, "Subject Name (CN)",
+            var inputSubject = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.Subject", FieldType.text, "Subject Name (CN)",
                 "Should start with CN=", new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", true),
                 new MessageRequired { Required = "Certificate subject is required" }, $"{TestIdPrefix}input-windowscertificatestore-subject");
             // Option keys reach the client as strings. Multiplying by 1 turns each key into a
@@ -125,10 +125,10 @@ namespace Gallerel.Agent.MessageQueue.Services
             var selectKeySize = new SchemaSelectAttrMsgs("SecretManagement.CertificateProvider.WindowsCertificateStore.KeySize", "Key Size", "Select the certificate key size",
                 "(key*1) as value for (key,value) in $AutoField.values.CertificateKeySizeList", new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
                 new MessageRequired { Required = "Please select the certificate key size" });
-            var inputValidityDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.CertificateValidityDays", FieldType.input_number, "Certificate Validity Days",
+            var inputValidityDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.CertificateValidityDays", FieldType.number, "Certificate Validity Days",
                 "Certificate Validity Days", new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
                 new MessageRequired(), $"{TestIdPrefix}input-windowscertificatestore-certificatevaliditydays");
-            var inputExpirationThresholdDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays", FieldType.input_number, "Expiration Threshold Days",
+            var inputExpirationThresholdDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays", FieldType.number, "Expiration Threshold Days",
                 "Expiration Threshold Days", new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
                 new MessageRequired(), $"{TestIdPrefix}input-windowscertificatestore-expirationthresholddays");
 
@@ -150,14 +150,14 @@ namespace Gallerel.Agent.MessageQueue.Services
         {
             List<ISchema> generalList;
 
-            var inputEnvironment = new SchemaInputAttrMsgsWithTestId("Environment", FieldType.input_text, "Environment", "Environment",
+            var inputEnvironment = new SchemaInputAttrMsgsWithTestId("Environment", FieldType.text, "Environment", "Environment",
                 new AttributeRequired { Required = true }, new MessageRequired(), $"{TestIdPrefix}settings-environment");
             // Min 60 matches MinimumSourceIntervalValue, and Max is int.MaxValue.
-            var inputGlobalInterval = new SchemaInputAttrMsgs("Settings.Monitoring.IntervalInSeconds", FieldType.input_number, "Global polling interval", "Set the polling interval in seconds",
+            var inputGlobalInterval = new SchemaInputAttrMsgs("Settings.Monitoring.IntervalInSeconds", FieldType.number, "Global polling interval", "Set the polling interval in seconds",
                 new AttributeRequiredMaxMin { Required = true, Max = 2147483647, Min = 60 }, new MessageRequired { Required = "Polling interval is mandatory" });
             var inputAllowedHosts = new SchemaInputAttrMsgsWithTestId(
                 "AllowedHosts",
-                FieldType.input_text,
+                FieldType.text,
                 "Allowed Hosts",
                 """Specifies which host headers are accepted by the application. Use '*' to allow all hosts, or provide a semicolon-separated list of allowed hostnames (e.g., 'example.com;*.example.com'). This is a security feature to prevent host header attacks.""",
                 new AttributeRequired { Required = true },
@@ -199,7 +199,7 @@ namespace Gallerel.Agent.MessageQueue.Services
 
         private SchemaRepeatWithTestId GetMsmqConnections()
         {
-            var msmqConfigTabsContainer = new SchemaContainersWithTestId(ContainerType.tabs, $"{TestIdPrefix}msmqconfigtabs-inner");
+            var msmqConfigTabsContainer = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}msmqconfigtabs-inner");
             msmqConfigTabsContainer.AddSchemaInContainer("tabMsmqBasic", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetMsmqBasicTab());
             msmqConfigTabsContainer.AddSchemaInContainer("tabMsmqAdvanced", "<span><i class=\"far fa-fw fa-wrench\" title=\"Advanced settings\"></i></span> Advanced settings", GetMsmqAdvancedTab());
             msmqConfigTabsContainer.AddSchemaInContainer("tabMsmqThresholds", "<span><i class=\"far fa-fw fa-sliders-h\" title=\"Thresholds\"></i></span> Thresholds", GetMsmqThresholdsTab());
@@ -226,10 +226,10 @@ namespace Gallerel.Agent.MessageQueue.Services
             return new List<ISchema>(4)
             {
                 new SchemaCheckboxOverrideWithTestId("Enabled", "Enable MSMQ Monitoring", "Enable monitoring for the MSMQ queue manager.", $"{TestIdPrefix}msmq-computer-enabled"),
-                new SchemaInputAttrMsgsWithTestId("Name", FieldType.input_text, "Configuration Name", "Provide a user-friendly name for this configuration. This is also the application name for monitored resources.",
+                new SchemaInputAttrMsgsWithTestId("Name", FieldType.text, "Configuration Name", "Provide a user-friendly name for this configuration. This is also the application name for monitored resources.",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Configuration Name is mandatory." }, $"{TestIdPrefix}msmq-computer-name"),
                 new SchemaInput("Description", FieldType.textarea, "Description", "Provide a short description for this configuration."),
-                new SchemaInputAttrMsgsWithTestId("ConnectionString", FieldType.input_text, "Host Name or IP", "Provide the host name or IP address of the MSMQ server.",
+                new SchemaInputAttrMsgsWithTestId("ConnectionString", FieldType.text, "Host Name or IP", "Provide the host name or IP address of the MSMQ server.",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Host Name or IP is mandatory." }, $"{TestIdPrefix}msmq-computer-connectionstring")
             };
         }
@@ -247,7 +247,7 @@ namespace Gallerel.Agent.MessageQueue.Services
                 new SchemaInput("ListPrivateQueues", FieldType.checkbox, "Retrieve Private Queues", "Retrieve all private queues from the server."),
                 new SchemaInput("ListPublicQueues", FieldType.checkbox, "Retrieve Public Queues", "Retrieve all public queues from the server. Note: This requires the agent to be installed on a domain-joined Windows environment."),
                 new SchemaInput("ListSystemQueues", FieldType.checkbox, "Retrieve System Queues", "Retrieve system queues from the server (for example Dead-letter, Transactional Dead-letter, and Journal)."),
-                new SchemaInputAttrMsgsWithTestId("IntervalInSeconds", FieldType.input_number, "Polling Interval (seconds)", "Leave empty to use global interval. Polling interval for this source (in seconds). Optional; when set overrides the global polling interval. It should typically be a multiple of (and not lower than) the global setting - {{$AutoField.this.Settings.Monitoring.IntervalInSeconds}} seconds.",
+                new SchemaInputAttrMsgsWithTestId("IntervalInSeconds", FieldType.number, "Polling Interval (seconds)", "Leave empty to use global interval. Polling interval for this source (in seconds). Optional; when set overrides the global polling interval. It should typically be a multiple of (and not lower than) the global setting - {{$AutoField.this.Settings.Monitoring.IntervalInSeconds}} seconds.",
                     new AttributeRequiredMaxMin { Required = false, Min = AgentSettingsModel?.Monitoring?.IntervalInSeconds ?? MinimumSourceIntervalValue, Max = 2147483647 },
                     new MessageRequired(), $"{TestIdPrefix}msmq-computer-interval")
             };
@@ -259,7 +259,7 @@ namespace Gallerel.Agent.MessageQueue.Services
         /// </summary>
         private static List<ISchema> GetMsmqThresholdsTab()
         {
-            var thresholdAccordions = new SchemaContainersWithTestId(ContainerType.tabs, $"{TestIdPrefix}msmqthresholdtabs-inner");
+            var thresholdAccordions = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}msmqthresholdtabs-inner");
             thresholdAccordions.AddSchemaInContainer("tabMsmqMessageQueueThresholds", "<span><i class=\"far fa-fw fa-layer-group\" title=\"Message queue thresholds\"></i></span> Message Queue Thresholds", GetMsmqMessageQueueThresholdsSchema());
             thresholdAccordions.AddSchemaInContainer("tabMsmqJournalThresholds", "<span><i class=\"far fa-fw fa-book\" title=\"Journal thresholds\"></i></span> Journal Thresholds", GetMsmqJournalThresholdsSchema());
 
@@ -284,9 +284,9 @@ namespace Gallerel.Agent.MessageQueue.Services
             return new List<ISchema>(5)
             {
                 thresholdAccordions,
-                new SchemaInputAttrMsgsWithTestId("WarningTimeSpan", FieldType.input_text, "Warning TimeSpan", "The longest allowed timespan for the first message on the queue (days.hours:minutes:seconds e.g 7.12:30:59)",
+                new SchemaInputAttrMsgsWithTestId("WarningTimeSpan", FieldType.text, "Warning TimeSpan", "The longest allowed timespan for the first message on the queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }, $"{TestIdPrefix}msmq-warningtimespan"),
-                new SchemaInputAttrMsgsWithTestId("ErrorTimeSpan", FieldType.input_text, "Error TimeSpan", "The longest allowed timespan for the first message on the queue (days.hours:minutes:seconds e.g 7.12:30:59)",
+                new SchemaInputAttrMsgsWithTestId("ErrorTimeSpan", FieldType.text, "Error TimeSpan", "The longest allowed timespan for the first message on the queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." }, $"{TestIdPrefix}msmq-errortimespan"),
                 new SchemaRepeatWithTestId("SpecificQueues", "Specific queue settings", "Override thresholds for individual queues discovered on this MSMQ server.",
                     new List<ISchema>(1) { specificQueueAccordion }, MsmqSpecificQueueModelTemplate, $"{TestIdPrefix}msmq-repeat-specificqueues"),

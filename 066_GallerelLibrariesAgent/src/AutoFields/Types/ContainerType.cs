@@ -9,11 +9,6 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         accordion,
         Tabs = tab,
         Accordion = accordion,
-        NavigationTabset = tab,
-        tabs = tab,
-        Tab = tab,
-        Div = accordion,
-        Container = accordion,
-        Tabset = tab
+        NavigationTabset = tab
     }
 }

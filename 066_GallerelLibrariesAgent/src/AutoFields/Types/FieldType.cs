@@ -21,13 +21,6 @@ namespace Gallerel.Libraries.Agent.AutoFields.Types
         Input = text,
         Number = number,
         hidden = password,
-        Password = password,
-        InputText = text,
-        input_text = text,
-        InputNumber = number,
-        input_number = number,
-        MultilineText = textarea,
-        InputPassword = password,
-        LongText = textarea
+        Password = password
     }
 }

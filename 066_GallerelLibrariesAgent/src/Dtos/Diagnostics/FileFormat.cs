@@ -6,8 +6,5 @@ namespace Gallerel.Libraries.Agent.Dtos.Diagnostics;
 public enum FileFormat
 {
     RAW,
-    ZIP,
-    Zip = ZIP,
-    Gzip = ZIP,
-    Normal = RAW
+    ZIP
 }

@@ -58,14 +58,5 @@ public enum ResourceStatusCodeDto
     PROCESS_ERROR = ERROR,
     FAIL = ERROR,
     Failure = ERROR,
-    NOT_OK = ERROR,
-    SUCCESS = OK,
-    Fail = ERROR,
-    NotAvailable = UNAVAILABLE,
-    Misconfigured = UNAVAILABLE,
-    Danger = ERROR,
-    FAILED = UNAVAILABLE,
-    Bad = UNAVAILABLE,
-    MissingResource = UNAVAILABLE,
-    Disabled = UNAVAILABLE
+    NOT_OK = ERROR
 }

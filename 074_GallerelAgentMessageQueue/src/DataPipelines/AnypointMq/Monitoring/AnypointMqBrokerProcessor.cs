@@ -84,7 +84,7 @@ public class AnypointMqBrokerProcessor(
 	private Resource GetBrokerResource(AnypointMqBrokerMonitoringUnionType data)
 	{
 		// Only an IsAvailable of true gives OK; every other value gives Fail.
-		ResourceStatusCodeDto statusCode = data.IsAvailable == true ? ResourceStatusCodeDto.OK : ResourceStatusCodeDto.Fail;
+		ResourceStatusCodeDto statusCode = data.IsAvailable == true ? ResourceStatusCodeDto.OK : ResourceStatusCodeDto.ERROR;
 
 		// Create the resource object to send
 		var resource = new Resource()

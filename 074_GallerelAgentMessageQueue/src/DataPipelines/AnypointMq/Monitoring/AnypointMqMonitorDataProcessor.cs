@@ -99,7 +99,7 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 		// A null IsAvailable counts as unavailable, not as OK.
 		var statusCode = data.IsAvailable == true
 			? ResourceStatusCodeDto.OK
-			: ResourceStatusCodeDto.NotAvailable;
+			: ResourceStatusCodeDto.UNAVAILABLE;
 
 		var resource = new Resource
 		{
@@ -153,7 +153,7 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 			CategoryId = _categoryTypes.AnypointMqQueue.CategoryId,
 			Application = data.BrokerName,
 			ApplicationDescription = data.BrokerName,
-			StatusCode = ResourceStatusCodeDto.NotAvailable,
+			StatusCode = ResourceStatusCodeDto.UNAVAILABLE,
 			LogText = SpecificQueueMissingLogText,
 			ErrorCode = 0,
 			DeleteAfter = ResourceLifetimeHelper.ComputeDeleteAfter(message.TimeItTookToCreate, message.ResourceUpdateInterval)
@@ -183,7 +183,7 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 		// missing ones joined as empty text.
 		if (!data.ErrorLimit.HasValue || !data.WarningLimit.HasValue || !data.ErrorTimeSpan.HasValue || !data.WarningTimeSpan.HasValue)
 		{
-			resource.StatusCode = ResourceStatusCodeDto.NotAvailable;
+			resource.StatusCode = ResourceStatusCodeDto.UNAVAILABLE;
 			resource.LogText = $"Error missing limits: {string.Join(" / ", [nameof(data.ErrorLimit), nameof(data.WarningLimit), nameof(data.ErrorTimeSpan), nameof(data.WarningTimeSpan)])} values: {string.Join(" / ", [data.ErrorLimit, data.WarningLimit, data.ErrorTimeSpan, data.WarningTimeSpan])}";
 		}
 

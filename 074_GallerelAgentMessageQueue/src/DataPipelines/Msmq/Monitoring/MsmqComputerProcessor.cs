@@ -84,7 +84,7 @@ public class MsmqComputerProcessor(
         }
         else if (!string.IsNullOrEmpty(data.PublicQueueEnumerationError))
         {
-            status = ResourceStatusCodeDto.Danger;
+            status = ResourceStatusCodeDto.ERROR;
             logText = data.PublicQueueEnumerationError;
         }
         else

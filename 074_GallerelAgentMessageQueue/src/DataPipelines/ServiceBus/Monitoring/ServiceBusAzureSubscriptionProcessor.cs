@@ -81,7 +81,7 @@ public class ServiceBusAzureSubscriptionProcessor : IMonitorProcessor<MonitorUni
             data.SubscriptionDisplayName,
             errorCode: 0,
             categoryId: _categoryTypes.AzureSubscription.CategoryId,
-            statusCode: data.IsAvailable ? ResourceStatusCodeDto.OK : ResourceStatusCodeDto.MissingResource,
+            statusCode: data.IsAvailable ? ResourceStatusCodeDto.OK : ResourceStatusCodeDto.UNAVAILABLE,
             logText: data.LogText,
             description: data.Description
         );
@@ -91,7 +91,7 @@ public class ServiceBusAzureSubscriptionProcessor : IMonitorProcessor<MonitorUni
         {
             // Applied after creation so that Disabled overrides both OK and MissingResource and
             // replaces the incoming LogText. The state comparison is ordinal and case-sensitive.
-            resource.StatusCode = ResourceStatusCodeDto.Disabled;
+            resource.StatusCode = ResourceStatusCodeDto.UNAVAILABLE;
             resource.LogText = "The Subscription is Disabled";
         }
 

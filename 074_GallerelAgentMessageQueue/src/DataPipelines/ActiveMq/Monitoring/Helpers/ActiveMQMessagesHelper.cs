@@ -450,7 +450,7 @@ public class ActiveMQMessagesHelper(ICacheService cacheService, MessageQueueHelp
         var result = new Transfer
         {
             ContentType = "application/octet-stream",
-            Format = FileFormat.Zip,
+            Format = FileFormat.ZIP,
             Name = Guid.NewGuid() + ".zip"
         };
 
@@ -490,7 +490,7 @@ public class ActiveMQMessagesHelper(ICacheService cacheService, MessageQueueHelp
         var result = new Transfer
         {
             ContentType = "application/octet-stream",
-            Format = FileFormat.Zip
+            Format = FileFormat.ZIP
         };
 
         var name = files.First().Key;

@@ -142,7 +142,7 @@ public class MsmqViewModelService : IMsmqViewModelService
 
             // System queues have no second tab. Their other tab stays SUCCESS and shows the green
             // check.
-            var otherTabStatus = ResourceStatusCodeDto.SUCCESS;
+            var otherTabStatus = ResourceStatusCodeDto.OK;
             if (!isSystemQueue)
             {
                 var otherTab = string.Equals(resolvedTab, "journal", StringComparison.OrdinalIgnoreCase)
@@ -239,7 +239,7 @@ public class MsmqViewModelService : IMsmqViewModelService
         // None resets any status or text the row may already carry.
         if (evalType == MsmqEvaluationType.None)
         {
-            msg.StatusCode = ResourceStatusCodeDto.SUCCESS;
+            msg.StatusCode = ResourceStatusCodeDto.OK;
             msg.LogText = string.Empty;
             return;
         }
@@ -261,7 +261,7 @@ public class MsmqViewModelService : IMsmqViewModelService
         }
         else
         {
-            msg.StatusCode = ResourceStatusCodeDto.SUCCESS;
+            msg.StatusCode = ResourceStatusCodeDto.OK;
             msg.LogText = string.Empty;
         }
     }
@@ -346,7 +346,7 @@ public class MsmqViewModelService : IMsmqViewModelService
         // An empty page starts from SUCCESS, and the age check below is then skipped.
         var highestRowStatus = messages.Count > 0
             ? messages.Max(m => m.StatusCode)
-            : ResourceStatusCodeDto.SUCCESS;
+            : ResourceStatusCodeDto.OK;
 
         if (evalType is MsmqEvaluationType.Fixed or MsmqEvaluationType.ComesFirst)
         {
@@ -433,7 +433,7 @@ public class MsmqViewModelService : IMsmqViewModelService
         {
             ResourceStatusCodeDto.WARNING => "far fa-exclamation-triangle text-warning",
             ResourceStatusCodeDto.ERROR => "far fa-times-circle text-danger",
-            ResourceStatusCodeDto.FAILED => "far fa-times-circle text-danger",
+            ResourceStatusCodeDto.UNAVAILABLE => "far fa-times-circle text-danger",
             _ => "far fa-check-circle text-success"
         };
     }

@@ -36,7 +36,7 @@ public class ServiceBusEvaluationHelper(ILogger<ServiceBusEvaluationHelper> logg
         // Validate null values before using .Value
         if (!errorLimit.HasValue || !warningLimit.HasValue || !errorTimeSpan.HasValue || !warningTimeSpan.HasValue) {
             forensicsInfo = $"Invalid monitoring configuration - missing threshold limits";
-            statusCode = ResourceStatusCodeDto.Bad;
+            statusCode = ResourceStatusCodeDto.UNAVAILABLE;
             return (statusCode, forensicsInfo);
         }
 

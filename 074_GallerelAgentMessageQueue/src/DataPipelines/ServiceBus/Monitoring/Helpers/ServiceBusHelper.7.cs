@@ -271,13 +271,13 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     }
                     else
                     {
-                        lmv.StatusCode = ResourceStatusCodeDto.Fail;
+                        lmv.StatusCode = ResourceStatusCodeDto.ERROR;
                         lmv.LogText = $"Dead letter message ({message.DeadLetterReason ?? lmv.DeadLetterReason})\r\n{message.DeadLetterErrorDescription ?? lmv.DeadLetterErrorDescription}";
                     }
                 }
                 else
                 {
-                    lmv.StatusCode = ResourceStatusCodeDto.Fail;
+                    lmv.StatusCode = ResourceStatusCodeDto.ERROR;
                     lmv.LogText = $"Dead letter message ({message.DeadLetterReason ?? lmv.DeadLetterReason})\r\n{message.DeadLetterErrorDescription ?? lmv.DeadLetterErrorDescription}";
                 }
 

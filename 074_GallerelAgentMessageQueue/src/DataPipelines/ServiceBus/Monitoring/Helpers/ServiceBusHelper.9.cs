@@ -133,12 +133,12 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             // sent as its own body under a name taken from its MessageId.
             if (messages.Count > 1)
             {
-                transfer.Format = FileFormat.Zip;
+                transfer.Format = FileFormat.ZIP;
                 transfer.Name = $"{Guid.NewGuid().ToString()}.zip";
             }
             else
             {
-                transfer.Format = FileFormat.Normal;
+                transfer.Format = FileFormat.RAW;
                 transfer.Name = this.FileNameFixChars(messages.First()); //We don't have anything better
             }
 

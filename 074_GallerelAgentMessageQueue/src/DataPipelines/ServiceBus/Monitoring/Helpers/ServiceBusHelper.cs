@@ -355,7 +355,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 		else if (timeLimit.EvaluationType == EvaluationType.Percent)
 		{
 			// An Error or Misconfigured status set before this call is left unchanged.
-			if (resource.StatusCode is not (ResourceStatusCodeDto.Error or ResourceStatusCodeDto.Misconfigured))
+			if (resource.StatusCode is not (ResourceStatusCodeDto.Error or ResourceStatusCodeDto.UNAVAILABLE))
 			{
 				// Bytes are converted to megabytes before comparing with the quota share of
 				// maxSizeInMegabytes; for example, 52,428,800 bytes gives 50 MB. Once Error is
@@ -367,7 +367,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 				}
 				if (timeLimit.WarningQuota > 0)
 				{
-					if (resource.StatusCode is not (ResourceStatusCodeDto.Error or ResourceStatusCodeDto.Misconfigured))
+					if (resource.StatusCode is not (ResourceStatusCodeDto.Error or ResourceStatusCodeDto.UNAVAILABLE))
 					{
 						if ((sizeInBytes / 1024f / 1024f) > (timeLimit.WarningQuota / 100) * maxSizeInMegabytes)
 						{
@@ -516,7 +516,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 
 			logText = "Invalid Monitoring configuration";
 
-			resourceStatusCode = ResourceStatusCodeDto.Misconfigured;
+			resourceStatusCode = ResourceStatusCodeDto.UNAVAILABLE;
 		}
 
 		return resourceStatusCode;
