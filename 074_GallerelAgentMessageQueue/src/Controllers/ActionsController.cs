@@ -28,6 +28,7 @@ using Gallerel.Agent.MessageQueue.Models.ViewModels;
 using Gallerel.Agent.MessageQueue.Services.ActiveMq;
 using Gallerel.Agent.MessageQueue.Services.ServiceBus;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Agent.MessageQueue.Templates.AdditionalParameters;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Mustache;
@@ -980,7 +981,7 @@ public class ActionsController(
                 var transfer = new Transfer
                 {
                     ContentType = "application/octet-stream",
-                    Format = FileFormat.Gzip,
+                    Format = FileFormat.ZIP,
                     Name = $"{SanitizeForFileName(msmqTarget.BaseQueueName)}_{SanitizeForFileName(messageId)}.out"
                 };
 
@@ -1201,7 +1202,7 @@ public class ActionsController(
                 transfer = new Transfer
                 {
                     ContentType = "application/octet-stream",
-                    Format = FileFormat.Zip,
+                    Format = FileFormat.ZIP,
                     Name = $"{SanitizeForFileName(msmqTarget.BaseQueueName)}_{timestampStamp}.zip",
                     Content = gzipBytes,
                     Size = gzipBytes.Length
@@ -2606,7 +2607,7 @@ public class ActionsController(
                     {
                         // The queue state is checked before the background work starts, so a
                         // disabled queue is refused at once.
-                        if (queue.Value.Status == EntityStatus.Disabled)
+                        if (queue.Value.Status == Azure.Messaging.ServiceBus.Administration.EntityStatus.Disabled)
                         {
                             status.StatusOk = false;
                             status.Message = $"Failed to resubmit dead-letter messages for '{resourceName}' because the queue is disabled.";

@@ -10,12 +10,7 @@ using Gallerel.Libraries.Agent.AutoFields.Messages;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Agent.Configuration.Monitoring;
-using Gallerel.Libraries.Agent.Configuration.Statistics;
-using Gallerel.Libraries.Agent.Constants;
 using Gallerel.Libraries.Agent.Settings;
-using Gallerel.Libraries.Common.Constants;
-using Gallerel.Libraries.Common.Settings;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -200,7 +195,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     private static List<ISchema> GetMsmqSpecificQueuesSchema()
     {
         // Create tab container with two tabs
-        var thresholdsContainer = new SchemaContainersWithTestId(ContainerType.Tab, $"{TestIdPrefix}msmq-specificqueue-tabs");
+        var thresholdsContainer = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}msmq-specificqueue-tabs");
         // The specific queue uses two tabs, message queue thresholds first and journal thresholds
         // second, and the tab container is appended after the four plain fields.
         thresholdsContainer.AddSchemaInContainer("tabMsmqSpecificQueueMessageQueueThresholds", """<span><i class="far fa-fw fa-layer-group" title="Message queue thresholds"></i></span> Message Queue Thresholds""", GetMsmqSpecificQueueMessageQueueThresholdsSchema());
@@ -226,7 +221,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 $"{TestIdPrefix}msmq-specificqueue-name"),
 
             new SchemaInputAttrMsgsWithTestId("Description",
-                FieldType.MultilineText,
+                FieldType.textarea,
                 "Description",
                 "User-friendly short description for this configuration",
                 new AttributeRequired
@@ -464,7 +459,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     {
         // The tab container starts with an empty list, so the tabs appear in the order they are
         // added below: Basic, Thresholds, Authentication, Advanced.
-        var monitoringContainer = new SchemaContainers(ContainerType.Tab)
+        var monitoringContainer = new SchemaContainers(ContainerType.tab)
         {
             containers = []
         };
@@ -478,7 +473,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Passing nameof for the interval keeps the field key in step with the
         // ActiveMqConfiguration property if it is renamed. The "activemq-broker" string matches
         // the test id segment used by the other broker fields.
-        var advancedTab = GetAdvancedTab(nameof(ActiveMqConfiguration.IntervalInSeconds), "activemq-broker");
+        var advancedTab = GetAdvancedTab(nameof(ActiveMqBroker.IntervalInSeconds), "activemq-broker");
 
         monitoringContainer.AddSchemaInContainer("tabActiveMQConnection",
             """<span><i class="far fa-fw fa-gear" title="Basic settings"></i></span> Basic""",
@@ -532,12 +527,12 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Description is not.
         return
         [
-            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqConfiguration.Enabled),
+            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqBroker.Enabled),
                 "Enable ActiveMQ Monitoring",
                 "When checked, ActiveMQ broker monitoring is enabled.",
                 $"{TestIdPrefix}servicebus-queues-enabled"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.Name),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Name),
                 FieldType.Text,
                 "Configuration Name",
                 "A user-friendly name for this ActiveMQ connection. This is also the application name for monitored resources from this configuration.",
@@ -545,15 +540,15 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 new MessageRequired(),
                 $"{TestIdPrefix}activemq-broker-name"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.Description),
-                FieldType.MultilineText,
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Description),
+                FieldType.textarea,
                 "Description",
                 "A user-friendly short description for this configuration.",
                 new AttributeRequired(){Required = false},
                 new MessageRequired(),
                 $"{TestIdPrefix}activemq-broker-description"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.ConnectionString),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.ConnectionString),
                 FieldType.Text,
                 "Connection String",
                 "The connection string used to connect to the ActiveMQ broker.",
@@ -573,12 +568,12 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // form masks what is typed.
         return
         [
-            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqConfiguration.UseAuthentication),
+            new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqBroker.UseAuthentication),
                 "Use Authentication",
                 "When checked, the connection will be authenticated with the specified credentials.",
                 $"{TestIdPrefix}activemq-broker-useauth"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.User),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.User),
                 FieldType.Text,
                 "User Name",
                 "The name of the user account with proper access rights.",
@@ -586,7 +581,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 new MessageRequired(),
                 $"{TestIdPrefix}activemq-broker-user"),
 
-            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqConfiguration.Password),
+            new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Password),
                 FieldType.Password,
                 "Password",
                 "The password for the user.",

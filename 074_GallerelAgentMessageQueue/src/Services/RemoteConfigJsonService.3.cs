@@ -4,11 +4,8 @@ using Gallerel.Libraries.Agent.AutoFields.Attributes.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Messages;
 using Gallerel.Libraries.Agent.AutoFields.Messages.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
-using Gallerel.Libraries.Agent.AutoFields.Schemas.Enums;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Models.Generic.Authentication;
-using Gallerel.Models.Monitoring.Contracts;
 
 using QueueSettings = Gallerel.Agent.MessageQueue.Settings;
 
@@ -25,7 +22,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 	/// </summary>
 	private static (List<ISchema> schemaActiveMqs, SchemaRepeatWithTestId repeatActiveMqSpecificQueues, SchemaRepeatWithTestId repeatActiveMqExcludeFilters) GetActiveMqThresholdsTab()
 	{
-		var schemaRepeatActiveMqSpecificQueueContainers = new SchemaContainersWithTestId(ContainerType.Div, $"{TestIdPrefix}monitoring-accordion-activemq-specificqueue");
+		var schemaRepeatActiveMqSpecificQueueContainers = new SchemaContainersWithTestId(ContainerType.accordion, $"{TestIdPrefix}monitoring-accordion-activemq-specificqueue");
 
 		// Nested repeat, so the header binds through two indices: $parent.$index picks the
 		// ActiveMQ broker and $index the entry within its SpecificQueues. The path must stay in
@@ -35,22 +32,22 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 			GetActiveMqSpecificQueuesSchema());
 
 		var repeatActiveMqSpecificQueues = new SchemaRepeatWithTestId(
-			configName: "SpecificQueues",
+			repeatProperty: "SpecificQueues",
 			label: "Specific Queue Settings",
-			takeText: "Settings for specific queues.",
-			repeatableSchemas: [schemaRepeatActiveMqSpecificQueueContainers],
-			emptyModel: ActiveMqSpecificQueueModelTemplate,
-			testIdBaseValue: $"{TestIdPrefix}activemq-repeat-specificqueues");
+			description: "Settings for specific queues.",
+			children: [schemaRepeatActiveMqSpecificQueueContainers],
+			defaultValue: ActiveMqSpecificQueueModelTemplate,
+			testId: $"{TestIdPrefix}activemq-repeat-specificqueues");
 
 		// A new filter starts enabled with an empty Filter. Because Filter is required, the row
 		// cannot be saved until a pattern is entered.
 		var repeatExcludeFilters = new SchemaRepeatWithTestId(
-			configName: "ExcludeFilters",
+			repeatProperty: "ExcludeFilters",
 			label: "Queue Filters",
-			takeText: "RegEx pattern for filtering queues. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Examples: '^SYSTEM\\.' excludes items starting with SYSTEM. '^(?!PROD)' includes only items starting with PROD. Case insensitive.",
-			repeatableSchemas: GetActiveMqExcludeFilterSchema(),
-			emptyModel: new QueueSettings.ExcludeFilter { Filter = string.Empty, Enabled = true },
-			testIdBaseValue: $"{TestIdPrefix}activemq-repeat-excludefilters");
+			description: "RegEx pattern for filtering queues. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Examples: '^SYSTEM\\.' excludes items starting with SYSTEM. '^(?!PROD)' includes only items starting with PROD. Case insensitive.",
+			children: GetActiveMqExcludeFilterSchema(),
+			defaultValue: new QueueSettings.ExcludeFilter { Filter = string.Empty, Enabled = true },
+			testId: $"{TestIdPrefix}activemq-repeat-excludefilters");
 
 		// "(key*1)" turns each option key into a number. The count fields below are tied to this
 		// select through the integer value of EvaluationType.Fixed, passed as a string. Counts
@@ -90,7 +87,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 	/// </summary>
 	private static List<ISchema> GetActiveMqExcludeFilterSchema()
 	{
-		var schemaContainers = new SchemaContainers(ContainerType.Div);
+		var schemaContainers = new SchemaContainers(ContainerType.accordion);
 
 		// Same two-level path as the specific-queue header, here under ExcludeFilters. The ban
 		// icon shows only while the filter's Enabled flag is false.
@@ -111,7 +108,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 	/// </summary>
 	private List<ISchema> SettingsMonitoringServiceBusConfigurationUI()
 	{
-		var schemaRepeatServiceBusOptionContainers = new SchemaContainersWithTestId(ContainerType.Div, TestIdPrefix + "accordion-servicebuses-root");
+		var schemaRepeatServiceBusOptionContainers = new SchemaContainersWithTestId(ContainerType.accordion, TestIdPrefix + "accordion-servicebuses-root");
 
 		// Single-level repeat, so only $index is used. It must match the
 		// "Settings.Monitoring.ServiceBuses" configName given to the repeat below.
@@ -125,11 +122,11 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 		// 5/9, while the count check is None. ConfigurationId starts as Guid.Empty.
 		ISchema repeatableServiceBuses =
 			new SchemaRepeatWithTestId(
-				configName: "Settings.Monitoring.ServiceBuses",
+				repeatProperty: "Settings.Monitoring.ServiceBuses",
 				label: "Azure Service Bus configurations",
-				takeText: "List of Resource Groups to include in monitoring",
-				repeatableSchemas: [schemaRepeatServiceBusOptionContainers],
-				emptyModel: new QueueSettings.ServiceBusOption
+				description: "List of Resource Groups to include in monitoring",
+				children: [schemaRepeatServiceBusOptionContainers],
+				defaultValue: new QueueSettings.ServiceBusOption
 				{
 					ConfigurationId = Guid.Empty,
 					WarningLimit = 100,
@@ -155,14 +152,14 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 					EnabledTopicMonitoring = true,
 					EvaluationType = QueueSettings.EvaluationType.Fixed
 				},
-				testIdBaseValue: TestIdPrefix + "servicebus-repeat-ServiceBusOption");
+				testId: TestIdPrefix + "servicebus-repeat-ServiceBusOption");
 
 		return [repeatableServiceBuses];
 	}
 
 	private ISchema RepeatServiceBusesSchema()
 	{
-		var schemaQueueTabContainer = new SchemaContainersWithTestId(ContainerType.Container, TestIdPrefix + "servicebusconfigtabs-inner");
+		var schemaQueueTabContainer = new SchemaContainersWithTestId(ContainerType.accordion, TestIdPrefix + "servicebusconfigtabs-inner");
 
 		schemaQueueTabContainer.AddSchemaInContainer("tabBasic", "<i class=\"far fa-gear\"></i> Basic", GetSbBasicTab());
 		schemaQueueTabContainer.AddSchemaInContainer("tabServiceBusQueues", "<i class=\"far fa-sliders\"></i> Queue Thresholds", GetQueueThresholdsTab());

@@ -38,12 +38,12 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // spans and delivery counts of 5 for warning and 8 for error, with delivery-count
         // evaluation set to None.
         accordion_servicebuses_specifictopics.AddSchemaInContainer(
-            containerId: "accordion-servicebus-specifictopics",
-            heading: "<span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Specific Topic\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].ServiceBusName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].TopicName}}",
+            "accordion-servicebus-specifictopics",
+            "<span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Specific Topic\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].ServiceBusName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].SpecificTopics[$index].TopicName}}",
             [
                 new SchemaInputAttrMsgsWithTestId(
                     "ServiceBusName",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Service Bus Namespace",
                     "Provide the name of the Service Bus Namespace",
                     new AttributeRequired() { Required = true },
@@ -51,7 +51,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-specifictopics-servicebusname"),
                 new SchemaInputAttrMsgsWithTestId(
                     "TopicName",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Topic Name",
                     "Provide the exact name of the {messagingSystemType}. Update this configuration if the {messagingSystemType} name changes",
                     new AttributeRequired() { Required = true },
@@ -106,7 +106,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-specifictopics-errorquota"),
                 new SchemaInputAttrMsgsWithTestId(
                     "WarningTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Warning TimeSpan",
                     "The age of the first message on the Topic to trigger a Warning alert",
                     new AttributeRequired() { Required = true },
@@ -114,17 +114,17 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-specifictopics-warningage"),
                 new SchemaInputAttrMsgsWithTestId(
                     "ErrorTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Error TimeSpan",
                     "The age of the first message on the Topic to trigger an Error alert",
                     new AttributeRequired() { Required = true },
                     new MessageRequired() { Required = "Error TimeSpan is mandatory." },
                     TestIdPrefix + "servicebuses-specifictopics-errorage"),
                 new SchemaRepeatWithTestId(
-                    key: "SpecificTopicSubscriptions",
-                    title: "Specific Subscription Settings",
+                    repeatProperty: "SpecificTopicSubscriptions",
+                    label: "Specific Subscription Settings",
                     description: "List of Subscriptions with specific settings",
-                    schema: RepeatSpecificSubscriptionInTopicSBSettingsSchema(),
+                    children: RepeatSpecificSubscriptionInTopicSBSettingsSchema(),
                     defaultValue: new SpecificTopicSubscription()
                     {
                         SubscriptionName = string.Empty,
@@ -152,8 +152,8 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // listed but are marked. The '!' prefix rule described in the field help is the convention
         // users are told to follow for include versus exclude.
         accordion_servicebuses_topicexcludefilter.AddSchemaInContainer(
-            containerId: "accordion-servicebuses-topicexcludefilter",
-            heading: "<span ng-show=\"!$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> <span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Exclude Topic Filter\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Filter}}",
+            "accordion-servicebuses-topicexcludefilter",
+            "<span ng-show=\"!$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> <span><i class=\"far fa-fw fa-list\" title=\"ServiceBus Exclude Topic Filter\"></i></span> {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$index].TopicExcludeFilter[$index].Filter}}",
             [
                 new SchemaCheckboxOverrideWithTestId(
                     "Enabled",
@@ -162,7 +162,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebus-topicexcludefilter-enabled"),
                 new SchemaInputAttrMsgsWithTestId(
                     "Filter",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Filter Expression",
                     "RegEx pattern for filtering. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Case insensitive.",
                     new AttributeRequired() { Required = true },
@@ -190,10 +190,10 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             new SchemaCheckboxOverrideWithTestId("EnabledTopicMonitoring", "Enable Topic Monitoring", "Enable monitoring for Service Bus Topics", TestIdPrefix + "servicebuses-enabledtopicmonitoring"),
             defaultthresholds_tabs,
             new SchemaRepeatWithTestId(
-                key: "SpecificTopics",
-                title: "Specific Topics Settings",
+                repeatProperty: "SpecificTopics",
+                label: "Specific Topics Settings",
                 description: "List of specific topic configurations. These topics do not use global settings",
-                schema: [accordion_servicebuses_specifictopics],
+                children: [accordion_servicebuses_specifictopics],
                 defaultValue: new SpecificTopic()
                 {
                     TopicName = string.Empty,
@@ -203,10 +203,10 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 },
                 testId: TestIdPrefix + "servicebuses-specifictopics"),
             new SchemaRepeatWithTestId(
-                key: "TopicExcludeFilter",
-                title: "Topic Filters",
+                repeatProperty: "TopicExcludeFilter",
+                label: "Topic Filters",
                 description: "RegEx pattern for filtering topics. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Examples: '^SYSTEM\\.' excludes items starting with SYSTEM. '^(?!PROD)' includes only items starting with PROD. Case insensitive.",
-                schema: [accordion_servicebuses_topicexcludefilter],
+                children: [accordion_servicebuses_topicexcludefilter],
                 defaultValue: new ExcludeFilter()
                 {
                     Enabled = true,
@@ -307,7 +307,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-errorquota"),
                 new SchemaInputAttrMsgsWithTestId(
                     "TopicSubscriptionDefault.WarningTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Subscription Warning TimeSpan (default)",
                     "The longest allowed timespan for the first message of the Topic (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired() { Required = true },
@@ -315,7 +315,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     TestIdPrefix + "servicebuses-warningtimespan"),
                 new SchemaInputAttrMsgsWithTestId(
                     "TopicSubscriptionDefault.ErrorTimeSpan",
-                    FieldType.InputText,
+                    FieldType.text,
                     "Error TimeSpan (default)",
                     "The longest allowed timespan for the first message of the Topic (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired() { Required = true },
@@ -376,9 +376,9 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         var heading = "Subscription: {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].ServiceBusName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].TopicName}} | {{$AutoField.this.Settings.Monitoring.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].SpecificTopicSubscriptions[$index].SubscriptionName}}";
 
         accordion_servicebuses_specificsubscriptions.AddSchemaInContainer(
-            containerId: "accordion-servicebuses-specificsubscriptions",
-            heading: heading,
-            schemas: schemas);
+            "accordion-servicebuses-specificsubscriptions",
+            heading,
+            schemas);
 
         // The repeat expects a schema list, so the single accordion is wrapped in one.
         return [accordion_servicebuses_specificsubscriptions];

@@ -25,7 +25,9 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 	private readonly CategoryTypeService _categoryTypes;
 	private readonly AnypointMqQueueEvaluationHelper _evaluationHelper;
 
-	public List<Resource> Resources { get; } = [];
+	public ResourceCollection Resources { get; } = [];
+
+	public bool InitialProsessingComplete { get; private set; }
 
 	/// <summary>
 	/// Initializes the processor with the services needed for category lookup and evaluation.
@@ -39,13 +41,27 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 	/// <summary>
 	/// Gets the source type handled by this processor.
 	/// </summary>
-	public SourceType HandledType => SourceType.MonitoringAnypointMq;
+	public SourceType HandledType => SourceType.MonitoringAnypointMqQueue;
 
 	/// <summary>
 	/// Converts a monitoring message to zero or more agent resources depending on its payload.
 	/// </summary>
 	public Task ProcessAsync(MonitorUnionType message, CancellationToken token)
 	{
+		// The collector's end-of-first-cycle marker and its deletions of queues no longer listed.
+		var queue = message.MonitoringAnypointMqQueueType;
+		if (queue?.InitialCollectionComplete == true)
+		{
+			InitialProsessingComplete = true;
+			return Task.CompletedTask;
+		}
+
+		if (queue?.Delete == true)
+		{
+			Resources.RemoveAll(r => r.Application == queue.BrokerName && r.Name == queue.QueueName);
+			return Task.CompletedTask;
+		}
+
 		try
 		{
 			// Only a queue payload flagged IsMissing counts; a null queue payload falls through to
@@ -83,7 +99,7 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 		// A null IsAvailable counts as unavailable, not as OK.
 		var statusCode = data.IsAvailable == true
 			? ResourceStatusCodeDto.OK
-			: ResourceStatusCodeDto.NotAvailable;
+			: ResourceStatusCodeDto.UNAVAILABLE;
 
 		var resource = new Resource
 		{
@@ -137,7 +153,7 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 			CategoryId = _categoryTypes.AnypointMqQueue.CategoryId,
 			Application = data.BrokerName,
 			ApplicationDescription = data.BrokerName,
-			StatusCode = ResourceStatusCodeDto.NotAvailable,
+			StatusCode = ResourceStatusCodeDto.UNAVAILABLE,
 			LogText = SpecificQueueMissingLogText,
 			ErrorCode = 0,
 			DeleteAfter = ResourceLifetimeHelper.ComputeDeleteAfter(message.TimeItTookToCreate, message.ResourceUpdateInterval)
@@ -167,7 +183,7 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 		// missing ones joined as empty text.
 		if (!data.ErrorLimit.HasValue || !data.WarningLimit.HasValue || !data.ErrorTimeSpan.HasValue || !data.WarningTimeSpan.HasValue)
 		{
-			resource.StatusCode = ResourceStatusCodeDto.NotAvailable;
+			resource.StatusCode = ResourceStatusCodeDto.UNAVAILABLE;
 			resource.LogText = $"Error missing limits: {string.Join(" / ", [nameof(data.ErrorLimit), nameof(data.WarningLimit), nameof(data.ErrorTimeSpan), nameof(data.WarningTimeSpan)])} values: {string.Join(" / ", [data.ErrorLimit, data.WarningLimit, data.ErrorTimeSpan, data.WarningTimeSpan])}";
 		}
 

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Gallerel.Agent.MessageQueue.Constants;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Helpers;
@@ -386,7 +385,7 @@ public class ServiceBusMonitorDataCollector : IDataCollector<MonitorUnionType, A
             var topicUnion = GetTopicUnionType(sbOption, ns, appName, topic, topicsProp, specificTopic);
 
             // Mark subscriptions as not existing atm
-            var subscriptions = await _serviceBusHelper.GetTopicSubscriptionsModelAsync(sbOption, ns.Name, topic.Name, showDisabled: false);
+            var subscriptions = await _serviceBusHelper.GetTopicSubscriptionsModelAsync(sbOption, ns.Name, topic.Name, includeRules: false);
 
             // Reset per topic after the fetch, so flags from another topic cannot leak in. If the
             // fetch throws, the exception reaches the namespace catch, and this topic and the rest

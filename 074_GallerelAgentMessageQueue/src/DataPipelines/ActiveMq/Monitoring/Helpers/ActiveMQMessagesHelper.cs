@@ -13,10 +13,12 @@ using Apache.NMS.ActiveMQ;
 using Apache.NMS.ActiveMQ.Commands;
 using Apache.NMS.Util;
 using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Models;
+using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Libraries.Agent.Dtos.Diagnostics;
+using ISession = Apache.NMS.ISession;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Helpers;
 
@@ -448,7 +450,7 @@ public class ActiveMQMessagesHelper(ICacheService cacheService, MessageQueueHelp
         var result = new Transfer
         {
             ContentType = "application/octet-stream",
-            Format = FileFormat.Zip,
+            Format = FileFormat.ZIP,
             Name = Guid.NewGuid() + ".zip"
         };
 
@@ -488,7 +490,7 @@ public class ActiveMQMessagesHelper(ICacheService cacheService, MessageQueueHelp
         var result = new Transfer
         {
             ContentType = "application/octet-stream",
-            Format = FileFormat.Zip
+            Format = FileFormat.ZIP
         };
 
         var name = files.First().Key;

@@ -5,7 +5,6 @@ using Apache.NMS.Util;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Settings;
-using Gallerel.Libraries.Agent.Models.ApplicationSettings.ApplicationSettings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +41,7 @@ public class ActiveMqConnectionService(
         using IConnection connection = factory.CreateConnection();
         // The connection must be started before the consumer can receive messages.
         connection.Start();
-        using ISession session = connection.CreateSession();
+        using Apache.NMS.ISession session = connection.CreateSession();
 
         // Listen to advisory topic for queues
         IDestination advisoryTopic = session.GetTopic("ActiveMQ.Advisory.Queue");

@@ -8,14 +8,12 @@ using Azure.Messaging.ServiceBus.Administration;
 
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Exceptions;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
-using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models.Configuration;
 using Gallerel.Agent.MessageQueue.Settings;
 
 using Gallerel.Libraries.Agent;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Interface.Agent.Monitoring;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
 
@@ -426,9 +424,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 
             var messages = this.ReadServiceBusReceivedMessages(
                 serviceBusReceiver,
-                settings: null,
-                peek: false,
-                messageSampleSize: sampleSize);
+                batchAmount: sampleSize);
 
             // Counts only the messages this read returned, and only those enqueued strictly after
             // ignoreUtc. A message enqueued exactly at ignoreUtc is not counted. For example, if

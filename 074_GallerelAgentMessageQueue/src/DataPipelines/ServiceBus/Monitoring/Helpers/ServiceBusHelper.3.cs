@@ -1,12 +1,12 @@
 using Azure.Messaging.ServiceBus.Administration;
 using Microsoft.Extensions.Logging;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Agent.MessageQueue.ViewModels.ServicsBus;
 using Gallerel.Libraries.Azure.Managers;
-using Gallerel.Libraries.Azure.Models.ServiceBus.SharedAccessSignatures;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Models.Generic;
 using System;

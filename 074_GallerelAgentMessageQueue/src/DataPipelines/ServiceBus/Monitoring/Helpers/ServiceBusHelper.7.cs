@@ -7,6 +7,7 @@ using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.ViewModels;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Common.Generic;
 
@@ -270,13 +271,13 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     }
                     else
                     {
-                        lmv.StatusCode = ResourceStatusCodeDto.Fail;
+                        lmv.StatusCode = ResourceStatusCodeDto.ERROR;
                         lmv.LogText = $"Dead letter message ({message.DeadLetterReason ?? lmv.DeadLetterReason})\r\n{message.DeadLetterErrorDescription ?? lmv.DeadLetterErrorDescription}";
                     }
                 }
                 else
                 {
-                    lmv.StatusCode = ResourceStatusCodeDto.Fail;
+                    lmv.StatusCode = ResourceStatusCodeDto.ERROR;
                     lmv.LogText = $"Dead letter message ({message.DeadLetterReason ?? lmv.DeadLetterReason})\r\n{message.DeadLetterErrorDescription ?? lmv.DeadLetterErrorDescription}";
                 }
 

@@ -13,7 +13,9 @@ using Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Models;
 using Gallerel.Agent.MessageQueue.Helpers;
 using Gallerel.Agent.MessageQueue.Models;
 using Gallerel.Agent.MessageQueue.Settings;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Libraries.Common.Generic;
+using ServiceBusMessage = Azure.Messaging.ServiceBus.ServiceBusMessage;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helpers;
 using Microsoft.Extensions.Logging;
@@ -212,7 +214,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
     {
         // An unknown encoding name does not throw here; ResolveEncoding decides which encoding is
         // used instead.
-        var effectiveEncoding = EncodingHelper.ResolveEncoding(encoding, throwIfNotFound: false);
+        var effectiveEncoding = EncodingHelper.ResolveEncoding(encoding, throwOnError: false);
         byte[] bytes = effectiveEncoding.GetBytes(messageBody);
         BinaryData binaryData = BinaryData.FromBytes(bytes);
 
