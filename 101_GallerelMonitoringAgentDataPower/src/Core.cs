@@ -4,29 +4,26 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using VALRITO.Libraries.Agents;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Time;
-using VALRITO.Libraries.Models.Generic.Diagnostics;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using Gallerel.MonitoringAgent.DataPower.Builders;
+using Gallerel.Libraries.Agents;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Time;
+using Gallerel.Libraries.Models.Generic.Diagnostics;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
 using Gallerel.MonitoringAgent.DataPower.Connectors;
 using Gallerel.MonitoringAgent.DataPower.DAL.Data;
 using Gallerel.MonitoringAgent.DataPower.Helpers;
-using Gallerel.MonitoringAgent.DataPower.Interfaces;
 using Gallerel.MonitoringAgent.DataPower.Models;
 using Gallerel.MonitoringAgent.DataPower.Models.Data;
 using Gallerel.MonitoringAgent.DataPower.Models.Settings;
-using Gallerel.MonitoringAgent.DataPower.Models.SoapModels;
-using Gallerel.MonitoringAgent.DataPower.Models.Types;
 using Gallerel.MonitoringAgent.DataPower.WorkerItems;
-using Gallerel.MonitoringAgent.DataPower.Service;
 
 namespace Gallerel.MonitoringAgent.DataPower
 {
     public class Core : MonitorAgentWorkItemControllerServiceCore
     {
+        private static readonly log4net.ILog _log = log4net.LogManager.GetLogger("Core");
+
         /// <summary>
         /// Used to monitor SNMP traps
         /// </summary>
@@ -65,7 +62,7 @@ namespace Gallerel.MonitoringAgent.DataPower
             /*
              * Read Monitor Agent settingsmodel.json to get list of DataPowers to check
              */
-            var settingsModel = ReadFromSettingsFileJson<SettingsModel>();
+            var settingsModel = ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
             // Two appliances configured with the same trap port would compete for one listener, so
             // the count of distinct ports must equal the count of appliances; an empty list passes
             // with zero on both sides.

@@ -1,18 +1,16 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Common.Assemblies;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Contracts.DataContracts;
-using VALRITO.Libraries.Contracts.ServiceContracts;
-using VALRITO.Libraries.Models.Generic.Actions;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json.Errors;
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.Mustache.Actions;
-using VALRITO.Libraries.Models.Generic.Mustache.Fields;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Common.Assemblies;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.DataPower.DAL.Data;
 using Gallerel.MonitoringAgent.DataPower.Helpers;
 using Gallerel.MonitoringAgent.DataPower.Models;
@@ -23,8 +21,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Action = VALRITO.Libraries.Models.Generic.Mustache.Actions.Action;
-using VALRITOBasicHelper = VALRITO.Libraries.Service.Helpers.BasicHelper;
+using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
 using Gallerel.MonitoringAgent.DataPower.Contracts;
 using Formatting = Newtonsoft.Json.Formatting;
 
@@ -75,28 +72,28 @@ namespace Gallerel.MonitoringAgent.DataPower
             var queueNameField = new Field()
             {
                 Name = "resourceName",
-                FieldType = FieldType.Text,
+                FieldType = FieldType.String,
                 Description = "Name of the resource",
             };
             var queueCategoryField = new Field()
             {
                 Name = "categoryName",
-                FieldType = FieldType.Text,
+                FieldType = FieldType.String,
                 Description = "Name of the category",
             };
             var applicationNameField = new Field()
             {
                 Name = "applicationName",
-                FieldType = FieldType.Text,
+                FieldType = FieldType.String,
                 Description = "Name of the application",
             };
             var pageField = new Field()
             {
                 Name = "page",
-                FieldType = FieldType.Numeric,
+                FieldType = FieldType.Int,
                 Description = "Page to show",
             };
-            if (filter.Compare("Notification Rule", true))
+            if (Strings.Compare(filter, "Notification Rule", true))
                 actions.Add(new Action()
                 {
                     ActionId = Guid.Parse("38DF2086-EA4C-4F6B-975C-68256900D6EE"),
@@ -133,7 +130,7 @@ namespace Gallerel.MonitoringAgent.DataPower
                     Items = new List<Item>()
                 };
 
-                if (categoryName.Compare("Notification Rule", true))
+                if (Strings.Compare(categoryName, "Notification Rule", true))
                 {
                     var settings = LoadSettings(ReadFromSettingsFile());
                     RuleHelper ruleHelper = new RuleHelper(ref _settings);
@@ -250,7 +247,7 @@ namespace Gallerel.MonitoringAgent.DataPower
                         var description = $"Serial: {dbDataPower.Serial}" +
                                           $"\r\nVersion: {dbDataPower.Version}" +
                                           $"\r\nBuild: {dbDataPower.Build}" +
-                                          $"\r\nBuildDate: {dbDataPower.BuildDate?.ToFormatedDateTime(_settings.CultureInfo)}";
+                                          $"\r\nBuildDate: {dbDataPower.BuildDate?.ToFormattedDateTime(_settings.CultureInfo)}";
                         Resource targetDataPower = new Resource()
                         {
                             Name = datapowerSnmpLogger.Name,
@@ -271,7 +268,7 @@ namespace Gallerel.MonitoringAgent.DataPower
                         {
                             connectionError = true;
                             targetDataPower.StatusCode = ResourceStatusCode.Error;
-                            targetDataPower.LogText = $"No SNMP connection to DataPower in 10 minutes, last connected {dbDataPower.LastConnected.ToLocalTime().ToFormatedDateTime(_settings.CultureInfo)}";
+                            targetDataPower.LogText = $"No SNMP connection to DataPower in 10 minutes, last connected {dbDataPower.LastConnected.ToLocalTime().ToFormattedDateTime(_settings.CultureInfo)}";
                         }
 
                         Application application = new Application()

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Contracts.ServiceContracts;
 
 using Newtonsoft.Json;
 
@@ -11,7 +11,7 @@ using System.ServiceProcess;
 
 namespace Gallerel.MonitoringAgent.DataPowerHost
 {
-    public partial class DataPowerHost : VALRITO.Libraries.Agents.Core.MonitorAgentHostServiceBase
+    public partial class DataPowerHost : Gallerel.Libraries.Agents.Core.MonitorAgentHostServiceBase
     {
         Gallerel.MonitoringAgent.DataPower.Core _core;
         
@@ -33,7 +33,7 @@ namespace Gallerel.MonitoringAgent.DataPowerHost
 
                 VerifyIfSettingsFileExists("SettingsFile");
 
-                var settingsModel = VALRITO.Libraries.Service.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
+                var settingsModel = Gallerel.Libraries.Service.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
 
                 var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(settingsModel);
 
@@ -43,10 +43,10 @@ namespace Gallerel.MonitoringAgent.DataPowerHost
                 var jsonStringRefreshed = Newtonsoft.Json.JsonConvert.SerializeObject(settingsModel);
 
                 // If new version then save settings.
-                if (!VALRITO.Libraries.Common.Generic.Strings.Compare(jsonString, jsonStringRefreshed))
+                if (!Gallerel.Libraries.Common.Generic.Strings.Compare(jsonString, jsonStringRefreshed))
                 {
                     // Write to file...
-                    VALRITO.Libraries.Service.ServiceApiBase.WriteToSettingsFileJson(settingsModel);
+                    Gallerel.Libraries.Service.ServiceApiBase.WriteToSettingsFileJson(settingsModel);
                 }
 
                 // Load Settings and Core!
@@ -70,6 +70,17 @@ namespace Gallerel.MonitoringAgent.DataPowerHost
                 LogError($"Failed to start the service due to a error", ex);
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// Reads the whole model, changes only Environment and writes the whole model back; the
+        /// host reads it on its next start.
+        /// </summary>
+        public static void SetEnvironment(string environment)
+        {
+            var settingsModel = ServiceApi.ReadFromSettingsFileJson<SettingsModel>();
+            settingsModel.Environment = environment;
+            ServiceApi.WriteToSettingsFileJson(settingsModel);
         }
 
         protected override void OnStart(string[] args)

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Common.Gallerel;
+using Gallerel.Libraries.Common.Gallerel;
 
 using Gallerel.MonitoringAgent.DataPower;
 

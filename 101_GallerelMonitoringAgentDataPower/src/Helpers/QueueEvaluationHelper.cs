@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Gallerel.MonitoringAgent.DataPower.Models.Settings;
 
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Contracts.DataContracts;
 
 namespace Gallerel.MonitoringAgent.DataPower.Helpers
 {
@@ -48,12 +48,12 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 
                 if (timestamp < now.Subtract(timeLimit.ErrorTimeSpan))
                 {
-                    logText = String.Format(timeText, "Error", TimeSpans.ToReadableString(timeLimit.ErrorTimeSpan, numberOfDigits: 0, displayFormat: TimeSpans.DisplayFormat.Short));
+                    logText = String.Format(timeText, "Error", TimeSpans.ToReadableString(timeLimit.ErrorTimeSpan, fractionsDecimals: 0, displayFormat: TimeSpans.DisplayFormat.Short));
                     resourceCode = ResourceStatusCode.ERROR;
                 }
                 else if ((resourceCode < ResourceStatusCode.ERROR) && (timestamp < now.Subtract(timeLimit.WarningTimeSpan)))
                 {
-                    logText = String.Format(timeText, "Warning", TimeSpans.ToReadableString(timeLimit.WarningTimeSpan, numberOfDigits: 0, displayFormat: TimeSpans.DisplayFormat.Short));
+                    logText = String.Format(timeText, "Warning", TimeSpans.ToReadableString(timeLimit.WarningTimeSpan, fractionsDecimals: 0, displayFormat: TimeSpans.DisplayFormat.Short));
                     resourceCode = ResourceStatusCode.WARNING;
                 }
             }

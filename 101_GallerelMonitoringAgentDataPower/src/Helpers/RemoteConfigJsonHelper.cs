@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.AutoFields.Attributes;
-using VALRITO.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
-using VALRITO.Libraries.Models.Generic.AutoFields.Messages;
-using VALRITO.Libraries.Models.Generic.AutoFields.Messages.Interfaces;
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas;
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 
-using VALRITO.Libraries.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Gallerel.MonitoringAgent.DataPower.Models;
 using Gallerel.MonitoringAgent.DataPower.Models.Data;
 using Gallerel.MonitoringAgent.DataPower.Models.Settings;
@@ -30,18 +30,18 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 				values = new MQStaticValues(),
 			};
 
-			var containers = new SchemaContainers(ContainerType.Tabs);
+			var containers = new SchemaContainers(ContainerType.tab);
 
 			containers.AddSchemaInContainer("tabDataPowerSnmp","Data Power SNMP",GetDataPowerSnmps());
 			
 
             var schemaList = new List<ISchema>
 			{
-				new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The Environment (Test/Prod/QA)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Environment is required" }),
+				new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The Environment (Test/Prod/QA)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Environment is required" }),
 				new SchemaCheckbox("Debug", "Debug",
 					"When enabled, the agent will write detailed debug information to the local log file. This option is disabled by default"),
 				new SchemaSelect("CultureInfo", "Culture Information", "Gets or sets the culture information that defines the culturally appropriate format of displaying dates and times", "(key) as value for (key,value) in $AutoField.values.CultureInfoList"),
-				new SchemaInputAttrMsgs("DaysToKeepNotifications", FieldType.Number, "Days To Keep Notifications", "The number of days before cleanup data used for Notification Rules", new AttributeRequiredMaxMin { Required = true, Max = 10000, Min = 1 }, new MessageRequired { Required = "Number of days is required" }),
+				new SchemaInputAttrMsgs("DaysToKeepNotifications", FieldType.number, "Days To Keep Notifications", "The number of days before cleanup data used for Notification Rules", new AttributeRequiredMaxMin { Required = true, Max = 10000, Min = 1 }, new MessageRequired { Required = "Number of days is required" }),
 					new SchemaCheckbox("SkipObjectStatus", "SkipObjectStatus", "SkipObjectStatus ONLY For debug")
 			};
 
@@ -127,7 +127,7 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
         {
             var schemaList = new List<ISchema>();
 
-            var containersRules = new SchemaContainers(ContainerType.Tabs);
+            var containersRules = new SchemaContainers(ContainerType.tab);
             containersRules.AddSchemaInContainer("tabConnection", "Connection", GetConnection());
             containersRules.AddSchemaInContainer("tabDisk", "Disk", FreeDiskSettings());
             containersRules.AddSchemaInContainer("tabCPU", "CPU", CpuUsageSettings());
@@ -139,7 +139,7 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 
             // The heading is evaluated per repeated item. $index is the position of the appliance
             // entry, so with the default entry it reads "Data Power: default".
-            ISchema containersAccordionRules = new SchemaContainers(ContainerType.Accordion);
+            ISchema containersAccordionRules = new SchemaContainers(ContainerType.accordion);
             ((SchemaContainers)containersAccordionRules).AddSchemaInContainer("accordionSnmpTrap", "Data Power: {{$AutoField.this.DataPowerSnmps[$index].Name}}", schemaList);
 
             var schemaListAccordion = new List<ISchema>
@@ -180,14 +180,14 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 			{
 				new SchemaInputAttrMsgs(
                         "HealthCheck.SystemUsageLimit.WarningLimit",
-						FieldType.Number,
+						FieldType.number,
 						"Load Warning Threshold %",
 						"When the load been over this threshold a Warning will be raised",
 						new AttributeRequiredMaxMin {Max = 100, Min = 0 },
 						new MessageRequired {Required = "Load Warning Threshold is required"}),
 					new SchemaInputAttrMsgs(
                         "HealthCheck.SystemUsageLimit.ErrorLimit",
-						FieldType.Number,
+						FieldType.number,
 						"Load Error Threshold %",
 						"When the load been over this threshold a Error will be raised",
 						new AttributeRequiredMaxMin {Max = 100, Min = 0 },
@@ -207,28 +207,28 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 			{
 				new SchemaInputAttrMsgs(
 						"Name",
-						FieldType.Text,
+						FieldType.text,
 						"Display name",
 						"Display name of the Data Power",
 						new AttributeRequired {Required = true},
 						new MessageRequired {Required = "SNMP Trap name is required"}),
 					new SchemaInputAttrMsgs(
 						"TrapPort",
-						FieldType.Number,
+						FieldType.number,
 						"SNMP Trap Port",
 						"Local port for the monitor agent to receive traps on, port default (162)",
 						new AttributeRequired {Required = true},
 						new MessageRequired {Required = "Trap Port is required"}),
 					new SchemaInputAttrMsgs(
 						"Server",
-						FieldType.Text,
+						FieldType.text,
 						"Server",
 						"Address to the Data Power",
 						new AttributeRequired {Required = true},
 						new MessageRequired {Required = "Address is required"}),
 					new SchemaInputAttrMsgs(
 						"Port",
-						FieldType.Number,
+						FieldType.number,
 						"Port",
 						"Port default (161)",
 						new AttributeRequired {Required = true},
@@ -236,21 +236,21 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 					new SchemaSelect("SnmpVersion", "SNMP Version", "The version of used to connect to data power", "(key*1) as value for (key,value) in $AutoField.values.SnmpVersionCode"),
 					new SchemaInputAttrMsgs(
 						"ReadCommunity",
-						FieldType.Text,
+						FieldType.text,
 						"Read Community",
 						"",
 						new AttributeShowOnSelect("SnmpVersion", "0", "1","2"),
 						new MessageRequired {Required = "Read Community is required"}),
 					new SchemaInputAttrMsgs(
 						"WriteCommunity",
-						FieldType.Text,
+						FieldType.text,
 						"Write Community",
 						"",
 						new AttributeShowOnSelect("SnmpVersion", "0", "1", "2"),
 						new MessageRequired {Required = "Write Community is required"}),
 					new SchemaInputAttrMsgs(
 						"SecurityName",
-						FieldType.Text,
+						FieldType.text,
 						"Security Name",
 						"",
 						new AttributeShowOnSelect("SnmpVersion", "3"),
@@ -267,7 +267,7 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 					},
 					new SchemaInputAttrMsgs(
 						"AuthenticationPassword",
-						FieldType.Password,
+						FieldType.password,
 						"Authentication Password",
 						"",
 						new AttributeShowOnSelectBoth("SnmpVersion", "3", "SecurityLevel", "1", "2"),
@@ -279,21 +279,21 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 					},
 					new SchemaInputAttrMsgs(
 						"PrivacyPassword",
-						FieldType.Password,
+						FieldType.password,
 						"Privacy Password",
 						"",
 						new AttributeShowOnSelectBoth("SnmpVersion", "3", "SecurityLevel", "2"),
 						new MessageRequired {Required = "Privacy Password is required"}),
 					new SchemaInputAttrMsgs(
 						"ContextName",
-						FieldType.Text,
+						FieldType.text,
 						"Context Name",
 						"",
 						new AttributeShowOnSelect("SnmpVersion", "3"),
 						new MessageRequired {Required = "Context Name is required"}),
 					new SchemaInputAttrMsgs(
 						"ContextEngineID",
-						FieldType.Text,
+						FieldType.text,
 						"Context Engine ID",
 						"",
 						new AttributeShowOnSelect("SnmpVersion", "3"),
@@ -347,13 +347,13 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 
 		private static List<ISchema> RepeatServiceRulesSchema()
 		{
-		    var containers = new SchemaContainers(ContainerType.Accordion);
+		    var containers = new SchemaContainers(ContainerType.accordion);
 			{
 			    var mainInfo= new List<ISchema>
 			    {
 			        new SchemaInputAttrMsgs(
 			            "Name",
-			            FieldType.Text,
+			            FieldType.text,
 			            "Display Name",
 			            "Name of the Rule",
 			            new AttributeRequired {Required = true},
@@ -362,9 +362,9 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 			        new SchemaSelect("AdminState", "Admin State", "The administrative stat to match", "(key*1) as value for (key,value) in $AutoField.values.AdminState"),
 			        new SchemaSelect("ConfigState", "Config State", "The config stat to match", "(key*1) as value for (key,value) in $AutoField.values.ConfigState"),
 			        new SchemaSelect("ConfigStateOperator", "Config State Operator", "The operator used to evaluate configuration state to match", "(key*1) as value for (key,value) in $AutoField.values.Operator"),
-			        new SchemaInput("EventCode", FieldType.Text, "Event Code", "Event Code to match"),
+			        new SchemaInput("EventCode", FieldType.text, "Event Code", "Event Code to match"),
 			        new SchemaSelect("EventCodeOperator", "Event Code Operator", "The operator used to evaluate event code to match", "(key*1) as value for (key,value) in $AutoField.values.Operator"),
-					new SchemaInput("Domain", FieldType.Text, "Domain", "Domain to match"),
+					new SchemaInput("Domain", FieldType.text, "Domain", "Domain to match"),
 					new SchemaSelect("DomainOperator", "Domain Operator", "The operator used to evaluate domain to match", "(key*1) as value for (key,value) in $AutoField.values.Operator"),
                 };
 
@@ -411,13 +411,13 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 
 		private static List<ISchema> RepeatNotificationRulesSchema()
 		{
-			var containers = new SchemaContainers(ContainerType.Accordion);
+			var containers = new SchemaContainers(ContainerType.accordion);
 			{
 				var mainInfo = new List<ISchema>
 				{
 					new SchemaInputAttrMsgs(
 						"DisplayName",
-						FieldType.Text,
+						FieldType.text,
 						"Display Name",
 						"Name of the Rule",
 						new AttributeRequired {Required = true},
@@ -445,41 +445,41 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
             var listRule = new List<ISchema>
             {
 				new SchemaSelect("Severity", "Minimum severity", "The minimum severity to include", "(key*1) as value for (key,value) in $AutoField.values.Severity"),
-				new SchemaInput("Domain", FieldType.Text, "Domain", "Domain to match"),
+				new SchemaInput("Domain", FieldType.text, "Domain", "Domain to match"),
 				new SchemaSelect("DomainOperator", "Domain Operator", "The operator used to evaluate domain to match", "(key*1) as value for (key,value) in $AutoField.values.Operator"),
-				new SchemaInput("EventCode", FieldType.Text, "Event Code", "Event Code to match"),
+				new SchemaInput("EventCode", FieldType.text, "Event Code", "Event Code to match"),
 				new SchemaSelect("EventCodeOperator", "Event Code Operator", "The operator used to evaluate event code to match", "(key*1) as value for (key,value) in $AutoField.values.Operator"),
-				new SchemaInput("Text", FieldType.Text, "Text", "Like filter on text to match. Use '%expired%' to match any text that contains expired"),
+				new SchemaInput("Text", FieldType.text, "Text", "Like filter on text to match. Use '%expired%' to match any text that contains expired"),
 				new SchemaInputAttrMsgs(
 						"WarningTimeSpan",
-						FieldType.Text,
+						FieldType.text,
 						"Warning Time Span",
 						"The longest allowed timespan since last run (days.hours:minutes:seconds e.g 7.12:30:59)",
 						new AttributeRequired {Required = true},
 						new MessageRequired {Required = "Warning Time Span"}),
 					new SchemaInputAttrMsgs(
 						"WarningLimit",
-						FieldType.Number,
+						FieldType.number,
 						"Warning Count",
 						"The number of messages to go above on the queue to trigger Warning alert.",
 						new AttributeRequired {Required = true},
 						new MessageRequired {Required = "Warning Count is required."}),
-				new SchemaInput("WarningLogText", FieldType.Text, "Warning Log Text", "Log Text To Display on warning (optional)"),
+				new SchemaInput("WarningLogText", FieldType.text, "Warning Log Text", "Log Text To Display on warning (optional)"),
                 new SchemaInputAttrMsgs(
 						"ErrorTimeSpan",
-						FieldType.Text,
+						FieldType.text,
 						"Error Time Span",
 						"The longest allowed timespan since last run (days.hours:minutes:seconds e.g 7.12:30:59)",
 						new AttributeRequired {Required = true},
 						new MessageRequired {Required = "Error Time Span"}),
 					new SchemaInputAttrMsgs(
 						"ErrorLimit",
-						FieldType.Number,
+						FieldType.number,
 						"Error Count",
 						"The number of messages to go above on the queue to trigger Error alert.",
 						new AttributeRequired {Required = true},
 						new MessageRequired {Required = "Error Count is required."}),
-				new SchemaInput("ErrorLogText", FieldType.Text, "Error Log Text", "Log Text To Display on error (optional)"),
+				new SchemaInput("ErrorLogText", FieldType.text, "Error Log Text", "Log Text To Display on error (optional)"),
 		    };
             return listRule;
         }
@@ -506,24 +506,24 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 			list.Add(
 				new SchemaInputAttrMsgs(
 					$"{name}WarningLimit",
-					FieldType.Number,
+					FieldType.number,
 					$"{title} Warning Limit (MB)",
 					$"The minimum of free {text} in Megabyte before an Warning alert is triggered",
-					new AttributeIfOnSelect($"{name}EvaluationType", ((int)FreeEvaluationType.NominalBytes).ToString()),
+					new AttributeIfOnSelect($"{name}EvaluationType", ((int)FreeEvaluationType.Fixed).ToString()),
 					new MessageRequired {Required = "Warning Limit is required"}));
 			list.Add(
 				new SchemaInputAttrMsgs(
 					$"{name}ErrorLimit",
-					FieldType.Number,
+					FieldType.number,
 					$"{title} Error Limit (MB)",
 					$"The minimum of free {text} in Megabyte before an Error alert is triggered",
-					new AttributeIfOnSelect($"{name}EvaluationType", ((int)FreeEvaluationType.NominalBytes).ToString()),
+					new AttributeIfOnSelect($"{name}EvaluationType", ((int)FreeEvaluationType.Fixed).ToString()),
 					new MessageRequired {Required = "Error Limit is required"}));
 			
 			list.Add(
 				new SchemaInputAttrMsgs(
 					$"{name}WarningLimit",
-					FieldType.Number,
+					FieldType.number,
 					$"{title} Warning Limit %",
 					$"The minimum of free {text} in percent before an Warning alert is triggered",
 					new AttributeIfOnSelect($"{name}EvaluationType", ((int)FreeEvaluationType.Percent).ToString()),
@@ -532,7 +532,7 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 			list.Add(
 				new SchemaInputAttrMsgs(
 					$"{name}ErrorLimit",
-					FieldType.Number,
+					FieldType.number,
 					$"{title} Error Limit %",
 					$"The minimum of free {text} in percent before an Error alert is triggered",
 					new AttributeIfOnSelect($"{name}EvaluationType", ((int)FreeEvaluationType.Percent).ToString()),
@@ -547,7 +547,7 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 			{
 				new SchemaInputAttrMsgs(
 					"Filter",
-					FieldType.Text,
+					FieldType.text,
 					"Filter expression",
 					"RegEx filter to exclude will remove all with a matched queue name",
 					new AttributeRequired {Required = true},

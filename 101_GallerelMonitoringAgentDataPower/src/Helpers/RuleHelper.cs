@@ -1,15 +1,14 @@
 using log4net;
 
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Mustache;
-using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
-using VALRITO.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Contracts.DataContracts;
 
 using Gallerel.MonitoringAgent.DataPower.DAL.Data;
 
 using Gallerel.MonitoringAgent.DataPower.Models;
 using Gallerel.MonitoringAgent.DataPower.Models.Data;
-using Gallerel.MonitoringAgent.DataPower.Models.Snmp;
 using Gallerel.MonitoringAgent.DataPower.Models.ViewModels;
 using Gallerel.MonitoringAgent.DataPower.Models.Settings;
 
@@ -18,7 +17,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 
-using Resource = VALRITO.Libraries.Contracts.DataContracts.Resource;
+using Resource = Gallerel.Libraries.Contracts.DataContracts.Resource;
 
 namespace Gallerel.MonitoringAgent.DataPower.Helpers
 {
@@ -515,10 +514,10 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
         /// </summary>
         internal ListNotificationsViewModel ActionListNotifications(SettingsModel settingsModel, string resourceName, string applicationName, int numberOfItems, int page)
         {
-            DataPowerSnmp dataPowerSnmp = settingsModel.DataPowerSnmps.FirstOrDefault(dp => VALRITO.Libraries.Common.Generic.Strings.Compare(dp.Name, applicationName));
+            DataPowerSnmp dataPowerSnmp = settingsModel.DataPowerSnmps.FirstOrDefault(dp => Gallerel.Libraries.Common.Generic.Strings.Compare(dp.Name, applicationName));
             if (dataPowerSnmp == null) throw new Exception("Could not find Data Power");
 
-            DataPowerNotificationRule timeLimit = dataPowerSnmp.NotificationRules.FirstOrDefault(nr => VALRITO.Libraries.Common.Generic.Strings.Compare(nr.DisplayName, resourceName));
+            DataPowerNotificationRule timeLimit = dataPowerSnmp.NotificationRules.FirstOrDefault(nr => Gallerel.Libraries.Common.Generic.Strings.Compare(nr.DisplayName, resourceName));
             if (timeLimit == null) throw new Exception("Could not find Notification Rule");
 
             var dataPowerDataAccess = new DataPowerDataAccess(_settings.MonitorAgentConnectionString);
@@ -530,8 +529,8 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
                 Sort = Order.DESC,
                 WarningLimit = timeLimit.WarningLimit,
                 ErrorLimit = timeLimit.ErrorLimit,
-                WarningTimeSpan = TimeSpans.ToReadableString(timeLimit.WarningTimeSpan, numberOfDigits: 0, displayFormat: TimeSpans.DisplayFormat.Short),
-                ErrorTimeSpan = TimeSpans.ToReadableString(timeLimit.ErrorTimeSpan, numberOfDigits: 0, displayFormat: TimeSpans.DisplayFormat.Short)
+                WarningTimeSpan = TimeSpans.ToReadableString(timeLimit.WarningTimeSpan, fractionsDecimals: 0, displayFormat: TimeSpans.DisplayFormat.Short),
+                ErrorTimeSpan = TimeSpans.ToReadableString(timeLimit.ErrorTimeSpan, fractionsDecimals: 0, displayFormat: TimeSpans.DisplayFormat.Short)
             };
 
             var now = DateTime.Now;

@@ -1,7 +1,7 @@
 using System;
-using VALRITO.Libraries.Models.Generic.Base.Time;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Models.Generic.Base.Time;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 using log4net;
 using Gallerel.MonitoringAgent.DataPower.Models;
 using Gallerel.MonitoringAgent.DataPower.DAL.Data;

@@ -5,11 +5,9 @@ namespace Gallerel.MonitoringAgent.DataPower.WorkerItems
     using Gallerel.MonitoringAgent.DataPower.Models.Data;
     using Gallerel.MonitoringAgent.DataPower.Models.Settings;
 
-    using VALRITO.Libraries.Common.DataStructures;
-    using VALRITO.Libraries.Common.Generic;
-    using VALRITO.Libraries.Service.Contracts;
-    using VALRITO.Libraries.Service.Extensions;
-    using VALRITO.Libraries.Service.WorkItems.Base;
+    using Gallerel.Libraries.Common.Generic;
+    using Gallerel.Libraries.Service.Contracts;
+    using Gallerel.Libraries.Service.WorkItems.Base;
 
     using log4net;
 

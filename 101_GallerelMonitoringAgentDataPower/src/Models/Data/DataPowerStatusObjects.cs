@@ -1,5 +1,4 @@
 using Lextm.SharpSnmpLib;
-using Gallerel.MonitoringAgent.DataPower.Extensions;
 using Gallerel.MonitoringAgent.DataPower.WorkerItems;
 using System;
 

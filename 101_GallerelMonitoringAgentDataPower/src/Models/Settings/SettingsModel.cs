@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Gallerel.MonitoringAgent.DataPower.Models;
-using VALRITO.Libraries.Service.Models; 
+using Gallerel.Libraries.Service.Models; 
 
 namespace Gallerel.MonitoringAgent.DataPower.Models.Settings
 {

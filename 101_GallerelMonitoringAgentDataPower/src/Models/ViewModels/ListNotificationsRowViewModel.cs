@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Contracts.DataContracts;
-using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using System;
 
 namespace Gallerel.MonitoringAgent.DataPower.Models.ViewModels

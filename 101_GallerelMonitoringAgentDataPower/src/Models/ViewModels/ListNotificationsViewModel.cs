@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 
 namespace Gallerel.MonitoringAgent.DataPower.Models.ViewModels
 {
