@@ -1,0 +1,203 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Gallerel.Classic.Tests.Service;
+using Gallerel.MonitoringAgent.DataPower.Connectors;
+using Gallerel.MonitoringAgent.DataPower.Models;
+using Gallerel.MonitoringAgent.DataPower.Models.Settings;
+using Gallerel.MonitoringAgent.DataPowerHost;
+using Lextm.SharpSnmpLib;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Gallerel.Classic.Tests.DataPower
+{
+    /// <summary>
+    /// Stands where the agent's SQL Server would be (none runs here): counts the connections that
+    /// reach its port and closes them, so the client fails as with a server that hangs up.
+    /// </summary>
+    public sealed class SqlServerPort : IDisposable
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private int _connections;
+
+        public SqlServerPort()
+        {
+            _listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (_listener.AcceptTcpClient())
+                            Interlocked.Increment(ref _connections);
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public string ConnectionString =>
+            $"Data Source=127.0.0.1,{((IPEndPoint)_listener.LocalEndpoint).Port};Initial Catalog=i44;User ID=i44;Password=i44;Connect Timeout=3;Pooling=false";
+
+        public int Connections => Volatile.Read(ref _connections);
+
+        /// <summary>
+        /// Waits up to the timeout for the count to pass <paramref name="count"/>.
+        /// </summary>
+        public bool ReachedAfter(int count, int milliseconds = 10000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (Connections <= count && watch.ElapsedMilliseconds < milliseconds)
+                Thread.Sleep(50);
+            return Connections > count;
+        }
+
+        public void Dispose() => _listener.Stop();
+    }
+
+    public class DataPowerTests
+    {
+        private const string Key = "00000000-0000-0000-0000-000000000000";
+
+        [Fact]
+        public void HostAnswersBaseRoutesWithTheApiKeyAndReadsFromSqlServer()
+        {
+            using (var sql = new SqlServerPort())
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+                listener.Stop();
+
+                var folder = ClassicDomain.NewFolder();
+                var settingsFile = Path.Combine(folder, "settings.json");
+                File.WriteAllText(settingsFile, JsonConvert.SerializeObject(new
+                {
+                    Environment = "Test",
+                    Version = "1.0",
+                    CultureInfo = "en-US",
+                    MonitorAgentConnectionString = sql.ConnectionString,
+                    DataPowerSnmps = new[] { new { Name = "i44", Server = "127.0.0.1", Port = 161, ReadCommunity = "i44public", NotificationRules = new[] { new { DisplayName = "Errors", Severity = 4, ErrorLimit = 5, WarningTimeSpan = "01:00:00", ErrorTimeSpan = "01:00:00" } } } }
+                }));
+
+                var runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
+                    $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.DataPower.ServiceApi\"><endpoint address=\"{url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.DataPower.Contracts.IDataPowerContract\"/></service></services></system.serviceModel>");
+                runner.Start();
+                try
+                {
+                    // Init brought the settings up to version 1.3 and wrote them back.
+                    var settings = JObject.Parse(File.ReadAllText(settingsFile));
+                    Assert.Equal("1.3", (string)settings["Version"]);
+                    Assert.Equal(162, (int)settings["DataPowerSnmps"][0]["TrapPort"]);
+
+                    Assert.Equal("true", Call(url + "IsAlive", null).Body);
+                    Assert.Equal(HttpStatusCode.Unauthorized, Call(url + "Source", null).Status);
+                    Assert.Equal(HttpStatusCode.Unauthorized, Call(url + "Information", Guid.NewGuid().ToString()).Status);
+                    Assert.Equal(HttpStatusCode.OK, Call(url + "Information", Key).Status);
+
+                    // Source reads the appliance from the agent's database.
+                    var before = sql.Connections;
+                    Assert.Equal(HttpStatusCode.InternalServerError, Call(url + "Source", Key).Status);
+                    Assert.True(sql.Connections > before);
+
+                    // A notification rule lists its notifications from the database; its category is checked first.
+                    before = sql.Connections;
+                    var list = JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Notification%20Rule&applicationName=i44&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
+                    Assert.StartsWith("Failed to list messages in queue 'Errors'.", (string)list["Message"]);
+                    Assert.True(sql.Connections > before);
+                    before = sql.Connections;
+                    Assert.Equal("Bad Category", (string)JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Disk&applicationName=i44&page=1", Key).Body)["Collection"]["Error"]["Title"]);
+                    Assert.Equal(before, sql.Connections);
+                }
+                finally
+                {
+                    runner.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void LogNotificationTrapsAreStoredOthersAreDropped()
+        {
+            using (var sql = new SqlServerPort())
+            {
+                var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                var port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+                udp.Close();
+                var settings = new ExtendedServiceSettings { MonitorAgentConnectionString = sql.ConnectionString };
+                var dataPower = new DataPowerSnmp { DataPowerId = Guid.NewGuid(), Name = "i44", TrapPort = port, SnmpVersion = VersionCode.V2, ReadCommunity = "i44public", WriteCommunity = "i44private" };
+                var connector = new SnmpConnector(dataPower, ref settings);
+                try
+                {
+                    const string Fields = "1.3.6.1.4.1.14685.3.3.1.1.0 i 11 1.3.6.1.4.1.14685.3.3.1.2.0 i 3 1.3.6.1.4.1.14685.3.3.1.3.0 s \"2024-05-06 07:08:09\" " +
+                                          "1.3.6.1.4.1.14685.3.3.1.4.0 s \"certificate expired\" 1.3.6.1.4.1.14685.3.3.1.7.0 u 42 1.3.6.1.4.1.14685.3.3.1.8.0 s default";
+
+                    // Not a log notification, or not the appliance's community: nothing reaches the database.
+                    Trap(port, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.9 " + Fields);
+                    Trap(port, "other", "1.3.6.1.4.1.14685.3.3.2.0.1 " + Fields);
+                    Assert.False(sql.ReachedAfter(0, 1500));
+
+                    // A log notification (type 1) and an internal one (type 2) are each inserted.
+                    Trap(port, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.1 " + Fields + " 1.3.6.1.4.1.14685.3.3.1.5.0 o 1.3.6.1.4.1.14685.3.1.80");
+                    Assert.True(sql.ReachedAfter(0));
+                    var afterFirst = sql.Connections;
+                    Trap(port, "i44private", "1.3.6.1.4.1.14685.3.3.2.0.2 " + Fields);
+                    Assert.True(sql.ReachedAfter(afterFirst));
+                }
+                finally
+                {
+                    connector.Stop();
+                }
+            }
+        }
+
+        private static void Trap(int port, string community, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("snmptrap", $"-v 2c -c {community} 127.0.0.1:{port} '' {arguments}") { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        private static (HttpStatusCode Status, string Body) Call(string url, string apiKey)
+        {
+            var request = WebRequest.CreateHttp(url);
+            if (apiKey != null)
+                request.Headers.Add("X-ApiKey", apiKey);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                response = (HttpWebResponse)ex.Response;
+            }
+
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return (response.StatusCode, reader.ReadToEnd());
+        }
+
+        public class HostRunner : MarshalByRefObject
+        {
+            private DataPowerHost _host;
+
+            public void Start()
+            {
+                _host = new DataPowerHost();
+                _host.Init();
+            }
+
+            public void Stop() => _host.Stop();
+        }
+    }
+}
