@@ -71,25 +71,7 @@ namespace Gallerel.Classic.Tests.DataPower
         {
             using (var sql = new SqlServerPort())
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
-
-                var folder = ClassicDomain.NewFolder();
-                var settingsFile = Path.Combine(folder, "settings.json");
-                File.WriteAllText(settingsFile, JsonConvert.SerializeObject(new
-                {
-                    Environment = "Test",
-                    Version = "1.0",
-                    CultureInfo = "en-US",
-                    MonitorAgentConnectionString = sql.ConnectionString,
-                    DataPowerSnmps = new[] { new { Name = "i44", Server = "127.0.0.1", Port = 161, ReadCommunity = "i44public", NotificationRules = new[] { new { DisplayName = "Errors", Severity = 4, ErrorLimit = 5, WarningTimeSpan = "01:00:00", ErrorTimeSpan = "01:00:00" } } } }
-                }));
-
-                var runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
-                    $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.DataPower.ServiceApi\"><endpoint address=\"{url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.DataPower.Contracts.IDataPowerContract\"/></service></services></system.serviceModel>");
-                runner.Start();
+                var (runner, url, settingsFile) = StartHost(sql.ConnectionString, new { Name = "i44", Server = "127.0.0.1", Port = 161, ReadCommunity = "i44public", NotificationRules = Rules });
                 try
                 {
                     // Init brought the settings up to version 1.3 and wrote them back.
@@ -123,14 +105,57 @@ namespace Gallerel.Classic.Tests.DataPower
             }
         }
 
+        /// <summary>
+        /// With the agent database's installer there (a do-nothing stand-in) and a database that
+        /// answers, the host polls the appliance at GALLEREL_SNMPD (default 127.0.0.1:16144, community
+        /// i44public, .ci/run's snmpd), receives traps on its trap port and lists notifications.
+        /// </summary>
+        [Fact]
+        public void PollTrapsAndNotificationListReachTheAgentDatabase()
+        {
+            var snmpd = (Environment.GetEnvironmentVariable("GALLEREL_SNMPD") ?? "127.0.0.1:16144").Split(':');
+            // The host's AppDomain loads the agent from the test binaries (no shadow copy).
+            var installer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Gallerel.Installer.MonitoringAgent.DataPowerDatabase.exe");
+            File.WriteAllText(installer, "#!/bin/sh\necho installed\n");
+            Process.Start("chmod", "+x " + installer).WaitForExit();
+            var trapPort = FreeUdpPort();
+            try
+            {
+                using (var sql = new TdsResponder())
+                {
+                    var (runner, url, _) = StartHost(sql.ConnectionString, new { Name = "i44", Server = snmpd[0], Port = int.Parse(snmpd[1]), TrapPort = trapPort, SnmpVersion = 1, ReadCommunity = "i44public", NotificationRules = Rules });
+                    try
+                    {
+                        // The firmware, the system usage and the object status read over SNMP are written to the database.
+                        Assert.True(sql.Received("UPDATE dbo.DataPower", "DP-SERIAL-44", "IDG.10.5.0.0", "i44"));
+                        Assert.True(sql.Received("INSERT INTO dbo.SystemUsage"));
+                        Assert.True(sql.Received("MERGE dbo.ObjectStatus", "web-gw"));
+
+                        Trap(trapPort, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.1 1.3.6.1.4.1.14685.3.3.1.2.0 i 3 1.3.6.1.4.1.14685.3.3.1.4.0 s \"certificate i44 expired\" 1.3.6.1.4.1.14685.3.3.1.8.0 s default");
+                        Assert.True(sql.Received("INSERT INTO dbo.LogNotification", "certificate i44 expired", "default"));
+
+                        var list = JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Notification%20Rule&applicationName=i44&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
+                        Assert.Equal("Errors", (string)list["Name"]);
+                        Assert.True(sql.Received("SELECT COUNT(*) FROM dbo.LogNotification", "Severity <= @severity"));
+                    }
+                    finally
+                    {
+                        runner.Stop();
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(installer);
+            }
+        }
+
         [Fact]
         public void LogNotificationTrapsAreStoredOthersAreDropped()
         {
             using (var sql = new SqlServerPort())
             {
-                var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-                var port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-                udp.Close();
+                var port = FreeUdpPort();
                 var settings = new ExtendedServiceSettings { MonitorAgentConnectionString = sql.ConnectionString };
                 var dataPower = new DataPowerSnmp { DataPowerId = Guid.NewGuid(), Name = "i44", TrapPort = port, SnmpVersion = VersionCode.V2, ReadCommunity = "i44public", WriteCommunity = "i44private" };
                 var connector = new SnmpConnector(dataPower, ref settings);
@@ -156,6 +181,41 @@ namespace Gallerel.Classic.Tests.DataPower
                     connector.Stop();
                 }
             }
+        }
+
+        private static readonly object[] Rules = { new { DisplayName = "Errors", Severity = 4, ErrorLimit = 5, WarningTimeSpan = "01:00:00", ErrorTimeSpan = "01:00:00" } };
+
+        /// <summary>
+        /// The service host (102) in its own AppDomain on a free port, with one appliance in its settings.
+        /// </summary>
+        private static (HostRunner Runner, string Url, string SettingsFile) StartHost(string connectionString, object dataPower)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+
+            var folder = ClassicDomain.NewFolder();
+            var settingsFile = Path.Combine(folder, "settings.json");
+            File.WriteAllText(settingsFile, JsonConvert.SerializeObject(new
+            {
+                Environment = "Test",
+                Version = "1.0",
+                CultureInfo = "en-US",
+                MonitorAgentConnectionString = connectionString,
+                DataPowerSnmps = new[] { dataPower }
+            }));
+
+            var runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
+                $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.DataPower.ServiceApi\"><endpoint address=\"{url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.DataPower.Contracts.IDataPowerContract\"/></service></services></system.serviceModel>");
+            runner.Start();
+            return (runner, url, settingsFile);
+        }
+
+        private static int FreeUdpPort()
+        {
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
         }
 
         private static void Trap(int port, string community, string arguments)
