@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 
 using Gallerel.Libraries.Agents;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Service.Contracts;
 
 namespace Gallerel.MonitoringAgent.NonEvents

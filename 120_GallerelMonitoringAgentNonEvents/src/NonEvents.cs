@@ -3,6 +3,7 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 
 using LazyCache;
+using Gallerel.Libraries.Common.Cache;
 
 using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
@@ -174,7 +175,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Extensions
             // while its own enumeration is still running. Matching is a plain StartsWith with the
             // current culture and case, so an empty filter matches every key and clears the whole
             // cache.
-            foreach (var key in cache.ObjectCache.Select(kvp => kvp.Key).Where(k => k.StartsWith(filterStart)).ToList())
+            foreach (var key in ((KeyedMemoryCacheProvider)cache.CacheProvider).Keys.Where(k => k.StartsWith(filterStart)).ToList())
             {
                 // Each matching key is removed one at a time; a key that expires or is removed
                 // elsewhere between the snapshot and this call is simply not found.

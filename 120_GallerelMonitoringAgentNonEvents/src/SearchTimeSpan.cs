@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 using System;
 
 namespace Gallerel.MonitoringAgent.NonEvents

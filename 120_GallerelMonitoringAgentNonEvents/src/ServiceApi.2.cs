@@ -46,7 +46,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 
                 var lazyLoadingGroupBy = FlowSearchHelper.IsGroupByLazyLoading(logView, ackNakView.URI);
 
-                var searchResult = FlowSearchHelper.DoFlowSearch(ackNakView, searchValueUrl, settings, lazyLoadingGroupBy, addFirstEventAndLastMessage: false);
+                var searchResult = FlowSearchHelper.DoFlowSearch(ackNakView, searchValueUrl, settings, lazyLoadingGroupBy, getEvents: false);
 
                 GetGroupByFields(ackNakView, logView);
 
@@ -55,7 +55,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                     Title = resourceName,
                     LogViewName = ackNakView.Name,
                     Description = ackNakView.Description,
-                    AuthenticationMethod = ackNakView.AuthenticationType.GetAuthenticationMethodName(),
+                    AuthenticationMethod = NonEventsStaticValues.GetAuthenticationMethodName(ackNakView.AuthenticationType),
                     GraceTimeSpan = ackNakView.Grace.ToReadableString(),
                     GraceInfo = $"First message type is '{ackNakView.MatchingEvents[0].MessageType}' which then follows by a '{ackNakView.MatchingEvents[1].MessageType}'. The shortest monitoring time is {ackNakView.Grace.ToReadableString()}",
                     HasSchedule = ackNakView.SchedulingEnabled,
@@ -199,7 +199,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                     WarningThresholdMax = nonEventView.TimeConfiguration.Warning.Max == -1 ? "Disabled" : nonEventView.TimeConfiguration.Warning.Max.ToString(),
                     WarningLogText = nonEventView.TimeConfiguration.Warning.LogText,
                     NumberOfEvents = count,
-                    AuthenticationMethod = nonEventView.AuthenticationType.GetAuthenticationMethodName(),
+                    AuthenticationMethod = NonEventsStaticValues.GetAuthenticationMethodName(nonEventView.AuthenticationType),
                     IgnoreDates = GetIgnoreDates((nonEventView.TimeConfiguration != null) && (nonEventView.TimeConfiguration.IgnoreDates != null) && (nonEventView.TimeConfiguration.IgnoreDates.Count > 0) ? nonEventView.TimeConfiguration.IgnoreDates : null),
                     SearchTimeSpan = new SearchTimeSpanViewModel()
                     {
@@ -416,7 +416,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                             Title = nonEventView.Name,
                             Description = nonEventView.Description,
                             EnvironmentName = settings.Environment,
-                            AuthenticationMethod = nonEventView.AuthenticationType.GetAuthenticationMethodName(),
+                            AuthenticationMethod = NonEventsStaticValues.GetAuthenticationMethodName(nonEventView.AuthenticationType),
                             TimeSpan = nonEventView.TimeConfiguration.TimeSpan,
                             Time = nonEventView.FullIntervalEvaluationEnabled ? "checked" : "",
                             ClearDate = nonEventView.ClearDate,

@@ -4,28 +4,19 @@ using log4net;
 
 using Newtonsoft.Json;
 
-using Gallerel.Api.Client;
 using Gallerel.Libraries.Agents;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Contracts.ServiceContracts;
-using Gallerel.Libraries.Model.Api.v3;
-using Gallerel.Libraries.Model.Api.v3.Monitoring;
 using Gallerel.Libraries.Model.Api.v4.FlowSearch;
-using Gallerel.Libraries.Model.Api.v6.FlowMonitoringItems;
 using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
-using Gallerel.Libraries.Service.Models.Diagnostics;
 using Gallerel.MonitoringAgent.NonEvents;
 using Gallerel.MonitoringAgent.NonEvents.Contracts;
 using Gallerel.MonitoringAgent.NonEvents.Helpers;
 using Gallerel.MonitoringAgent.NonEvents.Models;
-using Gallerel.MonitoringAgent.NonEvents.Models.Checkups;
 using Gallerel.MonitoringAgent.NonEvents.Models.Settings;
-using Gallerel.MonitoringAgent.NonEvents.Models.Temp;
 using Gallerel.MonitoringAgent.NonEvents.Models.ViewModels;
-using Gallerel.MonitoringAgent.NonEvents.Models.ViewModels.NonEventSettingsLibrary;
 
 using System;
 using System.Collections.Generic;
@@ -40,7 +31,6 @@ using System.ServiceModel.Channels;
 using System.Threading.Tasks;
 using System.Web;
 
-using static Gallerel.Libraries.Common.Helpers.ProgramHelper;
 
 namespace Gallerel.MonitoringAgent.NonEvents
 {

@@ -7,7 +7,7 @@ using LazyCache;
 using log4net;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Models.Generic.Api;
+using Collection_Json = Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
@@ -378,8 +378,8 @@ namespace Gallerel.MonitoringAgent.NonEvents
 				MaxNumberOfGroups = ackNakView.SearchMaxNumberOfGroups,
 				IgnoreDates = GetIgnoreDates(ackNakView.IgnoreDates != null && ackNakView.IgnoreDates.Count > 0 ? ackNakView.IgnoreDates : null),
 				Description = ackNakView.Description,
-				GraceTimeSpan = TimeSpans.ToReadableString(ackNakView.Grace, 0, Libraries.Common.Generic.TimeSpans.DisplayFormat.AllUnits),
-				GraceInfo = $"First message type is '{ackNakView.MatchingEvents[0].MessageType}' which then follows by a '{ackNakView.MatchingEvents[1].MessageType}'. The shortest monitoring time is {TimeSpans.ToReadableString(ackNakView.Grace, 0, Libraries.Common.Generic.TimeSpans.DisplayFormat.AllUnits)}",
+				GraceTimeSpan = TimeSpans.ToReadableString(ackNakView.Grace, 0, Libraries.Common.Generic.TimeSpans.DisplayFormat.Full),
+				GraceInfo = $"First message type is '{ackNakView.MatchingEvents[0].MessageType}' which then follows by a '{ackNakView.MatchingEvents[1].MessageType}'. The shortest monitoring time is {TimeSpans.ToReadableString(ackNakView.Grace, 0, Libraries.Common.Generic.TimeSpans.DisplayFormat.Full)}",
 				HasSchedule = ackNakView.SchedulingEnabled,
 				ScheduleCount = ackNakView.SchedulingEnabled ? ackNakView.SchedulingIntervals.Count : 0,
 				SearchTimeSpan = new SearchTimeSpanViewModel
@@ -648,7 +648,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 				// The total age is measured from the first event to now, not to the last found
 				// event.
 				var timeDifferenceTotalFirstAndLatest = ScaleDateTimeDifference(firstEventDateTime, utcTimeNow);
-				group.TimeDifferenceTotal = TimeSpans.ToReadableString(timeDifferenceTotalFirstAndLatest, 0, Libraries.Common.Generic.TimeSpans.DisplayFormat.AllUnits);
+				group.TimeDifferenceTotal = TimeSpans.ToReadableString(timeDifferenceTotalFirstAndLatest, 0, Libraries.Common.Generic.TimeSpans.DisplayFormat.Full);
 			}
 
 			// hasEvent holds the outcome of the last step tried, so null here means the walk broke

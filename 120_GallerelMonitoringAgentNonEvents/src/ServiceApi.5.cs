@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Common.Cache;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Contracts.ServiceContracts;
@@ -347,7 +348,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
             _settings = (ExtendedServiceSettings)settings;
             
             // Create the in-memory cache
-            _cache = new CachingService();
+            _cache = new CachingService(CacheManager.Instance.GetCache(nameof(ServiceApi)));
         }
 
         /// <inheritdoc />
@@ -381,7 +382,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 
                 // Incoming configuration is upgraded before validation, so older settings versions
                 // are accepted.
-                var settingsModel = RefreshToLatestVersion(JsonToSettings<RemoteConfigurationSettingsModel>(configuration, Libraries.Models.Generic.Converters.ProtectedStringConverterSettings.DataContractSerializerEncryption));
+                var settingsModel = RefreshToLatestVersion(JsonToSettings<RemoteConfigurationSettingsModel>(configuration, Libraries.Models.Generic.Converters.ProtectedStringConverterSettings.None));
 
                 // Validate
                 if (!VerifyConfiguration(settingsModel, out List<Error> errors))
@@ -464,9 +465,8 @@ namespace Gallerel.MonitoringAgent.NonEvents
         private void InvalidateCacheByPrefix(string prefix)
         {
             // Get all cache keys and filter by prefix
-            var keysToRemove = _cache.ObjectCache
-                .Where(kvp => kvp.Key.StartsWith(prefix, StringComparison.Ordinal))
-                .Select(kvp => kvp.Key)
+            var keysToRemove = ((KeyedMemoryCacheProvider)_cache.CacheProvider).Keys
+                .Where(key => key.StartsWith(prefix, StringComparison.Ordinal))
                 .ToList(); // Materialize to avoid collection modification during enumeration
 
             // The keys are copied to a list first because removing entries while enumerating the

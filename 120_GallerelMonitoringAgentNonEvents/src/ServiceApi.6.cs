@@ -7,12 +7,9 @@ using System.Text.RegularExpressions;
 using System.ServiceModel;
 using LazyCache;
 using Gallerel.Libraries.Api.Extensions;
-using Gallerel.Libraries.Api.OutputCaching;
-using Gallerel.Libraries.Common.Configuration;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Contracts.ServiceContracts;
-using Gallerel.Libraries.Model.NDSA;
 using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.AutoFields;
@@ -20,7 +17,6 @@ using Gallerel.Libraries.Service;
 using Gallerel.MonitoringAgent.NonEvents.Contracts;
 using Gallerel.MonitoringAgent.NonEvents.Helpers;
 using Gallerel.MonitoringAgent.NonEvents.Models;
-using Gallerel.MonitoringAgent.NonEvents.Models.Converters;
 using Gallerel.MonitoringAgent.NonEvents.Models.Settings;
 using Newtonsoft.Json;
 
@@ -86,7 +82,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 			foreach (var nonEventView in settingsModel.NonEventViews)
 			{
 				if (nonEventView.Impersonation != null && nonEventView.Impersonation.Enabled)
-					nonEventView.AuthenticationType = AuthenticationType.BasicAuthentication;
+					nonEventView.AuthenticationType = AuthenticationType.Impersonation;
 
 				if(nonEventView.OAuthSettings == null)
 					nonEventView.OAuthSettings = new OAuthSettings() {  TokenUrl = string.Empty, ClientId = string.Empty, ClientSecret = string.Empty, Scope = string.Empty};
@@ -95,7 +91,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 			foreach (var nackView in settingsModel.AckNackViews)
 			{
 				if (nackView.Impersonation != null && nackView.Impersonation.Enabled)
-					nackView.AuthenticationType = AuthenticationType.BasicAuthentication;
+					nackView.AuthenticationType = AuthenticationType.Impersonation;
 
 				if (nackView.OAuthSettings == null)
 					nackView.OAuthSettings = new OAuthSettings() { TokenUrl = string.Empty, ClientId = string.Empty, ClientSecret = string.Empty, Scope = string.Empty };
@@ -121,7 +117,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 				.AddMinutes(59)
 				.AddSeconds(59)
 				.AddMilliseconds(999)
-				.AddMicroseconds(999);
+				.AddTicks(9990);
 
 			// TryParse with DateTimeStyles.None yields an Unspecified kind, and ToUniversalTime
 			// treats that as local time. The stored instant therefore depends on the server's time
@@ -173,9 +169,9 @@ namespace Gallerel.MonitoringAgent.NonEvents
 
 			// The previous source is passed in so the manager can reuse it. The returned source
 			// replaces the cached field for the next call.
-			_oldSource = sourceManager.GetSource(base.DurationStatistics, _oldSource);
+			_oldSource = sourceManager.GetSource(DurationStatistics, _oldSource);
 
-			base.DurationStatistics = sourceManager.DurationStatistics;
+			DurationStatistics = sourceManager.DurationStatistics;
 			
 			return _oldSource;
 		}
@@ -297,7 +293,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 
 			// The settings are exported with nulls included, so every field shows up in the remote
 			// configuration.
-			config.Settings = SettingsToJson(settingsModel, Formatting.None, Libraries.Models.Generic.Converters.ProtectedStringConverterSettings.ExportWithNulls);
+			config.Settings = SettingsToJson(settingsModel, Formatting.None, Libraries.Models.Generic.Converters.ProtectedStringConverterSettings.None);
 
 			config.Schema = RemoteConfigJsonHelper.GetSchema();
 

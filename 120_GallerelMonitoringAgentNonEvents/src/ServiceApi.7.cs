@@ -5,7 +5,6 @@ using System.Linq;
 using log4net;
 
 using Gallerel.Libraries.Agents;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Models;
 using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;

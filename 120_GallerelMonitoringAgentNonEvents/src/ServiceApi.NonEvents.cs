@@ -127,7 +127,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                 HasSchedule = nonEventView.SchedulingEnabled,
                 ScheduleCount = nonEventView.SchedulingEnabled ? nonEventView.SchedulingIntervals.Count : 0,
                 NumberOfEvents = count,
-                IgnoreDates = this.GetIgnoreDates(ExtractIgnoreDatesIfPresent(nonEventView)),
+                IgnoreDates = GetIgnoreDates(ExtractIgnoreDatesIfPresent(nonEventView)),
                 SearchTimeSpan = new SearchTimeSpanViewModel
                 {
                     FromDateTime = dateTimeinterval.Start.DateTime.ToUniversalTime(),
@@ -252,7 +252,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                 },
             });
 
-            result.Template = this.GetTemplate("Exception");
+            result.Template = GetTemplate("Exception");
             return this.Response_Ok(result);
         }
 
@@ -409,7 +409,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 
                 result.Items.Add(this.CreatePartialIntervalEditItem(nonEventView, partialInterval, settingsModel, count, searchJson, startDays, endDays, intervalTypeName));
 
-                result.Template = this.GetTemplates(new List<string>
+                result.Template = GetTemplates(new List<string>
                 {
                     "_CommonScripts",
                     "PartialIntervalEdit",
@@ -506,7 +506,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                     Title = $"Non Event: {nonEventView.Name}",
                     ServerName = settingsModel.Environment,
                     NumberOfEvents = count,
-                    IgnoreDates = this.GetIgnoreDates(nonEventView.TimeConfiguration != null && nonEventView.TimeConfiguration.IgnoreDates != null && nonEventView.TimeConfiguration.IgnoreDates.Count > 0 ? nonEventView.TimeConfiguration.IgnoreDates : null),
+                    IgnoreDates = GetIgnoreDates(nonEventView.TimeConfiguration != null && nonEventView.TimeConfiguration.IgnoreDates != null && nonEventView.TimeConfiguration.IgnoreDates.Count > 0 ? nonEventView.TimeConfiguration.IgnoreDates : null),
                     LogViewIdHrefQuery = $"{{'searchJson':'{searchJson.Replace("'", "\\'")}' }}",
                     LogViewIdHref = "{{actionApi.href.logView(" + nonEventView.LogViewId + ", logViewHrefSearchJson)}}",
                     Settings = this.CreatePartialIntervalSettings(nonEventView, partialInterval, startDays, endDays, intervalType),
@@ -605,7 +605,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                 },
             });
 
-            result.Template = this.GetTemplate("Exception");
+            result.Template = GetTemplate("Exception");
             return this.Response_Ok(result);
         }
 

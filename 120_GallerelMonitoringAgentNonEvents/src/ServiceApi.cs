@@ -52,21 +52,21 @@ namespace Gallerel.MonitoringAgent.NonEvents
             Field resourceNameField = new()
             {
                 Name = "resourceName",
-                FieldType = FieldType.TEXT,
+                FieldType = FieldType.String,
                 Description = "Name of the resource"
             };
 
             Field categoryNameField = new()
             {
                 Name = "categoryName",
-                FieldType = FieldType.TEXT,
+                FieldType = FieldType.String,
                 Description = "Name of the category"
             };
 
             Field applicationNameField = new()
             {
                 Name = "applicationName",
-                FieldType = FieldType.TEXT,
+                FieldType = FieldType.String,
                 Description = "Name of the application"
             };
 

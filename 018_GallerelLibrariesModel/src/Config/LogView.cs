@@ -146,6 +146,11 @@ namespace Gallerel.Libraries.Model.Config
         /// When Group By State is set, lock to selection and disallow change.
         /// </summary>
         public bool LockGroupByFields { get; set; }
+
+        /// <summary>
+        /// Load the events of each group only when the group is opened.
+        /// </summary>
+        public bool GroupByLazyLoading { get; set; }
         
         /// <summary>
         /// Display the group header with summaries.

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using VALRITO.Models.Generic;
-using VALRITO.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
 
 namespace Gallerel.MonitoringAgent.NonEvents.Helpers
 {

@@ -2,7 +2,6 @@ using log4net;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Api.Extensions;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Contracts.DataContracts.Shared;
 using Gallerel.Libraries.Model.Api.v4.FlowSearch;
 using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 using Gallerel.Libraries.Model.Config;
@@ -305,14 +304,14 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         /// <param name="baseView">The base view containing the URI and other configurations.</param>
         /// <param name="from">The starting date and time for the search range.</param>
         /// <param name="to">The ending date and time for the search range.</param>
-        /// <param name="maxNumberOfItems">The maximum number of log items to return.</param>
+        /// <param name="searchResultsSize">The maximum number of log items to return.</param>
         /// <returns>The modified URI with the searchJson parameter updated.</returns>
-        public static string FixUri(IBaseView baseView, DateTimeOffset from, DateTimeOffset to, int maxNumberOfItems)
+        public static string FixUri(IBaseView baseView, DateTimeOffset from, DateTimeOffset to, int searchResultsSize = 0)
         {
             string searchJsonOut;
             FlowSearchJson flowSearchJson;
             
-            return FixUri(baseView, from, to, maxNumberOfItems, out searchJsonOut, out flowSearchJson);
+            return FixUri(baseView, from, to, searchResultsSize, out searchJsonOut, out flowSearchJson);
         }
         
         /// <summary>
@@ -321,9 +320,9 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         /// <param name="baseView">The base view containing the URI and other configurations.</param>
         /// <param name="from">The starting date and time for the search range.</param>
         /// <param name="to">The ending date and time for the search range.</param>
-        /// <param name="maxNumberOfItems">The maximum number of log items to return.</param>
+        /// <param name="searchResultsSize">The maximum number of log items to return.</param>
         /// <returns>The modified URI with the searchJson parameter updated.</returns>
-        public static string FixUri(IBaseView baseView, DateTimeOffset from, DateTimeOffset to, int maxNumberOfItems, out string searchJsonOut, out FlowSearchJson flowSearchJson)
+        public static string FixUri(IBaseView baseView, DateTimeOffset from, DateTimeOffset to, int searchResultsSize, out string searchJsonOut, out FlowSearchJson flowSearchJson)
         {
             // searchJsonOut stays the literal "null" and flowSearchJson stays null when the URI
             // has no searchJson parameter.
@@ -342,7 +341,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
                 {
                     queryString.Append("&");
                 }
-                ProcessQueryParameter(key, queryParams[key], queryString, baseView, from, to, maxNumberOfItems, ref searchJsonOut, ref flowSearchJson);
+                ProcessQueryParameter(key, queryParams[key], queryString, baseView, from, to, searchResultsSize, ref searchJsonOut, ref flowSearchJson);
             }
 
             return BuildFinalUri(uri, queryString);
@@ -360,12 +359,12 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             }
         }
 
-        private static void ProcessQueryParameter(string key, string value, StringBuilder sb, IBaseView baseView, DateTimeOffset from, DateTimeOffset to, int maxNumberOfItems, ref string searchJsonOut, ref FlowSearchJson flowSearchJson)
+        private static void ProcessQueryParameter(string key, string value, StringBuilder sb, IBaseView baseView, DateTimeOffset from, DateTimeOffset to, int searchResultsSize, ref string searchJsonOut, ref FlowSearchJson flowSearchJson)
         {
             switch (key.ToLower())
             {
                 case "searchjson":
-                    ProcessSearchJsonParameter(value, sb, key, from, to, maxNumberOfItems, ref searchJsonOut, ref flowSearchJson);
+                    ProcessSearchJsonParameter(value, sb, key, from, to, searchResultsSize, ref searchJsonOut, ref flowSearchJson);
                     break;
                 // Side effect: this records the view's LogViewId, which LogViewHelper uses to
                 // build its URLs.
@@ -384,11 +383,11 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         /// raw JSON. Editing the JObject keeps any properties FlowSearchJson does not model, and
         /// that JObject is what gets sent.
         /// </summary>
-        private static void ProcessSearchJsonParameter(string value, StringBuilder sb, string key, DateTimeOffset from, DateTimeOffset to, int maxNumberOfItems, ref string searchJsonOut, ref FlowSearchJson flowSearchJson)
+        private static void ProcessSearchJsonParameter(string value, StringBuilder sb, string key, DateTimeOffset from, DateTimeOffset to, int searchResultsSize, ref string searchJsonOut, ref FlowSearchJson flowSearchJson)
         {
             flowSearchJson = JsonConvert.DeserializeObject<FlowSearchJson>(value);
             
-            flowSearchJson.NumberOfItems = maxNumberOfItems;
+            flowSearchJson.NumberOfItems = searchResultsSize;
             flowSearchJson.Page = 1;
             flowSearchJson.From = from;
             flowSearchJson.To = to;
@@ -399,7 +398,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             // the saved view held.
             UpdateJsonProperty(jObj, "To", to);
             UpdateJsonProperty(jObj, "From", from);
-            jObj["NumberOfItems"] = maxNumberOfItems;
+            jObj["NumberOfItems"] = searchResultsSize;
             jObj["Page"] = 1;
             var modifiedSearchJson = jObj.ToString(Formatting.None);
             

@@ -2,7 +2,6 @@ using log4net;
 using Gallerel.MonitoringAgent.NonEvents.Models;
 using Gallerel.MonitoringAgent.NonEvents.Models.Settings;
 using Gallerel.MonitoringAgent.NonEvents.Models.Settings.Interfaces;
-using Gallerel.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 using System.Collections.Generic;
 using System.Globalization;

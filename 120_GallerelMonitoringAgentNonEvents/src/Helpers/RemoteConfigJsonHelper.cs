@@ -37,7 +37,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
                 schema = new List<ISchema>()
             };
 
-            SchemaContainers nonEventData = new SchemaContainers(ContainerType.tabs);
+            SchemaContainers nonEventData = new SchemaContainers(ContainerType.tab);
             // The tab titles contain Angular expressions that are evaluated by the client, for
             // example to show the current count of configured entries.
             nonEventData.AddSchemaInContainer("tabNonEventViews", "Non-Events ({{$AutoField.this.NonEventViews.length}})", GetNonEventViews());
@@ -67,7 +67,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
                 {
                     TokenUrl = string.Empty, ClientId = string.Empty, ClientSecret = string.Empty, Scope = string.Empty
                 },
-                AuthenticationType = AuthenticationType.None,
+                AuthenticationType = AuthenticationType.Windows,
                 URI = string.Empty,
                 TimeConfiguration = new NonEventTimeConfiguration()
             };
@@ -85,11 +85,11 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
 
             // Each item in the NonEventViews repeat is laid out by RepeatNonEventViewsSchema and
             // starts as a copy of the defaults above.
-            ISchema schema = new SchemaRepeat(propertyName: "NonEventViews",
-                displayName: "Non-Event configurations",
-                helpText: "Evaluate the count from the number of logged events. Use one custom-defined Log View per Non-Event configuration",
+            ISchema schema = new SchemaRepeat(property: "NonEventViews",
+                label: "Non-Event configurations",
+                description: "Evaluate the count from the number of logged events. Use one custom-defined Log View per Non-Event configuration",
                 schema: RepeatNonEventViewsSchema(),
-                defaultValue: nonEventView);
+                modelTemplate: nonEventView);
 
             return schema;
         }
@@ -101,17 +101,17 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         private static List<ISchema> RepeatNonEventViewsSchema()
         {
             SchemaContainers configAccordionContainers = new SchemaContainers(ContainerType.accordion);
-            SchemaContainers nonEventTabs = new SchemaContainers(ContainerType.tabs);
+            SchemaContainers nonEventTabs = new SchemaContainers(ContainerType.tab);
             nonEventTabs.AddSchemaInContainer("NonEventsBasicConfigTab", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetNonEventsBasicSettingsTab());
             // The ban icon appears while full interval evaluation is disabled for this view.
             nonEventTabs.AddSchemaInContainer("NonEventsFullIntervalTab", "<span ng-show=\"!$AutoField.this.NonEventViews[$index].FullIntervalEvaluationEnabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span><span><i class=\"far fa-fw fa-arrows-left-right\" title=\"Full interval\"></i></span> Full Interval", GetNonEventsFullIntervalTab());
 
             SchemaRepeat nonEventIntervals = new SchemaRepeat(
-                propertyName: $"TimeConfiguration.Intervals",
-                displayName: "Partial interval configurations",
-                helpText: "List of partial interval configurations using a sub-set of the data included in the whole time-span (Basic tab).",
+                property: $"TimeConfiguration.Intervals",
+                label: "Partial interval configurations",
+                description: "List of partial interval configurations using a sub-set of the data included in the whole time-span (Basic tab).",
                 schema: RepeatPartialIntervalsSchema(),
-                defaultValue: new PartialInterval
+                modelTemplate: new PartialInterval
                 {
                     Warning = new MinMax {Min = -1, Max = -1, LogText = string.Empty},
                     Error = new MinMax { Min = -1, Max = -1, LogText= string.Empty },
@@ -124,11 +124,11 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             nonEventTabs.AddSchemaInContainer("tabPartialIntervals", "<span><i class=\"far fa-fw fa-sliders-v\" title=\"Partial interval configurations\"></i></span> Partial Intervals ({{$AutoField.this.NonEventViews[$index].TimeConfiguration.Intervals.length}})", nonEventIntervals);
 
             SchemaRepeat monthlyIntervals = new SchemaRepeat(
-                propertyName: $"MonthlyIntervals",
-                displayName: "Monthly interval configurations",
-                helpText: "List of monthly interval configurations using a sub-set of the data included in the whole time-span (Basic tab).",
+                property: $"MonthlyIntervals",
+                label: "Monthly interval configurations",
+                description: "List of monthly interval configurations using a sub-set of the data included in the whole time-span (Basic tab).",
                 schema: RepeatMonthlyIntervalsSchema(),
-                defaultValue: new MonthlyInterval
+                modelTemplate: new MonthlyInterval
                 {
                     Enabled = true,
                     Warning = new MinMax { Min = -1, Max = -1, LogText = string.Empty },
@@ -141,11 +141,11 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
 
 
             SchemaRepeat ignoreDates = new SchemaRepeat(
-                propertyName: $"TimeConfiguration.IgnoreDates",
-                displayName: "Ignore dates",
-                helpText: "Configuration of dates to exclude from monitoring. NOTE: Does not apply to Monthly Intervals",
+                property: $"TimeConfiguration.IgnoreDates",
+                label: "Ignore dates",
+                description: "Configuration of dates to exclude from monitoring. NOTE: Does not apply to Monthly Intervals",
                 schema: RepeatIgnoreDatesSchema(),
-                defaultValue: new IgnoreDate { Date = "YYYY-12-24" });
+                modelTemplate: new IgnoreDate { Date = "YYYY-12-24" });
 
             nonEventTabs.AddSchemaInContainer("tabNonEventsIgnoreDates", "<span><i class=\"far fa-fw fa-eye-slash\" title=\"Ignore dates\"></i></span> Ignore dates ({{$AutoField.this.NonEventViews[$index].TimeConfiguration.IgnoreDates.length}})", ignoreDates);
 
@@ -171,44 +171,44 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaSelect(propertyName: "AuthenticationType",
-                    displayName: "Authentication Method",
-                    helpText: "Select the authentication method to use for API requests",
-                    valuesMember: "(key*1) as value for (key,value) in $AutoField.values.AuthenticationType"),
-                new SchemaInputAttrMsgs(propertyName: $"Impersonation.DomainUser",
-                    type: FieldType.Text,
-                    displayName: "Domain User",
-                    helpText: $"Format DOMAIN\\User",
+                new SchemaSelect(property: "AuthenticationType",
+                    label: "Authentication Method",
+                    description: "Select the authentication method to use for API requests",
+                    list: "(key*1) as value for (key,value) in $AutoField.values.AuthenticationType"),
+                new SchemaInputAttrMsgs(property: $"Impersonation.DomainUser",
+                    fieldType: FieldType.text,
+                    label: "Domain User",
+                    description: $"Format DOMAIN\\User",
                     attr: new AttributeIfOnSelect("AuthenticationType", "1"),
-                    msg: new MessageRequired { Required = "Domain User is required" }),
-                new SchemaInputAttrMsgs(propertyName: $"Impersonation.Password",
-                    type: FieldType.Password,
-                    displayName: "Password",
-                    helpText: $"Enter the password for the account",
+                    msgs: new MessageRequired { Required = "Domain User is required" }),
+                new SchemaInputAttrMsgs(property: $"Impersonation.Password",
+                    fieldType: FieldType.password,
+                    label: "Password",
+                    description: $"Enter the password for the account",
                     attr: new AttributeIfOnSelect("AuthenticationType", "1"),
-                    msg: new MessageRequired { Required = "Password is required" }),
-                new SchemaInputAttrMsgs(propertyName: $"OAuthSettings.TokenUrl",
-                    type: FieldType.Text,
-                    displayName: "Token URL",
-                    helpText: $"The OAuth 2.0 token endpoint URL (e.g. https://login.microsoftonline.com/{{tenant}}/oauth2/v2.0/token)",
+                    msgs: new MessageRequired { Required = "Password is required" }),
+                new SchemaInputAttrMsgs(property: $"OAuthSettings.TokenUrl",
+                    fieldType: FieldType.text,
+                    label: "Token URL",
+                    description: $"The OAuth 2.0 token endpoint URL (e.g. https://login.microsoftonline.com/{{tenant}}/oauth2/v2.0/token)",
                     attr: new AttributeIfOnSelect("AuthenticationType", "2"),
-                    msg: new MessageRequired { Required = "Token URL is required" }),
-                new SchemaInputAttrMsgs(propertyName: $"OAuthSettings.ClientId",
-                    type: FieldType.Text,
-                    displayName: "Client ID",
-                    helpText: $"The application/client ID registered with the identity provider",
+                    msgs: new MessageRequired { Required = "Token URL is required" }),
+                new SchemaInputAttrMsgs(property: $"OAuthSettings.ClientId",
+                    fieldType: FieldType.text,
+                    label: "Client ID",
+                    description: $"The application/client ID registered with the identity provider",
                     attr: new AttributeIfOnSelect("AuthenticationType", "2"),
-                    msg: new MessageRequired { Required = "Client ID is required" }),
-                new SchemaInputAttrMsgs(propertyName: $"OAuthSettings.ClientSecret",
-                    type: FieldType.Password,
-                    displayName: "Client Secret",
-                    helpText: $"The client secret for the registered application",
+                    msgs: new MessageRequired { Required = "Client ID is required" }),
+                new SchemaInputAttrMsgs(property: $"OAuthSettings.ClientSecret",
+                    fieldType: FieldType.password,
+                    label: "Client Secret",
+                    description: $"The client secret for the registered application",
                     attr: new AttributeIfOnSelect("AuthenticationType", "2"),
-                    msg: new MessageRequired { Required = "Client Secret is required" }),
-                new SchemaInputAttrMsgs(propertyName: $"OAuthSettings.Scope",
-                    type: FieldType.Text,
-                    displayName: "Scope",
-                    helpText: $"Optional. The OAuth scope to request (e.g. api://your-app/.default)",
+                    msgs: new MessageRequired { Required = "Client Secret is required" }),
+                new SchemaInputAttrMsgs(property: $"OAuthSettings.Scope",
+                    fieldType: FieldType.text,
+                    label: "Scope",
+                    description: $"Optional. The OAuth scope to request (e.g. api://your-app/.default)",
                     attr: new AttributeShowOnSelect("AuthenticationType", "2")),
             };
         }
@@ -217,11 +217,11 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "Check to enable monitoring for this Non-Event configuration"),
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Name", "Enter a user-friendly display name for this Non-Event configuration", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is required" }),
-                new SchemaInputAttrMsgs("Description", FieldType.Textarea, "Description", "Describe this Non-Event configuration", new AttributeRequired { Required = false }, new MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("URI", FieldType.Text, "Log View API URI",  "Paste the URI from the 'Copy API URI' dialog in the Log View to select which 'Log View' to use", new AttrShowRequiredOnCheckbox("Enabled"), new MessageRequired { Required = "URI is required" }),
-                new SchemaInputAttrMsgs("TimeConfiguration.TimeSpan", FieldType.Text, "Search time span",  "Defines the data window for all monitoring evaluations. This determines how far back in time to query for logged events. All 'Full interval' and 'Partial interval' configurations must be WITHIN this timeframe, as the search query only returns data from this time range. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttrShowRequiredOnCheckbox("Enabled"), new MessageRequired { Required = "Time span is required" }),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "Check to enable monitoring for this Non-Event configuration"),
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Name", "Enter a user-friendly display name for this Non-Event configuration", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is required" }),
+                new SchemaInputAttrMsgs("Description", FieldType.textarea, "Description", "Describe this Non-Event configuration", new AttributeRequired { Required = false }, new MessageRequired { Required = "" }),
+                new SchemaInputAttrMsgs("URI", FieldType.text, "Log View API URI",  "Paste the URI from the 'Copy API URI' dialog in the Log View to select which 'Log View' to use", new AttrShowRequiredOnCheckbox("Enabled"), new MessageRequired { Required = "URI is required" }),
+                new SchemaInputAttrMsgs("TimeConfiguration.TimeSpan", FieldType.text, "Search time span",  "Defines the data window for all monitoring evaluations. This determines how far back in time to query for logged events. All 'Full interval' and 'Partial interval' configurations must be WITHIN this timeframe, as the search query only returns data from this time range. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttrShowRequiredOnCheckbox("Enabled"), new MessageRequired { Required = "Time span is required" }),
             };
         }
 
@@ -233,14 +233,14 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("FullIntervalEvaluationEnabled", FieldType.Checkbox, "Enabled", "Check to enable monitoring of the 'Full Interval' configuration"),
-                new SchemaInput("ClearDate", FieldType.Text, "Clear Date", "Set to disable monitoring for events older than the clear date. Update this field using a 'Clear the alert' Remote Action."),
-                new SchemaInputAttrMsgs("TimeConfiguration.Warning.Min", FieldType.Number, "Min (Warning)", "Set the minimum number of expected events. Enter a value >= 1 to enable warning evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the minimum number of events warning threshold" }),
-                new SchemaInputAttrMsgs("TimeConfiguration.Warning.Max", FieldType.Number, "Max (Warning)", "Set the maximum number of expected events. Enter -1 to disable warning evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the maximum number of events warning threshold" }),
-                new SchemaInputAttrMsgs("TimeConfiguration.Warning.LogText", FieldType.Text, "Log Text (Warning)", "Override the default Log Text with your own text", new AttributeShowOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter warning log text" }),
-                new SchemaInputAttrMsgs("TimeConfiguration.Error.Min", FieldType.Number, "Min (Error)", "Set the minimum number of expected events. Enter a value >= 1 to enable error evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the minimum number of events error threshold" }),
-                new SchemaInputAttrMsgs("TimeConfiguration.Error.Max", FieldType.Number, "Max (Error)", "Set the maximum number of expected events. Enter -1 to disable error evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the maximum number of events error threshold" }),
-                new SchemaInputAttrMsgs("TimeConfiguration.Error.LogText", FieldType.Text, "Log Text (Error)", "Override the default Log Text with your own text", new AttributeShowOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter error log text" }),
+                new SchemaInput("FullIntervalEvaluationEnabled", FieldType.checkbox, "Enabled", "Check to enable monitoring of the 'Full Interval' configuration"),
+                new SchemaInput("ClearDate", FieldType.text, "Clear Date", "Set to disable monitoring for events older than the clear date. Update this field using a 'Clear the alert' Remote Action."),
+                new SchemaInputAttrMsgs("TimeConfiguration.Warning.Min", FieldType.number, "Min (Warning)", "Set the minimum number of expected events. Enter a value >= 1 to enable warning evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the minimum number of events warning threshold" }),
+                new SchemaInputAttrMsgs("TimeConfiguration.Warning.Max", FieldType.number, "Max (Warning)", "Set the maximum number of expected events. Enter -1 to disable warning evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the maximum number of events warning threshold" }),
+                new SchemaInputAttrMsgs("TimeConfiguration.Warning.LogText", FieldType.text, "Log Text (Warning)", "Override the default Log Text with your own text", new AttributeShowOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter warning log text" }),
+                new SchemaInputAttrMsgs("TimeConfiguration.Error.Min", FieldType.number, "Min (Error)", "Set the minimum number of expected events. Enter a value >= 1 to enable error evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the minimum number of events error threshold" }),
+                new SchemaInputAttrMsgs("TimeConfiguration.Error.Max", FieldType.number, "Max (Error)", "Set the maximum number of expected events. Enter -1 to disable error evaluation", new AttrShowRequiredOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter a value for the maximum number of events error threshold" }),
+                new SchemaInputAttrMsgs("TimeConfiguration.Error.LogText", FieldType.text, "Log Text (Error)", "Override the default Log Text with your own text", new AttributeShowOnCheckbox("FullIntervalEvaluationEnabled"), new MessageRequired { Required = "Enter error log text" }),
             };
         }
 
@@ -250,7 +250,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             List<ISchema> schema = new List<ISchema>()
             {
                 new SchemaSelect("Type", "Partial interval type", "Choose the type of evaluation for this partial interval", "(key*1) as value for (key,value) in $AutoField.values.PartialIntervalType"),
-                new SchemaInputAttrMsgs("FloatingTimeSpan", FieldType.Text,
+                new SchemaInputAttrMsgs("FloatingTimeSpan", FieldType.text,
                     "Sliding Window Time Span",
                     "Determines how far back in time to perform the evaluation (The 'Window'). Format (days.hours:minutes:seconds, e.g 7.12:30:59)",
                     new AttributeIfOnSelect("Type", "1", "2"),
@@ -265,35 +265,35 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
 
             // Times are not required for any type, while the day selects are conditional on Type;
             // keep the Type numbers in these rules in step with PartialIntervalType.
-            schema.Add(new SchemaSelect(propertyName: "Start.DayOfWeek",
-                displayName: "Start day",
-                helpText: "Select the start day for the interval",
-                valuesMember: "item.value as item.label for item in $AutoField.values.DayOfWeek")
+            schema.Add(new SchemaSelect(property: "Start.DayOfWeek",
+                label: "Start day",
+                description: "Select the start day for the interval",
+                list: "item.value as item.label for item in $AutoField.values.DayOfWeek")
             {
                 attr = new AttributeIfOnSelect("Type", "0", "1")
             });
             // Start.Time is never marked required, so an empty value must be accepted wherever the
             // interval is read.
-            schema.Add(new SchemaInputAttrMsgs(propertyName: "Start.Time",
-                type: FieldType.Text,
-                displayName: "Start time (Agent local time)",
-                helpText: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 10:10:00)",
+            schema.Add(new SchemaInputAttrMsgs(property: "Start.Time",
+                fieldType: FieldType.text,
+                label: "Start time (Agent local time)",
+                description: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 10:10:00)",
                 attr: new AttributeRequired { Required = false },
-                msg: new MessageRequired { Required = "" }
+                msgs: new MessageRequired { Required = "" }
             ));
-            schema.Add(new SchemaSelect(propertyName: "End.DayOfWeek",
-                displayName: "End day",
-                helpText: "Select the end day for the interval",
-                valuesMember: "item.value as item.label for item in $AutoField.values.DayOfWeek")
+            schema.Add(new SchemaSelect(property: "End.DayOfWeek",
+                label: "End day",
+                description: "Select the end day for the interval",
+                list: "item.value as item.label for item in $AutoField.values.DayOfWeek")
             {
                 attr = new AttributeIfOnSelect("Type", "0", "1")
             });
-            schema.Add(new SchemaInputAttrMsgs(propertyName: "End.Time",
-                type: FieldType.Text,
-                displayName: "End time (Agent local time)",
-                helpText: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 13:37:42)",
+            schema.Add(new SchemaInputAttrMsgs(property: "End.Time",
+                fieldType: FieldType.text,
+                label: "End time (Agent local time)",
+                description: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 13:37:42)",
                 attr: new AttributeRequired { Required = false },
-                msg: new MessageRequired { Required = "" }
+                msgs: new MessageRequired { Required = "" }
             ));
             return schema;
         }
@@ -312,46 +312,46 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             SchemaContainers multipleDaysPartialContainers = new SchemaContainers(ContainerType.accordion);
             List<ISchema> multipleDaysOfWeek = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs(propertyName: "DaysOfWeek.Monday",
-                    type: FieldType.Checkbox,
-                    displayName: "Monday",
-                    helpText: "When checked; Evaluation is performed on Mondays",
+                new SchemaInputAttrMsgs(property: "DaysOfWeek.Monday",
+                    fieldType: FieldType.checkbox,
+                    label: "Monday",
+                    description: "When checked; Evaluation is performed on Mondays",
                     attr: new AttributeShowOnSelect("Type", switchValue)),
 
-                new SchemaInputAttrMsgs(propertyName: "DaysOfWeek.Tuesday",
-                    type: FieldType.Checkbox,
-                    displayName: "Tuesday",
-                    helpText: "When checked; Evaluation is performed on Tuesdays",
+                new SchemaInputAttrMsgs(property: "DaysOfWeek.Tuesday",
+                    fieldType: FieldType.checkbox,
+                    label: "Tuesday",
+                    description: "When checked; Evaluation is performed on Tuesdays",
                     attr: new AttributeShowOnSelect("Type", switchValue)),
 
-                new SchemaInputAttrMsgs(propertyName: "DaysOfWeek.Wednesday",
-                    type: FieldType.Checkbox,
-                    displayName: "Wednesday",
-                    helpText: "When checked; Evaluation is performed on Wednesdays",
+                new SchemaInputAttrMsgs(property: "DaysOfWeek.Wednesday",
+                    fieldType: FieldType.checkbox,
+                    label: "Wednesday",
+                    description: "When checked; Evaluation is performed on Wednesdays",
                     attr: new AttributeShowOnSelect("Type", switchValue)),
 
-                new SchemaInputAttrMsgs(propertyName: "DaysOfWeek.Thursday",
-                    type: FieldType.Checkbox,
-                    displayName: "Thursday",
-                    helpText: "When checked; Evaluation is performed on Thursdays",
+                new SchemaInputAttrMsgs(property: "DaysOfWeek.Thursday",
+                    fieldType: FieldType.checkbox,
+                    label: "Thursday",
+                    description: "When checked; Evaluation is performed on Thursdays",
                     attr: new AttributeShowOnSelect("Type", switchValue)),
 
-                new SchemaInputAttrMsgs(propertyName: "DaysOfWeek.Friday",
-                    type: FieldType.Checkbox,
-                    displayName: "Friday",
-                    helpText: "When checked; Evaluation is performed on Fridays",
+                new SchemaInputAttrMsgs(property: "DaysOfWeek.Friday",
+                    fieldType: FieldType.checkbox,
+                    label: "Friday",
+                    description: "When checked; Evaluation is performed on Fridays",
                     attr: new AttributeShowOnSelect("Type", switchValue)),
 
-                new SchemaInputAttrMsgs(propertyName: "DaysOfWeek.Saturday",
-                    type: FieldType.Checkbox,
-                    displayName: "Saturday",
-                    helpText: "When checked; Evaluation is performed on Saturdays",
+                new SchemaInputAttrMsgs(property: "DaysOfWeek.Saturday",
+                    fieldType: FieldType.checkbox,
+                    label: "Saturday",
+                    description: "When checked; Evaluation is performed on Saturdays",
                     attr: new AttributeShowOnSelect("Type", switchValue)),
 
-                new SchemaInputAttrMsgs(propertyName: "DaysOfWeek.Sunday",
-                    type: FieldType.Checkbox,
-                    displayName: "Sunday",
-                    helpText: "When checked; Evaluation is performed on Sundays",
+                new SchemaInputAttrMsgs(property: "DaysOfWeek.Sunday",
+                    fieldType: FieldType.checkbox,
+                    label: "Sunday",
+                    description: "When checked; Evaluation is performed on Sundays",
                     attr: new AttributeShowOnSelect("Type", switchValue))
             };
 
@@ -381,33 +381,33 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             SchemaContainers multipleDaysPartialContainers = new SchemaContainers(ContainerType.accordion);
             List<ISchema> multipleDaysOfWeek = new List<ISchema>()
             {
-                new SchemaCheckbox(propertyName: "DaysOfWeek.Monday",
-                    displayName: "Monday",
-                    helpText: "When checked, Evaluation is performed on Mondays"),
+                new SchemaCheckbox(property: "DaysOfWeek.Monday",
+                    label: "Monday",
+                    description: "When checked, Evaluation is performed on Mondays"),
 
-                new SchemaCheckbox(propertyName: "DaysOfWeek.Tuesday",
-                    displayName: "Tuesday",
-                    helpText: "When checked, Evaluation is performed on Tuesdays"),
+                new SchemaCheckbox(property: "DaysOfWeek.Tuesday",
+                    label: "Tuesday",
+                    description: "When checked, Evaluation is performed on Tuesdays"),
 
-                new SchemaCheckbox(propertyName: "DaysOfWeek.Wednesday",
-                    displayName: "Wednesday",
-                    helpText: "When checked, Evaluation is performed on Wednesdays"),
+                new SchemaCheckbox(property: "DaysOfWeek.Wednesday",
+                    label: "Wednesday",
+                    description: "When checked, Evaluation is performed on Wednesdays"),
 
-                new SchemaCheckbox(propertyName: "DaysOfWeek.Thursday",
-                    displayName: "Thursday",
-                    helpText: "When checked, Evaluation is performed on Thursdays"),
+                new SchemaCheckbox(property: "DaysOfWeek.Thursday",
+                    label: "Thursday",
+                    description: "When checked, Evaluation is performed on Thursdays"),
 
-                new SchemaCheckbox(propertyName: "DaysOfWeek.Friday",
-                    displayName: "Friday",
-                    helpText: "When checked, Evaluation is performed on Fridays"),
+                new SchemaCheckbox(property: "DaysOfWeek.Friday",
+                    label: "Friday",
+                    description: "When checked, Evaluation is performed on Fridays"),
 
-                new SchemaCheckbox(propertyName: "DaysOfWeek.Saturday",
-                    displayName: "Saturday",
-                    helpText: "When checked, Evaluation is performed on Saturdays"),
+                new SchemaCheckbox(property: "DaysOfWeek.Saturday",
+                    label: "Saturday",
+                    description: "When checked, Evaluation is performed on Saturdays"),
 
-                new SchemaCheckbox(propertyName: "DaysOfWeek.Sunday",
-                    displayName: "Sunday",
-                    helpText: "When checked, Evaluation is performed on Sundays")
+                new SchemaCheckbox(property: "DaysOfWeek.Sunday",
+                    label: "Sunday",
+                    description: "When checked, Evaluation is performed on Sundays")
             };
 
             // Unlike the partial interval overload, this id is built from propertyName, so it is
@@ -440,12 +440,12 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Warning.Min", FieldType.Number, "Min (Warning)", "Set the minimum number of expected events. Enter a value >= 1 to enable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events warning threshold is required" }),
-                new SchemaInputAttrMsgs("Warning.Max", FieldType.Number, "Max (Warning)", "Set the maximum number of expected events. Enter -1 to disable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events warning threshold is required" }),
-                new SchemaInputAttrMsgs("Warning.LogText", FieldType.Text, "Log Text (Warning)", "Override the default Log Text with a user-defined Log Text ", new AttributeRequired { Required = false }, new MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("Error.Min", FieldType.Number, "Min (Error)", "Set the minimum number of expected events. Enter a value >= 1 to enable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events error threshold is required" }),
-                new SchemaInputAttrMsgs("Error.Max", FieldType.Number, "Max (Error)", "Set the maximum number of expected events. Enter -1 to disable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events error threshold is required" }),
-                new SchemaInputAttrMsgs("Error.LogText", FieldType.Text, "Log Text (Error)", "Override the default Log Text with a user-defined Log Text", new AttributeRequired { Required = false }, new MessageRequired { Required = "" })
+                new SchemaInputAttrMsgs("Warning.Min", FieldType.number, "Min (Warning)", "Set the minimum number of expected events. Enter a value >= 1 to enable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events warning threshold is required" }),
+                new SchemaInputAttrMsgs("Warning.Max", FieldType.number, "Max (Warning)", "Set the maximum number of expected events. Enter -1 to disable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events warning threshold is required" }),
+                new SchemaInputAttrMsgs("Warning.LogText", FieldType.text, "Log Text (Warning)", "Override the default Log Text with a user-defined Log Text ", new AttributeRequired { Required = false }, new MessageRequired { Required = "" }),
+                new SchemaInputAttrMsgs("Error.Min", FieldType.number, "Min (Error)", "Set the minimum number of expected events. Enter a value >= 1 to enable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events error threshold is required" }),
+                new SchemaInputAttrMsgs("Error.Max", FieldType.number, "Max (Error)", "Set the maximum number of expected events. Enter -1 to disable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events error threshold is required" }),
+                new SchemaInputAttrMsgs("Error.LogText", FieldType.text, "Log Text (Error)", "Override the default Log Text with a user-defined Log Text", new AttributeRequired { Required = false }, new MessageRequired { Required = "" })
             };
         }
 
@@ -459,11 +459,11 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             SchemaContainers partialAccordionContainers = new SchemaContainers(ContainerType.accordion);
             List<ISchema> interval = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("DisplayName", FieldType.Text, "Display Name", "Display Name for the interval, if not set the name will be set like: [Auto generated name: Interval: 'Monday 08:00:00 - Monday 16:59:59']", new AttributeRequired { Required = false }, new MessageRequired { Required = "Display name is required" }),
-                new SchemaInput(propertyName: $"ClearDate", FieldType.Text, "Clear Date", "When set, the monitoring is disabled for events older than the clear date. Users can update this field by using a 'Clear the alert' Remote Action."),
+                new SchemaInputAttrMsgs("DisplayName", FieldType.text, "Display Name", "Display Name for the interval, if not set the name will be set like: [Auto generated name: Interval: 'Monday 08:00:00 - Monday 16:59:59']", new AttributeRequired { Required = false }, new MessageRequired { Required = "Display name is required" }),
+                new SchemaInput(property: $"ClearDate", FieldType.text, "Clear Date", "When set, the monitoring is disabled for events older than the clear date. Users can update this field by using a 'Clear the alert' Remote Action."),
             };
 
-            SchemaContainers daysTabContainers = new SchemaContainers(ContainerType.tabs);
+            SchemaContainers daysTabContainers = new SchemaContainers(ContainerType.tab);
             daysTabContainers.AddSchemaInContainer("tabDaysPartialConfig", "<span><i class=\"far fa-fw fa-calendar-alt\" title=\"Interval settings\"></i></span> Interval", GetNonEventsDaysPartialSettingsTab());
             daysTabContainers.AddSchemaInContainer("tabThresholdsPartialConfig", "<span><i class=\"far fa-fw fa-square-sliders\" title=\"Thresholds\"></i></span> Thresholds", GetNonEventsThresholdsPartialSettingsTab());
 
@@ -481,11 +481,11 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enabled", "When checked, this configuration entry is part of the Monitoring, otherwise it is disabled."),
-                new SchemaInputAttrMsgs("StartDay", FieldType.Number, "Start day", "Select the start day in the month for the interval, you can also use negative values like -1 for the last day of the month (-2 for the 2nd last day, ...)", new AttributeRequiredMaxMin { Required = true, Max = 31, Min = -31 }, new MessageRequired { Required = "Start day is required" }),
-                new SchemaInputAttrMsgs("EndDay", FieldType.Number, "End day", "Select the end day in the month for the interval, you can also use negative values like -1 for the last day of the month (-2 for the 2nd last day, ...)", new AttributeRequiredMaxMin { Required = true, Max = 31, Min = -31 }, new MessageRequired { Required = "End day is required" }),
-                new SchemaInput("Description", FieldType.Textarea, "Description", "Description for this Monthly interval configuration"),
-                new SchemaInput("ClearDateTime", FieldType.Text, "Clear Date Time", "When set, ignore warnings and errors for the remainder of the period. In ISO 8601 format (UTC or with date time offset) (yyyy-mm-ddThh:MM:ss.ms+/-timezoneoffset, for example '2019-05-17T13:37:00.123+02:00')"),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, this configuration entry is part of the Monitoring, otherwise it is disabled."),
+                new SchemaInputAttrMsgs("StartDay", FieldType.number, "Start day", "Select the start day in the month for the interval, you can also use negative values like -1 for the last day of the month (-2 for the 2nd last day, ...)", new AttributeRequiredMaxMin { Required = true, Max = 31, Min = -31 }, new MessageRequired { Required = "Start day is required" }),
+                new SchemaInputAttrMsgs("EndDay", FieldType.number, "End day", "Select the end day in the month for the interval, you can also use negative values like -1 for the last day of the month (-2 for the 2nd last day, ...)", new AttributeRequiredMaxMin { Required = true, Max = 31, Min = -31 }, new MessageRequired { Required = "End day is required" }),
+                new SchemaInput("Description", FieldType.textarea, "Description", "Description for this Monthly interval configuration"),
+                new SchemaInput("ClearDateTime", FieldType.text, "Clear Date Time", "When set, ignore warnings and errors for the remainder of the period. In ISO 8601 format (UTC or with date time offset) (yyyy-mm-ddThh:MM:ss.ms+/-timezoneoffset, for example '2019-05-17T13:37:00.123+02:00')"),
             };
         }
 
@@ -493,12 +493,12 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Warning.Min", FieldType.Number, "Min (Warning)", "Set the minimum number of expected events. Enter a value >= 1 to enable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events warning threshold is required" }),
-                new SchemaInputAttrMsgs("Warning.Max", FieldType.Number, "Max (Warning)", "Set the maximum number of expected events. Enter -1 to disable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events warning threshold is required" }),
-                new SchemaInputAttrMsgs("Warning.LogText", FieldType.Text, "Log Text (Warning)", "Override the default Log Text with a user-defined Log Text", new AttributeRequired { Required = false }, new MessageRequired { Required = "" }),
-                new SchemaInputAttrMsgs("Error.Min", FieldType.Number, "Min (Error)", "Set the minimum number of expected events. Enter a value >= 1 to enable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events error threshold is required" }),
-                new SchemaInputAttrMsgs("Error.Max", FieldType.Number, "Max (Error)", "Set the maximum number of expected events. Enter -1 to disable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events error threshold is required" }),
-                new SchemaInputAttrMsgs("Error.LogText", FieldType.Text, "Log Text (Error)", "Override the default Log Text with a user-defined Log Text", new AttributeRequired { Required = false }, new MessageRequired { Required = "" })
+                new SchemaInputAttrMsgs("Warning.Min", FieldType.number, "Min (Warning)", "Set the minimum number of expected events. Enter a value >= 1 to enable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events warning threshold is required" }),
+                new SchemaInputAttrMsgs("Warning.Max", FieldType.number, "Max (Warning)", "Set the maximum number of expected events. Enter -1 to disable warning evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events warning threshold is required" }),
+                new SchemaInputAttrMsgs("Warning.LogText", FieldType.text, "Log Text (Warning)", "Override the default Log Text with a user-defined Log Text", new AttributeRequired { Required = false }, new MessageRequired { Required = "" }),
+                new SchemaInputAttrMsgs("Error.Min", FieldType.number, "Min (Error)", "Set the minimum number of expected events. Enter a value >= 1 to enable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Min number of events error threshold is required" }),
+                new SchemaInputAttrMsgs("Error.Max", FieldType.number, "Max (Error)", "Set the maximum number of expected events. Enter -1 to disable error evaluation", new AttributeRequired { Required = true }, new MessageRequired { Required = "Value for Max number of events error threshold is required" }),
+                new SchemaInputAttrMsgs("Error.LogText", FieldType.text, "Log Text (Error)", "Override the default Log Text with a user-defined Log Text", new AttributeRequired { Required = false }, new MessageRequired { Required = "" })
             };
         }
 
@@ -510,7 +510,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             SchemaContainers partialAccordionContainers = new SchemaContainers(ContainerType.accordion);
             List<ISchema> interval = new List<ISchema>();
             
-            SchemaContainers daysTabContainers = new SchemaContainers(ContainerType.tabs);
+            SchemaContainers daysTabContainers = new SchemaContainers(ContainerType.tab);
             daysTabContainers.AddSchemaInContainer("tabDaysMonthlyIntervalConfig", "<span><i class=\"far fa-fw fa-calendar-alt\" title=\"Interval settings\"></i></span> Interval", GetNonEventsMonthlySettingsTab());
             daysTabContainers.AddSchemaInContainer("tabThresholdsMonthlyConfig", "<span><i class=\"far fa-fw fa-square-sliders\" title=\"Thresholds\"></i></span> Thresholds", GetNonEventsThresholdsMonthlySettingsTab());
 
@@ -527,10 +527,10 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("EndPointId", FieldType.Text, "Endpoint ID",  "Check for this Endpoint in the group. Use a comma-separated list of Endpoint IDs if the event can arrive on multiple Endpoints", new AttrShowRequiredOnCheckbox("EndPointMatching"){NgRequired = "$AutoField.this.AckNackViews[$parent.$index].EndPointMatching", NgShow = "$AutoField.this.AckNackViews[$parent.$index].EndPointMatching"}, new MessageRequired { Required = "Endpoint ID is required" }),
-                new SchemaInputAttrMsgs("MessageType", FieldType.Text, "# {{($index + 1)}}: Message Type",  "Enter the Message Type for the grouped search. The name must match Gallerel as shown in the Log View", new AttributeRequired { Required = true }, new MessageRequired { Required = "Message Type is required" }),
-                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.Text, "Warning time span",  "Set the maximum time to wait for the Event since the previous Event before raising a warning. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttrShowRequiredOnIndex("$index>0"), new MessageRequired { Required = "Warning time span is required" }),
-                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.Text, "Error time span",  "Set the maximum time to wait for the Event since the previous Event before raising an error. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttrShowRequiredOnIndex("$index>0"), new MessageRequired { Required = "Error time span is required" }),
+                new SchemaInputAttrMsgs("EndPointId", FieldType.text, "Endpoint ID",  "Check for this Endpoint in the group. Use a comma-separated list of Endpoint IDs if the event can arrive on multiple Endpoints", new AttrShowRequiredOnCheckbox("EndPointMatching"){NgRequired = "$AutoField.this.AckNackViews[$parent.$index].EndPointMatching", NgShow = "$AutoField.this.AckNackViews[$parent.$index].EndPointMatching"}, new MessageRequired { Required = "Endpoint ID is required" }),
+                new SchemaInputAttrMsgs("MessageType", FieldType.text, "# {{($index + 1)}}: Message Type",  "Enter the Message Type for the grouped search. The name must match Gallerel as shown in the Log View", new AttributeRequired { Required = true }, new MessageRequired { Required = "Message Type is required" }),
+                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.text, "Warning time span",  "Set the maximum time to wait for the Event since the previous Event before raising a warning. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttrShowRequiredOnIndex("$index>0"), new MessageRequired { Required = "Warning time span is required" }),
+                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.text, "Error time span",  "Set the maximum time to wait for the Event since the previous Event before raising an error. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttrShowRequiredOnIndex("$index>0"), new MessageRequired { Required = "Error time span is required" }),
             };
         }
 
@@ -548,7 +548,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
                 {
                     TokenUrl = string.Empty, ClientId = string.Empty, ClientSecret = string.Empty, Scope = string.Empty
                 },
-                AuthenticationType = AuthenticationType.None,
+                AuthenticationType = AuthenticationType.Windows,
                 URI = string.Empty,
                 SearchTimeSpan = new TimeSpan(1, 0, 0, 0),
                 IgnoreDates = new List<IgnoreDate>(),
@@ -578,30 +578,30 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         private static List<ISchema> RepeatAckNackViewsSchema()
         {
             SchemaContainers configAccordionContainers = new SchemaContainers(ContainerType.accordion);
-            SchemaContainers ackNackTabs = new SchemaContainers(ContainerType.tabs);
+            SchemaContainers ackNackTabs = new SchemaContainers(ContainerType.tab);
 
-            SchemaRepeat multipleEvents = new SchemaRepeat(propertyName: "MatchingEvents",
-                displayName: "Grouped Events (occur in the following order)", helpText: "",
+            SchemaRepeat multipleEvents = new SchemaRepeat(property: "MatchingEvents",
+                label: "Grouped Events (occur in the following order)", description: "",
                 schema: RepeatMatchingEventSchema(),
-                defaultValue: new MatchingEvent());
+                modelTemplate: new MatchingEvent());
 
             List<ISchema> evaluationSchema = new List<ISchema>()
             {
                 multipleEvents,
-                new SchemaInput("MaxEventsInGroupEnabled", FieldType.Checkbox, "Evaluate the number of events in the group", "When checked, the number of events in the group evaluates with the user-defined thresholds"),
-                new SchemaInputAttrMsgs("MaxEventsInGroupWarningThreshold", FieldType.Number, "Warning threshold - Maximum number of allowed events per group", "The maximum number of allowed events per group for alert with Warning. This settings helps you detect duplicates or other anomalies.", new AttrShowRequiredMaxMinOnCheckbox("MaxEventsInGroupEnabled", int.MaxValue, 2), new MessageRequired { Required = "Value for Warning threshold - Maximum number of allowed events per group is required" }),
-                new SchemaInputAttrMsgs("MaxEventsInGroupErrorThreshold", FieldType.Number, "Error threshold - Maximum number of allowed events per group", "The maximum number of allowed events per group for alert with Error. This settings helps you detect duplicates or other anomalies.", new AttrShowRequiredMaxMinOnCheckbox("MaxEventsInGroupEnabled", int.MaxValue, 2), new MessageRequired { Required = "Value for Error threshold - Maximum number of allowed events per group is required" }),
-                new SchemaInput("EndPointMatching", FieldType.Checkbox, "Use 'EndpointId' matching", "If the 'Request (ACK)' and the 'Response (NAK)' events are of the same 'Message Type' and are transmitted and then received on different ports, you can use this Endpoint matching feature"),
+                new SchemaInput("MaxEventsInGroupEnabled", FieldType.checkbox, "Evaluate the number of events in the group", "When checked, the number of events in the group evaluates with the user-defined thresholds"),
+                new SchemaInputAttrMsgs("MaxEventsInGroupWarningThreshold", FieldType.number, "Warning threshold - Maximum number of allowed events per group", "The maximum number of allowed events per group for alert with Warning. This settings helps you detect duplicates or other anomalies.", new AttrShowRequiredMaxMinOnCheckbox("MaxEventsInGroupEnabled", int.MaxValue, 2), new MessageRequired { Required = "Value for Warning threshold - Maximum number of allowed events per group is required" }),
+                new SchemaInputAttrMsgs("MaxEventsInGroupErrorThreshold", FieldType.number, "Error threshold - Maximum number of allowed events per group", "The maximum number of allowed events per group for alert with Error. This settings helps you detect duplicates or other anomalies.", new AttrShowRequiredMaxMinOnCheckbox("MaxEventsInGroupEnabled", int.MaxValue, 2), new MessageRequired { Required = "Value for Error threshold - Maximum number of allowed events per group is required" }),
+                new SchemaInput("EndPointMatching", FieldType.checkbox, "Use 'EndpointId' matching", "If the 'Request (ACK)' and the 'Response (NAK)' events are of the same 'Message Type' and are transmitted and then received on different ports, you can use this Endpoint matching feature"),
             };
 
             ackNackTabs.AddSchemaInContainer("tabAckNakBasicConfig", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetAckNackBasicSettingsTab());
             ackNackTabs.AddSchemaInContainer("tabAckNakAvancedConfig", "<span><i class=\"far fa-fw fa-gears\" title=\"Advanced settings\"></i></span> Advanced", GetAckNakAdvancedSettingsTab());
             ackNackTabs.AddSchemaInContainer("tabEvaluation", "<span><i class=\"far fa-fw fa-gavel\" title=\"Evaluation\"></i></span> Evaluation", evaluationSchema);
             SchemaRepeat ignoreDates = new SchemaRepeat(
-                propertyName: $"IgnoreDates",
-                displayName: "Ignore dates", helpText: "Configuration of dates to exclude from monitoring",
+                property: $"IgnoreDates",
+                label: "Ignore dates", description: "Configuration of dates to exclude from monitoring",
                 schema: RepeatIgnoreDatesSchema(),
-                defaultValue: new IgnoreDate { Date = "YYYY-12-24" });
+                modelTemplate: new IgnoreDate { Date = "YYYY-12-24" });
 
             ackNackTabs.AddSchemaInContainer("tabAckNakIgnoreDates", "<span><i class=\"far fa-fw fa-eye-slash\" title=\"Evaluation\"></i></span> Ignore dates ({{$AutoField.this.AckNackViews[$index].IgnoreDates.length}})", ignoreDates);
 
@@ -619,12 +619,12 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("SearchMaxNumberOfGroups", FieldType.Number,
+                new SchemaInputAttrMsgs("SearchMaxNumberOfGroups", FieldType.number,
                     "Maximum number of groups to evaluate",
                     "The maximum number of groups to evaluate. Higher values may impact performance and may waste valuable resources",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 1 },
                     new MessageRequired { Required = "Value for Maximum number of groups to evaluate is required" }),
-                new SchemaInput("DelayedWarningEnabled", FieldType.Checkbox, "Warn when delayed records are found",
+                new SchemaInput("DelayedWarningEnabled", FieldType.checkbox, "Warn when delayed records are found",
                     "When checked, this ACK/NAK configuration is evaluated as being in state Warning when there are delayed events within the defined search time span")
             };
         }
@@ -633,12 +633,12 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Checkbox, "Enable", "Check to enable monitoring for this ACK/NAK configuration"),
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Name", "Enter a user-friendly name for this ACK/NAK configuration", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is required" }),
-                new SchemaInputAttrMsgs("Description", FieldType.Textarea, "Description", "Describe this ACK/NAK configuration", new AttributeRequired { Required = false }, new MessageRequired { Required = "Description is required" }),
-                new SchemaInputAttrMsgs("URI", FieldType.Text, "Log View API URI",  "Paste the URI from the 'Copy API URI' dialog in the Log View to select which grouped 'Log View' to use. (You must use a grouped search)", new AttributeRequired { Required = true }, new MessageRequired { Required = "URI is required" }),
-                new SchemaInputAttrMsgs("SearchTimeSpan", FieldType.Text, "Search time span",  "Specify how far back in time to evaluate. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Time span is required" }),
-                new SchemaInput("ClearDateTimeUTC", FieldType.Text, "Override start date time (UTC)",  "Set a valid date time newer than the 'Search time span' to use as the start date for event search in monitoring evaluation."),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enable", "Check to enable monitoring for this ACK/NAK configuration"),
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Name", "Enter a user-friendly name for this ACK/NAK configuration", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is required" }),
+                new SchemaInputAttrMsgs("Description", FieldType.textarea, "Description", "Describe this ACK/NAK configuration", new AttributeRequired { Required = false }, new MessageRequired { Required = "Description is required" }),
+                new SchemaInputAttrMsgs("URI", FieldType.text, "Log View API URI",  "Paste the URI from the 'Copy API URI' dialog in the Log View to select which grouped 'Log View' to use. (You must use a grouped search)", new AttributeRequired { Required = true }, new MessageRequired { Required = "URI is required" }),
+                new SchemaInputAttrMsgs("SearchTimeSpan", FieldType.text, "Search time span",  "Specify how far back in time to evaluate. Use format days.hours:minutes:seconds (e.g. 7.12:30:59)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Time span is required" }),
+                new SchemaInput("ClearDateTimeUTC", FieldType.text, "Override start date time (UTC)",  "Set a valid date time newer than the 'Search time span' to use as the start date for event search in monitoring evaluation."),
             };
         }
 
@@ -650,7 +650,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Date", FieldType.Text, "# {{($index + 1)}}: Ignore date", "Use 'YYYY' for the current year, 'MM' for the current month, and 'DD' for the current day", new AttributeRequired { Required = true }, new MessageRequired { Required = "Date is required" })
+                new SchemaInputAttrMsgs("Date", FieldType.text, "# {{($index + 1)}}: Ignore date", "Use 'YYYY' for the current year, 'MM' for the current month, and 'DD' for the current day", new AttributeRequired { Required = true }, new MessageRequired { Required = "Date is required" })
             };
         }
 
@@ -662,10 +662,10 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "Enter the name for the environment type (Test/Prod/QA)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Environment is required" }),
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "Enter the name for the environment type (Test/Prod/QA)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Environment is required" }),
                 new SchemaCheckbox("Debug", "Debug", "Check to write detailed debug information to the local log file. This option is disabled by default"),
                 new SchemaCheckbox("LongRunningQueryWarningEnabled", "Warn if slow queries exist", "Check to alert if one or more queries based on the Log Views perform poorly. This option is enabled by default"),
-                new SchemaInputAttrMsgs("LongRunningQueryDurationWarning", FieldType.Number, "Longest allowed duration to yield the warning state (seconds)", "Enter the maximum allowed time in seconds for a single query (min = 1, default = 60)", new AttributeShowOnCheckbox("LongRunningQueryWarningEnabled"), new MessageRequired { Required = "Enter a minimum value for the longest allowed execution time to warn" })
+                new SchemaInputAttrMsgs("LongRunningQueryDurationWarning", FieldType.number, "Longest allowed duration to yield the warning state (seconds)", "Enter the maximum allowed time in seconds for a single query (min = 1, default = 60)", new AttributeShowOnCheckbox("LongRunningQueryWarningEnabled"), new MessageRequired { Required = "Enter a minimum value for the longest allowed execution time to warn" })
             };
         }
 
@@ -691,13 +691,13 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
         private static List<ISchema> GetSchedulingTab(string propertyName)
         {
             var tab = new List<ISchema>() {
-                new SchemaInput(propertyName: $"SchedulingEnabled", FieldType.Checkbox, displayName: "Enabled", helpText: "When checked, apply a limit on the frequency to run the Monitoring queries according to the specified scheduling intervals"),
+                new SchemaInput(property: $"SchedulingEnabled", FieldType.checkbox, label: "Enabled", description: "When checked, apply a limit on the frequency to run the Monitoring queries according to the specified scheduling intervals"),
             };
-            var schedulingIntervals = new SchemaRepeat(propertyName: $"SchedulingIntervals",
-                displayName: "Interval schedule configurations:",
-                helpText: "This configuration limits how often the query runs. All queries will run on the next cycle when you change the configuration in any way.",
+            var schedulingIntervals = new SchemaRepeat(property: $"SchedulingIntervals",
+                label: "Interval schedule configurations:",
+                description: "This configuration limits how often the query runs. All queries will run on the next cycle when you change the configuration in any way.",
                 schema: RepeatSchedulesSchema(propertyName),
-                defaultValue: ScheduleInterval.DefaultSettings());
+                modelTemplate: ScheduleInterval.DefaultSettings());
 
             tab.Add(schedulingIntervals);
             return tab;
@@ -713,8 +713,8 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
 
             List<ISchema> daysInterval = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs(propertyName: $"DisplayName", FieldType.Text, "Display Name", "Unique display name for the schedule", new AttributeRequired { Required = true }, new MessageRequired { Required = "Display name for the schedule is required" }),
-                new SchemaInputAttrMsgs(propertyName: $"Interval", FieldType.Text, "Interval between queries", "Enter a TimeSpan to set a period between runs. Format (days.hours:minutes:seconds, e.g '0.00:05:00', i.e. run no more often than every five minutes", new AttributeRequired { Required = false }, new MessageRequired { Required = "Display name is required" })
+                new SchemaInputAttrMsgs(property: $"DisplayName", FieldType.text, "Display Name", "Unique display name for the schedule", new AttributeRequired { Required = true }, new MessageRequired { Required = "Display name for the schedule is required" }),
+                new SchemaInputAttrMsgs(property: $"Interval", FieldType.text, "Interval between queries", "Enter a TimeSpan to set a period between runs. Format (days.hours:minutes:seconds, e.g '0.00:05:00', i.e. run no more often than every five minutes", new AttributeRequired { Required = false }, new MessageRequired { Required = "Display name is required" })
             };
 
             daysInterval.AddRange(GetSchedulesDaysSettingsTab(propertyName));
@@ -737,33 +737,33 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
 
             // In scheduling, the start and end days are shown and required only for Type "0". The
             // MultipleDays type uses the weekday group instead.
-            schema.Add(new SchemaSelect(propertyName: "Start.DayOfWeek",
-                displayName: "Start day",
-                helpText: "Select the start day for the interval",
-                valuesMember: "item.value as item.label for item in $AutoField.values.DayOfWeek")
+            schema.Add(new SchemaSelect(property: "Start.DayOfWeek",
+                label: "Start day",
+                description: "Select the start day for the interval",
+                list: "item.value as item.label for item in $AutoField.values.DayOfWeek")
             {
                 attr = new AttributeShowRequiredOnSelect("Type", "0")
             });
-            schema.Add(new SchemaInputAttrMsgs(propertyName: "Start.Time",
-                type: FieldType.Text,
-                displayName: "Start time (Agent local time)",
-                helpText: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 10:10:00)",
+            schema.Add(new SchemaInputAttrMsgs(property: "Start.Time",
+                fieldType: FieldType.text,
+                label: "Start time (Agent local time)",
+                description: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 10:10:00)",
                 attr: new AttributeRequired { Required = false },
-                msg: new MessageRequired { Required = "" }
+                msgs: new MessageRequired { Required = "" }
             ));
-            schema.Add(new SchemaSelect(propertyName: "End.DayOfWeek",
-                displayName: "End day",
-                helpText: "Select the end day for the interval",
-                valuesMember: "item.value as item.label for item in $AutoField.values.DayOfWeek")
+            schema.Add(new SchemaSelect(property: "End.DayOfWeek",
+                label: "End day",
+                description: "Select the end day for the interval",
+                list: "item.value as item.label for item in $AutoField.values.DayOfWeek")
             {
                 attr = new AttributeShowRequiredOnSelect("Type", "0")
             });
-            schema.Add(new SchemaInputAttrMsgs(propertyName: "End.Time",
-                type: FieldType.Text,
-                displayName: "End time (Agent local time)",
-                helpText: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 13:37:42)",
+            schema.Add(new SchemaInputAttrMsgs(property: "End.Time",
+                fieldType: FieldType.text,
+                label: "End time (Agent local time)",
+                description: "Time of day in the agent server's local timezone. Format (hours:minutes:seconds, e.g 13:37:42)",
                 attr: new AttributeRequired { Required = false },
-                msg: new MessageRequired { Required = "" }
+                msgs: new MessageRequired { Required = "" }
             ));
             return schema;
         }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Gallerel.Libraries.Model.Api.v4;
+using FlowSearchResult = Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 
 namespace Gallerel.MonitoringAgent.NonEvents.Models
 {

@@ -4,7 +4,6 @@ using Gallerel.MonitoringAgent.NonEvents.Models.Settings.Interfaces;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.MonitoringAgent.NonEvents.Models.ViewModels;
-using Gallerel.Libraries.Service.Agent;
 using System;
 
 namespace Gallerel.MonitoringAgent.NonEvents.Models.Settings

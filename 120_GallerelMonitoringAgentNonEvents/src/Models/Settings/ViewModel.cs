@@ -1,4 +1,3 @@
-using Gallerel.MonitoringAgent.NonEvents.Models.Settings.Configuration.Interfaces;
 using Gallerel.MonitoringAgent.NonEvents.Models.Settings.Interfaces;
 
 namespace Gallerel.MonitoringAgent.NonEvents.Models.Settings
