@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Configuration;
 using Gallerel.Libraries.Agents.Core;
 using Gallerel.Libraries.Service;
+using static Gallerel.Libraries.Service.ServiceApiBase;
 using Gallerel.MonitoringAgent.NonEvents;
 using Gallerel.MonitoringAgent.NonEvents.Models;
 using SettingsModel = Gallerel.MonitoringAgent.NonEvents.Models.SettingsModel;
@@ -12,6 +13,11 @@ namespace Gallerel.MonitoringAgent.NonEventsHost;
 public class NonEventHost : MonitorAgentHostServiceBase
 {
     private IContainer components;
+
+    public NonEventHost() : base("Non-Events", typeof(ServiceApi), new ExtendedServiceSettings())
+    {
+        InitializeComponent();
+    }
 
     public override void Init()
     {
