@@ -1,26 +1,20 @@
-using VALRITO.Libraries.Api;
-using IM.Libraries.ServiceApi.Models;
-using IM.Libraries.ServiceApi.Models.Common.LogicalOperators;
-using IM.Libraries.ServiceApi.Models.Common.ValueComparingOperators;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.MonitoringAgent.SQL.Models;
-using Gallerel.MonitoringAgent.SQL.Models.Constants;
 using Gallerel.MonitoringAgent.SQL.Models.Settings;
 using Gallerel.MonitoringAgent.SQL.Models.ViewModels;
-using Gallerel.Libraries.Schedule;
 using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
-using Gallerel.MonitoringAgent.SQL.Tasks;
-using Item = VALRITO.Models.Generic.Api.Collection_Json.Item;
-using IM.Libraries.Contracts.ServiceContracts;
+using Item = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item;
+using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.MonitoringAgent.SQL.Contracts;
-using IM.Libraries.EventLogs;
-using IM.Libraries.EventLogs.Models;
-using VALRITO.Models.Generic.Mustache.Actions;
-using VALRITO.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
 using System.Reflection.Emit;
 
 namespace Gallerel.MonitoringAgent.SQL
@@ -31,7 +25,7 @@ namespace Gallerel.MonitoringAgent.SQL
         /// Builds the list of actions offered for one resource category. The filter must match a
         /// category name exactly, case included. An unknown filter or null gives an empty list.
         /// </summary>
-        public static List<VALRITO.Models.Generic.Mustache.Actions.Action> GetActions(string filter)
+        public static List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action> GetActions(string filter)
         {
             // These three Field objects are shared by every action in the list. Each action's
             // Fields is a new list that points at the same instances.
@@ -39,7 +33,7 @@ namespace Gallerel.MonitoringAgent.SQL
             var fieldCategoryName = new Field() { Name = "categoryName", FieldType = FieldType.String, Description = "Name of the category" };
             var fieldApplicationName = new Field() { Name = "applicationName", FieldType = FieldType.String, Description = "Name of the application" };
 
-            var actions = new List<VALRITO.Models.Generic.Mustache.Actions.Action>();
+            var actions = new List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action>();
 
 
             // Several categories share one case label, so their resources get exactly the same
@@ -52,7 +46,7 @@ namespace Gallerel.MonitoringAgent.SQL
                     {
                         // Each ActionId is a fixed GUID for one action. Changing it changes how
                         // the action is identified wherever this list is consumed.
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("245CE684-5D36-47DE-BD40-D28570FCAE7F"),
                             DisplayName = "Edit SQL Statement",
@@ -68,7 +62,7 @@ namespace Gallerel.MonitoringAgent.SQL
                 case "SQL Jobs":
                 case "SQL Jobs - Specific":
                     {
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("C178F64E-D006-4F63-91F9-AC66645E3578"),
                             DisplayName = "View history",
@@ -78,7 +72,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("CD2BC254-787D-4D14-8580-BF2E06D4E8D2"),
                             DisplayName = "Start",
@@ -88,7 +82,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("D077CA61-BCAA-44C3-823D-C07EB8FEE695"),
                             DisplayName = "Start at step",
@@ -98,7 +92,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("477AE2C7-9EDE-494C-8F9D-5BB0008E017A"),
                             DisplayName = "Stop",
@@ -108,7 +102,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("8544EF98-BBCF-4D73-9FB5-1CA79DB88584"),
                             DisplayName = "Enable",
@@ -118,7 +112,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("F3393477-2201-400F-97EA-06935BC7F961"),
                             DisplayName = "Disable",
@@ -128,7 +122,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("17F0F341-9847-4472-826B-F915B8824106"),
                             DisplayName = "Edit thresholds",
@@ -143,7 +137,7 @@ namespace Gallerel.MonitoringAgent.SQL
 
                 case "SSIS Package":
                     {
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("B7BE1A35-84A7-47CD-B1E1-83CA4909EBC2"),
                             DisplayName = "View executions",
@@ -160,7 +154,7 @@ namespace Gallerel.MonitoringAgent.SQL
                 // categories open the same view under different ids.
                 case "SSIS Master Package":
                     {
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("F3DBC58F-0054-4963-8D86-795FE0528C7B"),
                             DisplayName = "View executions",
@@ -175,7 +169,7 @@ namespace Gallerel.MonitoringAgent.SQL
 
                 case "SSIS Project":
                     {
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("B7BE1A35-84A7-47CD-B1E1-83CA4909EBC4"),
                             DisplayName = "View executions",
@@ -185,7 +179,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("C9E2A81E-DAC3-4C2D-9145-C2B56E9A0CED"),
                             DisplayName = "Edit partial interval",
@@ -195,7 +189,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("2C08DB71-51B4-4FF0-8462-3E39DE02CF8E"),
                             DisplayName = "Clear",
@@ -211,7 +205,7 @@ namespace Gallerel.MonitoringAgent.SQL
                 case "SQL Size Checks":
                 case "SQL Size Checks - Specific":
                     {
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("11B0768F-2369-41A3-9E6E-2D23E784DDCB"),
                             DisplayName = "Edit thresholds",
@@ -228,7 +222,7 @@ namespace Gallerel.MonitoringAgent.SQL
                     {
                         // Azure size checks use their own action name, EditSizeCheckAzure, rather
                         // than EditSizeCheck.
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("2EB83359-0C0F-40E4-925E-22C25110A214"),
                             DisplayName = "Edit thresholds",
@@ -244,7 +238,7 @@ namespace Gallerel.MonitoringAgent.SQL
                 case "SQL Backups":
                 case "SQL Backups - Specific":
                     {
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("BB210908-3056-4398-8433-7463F08DF7E0"),
                             DisplayName = "Edit thresholds",
@@ -259,7 +253,7 @@ namespace Gallerel.MonitoringAgent.SQL
 
                 case "SQL Instance":
                     {
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("751BDF96-3A79-4531-8C3E-06FF228C3C66"),
                             DisplayName = "View instance log",
@@ -269,7 +263,7 @@ namespace Gallerel.MonitoringAgent.SQL
                             Fields = new List<Field>() { fieldResourceName, fieldCategoryName, fieldApplicationName }
                         });
 
-                        actions.Add(new VALRITO.Models.Generic.Mustache.Actions.Action()
+                        actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                         {
                             ActionId = Guid.Parse("C4A868F1-8EFF-4760-AE4F-D64F1853067F"),
                             DisplayName = "Details",
@@ -293,7 +287,7 @@ namespace Gallerel.MonitoringAgent.SQL
             ApiCollection response;
             // A non-null result from validation is an error response, and it is returned before
             // any decoding or reading of settings.
-            if ((response = base.ValidateArgsAndConnection(resourceName, categoryName, applicationName)) != null)
+            if ((response = ValidateArgsAndConnection(resourceName, categoryName, applicationName)) != null)
             {
                 return response;
             }
@@ -478,7 +472,7 @@ namespace Gallerel.MonitoringAgent.SQL
         public ApiCollection NewStatement(string resourceName, string categoryName, string applicationName)
         {
             ApiCollection response;
-            if ((response = base.ValidateArgsAndConnection(resourceName, categoryName, applicationName)) != null)
+            if ((response = ValidateArgsAndConnection(resourceName, categoryName, applicationName)) != null)
             {
                 return response;
             }
@@ -550,7 +544,7 @@ namespace Gallerel.MonitoringAgent.SQL
         public ApiCollection SaveSizeCheck(string resourceName, string categoryName, string applicationName, int errorSizeMB, int warningSizeMB, int transactionLogWarningSizeMB, int transactionLogErrorSizeMB, string description, int applicationId)
         {
             ApiCollection response;
-            if ((response = base.ValidateArgsAndConnection(resourceName, categoryName, applicationName)) != null)
+            if ((response = ValidateArgsAndConnection(resourceName, categoryName, applicationName)) != null)
             {
                 return response;
             }

@@ -4,11 +4,11 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using VALRITO.Libraries.Common.Mustache;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using VALRITO.Models.Generic.Mustache.ViewModels;
-using IM.Libraries.ServiceApi;
-using IM.Libraries.ServiceApi.Models;
+using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.SQL.Contracts;
 using Gallerel.MonitoringAgent.SQL.Helpers;
 using Gallerel.MonitoringAgent.SQL.Models;
@@ -17,7 +17,7 @@ using Gallerel.MonitoringAgent.SQL.Models.ViewModels;
 using DatabaseConnection = Gallerel.MonitoringAgent.SQL.Models.DatabaseConnection;
 using DatabaseSize = Gallerel.MonitoringAgent.SQL.Models.DatabaseSize;
 using FormSelectValue = Gallerel.MonitoringAgent.SQL.Models.FormSelectValue;
-using ExecutedActionMessage = IM.Libraries.ServiceApi.Models.ExecutedActionMessage;
+using ExecutedActionMessage = Gallerel.Libraries.Service.Models.ExecutedActionMessage;
 
 namespace Gallerel.MonitoringAgent.SQL
 {
@@ -397,7 +397,7 @@ namespace Gallerel.MonitoringAgent.SQL
                                  jobHistoryLogList.Add(new
                                  {
                                      LogDate = log.LogDateTime.ToString("yyyy-MM-dd HH:mm:ss.fffzzz"),
-                                     Date = VALRITO.Libraries.Common.Generic.DateTimes.ToFormatedDateTime(log.LogDateTime, currentSettings.CultureInfo),
+                                     Date = Gallerel.Libraries.Common.Generic.DateTimes.ToFormattedDateTime(log.LogDateTime, currentSettings.CultureInfo),
                                      ProcessInfo = log.ProcessInfo,
                                      Status = log.Text
                                  });

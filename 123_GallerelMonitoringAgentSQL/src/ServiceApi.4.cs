@@ -2,30 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Service.Contracts;
-using IM.Libraries.Contracts.ErrorHandling;
-using IM.Libraries.Contracts.ServiceContracts;
-using IM.Libraries.ErrorHandling;
-using IM.Libraries.ServiceApi;
-using IM.Libraries.ServiceApi.Constants;
-using IM.Libraries.ServiceApi.ErrorHandling;
-using IM.Libraries.ServiceApi.Models;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
 using Flurl;
-using VALRITO.Libraries.Common;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Common;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Newtonsoft.Json;
 using Gallerel.MonitoringAgent.SQL.Contracts;
 using Gallerel.MonitoringAgent.SQL.Helpers;
 using Gallerel.MonitoringAgent.SQL.Models;
-using Gallerel.MonitoringAgent.SQL.Models.Messages;
-using Gallerel.MonitoringAgent.SQL.Models.Reports;
 using Gallerel.MonitoringAgent.SQL.Models.Settings;
 using Formatting = Newtonsoft.Json.Formatting;
-using Item = VALRITO.Models.Generic.Api.Collection_Json.Item;
-using Link = VALRITO.Models.Generic.Api.Collection_Json.Link;
-using VALRITO.Models.Generic.Mustache.ViewModels;
-using VALRITO.Libraries.Common.Mustache;
+using Item = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item;
+using Link = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Link;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Common.Mustache;
 
 namespace Gallerel.MonitoringAgent.SQL
 {
@@ -211,10 +205,10 @@ namespace Gallerel.MonitoringAgent.SQL
                             folderName = execution.FolderName,
                             projectName = execution.ProjectName,
                             packageName = execution.PackageName,
-                            startTime = execution.StartTime.ToFormatedDateTime(settings.CultureInfo),
-                            startDatetime = execution.StartTime.DateTime.ToFormatedDateTime(settings.CultureInfo),
-                            endTime = execution.EndTime == DateTimeOffset.MinValue ? "-" : execution.EndTime.ToFormatedDateTime(settings.CultureInfo),
-                            endDatetime = execution.EndTime == DateTimeOffset.MinValue ? "-" : execution.EndTime.DateTime.ToFormatedDateTime(settings.CultureInfo),
+                            startTime = execution.StartTime.ToFormattedDateTime(settings.CultureInfo),
+                            startDatetime = execution.StartTime.DateTime.ToFormattedDateTime(settings.CultureInfo),
+                            endTime = execution.EndTime == DateTimeOffset.MinValue ? "-" : execution.EndTime.ToFormattedDateTime(settings.CultureInfo),
+                            endDatetime = execution.EndTime == DateTimeOffset.MinValue ? "-" : execution.EndTime.DateTime.ToFormattedDateTime(settings.CultureInfo),
                             duration = TimeSpan.FromMilliseconds(execution.Duration).ToReadableString(),
                             machine = execution.Machine,
                             executedCount = execution.ExecutedCount

@@ -1,13 +1,11 @@
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Common.Contracts;
-using VALRITO.Libraries.Common.Extensions.Generic;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Mustache;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using VALRITO.Models.Generic.Mustache.ViewModels;
-using IM.Libraries.ServiceApi;
-using IM.Libraries.ServiceApi.Models;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.SQL.Contracts;
 using Gallerel.MonitoringAgent.SQL.Helpers;
 using Gallerel.MonitoringAgent.SQL.Models.Settings;
@@ -133,8 +131,8 @@ namespace Gallerel.MonitoringAgent.SQL
                 {
                     x.StatusIcon,
                     MessageTypeText = x.MessageTypeText,
-                    LocalMessageTimeText = x.MessageTime.ToFormatedDateTime(settingsModel.CultureInfo),
-                    UTCTimeText = x.MessageTime.DateTime.ToFormatedDateTime(settingsModel.CultureInfo),
+                    LocalMessageTimeText = x.MessageTime.ToFormattedDateTime(settingsModel.CultureInfo),
+                    UTCTimeText = x.MessageTime.DateTime.ToFormattedDateTime(settingsModel.CultureInfo),
                     FailureMessage = x.Message,
                     SourceName = x.MessageSourceName,
                     TaskName = x.SubcomponentName,
@@ -243,7 +241,7 @@ namespace Gallerel.MonitoringAgent.SQL
                     Data = new Error()
                     {
                         Title = "Clearing SSIS Project Status",
-                        Message = string.Format("SSIS Project '{1}' will no longer show failure runs older than {0}", uTCDateTime.ToFormatedDateTime(settingsModel.CultureInfo), resourceName)
+                        Message = string.Format("SSIS Project '{1}' will no longer show failure runs older than {0}", uTCDateTime.ToFormattedDateTime(settingsModel.CultureInfo), resourceName)
                     }
                 };
 
@@ -392,7 +390,7 @@ namespace Gallerel.MonitoringAgent.SQL
 							StatusIcon = icon,
 							StatusText = text,
 							RunDate = item.RunDate.ToString("yyyy-MM-dd HH:mm:ss.fffzzz"),
-							ColumnRunDate = item.RunDate.ToFormatedDateTime(settingsModel.CultureInfo),
+							ColumnRunDate = item.RunDate.ToFormattedDateTime(settingsModel.CultureInfo),
 							Duration = item.RunDuration.ToReadableString(),
 							ServerName = item.Server,
 							StepNumber = item.StepId,

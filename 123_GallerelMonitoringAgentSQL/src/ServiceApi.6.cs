@@ -1,6 +1,6 @@
-using VALRITO.Models.Generic.Api.Collection_Json;
-using IM.Libraries.ServiceApi;
-using IM.Libraries.ServiceApi.Models;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.SQL.Contracts;
 using Gallerel.MonitoringAgent.SQL.Helpers;
 using Gallerel.MonitoringAgent.SQL.Models;

@@ -1,7 +1,7 @@
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using IM.Libraries.ServiceApi;
-using IM.Libraries.ServiceApi.Models;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.SQL.Contracts;
 using Gallerel.MonitoringAgent.SQL.Helpers;
 using Gallerel.MonitoringAgent.SQL.Models;
@@ -15,7 +15,7 @@ using System.Reflection;
 
 namespace Gallerel.MonitoringAgent.SQL
 {
-    public partial class ServiceApi : IM.Libraries.ServiceApi.ServiceApiBase, ISQLContract
+    public partial class ServiceApi : Gallerel.Libraries.Service.ServiceApiBase, ISQLContract
     {
         #region jobs
 
@@ -194,7 +194,7 @@ namespace Gallerel.MonitoringAgent.SQL
                 }
                 else
                 {
-                    vm.LastBackupTaken = VALRITO.Libraries.Common.Generic.DateTimes.ToFormatedDateTime(lastBackup, settingsModel.CultureInfo);
+                    vm.LastBackupTaken = Gallerel.Libraries.Common.Generic.DateTimes.ToFormattedDateTime(lastBackup, settingsModel.CultureInfo);
                 }
 
                 if (backup != null)
@@ -380,7 +380,7 @@ namespace Gallerel.MonitoringAgent.SQL
         /// </summary>
         private static Template GetTemplate(string name)
         {
-            return VALRITO.Libraries.Common.Assemblies.EmbeddedResources.GetTemplate(
+            return Gallerel.Libraries.Common.Assemblies.EmbeddedResources.GetTemplate(
                 $"Gallerel.MonitoringAgent.SQL.Templates.{name}.html",
                 Assembly.GetAssembly(typeof(ServiceApi)));
         }

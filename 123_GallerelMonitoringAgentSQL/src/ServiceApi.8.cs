@@ -1,15 +1,14 @@
-using IM.Libraries.ServiceApi;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.MonitoringAgent.SQL.Contracts;
-using VALRITO.Models.Generic.Mustache.Forms;
-using VALRITO.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
 using System;
 using Gallerel.MonitoringAgent.SQL.Models.Settings;
 using Gallerel.MonitoringAgent.SQL.Helpers;
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using System.Linq;
 using System.Collections.Generic;
-using VALRITO.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
 using Gallerel.MonitoringAgent.SQL.Extensions;
 using Gallerel.MonitoringAgent.SQL.Models;
 using Gallerel.MonitoringAgent.SQL.Models.SSISDB;
@@ -123,13 +122,13 @@ namespace Gallerel.MonitoringAgent.SQL
         /// </summary>
         /// <param name="filter"></param>
         /// <returns></returns>
-        static List<VALRITO.Models.Generic.Mustache.Actions.Action> GetMetrics(string filter = "")
+        static List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action> GetMetrics(string filter = "")
         {
-            var actions = new List<VALRITO.Models.Generic.Mustache.Actions.Action>();
+            var actions = new List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action>();
 
-            var rn = new Field { Name = "resourceName", FieldType = FieldType.input_text, Description = "Name of the resource" };
-            var cn = new Field { Name = "categoryName", FieldType = FieldType.input_text, Description = "Name of the category" };
-            var an = new Field { Name = "applicationName", FieldType = FieldType.input_text, Description = "Name of the application" };
+            var rn = new Field { Name = "resourceName", FieldType = FieldType.String, Description = "Name of the resource" };
+            var cn = new Field { Name = "categoryName", FieldType = FieldType.String, Description = "Name of the category" };
+            var an = new Field { Name = "applicationName", FieldType = FieldType.String, Description = "Name of the application" };
 
             List<Field> fields = new List<Field> { rn, cn, an };
 

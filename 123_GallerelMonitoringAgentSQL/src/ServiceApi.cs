@@ -1,16 +1,16 @@
-using IM.Libraries.ServiceApi;
+using Gallerel.Libraries.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Models.Generic;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using VALRITO.Models.Generic.AutoFields;
-using VALRITO.Models.Generic.Mustache.Actions;
-using IM.Libraries.Contracts;
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Contracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Gallerel.MonitoringAgent.SQL.Contracts;
@@ -19,7 +19,7 @@ using Gallerel.MonitoringAgent.SQL.Models.Settings;
 
 namespace Gallerel.MonitoringAgent.SQL
 {
-    public class ServiceApi : ServiceApiBase, ISQLContract
+    public partial class ServiceApi : ServiceApiBase, ISQLContract
     {
         /// <summary>
         /// Both keys are random per instance. A cached configuration is only seen again through
@@ -43,14 +43,14 @@ namespace Gallerel.MonitoringAgent.SQL
             _sourceCacheKey = Guid.NewGuid().ToString();
         }
 
-        public IM.Libraries.Contracts.DataContracts.Source Source()
+        public Gallerel.Libraries.Contracts.DataContracts.Source Source()
         {
             if (!IsAuthenticated())
             {
                 return Source_Unauthorized();
             }
 
-            var result = new IM.Libraries.Contracts.DataContracts.Source();
+            var result = new Gallerel.Libraries.Contracts.DataContracts.Source();
             var resources = new List<Resource>();
 
             try
@@ -148,7 +148,7 @@ namespace Gallerel.MonitoringAgent.SQL
             col.Version = _version;
             col.Items = new List<Item>();
 
-            foreach (VALRITO.Models.Generic.Mustache.Actions.Action action in GetActions(filter))
+            foreach (Gallerel.Libraries.Models.Generic.Mustache.Actions.Action action in GetActions(filter))
             {
                 var item = new Item();
                 item.Data = action;
@@ -426,7 +426,7 @@ namespace Gallerel.MonitoringAgent.SQL
             // GetCollectionConfiguration sorts Applications without checking.
             if (settingsModel.Applications == null)
             {
-                settingsModel.Applications = new List<IM.Libraries.Contracts.DataContracts.Application>();
+                settingsModel.Applications = new List<Gallerel.Libraries.Contracts.DataContracts.Application>();
             }
 
             if (settingsModel.AzureSqlDatabases == null)

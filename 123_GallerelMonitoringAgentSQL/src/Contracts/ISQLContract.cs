@@ -1,5 +1,5 @@
-using VALRITO.Models.Generic.Api.Collection_Json;
-using IM.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.MonitoringAgent.SQL.Models.Settings;
 using System.ServiceModel;
 using System.ServiceModel.Web;

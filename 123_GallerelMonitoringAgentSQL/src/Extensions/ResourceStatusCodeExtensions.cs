@@ -1,4 +1,4 @@
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 
 namespace Gallerel.MonitoringAgent.SQL.Extensions
 {

@@ -1,12 +1,12 @@
-using VALRITO.Models.Generic.AutoFields;
-using VALRITO.Models.Generic.AutoFields.Attributes;
-using VALRITO.Models.Generic.AutoFields.Attributes.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Containers.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Messages;
-using VALRITO.Models.Generic.AutoFields.Schemas;
-using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Types;
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Containers.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -26,7 +26,7 @@ namespace Gallerel.MonitoringAgent.SQL.Helpers
         schema = new List<ISchema>()
       };
 
-      var schemaTabs = new SchemaContainers(ContainerType.schemaTab);
+      var schemaTabs = new SchemaContainers(ContainerType.tab);
       schemaTabs.AddSchemaInContainer("tabSQL", "SQL Servers ({{$AutoField.this.Connections.length}})", GetSqlConnections());
       schemaTabs.AddSchemaInContainer("tabAzureSQLDatabases", "Azure SQL Databases ({{$AutoField.this.AzureSqlDatabases.length}})", GetAzureSQLDatabases());
       schemaTabs.AddSchemaInContainer("tabPostgreSQLDatabases", "PostgreSQL Databases ({{$AutoField.this.PostgreSqlDatabases.length}})", GetPostgreSQLDatabases());
@@ -118,7 +118,7 @@ namespace Gallerel.MonitoringAgent.SQL.Helpers
         new MessageRequired { Required = "Application Id is required." }));
 
       // Configuration container
-      var schemaContainers = new SchemaContainers(ContainerType.schemaTab);
+      var schemaContainers = new SchemaContainers(ContainerType.tab);
       schemaContainers.AddSchemaInContainer("tabBackups", "<span ng-show=\"!$AutoField.this.Connections[$index].Backup.Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Backups ({{$AutoField.this.Connections[$index].Backup.SpecificBackups.length}})", GetBackup());
       schemaContainers.AddSchemaInContainer("tabJobs", "<span ng-show=\"!$AutoField.this.Connections[$index].Job.Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Jobs ({{$AutoField.this.Connections[$index].Job.SpecificJobs.length}})", GetJob());
       schemaContainers.AddSchemaInContainer("tabSizeChecks", "<span ng-show=\"!$AutoField.this.Connections[$index].SizeCheck.Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Size checks ({{$AutoField.this.Connections[$index].SizeCheck.SpecificSizeChecks.length}})", GetSizeCheck());
@@ -324,7 +324,7 @@ namespace Gallerel.MonitoringAgent.SQL.Helpers
 
     private static List<ISchema> RepeatSSISProjectSchema()
     {
-      var schemaContainerTabs = new SchemaContainers(ContainerType.schemaTab);
+      var schemaContainerTabs = new SchemaContainers(ContainerType.tab);
       var schemTabView = new List<ISchema>();
 
       schemTabView.Add(new SchemaInputAttrMsgs("Enabled", FieldType.checkbox, "Enable monitoring of specific SSIS Project", "Enabled when checked", null, null));
@@ -435,7 +435,7 @@ namespace Gallerel.MonitoringAgent.SQL.Helpers
         new AttributeRequiredMaxMin { Required = true, Max = Int32.MaxValue, Min = 1 },
         new MessageRequired { Required = "Application Id is required." }));
 
-      var schemaContainersPostgreSQLDetails = new SchemaContainers(ContainerType.schemaTab);
+      var schemaContainersPostgreSQLDetails = new SchemaContainers(ContainerType.tab);
       schemaContainersPostgreSQLDetails.AddSchemaInContainer("tabAzureSqlStatements", "PostgreSQL statements ({{$AutoField.this.PostgreSqlDatabases[$index].SqlStatements.length}})", GetPostgreSQLDatabaseSqlStatements());
 
       schema.Add(schemaContainersPostgreSQLDetails);
@@ -520,7 +520,7 @@ namespace Gallerel.MonitoringAgent.SQL.Helpers
         new AttributeRequiredMaxMin { Required = true, Max = Int32.MaxValue, Min = 1 },
         new MessageRequired { Required = "Application Id is required." }));
 
-      var schemaContainersAzureSQLDetail = new SchemaContainers(ContainerType.schemaTab);
+      var schemaContainersAzureSQLDetail = new SchemaContainers(ContainerType.tab);
       schemaContainersAzureSQLDetail.AddSchemaInContainer("tabAzureSizeChecks", "<span ng-show=\"!$AutoField.this.AzureSqlDatabases[$index].SizeCheck.Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Size check", GetAzureSqlDatabaseSizeCheck());
       schemaContainersAzureSQLDetail.AddSchemaInContainer("tabAzureSqlStatements", "SQL statements ({{$AutoField.this.AzureSqlDatabases[$index].SqlStatements.length}})", GetAzureSqlDatabaseSqlStatements());
 

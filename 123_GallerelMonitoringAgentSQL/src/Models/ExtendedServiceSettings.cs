@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Service.Models;
 
 namespace Gallerel.MonitoringAgent.SQL.Models
 {

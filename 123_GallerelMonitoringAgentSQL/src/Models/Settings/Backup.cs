@@ -54,19 +54,19 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
         /// <param name="applications">The collection of available applications</param>
         /// <param name="connection">The current connection</param>
         /// <returns>True of OK, otherwise false</returns>
-        public bool IsValid(List<VALRITO.Models.Generic.Api.Collection_Json.Error> errors, List<IM.Libraries.Contracts.DataContracts.Application> applications, Connection connection)
+        public bool IsValid(List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error> errors, List<Gallerel.Libraries.Contracts.DataContracts.Application> applications, Connection connection)
         {
             // Every check appends to the shared list instead of stopping, so all problems found
             // are reported together.
             TimeSpan ts;
             if (!TimeSpan.TryParse(this.WarningTimeSpan, out ts))
             {
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "BKUPTSWARN01", Title = "Invalid configuration", Message = "Invalid backup Warning Time Span: " + this.WarningTimeSpan });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "BKUPTSWARN01", Title = "Invalid configuration", Message = "Invalid backup Warning Time Span: " + this.WarningTimeSpan });
             }
 
             if (!TimeSpan.TryParse(this.ErrorTimeSpan, out ts))
             {
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "BKUPTSERR01", Title = "Invalid configuration", Message = "Invalid backup Error Time Span: " + this.ErrorTimeSpan });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "BKUPTSERR01", Title = "Invalid configuration", Message = "Invalid backup Error Time Span: " + this.ErrorTimeSpan });
             }
 
             // Check if configured application exists.
@@ -74,7 +74,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
             {
                 // A message with the connection name tells the same setting apart across different
                 // connections.
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "BKUPAPP-ERR01", Title = "Mismatch", Message = $"Global backup configuration for '{connection.Name}' is configured to use ApplicationId '{this.ApplicationId}' which does not exists in the Applications collection" });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "BKUPAPP-ERR01", Title = "Mismatch", Message = $"Global backup configuration for '{connection.Name}' is configured to use ApplicationId '{this.ApplicationId}' which does not exists in the Applications collection" });
             }
 
             // A null list or null entries are skipped, not reported.

@@ -45,7 +45,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
         /// <param name="applications">The collection of available applications</param>
         /// <param name="connection">The current connection</param>
         /// <returns>True of OK, otherwise false</returns>
-        public override bool IsValid(List<VALRITO.Models.Generic.Api.Collection_Json.Error> errors, List<IM.Libraries.Contracts.DataContracts.Application> applications, Connection connection)
+        public override bool IsValid(List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error> errors, List<Gallerel.Libraries.Contracts.DataContracts.Application> applications, Connection connection)
         {
             // The base result is not used directly. The final count of the shared list decides the
             // outcome, and the base errors have already been added to it.
@@ -54,7 +54,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
             // Check if configured application exists.
             if (!applications.Any(cus => cus.ApplicationId == this.ApplicationId))
             {
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "SQLJOBAPP-ERR01", Title = "Mismatch", Message = $"Global SQL Server Job configuration for '{connection.Name}' is configured to use ApplicationId '{this.ApplicationId}' which does not exists in the Applications collection" });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "SQLJOBAPP-ERR01", Title = "Mismatch", Message = $"Global SQL Server Job configuration for '{connection.Name}' is configured to use ApplicationId '{this.ApplicationId}' which does not exists in the Applications collection" });
             }
 
             // A null or empty list skips the per-job checks.
@@ -74,7 +74,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
                         {
                             // This uses the same code as the global mismatch; the message names
                             // the job so the two can be told apart.
-                            errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "SQLJOBAPP-ERR01", Title = "Mismatch", Message = $"Specific SQL Server Job '{specificJob.JobName}' configuration for '{connection.Name}' is configured to use ApplicationId '{specificJob.ApplicationId}' which does not exists in the Applications collection" });
+                            errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "SQLJOBAPP-ERR01", Title = "Mismatch", Message = $"Specific SQL Server Job '{specificJob.JobName}' configuration for '{connection.Name}' is configured to use ApplicationId '{specificJob.ApplicationId}' which does not exists in the Applications collection" });
                         }
                     }
                 }

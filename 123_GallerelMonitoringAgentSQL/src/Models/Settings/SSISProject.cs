@@ -78,7 +78,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
         /// </summary>
         /// <param name="errors">The list of validation errors.</param>
         /// <returns>True of OK, otherwise false</returns>
-        public bool IsValid(List<VALRITO.Models.Generic.Api.Collection_Json.Error> errors)
+        public bool IsValid(List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error> errors)
         {
             // Only the success of each parse matters here; the parsed value is thrown away.
             TimeSpan ts;
@@ -87,14 +87,14 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
             // value.
             if (!TimeSpan.TryParse(this.WarningTimeSpan, out ts))
             {
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "SSISWarnTS01", Title = "Invalid SSIS Project Warning Timespan", Message = "Invalid Warning Time Span: " + this.WarningTimeSpan });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "SSISWarnTS01", Title = "Invalid SSIS Project Warning Timespan", Message = "Invalid Warning Time Span: " + this.WarningTimeSpan });
             }
 
             // Both spans are checked even when the first one fails, so one call reports every bad
             // span.
             if (!TimeSpan.TryParse(this.ErrorTimeSpan, out ts))
             {
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "SSISERRTS01", Title = "Invalid SSIS Project Error Timespan", Message = "Invalid Error Time Span: " + this.ErrorTimeSpan });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "SSISERRTS01", Title = "Invalid SSIS Project Error Timespan", Message = "Invalid Error Time Span: " + this.ErrorTimeSpan });
             }
 
             // The result reflects the whole shared list, so errors already added by an earlier

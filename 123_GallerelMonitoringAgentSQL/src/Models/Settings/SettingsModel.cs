@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IM.Libraries.Contracts.DataContracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using System.Data.SqlClient;
 
 namespace Gallerel.MonitoringAgent.SQL.Models.Settings
@@ -19,7 +19,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
     /// </summary>
     public SettingsModel()
     {
-      Applications = new List<IM.Libraries.Contracts.DataContracts.Application>();
+      Applications = new List<Gallerel.Libraries.Contracts.DataContracts.Application>();
       Connections = new List<Connection>();
     }
 
@@ -31,7 +31,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
 
     public string CultureInfo { get; set; }
 
-    public List<IM.Libraries.Contracts.DataContracts.Application> Applications { get; set; }
+    public List<Gallerel.Libraries.Contracts.DataContracts.Application> Applications { get; set; }
 
     public List<Connection> Connections { get; set; }
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IM.Libraries.Contracts.DataContracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.MonitoringAgent.SQL.Models.Settings
 {

@@ -1,6 +1,6 @@
 using System.Data;
-using IM.Libraries.Contracts.DataContracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using System;
 
 namespace Gallerel.MonitoringAgent.SQL.Models.Settings

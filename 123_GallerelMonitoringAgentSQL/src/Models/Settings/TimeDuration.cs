@@ -35,7 +35,7 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
         /// <param name="applications">The collection of available applications</param>
         /// <param name="connection">The current connection</param>
         /// <returns>True of OK, otherwise false</returns>
-        public virtual bool IsValid(List<VALRITO.Models.Generic.Api.Collection_Json.Error> errors, List<IM.Libraries.Contracts.DataContracts.Application> applications, Connection connection)
+        public virtual bool IsValid(List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error> errors, List<Gallerel.Libraries.Contracts.DataContracts.Application> applications, Connection connection)
         {
             // Neither the applications list nor the connection is used in this base check;
             // overrides use them for their own checks.
@@ -44,12 +44,12 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings
             // instead of throwing.
             if (!TimeSpan.TryParse(this.WarningTimeSpan, out ts))
             {
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "TSWARN01", Title = "Invalid Warning Timespan", Message = "Invalid Warning Time Span: " + this.WarningTimeSpan });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "TSWARN01", Title = "Invalid Warning Timespan", Message = "Invalid Warning Time Span: " + this.WarningTimeSpan });
             }
 
             if (!TimeSpan.TryParse(this.ErrorTimeSpan, out ts))
             {
-                errors.Add(new VALRITO.Models.Generic.Api.Collection_Json.Error { Code = "TSERR01", Title = "Invalid Error Timespan", Message = "Invalid Error Time Span: " + this.ErrorTimeSpan });
+                errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Code = "TSERR01", Title = "Invalid Error Timespan", Message = "Invalid Error Time Span: " + this.ErrorTimeSpan });
             }
 
             // This is true only if the shared list is still empty, so earlier errors from other

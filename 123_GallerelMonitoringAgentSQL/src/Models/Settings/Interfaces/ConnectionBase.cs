@@ -1,13 +1,21 @@
 namespace Gallerel.MonitoringAgent.SQL.Models.Settings.Interfaces
 {
+    using System.Collections.Generic;
     using System.Xml.Serialization;
-    using Newtonsoft.Json;
 
     /// <summary>
     /// Base for connection definitions
     /// </summary>
     public abstract class ConnectionBase
     {
+        public bool Enabled { get; set; }
+
+        public string Description { get; set; }
+
+        public int ApplicationId { get; set; }
+
+        public List<SqlStatement> SqlStatements { get; set; } = new List<SqlStatement>();
+
         /// <summary>
         /// Gets or sets the name of connection
         /// </summary>
@@ -17,7 +25,6 @@ namespace Gallerel.MonitoringAgent.SQL.Models.Settings.Interfaces
         /// Gets or sets the connection string of database connection
         /// </summary>
         [XmlIgnore]
-        [JsonIgnore]
         public string ConnectionString { get; set; }
     }
 }

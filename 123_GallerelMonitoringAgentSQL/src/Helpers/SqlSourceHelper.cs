@@ -1,0 +1,6 @@
+namespace Gallerel.MonitoringAgent.SQL.Helpers
+{
+    public class SqlSourceHelper
+    {
+    }
+}
