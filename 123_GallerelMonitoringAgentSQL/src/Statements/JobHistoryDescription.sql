@@ -1,0 +1,2 @@
+-- Description of the job @jobName.
+SELECT [description] FROM [msdb].[dbo].[sysjobs] WHERE [name] = @jobName
