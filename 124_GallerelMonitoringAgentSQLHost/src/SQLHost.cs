@@ -1,6 +1,6 @@
 using System;
-using IM.Libraries.MonitorAgents.Core;
-using IM.Libraries.ServiceApi;
+using Gallerel.Libraries.Agents.Core;
+using Gallerel.Libraries.Service;
 
 
 
@@ -11,6 +11,11 @@ namespace Gallerel.MonitoringAgent.SQLHost
     /// </summary>
     public partial class SQLHost : MonitorAgentHostServiceBase
     {
+        public SQLHost() : base("SQL", typeof(SQL.ServiceApi), new SQL.Models.ExtendedServiceSettings())
+        {
+            InitializeComponent();
+        }
+
         #region Methods
 
         /// <summary>
@@ -39,6 +44,8 @@ namespace Gallerel.MonitoringAgent.SQLHost
                     /* Apparently a newer version of settings file was needed, re-save it */
                     ServiceApiBase.WriteToSettingsFileJson(settings);
                 }
+
+                SQL.ServiceApi.UpdateServiceSettingsFromModel(ref _settings, settings);
 
                 // Fields are passed by ref so the API shares this host's connection and settings
                 // instances rather than copies.

@@ -105,8 +105,7 @@ namespace Gallerel.MonitoringAgent.SQL.Helpers
         }
 
         /// <summary>
-        /// Each SQL Agent job: its enabled state (against the expected one of a specific job), its
-        /// consecutive failures and whether it ran within the time spans.
+        /// Each SQL Agent job of the instance, rated by EvaluateJob.
         /// </summary>
         public void Jobs(Source result, Connection connection)
         {
@@ -120,114 +119,127 @@ OUTER APPLY (SELECT TOP (1) y.[run_status], y.[run_date], y.[run_time] FROM [msd
              WHERE y.[job_id] = j.[job_id] AND y.[step_id] = 0 ORDER BY y.[instance_id] DESC) h";
 
             var now = DateTime.Now;
-            Try(connection, "jobs", () => Read(connection, statement, null, r =>
-            {
-                var name = Convert.ToString(r["name"]);
-                var specificJob = connection.Job.SpecificJobs?.FirstOrDefault(s => s.JobName == name);
-                var resource = specificJob == null
-                    ? NewResource(name, SqlCategoryId.JOBS, connection.Job.ApplicationId, Convert.ToString(r["description"]))
-                    : NewResource(name, SqlCategoryId.SPECIFICJOBS, specificJob.ApplicationId, specificJob.Description);
-                TimeDuration thresholds = (TimeDuration)specificJob ?? connection.Job;
-                var enabled = Convert.ToBoolean(r["enabled"]);
-
-                if (specificJob != null && enabled != specificJob.ExpectedState)
-                {
-                    resource.StatusCode = ResourceStatusCode.Error;
-                    resource.LogText = $"SQL Job is not in the expected state ({(specificJob.ExpectedState ? "Enabled" : "Disabled")})";
-                }
-                else if (!enabled)
-                {
-                    resource.StatusCode = specificJob == null ? ResourceStatusCode.Warning : ResourceStatusCode.OK;
-                    resource.LogText = "SQL Job is disabled";
-                }
-                else if (!(r["run_status"] is DBNull))
-                {
-                    var consecutiveFails = Convert.ToInt32(r["consecutive_fails"]);
-                    if (Convert.ToInt32(r["run_status"]) == (int)RunStatusEnum.Failed && consecutiveFails > (specificJob?.NumberOfAllowedFails ?? 0))
-                    {
-                        resource.StatusCode = ResourceStatusCode.Error;
-                        resource.LogText = $"SQL Job failed {consecutiveFails} time(s) in a row";
-                    }
-
-                    var lastRun = Convert.ToDateTime(r["last_run"]);
-                    var notRunSince = $"SQL Job has not run since {lastRun:yyyy-MM-dd HH:mm:ss}";
-                    if (TimeSpan.TryParse(thresholds.ErrorTimeSpan, out var error) && lastRun < now.Subtract(error))
-                    {
-                        Raise(resource, ResourceStatusCode.Error, $"{notRunSince}, Error threshold time span {error}");
-                    }
-                    else if (TimeSpan.TryParse(thresholds.WarningTimeSpan, out var warning) && lastRun < now.Subtract(warning))
-                    {
-                        Raise(resource, ResourceStatusCode.Warning, $"{notRunSince}, Warning threshold time span {warning}");
-                    }
-                }
-
-                result.Resources.Add(resource);
-            }));
+            Try(connection, "jobs", () => Read(connection, statement, null, r => result.Resources.Add(EvaluateJob(connection,
+                Convert.ToString(r["name"]), Convert.ToString(r["description"]), Convert.ToBoolean(r["enabled"]),
+                r["run_status"] as int?, r["last_run"] as DateTime?, Convert.ToInt32(r["consecutive_fails"]), now))));
         }
 
         /// <summary>
-        /// The last full backup of each database against its specific time spans, or the common
-        /// ones; a database never backed up counts from when it was created.
+        /// A job with a specific entry is an error when its enabled state is not the expected one;
+        /// any other disabled job a warning. An enabled job is an error when its last run failed
+        /// more times in a row than the specific entry allows (none by default), and a warning or an
+        /// error when it has not run within the time spans (the specific or the common ones).
+        /// </summary>
+        public static Resource EvaluateJob(Connection connection, string name, string description, bool enabled, int? lastRunStatus, DateTime? lastRun, int consecutiveFails, DateTime now)
+        {
+            var specificJob = connection.Job.SpecificJobs?.FirstOrDefault(s => s.JobName == name);
+            var resource = specificJob == null
+                ? NewResource(name, SqlCategoryId.JOBS, connection.Job.ApplicationId, description)
+                : NewResource(name, SqlCategoryId.SPECIFICJOBS, specificJob.ApplicationId, specificJob.Description);
+            TimeDuration thresholds = (TimeDuration)specificJob ?? connection.Job;
+
+            if (specificJob != null && enabled != specificJob.ExpectedState)
+            {
+                Raise(resource, ResourceStatusCode.Error, $"SQL Job is not in the expected state ({(specificJob.ExpectedState ? "Enabled" : "Disabled")})");
+            }
+            else if (!enabled)
+            {
+                Raise(resource, specificJob == null ? ResourceStatusCode.Warning : ResourceStatusCode.OK, "SQL Job is disabled");
+            }
+            else if (lastRunStatus.HasValue && lastRun.HasValue)
+            {
+                if (lastRunStatus == (int)RunStatusEnum.Failed && consecutiveFails > (specificJob?.NumberOfAllowedFails ?? 0))
+                {
+                    Raise(resource, ResourceStatusCode.Error, $"SQL Job failed {consecutiveFails} time(s) in a row");
+                }
+
+                var notRunSince = $"SQL Job has not run since {lastRun:yyyy-MM-dd HH:mm:ss}";
+                if (TimeSpan.TryParse(thresholds.ErrorTimeSpan, out var error) && lastRun < now.Subtract(error))
+                    Raise(resource, ResourceStatusCode.Error, $"{notRunSince}, Error threshold time span {error}");
+                else if (TimeSpan.TryParse(thresholds.WarningTimeSpan, out var warning) && lastRun < now.Subtract(warning))
+                    Raise(resource, ResourceStatusCode.Warning, $"{notRunSince}, Warning threshold time span {warning}");
+            }
+
+            return resource;
+        }
+
+        /// <summary>
+        /// Each database of the instance but tempdb, rated by EvaluateBackup.
         /// </summary>
         public void Backups(Source result, Connection connection)
         {
             var now = DateTime.Now;
             foreach (var backup in TryList(connection, "backups", () => ReadBackups(connection, null)))
             {
-                var specificBackup = connection.Backup.SpecificBackups?.FirstOrDefault(s => s.DatabaseName == backup.Name);
-                var resource = specificBackup == null
-                    ? NewResource(backup.Name, SqlCategoryId.BACKUPS, connection.Backup.ApplicationId, connection.Backup.Description)
-                    : NewResource(backup.Name, SqlCategoryId.SPECIFICBACKUPS, specificBackup.ApplicationId, specificBackup.Description);
-                var warningTimeSpan = specificBackup?.WarningTimeSpan ?? connection.Backup.WarningTimeSpan;
-                var errorTimeSpan = specificBackup?.ErrorTimeSpan ?? connection.Backup.ErrorTimeSpan;
-
-                if (!TimeSpan.TryParse(warningTimeSpan, out var warning) || !TimeSpan.TryParse(errorTimeSpan, out var error))
-                {
-                    resource.StatusCode = ResourceStatusCode.Unknown;
-                    resource.LogText = $"The Warning Time '{warningTimeSpan}' or the Error Time '{errorTimeSpan}' is not in a Time Span format";
-                }
-                else
-                {
-                    var since = backup.LastBackup ?? backup.Created;
-                    resource.LogText = backup.LastBackup.HasValue
-                        ? $"The last full database backup was taken at '{since:yyyy-MM-dd HH:mm:ss}'"
-                        : $"A backup has never been taken. The database was created at '{since:yyyy-MM-dd HH:mm:ss}'";
-
-                    if (since < now.Subtract(error))
-                        resource.StatusCode = ResourceStatusCode.Error;
-                    else if (since < now.Subtract(warning))
-                        resource.StatusCode = ResourceStatusCode.Warning;
-                }
-
-                result.Resources.Add(resource);
+                result.Resources.Add(EvaluateBackup(connection, backup.Name, backup.Created, backup.LastBackup, now));
             }
         }
 
         /// <summary>
-        /// The data and log files of each database against its specific thresholds, or the common
-        /// ones (MB; 0 turns a check off).
+        /// The last full backup of the database against its specific time spans, or the common
+        /// ones; a database never backed up counts from when it was created.
+        /// </summary>
+        public static Resource EvaluateBackup(Connection connection, string name, DateTime created, DateTime? lastBackup, DateTime now)
+        {
+            var specificBackup = connection.Backup.SpecificBackups?.FirstOrDefault(s => s.DatabaseName == name);
+            var resource = specificBackup == null
+                ? NewResource(name, SqlCategoryId.BACKUPS, connection.Backup.ApplicationId, connection.Backup.Description)
+                : NewResource(name, SqlCategoryId.SPECIFICBACKUPS, specificBackup.ApplicationId, specificBackup.Description);
+            var warningTimeSpan = specificBackup?.WarningTimeSpan ?? connection.Backup.WarningTimeSpan;
+            var errorTimeSpan = specificBackup?.ErrorTimeSpan ?? connection.Backup.ErrorTimeSpan;
+
+            if (!TimeSpan.TryParse(warningTimeSpan, out var warning) || !TimeSpan.TryParse(errorTimeSpan, out var error))
+            {
+                resource.StatusCode = ResourceStatusCode.Unknown;
+                resource.LogText = $"The Warning Time '{warningTimeSpan}' or the Error Time '{errorTimeSpan}' is not in a Time Span format";
+                return resource;
+            }
+
+            var since = lastBackup ?? created;
+            resource.LogText = lastBackup.HasValue
+                ? $"The last full database backup was taken at '{since:yyyy-MM-dd HH:mm:ss}'"
+                : $"A backup has never been taken. The database was created at '{since:yyyy-MM-dd HH:mm:ss}'";
+
+            if (since < now.Subtract(error))
+                resource.StatusCode = ResourceStatusCode.Error;
+            else if (since < now.Subtract(warning))
+                resource.StatusCode = ResourceStatusCode.Warning;
+
+            return resource;
+        }
+
+        /// <summary>
+        /// Each database of the instance, rated by EvaluateSize.
         /// </summary>
         public void SizeChecks(Source result, Connection connection)
         {
             foreach (var database in TryList(connection, "database sizes", () => GetDatabaseSize(null, connection)).GroupBy(s => s.DatabaseName))
             {
-                var specificSizeCheck = connection.SizeCheck.SpecificSizeChecks?.FirstOrDefault(s => s.DatabaseName == database.Key);
-                var resource = specificSizeCheck == null
-                    ? NewResource(database.Key, SqlCategoryId.SIZECHECKS, connection.SizeCheck.ApplicationId, null)
-                    : NewResource(database.Key, SqlCategoryId.SPECIFICSIZECHECKS, specificSizeCheck.ApplicationId, specificSizeCheck.Description);
-                ISizeBase limits = (ISizeBase)specificSizeCheck ?? connection.SizeCheck;
-
-                var dataSize = database.Where(s => s.FileType == "ROWS").Sum(s => s.Size);
-                var logSize = database.Where(s => s.FileType == "LOG").Sum(s => s.Size);
-                CheckSize(resource, "database", dataSize, limits.WarningSizeMB, limits.ErrorSizeMB);
-                CheckSize(resource, "transaction log", logSize, limits.TransactionLogWarningSizeMB, limits.TransactionLogErrorSizeMB);
-                if (string.IsNullOrEmpty(resource.LogText))
-                {
-                    resource.LogText = $"Data {dataSize} MB, log {logSize} MB";
-                }
-
-                result.Resources.Add(resource);
+                result.Resources.Add(EvaluateSize(connection, database.Key,
+                    database.Where(s => s.FileType == "ROWS").Sum(s => s.Size), database.Where(s => s.FileType == "LOG").Sum(s => s.Size)));
             }
+        }
+
+        /// <summary>
+        /// The data and log files of the database against its specific thresholds, or the common
+        /// ones (MB; 0 turns a check off).
+        /// </summary>
+        public static Resource EvaluateSize(Connection connection, string databaseName, long dataSizeMB, long logSizeMB)
+        {
+            var specificSizeCheck = connection.SizeCheck.SpecificSizeChecks?.FirstOrDefault(s => s.DatabaseName == databaseName);
+            var resource = specificSizeCheck == null
+                ? NewResource(databaseName, SqlCategoryId.SIZECHECKS, connection.SizeCheck.ApplicationId, null)
+                : NewResource(databaseName, SqlCategoryId.SPECIFICSIZECHECKS, specificSizeCheck.ApplicationId, specificSizeCheck.Description);
+            ISizeBase limits = (ISizeBase)specificSizeCheck ?? connection.SizeCheck;
+
+            CheckSize(resource, "database", dataSizeMB, limits.WarningSizeMB, limits.ErrorSizeMB);
+            CheckSize(resource, "transaction log", logSizeMB, limits.TransactionLogWarningSizeMB, limits.TransactionLogErrorSizeMB);
+            if (string.IsNullOrEmpty(resource.LogText))
+            {
+                resource.LogText = $"Data {dataSizeMB} MB, log {logSizeMB} MB";
+            }
+
+            return resource;
         }
 
         private static void CheckSize(Resource resource, string what, long sizeMB, long warningSizeMB, long errorSizeMB)
@@ -239,9 +251,7 @@ OUTER APPLY (SELECT TOP (1) y.[run_status], y.[run_date], y.[run_time] FROM [msd
         }
 
         /// <summary>
-        /// Each project of the SSIS catalog that is not switched off: an error when an execution
-        /// failed after the last clear, and the time since its last success against the time spans
-        /// of the project, or of the connection for a project not configured.
+        /// Each project of the SSIS catalog, rated by EvaluateSSISProject.
         /// </summary>
         public void SSIS(Source result, Connection connection)
         {
@@ -255,32 +265,47 @@ GROUP BY f.[name], p.[name]";
             var now = DateTimeOffset.Now;
             Try(connection, "SSIS projects", () => Read(connection, statement, null, r =>
             {
-                var folderName = Convert.ToString(r["folder_name"]);
-                var projectName = Convert.ToString(r["project_name"]);
-                var project = connection.SSIS.SSISProjects?.FirstOrDefault(p => p.FolderName == folderName && p.ProjectName == projectName);
-                if (project != null && !project.Enabled)
+                var resource = EvaluateSSISProject(connection, Convert.ToString(r["folder_name"]), Convert.ToString(r["project_name"]),
+                    r["last_failure"] as DateTimeOffset?, r["last_success"] as DateTimeOffset?, now);
+                if (resource != null)
                 {
-                    return;
+                    result.Resources.Add(resource);
                 }
-
-                var resource = NewResource($"{folderName}/{projectName}", SqlCategoryId.SSISPROJECT, project?.ApplicationId ?? connection.ApplicationId, project?.Description);
-                var cleared = DateTimeOffset.TryParse(project?.ClearDateTime ?? connection.SSIS.ClearDateTime, out var clear) ? clear : DateTimeOffset.MinValue;
-
-                if (r["last_failure"] is DateTimeOffset lastFailure && lastFailure > cleared)
-                {
-                    Raise(resource, ResourceStatusCode.Error, $"An execution failed at {lastFailure:yyyy-MM-dd HH:mm:ss zzz}");
-                }
-
-                if (r["last_success"] is DateTimeOffset lastSuccess)
-                {
-                    if (TimeSpan.TryParse(project?.ErrorTimeSpan ?? connection.SSIS.ErrorTimeSpan, out var error) && lastSuccess < now.Subtract(error))
-                        Raise(resource, ResourceStatusCode.Error, $"No successful execution since {lastSuccess:yyyy-MM-dd HH:mm:ss zzz}, Error threshold time span {error}");
-                    else if (TimeSpan.TryParse(project?.WarningTimeSpan ?? connection.SSIS.WarningTimeSpan, out var warning) && lastSuccess < now.Subtract(warning))
-                        Raise(resource, ResourceStatusCode.Warning, $"No successful execution since {lastSuccess:yyyy-MM-dd HH:mm:ss zzz}, Warning threshold time span {warning}");
-                }
-
-                result.Resources.Add(resource);
             }));
+        }
+
+        /// <summary>
+        /// A project of the SSIS catalog (none when it is configured and switched off): an error
+        /// when an execution failed after the last clear, and the time since its last success
+        /// against the time spans of the project, or of the connection for a project not
+        /// configured.
+        /// </summary>
+        public static Resource EvaluateSSISProject(Connection connection, string folderName, string projectName, DateTimeOffset? lastFailure, DateTimeOffset? lastSuccess, DateTimeOffset now)
+        {
+            var project = connection.SSIS.SSISProjects?.FirstOrDefault(p => p.FolderName == folderName && p.ProjectName == projectName);
+            if (project != null && !project.Enabled)
+            {
+                return null;
+            }
+
+            var resource = NewResource($"{folderName}/{projectName}", SqlCategoryId.SSISPROJECT, project?.ApplicationId ?? connection.ApplicationId, project?.Description);
+            var cleared = DateTimeOffset.TryParse(project?.ClearDateTime ?? connection.SSIS.ClearDateTime, out var clear) ? clear : DateTimeOffset.MinValue;
+
+            if (lastFailure > cleared)
+            {
+                Raise(resource, ResourceStatusCode.Error, $"An execution failed at {lastFailure:yyyy-MM-dd HH:mm:ss zzz}");
+            }
+
+            if (lastSuccess.HasValue)
+            {
+                var notSince = $"No successful execution since {lastSuccess:yyyy-MM-dd HH:mm:ss zzz}";
+                if (TimeSpan.TryParse(project?.ErrorTimeSpan ?? connection.SSIS.ErrorTimeSpan, out var error) && lastSuccess < now.Subtract(error))
+                    Raise(resource, ResourceStatusCode.Error, $"{notSince}, Error threshold time span {error}");
+                else if (TimeSpan.TryParse(project?.WarningTimeSpan ?? connection.SSIS.WarningTimeSpan, out var warning) && lastSuccess < now.Subtract(warning))
+                    Raise(resource, ResourceStatusCode.Warning, $"{notSince}, Warning threshold time span {warning}");
+            }
+
+            return resource;
         }
 
         /// <summary>
