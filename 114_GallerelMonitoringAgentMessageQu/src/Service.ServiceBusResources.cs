@@ -12,6 +12,8 @@ using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ViewModels;
 using Gallerel.MonitoringAgent.MessageQueue.Extensions;
 using Gallerel.MonitoringAgent.MessageQueue.Models.Settings;
+using SpecificTopic = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings.SpecificTopic;
+using ServiceBusResourceType = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ServiceBusResourceType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,7 +58,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                     throw new ArgumentException($"Failed to match Resource '{resourceName}' with current configuration.");
                 }
 
-                topicSpecificSettings = sbOption.SpecificTopics.FirstOrDefault(t => t.Name == topicName);
+                topicSpecificSettings = sbOption.SpecificTopics.FirstOrDefault(t => t.TopicName == topicName);
             }
 
             // Default settings
@@ -162,11 +164,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             // read-only threshold template.
             if (editMode)
             {
-                result.Template = this.GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicEdit" });
+                result.Template = GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicEdit" });
             }
             else
             {
-                result.Template = this.GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicDetails", "ServiceBusEntityThresholdDetails" });
+                result.Template = GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicDetails", "ServiceBusEntityThresholdDetails" });
             }
 
             return base.Response_Ok_WithEtag(result);
@@ -349,7 +351,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             return base.Response_Ok_WithEtag(new Libraries.Models.Generic.Api.Collection_Json.Collection
             {
                 Items = new List<Libraries.Models.Generic.Api.Collection_Json.Item>() { new Libraries.Models.Generic.Api.Collection_Json.Item() { Data = result } },
-                Template = this.GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusListMessages" })
+                Template = GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusListMessages" })
             });
         }
     }

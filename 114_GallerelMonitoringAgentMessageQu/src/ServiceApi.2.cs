@@ -7,19 +7,15 @@ using Azure.Messaging.ServiceBus.Administration;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Models.Generic.Api.Collection_Json.Document;
-using Gallerel.Libraries.GallerelAgents.Agents.Common.Models.Settings;
 using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.MessageQueue.ActiveMQ.Models.Settings;
 using Gallerel.MonitoringAgent.AnypointMQ.Models.Settings;
-using Gallerel.MonitoringAgent.AnypointMQ.Models.Settings.Anypoint;
 using Gallerel.MonitoringAgent.MessageQueue.Extensions;
 using Gallerel.MonitoringAgent.MessageQueue.Helpers.AnypointMQ;
 using Gallerel.MonitoringAgent.MessageQueue.Helpers.MSMQ;
 using Gallerel.MonitoringAgent.MessageQueue.Helpers;
 using Gallerel.MonitoringAgent.MessageQueue.Helpers.ServiceBus;
 using Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models.Settings;
-using Gallerel.MonitoringAgent.MessageQueue.Models.Configuration;
 using Gallerel.MonitoringAgent.MessageQueue.Models.Data;
 using Gallerel.MonitoringAgent.MessageQueue.Models.Settings;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
@@ -34,18 +30,9 @@ using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Contracts;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Contracts;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Data;
-using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Exceptions;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Settings;
-using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Settings.Converters;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models.ViewModels;
 using Gallerel.Libraries.Contracts.ServiceContracts;
-using Gallerel.Libraries.Contracts.ServiceContracts.CollectionJson;
-using Gallerel.MonitoringAgent.MessageQueue.Base.Helpers.ActiveMQ;
-using Gallerel.MonitoringAgent.MessageQueue.Models.Agents.Processors.ActiveMQ;
-using Gallerel.MonitoringAgent.MessageQueue.Helpers.ActiveMQ;
-using Gallerel.MonitoringAgent.MessageQueue.Models.Localization;
-using Example = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Document.Example;
-using Gallerel.MonitoringAgent.MessageQueue.Models.Agents.Base;
 
 namespace Gallerel.MonitoringAgent.MessageQueue
 {
@@ -64,7 +51,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                 SubscriptionId = azureSubscription.SubscriptionId,
                 SubscriptionName = azureSubscription.DisplayName,
                 DisplayName = azureSubscription.DisplayName,
-                Sort = Order.Descending,
+                Sort = Order.DESC,
                 LinkToAzurePortal = "https://portal.azure.com/#resource/subscriptions/" + azureSubscription.SubscriptionId + "/",
 
                 Status = azureSubscription.State,

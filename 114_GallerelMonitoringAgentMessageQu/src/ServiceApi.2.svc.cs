@@ -129,7 +129,7 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase, IMessageQueueCo
 
             // The configuration goes into the cache only after it is fully built and sorted, so
             // readers of the cache never see a partial view.
-            cache.Add(_configurationCacheKey, configuration, priority: CachePriority.Default,
+            cache.Add(_configurationCacheKey, configuration, cachePriority: CachePriority.Default,
                 _settings.DefaultCacheTime);
         }
 

@@ -21,6 +21,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
     using Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models.Settings;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models;
+    using EntityStatus = Azure.Messaging.ServiceBus.Administration.EntityStatus;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
     using Gallerel.Libraries.Common.Generic;
     using Gallerel.Libraries.Contracts.ServiceContracts;

@@ -10,7 +10,6 @@ using Gallerel.Libraries.Models.Generic.File;
 using Gallerel.Libraries.Service;
 using Gallerel.MonitoringAgent.MessageQueue.ActiveMQ;
 using Gallerel.MonitoringAgent.MessageQueue.ActiveMQ.Helpers;
-using Gallerel.MonitoringAgent.MessageQueue.ActiveMQ.Models.Data;
 using Gallerel.MonitoringAgent.MessageQueue.ActiveMQ.Models.ViewModels;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Contracts;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Settings;

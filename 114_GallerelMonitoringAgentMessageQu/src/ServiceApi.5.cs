@@ -10,6 +10,7 @@ using Azure.Messaging.ServiceBus.Administration;
 using log4net;
 using LazyCache;
 using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;

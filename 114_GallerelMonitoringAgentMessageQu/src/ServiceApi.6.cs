@@ -13,28 +13,25 @@ namespace Gallerel.MonitoringAgent.MessageQueue
     using Gallerel.Libraries.Api;
     using Gallerel.Libraries.Service;
     using Gallerel.Libraries.Agents;
-    using Gallerel.Libraries.Diagnostics;
     using Gallerel.Libraries.Service.Models;
-    using Gallerel.Libraries.Contracts.Model;
     using Collection_Json = Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
-    using Gallerel.MonitoringAgent.MessageQueue.ActiveMq.Helpers;
+    using Gallerel.MonitoringAgent.MessageQueue.ActiveMQ.Helpers;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Data;
 
     using Gallerel.MonitoringAgent.MessageQueue.Models.Settings;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Extensions;
-    using Gallerel.MonitoringAgent.MessageQueue.MSMQ.ServiceApi.Actions;
 
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ViewModels;
-    using Gallerel.MonitoringAgent.MessageQueue.MSMQ.ServiceApi.Actions.Context;
 
     using Azure.Messaging.ServiceBus.Administration;
 
     using LazyCache;
     using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Settings;
+    using SpecificTopic = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings.SpecificTopic;
 
 
 

@@ -6,6 +6,7 @@ using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.MessageQueue.Models.Settings;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
+using Gallerel.Libraries.Azure.Connections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

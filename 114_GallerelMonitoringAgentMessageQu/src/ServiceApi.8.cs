@@ -21,6 +21,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Data;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
+    using SpecificQueue = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings.SpecificQueue;
 
     using System;
     using System.Collections.Generic;
@@ -105,8 +106,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             // This line dereferences subscription directly, so a null subscription fails here even
             // though the block above guards against it.
             ResourceGroup resourceGroup = _cache.GetOrAdd("GetResourceGroup-" + subscription.SubscriptionId + "_" + resourceGroupName, () => { return policy_136.Execute(() => sm.GetResourceGroup(subscription.SubscriptionId, resourceGroupName)); }, DateTimeOffset.UtcNow.AddMinutes(15));
-            var forwardToStatus = ServiceBusHelper.CheckForwardToStatus(foundSettings, resourceGroupName, serviceBusName, clientResponse_QueueProperties.Value.ForwardTo, ServiceBusResourceType.Queues);
-            var forwardDeadLetterToStatus = ServiceBusHelper.CheckForwardToStatus(foundSettings, resourceGroupName, serviceBusName, clientResponse_QueueProperties.Value.ForwardDeadLetteredMessagesTo, ServiceBusResourceType.Queues, true);
+            var forwardToStatus = ServiceBusHelper.CheckForwardToStatus(foundSettings, resourceGroupName, serviceBusName, clientResponse_QueueProperties.Value.ForwardTo, ServiceBusResourceType.Queue);
+            var forwardDeadLetterToStatus = ServiceBusHelper.CheckForwardToStatus(foundSettings, resourceGroupName, serviceBusName, clientResponse_QueueProperties.Value.ForwardDeadLetteredMessagesTo, ServiceBusResourceType.Queue, true);
             var entityDescription = new EntityDescription(clientResponse_QueueProperties.Value.Status) { Name = clientResponse_QueueProperties.Value.Name };
 
             var item = new

@@ -4,24 +4,16 @@ using System.Linq;
 
 namespace Gallerel.MonitoringAgent.MessageQueue
 {
-    using Libraries.Api.Gallerel;
-    using Libraries.Azure.Diagnostics;
     using Libraries.Azure.Models.ServiceBus;
     using Libraries.Azure.Models.Subscriptions;
     using Libraries.Common.Generic;
-    using Libraries.Common.Managers;
-    using Libraries.Contracts.Tests;
-    using Libraries.CustomExceptions;
     using Libraries.Models.Generic.Api;
     using Libraries.Models.Generic.Api.Collection_Json;
-    using Libraries.Models.Generic.Logs;
     using Libraries.Models.Generic.Mustache.Actions;
     using Libraries.Models.Generic.Mustache.Fields;
-    using Libraries.Serializer;
     using Libraries.Service;
     using Libraries.Service.Contracts;
-    using MonitoringAgent.MessageQueue.ActiveMq;
-    using MonitoringAgent.MessageQueue.AnypointMQ;
+    using MonitoringAgent.MessageQueue.ActiveMQ;
     using MonitoringAgent.MessageQueue.Base.Contracts;
     using MonitoringAgent.MessageQueue.Managers;
     using MonitoringAgent.MessageQueue.Models;
@@ -33,7 +25,6 @@ namespace Gallerel.MonitoringAgent.MessageQueue
     using LazyCache;
     using System.ServiceModel.Web;
     using ApiCollection = Libraries.Models.Generic.Api.Collection_Json.ApiCollection;
-    using Gallerel.MonitoringAgent.MessageQueue.Base.Helpers;
     using Polly;
     using MSMQ.Helpers;
     using Action = Libraries.Models.Generic.Mustache.Actions.Action;
@@ -72,11 +63,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                 if (Strings.Compare(categoryName, "MSMQ", true))
                 {
                     // FirstOrDefault yields null when no configured MSMQ entry has
-                    // MessageQueueServer equal to applicationName, and that null is handed
+                    // Name equal to applicationName, and that null is handed
                     // straight to MSMQHelper.Details. The comparison is ordinal and
                     // case-sensitive, unlike the category match.
                     body.Items.AddRange(MSMQHelper.Details(
-                        config.MSMQs.Where(mqs => mqs.MessageQueueServer == applicationName).FirstOrDefault()
+                        config.MSMQs.Where(mqs => mqs.Name == applicationName).FirstOrDefault()
                         , applicationName, resourceName, categoryName));
                     body.Template = GetTemplates(new List<string>
                     {
@@ -93,7 +84,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                     // ever filled in this branch.
                     extraDetails = " If this is a remote queue, then the Details form can not be displayed since the queue properties are not remotely available, these are only available for local queues.";
 
-                    return EditMSMQQueue(resourceName, applicationName, categoryName);
+                    return EditMSMQQueue(resourceName, applicationName, categoryName, false);
                 }
                 else if (Strings.Compare(categoryName, "Service Bus"))
                 {
@@ -126,15 +117,15 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                 }
                 else if (Strings.Compare(categoryName, "Service Bus Queue"))
                 {
-                    return EditServiceBusQueue(resourceName, applicationName);
+                    return EditServiceBusQueue(resourceName, applicationName, false);
                 }
                 else if (Strings.Compare(categoryName, "Service Bus Topic"))
                 {
-                    return EditServiceBusTopic(resourceName, applicationName);
+                    return EditServiceBusTopic(resourceName, applicationName, false);
                 }
                 else if (Strings.Compare(categoryName, "Service Bus Topic Subscription"))
                 {
-                    return EditServiceBusTopicSubscription(resourceName, applicationName);
+                    return EditServiceBusTopicSubscription(resourceName, applicationName, false);
                 }
                 else if (Strings.Compare(categoryName, "Resource Group", true))
                 {

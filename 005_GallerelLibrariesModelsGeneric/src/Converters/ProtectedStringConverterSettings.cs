@@ -30,5 +30,8 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         All = Secure,
         CurrentVersionSerialization = 0x40,
         AddSensitiveDataExceptMasked = 0x80,
+        Decrypt = 0x100,
+        EncodeBase64 = 0x200,
+        PartialSecrets = 0x400,
     }
 }

@@ -21,7 +21,7 @@ using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Settings;
 using Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models;
 using Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models.ViewModels;
 using Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models.Settings;
-using Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters.ByteArrayMessageFormatter;
+using static Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters.ByteArrayMessageFormatter;
 using Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters;
 using Gallerel.Libraries.Models.Generic.File;
 
@@ -282,7 +282,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                 CategoryName = categoryName,
                 ServerName = msmqOption.ConnectionString,
                 Name = resourceName,
-                Sort = Order.Desc,
+                Sort = Order.DESC,
                 WarningLimit = limit.WarningLimit,
                 ErrorLimit = limit.ErrorLimit,
                 WarningQuota = limit.WarningQuota,

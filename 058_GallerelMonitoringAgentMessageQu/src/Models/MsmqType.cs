@@ -8,6 +8,9 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models
         Private,
         Public,
         System,
-        None
+        None,
+        Unknown,
+        Message,
+        Server
     }
 }

@@ -2,6 +2,7 @@ using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models.ViewModels;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models;
+using ServiceBusResourceMessageType = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ServiceBusResourceMessageType;
 
 namespace Gallerel.MonitoringAgent.MessageQueue.Extensions
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IM.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models;
 
 namespace Gallerel.MonitoringAgent.MessageQueue.Helpers

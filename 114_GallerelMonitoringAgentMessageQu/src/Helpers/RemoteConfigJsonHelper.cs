@@ -18,6 +18,7 @@ using Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models.Settings;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
 using SpecificQueue = Gallerel.MonitoringAgent.MessageQueue.Base.Models.Settings.SpecificQueue;
 using ServiceBusSpecificQueue = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings.SpecificQueue;
+using SpecificTopic = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings.SpecificTopic;
 namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
 {
     /// <summary>
@@ -105,8 +106,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             List<ISchema> Schema = [];
 
-            SchemaContainers schemaTabs = new(ContainerType.Accordion);
-            SchemaContainers schemaTabspups = new(ContainerType.Tab);
+            SchemaContainers schemaTabs = new(ContainerType.accordion);
+            SchemaContainers schemaTabspups = new(ContainerType.tab);
             schemaTabspups.AddSchemaInContainer("tabActiveMQConnection", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetActiveMQConfiguration());
             schemaTabspups.AddSchemaInContainer("tabActiveMQQueues", "<span><i class=\"far fa-fw fa-sliders-h\" title=\"Thresholds\"></i></span> Thresholds", GetActiveMQThresholdsTab());
             // The title adds "(*)" while UseAuthentication is checked, so the admin can see
@@ -141,8 +142,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
             return new List<ISchema>
             {
                 new SchemaCheckbox(nameof(ActiveMQOption.UseAuthentication), "Use Authentication", "When checked, the connection will be authenticated with the specified credentials."),
-                new SchemaInputAttrMsgs(nameof(ActiveMQOption.User), FieldType.InputTypeText, "User Name", "The name of the user account with proper access rights.", new AttrShowRequiredOnCheckbox(nameof(ActiveMQOption.UseAuthentication)), new MessageRequired { Required = "User name is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(ActiveMQOption.Password), FieldType.InputTypePassword, "Password", "The password for the user.", new AttrShowRequiredOnCheckbox(nameof(ActiveMQOption.UseAuthentication)), new MessageRequired { Required = "Password is mandatory." })
+                new SchemaInputAttrMsgs(nameof(ActiveMQOption.User), FieldType.text, "User Name", "The name of the user account with proper access rights.", new AttrShowRequiredOnCheckbox(nameof(ActiveMQOption.UseAuthentication)), new MessageRequired { Required = "User name is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(ActiveMQOption.Password), FieldType.password, "Password", "The password for the user.", new AttrShowRequiredOnCheckbox(nameof(ActiveMQOption.UseAuthentication)), new MessageRequired { Required = "Password is mandatory." })
             };
         }
 
@@ -159,12 +160,12 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
 
             // Min 0 and Max int.MaxValue keep the entered count within the range of an int
             // property.
-            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The number of messages above which a warning alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(ActiveMQOption.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Warning count is mandatory." }));
-            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The number of messages above which an error alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(ActiveMQOption.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Error count is mandatory." }));
+            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.WarningLimit), FieldType.number, "Warning Count", "The number of messages above which a warning alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(ActiveMQOption.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Warning count is mandatory." }));
+            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.ErrorLimit), FieldType.number, "Error Count", "The number of messages above which an error alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(ActiveMQOption.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Error count is mandatory." }));
             // TimeSpan values are typed as text in the form days.hours:minutes:seconds. For
             // example, 1.00:00:00 is the default warning of one day.
-            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.WarningTimeSpan), FieldType.InputTypeText, "Warning TimeSpan", "The maximum age of the first message on the queue to trigger a warning alert.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }));
-            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.ErrorTimeSpan), FieldType.InputTypeText, "Error TimeSpan", "The maximum age of the first message on the queue to trigger an error alert.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." }));
+            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.WarningTimeSpan), FieldType.text, "Warning TimeSpan", "The maximum age of the first message on the queue to trigger a warning alert.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }));
+            schemaActiveMQThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ActiveMQOption.ErrorTimeSpan), FieldType.text, "Error TimeSpan", "The maximum age of the first message on the queue to trigger an error alert.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." }));
 
             // Template for a new per-queue override. Zero limits and zero TimeSpans make the admin
             // enter real values, and the evaluation type starts at Size.
@@ -194,29 +195,29 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatSpecificQueueSettingsSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
 
             List<ISchema> schemaRepeat = new()
             {
-                new SchemaInputAttrMsgs(nameof(SpecificQueue.Name), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificQueue.Name), FieldType.text,
                     "Queue Name",
                     "The exact name of the queue. If the queue name changes, update this configuration accordingly.",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "ActiveMQ queue name is mandatory." }),
-                new SchemaInput(nameof(SpecificQueue.Description), FieldType.TextArea, "Description", "A user-friendly short description for this specific queue configuration."),
+                new SchemaInput(nameof(SpecificQueue.Description), FieldType.textarea, "Description", "A user-friendly short description for this specific queue configuration."),
                 new SchemaSelect(nameof(SpecificQueue.EvaluationType), "Count Evaluation Type", "The type of evaluation to use.", "(key*1) as value for (key,value) in $AutoField.values.SimpleEvaluationType")
             };
 
             // Same show rule as the connection-level counts: visible and required only when this
             // override's EvaluationType is 1.
-            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The number of messages above which a warning alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificQueue.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Warning count is mandatory." }));
-            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The number of messages above which an error alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificQueue.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Error count is mandatory." }));
+            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningLimit), FieldType.number, "Warning Count", "The number of messages above which a warning alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificQueue.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Warning count is mandatory." }));
+            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorLimit), FieldType.number, "Error Count", "The number of messages above which an error alert is triggered.", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificQueue.EvaluationType), 1.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Error count is mandatory." }));
             // Example of the expected text: 7.12:30:59 means 7 days, 12 hours, 30 minutes and 59
             // seconds.
-            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningTimeSpan), FieldType.InputTypeText,
+            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningTimeSpan), FieldType.text,
                 "Warning TimeSpan",
                 "The maximum allowed timespan for the first message on the queue (format: days.hours:minutes:seconds, e.g., 7.12:30:59).",
                 new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }));
-            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorTimeSpan), FieldType.InputTypeText,
+            schemaRepeat.Add(new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorTimeSpan), FieldType.text,
                 "Error TimeSpan",
                 "The maximum allowed timespan for the first message on the queue (format: days.hours:minutes:seconds, e.g., 7.12:30:59).",
                 new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." }));
@@ -238,11 +239,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatActiveMQExcludeFilterSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
 
             List<ISchema> schemaRepeat =
             [
-                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.text,
                     "Filter Expression",
                     "The regular expression to use to exclude matching queue names.",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Regular expression filter is mandatory." })
@@ -267,16 +268,16 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput(nameof(ActiveMQOption.Enabled), FieldType.InputTypeCheckbox, "Enable ActiveMQ Monitoring", "When checked, ActiveMQ broker monitoring is enabled."),
-                new SchemaInputAttrMsgs(nameof(ActiveMQOption.Name), FieldType.InputTypeText,
+                new SchemaInput(nameof(ActiveMQOption.Enabled), FieldType.checkbox, "Enable ActiveMQ Monitoring", "When checked, ActiveMQ broker monitoring is enabled."),
+                new SchemaInputAttrMsgs(nameof(ActiveMQOption.Name), FieldType.text,
                     "Configuration Name",
                     "A user-friendly name for this ActiveMQ connection. This is also the application name for monitored resources from this configuration.",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Configuration name for ActiveMQ is mandatory." }),
-                new SchemaInput(nameof(ActiveMQOption.Description), FieldType.TextArea,
+                new SchemaInput(nameof(ActiveMQOption.Description), FieldType.textarea,
                     "Description",
                     "A user-friendly short description for this configuration."),
-                new SchemaInputAttrMsgs(nameof(ActiveMQOption.ConnectionString), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(ActiveMQOption.ConnectionString), FieldType.text,
                     "Connection String",
                     "The connection string used to connect to the ActiveMQ broker.",
                     new AttributeRequired { Required = true },
@@ -324,8 +325,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             List<ISchema> schemaTabs = [];
 
-            SchemaContainers schemaAccordion = new(ContainerType.Accordion);
-            SchemaContainers schemaTabstabs = new(ContainerType.Tab);
+            SchemaContainers schemaAccordion = new(ContainerType.accordion);
+            SchemaContainers schemaTabstabs = new(ContainerType.tab);
             schemaTabstabs.AddSchemaInContainer("tabAnypointMQConnection", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetAnypointMQConfiguration());
             schemaTabstabs.AddSchemaInContainer("tabAnypointMQQueues", "<span><i class=\"far fa-fw fa-sliders-h\" title=\"Thresholds\"></i></span> Thresholds", GetAnypointMQThresholdsTab());
             // The "(*)" suffix reads UseAuthentication on the AnypointMQ entry.
@@ -354,10 +355,10 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
             return new List<ISchema>
             {
                 new SchemaCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth), "Use Connected Apps", "Enable \'Client credentials\' for authentication and authorization"),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Username), FieldType.InputTypeText, "Client ID", "Provide the client ID for Anypoint Platform",new AttributeShowRequiredOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth), false), new MessageRequired { Required = "Client ID is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Password), FieldType.InputTypePassword, "Client Secret", "Provide the client secret for Anypoint Platform",new AttributeShowRequiredOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth), false), new MessageRequired { Required = "Client Secret is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Username), FieldType.InputTypeText, "Username", "Provide the username with proper access rights to the Cloudhub AnypointMQ APIs", new AttributeHideOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth)), new MessageRequired { Required = "Username is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Password), FieldType.InputTypePassword, "Password", "Provide the password for the user", new AttributeHideOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth)), new MessageRequired { Required = "Password is mandatory." })
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Username), FieldType.text, "Client ID", "Provide the client ID for Anypoint Platform",new AttributeShowRequiredOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth), false), new MessageRequired { Required = "Client ID is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Password), FieldType.password, "Client Secret", "Provide the client secret for Anypoint Platform",new AttributeShowRequiredOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth), false), new MessageRequired { Required = "Client Secret is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Username), FieldType.text, "Username", "Provide the username with proper access rights to the Cloudhub AnypointMQ APIs", new AttributeHideOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth)), new MessageRequired { Required = "Username is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Password), FieldType.password, "Password", "Provide the password for the user", new AttributeHideOnCheckbox(nameof(AnypointMQConfiguration.UseConnectedAppsAuth)), new MessageRequired { Required = "Password is mandatory." })
             };
         }
 
@@ -369,18 +370,18 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             List<ISchema> schemaAnypointMQThresholdsTab =
             [
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "Set the maximum number of allowed messages (>0) to trigger a Warning alert.",
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.WarningLimit), FieldType.number, "Warning Count", "Set the maximum number of allowed messages (>0) to trigger a Warning alert.",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 },
                     new MessageRequired { Required = "Warning Count is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "Set the maximum number of allowed messages (>0) to trigger an Error alert.",
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.ErrorLimit), FieldType.number, "Error Count", "Set the maximum number of allowed messages (>0) to trigger an Error alert.",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 }
                     , new MessageRequired { Required = "Error Count is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.WarningTimeSpan), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.WarningTimeSpan), FieldType.text,
                     "Warning TimeSpan",
                     "Specify the age of the first message on the queue to trigger a Warning alert.",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Warning TimeSpan is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.ErrorTimeSpan), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.ErrorTimeSpan), FieldType.text,
                     "Error TimeSpan",
                     "Specify the age of the first message on the queue to trigger an Error alert.",
                     new AttributeRequired { Required = true },
@@ -403,19 +404,19 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatAnypointMQSpecificQueueSettingsSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
 
             List<ISchema> schemaRepeat =
             [
-                new SchemaInputAttrMsgs(nameof(SpecificQueue.Name), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificQueue.Name), FieldType.text,
                     "Queue Name",
                     "Provide the exact name of the queue. If the queue name changes, update this configuration to match.",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Queue Name is mandatory." }),
-                new SchemaInput(nameof(SpecificQueue.Description), FieldType.TextArea, "Description", "Provide a user-friendly short description for this configuration."),
-                new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "Set the maximum number of allowed messages (>0) to trigger a Warning alert.",
+                new SchemaInput(nameof(SpecificQueue.Description), FieldType.textarea, "Description", "Provide a user-friendly short description for this configuration."),
+                new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningLimit), FieldType.number, "Warning Count", "Set the maximum number of allowed messages (>0) to trigger a Warning alert.",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 },
                     new MessageRequired { Required = "Warning Count is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "Set the maximum number of allowed messages (>0) to trigger an Error alert.",
+                new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorLimit), FieldType.number, "Error Count", "Set the maximum number of allowed messages (>0) to trigger an Error alert.",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 0 }
                     , new MessageRequired { Required = "Error Count is mandatory." })
             ];
@@ -434,11 +435,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatAnypointMQExcludeFilterSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
 
             List<ISchema> schemaRepeat =
             [
-                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.InputTypeText, "Filter Expression", "Provide a RegEx filter to match queue names.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Filter Expression is mandatory." })
+                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.text, "Filter Expression", "Provide a RegEx filter to match queue names.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Filter Expression is mandatory." })
             ];
 
             schema.AddSchemaInContainer("accordionAnypointMQExclusions", $"Filter: {{{{$AutoField.this.AnypointMQs[$parent.$index].ExcludeFilters[$index].Filter}}}}", schemaRepeat);
@@ -457,30 +458,30 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput(nameof(AnypointMQConfiguration.Enabled), FieldType.InputTypeCheckbox, "Enable AnypointMQ Monitoring", "Enable monitoring for the AnypointMQ broker."),
-                new SchemaInput(nameof(AnypointMQConfiguration.IsEuPanel), FieldType.InputTypeCheckbox, "Use EU Anypoint Platform Panel", "Enable monitoring for the EU Anypoint Platform."),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Name), FieldType.InputTypeText,
+                new SchemaInput(nameof(AnypointMQConfiguration.Enabled), FieldType.checkbox, "Enable AnypointMQ Monitoring", "Enable monitoring for the AnypointMQ broker."),
+                new SchemaInput(nameof(AnypointMQConfiguration.IsEuPanel), FieldType.checkbox, "Use EU Anypoint Platform Panel", "Enable monitoring for the EU Anypoint Platform."),
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Name), FieldType.text,
                     "Configuration Name",
                     "Provide a user-friendly name for this configuration. This is also the application name for resources.",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Configuration Name is mandatory." }),
-                new SchemaInput(nameof(AnypointMQConfiguration.Description), FieldType.TextArea, "Description", "Provide a short description for this configuration."),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.OrganizationId), FieldType.InputTypeText,
+                new SchemaInput(nameof(AnypointMQConfiguration.Description), FieldType.textarea, "Description", "Provide a short description for this configuration."),
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.OrganizationId), FieldType.text,
                     "Organization ID",
                     "Provide the GUID for the Organization.",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Organization ID is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Environment), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.Environment), FieldType.text,
                     "Environment",
                     "Provide the name of the Environment (e.g., Prod, Test, QA).",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Environment is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.EnvironmentId), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.EnvironmentId), FieldType.text,
                     "Environment ID",
                     "Provide the GUID for the Environment.",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Environment ID is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.RegionId), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(AnypointMQConfiguration.RegionId), FieldType.text,
                     "Region ID",
                     "Provide the name of the Region.",
                     new AttributeRequired { Required = true },
@@ -536,8 +537,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             List<ISchema> schemaTabs = [];
 
-            SchemaContainers schemaAccordions = new(ContainerType.Accordion);
-            SchemaContainers schemaTabstabss = new(ContainerType.Tab);
+            SchemaContainers schemaAccordions = new(ContainerType.accordion);
+            SchemaContainers schemaTabstabss = new(ContainerType.tab);
             schemaTabstabss.AddSchemaInContainer("tabConnection", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetMSMQConnection());
             schemaTabstabss.AddSchemaInContainer("tabAdvanced", "<span><i class=\"far fa-fw fa-gears\" title=\"Advanced settings\"></i></span> Advanced", GetMSMQAdvancedTab());
             schemaTabstabss.AddSchemaInContainer("tabQueues", "<span><i class=\"far fa-fw fa-sliders-h\" title=\"Thresholds\"></i></span> Thresholds", GetMSMQThresholdsTab());
@@ -560,16 +561,16 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput(nameof(MsmqOption.Enabled), FieldType.InputTypeCheckbox, "Enable MSMQ Monitoring", "Enable monitoring for the MSMQ queue manager"),
-                new SchemaInputAttrMsgs(nameof(MsmqOption.Name), FieldType.InputTypeText,
+                new SchemaInput(nameof(MsmqOption.Enabled), FieldType.checkbox, "Enable MSMQ Monitoring", "Enable monitoring for the MSMQ queue manager"),
+                new SchemaInputAttrMsgs(nameof(MsmqOption.Name), FieldType.text,
                     "Configuration Name",
                     "Provide a user-friendly name for this configuration, which is also the application name for resources",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Configuration name is mandatory." }),
-                new SchemaInput(nameof(MsmqOption.Description), FieldType.TextArea,
+                new SchemaInput(nameof(MsmqOption.Description), FieldType.textarea,
                     "Description",
                     "Provide a short description for this configuration"),
-                new SchemaInputAttrMsgs(nameof(MsmqOption.ConnectionString), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(MsmqOption.ConnectionString), FieldType.text,
                     "Host Name or IP",
                     "Provide the host name or IP address of the MSMQ server",
                     new AttributeRequired { Required = true },
@@ -585,9 +586,9 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput(nameof(MsmqOption.ListPrivateQueues), FieldType.InputTypeCheckbox, "Retrieve Private Queues", "Retrieve all private queues from the server"),
-                new SchemaInput(nameof(MsmqOption.ListPublicQueues), FieldType.InputTypeCheckbox, "Retrieve Public Queues", "Retrieve all public queues from the server. Note: This requires the agent to be installed on a domain-joined Windows environment"),
-                new SchemaInput(nameof(MsmqOption.ListSystemQueues), FieldType.InputTypeCheckbox, "Retrieve System Queues", "Retrieve system queues from the server (e.g., Dead-letter, Transactional Dead-letter, and Journal)")
+                new SchemaInput(nameof(MsmqOption.ListPrivateQueues), FieldType.checkbox, "Retrieve Private Queues", "Retrieve all private queues from the server"),
+                new SchemaInput(nameof(MsmqOption.ListPublicQueues), FieldType.checkbox, "Retrieve Public Queues", "Retrieve all public queues from the server. Note: This requires the agent to be installed on a domain-joined Windows environment"),
+                new SchemaInput(nameof(MsmqOption.ListSystemQueues), FieldType.checkbox, "Retrieve System Queues", "Retrieve system queues from the server (e.g., Dead-letter, Transactional Dead-letter, and Journal)")
             };
         }
 
@@ -597,7 +598,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> GetMSMQThresholdsTab()
         {
-            SchemaContainers schemaTabs = new(ContainerType.Tab);
+            SchemaContainers schemaTabs = new(ContainerType.tab);
             schemaTabs.AddSchemaInContainer("tabMessageQueue", "Message Queue Thresholds",
                 GetMessageQueueThresholds());
             schemaTabs.AddSchemaInContainer("tabJournalQueue", "Journal Thresholds",
@@ -610,11 +611,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
                 schemaTabs
             ];
 
-            schemaMsmqThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.WarningTimeSpan), FieldType.InputTypeText,
+            schemaMsmqThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.WarningTimeSpan), FieldType.text,
                 "Warning TimeSpan",
                 "The longest allowed timespan for the first message on the queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                 new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }));
-            schemaMsmqThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.ErrorTimeSpan), FieldType.InputTypeText,
+            schemaMsmqThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.ErrorTimeSpan), FieldType.text,
                 "Error TimeSpan",
                 "The longest allowed timespan for the first message on the queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                 new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." }));
@@ -645,10 +646,10 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatMSMQExcludeFilterSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
             List<ISchema> schemaRepeat =
             [
-                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.text,
                     "Filter expression", "RegEx filter used to match queue names",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "RegEx filter is mandatory." })
@@ -676,11 +677,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
                     "(key*1) as value for (key,value) in $AutoField.values.EvaluationType")
             ];
             // AttributeShowOnSelect always sets Required, so a visible count cannot be left empty.
-            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The number of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }));
-            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The number of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }));
+            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.WarningLimit), FieldType.number, "Warning Count", "The number of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }));
+            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.ErrorLimit), FieldType.number, "Error Count", "The number of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }));
             // Quota fields take percentages, with no min or max set on them here.
-            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.WarningQuota), FieldType.InputTypeNumber, "Warning Limit %", "The percentage of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Limit is mandatory." }));
-            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.ErrorQuota), FieldType.InputTypeNumber, "Error Limit %", "The percentage of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Limit is mandatory." }));
+            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.WarningQuota), FieldType.number, "Warning Limit %", "The percentage of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Limit is mandatory." }));
+            schemaMsmqMessageQueueThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.ErrorQuota), FieldType.number, "Error Limit %", "The percentage of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Limit is mandatory." }));
 
             return schemaMsmqMessageQueueThresholds;
         }
@@ -698,10 +699,10 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
             ];
             // The show rule reads the same dotted path as the select,
             // "$data.Journal.EvaluationType".
-            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The number of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }));
-            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The number of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = $"Error Count is mandatory." }));
-            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.WarningQuota), FieldType.InputTypeNumber, "Warning Limit %", "The percentage of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Limit is mandatory." }));
-            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.ErrorQuota), FieldType.InputTypeNumber, "Error Limit %", "The percentage of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Limit is mandatory." }));
+            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.WarningLimit), FieldType.number, "Warning Count", "The number of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }));
+            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.ErrorLimit), FieldType.number, "Error Count", "The number of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = $"Error Count is mandatory." }));
+            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.WarningQuota), FieldType.number, "Warning Limit %", "The percentage of messages to go above on the queue to trigger a Warning alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Limit is mandatory." }));
+            schemaMsmqJournalThresholds.Add(new SchemaInputAttrMsgs(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.ErrorQuota), FieldType.number, "Error Limit %", "The percentage of messages to go above on the queue to trigger an Error alert", new AttributeShowOnSelect(nameof(MsmqOption.Journal) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Limit is mandatory." }));
 
             return schemaMsmqJournalThresholds;
         }
@@ -712,24 +713,24 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatSpecificMSMQQueueSettingsSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
-            SchemaContainers schemaTabstabss = new(ContainerType.Tab);
+            SchemaContainers schema = new(ContainerType.accordion);
+            SchemaContainers schemaTabstabss = new(ContainerType.tab);
             schemaTabstabss.AddSchemaInContainer("tabSpecificMessageQueue", "Message Queue Thresholds",
                 GetMessageQueueThresholds());
             schemaTabstabss.AddSchemaInContainer("tabSpecificJournalQueue", "Journal Thresholds",
                 GetJournalThresholds());
             List<ISchema> schemaRepeat =
             [
-                new SchemaInputAttrMsgs(nameof(SpecificQueue.Name), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificQueue.Name), FieldType.text,
                     "Name",
                     "The exact name of the queue, if the actual queue changes name you need to change this configuration accordingly to match new configuration",
                     new AttributeRequired { Required = true}, new MessageRequired { Required = "TargetEntityName is mandatory" }),
-                new SchemaInput(nameof(SpecificQueue.Description), FieldType.TextArea, "Description", "User-friendly short description for this configuration"),
-                new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningTimeSpan), FieldType.InputTypeText,
+                new SchemaInput(nameof(SpecificQueue.Description), FieldType.textarea, "Description", "User-friendly short description for this configuration"),
+                new SchemaInputAttrMsgs(nameof(SpecificQueue.WarningTimeSpan), FieldType.text,
                     "Warning TimeSpan",
                     "The age of first message on the queue to trigger Warning alert",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory" }),
-                new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorTimeSpan), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificQueue.ErrorTimeSpan), FieldType.text,
                     "Error TimeSpan",
                     "The age of first message on the queue to trigger Error alert",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory" }),
@@ -792,8 +793,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             List<ISchema> schemaTabs = [];
 
-            SchemaContainers schemaAccordiontabss = new(ContainerType.Accordion);
-            SchemaContainers schemaTabstabss = new(ContainerType.Tab);
+            SchemaContainers schemaAccordiontabss = new(ContainerType.accordion);
+            SchemaContainers schemaTabstabss = new(ContainerType.tab);
             schemaTabstabss.AddSchemaInContainer("tabSBConnection", "<span><i class=\"far fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", GetSBConnection());
             schemaTabstabss.AddSchemaInContainer("tabSBQueueThresholds", "<span><i class=\"far fa-fw fa-sliders-h\" title=\"QueueThresholds\"></i></span> Queue thresholds", GetSBQueueThresholdsTab(MessageSystemType.Queue));
             schemaTabstabss.AddSchemaInContainer("tabSBTopicThresholds", "<span><i class=\"far fa-fw fa-sliders-h\" title=\"TopicThresholds\"></i></span> Topic thresholds", GetSBTopicThresholdsTab(MessageSystemType.Topic));
@@ -838,12 +839,12 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatResourceGroupsSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
             List<ISchema> schemaRepeat =
             [
                 new SchemaCheckbox(nameof(ResourceGroupSettings.Enabled), "Enabled", "When checked, monitor Azure resources for this Resource Group"),
-                new SchemaInputAttrMsgs(nameof(ResourceGroupSettings.Name), FieldType.InputTypeText, "Name", "Provide the name of the resource group. TIP: Use the Details Action within the Subscription Resource in a Monitor View to manage the list of Resource Groups included in monitoring.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is mandatory." }),
-                new SchemaInput(nameof(ResourceGroupSettings.Description), FieldType.TextArea, "Description", "Provide a user-friendly description")
+                new SchemaInputAttrMsgs(nameof(ResourceGroupSettings.Name), FieldType.text, "Name", "Provide the name of the resource group. TIP: Use the Details Action within the Subscription Resource in a Monitor View to manage the list of Resource Groups included in monitoring.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Name is mandatory." }),
+                new SchemaInput(nameof(ResourceGroupSettings.Description), FieldType.textarea, "Description", "Provide a user-friendly description")
             ];
 
             schema.AddSchemaInContainer("accordionResourceGroups", "<span ng-show=\"!$AutoField.this.ServiceBuses[$parent.$index].ResourceGroups[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span>" + " Resource Group: {{$AutoField.this.ServiceBuses[$parent.$index].ResourceGroups[$index].Name}}", schemaRepeat);
@@ -863,11 +864,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         private static List<ISchema> GetSBAuthenticationTab()
         {
             List<ISchema> schemaServiceBusAuthentication = [
-                new SchemaInputAttrMsgs(nameof(ServiceBusOption.TenantId), FieldType.InputTypeText, "Tenant ID", "Provide the Tenant ID (GUID)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Tenant ID is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(ServiceBusOption.SubscriptionId), FieldType.InputTypeText, "Subscription ID", "Provide the Subscription ID (GUID)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Subscription ID is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(ServiceBusOption.ClientId), FieldType.InputTypeText, "Client ID", "Provide the Client ID (GUID)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Client ID is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(ServiceBusOption.ClientSecret), FieldType.InputTypePassword, "Client Secret", "Provide the Client Secret (ends with =)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Client Secret is mandatory." }),
-                new SchemaInput(nameof(ServiceBusOption.UseSASKeys), FieldType.InputTypeCheckbox, "Use SAS Key", "When this option is checked, the SAS Key will be used to connect to the Azure Service Bus. Please note that you still need to use the Client ID to list Subscriptions, Resource Groups, and Namespaces.")
+                new SchemaInputAttrMsgs(nameof(ServiceBusOption.TenantId), FieldType.text, "Tenant ID", "Provide the Tenant ID (GUID)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Tenant ID is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(ServiceBusOption.SubscriptionId), FieldType.text, "Subscription ID", "Provide the Subscription ID (GUID)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Subscription ID is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(ServiceBusOption.ClientId), FieldType.text, "Client ID", "Provide the Client ID (GUID)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Client ID is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(ServiceBusOption.ClientSecret), FieldType.password, "Client Secret", "Provide the Client Secret (ends with =)", new AttributeRequired { Required = true }, new MessageRequired { Required = "Client Secret is mandatory." }),
+                new SchemaInput(nameof(ServiceBusOption.UseSASKeys), FieldType.checkbox, "Use SAS Key", "When this option is checked, the SAS Key will be used to connect to the Azure Service Bus. Please note that you still need to use the Client ID to list Subscriptions, Resource Groups, and Namespaces.")
             ];
 
             // The help text asks for one SAS key per namespace. The form itself adds no uniqueness
@@ -881,13 +882,13 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput(nameof(ServiceBusOption.Enabled), FieldType.InputTypeCheckbox, "Enable Service Bus Monitoring", "Enable monitoring for the configured Service Bus"),
-                new SchemaInputAttrMsgs(nameof(ServiceBusOption.Name), FieldType.InputTypeText,
+                new SchemaInput(nameof(ServiceBusOption.Enabled), FieldType.checkbox, "Enable Service Bus Monitoring", "Enable monitoring for the configured Service Bus"),
+                new SchemaInputAttrMsgs(nameof(ServiceBusOption.Name), FieldType.text,
                     "Configuration Name",
                     "Provide a user-friendly name for this configuration",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Configuration name is mandatory." }),
-                new SchemaInput(nameof(ServiceBusOption.Description), FieldType.TextArea,
+                new SchemaInput(nameof(ServiceBusOption.Description), FieldType.textarea,
                     "Description",
                     "Provide a short description for this configuration")
             };
@@ -947,32 +948,32 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
             {
                 List<ISchema> schemaSBTopicThresholdsTab =
                 [
-                    new SchemaInput(nameof(ServiceBusOption.EnabledTopicMonitoring), FieldType.InputTypeCheckbox, "Enable Topic Monitoring", "Enable monitoring for Service Bus Topics"),
-                    new SchemaSelect(nameof(ServiceBusOption.TopicDefault) + "." + nameof(Limit.EvaluationType), "Topic Count Evaluation Type", $"The type of monitoring and evaluation being utilized for the {messagingSystemType}", "(key*1) as value for (key,value) in $AutoField.values.SimpleEvaluationTypePercent")
+                    new SchemaInput(nameof(ServiceBusOption.EnabledTopicMonitoring), FieldType.checkbox, "Enable Topic Monitoring", "Enable monitoring for Service Bus Topics"),
+                    new SchemaSelect(nameof(ServiceBusOption.TopicDefault) + "." + nameof(QuotaTimeLimit.EvaluationType), "Topic Count Evaluation Type", $"The type of monitoring and evaluation being utilized for the {messagingSystemType}", "(key*1) as value for (key,value) in $AutoField.values.SimpleEvaluationTypePercent")
                 ];
 
                 // Percentages are bounded 0 to 100. The show rule uses values 2 and 3, matching
                 // the quota and combined choices.
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicDefault) + "." + nameof(Limit.WarningQuota), FieldType.InputTypeNumber, "Topic Warning Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Topic Warning quota is mandatory." }));
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicDefault) + "." + nameof(Limit.ErrorQuota), FieldType.InputTypeNumber, "Topic Error Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Topic Error quota is mandatory." }));
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicDefault) + "." + nameof(QuotaTimeLimit.WarningQuota), FieldType.number, "Topic Warning Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Topic Warning quota is mandatory." }));
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicDefault) + "." + nameof(QuotaTimeLimit.ErrorQuota), FieldType.number, "Topic Error Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Topic Error quota is mandatory." }));
 
                 // Subscription defaults live under TopicSubscriptionDefault and use the full
                 // EvaluationType list, so they can also be count-based.
-                schemaSBTopicThresholdsTab.Add(new SchemaSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(Limit.EvaluationType), "Subscription Count Evaluation Type", $"The type of monitoring and evaluation being utilized for the {messagingSystemType}", "(key*1) as value for (key,value) in $AutoField.values.EvaluationType"));
+                schemaSBTopicThresholdsTab.Add(new SchemaSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QuotaTimeLimit.EvaluationType), "Subscription Count Evaluation Type", $"The type of monitoring and evaluation being utilized for the {messagingSystemType}", "(key*1) as value for (key,value) in $AutoField.values.EvaluationType"));
 
                 // Counts are shown for values 1 and 3 and bounded by int.MaxValue.
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(Limit.WarningLimit), FieldType.InputTypeNumber, "Subscription Warning Count (default)", "The number of messages to exceed on the queue to trigger a Warning alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Subscription Warning Count is mandatory." }));
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(Limit.ErrorLimit), FieldType.InputTypeNumber, "Subscription Error Count (default)", "The number of messages to exceed on the queue to trigger an Error alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Subscription Error Count is mandatory." }));
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(Limit.WarningQuota), FieldType.InputTypeNumber, "Subscription Warning Count Limit % (default)", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Subscription Warning quota is mandatory." }));
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(Limit.ErrorQuota), FieldType.InputTypeNumber, "Subscription Error Count Limit % (default)", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Subscription Error quota is mandatory." }));
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QuotaTimeLimit.WarningLimit), FieldType.number, "Subscription Warning Count (default)", "The number of messages to exceed on the queue to trigger a Warning alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Subscription Warning Count is mandatory." }));
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QuotaTimeLimit.ErrorLimit), FieldType.number, "Subscription Error Count (default)", "The number of messages to exceed on the queue to trigger an Error alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 1.ToString(), 3.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Subscription Error Count is mandatory." }));
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QuotaTimeLimit.WarningQuota), FieldType.number, "Subscription Warning Count Limit % (default)", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Subscription Warning quota is mandatory." }));
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QuotaTimeLimit.ErrorQuota), FieldType.number, "Subscription Error Count Limit % (default)", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QueueThreshold.EvaluationType), 2.ToString(), 3.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Subscription Error quota is mandatory." }));
 
                 // Example of the expected text: 7.12:30:59 is 7 days, 12 hours, 30 minutes and 59
                 // seconds.
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(Limit.WarningTimeSpan), FieldType.InputTypeText,
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QuotaTimeLimit.WarningTimeSpan), FieldType.text,
                     "Subscription Warning TimeSpan (default)",
                     $"The longest allowed timespan for the first message on {messagingSystemType} (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Subscription Warning TimeSpan is mandatory." }));
-                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(Limit.ErrorTimeSpan), FieldType.InputTypeText,
+                schemaSBTopicThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.TopicSubscriptionDefault) + "." + nameof(QuotaTimeLimit.ErrorTimeSpan), FieldType.text,
                     "Subscription Error TimeSpan (default)",
                     $"The longest allowed timespan for the first message on {messagingSystemType} (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Subscription Error TimeSpan is mandatory." }));
@@ -982,21 +983,21 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
             {
                 List<ISchema> schemaSBQueueThresholdsTab =
                 [
-                    new SchemaInput(nameof(ServiceBusOption.EnabledQueueMonitoring), FieldType.InputTypeCheckbox, "Enable Queue Monitoring", "Enable monitoring for the configured Service Bus Queue"),
+                    new SchemaInput(nameof(ServiceBusOption.EnabledQueueMonitoring), FieldType.checkbox, "Enable Queue Monitoring", "Enable monitoring for the configured Service Bus Queue"),
                     new SchemaSelect(nameof(ServiceBusOption.EvaluationType), "Count Evaluation Type", $"The type of monitoring and evaluation being utilized for the {messagingSystemType}", "(key*1) as value for (key,value) in $AutoField.values.EvaluationType")
                 ];
                 // Counts are shown for values 1 and 3, percentages for 2 and 3. With value 3 the
                 // form asks for both.
-                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The number of messages to exceed on the queue to trigger a Warning alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 1.ToString(), 3.ToString()){Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Warning Count is mandatory." }));
-                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The number of messages to exceed on the queue to trigger an Error alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 1.ToString(), 3.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Error Count is mandatory." }));
-                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.WarningQuota), FieldType.InputTypeNumber, "Warning Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Warning quota is mandatory." }));
-                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.ErrorQuota), FieldType.InputTypeNumber, "Error Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Error quota is mandatory." }));
+                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.WarningLimit), FieldType.number, "Warning Count", "The number of messages to exceed on the queue to trigger a Warning alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 1.ToString(), 3.ToString()){Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Warning Count is mandatory." }));
+                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.ErrorLimit), FieldType.number, "Error Count", "The number of messages to exceed on the queue to trigger an Error alert", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 1.ToString(), 3.ToString()) { Min = 0, Max = int.MaxValue }, new MessageRequired { Required = "Error Count is mandatory." }));
+                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.WarningQuota), FieldType.number, "Warning Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Warning quota is mandatory." }));
+                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.ErrorQuota), FieldType.number, "Error Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(ServiceBusOption.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Error quota is mandatory." }));
 
-                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.WarningTimeSpan), FieldType.InputTypeText,
+                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.WarningTimeSpan), FieldType.text,
                     "Warning TimeSpan",
                     $"The longest allowed timespan for the first message on {messagingSystemType} (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }));
-                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.ErrorTimeSpan), FieldType.InputTypeText,
+                schemaSBQueueThresholdsTab.Add(new SchemaInputAttrMsgs(nameof(ServiceBusOption.ErrorTimeSpan), FieldType.text,
                     "Error TimeSpan",
                     $"The longest allowed timespan for the first message on {messagingSystemType} (days.hours:minutes:seconds e.g 7.12:30:59)",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." }));
@@ -1010,15 +1011,15 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatSASKeysSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
 
             List<ISchema> schemaRepeat =
                 [
-                    new SchemaInputAttrMsgs(nameof(SASKeyInfo.NamespaceName), FieldType.InputTypeText,
+                    new SchemaInputAttrMsgs(nameof(SASKeyInfo.NamespaceName), FieldType.text,
                         "Namespace Name",
                         "The name of the Service Bus Namespace",
                         new AttributeRequired { Required = true }, new MessageRequired { Required = "Namespace name is mandatory." }),
-                    new SchemaInput(nameof(SASKeyInfo.ConnectionString), FieldType.InputTypePassword, "SAS Key (connection string from namespace level)", "Enter the connection string with all claims set (Manage, Send, Listen) to connect with a single namespace. If you are using multiple namespaces, you will need to create multiple configuration entries.")
+                    new SchemaInput(nameof(SASKeyInfo.ConnectionString), FieldType.password, "SAS Key (connection string from namespace level)", "Enter the connection string with all claims set (Manage, Send, Listen) to connect with a single namespace. If you are using multiple namespaces, you will need to create multiple configuration entries.")
                 ];
 
             // Title shows the namespace name, resolved through the parent Service Bus index.
@@ -1036,11 +1037,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatSBExcludeFilterSchema(string messagingSystemType)
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
 
             List<ISchema> schemaRepeat =
             [
-                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.InputTypeText, "Filter Expression", "RegEx filter used to match " + messagingSystemType + " names", new AttributeRequired { Required = true }, new MessageRequired { Required = "RegEx filter is mandatory." })
+                new SchemaInputAttrMsgs(nameof(ExcludeFilter.Filter), FieldType.text, "Filter Expression", "RegEx filter used to match " + messagingSystemType + " names", new AttributeRequired { Required = true }, new MessageRequired { Required = "RegEx filter is mandatory." })
             ];
 
             // The title must read from the same collection that the enclosing repeat edits,
@@ -1066,7 +1067,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatSpecificSBSettingsSchema(string messagingSystemType)
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
             List<ISchema> schemaRepeat = GetRepeatSpecificServicBusSchema(messagingSystemType);
             if (Strings.Compare(messagingSystemType, MessageSystemType.Topic, true))
                 schema.AddSchemaInContainer("accordionSpecificActiveSBTopics", $"Topic: {{{{$AutoField.this.ServiceBuses[$parent.$index].SpecificTopics[$index].ServiceBusName}}}} | {{{{$AutoField.this.ServiceBuses[$parent.$index].SpecificTopics[$index].TopicName}}}}", schemaRepeat);
@@ -1091,32 +1092,32 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
 
                 // This per-queue default for deleting the original after a resubmit can be
                 // overridden on each resubmit operation.
-                schemaRepeatServiceBus.Add(new SchemaInput(nameof(ServiceBusSpecificQueue.DeleteMessageOnResubmit), FieldType.InputTypeCheckbox, "Delete Message on Resubmit", "Enable deletion of the original message after a successful resubmit operation. This setting can be overridden for individual resubmit operations."));
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ServiceBusName), FieldType.InputTypeText,
+                schemaRepeatServiceBus.Add(new SchemaInput(nameof(ServiceBusSpecificQueue.DeleteMessageOnResubmit), FieldType.checkbox, "Delete Message on Resubmit", "Enable deletion of the original message after a successful resubmit operation. This setting can be overridden for individual resubmit operations."));
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ServiceBusName), FieldType.text,
                     "Service Bus Namespace",
                     "Provide the name of the Service Bus Namespace",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Service Bus Namespace is mandatory." }));
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.QueueName), FieldType.InputTypeText,
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.QueueName), FieldType.text,
                     messagingSystemType + " Name", "Provide the exact name of the " + messagingSystemType + ". Update this configuration if the " + messagingSystemType + " name changes.",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Queue Name is mandatory." }));
-                schemaRepeatServiceBus.Add(new SchemaInput(nameof(ServiceBusSpecificQueue.Description), FieldType.TextArea,
+                schemaRepeatServiceBus.Add(new SchemaInput(nameof(ServiceBusSpecificQueue.Description), FieldType.textarea,
                     "Description",
                     "Provide a short description for this configuration"));
                 schemaRepeatServiceBus.Add(new SchemaSelect(nameof(ServiceBusSpecificQueue.EvaluationType), "Count Evaluation Type", "The type of monitoring and evaluation being utilized for the " + messagingSystemType, "(key*1) as value for (key,value) in $AutoField.values.EvaluationType"));
 
                 // These show rules use the nested AttributeShowOnSelect, which also makes each
                 // visible field required.
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired{Required = "Warning Count is mandatory." }));
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }));
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.WarningQuota), FieldType.InputTypeNumber, "Warning Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count Limit % is mandatory." }));
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ErrorQuota), FieldType.InputTypeNumber, "Error Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count Limit % is mandatory." }));
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.WarningLimit), FieldType.number, "Warning Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired{Required = "Warning Count is mandatory." }));
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ErrorLimit), FieldType.number, "Error Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }));
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.WarningQuota), FieldType.number, "Warning Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count Limit % is mandatory." }));
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ErrorQuota), FieldType.number, "Error Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(ServiceBusSpecificQueue.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count Limit % is mandatory." }));
 
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.WarningTimeSpan), FieldType.InputTypeText,
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.WarningTimeSpan), FieldType.text,
                     "Warning TimeSpan", "The age of the first message on the " + messagingSystemType + " to trigger a Warning alert",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }));
-                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ErrorTimeSpan), FieldType.InputTypeText,
+                schemaRepeatServiceBus.Add(new SchemaInputAttrMsgs(nameof(ServiceBusSpecificQueue.ErrorTimeSpan), FieldType.text,
                     "Error TimeSpan", "The age of the first message on the " + messagingSystemType + " to trigger an Error alert",
                     new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." }));
 
@@ -1126,25 +1127,25 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
             // topic defaults.
             List<ISchema> schemaRepeatServiceBusTopic =
             [
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.ServiceBusName), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.ServiceBusName), FieldType.text,
                     "Service Bus Namespace",
                     "Provide the name of the Service Bus Namespace",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Service Bus Namespace is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.TopicName), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.TopicName), FieldType.text,
                     messagingSystemType + " Name", $"Provide the exact name of the {messagingSystemType}. Update this configuration if the {messagingSystemType} name changes.",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Topic Name is mandatory." }),
-                new SchemaInput(nameof(SpecificTopic.Description), FieldType.TextArea, "Description", "Provide a short description for this configuration"),
+                new SchemaInput(nameof(SpecificTopic.Description), FieldType.textarea, "Description", "Provide a short description for this configuration"),
                 new SchemaSelect(nameof(SpecificTopic.EvaluationType), "Count Evaluation Type", "The type of monitoring and evaluation being utilized for the " + messagingSystemType, "(key*1) as value for (key,value) in $AutoField.values.SimpleEvaluationTypePercent"),
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.WarningQuota), FieldType.InputTypeNumber, "Warning Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count Limit % is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.ErrorQuota), FieldType.InputTypeNumber, "Error Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count Limit % is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.WarningTimeSpan), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.WarningLimit), FieldType.number, "Warning Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.ErrorLimit), FieldType.number, "Error Count", "The number of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.WarningQuota), FieldType.number, "Warning Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger a Warning alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count Limit % is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.ErrorQuota), FieldType.number, "Error Count Limit %", "The percentage of messages to exceed on the " + messagingSystemType + " to trigger an Error alert", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopic.EvaluationType), 2.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count Limit % is mandatory." }),
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.WarningTimeSpan), FieldType.text,
                         "Warning TimeSpan", "The age of the first message on the " + messagingSystemType + " to trigger a Warning alert",
                         new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }),
-                new SchemaInputAttrMsgs(nameof(SpecificTopic.ErrorTimeSpan), FieldType.InputTypeText,
+                new SchemaInputAttrMsgs(nameof(SpecificTopic.ErrorTimeSpan), FieldType.text,
                         "Error TimeSpan", "The age of the first message on the " + messagingSystemType + " to trigger an Error alert",
                         new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." })
             ];
@@ -1165,7 +1166,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         /// </summary>
         private static List<ISchema> RepeatSpecificSubscriptionInTopicSBSettingsSchema()
         {
-            SchemaContainers schema = new(ContainerType.Accordion);
+            SchemaContainers schema = new(ContainerType.accordion);
             List<ISchema> schemaRepeat = GetRepeatSpecificSubscriptionInTopicServicBusSchema();
             var routingKey = $"Subscription: {{{{$AutoField.this.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].ServiceBusName}}}} | {{{{$AutoField.this.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].TopicName}}}} | {{{{$AutoField.this.ServiceBuses[$parent.$parent.$index].SpecificTopics[$parent.$index].SpecificSubscription[$index].SubscriptionName}}}}";
             schema.AddSchemaInContainer("accordionSpecificActiveSBSubscriptionsInTopic", routingKey, schemaRepeat);
@@ -1184,16 +1185,16 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             List<ISchema> schemaRepeatServiceBusTopic =
                 [
-                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.SubscriptionName), FieldType.InputTypeText, "Subscription Name", "Provide the exact name of the Subscription in Topic. Update this configuration if the Subscription name changes.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Subscription Name is mandatory." }),
-                    new SchemaInput(nameof(SpecificTopicSubscription.Description), FieldType.TextArea, "Description", "Provide a short description for this configuration."),
-                    new SchemaInput(nameof(SpecificTopic.DeleteMessageOnResubmit), FieldType.InputTypeCheckbox, "Delete Message on Resubmit", "Enable deletion of the original message after a successful resubmit operation. This setting can be overridden for individual resubmit operations."),
+                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.SubscriptionName), FieldType.text, "Subscription Name", "Provide the exact name of the Subscription in Topic. Update this configuration if the Subscription name changes.", new AttributeRequired { Required = true }, new MessageRequired { Required = "Subscription Name is mandatory." }),
+                    new SchemaInput(nameof(SpecificTopicSubscription.Description), FieldType.textarea, "Description", "Provide a short description for this configuration."),
+                    new SchemaInput(nameof(SpecificTopic.DeleteMessageOnResubmit), FieldType.checkbox, "Delete Message on Resubmit", "Enable deletion of the original message after a successful resubmit operation. This setting can be overridden for individual resubmit operations."),
                     new SchemaSelect(nameof(SpecificTopicSubscription.EvaluationType), "Count Evaluation Type", "The type of evaluation to use based on the Subscription Topic depth", "(key*1) as value for (key,value) in $AutoField.values.EvaluationType"),
-                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.WarningLimit), FieldType.InputTypeNumber, "Warning Count", "The minimum number of messages required to trigger a Warning alert (>0)", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }),
-                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.ErrorLimit), FieldType.InputTypeNumber, "Error Count", "The minimum number of messages required to trigger an Error alert (>0)", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }),
-                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.WarningQuota), FieldType.InputTypeNumber, "Warning Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Warning quota is mandatory." }),
-                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.ErrorQuota), FieldType.InputTypeNumber, "Error Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Error quota is mandatory." }),
-                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.WarningTimeSpan), FieldType.InputTypeText, "Warning TimeSpan", "The age of the first message in the subscription topic that will trigger a Warning alert", new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }),
-                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.ErrorTimeSpan), FieldType.InputTypeText, "Error TimeSpan", "The age of the first message in the subscription topic that will trigger an Error alert", new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." })
+                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.WarningLimit), FieldType.number, "Warning Count", "The minimum number of messages required to trigger a Warning alert (>0)", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Warning Count is mandatory." }),
+                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.ErrorLimit), FieldType.number, "Error Count", "The minimum number of messages required to trigger an Error alert (>0)", new RemoteConfigJsonHelper.AttributeShowOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 1.ToString(), 3.ToString()), new MessageRequired { Required = "Error Count is mandatory." }),
+                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.WarningQuota), FieldType.number, "Warning Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Warning quota is mandatory." }),
+                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.ErrorQuota), FieldType.number, "Error Count Limit %", "Set the threshold quota value in percentage (0-100)", new AttrShowRequiredMaxMinOnSelect(nameof(SpecificTopicSubscription.EvaluationType), 2.ToString(), 3.ToString()) { Min = 0, Max = 100 }, new MessageRequired { Required = "Error quota is mandatory." }),
+                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.WarningTimeSpan), FieldType.text, "Warning TimeSpan", "The age of the first message in the subscription topic that will trigger a Warning alert", new AttributeRequired { Required = true }, new MessageRequired { Required = "Warning TimeSpan is mandatory." }),
+                    new SchemaInputAttrMsgs(nameof(SpecificTopicSubscription.ErrorTimeSpan), FieldType.text, "Error TimeSpan", "The age of the first message in the subscription topic that will trigger an Error alert", new AttributeRequired { Required = true }, new MessageRequired { Required = "Error TimeSpan is mandatory." })
                 ];
 
             return schemaRepeatServiceBusTopic;
@@ -1214,7 +1215,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
                 values = new StaticValues(),
                 schema = []
             };
-            SchemaContainers schema = new(ContainerType.Tab);
+            SchemaContainers schema = new(ContainerType.tab);
             // Each tab title shows the live number of entries in its collection.
             schema.AddSchemaInContainer("tabActiveMQs", "ActiveMQ ({{$AutoField.this.ActiveMQs.length}})", GetActiveMQConnections());
             schema.AddSchemaInContainer("tabMSMQ", "MSMQ ({{$AutoField.this.MSMQs.length}})", GetMSMQConnections());
@@ -1236,11 +1237,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Environment", FieldType.InputTypeText,
+                new SchemaInputAttrMsgs("Environment", FieldType.text,
                 "Environment", "Specify the target environment type, e.g., Test, Prod, or QA",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "Environment name is mandatory" }),
-                new SchemaInputAttrMsgs("PollingInterval", FieldType.InputTypeNumber,
+                new SchemaInputAttrMsgs("PollingInterval", FieldType.number,
                     "Polling Interval",
                     "Set the polling interval in seconds",
                     new AttributeRequiredMaxMin { Required = true, Max = int.MaxValue, Min = 60 },

@@ -702,8 +702,8 @@ public class SourceManager
     /// <returns>Returns the new applicationID.</returns>
     private static int UpdateSourceWithEnabledActiveMQsResources(SettingsModel settingsModel, Source source, int applicationId)
     {
-        source.Categories.Add(ActiveMQCategoriesHelper.CreateCategoryActiveMqBroker());
-        source.Categories.Add(ActiveMQCategoriesHelper.CreateActiveMQQueueCategory());
+        source.Categories.Add(Helpers.CategoriesMQHelper.CreateCategoryActiveMqBroker());
+        source.Categories.Add(Helpers.CategoriesMQHelper.CreateCategoryActiveMqQueue());
 
         foreach (var configuration in settingsModel.ActiveMQs.Where(qo => qo.Enabled))
         {

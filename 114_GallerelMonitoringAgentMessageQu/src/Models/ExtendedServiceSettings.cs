@@ -1,4 +1,3 @@
-using Gallerel.Libraries.Api.OAuth2.Models;
 using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
 using System.Collections.Generic;

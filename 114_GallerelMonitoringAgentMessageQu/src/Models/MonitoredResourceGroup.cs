@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Gallerel.Libraries.CloudHub.Model;
-using Gallerel.MonitoringAgent.MessageQueue.Base.MessageHelpers;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models;
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Data;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Data;

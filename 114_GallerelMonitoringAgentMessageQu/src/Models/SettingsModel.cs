@@ -33,6 +33,10 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Models
 		/// </summary>
 		public int PollingInterval { get; set; }
 		/// <summary>
+		/// Gets or sets the standard monitors settings (their alerting format).
+		/// </summary>
+		public StandardMonitors StandardMonitors { get; set; }
+		/// <summary>
 		/// Gets or sets the _active mq settings.
 		/// </summary>
 		/// <value>The _active mq settings.</value>

@@ -1,9 +1,7 @@
 using log4net;
 using Gallerel.Libraries.Agents;
-using Gallerel.Libraries.Api.Agents;
 using Gallerel.Libraries.Api.Exceptions;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
-using Gallerel.Libraries.Instrumentation;
 using Gallerel.Libraries.Service.WorkItems.Base;
 using Gallerel.MonitoringAgent.MessageQueue.Managers;
 using Gallerel.MonitoringAgent.MessageQueue.Models;

@@ -131,7 +131,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Extensions
 			{
 				case EvaluationType.None:
 					return "None";
-				case EvaluationType.Percentage:
+				case EvaluationType.Percent:
 					return "Percentage";
 				case EvaluationType.Fixed:
 					return "Fixed";

@@ -1,4 +1,4 @@
-using Gallerel.MonitoringAgent.MessageQueue.Models.Data;
+using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Data;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers

@@ -1,5 +1,5 @@
 using Microsoft.ServiceBus;
-using Gallerel.Libraries.Azure.Models.ServiceBus;
+using AuthorizationRules = Gallerel.Libraries.Azure.Models.ServiceBus.AuthorizationRules;
 
 namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models
 {

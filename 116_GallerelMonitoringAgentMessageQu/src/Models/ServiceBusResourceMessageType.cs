@@ -7,6 +7,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models
 	{
 		Active,
 		DeadLetter,
-		Scheduled
+		Scheduled,
+		DeadLetterSubQueue,
+		MessageSubQueue
 	}
 }

@@ -99,6 +99,9 @@ namespace Gallerel.Libraries.Models.Generic.Api.Collection_Json
 		public Pagination Pagination { get; set; }
 
 		public Error Error { get; set; }
+
+		/// <summary>How the portal formats the alerts of this collection.</summary>
+		public string Alerts { get; set; }
 	}
 
 	public class Error

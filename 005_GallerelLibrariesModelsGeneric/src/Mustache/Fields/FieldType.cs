@@ -9,6 +9,8 @@ namespace Gallerel.Libraries.Models.Generic.Mustache.Fields
 		Bool,
 		Int,
 		String,
-		JSON
+		JSON,
+
+		Hidden
 	}
 }

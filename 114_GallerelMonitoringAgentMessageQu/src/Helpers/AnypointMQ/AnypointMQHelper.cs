@@ -28,14 +28,14 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers.AnypointMQ
         private static void CreateManagers(AnypointMQConfiguration configuration)
         {
             apm = new AnypointMqConnectionManager(
-                username: configuration.Username,
-                password: configuration.Password,
+                authId: configuration.Username,
+                authSecret: configuration.Password,
                 organizationId: configuration.OrganizationId,
                 environment: configuration.Environment,
                 environmentId: configuration.EnvironmentId,
                 regionId: configuration.RegionId,
-                useConnectedApp: configuration.UseConnectedAppsAuth,
-                isEuGovPanel: configuration.IsEuPanel);
+                useConnectedApps: configuration.UseConnectedAppsAuth,
+                isEuPanel: configuration.IsEuPanel);
         }
 
         public static AnypointMQConfiguration GetAnypointMQConfiguration(SettingsModel settingsModel, string applicationName)

@@ -1,5 +1,4 @@
 using System;
-using IM.Libraries.Azure.Utils.QueueMgmt;
 
 namespace Gallerel.MonitoringAgent.MessageQueue.Models.Data
 {

@@ -37,7 +37,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Models.ViewModels
         /// <summary>
         /// Any value other than Ascending shows the descending icon.
         /// </summary>
-        public string OrderIcon => this.Sort == Order.Ascending ? "fa-sort-up" : "fa-sort-down";
+        public string OrderIcon => this.Sort == Order.ASC ? "fa-sort-up" : "fa-sort-down";
 
         /// <summary>
         /// Can only be set inside this assembly; pages only read it.

@@ -1,5 +1,4 @@
 using Gallerel.MonitoringAgent.MessageQueue.Base.Models.Data;
-using Gallerel.MonitoringAgent.MessageQueue.Models.Generic;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Gallerel.MonitoringAgent.MessageQueue.Models.Generic;
 using Newtonsoft.Json;
 
 namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Actions

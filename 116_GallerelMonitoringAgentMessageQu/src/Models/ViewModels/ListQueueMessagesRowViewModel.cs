@@ -178,7 +178,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ViewModels
         /// Gets the time span title.
         /// </summary>
         /// <value>The title.</value>
-        public string TimeToLiveTitle => TimeSpans.ToReadableString(this.TimeToLiveTimeSpan, precision: 1);
+        public string TimeToLiveTitle => TimeSpans.ToReadableString(this.TimeToLiveTimeSpan, fractionsDecimals: 1);
 
         /// <summary>
         /// Gets or sets the session id.

@@ -65,7 +65,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ViewModels
         public string OrderIcon
         {
             // Any value other than Asc shows the descending icon.
-            get { return this.Sort == Order.Asc ? "fa-sort-up" : "fa-sort-down"; }
+            get { return this.Sort == Order.ASC ? "fa-sort-up" : "fa-sort-down"; }
         }
 
         /// <summary>

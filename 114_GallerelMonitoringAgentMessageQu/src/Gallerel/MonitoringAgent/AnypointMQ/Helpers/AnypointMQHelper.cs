@@ -1,6 +1,5 @@
 using Gallerel.Libraries.CloudHub.Managers;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.CloudHub.Validators;
 using Gallerel.Libraries.CloudHub.Model;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.AnypointMQ.Models;
@@ -158,7 +157,7 @@ namespace Gallerel.MonitoringAgent.AnypointMQ.Helpers
         {
             var specificQueue = configuration.SpecificQueues.FirstOrDefault(q => string.Compare(q.Name, queue.Name, false) == 0);
 
-            TimeLimit timeLimit = configuration;
+            QuotaTimeLimit timeLimit = configuration;
             if (specificQueue != null)
                 timeLimit = specificQueue;
 

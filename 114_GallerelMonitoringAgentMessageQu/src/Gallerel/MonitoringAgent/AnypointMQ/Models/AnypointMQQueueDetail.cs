@@ -1,4 +1,3 @@
-using Gallerel.Libraries.Models.Generic.Monitors;
 using System;
 
 namespace Gallerel.MonitoringAgent.AnypointMQ.Models

@@ -1,0 +1,6 @@
+namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers
+{
+    public static partial class ServiceBusHelper
+    {
+    }
+}
