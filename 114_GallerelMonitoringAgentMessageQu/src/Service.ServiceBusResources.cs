@@ -17,6 +17,7 @@ using ServiceBusResourceType = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LazyCache;
 
 namespace Gallerel.MonitoringAgent.MessageQueue
 {
@@ -80,11 +81,9 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
             var subscriptionsManager = ServiceBusHelper.GetSubscriptionsManager(sbOption);
 
-            // The resource group is cached for 15 minutes per subscription id and group name. The
-            // factory blocks on subscriptionsManager.Result, so the first miss waits for the
-            // manager to be created. azureSubscription is dereferenced for the key, so a null
-            // subscription fails here.
-            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{azureSubscription.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.Result.GetResourceGroup(azureSubscription, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
+            // The resource group is cached for 15 minutes per subscription id and group name.
+            // azureSubscription is dereferenced for the key, so a null subscription fails here.
+            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{azureSubscription.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
 
             var applicationToUpdate = resourceName;
 
@@ -204,7 +203,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
             // This shares the 15-minute resource group cache key format with EditServiceBusTopic,
             // but the subscription id comes from sbOption here.
-            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{sbOption.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.Result.GetResourceGroup(sbOption.AzureSubscription, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
+            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{sbOption.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.GetResourceGroup(sbOption.SubscriptionId, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
 
             var result = ServiceBusHelper.GetListMessagesViewModel(sbOption, entityNameToCheck, topicSubscriptionName, page, numberOfItems, namespaceName, resourceGroupName, startPeekFrom, ServiceBusHelper.GetLocationDisplayName(sbOption, resourceGroup.Location), queueType);
             string forwardTo;

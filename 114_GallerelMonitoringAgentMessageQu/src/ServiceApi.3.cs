@@ -415,7 +415,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
                                 var topicProperty = _cache.GetOrAddAsync(
                                                         topicKey, //cache key
-                                              async () => await NewServiceBusHelper.GetTopicPropertiesAsync(option, namespaceName, topicName),
+                                              async () => await NewServiceBusHelper.GetTopicAsync(option, namespaceName, topicName),
                                               DateTimeOffset.UtcNow.AddMinutes(5)).GetAwaiter().GetResult();
 
                                 // Get Subscription info

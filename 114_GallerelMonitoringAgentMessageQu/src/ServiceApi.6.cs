@@ -160,14 +160,14 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                 forwardTo = subscriptionDescription.ForwardTo?.Replace($"https://{namespaceName}.servicebus.windows.net/", string.Empty).Replace($"sb://{namespaceName}.servicebus.windows.net/", string.Empty),
                 forwardToRaw = subscriptionDescription.ForwardTo ?? "Disabled",
 
-                forwardToStatus = ForwardToStatus.Status,
-                forwardToEvalutationType = ForwardToStatus.EvaluationType,
+                forwardToStatus = ForwardToStatus.statusDescription,
+                forwardToEvalutationType = ForwardToStatus.statusIcon,
 
                 forwardDeadLetteredMessagesTo = subscriptionDescription.ForwardDeadLetteredMessagesTo?.Replace($"https://{namespaceName}.servicebus.windows.net/", string.Empty).Replace($"sb://{namespaceName}.servicebus.windows.net/", string.Empty),
                 forwardDeadLetteredMessagesToRaw = subscriptionDescription.ForwardDeadLetteredMessagesTo,
 
-                forwardDeadLetteredMessagesToStatus = ForwardDeadLetteredMessagesToStatus.Status,
-                forwardDeadLetteredMessagesToEvalutationType = ForwardDeadLetteredMessagesToStatus.EvaluationType,
+                forwardDeadLetteredMessagesToStatus = ForwardDeadLetteredMessagesToStatus.statusDescription,
+                forwardDeadLetteredMessagesToEvalutationType = ForwardDeadLetteredMessagesToStatus.statusIcon,
 
 
                 deadLetteringOnMessageExpiration = subscriptionDescription.DeadLetteringOnMessageExpiration,

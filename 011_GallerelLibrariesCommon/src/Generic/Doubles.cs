@@ -7,7 +7,7 @@ public static class Doubles
     /// <summary>
     /// Writes a byte count in the largest unit that keeps it at 1 or more, e.g. 1536 gives "1.5 KB".
     /// </summary>
-    public static string ConvertByteSizeToString(double byteSize, int decimals = 1)
+    public static string ConvertByteSizeToString(this double byteSize, int decimals = 1)
     {
         string[] units = ["B", "KB", "MB", "GB", "TB"];
         var unit = 0;
