@@ -47,6 +47,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Base.Contracts
         [OperationContract]
         [WebInvoke(
             Method = "POST",
+            BodyStyle = WebMessageBodyStyle.WrappedRequest,
             RequestFormat = WebMessageFormat.Json,
             ResponseFormat = WebMessageFormat.Json
         )]
@@ -102,6 +103,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Base.Contracts
         [OperationContract]
         [WebInvoke(
             Method = "POST",
+            BodyStyle = WebMessageBodyStyle.WrappedRequest,
             RequestFormat = WebMessageFormat.Json,
             ResponseFormat = WebMessageFormat.Json
         )]
@@ -197,6 +199,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Base.Contracts
         [OperationContract]
         [WebInvoke(
             Method = "POST",
+            BodyStyle = WebMessageBodyStyle.WrappedRequest,
             RequestFormat = WebMessageFormat.Json,
             ResponseFormat = WebMessageFormat.Json
         )]
@@ -225,6 +228,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Base.Contracts
         [OperationContract]
         [WebInvoke(
             Method = "POST",
+            BodyStyle = WebMessageBodyStyle.WrappedRequest,
             RequestFormat = WebMessageFormat.Json,
             ResponseFormat = WebMessageFormat.Json
         )]
@@ -252,6 +256,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Base.Contracts
         [OperationContract]
         [WebInvoke(
             Method = "POST",
+            BodyStyle = WebMessageBodyStyle.WrappedRequest,
             RequestFormat = WebMessageFormat.Json,
             ResponseFormat = WebMessageFormat.Json
         )]
@@ -269,6 +274,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Base.Contracts
         [OperationContract]
         [WebInvoke(
             Method = "POST",
+            BodyStyle = WebMessageBodyStyle.WrappedRequest,
             RequestFormat = WebMessageFormat.Json,
             ResponseFormat = WebMessageFormat.Json
         )]
@@ -286,6 +292,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Base.Contracts
         [OperationContract]
         [WebInvoke(
             Method = "POST",
+            BodyStyle = WebMessageBodyStyle.WrappedRequest,
             RequestFormat = WebMessageFormat.Json,
             ResponseFormat = WebMessageFormat.Json
         )]
