@@ -51,8 +51,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers
             new ServiceBusManager(option.AzureAPIConnection, option.SubscriptionId, resourceGroupName);
 
         /// <summary>
-        /// The option's Azure subscription, which is also cached under the option's name for the
-        /// actions that only know the application name.
+        /// The option's Azure subscription, which is also cached under its display name, the first
+        /// part of the application names, for the actions that only know the application name.
         /// </summary>
         public static List<Subscription> GetAllSubscriptions(ServiceBusOption option)
         {
@@ -60,14 +60,14 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers
             if (subscription == null)
                 return new List<Subscription>();
 
-            SubscriptionsByName[option.Name] = subscription;
+            SubscriptionsByName[subscription.DisplayName] = subscription;
             OptionsBySubscriptionId[subscription.SubscriptionId] = option;
             return new List<Subscription> { subscription };
         }
 
         public static List<Namespace> GetAllNamespaces(ServiceBusOption option, string resourceGroupName) => GetServiceBusManager(option, resourceGroupName).GetAllNamespaces();
 
-        public static Subscription GetCachedSubscriptionByName(string name) => name != null && SubscriptionsByName.TryGetValue(name, out var subscription) ? subscription : null;
+        public static Subscription GetCachedSubscriptionByName(string name) => name != null && SubscriptionsByName.TryGetValue(GetSubscriptionNameFromApplicationName(name), out var subscription) ? subscription : null;
 
         public static Subscription GetAzureSubscription(ServiceBusOption option, string name) =>
             GetCachedSubscriptionByName(name) ?? (option == null ? null : GetAllSubscriptions(option).FirstOrDefault());
@@ -227,6 +227,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers
                 return new ListMessagesViewModel
                 {
                     ResourceGroupName = resourceGroupName,
+                    Location = location,
                     SubscriptionId = option.SubscriptionId,
                     TenantId = option.TenantId,
                     Messages = messages.Select(m => new ListQueueMessagesRowViewModel

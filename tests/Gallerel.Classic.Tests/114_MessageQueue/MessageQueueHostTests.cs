@@ -3,8 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Apache.NMS;
 using Apache.NMS.ActiveMQ;
+using Gallerel.Classic.Tests.LogFileParser;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.MonitoringAgent.MessageQueueHost;
 using Newtonsoft.Json.Linq;
@@ -38,7 +41,7 @@ namespace Gallerel.Classic.Tests.MessageQueue
                 Assert.Equal("true", agent.Call("IsAlive", null).Body);
                 Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Source", null).Status);
 
-                var source = JObject.Parse(agent.Call("Source", Key).Body);
+                var source = JObject.Parse(agent.Source());
                 var states = source["Resources"].Where(r => (int)r["CategoryId"] == 2).ToDictionary(r => (string)r["Name"], r => (int)r["StatusCode"]);
                 Assert.Equal(3, states.Count);
                 Assert.Equal(0, states[_prefix + "one"]);
@@ -65,6 +68,53 @@ namespace Gallerel.Classic.Tests.MessageQueue
                 Assert.Contains("Deleted '1' messages", delete.Body);
             }
         }
+
+        [Fact]
+        public void ActiveMQActionsAnswerWithATemplateForTheirData()
+        {
+            Fill("view", 1);
+            using (var agent = new Agent(Settings()))
+            {
+                var queue = _prefix + "view";
+                ActionTemplate.NamesItsData(agent.Call($"ListMessages?resourceName={queue}&categoryName=ActiveMQ%20Queue&applicationName=Local&tab=&page=1&numberOfItems=10&reload=false&startPeekFrom=0", Key).Body);
+                ActionTemplate.NamesItsData(agent.Call($"Edit?resourceName={queue}&categoryName=ActiveMQ%20Queue&applicationName=Local", Key).Body);
+            }
+        }
+
+        /// <summary>
+        /// MSMQ (Windows only), Service Bus (its management API answered here by a loopback listener;
+        /// the namespace's SAS connection string is malformed) and Anypoint MQ (disabled: its API is
+        /// on the internet) are joined up to their clients and answer with the code's error states.
+        /// </summary>
+        [Fact]
+        public void JoinedUpQueuesAnswerWithTheirErrorStates()
+        {
+            using (var azure = new ManagementApi())
+            using (var agent = new Agent(("{'Environment':'Test','Version':'3.1','PollingInterval':60,'ActiveMQs':[],'AnypointMQs':[{'Name':'Anypoint','Enabled':false," + Limits + ",'SpecificQueues':[],'ExcludeFilters':[]}]," +
+                "'MSMQs':[{'Name':'Msmq','Enabled':true,'ConnectionString':'127.0.0.1','ListPrivateQueues':true," + Limits + ",'SpecificQueues':[],'ExcludedQueues':[],'ExcludeFilters':[]}]," +
+                "'ServiceBuses':[{'Name':'Bus','Enabled':true,'EnabledQueueMonitoring':true,'TenantId':'" + ManagementApi.Tenant + "','SubscriptionId':'" + ManagementApi.Subscription + "','ClientId':'" + ManagementApi.Tenant + "','ClientSecret':'secret'," +
+                "'ManagementEndpoint':'" + azure.Url + "','AuthorityHost':'" + azure.Url + "','UseSASKeys':true,'SASKeys':[{'NamespaceName':'ns1','ConnectionString':'no connection string'}],'ResourceGroups':[{'Name':'rg1','Enabled':true}]," +
+                "'SpecificQueues':[],'SpecificTopics':[],'QueueExcludeFilter':[],'TopicExcludeFilter':[]," + Limits + "}]}").Replace('\'', '"')))
+            {
+                Assert.Contains("Failed to convert argument 'data'", agent.Call("PostMessage", Key, "{\"resourceName\":\"q\",\"categoryName\":\"MSMQ Private Queue\",\"applicationName\":\"Msmq\",\"data\":\"\"}").Body);
+                ActionTemplate.NamesItsData(agent.Call("Edit?resourceName=q&categoryName=AnypointMQ%20Queue&applicationName=Anypoint", Key).Body);
+
+                var resources = JObject.Parse(agent.Source())["Resources"].ToDictionary(r => (string)r["Name"]);
+                Assert.Equal(2, (int)resources["MSMQ Service"]["StatusCode"]);
+                Assert.Equal(2, (int)resources["ns1"]["StatusCode"]);
+                Assert.Equal("Can't connect to the Azure Service Bus for configuration: 'Bus'", (string)resources["ns1"]["LogText"]);
+
+                var list = agent.Call("ListMessages?resourceName=q1&categoryName=Service%20Bus%20Queue&applicationName=Sub49%2Frg1%2Fns1&tab=&page=1&numberOfItems=10&reload=false&startPeekFrom=0", Key);
+                Assert.Equal(HttpStatusCode.InternalServerError, list.Status);
+                Assert.Contains("The connection string could not be parsed", list.Body);
+
+                ActionTemplate.NamesItsData(agent.Call("Details?resourceName=ns1&categoryName=Service%20Bus&applicationName=Sub49%2Frg1%2Fns1", Key).Body);
+                ActionTemplate.NamesItsData(agent.Call("Details?resourceName=rg1&categoryName=Resource%20Group&applicationName=Sub49", Key).Body);
+                ActionTemplate.NamesItsData(agent.Call("Details?resourceName=Sub49&categoryName=Azure%20Subscription&applicationName=Sub49", Key).Body);
+            }
+        }
+
+        private const string Limits = "'EvaluationType':1,'WarningLimit':2,'ErrorLimit':4,'WarningTimeSpan':'01:00:00','ErrorTimeSpan':'02:00:00'";
 
         private static string Body(string queue, string data) =>
             "{\"resourceName\":\"" + queue + "\",\"categoryName\":\"ActiveMQ Queue\",\"applicationName\":\"Local\",\"data\":\"" + data + "\"}";
@@ -97,7 +147,7 @@ namespace Gallerel.Classic.Tests.MessageQueue
             using (var connection = Connect())
             using (var session = connection.CreateSession())
             {
-                foreach (var name in new[] { "one", "three", "five", "posts" })
+                foreach (var name in new[] { "one", "three", "five", "posts", "view" })
                 {
                     using (var consumer = session.CreateConsumer(session.GetQueue(_prefix + name)))
                     {
@@ -160,7 +210,60 @@ namespace Gallerel.Classic.Tests.MessageQueue
                     return (response.StatusCode, reader.ReadToEnd());
             }
 
+            /// <summary>
+            /// The first Source waits for the Service Bus worker's first run, 60 s after the start, for
+            /// at most 60 s; when the two meet, the second call answers.
+            /// </summary>
+            public string Source()
+            {
+                var source = Call("Source", Key);
+                return (source.Status == HttpStatusCode.OK ? source : Call("Source", Key)).Body;
+            }
+
             public void Dispose() => _runner.Stop();
+        }
+
+        /// <summary>
+        /// The Azure management API and its token endpoint for one subscription "Sub49" with
+        /// resource group rg1 and Service Bus namespace ns1.
+        /// </summary>
+        private sealed class ManagementApi : IDisposable
+        {
+            public const string Tenant = "11111111-1111-1111-1111-111111111111";
+            public const string Subscription = "22222222-2222-2222-2222-222222222222";
+            private readonly HttpListener _listener = new HttpListener();
+
+            public ManagementApi()
+            {
+                var port = new TcpListener(IPAddress.Loopback, 0);
+                port.Start();
+                Url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+                port.Stop();
+                _listener.Prefixes.Add(Url);
+                _listener.Start();
+                Task.Run(() =>
+                {
+                    while (_listener.IsListening)
+                    {
+                        var context = _listener.GetContext();
+                        var path = context.Request.Url.AbsolutePath.ToLowerInvariant();
+                        var body = path.EndsWith("/token") ? "{'access_token':'t49','expires_in':3600}"
+                            : path.EndsWith("/namespaces") ? "{'value':[{'name':'ns1'}]}"
+                            : path.EndsWith("/locations") ? "{'value':[{'name':'westeurope','displayName':'West Europe'}]}"
+                            : path.EndsWith("/resourcegroups") ? "{'value':[{'name':'rg1','location':'westeurope'}]}"
+                            : path.Contains("/resourcegroups/") ? "{'name':'rg1','location':'westeurope','tags':{'team':'49'}}"
+                            : $"{{'subscriptionId':'{Subscription}','tenantId':'{Tenant}','displayName':'Sub49','state':'Enabled','subscriptionPolicies':{{'quotaId':'q'}}}}";
+                        var bytes = Encoding.UTF8.GetBytes(body.Replace('\'', '"'));
+                        context.Response.ContentType = "application/json";
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                });
+            }
+
+            public string Url { get; }
+
+            public void Dispose() => _listener.Close();
         }
 
         public class HostRunner : MarshalByRefObject

@@ -167,6 +167,14 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings
         public QuotaTimeLimit TopicSubscriptionDefault { get; set; }
 
         /// <summary>
+        /// The Azure management API and the sign-in it takes its token from (public Azure unless
+        /// the settings name others).
+        /// </summary>
+        public string ManagementEndpoint { get; set; } = "https://management.azure.com/";
+
+        public string AuthorityHost { get; set; } = "https://login.microsoftonline.com/";
+
+        /// <summary>
         /// Gets the azure api connection.
         /// </summary>
         /// <value>The azure api connection.</value>
@@ -188,7 +196,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings
                                 // first access; changing them later does not rebuild the
                                 // connection.
                                 this.azureAPIConnection = new AzureApiConnection(this.TenantId, this.ClientId, (string)this.ClientSecret)
-                                                              { Debug = this.Debug };
+                                                              { Debug = this.Debug, ManagementEndpoint = this.ManagementEndpoint, AuthorityHost = this.AuthorityHost };
                             }
                         }
                     }
