@@ -12,9 +12,12 @@ using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ViewModels;
 using Gallerel.MonitoringAgent.MessageQueue.Extensions;
 using Gallerel.MonitoringAgent.MessageQueue.Models.Settings;
+using SpecificTopic = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings.SpecificTopic;
+using ServiceBusResourceType = Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ServiceBusResourceType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LazyCache;
 
 namespace Gallerel.MonitoringAgent.MessageQueue
 {
@@ -56,7 +59,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                     throw new ArgumentException($"Failed to match Resource '{resourceName}' with current configuration.");
                 }
 
-                topicSpecificSettings = sbOption.SpecificTopics.FirstOrDefault(t => t.Name == topicName);
+                topicSpecificSettings = sbOption.SpecificTopics.FirstOrDefault(t => t.TopicName == topicName);
             }
 
             // Default settings
@@ -78,11 +81,9 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
             var subscriptionsManager = ServiceBusHelper.GetSubscriptionsManager(sbOption);
 
-            // The resource group is cached for 15 minutes per subscription id and group name. The
-            // factory blocks on subscriptionsManager.Result, so the first miss waits for the
-            // manager to be created. azureSubscription is dereferenced for the key, so a null
-            // subscription fails here.
-            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{azureSubscription.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.Result.GetResourceGroup(azureSubscription, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
+            // The resource group is cached for 15 minutes per subscription id and group name.
+            // azureSubscription is dereferenced for the key, so a null subscription fails here.
+            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{azureSubscription.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
 
             var applicationToUpdate = resourceName;
 
@@ -162,11 +163,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             // read-only threshold template.
             if (editMode)
             {
-                result.Template = this.GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicEdit" });
+                result.Template = GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicEdit" });
             }
             else
             {
-                result.Template = this.GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicDetails", "ServiceBusEntityThresholdDetails" });
+                result.Template = GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusTopicScripts", "ServiceBusTopicHeader", "ServiceBusTopicDetails", "ServiceBusEntityThresholdDetails" });
             }
 
             return base.Response_Ok_WithEtag(result);
@@ -202,7 +203,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
             // This shares the 15-minute resource group cache key format with EditServiceBusTopic,
             // but the subscription id comes from sbOption here.
-            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{sbOption.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.Result.GetResourceGroup(sbOption.AzureSubscription, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
+            var resourceGroup = this._cache.GetOrAdd($"GetResourceGroup-{sbOption.SubscriptionId}_{resourceGroupName}", () => subscriptionsManager.GetResourceGroup(sbOption.SubscriptionId, resourceGroupName), DateTimeOffset.UtcNow.AddMinutes(15));
 
             var result = ServiceBusHelper.GetListMessagesViewModel(sbOption, entityNameToCheck, topicSubscriptionName, page, numberOfItems, namespaceName, resourceGroupName, startPeekFrom, ServiceBusHelper.GetLocationDisplayName(sbOption, resourceGroup.Location), queueType);
             string forwardTo;
@@ -349,7 +350,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             return base.Response_Ok_WithEtag(new Libraries.Models.Generic.Api.Collection_Json.Collection
             {
                 Items = new List<Libraries.Models.Generic.Api.Collection_Json.Item>() { new Libraries.Models.Generic.Api.Collection_Json.Item() { Data = result } },
-                Template = this.GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusListMessages" })
+                Template = GetTemplates(new List<string>() { "_CommonScripts", "ServiceBusListMessages" })
             });
         }
     }

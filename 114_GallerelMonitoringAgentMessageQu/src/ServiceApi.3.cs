@@ -21,6 +21,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
     using Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models.Settings;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Helpers;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models;
+    using EntityStatus = Azure.Messaging.ServiceBus.Administration.EntityStatus;
     using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
     using Gallerel.Libraries.Common.Generic;
     using Gallerel.Libraries.Contracts.ServiceContracts;
@@ -414,7 +415,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
                                 var topicProperty = _cache.GetOrAddAsync(
                                                         topicKey, //cache key
-                                              async () => await NewServiceBusHelper.GetTopicPropertiesAsync(option, namespaceName, topicName),
+                                              async () => await NewServiceBusHelper.GetTopicAsync(option, namespaceName, topicName),
                                               DateTimeOffset.UtcNow.AddMinutes(5)).GetAwaiter().GetResult();
 
                                 // Get Subscription info

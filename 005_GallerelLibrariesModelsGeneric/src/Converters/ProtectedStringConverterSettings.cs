@@ -34,5 +34,7 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         ProtectedStringUnchanged = Secure, // Stored protected values are written as they are stored, never as plain text
         AddProtection = 0x100, // Incoming plain values are read into ProtectedString, to be protected when saved
         IncludeTransportSecurityNoEncryption = 0x200, // The incoming values came over the secured transport without encryption
+        EncodeBase64 = 0x400,
+        PartialSecrets = 0x800,
     }
 }
