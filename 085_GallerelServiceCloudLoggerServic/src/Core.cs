@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Common.Time;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Common.Time;
 using Gallerel.Service.CloudLoggerService.WorkItems;
 using Gallerel.Service.CloudLoggerService.Models.Settings;
 using Gallerel.Service.CloudLoggerService.Models;
@@ -16,7 +16,7 @@ namespace Gallerel.Service.CloudLoggerService
     /// Registers one polling work item per configured queue source and starts them all; stopping
     /// goes through Stop, which stops every registered item.
     /// </summary>
-    public class Core : VALRITO.Libraries.Service.Core.WorkItemControllerServiceCore
+    public class Core : Gallerel.Libraries.Service.Core.WorkItemControllerServiceCore
     {
         private Models.ExtendedServiceSettings _extendedServiceSettings;
 

@@ -1,8 +1,8 @@
 using System;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Api;
-using IM.Libraries.ServiceApi;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Service;
 
 using Gallerel.Service.CloudLoggerService.Models.Settings;
 using Gallerel.Service.CloudLoggerService.Models;
@@ -16,6 +16,13 @@ namespace Gallerel.Service.CloudLoggerService
         {
 
         }
+
+        // The service starts no web host (its Core runs work items only), so nothing calls these.
+        public override ApiCollection Actions(string filter = "") => Response_NotImplemented();
+
+        public override ApiCollection Configuration() => Response_NotImplemented();
+
+        public override ApiCollection SaveConfiguration(string configuration) => Response_NotImplemented();
 
         /// <summary>
         /// Copies the file model into the live settings object; it must be an

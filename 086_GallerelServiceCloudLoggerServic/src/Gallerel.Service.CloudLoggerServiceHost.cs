@@ -5,9 +5,9 @@ using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Threading;
 
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Service.CloudLoggerService;
 using Gallerel.Service.CloudLoggerService.Models;
 using Gallerel.Service.CloudLoggerService.Models.Settings;
@@ -90,14 +90,14 @@ namespace Gallerel.Service.CloudLoggerServiceHost {
             catch(ConfigurationErrorsException e) {
                 // Logs through a logger built on whatever settings exist at the point of failure,
                 // then rethrows so the service start fails instead of running half-configured.
-                new VALRITO.Libraries.Service.Loggers.Log4NetLogger(ref this._settings, null).LogError(@"Failed to start the service due to a configuration error", e);
+                new Gallerel.Libraries.Service.Loggers.Log4NetLogger(ref this._settings, null).LogError(@"Failed to start the service due to a configuration error", e);
                 throw;
             }
             catch(Exception e) {
                 
                 // Same as above for any other failure, including a missing or unreadable settings
                 // file.
-                new VALRITO.Libraries.Service.Loggers.Log4NetLogger(ref this._settings, null).LogError(@"Failed to start the service due to a error", e);
+                new Gallerel.Libraries.Service.Loggers.Log4NetLogger(ref this._settings, null).LogError(@"Failed to start the service due to a error", e);
                 throw;
             }
         }

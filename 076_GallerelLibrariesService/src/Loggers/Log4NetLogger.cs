@@ -69,6 +69,10 @@ namespace Gallerel.Libraries.Service.Loggers
         {
             this.Log(message, LogLevel.Fatal, exception);
         }
+        public void LogDebug(string message, Exception exception = null)
+        {
+            this.Log(message, LogLevel.DEBUG, exception);
+        }
 
         /// <summary>
         /// Trace messages are not sent to log4net at all, but still reach the debug output when it

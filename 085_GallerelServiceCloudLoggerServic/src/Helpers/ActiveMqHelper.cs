@@ -12,8 +12,8 @@ using log4net;
 
 using Gallerel.Service.CloudLoggerService.Models;
 
-using IM.Libraries.Core;
-using IM.Libraries.Model.Log;
+using Gallerel.Libraries.Core;
+using Gallerel.Libraries.Model.Log;
 
 using Newtonsoft.Json;
 
@@ -505,7 +505,7 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
 
 			};
 
-			result.ProcessingState = ProcessingState.ProcessingSucceeded;
+			result.ProcessingState = ProcessingState.Processed;
 
 			return result;
 		}

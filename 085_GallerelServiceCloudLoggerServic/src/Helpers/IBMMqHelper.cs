@@ -1,7 +1,7 @@
-using VALRITO.Libraries.IBM.MQ;
-using VALRITO.Libraries.IBM.MQ.Models;
-using IM.Libraries.Core;
-using IM.Libraries.Model.Log;
+using Gallerel.Libraries.IBM.MQ;
+using Gallerel.Libraries.IBM.MQ.Models;
+using Gallerel.Libraries.Core;
+using Gallerel.Libraries.Model.Log;
 using log4net;
 using Gallerel.Service.CloudLoggerService.Models;
 using System;
@@ -385,7 +385,7 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
                 EndpointName = $"{this.ibmmqOptions.IBMMQ.Manager}/{this.ibmmqOptions.IBMMQ.Queue}",
                 EndpointUri = $"ibmmq://{this.ibmmqOptions.IBMMQ.Server}/{this.ibmmqOptions.IBMMQ.Manager}/{this.ibmmqOptions.IBMMQ.Queue}",
                 EndpointTypeId = ibmmqOptions.EndPointTypeId,
-                EndpointDirection = (byte)IEventEndpointDirection.Receive,
+                EndpointDirection = (byte)Gallerel.Libraries.Model.Config.Direction.Receive,
                 OriginalMessageTypeName = originalMessageTypeName,
                 LogText = string.Empty,
                 LogStatusId = 0,
@@ -393,7 +393,7 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
                 ProcessingModuleType = "Cloud Logger",
                 ApplicationInterchangeId = BytesToStringNumbers(e.CorrelationId),
                 Size = e.TotalMessageLength, // Number of bytes
-                ProcessingState = ProcessingState.Accepted
+                ProcessingState = ProcessingState.Started
             };
 
         }
@@ -489,7 +489,7 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
                 ApplicationInterchangeId = e.transactionId,
                 LocalInterchangeId = correlationId,
                 Size = messageSize, // Number of bytes
-                ProcessingState = ProcessingState.Accepted
+                ProcessingState = ProcessingState.Started
             };
         }
 

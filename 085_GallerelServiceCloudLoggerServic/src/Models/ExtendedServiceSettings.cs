@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Service.CloudLoggerService.Models.Settings;
 using System.Collections.Generic;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics;
 
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 
 using Gallerel.Service.CloudLoggerService.Models.Settings;
 using Gallerel.Service.CloudLoggerService.Helpers;
@@ -42,7 +42,7 @@ namespace Gallerel.Service.CloudLoggerService.WorkItems
         /// </summary>
         void IbmMqPickupWorkItem_OnStateChangeRequested(WorkItemState workItemState)
         {
-            if (workItemState == WorkItemState.Stopping || workItemState == WorkItemState.Stopped)
+            if (workItemState == WorkItemState.StopRequested || workItemState == WorkItemState.Stopped)
             {
                 // State is going to Stopped, tell IBM MQ helper to Stop
 

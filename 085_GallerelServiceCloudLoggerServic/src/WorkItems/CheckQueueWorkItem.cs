@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Diagnostics;
 
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Models;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Models;
+using Gallerel.Libraries.Service.WorkItems.Base;
 
 using Gallerel.Service.CloudLoggerService.Models.Settings;
 using Gallerel.Service.CloudLoggerService.Helpers;
@@ -44,7 +44,7 @@ namespace Gallerel.Service.CloudLoggerService.WorkItems
 
         void ActiveMqPickupWorkItem_OnStateChangeRequested(WorkItemState workItemState)
         {
-            if (workItemState == WorkItemState.Stopping || workItemState == WorkItemState.Stopped)
+            if (workItemState == WorkItemState.StopRequested || workItemState == WorkItemState.Stopped)
             {
                 // State is going to Stopped, tell ActiveMQ helper to Stop
 

@@ -298,7 +298,7 @@ namespace Gallerel.Libraries.Service.WorkItems.Base
         public virtual void Stop()
         {
             State = WorkItemState.StopRequested;
-            SetOnStateChanged(WorkItemState.StopRequested);
+            SetOnStateChangeRequested(WorkItemState.StopRequested);
             _controller.Stop();
         }
 
@@ -389,7 +389,7 @@ namespace Gallerel.Libraries.Service.WorkItems.Base
         {
             LogInformation(WorkItemName + " is stopping");
             State = WorkItemState.StopRequested;
-            SetOnStateChanged(WorkItemState.StopRequested);
+            SetOnStateChangeRequested(WorkItemState.StopRequested);
             _controller.Stop();
         }
     }
