@@ -1461,10 +1461,12 @@ namespace Gallerel.MonitoringAgent.Mule
         private static void UpdateMule4Settings(ExtendedServiceSettings settings, SettingsModel settingsModel, Mule4ObjectComparer muleComparer, bool isHybrid)
         {
             var currentMules = isHybrid ? settings.MuleHybrids : settings.MuleCloudHubs;
-            var targetMules = isHybrid ? settings.MuleHybrids : settings.MuleCloudHubs;
 
             currentMules = currentMules.Where(s => settingsModel.Mules4.Any(m => muleComparer.Equals(new Mule4Object { Name = s.Name }, m)))
                                         .ToList();
+
+            // The sources no longer in the model leave the settings, so the SourceManager stops them.
+            if (isHybrid) settings.MuleHybrids = currentMules; else settings.MuleCloudHubs = currentMules;
 
             foreach (var muleFromSettingsModel in settingsModel.Mules4)
             {
@@ -1510,7 +1512,7 @@ namespace Gallerel.MonitoringAgent.Mule
                             OrganizationId = muleFromSettingsModel.OrganizationId
                         };
 
-                        targetMules.Add(currentMuleSetting);
+                        currentMules.Add(currentMuleSetting);
                     }
                 }
             }
@@ -1618,7 +1620,7 @@ namespace Gallerel.MonitoringAgent.Mule
                 var readFromSettingsFileJson = (RemoteConfigurationSettingsModel)Core.RefreshToLatestVersion(ReadFromSettingsFileJson<RemoteConfigurationSettingsModel>());
                 fromCache.Settings = SettingsToJson(readFromSettingsFileJson, Formatting.None, ProtectedStringConverterSettings.All);
                 fromCache.Schema = RemoteConfigSchemaJsonHelper.GetSchema();
-                cache.Add(_cacheKeyConfiguration, fromCache, priority: CachePriority.Default, liveTime: _settings.DefaultCacheTime);
+                cache.Add(_cacheKeyConfiguration, fromCache, CachePriority.Default, _settings.DefaultCacheTime);
             }
 
             return CreateCollection_SingleOk(fromCache);

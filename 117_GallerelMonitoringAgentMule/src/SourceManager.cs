@@ -61,7 +61,7 @@ namespace Gallerel.MonitoringAgent.Mule
         {
             if (DebugFlag.DebugMode)
             {
-                Log(msg, LogLevel.Verbose);
+                Log(msg, LogLevel.DEBUG);
             }
         }
 

@@ -43,7 +43,7 @@ namespace Gallerel.MonitoringAgent.Mule.IISHost
 
             // _core is static, so creating another factory replaces the Core held by earlier
             // instances.
-            _core = new Core(ref this._settings, runningAsWindowService: false);
+            _core = new Core(ref this._settings, false);
             this._originalHost = _core._webServiceHost;
         }
 

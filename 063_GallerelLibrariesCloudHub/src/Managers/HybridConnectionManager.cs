@@ -137,6 +137,11 @@ public class HybridConnectionManager
     public int? Timeout { get; set; }
 
     /// <summary>
+    /// Sign-in host; null means the US or EU control plane by the isEuPanel flag.
+    /// </summary>
+    public string AccountsBaseUri { get; set; }
+
+    /// <summary>
     /// Performs HTTP Get Request
     /// </summary>
     /// <param name="requestUri">Relative URI path to resource</param>
@@ -368,12 +373,12 @@ public class HybridConnectionManager
         {
             // Client-credentials grant for connected apps, sent to the OAuth token endpoint.
             data = JsonConvert.SerializeObject(new { client_id = _authId, client_secret = _authSecret, grant_type = "client_credentials" });
-            requestUri = _isEUPanel ? "https://eu1.anypoint.mulesoft.com/accounts/api/v2/oauth2/token" : "https://anypoint.mulesoft.com/accounts/api/v2/oauth2/token";
+            requestUri = (AccountsBaseUri ?? (_isEUPanel ? "https://eu1.anypoint.mulesoft.com/" : "https://anypoint.mulesoft.com/")) + "accounts/api/v2/oauth2/token";
         }
         else
         {
             data = JsonConvert.SerializeObject(new { username = _authId, password = _authSecret });
-            requestUri = _isEUPanel ? "https://eu1.anypoint.mulesoft.com/accounts/login" : "https://anypoint.mulesoft.com/accounts/login";
+            requestUri = (AccountsBaseUri ?? (_isEUPanel ? "https://eu1.anypoint.mulesoft.com/" : "https://anypoint.mulesoft.com/")) + "accounts/login";
         }
     }
 

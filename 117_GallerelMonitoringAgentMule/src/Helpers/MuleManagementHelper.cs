@@ -81,7 +81,7 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
             return deserializedObject;
         }
 
-        internal List<MuleFlow> GetFlows(string applicationName)
+        internal List<MuelFlow> GetFlows(string applicationName)
         {
             log.Debug($"{_correlationId} GetFlows()");
 
@@ -91,7 +91,7 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
                 log.Error("There is problem to fetch Flows: '" + response.Exception.Message + "'.", response.Exception);
             }
 
-            var deserializedObject = JsonConvert.DeserializeObject<List<MuleFlow>>(response.Body);
+            var deserializedObject = JsonConvert.DeserializeObject<List<MuelFlow>>(response.Body);
 
             return deserializedObject;
         }
@@ -233,6 +233,29 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
             }
 
             return serverName;
+        }
+
+        /// <summary>
+        /// Asks the agent application of the named Mule 3.x server to restart its runtime; false
+        /// when no configured server has that name or the agent does not answer 200.
+        /// </summary>
+        public static bool RestartServer(string serverName, ExtendedServiceSettings settings)
+        {
+            var mule = GetMuleInstance(serverName, settings);
+            if (mule == null)
+            {
+                log.Error($"No Mule server is configured with the name '{serverName}'.");
+                return false;
+            }
+
+            log.Info($"Restart server {serverName}");
+            var response = new MuleManagementHelper(Guid.NewGuid(), mule)._apiConnectionManager.PostRequest("server/restart", "");
+            if (response.Exception != null)
+            {
+                log.Error("There is problem to restart the server: '" + serverName + "'.", response.Exception);
+            }
+
+            return response.StatusCode == HttpStatusCode.OK;
         }
 
         private static MuleObject GetMuleInstanceFromApplication(string application, ExtendedServiceSettings settings)

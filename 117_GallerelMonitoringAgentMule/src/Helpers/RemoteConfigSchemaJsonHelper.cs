@@ -29,7 +29,7 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
                 values = new MuleStaticValues(),
                 schema = new List<ISchema>()
             };
-            var tabComponents = new SchemaContainers(ContainerType.Tabs);
+            var tabComponents = new SchemaContainers(ContainerType.tab);
 
             // The Mule 3.x and Mule 4.x lists share one accordion builder; the flag picks which
             // field set and heading each repeated item gets.
@@ -72,7 +72,7 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
         /// <returns></returns>
         private static List<ISchema> RepeatResourceGroupsSchema(bool cloudHubVersion)
         {
-            var accordionServer = new SchemaContainers(ContainerType.Accordion);
+            var accordionServer = new SchemaContainers(ContainerType.accordion);
 
             if (!cloudHubVersion)
             {
@@ -97,7 +97,7 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
         /// <returns></returns>
         private static List<ISchema> RepeatEnvironment()
         {
-            var accordionEndpoints = new SchemaContainers(ContainerType.Accordion);
+            var accordionEndpoints = new SchemaContainers(ContainerType.accordion);
             // Environments repeat inside each Mule 4.x item, so the outer index comes from
             // $parent.$index and the inner one from $index; both levels are needed to reach the
             // right environment.
@@ -116,10 +116,10 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
             // strings as the Mule 3.x model fields.
             return new List<ISchema>()
             {
-                new SchemaInput(nameof(Mule4Object.Enabled), FieldType.Checkbox, "Enabled", "When checked, this configuration is monitored"),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.Name), FieldType.InputString, "Display name", "The user friendly name of this configuration", new AttributeRequired{Required = true},
+                new SchemaInput(nameof(Mule4Object.Enabled), FieldType.checkbox, "Enabled", "When checked, this configuration is monitored"),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.Name), FieldType.text, "Display name", "The user friendly name of this configuration", new AttributeRequired{Required = true},
                 new MessageRequired{Required = "Name is required"}),
-                 new SchemaInputAttrMsgs(nameof(MuleObject.Address), FieldType.InputString, "Address", "The address to the Gallerel Monitoring Agent Mule application (Installed Mule Application from ZIP)", new AttributeRequired{Required = true},
+                 new SchemaInputAttrMsgs(nameof(MuleObject.Address), FieldType.text, "Address", "The address to the Gallerel Monitoring Agent Mule application (Installed Mule Application from ZIP)", new AttributeRequired{Required = true},
                 new MessageRequired{Required = "Address is required"}),
             };
         }
@@ -131,7 +131,7 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
         private static List<ISchema> Mule_4_Schema()
         {
             var list = new List<ISchema>();
-            var tabComponents = new SchemaContainers(ContainerType.Tabs);
+            var tabComponents = new SchemaContainers(ContainerType.tab);
             list.Add(tabComponents);
             // Both tabs bind to the same Mule 4.x item; the split only groups fields for display.
             tabComponents.AddSchemaInContainer("tabBasic", "<span><i class=\"far fa-fw fa-cog\" title=\"Basic settings\"></i></span> Basic", GetBasicSchema());
@@ -144,12 +144,12 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInput(nameof(Mule4Object.Enabled), FieldType.Checkbox, "Enabled", "When checked, monitoring this configuration is Enabled"),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.Name), FieldType.InputString, "Display name", "The user friendly name of this configuration", new AttributeRequired{Required = true},
+                new SchemaInput(nameof(Mule4Object.Enabled), FieldType.checkbox, "Enabled", "When checked, monitoring this configuration is Enabled"),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.Name), FieldType.text, "Display name", "The user friendly name of this configuration", new AttributeRequired{Required = true},
                 new MessageRequired{Required = "Name is required"}),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.OrganizationId), FieldType.InputString, "Organization Id", "The Organization Id of Anypoint Platform", new AttributeRequired{Required = true},
+                new SchemaInputAttrMsgs(nameof(Mule4Object.OrganizationId), FieldType.text, "Organization Id", "The Organization Id of Anypoint Platform", new AttributeRequired{Required = true},
                 new MessageRequired{Required = "OrganizationId is required"}),
-                new SchemaInput(nameof(Mule4Object.IsEUPanel), FieldType.Checkbox, "Use EU Anypoint Platform panel", "When checked, monitoring EU Anypoint Platform is Enabled"),
+                new SchemaInput(nameof(Mule4Object.IsEUPanel), FieldType.checkbox, "Use EU Anypoint Platform panel", "When checked, monitoring EU Anypoint Platform is Enabled"),
                  new SchemaRepeat(nameof(Mule4Object.Environments), "AnyPoint Environments", "", RepeatEnvironment(),
                 new AnypointEnvironment { Environment ="" , EnvironmentId = ""}),
             };
@@ -164,21 +164,21 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
             return new List<ISchema>
             {
                 new SchemaCheckbox(nameof(Mule4Object.UseConnectedAppsAuth), "Use Connected Apps", "When checked; Client credentials is used for Authentication and Authorization."),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.UserName), FieldType.InputString, "Client Id", "The client id of Anypoint Platform", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth), false),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.UserName), FieldType.text, "Client Id", "The client id of Anypoint Platform", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth), false),
                 new MessageRequired{Required = "Username is required"}),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.Password), FieldType.InputPassword, "Client Secret", "The client secret of Anypoint Platform", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth), false),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.Password), FieldType.password, "Client Secret", "The client secret of Anypoint Platform", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth), false),
                 new MessageRequired{Required = "Password is required"}),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.UserName), FieldType.InputString, "Username", "The username of Anypoint Platform", new AttributeHideOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth)),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.UserName), FieldType.text, "Username", "The username of Anypoint Platform", new AttributeHideOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth)),
                 new MessageRequired{Required = "Username is required"}),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.Password), FieldType.InputPassword, "Password", "The password of Anypoint Platform", new AttributeHideOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth)),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.Password), FieldType.password, "Password", "The password of Anypoint Platform", new AttributeHideOnCheckbox(nameof(Mule4Object.UseConnectedAppsAuth)),
                 new MessageRequired{Required = "Password is required"}),
                 new SchemaCheckbox(nameof(Mule4Object.UseProxy), "Use Proxy", "When checked; proxy is used while connecting to the Anypoint Platform."),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.ProxyUri), FieldType.InputString, "Proxy Uri", "The Proxy Uri", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseProxy), false),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.ProxyUri), FieldType.text, "Proxy Uri", "The Proxy Uri", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseProxy), false),
                 new MessageRequired{Required = "Proxy Uri is required"}),
-                new SchemaInputAttrMsgs(nameof(Mule4Object.ProxyPort), FieldType.InputNumber, "Proxy Port", "The Proxy Port", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseProxy), false),
+                new SchemaInputAttrMsgs(nameof(Mule4Object.ProxyPort), FieldType.number, "Proxy Port", "The Proxy Port", new AttributeShowRequiredOnCheckbox(nameof(Mule4Object.UseProxy), false),
                 new MessageRequired{Required = "Proxy Port is required"}),
-                new SchemaInputAttr(nameof(Mule4Object.ProxyUsername), FieldType.InputString, "User name", "The Proxy username", new AttributeShowOnCheckbox(nameof(Mule4Object.UseProxy))),
-                new SchemaInputAttr(nameof(Mule4Object.ProxyPassword), FieldType.InputPassword, "Password", "The Proxy password", new AttributeShowOnCheckbox(nameof(Mule4Object.UseProxy)))
+                new SchemaInputAttr(nameof(Mule4Object.ProxyUsername), FieldType.text, "User name", "The Proxy username", new AttributeShowOnCheckbox(nameof(Mule4Object.UseProxy))),
+                new SchemaInputAttr(nameof(Mule4Object.ProxyPassword), FieldType.password, "Password", "The Proxy password", new AttributeShowOnCheckbox(nameof(Mule4Object.UseProxy)))
             };
         }
 
@@ -186,10 +186,10 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInput(nameof(AnypointEnvironment.Enabled), FieldType.Checkbox, "Enabled", "When checked, this configuration is monitored"),
-                new SchemaInputAttrMsgs(nameof(AnypointEnvironment.Environment), FieldType.InputString, "Environment", "The Environment name of the Anypoint Platform", new AttributeRequired{Required = true},
+                new SchemaInput(nameof(AnypointEnvironment.Enabled), FieldType.checkbox, "Enabled", "When checked, this configuration is monitored"),
+                new SchemaInputAttrMsgs(nameof(AnypointEnvironment.Environment), FieldType.text, "Environment", "The Environment name of the Anypoint Platform", new AttributeRequired{Required = true},
                 new MessageRequired{Required = "Environment is required"}),
-                new SchemaInputAttrMsgs(nameof(AnypointEnvironment.EnvironmentId), FieldType.InputString, "Environment Id", "The Environment Id of the Anypoint Platform", new AttributeRequired{Required = true},
+                new SchemaInputAttrMsgs(nameof(AnypointEnvironment.EnvironmentId), FieldType.text, "Environment Id", "The Environment Id of the Anypoint Platform", new AttributeRequired{Required = true},
                 new MessageRequired{Required = "EnvironmentId is required"}),
             };
         }
@@ -200,14 +200,14 @@ namespace Gallerel.MonitoringAgent.Mule.Helpers
         /// <returns></returns>
         private static List<ISchema> GetSettings()
         {
-            // These are agent-wide settings, stored once on MuleStaticValues rather than per Mule
-            // item.
+            // These are agent-wide settings, stored once on the SettingsModel rather than per Mule
+            // item; the culture list comes from MuleStaticValues.
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs(nameof(MuleStaticValues.Environment), FieldType.InputString, "Environment", "The Environment (Test/Prod/QA)", new AttributeRequired{Required = true},
+                new SchemaInputAttrMsgs(nameof(SettingsModel.Environment), FieldType.text, "Environment", "The Environment (Test/Prod/QA)", new AttributeRequired{Required = true},
                 new MessageRequired{Required = "Environment is required"}),
-                new SchemaCheckbox(nameof(MuleStaticValues.Debug), "Debug", "When enabled, the agent will write detailed debug information to the local log file. This option is disabled by default"),
-                new SchemaSelect(nameof(MuleStaticValues.CultureInfo), "Culture Information", "Gets or sets the culture information that defines the culturally appropriate format of displaying dates and times", "(key) as value for (key,value) in $AutoField.values.CultureInfoList")
+                new SchemaCheckbox(nameof(SettingsModel.Debug), "Debug", "When enabled, the agent will write detailed debug information to the local log file. This option is disabled by default"),
+                new SchemaSelect(nameof(SettingsModel.CultureInfo), "Culture Information", "Gets or sets the culture information that defines the culturally appropriate format of displaying dates and times", "(key) as value for (key,value) in $AutoField.values.CultureInfoList")
             };
         }
     }

@@ -1,4 +1,3 @@
-using VALRITO.Libraries.CloudHub.Json;
 using System;
 using System.Collections.Generic;
 

@@ -63,8 +63,8 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
 
         protected void LogDebug(string msg)
         {
-            if (Libraries.Agents.DebugFlag.DebugMode)
-                Log(msg, LogLevel.None);
+            if (DebugFlag.DebugMode)
+                Log(msg, LogLevel.DEBUG);
         }
 
         /// <summary>

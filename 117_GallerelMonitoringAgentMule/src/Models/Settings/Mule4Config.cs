@@ -9,7 +9,7 @@ namespace Gallerel.MonitoringAgent.Mule.Models.Settings
             get; set;
         }
 
-        public VALRITO.Models.Generic.Base.Data.ProtectedString Password
+        public Gallerel.Libraries.Models.Generic.Base.Data.ProtectedString Password
         {
             get; set;
         }

@@ -1,5 +1,4 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Models.Generic.Interfaces;
+using Gallerel.Libraries.Common.Generic;
 using System;
 using System.Collections.Generic;
 
