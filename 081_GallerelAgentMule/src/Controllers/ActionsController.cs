@@ -47,28 +47,28 @@ public class ActionsController(
         var resourceNameField = new FieldDto()
         {
             Name = "resourceName",
-            FieldType = FieldTypeDto.Text,
+            FieldType = FieldTypeDto.String,
             Description = "Name of the resource"
         };
 
         var categoryNameField = new FieldDto()
         {
             Name = "categoryName",
-            FieldType = FieldTypeDto.Text,
+            FieldType = FieldTypeDto.String,
             Description = "Name of the category"
         };
 
         var applicationNameField = new FieldDto()
         {
             Name = "applicationName",
-            FieldType = FieldTypeDto.Text,
+            FieldType = FieldTypeDto.String,
             Description = "Name of the application"
         };
 
         var endPointName = new FieldDto()
         {
             Name = "endPointName",
-            FieldType = FieldTypeDto.Text,
+            FieldType = FieldTypeDto.String,
             Description = "Name of the endpoint"
         };
 
@@ -845,12 +845,12 @@ public class ActionsController(
     }
 
     /// <summary>
-    /// Success is defined as HttpStatusCode.Accepted only, so a 200 or 204 from the runtime still
-    /// shows as an alert whose title is the status name.
+    /// Success is a 200 or 202 answer; any other status shows as an alert whose title is the status
+    /// name.
     /// </summary>
     private static void GetHybridStandardErrors(ApiResponse response, ref string title, ref string message, ref string templatename)
     {
-        if (response.StatusCode == HttpStatusCode.Accepted)
+        if (response.StatusCode is HttpStatusCode.OK or HttpStatusCode.Accepted)
         {
             return;
         }
@@ -889,7 +889,7 @@ public class ActionsController(
         // This path uses the legacy Mules list and its Address, not the Mules4 discoveries that
         // the hybrid and CloudHub paths use.
         var (muleApplicationName, serverName) = _muleHelperSvc.GetApplicationAndServerName(applicationName);
-        var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, muleApplicationName, true));
+        var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
         var muleFlows = _muleHelperSvc.GetFlows(muleApplicationName ?? string.Empty, muleObject?.Address ?? string.Empty);
         var muleApplication = _muleHelperSvc.GetApplications(muleObject?.Address ?? string.Empty).FirstOrDefault(a => a.Name == muleApplicationName);
 
@@ -1062,9 +1062,8 @@ public class ActionsController(
 
         try
         {
-            // Runtimes in the Mules list are matched on the application part of the name, not on
-            // the server part.
-            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, muleApplicationName, true));
+            // Runtimes in the Mules list are matched on the server part of the name.
+            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
 
             var result = _muleHelperSvc.StartApplication(muleApplicationName ?? string.Empty, muleObject?.Address ?? string.Empty);
 
@@ -1113,7 +1112,7 @@ public class ActionsController(
 
         try
         {
-            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, muleApplicationName, true));
+            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
 
             var result = _muleHelperSvc.StopApplication(muleApplicationName ?? string.Empty, muleObject?.Address ?? string.Empty);
 
@@ -1200,7 +1199,7 @@ public class ActionsController(
             var message = "The Mule application '" + data.ApplicationName + "' is now started";
             var templatename = "ExecuteAction";
 
-            // Only a 202 Accepted response keeps the success text; any other status replaces
+            // Only a 200 or 202 response keeps the success text; any other status replaces
             // title, message and template with the response status and body.
             GetHybridStandardErrors(result, ref title, ref message, ref templatename);
 
@@ -1265,7 +1264,7 @@ public class ActionsController(
             var message = "The Mule application '" + data.ApplicationName + "' is now stopped";
             var templatename = "ExecuteAction";
 
-            // Same rule as the start path: anything but 202 Accepted is shown as an InfoAlert that
+            // Same rule as the start path: anything but 200 or 202 is shown as an InfoAlert that
             // carries the response body.
             GetHybridStandardErrors(result, ref title, ref message, ref templatename);
 
@@ -1375,7 +1374,7 @@ public class ActionsController(
 
         try
         {
-            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, muleApplicationName, true));
+            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
 
             // A connector action needs a configured runtime address, so a missing match throws
             // instead of calling the runtime with an empty address.
@@ -1426,7 +1425,7 @@ public class ActionsController(
 
         try
         {
-            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, muleApplicationName, true));
+            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
 
             _ = muleObject ?? throw new InvalidOperationException($"Mule server not found: {data.ResourceName}");
 
@@ -1479,7 +1478,7 @@ public class ActionsController(
 
         try
         {
-            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, muleApplicationName, true));
+            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
 
             _ = muleObject ?? throw new InvalidOperationException($"Mule server not found: {data.ResourceName}");
 
@@ -1530,7 +1529,7 @@ public class ActionsController(
 
         try
         {
-            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, muleApplicationName, true));
+            var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
 
             _ = muleObject ?? throw new InvalidOperationException($"Mule server not found: {data.ResourceName}");
 
@@ -1583,8 +1582,8 @@ public class ActionsController(
 
         try
         {
-            // Unlike the connector and endpoint actions, this looks up the runtime by the server
-            // part of the application name instead of the application part.
+            // As in the other Mule 3.x actions, the runtime is looked up by the server part of the
+            // application name.
             var muleObject = _agentSettings.Value.Monitoring?.Mules?.FirstOrDefault(m => Common.Compare(m.Name, serverName, true));
 
             _ = muleObject ?? throw new InvalidOperationException($"Mule server not found: {data.ResourceName}");

@@ -1,5 +1,5 @@
-using MuleConnectionManagers.Managers;
-using MuleConnectionManagers.Models;
+using Gallerel.Libraries.CloudHub.Managers;
+using Gallerel.Libraries.Api;
 using Gallerel.Agent.Mule.Models;
 using Gallerel.Agent.Mule.Models.CloudHubs;
 using Gallerel.Agent.Mule.Models.Hybrid;
@@ -14,7 +14,7 @@ namespace Gallerel.Agent.Mule.Services;
 /// </summary>
 public interface IMuleHelperService
 {
-  (string serverName, string applicationName) GetApplicationAndServerName(string application);
+  (string applicationName, string serverName) GetApplicationAndServerName(string application);
 
   /// <summary>
   /// Local operations report success as a plain bool and give no error detail.

@@ -40,7 +40,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
 
         // The root tab order sets the order shown in the console: Mule 3.x, Mule 4.x, Settings,
         // then AI Diagnostics.
-        var tabContainerRoot = new SchemaContainersWithTestId(ContainerType.tabs,
+        var tabContainerRoot = new SchemaContainersWithTestId(ContainerType.tab,
             testId: $"{TestIdPrefix}tabs-root");
 
         // Each tab holds a single repeat. Mule 3.x entries are stored under
@@ -75,7 +75,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
     {
         // This nested tab container reuses the root's test id string, so the test id does not
         // identify a single tab container on its own.
-        var tabContainersRoot = new SchemaContainersWithTestId(ContainerType.tabs,
+        var tabContainersRoot = new SchemaContainersWithTestId(ContainerType.tab,
             testId: $"{TestIdPrefix}tabs-root");
 
         tabContainersRoot.AddSchemaInContainer("tabBasic", "<i class=\"fas fa-cog\"></i> Basic",
@@ -94,7 +94,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
 
     public List<ISchema> GetSectetManagementFields()
     {
-        var tabContainersRoot = new SchemaContainersWithTestId(ContainerType.tabs,
+        var tabContainersRoot = new SchemaContainersWithTestId(ContainerType.tab,
             testId: $"{TestIdPrefix}tabs-root");
 
         tabContainersRoot.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store",
@@ -144,7 +144,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 FieldType.text,
                 "Subject Name (CN)",
                 "The subject name for the generated certificate. It should be unique to avoid conflicts. Must start with CN=",
-                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOnChecked: true),
+                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOn: true),
                 new MessageRequired() {Required = "Certificate subject is required"},
                 testId: $"{TestIdPrefix}input-windowscertificatestore-subject"
             ),
@@ -154,7 +154,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 "Key Size",
                 "Select the size of the key used in certificate generation. Larger keys offer more security but may affect performance.",
                 "(key*1) as value for (key,value) in $AutoField.values.CertificateKeySizeList",
-                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOnChecked: false),
+                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOn: false),
                 new MessageRequired() {Required = "Please select the certificate key size"}
             ),
 
@@ -163,7 +163,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 FieldType.number,
                 "Validity (Days)",
                 "Number of days the generated certificate will be valid before expiration.",
-                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOnChecked: false),
+                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOn: false),
                 new MessageRequired(),
                 testId: $"{TestIdPrefix}input-windowscertificatestore-certificatevaliditydays"
             ),
@@ -173,7 +173,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 FieldType.number,
                 "Expiration Warning Threshold (Days)",
                 "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
-                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOnChecked: false),
+                new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", showOn: false),
                 new MessageRequired(),
                 testId: $"{TestIdPrefix}input-windowscertificatestore-expirationthresholddays"
             )
@@ -221,7 +221,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
 
     private List<ISchema> RepeatResourceGroupsSchema(bool cloudHubVersion)
     {
-        var tabContainer = new SchemaContainersWithTestId(ContainerType.accordions, testId: $"{TestIdPrefix}accordions-{(cloudHubVersion ? "mule4" : "mule3")}");
+        var tabContainer = new SchemaContainersWithTestId(ContainerType.accordion, testId: $"{TestIdPrefix}accordions-{(cloudHubVersion ? "mule4" : "mule3")}");
 
         // The header binds by $index into the same collection path that GetRepeatPaths gives as
         // repeatProperty. If "Settings.Monitoring.Mules" or "Mules4" is renamed in one place only,
@@ -272,7 +272,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
 
     private List<ISchema> Mule_4_Schema()
     {
-        var tabContainer = new SchemaContainersWithTestId(ContainerType.tabs, testId: $"{TestIdPrefix}tabs-mule4");
+        var tabContainer = new SchemaContainersWithTestId(ContainerType.tab, testId: $"{TestIdPrefix}tabs-mule4");
 
         tabContainer.AddSchemaInContainer(
             "tabBasic",
@@ -355,7 +355,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 FieldType.text,
                 "Client Id",
                 "The client id of Anypoint Platform",
-                new AttributeShowRequiredOnCheckbox("UseConnectedAppsAuth", showOnChecked: false),
+                new AttributeShowRequiredOnCheckbox("UseConnectedAppsAuth", showOn: false),
                 new MessageRequired
                 {
                     Required = "Username is required"
@@ -365,7 +365,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 FieldType.password,
                 "Client Secret",
                 "The client secret of Anypoint Platform",
-                new AttributeShowRequiredOnCheckbox("UseConnectedAppsAuth", showOnChecked: false),
+                new AttributeShowRequiredOnCheckbox("UseConnectedAppsAuth", showOn: false),
                 new MessageRequired
                 {
                     Required = "Password is required"
@@ -398,7 +398,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 FieldType.text,
                 "Proxy Uri",
                 "The Proxy Uri",
-                new AttributeShowRequiredOnCheckbox("UseProxy", showOnChecked: false),
+                new AttributeShowRequiredOnCheckbox("UseProxy", showOn: false),
                 new MessageRequired
                 {
                     Required = "Proxy Uri is required"
@@ -408,7 +408,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
                 FieldType.number,
                 "Proxy Port",
                 "The Proxy Port",
-                new AttributeShowRequiredOnCheckbox("UseProxy", showOnChecked: false),
+                new AttributeShowRequiredOnCheckbox("UseProxy", showOn: false),
                 new MessageRequired
                 {
                     Required = "Proxy Port is required"
@@ -433,7 +433,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
 
     private List<ISchema> RepeatEnvironment()
     {
-        var tabContainer = new SchemaContainersWithTestId(ContainerType.accordions, testId: $"{TestIdPrefix}accordions-env");
+        var tabContainer = new SchemaContainersWithTestId(ContainerType.accordion, testId: $"{TestIdPrefix}accordions-env");
 
         // This header sits inside an environment repeat nested within the Mule 4 repeat.
         // $parent.$index picks the Mule 4 entry and $index picks the environment, so

@@ -274,9 +274,9 @@ public class CloudHubsMonitorDataCollector : IDataCollector<MonitorUnionType, Se
     {
         // Mark CloudHub instance as seen
         var cloudHubKey = new ResourceKeyForDeletion(
-            Name: $"{cloudHubData.MuleName}/{cloudHubData.Environment}",
-            CategoryType: _categoryTypes.Mule_CloudHub.Name,
-            ApplicationName: cloudHubData.MuleName
+            name: $"{cloudHubData.MuleName}/{cloudHubData.Environment}",
+            categoryType: _categoryTypes.Mule_CloudHub.Name,
+            applicationName: cloudHubData.MuleName
         );
         seenThisCycle.Add(cloudHubKey);
 
@@ -287,9 +287,9 @@ public class CloudHubsMonitorDataCollector : IDataCollector<MonitorUnionType, Se
         foreach (var app in cloudHubData.Applications)
         {
             var appKey = new ResourceKeyForDeletion(
-                Name: $"{cloudHubData.MuleName}/{cloudHubData.Environment}/{(cloudHubData.IsCloudhub20 ? Constants.CloudHub20Name : Constants.CloudHubName)}/{app.ApplicationDomain}",
-                CategoryType: _categoryTypes.Mule_Application.Name,
-                ApplicationName: app.ApplicationDomain
+                name: $"{cloudHubData.MuleName}/{cloudHubData.Environment}/{(cloudHubData.IsCloudhub20 ? Constants.CloudHub20Name : Constants.CloudHubName)}/{app.ApplicationDomain}",
+                categoryType: _categoryTypes.Mule_Application.Name,
+                applicationName: app.ApplicationDomain
             );
             seenThisCycle.Add(appKey);
 
