@@ -363,6 +363,7 @@ namespace Apache.NMS.ActiveMQ
         private readonly bool _browser;
         private readonly BlockingCollection<ActiveMQMessage> _messages = new BlockingCollection<ActiveMQMessage>();
         private MessageListener _listener;
+        private readonly object _dispatchLock = new object();
         private AsyncMessageListener _asyncListener;
         private int _dispatching;
 
@@ -445,22 +446,29 @@ namespace Apache.NMS.ActiveMQ
                     var asyncListener = _asyncListener;
                     // A message taken while no listener is attached is left unacknowledged: the broker sends it again.
                     if (listener == null && asyncListener == null) continue;
-                    try
+                    lock (_dispatchLock)
                     {
-                        listener?.Invoke(message);
-                        asyncListener?.Invoke(message, CancellationToken.None).GetAwaiter().GetResult();
+                        try
+                        {
+                            listener?.Invoke(message);
+                            asyncListener?.Invoke(message, CancellationToken.None).GetAwaiter().GetResult();
+                        }
+                        catch (Exception) { }
+                        try { Handed(message); } catch (Exception) { }
                     }
-                    catch (Exception) { }
-                    try { Handed(message); } catch (Exception) { }
                 }
             }) { IsBackground = true, Name = "NMS consumer " + _id }.Start();
         }
 
+        /// <summary>Waits for a listener call in progress (and its acknowledge) before unsubscribing, as a closing consumer does.</summary>
         public void Close()
         {
-            _session.Forget(this);
-            _connection.Unsubscribe(_id);
-            Complete();
+            lock (_dispatchLock)
+            {
+                _session.Forget(this);
+                _connection.Unsubscribe(_id);
+                Complete();
+            }
         }
 
         public void Dispose() => Close();
