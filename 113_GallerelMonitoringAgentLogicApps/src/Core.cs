@@ -7,18 +7,18 @@ using System.Configuration;
 using Gallerel.MonitoringAgent.LogicApps.Models;
 using System.Collections.Generic;
 
-using VALRITO.Libraries.Service.WorkItems;
+using Gallerel.Libraries.Service.WorkItems;
 using Gallerel.MonitoringAgent.LogicApps.WorkerItems;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Common.Time;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Common.Time;
 using Gallerel.MonitoringAgent.LogicApps.Models.Settings;
-using VALRITO.Models.Generic.Diagnostics;
+using Gallerel.Libraries.Models.Generic.Diagnostics;
 
 namespace Gallerel.MonitoringAgent.LogicApps
 {
     #region CORE
 
-    public class Core : IM.Libraries.MonitorAgents.MonitorAgentWorkItemControllerServiceCore
+    public class Core : Gallerel.Libraries.Agents.MonitorAgentWorkItemControllerServiceCore
     {
         #region PRIVATE FIELD
 
@@ -137,7 +137,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
 
             workItemController.StopAll();
 
-            LogService("Integration MonitoringAgent Service was stopped!");
+            LogInformation("Integration MonitoringAgent Service was stopped!");
         }
         #endregion
 

@@ -1,17 +1,17 @@
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Common;
-using VALRITO.Libraries.Common.Assemblies;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using VALRITO.Models.Generic.AutoFields;
-using VALRITO.Models.Generic.Mustache.Actions;
-using VALRITO.Models.Generic.Mustache.Fields;
-using IM.Libraries.Azure.Utils;
-using IM.Libraries.Azure.Utils.Managers;
-using IM.Libraries.Contracts.DataContracts;
-using IM.Libraries.ServiceApi;
-using IM.Libraries.ServiceApi.Models;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Common;
+using Gallerel.Libraries.Common.Assemblies;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Azure;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
 using log4net;
 using Gallerel.MonitoringAgent.LogicApps;
 using Gallerel.MonitoringAgent.LogicApps.Contracts;
@@ -29,7 +29,7 @@ using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Threading;
-using Action = VALRITO.Models.Generic.Mustache.Actions.Action;
+using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
 
 namespace Gallerel.MonitoringAgent.LogicApps
 {
@@ -41,7 +41,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
         private SourceManager _sourceManager;
         private ExtendedServiceSettings _settings;
 
-        public ServiceApi(ref SourceManager sourceManager, string version, ref VALRITO.Libraries.Api.ApiConnection apiConnection, string currentUser, ref VALRITO.Libraries.Service.Contracts.IServiceSettings settings)
+        public ServiceApi(ref SourceManager sourceManager, string version, ref Gallerel.Libraries.Api.ApiConnection apiConnection, string currentUser, ref Gallerel.Libraries.Service.Contracts.IServiceSettings settings)
           : base(version, ref apiConnection, currentUser, ref settings, typeof(Core))
         {
             // The cast needs the host to pass an ExtendedServiceSettings; any other
@@ -59,12 +59,12 @@ namespace Gallerel.MonitoringAgent.LogicApps
         /// Return Source information.
         /// </summary>
         /// <returns></returns>
-        public IM.Libraries.Contracts.DataContracts.Source Source()
+        public Gallerel.Libraries.Contracts.DataContracts.Source Source()
         {
             if (!IsAuthenticated())
                 return Source_Unauthorized();
 
-            VALRITO.Libraries.Api.Extensions.Cache cache = new VALRITO.Libraries.Api.Extensions.Cache();
+            Gallerel.Libraries.Api.Extensions.Cache cache = new Gallerel.Libraries.Api.Extensions.Cache();
             // A cache miss returns null, which triggers the fetch below.
             Source cachedSource = (Source)cache.Get(_cacheKeySource);
 
@@ -161,7 +161,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
                 // The file is written before the cached configuration is dropped, so the next
                 // GetCollectionConfiguration call rebuilds it from the new file contents.
                 ServiceApi.WriteToSettingsFileJson<SettingsModel>(settingsModel);
-                VALRITO.Libraries.Api.Extensions.Cache cache = new VALRITO.Libraries.Api.Extensions.Cache();
+                Gallerel.Libraries.Api.Extensions.Cache cache = new Gallerel.Libraries.Api.Extensions.Cache();
                 // Without this removal, Configuration would keep serving the old settings until
                 // DefaultCacheTime runs out.
                 cache.Remove(_cacheKeyConfiguration);
@@ -201,7 +201,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
         /// <seealso cref="RemoteConfiguration.Settings"/>
         private Collection GetCollectionConfiguration()
         {
-            VALRITO.Libraries.Api.Extensions.Cache cache = new VALRITO.Libraries.Api.Extensions.Cache();
+            Gallerel.Libraries.Api.Extensions.Cache cache = new Gallerel.Libraries.Api.Extensions.Cache();
             RemoteConfiguration configuration = (RemoteConfiguration)cache.Get(_cacheKeyConfiguration);
 
             if (configuration == null)
@@ -320,6 +320,8 @@ namespace Gallerel.MonitoringAgent.LogicApps
                         configSubscription.Log = subscription.Log;
                         configSubscription.Monitor = subscription.Monitor;
                         configSubscription.ResourceGroups = subscription.ResourceGroups;
+                        configSubscription.ManagementEndpoint = subscription.ManagementEndpoint;
+                        configSubscription.AuthorityHost = subscription.AuthorityHost;
                     }
                     else
                     {
@@ -345,19 +347,19 @@ namespace Gallerel.MonitoringAgent.LogicApps
             Field _resourceName = new Field()
             {
                 Name = "resourceName",
-                FieldType = FieldType.hidden,
+                FieldType = FieldType.Hidden,
                 Description = "Name of the resource"
             };
             Field _categoryName = new Field()
             {
                 Name = "categoryName",
-                FieldType = FieldType.hidden,
+                FieldType = FieldType.Hidden,
                 Description = "Name of the category"
             };
             Field _applicationName = new Field()
             {
                 Name = "applicationName",
-                FieldType = FieldType.hidden,
+                FieldType = FieldType.Hidden,
                 Description = "Name of the application"
             };
 
@@ -461,7 +463,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
 
             // logicApp is used below without a null check, so a lookup that finds nothing ends in
             // a NullReferenceException.
-            IM.Libraries.Azure.Utils.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(subscriptionId, resourceGroupName, logicAppName);
+            Gallerel.Libraries.Azure.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(subscriptionId, resourceGroupName, logicAppName);
 
             Collection collection = new Collection();
             collection.Items = new List<Item>();
@@ -496,7 +498,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
                 string resourceGroupName = items[1];
                 string logicAppName = items[2];
 
-                IM.Libraries.Azure.Utils.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
+                Gallerel.Libraries.Azure.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
 
                 SettingsModel settingsModel = ReadFromSettingsFileJson<SettingsModel>();
 
@@ -530,10 +532,10 @@ namespace Gallerel.MonitoringAgent.LogicApps
                 // Title and Message the Execute template shows.
                 Item result = new Item()
                 {
-                    Data = new VALRITO.Models.Generic.Api.Collection_Json.Error()
+                    Data = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error()
                     {
                         Title = "Clearing Logic App Runs",
-                        Message = String.Format("Runs from Logic App '{1}' will no longer evaluate runs that are older than {0}", DateTimes.ToFormatedDateTime(logicAppRunsClearedHistory, settingsModel.CultureInfo), resourceName)
+                        Message = String.Format("Runs from Logic App '{1}' will no longer evaluate runs that are older than {0}", DateTimes.ToFormattedDateTime(logicAppRunsClearedHistory, settingsModel.CultureInfo), resourceName)
                     }
                 };
                 collection.Items.Add(result);
@@ -571,7 +573,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
             collection.Items = new List<Item>();
 
             string[] items = applicationName.Split('/');
-            IM.Libraries.Azure.Utils.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
+            Gallerel.Libraries.Azure.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
             // A lookup with no result is answered as a bad request instead of failing further
             // down.
             if (logicApp == null)
@@ -602,7 +604,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
             collection.Items = new List<Item>();
 
             string[] items = applicationName.Split('/');
-            IM.Libraries.Azure.Utils.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
+            Gallerel.Libraries.Azure.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
             if (logicApp == null)
                 return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Logic Apps for the Azure subscription specified");
 
@@ -612,11 +614,11 @@ namespace Gallerel.MonitoringAgent.LogicApps
 
             // The manager gets the subscription's connection manager by ref, so any change the
             // manager makes to that field is kept on the subscription settings.
-            LogicAppsManager logicAppsManager = new LogicAppsManager(ref subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
-            VALRITO.Models.Generic.Api.Collection_Json.Error message = new VALRITO.Models.Generic.Api.Collection_Json.Error();
+            LogicAppsManager logicAppsManager = new LogicAppsManager(subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
+            Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error message = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error();
             // The bool result only picks the message and template; both outcomes are still sent
             // with an OK response.
-            if (logicAppsManager.EnableLogicApp(resourceName))
+            if (logicAppsManager.EnableWorkflow(resourceName))
             {
                 message.Title = "Success";
                 message.Message = String.Format("The Logic App '{0}' is now enabled", resourceName);
@@ -649,7 +651,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
             collection.Items = new List<Item>();
 
             string[] items = applicationName.Split('/');
-            IM.Libraries.Azure.Utils.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
+            Gallerel.Libraries.Azure.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
             if (logicApp == null)
                 return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Logic Apps for the Azure subscription specified");
 
@@ -657,9 +659,9 @@ namespace Gallerel.MonitoringAgent.LogicApps
             if (subscriptionSettings == null)
                 return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Azure subscription specified");
 
-            LogicAppsManager logicAppsManager = new LogicAppsManager(ref subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
-            VALRITO.Models.Generic.Api.Collection_Json.Error message = new VALRITO.Models.Generic.Api.Collection_Json.Error();
-            if (logicAppsManager.DisableLogicApp(resourceName))
+            LogicAppsManager logicAppsManager = new LogicAppsManager(subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
+            Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error message = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error();
+            if (logicAppsManager.DisableWorkflow(resourceName))
             {
                 message.Title = "Success";
                 message.Message = String.Format("The Logic App '{0}' is now disabled", resourceName);
@@ -692,7 +694,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
             collection.Items = new List<Item>();
 
             string[] items = applicationName.Split('/');
-            IM.Libraries.Azure.Utils.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
+            Gallerel.Libraries.Azure.Models.LogicApps.LogicApp logicApp = _sourceManager.GetLogicApp(items[0], items[1], items[2]);
             if (logicApp == null)
                 return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Logic Apps for the Azure subscription specified");
 
@@ -701,12 +703,12 @@ namespace Gallerel.MonitoringAgent.LogicApps
             if (subscriptionSettings == null)
                 return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Azure subscription specified");
 
-            LogicAppsManager logicAppsManager = new LogicAppsManager(ref subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
-            VALRITO.Models.Generic.Api.Collection_Json.Error message = new VALRITO.Models.Generic.Api.Collection_Json.Error();
+            LogicAppsManager logicAppsManager = new LogicAppsManager(subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
+            Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error message = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error();
 
             // The run is resubmitted against the name found by the lookup, not against
             // resourceName.
-            if (logicAppsManager.ResubmitRun(logicApp.name, identifier))
+            if (logicAppsManager.ResubmitRun(logicApp.name, logicAppsManager.GetTrigger(logicApp.name), identifier))
             {
                 message.Title = "Success";
                 message.Message = String.Format("The Logic App Run '{0}' in Logic App '{1}' has been resubmitted", identifier, logicApp.name);

@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Service.Loggers;
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Service.Loggers;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -24,9 +24,9 @@ namespace Gallerel.MonitoringAgent.LogicApps
         /// The results file sits next to the entry assembly, so GetSource and GetLogicApp read what
         /// the last UpdateLogicApps wrote, even after a restart.
         /// </summary>
-        string filename = string.Concat(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "\\result.json");
+        string filename = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "result.json");
 
-        public SourceManager(ref VALRITO.Libraries.Service.Contracts.IServiceSettings settings) : base(ref settings, "SourceManager")
+        public SourceManager(ref Gallerel.Libraries.Service.Contracts.IServiceSettings settings) : base(ref settings, "SourceManager")
         {
             this._settings = (Models.ExtendedServiceSettings)settings;
             // Starts as true so readers block until the first monitor run has written the file and
@@ -38,7 +38,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
         /// Builds the monitored source: one application per logic app, each with a state resource
         /// (category 1) and a runs resource (category 2), plus one resource per fetch error.
         /// </summary>
-        internal IM.Libraries.Contracts.DataContracts.Source GetSource()
+        internal Gallerel.Libraries.Contracts.DataContracts.Source GetSource()
         {
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
@@ -61,16 +61,16 @@ namespace Gallerel.MonitoringAgent.LogicApps
             if (!string.IsNullOrWhiteSpace(text))
                 this._logicApps = JsonConvert.DeserializeObject<List<LogicApp>>(System.IO.File.ReadAllText(filename));
 
-            IM.Libraries.Contracts.DataContracts.Source result = new IM.Libraries.Contracts.DataContracts.Source();
+            Gallerel.Libraries.Contracts.DataContracts.Source result = new Gallerel.Libraries.Contracts.DataContracts.Source();
 
-            result.Categories = new List<IM.Libraries.Contracts.DataContracts.Category>()
+            result.Categories = new List<Gallerel.Libraries.Contracts.DataContracts.Category>()
             {
-                new IM.Libraries.Contracts.DataContracts.Category() { CategoryId = 1, Description = "", Name = "Logic App" },
-                new IM.Libraries.Contracts.DataContracts.Category() { CategoryId = 2, Description = "", Name = "Logic App - Runs" }
+                new Gallerel.Libraries.Contracts.DataContracts.Category() { CategoryId = 1, Description = "", Name = "Logic App" },
+                new Gallerel.Libraries.Contracts.DataContracts.Category() { CategoryId = 2, Description = "", Name = "Logic App - Runs" }
             };
 
-            result.Applications = new List<IM.Libraries.Contracts.DataContracts.Application>();
-            result.Resources = new List<IM.Libraries.Contracts.DataContracts.Resource>();
+            result.Applications = new List<Gallerel.Libraries.Contracts.DataContracts.Application>();
+            result.Resources = new List<Gallerel.Libraries.Contracts.DataContracts.Resource>();
 
             var subscriptions = _logicApps.GroupBy(la => la.subscriptionId);
             int i = 0;
@@ -86,7 +86,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
                 if (result.Applications.FirstOrDefault(a => a.Name == errorName) == null)
                 {
                     i++;
-                    result.Applications.Add(new IM.Libraries.Contracts.DataContracts.Application()
+                    result.Applications.Add(new Gallerel.Libraries.Contracts.DataContracts.Application()
                     {
                         ApplicationId = i,
                         Name = errorName,
@@ -94,14 +94,14 @@ namespace Gallerel.MonitoringAgent.LogicApps
                     });
                 }
 
-                result.Resources.Add(new IM.Libraries.Contracts.DataContracts.Resource()
+                result.Resources.Add(new Gallerel.Libraries.Contracts.DataContracts.Resource()
                 {
                     CategoryId = 1,
                     ApplicationId = i,
                     Description = "",
                     LogText = error.LogText,
                     Name = string.Format("Logic Apps in {0}", error.SubscriptionName),
-                    StatusCode = IM.Libraries.Contracts.DataContracts.ResourceStatusCode.Unknown
+                    StatusCode = Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode.Unknown
                 });
             }
 
@@ -112,16 +112,16 @@ namespace Gallerel.MonitoringAgent.LogicApps
             foreach (LogicApp logicApp in _logicApps)
             {
                 string status = string.Empty;
-                IM.Libraries.Contracts.DataContracts.ResourceStatusCode statusCode;
+                Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode statusCode;
                 // Only "Enabled" counts as Normal; every other state is an Error, and only
                 // Disabled and Suspended are shown by their bare name.
                 if (logicApp.state == "Enabled")
                 {
-                    statusCode = IM.Libraries.Contracts.DataContracts.ResourceStatusCode.Normal;
+                    statusCode = Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode.Normal;
                 }
                 else
                 {
-                    statusCode = IM.Libraries.Contracts.DataContracts.ResourceStatusCode.Error;
+                    statusCode = Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode.Error;
                     switch (logicApp.state)
                     {
                         case "Disabled":
@@ -134,14 +134,14 @@ namespace Gallerel.MonitoringAgent.LogicApps
                     }
                 }
 
-                result.Applications.Add(new IM.Libraries.Contracts.DataContracts.Application()
+                result.Applications.Add(new Gallerel.Libraries.Contracts.DataContracts.Application()
                 {
                     ApplicationId = i,
                     Name = string.Format("{0}/{1}/{2}", logicApp.subscriptionName, logicApp.resourceGroupName, logicApp.name),
                     Description = ""
                 });
 
-                result.Resources.Add(new IM.Libraries.Contracts.DataContracts.Resource()
+                result.Resources.Add(new Gallerel.Libraries.Contracts.DataContracts.Resource()
                 {
                     CategoryId = 1,
                     ApplicationId = i,
@@ -155,19 +155,19 @@ namespace Gallerel.MonitoringAgent.LogicApps
                 // failed, which is reported as a Warning and not an Error.
                 if (logicApp.runs == null)
                 {
-                    result.Resources.Add(new IM.Libraries.Contracts.DataContracts.Resource()
+                    result.Resources.Add(new Gallerel.Libraries.Contracts.DataContracts.Resource()
                     {
                         CategoryId = 2,
                         ApplicationId = i,
                         Description = string.Format("The status of the latest runs of the logic app '{0}'.", logicApp.name),
                         LogText = string.Format("Logic app does not yet have a run."),
                         Name = string.Format("{0}", logicApp.name),
-                        StatusCode = IM.Libraries.Contracts.DataContracts.ResourceStatusCode.Warning
+                        StatusCode = Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode.Warning
                     });
                 }
                 else
                 {
-                    var run = new IM.Libraries.Contracts.DataContracts.Resource()
+                    var run = new Gallerel.Libraries.Contracts.DataContracts.Resource()
                     {
                         CategoryId = 2,
                         ApplicationId = i,
@@ -180,13 +180,13 @@ namespace Gallerel.MonitoringAgent.LogicApps
                     if (logicApp.runs.Count > 0)
                     {
                         this.LogDebug(string.Format("'{0}': {1} runs", logicApp.name, logicApp.runs.Count), null);
-                        run.StatusCode = IM.Libraries.Contracts.DataContracts.ResourceStatusCode.Error;
+                        run.StatusCode = Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode.Error;
                         run.LogText = string.Format("One or more runs have failed.");
                     }
                     else
                     {
                         this.LogDebug(string.Format("'{0}': No runs", logicApp.name), null);
-                        run.StatusCode = IM.Libraries.Contracts.DataContracts.ResourceStatusCode.Normal;
+                        run.StatusCode = Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode.Normal;
                         run.LogText = string.Empty;
                     }
 

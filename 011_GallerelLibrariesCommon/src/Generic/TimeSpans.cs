@@ -201,6 +201,22 @@ public static class TimeSpans
         return string.Empty;
     }
 
+    /// <summary>
+    /// The part a span is floored to.
+    /// </summary>
+    public enum TimeSpanParts
+    {
+        Minutes
+    }
+
+    /// <summary>
+    /// Drops what lies below the part: 1 h 4 min 50 s floored to minutes is 1 h 4 min.
+    /// </summary>
+    public static TimeSpan Floor(this TimeSpan timeSpan, TimeSpanParts part)
+    {
+        return TimeSpan.FromTicks(timeSpan.Ticks - timeSpan.Ticks % TimeSpan.TicksPerMinute);
+    }
+
     public static TimeSpan Floor(this TimeSpan timeSpan, int precision = 0)
     {
         TimeSpan timeSpanDuration = timeSpan.Duration(); // use abs value

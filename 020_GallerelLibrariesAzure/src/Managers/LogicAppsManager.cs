@@ -29,6 +29,67 @@ namespace Gallerel.Libraries.Azure.Managers
 			return GetList<Workflow>($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Logic/workflows", ApiVersion.V_2016_06_01);
 		}
 
+		/// <summary>
+		/// The resource group's workflows as flat LogicApp records, without their runs.
+		/// </summary>
+		public List<Models.LogicApps.LogicApp> GetLogicApps()
+		{
+			return GetWorkflows().Select(w => new Models.LogicApps.LogicApp
+			{
+				id = w.Id,
+				name = w.Name,
+				type = w.Type,
+				location = w.Location,
+				state = w.Properties?.State,
+				accessEndpoint = w.Properties?.AccessEndpoint,
+				createdTime = w.Properties?.CreatedTime ?? default,
+				changedTime = w.Properties?.ChangedTime ?? default,
+				resourceGroup = _resourceGroupName,
+				subscriptionId = _subscriptionId,
+				subscriptionName = _subscriptionName
+			}).ToList();
+		}
+
+		/// <summary>
+		/// A workflow's runs started at or after startedFrom (all when null) with the given status
+		/// (all when null), sorted by start time; latestOnly asks for the newest run alone.
+		/// </summary>
+		public List<Models.LogicApps.LogicAppRun> GetLogicAppRunsByName(string logicAppName, DateTime? startedFrom, string status, OrderByEnum orderBy, bool latestOnly = false)
+		{
+			var filters = new List<string>();
+			if (!string.IsNullOrWhiteSpace(status))
+				filters.Add($"status eq '{status}'");
+			if (startedFrom.HasValue)
+				filters.Add($"startTime ge {startedFrom.Value.ToUniversalTime():yyyy-MM-ddTHH:mm:ss.fffffffZ}");
+
+			var queryParameters = new Flurl.QueryParamCollection();
+			if (filters.Count > 0)
+				queryParameters.Add("$filter", string.Join(" and ", filters));
+			if (latestOnly)
+				queryParameters.Add("$top", 1);
+
+			var path = $"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Logic/workflows/{logicAppName}/runs";
+			// The service pages on; the newest run is the first one of the first page.
+			var runs = latestOnly
+				? Get<Models.Base.AzureApiResult<WorkflowRun>>(path, queryParameters, ApiVersion.V_2016_06_01)?.Value ?? new List<WorkflowRun>()
+				: GetList<WorkflowRun>(path, queryParameters, ApiVersion.V_2016_06_01);
+
+			var result = runs.Select(r => new Models.LogicApps.LogicAppRun
+			{
+				name = r.Name,
+				id = r.Id,
+				startTime = r.Properties?.StartTime ?? default,
+				endTime = r.Properties?.EndTime,
+				correlationId = r.Properties?.Correlation?.ClientTrackingId,
+				status = r.Properties?.Status,
+				errorCode = r.Properties?.Error?.Code,
+				errorMessage = r.Properties?.Error?.Message,
+				raw = JsonConvert.SerializeObject(r, Formatting.Indented)
+			});
+
+			return (orderBy == OrderByEnum.ASC ? result.OrderBy(r => r.startTime) : result.OrderByDescending(r => r.startTime)).ToList();
+		}
+
 		public Workflow GetWorkflow(string workflowName)
 		{
 			return Get<Workflow>($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Logic/workflows/{workflowName}", ApiVersion.V_2016_06_01);

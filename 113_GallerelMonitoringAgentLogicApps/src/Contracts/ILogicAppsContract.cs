@@ -1,8 +1,8 @@
 namespace Gallerel.MonitoringAgent.LogicApps.Contracts
 {
     using System.ServiceModel;
-    using VALRITO.Models.Generic.Api.Collection_Json;
-    using IM.Libraries.Contracts.ServiceContracts;
+    using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+    using Gallerel.Libraries.Contracts.ServiceContracts;
     using System.ServiceModel.Web;
 
     /// <summary>

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Text;
-using VALRITO.Libraries.Api;
+using Gallerel.Libraries.Api;
 using System.Net;
-using VALRITO.Libraries.Api.Extensions;
+using Gallerel.Libraries.Api.Extensions;
 
 namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 {

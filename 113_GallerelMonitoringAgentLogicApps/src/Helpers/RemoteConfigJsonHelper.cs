@@ -1,11 +1,11 @@
 namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 {
-    using VALRITO.Models.Generic.AutoFields.Attributes;
-    using VALRITO.Models.Generic.AutoFields.Messages;
-    using VALRITO.Models.Generic.AutoFields.Schemas;
-    using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
-    using VALRITO.Models.Generic.AutoFields.Types;
-    using VALRITO.Models.Generic.AutoFields.Values;
+    using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+    using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+    using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+    using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+    using Gallerel.Libraries.Models.Generic.AutoFields.Types;
+    using Gallerel.Libraries.Models.Generic.AutoFields.Values;
     using Gallerel.MonitoringAgent.LogicApps.Models;
     using Gallerel.MonitoringAgent.LogicApps.Models.Settings;
     using Newtonsoft.Json;
@@ -21,14 +21,14 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
         {
             // Builds the whole form as one AutoFields container and returns it as JSON; values
             // hold the static lookup lists and schema holds the tabs.
-            var container = new VALRITO.Models.Generic.AutoFields.AutoFieldsContainer();
+            var container = new Gallerel.Libraries.Models.Generic.AutoFields.AutoFieldsContainer();
             container.values = new LogicAppsStaticValues();
             container.schema = new List<ISchema>();
 
             //*****************************
             // 1. Tab Configuration
             // 2. Container that should be wrapped
-            var schemaContainers = new SchemaContainers(ContainerType.Tab);
+            var schemaContainers = new SchemaContainers(ContainerType.tab);
 
             // The last argument is the default item for each new subscription row: logging and
             // monitoring enabled, log agent id 5 and an empty resource group list.
@@ -65,7 +65,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
         {
             //*****************
             // Container
-            var schema = new SchemaContainers(ContainerType.Accordion);
+            var schema = new SchemaContainers(ContainerType.accordion);
 
             // Dotted keys like "Log.LogAPI" address nested properties of SubscriptionSettings
             // rather than top-level fields.
@@ -73,7 +73,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
             {
                 new SchemaInputAttrMsgs(
                     "Name",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Name",
                     "The display name for the configuration",
                     new AttributeRequired() { Required = true },
@@ -81,7 +81,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
                 new SchemaInputAttrMsgs(
                     "SubscriptionId",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Subscription Id",
                     "Id of the Azure Subscription",
                     new AttributeRequired() { Required = true },
@@ -89,7 +89,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
                 new SchemaInputAttrMsgs(
                     "TenantId",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Tenant Id",
                     "Id of the Azure AD where to authenticate against",
                     new AttributeRequired() { Required = true },
@@ -97,7 +97,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
                 new SchemaInputAttrMsgs(
                     "ClientId",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Client Id",
                     "Id of client",
                     new AttributeRequired() { Required = true },
@@ -105,7 +105,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
                 new SchemaInputAttrMsgs(
                     "ClientSecret",
-                    FieldType.PASSWORD,
+                    FieldType.password,
                     "Client Secret",
                     "Secret for the client",
                     new AttributeRequired() { Required = true },
@@ -118,7 +118,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
                 new SchemaInputAttrMsgs(
                     "Log.LogAPI",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "LogAPI URI",
                     "The LogAPI URI, e.g. http://localhost/IM/LogAPI/",
                     new AttributeRequired() { Required = true },
@@ -126,7 +126,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
                 new SchemaInputAttrMsgs(
                     "Log.LogAgentId",
-                    FieldType.NUMBER,
+                    FieldType.number,
                     "Log Agent Value Id",
                     "A unique id for this log agent",
                     new AttributeRequired() { Required = true },
@@ -168,7 +168,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
             {
                 new SchemaInputAttrMsgs(
                     "Name",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Resource Group",
                     "Name of the Azure resource group to monitor",
                     new AttributeRequired() { Required = true },
@@ -191,7 +191,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
             //*****************
             // Container
-            var schema = new SchemaContainers(ContainerType.Accordion);
+            var schema = new SchemaContainers(ContainerType.accordion);
             // $parent.$index picks the enclosing subscription and $index the resource group, so
             // this path must match the nesting Subscriptions -> ResourceGroups and both keys.
             schema.AddSchemaInContainer("accordionResourceGroupsSpecifics", "Resource Group : {{$AutoField.this.Subscriptions[$parent.$index].ResourceGroups[$index].Name}}", repeatSection);
@@ -213,7 +213,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
             {
                 new SchemaInputAttrMsgs(
                     "Name",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Logic Apps",
                     "Name of the Azure Logic App to monitor",
                     new AttributeRequired() { Required = false },
@@ -221,7 +221,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
 
                 new SchemaInput(
                     "ClearDateTime",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Clear Date Time",
                     "Clear/Ignore all failed runs that occurred before this time, runs with an older date time will not be evaluated/displayed"),
             };
@@ -239,7 +239,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
             settings.Add(
                 new SchemaInputAttrMsgs(
                     "Environment",
-                    FieldType.INPUT,
+                    FieldType.text,
                     "Environment",
                     "The name for the type of Environment (Test/Prod/QA)",
                     new AttributeRequired() { Required = true },
@@ -255,7 +255,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
         }
 
         // HELPERS
-        private static void AddSchema(this VALRITO.Models.Generic.AutoFields.AutoFieldsContainer container, ISchema schema)
+        private static void AddSchema(this Gallerel.Libraries.Models.Generic.AutoFields.AutoFieldsContainer container, ISchema schema)
         {
             container.schema.Add(schema);
         }

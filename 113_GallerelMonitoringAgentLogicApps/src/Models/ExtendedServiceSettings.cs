@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.LogicApps.Models.Settings;
 using System.Collections.Generic;
 

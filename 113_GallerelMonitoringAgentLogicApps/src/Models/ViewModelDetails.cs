@@ -1,4 +1,4 @@
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 using System;
 using Gallerel.MonitoringAgent.LogicApps.Models.Settings;
 using Gallerel.MonitoringAgent.LogicApps.Helpers;

@@ -1,7 +1,7 @@
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 using Flurl;
-using IM.Libraries.Azure.Utils.Managers;
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 using Gallerel.MonitoringAgent.LogicApps.Helpers;
 using System;
 using System.Collections.Generic;

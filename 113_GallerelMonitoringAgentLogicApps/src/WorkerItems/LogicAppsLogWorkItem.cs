@@ -1,6 +1,7 @@
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
-using IM.Libraries.Azure.Utils.Managers;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Managers;
 using Gallerel.MonitoringAgent.LogicApps.Helpers;
 using System;
 using System.Linq;
@@ -41,15 +42,15 @@ namespace Gallerel.MonitoringAgent.LogicApps.WorkerItems
 
                     // A new connection manager is stored on the settings object, so later jobs use
                     // the connection of this run.
-                    subscription.AzureConnectionManager = new AzureConnectionManager(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
-                    var subscriptions = new SubscriptionsManager(ref subscription.AzureConnectionManager).GetSubscriptions();
+                    subscription.AzureConnectionManager = new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret) { ManagementEndpoint = subscription.ManagementEndpoint, AuthorityHost = subscription.AuthorityHost };
+                    var subscriptions = new SubscriptionsManager(subscription.AzureConnectionManager).GetSubscriptions();
                     // Subscription ids are compared case-insensitively.
-                    var result = subscriptions.Where(s => string.Compare(s.subscriptionId, subscription.SubscriptionId, true) == 0);
+                    var result = subscriptions.Where(s => string.Compare(s.SubscriptionId, subscription.SubscriptionId, true) == 0);
 
                     if (result.Count() > 0)
                     {
                         // Refreshes the display name from the cloud for use by the event sync.
-                        subscription.SubscriptionName = result.First().displayName;
+                        subscription.SubscriptionName = result.First().DisplayName;
                     }
                     else
                     {

@@ -1,8 +1,9 @@
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
-using IM.Libraries.Azure.Utils.Managers;
-using IM.Libraries.Azure.Utils.Models;
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 using Gallerel.MonitoringAgent.LogicApps.Models.Settings;
 using System;
 using System.Collections.Generic;
@@ -41,16 +42,16 @@ namespace Gallerel.MonitoringAgent.LogicApps.WorkerItems
 
                     bool hasSubscription = false;
 
-                    subscription.AzureConnectionManager = new AzureConnectionManager(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
-                    var subscriptions = new SubscriptionsManager(ref subscription.AzureConnectionManager).GetSubscriptions();
+                    subscription.AzureConnectionManager = new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret) { ManagementEndpoint = subscription.ManagementEndpoint, AuthorityHost = subscription.AuthorityHost };
+                    var subscriptions = new SubscriptionsManager(subscription.AzureConnectionManager).GetSubscriptions();
 
-                    var sub = subscriptions.Where(s => string.Compare(s.subscriptionId, subscription.SubscriptionId, true) == 0);
+                    var sub = subscriptions.Where(s => string.Compare(s.SubscriptionId, subscription.SubscriptionId, true) == 0);
 
                     // A subscription the credentials cannot see is recorded as a fetch error, and
                     // its resource groups are not queried.
                     if (sub.Count() > 0)
                     {
-                        subscription.SubscriptionName = sub.First().displayName;
+                        subscription.SubscriptionName = sub.First().DisplayName;
                         hasSubscription = true;
                     }
                     else
@@ -70,7 +71,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.WorkerItems
                             // groups are still read.
                             try
                             {
-                                LogicAppsManager lam = new LogicAppsManager(ref subscription.AzureConnectionManager, subscription.SubscriptionId, resourceGroup.Name, subscription.SubscriptionName);
+                                LogicAppsManager lam = new LogicAppsManager(subscription.AzureConnectionManager, subscription.SubscriptionId, resourceGroup.Name, subscription.SubscriptionName);
                                 resourceGroup.LogicApps = lam.GetLogicApps();
 
                                 // An empty resource group is reported as a warning fetch error and
@@ -93,28 +94,28 @@ namespace Gallerel.MonitoringAgent.LogicApps.WorkerItems
                                                 // unparseable value is passed as null.
                                                 if (string.IsNullOrWhiteSpace(logicAppSetting.ClearDateTime))
                                                 {
-                                                    la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.Descending, false);
+                                                    la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.DESC, false);
                                                 }
                                                 else
                                                 {
                                                     DateTime mDate = DateTime.Now;
                                                     if (DateTime.TryParse(logicAppSetting.ClearDateTime, out mDate))
                                                     {
-                                                        la.runs = lam.GetLogicAppRunsByName(la.name, mDate, "Failed", OrderByEnum.Descending, false);
+                                                        la.runs = lam.GetLogicAppRunsByName(la.name, mDate, "Failed", OrderByEnum.DESC, false);
                                                     }
                                                     else
                                                     {
-                                                        la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.Descending, false);
+                                                        la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.DESC, false);
                                                     }
                                                 }
                                             }
                                             else
                                             {
-                                                la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.Descending, false);
+                                                la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.DESC, false);
                                             }
                                             // Last run is the first entry of an unfiltered,
                                             // descending query.
-                                            la.lastRun = lam.GetLogicAppRunsByName(la.name, null, null, OrderByEnum.Descending, true).FirstOrDefault();
+                                            la.lastRun = lam.GetLogicAppRunsByName(la.name, null, null, OrderByEnum.DESC, true).FirstOrDefault();
                                         }
                                         catch
                                         {

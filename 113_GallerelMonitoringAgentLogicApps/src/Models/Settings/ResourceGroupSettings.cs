@@ -1,4 +1,4 @@
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using IM.Libraries.Azure.Utils.Managers;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
@@ -21,7 +21,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Models.Settings
         /// Runtime-only fields, skipped when the settings are written as JSON.
         /// </summary>
         [JsonIgnore]
-        public AzureConnectionManager AzureConnectionManager;
+        public IAzureApiConnection AzureConnectionManager;
 
         [JsonIgnore]
         public string SubscriptionName;
@@ -35,6 +35,13 @@ namespace Gallerel.MonitoringAgent.LogicApps.Models.Settings
         /// Written to JSON with the other settings since it has no JsonIgnore.
         /// </summary>
         public string ClientSecret { get; set; }
+
+        /// <summary>
+        /// The Azure management API and the sign-in it takes its token from (public Azure unless
+        /// the settings name others).
+        /// </summary>
+        public string ManagementEndpoint { get; set; } = "https://management.azure.com/";
+        public string AuthorityHost { get; set; } = "https://login.microsoftonline.com/";
 
         public LogSettings Log { get; set; } = new LogSettings();
         public MonitorSettings Monitor { get; set; } = new MonitorSettings();

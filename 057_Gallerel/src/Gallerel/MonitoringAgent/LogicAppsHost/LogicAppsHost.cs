@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.ServiceProcess;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Loggers;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Loggers;
 using Gallerel.MonitoringAgent.LogicApps;
 using Gallerel.MonitoringAgent.LogicApps.Models;
 
@@ -46,7 +46,7 @@ namespace Gallerel.MonitoringAgent.LogicAppsHost
                 _settings = _extendedSettings;
 
                 var settings =
-                    IM.Libraries.ServiceApi.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
+                    Gallerel.Libraries.Service.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
 
                 var previousVersion = settings.Version;
 
@@ -57,7 +57,7 @@ namespace Gallerel.MonitoringAgent.LogicAppsHost
                 // The file is written back only when the upgrade changed the version, so an
                 // up-to-date file is never rewritten.
                 if (previousVersion != settings.Version)
-                    IM.Libraries.ServiceApi.ServiceApiBase.WriteToSettingsFileJson(settings);
+                    Gallerel.Libraries.Service.ServiceApiBase.WriteToSettingsFileJson(settings);
 
                 ServiceApi.UpdateServiceSettingsFromModel(ref _extendedSettings, settings);
 
@@ -91,11 +91,11 @@ namespace Gallerel.MonitoringAgent.LogicAppsHost
             // Reads, changes and rewrites the whole settings file; other fields are written back
             // as they were read.
             var settings =
-                IM.Libraries.ServiceApi.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
+                Gallerel.Libraries.Service.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
 
             settings.Environment = environment;
 
-            IM.Libraries.ServiceApi.ServiceApiBase.WriteToSettingsFileJson(settings);
+            Gallerel.Libraries.Service.ServiceApiBase.WriteToSettingsFileJson(settings);
         }
 
         /// <summary>
