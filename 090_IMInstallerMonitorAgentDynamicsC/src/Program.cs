@@ -1,6 +1,6 @@
 using Gallerel.MonitoringAgent.DynamicsCRM;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models.Settings;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Service;
 using IM.Installer.MonitorAgent.DynamicsCRMDatabase.Helpers;
 using System;
 using System.Configuration;

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Service;
 using System.ComponentModel;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRMHost

@@ -5,11 +5,11 @@ using System.Diagnostics;
 using System.ServiceProcess;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models.Settings;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Models;
-using VALRITO.Libraries.Service.Loggers;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
+using Gallerel.Libraries.Service.Loggers;
 using System.Runtime.Remoting.Messaging;
-using VALRITO.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Contracts;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRMHost
 {
@@ -89,13 +89,13 @@ namespace Gallerel.MonitoringAgent.DynamicsCRMHost
         /// </summary>
         public static void SetEnvironment(string environment)
         {
-            SettingsModel settings = VALRITO.Libraries.Service.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
+            SettingsModel settings = Gallerel.Libraries.Service.ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
 
             settings = DynamicsCRM.Core.RefreshToLatestVersion(settings);
 
             settings.Environment = environment;
 
-            VALRITO.Libraries.Service.ServiceApiBase.WriteToSettingsFileJson<SettingsModel>(settings);
+            Gallerel.Libraries.Service.ServiceApiBase.WriteToSettingsFileJson<SettingsModel>(settings);
         }
         #endregion
 

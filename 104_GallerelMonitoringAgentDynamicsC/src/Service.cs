@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Service;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -33,8 +33,8 @@ namespace Gallerel.MonitoringAgent.DynamicsCRMHost
                 try
                 {
                     var version = Assembly.GetExecutingAssembly().GetName().Version;
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLogo();
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLine($"Monitoring Agent- Dynamics CRM {version}", ConsoleColor.Green);
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLogo();
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLine($"Monitoring Agent- Dynamics CRM {version}", ConsoleColor.Green);
                     Console.WriteLine();
                     Console.WriteLine(" In console mode");
 
@@ -62,30 +62,30 @@ namespace Gallerel.MonitoringAgent.DynamicsCRMHost
 
                         return; // Quit the application if a command line argument is given.
                     }
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.UseControlledTermination();
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.UseControlledTermination();
 
                     Console.Write(" Starting the service... ");
                     var service = new DynamicsCRMHost();
                     service.Init();
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLine("OK!", ConsoleColor.Green);
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLine("OK!", ConsoleColor.Green);
 
                     Console.WriteLine(" Press CTRL+C, CTRL+BREAK or suppress the application to exit");
                     Console.WriteLine("");
 
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.WaitOnTermination();
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WaitOnTermination();
 
                     Console.Write(" Stopping the service... ");
                     service?.Stop();
                     Console.WriteLine("OK!");
 
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.PostTermination();
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.PostTermination();
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("");
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLine("Unhandled exception thrown: ", ConsoleColor.Red);
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLine(ex.ToString(), ConsoleColor.Red);
-                    VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLine("Press any key to quit", ConsoleColor.White);
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLine("Unhandled exception thrown: ", ConsoleColor.Red);
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLine(ex.ToString(), ConsoleColor.Red);
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLine("Press any key to quit", ConsoleColor.White);
                     Console.ReadKey(true);
                     // Rethrown after the key press so that the process still ends with the
                     // failure.

@@ -1,6 +1,6 @@
-using VALRITO.Libraries.Contracts.DataContracts;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Loggers;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Loggers;
 using Gallerel.MonitoringAgent.DynamicsCRM.Helpers;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models;
 using More = Gallerel.MonitoringAgent.DynamicsCRM.Models;
@@ -11,7 +11,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using VALRITO.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRM
 {

@@ -6,13 +6,13 @@ using System.Linq;
 
 using CsvHelper.Configuration;
 
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Mustache;
-using VALRITO.Libraries.Contracts.DataContracts;
-using VALRITO.Libraries.Models.Generic;
-using VALRITO.Libraries.Models.Generic.File;
-using VALRITO.Libraries.Models.Generic.Metrics.DataSet;
-using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Generic.Metrics.DataSet;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 
 using Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VALRITO.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
 {

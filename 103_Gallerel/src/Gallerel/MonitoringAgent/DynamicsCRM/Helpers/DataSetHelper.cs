@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VALRITO.Libraries.Models.Generic.Metrics.DataSet;
+using Gallerel.Libraries.Models.Generic.Metrics.DataSet;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers

@@ -1,5 +1,5 @@
 using System;
-using VALRITO.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models.Data;
 

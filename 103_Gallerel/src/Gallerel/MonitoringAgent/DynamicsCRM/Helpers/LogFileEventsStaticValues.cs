@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
 {

@@ -1,9 +1,9 @@
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.AutoFields.Attributes;
-using VALRITO.Libraries.Models.Generic.AutoFields.Messages;
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas;
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
-using VALRITO.Libraries.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Newtonsoft.Json;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models.Settings;
@@ -32,28 +32,28 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             // Top level tab set. The Dynamics CRM repeat and the general settings are placed on
             // separate tabs.
             var mainContainer = new SchemaContainers(
-                VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tabs);
+                Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
 
             // Dynamics CRM
 
             var repeatsDynamicsCRM =
                 new SchemaRepeat(
-                    elementModelVariableName: "DynamicCRMOnlines",
-                    name: "Dynamics CRMs",
+                    property: "DynamicCRMOnlines",
+                    label: "Dynamics CRMs",
                     description: "Dynamics CRMs are the sites the Microsoft Dynamics CRM the Monitor Agent is monitoring",
                     schema: RepeatDynamicsCRMsSchema(),
-                    model: DynamicsCRMModel());
+                    modelTemplate: DynamicsCRMModel());
 
             mainContainer.AddSchemaInContainer(
-                name: "tabGeneral",
-                description: "Dynamics CRM",
-                schema: repeatsDynamicsCRM);
+                containerId: "tabGeneral",
+                containerName: "Dynamics CRM",
+                 repeatsDynamicsCRM);
 
             // Settings
             mainContainer.AddSchemaInContainer(
-                name: "tabSettings",
-                description: "<span ng-show=\"$AutoField.this.Debug\"><i class=\"far fa-fw fa-bug text-warning\" title=\"Disabled\"></i></span> Settings",
-                schema: GetSettings());
+                containerId: "tabSettings",
+                containerName: "<span ng-show=\"$AutoField.this.Debug\"><i class=\"far fa-fw fa-bug text-warning\" title=\"Disabled\"></i></span> Settings",
+                 GetSettings());
 
             // The tab container is added only after both tabs are filled in, so the serialized
             // output includes them.
@@ -72,28 +72,28 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             var addSchema = new List<ISchema>
             {
                 new SchemaInputAttrMsgs(
-                    name: "Environment",
-                    type: FieldType.text,
+                    property: "Environment",
+                    fieldType: FieldType.text,
                     label: "Environment",
-                    placeholder: "The name for the type of environment (Test/Prod/QA)",
-                    attribute: new AttributeRequired { Required = true },
-                    message: new MessageRequired { Required = "Environment is Required" }),
+                    description: "The name for the type of environment (Test/Prod/QA)",
+                    attr: new AttributeRequired { Required = true },
+                    msgs: new MessageRequired { Required = "Environment is Required" }),
                 new SchemaCheckbox(
-                    name: "Debug",
+                    property: "Debug",
                     label: "Debug",
                     description: "When checked, the agent will write detailed debug information to the local log file. This option is disabled by default"),
                 new SchemaSelect(
-                    name: "CultureInfo",
+                    property: "CultureInfo",
                     label: "Culture Information",
                     description: "Culture information defines the culturally appropriate format of displaying dates and times",
-                    query: "(key) as value for (key,value) in $AutoField.values.CultureInfoList"),
+                    list: "(key) as value for (key,value) in $AutoField.values.CultureInfoList"),
                 new SchemaInputAttrMsgs(
-                    name: "MonitorAgentConnectionString",
-                    type: FieldType.text,
+                    property: "MonitorAgentConnectionString",
+                    fieldType: FieldType.text,
                     label: "Monitor Agent Database Connection String",
-                    placeholder: @"Connection String to the database where the Monitor Agent can store information (example 'Server=localhost;Database=IM_MonitorAgent_DynamicsCRM;Integrated Security=SSPI;Connection Timeout=60')",
-                    attribute: new AttributeRequired { Required = true },
-                    message: new MessageRequired { Required = "Connection String is required" })
+                    description: @"Connection String to the database where the Monitor Agent can store information (example 'Server=localhost;Database=IM_MonitorAgent_DynamicsCRM;Integrated Security=SSPI;Connection Timeout=60')",
+                    attr: new AttributeRequired { Required = true },
+                    msgs: new MessageRequired { Required = "Connection String is required" })
             };
 
             return addSchema;
@@ -129,36 +129,36 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
         private static List<ISchema> RepeatDynamicsCRMsSchema()
         {
             var panelContainer = new SchemaContainers(
-                VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.pills);
+                Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
 
             var tabContainer = new SchemaContainers(
-                VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tabs);
+                Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
 
             // Workflow/Processing steps
             tabContainer.AddSchemaInContainer(
-                name: "tabWorkflows",
-                description: "Workflows/Processing steps",
-                schema: WorkflowSettings());
+                containerId: "tabWorkflows",
+                containerName: "Workflows/Processing steps",
+                 WorkflowSettings());
 
             // The icon is rendered only while InactiveUserOptions.Enabled of the current CRM entry
             // is false. The path has to stay in step with the checkbox name in
             // InactiveUsersSettings.
             tabContainer.AddSchemaInContainer(
-                name: "tabUser",
-                description: "<span ng-show=\"!$AutoField.this.DynamicCRMOnlines[$index].InactiveUserOptions.Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> User",
-                schema: InactiveUsersSettings());
+                containerId: "tabUser",
+                containerName: "<span ng-show=\"!$AutoField.this.DynamicCRMOnlines[$index].InactiveUserOptions.Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> User",
+                 InactiveUsersSettings());
 
             // License
             tabContainer.AddSchemaInContainer(
-                name: "tabLicese",
-                description: "License",
-                schema: LicenseSettings());
+                containerId: "tabLicese",
+                containerName: "License",
+                 LicenseSettings());
 
             // Connection
             tabContainer.AddSchemaInContainer(
-                name: "tabConnection",
-                description: "Connection",
-                schema: ConnectionSettings());
+                containerId: "tabConnection",
+                containerName: "Connection",
+                 ConnectionSettings());
 
             var schemaList = new List<ISchema>
             {
@@ -168,9 +168,9 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             // $index here is the position in the DynamicCRMOnlines repeat, so each pill is titled
             // with the name of its own CRM entry.
             panelContainer.AddSchemaInContainer(
-                name: "accordionCRM",
-                description: "Dynamics CRM: {{$AutoField.this.DynamicCRMOnlines[$index].Name}}",
-                schema: schemaList);
+                containerId: "accordionCRM",
+                containerName: "Dynamics CRM: {{$AutoField.this.DynamicCRMOnlines[$index].Name}}",
+                 schemaList);
 
             var addSchema = new List<ISchema>
             {
@@ -188,54 +188,54 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             var addSchema = new List<ISchema>
             {
                 new SchemaCheckbox(
-                    name: "InactiveUserOptions.Enabled",
+                    property: "InactiveUserOptions.Enabled",
                     label: "Enable monitoring of inactive users",
                     description: "When checked (enabled), the agent will monitor user logins in Dynamics CRM. This option is enabled by default"),
 
                 new SchemaInputAttrMsgs(
-                    name: "InactiveUserOptions.WarningTimeSpan",
-                    type: FieldType.text,
+                    property: "InactiveUserOptions.WarningTimeSpan",
+                    fieldType: FieldType.text,
                     label: $"Warning Time Span",
-                    placeholder: "The longest allowed time span before Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)",
+                    description: "The longest allowed time span before Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)",
 
-                    attribute:
-                        new AttributeShowOnCheckbox(checkedAttr: "InactiveUserOptions.Enabled"),
+                    attr:
+                        new AttributeShowOnCheckbox(checkbox: "InactiveUserOptions.Enabled"),
 
-                    message: new MessageRequired { Required = "Warning Time Span is required" }),
+                    msgs: new MessageRequired { Required = "Warning Time Span is required" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "InactiveUserOptions.ErrorTimeSpan",
-                    type:FieldType.text,
+                    property: "InactiveUserOptions.ErrorTimeSpan",
+                    fieldType:FieldType.text,
                     label: $"Error Time Span",
-                    placeholder: "The longest allowed time span before Error alert (days.hours:minutes:seconds e.g 7.12:30:59)",
+                    description: "The longest allowed time span before Error alert (days.hours:minutes:seconds e.g 7.12:30:59)",
 
-                    attribute:
-                        new AttributeShowOnCheckbox(checkedAttr: "InactiveUserOptions.Enabled"),
+                    attr:
+                        new AttributeShowOnCheckbox(checkbox: "InactiveUserOptions.Enabled"),
 
-                    message: new MessageRequired { Required = "Warning Time Span is required" }),
+                    msgs: new MessageRequired { Required = "Warning Time Span is required" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "InactiveUserOptions.HistoryTimeSpan",
-                    type:FieldType.text,
+                    property: "InactiveUserOptions.HistoryTimeSpan",
+                    fieldType:FieldType.text,
                     label: $"History Time Span",
-                    placeholder: "The longest back in time to save user operations audit history, the last record for each user will still be saved (days.hours:minutes:seconds e.g 7.12:30:59). This setting will have impact on the size for saved data.",
+                    description: "The longest back in time to save user operations audit history, the last record for each user will still be saved (days.hours:minutes:seconds e.g 7.12:30:59). This setting will have impact on the size for saved data.",
 
 
-                    attribute:
-                        new AttributeShowOnCheckbox(checkedAttr: "InactiveUserOptions.Enabled"),
+                    attr:
+                        new AttributeShowOnCheckbox(checkbox: "InactiveUserOptions.Enabled"),
 
-                    message: new MessageRequired { Required = "History Time Span is required" })
+                    msgs: new MessageRequired { Required = "History Time Span is required" })
             };
 
             // Specific users hang off the same CRM entry as InactiveUserOptions, and their fields
             // bind relative to each InactiveUserSpecifics element.
             var repeatsWorkflows =
                 new SchemaRepeat(
-                    elementModelVariableName: "InactiveUserSpecifics",
-                    name: "Specific users",
+                    property: "InactiveUserSpecifics",
+                    label: "Specific users",
                     description: "",
                     schema: RepeatInactiveUserSpecificsSchema(),
-                    model: InactiveUserSpecificModel());
+                    modelTemplate: InactiveUserSpecificModel());
             addSchema.Add(repeatsWorkflows);
 
             return addSchema;
@@ -257,22 +257,22 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
         private static List<ISchema> RepeatInactiveUserSpecificsSchema()
         {
             var panelContainer = new SchemaContainers(
-                VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.pills);
+                Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
 
             var schemaList = new List<ISchema>
             {
                 new SchemaInputAttrMsgs(
-                    name: "Username",
-                    type: FieldType.text,
+                    property: "Username",
+                    fieldType: FieldType.text,
                     label: "User name",
-                    placeholder: "Specific User name to ",
+                    description: "Specific User name to ",
 
-                    attribute: new AttributeRequired(),
+                    attr: new AttributeRequired(),
 
-                    message: new MessageRequired { Required = "User name is required" }),
+                    msgs: new MessageRequired { Required = "User name is required" }),
 
                 new SchemaCheckbox(
-                    name: "Evaluate",
+                    property: "Evaluate",
                     label: "Evaluate this user",
                     description: "When disabled (unchecked), the agent will NOT monitor this user logins in Dynamics CRM. This option per user is disabled by default"),
             };
@@ -281,9 +281,9 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             // by the user name. It uses $parent.$index because this repeat sits inside the
             // DynamicCRMOnlines repeat.
             panelContainer.AddSchemaInContainer(
-                name: "accordionInactiveUserSpecifics",
-                description: "<span ng-show=\"!$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Evaluate\"><i class=\"far fa-fw fa-square\" title=\"User is NOT being evaluated\"></i></span><span ng-show=\"$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Evaluate\"><i class=\"far fa-fw fa-check-square\" title=\"User is being evaluated\"></i></span> Specific user: {{$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Username}}",
-                schema: schemaList);
+                containerId: "accordionInactiveUserSpecifics",
+                containerName: "<span ng-show=\"!$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Evaluate\"><i class=\"far fa-fw fa-square\" title=\"User is NOT being evaluated\"></i></span><span ng-show=\"$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Evaluate\"><i class=\"far fa-fw fa-check-square\" title=\"User is being evaluated\"></i></span> Specific user: {{$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Username}}",
+                 schemaList);
 
             var addSchema = new List<ISchema>
             {
@@ -302,99 +302,99 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             var addSchema = new List<ISchema>
             {
                 new SchemaCheckbox(
-                    name: "WorkflowOptions.Enabled",
+                    property: "WorkflowOptions.Enabled",
                     label: "Enabled monitoring of workflows",
                     description: "When enabled, the agent will monitor workflows in Dynamics CRM. This option is enabled by default"),
 
                 new SchemaCheckbox(
-                    name: "WorkflowOptions.IncludeDraft",
+                    property: "WorkflowOptions.IncludeDraft",
                     label: "Include Draft workflows",
                     description: "When enabled, the agent will include workflows in state draft from Dynamics CRM. This option is enabled by default"),
 
                 new SchemaCheckbox(
-                    name: "WorkflowOptions.TimeEvaluateReadyWaitingForResources",
+                    property: "WorkflowOptions.TimeEvaluateReadyWaitingForResources",
                     label: "Evaluate time for jobs in status waiting for resources",
                     description: "When enabled, the agent will evaluate longest allowed time waiting before raising an Warning or Error alert, This option is enabled by default"),
 
                 new SchemaCheckbox(
-                    name: "WorkflowOptions.TimeEvaluateSuspendedWaiting",
+                    property: "WorkflowOptions.TimeEvaluateSuspendedWaiting",
                     label: "Evaluate time for jobs in status suspended waiting",
                     description: "When enabled, the agent will evaluate longest allowed time waiting before raising an Warning or Error alert, This option is enabled by default"),
 
                 new SchemaCheckbox(
-                    name: "WorkflowOptions.ErrorFailedWorkflow",
+                    property: "WorkflowOptions.ErrorFailedWorkflow",
                     label: "Evaluate failed workflows as error",
                     description: "When enabled, the agent will evaluate any failed workflow as Error, This option is enabled by default"),
 
                 new SchemaCheckbox(
-                    name: "WorkflowOptions.ErrorFailedProcessingStep",
+                    property: "WorkflowOptions.ErrorFailedProcessingStep",
                     label: "Evaluate failed processing step as error",
                     description: "When enabled, the agent will evaluate any failed processing step as Error, This option is disabled by default"),
 
                 new SchemaInputAttrMsgs(
-                    name: "WorkflowOptions.WarningTimeSpan",
-                    type: FieldType.text,
+                    property: "WorkflowOptions.WarningTimeSpan",
+                    fieldType: FieldType.text,
                     label: $"Warning Time Span",
-                    placeholder: "The longest allowed time span before Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)",
+                    description: "The longest allowed time span before Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)",
 
-                    attribute:
-                        new AttributeShowOnCheckbox(checkedAttr: "WorkflowOptions.Enabled"),
+                    attr:
+                        new AttributeShowOnCheckbox(checkbox: "WorkflowOptions.Enabled"),
 
-                    message: new MessageRequired { Required = "Warning Time Span is required" }),
+                    msgs: new MessageRequired { Required = "Warning Time Span is required" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "WorkflowOptions.ErrorTimeSpan",
-                    type:FieldType.text,
+                    property: "WorkflowOptions.ErrorTimeSpan",
+                    fieldType:FieldType.text,
                     label: $"Error Time Span",
-                    placeholder: "The longest allowed time span before Error alert (days.hours:minutes:seconds e.g 7.12:30:59)",
+                    description: "The longest allowed time span before Error alert (days.hours:minutes:seconds e.g 7.12:30:59)",
 
-                    attribute:
-                        new AttributeShowOnCheckbox(checkedAttr: "WorkflowOptions.Enabled"),
+                    attr:
+                        new AttributeShowOnCheckbox(checkbox: "WorkflowOptions.Enabled"),
 
-                    message: new MessageRequired { Required = "Error Time Span is required" }),
+                    msgs: new MessageRequired { Required = "Error Time Span is required" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "WorkflowOptions.HistoryTimeSpan",
-                    type:FieldType.text,
+                    property: "WorkflowOptions.HistoryTimeSpan",
+                    fieldType:FieldType.text,
                     label: $"History Time Span",
-                    placeholder: "The longest back in time to check for system job runs to list in the history for workflows (days.hours:minutes:seconds e.g 7.12:30:59). This setting will have impact on the size for saved data.",
+                    description: "The longest back in time to check for system job runs to list in the history for workflows (days.hours:minutes:seconds e.g 7.12:30:59). This setting will have impact on the size for saved data.",
 
 
-                    attribute:
-                        new AttributeShowOnCheckbox(checkedAttr: "WorkflowOptions.Enabled"),
+                    attr:
+                        new AttributeShowOnCheckbox(checkbox: "WorkflowOptions.Enabled"),
 
-                    message: new MessageRequired { Required = "History Time Span is required" }),
+                    msgs: new MessageRequired { Required = "History Time Span is required" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "WorkflowOptions.HistorySize",
-                    type:FieldType.number,
+                    property: "WorkflowOptions.HistorySize",
+                    fieldType:FieldType.number,
                     label: $"History Size",
-                    placeholder: "The max number of system job runs to list in the history for workflows",
+                    description: "The max number of system job runs to list in the history for workflows",
 
-                    attribute:
-                        new AttributeShowOnCheckbox(checkedAttr: "WorkflowOptions.Enabled"),
+                    attr:
+                        new AttributeShowOnCheckbox(checkbox: "WorkflowOptions.Enabled"),
 
-                    message: new MessageRequired { Required = "History Size is required" })
+                    msgs: new MessageRequired { Required = "History Size is required" })
             };
 
             // Both repeats use one builder. The first argument must match elementModelVariableName
             // so that the row header reads the right list.
             var repeatsWorkflows =
                 new SchemaRepeat(
-                    elementModelVariableName: "WorkflowSpecifics",
-                    name: "Specific workflows",
+                    property: "WorkflowSpecifics",
+                    label: "Specific workflows",
                     description: "",
                     schema: RepeatWorkflowSpecificsSchema("WorkflowSpecifics", "workflow"),
-                    model: WorkflowSpecificModel());
+                    modelTemplate: WorkflowSpecificModel());
             addSchema.Add(repeatsWorkflows);
 
             var repeatsProcessingSteps =
                 new SchemaRepeat(
-                    elementModelVariableName: "ProcessingStepSpecifics",
-                    name: "Specific processing steps",
+                    property: "ProcessingStepSpecifics",
+                    label: "Specific processing steps",
                     description: "",
                     schema: RepeatWorkflowSpecificsSchema("ProcessingStepSpecifics", "processing step"),
-                    model: WorkflowSpecificModel());
+                    modelTemplate: WorkflowSpecificModel());
             addSchema.Add(repeatsProcessingSteps);
 
             return addSchema;
@@ -425,56 +425,56 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
         private static List<ISchema> RepeatWorkflowSpecificsSchema(string name, string type)
         {
             var panelContainer = new SchemaContainers(
-                VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.pills);
+                Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
 
             var schemaList = new List<ISchema>
             {
                 new SchemaInputAttrMsgs(
-                    name: "Name",
-                    type: FieldType.text,
+                    property: "Name",
+                    fieldType: FieldType.text,
                     label: "Name",
-                    placeholder: $"Name of the {type} for this specific",
+                    description: $"Name of the {type} for this specific",
 
-                    attribute:
+                    attr:
                         new AttributeRequired { Required = true },
 
-                    message: new MessageRequired { Required = "Name is required" }),
+                    msgs: new MessageRequired { Required = "Name is required" }),
 
                 new SchemaCheckbox(
-                    name: "TimeEvaluateReadyWaitingForResources",
+                    property: "TimeEvaluateReadyWaitingForResources",
                     label: "Evaluate time for jobs in status waiting for resources",
                     description: "When enabled, the agent will evaluate longest allowed time waiting before raising an Warning or Error alert, This option is enabled by default"),
 
                 new SchemaCheckbox(
-                    name: "TimeEvaluateSuspendedWaiting",
+                    property: "TimeEvaluateSuspendedWaiting",
                     label: "Evaluate time for jobs in status suspended waiting",
                     description: "When enabled, the agent will evaluate longest allowed time waiting before raising an Warning or Error alert, This option is enabled by default"),
 
                 new SchemaInputAttrMsgs(
-                    name: "WarningTimeSpan",
-                    type: FieldType.text,
+                    property: "WarningTimeSpan",
+                    fieldType: FieldType.text,
                     label: $"Warning Time Span",
-                    placeholder: "The longest allowed time span before Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)",
+                    description: "The longest allowed time span before Warning alert (days.hours:minutes:seconds e.g 7.12:30:59)",
 
-                    attribute:
+                    attr:
                         new AttributeRequired { Required = true },
-                    message: new MessageRequired { Required = "Warning Time Span" }),
+                    msgs: new MessageRequired { Required = "Warning Time Span" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "ErrorTimeSpan",
-                    type:FieldType.text,
+                    property: "ErrorTimeSpan",
+                    fieldType:FieldType.text,
                     label: $"Error Time Span",
-                    placeholder: "The longest allowed time span before Error alert (days.hours:minutes:seconds e.g 7.12:30:59)",
+                    description: "The longest allowed time span before Error alert (days.hours:minutes:seconds e.g 7.12:30:59)",
 
-                    attribute:
+                    attr:
                         new AttributeRequired { Required = true },
-                    message: new MessageRequired { Required = "Error Time Span" })
+                    msgs: new MessageRequired { Required = "Error Time Span" })
             };
 
             panelContainer.AddSchemaInContainer(
-                name: $"accordion{name}",
-                description: $"Specific {type}: {{{{$AutoField.this.DynamicCRMOnlines[$parent.$index].{name}[$index].Name}}}}",
-                schema: schemaList);
+                containerId: $"accordion{name}",
+                containerName: $"Specific {type}: {{{{$AutoField.this.DynamicCRMOnlines[$parent.$index].{name}[$index].Name}}}}",
+                 schemaList);
 
             var addSchema = new List<ISchema>
             {
@@ -495,26 +495,26 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             var addSchema = new List<ISchema>
             {
                 new SchemaSelect(
-                    name: "LicenseUsage.EvaluationType",
+                    property: "LicenseUsage.EvaluationType",
                     label: "Evaluation Type",
                     description: "The type of Evaluation for the license",
-                    query: "(key*1) as value for (key,value) in $AutoField.values.LicenseEvaluationType")
+                    list: "(key*1) as value for (key,value) in $AutoField.values.LicenseEvaluationType")
             };
 
             // Used Limits
             addSchema.Add(
                 new SchemaInputAttrMsgs(
-                    name: "LicenseUsage.WarningLimit",
-                    type: FieldType.number,
+                    property: "LicenseUsage.WarningLimit",
+                    fieldType: FieldType.number,
                     label: $"Warning Limit",
-                    placeholder: "The max number of used licenses before an Warning alert is triggered",
+                    description: "The max number of used licenses before an Warning alert is triggered",
 
-                    attribute:
+                    attr:
                         new AttributeShowRequiredOnSelect(
-                            requiredAttrName: "LicenseUsage.EvaluationType",
-                            selectedValue: ((int)LicenseUsage.LicenseEvaluation.Used).ToString()),
+                            select: "LicenseUsage.EvaluationType",
+                            selectValue: ((int)LicenseEvaluationType.Used).ToString()),
 
-                    message: new MessageRequired { Required = "Warning Limit is required" }));
+                    msgs: new MessageRequired { Required = "Warning Limit is required" }));
 
             // The two "Used" inputs and the two "Free" inputs write to the same
             // LicenseUsage.WarningLimit and LicenseUsage.ErrorLimit fields. Only the pair whose
@@ -523,46 +523,46 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             // depending on that selection.
             addSchema.Add(
                 new SchemaInputAttrMsgs(
-                    name: "LicenseUsage.ErrorLimit",
-                    type:FieldType.number,
+                    property: "LicenseUsage.ErrorLimit",
+                    fieldType:FieldType.number,
                     label: $"Error Limit",
-                    placeholder: "The max number of used licenses before an Error alert is triggered",
+                    description: "The max number of used licenses before an Error alert is triggered",
 
-                    attribute:
+                    attr:
                         new AttributeShowRequiredOnSelect(
-                            requiredAttrName: "LicenseUsage.EvaluationType",
-                            selectedValue: ((int)LicenseUsage.LicenseEvaluation.Used).ToString()),
+                            select: "LicenseUsage.EvaluationType",
+                            selectValue: ((int)LicenseEvaluationType.Used).ToString()),
 
-                    message: new MessageRequired { Required = "Error Limit is required" }));
+                    msgs: new MessageRequired { Required = "Error Limit is required" }));
 
             // Free Limits
             addSchema.Add(
                 new SchemaInputAttrMsgs(
-                    name: "LicenseUsage.WarningLimit",
-                    type: FieldType.number,
+                    property: "LicenseUsage.WarningLimit",
+                    fieldType: FieldType.number,
                     label: $"Warning Limit",
-                    placeholder: "The min number of free licenses before an Warning alert is triggered",
+                    description: "The min number of free licenses before an Warning alert is triggered",
 
-                    attribute:
+                    attr:
                         new AttributeShowRequiredOnSelect(
-                            requiredAttrName: "LicenseUsage.EvaluationType",
-                            selectedValue:((int) LicenseUsage.LicenseEvaluation.Free).ToString()),
+                            select: "LicenseUsage.EvaluationType",
+                            selectValue:((int) LicenseEvaluationType.Free).ToString()),
 
-                    message: new MessageRequired { Required = "Warning Limit is required" }));
+                    msgs: new MessageRequired { Required = "Warning Limit is required" }));
 
             addSchema.Add(
                 new SchemaInputAttrMsgs(
-                    name: "LicenseUsage.ErrorLimit",
-                    type:FieldType.number,
+                    property: "LicenseUsage.ErrorLimit",
+                    fieldType:FieldType.number,
                     label: $"Error Limit",
-                    placeholder: "The min number of free licenses before an Error alert is triggered",
+                    description: "The min number of free licenses before an Error alert is triggered",
 
-                    attribute:
+                    attr:
                         new AttributeShowRequiredOnSelect(
-                            requiredAttrName: "LicenseUsage.EvaluationType",
-                            selectedValue:((int) LicenseUsage.LicenseEvaluation.Free).ToString()),
+                            select: "LicenseUsage.EvaluationType",
+                            selectValue:((int) LicenseEvaluationType.Free).ToString()),
 
-                    message: new MessageRequired { Required = "Error Limit is required" }));
+                    msgs: new MessageRequired { Required = "Error Limit is required" }));
 
             return addSchema;
         }
@@ -576,46 +576,46 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             var addSchema = new List<ISchema>
             {
                 new SchemaInputAttrMsgs(
-                    name: "Name",
-                    type: FieldType.text,
+                    property: "Name",
+                    fieldType: FieldType.text,
                     label: "Name",
-                    placeholder: "Display name is used to create the Application within the Monitor Views. A change of this property requires an update of Monitor Views for this server.",
+                    description: "Display name is used to create the Application within the Monitor Views. A change of this property requires an update of Monitor Views for this server.",
 
-                    attribute:
+                    attr:
                         new AttributeRequired { Required = true },
 
-                    message: new MessageRequired { Required = "Name is required" }),
+                    msgs: new MessageRequired { Required = "Name is required" }),
                 new SchemaInputAttrMsgs(
-                    name: "OrganizationUri",
-                    type: FieldType.text,
+                    property: "OrganizationUri",
+                    fieldType: FieldType.text,
                     label: "Uri",
-                    placeholder: "https://[YOURNAME].api.crm4.dynamics.com",
+                    description: "https://[YOURNAME].api.crm4.dynamics.com",
 
-                    attribute:
+                    attr:
                         new AttributeRequired { Required = true },
 
-                    message: new MessageRequired { Required = "Uri is required" }),
+                    msgs: new MessageRequired { Required = "Uri is required" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "Username",
-                    type: FieldType.text,
+                    property: "Username",
+                    fieldType: FieldType.text,
                     label: "User name",
-                    placeholder: "User name for account to login with Dynamics",
+                    description: "User name for account to login with Dynamics",
 
-                    attribute:
+                    attr:
                         new AttributeRequired { Required = true },
 
-                    message: new MessageRequired { Required = "User name is required" }),
+                    msgs: new MessageRequired { Required = "User name is required" }),
 
                 new SchemaInputAttrMsgs(
-                    name: "Password",
-                    type: FieldType.password,
+                    property: "Password",
+                    fieldType: FieldType.password,
                     label: "Password",
-                    placeholder: "Password for account to login with Dynamics",
+                    description: "Password for account to login with Dynamics",
 
-                    attribute: new AttributeRequired { Required = true },
+                    attr: new AttributeRequired { Required = true },
 
-                    message: new MessageRequired { Required = "Password is required" })
+                    msgs: new MessageRequired { Required = "Password is required" })
             };
 
             return addSchema;

@@ -1,6 +1,6 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Contracts.DataContracts;
-using VALRITO.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.File;
 using Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models;
 using Gallerel.MonitoringAgent.DynamicsCRM.Models.Data;
@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.ServiceModel.Security;
-using static VALRITO.Libraries.Common.Generic.TimeSpans;
+using static Gallerel.Libraries.Common.Generic.TimeSpans;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers;
 

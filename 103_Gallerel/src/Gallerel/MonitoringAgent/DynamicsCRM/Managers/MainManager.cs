@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Service.WorkItems.Base;
 using log4net;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
@@ -143,7 +143,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
 				// Exit if service is stopping...
 				if (workItem != null)
 				{
-					if (workItem.State != WorkItemState.Queued && workItem.State != WorkItemState.Active)
+					if (workItem.State != WorkItemState.Idle && workItem.State != WorkItemState.Running)
 					{
 						break;
 					}
@@ -671,7 +671,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
 			while (true)
 			{
 				// Exit if service is stopping...
-				if (workItem.State != WorkItemState.Queued && workItem.State != WorkItemState.Active)
+				if (workItem.State != WorkItemState.Idle && workItem.State != WorkItemState.Running)
 				{
 					break;
 				}

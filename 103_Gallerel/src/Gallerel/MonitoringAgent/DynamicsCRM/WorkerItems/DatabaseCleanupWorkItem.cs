@@ -2,8 +2,8 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.WorkerItems
 {
     using System;
 
-    using VALRITO.Libraries.Service.Contracts;
-    using VALRITO.Libraries.Service.WorkItems.Base;
+    using Gallerel.Libraries.Service.Contracts;
+    using Gallerel.Libraries.Service.WorkItems.Base;
 
     using Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data;
     using Gallerel.MonitoringAgent.DynamicsCRM.Models;

@@ -4,10 +4,10 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.WorkerItems
     using System.Diagnostics;
     using System.Linq;
 
-    using VALRITO.Libraries.Common.Generic;
-    using VALRITO.Libraries.Common.Time;
-    using VALRITO.Libraries.Service.Contracts;
-    using VALRITO.Libraries.Service.WorkItems.Base;
+    using Gallerel.Libraries.Common.Generic;
+    using Gallerel.Libraries.Common.Time;
+    using Gallerel.Libraries.Service.Contracts;
+    using Gallerel.Libraries.Service.WorkItems.Base;
 
     using Gallerel.MonitoringAgent.DynamicsCRM.Managers;
     using Gallerel.MonitoringAgent.DynamicsCRM.Models;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VALRITO.Libraries.Models.Generic.Base.Data;
+using Gallerel.Libraries.Models.Generic.Base.Data;
 using Newtonsoft.Json;
 
 namespace Gallerel.MonitoringAgent.DynamicsCRM.Models.Settings
