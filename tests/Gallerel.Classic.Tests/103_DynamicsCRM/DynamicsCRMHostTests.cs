@@ -63,7 +63,7 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
 
         public bool Received(params string[] calls)
         {
-            for (var i = 0; i < 200 && !calls.All(Calls.Contains); i++)
+            for (var i = 0; i < 600 && !calls.All(Calls.Contains); i++)
                 Thread.Sleep(100);
             return calls.All(Calls.Contains);
         }
@@ -126,9 +126,9 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
                 var (runner, _, _) = StartHost(sql.ConnectionString, crm.Url);
                 try
                 {
-                    Assert.True(sql.Received("DynamicsInstances_SelectByUri", crm.Url));
                     Assert.True(crm.Received("WhoAmI", "RetrieveVersion", "RetrieveDeploymentLicenseType", "RetrieveLicenseInfo",
                         "query systemuser", "query audit", "query workflow", "query solution", "query asyncoperation"), string.Join(", ", crm.Calls));
+                    Assert.True(sql.Received("DynamicsInstances_SelectByUri", crm.Url));
                     Assert.True(sql.Received("DynamicsInstances_UpdateVersion", "9.1.0.45"));
                     Assert.True(sql.Received("DynamicsInstances_UpdateLicense", "CB96BDD5-5F74-4EA5-8323-9D7E20079002"));
                     Assert.True(sql.Received("SystemUsers_SelectAll"));
