@@ -47,13 +47,13 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             mainContainer.AddSchemaInContainer(
                 containerId: "tabGeneral",
                 containerName: "Dynamics CRM",
-                 repeatsDynamicsCRM);
+                repeatsDynamicsCRM);
 
             // Settings
             mainContainer.AddSchemaInContainer(
                 containerId: "tabSettings",
                 containerName: "<span ng-show=\"$AutoField.this.Debug\"><i class=\"far fa-fw fa-bug text-warning\" title=\"Disabled\"></i></span> Settings",
-                 GetSettings());
+                GetSettings());
 
             // The tab container is added only after both tabs are filled in, so the serialized
             // output includes them.
@@ -138,7 +138,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             tabContainer.AddSchemaInContainer(
                 containerId: "tabWorkflows",
                 containerName: "Workflows/Processing steps",
-                 WorkflowSettings());
+                WorkflowSettings());
 
             // The icon is rendered only while InactiveUserOptions.Enabled of the current CRM entry
             // is false. The path has to stay in step with the checkbox name in
@@ -146,19 +146,19 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             tabContainer.AddSchemaInContainer(
                 containerId: "tabUser",
                 containerName: "<span ng-show=\"!$AutoField.this.DynamicCRMOnlines[$index].InactiveUserOptions.Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> User",
-                 InactiveUsersSettings());
+                InactiveUsersSettings());
 
             // License
             tabContainer.AddSchemaInContainer(
                 containerId: "tabLicese",
                 containerName: "License",
-                 LicenseSettings());
+                LicenseSettings());
 
             // Connection
             tabContainer.AddSchemaInContainer(
                 containerId: "tabConnection",
                 containerName: "Connection",
-                 ConnectionSettings());
+                ConnectionSettings());
 
             var schemaList = new List<ISchema>
             {
@@ -170,7 +170,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             panelContainer.AddSchemaInContainer(
                 containerId: "accordionCRM",
                 containerName: "Dynamics CRM: {{$AutoField.this.DynamicCRMOnlines[$index].Name}}",
-                 schemaList);
+                schemaList);
 
             var addSchema = new List<ISchema>
             {
@@ -283,7 +283,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             panelContainer.AddSchemaInContainer(
                 containerId: "accordionInactiveUserSpecifics",
                 containerName: "<span ng-show=\"!$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Evaluate\"><i class=\"far fa-fw fa-square\" title=\"User is NOT being evaluated\"></i></span><span ng-show=\"$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Evaluate\"><i class=\"far fa-fw fa-check-square\" title=\"User is being evaluated\"></i></span> Specific user: {{$AutoField.this.DynamicCRMOnlines[$parent.$index].InactiveUserSpecifics[$index].Username}}",
-                 schemaList);
+                schemaList);
 
             var addSchema = new List<ISchema>
             {
@@ -474,7 +474,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             panelContainer.AddSchemaInContainer(
                 containerId: $"accordion{name}",
                 containerName: $"Specific {type}: {{{{$AutoField.this.DynamicCRMOnlines[$parent.$index].{name}[$index].Name}}}}",
-                 schemaList);
+                schemaList);
 
             var addSchema = new List<ISchema>
             {
