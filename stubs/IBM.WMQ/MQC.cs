@@ -94,5 +94,38 @@ namespace IBM.WMQ
         public const int MQCHT_CLNTCONN = 6;
         public const int MQCHS_INACTIVE = 0;
         public const int MQSVC_STATUS_RUNNING = 2;
+
+        // Added for the IBM MQ agent 051
+        public const int MQRC_CONNECTION_BROKEN = 2009;
+        public const int MQRC_NOT_AUTHORIZED = 2035;
+        public const int MQRC_PUT_INHIBITED = 2051;
+        public const int MQRC_Q_MGR_STOPPING = 2162;
+        public const int MQRC_CONNECTION_QUIESCING = 2202;
+        public const int MQOO_INPUT_SHARED = 2;
+        public const int MQGMO_WAIT = 1;
+        public const int MQGMO_SYNCPOINT = 2;
+        public const int MQGMO_ACCEPT_TRUNCATED_MSG = 64;
+        public const int MQCMD_INQUIRE_Q_NAMES = 18;
+        public const int MQCMD_INQUIRE_Q_STATUS = 41;
+        public const int MQIA_USAGE = 12;
+        public const int MQIA_OPEN_INPUT_COUNT = 17;
+        public const int MQIA_OPEN_OUTPUT_COUNT = 18;
+        public const int MQIA_BACKOUT_THRESHOLD = 22;
+        public const int MQIA_SHAREABILITY = 23;
+        public const int MQIACF_Q_ATTRS = 1002;
+        public const int MQIACF_CHANNEL_ATTRS = 1015;
+        public const int MQIACF_Q_STATUS_ATTRS = 1026;
+        public const int MQIACF_OLDEST_MSG_AGE = 1227;
+        public const int MQIACH_PORT = 1520;
+        public const int MQCA_BACKOUT_REQ_Q_NAME = 2019;
+        public const int MQCA_CLUSTER_NAME = 2029;
+        public const int MQCACF_Q_NAMES = 3011;
+        public const int MQCACH_XMIT_Q_NAME = 3505;
+        public const int MQCACH_CONNECTION_NAME = 3506;
+        public const int MQCACH_MCA_NAME = 3507;
+        public const int MQCACH_IP_ADDRESS = 3566;
+        public const int MQCHT_RECEIVER = 3;
+        public const int MQCHT_REQUESTER = 4;
+        public const int MQCHT_CLUSRCVR = 8;
     }
 }

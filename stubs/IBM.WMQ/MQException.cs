@@ -26,5 +26,7 @@ namespace IBM.WMQ
         public int ReasonCode { get; }
 
         public int Reason => ReasonCode;
+
+        public int CompCode => CompletionCode;
     }
 }

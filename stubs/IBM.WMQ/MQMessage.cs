@@ -33,6 +33,20 @@ namespace IBM.WMQ
 
         public DateTime PutDateTime { get; set; }
 
+        public int Priority { get; set; } = -1;
+
+        public int Encoding { get; set; } = 273;
+
+        public int CharacterSet { get; set; }
+
+        public string ReplyToQueueName { get; set; } = string.Empty;
+
+        public string ReplyToQueueManagerName { get; set; } = string.Empty;
+
+        public string ApplicationIdData { get; set; } = string.Empty;
+
+        public int PutApplicationType { get; set; }
+
         public MQMD MQMD { get; }
 
         public int MessageLength => (int)_data.Length;
@@ -45,7 +59,7 @@ namespace IBM.WMQ
 
         public void Write(byte[] bytes) => _data.Write(bytes, 0, bytes.Length);
 
-        public void WriteString(string text) => Write(Encoding.UTF8.GetBytes(text));
+        public void WriteString(string text) => Write(System.Text.Encoding.UTF8.GetBytes(text));
 
         public byte[] ReadBytes(int count)
         {
@@ -54,12 +68,25 @@ namespace IBM.WMQ
             return bytes;
         }
 
-        public string ReadString(int length) => Encoding.UTF8.GetString(ReadBytes(length));
+        public string ReadString(int length) => System.Text.Encoding.UTF8.GetString(ReadBytes(length));
+
+        // Fills the buffer from the read position (the caller sizes it to the data left).
+        public void ReadFully(ref byte[] bytes) => bytes = ReadBytes(bytes.Length);
 
         public void SetStringProperty(string name, string value) => _properties[name] = value;
 
         public string GetStringProperty(string name) =>
             _properties.TryGetValue(name, out var value) ? Convert.ToString(value) : throw new MQException(MQC.MQCC_FAILED, MQC.MQRC_PROPERTY_NOT_AVAILABLE);
+
+        public int GetIntProperty(string name) => GetProperty<int>(name);
+
+        public long GetLongProperty(string name) => GetProperty<long>(name);
+
+        public bool GetBooleanProperty(string name) => GetProperty<bool>(name);
+
+        // A property of another type is not converted: it fails as a property of that type that is not there.
+        private T GetProperty<T>(string name) =>
+            _properties.TryGetValue(name, out var value) && value is T typed ? typed : throw new MQException(MQC.MQCC_FAILED, MQC.MQRC_PROPERTY_NOT_AVAILABLE);
 
         // "%" alone names every property; a name ending in "%" names those that start with the rest.
         public IEnumerator GetPropertyNames(string name) =>
@@ -73,6 +100,8 @@ namespace IBM.WMQ
         internal MQMD(MQMessage message) => _message = message;
 
         public byte[] MsgId => _message.MessageId;
+
+        public byte[] CorrelId => _message.CorrelationId;
     }
 
     public class MQGetMessageOptions

@@ -55,6 +55,8 @@ namespace IBM.WMQ
         {
         }
 
+        public void Commit() => throw NotConnected();
+
         internal static MQException NotConnected() => new MQException(MQC.MQCC_FAILED, MQC.MQRC_HCONN_ERROR);
     }
 

@@ -23,6 +23,8 @@ namespace IBM.WMQ.PCF
 
         public int GetIntParameterValue(int parameter) => (int)Get(parameter);
 
+        public string[] GetStringListParameterValue(int parameter) => (string[])Get(parameter);
+
         private object Get(int parameter) =>
             _parameters.TryGetValue(parameter, out var value) ? value : throw new PCFException(MQC.MQCC_FAILED, MQC.MQRC_PROPERTY_NOT_AVAILABLE);
     }

@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 
 using Gallerel.Agent.IBM.Settings;
+using Gallerel.Libraries.SecretManagement.Extensions;
 
 using System;
 

@@ -29,4 +29,12 @@ public class ChannelInfo
     /// Gets or initializes the channel status (running, stopped, etc.).
     /// </summary>
     public int? ChannelStatus { get; init; }
+
+    // Read by the monitor collector; the PCF inquiry does not fill it.
+    public int ChannelDisposition { get; init; }
+
+    /// <summary>
+    /// Set by the monitor collector when the channel was discovered.
+    /// </summary>
+    public DateTime DiscoveryTime { get; set; }
 }

@@ -29,4 +29,13 @@ public class ListenerInfo
     /// Gets a value indicating whether the listener is currently running.
     /// </summary>
     public bool IsRunning { get; init; }
+
+    // Read by the monitor collector; the PCF inquiry fills neither, so Transport reads as 0.
+    public int Transport { get; init; }
+    public int ListenerTaskCount { get; init; }
+
+    /// <summary>
+    /// Set by the monitor collector when the listener was discovered.
+    /// </summary>
+    public DateTime DiscoveryTime { get; set; }
 }

@@ -74,4 +74,16 @@ public class QueueInfo
     /// Gets or initializes the cluster name (if this is a cluster queue).
     /// </summary>
     public string? ClusterName { get; init; }
+
+    // Read by the monitor collector; the PCF inquiry fills none of them, so they keep their defaults.
+    public int MaximumMessageLength { get; init; }
+    public DateTime? LastGetDate { get; init; }
+    public DateTime? LastGetTime { get; init; }
+    public DateTime? LastPutDate { get; init; }
+    public DateTime? LastPutTime { get; init; }
+
+    /// <summary>
+    /// Set by the monitor collector when the queue was discovered.
+    /// </summary>
+    public DateTime DiscoveryTime { get; set; }
 }

@@ -29,4 +29,12 @@ public class TopicInfo
     /// Gets a value indicating whether publish operations are allowed.
     /// </summary>
     public bool AllowPutMessages { get; init; } = true;
+
+    // Read by the monitor collector; the PCF inquiry does not fill it.
+    public int PublishMessageCount { get; init; }
+
+    /// <summary>
+    /// Set by the monitor collector when the topic was discovered.
+    /// </summary>
+    public DateTime DiscoveryTime { get; set; }
 }

@@ -10,7 +10,6 @@ using Gallerel.Libraries.Agent.Abstractions;
 using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using Gallerel.Agent.IBM.Models.Settings;
-using Gallerel.Libraries.Core.CustomJsonObjects;
 
 namespace Gallerel.Agent.IBM.Services
 {
@@ -172,7 +171,7 @@ namespace Gallerel.Agent.IBM.Services
                     // set here.
                     var autoGenerateCertificateSettings = new SchemaInputAttrMsgsWithTestId(
                         property: "SecretManagement.CertificateProvider.WindowsCertificateStore.Subject",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Subject Name (CN)",
                         description: "The subject name for the generated certificate. It should be unique to avoid conflicts. Must start with CN=",
                         attr: new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", true),
@@ -185,7 +184,7 @@ namespace Gallerel.Agent.IBM.Services
                         property: "SecretManagement.CertificateProvider.WindowsCertificateStore.KeySize",
                         label: "Key Size",
                         description: "Select the size of the key used in certificate generation. Larger keys offer more security but may affect performance.",
-                        keyValueExpression: "(key*1) as value for (key,value) in $AutoField.values.CertificateKeySizeList",
+                        options: "(key*1) as value for (key,value) in $AutoField.values.CertificateKeySizeList",
                         attr: new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
                         msgs: new MessageRequired() { Required = "Please select the certificate key size" });
 
@@ -193,7 +192,7 @@ namespace Gallerel.Agent.IBM.Services
                     // attribute, so a 0 or negative value passes this form.
                     var keyValidity = new SchemaInputAttrMsgsWithTestId(
                         property: "SecretManagement.CertificateProvider.WindowsCertificateStore.CertificateValidityDays",
-                        type: FieldType.Number,
+                        fieldType: FieldType.Number,
                         label: "Validity (Days)",
                         description: "Number of days the generated certificate will be valid before expiration.",
                         attr: new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
@@ -202,7 +201,7 @@ namespace Gallerel.Agent.IBM.Services
 
                     var daysBeforeExpirationToRenewal = new SchemaInputAttrMsgsWithTestId(
                         property: "SecretManagement.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays",
-                        type: FieldType.Number,
+                        fieldType: FieldType.Number,
                         label: "Expiration Warning Threshold (Days)",
                         description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
                         attr: new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
@@ -231,7 +230,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Environment",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Environment",
                     description: "Environment",
                     testId: TestIdPrefix + "settings-environment",
@@ -240,7 +239,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "AllowedHosts",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Allowed Hosts",
                     description: "Specifies which host headers are accepted by the application. Use '*' to allow all hosts, or provide a semicolon-separated list of allowed hostnames (e.g., 'example.com;*.example.com'). This is a security feature to prevent host header attacks.",
                     testId: TestIdPrefix + "settings-allowedhosts",
@@ -251,7 +250,7 @@ namespace Gallerel.Agent.IBM.Services
                     property: "Serilog.LogLevel.MinimumLevel.Override.Gallerel",
                     label: "Log Level",
                     description: "Log Level used for diagnostics logs",
-                    keyValueExpression: "key as value for (key,value) in $AutoField.values.LogLevels"
+                    options: "key as value for (key,value) in $AutoField.values.LogLevels"
                 ),
                 new SchemaCheckboxOverrideWithTestId(
                     property: "UseLazyLoading",
@@ -292,7 +291,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Settings.Monitoring.IntervalInSeconds",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Update Source Interval (seconds)",
                     description: "Global polling interval for all IBM MQ Queue Managers",
                     attr: new AttributeRequiredMaxMin()
@@ -348,7 +347,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Name",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Display Name",
                     description: "Display name for the configuration of the specified Queue Manager",
                     testId: TestIdPrefix + "qm-name",
@@ -357,7 +356,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Description",
-                    type: FieldType.TextArea,
+                    fieldType: FieldType.TextArea,
                     label: "Description",
                     description: "Description for this configuration",
                     testId: TestIdPrefix + "qm-description",
@@ -384,7 +383,7 @@ namespace Gallerel.Agent.IBM.Services
                         testId: TestIdPrefix + "qm-authenabled"),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "Username",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Username",
                         description: "The name of the 'User' account with proper access rights",
                         testId: TestIdPrefix + "qm-username",
@@ -392,7 +391,7 @@ namespace Gallerel.Agent.IBM.Services
                         msgs: new MessageRequired { Required = "Username is required when authentication is enabled" }),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "Password",
-                        type: FieldType.Secret,
+                        fieldType: FieldType.password,
                         label: "Password",
                         description: "The password for the user",
                         testId: TestIdPrefix + "qm-password",
@@ -405,7 +404,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Server",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Server",
                     description: "Address of the Queue Manager",
                     testId: TestIdPrefix + "qm-server",
@@ -414,7 +413,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Port",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Port",
                     description: "Set the Port number to use, the default is 1414",
                     testId: TestIdPrefix + "qm-port",
@@ -423,7 +422,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Manager",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Queue Manager",
                     description: "Name of the Queue Manager",
                     testId: TestIdPrefix + "qm-manager",
@@ -432,7 +431,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Channel",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Channel",
                     description: "Channel name",
                     testId: TestIdPrefix + "qm-channel",
@@ -457,7 +456,7 @@ namespace Gallerel.Agent.IBM.Services
                     msgs: new MessageRequired { Required = "SSL CipherSpec is required when using SSL" }),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "SSLKeyRepository",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "SSL Key Repository",
                     description: "Specify the Windows Certificate Store to use: '*SYSTEM' for system-wide store or '*USER' for current user store",
                     testId: TestIdPrefix + "qm-sslkeyrepository",
@@ -466,7 +465,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "SSLPeerNameProperty",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "SSL Peer Name Property",
                     description: "Accept only certificates with Distinguished Names matching these values",
                     testId: TestIdPrefix + "qm-sslpeername",
@@ -475,7 +474,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "SSLCertificateLabel",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "SSL Certificate Label",
                     description: "The certificate's 'Friendly Name' from the Windows Certificate Store (e.g., 'ibmwebspheremq<username>')",
                     testId: TestIdPrefix + "qm-sslcertlabel",
@@ -495,7 +494,7 @@ namespace Gallerel.Agent.IBM.Services
             // Poll Timeout
             var field1 = new SchemaInputAttrMsgsWithTestId(
                 property: "PollTimeout",
-                type: FieldType.Number,
+                fieldType: FieldType.Number,
                 label: "Poll Timeout",
                 description: "The number of seconds to wait before timing out PCF queries to this Queue Manager. Increase this value (e.g., 300-600) for environments with 10,000+ queues. Default: 110 seconds",
                 attr: new AttributeRequiredMaxMin()
@@ -536,7 +535,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "Filter",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Filter expression",
                         description: "RegEx pattern for filtering resources. Prefix with '!' to INCLUDE only matching names, otherwise EXCLUDE matching names. Examples: '^SYSTEM\\.' excludes items starting with SYSTEM. | '!^PROD' includes only items starting with PROD. Case insensitive.",
                         testId: TestIdPrefix + "filter-expression",
@@ -580,7 +579,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "IncludeClusterQueues",
-                    type: FieldType.Checkbox,
+                    fieldType: FieldType.Checkbox,
                     label: "Include Cluster Queues (requires Local Queues)",
                     description: "When checked, monitor cluster queues (local queues that participate in a queue manager cluster). NOTE: Cluster queues ARE local queues with cluster membership, so 'Include Local Queues' must also be enabled for this to work.",
                     attr: new AttributeShowOnCheckbox("IncludeLocalQueues"),
@@ -636,7 +635,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Name",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Queue Name",
                     description: "Name of the Queue",
                     testId: TestIdPrefix + "queue-name",
@@ -645,7 +644,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Description",
-                    type: FieldType.TextArea,
+                    fieldType: FieldType.TextArea,
                     label: "Description",
                     description: "User friendly short description for this configuration",
                     testId: TestIdPrefix + "queue-description",
@@ -708,7 +707,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: $"{prefix}WarningTimeSpan",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Warning Time Span",
                     description: "The longest allowed timespan for first message on queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                     testId: TestIdPrefix + prefix + "warningtimespan",
@@ -717,7 +716,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: $"{prefix}ErrorTimeSpan",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Error Time Span",
                     description: "The longest allowed timespan for first message on queue (days.hours:minutes:seconds e.g 7.12:30:59)",
                     testId: TestIdPrefix + prefix + "errortimespan",
@@ -735,7 +734,7 @@ namespace Gallerel.Agent.IBM.Services
 
                 new SchemaInputAttrMsgsWithTestId(
                     property: $"{prefix}WarningLimit",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Warning Count",
                     description: "Set the threshold for maximum number of messages (disable by setting < 0)",
                     testId: TestIdPrefix + prefix + "warninglimit",
@@ -744,7 +743,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: $"{prefix}ErrorLimit",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Error Count",
                     description: "Set the threshold for maximum number of messages (disable by setting < 0)",
                     testId: TestIdPrefix + prefix + "errorlimit",
@@ -753,7 +752,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),    
                 new SchemaInputAttrMsgsWithTestId(
                     property: $"{prefix}WarningQuota",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Warning Limit %",
                     description: "Set the threshold quota value in percentage (0-100)",
                     testId: TestIdPrefix + prefix + "warningquota",
@@ -762,7 +761,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: $"{prefix}ErrorQuota",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Error Limit %",
                     description: "Set the threshold quota value in percentage (0-100)",
                     testId: TestIdPrefix + prefix + "errorquota",
@@ -802,7 +801,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Settings.Logging.IntervalInSeconds",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Update Source Interval (seconds)",
                     description: "How often to check which log sources are due for polling. Each log source has its own polling interval. Minimum value is 5 seconds. Set this to a small value (e.g., 5-10 seconds) if you have multiple log sources with different polling intervals.",
                     attr: new AttributeRequiredMaxMin()
@@ -853,7 +852,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Name",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Display Name",
                     description: "Display name for this log source configuration",
                     testId: TestIdPrefix + "logsource-name",
@@ -862,7 +861,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "ConfigurationId",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Configuration ID",
                     description: "Unique identifier for this log source. Used internally for message tracking and correlation. Auto-generated on creation.",
                     testId: TestIdPrefix + "logsource-configurationid",
@@ -889,7 +888,7 @@ namespace Gallerel.Agent.IBM.Services
                         testId: TestIdPrefix + "logsource-authenabled"),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "Username",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Username",
                         description: "Username for IBM MQ authentication",
                         testId: TestIdPrefix + "logsource-username",
@@ -897,7 +896,7 @@ namespace Gallerel.Agent.IBM.Services
                         msgs: new MessageRequired { Required = "Username is required when authentication is enabled" }),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "Password",
-                        type: FieldType.Secret,
+                        fieldType: FieldType.password,
                         label: "Password",
                         description: "Password for IBM MQ authentication",
                         testId: TestIdPrefix + "logsource-password",
@@ -910,7 +909,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Server",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Server",
                     description: "IBM MQ server hostname or IP address",
                     testId: TestIdPrefix + "logsource-server",
@@ -919,7 +918,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Port",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Port",
                     description: "IBM MQ listener port (default: 1414)",
                     testId: TestIdPrefix + "logsource-port",
@@ -928,7 +927,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Manager",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Queue Manager",
                     description: "Name of the IBM MQ Queue Manager",
                     testId: TestIdPrefix + "logsource-manager",
@@ -937,7 +936,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Channel",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Channel",
                     description: "Server connection channel name",
                     testId: TestIdPrefix + "logsource-channel",
@@ -958,7 +957,7 @@ namespace Gallerel.Agent.IBM.Services
             {
                 new SchemaInputAttrMsgsWithTestId(
                     property: "Queue",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Source Queue",
                     description: "Queue name containing IIB/ACE monitoring events",
                     testId: TestIdPrefix + "logsource-queue",
@@ -967,7 +966,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "BadMessages.QueueName",
-                    type: FieldType.Text,
+                    fieldType: FieldType.Text,
                     label: "Backout Queue",
                     description: "Queue name for messages that fail processing. Required for logging to function.",
                     testId: TestIdPrefix + "logsource-badmessages-queuename",
@@ -976,7 +975,7 @@ namespace Gallerel.Agent.IBM.Services
                 ),
                 new SchemaInputAttrMsgsWithTestId(
                     property: "PollingInterval",
-                    type: FieldType.Number,
+                    fieldType: FieldType.Number,
                     label: "Polling Interval (seconds)",
                     description: "How often to poll this queue for new messages (30-300 seconds). This is independent of other log sources - each source polls at its own interval.",
                     attr: new AttributeRequiredMaxMin() 
@@ -1005,7 +1004,7 @@ namespace Gallerel.Agent.IBM.Services
                 {
                     new SchemaInputAttrMsgsWithTestId(
                         property: "LogAgentId",
-                        type: FieldType.Number,
+                        fieldType: FieldType.Number,
                         label: "Log Agent ID",
                         description: "Gallerel Log Agent ID for this log source",
                         testId: TestIdPrefix + "logsource-logagentid",
@@ -1014,7 +1013,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "DefaultLogStatusCode",
-                        type: FieldType.Number,
+                        fieldType: FieldType.Number,
                         label: "Default Log Status Code",
                         description: "Default log status code for messages (-1 means use status from message)",
                         testId: TestIdPrefix + "logsource-defaultlogstatuscode",
@@ -1023,7 +1022,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "DefaultMessageTypeName",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Default Message Type Name",
                         description: "Default message type name for logging (empty = use value from message)",
                         testId: TestIdPrefix + "logsource-defaultmessagetypename",
@@ -1042,7 +1041,7 @@ namespace Gallerel.Agent.IBM.Services
                 {
                     new SchemaInputAttrMsgsWithTestId(
                         property: "LogAPI.UseLogApiUrl",
-                        type: FieldType.Checkbox,
+                        fieldType: FieldType.Checkbox,
                         label: "Use Log API",
                         description: "When checked, log events are written to the Log Database by going through the Log API. Cannot be used together with Direct Database.",
                         attr: new AttributeHideOnCheckbox("UseConfigurationDatabase"),
@@ -1051,7 +1050,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "LogAPI.LogApiBaseUrl",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Log API Base URL",
                         description: "Base URL for your Log API. Example: http://{host}:{port}/LogAPI/",
                         attr: new AttributeShowRequiredOnCheckbox("LogAPI.UseLogApiUrl", false),
@@ -1060,7 +1059,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                      new SchemaInputAttrMsgsWithTestId(
                         property: "LogAPI.LogApiIsProtected",
-                        type: FieldType.Checkbox,
+                        fieldType: FieldType.Checkbox,
                         label: "Protected",
                         description: "When checked, OAuth 2.0 Client Credentials is used to authenticate when calling the Log API.",
                         attr: new AttributeShowOnCheckbox("LogAPI.UseLogApiUrl"),
@@ -1069,7 +1068,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "LogAPI.ClientId",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Client ID",
                         description: "The public identifier for your application, issued by the identity provider (IDP).",
                         attr: new AttributeShowRequiredOnCheckboxesAND("LogAPI.LogApiIsProtected", "LogAPI.UseLogApiUrl"),
@@ -1078,7 +1077,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "LogAPI.ClientSecret",
-                        type: FieldType.Secret,
+                        fieldType: FieldType.password,
                         label: "Client Secret",
                         description: "The confidential key used to authenticate your application with the IDP.",
                         attr: new AttributeShowRequiredOnCheckboxesAND("LogAPI.LogApiIsProtected", "LogAPI.UseLogApiUrl"),
@@ -1087,7 +1086,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "LogAPI.Scope",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "Scope",
                         description: "A space-separated list defining the level of access the client is requesting.",
                         attr: new AttributeShowRequiredOnCheckboxesAND("LogAPI.LogApiIsProtected", "LogAPI.UseLogApiUrl"),
@@ -1096,7 +1095,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "LogAPI.IdpTokenEndpoint",
-                        type: FieldType.Text,
+                        fieldType: FieldType.Text,
                         label: "IDP Token Endpoint",
                         description: "The URL where the client sends authentication requests to obtain an access token.",
                         attr: new AttributeShowRequiredOnCheckboxesAND("LogAPI.LogApiIsProtected", "LogAPI.UseLogApiUrl"),
@@ -1105,7 +1104,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "UseConfigurationDatabase",
-                        type: FieldType.Checkbox,
+                        fieldType: FieldType.Checkbox,
                         label: "Use Direct Database",
                         description: "When checked, log events are written directly to the Log Database without going through the Log API. Cannot be used together with Log API.",
                         attr: new AttributeHideOnCheckbox("LogAPI.UseLogApiUrl"),
@@ -1114,7 +1113,7 @@ namespace Gallerel.Agent.IBM.Services
                     ),
                     new SchemaInputAttrMsgsWithTestId(
                         property: "ConfigurationDatabaseConnectionString",
-                        type: FieldType.Secret,
+                        fieldType: FieldType.password,
                         label: "Config DB Connection String",
                         description: "Enter the connection string for the Gallerel Configuration database.\nExample: Data Source=%DBSERVERNAME%\\[INSTANCENAME]%;Initial Catalog=%Gallerel_PROD_Config%;Integrated Security=True;Encrypt=True;TrustServerCertificate=True",
                         attr: new AttributeShowRequiredOnCheckbox("UseConfigurationDatabase", false),

@@ -70,7 +70,7 @@ namespace Gallerel.Agent.IBM.Services.LogApi
             var cachedToken = await _cache.GetOrCreateAsync(
                 cacheKey,
                 _ => new System.Threading.Tasks.ValueTask<string?>((string?)null), // Miss indicator
-                cancellationToken: ct);
+                token: ct);
 
             // The factory returns null on a miss; an empty string is also treated as a miss and
             // fetched again.

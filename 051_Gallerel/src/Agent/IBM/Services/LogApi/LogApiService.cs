@@ -22,6 +22,8 @@ using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using LogApiSettings = Gallerel.Agent.IBM.Models.Settings.LogApi;
+using ICacheService = Gallerel.Agent.IBM.Abstractions.ICacheService;
+using CacheEntryOptions = Gallerel.Agent.IBM.Abstractions.CacheEntryOptions;
 
 namespace Gallerel.Agent.IBM.Services.LogApi;
 
@@ -278,7 +280,7 @@ public class LogApiService : ILogApiService
             }
 
             // Log individual event errors in batch
-            int successfulCount = receipts.Count(r => r.Status == LogReceiptStatusDto.OK);
+            int successfulCount = receipts.Count(r => r.Status == LogReceiptStatusDto.Ok);
             // Every status other than OK counts as an error. For example, 10 receipts with 7 OK
             // give 3 errors.
             int errorCount = receipts.Count - successfulCount;
@@ -350,7 +352,7 @@ public class LogApiService : ILogApiService
             receipts.Add(new LogReceiptDto
             {
                 EventNumber = logEvent.EventNumber,
-                Status = LogReceiptStatusDto.Failed,
+                Status = LogReceiptStatusDto.Error,
                 ErrorMessage = errorMessage
             });
         }

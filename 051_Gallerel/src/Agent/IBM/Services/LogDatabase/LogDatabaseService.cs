@@ -68,7 +68,7 @@ public class LogDatabaseService : Gallerel.Agent.IBM.Abstractions.ILogDatabaseSe
                 {
                     EventId = eventId,
                     EventNumber = eventNumber,
-                    Status = Gallerel.Libraries.Agent.Dtos.Logging.LogReceiptStatusDto.Success
+                    Status = Gallerel.Libraries.Agent.Dtos.Logging.LogReceiptStatusDto.Ok
                 });
             }
 
@@ -108,8 +108,8 @@ public class LogDatabaseService : Gallerel.Agent.IBM.Abstractions.ILogDatabaseSe
             LogAgentValueId = dto.LogAgentValueId,
             EndPointName = dto.EndPointName ?? string.Empty,
             EndPointUri = dto.EndPointUri ?? string.Empty,
-            EndPointDirection = dto.EndPointDirection,
-            EndPointTypeId = dto.EndPointTypeId,
+            EndPointDirection = (Gallerel.Libraries.Contracts.LogRestApi.LogEventEndPointDirection)dto.EndPointDirection,
+            EndPointTypeId = (Gallerel.Libraries.Contracts.LogRestApi.LogEventEndPointType)dto.EndPointTypeId,
             LogDateTime = (System.DateTimeOffset)dto.LogDateTime.DateTime,
             LogStatus = dto.LogStatus,
             LogText = dto.LogText,
@@ -129,7 +129,7 @@ public class LogDatabaseService : Gallerel.Agent.IBM.Abstractions.ILogDatabaseSe
 
         // Map EventDirection if present in DTO
         if (dto.EventDirection.HasValue)
-            evt.EventDirection = dto.EventDirection.Value;
+            evt.EventDirection = (Gallerel.Libraries.Contracts.LogRestApi.LogEventEventDirection)dto.EventDirection.Value;
 
         // Map Context if present
         if (dto.Context != null && dto.Context.Count > 0)

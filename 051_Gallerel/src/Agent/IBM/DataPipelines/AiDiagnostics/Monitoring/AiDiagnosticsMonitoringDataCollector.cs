@@ -141,7 +141,7 @@ public class AiDiagnosticsMonitoringDataCollector(
                 // default branch, so the call returns false after the Disabled status is written.
                 if (string.IsNullOrWhiteSpace(provider))
                 {
-                    await writer.WriteDataToTheChannelAsync(_aIDiagnosticsResult, _aiDiagnosticsSettingsModel.GetIntervalInSeconds(), "AI Diagnostics provider is not configured.", ResourceStatusCodeDto.Disabled, now).ConfigureAwait(false);
+                    await writer.WriteDataToTheChannelAsync(_aIDiagnosticsResult, _aiDiagnosticsSettingsModel.GetIntervalInSeconds(), "AI Diagnostics provider is not configured.", ResourceStatusCodeDto.UNAVAILABLE, now).ConfigureAwait(false);
                     Interlocked.Exchange(ref dataWritten, 1);
 
                     _lastProcessedTime = now;

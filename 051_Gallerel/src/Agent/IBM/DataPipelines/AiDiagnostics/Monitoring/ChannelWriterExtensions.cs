@@ -28,7 +28,7 @@ public static class ChannelWriterExtensions
 
         // Only update tracking fields for new errors or status changes
         if ((_aIDiagnosticsResult.StatusCode == ResourceStatusCodeDto.Error ||
-            _aIDiagnosticsResult.StatusCode == ResourceStatusCodeDto.SeriousError) &&
+            _aIDiagnosticsResult.StatusCode == ResourceStatusCodeDto.ERROR) &&
             !_aIDiagnosticsResult.IsManuallyCleared &&
             statusCode == ResourceStatusCodeDto.Success)
         {

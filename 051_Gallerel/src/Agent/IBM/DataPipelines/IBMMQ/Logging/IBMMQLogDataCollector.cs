@@ -337,7 +337,7 @@ public class IBMMQLogDataCollector : IDataCollector<LogUnionType, AgentSettingsM
 
                     var unionType = new LogUnionType
                     {
-                        Type = Gallerel.Libraries.Agent.Models.SourceType.LoggingIBMMQ,
+                        Type = SourceType.LoggingIBMMQ,
                         SourceConfigId = logSource.ConfigurationId,
                         EventNumber = sequenceId,
                         IBMMQLoggingType = new IBMMQLoggingUnionType

@@ -321,13 +321,13 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
         try
         {
             // Get connection (will use cached or create new)
-            var queueManager = await this._connectionService.GetConnectionAsync(key);
+            var queueManager = await this._connectionService.ConnectAsync(config, ct);
 
             // Discover all resources in parallel
-            var queuesTask = this._queueDiscoveryService.DiscoverAllQueuesAsync(queueManager, config);
-            var topicsTask = this._topicDiscoveryService.DiscoverTopicsAsync(queueManager, config);
-            var channelsTask = this._channelDiscoveryService.DiscoverChannelsAsync(queueManager, config);
-            var listenersTask = this._listenerDiscoveryService.DiscoverListenersAsync(queueManager, config);
+            var queuesTask = this._queueDiscoveryService.GetQueuesAsync(config, queueManager, ct);
+            var topicsTask = this._topicDiscoveryService.GetTopicsAsync(config, queueManager, ct);
+            var channelsTask = this._channelDiscoveryService.GetChannelsAsync(config, queueManager, ct);
+            var listenersTask = this._listenerDiscoveryService.GetListenersAsync(config, queueManager, ct);
 
             // If any of the four discoveries throws, the whole cycle for this queue manager is
             // abandoned. Nothing is written for it, not even its status message, and none of its
@@ -394,7 +394,7 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
             foreach (var queue in queuesToReport)
             {
                 // Track this resource as seen
-                this.MarkResourceAsSeen(key.Server, key.Port, queue.QueueManagerName, ResourceType.LocalQueue, queue.Name, seenThisCycle);
+                this.MarkResourceAsSeen(key.Server, key.Port, config.Manager, ResourceType.LocalQueue, queue.Name, seenThisCycle);
 
                 // The ResourceType is derived from the queue type. Queue types not handled in
                 // GetResourceTypeFromQueueType fall back to LocalQueue.
@@ -404,17 +404,22 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
                     ResourceUpdateInterval = TimeSpan.FromSeconds(this._globalInterval),
                     IBMMQMonitoringType = new IBMMQMonitoringUnionType
                     {
-                        QueueManagerName = queue.QueueManagerName,
+                        QueueManagerName = config.Manager,
                         ResourceType = this.GetResourceTypeFromQueueType(queue.QueueType),
+                        RawQueueData = queue,
+                        QueueManagerConfig = config,
+                        AllQueueNames = queues.Select(q => q.Name).ToList(),
+                        AllTopicNames = topics.Select(t => t.Name).ToList(),
                         Data = new ResourceData
                         {
                             Name = queue.Name,
+                            StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.OK,
                             Description = queue.Description,
                             CurrentDepth = queue.CurrentDepth,
-                            MaxDepth = queue.MaximumDepth,
+                            MaxDepth = queue.MaxDepth,
                             MaxMessageLength = queue.MaximumMessageLength,
-                            InhibitGet = queue.InhibitGet == 1,
-                            InhibitPut = queue.InhibitPut == 1,
+                            GetInhibited = queue.GetInhibited,
+                            PutInhibited = queue.PutInhibited,
                             OpenInputCount = queue.OpenInputCount,
                             OpenOutputCount = queue.OpenOutputCount,
                             LastGetDate = queue.LastGetDate.HasValue ? queue.LastGetDate.Value.ToString("yyyy-MM-dd") : null,
@@ -438,18 +443,21 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
             {
                 // Topics are keyed by the configured queue manager name rather than the name
                 // reported on the topic.
-                this.MarkResourceAsSeen(key.Server, key.Port, key.QueueManager, ResourceType.Topic, topic.Name, seenThisCycle);
+                this.MarkResourceAsSeen(key.Server, key.Port, key.Manager, ResourceType.Topic, topic.Name, seenThisCycle);
                 await writer.WriteAsync(new MonitorUnionType
                 {
                     Type = SourceType.Topic,
                     ResourceUpdateInterval = TimeSpan.FromSeconds(this._globalInterval),
                     IBMMQMonitoringType = new IBMMQMonitoringUnionType
                     {
-                        QueueManagerName = topic.QueueManagerName,
+                        QueueManagerName = config.Manager,
                         ResourceType = ResourceType.Topic,
                         Data = new ResourceData
                         {
                             Name = topic.Name,
+                            StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.OK,
+                            PutInhibited = !topic.AllowPutMessages,
+                            SubscriberCount = topic.SubscriptionCount,
                             Description = topic.Description,
                             PublishMessageCount = topic.PublishMessageCount,
                             DiscoveryTime = topic.DiscoveryTime
@@ -463,20 +471,22 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
             // Collect channel monitoring data
             foreach (var channel in channels)
             {
-                this.MarkResourceAsSeen(key.Server, key.Port, channel.QueueManagerName, ResourceType.Channel, channel.Name, seenThisCycle);
+                this.MarkResourceAsSeen(key.Server, key.Port, config.Manager, ResourceType.Channel, channel.Name, seenThisCycle);
                 await writer.WriteAsync(new MonitorUnionType
                 {
                     Type = SourceType.Channel,
                     ResourceUpdateInterval = TimeSpan.FromSeconds(this._globalInterval),
                     IBMMQMonitoringType = new IBMMQMonitoringUnionType
                     {
-                        QueueManagerName = channel.QueueManagerName,
+                        QueueManagerName = config.Manager,
                         ResourceType = ResourceType.Channel,
                         Data = new ResourceData
                         {
                             Name = channel.Name,
+                            StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.OK,
+                            ChannelStatus = channel.ChannelStatus?.ToString(),
                             Description = channel.Description ?? "No Description",
-                            ChannelTypeName = this.GetChannelTypeName(channel.ChannelType),
+                            ChannelType = this.GetChannelTypeName(channel.ChannelType),
                             ChannelDisposition = channel.ChannelDisposition == 0 ? "Channel available for export" : "Channel Not Available For Export",
                             DiscoveryTime = channel.DiscoveryTime
                         }
@@ -489,18 +499,20 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
             // Collect listener monitoring data
             foreach (var listener in listeners)
             {
-                this.MarkResourceAsSeen(key.Server, key.Port, listener.QueueManagerName, ResourceType.Listener, listener.Name, seenThisCycle);
+                this.MarkResourceAsSeen(key.Server, key.Port, config.Manager, ResourceType.Listener, listener.Name, seenThisCycle);
                 await writer.WriteAsync(new MonitorUnionType
                 {
                     Type = SourceType.Listener,
                     ResourceUpdateInterval = TimeSpan.FromSeconds(this._globalInterval),
                     IBMMQMonitoringType = new IBMMQMonitoringUnionType
                     {
-                        QueueManagerName = listener.QueueManagerName,
+                        QueueManagerName = config.Manager,
                         ResourceType = ResourceType.Listener,
                         Data = new ResourceData
                         {
                             Name = listener.Name,
+                            StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.OK,
+                            ListenerIsRunning = listener.IsRunning,
                             Description = listener.Description,
                             Transport = listener.Transport == 0 ? "UDP" : listener.Transport == 1 ? "LU 6.2" : "TCP",
                             Port = listener.Port,
@@ -532,8 +544,8 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
                         Name = queueManager.Name,
                         Description = resourceSummary,
                         StatusCode = queueManager.IsConnected
-                            ? Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Good
-                            : Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Bad,
+                            ? Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.OK
+                            : Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.ERROR,
                         LogText = queueManager.IsConnected
                             ? resourceSummary
                             : "Queue Manager are not Connected"
@@ -543,17 +555,17 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
 
             this._logger.LogInformation(
                 "Completed monitoring for Queue Manager '{DisplayName}' ({Server}:{Port})",
-                key.DisplayName, key.Server, key.Port);
+                config.Name, key.Server, key.Port);
         }
         catch (MQException mqEx)
         {
             // MQ errors are logged together with their reason code. Neither handler rethrows, so
             // the other queue managers continue.
-            this._logger.LogError(mqEx, "IBM MQ Error ({ReasonCode}) monitoring Queue Manager '{DisplayName}'", mqEx.Reason, key.DisplayName);
+            this._logger.LogError(mqEx, "IBM MQ Error ({ReasonCode}) monitoring Queue Manager '{DisplayName}'", mqEx.Reason, config.Name);
         }
         catch (Exception ex)
         {
-            this._logger.LogError(ex, "Error monitoring Queue Manager '{DisplayName}'", key.DisplayName);
+            this._logger.LogError(ex, "Error monitoring Queue Manager '{DisplayName}'", config.Name);
         }
     }
 
@@ -651,7 +663,7 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
                         {
                             Name = key.ResourceName,
                             Description = "Resource no longer exists",
-                            StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.BadOutOfService,
+                            StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.UNAVAILABLE,
                             LogText = $"This {key.ResourceType} was not found during the last {MissingCyclesThreshold} collection cycles and is considered deleted."
                         }
                     }

@@ -3,7 +3,7 @@ using Microsoft.Extensions.Options;
 using Gallerel.Agent.IBM.Settings;
 using Gallerel.Libraries.Agent.BackgroundServices;
 using Gallerel.Libraries.Agent.Models;
-using SourceType = Gallerel.Agent.IBM.DataPipelines.IBMMQ.Monitoring.Models.SourceType;
+using SourceType = Gallerel.Agent.IBM.DataPipelines.SourceType;
 
 namespace Gallerel.Agent.IBM.DataPipelines.IBMMQ.Monitoring
 {

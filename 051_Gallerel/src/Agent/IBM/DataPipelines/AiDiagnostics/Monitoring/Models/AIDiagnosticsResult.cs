@@ -32,7 +32,7 @@ public class AIDiagnosticsResult
     /// <summary>
     /// Gets whether this result represents a persistent error state (Error or SeriousError).
     /// </summary>
-    public bool IsPersistentError => (StatusCode == ResourceStatusCodeDto.Error || StatusCode == ResourceStatusCodeDto.SeriousError) && !IsManuallyCleared;
+    public bool IsPersistentError => (StatusCode == ResourceStatusCodeDto.Error || StatusCode == ResourceStatusCodeDto.ERROR) && !IsManuallyCleared;
 
     /// <summary>
     /// Gets or sets the analysis.

@@ -71,7 +71,7 @@ public class IIBMessageParser : IIIBMessageParser
                 EndPointUri = string.Empty,
                 SequenceNo = 1337,
                 Context = new Dictionary<string, string>(),
-                EndPointTypeId = LogEventEndPointTypeDto.IBM,
+                EndPointTypeId = LogEventEndPointTypeDto.IBMMQ,
                 EndPointDirection = LogEventEndPointDirectionDto.Unknown
             };
 
@@ -209,7 +209,7 @@ public class IIBMessageParser : IIIBMessageParser
 
                 // This overrides any numeric EndpointDirection property, because it runs after
                 // every element has been read.
-                logEvent.EndPointDirection = LogEventEndPointDirectionDto.Error;
+                logEvent.EndPointDirection = LogEventEndPointDirectionDto.Unknown;
             }
 
             // ThreadId goes to Context
@@ -253,9 +253,9 @@ public class IIBMessageParser : IIIBMessageParser
         {
             logEvent.EndPointDirection = terminal.ToLowerInvariant() switch
             {
-                "in" => LogEventEndPointDirectionDto.Inbound,
-                "out" => LogEventEndPointDirectionDto.Outbound,
-                "catch" => LogEventEndPointDirectionDto.Error,
+                "in" => LogEventEndPointDirectionDto.Receive,
+                "out" => LogEventEndPointDirectionDto.Send,
+                "catch" => LogEventEndPointDirectionDto.Unknown,
                 _ => LogEventEndPointDirectionDto.Unknown
             };
         }
@@ -671,22 +671,22 @@ public class IIBMessageParser : IIIBMessageParser
     {
         // An empty value maps to Undefined rather than null, so this method never returns null.
         if (string.IsNullOrEmpty(value))
-            return LogEventEventDirectionDto.Undefined;
+            return LogEventEventDirectionDto.Default;
 
         // DataType="String" → named values, falling back to a number
         if (!string.IsNullOrEmpty(dataType) && dataType.Equals("string", StringComparison.OrdinalIgnoreCase))
         {
             return value.ToLowerInvariant() switch
             {
-                "default" => LogEventEventDirectionDto.Undefined,
+                "default" => LogEventEventDirectionDto.Default,
                 "incoming" => LogEventEventDirectionDto.Incoming,
                 "outgoing" => LogEventEventDirectionDto.Outgoing,
                 "internal" => LogEventEventDirectionDto.Internal,
                 "start" => LogEventEventDirectionDto.Incoming,
                 "end" => LogEventEventDirectionDto.Outgoing,
                 "startandend" => LogEventEventDirectionDto.Internal,
-                "none" => LogEventEventDirectionDto.Undefined,
-                _ => int.TryParse(value, out var parsed) ? (LogEventEventDirectionDto)parsed : LogEventEventDirectionDto.Undefined
+                "none" => LogEventEventDirectionDto.Default,
+                _ => int.TryParse(value, out var parsed) ? (LogEventEventDirectionDto)parsed : LogEventEventDirectionDto.Default
             };
         }
 
@@ -697,15 +697,15 @@ public class IIBMessageParser : IIIBMessageParser
         // Text fallbacks
         return value.ToLowerInvariant() switch
         {
-            "default" => LogEventEventDirectionDto.Undefined,
+            "default" => LogEventEventDirectionDto.Default,
             "incoming" => LogEventEventDirectionDto.Incoming,
             "outgoing" => LogEventEventDirectionDto.Outgoing,
             "internal" => LogEventEventDirectionDto.Internal,
             "start" => LogEventEventDirectionDto.Incoming,
             "end" => LogEventEventDirectionDto.Outgoing,
             "startandend" => LogEventEventDirectionDto.Internal,
-            "none" => LogEventEventDirectionDto.Undefined,
-            _ => LogEventEventDirectionDto.Undefined
+            "none" => LogEventEventDirectionDto.Default,
+            _ => LogEventEventDirectionDto.Default
         };
     }
 

@@ -102,4 +102,16 @@ public record ResourceData
     /// The topic subscriber count.
     /// </summary>
     public int? SubscriberCount { get; init; }
+
+    // Written by the monitor collector beside the values the processors read.
+    public int? MaxMessageLength { get; init; }
+    public string? LastGetDate { get; init; }
+    public string? LastGetTime { get; init; }
+    public string? LastPutDate { get; init; }
+    public string? LastPutTime { get; init; }
+    public int? PublishMessageCount { get; init; }
+    public string? ChannelDisposition { get; init; }
+    public string? Transport { get; init; }
+    public int? ListenerTaskCount { get; init; }
+    public DateTime? DiscoveryTime { get; init; }
 }

@@ -332,7 +332,7 @@ public class IBMMQQueueProcessor : IMonitorProcessor<MonitorUnionType, SourceTyp
         }
 
         // Evaluate based on message count/depth
-        if (evaluationType != EvaluationType.Disabled)
+        if (evaluationType != EvaluationType.None)
         {
             var currentDepth = queue.CurrentDepth;
             var maxDepth = queue.MaxDepth;
