@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
-using VALRITO.Libraries.Contracts.LogRestApi;
+using Gallerel.Libraries.Contracts.LogRestApi;
 using Newtonsoft.Json;
 using System.Messaging;
 

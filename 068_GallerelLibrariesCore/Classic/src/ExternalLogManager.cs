@@ -56,6 +56,12 @@ namespace Gallerel.Libraries.Core
             }
         }
 
+        /// <summary>
+        /// Logs the event as Log(e, body, context) does, for one job of the caller (093's pickups); Log_Events_Insert
+        /// takes no correlation id, so the id stays with the caller's own log lines.
+        /// </summary>
+        public Guid? Log(Event e, byte[] body, IDictionary<string, string> context, Guid correlationId) => Log(e, body, context);
+
         private DynamicParameters EventParameters(Event e)
         {
             var parameters = new DynamicParameters(new

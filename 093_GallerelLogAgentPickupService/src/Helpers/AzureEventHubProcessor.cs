@@ -8,7 +8,7 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using IM.Libraries.Contracts.RestApi.Log;
+using Gallerel.Libraries.Contracts.LogRestApi;
 using Microsoft.Azure.EventHubs;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -31,7 +31,7 @@ namespace Gallerel.LogAgent.PickupService.Helpers
         private AzureEventHubConfiguration _configuration;
         private AzureEventHubHelper _azureEventHubHelper;
         private LogApiConnectionManager _logAPI;
-        private IM.Libraries.Core.ExternalLogManager _logManager;
+        private Gallerel.Libraries.Core.ExternalLogManager _logManager;
         private Stopwatch checkpointStopWatch;
         private long _count = 0;
 
@@ -168,7 +168,7 @@ namespace Gallerel.LogAgent.PickupService.Helpers
                         if (_configuration.UseConfigurationDatabase)
                         {
                             //// Log to database
-                            GeneralHelper.LogEventToDatabaseWithRetry(_logManager, null, _logEvent);
+                            GeneralHelper.LogEventToDatabaseWithRetry(_logManager, null, _logEvent, Guid.NewGuid());
 
                             // Increase number of logged messages
                             _count++;
@@ -184,7 +184,7 @@ namespace Gallerel.LogAgent.PickupService.Helpers
                             {
                                 var logReceipt = JsonConvert.DeserializeObject<LogReceipt>(logResponse.Body);
 
-                                if (logReceipt.Status == LogReceiptStatus.Success)
+                                if (logReceipt.Status == LogReceiptStatus.Ok)
                                 {
                                     _count++;
                                 }

@@ -2,7 +2,7 @@ using Gallerel.Libraries.Core;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Model.Log;
-using VALRITO.Libraries.Contracts.LogRestApi;
+using Gallerel.Libraries.Contracts.LogRestApi;
 
 using System;
 using System.Net;
@@ -172,7 +172,7 @@ namespace Gallerel.LogAgent.PickupService.Helpers
                 ApplicationInterchangeId = e.ApplicationInterchangeId,
                 LocalInterchangeId = e.LocalInterchangeId,
                 ProcessingTime = e.ProcessingTime,
-                ProcessingState = ProcessingState.Active,
+                ProcessingState = ProcessingState.Started,
                 Size = messageSize
             };
 
@@ -184,7 +184,7 @@ namespace Gallerel.LogAgent.PickupService.Helpers
             EventDirection? response = null;
             if (inEventDirection.HasValue)
             {
-                response = inEventDirection.Value;
+                response = (EventDirection)inEventDirection.Value;
             }
             return response;
         }
@@ -322,7 +322,7 @@ namespace Gallerel.LogAgent.PickupService.Helpers
                             // An exception while reading the receipt is caught below and retried
                             // like a transport failure.
                             LogReceipt logReceipt = Newtonsoft.Json.JsonConvert.DeserializeObject<LogReceipt>(apiResponse.Body);
-                            if (logReceipt.Status == LogReceiptStatus.OK)
+                            if (logReceipt.Status == LogReceiptStatus.Ok)
                             {
                                 return true;
                             }

@@ -1,4 +1,4 @@
-using IM.Libraries.Contracts.RestApi.Log;
+using Gallerel.Libraries.Contracts.LogRestApi;
 using System;
 using System.Diagnostics.CodeAnalysis;
 

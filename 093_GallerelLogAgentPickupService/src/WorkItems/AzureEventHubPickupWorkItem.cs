@@ -114,7 +114,7 @@ namespace Gallerel.LogAgent.PickupService.WorkItems
         {
             // Reuses the state handler so cleanup and a stop request close the connection the same
             // way.
-            AzureEventHubPickupWorkItem_OnStateChangeRequested(WorkItemState.Stopping);
+            AzureEventHubPickupWorkItem_OnStateChangeRequested(WorkItemState.StopRequested);
         }
 
         private void AzureEventHubPickupWorkItem_OnStateChangeRequested(WorkItemState workItemState)
@@ -124,7 +124,7 @@ namespace Gallerel.LogAgent.PickupService.WorkItems
                 Console.WriteLine($"OnStateChangeRequested for AzureEventHubPickupWorkItem {WorkItemName}. WorkItemState: {workItemState}");
 
             // Any other state leaves the connection running.
-            if (workItemState == WorkItemState.Stopping || workItemState == WorkItemState.Stopped)
+            if (workItemState == WorkItemState.StopRequested || workItemState == WorkItemState.Stopped)
             {
                 if (_helper != null)
                 {
