@@ -112,21 +112,29 @@ namespace Gallerel.Classic.Tests.PickupService
             foreach (var content in new[] { Event("first"), Event("second"), "{broken", Event("refused"), Event("last") })
                 Execute(connectionString, $"INSERT INTO public.\"LogEvents\"(\"LogEvent\") VALUES ('{content}')");
 
-            using (var logApi = new LogApi())
+            try
             {
-                var configuration = new PostgreSQLConfiguration { Enabled = true, LogAPI = Api(logApi), ConnectionString = connectionString, MaxRowsLimit = 1 };
-                Run(WorkItem("PostgreSQLPickupWorkItem", configuration));
+                using (var logApi = new LogApi())
+                {
+                    var configuration = new PostgreSQLConfiguration { Enabled = true, LogAPI = Api(logApi), ConnectionString = connectionString, MaxRowsLimit = 1 };
+                    Run(WorkItem("PostgreSQLPickupWorkItem", configuration));
 
-                // One row a batch: two full batches, then the broken row ends the run.
-                Assert.Equal(new[] { "first", "second" }, logApi.Events.Select(e => e.EndPointName));
-                Assert.Equal("<order>first</order>", Encoding.UTF8.GetString(logApi.Events[0].Body));
-                Assert.Equal(new[] { "Invalid JSON of type LogEvent" }, Rows(connectionString).Select(r => r.Text).Where(t => t != null));
+                    // One row a batch: two full batches, then the broken row ends the run.
+                    Assert.Equal(new[] { "first", "second" }, logApi.Events.Select(e => e.EndPointName));
+                    Assert.Equal("<order>first</order>", Encoding.UTF8.GetString(logApi.Events[0].Body));
+                    Assert.Equal(new[] { "Invalid JSON of type LogEvent" }, Rows(connectionString).Select(r => r.Text).Where(t => t != null));
 
-                configuration.MaxRowsLimit = 0;
-                Run(WorkItem("PostgreSQLPickupWorkItem", configuration));
+                    configuration.MaxRowsLimit = 0;
+                    Run(WorkItem("PostgreSQLPickupWorkItem", configuration));
 
-                Assert.Equal(new[] { "first", "second", "refused", "last" }, logApi.Events.Select(e => e.EndPointName));
-                Assert.Equal(new[] { "Invalid JSON of type LogEvent", "Error in the response from the LogAPI, error: refused here" }, Rows(connectionString).Select(r => r.Text));
+                    Assert.Equal(new[] { "first", "second", "refused", "last" }, logApi.Events.Select(e => e.EndPointName));
+                    Assert.Equal(new[] { "Invalid JSON of type LogEvent", "Error in the response from the LogAPI, error: refused here" }, Rows(connectionString).Select(r => r.Text));
+                }
+            }
+            finally
+            {
+                NpgsqlConnection.ClearAllPools();
+                Execute(Server, $"DROP DATABASE {database} WITH (FORCE)");
             }
         }
 
