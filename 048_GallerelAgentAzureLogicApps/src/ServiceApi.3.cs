@@ -1,10 +1,10 @@
-using VALRITO.Libraries.Api.Exceptions;
-using VALRITO.Libraries.Azure.Connections;
-using VALRITO.Libraries.Azure.Connections.Interfaces;
-using VALRITO.Libraries.Azure.Managers;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Api.Exceptions;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
 using Gallerel.Agent.AzureLogicApps.Contracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Models.Database;

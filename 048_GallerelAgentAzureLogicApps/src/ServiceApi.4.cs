@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 
-using VALRITO.Libraries.Azure.Connections;
-using VALRITO.Libraries.Azure.Managers;
-using VALRITO.Libraries.Azure.Models.Subscriptions;
-using VALRITO.Libraries.Common.Exceptions;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Models.Generic.Api;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models.Subscriptions;
+using Gallerel.Libraries.Common.Exceptions;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic.Api;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
 using Gallerel.Agent.AzureLogicApps.Contracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Models;

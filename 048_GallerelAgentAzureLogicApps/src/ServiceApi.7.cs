@@ -1,12 +1,12 @@
 using Flurl;
-using VALRITO.Libraries.Agents;
-using VALRITO.Libraries.Azure.Managers;
-using VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit;
-using VALRITO.Libraries.Common;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Mustache;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Agents;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit;
+using Gallerel.Libraries.Common;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
 using Gallerel.Agent.AzureLogicApps.Contracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Extensions;
@@ -99,7 +99,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 runs.Add(CreateRunRow(tmpRunsAllInColumn[i], i, logicAppName));
             }
 
-            var pagination = new VALRITO.Libraries.Models.Generic.Mustache.ViewModels.PaginationViewModel(runCount, page, 20);
+            var pagination = new Gallerel.Libraries.Models.Generic.Mustache.ViewModels.PaginationViewModel(runCount, page, 20);
 
             pagination.GeneratePages(); //To regenerate pages with the pageSize = 20
 
@@ -263,7 +263,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 // Get client factory
                 var apiClientWrapper = GetAzureApiConnection(settings);
 
-                var result = new List<VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRunResult>();
+                var result = new List<Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRunResult>();
 
                 // Set TriggerName to default trigger if empty
                 workFlowRuns.SetDefaultTriggerNameIfEmpty();
@@ -273,12 +273,12 @@ namespace Gallerel.Agent.AzureLogicApps
                 {
                     var logicApp = new LogicAppsManagerStandard(apiClientWrapper, settings.AzureId, resourceGroup, settings.AzureName);
 
-                    var workflowRun = workFlowRuns.Select(wr => new VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRun(wr.AzureName, wr.TriggerName)).ToList();
+                    var workflowRun = workFlowRuns.Select(wr => new Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRun(wr.AzureName, wr.TriggerName)).ToList();
                     result = logicApp.ResubmitRuns(logicAppName, workflowName, workflowRun);
                 }
                 else
                 {
-                    var workflowRun = workFlowRuns.Select(wr => new VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRun(wr.AzureName, wr.TriggerName)).ToList();
+                    var workflowRun = workFlowRuns.Select(wr => new Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRun(wr.AzureName, wr.TriggerName)).ToList();
                     var logicApp = new LogicAppsManager(apiClientWrapper, settings.AzureId, resourceGroup, settings.AzureName);
                     result = logicApp.ResubmitRuns(workflowName, workflowRun);
                 }
@@ -309,7 +309,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 if (hasResult.Count == result.Count)
                 {
                     // Return
-                    return Response_Ok(CreateCollection_SingleOk(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Success", Message = $"Successfully resubmitted all selected runs for Logic App '{resourceName}'" }));
+                    return Response_Ok(CreateCollection_SingleOk(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Success", Message = $"Successfully resubmitted all selected runs for Logic App '{resourceName}'" }));
                 }
                 else if (hasResult.Count == 0)
                 {
@@ -356,7 +356,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 // To disable the Failed run in Grid and State Chart
                 new WorkflowRunsDataAccess(_settings.MonitorAgentConnectionString).UpdateIsDeletedByWorkflow(workFlow.WorkflowId, true);
 
-                return Response_Ok(CreateCollection_SingleOk(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Success", Message = $"The clear operation is successful. Historical failed runs for Logic App: '{resourceName}' are no longer in the list" }));
+                return Response_Ok(CreateCollection_SingleOk(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Success", Message = $"The clear operation is successful. Historical failed runs for Logic App: '{resourceName}' are no longer in the list" }));
             }
             catch (Exception e)
             {
@@ -400,7 +400,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 workflowRunsDataAccess.UpdateIsDeleted(guids.Select(o => o.Id).ToList(), true);
 
                 //Return
-                return Response_Ok(CreateCollection_SingleOk(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Cleared Logic App Failed Runs", Message = $"Cleared failed runs for Logic App '{resourceName}' these runs will no longer be evaluate" }));
+                return Response_Ok(CreateCollection_SingleOk(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Cleared Logic App Failed Runs", Message = $"Cleared failed runs for Logic App '{resourceName}' these runs will no longer be evaluate" }));
             }
             catch (Exception e)
             {
@@ -449,7 +449,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 throw new Exception($"Encountered error while trying to update clear time for logic app: {resourceName}. Clear time is null after update");
             }
 
-            return Response_Ok(CreateCollection_SingleOk(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Success", Message = $"The clear time updated successfully. Threshold evaluation for Logic App: '{resourceName}' will use clear time as part of its evaluation" }));
+            return Response_Ok(CreateCollection_SingleOk(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Success", Message = $"The clear time updated successfully. Threshold evaluation for Logic App: '{resourceName}' will use clear time as part of its evaluation" }));
         }
 
         #endregion

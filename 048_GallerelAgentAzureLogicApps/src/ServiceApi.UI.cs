@@ -1,13 +1,13 @@
-using VALRITO.Libraries.Azure.Connections;
-using VALRITO.Libraries.Azure.Connections.Interfaces;
-using VALRITO.Libraries.Azure.Managers;
-using VALRITO.Libraries.Azure.Models.AppServices.WebSites;
-using VALRITO.Libraries.Azure.Models.Base;
-using VALRITO.Libraries.Azure.Models.LogicApps.Workflows;
-using VALRITO.Libraries.Azure.Models.Subscriptions;
-using VALRITO.Libraries.Common.Assemblies;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models.AppServices.WebSites;
+using Gallerel.Libraries.Azure.Models.Base;
+using Gallerel.Libraries.Azure.Models.LogicApps.Workflows;
+using Gallerel.Libraries.Azure.Models.Subscriptions;
+using Gallerel.Libraries.Common.Assemblies;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Agent.AzureLogicApps.DAL;
 using Gallerel.Agent.AzureLogicApps.Helpers;
 using Gallerel.Agent.AzureLogicApps.Models;
@@ -264,7 +264,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 // Retries only ApiResponseException, waiting 1 s, 3 s and 6 s between attempts, so
                 // a persistently failing lookup costs about 10 s plus four calls before the
                 // exception reaches the catch below.
-                var retryPolicy = Policy.Handle<VALRITO.Libraries.Api.Exceptions.ApiResponseException>().WaitAndRetry(new List<TimeSpan>
+                var retryPolicy = Policy.Handle<Gallerel.Libraries.Api.Exceptions.ApiResponseException>().WaitAndRetry(new List<TimeSpan>
                 {
                     TimeSpan.FromSeconds(1),
                     TimeSpan.FromSeconds(3),
@@ -289,7 +289,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         workflowChangedDateTime = DateTimes.ToFormattedDateTime(resourceGroup.ChangedTime.ToLocalTime(), _settings.CultureInfo);
                     }
                 }
-                catch (VALRITO.Libraries.Api.Exceptions.ApiResponseException e)
+                catch (Gallerel.Libraries.Api.Exceptions.ApiResponseException e)
                 {
                     // Only a 404 is logged here; any other ApiResponseException status is dropped
                     // without a log entry. Either way the dates stay "N/A" and the page is still
@@ -369,7 +369,7 @@ namespace Gallerel.Agent.AzureLogicApps
 
                 return Response_Ok(collection);
             }
-            catch (VALRITO.Libraries.Api.Exceptions.ApiResponseException e)
+            catch (Gallerel.Libraries.Api.Exceptions.ApiResponseException e)
             {
                 LogError($"There is a problem to present details for the Resource Group: '{resourceName}', Application: {applicationName}", e);
                 

@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using VALRITO.Libraries.Azure.Connections;
-using VALRITO.Libraries.Azure.Managers;
-using VALRITO.Libraries.Azure.Managers.Monitor;
-using VALRITO.Libraries.Azure.Models.Monitor.DiagnosticSettings;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Managers.Monitor;
+using Gallerel.Libraries.Azure.Models.Monitor.DiagnosticSettings;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Models;
 
 using LazyCache;
 using Polly;
@@ -23,9 +23,9 @@ using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 
-using Action = VALRITO.Libraries.Models.Generic.Mustache.Actions.Action;
-using Field = VALRITO.Libraries.Models.Generic.Mustache.Fields.Field;
-using FieldType = VALRITO.Libraries.Models.Generic.Mustache.Fields.FieldType;
+using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
+using Field = Gallerel.Libraries.Models.Generic.Mustache.Fields.Field;
+using FieldType = Gallerel.Libraries.Models.Generic.Mustache.Fields.FieldType;
 using InternalStatus = Gallerel.Agent.AzureLogicApps.Models.Database.InternalStatus;
 
 namespace Gallerel.Agent.AzureLogicApps
@@ -321,7 +321,7 @@ namespace Gallerel.Agent.AzureLogicApps
 
             WriteToSettingsFileJson(settingsModel);
 
-            var cacheService = new VALRITO.Libraries.Api.Extensions.Cache();
+            var cacheService = new Gallerel.Libraries.Api.Extensions.Cache();
             // The configuration cache entry is removed after the file write, so the next read
             // rebuilds it from the updated settings. If the write throws, the cache is left as it
             // was.
@@ -496,7 +496,7 @@ namespace Gallerel.Agent.AzureLogicApps
             // Only ApiResponseException is retried, three times, after waits of 1, 3 and 6
             // seconds, so there are up to four attempts and about 10 seconds of waiting in all.
             // Any other exception fails on the first attempt.
-            var policy = Policy.Handle<VALRITO.Libraries.Api.Exceptions.ApiResponseException>().WaitAndRetry(new List<TimeSpan>()
+            var policy = Policy.Handle<Gallerel.Libraries.Api.Exceptions.ApiResponseException>().WaitAndRetry(new List<TimeSpan>()
                 {
                     TimeSpan.FromSeconds(1),
                     TimeSpan.FromSeconds(3),

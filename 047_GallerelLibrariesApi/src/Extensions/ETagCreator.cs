@@ -18,7 +18,7 @@ namespace Gallerel.Libraries.Api.Extensions
         /// </summary>
         /// <param name="returObject"></param>
         /// <returns></returns>
-        public static string CreateETag(object returObject)
+        public static string CreateETag(this object returObject)
         {
             // Fetch the stored object
             string objJson = JsonConvert.SerializeObject(returObject);

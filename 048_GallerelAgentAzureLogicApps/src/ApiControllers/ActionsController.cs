@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Mustache.Actions;
-using VALRITO.Libraries.Models.Generic.Mustache.Fields;
-using VALRITO.Libraries.Models.Generic.Settings;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Models.Generic.Settings;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
@@ -95,7 +95,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
         /// comparison. An empty, unknown or differently cased filter returns an empty list rather
         /// than an error, and the parameterless default gives no actions at all.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.Mustache.Actions.Action> GetActions(string filter = "")
+        private static List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action> GetActions(string filter = "")
         {
             var resourceNameField = new Field()
             {
@@ -122,7 +122,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
             // action changes them for all actions in the response.
             var actionFields = new List<Field> { resourceNameField, categoryNameField, applicationNameField };
 
-            var actions = new List<VALRITO.Libraries.Models.Generic.Mustache.Actions.Action>();
+            var actions = new List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action>();
 
             // Each Name value matches a route on this controller, ignoring case. For example,
             // "EnableLogicApp" is served by "enablelogicapp" because ASP.NET Core route matching
@@ -130,7 +130,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
             // no endpoint.
             if (filter == CategoryTypes.LOGICAPP.Name)
             {
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("82DDBF0B-76CE-445B-A1A5-0604248E7B7F"),
                     DisplayName = "Enable",
@@ -140,7 +140,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Fields = actionFields
                 });
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("C1F9FFB9-AE8F-403F-AC53-47A79A0FD5A0"),
                     DisplayName = "Disable",
@@ -150,7 +150,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Fields = actionFields
                 });
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("5B5164E2-03F6-4952-B079-31542627C5B9"),
                     DisplayName = "Details",
@@ -160,7 +160,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Fields = actionFields
                 });
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("FC48D32A-08AD-470C-86C3-DEA6EC0F644B"),
                     DisplayName = "Inactivate",
@@ -171,7 +171,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                 });
 
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("58413B11-DB3B-43ED-9931-F6D79619328F"),
                     DisplayName = "Edit thresholds",
@@ -181,7 +181,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Fields = actionFields
                 });
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("E36B8182-A998-4817-BBFF-AC73F9950E93"),
                     DisplayName = "Ignore evaluation errors",
@@ -191,7 +191,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Fields = actionFields
                 });
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("5A186BE4-0B31-4CC9-95F0-6BB74EE96525"),
                     DisplayName = "View history",
@@ -202,7 +202,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                 });
             } else if (filter == CategoryTypes.LOGICAPPFAILEDRUNS.Name)
             {
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("45C4DF73-74D1-4A10-9781-24C1FDB68E68"),
                     DisplayName = "Manage failed runs",
@@ -212,7 +212,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Fields = actionFields
                 });
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("6C8EB3BB-5527-4710-B57A-C2129E3BD0E6"),
                     DisplayName = "Clear all failed runs ",
@@ -226,7 +226,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                 // Several categories offer "Details" and "Statistics" under the same Name. They
                 // share one route, and the categoryName sent with the request decides which
                 // strategy answers.
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("5BCA1E7F-6A84-43A9-9EAA-77987520BD5D"),
                     DisplayName = "Details",
@@ -237,7 +237,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                 });
 
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("698B70A1-3C80-451B-9B30-FD13F645DFFF"),
                     DisplayName = "Statistics",
@@ -248,7 +248,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                 });
             } else if (filter == CategoryTypes.AZURESUBSCRIPTION.Name)
             {
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("DF2D4178-5DE5-48C1-9C29-ACCFEA63F5FB"),
                     DisplayName = "Details",
@@ -258,7 +258,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Fields = actionFields
                 });
 
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("D6FE5B1C-82FF-40B1-94DB-EE55E6797F38"),
                     DisplayName = "Statistics",
@@ -269,7 +269,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                 });
             } else if (filter == CategoryTypes.LOGCONFIGURATION.Name)
             {
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("B748D8A9-BEB5-4231-91CA-3D9ED5063D02"),
                     DisplayName = "Details",
@@ -278,7 +278,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                     Method = "GET",
                     Fields = actionFields
                 });
-                actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action()
+                actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action()
                 {
                     ActionId = Guid.Parse("EA3DA0AF-DCAF-4BDD-9051-582A4E34CDE7"),
                     DisplayName = "Manage Diagnostic settings",

@@ -1,8 +1,8 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
@@ -10,7 +10,7 @@ using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
 using Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization;
-using Collection = VALRITO.Libraries.Models.Generic.Api.Collection_Json.Collection;
+using Collection = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection;
 
 namespace Gallerel.Agent.AzureLogicApps.ApiControllers
 {

@@ -1,9 +1,10 @@
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.File;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.Core.Services;
+using Gallerel.Agent.Core.Abstractions;
 
 // ReSharper disable once CheckNamespace
 namespace Gallerel.Agent.AzureLogicApps.ApiControllers
@@ -33,7 +34,7 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
         /// Download diagnostics file
         /// </summary>
         /// <returns>
-        /// Diagnostics file as Collection+JSON Object (VALRITO.Libraries.Models.Generic.Api.Collection_Json.ApiCollection)
+        /// Diagnostics file as Collection+JSON Object (Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection)
         /// </returns>
         [HttpGet]
         [Route("diagnosticsdownload")]
@@ -51,11 +52,11 @@ namespace Gallerel.Agent.AzureLogicApps.ApiControllers
                 // ApiCollection type for status 200.
                 return Ok(new ApiCollection
                 {
-                    Collection = new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Collection
+                    Collection = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection
                     {
-                        Items = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item>
+                        Items = new List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item>
                         {
-                            new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item
+                            new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item
                             {
                                 Data = file,
                             }

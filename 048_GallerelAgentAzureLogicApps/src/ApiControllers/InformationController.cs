@@ -1,10 +1,10 @@
 using System.Diagnostics;
 using System.Security.Principal;
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Models.Generic.Artifacts;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Models.Generic.Artifacts;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
+using Gallerel.Contracts.Agent.ApiCollection;
 
 namespace Gallerel.Agent.AzureLogicApps.ApiControllers
 {

@@ -22,8 +22,8 @@ using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.Core.Services;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Environment = System.Environment;
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Common.Generic;
 using ResourceGroupSetting = Gallerel.Agent.AzureLogicApps.Models.Settings.ResourceGroup.ResourceGroupSettings;
 using ResourceType = System.ValueTuple<Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection.SourceDtos.ResourceStatusCode, string>;
 

@@ -1,6 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 
-using Gallerel.Agent.Core.Middlewares;
+using Gallerel.Agent.Core.Authentication.XApiKey;
 
 namespace Gallerel.Agent.AzureLogicApps.Authentication;
 

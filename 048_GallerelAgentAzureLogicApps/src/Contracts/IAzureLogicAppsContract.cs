@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Contracts.ServiceContracts;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 using System.ServiceModel;
 using System.ServiceModel.Web;

@@ -251,7 +251,7 @@ public class SourceController : ControllerBase
                 Name = dbSubscription.DisplayName
             });
 
-            ResourceStatusCodeDto statusCode = ResourceStatusCodeDto.Ok;
+            ResourceStatusCodeDto statusCode = ResourceStatusCodeDto.OK;
             string logText = string.Empty;
             try
             {
@@ -646,7 +646,7 @@ public class SourceController : ControllerBase
 
     private async Task<(ResourceStatusCodeDto logConfigurationStatusCode, string logConfigurationLogText)> GetLogConfigurationStatusCodeAndLogTextAsync(SubscriptionSettings settingsSubscription, bool activeEventHubExists)
     {
-        ResourceStatusCodeDto logConfigurationResource = ResourceStatusCodeDto.Ok;
+        ResourceStatusCodeDto logConfigurationResource = ResourceStatusCodeDto.OK;
         string logConfigurationLogText = string.Empty;
 
         // Check if there is at least one active Event Hub in any enabled subscription
@@ -655,13 +655,13 @@ public class SourceController : ControllerBase
             // The checks below run in order. Later failures replace the text, except the
             // incomplete-properties message, which is appended. The last failing check sets both
             // status and text.
-            logConfigurationResource = ResourceStatusCodeDto.Warning;
+            logConfigurationResource = ResourceStatusCodeDto.WARNING;
             logConfigurationLogText = "There must be at least one active Event Hub configured in any subscription. As a result, Logging and Monitoring of failed runs are currently disabled. ";
         }
 
         if (!IsValidEventHubConfiguration(settingsSubscription.EventHubs.Where(eh => eh.Enabled).ToList()))
         {
-            logConfigurationResource = ResourceStatusCodeDto.Warning;
+            logConfigurationResource = ResourceStatusCodeDto.WARNING;
             logConfigurationLogText += "One or more properties in the Event Hub configuration are not set. ";
         }
 
@@ -671,15 +671,15 @@ public class SourceController : ControllerBase
 
         if (invalidEventHubs.Any())
         {
-            logConfigurationResource = ResourceStatusCodeDto.Error;
+            logConfigurationResource = ResourceStatusCodeDto.ERROR;
             logConfigurationLogText = "There is a problem starting the connection with at least one of the Event Hubs using the current configuration. Please review the diagnostics file for additional information.";
         }
 
         // This applies only if nothing above failed. A subscription with logging off is flagged
         // when some enabled subscription has an active hub.
-        if ((logConfigurationResource == ResourceStatusCodeDto.Ok && !settingsSubscription.Log.Enabled) && activeEventHubExists)
+        if ((logConfigurationResource == ResourceStatusCodeDto.OK && !settingsSubscription.Log.Enabled) && activeEventHubExists)
         {
-            logConfigurationResource = ResourceStatusCodeDto.Warning;
+            logConfigurationResource = ResourceStatusCodeDto.WARNING;
             logConfigurationLogText = "This subscription entry has logging disabled. One or more Subscription entries have enabled Event Hubs configured. You may need to supersede this state with the expected state feature.";
         }
 
@@ -691,7 +691,7 @@ public class SourceController : ControllerBase
 
             if (!isLogApiAlive)
             {
-                logConfigurationResource = ResourceStatusCodeDto.Error;
+                logConfigurationResource = ResourceStatusCodeDto.ERROR;
                 logConfigurationLogText = "Unable to reach the Log API '" + settingsSubscription.Log.LogAPI + "'. Ensure this is the correct URL to the Log API. Please review the diagnostics file for additional information";
             }
         }
@@ -709,7 +709,7 @@ public class SourceController : ControllerBase
         // Set Status code and LogText accordingly
         if (!activeEventHubExists)
         {
-            return (ResourceStatusCodeDto.Warning, "There must be at least one active Event Hub configured in any subscription. As a result, Logging and Monitoring of failed runs are currently disabled. ");
+            return (ResourceStatusCodeDto.WARNING, "There must be at least one active Event Hub configured in any subscription. As a result, Logging and Monitoring of failed runs are currently disabled. ");
         }
 
         // This tests for exactly ActiveInConfig, not for the flag as the resource-group check
@@ -721,11 +721,11 @@ public class SourceController : ControllerBase
 
         if (hasError)
         {
-            return isTrigger ? (ResourceStatusCodeDto.Error, "Failed triggers exist") : (ResourceStatusCodeDto.Error, "Failed runs exist");
+            return isTrigger ? (ResourceStatusCodeDto.ERROR, "Failed triggers exist") : (ResourceStatusCodeDto.ERROR, "Failed runs exist");
         }
 
 
-        return (ResourceStatusCodeDto.Ok, "");
+        return (ResourceStatusCodeDto.OK, "");
     }
 
     /// <summary>
@@ -769,11 +769,11 @@ public class SourceController : ControllerBase
         {
             if (dbWorkflow.State.Compare("Enabled", true))
             {
-                statuscode = ResourceStatusCodeDto.Ok;
+                statuscode = ResourceStatusCodeDto.OK;
             }
             else
             {
-                statuscode = ResourceStatusCodeDto.Error;
+                statuscode = ResourceStatusCodeDto.ERROR;
                 logtext = $"State is \"{dbWorkflow.State}\" ";
                 if (!string.IsNullOrWhiteSpace(dbWorkflow.WebSiteName)) //FixedSite workflow
                 {
@@ -786,7 +786,7 @@ public class SourceController : ControllerBase
 
 
         // Any state the enum orders at or above Error is returned as is, without threshold checks.
-        if (statuscode >= ResourceStatusCodeDto.Error)
+        if (statuscode >= ResourceStatusCodeDto.ERROR)
         {
             return (statuscode, logtext);
         }
@@ -819,49 +819,49 @@ public class SourceController : ControllerBase
             // These checks form one else-if chain in which -1 turns a check off and the first hit
             // wins. Example: with a warning at 100 and an error at 200, 150 executions give
             // Warning; an execution-count hit hides any duration or invocation breach.
-            statuscode = ResourceStatusCodeDto.Error;
+            statuscode = ResourceStatusCodeDto.ERROR;
             logtext = $"Too many executions exists within the monitoring lookback period";
         }
         //Check for total execution count warnings
         else if (workflowSetting.MaxExecutionCountWarning > -1 && workflowHistoryMetric.ExecutionCount > workflowSetting.MaxExecutionCountWarning)
         {
-            statuscode = ResourceStatusCodeDto.Warning;
+            statuscode = ResourceStatusCodeDto.WARNING;
             logtext = $"Too many executions exists within the monitoring lookback period";
         }
         // Check for total execution error (inverted, needs to minimu executed  count)
         else if (workflowSetting.MinExecutionCountError > -1 && workflowHistoryMetric.ExecutionCount < workflowSetting.MinExecutionCountError)
         {
-            statuscode = ResourceStatusCodeDto.Error;
+            statuscode = ResourceStatusCodeDto.ERROR;
             logtext = $"Too few executions exists within the monitoring lookback period";
         }
         //Check for total execution warnings (inverted, needs to minimu executed  count)
         else if (workflowSetting.MinExecutionCountWarning > -1 && workflowHistoryMetric.ExecutionCount < workflowSetting.MinExecutionCountWarning)
         {
-            statuscode = ResourceStatusCodeDto.Warning;
+            statuscode = ResourceStatusCodeDto.WARNING;
             logtext = $"Too few executions exists within the monitoring lookback period";
         }
         //  Check for duration errors
         else if (workflowSetting.DurationError > -1 && workflowHistoryMetric.MaxDuration > workflowSetting.DurationError)
         {
-            statuscode = ResourceStatusCodeDto.Error;
+            statuscode = ResourceStatusCodeDto.ERROR;
             logtext = $"One or more executions took a too long time to execute within the monitoring lookback period";
         }
         //  Check for duration warning
         else if (workflowSetting.DurationWarning > -1 && workflowHistoryMetric.MaxDuration > workflowSetting.DurationWarning)
         {
-            statuscode = ResourceStatusCodeDto.Warning;
+            statuscode = ResourceStatusCodeDto.WARNING;
             logtext = $"One or more executions took a too long time to execute within the monitoring lookback period";
         }
         //  Check for max invocationcount errors
         else if (workflowSetting.MaxInvocationCountError > -1 && workflowHistoryMetric.MaxInvocationCount > workflowSetting.MaxInvocationCountError)
         {
-            statuscode = ResourceStatusCodeDto.Error;
+            statuscode = ResourceStatusCodeDto.ERROR;
             logtext = $"Too many Action invocations exists within the monitoring lookback period";
         }
         //  Check for max invocationcount warnings
         else if (workflowSetting.MaxInvocationCountWarning > -1 && workflowHistoryMetric.MaxInvocationCount > workflowSetting.MaxInvocationCountWarning)
         {
-            statuscode = ResourceStatusCodeDto.Warning;
+            statuscode = ResourceStatusCodeDto.WARNING;
             logtext = $"Too many Action invocations exists within the monitoring lookback period";
         }
 
@@ -934,7 +934,7 @@ public class SourceController : ControllerBase
                 logtext = "The configured Resource Group does not exist anymore or is no longer accessible";
                 break;
             case InternalStatus.Active:
-                statuscode = ResourceStatusCodeDto.Ok;
+                statuscode = ResourceStatusCodeDto.OK;
                 break;
             case InternalStatus.Inactive:
                 throw new UnreachableException("Inactive is not possible due to internal enable filter");
@@ -963,7 +963,7 @@ public class SourceController : ControllerBase
                 logtext = "The configured Subscription does not exist anymore or is no longer accessible";
                 break;
             case InternalStatus.Active:
-                statuscode = ResourceStatusCodeDto.Ok;
+                statuscode = ResourceStatusCodeDto.OK;
                 break;
             case InternalStatus.Inactive:
                 throw new UnreachableException("Inactive is not possible due to internal enable filter");

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VALRITO.Libraries.Contracts.LogRestApi;
+using Gallerel.Libraries.Contracts.LogRestApi;
 
 namespace Gallerel.Agent.AzureLogicApps.Extensions
 {

@@ -15,7 +15,7 @@ public static class Strings
     /// <param name="secondString"></param>
     /// <param name="ignoreCase"></param>
     /// <returns></returns>
-    public static bool Compare(string firstString, string secondString, bool ignoreCase = true)
+    public static bool Compare(this string firstString, string secondString, bool ignoreCase = true)
     {
         var equal = string.Compare(firstString, secondString, ignoreCase, CultureInfo.CurrentCulture) == 0;
 

@@ -4,8 +4,8 @@ using Azure.Messaging.EventHubs.Primitives;
 using Azure.Messaging.EventHubs.Processor;
 using Azure.Messaging.EventHubs.Producer;
 using Azure.Storage.Blobs;
-using VALRITO.Libraries.Azure.Models.LogicApps.ResourceLogs;
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Azure.Models.LogicApps.ResourceLogs;
+using Gallerel.Libraries.Common.Generic;
 using Newtonsoft.Json;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
@@ -33,7 +33,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
         /// <summary>
         /// Logs the consumption based event records (custom events from logic app) through the events to database helper.
         /// </summary>
-        private bool TryToLogConsumptionEventData(SequentialGuid correlationId, VALRITO.Libraries.Azure.Models.ResourceLogs.EventHubRecords<WorkflowRuntimeLog> eventHubRecords)
+        private bool TryToLogConsumptionEventData(SequentialGuid correlationId, Gallerel.Libraries.Azure.Models.ResourceLogs.EventHubRecords<WorkflowRuntimeLog> eventHubRecords)
         {
             try
             {
@@ -52,7 +52,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
         /// <summary>
         /// Logs the standard based event records (custom events from logic app) through the events to database helper.
         /// </summary>
-        private bool TryToLogStandardEventData(SequentialGuid correlationId, VALRITO.Libraries.Azure.Models.ResourceLogs.EventHubRecords<FunctionAppLog> eventHubRecords)
+        private bool TryToLogStandardEventData(SequentialGuid correlationId, Gallerel.Libraries.Azure.Models.ResourceLogs.EventHubRecords<FunctionAppLog> eventHubRecords)
         {
             try
             {

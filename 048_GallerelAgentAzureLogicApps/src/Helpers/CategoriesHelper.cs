@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Api;
+using Gallerel.Libraries.Api;
 using Gallerel.Agent.AzureLogicApps.Models;
 using System.Collections.Generic;
 
@@ -12,32 +12,32 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
         /// and log setup, so callers may change the result without affecting later calls. Each
         /// Description is left empty and only the Name carries display text.
         /// </summary>
-        internal static List<VALRITO.Libraries.Contracts.DataContracts.Category> CreateCategories()
+        internal static List<Gallerel.Libraries.Contracts.DataContracts.Category> CreateCategories()
         {
-            return new List<VALRITO.Libraries.Contracts.DataContracts.Category> {
-                new VALRITO.Libraries.Contracts.DataContracts.Category {
+            return new List<Gallerel.Libraries.Contracts.DataContracts.Category> {
+                new Gallerel.Libraries.Contracts.DataContracts.Category {
                     // Ids come from AzureLogicAppCategories, so renaming a Name here leaves the
                     // category identity unchanged.
                     CategoryId = AzureLogicAppCategories.AzureSubscription,
                     Name = "Azure Subscription",
                     Description = ""
                 },
-                new VALRITO.Libraries.Contracts.DataContracts.Category {
+                new Gallerel.Libraries.Contracts.DataContracts.Category {
                     CategoryId = AzureLogicAppCategories.AzureResourceGroup,
                     Name = "Resource Group",
                     Description = ""
                 },
-                new VALRITO.Libraries.Contracts.DataContracts.Category {
+                new Gallerel.Libraries.Contracts.DataContracts.Category {
                     CategoryId = AzureLogicAppCategories.LogicApp,
                     Name = "Logic App",
                     Description = ""
                 },
-                new VALRITO.Libraries.Contracts.DataContracts.Category {
+                new Gallerel.Libraries.Contracts.DataContracts.Category {
                     CategoryId = AzureLogicAppCategories.LogicAppRuns,
                     Name = "Failed Runs",
                     Description = ""
                 },
-                new VALRITO.Libraries.Contracts.DataContracts.Category {
+                new Gallerel.Libraries.Contracts.DataContracts.Category {
                     CategoryId = AzureLogicAppCategories.LogConfiguration,
                     Name = "Log Configuration",
                     Description = ""

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Service;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using System;
 

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Contracts;
 using log4net;
 using Microsoft.Azure.EventHubs.Processor;
 using Gallerel.Agent.AzureLogicApps.Models;

@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Service.Contracts;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Service.Contracts;
 using log4net;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Managers;

@@ -1,5 +1,5 @@
 using System;
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using System.Linq;

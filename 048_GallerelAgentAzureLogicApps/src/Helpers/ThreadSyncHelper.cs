@@ -2,9 +2,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
-using VALRITO.Libraries.Azure.Connections.Interfaces;
-using VALRITO.Libraries.Common;
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
+using Gallerel.Libraries.Common;
+using Gallerel.Libraries.Common.Generic;
 
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;

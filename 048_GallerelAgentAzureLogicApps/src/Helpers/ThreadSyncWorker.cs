@@ -6,17 +6,17 @@ using System.Linq;
 using System.Net;
 using System.Runtime.Caching;
 using System.Text;
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Api.Exceptions;
-using VALRITO.Libraries.Azure.Connections.Interfaces;
-using VALRITO.Libraries.Azure.Managers;
-using VALRITO.Libraries.Azure.Models.LogicApps.Common;
-using VALRITO.Libraries.Azure.Models.LogicApps.ResourceLogs;
-using VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRunActionRepetitions;
-using VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRunActions;
-using VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRuns;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Contracts.LogRestApi;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Api.Exceptions;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models.LogicApps.Common;
+using Gallerel.Libraries.Azure.Models.LogicApps.ResourceLogs;
+using Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRunActionRepetitions;
+using Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRunActions;
+using Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Contracts.LogRestApi;
 using LazyCache;
 using log4net;
 using Newtonsoft.Json;
@@ -246,7 +246,7 @@ public class ThreadSyncWorker : ValidationHelper
                         {
                             // A skipped repetition produces no events and leaves the repetition
                             // sequence untouched.
-                            if (VALRITO.Libraries.Common.Generic.Strings.Compare(repetition.Properties.Status, "Skipped"))
+                            if (Gallerel.Libraries.Common.Generic.Strings.Compare(repetition.Properties.Status, "Skipped"))
                                 continue;
 
                             CreateLogEventActionStart(logEvents, _threadSyncHelper.Subscription.Log.LogAgentId, workflowRun, dbWorkflowRun, action, repetition, logEventCorrelationRepetition, out DateTimeOffset logDateTimeStart, logSettingsToUse.ActionsSettings);

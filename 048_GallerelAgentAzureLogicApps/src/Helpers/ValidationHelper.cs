@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System;
 using Gallerel.Agent.AzureLogicApps.Extensions;
-using VALRITO.Libraries.Azure.Models.LogicApps.WorkflowRuns;
+using Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.LogSettingsBase;
 
 namespace Gallerel.Agent.AzureLogicApps.Helpers

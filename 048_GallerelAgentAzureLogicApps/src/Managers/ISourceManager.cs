@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.DataContracts;
 
 using System.ServiceModel;
 

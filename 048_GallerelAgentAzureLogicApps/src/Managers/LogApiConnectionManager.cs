@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Api.Extensions;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Api.Extensions;
 using Flurl;
 using System;
 using System.IO;

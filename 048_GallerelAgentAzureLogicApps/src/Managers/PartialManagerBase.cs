@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Contracts;
 using log4net;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Interfaces;

@@ -1,7 +1,7 @@
 using Gallerel.Agent.AzureLogicApps.Helpers;
 using Gallerel.Agent.AzureLogicApps.Models;
-using VALRITO.Libraries.Contracts.DataContracts;
-using VALRITO.Libraries.Models.Generic;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic;
 using System.Collections.Generic;
 
 namespace Gallerel.Agent.AzureLogicApps.Managers

@@ -1,7 +1,7 @@
 namespace Gallerel.Agent.AzureLogicApps.Managers
 {
-    using VALRITO.Libraries.Contracts.DataContracts;
-    using VALRITO.Libraries.Service.Contracts;
+    using Gallerel.Libraries.Contracts.DataContracts;
+    using Gallerel.Libraries.Service.Contracts;
     using Gallerel.Agent.AzureLogicApps.Models;
     using log4net;
     using System;

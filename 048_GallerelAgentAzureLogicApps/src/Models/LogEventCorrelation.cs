@@ -1,5 +1,5 @@
 using System;
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 
 namespace Gallerel.Agent.AzureLogicApps.Models
 {

@@ -38,7 +38,7 @@ public static class WorkflowStatusEvaluator
         // it, whatever its State holds.
         if (dbWorkflow.InternalStatus == InternalStatus.ActiveInConfig)
         {
-            statusCode = ResourceStatusCodeDto.Unavailable;
+            statusCode = ResourceStatusCodeDto.UNAVAILABLE;
 
             reason = "The Logic App does not exist anymore or is no longer accessible; click 'Actions -> Inactivate' to have the Resource removed from the Monitoring if it is no longer in use";
         }
@@ -47,11 +47,11 @@ public static class WorkflowStatusEvaluator
             // Any State other than Enabled, as judged by Strings.Compare, gives Error.
             if (Gallerel.Agent.AzureLogicApps.Extensions.Strings.Compare(dbWorkflow.State, "Enabled", true))
             {
-                statusCode = ResourceStatusCodeDto.Ok;
+                statusCode = ResourceStatusCodeDto.OK;
             }
             else
             {
-                statusCode = ResourceStatusCodeDto.Error;
+                statusCode = ResourceStatusCodeDto.ERROR;
 
                 reason = $"State is \"{dbWorkflow.State}\" ";
 
@@ -66,7 +66,7 @@ public static class WorkflowStatusEvaluator
 
         // An error state stays where it is; a threshold rule does not weaken it. Everything else goes
         // through the rules.
-        if (statusCode >= ResourceStatusCodeDto.Error)
+        if (statusCode >= ResourceStatusCodeDto.ERROR)
         {
             return (statusCode, reason);
         }
@@ -100,49 +100,49 @@ public static class WorkflowStatusEvaluator
         // exceeds DurationError. Comparisons are strict, so a value equal to a threshold passes.
         if (workflowSetting.MaxExecutionCountError > -1 && workflowHistoryMetric.ExecutionCount > workflowSetting.MaxExecutionCountError)
         {
-            statusCode = ResourceStatusCodeDto.Error;
+            statusCode = ResourceStatusCodeDto.ERROR;
 
             reason = "Too many executions exists within the monitoring lookback period";
         }
         else if (workflowSetting.MaxExecutionCountWarning > -1 && workflowHistoryMetric.ExecutionCount > workflowSetting.MaxExecutionCountWarning)
         {
-            statusCode = ResourceStatusCodeDto.Warning;
+            statusCode = ResourceStatusCodeDto.WARNING;
 
             reason = "Too many executions exists within the monitoring lookback period";
         }
         else if (workflowSetting.MinExecutionCountError > -1 && workflowHistoryMetric.ExecutionCount < workflowSetting.MinExecutionCountError)
         {
-            statusCode = ResourceStatusCodeDto.Error;
+            statusCode = ResourceStatusCodeDto.ERROR;
 
             reason = "Too few executions exists within the monitoring lookback period";
         }
         else if (workflowSetting.MinExecutionCountWarning > -1 && workflowHistoryMetric.ExecutionCount < workflowSetting.MinExecutionCountWarning)
         {
-            statusCode = ResourceStatusCodeDto.Warning;
+            statusCode = ResourceStatusCodeDto.WARNING;
 
             reason = "Too few executions exists within the monitoring lookback period";
         }
         else if (workflowSetting.DurationError > -1 && workflowHistoryMetric.MaxDuration > workflowSetting.DurationError)
         {
-            statusCode = ResourceStatusCodeDto.Error;
+            statusCode = ResourceStatusCodeDto.ERROR;
 
             reason = "One or more executions took a too long time to execute within the monitoring lookback period";
         }
         else if (workflowSetting.DurationWarning > -1 && workflowHistoryMetric.MaxDuration > workflowSetting.DurationWarning)
         {
-            statusCode = ResourceStatusCodeDto.Warning;
+            statusCode = ResourceStatusCodeDto.WARNING;
 
             reason = "One or more executions took a too long time to execute within the monitoring lookback period";
         }
         else if (workflowSetting.MaxInvocationCountError > -1 && workflowHistoryMetric.MaxInvocationCount > workflowSetting.MaxInvocationCountError)
         {
-            statusCode = ResourceStatusCodeDto.Error;
+            statusCode = ResourceStatusCodeDto.ERROR;
 
             reason = "Too many Action invocations exists within the monitoring lookback period";
         }
         else if (workflowSetting.MaxInvocationCountWarning > -1 && workflowHistoryMetric.MaxInvocationCount > workflowSetting.MaxInvocationCountWarning)
         {
-            statusCode = ResourceStatusCodeDto.Warning;
+            statusCode = ResourceStatusCodeDto.WARNING;
 
             reason = "Too many Action invocations exists within the monitoring lookback period";
         }
@@ -177,27 +177,27 @@ public static class WorkflowStatusEvaluator
         // and it becomes a warning rather than a pass.
         if (dbWorkflow.RunHistoryRetentionDays is not int days)
         {
-            return (ResourceStatusCodeDto.Warning, "Run history retention could not be read");
+            return (ResourceStatusCodeDto.WARNING, "Run history retention could not be read");
         }
 
         if (workflowSetting.MaxRetentionDaysError > -1 && days > workflowSetting.MaxRetentionDaysError)
         {
-            return (ResourceStatusCodeDto.Error, RetentionAboveMaximum);
+            return (ResourceStatusCodeDto.ERROR, RetentionAboveMaximum);
         }
 
         if (workflowSetting.MinRetentionDaysError > -1 && days < workflowSetting.MinRetentionDaysError)
         {
-            return (ResourceStatusCodeDto.Error, RetentionBelowMinimum);
+            return (ResourceStatusCodeDto.ERROR, RetentionBelowMinimum);
         }
 
         if (workflowSetting.MaxRetentionDaysWarning > -1 && days > workflowSetting.MaxRetentionDaysWarning)
         {
-            return (ResourceStatusCodeDto.Warning, RetentionAboveMaximum);
+            return (ResourceStatusCodeDto.WARNING, RetentionAboveMaximum);
         }
 
         if (workflowSetting.MinRetentionDaysWarning > -1 && days < workflowSetting.MinRetentionDaysWarning)
         {
-            return (ResourceStatusCodeDto.Warning, RetentionBelowMinimum);
+            return (ResourceStatusCodeDto.WARNING, RetentionBelowMinimum);
         }
 
         return null;
@@ -225,7 +225,7 @@ public static class WorkflowStatusEvaluator
         // Equal ranks above Ok keep the first code and join both reasons. For example, two
         // warnings give "Too few executions exists within the monitoring lookback period; Run
         // history retention is shorter than the configured minimum".
-        if (statusRank == otherRank && statusRank > Rank(ResourceStatusCodeDto.Ok))
+        if (statusRank == otherRank && statusRank > Rank(ResourceStatusCodeDto.OK))
         {
             return (status.StatusCode, $"{status.Reason}; {other.Value.Reason}");
         }
@@ -240,9 +240,9 @@ public static class WorkflowStatusEvaluator
     /// </summary>
     private static int Rank(ResourceStatusCodeDto statusCode) => statusCode switch
     {
-        ResourceStatusCodeDto.Ok => 0,
-        ResourceStatusCodeDto.Warning => 1,
-        ResourceStatusCodeDto.Error => 2,
+        ResourceStatusCodeDto.OK => 0,
+        ResourceStatusCodeDto.WARNING => 1,
+        ResourceStatusCodeDto.ERROR => 2,
         _ => 3
     };
 }

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 using Gallerel.Agent.AzureLogicApps.Managers;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
@@ -67,7 +67,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
             // Each requester gets a unique, increasing index starting at 1, and it polls every 60
             // seconds.
             var requester = new RequestWorkerItem(tSetting.Value,
-                VALRITO.Libraries.Common.Time.TimeHelper.SecondsToMilliseconds(60), this.CurrentUser, ref settings, _requesterIndex++);
+                Gallerel.Libraries.Common.Time.TimeHelper.SecondsToMilliseconds(60), this.CurrentUser, ref settings, _requesterIndex++);
             // The requester is registered with the controller without being started here, through
             // the false argument, and starting is left to the caller of the factory.
             this.workItemController.AddWorkItem(requester, false);

@@ -1,8 +1,8 @@
 using System;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Models;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 
 namespace Gallerel.Agent.AzureLogicApps.WorkerItems
 {

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading;
-using VALRITO.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Agent.AzureLogicApps.Helpers;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 using log4net;
 
 namespace Gallerel.Agent.AzureLogicApps.WorkerItems

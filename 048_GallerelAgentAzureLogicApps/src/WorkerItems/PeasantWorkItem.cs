@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 
 namespace Gallerel.Agent.AzureLogicApps.WorkerItems
 {

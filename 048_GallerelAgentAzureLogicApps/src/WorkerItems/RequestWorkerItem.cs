@@ -8,17 +8,17 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
     using System.Security.Principal;
     using System.Threading.Tasks;
 
-    using VALRITO.Libraries.Api.Exceptions;
-    using VALRITO.Libraries.Azure.Connections;
-    using VALRITO.Libraries.Azure.Connections.Interfaces;
-    using VALRITO.Libraries.Azure.Managers;
-    using VALRITO.Libraries.Azure.Models.AppServices.WebSites;
-    using VALRITO.Libraries.Azure.Models.Base;
-    using VALRITO.Libraries.Azure.Models.LogicApps.Workflows;
-    using VALRITO.Libraries.Azure.Models.Subscriptions;
-    using VALRITO.Libraries.Common.Generic;
-    using VALRITO.Libraries.Service.Contracts;
-    using VALRITO.Libraries.Service.WorkItems.Base;
+    using Gallerel.Libraries.Api.Exceptions;
+    using Gallerel.Libraries.Azure.Connections;
+    using Gallerel.Libraries.Azure.Connections.Interfaces;
+    using Gallerel.Libraries.Azure.Managers;
+    using Gallerel.Libraries.Azure.Models.AppServices.WebSites;
+    using Gallerel.Libraries.Azure.Models.Base;
+    using Gallerel.Libraries.Azure.Models.LogicApps.Workflows;
+    using Gallerel.Libraries.Azure.Models.Subscriptions;
+    using Gallerel.Libraries.Common.Generic;
+    using Gallerel.Libraries.Service.Contracts;
+    using Gallerel.Libraries.Service.WorkItems.Base;
 
     using LazyCache;
 
@@ -36,7 +36,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
     using Polly;
     using Polly.Retry;
 
-    using StandardWorkflow = VALRITO.Libraries.Azure.Models.LogicApps.Standard.Workflows.Workflow;
+    using StandardWorkflow = Gallerel.Libraries.Azure.Models.LogicApps.Standard.Workflows.Workflow;
 
     public class RequestWorkerItem : PeasantWorkItem
     {

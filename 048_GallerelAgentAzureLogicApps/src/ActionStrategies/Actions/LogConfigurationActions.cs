@@ -212,7 +212,7 @@ public class LogConfigurationActions : ActionStrategyBase
 		try
 		{
 			var azureSubscription = _settings.Subscriptions.FirstOrDefault(s =>
-				VALRITO.Libraries.Common.Generic.Strings.Compare(s.Name, resourceName, true));
+				Gallerel.Libraries.Common.Generic.Strings.Compare(s.Name, resourceName, true));
 
 			if (azureSubscription == null)
 			{
@@ -272,7 +272,7 @@ public class LogConfigurationActions : ActionStrategyBase
 		try
 		{
 			var azureSubscription = _settings.Subscriptions.FirstOrDefault(s =>
-				VALRITO.Libraries.Common.Generic.Strings.Compare(s.Name, resourceName, true));
+				Gallerel.Libraries.Common.Generic.Strings.Compare(s.Name, resourceName, true));
 
 			if (azureSubscription == null)
 			{
@@ -353,7 +353,7 @@ public class LogConfigurationActions : ActionStrategyBase
 
 		// Fetch SubscriptionSettings by resourceName, which will match Azure reSourceGroup name
 		var subscriptionSettings = _settings.Subscriptions.FirstOrDefault(s =>
-			VALRITO.Libraries.Common.Generic.Strings.Compare(s.Name, resourceName, true));
+			Gallerel.Libraries.Common.Generic.Strings.Compare(s.Name, resourceName, true));
 
 		// A missing subscription throws ArgumentNullException. Details turns it into a 500, while
 		// DiagnosticsSettings logs it and rethrows it.

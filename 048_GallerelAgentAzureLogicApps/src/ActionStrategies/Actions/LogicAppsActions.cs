@@ -7,10 +7,10 @@ using System.Net;
 using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Mustache;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -1163,9 +1163,9 @@ public class LogicAppsActions : ActionStrategyBase
     /// The model is sent both as item data and as a server-rendered view in the template. The
     /// version is fixed to "1.0.0" instead of the assembly version.
     /// </summary>
-    private async Task<(VALRITO.Libraries.Models.Generic.Api.Collection_Json.ApiCollection?, HttpStatusCode?)> GenerateTemplateApiCollectionAsync(string template, object model)
+    private async Task<(Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection?, HttpStatusCode?)> GenerateTemplateApiCollectionAsync(string template, object model)
     {
-        var result = new VALRITO.Libraries.Models.Generic.Api.Collection_Json.ApiCollection
+        var result = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection
         {
             Collection = new Collection
             {
@@ -1180,7 +1180,7 @@ public class LogicAppsActions : ActionStrategyBase
 
         result.Collection.Template = new Template { data = new List<object> { renderedView } };
 
-        return new ValueTuple<VALRITO.Libraries.Models.Generic.Api.Collection_Json.ApiCollection?, HttpStatusCode?>(result, HttpStatusCode.OK);
+        return new ValueTuple<Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection?, HttpStatusCode?>(result, HttpStatusCode.OK);
     }
 
 }

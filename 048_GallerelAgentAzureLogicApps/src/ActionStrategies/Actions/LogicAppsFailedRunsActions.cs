@@ -1,6 +1,6 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Mustache;
-using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Mustache;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;

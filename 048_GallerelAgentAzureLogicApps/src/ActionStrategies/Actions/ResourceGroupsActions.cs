@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 
 using Microsoft.Extensions.Logging;
 

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
 using Newtonsoft.Json;
 
 namespace Gallerel.Agent.AzureLogicApps.Helpers.AttributesAndSchemas

@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas;
-using VALRITO.Libraries.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Newtonsoft.Json;
 using System;
 

@@ -1,6 +1,6 @@
-using VALRITO.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas;
-using VALRITO.Libraries.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Newtonsoft.Json;
 
 namespace Gallerel.Agent.AzureLogicApps.Helpers.AttributesAndSchemas

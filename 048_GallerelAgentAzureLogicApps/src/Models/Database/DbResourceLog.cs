@@ -1,7 +1,7 @@
 using System;
 using Gallerel.Agent.AzureLogicApps.DAL.Base;
 using Gallerel.Agent.AzureLogicApps.Models.Database.Base;
-using VALRITO.Libraries.Azure.Models.LogicApps.ResourceLogs;
+using Gallerel.Libraries.Azure.Models.LogicApps.ResourceLogs;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.Database
 {

@@ -71,14 +71,14 @@ public class DbWorkflow : DbAzureItem<string>
 
         if (this.InternalStatus == InternalStatus.ActiveInConfig)
         {
-            statusCode = ResourceStatusCodeDto.Unavailable;
+            statusCode = ResourceStatusCodeDto.UNAVAILABLE;
             logText = $"The Logic App does not exist anymore or is no longer accessible; click 'Actions -> Inactivate' to have the Resource removed from the Monitoring if it no longer in use";
         }
         else if (this.State.Compare("Enabled", true))
-            statusCode = ResourceStatusCodeDto.Ok;
+            statusCode = ResourceStatusCodeDto.OK;
         else
         {
-            statusCode = ResourceStatusCodeDto.Error;
+            statusCode = ResourceStatusCodeDto.ERROR;
 
             if (this.State.Compare("Disabled", true) || this.State.Compare("Suspended", true))
                 logText = this.State;
@@ -104,18 +104,18 @@ public class DbWorkflow : DbAzureItem<string>
 
         if (this.InternalStatus == InternalStatus.ActiveInConfig)
         {
-            StatusCode = ResourceStatusCodeDto.Unavailable;
+            StatusCode = ResourceStatusCodeDto.UNAVAILABLE;
             logText = $"The Logic App does not exist anymore or is no longer accessible; click 'Actions -> Inactivate' to have the Resource removed from the Monitoring if it is no longer in use";
         }
         else
         {
-            StatusCode = ResourceStatusCodeDto.Ok;
+            StatusCode = ResourceStatusCodeDto.OK;
 
             if (dbWorkflowCount != null)
             {
                 if (dbWorkflowCount.Count > 0)
                 {
-                    StatusCode = ResourceStatusCodeDto.Error;
+                    StatusCode = ResourceStatusCodeDto.ERROR;
                     logText = $"Failed runs exist";
                 }
             }

@@ -130,15 +130,15 @@ public class DbWorkflowRun : DbCreatedChangedItem
         ResourceStatusCodeDto statusCode;
 
         if (this.Status.Compare("Succeeded", true) || this.Status.Compare("Running", true))
-            statusCode = ResourceStatusCodeDto.Ok;
+            statusCode = ResourceStatusCodeDto.OK;
         else
         {
             logText = GetStatusText();
 
             if (this.Status.Compare("Paused", true) || this.Status.Compare("Waiting", true))
-                statusCode = ResourceStatusCodeDto.Warning;
+                statusCode = ResourceStatusCodeDto.WARNING;
             else
-                statusCode = ResourceStatusCodeDto.Error;
+                statusCode = ResourceStatusCodeDto.ERROR;
         }
 
         return statusCode;

@@ -32,4 +32,9 @@ public class SettingsModel : SettingsModelBase
     /// Successful runs have their own, shorter retention of 7 days.
     /// </summary>
     public int DaysToKeepSuccessfulWorkflowRuns { get; set; } = 7;  // 1 week
+
+    /// <summary>
+    /// The Azure Resource Manager address AzureApiService calls.
+    /// </summary>
+    public string AzureManagementEndpoint { get; set; } = "https://management.azure.com/";
 }

@@ -1,18 +1,18 @@
-using VALRITO.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Generic.File;
 using System.Text.Json.Serialization;
 
 using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 
 using System.Text.Json.Serialization.Metadata;
 using Gallerel.Agent.AzureLogicApps.Helpers;
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
 using SubscriptionDTO = Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi.SubscriptionDTO;
 
 // Source Generator for REST API and appsettings.shared.json deserialization.
@@ -37,7 +37,7 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     [JsonSerializable(typeof(AzureApiWorkflowResponse))]
     [JsonSerializable(typeof(AzureApiWebsiteResponse))]
     [JsonSerializable(typeof(ApiCollection))]
-    [JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))]
+    [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))]
     [JsonSerializable(typeof(RemoteConfiguration))]
     [JsonSerializable(typeof(Transfer))]
     [JsonSerializable(typeof(SettingsModel))]

@@ -3,10 +3,10 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     using System.Collections.Generic;
     using System.Text.Json;
     using System.Text.Json.Serialization;
-    using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-    using VALRITO.Libraries.Models.Generic.AutoFields;
-    using VALRITO.Libraries.Models.Generic.File;
-    using VALRITO.Libraries.Models.Generic.Mustache.Actions;
+    using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+    using Gallerel.Libraries.Models.Generic.AutoFields;
+    using Gallerel.Libraries.Models.Generic.File;
+    using Gallerel.Libraries.Models.Generic.Mustache.Actions;
     using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
     using Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;
     using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;

@@ -8,16 +8,16 @@
 namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization
 {
     using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
-    using VALRITO.Libraries.Models.Generic.Mustache.Actions;
+    using Gallerel.Libraries.Models.Generic.Mustache.Actions;
     using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
     using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
-    using VALRITO.Libraries.Models.Generic.AutoFields;
+    using Gallerel.Libraries.Models.Generic.AutoFields;
     using Gallerel.Agent.AzureLogicApps.Models.Settings;
     using Gallerel.Agent.AzureLogicApps.Models.Settings.ResourceGroup;
     using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
     using Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;
-    using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-    using VALRITO.Libraries.Models.Generic.File;
+    using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+    using Gallerel.Libraries.Models.Generic.File;
     using System.Collections.Generic;
     using System.Text.Json;
     using System.Text.Json.Serialization;

@@ -1,9 +1,9 @@
 #pragma warning disable CS8669 // Warning suppressed to su
 #pragma warning disable CA1861 // Warning suppressed to su
 
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.File;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
@@ -34,7 +34,7 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
 [JsonSerializable(typeof(AzureApiWorkflowResponse))]
 [JsonSerializable(typeof(AzureApiWebsiteResponse))]
 [JsonSerializable(typeof(ApiCollection))]
-[JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))]
+[JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))]
 [JsonSerializable(typeof(RemoteConfiguration))]
 [JsonSerializable(typeof(Transfer))]
 [JsonSerializable(typeof(SettingsModel))]

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.File;
-using VALRITO.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
 
 using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;
@@ -14,7 +14,7 @@ using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization;
 
-using Action = VALRITO.Libraries.Models.Generic.Mustache.Actions.Action;
+using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
 using SourceDtos = Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection.SourceDtos;
 
 namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization

@@ -3,10 +3,10 @@
 
 namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization
 {
-    using global::VALRITO.Libraries.Models.Generic.AutoFields;
-    using global::VALRITO.Libraries.Models.Generic.File;
-    using global::VALRITO.Libraries.Models.Generic.Mustache.Actions;
-    using global::VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+    using global::Gallerel.Libraries.Models.Generic.AutoFields;
+    using global::Gallerel.Libraries.Models.Generic.File;
+    using global::Gallerel.Libraries.Models.Generic.Mustache.Actions;
+    using global::Gallerel.Libraries.Models.Generic.Api.Collection_Json;
     using global::Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
     using global::Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
     using global::Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;

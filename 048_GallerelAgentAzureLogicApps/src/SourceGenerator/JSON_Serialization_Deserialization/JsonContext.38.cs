@@ -4,10 +4,10 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.File;
-using VALRITO.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
@@ -32,7 +32,7 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
 [JsonSerializable(typeof(AzureApiWorkflowResponse))]
 [JsonSerializable(typeof(AzureApiWebsiteResponse))]
 [JsonSerializable(typeof(ApiCollection))]
-[JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))]
+[JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))]
 [JsonSerializable(typeof(RemoteConfiguration))]
 [JsonSerializable(typeof(Transfer))]
 [JsonSerializable(typeof(SettingsModel))]

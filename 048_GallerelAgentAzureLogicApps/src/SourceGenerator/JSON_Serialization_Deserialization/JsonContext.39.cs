@@ -7,12 +7,12 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
   using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection.SourceDtos;
   using Gallerel.Agent.AzureLogicApps.Models.DTO.EventHub;
   using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
-  using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+  using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
   using System.Collections.Generic;
   using Gallerel.Agent.AzureLogicApps.Models.Settings;
-  using VALRITO.Libraries.Models.Generic.Mustache.Actions;
-  using VALRITO.Libraries.Models.Generic.AutoFields;
-  using VALRITO.Libraries.Models.Generic.File;
+  using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+  using Gallerel.Libraries.Models.Generic.AutoFields;
+  using Gallerel.Libraries.Models.Generic.File;
   using System.Text.Json.Serialization;
 
   // Serialization for the listed types is generated at compile time, so a type handed to

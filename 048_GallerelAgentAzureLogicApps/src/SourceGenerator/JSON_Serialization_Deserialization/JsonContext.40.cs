@@ -17,10 +17,10 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi.AzureApiResourceGroupResponse))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi.AzureApiWorkflowResponse))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi.AzureApiWebsiteResponse))]
-    [System.Text.Json.Serialization.JsonSerializable(typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.ApiCollection))]
-    [System.Text.Json.Serialization.JsonSerializable(typeof(global::VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))]
-    [System.Text.Json.Serialization.JsonSerializable(typeof(global::VALRITO.Libraries.Models.Generic.AutoFields.RemoteConfiguration))]
-    [System.Text.Json.Serialization.JsonSerializable(typeof(global::VALRITO.Libraries.Models.Generic.File.Transfer))]
+    [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection))]
+    [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))]
+    [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Libraries.Models.Generic.AutoFields.RemoteConfiguration))]
+    [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Libraries.Models.Generic.File.Transfer))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Agent.AzureLogicApps.Models.Settings.SettingsModel))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Agent.AzureLogicApps.Models.Settings.SettingsJsonModel))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(global::Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi.AzureApiLocationsResponse))]
@@ -282,11 +282,11 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
             // The library's ApiCollection family (Collection, Item, Link, Template, Pagination,
             // Error) and the agent's ApiCollectionDto family further down are distinct types with
             // separate entries. Changing one shape does not alter the JSON of the other.
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.ApiCollection))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection))
             {
                 return this.ApiCollection;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Collection))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection))
             {
                 return this.Collection;
             }
@@ -295,19 +295,19 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
             {
                 return this.Uri;
             }
-            if (type == typeof(global::System.Collections.Generic.List<global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item>))
+            if (type == typeof(global::System.Collections.Generic.List<global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item>))
             {
                 return this.ListItem;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item))
             {
                 return this.Item;
             }
-            if (type == typeof(global::System.Collections.Generic.List<global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Link>))
+            if (type == typeof(global::System.Collections.Generic.List<global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Link>))
             {
                 return this.ListLink;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Link))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Link))
             {
                 return this.Link;
             }
@@ -317,11 +317,11 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
             {
                 return this.ListObject;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Template))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Template))
             {
                 return this.Template;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Pagination))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Pagination))
             {
                 return this.Pagination;
             }
@@ -331,33 +331,33 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
             {
                 return this.Int64;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error))
             {
                 return this.Error;
             }
             // This is the library Mustache Action, not System.Action. Only the full type named
             // here matches.
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))
             {
                 return this.Action;
             }
-            if (type == typeof(global::System.Collections.Generic.List<global::VALRITO.Libraries.Models.Generic.Mustache.Fields.Field>))
+            if (type == typeof(global::System.Collections.Generic.List<global::Gallerel.Libraries.Models.Generic.Mustache.Fields.Field>))
             {
                 return this.ListField;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Mustache.Fields.Field))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Mustache.Fields.Field))
             {
                 return this.Field;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.Mustache.Fields.FieldType))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.Mustache.Fields.FieldType))
             {
                 return this.FieldType;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.AutoFields.RemoteConfiguration))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.AutoFields.RemoteConfiguration))
             {
                 return this.RemoteConfiguration;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.File.Transfer))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.File.Transfer))
             {
                 return this.Transfer;
             }
@@ -367,7 +367,7 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
             {
                 return this.ByteArray;
             }
-            if (type == typeof(global::VALRITO.Libraries.Models.Generic.File.FileFormat))
+            if (type == typeof(global::Gallerel.Libraries.Models.Generic.File.FileFormat))
             {
                 return this.FileFormat;
             }

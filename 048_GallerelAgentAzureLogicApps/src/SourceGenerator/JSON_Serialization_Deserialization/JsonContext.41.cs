@@ -6,11 +6,11 @@ using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.ResourceGroup;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.File;
-using VALRITO.Libraries.Models.Generic.Mustache.Actions;
-using VALRITO.Libraries.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -32,7 +32,7 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     [JsonSerializable(typeof(AzureApiWorkflowResponse))]
     [JsonSerializable(typeof(AzureApiWebsiteResponse))]
     [JsonSerializable(typeof(ApiCollection))]
-    [JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))]
+    [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))]
     [JsonSerializable(typeof(RemoteConfiguration))]
     [JsonSerializable(typeof(Transfer))]
     [JsonSerializable(typeof(SettingsModel))]

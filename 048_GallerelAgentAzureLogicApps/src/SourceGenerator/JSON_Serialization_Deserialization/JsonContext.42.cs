@@ -15,11 +15,11 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     using Gallerel.Agent.AzureLogicApps.Models.Settings.ResourceGroup;
     using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
     using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
-    using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-    using VALRITO.Libraries.Models.Generic.Mustache.Fields;
-    using VALRITO.Libraries.Models.Generic.Mustache.Actions;
-    using VALRITO.Libraries.Models.Generic.AutoFields;
-    using VALRITO.Libraries.Models.Generic.File;
+    using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+    using Gallerel.Libraries.Models.Generic.Mustache.Fields;
+    using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+    using Gallerel.Libraries.Models.Generic.AutoFields;
+    using Gallerel.Libraries.Models.Generic.File;
 
     // Only the types listed here get compile-time serialization metadata through this context; a
     // type missing from the list has no metadata here, so serializing it through this context
@@ -38,7 +38,7 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     [JsonSerializable(typeof(AzureApiWorkflowResponse))]
     [JsonSerializable(typeof(AzureApiWebsiteResponse))]
     [JsonSerializable(typeof(ApiCollection))]
-    [JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))]
+    [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))]
     [JsonSerializable(typeof(RemoteConfiguration))]
     [JsonSerializable(typeof(Transfer))]
     [JsonSerializable(typeof(SettingsModel))]

@@ -8,10 +8,10 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     using global::Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection.SourceDtos;
     using global::Gallerel.Agent.AzureLogicApps.Models.Settings;
     using global::Gallerel.Agent.AzureLogicApps.Models.ViewModels;
-    using global::VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-    using global::VALRITO.Libraries.Models.Generic.AutoFields;
-    using global::VALRITO.Libraries.Models.Generic.File;
-    using global::VALRITO.Libraries.Models.Generic.Mustache.Actions;
+    using global::Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+    using global::Gallerel.Libraries.Models.Generic.AutoFields;
+    using global::Gallerel.Libraries.Models.Generic.File;
+    using global::Gallerel.Libraries.Models.Generic.Mustache.Actions;
     using global::System;
     using global::System.Buffers;
     using global::System.Buffers.Text;

@@ -22,10 +22,10 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     [JsonSerializable(typeof(SettingsJsonModel))]
 
     // Gallerel DTOs
-    [JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.Api.Collection_Json.ApiCollection))]
-    [JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.Mustache.Actions.Action))]
-    [JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.AutoFields.RemoteConfiguration))]
-    [JsonSerializable(typeof(VALRITO.Libraries.Models.Generic.File.Transfer))]
+    [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection))]
+    [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Mustache.Actions.Action))]
+    [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.AutoFields.RemoteConfiguration))]
+    [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.File.Transfer))]
 
     // Azure Api Responses
     [JsonSerializable(typeof(AzureApiResourceGroupResponse))]

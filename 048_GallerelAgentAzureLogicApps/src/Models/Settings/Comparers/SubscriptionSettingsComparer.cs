@@ -28,27 +28,27 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings.Comparers
 
             // The false flag makes this a case-sensitive match, unlike the unique comparer, so a
             // change of case alone counts as a change.
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.Name, y.Name, false))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.Name, y.Name, false))
             {
                 return false;
             }
 
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.AzureId, y.AzureId, false))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.AzureId, y.AzureId, false))
             {
                 return false;
             }
 
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.TenantId, y.TenantId, false))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.TenantId, y.TenantId, false))
             {
                 return false;
             }
 
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.ClientId, y.ClientId, false))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.ClientId, y.ClientId, false))
             {
                 return false;
             }
 
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.ClientSecret, y.ClientSecret, false))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.ClientSecret, y.ClientSecret, false))
             {
                 return false;
             }
@@ -63,7 +63,7 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings.Comparers
                 return false;
             }
 
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.Log.LogAPI, y.Log.LogAPI, false))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.Log.LogAPI, y.Log.LogAPI, false))
             {
                 return false;
             }

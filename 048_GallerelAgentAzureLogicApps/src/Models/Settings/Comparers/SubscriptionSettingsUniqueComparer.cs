@@ -25,12 +25,12 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings.Comparers
 
             // The true flag here makes the comparison ignore case, matching the OrdinalIgnoreCase
             // hashing below.
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.Name, y.Name, true))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.Name, y.Name, true))
             {
                 return false;
             }
 
-            if (!VALRITO.Libraries.Common.Generic.Strings.Compare(x.AzureId, y.AzureId, true))
+            if (!Gallerel.Libraries.Common.Generic.Strings.Compare(x.AzureId, y.AzureId, true))
             {
                 return false;
             }

@@ -1,0 +1,54 @@
+/*
+ * Starts the agent's web host: the settings in Settings.json beside the project ("AgentSettings",
+ * unprotected on read and written back protected by the settings protection services; its Serilog
+ * configuration under "Logging:LogLevel"), the X-ApiKey authentication of 088, the Azure
+ * management and token services, and the agent's own controllers.
+ */
+using Gallerel.Agent.AzureLogicApps.Authentication;
+using Gallerel.Agent.AzureLogicApps.Models.Settings;
+using Gallerel.Agent.AzureLogicApps.Services;
+using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
+using Gallerel.Agent.Core.Services;
+
+using Serilog;
+using Serilog.Settings.Configuration;
+
+namespace Gallerel.Agent.AzureLogicApps;
+
+public class Program
+{
+    public static void Main(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        builder.Configuration.AddJsonFile(Path.Combine(builder.Environment.ContentRootPath, "Settings.json"), optional: false, reloadOnChange: true);
+
+        // Settings.json keeps the Serilog configuration under Logging:LogLevel, the shape 088's
+        // settings writer gives it.
+        builder.Host.UseSerilog((context, logger) => logger.ReadFrom.Configuration(context.Configuration, new ConfigurationReaderOptions { SectionName = "Logging:LogLevel" }));
+
+        builder.AddSettingsProtectionService();
+        builder.Services.AddXApiKeyAuthentication();
+        builder.Services.AddAuthorization();
+        builder.Services.AddHttpClient();
+
+        builder.Services.AddSingleton(typeof(Gallerel.Agent.Core.Abstractions.ISaveSettingsService<>), typeof(SaveSettingsToFileServiceWithSerilog<>));
+        builder.Services.AddSingleton<SourceHolder>();
+        builder.Services.AddSingleton<ITokenService, TokenService>();
+        builder.Services.AddSingleton<IAzureApiService, AzureApiService>();
+        builder.Services.AddSingleton<IRemoteConfigJsonService, RemoteConfigJsonService>();
+        builder.Services.AddSingleton<Gallerel.Agent.Core.Abstractions.IDiagnosticsService, DiagnosticsService>();
+
+        // Only this agent's controllers: the libraries it references (066 through 088) bring
+        // controllers of their own on the same routes.
+        builder.Services.AddControllers().ConfigureApplicationPartManager(partManager =>
+            partManager.ApplicationParts.Where(part => part.Name != typeof(Program).Assembly.GetName().Name).ToList()
+                .ForEach(part => partManager.ApplicationParts.Remove(part)));
+        builder.Services.AddWindowsService();
+
+        var app = builder.Build();
+        app.UseAuthentication();
+        app.UseAuthorization();
+        app.MapControllers();
+        app.Run();
+    }
+}
