@@ -1,0 +1,68 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json;
+
+namespace Gallerel.Tests.AzureLogicApps;
+
+/// <summary>
+/// The Azure Logic Apps agent (048) started through its own Program, with its Settings.json in a
+/// temporary content root.
+/// </summary>
+public sealed class LogicAppsHost
+{
+    public HttpClient Http { get; }
+
+    public LogicAppsHost()
+    {
+        var root = Directory.CreateTempSubdirectory("la048").FullName;
+        File.WriteAllText(Path.Combine(root, "Settings.json"), """
+            { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
+                "MonitorAgentConnectionString": "Server=127.0.0.1,1433;Connect Timeout=1", "Subscriptions": [] } }
+            """);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.AzureLogicApps"];
+        new Thread(() => typeof(Gallerel.Agent.AzureLogicApps.Program).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+    }
+
+    public async Task<HttpResponseMessage> GetAsync(string path, string? apiKey)
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, path);
+                if (apiKey != null) request.Headers.Add("X-ApiKey", apiKey);
+                return await Http.SendAsync(request);
+            }
+            catch (HttpRequestException) when (attempt < 100)
+            {
+                await Task.Delay(200);
+            }
+        }
+    }
+}
+
+public class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicAppsHost>
+{
+    [Fact]
+    public async Task Diagnostics_download_needs_the_api_key_and_zips_the_agent_information()
+    {
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.GetAsync("diagnosticsdownload", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.GetAsync("diagnosticsdownload", "wrong-key")).StatusCode);
+
+        var response = await host.GetAsync("diagnosticsdownload", "YOUR_API_KEY");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var file = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement
+            .GetProperty("collection").GetProperty("items")[0].GetProperty("data");
+        Assert.Equal("Gallerel.diagnostic.log.json.zip", file.GetProperty("name").GetString());
+        using var unzipped = new GZipStream(new MemoryStream(file.GetProperty("content").GetBytesFromBase64()), CompressionMode.Decompress);
+        using var zip = new ZipArchive(unzipped);
+        var text = string.Join("\n", zip.Entries.Select(e => new StreamReader(e.Open()).ReadToEnd()));
+        Assert.Contains("Name: Gallerel.Agent.AzureLogicApps", text);
+    }
+}
