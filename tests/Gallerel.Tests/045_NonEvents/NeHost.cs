@@ -14,8 +14,12 @@ namespace Gallerel.Tests.NonEvents;
 /// asks for), an OAuth token endpoint, and the agent's own Program watching them with its settings
 /// in a temporary content root.
 /// </summary>
-public sealed class NeHost
+public sealed class NeHost : IDisposable
 {
+    // The windows below are weekday and time of the agent's local clock inside one day, so the host
+    // runs in a fixed zone where it is about noon (Etc/GMT+N is N hours behind UTC).
+    private readonly string? _zone = Environment.GetEnvironmentVariable("TZ");
+
     public string Root { get; } = Directory.CreateTempSubdirectory("ne045").FullName;
     public HttpClient Http { get; }
     public ConcurrentQueue<string> Seen { get; } = new();
@@ -26,6 +30,8 @@ public sealed class NeHost
 
     public NeHost()
     {
+        Environment.SetEnvironmentVariable("TZ", $"Etc/GMT{DateTime.UtcNow.Hour - 12:+0;-0;+0}");
+        TimeZoneInfo.ClearCachedData();
         var now = DateTimeOffset.UtcNow;
         var local = DateTime.Now;
         _events = new()
@@ -75,6 +81,12 @@ public sealed class NeHost
         string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.NonEvents"];
         new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
         Http = new HttpClient { BaseAddress = new System.Uri($"http://127.0.0.1:{port}/") };
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("TZ", _zone);
+        TimeZoneInfo.ClearCachedData();
     }
 
     private async Task AnswerAsync(HttpListenerContext context)

@@ -6,6 +6,10 @@ using Microsoft.Extensions.Configuration;
 
 namespace Gallerel.Tests.NonEvents;
 
+[CollectionDefinition(nameof(NonEventsTests), DisableParallelization = true)]
+public class NonEventsClock;
+
+[Collection(nameof(NonEventsTests))]
 public class NonEventsTests(NeHost host) : IClassFixture<NeHost>
 {
     private static string Text(JsonElement resource) => resource.GetProperty("LogText").GetString()!;
