@@ -1,7 +1,6 @@
 using Microsoft.BizTalk.ExplorerOM;
 using Microsoft.BizTalk.Operations;
 using Gallerel.Libraries.Agents;
-using Gallerel.Libraries.Common.Constants;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Common.Time;
 using Gallerel.Libraries.Contracts.DataContracts;
@@ -9,7 +8,6 @@ using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Models.Generic.Diagnostics;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.Core;
-using Gallerel.Libraries.Service.Utilities;
 using Gallerel.Libraries.Service.WorkItems.Base;
 using Gallerel.MonitoringAgent.BizTalk.Connectors;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
@@ -28,6 +26,7 @@ using System.ServiceProcess;
 using System.Text;
 using System.Threading;
 using System.Collections.Generic;
+using Tracking = Gallerel.MonitoringAgent.BizTalk.Models.TrackingSettings.Tracking;
 
 namespace Gallerel.MonitoringAgent.BizTalk
 {
@@ -90,7 +89,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
             // DebugMode is on.
             if (DebugFlag.DebugMode)
             {
-                Log(msg, LogLevel.Informational);
+                Log(msg, LogLevel.Information);
             }
         }
 
@@ -102,7 +101,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
                 return;
             }
 
-            Log(message, LogLevel.Informational, null);
+            Log(message, LogLevel.Information, null);
         }
 
         private void ValidateConnectionStrings(string context)
@@ -269,13 +268,13 @@ namespace Gallerel.MonitoringAgent.BizTalk
                 {
                     try
                     {
-                        Log("Checking if there is a need to update the database for the Monitoring Agent", LogLevel.Informational);
+                        Log("Checking if there is a need to update the database for the Monitoring Agent", LogLevel.Information);
 
                         var exePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                             "Gallerel.Installer.MonitoringAgent.BizTalkDatabase.exe");
 
                         var result = ExecuteExe(exePath);
-                        Log(result, LogLevel.Informational);
+                        Log(result, LogLevel.Information);
                     }
                     catch (Exception exception)
                     {
@@ -285,13 +284,13 @@ namespace Gallerel.MonitoringAgent.BizTalk
 
                 if (_useHighAvailability)
                 {
-                    Log("Initializing High Availability Manager", LogLevel.Informational);
+                    Log("Initializing High Availability Manager", LogLevel.Information);
 
                     var highAvailabilityManager = new HighAvailabilityManager(ref _settings);
                     highAvailabilityManager.Init();
                 }
 
-                Log("Initializing Metrics Manager for database persistence", LogLevel.Informational);
+                Log("Initializing Metrics Manager for database persistence", LogLevel.Information);
                 _metricsManager.Init();
                 _serviceApi.SetMetricsManager(_metricsManager);
             }

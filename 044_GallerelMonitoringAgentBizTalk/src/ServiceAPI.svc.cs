@@ -9,11 +9,9 @@
  * paged configuration overview and is also reached from the health-check branch.
  */
 using Microsoft.BizTalk.Operations;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Service;
-using Gallerel.MonitoringAgent.BizTalk.Buffers;
 using Gallerel.MonitoringAgent.BizTalk.Contracts;
 using Gallerel.MonitoringAgent.BizTalk.DAL;
 using Gallerel.MonitoringAgent.BizTalk.DAL.Metrics;

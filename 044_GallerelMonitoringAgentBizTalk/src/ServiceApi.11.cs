@@ -149,31 +149,6 @@ namespace Gallerel.MonitoringAgent.BizTalk
 
         #endregion
 
-        #region Settings
-
-        private sealed class SuspendedInstancePortInfo
-        {
-            public string PortName
-            {
-                get;
-                set;
-            }
-
-            public SuspendedInstansesPortType PortType
-            {
-                get;
-                set;
-            }
-
-            public bool IsApplicationLevel
-            {
-                get;
-                set;
-            }
-        }
-
-        #endregion
-
         #region Refresh Configuration
 
         private sealed class TrackingValidationResult

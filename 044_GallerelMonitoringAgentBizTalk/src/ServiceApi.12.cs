@@ -30,6 +30,31 @@ namespace Gallerel.MonitoringAgent.BizTalk
     /// </summary>
     public partial class ServiceApi : ServiceApiBase, IBizTalkContract
     {
+        #region Settings
+
+        private sealed class SuspendedInstancePortInfo
+        {
+            public string PortName
+            {
+                get;
+                set;
+            }
+
+            public SuspendedInstansesPortType PortType
+            {
+                get;
+                set;
+            }
+
+            public bool IsApplicationLevel
+            {
+                get;
+                set;
+            }
+        }
+
+        #endregion
+
         #region Methods
 
         /// <summary>

@@ -28,33 +28,20 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Gallerel.Libraries.Agents.Helpers;
-using Gallerel.Libraries.Agents.Service.Models;
 using Gallerel.Libraries.Api;
-using Gallerel.Libraries.Common.Constants;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.Logging;
-using Gallerel.Libraries.Contracts.ComponentContracts;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Contracts.ServiceContracts.MonitorAgent;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Operations.Connector;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.BizTalk.Contracts;
-using Gallerel.MonitoringAgent.BizTalk.Contracts.Extensions.Application;
-using Gallerel.MonitoringAgent.BizTalk.Contracts.Extensions.BizTalkGroup;
-using Gallerel.MonitoringAgent.BizTalk.DataContracts.Extensions.BizTalk.Application;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
 using Gallerel.MonitoringAgent.BizTalk.Models;
 using Gallerel.MonitoringAgent.BizTalk.Models.Actions;
-using Gallerel.MonitoringAgent.BizTalk.Models.Actions.Common;
-using Gallerel.MonitoringAgent.BizTalk.Models.BizTalkGroup;
 using Gallerel.MonitoringAgent.BizTalk.Models.Settings;
 using Gallerel.MonitoringAgent.BizTalk.Models.Settings.Base;
-using Gallerel.MonitoringAgent.BizTalk.Models.Settings.Extended;
-using Gallerel.MonitoringAgent.BizTalk.Models.Settings.Extended.Extended;
-using Gallerel.MonitoringAgent.BizTalk.RepositoryContracts;
 
 
 namespace Gallerel.MonitoringAgent.BizTalk
@@ -341,7 +328,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
             {
                 // The status object belongs to the caller; it is marked failed before the
                 // exception is rethrown.
-                status.Message = base.LogFailure($"Failed to save tracking settings for resource '{resourceName}'", e);
+                status.Message = LogFailure($"Failed to save tracking settings for resource '{resourceName}'", e);
                 status.StatusOk = false;
                 // Rethrowing leaves the response to the caller. SaveBizTalkTracking catches it and
                 // returns its own generic failure message.
@@ -632,7 +619,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
             apiResult.Items.Add(new Item { Data = message });
 
             // No changes to templates, but to include scripts for button click actions
-            apiResult.Template = this.GetTemplates(new List<string> { "_CommonScripts", "Tracking" });
+            apiResult.Template = GetTemplates(new List<string> { "_CommonScripts", "Tracking" });
 
             return base.Response_Ok(apiResult);
         }
@@ -718,14 +705,14 @@ namespace Gallerel.MonitoringAgent.BizTalk
 
                 // Response_FromStatus builds the reply from the status object, including the
                 // failure fields set on validation or apply errors.
-                return base.Response_FromStatus(status);
+                return Response_FromStatus(status);
             }
             catch (Exception e)
             {
                 // Catches the exception rethrown by ApplyTrackingChanges as well as parsing and
                 // lookup errors; the reply carries only the fixed message.
                 base.LogError("Failed to save tracking", e);
-                return base.Response_FromMessage("Failed to save tracking");
+                return Response_FromMessage("Failed to save tracking");
             }
         }
 
@@ -833,7 +820,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
             apiResult.Items.Add(new Item { Data = message });
 
             // No changes to templates, but to include scripts for button click actions
-            apiResult.Template = this.GetTemplates(new List<string> { "_CommonScripts", "Tracking" });
+            apiResult.Template = GetTemplates(new List<string> { "_CommonScripts", "Tracking" });
 
             return base.Response_Ok(apiResult);
         }

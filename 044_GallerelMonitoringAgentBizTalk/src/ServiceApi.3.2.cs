@@ -18,7 +18,6 @@ using Gallerel.MonitoringAgent.BizTalk.Contracts;
 using Gallerel.MonitoringAgent.BizTalk.DAL.Metrics;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
 using Gallerel.MonitoringAgent.BizTalk.Models;
-using Gallerel.MonitoringAgent.BizTalk.Models.Data.BizTalk.Tuples;
 using Gallerel.MonitoringAgent.BizTalk.Models.Data.Interfaces;
 
 using Newtonsoft.Json;
@@ -703,7 +702,7 @@ public partial class ServiceApi : ServiceApiBase, IBizTalkContract
 
         EnsureMetricsManagerInitialized();
 
-        foreach (Libraries.Models.Generic.Metrics.Control.ControlResource resource in graphAction.Resources)
+        foreach (var resource in graphAction.Resources)
         {
             if (Libraries.Common.Generic.Strings.Compare(resource.CategoryName, "Host Instance"))
             {

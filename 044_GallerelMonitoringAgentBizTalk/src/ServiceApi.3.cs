@@ -22,7 +22,6 @@ using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.Models;
-using Gallerel.Libraries.Service.Models.API;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.File;
 
@@ -33,9 +32,7 @@ using Microsoft.BizTalk.ExplorerOM;
 using Gallerel.MonitoringAgent.BizTalk.Models.Actions;
 using Gallerel.Libraries.Common.MIME;
 using Gallerel.MonitoringAgent.BizTalk.Models.Database;
-using Gallerel.Libraries.Service.Attributes;
 using Gallerel.MonitoringAgent.BizTalk.Models.Data;
-using Gallerel.MonitoringAgent.BizTalk.Models.Repositories;
 using Gallerel.MonitoringAgent.BizTalk.Models.Settings;
 using Gallerel.MonitoringAgent.BizTalk.Models.Settings.Base;
 
@@ -513,7 +510,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
                         ContentType = contentTypeDownload,
                         Size = byteData == null ? 0 : byteData.Length,
                         Content = byteData,
-                        Format = byteData == null ? FileFormat.Base64String : FileFormat.RawBinary
+                        Format = byteData == null ? FileFormat.RAW : FileFormat.RAW
                     };
 
                     collection.Items.Add(new Item

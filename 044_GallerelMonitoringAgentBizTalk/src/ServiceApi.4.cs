@@ -11,23 +11,16 @@
 using Microsoft.BizTalk.ExplorerOM;
 using Microsoft.BizTalk.Operations;
 using Newtonsoft.Json;
-using Gallerel.Libraries.Agents.BizTalk;
-using Gallerel.Libraries.Agents.BizTalk.Client;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Common.Mustache;
 using Gallerel.Libraries.Contracts.ServiceContracts.MonitorAgent;
 using Gallerel.Libraries.Models.Generic.Api;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.ExportImport;
 using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.Models;
-using Gallerel.MonitoringAgent.BizTalk.Common;
-using Gallerel.MonitoringAgent.BizTalk.Common.Helpers;
-using Gallerel.MonitoringAgent.BizTalk.Common.Models;
-using Gallerel.MonitoringAgent.BizTalk.CommonPagedHistory.Models;
 using Gallerel.MonitoringAgent.BizTalk.Contracts;
 using Gallerel.MonitoringAgent.BizTalk.DAL.Metrics;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
@@ -719,7 +712,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
                     // The async database read is awaited synchronously with
                     // GetAwaiter().GetResult(), because this method is synchronous. It runs once
                     // for all ids on the page.
-                    var resumeTryCountList = dataAccess.SelectResumeTryCountAsync(idList, sqlCommandTimeoutSeconds: _settings.SqlCommandTimeoutSeconds).GetAwaiter().GetResult();
+                    var resumeTryCountList = dataAccess.SelectResumeTryCountAsync(idList, commandTimeoutSeconds: _settings.SqlCommandTimeoutSeconds).GetAwaiter().GetResult();
 
                     foreach (var suspendedInstance in suspendedInstances)
                     {

@@ -17,20 +17,13 @@ using System.Threading;
 using Microsoft.BizTalk.ExplorerOM;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.Helpers;
-using Gallerel.Libraries.Common.Linq;
-using Gallerel.Libraries.Contracts.BizTalk;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.File;
-using Gallerel.Libraries.Models.Generic.Resources;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.Models;
-using Gallerel.MonitoringAgent.BizTalk.Actions;
-using Gallerel.MonitoringAgent.BizTalk.BaseModels;
-using Gallerel.MonitoringAgent.BizTalk.BaseViewModels;
 using Gallerel.MonitoringAgent.BizTalk.DAL.Metrics;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
 using Gallerel.MonitoringAgent.BizTalk.Models;
@@ -227,7 +220,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
                 ContentType = contentType,
                 Size = content == null ? 0 : content.Length,
                 Content = content,
-                Format = FileFormat.Download
+                Format = FileFormat.RAW
             };
         }
 
@@ -581,9 +574,9 @@ namespace Gallerel.MonitoringAgent.BizTalk
                 // Each count is a number of problems: disabled receive locations, send ports not
                 // Started, send port groups without Success status, and orchestrations not
                 // Started.
-                var nrOfStoppedSendPorts = group.SendPorts.Count(sp => sp.PortStatus != PortStatus.Started);
+                var nrOfStoppedSendPorts = group.SendPorts.Count(sp => sp.PortStatus != (int)PortStatus.Started);
                 var notStartedSendPortGroups = group.SendPortGroups.Count(spg => spg.StatusCode != ResourceStatusCode.Success);
-                var stoppedOrchestrations = group.Orchestrations.Count(o => o.Status != OrchestrationStatus.Started);
+                var stoppedOrchestrations = group.Orchestrations.Count(o => o.Status != (int)OrchestrationStatus.Started);
                 var nrOfStoppedHostProcess = group.ServiceHosts.Count(h => h.IsRunning == false);
 
                 // The suspended count is read only if the monitor-agent database can be reached;

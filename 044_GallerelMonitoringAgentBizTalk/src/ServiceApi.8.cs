@@ -10,7 +10,6 @@
 using Microsoft.BizTalk.Operations;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Managed;
 using Gallerel.Libraries.Service.Models;
 using Gallerel.MonitoringAgent.BizTalk.Contracts;
 using Gallerel.MonitoringAgent.BizTalk.Models;

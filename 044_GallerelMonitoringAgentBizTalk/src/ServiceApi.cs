@@ -10,15 +10,11 @@
 using Microsoft.BizTalk.Operations;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Agents;
-using Gallerel.Libraries.Common.Infrastructure;
-using Gallerel.Libraries.Common.Infrastructure.Parsers;
 using Gallerel.Libraries.Common.Mustache;
 using Gallerel.Libraries.Contracts.ServiceContracts;
 using Gallerel.Libraries.Models.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Infrastructure.BizTalkHosts;
 using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
-using Gallerel.Libraries.Models.Monitor;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.Models;

@@ -13,11 +13,11 @@
  */
 using Microsoft.Data.SqlClient;
 using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Common.Sql;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.Diagnostics;
-using Gallerel.Libraries.Models.ResourceClient;
 using Gallerel.Libraries.Service.Loggers;
 using Gallerel.MonitoringAgent.BizTalk.Connectors.Interfaces;
 using Gallerel.MonitoringAgent.BizTalk.DAL;

@@ -21,6 +21,7 @@ using System.Security;
 using System.Security.Cryptography;
 using System.Security.Permissions;
 using System.Text;
+using Resource = Gallerel.Libraries.Contracts.DataContracts.Resource;
 
 namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 {

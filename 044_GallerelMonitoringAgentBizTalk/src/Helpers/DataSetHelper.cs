@@ -1,5 +1,6 @@
-using VALRITO.Models.Generic.Metrics.Colors;
-using VALRITO.Models.Generic.Metrics.Interfaces;
+using Gallerel.Libraries.Models.Generic.Metrics.Colors;
+using Gallerel.Libraries.Models.Generic.Metrics.Interfaces;
+using Gallerel.Libraries.Models.Generic.Metrics.DataSet;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.BizTalk.Helpers
@@ -11,7 +12,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         /// Mutates the given dataset in place and returns the same instance so calls can be
         /// chained.
         /// </summary>
-        internal static GraphDataSetBar SetColor(this GraphDataSetBar dataSet, DefaultColor color)
+        internal static GraphDataSetBar SetColor(this GraphDataSetBar dataSet, GallerelColor color)
         {
             // Factors are passed to ColorPallet.GetRGBA as the alpha strength, so 1 is full colour
             // and lower values fade toward transparent.
@@ -20,7 +21,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             float hoverFaktor = 1; // Not faded
 
             // Gray color set is harder to read with faded colors.
-            if (color == DefaultColor.Gray)
+            if (color == GallerelColor.Gray)
             {
                 backgroundFaktor = .3f;
                 borderFaktor = .5f;
@@ -46,14 +47,14 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         /// Same faded and hover scheme as the bar overload, so bar and line series of one colour
         /// match.
         /// </summary>
-        internal static GraphDataSetLine SetColor(this GraphDataSetLine dataSet, DefaultColor color)
+        internal static GraphDataSetLine SetColor(this GraphDataSetLine dataSet, GallerelColor color)
         {
             float backgroundFaktor = .5f; // Slightly faded
             float borderFaktor = .8f; // Slightly faded
             float hoverFaktor = 1; // Not faded
 
             // Gray color set is harder to read with faded colors.
-            if (color == DefaultColor.Gray)
+            if (color == GallerelColor.Gray)
             {
                 backgroundFaktor = .3f;
                 borderFaktor = .5f;

@@ -602,7 +602,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     }
 
                     // Cache interactive for a short while
-                    cache.Add(keyName, count, priority: CachePriority.Normal, sectionExpirationInSeconds: 60);
+                    cache.Add(keyName, count, cachePriority: CachePriority.Default, ttlSeconds: 60);
                 }
                 catch (Exception ex)
                 {
@@ -653,7 +653,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     }
 
                     // Cache interactive for a short while
-                    cache.Add(keyName, count, priority: CachePriority.Normal, sectionExpirationInSeconds: 60);
+                    cache.Add(keyName, count, cachePriority: CachePriority.Default, ttlSeconds: 60);
                 }
                 catch (Exception ex)
                 {
@@ -865,7 +865,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     }
 
                     // Cached for 60 seconds, so repeated checks within that window reuse the sum.
-                    cache.Add(keyName, count, priority: CachePriority.Normal, sectionExpirationInSeconds: 60);
+                    cache.Add(keyName, count, cachePriority: CachePriority.Default, ttlSeconds: 60);
                 }
                 catch
                 {
@@ -909,7 +909,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                         count += await MsgBoxSqlQueryCountAsync(connectionString.ConnectionString, $"MsgBox_TrackingdataCount", cancellationToken).ConfigureAwait(false);
                     }
 
-                    cache.Add(keyName, count, priority: CachePriority.Normal, sectionExpirationInSeconds: 60);
+                    cache.Add(keyName, count, cachePriority: CachePriority.Default, ttlSeconds: 60);
                 }
                 catch
                 {
@@ -2808,6 +2808,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         internal SsoServiceInfo QuerySsoServiceStatus()
         {
             var ssoInfo = SsoInteropProbe.Probe();
+            ssoInfo.GroupSsoServerName = GetSsoServerName();
 
             // The SQL server name falls back to the management database only when the probe did
             // not supply one.
@@ -2975,7 +2976,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     // Add value
                     switch (metric.MetricDataType)
                     {
-                        case MetricDataTypes.Int:
+                        case MetricDataTypes.Integer:
                             lineDataSet.data.Add(foundMetricValue.GetIntValue(metric));
                             break;
                     }

@@ -240,7 +240,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 			var file = new Transfer
 			{
 				ContentType = "text/csv",
-				Format = FileFormat.CSV,
+				Format = FileFormat.RAW,
 				Name = filename
 			};
 
@@ -333,7 +333,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 				// SECURITY: Enable CSV injection protection to prevent formula execution
 				// Sanitize fields that start with dangerous characters: =, +, -, @
 				ValidateFieldCount = false,
-				Injection = CsvInjection.Sanitize
+				Injection = CsvInjection.Escape
 			};
 
 			return CsvWriter.Create(csvString, config, true);
@@ -621,7 +621,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 					data = new List<double>()
 				};
 
-				dataSet.SetColor(GallerelColor.HSBOrange);
+				dataSet.SetColor(GallerelColor.Orange);
 
 				if (instanceStatus == InstanceStatus.Suspended)
 				{

@@ -105,7 +105,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                         // on the port type. If nothing matches, the method falls back to the
                         // suspendedInstancesThreshold argument rather than a per-application
                         // lookup.
-                        var serviceSuspendedInstancesThreshold = suspendedInstancesThresholdBySerivces.FirstOrDefault(si => si.PortName == service.Name && this.ComparerPortType(si.PortType, service.Type)) ?? suspendedInstancesThreshold;
+                        var serviceSuspendedInstancesThreshold = suspendedInstancesThresholdBySerivces.FirstOrDefault(si => si.PortName == service.Name && ComparerPortType(si.PortType, service.Type)) ?? suspendedInstancesThreshold;
 
                         var categoryId = service.GetCategory(BizTalkCategories.SuspendedInstanceResumable);
                         var resourceName = service.GetName("Suspended instance(s) (resumable)");
@@ -159,7 +159,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     foreach (var service in applicationServices
                         .Where(x => x.Type != 4))
                     {
-                        var serviceSuspendedNotResumableInstancesThreshold = suspendedInstancesThresholdBySerivces.FirstOrDefault(si => si.PortName == service.Name && this.ComparerPortType(si.PortType, service.Type)) ?? suspendedInstancesThreshold;
+                        var serviceSuspendedNotResumableInstancesThreshold = suspendedInstancesThresholdBySerivces.FirstOrDefault(si => si.PortName == service.Name && ComparerPortType(si.PortType, service.Type)) ?? suspendedInstancesThreshold;
 
                         var serviceResource = applicationResources.FirstOrDefault(r => r.CategoryId == service.GetCategory(BizTalkCategories.SuspendedInstanceNotResumable) && r.Name.Compare(service.GetName("Suspended instance(s) (not resumable)")));
                         var serviceInstances = suspendedInstances.Where(i => i.ServiceTypeID == service.Id);

@@ -8,7 +8,6 @@
 using System.IO;
 using System.Text;
 using CsvHelper;
-using CsvHelper.Configuration;
 using Microsoft.BizTalk.Operations;
 using Gallerel.Libraries.Common;
 using Gallerel.Libraries.Models.Generic.File;

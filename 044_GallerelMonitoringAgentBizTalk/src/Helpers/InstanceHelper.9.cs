@@ -3,12 +3,9 @@
  * a fixed column order before closing the record.
  */
 using CsvHelper;
-using Microsoft.BizTalk.Explorer;
 using Microsoft.BizTalk.ExplorerOM;
 using Microsoft.BizTalk.Operations;
-using Gallerel.Libraries.Common.Helpers;
 using Gallerel.Libraries.Models;
-using Gallerel.Libraries.Service.MonitoredCategories.BizTalk.Models;
 
 namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 {

@@ -545,7 +545,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 					new QueueInfoReader(
 						_settings.ConnectionString,
 						_settings.SqlCommandTimeoutSeconds,
-						handleWarning: message => LogWarning(message))
+						logWarning: message => LogWarning(message))
 							.Fill(page, result);
                 }
 

@@ -21,5 +21,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 Timestamp = metric.Timestamp,
             };
         }
+    
+        /// <summary>
+        /// The metric's values as a graph line, one point a time.
+        /// </summary>
+        public static Gallerel.Libraries.Models.Generic.Metrics.DataSet.LineDoubleDataSet ConvertToLineDoubleDataSet(this Metric metric, string name, System.Collections.Generic.List<System.DateTime> dateTimes) =>
+            HealthCheckHelper.ConvertToLineDoubleDataSet(metric, name, dateTimes);
     }
 }

@@ -77,7 +77,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
         public static int GetIntValue(this MetricValue metricValue, Metric metric)
         {
-            ThrowExceptionOnInvalidConversion(metric.MetricDataType, MetricDataTypes.Int);
+            ThrowExceptionOnInvalidConversion(metric.MetricDataType, MetricDataTypes.Integer);
 
             // Reads only the first 4 bytes, so on an Unknown-typed metric it accepts 8 bytes
             // written by SetLongValue and returns their low half on little-endian machines.
@@ -86,7 +86,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
         public static void SetIntValue(this MetricValue metricValue, Metric metric, int value)
         {
-            ThrowExceptionOnInvalidConversion(metric.MetricDataType, MetricDataTypes.Int);
+            ThrowExceptionOnInvalidConversion(metric.MetricDataType, MetricDataTypes.Integer);
 
             metricValue.Value = BitConverter.GetBytes(value);
         }
@@ -127,7 +127,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         /// </summary>
         private static void ThrowExceptionOnInvalidConversion(MetricDataTypes from, MetricDataTypes to)
         {
-            if (from != MetricDataTypes.Unknown && from != to)
+            if (from != MetricDataTypes.Undefined && from != to)
             {
                 throw new NotSupportedException($"Metric Data Type are not equal {from} <> {to}");
             }

@@ -229,7 +229,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 				return true;
 			}
 
-			metricDataType = MetricDataTypes.Unknown;
+			metricDataType = MetricDataTypes.Undefined;
 			return false;
 		}
 
@@ -307,13 +307,13 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 			var zone = new DateTimeZone(timeZone.Name);
 			// Truncates UTC to the hour, then shifts it by the zone offset to get local wall-clock
 			// time. For example, 14:37 UTC with offset +02:00 gives 16:00 local.
-			var now = DateTimes.StartOf(DateTime.UtcNow, DateTimes.Unit.Hours).Add(utcOffset);
+			var now = DateTimes.StartOf(DateTime.UtcNow, DateTimes.Unit.Hour).Add(utcOffset);
 
 			// The order matters. Month values are built from stored day values, and year values
 			// from stored month values, so days must be refreshed first and months before years.
-			CreateAggregatedMetrics(timeZone, utcOffset, zone, now, MetricIntervalTypes.Day);
-			CreateAggregatedMetrics(timeZone, utcOffset, zone, now, MetricIntervalTypes.Month);
-			CreateAggregatedMetrics(timeZone, utcOffset, zone, now, MetricIntervalTypes.Year);
+			CreateAggregatedMetrics(timeZone, utcOffset, zone, now, MetricIntervalTypes.Daily);
+			CreateAggregatedMetrics(timeZone, utcOffset, zone, now, MetricIntervalTypes.Monthly);
+			CreateAggregatedMetrics(timeZone, utcOffset, zone, now, MetricIntervalTypes.Yearly);
 
 		}
 
@@ -356,12 +356,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 					}
 				}
 
-				if (metricIntervalType == MetricIntervalTypes.Year)
+				if (metricIntervalType == MetricIntervalTypes.Yearly)
 				{
 					// Step one year back
 					now = now.AddYears(-1);
 				}
-				else if (metricIntervalType == MetricIntervalTypes.Month)
+				else if (metricIntervalType == MetricIntervalTypes.Monthly)
 				{
 					// Step one month back
 					now = now.AddMonths(-1);
@@ -512,7 +512,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 		{
 			DateTimeRange dateTimeRange;
 
-			if (metricIntervalType == MetricIntervalTypes.Year)
+			if (metricIntervalType == MetricIntervalTypes.Yearly)
 			{
 				// Get rid of seconds and milliseconds
 				dateTimeRange = new DateTimeRange(
@@ -520,7 +520,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 					DateTimes.EndOf(now, DateTimes.Unit.Year)
 				);
 			}
-			else if (metricIntervalType == MetricIntervalTypes.Month)
+			else if (metricIntervalType == MetricIntervalTypes.Monthly)
 			{
 				// Get rid of seconds and milliseconds
 				dateTimeRange = new DateTimeRange(
@@ -548,7 +548,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 			MetricIntervalTypes originalMetricIntervalTypes;
 			Gallerel.Libraries.Models.Generic.Metrics.Storage.TimeZone? originalTimeZone;
 
-			if (metricIntervalType == MetricIntervalTypes.Year)
+			if (metricIntervalType == MetricIntervalTypes.Yearly)
 			{
 				// Get month of current year
 
@@ -559,12 +559,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 				);
 
 				// A year is derived from the month rows of the same time zone, not from raw hours.
-				originalMetricIntervalTypes = MetricIntervalTypes.Month;
+				originalMetricIntervalTypes = MetricIntervalTypes.Monthly;
 
 				// Always, ALWAYS use global time zone or this is not aggregated correctly....!
 				originalTimeZone = timeZone;
 			}
-			else if (metricIntervalType == MetricIntervalTypes.Month)
+			else if (metricIntervalType == MetricIntervalTypes.Monthly)
 			{
 				// Get days of current month
 
@@ -575,7 +575,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 				);
 
 				// A month is derived from the day rows of the same time zone.
-				originalMetricIntervalTypes = MetricIntervalTypes.Day;
+				originalMetricIntervalTypes = MetricIntervalTypes.Daily;
 
 				// Always, ALWAYS use global time zone or this is not aggregated correctly....!
 				originalTimeZone = timeZone;
@@ -590,7 +590,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 					DateTimes.EndOf(now, DateTimes.Unit.Day).Subtract(utcOffset)
 				);
 
-				originalMetricIntervalTypes = MetricIntervalTypes.Hour;
+				originalMetricIntervalTypes = MetricIntervalTypes.Hourly;
 
 				// Max-only stored metrics!
 				originalTimeZone = null;

@@ -4,6 +4,7 @@
  * a missing host or unbound ports, and only then the Status value together with the host instance
  * count. BuildUnboundText writes the text for the binding case, naming each problem found.
  */
+using Microsoft.BizTalk.ExplorerOM;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.MonitoringAgent.BizTalk.Models;
 

@@ -11,6 +11,8 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Actions = Gallerel.MonitoringAgent.BizTalk.Models.Actions;
+using Resource = Gallerel.Libraries.Contracts.DataContracts.Resource;
+using Pipeline = Microsoft.BizTalk.ExplorerOM.Pipeline;
 
 namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 {

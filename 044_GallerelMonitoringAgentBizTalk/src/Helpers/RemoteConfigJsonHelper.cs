@@ -12,6 +12,7 @@ using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Gallerel.MonitoringAgent.BizTalk.Models.Settings;
 using Gallerel.MonitoringAgent.BizTalk.Models.TrackingSettings;
+using Gallerel.MonitoringAgent.BizTalk.Models.Settings.Enum;
 
 namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 {
@@ -32,11 +33,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 values = new BizTalkStaticValues()
             };
 
-            var schemaContainers = new SchemaContainers(ContainerType.Tabs);
+            var schemaContainers = new SchemaContainers(ContainerType.tab);
 
             var bizTalkSettings = new List<ISchema>() {
-                new SchemaInput("Enabled", FieldType.Boolean, "Enabled", "When checked, this configuration is monitored"),
-                new SchemaInputAttrMsgs("ConnectionString", FieldType.Text, "Connection String", "Connection String in use to connect with the BizTalk management database (BizTalkMgmtDb). Review at first the online Docs for additional info if you experience any connectivity issues", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Connection String is required"}),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, this configuration is monitored"),
+                new SchemaInputAttrMsgs("ConnectionString", FieldType.text, "Connection String", "Connection String in use to connect with the BizTalk management database (BizTalkMgmtDb). Review at first the online Docs for additional info if you experience any connectivity issues", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Connection String is required"}),
                 new SchemaRepeat("ApplicationFilters", "BizTalk Application(s) filter", "Whether the agent should include or exclude BizTalk Applications with a matching name using a RegEx (TIP: You can use a negative lookahead expression)", RepeatApplicationsFilterSchema("RegEx expression"), new BizTalkFilter() { Filter = string.Empty, Enabled = true }),
                 new SchemaRepeat("ResourceFilters", "BizTalk Resources(s) filter", "Whether the agent should include or exclude BizTalk artifacts with a matching name using a RegEx (TIP: You can use a negative lookahead expression)", RepeatResourcesFilterSchema("RegEx expression"), new BizTalkFilter() { Filter = string.Empty, Enabled = true })
             };
@@ -48,7 +49,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             #region Monitoring
 
             var monitoring = new List<ISchema>();
-            var monitoringContainers = new SchemaContainers(ContainerType.Tabs);
+            var monitoringContainers = new SchemaContainers(ContainerType.tab);
             #region Misc
             // "tabHealthCheck" is also the id of the parent Health Check tab. The two live in
             // different container objects.
@@ -78,7 +79,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             #region Instances
             var instances = new List<ISchema>();
 
-            var instancesContainers = new SchemaContainers(ContainerType.Tabs);
+            var instancesContainers = new SchemaContainers(ContainerType.tab);
             // Each instance tab passes the model property, the Instances name used for labels and
             // lookups, and the name of the specific-threshold collection. The three must agree for
             // the generated paths and headers to resolve.
@@ -97,7 +98,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             #region Tracking
 
             var trackingSchema = new List<ISchema>();
-            var trackingContainers = new SchemaContainers(ContainerType.Tabs);
+            var trackingContainers = new SchemaContainers(ContainerType.tab);
 
             // Each tracking tab title shows a disabled icon bound to that tab's Enabled flag,
             // except the pipelines tab, which has no such flag.
@@ -117,10 +118,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             #region Settings
             var otherSettings = new List<ISchema>() {
-                new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The Environment (Test/Prod/QA)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Environment is required"}),
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The Environment (Test/Prod/QA)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Environment is required"}),
                 new SchemaCheckbox("Debug", "Debug", "When enabled, the agent will write detailed debug information to the local log file. This option is disabled by default"),
                 new SchemaSelect("CultureInfo", "Culture Information", "Culture information defines the culturally appropriate format of displaying dates and times", "(key) as value for (key,value) in $AutoField.values.CultureInfoList"),
-                new SchemaInputAttrMsgs("CSVDelimiter", FieldType.Text, "CSV Delimiter", "Set the character to use exporting data to CSV files", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "CSV Delimiter is required"}),
+                new SchemaInputAttrMsgs("CSVDelimiter", FieldType.text, "CSV Delimiter", "Set the character to use exporting data to CSV files", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "CSV Delimiter is required"}),
             };
 
             var dbSettingsSchema = new List<ISchema>();
@@ -130,10 +131,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             // UseMonitorAgentDatabase checkbox.
             if (highAvailability)
             {
-                dbSettingsSchema.Add(new SchemaInputAttrMsgs("DaysToKeepSuspendedHistory", FieldType.Number, "Days to keep suspended history", "The number of days to keep history about suspended instances that have been terminated or resumed", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Days to keep suspended history is required" }));
+                dbSettingsSchema.Add(new SchemaInputAttrMsgs("DaysToKeepSuspendedHistory", FieldType.number, "Days to keep suspended history", "The number of days to keep history about suspended instances that have been terminated or resumed", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Days to keep suspended history is required" }));
                 dbSettingsSchema.Add(new SchemaCheckbox("AuditIsEnabled", "Enable Auditing", "When checked, Audit user operations that change the state of a Resource"));
                 // In this branch the audit retention field has no required or range rule.
-                dbSettingsSchema.Add(new SchemaInput("DaysToKeepAudits", FieldType.Number, "Days to keep Audit history", "The number of days to keep the Audit history"));
+                dbSettingsSchema.Add(new SchemaInput("DaysToKeepAudits", FieldType.number, "Days to keep Audit history", "The number of days to keep the Audit history"));
             }
             else
             {
@@ -143,18 +144,18 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 // The connection string is shown and required only while UseMonitorAgentDatabase
                 // is checked. The default given in the help text is only text for the operator and
                 // is not set as a value here.
-                dbSettingsSchema.Add(new SchemaInputAttrMsgs("MonitorAgentConnectionString", FieldType.Text, "Monitoring agent database connection string", "Connection string to the database where the monitoring agent stores statistics (default is 'Data Source=localhost;Initial Catalog=Gallerel_MonitoringAgent_BizTalk;Integrated Security=True;Encrypt=True;Trust Server Certificate=True')", new AttrShowRequiredOnCheckbox("UseMonitorAgentDatabase"), new MessageRequired() { Required = "Monitoring agent connection string is required" }));
+                dbSettingsSchema.Add(new SchemaInputAttrMsgs("MonitorAgentConnectionString", FieldType.text, "Monitoring agent database connection string", "Connection string to the database where the monitoring agent stores statistics (default is 'Data Source=localhost;Initial Catalog=Gallerel_MonitoringAgent_BizTalk;Integrated Security=True;Encrypt=True;Trust Server Certificate=True')", new AttrShowRequiredOnCheckbox("UseMonitorAgentDatabase"), new MessageRequired() { Required = "Monitoring agent connection string is required" }));
                 // Shown and required with a range of 0 to int.MaxValue only while the database is
                 // enabled; the maximum is passed before the minimum. The warning span in the help
                 // text appears when the value is below 60 days.
-                dbSettingsSchema.Add(new SchemaInputAttrMsgs("DaysToKeepSuspendedHistory", FieldType.Number, "Days to keep suspended history", "The number of days to keep history about suspended instances that have been terminated or resumed <span ng-show=\"$AutoField.this.DaysToKeepSuspendedHistory<60\"><br/> <i class=\"far fa-fw fa-triangle-exclamation text-warning\"></i> History can not be restored if set to a low number of days and than increased again</span>", new AttrShowRequiredMaxMinOnCheckbox("UseMonitorAgentDatabase", int.MaxValue, 0), new MessageRequired() { Required = "Days to keep suspended history is required" }));
+                dbSettingsSchema.Add(new SchemaInputAttrMsgs("DaysToKeepSuspendedHistory", FieldType.number, "Days to keep suspended history", "The number of days to keep history about suspended instances that have been terminated or resumed <span ng-show=\"$AutoField.this.DaysToKeepSuspendedHistory<60\"><br/> <i class=\"far fa-fw fa-triangle-exclamation text-warning\"></i> History can not be restored if set to a low number of days and than increased again</span>", new AttrShowRequiredMaxMinOnCheckbox("UseMonitorAgentDatabase", int.MaxValue, 0), new MessageRequired() { Required = "Days to keep suspended history is required" }));
                 // Auditing is shown only while the database checkbox is on, which matches the help
                 // text saying the database is needed for auditing.
-                dbSettingsSchema.Add(new SchemaInputAttr("AuditIsEnabled", FieldType.Boolean, "Enable Auditing", "When checked, Audit user operations that change the state of a Resource", new AttributeShowOnCheckbox("UseMonitorAgentDatabase")));
-                dbSettingsSchema.Add(new SchemaInputAttrMsgs("DaysToKeepAudits", FieldType.Number, "Audit retention", "The number of days to keep the Audit history", new AttrShowRequiredMaxMinOnCheckbox("UseMonitorAgentDatabase", int.MaxValue, 0), new MessageRequired() { Required = "Days to keep Audit is required" }));
+                dbSettingsSchema.Add(new SchemaInputAttr("AuditIsEnabled", FieldType.checkbox, "Enable Auditing", "When checked, Audit user operations that change the state of a Resource", new AttributeShowOnCheckbox("UseMonitorAgentDatabase")));
+                dbSettingsSchema.Add(new SchemaInputAttrMsgs("DaysToKeepAudits", FieldType.number, "Audit retention", "The number of days to keep the Audit history", new AttrShowRequiredMaxMinOnCheckbox("UseMonitorAgentDatabase", int.MaxValue, 0), new MessageRequired() { Required = "Days to keep Audit is required" }));
             }
 
-            var dbSettingsContainers = new SchemaContainers(ContainerType.Tabs);
+            var dbSettingsContainers = new SchemaContainers(ContainerType.tab);
             // This tab id is the same as the top-level BizTalk tab id, but it sits in a separate
             // container object.
             dbSettingsContainers.AddSchemaInContainer("tabBizTalk", "Agent Database", dbSettingsSchema);
@@ -209,7 +210,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             return new List<ISchema>()
             {
                 new SchemaCheckbox("Tracking.OneWayReceivePorts.Enabled", "Enable tracking for matching one-way Receive ports", "When checked, the agent automatically set the tracking for matching one-way receive ports according to the specification"),
-                new SchemaInput("Tracking.OneWayReceivePorts.Description", FieldType.Text, "Description", "User-friendly description for this tracking configuration"),
+                new SchemaInput("Tracking.OneWayReceivePorts.Description", FieldType.text, "Description", "User-friendly description for this tracking configuration"),
                 new SchemaRepeat("Tracking.OneWayReceivePorts.Settings", "Tracking configurations", "List of Tracking configurations",RepeatTrackingOneWaySchema("RegEx expression", "OneWay"), new OneWayReceivePortTrackingsSetting(){Enabled = true, Filters = new List<BizTalkFilter>(), AfterReceivePipeline = true, BeforeReceivePipeline = true, TrackPropertiesAfterReceivePipeline = true, TrackPropertiesBeforeReceivePipeline = true})
             };
         }
@@ -219,7 +220,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             return new List<ISchema>()
             {
                 new SchemaCheckbox("Tracking.OneWaySendPorts.Enabled", "Enable tracking for matching one-way Send ports", "When checked, the agent automatically set the tracking for matching one-way Send ports according to the specification"),
-                new SchemaInput("Tracking.OneWaySendPorts.Description", FieldType.Text, "Description", "User-friendly description for this tracking configuration"),
+                new SchemaInput("Tracking.OneWaySendPorts.Description", FieldType.text, "Description", "User-friendly description for this tracking configuration"),
                 new SchemaRepeat("Tracking.OneWaySendPorts.Settings", "Tracking configurations", "List of Tracking configurations",RepeatTrackingOneWaySchema("RegEx expression", "OneWaySend"), new OneWayReceivePortTrackingsSetting(){Enabled = true, Filters = new List<BizTalkFilter>(), AfterReceivePipeline = true, BeforeReceivePipeline = true, TrackPropertiesAfterReceivePipeline = true, TrackPropertiesBeforeReceivePipeline = true})
             };
         }
@@ -229,7 +230,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             return new List<ISchema>()
             {
                 new SchemaCheckbox("Tracking.TwoWayReceivePorts.Enabled", "Enable tracking for matching two-way Receive ports", "When checked, the agent automatically set the tracking for matching two-way receive ports according to the specification"),
-                new SchemaInput("Tracking.TwoWayReceivePorts.Description", FieldType.Text, "Description", "User-friendly description for this tracking configuration"),
+                new SchemaInput("Tracking.TwoWayReceivePorts.Description", FieldType.text, "Description", "User-friendly description for this tracking configuration"),
                 new SchemaRepeat("Tracking.TwoWayReceivePorts.Settings", "Tracking configurations", "List of Tracking configurations",RepeatTrackingTwoWaySchema("RegEx expression", "TwoWay"), new TwoWayReceivePortTrackingsSetting(){Enabled = true, Filters = new List<BizTalkFilter>(), AfterReceivePipeline = true, BeforeReceivePipeline = true, TrackPropertiesAfterReceivePipeline = true, TrackPropertiesBeforeReceivePipeline = true, AfterSendPipeline = true, BeforeSendPipeline = true, TrackPropertiesAfterSendPipeline = true, TrackPropertiesBeforeSendPipeline = true})
             };
         }
@@ -239,7 +240,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             return new List<ISchema>()
             {
                 new SchemaCheckbox("Tracking.TwoWaySendPorts.Enabled", "Enable tracking for matching two-way Send ports", "When checked, the agent automatically set the tracking for matching two-way Send ports according to the specification"),
-                new SchemaInput("Tracking.TwoWaySendPorts.Description", FieldType.Text, "Description", "User-friendly description for this tracking configuration"),
+                new SchemaInput("Tracking.TwoWaySendPorts.Description", FieldType.text, "Description", "User-friendly description for this tracking configuration"),
                 new SchemaRepeat("Tracking.TwoWaySendPorts.Settings", "Tracking configurations", "List of Tracking configurations",RepeatTrackingTwoWaySchema("RegEx expression", "TwoWaySend"), new TwoWayReceivePortTrackingsSetting(){Enabled = true, Filters = new List<BizTalkFilter>(), AfterReceivePipeline = true, BeforeReceivePipeline = true, TrackPropertiesAfterReceivePipeline = true, TrackPropertiesBeforeReceivePipeline = true, AfterSendPipeline = true, BeforeSendPipeline = true, TrackPropertiesAfterSendPipeline = true, TrackPropertiesBeforeSendPipeline = true})
             };
         }
@@ -252,13 +253,13 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.OrphanedInstances.WarningThreshold", FieldType.Number, "Orphaned DTA service instances - Warning threshold", "This is the number of orphaned DTA service instances required to trigger a warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.OrphanedInstances.ErrorThreshold", FieldType.Number, "Orphaned DTA service instances - Error threshold", "This is the number of orphaned DTA service instances required to trigger an error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithNegativeRefCount.WarningThreshold", FieldType.Number, "Messages with Negative Ref Count - Warning threshold", "This is the number of messages with a negative reference count needed to trigger a warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithNegativeRefCount.ErrorThreshold", FieldType.Number, "Messages with Negative Ref Count - Error threshold", "This is the number of messages with a negative reference count needed to trigger an error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithoutRefCount.WarningThreshold", FieldType.Number, "Messages without Ref Count - Warning threshold", "This is the number of messages without a reference count necessary to trigger a warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithoutRefCount.ErrorThreshold", FieldType.Number, "Messages without Ref Count - Error threshold", "This is the number of messages without a reference count necessary to trigger an error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.ThrottlingLimit.WarningThreshold", FieldType.Number, "Throttling limit - Warning threshold", "This is the throttling limit in minutes that must be reached before a warning is triggered", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Throttlingh Warning threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.OrphanedInstances.WarningThreshold", FieldType.number, "Orphaned DTA service instances - Warning threshold", "This is the number of orphaned DTA service instances required to trigger a warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.OrphanedInstances.ErrorThreshold", FieldType.number, "Orphaned DTA service instances - Error threshold", "This is the number of orphaned DTA service instances required to trigger an error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithNegativeRefCount.WarningThreshold", FieldType.number, "Messages with Negative Ref Count - Warning threshold", "This is the number of messages with a negative reference count needed to trigger a warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithNegativeRefCount.ErrorThreshold", FieldType.number, "Messages with Negative Ref Count - Error threshold", "This is the number of messages with a negative reference count needed to trigger an error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithoutRefCount.WarningThreshold", FieldType.number, "Messages without Ref Count - Warning threshold", "This is the number of messages without a reference count necessary to trigger a warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.MessagesWithoutRefCount.ErrorThreshold", FieldType.number, "Messages without Ref Count - Error threshold", "This is the number of messages without a reference count necessary to trigger an error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.ThrottlingLimit.WarningThreshold", FieldType.number, "Throttling limit - Warning threshold", "This is the throttling limit in minutes that must be reached before a warning is triggered", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Throttlingh Warning threshold is required" }),
             };
         }
 
@@ -277,7 +278,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 new SchemaCheckbox("HealthCheckConfiguration.Assemblies.CheckPipelineFolder", $"Compare 'Pipeline Components' folder", "When checked, include the BizTalk Server Pipeline Components folder in the monitoring"),
                 new SchemaCheckbox("HealthCheckConfiguration.Assemblies.CheckBizTalkConfiguration", $"Compare configuration files", "When checked, include the BizTalk configuration files in the monitoring"),
                 new SchemaCheckbox("HealthCheckConfiguration.Assemblies.CheckInstallationFolder", $"Compare the installation folder", "When checked, include the BizTalk Server installation folder in the monitoring"),
-                new SchemaInputAttr("HealthCheckConfiguration.Assemblies.CheckCumulativeUpdates", FieldType.Boolean,"Compare cumulative updates", "When checked, include installed BizTalk cumulative updates from all processing hosts in the run-time configuration comparison. The latest CU must be identical across all hosts",summaries),
+                new SchemaInputAttr("HealthCheckConfiguration.Assemblies.CheckCumulativeUpdates", FieldType.checkbox,"Compare cumulative updates", "When checked, include installed BizTalk cumulative updates from all processing hosts in the run-time configuration comparison. The latest CU must be identical across all hosts",summaries),
                 new SchemaRepeat("HealthCheckConfiguration.Assemblies.AssemblyFilters", "Filter", "Use a RegEx to include or exclude files and assemblies (TIP: You can use a negative lookahead expression)", RepeatAssembliesFilterSchema("Exclude options"), new BizTalkFilter() { Filter = string.Empty, Enabled = true }),
             };
 
@@ -292,12 +293,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         private static List<ISchema> RepeatAssembliesFilterSchema(string description = "")
         {
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             var filterSchema = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Boolean, $"Enabled", $"When checked, this RegEx is in use"),
-                new SchemaInputAttrMsgs("Filter", FieldType.Text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"}),
+                new SchemaInput("Enabled", FieldType.checkbox, $"Enabled", $"When checked, this RegEx is in use"),
+                new SchemaInputAttrMsgs("Filter", FieldType.text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"}),
             };
 
             // Because this string is interpolated, each doubled brace is emitted as a single brace
@@ -322,12 +323,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         private static List<ISchema> RepeatTrackingOneWaySchema(string description = "", string typeName = "")
         {
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             var schema = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Boolean, $"Enabled", $"When checked, this RegEx is in use"),
-                new SchemaInput("Description", FieldType.Text, $"Description", $"User-friendly description for this configuration")
+                new SchemaInput("Enabled", FieldType.checkbox, $"Enabled", $"When checked, this RegEx is in use"),
+                new SchemaInput("Description", FieldType.text, $"Description", $"User-friendly description for this configuration")
             };
 
             if (Strings.Compare(typeName, "OneWay", true))
@@ -369,12 +370,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         /// </summary>
         private static List<ISchema> RepeatTrackingTwoWaySchema(string description = "", string typeName = "")
         {
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             var schema = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Boolean, $"Enabled", $"When checked, this configuration is in use"),
-                new SchemaInput("Description", FieldType.Text, $"Description", $"User-friendly description for this configuration"),
+                new SchemaInput("Enabled", FieldType.checkbox, $"Enabled", $"When checked, this configuration is in use"),
+                new SchemaInput("Description", FieldType.text, $"Description", $"User-friendly description for this configuration"),
                 new SchemaCheckbox("BeforeReceivePipeline", $"Request message before port processing", "When checked, the agent automatically enables Tracking for matching two-way ports"),
                 new SchemaCheckbox("AfterReceivePipeline", $"Request message after port processing", "When checked, the agent automatically enables Tracking for matching two-way ports"),
                 new SchemaCheckbox("BeforeSendPipeline", $"Response message before port processing", "When checked, the agent automatically enables Tracking for matching two-way ports"),
@@ -415,12 +416,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         private static List<ISchema> RepeatFilterTrackingSchema(string description = "", string typeName = "")
         {
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             var schema = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Boolean, $"Enabled", $"When checked, this RegEx is in use"),
-                new SchemaInputAttrMsgs("Filter", FieldType.Text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
+                new SchemaInput("Enabled", FieldType.checkbox, $"Enabled", $"When checked, this RegEx is in use"),
+                new SchemaInputAttrMsgs("Filter", FieldType.text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
             };
 
             // Which branch runs decides which Tracking collection the header reads. The Enabled
@@ -457,12 +458,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         private static List<ISchema> RepeatApplicationsFilterSchema(string description = "")
         {
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             var schema = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Boolean, $"Enabled", $"When checked, this RegEx is in use"),
-                new SchemaInputAttrMsgs("Filter", FieldType.Text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
+                new SchemaInput("Enabled", FieldType.checkbox, $"Enabled", $"When checked, this RegEx is in use"),
+                new SchemaInputAttrMsgs("Filter", FieldType.text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
             };
 
             containers.AddSchemaInContainer("accordionRepeatApplicationsFilterSchema", $"<span ng-hide=\"$AutoField.this.ApplicationFilters[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Filter: {{$AutoField.this.ApplicationFilters[$index].Filter}}", schema);
@@ -482,12 +483,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         private static List<ISchema> RepeatResourcesFilterSchema(string description = "")
         {
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             var schema = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Boolean, $"Enabled", $"When checked, this RegEx is in use"),
-                new SchemaInputAttrMsgs("Filter", FieldType.Text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
+                new SchemaInput("Enabled", FieldType.checkbox, $"Enabled", $"When checked, this RegEx is in use"),
+                new SchemaInputAttrMsgs("Filter", FieldType.text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
             };
 
             containers.AddSchemaInContainer("accordionRepeatResourcesFilterSchema", $"<span ng-hide=\"$AutoField.this.ResourceFilters[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Filter: {{$AutoField.this.ResourceFilters[$index].Filter}}", schema);
@@ -508,10 +509,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.WarningThreshold", FieldType.Number, "Spool count - Warning threshold", "The number of posts in the BizTalk Message Box Spool table required to trigger Warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.WarningGraceTime", FieldType.Text, "Warning grace time span", "The grace time before a Warning alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning grace Time Span is required"}),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.ErrorThreshold", FieldType.Number, "Spool count - Error threshold", "The number of posts in the BizTalk Message Box Spool table to trigger Error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.ErrorGraceTime", FieldType.Text, "Error grace time span", "The grace time before an Error alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error grace Time Span is required"}),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.WarningThreshold", FieldType.number, "Spool count - Warning threshold", "The number of posts in the BizTalk Message Box Spool table required to trigger Warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.WarningGraceTime", FieldType.text, "Warning grace time span", "The grace time before a Warning alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning grace Time Span is required"}),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.ErrorThreshold", FieldType.number, "Spool count - Error threshold", "The number of posts in the BizTalk Message Box Spool table to trigger Error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.Spool.ErrorGraceTime", FieldType.text, "Error grace time span", "The grace time before an Error alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error grace Time Span is required"}),
             };
         }
 
@@ -522,10 +523,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.WarningThreshold", FieldType.Number, "Tracking Data count - Warning threshold", "The number of posts in the BizTalk Message Box Tracking Data table required to trigger Warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.WarningGraceTime", FieldType.Text, "Warning grace time span", "The grace time before a Warning alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning grace Time Span is required"}),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.ErrorThreshold", FieldType.Number, "Tracking Data count - Error threshold", "The number of posts in the BizTalk Message Box Tracking Data table to trigger Error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
-                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.ErrorGraceTime", FieldType.Text, "Error grace time span", "The grace time before an Error alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error grace Time Span is required"}),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.WarningThreshold", FieldType.number, "Tracking Data count - Warning threshold", "The number of posts in the BizTalk Message Box Tracking Data table required to trigger Warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.WarningGraceTime", FieldType.text, "Warning grace time span", "The grace time before a Warning alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning grace Time Span is required"}),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.ErrorThreshold", FieldType.number, "Tracking Data count - Error threshold", "The number of posts in the BizTalk Message Box Tracking Data table to trigger Error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error threshold is required" }),
+                new SchemaInputAttrMsgs("HealthCheckConfiguration.TrackingData.ErrorGraceTime", FieldType.text, "Error grace time span", "The grace time before an Error alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error grace Time Span is required"}),
             };
         }
 
@@ -546,7 +547,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         private static List<ISchema> RepeatSqlAgentJobOverrideSchema()
         {
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             // OverrideExpectedState is hidden once Ignore is checked, because an excluded job has
             // no expected state to evaluate.
@@ -557,12 +558,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             var schema = new List<ISchema>()
             {
-                new SchemaInput("Enabled", FieldType.Boolean, "Enabled", "When checked, this override is applied"),
-                new SchemaInputAttrMsgs("Filter", FieldType.Text, "Job name", "The SQL Agent job name to match. Use either the exact installed name or the canonical name without the database suffix (for example 'MessageBox_Message_Cleanup')", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Job name is required"}),
-                new SchemaInput("Description", FieldType.Text, "Description", "User-friendly description for this override"),
+                new SchemaInput("Enabled", FieldType.checkbox, "Enabled", "When checked, this override is applied"),
+                new SchemaInputAttrMsgs("Filter", FieldType.text, "Job name", "The SQL Agent job name to match. Use either the exact installed name or the canonical name without the database suffix (for example 'MessageBox_Message_Cleanup')", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Job name is required"}),
+                new SchemaInput("Description", FieldType.text, "Description", "User-friendly description for this override"),
                 new SchemaCheckbox("Ignore", "Exclude from monitoring", "When checked, matching jobs are excluded from monitoring entirely"),
-                new SchemaInputAttr("OverrideExpectedState", FieldType.Boolean, "Override expected state", "When checked, use the expected enabled state below instead of the built-in default for the matching job(s)", overrideExpectedStateAttr),
-                new SchemaInputAttr("ExpectedEnabled", FieldType.Boolean, "Expected to be enabled", "When checked, matching jobs are expected to be enabled; otherwise they are expected to be disabled", expectedEnabledAttr)
+                new SchemaInputAttr("OverrideExpectedState", FieldType.checkbox, "Override expected state", "When checked, use the expected enabled state below instead of the built-in default for the matching job(s)", overrideExpectedStateAttr),
+                new SchemaInputAttr("ExpectedEnabled", FieldType.checkbox, "Expected to be enabled", "When checked, matching jobs are expected to be enabled; otherwise they are expected to be disabled", expectedEnabledAttr)
             };
 
             containers.AddSchemaInContainer("accordionRepeatSqlAgentJobOverrideSchema", $"<span ng-hide=\"$AutoField.this.HealthCheckConfiguration.SqlAgentJobs.Overrides[$index].Enabled\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Job override: {{$AutoField.this.HealthCheckConfiguration.SqlAgentJobs.Overrides[$index].Filter}}", schema);
@@ -591,7 +592,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         {
             return new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("Filter", FieldType.Text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
+                new SchemaInputAttrMsgs("Filter", FieldType.text, $"Filter expression", description, new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Filter is required"})
             };
         }
 
@@ -606,10 +607,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             return new List<ISchema>()
             {
                 new SchemaCheckbox($"{instanceProperty}.Enabled", "Enabled", $"When checked, the agent evaluates the state for '{instanceName}'"),
-                new SchemaInputAttrMsgs($"{instanceProperty}.WarningThreshold", FieldType.Number, "Warning count", $"If the number of {instanceName} is higher than the specified value, a Warning alert is raised", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning count is required" }),
-                new SchemaInputAttrMsgs($"{instanceProperty}.ErrorThreshold", FieldType.Number, "Error count", $"If the number of {instanceName} is higher than the specified value, an Error alert is raised", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error count is required" }),
-                new SchemaInputAttrMsgs($"{instanceProperty}.WarningTimeSpan", FieldType.Text, "Warning time span", $"The longest allowed time for instances to be as {instanceName}, before a Warning alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning Time Span is required"}),
-                new SchemaInputAttrMsgs($"{instanceProperty}.ErrorTimeSpan", FieldType.Text, $"Error time span", $"The longest allowed time for instances to be as {instanceName}, before an Error alert is raised. (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error Time Span is required"}),
+                new SchemaInputAttrMsgs($"{instanceProperty}.WarningThreshold", FieldType.number, "Warning count", $"If the number of {instanceName} is higher than the specified value, a Warning alert is raised", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning count is required" }),
+                new SchemaInputAttrMsgs($"{instanceProperty}.ErrorThreshold", FieldType.number, "Error count", $"If the number of {instanceName} is higher than the specified value, an Error alert is raised", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error count is required" }),
+                new SchemaInputAttrMsgs($"{instanceProperty}.WarningTimeSpan", FieldType.text, "Warning time span", $"The longest allowed time for instances to be as {instanceName}, before a Warning alert is raised. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning Time Span is required"}),
+                new SchemaInputAttrMsgs($"{instanceProperty}.ErrorTimeSpan", FieldType.text, $"Error time span", $"The longest allowed time for instances to be as {instanceName}, before an Error alert is raised. (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error Time Span is required"}),
             };
         }
 
@@ -624,7 +625,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             var schema = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("ApplicationName", FieldType.Text, "Application Name", "The name of the specific application", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Application name is required"})
+                new SchemaInputAttrMsgs("ApplicationName", FieldType.text, "Application Name", "The name of the specific application", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Application name is required"})
             };
 
             // UseGlobalThresholds and the per-service list are shown only when the global
@@ -639,12 +640,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             // An empty MessageRequired is passed because the constructor needs a message object.
             // This checkbox has no required rule to report.
-            schema.Add(new SchemaInputAttrMsgs("UseGlobalThresholds", FieldType.Boolean, "Use global thresholds", "If checked the services in the application will use the global thresholds", useGlobalThresholdsAttr, new MessageRequired() { }));
-            schema.Add(new SchemaInputAttrMsgs("WarningThreshold", FieldType.Number, "Warning count", "If the number of suspended instances exceeds the specified limit, a warning alert will be triggered.", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Warning count is required" }));
-            schema.Add(new SchemaInputAttrMsgs("ErrorThreshold", FieldType.Number, "Error count", "If the number of suspended instances exceeds the specified limit, an error alert will be triggered.", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Error count is required" }));
-            schema.Add(new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.Text, "Warning time span", "The maximum duration for instances to remain suspended before a warning alert is issued. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Warning Time Span is required" }));
-            schema.Add(new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.Text, "Error time span", "The maximum duration for instances to remain suspended before an error alert is issued. (days.hours:minutes:seconds e.g. 7.12:30:59)", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Error Time Span is required" }));
-            schema.Add(new SchemaInput("Description", FieldType.Text, "Description", "User-friendly description for the Resource"));
+            schema.Add(new SchemaInputAttrMsgs("UseGlobalThresholds", FieldType.checkbox, "Use global thresholds", "If checked the services in the application will use the global thresholds", useGlobalThresholdsAttr, new MessageRequired() { }));
+            schema.Add(new SchemaInputAttrMsgs("WarningThreshold", FieldType.number, "Warning count", "If the number of suspended instances exceeds the specified limit, a warning alert will be triggered.", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Warning count is required" }));
+            schema.Add(new SchemaInputAttrMsgs("ErrorThreshold", FieldType.number, "Error count", "If the number of suspended instances exceeds the specified limit, an error alert will be triggered.", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Error count is required" }));
+            schema.Add(new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.text, "Warning time span", "The maximum duration for instances to remain suspended before a warning alert is issued. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Warning Time Span is required" }));
+            schema.Add(new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.text, "Error time span", "The maximum duration for instances to remain suspended before an error alert is issued. (days.hours:minutes:seconds e.g. 7.12:30:59)", notUseGlobalThresholdsAttr, new MessageRequired() { Required = "Error Time Span is required" }));
+            schema.Add(new SchemaInput("Description", FieldType.text, "Description", "User-friendly description for the Resource"));
 
             // The per-service repeat shares the visibility attribute of UseGlobalThresholds, so it
             // is hidden unless SuspendedInstancesByService is on. A new service row starts as a
@@ -654,7 +655,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             schema.Add(specificServicesSet);
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             containers.AddSchemaInContainer("accordionsSpecificSuspendedInstancesThreshold", "Suspended instances threshold: {{$AutoField.this.SuspendedInstancesThreshold.SpecificSuspendedInstancesThreshold[$index].ApplicationName}}", schema);
 
@@ -685,13 +686,13 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             // selected PortType binds as a numeric value and not as a string. Dropping it would
             // store the key text.
             schema.Add(new SchemaSelect("PortType", "Instance type", "Type of the specific port", "(key*1) as value for (key,value) in $AutoField.values.PortType") { attr = suspendedInstancesByServiceAttr });
-            schema.Add(new SchemaInputAttrMsgs("PortName", FieldType.Text, "Instance Name", "The name of the specific instance", suspendedInstancesByServiceAttr, new MessageRequired() { Required = "Instance Name is required" }));
-            schema.Add(new SchemaInputAttrMsgs("WarningThreshold", FieldType.Number, $"Warning count", $"If the number of suspended instances exceeds the specified limit, a warning alert will be triggered.", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning count is required" }));
-            schema.Add(new SchemaInputAttrMsgs("ErrorThreshold", FieldType.Number, $"Error count", $"If the number of suspended instances exceeds the specified limit, an error alert will be triggered.", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error count is required" }));
-            schema.Add(new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.Text, $"Warning time span", $"The maximum duration for instances to remain suspended before a warning alert is issued. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning Time Span is required"}));
-            schema.Add(new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.Text, $"Error time span", $"The maximum duration for instances to remain suspended before an error alert is issued. (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error Time Span is required"}));
+            schema.Add(new SchemaInputAttrMsgs("PortName", FieldType.text, "Instance Name", "The name of the specific instance", suspendedInstancesByServiceAttr, new MessageRequired() { Required = "Instance Name is required" }));
+            schema.Add(new SchemaInputAttrMsgs("WarningThreshold", FieldType.number, $"Warning count", $"If the number of suspended instances exceeds the specified limit, a warning alert will be triggered.", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning count is required" }));
+            schema.Add(new SchemaInputAttrMsgs("ErrorThreshold", FieldType.number, $"Error count", $"If the number of suspended instances exceeds the specified limit, an error alert will be triggered.", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error count is required" }));
+            schema.Add(new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.text, $"Warning time span", $"The maximum duration for instances to remain suspended before a warning alert is issued. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning Time Span is required"}));
+            schema.Add(new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.text, $"Error time span", $"The maximum duration for instances to remain suspended before an error alert is issued. (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error Time Span is required"}));
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             // Because this string is interpolated, each doubled brace is emitted as a single brace
             // in the header text.
@@ -714,15 +715,15 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             var schema = new List<ISchema>()
             {
-                new SchemaInputAttrMsgs("ApplicationName", FieldType.Text, "Application name", "The name of the specific application", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Application name is required"}),
-                new SchemaInputAttrMsgs("WarningThreshold", FieldType.Number, "Warning count", $"The number of {instanceName} required to trigger Warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning Threshold" }),
-                new SchemaInputAttrMsgs("ErrorThreshold", FieldType.Number, "Error count", $"The number of {instanceName} required to trigger Error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error Threshold" }),
-                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.Text, "Warning time span", $"The maximum duration for instances to remain suspended before a warning alert is issued. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning Time Span is required"}),
-                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.Text, "Error time span", $"The maximum duration for instances to remain suspended before an error alert is issued. (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error Time Span is required"}),
-                new SchemaInput("Description", FieldType.Text, "Description", "User-friendly description for resource")
+                new SchemaInputAttrMsgs("ApplicationName", FieldType.text, "Application name", "The name of the specific application", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Application name is required"}),
+                new SchemaInputAttrMsgs("WarningThreshold", FieldType.number, "Warning count", $"The number of {instanceName} required to trigger Warning alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Warning Threshold" }),
+                new SchemaInputAttrMsgs("ErrorThreshold", FieldType.number, "Error count", $"The number of {instanceName} required to trigger Error alert", new AttributeRequiredMaxMin() { Min = 0, Max = int.MaxValue, Required = true }, new MessageRequired() { Required = "Error Threshold" }),
+                new SchemaInputAttrMsgs("WarningTimeSpan", FieldType.text, "Warning time span", $"The maximum duration for instances to remain suspended before a warning alert is issued. Format (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Warning Time Span is required"}),
+                new SchemaInputAttrMsgs("ErrorTimeSpan", FieldType.text, "Error time span", $"The maximum duration for instances to remain suspended before an error alert is issued. (days.hours:minutes:seconds e.g. 7.12:30:59)", new AttributeRequired(){Required = true}, new MessageRequired() {Required = "Error Time Span is required"}),
+                new SchemaInput("Description", FieldType.text, "Description", "User-friendly description for resource")
             };
 
-            var containers = new SchemaContainers(ContainerType.Accordion);
+            var containers = new SchemaContainers(ContainerType.accordion);
 
             // The same accordion id is used for every non-suspended instance type. Only the header
             // text from GetSpecificInstancesApplicationName differs.

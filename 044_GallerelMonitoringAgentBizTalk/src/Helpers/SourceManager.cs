@@ -7,7 +7,6 @@ using System.Threading;
 
 using ICSharpCode.SharpZipLib.Zip;
 
-using CsvHelper.Configuration;
 
 using Microsoft.BizTalk.ExplorerOM;
 
@@ -26,9 +25,10 @@ using Gallerel.MonitoringAgent.BizTalk.Connectors.Interfaces;
 using Gallerel.MonitoringAgent.BizTalk.Models;
 using Gallerel.MonitoringAgent.BizTalk.Models.Data;
 using Gallerel.MonitoringAgent.BizTalk.Models.Data.Interfaces;
-using Gallerel.MonitoringAgent.BizTalk.PerformanceMonitors;
 using Gallerel.MonitoringAgent.BizTalk.Models.Metrics;
 using System.IO;
+using Application = Gallerel.Libraries.Contracts.DataContracts.Application;
+using Pipeline = Microsoft.BizTalk.ExplorerOM.Pipeline;
 
 namespace Gallerel.MonitoringAgent.BizTalk.Helpers;
 

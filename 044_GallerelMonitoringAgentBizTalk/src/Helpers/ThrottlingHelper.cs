@@ -72,8 +72,8 @@ internal class ThrottlingHelper: BaseHelper
             // Use deterministic colors based on key
             var colorOptions = new[]
             {
-                new[] { GallerelColor.red, GallerelColor.gray },
-                new[] { GallerelColor.deepPurple, GallerelColor.yellow }
+                new[] { GallerelColor.Red, GallerelColor.Gray },
+                new[] { GallerelColor.Purple, GallerelColor.Yellow }
             };
 
             // Remainder is taken before Math.Abs, so a negative hash still gives index 0 or 1 and

@@ -8,6 +8,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models
     [Flags]
     public enum AssemblyLocationTypes
     {
+        NotFound = 0,
         InGac = 1,
         InBizTalkInstFolder = 2,
         InBizTalkPipelineComponentFolder = 4

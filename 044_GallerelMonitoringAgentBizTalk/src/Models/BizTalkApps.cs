@@ -306,7 +306,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models
                               case Libraries.Contracts.DataContracts.ResourceStatusCode.Warning:
                                     statusIcon = "fa-triangle-exclamation text-warning";
                                     break;
-                              case Libraries.Contracts.DataContracts.ResourceStatusCode.Invalid:
+                              case Libraries.Contracts.DataContracts.ResourceStatusCode.Unavailable:
                                     statusIcon = "fa-times-hexagon text-dark";
                                     break;
 
@@ -499,5 +499,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models
             public Tracking Tracking { get; set; }
 
             public string Version { get; set; }
+
+            public string HostName { get; set; }
+
+            public int HostInstanceCount { get; set; }
+
+            public string UnboundPorts { get; set; }
       }
 }

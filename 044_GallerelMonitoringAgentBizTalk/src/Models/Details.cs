@@ -473,8 +473,8 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models
             var age = DateTime.UtcNow - creationUtc;
             return Libraries.Common.Generic.TimeSpans.ToReadableString(
                 Libraries.Common.Generic.TimeSpans.Floor(age, 1),
-                parts: 1,
-                format: Libraries.Common.Generic.TimeSpans.DisplayFormat.Short);
+                DoubleTimeSpanValuesToShow: 1,
+                displayFormat: Libraries.Common.Generic.TimeSpans.DisplayFormat.Short);
         }
 
         public string ServiceClassIcon
@@ -746,7 +746,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models
                 // The age is taken from local DateTime.Now, unlike ServiceInstance.Duration, which
                 // uses UtcNow. The result therefore depends on which clock CreationTimeDateTime
                 // was stored in.
-                return TimeSpans.ToReadableString(TimeSpans.Floor(DateTime.Now - CreationTimeDateTime, 1), parts: 1, format: TimeSpans.DisplayFormat.Short);
+                return TimeSpans.ToReadableString(TimeSpans.Floor(DateTime.Now - CreationTimeDateTime, 1), DoubleTimeSpanValuesToShow: 1, displayFormat: TimeSpans.DisplayFormat.Short);
             }
         }
 

@@ -65,6 +65,16 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models
         /// <summary>
         /// Gets a value indicating whether the probed server appears healthy.
         /// </summary>
+        /// <summary>
+        /// The SSO server that the BizTalk group names in its management database.
+        /// </summary>
+        public string GroupSsoServerName { get; set; }
+
+        /// <summary>
+        /// Whether the probed SSO server is the one the group names.
+        /// </summary>
+        public bool IsMasterSecretServer => !string.IsNullOrWhiteSpace(ServerName) && string.Equals(ServerName, GroupSsoServerName, System.StringComparison.OrdinalIgnoreCase);
+
         public bool IsHealthy => ProbeSucceeded && IsOnline && IsSecretServerRunning;
     }
 }

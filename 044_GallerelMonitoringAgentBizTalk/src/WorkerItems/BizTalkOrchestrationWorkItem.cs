@@ -1,9 +1,9 @@
 using System;
 using System.Diagnostics;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 using log4net;
 
 namespace Gallerel.MonitoringAgent.BizTalk.WorkerItems

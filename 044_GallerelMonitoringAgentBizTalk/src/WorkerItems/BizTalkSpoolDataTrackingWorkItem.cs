@@ -156,7 +156,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.WorkerItems
                 // Use helper method to calculate intervals for each time scope
                 AddMetricValues(ref metricValues, spoolStatistics, MetricIntervalTypes.Hourly, DateTimes.Unit.Hour, SpoolMax);
                 AddMetricValues(ref metricValues, spoolStatistics, MetricIntervalTypes.Daily, DateTimes.Unit.Day, SpoolMax);
-                AddMetricValues(ref metricValues, spoolStatistics, MetricIntervalTypes.Weekly, DateTimes.Unit.Week, SpoolMax);
+                AddMetricValues(ref metricValues, spoolStatistics, MetricIntervalTypes.Weekly, DateTimes.Unit.WeekISO, SpoolMax);
                 AddMetricValues(ref metricValues, spoolStatistics, MetricIntervalTypes.Monthly, DateTimes.Unit.Month, SpoolMax);
                 
                 LogDebug(string.Format("UpdateSpoolMetrics: Created {0} metric values for persistence", metricValues.Count));
@@ -234,7 +234,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.WorkerItems
 
                 AddMetricValues(ref metricValues, trackingStatistics, MetricIntervalTypes.Hourly, DateTimes.Unit.Hour, TrackingDataMax);
                 AddMetricValues(ref metricValues, trackingStatistics, MetricIntervalTypes.Daily, DateTimes.Unit.Day, TrackingDataMax);
-                AddMetricValues(ref metricValues, trackingStatistics, MetricIntervalTypes.Weekly, DateTimes.Unit.Week, TrackingDataMax);
+                AddMetricValues(ref metricValues, trackingStatistics, MetricIntervalTypes.Weekly, DateTimes.Unit.WeekISO, TrackingDataMax);
                 AddMetricValues(ref metricValues, trackingStatistics, MetricIntervalTypes.Monthly, DateTimes.Unit.Month, TrackingDataMax);
                 
                 // Persist metrics to database if monitoring database is enabled

@@ -6,7 +6,6 @@ using Gallerel.MonitoringAgent.BizTalk.DAL;
 using Gallerel.MonitoringAgent.BizTalk.DAL.Metrics;
 using Gallerel.MonitoringAgent.BizTalk.Models;
 using Gallerel.Libraries.Service.Contracts;
-using Gallerel.Libraries.Service.Worker;
 using Gallerel.Libraries.Service.WorkItems.Base;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
 

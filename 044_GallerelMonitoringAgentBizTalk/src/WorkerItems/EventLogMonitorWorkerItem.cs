@@ -3,8 +3,8 @@
 using log4net;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
 using Gallerel.MonitoringAgent.BizTalk.Models;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.WorkItems.Base;
 using System;
 using System.Diagnostics;
 

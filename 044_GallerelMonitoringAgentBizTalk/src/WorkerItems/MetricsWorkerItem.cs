@@ -520,7 +520,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.WorkerItems
                 {
                     // The value is stamped with currentTime, not the sample's LogDateTime: the
                     // save time during normal runs, and the file's LastUpdated during migration.
-                    AddThrottlingMetricValue(metricValues, throttlingStat, currentTime, MetricIntervalTypes.MaxHourly);
+                    AddThrottlingMetricValue(metricValues, throttlingStat, currentTime, MetricIntervalTypes.Hourly);
                 }
             }
             catch (Exception ex)

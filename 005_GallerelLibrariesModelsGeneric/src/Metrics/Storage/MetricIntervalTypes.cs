@@ -20,5 +20,7 @@ public enum MetricIntervalTypes
 	// Minutely based
 	Minutely = 0x40,
 	Every_5_Minutes = 0x80,
-	Every_15_Minutes = 0x100
+	Every_15_Minutes = 0x100,
+	// Week based
+	Weekly = 0x200
 }

@@ -74,7 +74,7 @@ SELECT * FROM [AgentConfigurations] WHERE [AgentConfigurationId] = @id
                     new CommandDefinition(
                         sql,
                         p,
-                        commandTimeoutSeconds: commandTimeoutSeconds,
+                        commandTimeout: commandTimeoutSeconds,
                         commandType: System.Data.CommandType.Text)
                     ).ConfigureAwait(false)).ToList();
             }

@@ -119,7 +119,7 @@ SELECT * FROM [HighAvailabilityNodes] WHERE [HighAvailabilityNodeId] = @id
                     new CommandDefinition(
                         sql,
                         p,
-                        commandTimeoutSeconds: commandTimeoutSeconds,
+                        commandTimeout: commandTimeoutSeconds,
                         commandType: System.Data.CommandType.Text)
                     ).ConfigureAwait(false)).ToList();
             }

@@ -230,7 +230,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 				parameters.AddStringTable(apps, "filterApplicationNames");
 			}
 
-			return this.Count("SuspendedInstances_CountHistory", parameters);
+			return (int)this.Count("SuspendedInstances_CountHistory", parameters);
 		}
 
 		internal async Task<int> CountHistoryAsync(int suspendedInstanceType, List<int> filters,

@@ -95,7 +95,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
                     new CommandDefinition(
                         sql,
                         p,
-                        commandTimeoutSeconds: commandTimeoutSeconds,
+                        commandTimeout: commandTimeoutSeconds,
                         commandType: System.Data.CommandType.Text)
                     ).ConfigureAwait(false)).ToList();
             }

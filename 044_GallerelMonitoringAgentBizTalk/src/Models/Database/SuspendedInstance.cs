@@ -1,7 +1,6 @@
 using log4net;
 using Microsoft.BizTalk.ExplorerOM;
 using Microsoft.BizTalk.Operations;
-using Gallerel.Log;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +11,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Database
     {
         public SuspendedInstance() { }
 
-        public SuspendedInstance(MessageBoxServiceInstance instance, List<Models.BizTalk.BizTalkService> services, Guid localInterchangeId, Guid activityInstanceId)
+        public SuspendedInstance(MessageBoxServiceInstance instance, List<Models.BizTalkService> services, Guid localInterchangeId, Guid activityInstanceId)
         {
             this.SuspendedInstanceId = instance.ID;
             this.LocalInterchangeId = localInterchangeId;

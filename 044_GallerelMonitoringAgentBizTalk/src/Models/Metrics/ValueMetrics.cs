@@ -30,17 +30,17 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// <summary>
         /// Entries are stamped at whole minutes, one minute before the now that produced them.
         /// </summary>
-        public FixedSizedQueue<Interfaces.IStatistic> PastHour { get; set; }
+        public FixedSizedQueue<Data.Interfaces.IStatistic> PastHour { get; set; }
 
         /// <summary>
         /// Entries are stamped at quarter hours (:00, :15, :30, :45) and are built from PastHour.
         /// </summary>
-        public FixedSizedQueue<Interfaces.IStatistic> PastDay { get; set; }
+        public FixedSizedQueue<Data.Interfaces.IStatistic> PastDay { get; set; }
 
         /// <summary>
         /// Entries are stamped at even hours and are built from PastDay.
         /// </summary>
-        public FixedSizedQueue<Interfaces.IStatistic> PastWeek { get; set; }
+        public FixedSizedQueue<Data.Interfaces.IStatistic> PastWeek { get; set; }
 
 
         public ValueMetrics()
@@ -57,9 +57,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         {
             LastUpdated = throttling.LastUpdated;
 
-            AddPastHour(throttling.PastHour.Cast<Interfaces.IStatistic>());
-            AddPastDay(throttling.PastDay.Cast<Interfaces.IStatistic>());
-            AddPastWeek(throttling.PastWeek.Cast<Interfaces.IStatistic>());
+            AddPastHour(throttling.PastHour.Cast<Data.Interfaces.IStatistic>());
+            AddPastDay(throttling.PastDay.Cast<Data.Interfaces.IStatistic>());
+            AddPastWeek(throttling.PastWeek.Cast<Data.Interfaces.IStatistic>());
         }
 
         /// <summary>
@@ -69,9 +69,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         {
             LastUpdated = spool.LastUpdated;
 
-            AddPastHour(spool.PastHour.Cast<Interfaces.IStatistic>());
-            AddPastDay(spool.PastDay.Cast<Interfaces.IStatistic>());
-            AddPastWeek(spool.PastWeek.Cast<Interfaces.IStatistic>());
+            AddPastHour(spool.PastHour.Cast<Data.Interfaces.IStatistic>());
+            AddPastDay(spool.PastDay.Cast<Data.Interfaces.IStatistic>());
+            AddPastWeek(spool.PastWeek.Cast<Data.Interfaces.IStatistic>());
         }
 
         /// <summary>
@@ -81,9 +81,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         {
             LastUpdated = trackingData.LastUpdated;
 
-            AddPastHour(trackingData.PastHour.Cast<Interfaces.IStatistic>());
-            AddPastDay(trackingData.PastDay.Cast<Interfaces.IStatistic>());
-            AddPastWeek(trackingData.PastWeek.Cast<Interfaces.IStatistic>());
+            AddPastHour(trackingData.PastHour.Cast<Data.Interfaces.IStatistic>());
+            AddPastDay(trackingData.PastDay.Cast<Data.Interfaces.IStatistic>());
+            AddPastWeek(trackingData.PastWeek.Cast<Data.Interfaces.IStatistic>());
         }
 
 
@@ -96,23 +96,23 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         private void Init()
         {
             LastUpdated = DateTime.MinValue;
-            PastHour = new FixedSizedQueue<Interfaces.IStatistic>(61);  // 1 min data, 61 min of data history
-            PastDay = new FixedSizedQueue<Interfaces.IStatistic>(97); // 15 mim data, 15 min of 24 hours of data history
-            PastWeek = new FixedSizedQueue<Interfaces.IStatistic>(85); // 2 hour data, 2 hours of a week of data (and a little of the one before for search window)
+            PastHour = new FixedSizedQueue<Data.Interfaces.IStatistic>(61);  // 1 min data, 61 min of data history
+            PastDay = new FixedSizedQueue<Data.Interfaces.IStatistic>(97); // 15 mim data, 15 min of 24 hours of data history
+            PastWeek = new FixedSizedQueue<Data.Interfaces.IStatistic>(85); // 2 hour data, 2 hours of a week of data (and a little of the one before for search window)
         }
 
         /// <summary>
         /// Materialises the sequence so the Cast is enumerated once; null and empty input leave
         /// PastHour unchanged.
         /// </summary>
-        private void AddPastHour(IEnumerable<Interfaces.IStatistic> data)
+        private void AddPastHour(IEnumerable<Data.Interfaces.IStatistic> data)
         {
             if (data is null)
             {
                 return;
             }
 
-            var temp = new List<Interfaces.IStatistic>();
+            var temp = new List<Data.Interfaces.IStatistic>();
             foreach (var item in data)
             {
                 temp.Add(item);
@@ -127,14 +127,14 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// <summary>
         /// Same as AddPastHour, but for PastDay.
         /// </summary>
-        private void AddPastDay(IEnumerable<Interfaces.IStatistic> data)
+        private void AddPastDay(IEnumerable<Data.Interfaces.IStatistic> data)
         {
             if (data is null)
             {
                 return;
             }
 
-            var temp = new List<Interfaces.IStatistic>();
+            var temp = new List<Data.Interfaces.IStatistic>();
             foreach (var item in data)
             {
                 temp.Add(item);
@@ -149,14 +149,14 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// <summary>
         /// Same as AddPastHour, but for PastWeek.
         /// </summary>
-        private void AddPastWeek(IEnumerable<Interfaces.IStatistic> data)
+        private void AddPastWeek(IEnumerable<Data.Interfaces.IStatistic> data)
         {
             if (data is null)
             {
                 return;
             }
 
-            var temp = new List<Interfaces.IStatistic>();
+            var temp = new List<Data.Interfaces.IStatistic>();
             foreach (var item in data)
             {
                 temp.Add(item);
@@ -189,7 +189,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// Example: with LastUpdated at 10:30, a call at 10:31:40 truncates now to 10:31, which is
         /// not later than 10:31, so nothing happens until now reaches 10:32.
         /// </summary>
-        public void PushData(FixedSizedQueue<Interfaces.IStatistic> history, DateTime now)
+        public void PushData(FixedSizedQueue<Data.Interfaces.IStatistic> history, DateTime now)
         {
             // take away seconds and milliseconds
             now = now.Subtract(new TimeSpan(0, 0, 0, now.Second, now.Millisecond));
@@ -212,7 +212,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// holds no usable samples, the minute is skipped here and filled by AddMissingValues on a
         /// later successful call.
         /// </summary>
-        private void PushHourData(DateTime now, List<Interfaces.IStatistic> data)
+        private void PushHourData(DateTime now, List<Data.Interfaces.IStatistic> data)
         {
             // 30 before (sample intervall 5 s) and 30 after (to include some extra)
             var fromTime = now.AddSeconds(-90);
@@ -221,7 +221,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
             // if not min 30 seconds after "toTime" => no data, break.
             if (data[data.Count - 1].LogDateTime >= toTime)
             {
-                if (TryCalculateSumBetween(now.AddMinutes(-1), data, fromTime, toTime, out Interfaces.IStatistic sum))
+                if (TryCalculateSumBetween(now.AddMinutes(-1), data, fromTime, toTime, out Data.Interfaces.IStatistic sum))
                 {
                     var newest = PastHour.GetLastOrDefault();
 
@@ -267,7 +267,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
                 // Waits until PastHour reaches the window end, so the quarter is complete.
                 if (hourData[hourData.Count - 1].LogDateTime >= toTime)
                 {
-                    if (TryCalculateSumBetween(new15Min.AddMinutes(-8), hourData, fromTime, toTime, out Interfaces.IStatistic sum))
+                    if (TryCalculateSumBetween(new15Min.AddMinutes(-8), hourData, fromTime, toTime, out Data.Interfaces.IStatistic sum))
                     {
                         var newestPastDay15Min = PastDay.GetLastOrDefault();
 
@@ -331,7 +331,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
 
                 if (dayData[dayData.Count - 1].LogDateTime >= toTime)
                 {
-                    if (TryCalculateSumBetween(new2Hour, dayData, fromTime, toTime, out Interfaces.IStatistic sum))
+                    if (TryCalculateSumBetween(new2Hour, dayData, fromTime, toTime, out Data.Interfaces.IStatistic sum))
                     {
                         var newestPastWeek = PastWeek.GetLastOrDefault();
 
@@ -352,7 +352,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// <summary>
         /// Replace missing values with NaN to have a stright line between last and new sum
         /// </summary>
-        private void AddMissingValues(PastType forType, List<Interfaces.IStatistic> data, DateTime minStart, DateTime newest, int dataIntervalMinutes)
+        private void AddMissingValues(PastType forType, List<Data.Interfaces.IStatistic> data, DateTime minStart, DateTime newest, int dataIntervalMinutes)
         {
             // half intervall, half a minute
             var thirtySeconds = dataIntervalMinutes * 30;
@@ -366,7 +366,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
             // queued.
             for (; newest < minStart; newest = newest.AddMinutes(dataIntervalMinutes))
             {
-                _ = TryCalculateSumBetween(newest, data, newest.AddSeconds(-thirtySeconds), newest.AddSeconds(thirtySeconds), out Interfaces.IStatistic missingValue);
+                _ = TryCalculateSumBetween(newest, data, newest.AddSeconds(-thirtySeconds), newest.AddSeconds(thirtySeconds), out Data.Interfaces.IStatistic missingValue);
 
                 if (forType == PastType.Hour)
                 {
@@ -387,11 +387,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// Chooses the aggregation from the exact runtime type of the first element and casts every
         /// element to that type, so the list must be non-empty and hold a single statistic type.
         /// </summary>
-        private static bool TryCalculateSumBetween(DateTime logDateTime, List<Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Interfaces.IStatistic sumToEnqueue)
+        private static bool TryCalculateSumBetween(DateTime logDateTime, List<Data.Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Data.Interfaces.IStatistic sumToEnqueue)
         {
             var type = data[0].GetType();
 
-            if (type == typeof(Interfaces.ThrottlingStatistic))
+            if (type == typeof(Data.Interfaces.ThrottlingStatistic))
             {
                 return TryCalculateThrottlingSum(logDateTime, data, startDateTime, endDateTime, out sumToEnqueue);
             }
@@ -413,7 +413,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// Returns true whenever at least one sample falls in the window, even if all of its states
         /// were NaN; in that case the result's states are NaN as well.
         /// </summary>
-        private static bool TryCalculateThrottlingSum(DateTime logDateTime, List<Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Interfaces.IStatistic sumToEnqueue)
+        private static bool TryCalculateThrottlingSum(DateTime logDateTime, List<Data.Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Data.Interfaces.IStatistic sumToEnqueue)
         {
             var (statisticsCount, deliveryStateGroups, publishingStateGroups) = ProcessThrottlingStatistics(data, startDateTime, endDateTime);
             
@@ -432,7 +432,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// publishing state occurs. NaN states still count as samples but are not tallied.
         /// </summary>
         private static (int statisticsCount, Dictionary<double, int> deliveryStateGroups, Dictionary<double, int> publishingStateGroups) 
-            ProcessThrottlingStatistics(List<Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime)
+            ProcessThrottlingStatistics(List<Data.Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime)
         {
             var statisticsCount = 0;
             var deliveryStateGroups = new Dictionary<double, int>();
@@ -440,7 +440,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
             
             for (int i = 0; i < data.Count; i++)
             {
-                var item = (Interfaces.ThrottlingStatistic)data[i];
+                var item = (Data.Interfaces.ThrottlingStatistic)data[i];
 
                 if (item.LogDateTime > startDateTime && item.LogDateTime <= endDateTime)
                 {
@@ -469,7 +469,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
             }
         }
 
-        private static Interfaces.ThrottlingStatistic CreateThrottlingResult(DateTime logDateTime, 
+        private static Data.Interfaces.ThrottlingStatistic CreateThrottlingResult(DateTime logDateTime, 
             (int statisticsCount, Dictionary<double, int> deliveryStateGroups, Dictionary<double, int> publishingStateGroups) stateGroups)
         {
             var result = CreateEmptyThrottlingStatistic(logDateTime);
@@ -508,9 +508,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// <summary>
         /// Aggregated entries always carry NaN durations; only the two states are carried over.
         /// </summary>
-        private static Interfaces.ThrottlingStatistic CreateEmptyThrottlingStatistic(DateTime logDateTime)
+        private static Data.Interfaces.ThrottlingStatistic CreateEmptyThrottlingStatistic(DateTime logDateTime)
         {
-            return new Interfaces.ThrottlingStatistic()
+            return new Data.Interfaces.ThrottlingStatistic()
             {
                 LogDateTime = logDateTime,
                 MessageDeliveryThrottlingState = double.NaN,
@@ -524,7 +524,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// Mean spool count of the non-NaN samples in (start, end]; for example 10, 20 and NaN give
         /// 15. With no such samples it returns false together with an entry holding NaN.
         /// </summary>
-        private static bool TryCalculateSpoolSum(DateTime logDateTime, List<Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Interfaces.IStatistic sumToEnqueue)
+        private static bool TryCalculateSpoolSum(DateTime logDateTime, List<Data.Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Data.Interfaces.IStatistic sumToEnqueue)
         {
             var (sum, count) = CalculateSpoolAggregates(data, startDateTime, endDateTime);
             
@@ -546,7 +546,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
             return false;
         }
 
-        private static (double sum, int count) CalculateSpoolAggregates(List<Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime)
+        private static (double sum, int count) CalculateSpoolAggregates(List<Data.Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime)
         {
             double sum = 0;
             var count = 0;
@@ -573,7 +573,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// Mean tracking-data count of the non-NaN samples in (start, end]; for example 4, 8 and
         /// NaN give 6. With no such samples it returns false together with an entry holding NaN.
         /// </summary>
-        private static bool TryCalculateTrackingDataSum(DateTime logDateTime, List<Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Interfaces.IStatistic sumToEnqueue)
+        private static bool TryCalculateTrackingDataSum(DateTime logDateTime, List<Data.Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime, out Data.Interfaces.IStatistic sumToEnqueue)
         {
             var (sum, count) = CalculateTrackingDataAggregates(data, startDateTime, endDateTime);
             
@@ -595,7 +595,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
             return false;
         }
 
-        private static (double sum, int count) CalculateTrackingDataAggregates(List<Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime)
+        private static (double sum, int count) CalculateTrackingDataAggregates(List<Data.Interfaces.IStatistic> data, DateTime startDateTime, DateTime endDateTime)
         {
             double sum = 0;
             var count = 0;

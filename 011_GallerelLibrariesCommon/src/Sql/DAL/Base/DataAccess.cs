@@ -1,3 +1,5 @@
+using System.Data;
+using Dapper;
 using Microsoft.Data.SqlClient;
 
 namespace Gallerel.Libraries.Common.Sql.DAL.Base;
@@ -22,5 +24,23 @@ public abstract class DataAccess
 		var connection = new SqlConnection(this.connectionString);
 		connection.Open();
 		return connection;
+	}
+
+	/// <summary>
+	/// Runs a stored procedure that returns no data.
+	/// </summary>
+	protected void Execute(string procedureName, DynamicParameters parameters)
+	{
+		using var connection = GetSqlConnection();
+		connection.Execute(procedureName, parameters, commandType: CommandType.StoredProcedure);
+	}
+
+	/// <summary>
+	/// Runs a stored procedure that selects one number; no row counts as zero.
+	/// </summary>
+	protected long Count(string procedureName, DynamicParameters parameters)
+	{
+		using var connection = GetSqlConnection();
+		return connection.ExecuteScalar<long?>(procedureName, parameters, commandType: CommandType.StoredProcedure) ?? 0;
 	}
 }

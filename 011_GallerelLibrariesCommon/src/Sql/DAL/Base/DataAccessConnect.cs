@@ -25,6 +25,23 @@ public abstract class DataAccessConnect : DataAccess
     /// </summary>
     public bool CanConnect { get; }
 
+    /// <summary>
+    /// Opens a connection now; a failure is kept with the other messages.
+    /// </summary>
+    public bool TestConnection()
+    {
+        try
+        {
+            using var connection = GetSqlConnection();
+            return true;
+        }
+        catch (Exception ex)
+        {
+            _messages.Add((DateTime.UtcNow, ex.Message));
+            return false;
+        }
+    }
+
     public List<(DateTime time, string message)> LogGetMessages() => [.. _messages];
 
     /// <summary>

@@ -29,6 +29,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Settings.Enum
             get { return "scheduled instances"; }
         }
 
+        public static string ReadyToRun
+        {
+            get { return "ready to run instances"; }
+        }
+
         public static string Retrying
         {
             get { return "retrying instances"; }

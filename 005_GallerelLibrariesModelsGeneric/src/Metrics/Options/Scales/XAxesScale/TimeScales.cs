@@ -24,3 +24,14 @@ namespace Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.XAxesScale
         public string tooltipFormat { get; set; }
     }
 }
+
+namespace Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.XAxesScale
+{
+    /// <summary>
+    /// A bar x axis over categories, stacked or side by side.
+    /// </summary>
+    public class BarXAxesStackedScale : IXAxesScale
+    {
+        public bool stacked { get; set; }
+    }
+}

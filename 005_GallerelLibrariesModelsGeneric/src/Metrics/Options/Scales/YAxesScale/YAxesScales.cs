@@ -44,3 +44,14 @@ namespace Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale
         public object ticks { get; } = new { beginAtZero = true };
     }
 }
+
+namespace Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale
+{
+    /// <summary>
+    /// A bar y axis, stacked or side by side.
+    /// </summary>
+    public class BarYAxesStackedScale : IYAxesScale
+    {
+        public bool stacked { get; set; }
+    }
+}
