@@ -174,7 +174,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
             {
                 var threshold = Strings.Compare(resourceName, "Spool count") ? healthCheck.Spool : healthCheck.TrackingData;
                 collection.Items.Add(new Item { Data = new { GroupName = groupName, ResourceName = resourceName, CategoryName = "Health Check", Application = applicationName, Environment = settings.Environment, Settings = threshold } });
-                collection.Template = GetTemplates(new List<string> { "_CommonScripts", "HealthCheckEdit" });
+                collection.Template = GetTemplates(new List<string> { "_CommonScripts", "SpoolAndTrackingdataEdit" });
                 return OkCollection(collection);
             }
 
