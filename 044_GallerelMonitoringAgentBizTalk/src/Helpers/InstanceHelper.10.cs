@@ -240,7 +240,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 			var file = new Transfer
 			{
 				ContentType = "text/csv",
-				Format = FileFormat.RAW,
+				Format = FileFormat.GZip,
 				Name = filename
 			};
 
