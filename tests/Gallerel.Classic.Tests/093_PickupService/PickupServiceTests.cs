@@ -323,7 +323,7 @@ namespace Gallerel.Classic.Tests.PickupService
         private static List<(long Id, string Text)> Rows(string connectionString)
         {
             var rows = new List<(long, string)>();
-            using (var connection = new NpgsqlConnection(connectionString))
+            using (var connection = new NpgsqlConnection(connectionString + ";Enlist=false"))
             {
                 connection.Open();
                 using (var command = new NpgsqlCommand("SELECT \"Id\", \"ValidationFailedText\" FROM public.\"LogEvents\" ORDER BY \"Id\"", connection))
@@ -336,7 +336,7 @@ namespace Gallerel.Classic.Tests.PickupService
 
         private static void Execute(string connectionString, string sql)
         {
-            using (var connection = new NpgsqlConnection(connectionString))
+            using (var connection = new NpgsqlConnection(connectionString + ";Enlist=false"))
             {
                 connection.Open();
                 using (var command = new NpgsqlCommand(sql, connection))

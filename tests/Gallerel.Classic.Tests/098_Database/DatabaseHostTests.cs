@@ -125,7 +125,7 @@ namespace Gallerel.Classic.Tests.Database
 
         private static void Execute(string sql)
         {
-            using (var connection = new NpgsqlConnection(Server))
+            using (var connection = new NpgsqlConnection(Server + ";Enlist=false"))
             {
                 connection.Open();
                 using (var command = new NpgsqlCommand(sql, connection))

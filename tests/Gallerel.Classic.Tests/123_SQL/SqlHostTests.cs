@@ -144,7 +144,7 @@ namespace Gallerel.Classic.Tests.SQL
 
         private static void Execute(string sql)
         {
-            using (var connection = new NpgsqlConnection(Server))
+            using (var connection = new NpgsqlConnection(Server + ";Enlist=false"))
             {
                 connection.Open();
                 using (var command = new NpgsqlCommand(sql, connection))
