@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Globalization;
 
-using Gallerel.Agent.Core;
 
 #pragma warning disable
 

@@ -1,6 +1,6 @@
-using VALRITO.Libraries.Common.Gallerel;
-using VALRITO.Libraries.Common.Sql;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Common.Gallerel;
+using Gallerel.Libraries.Common.Sql;
+using Gallerel.Libraries.Service;
 using System;
 using System.Configuration;
 using System.Data.Common;
