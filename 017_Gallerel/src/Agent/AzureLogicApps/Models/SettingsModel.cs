@@ -3,9 +3,10 @@ namespace Gallerel.Agent.AzureLogicApps.Models
     /// <summary>
     /// The Azure Logic Apps agent's settings file (Settings.json beside its host) as the database
     /// installer reads it: the agent database's connection string and the SqlPackage connection
-    /// options. 048's classic agent names the same class with its monitoring members besides.
+    /// options. 048's classic agent names the same class with its monitoring members besides; this one
+    /// stays internal so that a host referencing both (053) sees only the agent's.
     /// </summary>
-    public class SettingsModel
+    internal class SettingsModel
     {
         public string MonitorAgentConnectionString { get; set; }
         public bool SourceEncryptConnection { get; set; }
