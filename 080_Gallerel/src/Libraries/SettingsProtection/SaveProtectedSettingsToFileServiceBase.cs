@@ -329,6 +329,11 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     /// </summary>
     protected abstract Task PersistAsync(string protectedSettings);
 
+    /// <summary>
+    /// Reads the persisted settings document back; null when the store keeps none of its own.
+    /// </summary>
+    public virtual Task<string?> ReadPersistedAsync() => Task.FromResult<string?>(null);
+
     public string Serialize(
                 EnvironmentSettingsModel environmentSettingsModel,
                 VersionSettingsModel versionSettingsModel,

@@ -1,12 +1,9 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
-using Gallerel.Agent.Boomi.Constants;
 using Gallerel.Agent.Boomi.Services;
 using Gallerel.Agent.Boomi.Settings;
-using Gallerel.Libraries.Agent.Actions;
 using Gallerel.Libraries.Agent.Dtos.Actions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
-using Gallerel.Libraries.Agent.Dtos.SolutionExplorer;
 using Gallerel.Libraries.Agent.Services.AI;
 using Gallerel.Libraries.Agent.Settings;
 using Gallerel.SourceGenerators.ActionControllerBase;
@@ -122,8 +119,8 @@ public partial class ActionsController : ActionsControllerGenerated
 	{
 		ResourceStatusCodeDto.Success => "Healthy",
 		ResourceStatusCodeDto.Warning => "Warning",
-		ResourceStatusCodeDto.Failed => "Error",
-		ResourceStatusCodeDto.NotAvailable => "Unavailable",
+		ResourceStatusCodeDto.ERROR => "Error",
+		ResourceStatusCodeDto.UNAVAILABLE => "Unavailable",
 		_ => "Unknown"
 	};
 
@@ -158,8 +155,8 @@ public partial class ActionsController : ActionsControllerGenerated
 	{
 		ResourceStatusCodeDto.Success => "<i class=\"fas fa-fw fa-check-circle\"></i>",
 		ResourceStatusCodeDto.Warning => "<i class=\"fas fa-fw fa-exclamation-triangle\"></i>",
-		ResourceStatusCodeDto.Failed => "<i class=\"fas fa-fw fa-times-circle\"></i>",
-		ResourceStatusCodeDto.NotAvailable => "<i class=\"fas fa-fw fa-question-circle\"></i>",
+		ResourceStatusCodeDto.ERROR => "<i class=\"fas fa-fw fa-times-circle\"></i>",
+		ResourceStatusCodeDto.UNAVAILABLE => "<i class=\"fas fa-fw fa-question-circle\"></i>",
 		_ => "<i class=\"fas fa-fw fa-question-circle\"></i>"
 	};
 
@@ -450,15 +447,15 @@ public partial class ActionsController : ActionsControllerGenerated
 			DeploymentOrModel = string.Empty
 		};
 
-		if (settings.AIDiagnostics != null)
+		if (_aiDiagnosticsSettingsModel != null)
 		{
-			aiDiagnosticsModel.Enabled = settings.AIDiagnostics.Enabled;
+			aiDiagnosticsModel.Enabled = _aiDiagnosticsSettingsModel.Enabled;
 			// Null settings become "azure" or empty strings, so the validation that follows sees
 			// whitespace checks and never a null.
-			aiDiagnosticsModel.Provider = settings.AIDiagnostics.Provider ?? "azure";
-			aiDiagnosticsModel.Endpoint = settings.AIDiagnostics.Endpoint ?? string.Empty;
-			aiDiagnosticsModel.ApiKey = settings.AIDiagnostics.ApiKey ?? string.Empty;
-			aiDiagnosticsModel.DeploymentOrModel = settings.AIDiagnostics.DeploymentOrModel ?? string.Empty;
+			aiDiagnosticsModel.Provider = _aiDiagnosticsSettingsModel.Provider ?? "azure";
+			aiDiagnosticsModel.Endpoint = _aiDiagnosticsSettingsModel.Endpoint ?? string.Empty;
+			aiDiagnosticsModel.ApiKey = _aiDiagnosticsSettingsModel.ApiKey ?? string.Empty;
+			aiDiagnosticsModel.DeploymentOrModel = _aiDiagnosticsSettingsModel.DeploymentOrModel ?? string.Empty;
 		}
 
 		// Get diagnostics using the reusable service
@@ -472,7 +469,7 @@ public partial class ActionsController : ActionsControllerGenerated
 			logger: _logger);
 
 		// Extract status code from diagnostics
-		var statusCode = ResourceStatusCodeDto.Failed;
+		var statusCode = ResourceStatusCodeDto.ERROR;
 		if (!string.IsNullOrEmpty(aiDiagnostics.StatusCode))
 		{
 			if (Enum.TryParse<ResourceStatusCodeDto>(aiDiagnostics.StatusCode, out var parsedStatus))

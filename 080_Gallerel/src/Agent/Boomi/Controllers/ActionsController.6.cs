@@ -12,7 +12,6 @@ using Gallerel.Agent.Boomi.Settings;
 using Gallerel.Agent.Boomi.Settings.Models;
 using Gallerel.Libraries.Agent.Models;
 using Gallerel.Libraries.SecretManagement;
-using Gallerel.Libraries.SecretManagement.Helpers;
 using Gallerel.SourceGenerators.ActionControllerBase;
 
 namespace Gallerel.Agent.Boomi.Controllers;

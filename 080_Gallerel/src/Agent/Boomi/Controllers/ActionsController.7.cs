@@ -27,7 +27,9 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
     /// <param name="saveSettingsService">Service used to save the updated settings.</param>
     /// <returns>Success message.</returns>
     [NoCache]
-    public override async Task<IActionResult> ClearFailedRuns(Libraries.Agent.Dtos.Actions.ActionPostRequestDto request, ISaveProtectedSettingsService saveSettingsService)
+    [HttpPost]
+    [Route("clearfailedruns")]
+    public async Task<IActionResult> ClearFailedRuns(Libraries.Agent.Dtos.Actions.ActionPostRequestDto request, ISaveProtectedSettingsService saveSettingsService)
     {
         try
         {
@@ -151,7 +153,7 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
     /// Get details of an Account for the Edit Control.
     /// </summary>
     [NoCache]
-    public override async Task<object> GetAccountDetailsForHostControl(string resourceName, string applicationName)
+    protected override async Task<object> GetAccountDetailsViewModelAsync(string resourceName, string applicationName)
     {
         try
         {

@@ -21,12 +21,10 @@ namespace Gallerel.Agent.Boomi.Controllers
         /// Get detailed information about a specific Boomi Process
         /// </summary>
         /// <param name="resourceName">Process component name</param>
-        /// <param name="categoryName">Category (will be Process)</param>
         /// <param name="applicationName">Account/Environment/Atom/Folder/ProcessName</param>
         /// <returns>Process details view model</returns>
-        public override async Task<object> GetProcessDetails(
+        protected override async Task<object> GetProcessDetailsViewModelAsync(
             string resourceName,
-            string categoryName,
             string applicationName)
         {
             try
@@ -132,14 +130,14 @@ namespace Gallerel.Agent.Boomi.Controllers
                 }
 
                 var processId = processComponent.ComponentId;
-                var scheduleStatus = schedulesStatus.FirstOrDefault(s => string.Equals(s.ProcessId, processId, StringComparison.OrdinalIgnoreCase));
+                var scheduleStatus = schedulesStatus.FirstOrDefault(s => s.ProcessId == processId);
                 // No status entry means the schedule is reported as disabled.
                 var isScheduleEnabled = scheduleStatus?.Enabled ?? false;
 
                 // The schedule must match both process and atom, since the same process can be
                 // deployed with different schedules on several atoms.
-                var schedule = schedules.FirstOrDefault(s => string.Equals(s.ProcessId, processId, StringComparison.OrdinalIgnoreCase) 
-                    && string.Equals(s.AtomId, atom.Id, StringComparison.OrdinalIgnoreCase));
+                var schedule = schedules.FirstOrDefault(s => s.ProcessId == processId 
+                    && s.AtomId == atom.Id);
 
                 // Get execution data
                 var failedExecutions = new List<ExecutionRecord>();
@@ -150,8 +148,8 @@ namespace Gallerel.Agent.Boomi.Controllers
                 // no API call for runs; a process not yet seen there shows empty failed and
                 // in-progress lists.
                 var processData = allProccessData.FirstOrDefault(p =>
-                    string.Equals(p.ProcessId, processId, StringComparison.OrdinalIgnoreCase) &&
-                    string.Equals(p.AtomId, atom.Id.ToString(), StringComparison.OrdinalIgnoreCase));
+                    p.ProcessId == processId &&
+                    p.AtomId == atom.Id);
 
                 if (processData != null)
                 {
@@ -164,9 +162,8 @@ namespace Gallerel.Agent.Boomi.Controllers
 
                 // Find process threshold configuration
                 var processThreshold = account.ProcessSpecific?.FirstOrDefault(f =>
-                    string.Equals(f.ProcessName, resourceName, StringComparison.OrdinalIgnoreCase) &&
+                    string.Equals(f.Name, resourceName, StringComparison.OrdinalIgnoreCase) &&
                     string.Equals(f.AtomName, atom.Name, StringComparison.OrdinalIgnoreCase) &&
-                    string.Equals(f.EnvironmentName, environment?.Name ?? environmentName, StringComparison.OrdinalIgnoreCase) &&
                     FolderPathHelper.NormalizeForComparison(f.FolderFullPath).Equals(normalizedFolderFullPath, StringComparison.OrdinalIgnoreCase));
 
                 // The clear date applies only when the flag is on and a date is set; either alone

@@ -8,26 +8,17 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Gallerel.Agent.Boomi.Constants;
 using Gallerel.Agent.Boomi.Helpers;
 using Gallerel.Agent.Boomi.Services;
-using Gallerel.Agent.Boomi.Repository;
 using Gallerel.Agent.Boomi.Settings;
-using Gallerel.Agent.Boomi.Settings.Authentication;
-using Gallerel.Agent.Boomi.Settings.Authorization;
 using Gallerel.Agent.Boomi.Settings.Models;
 using Gallerel.Agent.Boomi.Models;
 using Gallerel.Agent.Boomi.Models.ViewModels;
 using Gallerel.Agent.Boomi.Models.Boomi;
-using Gallerel.Contracts.Extensions;
-using Gallerel.Contracts.Models.Configuration;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Actions;
-using Gallerel.Libraries.Agent.Dtos.JsonActions;
-using Gallerel.Libraries.SecretManagement.Constants;
 using Gallerel.Libraries.SecretManagement.Exceptions;
 using Gallerel.Libraries.SecretManagement.Services;
-using Gallerel.Agent.Boomi.Repository.Models;
 using Gallerel.SourceGenerators.ActionControllerBase;
 
 namespace Gallerel.Agent.Boomi.Controllers
@@ -37,7 +28,6 @@ namespace Gallerel.Agent.Boomi.Controllers
     /// Required by Gallerel Event Processor to send actions from monitoring UI
     /// HTTP endpoints matching OpenAPI specification
     /// </summary>
-    [ApiController] // Parent [controller] will implement specific endpoints
     public partial class ActionsController : ActionsControllerGenerated
     {
         // ==================== JSON SCHEMA ENDPOINTS ====================
@@ -46,13 +36,13 @@ namespace Gallerel.Agent.Boomi.Controllers
         /// Gets the JSON schema for Process Edit settings
         /// </summary>
         /// <returns>Process edit schema</returns>
-        public override async Task<object> GetProcessEditSettingsAsync(string resourceName, string applicationName)
+        protected override async Task<object> GetProcessEditViewModelAsync(string resourceName, string applicationName)
         {
             try
             {
                 (resourceName, var categoryType, applicationName) = ValidateArgsAndConnection(
                     resourceName: resourceName,
-                    categoryType: _categoryTypes.Process.Name,
+                    categoryName: _categoryTypes.Process.Name,
                     applicationName: applicationName);
 
                 _logger.LogDebug("Getting Process Edit settings for resource {ResourceName} in application {ApplicationName}", resourceName, applicationName);
@@ -101,8 +91,8 @@ namespace Gallerel.Agent.Boomi.Controllers
 
                 // Search in ProcessSpecific for existing entry by ProcessName AND FolderPath
                 var existingProcess = account.ProcessSpecific?.FirstOrDefault(p =>
-                    p.ProcessName == resourceName &&
-                    FolderPathHelper.NormalizeForComparison(p.FolderPath) == normalizedFolderFullPath);
+                    p.Name == resourceName &&
+                    FolderPathHelper.NormalizeForComparison(p.FolderFullPath) == normalizedFolderFullPath);
 
                 // A process-specific entry counts as existing only when both the process name and
                 // the normalized folder path match. The same process name in another folder is a
@@ -176,13 +166,13 @@ namespace Gallerel.Agent.Boomi.Controllers
         /// Returns the failed executions, newest first, with the newest one marked
         /// </summary>
         /// <returns>Failed execution details view model</returns>
-        public override async Task<object> GetProcessFailedExecutionContentViewAsync(string resourceName, string applicationName)
+        protected override async Task<object> GetProcessFailedExecutionContentViewModelAsync(string resourceName, string applicationName)
         {
             try
             {
                 (resourceName, var categoryType, applicationName) = ValidateArgsAndConnection(
                     resourceName: resourceName,
-                    categoryType: _categoryTypes.ProcessFailedExecution.Name,
+                    categoryName: _categoryTypes.ProcessFailedExecution.Name,
                     applicationName: applicationName);
 
                 _logger.LogDebug("Getting Failed Execution details for resource {ResourceName} in application {ApplicationName}", resourceName, applicationName);
@@ -219,8 +209,8 @@ namespace Gallerel.Agent.Boomi.Controllers
 
                 // Search in ProcessSpecific for matching ProcessName AND FolderPath
                 var processThreshold = account?.ProcessSpecific?.FirstOrDefault(p =>
-                    p.ProcessName == processData.ProcessName &&
-                    FolderPathHelper.NormalizeForComparison(p.FolderPath) == normalizedFolderPath);
+                    p.Name == processData.ProcessName &&
+                    FolderPathHelper.NormalizeForComparison(p.FolderFullPath) == normalizedFolderPath);
 
                 // The clear time applies only when the flag is on and a value is set. The same
                 // condition gates the filter below, so the displayed clear time and the filtering
@@ -247,10 +237,10 @@ namespace Gallerel.Agent.Boomi.Controllers
                     .Select((execution, index) => new FailedExecutionItemViewModel
                     {
                         ExecutionId = execution.ExecutionId,
-                        ExecutionMessage = execution.ExecutionMessage,
+                        ExecutionMessage = execution.Message,
                         ExecutionTime = execution.ExecutionTime,
                         AccountId = accountId,  // From account lookup
-                        AtomId = processData.AtomId,  // From monitoring data
+                        AtomId = processData.AtomId.ToString(),  // From monitoring data
                         IsNewest = index == 0  // Only the first (newest after OrderByDescending) is marked as newest
                     })
                     .ToList();

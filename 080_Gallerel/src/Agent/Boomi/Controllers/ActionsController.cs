@@ -78,21 +78,21 @@ public partial class ActionsController : ActionsControllerGenerated
         var resourceNameField = new FieldDto()
         {
             Name = "resourceName",
-            FieldType = FieldTypeDto.Text,
+            FieldType = FieldTypeDto.String,
             Description = "Name of the resource"
         };
 
         var categoryNameField = new FieldDto()
         {
             Name = "categoryName",
-            FieldType = FieldTypeDto.Text,
+            FieldType = FieldTypeDto.String,
             Description = "Name of the category"
         };
 
         var applicationNameField = new FieldDto()
         {
             Name = "applicationName",
-            FieldType = FieldTypeDto.Text,
+            FieldType = FieldTypeDto.String,
             Description = "Name of the application"
         };
 
@@ -454,7 +454,7 @@ public partial class ActionsController : ActionsControllerGenerated
             // Url.Decode with false as the second argument keeps '+' as a literal plus instead of
             // turning it into a space, so names containing '+' survive. Null and empty input both
             // come back as an empty string, so callers always get a non-null value.
-            return Url.Decode(encodedString, false);
+            return Flurl.Url.Decode(encodedString, false);
         }
         return string.Empty;
     }

@@ -35,4 +35,6 @@ public class AiDiagnosticsSettingsModel
     public System.Collections.Generic.Dictionary<string, long>? Offsets { get; set; }
 
     public bool ReadAllLogFiles { get; set; }
+
+    public int GetIntervalInSeconds() => IntervalInSeconds > 0 ? IntervalInSeconds : 300;
 }

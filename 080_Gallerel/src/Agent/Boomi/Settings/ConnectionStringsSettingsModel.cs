@@ -74,6 +74,11 @@ public class Monitoring
     /// Gets or sets the rate for API requests specifically for execution records.
     /// </summary>
     public double ExecutionRecordsRateOfApiRequests { get; set; } = 15; // Default value
+
+    /// <summary>
+    /// The AtomSphere platform API; each account's calls go to {ApiUri}{AccountId}/.
+    /// </summary>
+    public string ApiUri { get; set; } = "https://api.boomi.com/api/rest/v1/";
 }
 
 public class Logging

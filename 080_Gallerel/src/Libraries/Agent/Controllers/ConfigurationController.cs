@@ -143,7 +143,7 @@ public class ConfigurationController(ILogger<ConfigurationController> logger, IR
     {
         var appSettingsJsonFilePath = Path.Combine(webHostEnvironment.ContentRootPath
             , SettingFileName.Value);
-        var agentSettings = File.ReadAllText(appSettingsJsonFilePath);
+        var agentSettings = System.IO.File.ReadAllText(appSettingsJsonFilePath);
         var version = GetVersion(versionModel.Value);
 
         return (agentSettings, version);

@@ -40,4 +40,9 @@ public class FailedExecutionItemViewModel
     public string AtomName { get; set; } = string.Empty;
     public string FormattedExecutionDuration { get; set; } = string.Empty;
     public string Message { get; set; } = string.Empty;
+    public string ExecutionMessage { get; set; } = string.Empty;
+    public DateTimeOffset ExecutionTime { get; set; }
+    public string AccountId { get; set; } = string.Empty;
+    public string AtomId { get; set; } = string.Empty;
+    public bool IsNewest { get; set; }
 }

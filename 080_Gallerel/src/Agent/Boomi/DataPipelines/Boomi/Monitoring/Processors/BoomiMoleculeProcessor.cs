@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Gallerel.Agent.Boomi.DataPipelines.BoomiAPI.Resources.Types;
 using Gallerel.Agent.Boomi.DataPipelines.Boomi.Monitoring.Models;
 using Gallerel.Agent.Boomi.Models.Boomi;
 using Gallerel.Agent.Boomi.Services;
