@@ -81,7 +81,7 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
         {
             // Get Boomi account configuration
             var accountConfig = _agentSettingsMonitor.CurrentValue.Monitoring.Accounts
-                .FirstOrDefault(a => a.Enabled && a.Name == applicationName);
+                .FirstOrDefault(a => a.Enabled && a.Name == applicationName.Split('/')[0]);
 
             if (accountConfig == null)
             {

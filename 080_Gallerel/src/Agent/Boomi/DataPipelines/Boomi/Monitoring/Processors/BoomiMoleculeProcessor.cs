@@ -239,8 +239,8 @@ public class BoomiMoleculeProcessor
         // Evaluate status and build log text
         (ResourceStatusCodeDto statusCode, string logText) = EvaluateClusterNodeStatus(moleculeCluster);
 
-        // Resource ID is the MOLECULE's UUID from Boomi API
-        string resourceId = moleculeCluster.Id.ToString();
+        // The resource ID the atom message stored for this molecule
+        string resourceId = ResourceIdHelper.ForMolecule(boomiData.AccountId, GetEnvironmentNameForMolecule(moleculeCluster.Name), moleculeCluster.Name);
 
         // Try lookup in index using the resource ID (slow-delta polls often lack Environment data)
         string application;
