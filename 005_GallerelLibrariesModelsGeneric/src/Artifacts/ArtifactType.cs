@@ -16,6 +16,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		CONFIGURATION,
 		Process,
 		Webapi = 7,
-		ParticipatingIntegrationEndPoint = 8
+		ParticipatingIntegrationEndPoint = 8,
+		MonitoringAgent = 9
 	}
 }

@@ -1,8 +1,8 @@
 using System.Diagnostics;
 using System.Linq.Expressions;
 
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Mustache;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Mustache;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Gallerel.Agent.Core.Models;
@@ -21,7 +21,7 @@ using Gallerel.MonitoringAgent.DellBoomi.App.Services;
 
 namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
 {
-	using Models = VALRITO.Libraries.Models;
+	using Models = Gallerel.Libraries.Models;
 
 	[ApiController]
 	[Authorize]

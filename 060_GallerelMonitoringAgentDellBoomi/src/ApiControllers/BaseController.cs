@@ -6,8 +6,8 @@ using Gallerel.MonitoringAgent.DellBoomi.App.Helpers;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Configuration;
 using Gallerel.MonitoringAgent.DellBoomi.App.Services;
 using Gallerel.MonitoringAgent.DellBoomi.App.WorkerItems;
-using VALRITO.Libraries.Api.Extensions;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Api.Extensions;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using LazyCache;
 using log4net;
 using Newtonsoft.Json;
@@ -16,9 +16,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using VALRITO.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic;
 using System.Net.Http;
-using Item = VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item;
+using Item = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item;
 
 namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
 {
@@ -44,6 +44,11 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
             // request-scoped controller.
             _cache = new CachingService();
             _httpClientFactory = httpClientFactory;
+        }
+
+        public BaseController(ISettingsService<SettingsModel> settingsService, IViewRenderService viewRenderService)
+            : this(settingsService, viewRenderService, (IHttpClientFactory)null)
+        {
         }
 
         public BaseController(ISettingsService<SettingsModel> settingsService, IViewRenderService viewRenderService, IHttpContextAccessor httpContextAccessor, IHttpClientFactory httpClientFactory)
@@ -163,7 +168,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
             var templateArray = new List<object> { viewHtml };
 
 
-            collection.Template = new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Template()
+            collection.Template = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Template()
             {
                 data = templateArray
             };

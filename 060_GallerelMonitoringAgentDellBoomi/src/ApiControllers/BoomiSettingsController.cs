@@ -44,7 +44,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
         public string Message { get; set; }
     }
 
-    public class BoomiStaticValues : VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.IValues
+    public class BoomiStaticValues : Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.IValues
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="BoomiStaticValues"/> class.

@@ -5,8 +5,8 @@ using Microsoft.AspNetCore.Mvc;
 using Gallerel.Agent.Core.Services;
 using Gallerel.MonitoringAgent.DellBoomi.App.Helpers;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Configuration;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
@@ -16,8 +16,8 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Net.Http;
-using Error = VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error;
-using Item = VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item;
+using Error = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error;
+using Item = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Item;
 
 namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
 {

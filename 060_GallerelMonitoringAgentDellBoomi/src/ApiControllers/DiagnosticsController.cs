@@ -1,10 +1,11 @@
 using log4net;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Gallerel.Agent.Core.Abstractions;
 using Gallerel.Agent.Core.Services;
 using Gallerel.MonitoringAgent.DellBoomi.App.Helpers;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Configuration;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using System;
 using System.Threading.Tasks;
 using System.Net.Http;

@@ -1,10 +1,10 @@
-using VALRITO.Models.Generic.AutoFields;
-using VALRITO.Models.Generic.AutoFields.Attributes;
-using VALRITO.Models.Generic.AutoFields.Attributes.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Messages;
-using VALRITO.Models.Generic.AutoFields.Schemas;
-using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Configuration;
 using System;
 using System.Collections.Generic;

@@ -22,17 +22,13 @@ using Gallerel.MonitoringAgent.DellBoomi.App;
 using Gallerel.MonitoringAgent.DellBoomi.App.Services;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.ViewModels;
 
-using VALRITO.Libraries.Common.Extensions;
-using VALRITO.Libraries.Models.Constants;
-using VALRITO.Libraries.Names;
+using Gallerel.Libraries.Common.Extensions;
 
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Html;
 
-using Gallerel.MonitoringAgent.DellBoomi.App.Models.Data.DataObjects.Dell;
 
 
-using Gallerel.MonitoringAgent.DellBoomi.App.Models.ViewModels.Report;
 
 #line default
 #line hidden
@@ -207,7 +203,7 @@ WriteLiteral("\n</div>\n<div class=\"accordion card mb-3\" id=\"details\">\n    
 " Execution Records (");
 #nullable restore
 #line (116,98)-(116,232) 1 "/Views/_Templates/Process/Details.cshtml"
-Write(((VALRITO.Libraries.Models.Generic.Api.Collection_Json.Pagination)Model.FailedExecutionsViewModel.Pagination).TotalNumberOfItemsAvailable);
+Write(Model.FailedExecutionsViewModel.Pagination.TotalNumberOfItemsAvailable);
 
 #line default
 #line hidden
@@ -253,7 +249,7 @@ EndWriteAttribute();
             WriteLiteral(">");
 #nullable restore
 #line (127,130)-(127,264) 1 "/Views/_Templates/Process/Details.cshtml"
-                                                                                                                                              Write(((VALRITO.Libraries.Models.Generic.Api.Collection_Json.Pagination)Model.FailedExecutionsViewModel.Pagination).TotalNumberOfItemsAvailable);
+                                                                                                                                              Write(Model.FailedExecutionsViewModel.Pagination.TotalNumberOfItemsAvailable);
 
 #line default
 #line hidden
@@ -269,7 +265,7 @@ EndWriteAttribute();
             WriteLiteral(" of ");
 #nullable restore
 #line (127,265)-(127,399) 1 "/Views/_Templates/Process/Details.cshtml"
-                                                                                                                                                                                                                                                   Write(((VALRITO.Libraries.Models.Generic.Api.Collection_Json.Pagination)Model.FailedExecutionsViewModel.Pagination).TotalNumberOfItemsAvailable);
+                                                                                                                                                                                                                                                   Write(Model.FailedExecutionsViewModel.Pagination.TotalNumberOfItemsAvailable);
 
 #line default
 #line hidden
@@ -277,7 +273,7 @@ EndWriteAttribute();
             WriteLiteral(" Failed Execution Records on page ");
 #nullable restore
 #line (127,355)-(127,466) 1 "/Views/_Templates/Process/Details.cshtml"
-                                                                                                                                                                                                                                                                                                                                Write(((VALRITO.Libraries.Models.Generic.Api.Collection_Json.Pagination)Model.FailedExecutionsViewModel.Pagination).Page);
+                                                                                                                                                                                                                                                                                                                                Write(Model.FailedExecutionsViewModel.Pagination.Page);
 
 #line default
 #line hidden

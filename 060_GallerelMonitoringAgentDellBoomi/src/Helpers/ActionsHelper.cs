@@ -12,17 +12,17 @@ public static class ActionsHelper
     /// Returns the actions for the category named by filter; an empty, default or unknown filter
     /// yields an empty list.
     /// </summary>
-    public static List<VALRITO.Libraries.Models.Generic.Mustache.Actions.Action> GetActions(string filter = "")
+    public static List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action> GetActions(string filter = "")
     {
         // Every action below shares these three string fields, so each action receives the same
         // name, category and application values.
-        List<VALRITO.Libraries.Models.Generic.Mustache.Actions.Action> actions = [];
+        List<Gallerel.Libraries.Models.Generic.Mustache.Actions.Action> actions = [];
 
-        VALRITO.Libraries.Models.Generic.Mustache.Fields.Field resourceNameField = new() { Name = "resourceName", FieldType = VALRITO.Libraries.Models.Generic.Mustache.Fields.FieldType.String, Description = "Name of the resource" };
-        VALRITO.Libraries.Models.Generic.Mustache.Fields.Field categoryNameField = new() { Name = "categoryName", FieldType = VALRITO.Libraries.Models.Generic.Mustache.Fields.FieldType.String, Description = "Name of the category" };
-        VALRITO.Libraries.Models.Generic.Mustache.Fields.Field applicationNameField = new() { Name = "applicationName", FieldType = VALRITO.Libraries.Models.Generic.Mustache.Fields.FieldType.String, Description = "Name of the application" };
+        Gallerel.Libraries.Models.Generic.Mustache.Fields.Field resourceNameField = new() { Name = "resourceName", FieldType = Gallerel.Libraries.Models.Generic.Mustache.Fields.FieldType.String, Description = "Name of the resource" };
+        Gallerel.Libraries.Models.Generic.Mustache.Fields.Field categoryNameField = new() { Name = "categoryName", FieldType = Gallerel.Libraries.Models.Generic.Mustache.Fields.FieldType.String, Description = "Name of the category" };
+        Gallerel.Libraries.Models.Generic.Mustache.Fields.Field applicationNameField = new() { Name = "applicationName", FieldType = Gallerel.Libraries.Models.Generic.Mustache.Fields.FieldType.String, Description = "Name of the application" };
         // Declared but attached to no action here.
-        VALRITO.Libraries.Models.Generic.Mustache.Fields.Field pageField = new() { Name = "page", FieldType = VALRITO.Libraries.Models.Generic.Mustache.Fields.FieldType.Int, Description = "Page to show" };
+        Gallerel.Libraries.Models.Generic.Mustache.Fields.Field pageField = new() { Name = "page", FieldType = Gallerel.Libraries.Models.Generic.Mustache.Fields.FieldType.Int, Description = "Page to show" };
 
         // Matching is ordinal and case-sensitive against each category's Name, and only the first
         // matching branch adds actions.
@@ -30,7 +30,7 @@ public static class ActionsHelper
         {
             // Action ids are fixed identifiers and should stay stable, since they are how an
             // action is told apart when it is later invoked.
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("0124EC51-C447-4B08-BDEE-D068F73E49BD"),
                 Name = "ExcuteProcess",
@@ -42,7 +42,7 @@ public static class ActionsHelper
 
             // Name strings such as these are matched elsewhere; change them together with their
             // handlers.
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("103D4F7F-4BBD-4DB3-BDEC-C61F003E802A"),
                 Name = "StartProcessSchedule",
@@ -52,7 +52,7 @@ public static class ActionsHelper
                 Fields = [resourceNameField, categoryNameField, applicationNameField]
             });
 
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("AB3D4F7F-4BBD-4DB3-BDEC-C61F003E802A"),
                 Name = "StopProcessSchedule",
@@ -62,7 +62,7 @@ public static class ActionsHelper
                 Fields = [resourceNameField, categoryNameField, applicationNameField]
             });
 
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("CD3D4F7F-4BBD-4DB3-BDEC-C61F003E802A"),
                 Name = "Details",
@@ -72,7 +72,7 @@ public static class ActionsHelper
                 Fields = [resourceNameField, categoryNameField, applicationNameField]
             });
 
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("F4ECF7E2-CEE0-44BB-9411-6686D37CCB81"),
                 Name = "Edit",
@@ -86,7 +86,7 @@ public static class ActionsHelper
         {
             // Several categories reuse the name "Details" with different ids, so the id, not the
             // name, distinguishes them.
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("BC718FD0-D518-4036-9FA1-9654A97D4362"),
                 Name = "Details",
@@ -96,7 +96,7 @@ public static class ActionsHelper
                 Fields = [resourceNameField, categoryNameField, applicationNameField]
             });
 
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("9A510640-5D79-4329-8FB5-FEAF7B6532D0"),
                 Name = "ClearFailedRuns",
@@ -108,7 +108,7 @@ public static class ActionsHelper
         }
         else if (filter == Models.Boomi.CategoryTypes.BOOMIATOM.Name)
         {
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("7D2D3AD4-A673-4D87-AED2-CBA72C0A855F"),
                 Name = "Edit",
@@ -118,7 +118,7 @@ public static class ActionsHelper
                 Fields = [resourceNameField, categoryNameField, applicationNameField]
             });
 
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("EF3D4F7F-4BBD-4DB3-BDEC-C61F003E802A"),
                 Name = "Details",
@@ -129,7 +129,7 @@ public static class ActionsHelper
             });
 
             // The same id is used under the account category, so both entries name one action.
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("612F4C19-E11A-420C-8183-F68326E8C570"),
                 Name = "ProcessReporting",
@@ -141,7 +141,7 @@ public static class ActionsHelper
         }
         else if (filter == Models.Boomi.CategoryTypes.BOOMI_ENVIRONMENT.Name)
         {
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("D48EC3BD-384F-4B68-83D0-C3DE3F71F4D7"),
                 Name = "Details",
@@ -153,7 +153,7 @@ public static class ActionsHelper
         }
         else if (filter == Models.Boomi.CategoryTypes.BOOMI_Account.Name)
         {
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("37343EC9-82BA-4FC4-B1CE-63B4BF1C7C23"),
                 Name = "Details",
@@ -164,7 +164,7 @@ public static class ActionsHelper
             });
 
             // Shares its id with the runtime category's process reporting action.
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("612F4C19-E11A-420C-8183-F68326E8C570"),
                 Name = "ProcessReporting",
@@ -176,7 +176,7 @@ public static class ActionsHelper
         }
         else if (filter == Models.Boomi.CategoryTypes.BOOMIATOM_MOLECULE.Name)
         {
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("49AE7F8A-6A83-49CE-8EEB-C31610A69786"),
                 Name = "ClusterStatus",
@@ -186,7 +186,7 @@ public static class ActionsHelper
                 Fields = [resourceNameField, categoryNameField, applicationNameField]
             });
 
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("EC4742A2-0720-4834-84DE-FC2D9FDBDA7F"),
                 Name = "Details",
@@ -198,7 +198,7 @@ public static class ActionsHelper
         }
         else if (filter == Models.Boomi.CategoryTypes.BOOMI_DEPLOYED_CERTIFICATE.Name)
         {
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("A1B2C3D4-E5F6-4A5B-9C8D-7E6F5A4B3C2D"),
                 Name = "Details",
@@ -208,7 +208,7 @@ public static class ActionsHelper
                 Fields = [resourceNameField, categoryNameField, applicationNameField]
             });
 
-            actions.Add(new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action
+            actions.Add(new Gallerel.Libraries.Models.Generic.Mustache.Actions.Action
             {
                 ActionId = Guid.Parse("B2C3D4E5-F6A7-4B5C-9D8E-7F6A5B4C3D2E"),
                 Name = "Edit",

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 using log4net;
 using Gallerel.Agent.Core.Services;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Boomi.ApiResult;

@@ -1,7 +1,7 @@
-using VALRITO.Libraries.Models.Generic.AutoFields;
-using VALRITO.Libraries.Models.Generic.AutoFields.Attributes;
-using VALRITO.Libraries.Models.Generic.AutoFields.Messages;
-using VALRITO.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
 using Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Configuration;
 
@@ -26,8 +26,8 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
             // $AutoField.values.CultureInfoList.
             autoFieldsContainer.values = new BoomiStaticValues();
 
-            autoFieldsContainer.schema = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>();
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
+            autoFieldsContainer.schema = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>();
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
             schemaContainer.AddSchemaInContainer("tabBoomies", "Boomi", GetBoomies());
             // The tab title is HTML with an Angular expression. The bug icon shows only while the
             // Debug checkbox in this same tab is checked, so the title changes as the user toggles
@@ -45,11 +45,11 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// Top level Boomi tab with two inner tabs. The first holds the repeating list of
         /// integrations. The second holds the API rate settings, which apply to all integrations.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetBoomies()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetBoomies()
         {
-            List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> realCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>();
+            List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> realCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>();
 
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
             schemaContainer.AddSchemaInContainer("tabBoomies", "Boomi Integrations", GetBoomiesRepeat());
             schemaContainer.AddSchemaInContainer("tabBoomiAPIManagement", "<span><i class=\"far fa-fw fa-arrow-to-right\" title=\"Api Calls Managemnt\"></i></span> API Usage limits", GetAPIManagement());
 
@@ -67,7 +67,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// days and error at 30 days keep the warning ahead of the error. Both TimeSpans start at
         /// zero.
         /// </summary>
-        private static VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema GetBoomiesRepeat()
+        private static Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema GetBoomiesRepeat()
         {
             SchemaRepeat repeat = new SchemaRepeat("Boomies",
                 "Boomi Integrations",
@@ -102,14 +102,14 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// content. Adding to the accordion before the tabs were in the list would show an empty
         /// panel.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatBoomiResourceGroupsSchema()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatBoomiResourceGroupsSchema()
         {
-            List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> realCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>();
+            List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> realCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>();
 
             // The variable names differ only by case. SchemaContainer is the accordion and
             // schemaContainer is the inner tab set. Mixing them up nests the wrong container.
-            SchemaContainers SchemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
+            SchemaContainers SchemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
             schemaContainer.AddSchemaInContainer("tabBoomiConnection", "<span><i class=\"far fa-fw fa-cog\" title=\"Basic settings\"></i></span> Basic", GetBasicTab());
             schemaContainer.AddSchemaInContainer("tabBoomiThresholds", "<span><i class=\"far fa-fw fa-sliders-h\" title=\"Boomi Thresholds\"></i></span> Evaluation", GetBoomiThresholdsTab());
             schemaContainer.AddSchemaInContainer("tabBoomiAuthentication", "<span><i class=\"far fa-fw fa-user-secret\" title=\"Authentication settings\"></i></span> Authentication", GetAuthenticationTab());
@@ -126,7 +126,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
 
             SchemaContainer.AddSchemaInContainer("accordionServer", boomiTitleContent, realCollection);
 
-            var containerCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { SchemaContainer };
+            var containerCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { SchemaContainer };
 
             return containerCollection;
 
@@ -136,38 +136,38 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// Both rates are in minutes and must be at least 1. A rate of 0 would mean polling with no
         /// interval. The upper bound of int.MaxValue only keeps the number inside an int.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetAPIManagement()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetAPIManagement()
         {
-            var realCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var realCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName:"GlobalRateOfApiRequests",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property:"GlobalRateOfApiRequests",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "API request rate for Boomi Details",
-                    helpText: "API request rate in minutes for Boomi details.(e.g. Environment, Atom, Process)",
-                    attribute: new AttributeRequiredMaxMin()
+                    description: "API request rate in minutes for Boomi details.(e.g. Environment, Atom, Process)",
+                    attr: new AttributeRequiredMaxMin()
                     {
                         Min = 1,
                         Max = int.MaxValue,
                         Required = true,
                     },
-                    message: new MessageRequired()
+                    msgs: new MessageRequired()
                     {
                         Required = "Global Rate of API Requests is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName:"ExecutionRecordsRateOfApiRequests",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property:"ExecutionRecordsRateOfApiRequests",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "API request rate for processes execution records",
-                    helpText: "API request rate in minutes for Boomi process execution records.(Important for Boomi Evaluation)",
-                    attribute: new AttributeRequiredMaxMin()
+                    description: "API request rate in minutes for Boomi process execution records.(Important for Boomi Evaluation)",
+                    attr: new AttributeRequiredMaxMin()
                     {
                         Min = 1,
                         Max = int.MaxValue,
                         Required = true,
                     },
-                    message: new MessageRequired()
+                    msgs: new MessageRequired()
                     {
                         Required = "Execution records Rate of API Requests is required"
                     }
@@ -180,53 +180,53 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// <summary>
         /// General fields for one integration.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetBasicTab()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetBasicTab()
         {
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "Enabled",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox,
+                    property: "Enabled",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox,
                     label: "Enabled",
-                    helpText: "When checked, Boomi integration monitoring is enabled. Otherwise, it is disabled",
-                    attribute: null,
-                    message: null
+                    description: "When checked, Boomi integration monitoring is enabled. Otherwise, it is disabled",
+                    attr: null,
+                    msgs: null
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "Name",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "Name",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Display name",
-                    helpText: "The user friendly name of this configuration",
-                    attribute: new AttributeRequired
+                    description: "The user friendly name of this configuration",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Name is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "AccountId",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "AccountId",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Account Id",
-                    helpText: "The Account Id of the Boomi Platform",
-                    attribute: new AttributeRequired
+                    description: "The Account Id of the Boomi Platform",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Account Id is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "MaxLookbackTime",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property: "MaxLookbackTime",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "Max lookback time",
-                    helpText: "The maximum number of days to look back for process execution records. The recommended values is 7 days, max value is 30 days",
-                    attribute:  new AttrShowRequiredMaxMinOnCheckbox("EnableThresholdEvaluation", 30, 1),
-                    message: new MessageRequired
+                    description: "The maximum number of days to look back for process execution records. The recommended values is 7 days, max value is 30 days",
+                    attr:  new AttrShowRequiredMaxMinOnCheckbox("EnableThresholdEvaluation", 30, 1),
+                    msgs: new MessageRequired
                     {
                         Required = "Max lookback time is required"
                     }
@@ -239,12 +239,12 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// <summary>
         /// Splits evaluation into process and certificate tabs.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetBoomiThresholdsTab()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetBoomiThresholdsTab()
         {
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
             schemaContainer.AddSchemaInContainer("tabProcessThresholds", "<span><i class=\"far fa-fw fa-cogs\" title=\"Process Evaluation\"></i></span> Process", ProcessThresholdsTab());
             schemaContainer.AddSchemaInContainer("tabCertificateThresholds", "<span><i class=\"far fa-fw fa-certificate\" title=\"Certificate Thresholds\"></i></span> Certificate", CertificateThresholdsTab());
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
 
             return schemaCollection;
         }
@@ -255,13 +255,13 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// changes nothing until the user enables it. Its retry count and window copy the global
         /// defaults.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ProcessThresholdsTab()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ProcessThresholdsTab()
         {
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
             schemaContainer.AddSchemaInContainer("tabThresholds", "<span><i class=\"far fa-fw fa-thermometer-three-quarters\" title=\"Boomi Thresholds\"></i></span> Thresholds Evaluation", ThresholdsTab());
             schemaContainer.AddSchemaInContainer("tabTrendError", "<span><i class=\"far fa-fw fa-stopwatch\" title=\"Error prone evaluation\"></i></span> Error-Prone ", TrendErrorTab());
 
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 schemaContainer, new SchemaRepeat("ProcessSpecific",
                 "Specific Processes",
@@ -288,36 +288,36 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// Also reused inside each process override. The same property names then bind to
         /// BoomiProcessSpecific fields instead of BoomiMonitoring fields.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> TrendErrorTab()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> TrendErrorTab()
         {
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "EnabledTrendErrorEvaluation",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox,
+                    property: "EnabledTrendErrorEvaluation",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox,
                     label: "Monitor error-prone Process",
-                    helpText: "When checked, error-prone processes are monitored according to the specification",
-                    attribute: null,
-                    message: null
+                    description: "When checked, error-prone processes are monitored according to the specification",
+                    attr: null,
+                    msgs: null
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "NumberOfRetries",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property: "NumberOfRetries",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "Maximum number of failed executions within the sliding window",
-                    helpText: "Alert as error-prone if the number of failed process executions within the sliding window is equal or greater than this threshold",
-                    attribute: new AttrShowRequiredMaxMinOnCheckbox("EnabledTrendErrorEvaluation", 360000, 0),
-                    message: new MessageRequired
+                    description: "Alert as error-prone if the number of failed process executions within the sliding window is equal or greater than this threshold",
+                    attr: new AttrShowRequiredMaxMinOnCheckbox("EnabledTrendErrorEvaluation", 360000, 0),
+                    msgs: new MessageRequired
                     {
                         Required = "Number Of Retries is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "TotalTimeForRetrying",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property: "TotalTimeForRetrying",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "Sliding Window (minutes)",
-                    helpText: "Determines how far back in time to perform the evaluation (The 'Window')",
-                    attribute: new AttrShowRequiredMaxMinOnCheckbox("EnabledTrendErrorEvaluation", 360000, 0),
-                    message: new MessageRequired
+                    description: "Determines how far back in time to perform the evaluation (The 'Window')",
+                    attr: new AttrShowRequiredMaxMinOnCheckbox("EnabledTrendErrorEvaluation", 360000, 0),
+                    msgs: new MessageRequired
                     {
                         Required = "Value for the Sliding Window is required"
                     }
@@ -330,38 +330,38 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// <summary>
         /// Also reused for process overrides, where the fields bind to the override item.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ThresholdsTab()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ThresholdsTab()
         {
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "EnableThresholdEvaluation",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox,
+                    property: "EnableThresholdEvaluation",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox,
                     label: "Enable Threshold Evaluation",
-                    helpText: "When checked, the process execution time is monitored",
-                    attribute: null,
-                    message: null
+                    description: "When checked, the process execution time is monitored",
+                    attr: null,
+                    msgs: null
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "WarningTimeSpan",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "WarningTimeSpan",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Warning Time Span",
-                    helpText: "The longest allowed time span for a specific process to be In Process status before a warning arise. (days.hours: minutes: seconds e.g. 7.12: 30: 59)",
-                    attribute:  new AttrShowRequiredOnCheckbox("EnableThresholdEvaluation")
+                    description: "The longest allowed time span for a specific process to be In Process status before a warning arise. (days.hours: minutes: seconds e.g. 7.12: 30: 59)",
+                    attr:  new AttrShowRequiredOnCheckbox("EnableThresholdEvaluation")
                     ,
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Warning Time Span is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "ErrorTimeSpan",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "ErrorTimeSpan",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Error Time Span",
-                    helpText: "The longest allowed time span for a specific process to be In Process status before an error arise. (days.hours: minutes: seconds e.g. 7.12: 30: 59)",
-                    attribute: new AttrShowRequiredOnCheckbox("EnableThresholdEvaluation")
+                    description: "The longest allowed time span for a specific process to be In Process status before an error arise. (days.hours: minutes: seconds e.g. 7.12: 30: 59)",
+                    attr: new AttrShowRequiredOnCheckbox("EnableThresholdEvaluation")
                     ,
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Error Time Span is required"
                     }
@@ -376,38 +376,38 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// warning value has a minimum of 1 while the error value may be 0. With 0, an error is
         /// raised only when a certificate expires within 0 days.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> CertificateThresholdsTab()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> CertificateThresholdsTab()
         {
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "CertificateWarningDays",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property: "CertificateWarningDays",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "Warning Days",
-                    helpText: "Alert as warning if a certificate expires within this many days",
-                    attribute: new AttributeRequiredMaxMin
+                    description: "Alert as warning if a certificate expires within this many days",
+                    attr: new AttributeRequiredMaxMin
                     {
                         Min = 1,
                         Max = 3650,
                         Required = true
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Warning Days is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "CertificateErrorDays",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property: "CertificateErrorDays",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "Error Days",
-                    helpText: "Alert as error if a certificate expires within this many days",
-                    attribute: new AttributeRequiredMaxMin
+                    description: "Alert as error if a certificate expires within this many days",
+                    attr: new AttributeRequiredMaxMin
                     {
                         Min = 0,
                         Max = 3650,
                         Required = true
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Error Days is required"
                     }
@@ -433,42 +433,42 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// Login settings. The token checkbox only changes how PasswordToken is used, so the same
         /// field holds either the password or the token.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetAuthenticationTab()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetAuthenticationTab()
         {
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "Username",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "Username",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Username",
-                    helpText: "The user name to use when logging in to the Boomi Integration platform",
-                    attribute: new AttributeRequired
+                    description: "The user name to use when logging in to the Boomi Integration platform",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "User name is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "UseTokenAuthentication",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox,
+                    property: "UseTokenAuthentication",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox,
                     label: "Use token-based authentication",
-                    helpText: "When checked, use the token to login, otherwise use the specified password",
-                    attribute: null,
-                    message: null
+                    description: "When checked, use the token to login, otherwise use the specified password",
+                    attr: null,
+                    msgs: null
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "PasswordToken",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Password,
+                    property: "PasswordToken",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.password,
                     label: "Password / Token",
-                    helpText: "The Password/token to use when logging in to the Boomi Integration platform",
-                    attribute: new AttributeRequired
+                    description: "The Password/token to use when logging in to the Boomi Integration platform",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Password/Token is required"
                     }
@@ -483,13 +483,13 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// in the outer Boomies repeat and $index is the index in ProcessSpecific. Both are needed
         /// because the list is nested. Example header: "Orders @ Atom1/Sales/Inbound".
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatBoomiProcessSpecific()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatBoomiProcessSpecific()
         {
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
             string contACc = @"{{$AutoField.this.Boomies[$parent.$index].ProcessSpecific[$index].Name}} @ {{$AutoField.this.Boomies[$parent.$index].ProcessSpecific[$index].AtomName}}/{{$AutoField.this.Boomies[$parent.$index].ProcessSpecific[$index].FolderFullPath}}";
             schemaContainer.AddSchemaInContainer("accordionEnv", contACc, ProcessSpecificSchema());
 
-            var containerCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
+            var containerCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
 
             return containerCollection;        
         }
@@ -498,78 +498,78 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// The tab keys tabThresholds and tabTrendError repeat the keys used in
         /// ProcessThresholdsTab. They sit in a different container, one level deeper.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ProcessSpecificSchema()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ProcessSpecificSchema()
         {
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.tab);
             schemaContainer.AddSchemaInContainer("tabBasicProcess", "<span><i class=\"far fa-fw fa-cog\" title=\"Basic settings\"></i></span> Process Details", ProcessBasicDetails());
             schemaContainer.AddSchemaInContainer("tabThresholds", "<span><i class=\"far fa-fw fa-thermometer-three-quarters\" title=\"Boomi Thresholds\"></i></span> Thresholds Evaluation", ThresholdsTab());
             schemaContainer.AddSchemaInContainer("tabTrendError", "<span><i class=\"far fa-fw fa-stopwatch\" title=\"Error prone evaluation\"></i></span> Error-Prone ", TrendErrorTab());
 
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
 
             return schemaCollection;
         }
 
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ProcessBasicDetails()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> ProcessBasicDetails()
         {
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "Name",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "Name",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Name",
-                    helpText: "The Boomi Process Name",
-                    attribute: new AttributeRequired
+                    description: "The Boomi Process Name",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Name is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "AtomName",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "AtomName",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Atom Name",
-                    helpText: "The Atom name in which the process resides",
-                    attribute: new AttributeRequired
+                    description: "The Atom name in which the process resides",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Atom Name is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "FolderFullPath",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "FolderFullPath",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Folder Full Path",
-                    helpText: "The Process folder full path in which the process resides",
-                    attribute: new AttributeRequired
+                    description: "The Process folder full path in which the process resides",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Folder Full Path is required",
                     }
                 ),
                 new SchemaInput(
-                    propertyName:"EnableClearDateTime",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Checkbox,
+                    property:"EnableClearDateTime",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.checkbox,
                     label: "Ignore process failures by date-time",
-                    helpText: "When checked, process errors older than the specified time is ignored"
+                    description: "When checked, process errors older than the specified time is ignored"
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName:"ClearDateTime",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property:"ClearDateTime",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Clear Date Time",
-                    helpText: "Ignore the process errors that occurred before the specified date.(yyyy-MM-ddTHH:mm:ssZ)",
-                    attribute: new AttrShowRequiredOnCheckbox("EnableClearDateTime")
+                    description: "Ignore the process errors that occurred before the specified date.(yyyy-MM-ddTHH:mm:ssZ)",
+                    attr: new AttrShowRequiredOnCheckbox("EnableClearDateTime")
                     ,
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Clear Date Time is required"
                     }
@@ -583,13 +583,13 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// Accordion over the certificate overrides. It uses the same $parent.$index and $index
         /// pairing as the process overrides.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatBoomiCertificateSpecific()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> RepeatBoomiCertificateSpecific()
         {
-            SchemaContainers schemaContainer = new SchemaContainers(VALRITO.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
+            SchemaContainers schemaContainer = new SchemaContainers(Gallerel.Libraries.Models.Generic.AutoFields.Types.ContainerType.accordion);
             string contACc = @"{{$AutoField.this.Boomies[$parent.$index].CertificateSpecific[$index].Name}} @ {{$AutoField.this.Boomies[$parent.$index].CertificateSpecific[$index].EnvironmentName}}";
             schemaContainer.AddSchemaInContainer("accordionCert", contACc, CertificateSpecificSchema());
 
-            var containerCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
+            var containerCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> { schemaContainer };
 
             return containerCollection;        
         }
@@ -599,71 +599,71 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// only. They keep the same ranges as the global fields: 1 to 3650 for warning and 0 to
         /// 3650 for error.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> CertificateSpecificSchema()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> CertificateSpecificSchema()
         {
-            var schemaCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var schemaCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "Name",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "Name",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Certificate Name",
-                    helpText: "The certificate name to monitor",
-                    attribute: new AttributeRequired
+                    description: "The certificate name to monitor",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Certificate Name is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "EnvironmentName",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "EnvironmentName",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Environment Name",
-                    helpText: "The environment name where the certificate is deployed",
-                    attribute: new AttributeRequired
+                    description: "The environment name where the certificate is deployed",
+                    attr: new AttributeRequired
                     {
                         Required = true,
                     },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                     {
                         Required = "Environment Name is required"
                     }
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "WarningDays",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property: "WarningDays",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "Warning Days",
-                    helpText: "Alert as warning if this certificate expires within this many days (overrides global setting)",
-                    attribute: new AttributeRequiredMaxMin
+                    description: "Alert as warning if this certificate expires within this many days (overrides global setting)",
+                    attr: new AttributeRequiredMaxMin
                     {
                         Min = 1,
                         Max = 3650,
                         Required = false
                     },
-                    message: null
+                    msgs: null
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "ErrorDays",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Number,
+                    property: "ErrorDays",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.number,
                     label: "Error Days",
-                    helpText: "Alert as error if this certificate expires within this many days (overrides global setting)",
-                    attribute: new AttributeRequiredMaxMin
+                    description: "Alert as error if this certificate expires within this many days (overrides global setting)",
+                    attr: new AttributeRequiredMaxMin
                     {
                         Min = 0,
                         Max = 3650,
                         Required = false
                     },
-                    message: null
+                    msgs: null
                 ),
                 new SchemaInputAttrMsgs(
-                    propertyName: "Description",
-                    fieldType: VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Textarea,
+                    property: "Description",
+                    fieldType: Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.textarea,
                     label: "Description",
-                    helpText: "Optional description or notes for this certificate configuration",
-                    attribute: null,
-                    message: null
+                    description: "Optional description or notes for this certificate configuration",
+                    attr: null,
+                    msgs: null
                 )
             };
 
@@ -672,34 +672,34 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// <summary>
         /// Agent-wide settings that are not tied to a single integration.
         /// </summary>
-        private static List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetSettings()
+        private static List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema> GetSettings()
         {
-            var realCollection = new List<VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
+            var realCollection = new List<Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.ISchema>()
             {
                 new SchemaInputAttrMsgs(
-                    propertyName: "Environment",
-                    fieldType:VALRITO.Libraries.Models.Generic.AutoFields.Types.FieldType.Text,
+                    property: "Environment",
+                    fieldType:Gallerel.Libraries.Models.Generic.AutoFields.Types.FieldType.text,
                     label: "Environment",
-                    helpText: "The Environment (Test/Prod/QA)",
-                    attribute:new AttributeRequired
+                    description: "The Environment (Test/Prod/QA)",
+                    attr:new AttributeRequired
                         {
                             Required= true,
                         },
-                    message: new MessageRequired
+                    msgs: new MessageRequired
                         {
                             Required = "Environment is required"
                         }
                 ),
                 new SchemaCheckbox(
-                    propertyName: "Debug",
+                    property: "Debug",
                     label: "Debug",
-                    helpText: "When enabled, the agent will write detailed debug information to the local log file. This option is disabled by default"
+                    description: "When enabled, the agent will write detailed debug information to the local log file. This option is disabled by default"
                 ),
                 new SchemaSelect(
-                    propertyName:"CultureInfo",
+                    property:"CultureInfo",
                     label: "Culture Information",
-                    helpText: "Gets or sets the culture information that defines the culturally appropriate format of displaying dates and times",
-                    repeatFor: "(key) as value for (key,value) in $AutoField.values.CultureInfoList"
+                    description: "Gets or sets the culture information that defines the culturally appropriate format of displaying dates and times",
+                    list: "(key) as value for (key,value) in $AutoField.values.CultureInfoList"
                 )
             };
 

@@ -24,7 +24,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
                 // for records of the right process and atom.
                 exeRecords = allExecutionRecords.Where(er => er.ProcessId == process.Id &&
                                                                                     er.AtomId == selectedAtom.Id &&
-                                                                                    VALRITO.Libraries.Common.Generic.Strings.Compare(er.ExecutionFullFolderPath, truncedProcessFolderFullPath, true)).ToList();
+                                                                                    Gallerel.Libraries.Common.Generic.Strings.Compare(er.ExecutionFullFolderPath, truncedProcessFolderFullPath, true)).ToList();
                 return exeRecords;
             }
             catch

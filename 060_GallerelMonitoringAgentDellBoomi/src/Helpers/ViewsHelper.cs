@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 using Gallerel.Agent.Core.Services;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Boomi;
@@ -98,7 +98,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// </summary>
         public static string FormattedLocalDateTime(DateTimeOffset dateTimeOffset, ISettingsService<SettingsModel> settingsService)
         {
-            return VALRITO.Libraries.Common.Generic.DateTimes.ToFormatedDateTime(dateTimeOffset.LocalDateTime, settingsService.CurrentValue.CultureInfo);
+            return Gallerel.Libraries.Common.Generic.DateTimes.ToFormattedDateTime(dateTimeOffset.LocalDateTime, settingsService.CurrentValue.CultureInfo);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
         /// </summary>
         public static string FormattedUtcDateTime(DateTimeOffset dateTimeOffset, ISettingsService<SettingsModel> settingsService)
         {
-            return VALRITO.Libraries.Common.Generic.DateTimes.ToFormatedDateTime(dateTimeOffset, settingsService.CurrentValue.CultureInfo);
+            return Gallerel.Libraries.Common.Generic.DateTimes.ToFormattedDateTime(dateTimeOffset, settingsService.CurrentValue.CultureInfo);
         }
 
         /// <summary>

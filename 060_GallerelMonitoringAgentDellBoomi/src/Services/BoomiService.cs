@@ -1,8 +1,8 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Api.Exceptions;
-using VALRITO.Libraries.Api.Requests;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Api.Exceptions;
+using Gallerel.Libraries.Api.Requests;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.MonitoringAgent.DellBoomi.App.Extensions;
 using Gallerel.MonitoringAgent.DellBoomi.App.Helpers;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models;
@@ -561,15 +561,15 @@ public class BoomiService : IBoomiService
 
         if (string.IsNullOrEmpty(atomType))
         {
-            return this.Atoms.FirstOrDefault(a => a.Name.Compare(name, true));
+            return this.Atoms.FirstOrDefault(a => a.Name.Compare(name));
         }
 
-        return this.Atoms.FirstOrDefault(a => a.Name.Compare(name, true) && a.WelcomeType.Compare(atomType, true));
+        return this.Atoms.FirstOrDefault(a => a.Name.Compare(name) && a.WelcomeType.Compare(atomType));
     }
 
     public BoomiEnvironment GetEnvironmentByName(string name)
     {
-        return this.Environments.FirstOrDefault(a => a.Name.Compare(name, true));
+        return this.Environments.FirstOrDefault(a => a.Name.Compare(name));
     }
     public bool ValidateAccount()
     {
@@ -604,7 +604,7 @@ public class BoomiService : IBoomiService
     {
         // The name is matched against every cached process. When exactly one matches, it is
         // returned whatever applicationName holds.
-        List<Process> list = this.Processes.Where(p => p.Name.Compare(processName, true)).ToList();
+        List<Process> list = this.Processes.Where(p => p.Name.Compare(processName)).ToList();
         Process returnProcess = null;
         // A folder is used to choose only when the name is ambiguous and applicationName is given.
         // If applicationName has fewer than four segments, the result is null.
@@ -626,7 +626,7 @@ public class BoomiService : IBoomiService
                     string path = GetFolderPathForProcess(p.Id);
 
                     path = path.GetUntil("/", true);
-                    if (path.Compare(folder, true))
+                    if (path.Compare(folder))
                     {
                         returnProcess = p;
                     }
@@ -692,7 +692,7 @@ public class BoomiService : IBoomiService
         {
             // Atoms with no environment are skipped. An empty or null name returns an empty list,
             // not every atom.
-            return this.Atoms.Where(a => a.Environment != null && a.Environment.Name.Compare(environmentName, true)).ToList();
+            return this.Atoms.Where(a => a.Environment != null && a.Environment.Name.Compare(environmentName)).ToList();
 
         }
         return new List<Atom>();

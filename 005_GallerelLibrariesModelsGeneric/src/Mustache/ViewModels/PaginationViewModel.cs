@@ -33,4 +33,9 @@ public class PaginationViewModel
 	public int NumberOfPages => NumberOfItems == 0 ? 1 : Math.Max(1, (int)Math.Ceiling((double)TotalNumberOfItemsAvailable / NumberOfItems));
 
 	public List<PageViewModel> Pages { get; set; } = [];
+
+	/// <summary>
+	/// How many items the current page shows.
+	/// </summary>
+	public int ShowingNumberOfItems { get; set; }
 }

@@ -29,5 +29,10 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Models.Configuration
         /// One entry per monitored account.
         /// </summary>
         public List<BoomiMonitoring> Boomies { get; set; }
+
+        /// <summary>
+        /// The AtomSphere platform API; each account's calls go to {ApiUri}{AccountId}/.
+        /// </summary>
+        public string ApiUri { get; set; } = "https://api.boomi.com/api/rest/v1/";
     }
 }

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
+using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using Gallerel.MonitoringAgent.DellBoomi.App.Models.Boomi;
 using System;
 using System.Collections.Generic;

@@ -372,10 +372,10 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Models.Boomi.ApiResult
 
                     // For example 125000 ms gives 00:02:05.
                     ExecutionElapsedTime = TimeSpan.FromMilliseconds(milliseconds);
-                    FormattedExecutionTime = VALRITO.Libraries.Common.Generic.TimeSpans.ToReadableString(
-                        VALRITO.Libraries.Common.Generic.TimeSpans.Floor(ExecutionElapsedTime, 1),
+                    FormattedExecutionTime = Gallerel.Libraries.Common.Generic.TimeSpans.ToReadableString(
+                        Gallerel.Libraries.Common.Generic.TimeSpans.Floor(ExecutionElapsedTime, 1),
                         1,
-                        VALRITO.Libraries.Common.Generic.TimeSpans.DisplayFormat.Abbreviated);
+                        Gallerel.Libraries.Common.Generic.TimeSpans.DisplayFormat.Short);
                 }
                 else
                 {
