@@ -126,6 +126,7 @@ public class BoomiService : IBoomiService
             this.Atoms = atomsTask.Result;
             this.Environments = environmentsTask.Result;
             this.AtomsInEnvironments = atomsInEnvironmentsTask.Result;
+            this.Atoms.ForEach(a => a.Environment = GetEnvironmentByAtom(a));
         }
         catch (Exception ex)
         {

@@ -14,6 +14,6 @@ namespace Gallerel.Agent.Core.Models
         /// <summary>
         /// The action's data, as text (JSON for the edit forms).
         /// </summary>
-        public string Data { get; set; }
+        public string? Data { get; set; }
     }
 }
