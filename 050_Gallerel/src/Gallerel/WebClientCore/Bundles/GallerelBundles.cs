@@ -290,6 +290,8 @@ namespace Gallerel.WebClientCore.Bundles
 
                 // In-app assistance
                 $"/js/im-angular/assistant/assistantStore.js",
+                // SignalR's browser client, which assistantHub.js connects to /hubs/mcpchat with
+                $"/lib/microsoft-signalr/signalr{_useMin}.js",
                 $"/js/im-angular/assistant/assistantHub.js",
                 $"/js/im-angular/assistant/assistantService.js",
 

@@ -1,0 +1,87 @@
+// Puts each third-party file that GallerelBundles lists at its wwwroot path, from the npm packages of
+// package.json (node_modules). Run by the csproj target CopyClientLibraries after `npm ci`.
+// A listed library that npm doesn't serve, or that no built view or script uses, is not here (README).
+const fs = require('fs');
+const path = require('path');
+
+const nm = path.join(__dirname, 'node_modules');
+const cm = 'codemirror/';
+const files = {
+    // jQueryFiles
+    'lib/jquery/jquery.min.js': 'jquery/dist/jquery.min.js',
+    'lib/toastr.js/toastr.min.js': 'toastr/build/toastr.min.js',
+    'lib/jquery.fileDownload/jquery.fileDownload.min.js': 'jquery-file-download/src/Scripts/jquery.fileDownload.js',
+    'js/jquery.floatThead/jquery.floatThead.min.js': 'floatthead/dist/jquery.floatThead.min.js',
+    'lib/jqueryui/jquery-ui.min.js': 'jquery-ui-dist/jquery-ui.min.js',
+    // baseScripts
+    'lib/popper.js/umd/popper.min.js': 'popper.js/dist/umd/popper.min.js',
+    'lib/bootstrap/js/bootstrap.min.js': 'bootstrap/dist/js/bootstrap.min.js',
+    'js/jsTree/jstree.min.js': 'jstree/dist/jstree.min.js',
+    'lib/moment.js/moment.min.js': 'moment/min/moment.min.js',
+    'js/daterangepicker/daterangepicker.min.js': 'daterangepicker/daterangepicker.js',
+    'js/gallerel/vis-data/vis-data.min.js': 'vis-data/peer/umd/vis-data.min.js',
+    'js/vis-timeline-graph2d/vis-timeline-graph2d.min.js': 'vis-timeline/peer/umd/vis-timeline-graph2d.min.js',
+    'js/base64/base64.min.js': 'js-base64/base64.min.js',
+    'lib/javascript-detect-element-resize/detect-element-resize.min.js': 'javascript-detect-element-resize/detect-element-resize.js',
+    'lib/summernote/summernote-bs4.min.js': 'summernote/dist/summernote-bs4.min.js',
+    'lib/mustache.js/mustache.min.js': 'mustache/mustache.min.js',
+    'lib/d3/d3.min.js': 'd3/dist/d3.min.js',
+    // ScriptChartJs, ScriptFontAwesomeJs
+    'lib/Chart.js/chart.min.js': 'chart.js/dist/chart.min.js',
+    'js/fontawesome/all.min.js': '@fortawesome/fontawesome-free/js/all.min.js',
+    // userScripts
+    'lib/angular.js/angular.min.js': 'angular/angular.min.js',
+    'lib/angular-sanitize/angular-sanitize.min.js': 'angular-sanitize/angular-sanitize.min.js',
+    'lib/angular-cookies/angular-cookies.min.js': 'angular-cookies/angular-cookies.min.js',
+    'lib/angular-resource/angular-resource.min.js': 'angular-resource/angular-resource.min.js',
+    'lib/angular-animate/angular-animate.min.js': 'angular-animate/angular-animate.min.js',
+    'js/angular-bind-html-compile/angular-bind-html-compile.min.js': 'angular-bind-html-compile/angular-bind-html-compile.min.js',
+    'lib/angular-ui-bootstrap/ui-bootstrap-tpls.min.js': 'angular-ui-bootstrap/dist/ui-bootstrap-tpls.js',
+    'lib/angular-gridster/angular-gridster.min.js': 'angular-gridster/dist/angular-gridster.min.js',
+    'lib/angular-summernote/angular-summernote.min.js': 'angular-summernote/dist/angular-summernote.min.js',
+    'js/ng/ng-file-upload-shim.min.js': 'ng-file-upload/dist/ng-file-upload-shim.min.js',
+    'js/ng/ng-file-upload.min.js': 'ng-file-upload/dist/ng-file-upload.min.js',
+    'lib/angular-ui-slider/slider.min.js': 'angular-ui-slider/src/slider.js',
+    'lib/angularjs-slider/rzslider.min.js': 'angularjs-slider/dist/rzslider.min.js',
+    'js/select/select.es5.js': 'ui-select/dist/select.js',
+    'js/ng/ng-table.min.js': 'ng-table/bundles/ng-table.min.js',
+    'lib/angular-ui-sortable/sortable.min.js': 'angular-ui-sortable/dist/sortable.min.js',
+    'lib/angular-ui-codemirror/ui-codemirror.min.js': 'angular-ui-codemirror/src/ui-codemirror.js',
+    'lib/jsdiff/diff.min.js': 'diff/dist/diff.min.js',
+    'lib/microsoft-signalr/signalr.min.js': '@microsoft/signalr/dist/browser/signalr.min.js',
+    // repositoryScripts
+    'lib/jszip/jszip.min.js': 'jszip/dist/jszip.min.js',
+    // CodeMirrorJsFiles
+    'lib/codemirror/codemirror.min.js': cm + 'lib/codemirror.js',
+    'js/codemirror/addon/cm-show-invisibles/show-invisibles.min.js': 'cm-show-invisibles/lib/show-invisibles.js',
+    // BaseStyles, CodeMirrorCSSFiles
+    'lib/angular-gridster/angular-gridster.min.css': 'angular-gridster/dist/angular-gridster.min.css',
+    'css/select/select.min.css': 'ui-select/dist/select.min.css',
+    'lib/jqueryui/jquery-ui.min.css': 'jquery-ui-dist/jquery-ui.min.css',
+    'css/ng-table/ng-table.css': 'ng-table/bundles/ng-table.css',
+    'css/vis-timeline-graph2d/vis-timeline-graph2d.min.css': 'vis-timeline/styles/vis-timeline-graph2d.min.css',
+    'lib/angularjs-slider/rzslider.min.css': 'angularjs-slider/dist/rzslider.min.css',
+    'lib/summernote/summernote-bs4.min.css': 'summernote/dist/summernote-bs4.min.css',
+    'lib/toastr.js/toastr.min.css': 'toastr/build/toastr.min.css',
+    'lib/codemirror/codemirror.min.css': cm + 'lib/codemirror.css',
+};
+// CodeMirror's modes and add-ons keep their package paths: lib/codemirror/X.min.js from codemirror/X.js.
+for (const f of ['mode/javascript/javascript', 'mode/sql/sql', 'mode/xml/xml', 'mode/markdown/markdown',
+    'addon/edit/matchbrackets', 'addon/hint/show-hint', 'addon/hint/javascript-hint', 'addon/hint/xml-hint',
+    'addon/display/rulers', 'addon/display/autorefresh', 'addon/display/fullscreen', 'addon/dialog/dialog',
+    'addon/scroll/annotatescrollbar', 'addon/search/jump-to-line', 'addon/search/matchesonscrollbar',
+    'addon/search/search', 'addon/search/searchcursor', 'addon/fold/foldcode', 'addon/fold/foldgutter',
+    'addon/fold/brace-fold', 'addon/fold/comment-fold', 'addon/fold/indent-fold', 'addon/fold/markdown-fold',
+    'addon/fold/xml-fold', 'addon/merge/merge'])
+    files[`lib/codemirror/${f}.min.js`] = cm + f + '.js';
+for (const f of ['addon/dialog/dialog', 'addon/display/fullscreen', 'addon/search/matchesonscrollbar',
+    'addon/hint/show-hint', 'addon/fold/foldgutter', 'addon/merge/merge'])
+    files[`lib/codemirror/${f}.min.css`] = cm + f + '.css';
+
+const wwwroot = path.join(__dirname, 'wwwroot');
+for (const [to, from] of Object.entries(files)) {
+    const target = path.join(wwwroot, to);
+    fs.mkdirSync(path.dirname(target), { recursive: true });
+    fs.copyFileSync(path.join(nm, from), target);
+}
+console.log(`copy-libs: ${Object.keys(files).length} files under wwwroot`);

@@ -1,0 +1,91 @@
+// Log View search (/Log/LogView/{id}): the search form's filters (ng-init from the server) go as searchJson to
+// /Log/FlowSearch, whose result (events or groups) is shown below the form and bound to this scope: paging and the
+// buttons of the result call back here.
+gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$element', 'webApiService', function ($scope, $http, $compile, $element, webApiService) {
+    $scope.searchParameters = { filterGroups: [] };
+    $scope.postGroupSearchParameters = { filterGroups: [] };
+    $scope.searchConnection = webApiService.connection();
+    $scope.page = 1;
+    $scope.numberOfItems = 50;
+    $scope.showSecondButtons = false;
+
+    // Filters with a value, in the shape FlowSearchJson takes (a field's Type is its DisplayFieldType).
+    function filterGroups(groups) {
+        return (groups || []).map(function (group, g) {
+            return {
+                Order: g,
+                Operator: group.LogicalOperator ? group.LogicalOperator.LogicalOperatorId : 1,
+                FilterGroups: filterGroups(group.FilterGroups),
+                Filters: (group.Filters || []).filter(function (filter) { return filter.Value !== '' && filter.Value != null && filter.Field; }).map(function (filter, f) {
+                    var field = filter.Field;
+                    var id = field.SearchField ? field.SearchField.SearchFieldId : field.EventDetail ? field.EventDetail.EventDetailId : field.EventComment ? field.EventComment.EventCommentId : 0;
+                    return {
+                        Order: f, Id: id, Type: field.DisplayFieldType,
+                        Operator: filter.LogicalOperator ? filter.LogicalOperator.LogicalOperatorId : 1,
+                        MathematicalOperatorId: filter.MathematicalOperator ? +filter.MathematicalOperator.MathematicalOperatorId : 0,
+                        Value: String(filter.Value)
+                    };
+                })
+            };
+        }).filter(function (group) { return group.Filters.length || group.FilterGroups.length; });
+    }
+
+    $scope.searchJson = function () {
+        var form = JSON.parse($element.find('input[name=searchJson]').val() || '{}');
+        var p = $scope.searchParameters;
+        form.Page = $scope.page;
+        form.NumberOfItems = $scope.numberOfItems;
+        form.From = p.From ? moment(p.From).format() : null;
+        form.To = p.To ? moment(p.To).format() : null;
+        if (p.logDatabaseId) form.LogDatabaseId = +p.logDatabaseId;
+        form.FilterGroups = filterGroups(p.filterGroups);
+        form.PostGroupFilterGroups = filterGroups($scope.postGroupSearchParameters.filterGroups);
+        return JSON.stringify(form);
+    };
+
+    $scope.search = function () {
+        var logViewId = $element.find('input[name=logViewId]').val();
+        $scope.searchConnection.state = enumState.Loading;
+        $scope.searchConnection.message = null;
+        return $http.get(webClientBaseUrl + 'Log/FlowSearch', { params: { logViewId: logViewId, searchJson: $scope.searchJson() } }).then(function (response) {
+            $scope.searchConnection.state = enumState.Done;
+            var result = angular.element($element[0].querySelector('#FlowSearchResult')).html(response.data);
+            $compile(result.contents())($scope);
+        }, function (response) {
+            $scope.searchConnection.state = enumState.Error;
+            $scope.searchConnection.message = 'The search failed (' + response.status + ')';
+        });
+    };
+
+    $scope.searchFormSubmit = function ($event) {
+        if ($event) $event.preventDefault();
+        $scope.page = 1;
+        return $scope.search();
+    };
+
+    $scope.searchFormReset = function () {
+        $scope.searchParameters.From = $scope.searchParameters.To = null;
+        angular.forEach($scope.searchParameters.filterGroups, function (group) {
+            angular.forEach(group.Filters, function (filter) { filter.Value = ''; });
+        });
+        return $scope.searchFormSubmit();
+    };
+
+    // Called by the result: the total found, the page size and the page shown.
+    $scope.initResult = function (total, numberOfItems, page) {
+        $scope.total = total;
+        $scope.numberOfItems = numberOfItems;
+        $scope.page = page;
+        $scope.showSecondButtons = total > 0;
+    };
+
+    $scope.setPage = function (page) {
+        $scope.page = page;
+        return $scope.search();
+    };
+
+    $scope.scrollTo = function (id) {
+        var target = document.getElementById(id) || $element[0];
+        if (target.scrollIntoView) target.scrollIntoView();
+    };
+}]);

@@ -1,0 +1,49 @@
+// Log Views (/Log): the log views the user may open, from localapi/LogViews, in an ng-table filtered by name and tags.
+gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+    $scope.defaultConnection = webApiService.connection();
+    $scope.filters = { filter: '', tags: [] };
+    $scope.tableData = [];
+    $scope.pagination = { length: 0 };
+    $scope.numberOfItems = 0;
+
+    $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
+        getData: function (params) {
+            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter };
+            if ($scope.filters.tags.length) query.tagIds = JSON.stringify($scope.filters.tags);
+            return webApiService.get('localapi/LogViews', query, $scope.defaultConnection).then(function (result) {
+                var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                params.total(total);
+                $scope.tableData = result.items;
+                $scope.numberOfItems = $scope.pagination.length = total;
+                return result.items;
+            }, function (message) {
+                $scope.tableData = [];
+                $scope.tableData.message = message;
+                return [];
+            });
+        }
+    });
+
+    $scope.$watch('filters.filter', function (value, old) { if (value !== old) $scope.tableParams.reload(); });
+
+    // A row's tags filter the list by those tags.
+    $scope.selectDirectorTags = {
+        open: function (tags) {
+            $scope.filters.tags = (tags || []).map(function (tag) { return tag.TagId; });
+            $scope.tableParams.reload();
+        }
+    };
+
+    // Duplicate and Delete work on the selected log view, after their modal asks.
+    $scope.duplicateSelectedLogView = function (logView) {
+        $scope.selectedLogView = logView;
+        $('#DuplicateModal').modal('show');
+    };
+
+    $scope.deleteLogView = function () {
+        webApiService.remove('api/LogViews/' + $scope.selectedLogView.LogViewId, $scope.defaultConnection).then(function () {
+            $('#ConfirmModalDelete').modal('hide');
+            $scope.tableParams.reload();
+        });
+    };
+}]);

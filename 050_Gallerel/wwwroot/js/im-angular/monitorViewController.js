@@ -1,0 +1,54 @@
+// Monitor View (/Monitor/MonitorView/{id}): its resources with their state (live tab), from
+// localapi/MonitorViews/{id}/Resources, and its monitoring agents, which can be asked to sync now; selected
+// resources can be excluded from the view.
+gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService', function ($scope, $q, webApiService) {
+    $scope.apiCalls = webApiService.connection();
+    $scope.apiCallsNotifications = webApiService.connection();
+    $scope.resources = [];
+    $scope.selectedResources = [];
+    $scope.monitorAgentsInMonitorView = [];
+    $scope.unfilteredNumberOfResources = 0;
+    $scope.filters = { filter: '' };
+
+    $scope.init = function (monitorViewId) {
+        $scope.monitorViewId = monitorViewId;
+        return $scope.loadResources();
+    };
+
+    $scope.loadResources = function () {
+        return webApiService.get('localapi/MonitorViews/' + $scope.monitorViewId + '/Resources', { numberOfItems: 1000, page: 1, filter: $scope.filters.filter }, $scope.apiCalls).then(function (result) {
+            $scope.resources = result.items;
+            if (!$scope.filters.filter) $scope.unfilteredNumberOfResources = result.items.length;
+        });
+    };
+
+    $scope.loadMonitorAgentInMonitorView = function () {
+        return webApiService.get('localapi/MonitorViews/' + $scope.monitorViewId + '/MonitorAgents', { numberOfItems: 1000, page: 1 }, $scope.apiCalls).then(function (result) {
+            $scope.monitorAgentsInMonitorView = result.items;
+        });
+    };
+
+    // Sync now (api/MonitorAgents/{id}/Sync): one monitoring agent, or each of the view's, then the resources again.
+    $scope.syncMonitorAgents = function (monitorAgent) {
+        var agents = monitorAgent ? $q.when([monitorAgent]) : $scope.loadMonitorAgentInMonitorView().then(function () { return $scope.monitorAgentsInMonitorView; });
+        return agents.then(function (list) {
+            return $q.all(list.map(function (agent) { return webApiService.post('api/MonitorAgents/' + agent.MonitorAgentId + '/Sync', null, $scope.apiCalls); }));
+        }).then($scope.loadResources);
+    };
+
+    $scope.toggleSelected = function (resource) {
+        var i = $scope.selectedResources.indexOf(resource);
+        if (i < 0) $scope.selectedResources.push(resource); else $scope.selectedResources.splice(i, 1);
+    };
+
+    // Exclude the selected resources from the view (api/MonitorViews/{id}/ExcludeResource, one a call).
+    $scope.excludeResourceFromMonitorView = function () {
+        return $q.all($scope.selectedResources.map(function (resource) {
+            return webApiService.post('api/MonitorViews/' + $scope.monitorViewId + '/ExcludeResource', { ResourceId: resource.ResourceId }, $scope.apiCalls);
+        })).then(function () {
+            $scope.selectedResources = [];
+            $('#ConfirmModalExcludeFromMonitorView').modal('hide');
+            return $scope.loadResources();
+        });
+    };
+}]);

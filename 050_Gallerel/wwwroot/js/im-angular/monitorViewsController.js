@@ -1,0 +1,51 @@
+// Monitor Views (/Monitor): the monitor views the user may open with their state, from localapi/MonitorViews
+// (optionally only those in a state or of an integration), in an ng-table filtered by name and tags.
+gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'nCommon', function ($scope, NgTableParams, webApiService, nCommon) {
+    $scope.apiCalls = webApiService.connection();
+    $scope.filters = { filter: '', tags: [] };
+    $scope.tableData = [];
+    $scope.pagination = { length: 0 };
+    $scope.numberOfItems = 0;
+    $scope.formatDurationHumanized = nCommon.formatDurationHumanized;
+    $scope.fromOffsetToLocalFormatted = nCommon.fromOffsetToLocalFormatted;
+
+    $scope.init = function (statusCode, integrationId) {
+        $scope.statusCode = statusCode;
+        $scope.integrationId = integrationId;
+        $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
+            getData: function (params) {
+                var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter };
+                if (statusCode != null) query.statusCode = statusCode;
+                if (integrationId != null) query.integrationId = integrationId;
+                if ($scope.filters.tags.length) query.tagIds = JSON.stringify($scope.filters.tags);
+                return webApiService.get('localapi/MonitorViews', query, $scope.apiCalls).then(function (result) {
+                    var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                    params.total(total);
+                    $scope.tableData = result.items;
+                    $scope.numberOfItems = $scope.pagination.length = total;
+                    return result.items;
+                }, function (message) {
+                    $scope.tableData = [];
+                    $scope.tableData.message = message;
+                    return [];
+                });
+            }
+        });
+    };
+
+    $scope.$watch('filters.filter', function (value, old) { if (value !== old && $scope.tableParams) $scope.tableParams.reload(); });
+
+    $scope.selectDirectorTags = {
+        open: function (tags) {
+            $scope.filters.tags = (tags || []).map(function (tag) { return tag.TagId; });
+            $scope.tableParams.reload();
+        }
+    };
+
+    $scope.deleteMonitorView = function () {
+        webApiService.remove('api/MonitorViews/' + $scope.selectedMonitorView.MonitorViewId, $scope.apiCalls).then(function () {
+            $('#ConfirmModalDelete').modal('hide');
+            $scope.tableParams.reload();
+        });
+    };
+}]);
