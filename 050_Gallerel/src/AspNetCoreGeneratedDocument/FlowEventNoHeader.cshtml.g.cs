@@ -111,7 +111,7 @@ EndWriteAttribute();
 BeginWriteAttribute("ng-bind", " \r\n                        ng-bind=\"", 1105, "\"", 1212, 3);
 WriteAttributeValue("", 1141, "nCommon.fromOffsetToLocalFormatted(\'", 1141, 36, true);
 #line (22,55)-(22,93) "/Views/Shared/Log/FlowEventNoHeader.cshtml"
-WriteAttributeValue("", 1177, Model.FlowEvent.LogDateTimeISO, 1177, 33, false);
+WriteAttributeValue("", 1177, Model.FlowEvent.LogDateTimeISO(), 1177, 33, false);
 
 #line default
 #line hidden

@@ -45,9 +45,12 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
 
     $scope.search = function () {
         var logViewId = $element.find('input[name=logViewId]').val();
+        var searchJson = $scope.searchJson();
+        // An event's link takes the search with it (back to the same result).
+        $scope.lastSearchJson = encodeURIComponent(searchJson);
         $scope.searchConnection.state = enumState.Loading;
         $scope.searchConnection.message = null;
-        return $http.get(webClientBaseUrl + 'Log/FlowSearch', { params: { logViewId: logViewId, searchJson: $scope.searchJson() } }).then(function (response) {
+        return $http.get(webClientBaseUrl + 'Log/FlowSearch', { params: { logViewId: logViewId, searchJson: searchJson } }).then(function (response) {
             $scope.searchConnection.state = enumState.Done;
             var result = angular.element($element[0].querySelector('#FlowSearchResult')).html(response.data);
             $compile(result.contents())($scope);
@@ -71,12 +74,16 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
         return $scope.searchFormSubmit();
     };
 
-    // Called by the result: the total found, the page size and the page shown.
-    $scope.initResult = function (total, numberOfItems, page) {
+    // Called by the result: the total found and the rows on this page (events, or groups).
+    $scope.initResult = function (total, count) {
         $scope.total = total;
-        $scope.numberOfItems = numberOfItems;
-        $scope.page = page;
-        $scope.showSecondButtons = total > 0;
+        $scope.showSecondButtons = count > 0;
+    };
+
+    // A row's additional information, shown and hidden.
+    $scope.toggled = {};
+    $scope.showAdditionalInfo = function (id) {
+        $scope.toggled[id] = !$scope.toggled[id];
     };
 
     $scope.setPage = function (page) {

@@ -1,0 +1,42 @@
+using System.Diagnostics;
+
+namespace Gallerel.Tests.WebClient;
+
+/// <summary>
+/// The page scripts through node's test runner: this host renders each screen's page against the Web API
+/// stand-in, and each scripts/*.test.js runs the user bundle's scripts (in their GallerelBundles order) on one of
+/// those pages in jsdom, ngMock's $httpBackend answering the calls the scripts make. Needs node and 050's
+/// node_modules, which building 050 installs (npm ci).
+/// </summary>
+public class ClientScriptTests
+{
+    [Fact]
+    public async Task PageScripts_DoTheirJobsOnTheRenderedPages()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/systemParameters/AI"] = (200, WebClientHost.Item("""{"EnableMcpChat":true}"""));
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","UserPermissions":[{"ObjectType":100,"Permitted":true},{"ObjectType":110,"Permitted":true}],"CustomizedColumns":[],"AvailableDisplayFields":[],"GroupByFields":[]}"""));
+        host.Answers["/api/MathematicalOperators"] = (200, WebClientHost.Items("""{"MathematicalOperatorId":1,"DisplayName":"Equals"}"""));
+        host.Answers["/api/MonitorViews/1/"] = (200, WebClientHost.Item("""{"MonitorViewId":1,"Name":"Queues","CustomizedColumns":[],"UserPermissions":[{"ObjectType":782,"Permitted":true}]}"""));
+        host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":60,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFieldValues":[]}}]}}""");
+        host.Answers["/api/Search/FlowEvent"] = (200, WebClientHost.Item("""{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFields":[],"Comments":[],"Integrations":[],"Services":[]}"""));
+        var client = host.CreateClient();
+        var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
+        foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
+            ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
+        var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
+        var start = new ProcessStartInfo("node", ["--test", .. tests]) { RedirectStandardOutput = true, RedirectStandardError = true };
+        start.Environment["GALLEREL_PAGES"] = pages;
+        using var node = Process.Start(start)!;
+        var output = node.StandardOutput.ReadToEndAsync();
+        var errors = await node.StandardError.ReadToEndAsync();
+        await node.WaitForExitAsync();
+        Assert.True(node.ExitCode == 0, $"{await output}{errors}(pages kept in {pages})");
+        Directory.Delete(pages, true);
+        Assert.Contains($"# pass {tests.Length}", await output);
+    }
+}

@@ -1,0 +1,35 @@
+const test = require('node:test');
+const assert = require('node:assert');
+const { open, collection } = require('./page');
+
+test('monitor views list with their state, a monitor view lists its resources with theirs', () => {
+    const views = [{ MonitorViewId: 1, Name: 'Queues', StatusCode: 2 }, { MonitorViewId: 2, Name: 'Files', StatusCode: 0 }];
+    const list = open('monitorViews', $httpBackend => {
+        $httpBackend.whenGET(/^\/localapi\/MonitorViews\?/).respond(collection(views));
+    });
+    list.flush();
+    const rows = list.$('tr[ng-repeat^="monitorView in $data"]');
+    assert.equal(rows.length, 2);
+    assert.ok(rows.eq(0).hasClass('bg-danger') && rows.eq(1).hasClass('bg-success'));
+    assert.match(rows.eq(0).text(), /Error[\s\S]*Queues/);
+
+    let excluded;
+    const view = open('monitorView', $httpBackend => {
+        $httpBackend.whenGET('/localapi/MonitorViews/1/Resources?filter=&numberOfItems=1000&page=1').respond(collection([
+            { ResourceId: 5, Name: 'ERP inbound queue', StatusCode: 2, LogText: '12 messages waiting', MonitorAgent: { Name: 'MSMQ agent' } },
+            { ResourceId: 6, Name: 'ERP outbound queue', StatusCode: 0, LogText: 'empty', MonitorAgent: { Name: 'MSMQ agent' } }]));
+        $httpBackend.whenPOST('/api/MonitorViews/1/ExcludeResource').respond((method, url, data) => { excluded = JSON.parse(data); return [200, collection([true])]; });
+    });
+    view.flush();
+    const resources = view.$('#MonitorViewLiveTab tbody tr');
+    assert.equal(resources.length, 2);
+    assert.match(resources.eq(0).text().replace(/\s+/g, ' '), /Error ERP inbound queue MSMQ agent 12 messages waiting/);
+    assert.match(resources.eq(1).text(), /OK/);
+
+    view.act($ => {
+        $('#MonitorViewLiveTab tbody tr').eq(1).find('input[type=checkbox]').trigger('click');
+        $('#ConfirmModalExcludeFromMonitorView button:contains(Yes)').trigger('click');
+    });
+    assert.deepEqual(excluded, { ResourceId: 6 });
+    assert.equal(view.$('#MonitorViewLiveTab input:checked').length, 0);
+});
