@@ -4,8 +4,8 @@ namespace Gallerel.Tests.WebClient;
 
 /// <summary>
 /// The page scripts through node's test runner: this host renders each screen's page against the Web API
-/// stand-in, and each scripts/*.test.js runs the user bundle's scripts (in their GallerelBundles order) on one of
-/// those pages in jsdom, ngMock's $httpBackend answering the calls the scripts make. Needs node and 050's
+/// stand-in and serves the script bundles the layout links, and each scripts/*.test.js runs those bundles on one of
+/// the pages in jsdom, ngMock's $httpBackend answering the calls the scripts make. Needs node and 050's
 /// node_modules, which building 050 installs (npm ci).
 /// </summary>
 public class ClientScriptTests
@@ -23,8 +23,9 @@ public class ClientScriptTests
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
-            ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1") })
-            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+            ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"),
+            ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name.EndsWith(".js") ? name : name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
