@@ -1,0 +1,46 @@
+// Opens a page that ClientScriptTests rendered (GALLEREL_PAGES) in jsdom, runs the script bundles the web client
+// served for it (jQuery, base and user: GallerelBundles' lists as WebOptimizer joins them; `stand` may then replace
+// an outside library), and starts gallerelApp on it, as the layout's ng-app would, with ngMock's $httpBackend, which
+// `answer` sets up.
+const fs = require('fs');
+const path = require('path');
+const client = path.resolve(__dirname, '../../../../050_Gallerel');
+const { JSDOM } = require(path.join(client, 'node_modules/jsdom'));
+
+const pages = process.env.GALLEREL_PAGES;
+const scripts = ['jquery.js', 'scripts.js', 'GallerelScripts.js'].map(f => path.join(pages, f))
+    .concat(path.join(client, 'node_modules/angular-mocks/angular-mocks.js'));
+
+function open(name, answer, stand) {
+    const html = fs.readFileSync(path.join(pages, name + '.html'), 'utf8').replace(/<script[^>]*><\/script>/g, '').replace(' ng-app="gallerelApp"', '');
+    const dom = new JSDOM(html, { runScripts: 'outside-only', url: 'http://localhost/' });
+    const window = dom.window;
+    for (const file of scripts) window.eval(fs.readFileSync(file, 'utf8'));
+    if (stand) stand(window);
+    // ngMock's $httpBackend alone (the whole ngMock module would start the app on an element of its own).
+    // A script's error fails the test instead of going to the console.
+    window.angular.module('answers', []).config(['$provide', $provide => {
+        $provide.decorator('$httpBackend', window.angular.mock.$httpBackendDecorator);
+        $provide.value('$exceptionHandler', e => { throw e; });
+    }])
+        .run(['$httpBackend', answer]);
+    const injector = window.angular.bootstrap(window.document.body, ['gallerelApp', 'answers']);
+    const $httpBackend = injector.get('$httpBackend');
+    return {
+        window, injector, $httpBackend,
+        $: window.jQuery,
+        text: selector => window.jQuery(selector).text().replace(/\s+/g, ' ').trim(),
+        submit(selector) { window.document.querySelector(selector).dispatchEvent(new window.Event('submit', { cancelable: true })); },
+        // A user's change or click, then the calls it made answered.
+        act(fn) { fn(window.jQuery); injector.get('$rootScope').$digest(); this.flush(); },
+        flush() { try { $httpBackend.flush(); } catch (e) { if (!/No pending request/.test(e.message)) throw e; } }
+    };
+}
+
+// Collection+JSON as the web client's API routes answer.
+const collection = (items, total) => ({ Collection: { Items: items.map(d => ({ Data: d })), Pagination: { TotalNumberOfItemsAvailable: total ?? items.length } } });
+
+// A page ClientScriptTests rendered, as it came.
+const rendered = name => fs.readFileSync(path.join(pages, name + '.html'), 'utf8');
+
+module.exports = { open, collection, rendered };
