@@ -912,8 +912,8 @@ public static class GallerelResourceBuilderExtensions
         // Unset ports never collide; a group with more than one entry becomes text such as "20096:
         // A, B", where A and B are the names Named() returns.
         var collisions = ports.Named()
-            .Where(p => p.Port is not null)
-            .GroupBy(p => p.Port)
+            .Where(p => p.HostPort is not null)
+            .GroupBy(p => p.HostPort)
             .Where(g => g.Count() > 1)
             .Select(g => $"{g.Key}: {string.Join(", ", g.Select(p => p.Name))}")
             .ToList();
