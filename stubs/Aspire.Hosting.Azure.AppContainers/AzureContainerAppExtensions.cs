@@ -50,6 +50,8 @@ public static class AzureContainerAppExtensions
                     $"'{builder.Resource.Name}' is published as a Container App, but the AppHost adds no AddAzureContainerAppEnvironment."),
             job);
         builder.WithAnnotation(new DeploymentTargetAnnotation(target));
+        // The module is its own manifest entry (azure.bicep.v0) beside the resource's.
+        builder.ApplicationBuilder.AddResource(target);
         return target;
     }
 }

@@ -117,7 +117,8 @@ public sealed class AzureContainerAppResource : AzureProvisioningResource
     {
         string text => text,
         ParameterResource parameter => parameter.AsProvisioningParameter(infrastructure),
-        IManifestExpressionProvider expression => expression.AsProvisioningParameter(infrastructure, name),
+        IManifestExpressionProvider expression => expression.AsProvisioningParameter(infrastructure, name,
+            isSecure: expression is ReferenceExpression reference && reference.ValueProviders.OfType<ParameterResource>().Any(p => p.Secret)),
         _ => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty,
     };
 

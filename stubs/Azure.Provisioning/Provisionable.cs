@@ -68,10 +68,8 @@ public abstract class ProvisionableResource : NamedProvisionableConstruct
     {
         var top = new List<(string, string)>();
         var properties = new List<(string, string)>();
-        foreach (var (name, text) in BicepWriter.Members(this, 2))
-        {
-            (TopLevel.Contains(name) ? top : properties).Add((name, text));
-        }
+        top.AddRange(BicepWriter.Members(this, 1).Where(m => TopLevel.Contains(m.Name)));
+        properties.AddRange(BicepWriter.Members(this, 2).Where(m => !TopLevel.Contains(m.Name)));
 
         if (properties.Count > 0)
         {
