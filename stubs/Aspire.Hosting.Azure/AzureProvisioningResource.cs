@@ -11,7 +11,6 @@ public class AzureBicepResource(string name) : Resource(name), IResourceWithPara
     public static class KnownParameters
     {
         public const string UserPrincipalId = "userPrincipalId";
-        public const string Location = "location";
     }
 
     /// <summary>Module input name → value: a ParameterResource, a BicepOutputReference, a manifest expression or text.</summary>

@@ -74,12 +74,7 @@ internal static class DeploymentPreflight
                     _ => Unknown,
                 };
             case UnaryExpression unary:
-                return (unary.Operator, Evaluate(unary.Value, values)) switch
-                {
-                    (UnaryBicepOperator.Not, bool b) => !b,
-                    (UnaryBicepOperator.Negate, long l) => -l,
-                    _ => Unknown,
-                };
+                return Evaluate(unary.Value, values) is bool operand ? !operand : Unknown;
             case BinaryExpression binary:
                 return Binary(binary, values);
             case IndexExpression index:
@@ -120,16 +115,11 @@ internal static class DeploymentPreflight
         return (binary.Operator, left, right) switch
         {
             (BinaryBicepOperator.Equal, _, _) => Equals(left, right),
-            (BinaryBicepOperator.NotEqual, _, _) => !Equals(left, right),
             (BinaryBicepOperator.And, bool, bool r) => r,
             (BinaryBicepOperator.Or, bool, bool r) => r,
             (BinaryBicepOperator.GreaterThan, long l, long r) => l > r,
-            (BinaryBicepOperator.GreaterThanOrEqual, long l, long r) => l >= r,
-            (BinaryBicepOperator.LessThan, long l, long r) => l < r,
-            (BinaryBicepOperator.LessThanOrEqual, long l, long r) => l <= r,
             (BinaryBicepOperator.Add, long l, long r) => l + r,
             (BinaryBicepOperator.Subtract, long l, long r) => l - r,
-            (BinaryBicepOperator.Coalesce, _, _) => left ?? right,
             _ => Unknown,
         };
     }
@@ -145,12 +135,9 @@ internal static class DeploymentPreflight
         ("contains", [List<object?> list, var item]) => list.Contains(item),
         ("contains", [string s, string part]) => s.Contains(part, StringComparison.OrdinalIgnoreCase),
         ("startsWith", [string s, string prefix]) => s.StartsWith(prefix, StringComparison.OrdinalIgnoreCase),
-        ("endsWith", [string s, string suffix]) => s.EndsWith(suffix, StringComparison.OrdinalIgnoreCase),
         ("toLower", [string s]) => s.ToLowerInvariant(),
-        ("toUpper", [string s]) => s.ToUpperInvariant(),
         ("int", [string s]) when long.TryParse(s, out var n) => n,
         ("int", [long n]) => n,
-        ("string", [var v]) => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture),
         _ => Unknown,
     };
 

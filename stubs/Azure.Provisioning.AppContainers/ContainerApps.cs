@@ -60,7 +60,6 @@ public sealed class ContainerAppIngressConfiguration : ProvisionableConstruct
 {
     public BicepValue<bool> External { get; set; } = new();
     public BicepValue<int> TargetPort { get; set; } = new();
-    public BicepValue<string> Transport { get; set; } = new();
 
     [BicepOutput]
     public BicepValue<string> Fqdn { get; set; } = new();

@@ -78,7 +78,7 @@ public sealed class InterpolatedStringExpression(BicepExpression[] values) : Bic
         : "${" + v.Write() + "}")) + "'";
 }
 
-public enum BinaryBicepOperator { Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, And, Or, Add, Subtract, Multiply, Divide, Modulo, Coalesce }
+public enum BinaryBicepOperator { Equal, GreaterThan, And, Or, Add, Subtract }
 
 public sealed class BinaryExpression(BicepExpression left, BinaryBicepOperator op, BicepExpression right) : BicepExpression
 {
@@ -90,23 +90,19 @@ public sealed class BinaryExpression(BicepExpression left, BinaryBicepOperator o
 
     private static string Token(BinaryBicepOperator op) => op switch
     {
-        BinaryBicepOperator.Equal => "==", BinaryBicepOperator.NotEqual => "!=",
-        BinaryBicepOperator.GreaterThan => ">", BinaryBicepOperator.GreaterThanOrEqual => ">=",
-        BinaryBicepOperator.LessThan => "<", BinaryBicepOperator.LessThanOrEqual => "<=",
+        BinaryBicepOperator.Equal => "==", BinaryBicepOperator.GreaterThan => ">",
         BinaryBicepOperator.And => "&&", BinaryBicepOperator.Or => "||",
-        BinaryBicepOperator.Add => "+", BinaryBicepOperator.Subtract => "-",
-        BinaryBicepOperator.Multiply => "*", BinaryBicepOperator.Divide => "/",
-        BinaryBicepOperator.Modulo => "%", _ => "??",
+        BinaryBicepOperator.Add => "+", _ => "-",
     };
 }
 
-public enum UnaryBicepOperator { Not, Negate }
+public enum UnaryBicepOperator { Not }
 
 public sealed class UnaryExpression(UnaryBicepOperator op, BicepExpression value) : BicepExpression
 {
     public UnaryBicepOperator Operator { get; } = op;
     public BicepExpression Value { get; } = value;
-    internal override string Write() => (Operator == UnaryBicepOperator.Not ? "!" : "-") + Value.Write();
+    internal override string Write() => "!" + Value.Write();
 }
 
 public sealed class ConditionalExpression(BicepExpression condition, BicepExpression whenTrue, BicepExpression whenFalse) : BicepExpression

@@ -92,7 +92,6 @@ public sealed class ProvisioningVariable(string bicepIdentifier, Type type) : Na
 {
     public Type Type { get; } = type;
     public BicepValue Value { get; set; } = new BicepValue<string>();
-    public string? Description { get; set; }
 }
 
 public sealed class ProvisioningOutput(string bicepIdentifier, Type type) : NamedProvisionableConstruct(bicepIdentifier)

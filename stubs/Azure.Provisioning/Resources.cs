@@ -9,22 +9,18 @@ namespace Azure.Provisioning.Roles
             : base(bicepIdentifier, "Microsoft.ManagedIdentity/userAssignedIdentities", "2023-01-31")
         {
             PrincipalId = Reference("properties.principalId");
-            ClientId = Reference("properties.clientId");
         }
 
         public BicepValue<string> Location { get; set; } = BicepFunction.GetResourceGroupLocation();
 
         [BicepOutput]
         public BicepValue<string> PrincipalId { get; }
-
-        [BicepOutput]
-        public BicepValue<string> ClientId { get; }
     }
 }
 
 namespace Azure.Provisioning.Authorization
 {
-    public enum RoleManagementPrincipalType { User, Group, ServicePrincipal }
+    public enum RoleManagementPrincipalType { ServicePrincipal }
 
     public sealed class RoleAssignment(string bicepIdentifier)
         : ProvisionableResource(bicepIdentifier, "Microsoft.Authorization/roleAssignments", "2022-04-01")
@@ -38,7 +34,7 @@ namespace Azure.Provisioning.Authorization
 
 namespace Azure.Provisioning.Resources
 {
-    public enum ManagedServiceIdentityType { None, SystemAssigned, UserAssigned, SystemAssignedUserAssigned }
+    public enum ManagedServiceIdentityType { None, UserAssigned }
 
     public sealed class ManagedServiceIdentity : ProvisionableConstruct
     {
@@ -60,13 +56,12 @@ namespace Azure.Provisioning.Resources
         public BicepDictionary<UserAssignedIdentityDetails> UserAssignedIdentities { get; } = new();
     }
 
-    public enum ScriptCleanupOptions { Always, OnSuccess, OnExpiration }
+    public enum ScriptCleanupOptions { OnSuccess }
 
     public sealed class ScriptEnvironmentVariable : ProvisionableConstruct
     {
         public BicepValue<string> Name { get; set; } = new();
         public BicepValue<string> Value { get; set; } = new();
-        public BicepValue<string> SecureValue { get; set; } = new();
     }
 
     /// <summary>A deployment script run by the Azure CLI.</summary>
