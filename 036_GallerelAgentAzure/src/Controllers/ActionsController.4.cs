@@ -1,10 +1,8 @@
 using System.Net;
 using Microsoft.AspNetCore.Mvc;
-using Gallerel.Agent.Azure.Actions.Partials;
 using Gallerel.Agent.Azure.Common;
 using Gallerel.Agent.Azure.Models.Actions;
 using Gallerel.Agent.Azure.Services.Actions;
-using Gallerel.Agent.Azure.Services.Proxy;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Actions;

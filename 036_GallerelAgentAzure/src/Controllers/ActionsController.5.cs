@@ -9,7 +9,6 @@ using Gallerel.Agent.Azure.Settings;
 using Gallerel.SourceGenerators.ActionControllerBase;
 using Gallerel.Libraries.Agent.Dtos.Actions;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
-using Gallerel.Libraries.Common.AzureResourceConnector;
 
 namespace Gallerel.Agent.Azure.Controllers
 {

@@ -8,7 +8,6 @@ using Gallerel.Agent.Azure.Models.Actions;
 using Gallerel.Agent.Azure.Services.Actions;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
-using Gallerel.Libraries.Agent.Dtos.Providers;
 using Gallerel.SourceGenerators.ActionControllerBase;
 
 namespace Gallerel.Agent.Azure.Controllers

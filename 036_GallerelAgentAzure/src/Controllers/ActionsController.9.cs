@@ -3,7 +3,6 @@ using Microsoft.Extensions.Caching.Hybrid;
 using Microsoft.Extensions.Logging;
 using Gallerel.Agent.Azure.Services.Actions;
 using Gallerel.Agent.Azure.Templates.AdditionalParameters;
-using Gallerel.Libraries.Agent.Common;
 using Gallerel.SourceGenerators.ActionControllerBase;
 
 namespace Gallerel.Agent.Azure.Controllers;

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Caching.Hybrid;
 using Microsoft.Extensions.Options;
 
-using Gallerel.Agent.Azure.Attributes;
 using Gallerel.Agent.Azure.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Agent.Azure.Services;
 using Gallerel.Agent.Azure.Extensions;

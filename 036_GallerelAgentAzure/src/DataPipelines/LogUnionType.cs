@@ -22,14 +22,14 @@ namespace Gallerel.Agent.Azure.DataPipelines
 	/// Has no members of its own; everything it offers comes from UnionTypeBase keyed by
 	/// SourceType.
 	/// </summary>
-	public class LogUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<Libraries.Azure.Agent.SourceType>
+	public class LogUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<SourceType>
 	{}
 
 	/// <summary>
 	/// Gathers one setting object per monitored resource type into a single model, next to the
 	/// shared inventory refresh interval.
 	/// </summary>
-	public class MonitorUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<Libraries.Azure.Agent.SourceType>
+	public class MonitorUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<SourceType>
 	{
 	/// <summary>
 	/// The interval at which Azure resource inventory is refreshed.

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Gallerel.Agent.Azure.DataPipelines.DataFactory.Listeners;
 using Gallerel.Agent.Azure.DataPipelines.DataFactory.Monitoring.Models;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 

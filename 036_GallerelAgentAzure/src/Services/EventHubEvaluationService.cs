@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Gallerel.Agent.Azure.DataPipelines.EventHub.Listeners;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
 namespace Gallerel.Agent.Azure.Services;

@@ -3,7 +3,6 @@ using Gallerel.Libraries.Agent.AutoFields.Attributes;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.Agent.Models.Types;
 using Gallerel.Libraries.Common;
 
 namespace Gallerel.Agent.Azure.Services;

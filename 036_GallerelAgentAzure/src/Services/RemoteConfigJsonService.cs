@@ -14,7 +14,6 @@ using Gallerel.Libraries.Agent.AutoFields.Messages;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Agent.LogLevel;
 
 using Newtonsoft.Json;
 

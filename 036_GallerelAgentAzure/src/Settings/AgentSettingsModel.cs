@@ -46,6 +46,11 @@ public class Monitoring
 	public MonitorPipelinesConfiguration MonitorPipelinesConfiguration { get; set; } = new MonitorPipelinesConfiguration();
 
 	public List<SubscriptionSettings> Subscriptions { get; set; } = new List<SubscriptionSettings>();
+
+	/// <summary>
+	/// The tenants a subscription can take its credentials from (by TenantName).
+	/// </summary>
+	public List<TenantSettings> Tenants { get; set; } = [];
 }
 
 public class LogSettings
@@ -68,6 +73,10 @@ public class SubscriptionSettings
 	public bool Enabled { get; set; } = true;
 	public string DisplayName { get; set; } = string.Empty;
 	public string TenantId { get; set; } = string.Empty;
+	/// <summary>
+	/// The DisplayName of the tenant entry whose TenantId, ClientId and ClientSecret this subscription uses; blank keeps its own.
+	/// </summary>
+	public string TenantName { get; set; } = string.Empty;
 	public string SubscriptionId { get; set; } = string.Empty;
 	public List<ResourceGroupSettings> ResourceGroups { get; set; } = [];
 	public string ClientId { get; set; } = string.Empty;

@@ -1,9 +1,8 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.Azure.Common;
-using Gallerel.Agent.Azure.Connections.Interfaces;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Agent.Azure.Models.Actions;
-using Gallerel.Agent.Azure.Models.AppServices;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.ApplicationInsights.Components;

@@ -14,7 +14,6 @@ using Gallerel.Agent.Azure.Models.Actions;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Agent.Azure.Settings.DataFactory;
 using Gallerel.Agent.Azure.Settings.Enums;
-using Gallerel.Libraries.Azure.Connections.Exceptions;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.DataFactory;
 using Gallerel.Libraries.Azure.Models.DataFactory.DataFactoryPipeline;

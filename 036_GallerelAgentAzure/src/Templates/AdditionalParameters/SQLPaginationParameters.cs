@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
 using Gallerel.Agent.Core;
-using Gallerel.Agent.Core.Templates.AdditionalParameters;
 
 namespace Gallerel.Agent.Azure.Templates.AdditionalParameters;
 

@@ -19,7 +19,7 @@ public class ApplicationInsightsMonitorDataCollector : IDataCollector<MonitorUni
 {
     private readonly ILogger<ApplicationInsightsMonitorDataCollector> _logger;
     private readonly IAzureApiConnectionFactory _connectionFactory;
-    private Monitoring _monitoringConfig;
+    private Settings.Monitoring _monitoringConfig;
     private int _globalInterval;
     private bool _initialCollectionComplete = false;
 

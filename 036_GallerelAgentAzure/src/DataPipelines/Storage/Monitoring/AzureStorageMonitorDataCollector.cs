@@ -9,7 +9,6 @@ using System.Threading.Channels;
 using Azure.Storage.Queues;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
-using Gallerel.Agent.Libraries.Azure.Services;
 
 namespace Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring;
 /// <summary>

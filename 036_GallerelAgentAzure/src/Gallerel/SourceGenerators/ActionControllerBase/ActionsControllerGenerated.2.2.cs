@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 
 using Gallerel.Agent.Azure.Templates.AdditionalParameters;
 using Gallerel.Libraries.Agent.Dtos.Actions;
-using Gallerel.Libraries.Common.Dtos.Api;
 
 using System;
 using System.Collections.Generic;

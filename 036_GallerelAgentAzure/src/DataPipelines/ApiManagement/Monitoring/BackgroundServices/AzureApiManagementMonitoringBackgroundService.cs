@@ -3,7 +3,6 @@ using System.Threading.Channels;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
-using Gallerel.Agent.Azure.DataPipelines.ApiManagement.Monitoring.Collectors;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Agent.BackgroundServices;
 

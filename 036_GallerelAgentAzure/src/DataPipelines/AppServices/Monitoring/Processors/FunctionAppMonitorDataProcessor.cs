@@ -19,7 +19,7 @@ public class FunctionAppMonitorDataProcessor : IMonitorProcessor<MonitorUnionTyp
     /// <summary>
     /// Gets resources evaluated from messages.
     /// </summary>
-    public List<Resource> Resources { get; } = [];
+    public ResourceCollection Resources { get; } = [];
 
     /// <summary>
     /// Gets a value indicating whether the initial processing is complete.

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Models;
 using Gallerel.Agent.Azure.Settings;
-using Gallerel.Agent.Azure.Settings.Utilities;
 using Gallerel.Libraries.Agent.BackgroundServices;
 
 namespace Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.BackgroundServices;

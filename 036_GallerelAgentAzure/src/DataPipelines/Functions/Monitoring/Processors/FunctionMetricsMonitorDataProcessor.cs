@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Models;
 using Gallerel.Agent.Azure.Settings.Enums;
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.Agent.Commands;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Libraries.Agent.Models;
 
@@ -29,7 +28,7 @@ public class FunctionMetricsMonitorDataProcessor(
     /// AddOrUpdate never adds a second entry for a Name and Application pair that is already
     /// present.
     /// </summary>
-    public List<Resource> Resources { get; } = [];
+    public ResourceCollection Resources { get; } = [];
 
     /// <summary>
     /// Processes function metrics and maps them to monitoring resources.

@@ -2,7 +2,6 @@ using System.Threading.Channels;
 
 using Microsoft.Extensions.Options;
 
-using Gallerel.Agent.Azure.DataPipelines.KeyVault.Monitoring.DataCollectors;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Agent.BackgroundServices;
 

@@ -13,7 +13,6 @@ using Gallerel.Agent.Azure.DataPipelines.SqlManagedInstance.Monitoring;
 using Gallerel.Agent.Azure.DataPipelines.SqlManagedInstance.Monitoring.Models;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
-using Gallerel.Libraries.Agent.Dtos.Security;
 using Gallerel.Libraries.Agent.Models;
 using System.Globalization;
 

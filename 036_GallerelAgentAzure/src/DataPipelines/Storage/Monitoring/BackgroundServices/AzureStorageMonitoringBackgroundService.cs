@@ -2,7 +2,6 @@ using System;
 using System.Threading.Channels;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Gallerel.Agent.Azure.Model.Gallerel.Data.StorageAccountMonitoring.Messages;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Agent.BackgroundServices;
 

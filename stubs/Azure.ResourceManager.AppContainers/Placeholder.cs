@@ -1,0 +1,2 @@
+namespace Azure.ResourceManager.AppContainers { internal class P; }
+namespace Azure.ResourceManager.AppContainers.Models { internal class P; }

@@ -1,0 +1,1 @@
+namespace Azure.ResourceManager.ResourceHealth { internal class P; }

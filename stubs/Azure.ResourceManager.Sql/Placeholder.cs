@@ -1,0 +1,2 @@
+namespace Azure.ResourceManager.Sql { internal class P; }
+namespace Azure.ResourceManager.Sql.Models { internal class P; }
