@@ -43,6 +43,7 @@ namespace Gallerel.Agent.Azure.DataPipelines
 	/// type that was never set.
 	/// </summary>
 	public Gallerel.Agent.Azure.DataPipelines.AiDiagnostics.Monitoring.Models.AIDiagnosticsUnionType AIDiagnosticsType {get;set;}
+	public Gallerel.Agent.Azure.DataPipelines.SqlManagedInstance.Monitoring.Models.SqlManagedInstanceMonitoringUnionType SqlManagedInstanceMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.Models.StorageMonitoringUnionType StorageMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.AppServices.Monitoring.Models.AppServicesMonitoringUnionType AppServicesMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Models.FunctionsMonitoringUnionType FunctionsMonitoringType {get;set;}

@@ -28,4 +28,5 @@ public enum SourceType
     AIDiagnostics,
     MonitoringSubscription,
     LoggingAzureActivity,
+    MonitoringSqlManagedInstance,
 }

@@ -9,6 +9,7 @@ using global::Gallerel.Agent.Azure.Settings.AppRegistration;
 using global::Gallerel.Agent.Azure.Settings.AppServices;
 using global::Gallerel.Agent.Azure.Settings.Certificates;
 using global::Gallerel.Agent.Azure.Settings.ContainerApp;
+using global::Gallerel.Agent.Azure.Settings.SqlManagedInstance;
 using global::Gallerel.Agent.Azure.Settings.CosmosDB;
 using global::Gallerel.Agent.Azure.Settings.DataFactory;
 using global::Gallerel.Agent.Azure.Settings.EventGrid;
@@ -103,6 +104,7 @@ public class SubscriptionSettings
 	public EventHubConfiguration EventHub { get; set; }
 	public FunctionConfiguration Functions { get; set; }
 	public KeyVaultConfiguration KeyVault { get; set; }
+	public SqlManagedInstanceConfiguration SqlManagedInstances { get; set; }
 	public List<CosmosDBConfiguration> CosmosDBs { get; set; } = [];
 	public List<StorageAccountConfiguration> Storages { get; set; } = [];
 	public WebJobsContinuousSettings WebJobsContinuous { get; set; }

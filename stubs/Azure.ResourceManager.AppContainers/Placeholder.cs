@@ -1,2 +1,0 @@
-namespace Azure.ResourceManager.AppContainers { internal class P; }
-namespace Azure.ResourceManager.AppContainers.Models { internal class P; }

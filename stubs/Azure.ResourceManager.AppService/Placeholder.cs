@@ -1,2 +1,0 @@
-namespace Azure.ResourceManager.AppService { internal class P; }
-namespace Azure.ResourceManager.AppService.Models { internal class P; }

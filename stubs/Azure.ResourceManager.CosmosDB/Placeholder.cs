@@ -1,2 +1,0 @@
-namespace Azure.ResourceManager.CosmosDB { internal class P; }
-namespace Azure.ResourceManager.CosmosDB.Models { internal class P; }
