@@ -171,7 +171,7 @@ public partial class ActionsController
             _logger.LogError(ex, "Error getting AI Diagnostics details");
             return await System.Threading.Tasks.Task.FromResult<object>(new
             {
-                StatusCode = ResourceStatusCodeDto.Failed,
+                StatusCode = ResourceStatusCodeDto.Failure,
                 StatusText = "Error",
                 StatusClass = "error",
                 StatusIcon = "<i class=\"fas fa-fw fa-exclamation-triangle\"></i>",
@@ -531,9 +531,9 @@ public partial class ActionsController
     {
         return statusCode switch
         {
-            ResourceStatusCodeDto.Succeeded => "Healthy",
+            ResourceStatusCodeDto.Success => "Healthy",
             ResourceStatusCodeDto.Warning => "Warning",
-            ResourceStatusCodeDto.Failed => "Error",
+            ResourceStatusCodeDto.Failure => "Error",
             ResourceStatusCodeDto.Unavailable => "Unavailable",
             _ => "Unknown"
         };
@@ -569,7 +569,7 @@ public partial class ActionsController
         // tell them apart.
         return statusCode switch
         {
-            ResourceStatusCodeDto.Succeeded => "healthy",
+            ResourceStatusCodeDto.Success => "healthy",
             ResourceStatusCodeDto.Warning => "warning",
             _ => "error"
         };
@@ -582,9 +582,9 @@ public partial class ActionsController
     {
         return statusCode switch
         {
-            ResourceStatusCodeDto.Succeeded => "<i class=\"fas fa-fw fa-check-circle\"></i>",
+            ResourceStatusCodeDto.Success => "<i class=\"fas fa-fw fa-check-circle\"></i>",
             ResourceStatusCodeDto.Warning => "<i class=\"fas fa-fw fa-exclamation-triangle\"></i>",
-            ResourceStatusCodeDto.Failed => "<i class=\"fas fa-fw fa-times-circle\"></i>",
+            ResourceStatusCodeDto.Failure => "<i class=\"fas fa-fw fa-times-circle\"></i>",
             ResourceStatusCodeDto.Unavailable => "<i class=\"fas fa-fw fa-question-circle\"></i>",
             _ => "<i class=\"fas fa-fw fa-question-circle\"></i>"
         };

@@ -123,7 +123,7 @@ namespace Gallerel.Agent.Azure.Services
 
 						new SchemaInputAttrMsgsWithTestId(
 							property: "DurationWarning",
-							fieldType: FieldType.Numeric,
+							fieldType: FieldType.number,
 							label: "Duration Warning",
 							description: "The longest allowed duration for Web Job in seconds (set value -1 to disable this check)",
 							attr: new AttributeRequired { Required = true },
@@ -132,7 +132,7 @@ namespace Gallerel.Agent.Azure.Services
 
 						new SchemaInputAttrMsgsWithTestId(
 							property: "DurationError",
-							fieldType: FieldType.Numeric,
+							fieldType: FieldType.number,
 							label: "Duration Error",
 							description: "The longest allowed duration for Web Job in seconds (set value -1 to disable this check)",
 							attr: new AttributeRequired { Required = true },
@@ -192,7 +192,7 @@ namespace Gallerel.Agent.Azure.Services
 
 				new SchemaInputAttrMsgsWithTestId(
 					property: "WebJobsTriggered.DurationWarning",
-					fieldType: FieldType.Numeric,
+					fieldType: FieldType.number,
 					label: "Last run duration Warning",
 					description: "The longest allowed run duration for the Web Job in seconds (set value -1 to disable this check)",
 					attr: new AttributeShowRequiredOnCheckbox(checkboxProperty: "WebJobsTriggered.Enabled"),
@@ -204,7 +204,7 @@ namespace Gallerel.Agent.Azure.Services
 
 				new SchemaInputAttrMsgsWithTestId(
 					property: "WebJobsTriggered.DurationError",
-					fieldType: FieldType.Numeric,
+					fieldType: FieldType.number,
 					label: "Last run duration Error",
 					description: "The longest allowed run duration for the Web Job in seconds (set value -1 to disable this check)",
 					attr: new AttributeShowRequiredOnCheckbox(checkboxProperty: "WebJobsTriggered.Enabled"),

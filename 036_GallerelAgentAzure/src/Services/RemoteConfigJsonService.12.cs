@@ -120,7 +120,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // The subject field is tied to the checkbox being true, while key size, validity and
         // threshold are tied to it being false. The checkbox therefore shows and requires these
         // fields in opposite states.
-        var schemaSubjectName = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.Subject", FieldType.TEXT, "Subject Name (CN)", "The subject name for the generated certificate. It should be unique to avoid conflicts. Must start with CN=",
+        var schemaSubjectName = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.Subject", FieldType.text, "Subject Name (CN)", "The subject name for the generated certificate. It should be unique to avoid conflicts. Must start with CN=",
             new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", true),
             new MessageRequired()
             {
@@ -139,14 +139,14 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             }
             );
 
-        var schemaValidityDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.CertificateValidityDays", FieldType.NUMBER, "Validity (Days)", "Number of days the generated certificate will be valid before expiration.",
+        var schemaValidityDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.CertificateValidityDays", FieldType.number, "Validity (Days)", "Number of days the generated certificate will be valid before expiration.",
              new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
             new MessageRequired(),
             $"{TestIdPrefix}input-windowscertificatestore-certificatevaliditydays"
             );
 
 
-        var schemaThresholdDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays", FieldType.NUMBER, "Expiration Warning Threshold (Days)", "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
+        var schemaThresholdDays = new SchemaInputAttrMsgsWithTestId("SecretManagement.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays", FieldType.number, "Expiration Warning Threshold (Days)", "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
             new AttributeShowRequiredOnCheckbox("SecretManagement.AutoGenerateCertificate", false),
             new MessageRequired(),
             $"{TestIdPrefix}input-windowscertificatestore-expirationthresholddays"
@@ -169,7 +169,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     static List<ISchema> GetGeneralFileds()
     {
         List<ISchema> schemas = [
-            new SchemaInputAttrMsgs("Settings.Monitoring.IntervalInSeconds", FieldType.NUMBER, "Global polling interval", "Set the polling interval in seconds", new AttributeRequiredMaxMin()
+            new SchemaInputAttrMsgs("Settings.Monitoring.IntervalInSeconds", FieldType.number, "Global polling interval", "Set the polling interval in seconds", new AttributeRequiredMaxMin()
             {
                 Required = true,
                 Max = int.MaxValue,   // 2147483647 seconds = 24821 days (68 years)
@@ -180,7 +180,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 Required = "Polling interval is mandatory"
             }
             ),
-            new SchemaInputAttrMsgs("Settings.Monitoring.Proxy", FieldType.TEXT, "Outbound proxy", "Optional. Send every call to Azure through this proxy, as an http(s) URL such as http://proxy.corp.example.com:3128. Leave empty to send the calls direct (or to follow the HTTPS_PROXY / NO_PROXY environment variables on the server). Takes effect on save for every new request; no restart needed.", new AttributeRequired()
+            new SchemaInputAttrMsgs("Settings.Monitoring.Proxy", FieldType.text, "Outbound proxy", "Optional. Send every call to Azure through this proxy, as an http(s) URL such as http://proxy.corp.example.com:3128. Leave empty to send the calls direct (or to follow the HTTPS_PROXY / NO_PROXY environment variables on the server). Takes effect on save for every new request; no restart needed.", new AttributeRequired()
             {
                 Required = false
             },
@@ -189,7 +189,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 Required = "N/A"
             }
             ),
-            new SchemaInputAttrMsgsWithTestId("Environment", FieldType.TEXT, "Environment", "Environment", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("Environment", FieldType.text, "Environment", "Environment", new AttributeRequired()
             {
                 Required = true
             },
@@ -198,7 +198,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             },
             $"{TestIdPrefix}settings-environment"
             ),
-            new SchemaInputAttrMsgsWithTestId("AllowedHosts", FieldType.TEXT, "Allowed Hosts", "Specifies which host headers are accepted by the application. Use '*' to allow all hosts, or provide a semicolon-separated list of allowed hostnames (e.g., 'example.com;*.example.com'). This is a security feature to prevent host header attacks.", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("AllowedHosts", FieldType.text, "Allowed Hosts", "Specifies which host headers are accepted by the application. Use '*' to allow all hosts, or provide a semicolon-separated list of allowed hostnames (e.g., 'example.com;*.example.com'). This is a security feature to prevent host header attacks.", new AttributeRequired()
             {
                 Required = true
             },
@@ -346,7 +346,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             new SchemaCheckboxOverrideWithTestId("Enabled", "Enable Subscription", "When checked, resources will be monitored for this subscription",
                 $"{TestIdPrefix}subscription-enabled"),
 
-            new SchemaInputAttrMsgsWithTestId("DisplayName", FieldType.TEXT, "Display Name", "The name for this subscription configuration (forward slash '/' is not allowed). This name also acts as the prefix (root path) in generated 'Application Name' for resources", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("DisplayName", FieldType.text, "Display Name", "The name for this subscription configuration (forward slash '/' is not allowed). This name also acts as the prefix (root path) in generated 'Application Name' for resources", new AttributeRequired()
             {
                 Required = true
             },
@@ -357,7 +357,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             $"{TestIdPrefix}subscription-name"
             ),
 
-            new SchemaInputAttrMsgsWithTestId("Description", FieldType.TEXTAREA, "Description", "User-friendly description for this subscription configuration", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description for this subscription configuration", new AttributeRequired()
             {
                 Required = false
             },
@@ -367,7 +367,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             $"{TestIdPrefix}subscription-description"
             ),
 
-            new SchemaInputAttrMsgsWithTestId("TenantId", FieldType.TEXT, "Tenant Id", "TenantId for the Azure AD (GUID)", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("TenantId", FieldType.text, "Tenant Id", "TenantId for the Azure AD (GUID)", new AttributeRequired()
             {
                 Required = true
             },
@@ -378,7 +378,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             $"{TestIdPrefix}subscription-tenantid"
             ),
 
-            new SchemaInputAttrMsgsWithTestId("SubscriptionId", FieldType.TEXT, "Subscription Id", "The SubscriptionId for the Azure subscription to monitor (GUID)", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("SubscriptionId", FieldType.text, "Subscription Id", "The SubscriptionId for the Azure subscription to monitor (GUID)", new AttributeRequired()
             {
                 Required = true
             },
@@ -389,7 +389,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             $"{TestIdPrefix}subscription-subscriptionid"
             ),
 
-            new SchemaInputAttrMsgsWithTestId("ClientId", FieldType.TEXT, "Application Id / Client Id", "The application registration account id with contributor rights in Azure AD (GUID)", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("ClientId", FieldType.text, "Application Id / Client Id", "The application registration account id with contributor rights in Azure AD (GUID)", new AttributeRequired()
             {
                 Required = true
             },
@@ -431,7 +431,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                 [
                     new SchemaCheckboxOverrideWithTestId("Enabled", "Enabled", "When checked, Monitor Azure resources for this Resource Group",
                         $"{TestIdPrefix}resourcegroup-enabled"),
-                    new SchemaInputAttrMsgsWithTestId("Name", FieldType.TEXT, "Resource Group", "Name of the Resource Group within this Subscription", new AttributeRequired()
+                    new SchemaInputAttrMsgsWithTestId("Name", FieldType.text, "Resource Group", "Name of the Resource Group within this Subscription", new AttributeRequired()
                     {
                         Required = true
                     },
@@ -441,7 +441,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                     },
                     $"{TestIdPrefix}resourcegroup-name"
                     ),
-                    new SchemaInputAttrMsgsWithTestId("Description", FieldType.TEXTAREA, "Description", "User-friendly description", new AttributeRequired()
+                    new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description", new AttributeRequired()
                     {
                         Required = false
                     },

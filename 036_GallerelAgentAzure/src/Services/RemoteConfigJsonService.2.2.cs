@@ -1,14 +1,10 @@
 using Gallerel.Libraries.Agent;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.AutoFields.Attributes;
-using Gallerel.Libraries.Agent.AutoFields.Enums;
 using Gallerel.Libraries.Agent.AutoFields.Messages;
-using Gallerel.Libraries.Agent.AutoFields.Options;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Agent.Interfaces;
-using Gallerel.Libraries.Agent.Logging.v2;
 using System;
 using System.Collections.Generic;
 

@@ -257,7 +257,7 @@ namespace Gallerel.Agent.Azure.Services
                 new SchemaInputAttrMsgsWithTestId
                 (
                   name: "Description",
-                  fieldType: FieldType.Textarea,
+                  fieldType: FieldType.textarea,
                   label: "Description",
                   description: "User-friendly description for this subscription configuration",
                   new AttributeRequired { Required = false },
@@ -344,7 +344,7 @@ namespace Gallerel.Agent.Azure.Services
                    new SchemaInputAttrMsgsWithTestId
                    (
                       name:"Description",
-                      fieldType: FieldType.Textarea,
+                      fieldType: FieldType.textarea,
                       label: "Description",
                       description: "User-friendly description",
                       new AttributeRequired { Required = false },

@@ -17,13 +17,13 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     {
         // Only this tab container is returned; every other container below has to be added into
         // it, directly or through a nested container, to appear on screen.
-        SchemaContainersWithTestId tabsApplicationInsights = new SchemaContainersWithTestId(Gallerel.Libraries.Agent.AutoFields.Types.ContainerType.TabContainer, "Gallerel.Agent.Azure-applicationinsights-tabs");
+        SchemaContainersWithTestId tabsApplicationInsights = new SchemaContainersWithTestId(Gallerel.Libraries.Agent.AutoFields.Types.ContainerType.tab, "Gallerel.Agent.Azure-applicationinsights-tabs");
 
         // Tab General
         tabsApplicationInsights.AddSchemaInContainer("tabGeneral", "<i class=\"far fa-fw fa-gear\"></i> General",
             [
                 new SchemaCheckboxOverrideWithTestId("ApplicationInsightsConfiguration.Enabled", "Enable Application Insights Monitoring", "Enable monitoring of Application Insights for this subscription", "Gallerel.Agent.Azure-applicationinsights-enabled"),
-                new SchemaInputAttrMsgsWithTestId("ApplicationInsightsConfiguration.Description", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.Textarea, "Description", "User-friendly description for this configuration", new AttributeRequired() { Required = false }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-description")
+                new SchemaInputAttrMsgsWithTestId("ApplicationInsightsConfiguration.Description", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.textarea, "Description", "User-friendly description for this configuration", new AttributeRequired() { Required = false }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-description")
 
             ]);
 
@@ -78,12 +78,12 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         ]);
 
         // SpecificApplicationInsights
-        SchemaContainersWithTestId tabsSpecificApplicationInsights = new SchemaContainersWithTestId(Gallerel.Libraries.Agent.AutoFields.Types.ContainerType.TabContainer, "Gallerel.Agent.Azure-applicationinsights-specific-tabs");
+        SchemaContainersWithTestId tabsSpecificApplicationInsights = new SchemaContainersWithTestId(Gallerel.Libraries.Agent.AutoFields.Types.ContainerType.tab, "Gallerel.Agent.Azure-applicationinsights-specific-tabs");
         // Field paths here (Description, InstrumentationKey, Name) are relative to one
         // SpecificApplicationInsights row, not to the subscription, unlike the
         // "ApplicationInsightsConfiguration." paths used on the outer tabs.
         tabsSpecificApplicationInsights.AddSchemaInContainer("tabAIGeneralTab", "<i class=\"far fa-fw fa-gear\"></i> General", [
-            new SchemaInputAttrMsgsWithTestId("Description", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.Textarea, "Description", "User-friendly description for this configuration", new AttributeRequired() { Required = false }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-specific-description"),
+            new SchemaInputAttrMsgsWithTestId("Description", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.textarea, "Description", "User-friendly description for this configuration", new AttributeRequired() { Required = false }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-specific-description"),
             new SchemaInputAttrMsgsWithTestId("InstrumentationKey", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.Input, "Instrumentation Key", "The Instrumentation Key for this Application Insights instance. This value is static in the Azure portal and once properly set it should never change", new AttributeRequired() { Required = true }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired() { Required = "Instrumentation Key is Required" }, "Gallerel.Agent.Azure-applicationinsights-specific-instrumentationkey"),
             new SchemaInputAttrMsgsWithTestId("Name", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.Input, "Application Insights Name", "The configuration display name of the Application Insights instance", new AttributeRequired() { Required = true }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired() { Required = "Application Insights name is Required" }, "Gallerel.Agent.Azure-applicationinsights-specific-name")
         ]);
@@ -152,7 +152,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             new SchemaCheckboxOverrideWithTestId("Visible", "Visible", "When checked, this query is visible in the end-user list of executable scripts", $"{controllerPrefix}{testIdSuffix}-visible"),
             new SchemaInputAttrMsgsWithTestId("DisplayName", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.Input, "Display Name", "The user-friendly name of this script", new AttributeRequired() { Required = true }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired() { Required = "Display Name is required" }, $"{controllerPrefix}{testIdSuffix}-displayname"),
             new SchemaCodemirror("ExecuteCommand", "Execute Command", "The KQL query to execute. Runs in the context of the selected Application Insights resource; cross-resource expressions like app(), workspace() and adx() are supported when the agent has read access to the referenced resources", "xml"),
-            new SchemaInputAttrMsgsWithTestId("Description", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.Textarea, "Description", "User-friendly description for this Kusto query", new AttributeRequired() { Required = false }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired(), $"{controllerPrefix}{testIdSuffix}-description")
+            new SchemaInputAttrMsgsWithTestId("Description", Gallerel.Libraries.Agent.AutoFields.Types.FieldType.textarea, "Description", "User-friendly description for this Kusto query", new AttributeRequired() { Required = false }, new Gallerel.Libraries.Agent.AutoFields.Messages.MessageRequired(), $"{controllerPrefix}{testIdSuffix}-description")
         };
     }
 

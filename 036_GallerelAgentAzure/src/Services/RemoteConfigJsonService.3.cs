@@ -37,7 +37,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // The API accordion must exist before the service accordion is built, because the service
         // accordion's repeat receives it as an argument. Building the outer containers first would
         // leave them nothing to contain.
-        var container7 = new SchemaContainersWithTestId(ContainerType.hasAccordion, "Gallerel.Agent.Azure-apimanagement-specificapi-accordion");
+        var container7 = new SchemaContainersWithTestId(ContainerType.accordion, "Gallerel.Agent.Azure-apimanagement-specificapi-accordion");
         // The header binds to the name of the current API through three levels of indexes: $index
         // is the API, $parent.$index is the service, and $parent.$parent.$index is the
         // subscription. For example, the third API of the second service in the first subscription
@@ -59,7 +59,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         //------------------
         // Container 'Services'
         //------------------
-        var container4 = new SchemaContainersWithTestId(ContainerType.hasAccordion, "Gallerel.Agent.Azure-apimanagement-services-accordion");
+        var container4 = new SchemaContainersWithTestId(ContainerType.accordion, "Gallerel.Agent.Azure-apimanagement-services-accordion");
         // This header sits one level higher than the API header, so it uses one fewer $parent step
         // to reach the service name. The nested "SpecificConfigurations" repeat gets container7 to
         // render each API and a new ApiManagementSpecificApi instance as its item type. This is
@@ -90,7 +90,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         //------------------
         // Container 'Tabs'
         //------------------
-        var container1 = new SchemaContainersWithTestId(ContainerType.hasTabs, "Gallerel.Agent.Azure-apimanagement-tabs");
+        var container1 = new SchemaContainersWithTestId(ContainerType.tab, "Gallerel.Agent.Azure-apimanagement-tabs");
         // The General tab holds the on/off switch and an optional description for the whole API
         // Management configuration of a subscription. The description is marked Required = false
         // but still gets a default MessageRequired, matching how the other optional text areas are

@@ -1,5 +1,4 @@
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.Agent.Attributes;
 using Gallerel.Libraries.Agent.AutoFields;
 using Gallerel.Libraries.Agent.AutoFields.Attributes;
 using Gallerel.Libraries.Agent.AutoFields.Messages;
@@ -41,7 +40,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                                                       {
                                                           Required = "Cosmos DB Name is Required"
                                                       }, "Gallerel.Agent.Azure-cosmosdb-name"),
-                new SchemaInputAttrMsgsWithTestId("Description", FieldType.Textarea, "Description", "User-friendly description for this Azure Cosmos DB monitoring configuration",
+                new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description for this Azure Cosmos DB monitoring configuration",
                                                       new AttributeRequired { Required = false }, new MessageRequired
                                                       {
                                                       }, "Gallerel.Agent.Azure-cosmosdb-description"),
@@ -105,7 +104,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                                                   {
                                                       Required = "Container is required"
                                                   }, "Gallerel.Agent.Azure-cosmosdb-query-container"),
-                new SchemaInputAttrMsgsWithTestId("Description", FieldType.Textarea, "Description", "User-friendly description for this query",
+                new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description for this query",
                                                   new AttributeRequired { Required = false }, new MessageRequired
                                                   {
                                                   }, "Gallerel.Agent.Azure-cosmosdb-query-description"),

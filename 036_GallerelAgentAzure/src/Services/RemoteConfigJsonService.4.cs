@@ -41,7 +41,7 @@ public partial class RemoteConfigJsonService : Gallerel.Libraries.Agent.Abstract
         containerConfigurationTabs.AddSchemaInContainer("tabGeneral", @"<i class=""far fa-fw fa-gear""></i> General", new List<ISchema>
         {
             new SchemaCheckboxOverrideWithTestId("ApplicationInsightsConfiguration.Enabled", "Enable Application Insights Monitoring", "Enable monitoring of Application Insights for this subscription", "Gallerel.Agent.Azure-applicationinsights-enabled"),
-            new SchemaInputAttrMsgsWithTestId("ApplicationInsightsConfiguration.Description", FieldType.Textarea, "Description", "User-friendly description for this configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-description")
+            new SchemaInputAttrMsgsWithTestId("ApplicationInsightsConfiguration.Description", FieldType.textarea, "Description", "User-friendly description for this configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-description")
         });
 
         #endregion tabGeneral
@@ -109,7 +109,7 @@ public partial class RemoteConfigJsonService : Gallerel.Libraries.Agent.Abstract
         // optional and takes a default MessageRequired.
         containerApplicationInsightsConfigurationTabs.AddSchemaInContainer("tabAIGeneralTab", @"<i class=""far fa-fw fa-gear""></i> General",
         [
-                new SchemaInputAttrMsgsWithTestId("Description", FieldType.Textarea, "Description", "User-friendly description for this configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-specific-description"),
+                new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description for this configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-applicationinsights-specific-description"),
                 new SchemaInputAttrMsgsWithTestId("InstrumentationKey", FieldType.Text, "Instrumentation Key", "The Instrumentation Key for this Application Insights instance. This value is static in the Azure portal and once properly set it should never change", new AttributeRequired { Required = true }, new MessageRequired { Required = "Instrumentation Key is Required" }, "Gallerel.Agent.Azure-applicationinsights-specific-instrumentationkey"),
                 new SchemaInputAttrMsgsWithTestId("Name", FieldType.Text, "Application Insights Name", "The configuration display name of the Application Insights instance", new AttributeRequired { Required = true }, new MessageRequired { Required = "Application Insights name is Required" }, "Gallerel.Agent.Azure-applicationinsights-specific-name")
         ]);
@@ -168,7 +168,7 @@ public partial class RemoteConfigJsonService : Gallerel.Libraries.Agent.Abstract
             new SchemaCheckboxOverrideWithTestId("Visible", "Visible", "When checked, this query is visible in the end-user list of executable scripts", $"Gallerel.Agent.Azure-applicationinsights-{testIdSuffix}-visible"),
             new SchemaInputAttrMsgsWithTestId("DisplayName", FieldType.Text, "Display Name", "The user-friendly name of this script", new AttributeRequired { Required = true }, new MessageRequired { Required = "Display Name is required" }, $"Gallerel.Agent.Azure-applicationinsights-{testIdSuffix}-displayname"),
             new SchemaCodemirror("ExecuteCommand", "Execute Command", "The KQL query to execute. Runs in the context of the selected Application Insights resource; cross-resource expressions like app(), workspace() and adx() are supported when the agent has read access to the referenced resources", "xml"),
-            new SchemaInputAttrMsgsWithTestId("Description", FieldType.Textarea, "Description", "User-friendly description for this Kusto query", new AttributeRequired { Required = false }, new MessageRequired(), $"Gallerel.Agent.Azure-applicationinsights-{testIdSuffix}-description")
+            new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description for this Kusto query", new AttributeRequired { Required = false }, new MessageRequired(), $"Gallerel.Agent.Azure-applicationinsights-{testIdSuffix}-description")
         ];
     }
 

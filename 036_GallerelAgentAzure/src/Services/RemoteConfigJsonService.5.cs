@@ -65,7 +65,7 @@ namespace Gallerel.Agent.Azure.Services
                             , "Gallerel.Agent.Azure-appregistration-enabled")
                 , new SchemaInputAttrMsgsWithTestId(
                     "AppRegistration.Description"
-                    , FieldType.Textarea
+                    , FieldType.textarea
                     , "Description"
                     , "The user-friendly description for this App Registration configuration"
                     , new AttributeRequired() { Required = false }
@@ -192,7 +192,7 @@ namespace Gallerel.Agent.Azure.Services
                         , "Gallerel.Agent.Azure-certificates-enabled")
                     , new SchemaInputAttrMsgsWithTestId(
                         "Certificates.Description",
-                        FieldType.Textarea,
+                        FieldType.textarea,
                         "Description",
                         "The user-friendly description for this Certificate configuration",
                         new AttributeRequired() { Required = false },

@@ -6,11 +6,7 @@ using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
 using Gallerel.Agent.Azure.Settings.EventGrid;
 using Gallerel.Agent.Azure.Settings.EventHub;
-using Gallerel.Agent.Azure.Settings.Monitoring;
-using Gallerel.Agent.Azure.Validators;
 using Gallerel.Libraries.Agent.Abstractions;
-using Gallerel.Libraries.Common.ExtensionMethods;
-using Gallerel.Libraries.Common.Models;
 
 namespace Gallerel.Agent.Azure.Services
 {

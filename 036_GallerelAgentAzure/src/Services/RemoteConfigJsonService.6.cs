@@ -62,7 +62,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                                 "Gallerel.Agent.Azure-sqlmanagedinstances-monitorresourcehealth"),
                             new SchemaInputAttrMsgsWithTestId(
                                 "SqlManagedInstances.Description",
-                                FieldType.richtext,
+                                FieldType.textarea,
                                 "Description",
                                 "The user-friendly description for this SQL Managed Instance configuration",
                                 new AttributeRequired { Required = false },
@@ -246,7 +246,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                                 "Gallerel.Agent.Azure-sqlmanagedinstances-specificinstance-resourcegroupname"),
                             new SchemaInputAttrMsgsWithTestId(
                                 "Description",
-                                FieldType.richtext,
+                                FieldType.textarea,
                                 "Description",
                                 "The user-friendly description for this specific configuration",
                                 new AttributeRequired { Required = false },

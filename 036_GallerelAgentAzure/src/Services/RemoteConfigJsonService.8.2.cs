@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
 using Gallerel.Agent.Azure.Settings;
-using Gallerel.Agent.Azure.Settings.Folder;
 using Gallerel.Agent.Azure.Settings.KeyVault;
-using Gallerel.Agent.Azure.Settings.Monitoring;
 using Gallerel.Agent.Azure.Settings.Storage;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.AutoFields.Attributes;

@@ -40,7 +40,7 @@ namespace Gallerel.Agent.Azure.Services
             // Subscriptions[0].EventGridTopics.ExcludeFilters[1].Filter. The path segment
             // "EventGridTopics.ExcludeFilters" must stay in step with the repeat's name below, or
             // the heading points at a different list.
-            var containerRegExFiter = new SchemaContainersWithTestId(type: ContainerType.ACCORDION,
+            var containerRegExFiter = new SchemaContainersWithTestId(type: ContainerType.accordion,
                                                                      testId: "Gallerel.Agent.Azure-eventgrid-excludefilters-accordion");
             // Filter is marked required and uses a MessageRequired with no custom text, unlike the
             // Event Hub specific fields, which set their own messages.
@@ -60,7 +60,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaInputAttrMsgsWithTestId
                         (
                             name: "Filter",
-                            type: FieldType.TEXT,
+                            type: FieldType.text,
                             nameDisplay: "Filter expression",
                             tooltip: "RegEx filter used to match Event Grid Topic names",
                             attr: new AttributeRequired()
@@ -138,7 +138,7 @@ namespace Gallerel.Agent.Azure.Services
             // Mirrors the Event Grid filter accordion, but the heading path goes through
             // EventHub.ExcludeFilters. That path must match the repeat named
             // "EventHub.ExcludeFilters" in the Exclude Filters tab.
-            var containerEventHubExcludeFiterAccordion = new SchemaContainersWithTestId(type: ContainerType.ACCORDION,
+            var containerEventHubExcludeFiterAccordion = new SchemaContainersWithTestId(type: ContainerType.accordion,
                                                                                         testId: "Gallerel.Agent.Azure-eventhub-excludefilters-accordion");
             containerEventHubExcludeFiterAccordion.AddSchemaInContainer
             (
@@ -156,7 +156,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaInputAttrMsgsWithTestId
                         (
                             name: "Filter",
-                            type: FieldType.TEXT,
+                            type: FieldType.text,
                             nameDisplay: "Filter expression",
                             tooltip: "RegEx filter used to match Event Hub names",
                             attr: new AttributeRequired()
@@ -171,7 +171,7 @@ namespace Gallerel.Agent.Azure.Services
 
             // Defines one specific-hub item. Its heading joins two fields of the same element with
             // a slash, so NamespaceName "ns1" and EventHubName "hub1" display as "ns1/hub1".
-            var containerEventHubSpecificAccordion = new SchemaContainersWithTestId(type: ContainerType.ACCORDION,
+            var containerEventHubSpecificAccordion = new SchemaContainersWithTestId(type: ContainerType.accordion,
                                                                                     testId: "Gallerel.Agent.Azure-eventhub-specific-accordion");
             // NamespaceName and EventHubName are always required and carry custom messages.
             // FlowWarningTimeSpan is required only relative to the sibling "Enabled" checkbox,
@@ -194,7 +194,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaInputAttrMsgsWithTestId
                         (
                             name: "NamespaceName",
-                            type: FieldType.TEXT,
+                            type: FieldType.text,
                             nameDisplay: "Namespace",
                             tooltip: "Name of the Event Hubs namespace that contains the Event Hub",
                             attr: new AttributeRequired()
@@ -210,7 +210,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaInputAttrMsgsWithTestId
                         (
                             name: "EventHubName",
-                            type: FieldType.TEXT,
+                            type: FieldType.text,
                             nameDisplay: "Event Hub",
                             tooltip: "Name of the Event Hub within the namespace",
                             attr: new AttributeRequired()
@@ -226,7 +226,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaInputAttrMsgsWithTestId
                         (
                             name: "FlowWarningTimeSpan",
-                            type: FieldType.TEXT,
+                            type: FieldType.text,
                             nameDisplay: "Flow warning TimeSpan",
                             tooltip: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
                             attr: new AttributeShowRequiredOnCheckbox("Enabled", false),
@@ -272,7 +272,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaInputAttrMsgsWithTestId
                         (
                             name: "EventHub.FlowWarningTimeSpan",
-                            type: FieldType.TEXT,
+                            type: FieldType.text,
                             nameDisplay: "Flow warning TimeSpan",
                             tooltip: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
                             attr: new AttributeShowRequiredOnCheckbox("EventHub.FlowMonitoringEnabled", false),

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Gallerel.Agent.Azure;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Agent.Azure.Settings.AppServices;
-using Gallerel.Agent.Azure.AutoFields;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;

@@ -69,7 +69,7 @@ namespace Gallerel.Agent.Azure.Services
                         new SchemaInputAttrMsgsWithTestId("ResourceGroupName", FieldType.Text, "Resource Group Name", "The name of the Resource Group with the specified Web Site",
                             new AttributeRequired() { Required = true }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-resourcegroupname"),
 
-                        new SchemaInputAttrMsgsWithTestId("Description", FieldType.Memo, "Description", "User-friendly description for this configuration",
+                        new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description for this configuration",
                             new AttributeRequired() { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-description"),
 
                         new SchemaInputAttrMsgsWithTestId("ClearDateTimeUTC", FieldType.Text, "Clear DateTime (UTC)", "The date time in UTC format to ignore functions that has previously failed (the look back time span will supersede this value if too long time has passed)",
@@ -80,22 +80,22 @@ namespace Gallerel.Agent.Azure.Services
                         new SchemaSelectAttr("LookbackTimeSpan", "Lookback time period", "The time period to look back for Azure function execution KPIs", "(key*1) as value for (key,value) in $AutoField.values.LookbackTimeSpanList",
                             new AttributeHideOnCheckbox("UseGlobalThresholds")),
 
-                        new SchemaInputAttrMsgsWithTestId("MinExecutionCountWarning", FieldType.NumberInt, "Min execution count - Warning", "Warning threshold for the minimum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("MinExecutionCountWarning", FieldType.number, "Min execution count - Warning", "Warning threshold for the minimum number of executions in period (set value -1 to disable this check)",
                             new AttributeHideOnCheckbox("UseGlobalThresholds"), new MessageRequired() { Required = "Min execution count (Warning) is required" }, "Gallerel.Agent.Azure-functions-function-minexeccountwarning"),
 
-                        new SchemaInputAttrMsgsWithTestId("MinExecutionCountError", FieldType.NumberInt,"Min execution count - Error", "Error threshold for the minimum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("MinExecutionCountError", FieldType.number,"Min execution count - Error", "Error threshold for the minimum number of executions in period (set value -1 to disable this check)",
                             new AttributeHideOnCheckbox("UseGlobalThresholds"), new MessageRequired() { Required = "Min execution count (Error) is required"}, "Gallerel.Agent.Azure-functions-function-minexeccounterror"),
 
-                        new SchemaInputAttrMsgsWithTestId("MaxExecutionCountWarning", FieldType.NumberInt, "Max execution count - Warning", "Warning threshold for the maximum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("MaxExecutionCountWarning", FieldType.number, "Max execution count - Warning", "Warning threshold for the maximum number of executions in period (set value -1 to disable this check)",
                             new AttributeHideOnCheckbox("UseGlobalThresholds"), new MessageRequired() { Required = "Max execution count (Warning) is required" }, "Gallerel.Agent.Azure-functions-function-maxexeccountwarning"),
 
-                        new SchemaInputAttrMsgsWithTestId("MaxExecutionCountError", FieldType.NumberInt, "Max execution count - Error", "Error threshold for the maximum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("MaxExecutionCountError", FieldType.number, "Max execution count - Error", "Error threshold for the maximum number of executions in period (set value -1 to disable this check)",
                             new AttributeHideOnCheckbox("UseGlobalThresholds"), new MessageRequired() { Required = "Max execution count (Error) is required" }, "Gallerel.Agent.Azure-functions-function-maxexeccounterror"),
 
-                        new SchemaInputAttrMsgsWithTestId("DurationWarning", FieldType.NumberInt, "Duration - Warning", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("DurationWarning", FieldType.number, "Duration - Warning", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
                             new AttributeHideOnCheckbox("UseGlobalThresholds"), new MessageRequired() { Required = "Duration (Warning) is required" }, "Gallerel.Agent.Azure-functions-function-durationwarning"),
 
-                        new SchemaInputAttrMsgsWithTestId("DurationError", FieldType.NumberInt, "Duration - Error", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("DurationError", FieldType.number, "Duration - Error", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
                             new AttributeHideOnCheckbox("UseGlobalThresholds"), new MessageRequired(){ Required = "Duration (Error) is required" }, "Gallerel.Agent.Azure-functions-function-durationerror")
                     ]);
 
@@ -117,7 +117,7 @@ namespace Gallerel.Agent.Azure.Services
                         new SchemaInputAttrMsgsWithTestId("Functions.AzureMonitoringIsEnabled", FieldType.Checkbox, "Azure Monitoring is Enabled (enables the threshold based Monitoring)", "When checked, Monitoring uses the logs from Azure Monitoring (Application Insights).",
                             new AttributeShowOnCheckbox("Functions.Enabled"), new MessageRequired(), "Gallerel.Agent.Azure-functions-azuremonitoringisenabled"),
 
-                        new SchemaInputAttrMsgsWithTestId("Functions.Description", FieldType.Memo, "Description", "User-friendly description for this function configuration",
+                        new SchemaInputAttrMsgsWithTestId("Functions.Description", FieldType.textarea, "Description", "User-friendly description for this function configuration",
                             new AttributeRequired() { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-functions-description")
                     ]);
 
@@ -134,22 +134,22 @@ namespace Gallerel.Agent.Azure.Services
                 schemaContainers: [
                         new SchemaSelect("Functions.LookbackTimeSpan", "Lookback time period", "The time period to look back for Azure function execution KPIs", "(key*1) as value for (key,value) in $AutoField.values.LookbackTimeSpanList"),
 
-                        new SchemaInputAttrMsgsWithTestId("Functions.MinExecutionCountWarning", FieldType.NumberInt, "Min execution count - Warning", "Warning threshold for the minimum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("Functions.MinExecutionCountWarning", FieldType.number, "Min execution count - Warning", "Warning threshold for the minimum number of executions in period (set value -1 to disable this check)",
                             new AttributeShowRequiredOnCheckbox("Functions.AzureMonitoringIsEnabled", false), new MessageRequired() { Required = "Min execution count (Warning) is required" }, "Gallerel.Agent.Azure-functions-minexeccountwarning"),
 
-                        new SchemaInputAttrMsgsWithTestId("Functions.MinExecutionCountError", FieldType.NumberInt, "Min execution count - Error", "Error threshold for the minimum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("Functions.MinExecutionCountError", FieldType.number, "Min execution count - Error", "Error threshold for the minimum number of executions in period (set value -1 to disable this check)",
                             new AttributeShowRequiredOnCheckbox("Functions.AzureMonitoringIsEnabled", false), new MessageRequired() { Required = "Min execution count (Error) is required" }, "Gallerel.Agent.Azure-functions-minexeccounterror"),
 
-                        new SchemaInputAttrMsgsWithTestId("Functions.MaxExecutionCountWarning", FieldType.NumberInt, "Max execution count - Warning", "Warning threshold for the maximum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("Functions.MaxExecutionCountWarning", FieldType.number, "Max execution count - Warning", "Warning threshold for the maximum number of executions in period (set value -1 to disable this check)",
                             new AttributeShowRequiredOnCheckbox("Functions.AzureMonitoringIsEnabled", false), new MessageRequired() { Required = "Max execution count (Warning) is required" }, "Gallerel.Agent.Azure-functions-maxexeccountwarning"),
 
-                        new SchemaInputAttrMsgsWithTestId("Functions.MaxExecutionCountError", FieldType.NumberInt, "Max execution count - Error", "Error threshold for the maximum number of executions in period (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("Functions.MaxExecutionCountError", FieldType.number, "Max execution count - Error", "Error threshold for the maximum number of executions in period (set value -1 to disable this check)",
                             new AttributeShowRequiredOnCheckbox("Functions.AzureMonitoringIsEnabled", false), new MessageRequired() { Required = "Max execution count (Error) is required" }, "Gallerel.Agent.Azure-functions-maxexeccounterror"),
 
-                        new SchemaInputAttrMsgsWithTestId("Functions.DurationWarning", FieldType.NumberInt, "Duration - Warning", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("Functions.DurationWarning", FieldType.number, "Duration - Warning", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
                             new AttributeShowRequiredOnCheckbox("Functions.AzureMonitoringIsEnabled", false), new MessageRequired() { Required = "Duration (Warning) is required" }, "Gallerel.Agent.Azure-functions-durationwarning"),
 
-                        new SchemaInputAttrMsgsWithTestId("Functions.DurationError", FieldType.NumberInt, "Duration - Error", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
+                        new SchemaInputAttrMsgsWithTestId("Functions.DurationError", FieldType.number, "Duration - Error", "The longest allowed run duration for the function in milliseconds (set value -1 to disable this check)",
                             new AttributeShowRequiredOnCheckbox("Functions.AzureMonitoringIsEnabled", false), new MessageRequired() { Required = "Duration (Error) is required" }, "Gallerel.Agent.Azure-functions-durationerror")
                     ]);
 
@@ -203,7 +203,7 @@ namespace Gallerel.Agent.Azure.Services
                 label: @"<i class=""far fa-fw fa-gear""></i> General",
                 schemaContainers: [
                     new SchemaCheckboxOverrideWithTestId("KeyVault.Enabled", "Enable monitoring of Key Vault", "When checked, Monitoring of Azure Key Vault is enabled, otherwise it is not.", testId: "Gallerel.Agent.Azure-keyvault-enabled"),
-                    new SchemaInputAttrMsgsWithTestId("KeyVault.Description", FieldType.Memo, "Description", "The user-friendly description for this Key Vault configuration",
+                    new SchemaInputAttrMsgsWithTestId("KeyVault.Description", FieldType.textarea, "Description", "The user-friendly description for this Key Vault configuration",
                         new AttributeRequired() { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-keyvault-description"),
                     ]);
 
@@ -216,10 +216,10 @@ namespace Gallerel.Agent.Azure.Services
                 tabId: "tabThresholds",
                 label: @"<i class=""far fa-fw fa-square-sliders""></i> Thresholds",
                 schemaContainers: [
-                    new SchemaInputAttrMsgsWithTestId("KeyVault.WarningLimit", FieldType.NumberInt, "Expiry Warning", "The number of days in advance of the expiry of the Key Vault to raise the warning alert",
+                    new SchemaInputAttrMsgsWithTestId("KeyVault.WarningLimit", FieldType.number, "Expiry Warning", "The number of days in advance of the expiry of the Key Vault to raise the warning alert",
                         new AttributeRequiredMaxMin() { Max = 365, Min = 1 }, new MessageRequired() { Required = "Key Vault Warning limit must be set" }, "Gallerel.Agent.Azure-keyvault-warninglimit"),
 
-                    new SchemaInputAttrMsgsWithTestId("KeyVault.ErrorLimit", FieldType.NumberInt, "Expiry Error", "The number of days in advance of the expiry of the Key Vault to raise the error alert",
+                    new SchemaInputAttrMsgsWithTestId("KeyVault.ErrorLimit", FieldType.number, "Expiry Error", "The number of days in advance of the expiry of the Key Vault to raise the error alert",
                         new AttributeRequiredMaxMin() { Max = 365, Min = 1 }, new MessageRequired() { Required = "Key Vault Error limit must be set" }, "Gallerel.Agent.Azure-keyvault-errorlimit"),
                 ]);
 

@@ -19,7 +19,7 @@ public partial class RemoteConfigJsonService: IRemoteConfigJsonService
     {
         // The test ids passed to every schema are the hooks for UI tests. Changing one means
         // updating the tests that select it.
-        var tabs = new SchemaContainersWithTestId(ContainerType.TabbedPanel, "Gallerel.Agent.Azure-appregistration-tabs");
+        var tabs = new SchemaContainersWithTestId(ContainerType.tab, "Gallerel.Agent.Azure-appregistration-tabs");
 
         // The description is optional (Required = false), so an empty MessageRequired is enough.
         // The enable checkbox is an override field, so it can be switched per configuration.
@@ -115,7 +115,7 @@ public partial class RemoteConfigJsonService: IRemoteConfigJsonService
     {
         // The tab keys "tabGeneral" and "tabExcludeFilters" repeat across screens. They only need
         // to be unique within one tabbed panel.
-        var tabs = new SchemaContainersWithTestId(ContainerType.TabbedPanel, "Gallerel.Agent.Azure-certificates-tabs");
+        var tabs = new SchemaContainersWithTestId(ContainerType.tab, "Gallerel.Agent.Azure-certificates-tabs");
 
         tabs.AddSchemaInContainer(
             "tabGeneral",
@@ -232,7 +232,7 @@ public partial class RemoteConfigJsonService: IRemoteConfigJsonService
                     "Gallerel.Agent.Azure-containerapps-excludefilter-filter")
             ]);
 
-        var tabs = new SchemaContainersWithTestId(ContainerType.TabbedPanel, "Gallerel.Agent.Azure-containerapps-tabs");
+        var tabs = new SchemaContainersWithTestId(ContainerType.tab, "Gallerel.Agent.Azure-containerapps-tabs");
 
         // Container Apps have only the enable switch here. Unlike the other two screens, there are
         // no description field and no expiry thresholds.

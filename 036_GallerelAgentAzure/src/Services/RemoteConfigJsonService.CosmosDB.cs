@@ -69,7 +69,7 @@ public partial class RemoteConfigJsonService
                 ),
             new SchemaInputAttrMsgsWithTestId(
                 "Description",
-                FieldType.Textarea,
+                FieldType.textarea,
                 "Description",
                 "User-friendly description for this Azure Cosmos DB monitoring configuration",
                 new AttributeRequired() { Required = false },
@@ -164,7 +164,7 @@ public partial class RemoteConfigJsonService
                 TestId: "Gallerel.Agent.Azure-cosmosdb-query-container"),
             new SchemaInputAttrMsgsWithTestId(
                 "Description",
-                FieldType.Textarea,
+                FieldType.textarea,
                 "Description",
                 "User-friendly description for this query",
                 new AttributeRequired() { Required = false },

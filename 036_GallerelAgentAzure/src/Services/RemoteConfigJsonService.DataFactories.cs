@@ -42,27 +42,27 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         specificPipelinesAccordion.AddSchemaInContainer("accordion-specificpipeline",
                 "<span><i class=\"far fa-fw fa-cogs\" title=\"Pipeline\"></i></span> Pipeline: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].DataFactories.SpecificPipelines[$index].Name}}",
             [
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.Name), Libraries.Agent.AutoFields.Types.FieldType.InputText, "Name", "The name of the Data Factory Pipeline", new AttributeRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.Name), Libraries.Agent.AutoFields.Types.FieldType.text, "Name", "The name of the Data Factory Pipeline", new AttributeRequired
                     {
                         Required = true
                     }, new Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-datafactory-pipeline-name"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.DataFactoryName), Libraries.Agent.AutoFields.Types.FieldType.InputText, "Data Factory name", "The name of the Data Factory", new AttributeRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.DataFactoryName), Libraries.Agent.AutoFields.Types.FieldType.text, "Data Factory name", "The name of the Data Factory", new AttributeRequired
                     {
                         Required = true
                     }, new Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-datafactory-pipeline-datafactoryname"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.ResourceGroupName), Libraries.Agent.AutoFields.Types.FieldType.InputText, "Resource Group Name", "The name of the Resource Group with the specified Data Factory", new AttributeRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.ResourceGroupName), Libraries.Agent.AutoFields.Types.FieldType.text, "Resource Group Name", "The name of the Resource Group with the specified Data Factory", new AttributeRequired
                     {
                         Required = true
                     }, new Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-datafactory-pipeline-resourcegroupname"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.Description), Libraries.Agent.AutoFields.Types.FieldType.Textarea, "Description", "User-friendly description for this configuration", new AttributeRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.Description), Libraries.Agent.AutoFields.Types.FieldType.textarea, "Description", "User-friendly description for this configuration", new AttributeRequired
                     {
                         Required = false
                     }, new Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-datafactory-pipeline-description"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.ClearDateTimeUTC), Libraries.Agent.AutoFields.Types.FieldType.InputText, "Clear DateTime (UTC)", "The date time in UTC format to ignore pipeline runs that has previously failed (the look back time span will supersede this value if too long time has passed)", new AttributeRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.ClearDateTimeUTC), Libraries.Agent.AutoFields.Types.FieldType.text, "Clear DateTime (UTC)", "The date time in UTC format to ignore pipeline runs that has previously failed (the look back time span will supersede this value if too long time has passed)", new AttributeRequired
                     {
                         Required = false
                     }, new Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-datafactory-pipeline-cleardatetimeutc"),
@@ -71,38 +71,38 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
                     new SchemaSelectAttr(nameof(SpecificPipelineConfiguration.LookbackTimeSpan), "Lookback time period", "The time period to look back for Pipeline runs", "(key*1) as value for (key,value) in $AutoField.values.LookbackTimeSpanList", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds))),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MinExecutionCountWarning), Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Min execution count - Warning", "Warning threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)),new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MinExecutionCountWarning), Libraries.Agent.AutoFields.Types.FieldType.number, "Min execution count - Warning", "Warning threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)),new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Min execution count (Warning) is required",
                     }, "Gallerel.Agent.Azure-datafactory-pipeline-minexeccountwarning"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MinExecutionCountError), Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Min execution count - Error", "Error threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)),new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MinExecutionCountError), Libraries.Agent.AutoFields.Types.FieldType.number, "Min execution count - Error", "Error threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)),new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Min execution count (Error) is required",
                     }, "Gallerel.Agent.Azure-datafactory-pipeline-minexeccounterror"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MaxExecutionCountWarning), Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Max execution count - Warning", "Warning threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MaxExecutionCountWarning), Libraries.Agent.AutoFields.Types.FieldType.number, "Max execution count - Warning", "Warning threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Max execution count (Warning) is required",
                     }, "Gallerel.Agent.Azure-datafactory-pipeline-maxexeccountwarning"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MaxExecutionCountError), Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Max execution count - Error", "Error threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.MaxExecutionCountError), Libraries.Agent.AutoFields.Types.FieldType.number, "Max execution count - Error", "Error threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Max execution count (Error) is required",
                     }, "Gallerel.Agent.Azure-datafactory-pipeline-maxexeccounterror"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.DurationWarning), Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Duration - Warning", "The longest allowed run duration for the pipeline run in milliseconds (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.DurationWarning), Libraries.Agent.AutoFields.Types.FieldType.number, "Duration - Warning", "The longest allowed run duration for the pipeline run in milliseconds (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Duration (Warning) is required",
                     }, "Gallerel.Agent.Azure-datafactory-pipeline-durationwarning"),
 
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.DurationError), Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Duration - Error", "The longest allowed run duration for the pipeline run in milliseconds (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.DurationError), Libraries.Agent.AutoFields.Types.FieldType.number, "Duration - Error", "The longest allowed run duration for the pipeline run in milliseconds (set value -1 to disable this check)", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Duration (Error) is required",
                     }, "Gallerel.Agent.Azure-datafactory-pipeline-durationerror"),
 
                     new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.EnableRunDurationTolerance), Libraries.Agent.AutoFields.Types.FieldType.Checkbox, "Enable Run Duration Tolerance", "This option allows runs to occasionally exceed the specified duration threshold without being classified as an error or warning. When enabled, the default evaluation will only be applied if the number of runs that exceed the threshold goes beyond the configured acceptable limit", new AttributeHideOnCheckbox(nameof(SpecificPipelineConfiguration.UseGlobalThresholds)), new Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-datafactory-pipeline-enablerundurationtolerance"),
-                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.AllowedThresholdExceedCount), Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Allowed Threshold Exceed Count", "Specify the status code that will be temporarily assigned to runs that surpass the threshold duration", new AttributeShowRequiredOnCheckbox(nameof(SpecificPipelineConfiguration.EnableRunDurationTolerance), false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId(nameof(SpecificPipelineConfiguration.AllowedThresholdExceedCount), Libraries.Agent.AutoFields.Types.FieldType.number, "Allowed Threshold Exceed Count", "Specify the status code that will be temporarily assigned to runs that surpass the threshold duration", new AttributeShowRequiredOnCheckbox(nameof(SpecificPipelineConfiguration.EnableRunDurationTolerance), false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Number of Allowed Threshold Exceed Count is required",
                     }, "Gallerel.Agent.Azure-datafactory-pipeline-allowedthresholdexceedcount"),
@@ -128,7 +128,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
                     new SchemaCheckboxOverrideWithTestId("DataFactories.PipelineRunsMonitoringIsEnabled", "Enable Pipeline Runs Monitoring (the threshold-based Monitoring is Enabled )", "When checked, Pipeline Runs is monitored (includes failed pipeline runs)", "Gallerel.Agent.Azure-datafactory-pipelinerunsmonitoringisenabled"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.Description", Libraries.Agent.AutoFields.Types.FieldType.Textarea, "Description", "User-friendly description for this data factory configuration", new AttributeRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.Description", Libraries.Agent.AutoFields.Types.FieldType.textarea, "Description", "User-friendly description for this data factory configuration", new AttributeRequired
                     {
                         Required = false
                     }, new Libraries.Agent.AutoFields.Messages.MessageRequired(), "Gallerel.Agent.Azure-datafactory-description"),
@@ -148,32 +148,32 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             [
                     new SchemaSelect("DataFactories.LookbackTimeSpan", "Lookback time period", "The time period to look back for Azure Data Factory Pipeline Runs", "(key*1) as value for (key,value) in $AutoField.values.LookbackTimeSpanList"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.MinExecutionCountWarning", Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Min execution count - Warning", "Warning threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.MinExecutionCountWarning", Libraries.Agent.AutoFields.Types.FieldType.number, "Min execution count - Warning", "Warning threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Min execution count (Warning) is required",
                     }, "Gallerel.Agent.Azure-datafactory-minexeccountwarning"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.MinExecutionCountError", Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Min execution count - Error", "Error threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.MinExecutionCountError", Libraries.Agent.AutoFields.Types.FieldType.number, "Min execution count - Error", "Error threshold for the minimum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Min execution count (Error) is required",
                     }, "Gallerel.Agent.Azure-datafactory-minexeccounterror"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.MaxExecutionCountWarning", Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Max execution count - Warning", "Warning threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.MaxExecutionCountWarning", Libraries.Agent.AutoFields.Types.FieldType.number, "Max execution count - Warning", "Warning threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Max execution count (Warning) is required",
                     }, "Gallerel.Agent.Azure-datafactory-maxexeccountwarning"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.MaxExecutionCountError", Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Max execution count - Error", "Error threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.MaxExecutionCountError", Libraries.Agent.AutoFields.Types.FieldType.number, "Max execution count - Error", "Error threshold for the maximum number of runs in period (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Max execution count (Error) is required",
                     }, "Gallerel.Agent.Azure-datafactory-maxexeccounterror"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.DurationWarning", Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Duration - Warning", "The longest allowed run duration for the pipeline in milliseconds (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.DurationWarning", Libraries.Agent.AutoFields.Types.FieldType.number, "Duration - Warning", "The longest allowed run duration for the pipeline in milliseconds (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Duration (Warning) is required",
                     }, "Gallerel.Agent.Azure-datafactory-durationwarning"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.DurationError", Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Duration - Error", "The longest allowed run duration for the pipeline in milliseconds (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.DurationError", Libraries.Agent.AutoFields.Types.FieldType.number, "Duration - Error", "The longest allowed run duration for the pipeline in milliseconds (set value -1 to disable this check)", new AttributeShowRequiredOnCheckbox("DataFactories.PipelineRunsMonitoringIsEnabled", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Duration (Error) is required",
                     }, "Gallerel.Agent.Azure-datafactory-durationerror"),
@@ -189,7 +189,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             [
                     new SchemaCheckboxOverrideWithTestId("DataFactories.EnableRunDurationTolerance", "Enable Run Duration Tolerance", "This option allows runs to occasionally exceed the specified duration threshold without being classified as an error or warning. When enabled, the default evaluation will only be applied if the number of runs that exceed the threshold goes beyond the configured acceptable limit", "Gallerel.Agent.Azure-datafactory-enablerundurationtolerance"),
 
-                    new SchemaInputAttrMsgsWithTestId("DataFactories.AllowedThresholdExceedCount", Libraries.Agent.AutoFields.Types.FieldType.InputNumber, "Allowed Threshold Exceed Count", "Specify the status code that will be temporarily assigned to runs that surpass the threshold duration", new AttributeShowRequiredOnCheckbox("DataFactories.EnableRunDurationTolerance", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
+                    new SchemaInputAttrMsgsWithTestId("DataFactories.AllowedThresholdExceedCount", Libraries.Agent.AutoFields.Types.FieldType.number, "Allowed Threshold Exceed Count", "Specify the status code that will be temporarily assigned to runs that surpass the threshold duration", new AttributeShowRequiredOnCheckbox("DataFactories.EnableRunDurationTolerance", false), new Libraries.Agent.AutoFields.Messages.MessageRequired
                     {
                         Required = "Number of Allowed Threshold Exceed Count is required",
                     }, "Gallerel.Agent.Azure-datafactory-allowedthresholdexceedcount"),

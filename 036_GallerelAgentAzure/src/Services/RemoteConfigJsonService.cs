@@ -167,7 +167,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Validity is tied to the unchecked state, the same as key size.
         var certificateValidityDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.WindowsCertificateStore.CertificateValidityDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Validity (Days)",
             description: "Number of days the generated certificate will be valid before expiration.",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -179,7 +179,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // remain.
         var expirationThresholdDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Expiration Warning Threshold (Days)",
             description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -235,7 +235,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var certificateValidityDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.ApiCertificateStore.CertificateValidityDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Validity (Days)",
             description: "Number of days the generated certificate will be valid before expiration.",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -244,7 +244,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var expirationThresholdDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.ApiCertificateStore.ExpirationThresholdDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Expiration Warning Threshold (Days)",
             description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -297,7 +297,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var certificateValidityDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.FileCertificateStore.CertificateValidityDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Validity (Days)",
             description: "Number of days the generated certificate will be valid before expiration.",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -306,7 +306,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var expirationThresholdDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.FileCertificateStore.ExpirationThresholdDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Expiration Warning Threshold (Days)",
             description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -338,7 +338,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         [
             new SchemaInputAttrMsgs(
                 name: "Settings.Monitoring.IntervalInSeconds",
-                type: FieldType.numeric,
+                type: FieldType.number,
                 label: "Global polling interval",
                 description: "Set the polling interval in seconds",
                 new AttributeRequiredMaxMin

@@ -151,7 +151,7 @@ public class BlobMonitorDataProcessor : IMonitorProcessor<MonitorUnionType, Sour
         // Warning threshold
         if (warningThreshold >= TimeSpan.Zero && resource.StatusCode != ResourceStatusCodeDto.Warning && warningThreshold < timeScanModifiedSpan)
         {
-          resource.StatusCode = ResourceStatusCodeDto.Information;
+          resource.StatusCode = ResourceStatusCodeDto.INFO;
           resource.LogText = "Found blob(s) that have been in the specified blob container for longer than the warning threshold time span";
         }
       }

@@ -147,7 +147,7 @@ public class FileShareMonitorDataProcessor : IMonitorProcessor<MonitorUnionType,
         // Warning threshold
         if (warningThreshold >= TimeSpan.Zero && resource.StatusCode != ResourceStatusCodeDto.Warning && warningThreshold < timeScanModifiedSpan)
         {
-          resource.StatusCode = ResourceStatusCodeDto.Information;
+          resource.StatusCode = ResourceStatusCodeDto.INFO;
           resource.LogText = "Found file(s) that have been in the specified folder for longer than the warning threshold time span Warning";
         }
       }

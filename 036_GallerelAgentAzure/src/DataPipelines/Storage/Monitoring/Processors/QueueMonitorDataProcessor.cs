@@ -111,7 +111,7 @@ public class QueueMonitorDataProcessor : IMonitorProcessor<MonitorUnionType, Sou
     }
     else if (warningLimit > -1 && messageCount > warningLimit)
     {
-      resource.StatusCode = ResourceStatusCodeDto.Information;
+      resource.StatusCode = ResourceStatusCodeDto.INFO;
       resource.LogText = $"Too many messages detected. The Queue depth is above the warning threshold of '{warningLimit}' messages";
     }
 
@@ -133,7 +133,7 @@ public class QueueMonitorDataProcessor : IMonitorProcessor<MonitorUnionType, Sou
       }
       else if (warningThreshold >= TimeSpan.Zero && warningThreshold < timeScanModifiedSpan && resource.StatusCode != ResourceStatusCodeDto.Warning)
       {
-        resource.StatusCode = ResourceStatusCodeDto.Information;
+        resource.StatusCode = ResourceStatusCodeDto.INFO;
         resource.LogText = $"First message on the Queue is older than the warning threshold of '{warningThreshold}'";
       }
     }

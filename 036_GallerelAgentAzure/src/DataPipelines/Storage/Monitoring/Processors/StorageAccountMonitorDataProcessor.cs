@@ -123,7 +123,7 @@ public class StorageAccountMonitorDataProcessor : IMonitorProcessor<MonitorUnion
                 res.Name = data.DisplayName;
             }
 
-            res.StatusCode = ResourceStatusCodeDto.Attention;
+            res.StatusCode = ResourceStatusCodeDto.WARNING;
             res.LogText = "There are one or more problems with this storage configuration. Sync your view and check the monitoring configuration";
             return res;
         }
@@ -132,7 +132,7 @@ public class StorageAccountMonitorDataProcessor : IMonitorProcessor<MonitorUnion
         if (!string.IsNullOrEmpty(data.BlobErrorMessage))
         {
             // Only the first non-empty message is reported, checked blob, then file, then queue.
-            res.StatusCode = ResourceStatusCodeDto.Alert;
+            res.StatusCode = ResourceStatusCodeDto.ERROR;
             res.LogText = $"There are one or more problems with this storage configuration. Message: '{data.BlobErrorMessage}'";
             res.ErrorCode = 1;
             return res;
@@ -140,7 +140,7 @@ public class StorageAccountMonitorDataProcessor : IMonitorProcessor<MonitorUnion
 
         if (!string.IsNullOrEmpty(data.FileErrorMessage))
         {
-            res.StatusCode = ResourceStatusCodeDto.Alert;
+            res.StatusCode = ResourceStatusCodeDto.ERROR;
             res.LogText = $"There are one or more problems with this storage configuration. Message: '{data.FileErrorMessage}'";
             res.ErrorCode = 1;
             return res;
@@ -148,7 +148,7 @@ public class StorageAccountMonitorDataProcessor : IMonitorProcessor<MonitorUnion
 
         if (!string.IsNullOrEmpty(data.QueueErrorMessage))
         {
-            res.StatusCode = ResourceStatusCodeDto.Alert;
+            res.StatusCode = ResourceStatusCodeDto.ERROR;
             res.LogText = $"There are one or more problems with this storage configuration. Message: '{data.QueueErrorMessage}'";
             res.ErrorCode = 1;
             return res;

@@ -139,7 +139,7 @@ public class SubscriptionMonitorDataProcessor : IMonitorProcessor<MonitorUnionTy
             ApplicationDescription = application,
             StatusCode = result.StatusCode,
             LogText = result.StatusReason,
-            ErrorCode = result.StatusCode == ResourceStatusCodeDto.Alarmed ? 1 : 0
+            ErrorCode = result.StatusCode == ResourceStatusCodeDto.ERROR ? 1 : 0
         };
 
         if (result.StatusCode != ResourceStatusCodeDto.OK)
@@ -179,7 +179,7 @@ public class SubscriptionMonitorDataProcessor : IMonitorProcessor<MonitorUnionTy
             ApplicationDescription = application,
             StatusCode = result.StatusCode,
             LogText = result.StatusReason,
-            ErrorCode = result.StatusCode == ResourceStatusCodeDto.Alarmed ? 1 : 0
+            ErrorCode = result.StatusCode == ResourceStatusCodeDto.ERROR ? 1 : 0
         };
 
         if (result.StatusCode != ResourceStatusCodeDto.OK)

@@ -1,1 +1,0 @@
-namespace Azure.ResourceManager.ResourceHealth { internal class P; }

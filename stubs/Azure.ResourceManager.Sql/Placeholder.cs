@@ -1,2 +1,0 @@
-namespace Azure.ResourceManager.Sql { internal class P; }
-namespace Azure.ResourceManager.Sql.Models { internal class P; }
