@@ -400,7 +400,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             $"{TestIdPrefix}subscription-clientid"
             ),
 
-            new SchemaInputAttrMsgsWithTestId("ClientSecret", FieldType.PASSWORD, "Client Secret", "Client Secret is the password to verify against the Azure AD", new AttributeRequired()
+            new SchemaInputAttrMsgsWithTestId("ClientSecret", FieldType.password, "Client Secret", "Client Secret is the password to verify against the Azure AD", new AttributeRequired()
             {
                 Required = true
             },

@@ -22,13 +22,13 @@ namespace Gallerel.Agent.Azure.Services;
             // The innermost card is built first because each container must exist before the
             // repeat that holds it is created. The nesting runs subscription → service → API, so
             // this card renders once per entry in a service's SpecificConfigurations list.
-            SchemaContainersWithTestId schemaContainer2 = new(ContainerType.CARD, "Gallerel.Agent.Azure-apimanagement-specificapi-accordion");
+            SchemaContainersWithTestId schemaContainer2 = new(ContainerType.accordion, "Gallerel.Agent.Azure-apimanagement-specificapi-accordion");
             // API
 
             schemaContainer2.AddSchemaInContainer("accordion-specificapi", "<span><i class=\"far fa-fw fa-code\" title=\"API\"></i></span> API: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$parent.$index].APIManagements.Services[$parent.$index].SpecificConfigurations[$index].Name}}"
                 , [
                     new SchemaInputAttrMsgsWithTestId("Name"
-                        , FieldType.String
+                        , FieldType.text
                         , "Name"
                         , "API Name: To ensure accuracy, please copy and paste the API name directly from the 'Resource name' field in the Monitor View. The API name you're looking for is enclosed within parentheses, as seen in the example: Demo Conference API (demo-conference-api)"
                         , new AttributeRequired() { Required = true }
@@ -40,7 +40,7 @@ namespace Gallerel.Agent.Azure.Services;
             // This card renders once per service in APIManagements.Services. Its repeat of API
             // cards is why the inner title climbs one extra $parent level. If the nesting changes,
             // both title templates must be updated together.
-            SchemaContainersWithTestId schemaContainer = new(ContainerType.CARD, "Gallerel.Agent.Azure-apimanagement-services-accordion");
+            SchemaContainersWithTestId schemaContainer = new(ContainerType.accordion, "Gallerel.Agent.Azure-apimanagement-services-accordion");
 
             // In this title, $parent.$index is the subscription index and $index is the service
             // index. For example, the second service of the first subscription reads
@@ -49,7 +49,7 @@ namespace Gallerel.Agent.Azure.Services;
             schemaContainer.AddSchemaInContainer(
                 "accordion-service"
                 , "<span><i class=\"far fa-fw fa-network-wired\" title=\"API Management Service\"></i></span> API Management Service: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].APIManagements.Services[$index].Name}}"
-                , [new SchemaInputAttrMsgsWithTestId("Name", FieldType.String, "Name", "Name of the API management service", new AttributeRequired() { Required = true }, new MessageRequired(), "Gallerel.Agent.Azure-apimanagement-service-name")
+                , [new SchemaInputAttrMsgsWithTestId("Name", FieldType.text, "Name", "Name of the API management service", new AttributeRequired() { Required = true }, new MessageRequired(), "Gallerel.Agent.Azure-apimanagement-service-name")
                     , new SchemaRepeatWithTestId(
                             "SpecificConfigurations"
                             , "APIS"
@@ -63,7 +63,7 @@ namespace Gallerel.Agent.Azure.Services;
 
             // Field paths in the tabs start at "APIManagements." so they bind relative to the
             // current subscription entry rather than to the settings root.
-            SchemaContainersWithTestId schemaContainerTABs = new(ContainerType.TABS, "Gallerel.Agent.Azure-apimanagement-tabs");
+            SchemaContainersWithTestId schemaContainerTABs = new(ContainerType.tab, "Gallerel.Agent.Azure-apimanagement-tabs");
 
             // Description is optional but still carries a MessageRequired, so every input is built
             // in the same attribute-plus-message form.

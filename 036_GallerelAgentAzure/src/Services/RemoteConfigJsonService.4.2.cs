@@ -44,7 +44,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
                                                       new AttributeRequired { Required = false }, new MessageRequired
                                                       {
                                                       }, "Gallerel.Agent.Azure-cosmosdb-description"),
-                new SchemaInputAttrMsgsWithTestId("ConnectionString", FieldType.Secret, "Connection string", "Connection string for the Azure Cosmos DB account to use for this monitoring configuration",
+                new SchemaInputAttrMsgsWithTestId("ConnectionString", FieldType.password, "Connection string", "Connection string for the Azure Cosmos DB account to use for this monitoring configuration",
                                                       new AttributeRequired { Required = true }, new MessageRequired
                                                       {
                                                           Required = "Connection string is Required"

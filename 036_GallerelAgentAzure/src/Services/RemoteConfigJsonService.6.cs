@@ -29,7 +29,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // The root container for every tab. Its test id and the ids of all fields below share the
         // Gallerel.Agent.Azure-sqlmanagedinstances- prefix. Each id must stay unique, so a new
         // field needs a new suffix rather than a copied one.
-        var tabs = new SchemaContainersWithTestId(ContainerType.Tab, "Gallerel.Agent.Azure-sqlmanagedinstances-tabs");
+        var tabs = new SchemaContainersWithTestId(ContainerType.tab, "Gallerel.Agent.Azure-sqlmanagedinstances-tabs");
 
         // The General tab holds the four checkboxes and the description. Their keys start with
         // SqlManagedInstances. because these fields sit directly in a tab, not inside a repeat
@@ -165,7 +165,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Describes one exclude-filter item. It is a ListItem container rather than a tab
         // container, and it is filled before the Exclude Filters tab places it inside the repeat
         // below.
-        var excludeFilterAccordion = new SchemaContainersWithTestId(ContainerType.ListItem, "Gallerel.Agent.Azure-sqlmanagedinstances-excludefilters-accordion");
+        var excludeFilterAccordion = new SchemaContainersWithTestId(ContainerType.accordion, "Gallerel.Agent.Azure-sqlmanagedinstances-excludefilters-accordion");
 
         // The header template reads the Filter of the current item. $parent.$index selects the
         // enclosing entry in Subscriptions and $index selects the entry in ExcludeFilters, so the
@@ -213,7 +213,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         // Describes one per-instance override item and is built the same way as the exclude-filter
         // accordion. It gets its own test id so tests can tell the two repeats apart.
-        var specificInstanceAccordion = new SchemaContainersWithTestId(ContainerType.ListItem, "Gallerel.Agent.Azure-sqlmanagedinstances-specificinstances-accordion");
+        var specificInstanceAccordion = new SchemaContainersWithTestId(ContainerType.accordion, "Gallerel.Agent.Azure-sqlmanagedinstances-specificinstances-accordion");
 
         // The header shows the Name of the current SpecificInstances entry under the same
         // subscription-index rule as the filter header. The item holds only the two

@@ -40,7 +40,7 @@ namespace Gallerel.Agent.Azure.Services
             new SchemaInputAttrMsgsWithTestId("Name", FieldType.Text, "Name", "The name of the Azure function (note: case sensitive)", new AttributeRequired { Required = true }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-name"),
             new SchemaInputAttrMsgsWithTestId("WebSite", FieldType.Text, "Web Site Name", "The name of the Web Site with the specified function", new AttributeRequired { Required = true }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-website"),
             new SchemaInputAttrMsgsWithTestId("ResourceGroupName", FieldType.Text, "Resource Group Name", "The name of the Resource Group with the specified Web Site", new AttributeRequired { Required = true }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-resourcegroupname"),
-            new SchemaInputAttrMsgsWithTestId("Description", FieldType.Area, "Description", "User-friendly description for this configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-description"),
+            new SchemaInputAttrMsgsWithTestId("Description", FieldType.textarea, "Description", "User-friendly description for this configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-description"),
             new SchemaInputAttrMsgsWithTestId("ClearDateTimeUTC", FieldType.Text, "Clear DateTime (UTC)", "The date time in UTC format to ignore functions that has previously failed (the look back time span will supersede this value if too long time has passed)", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-functions-function-cleardatetimeutc"),
             new SchemaCheckboxOverrideWithTestId("UseGlobalThresholds", "Use global thresholds", "When checked, the monitoring thresholds uses the global settings", "Gallerel.Agent.Azure-functions-function-useglobalthresholds"),
             new SchemaSelectAttr("LookbackTimeSpan", "Lookback time period", "The time period to look back for Azure function execution KPIs", "(key*1) as value for (key,value) in $AutoField.values.LookbackTimeSpanList", new AttributeHideOnCheckbox("UseGlobalThresholds")),
@@ -62,7 +62,7 @@ namespace Gallerel.Agent.Azure.Services
             schemaTabs.AddSchemaInContainer("tabGeneral", "<i class=\"far fa-fw fa-gear\"></i> General", [
             new SchemaCheckboxOverrideWithTestId("Functions.Enabled", "Enable monitoring of Functions", "When checked, Function for enabled Web Site(s) will be monitored", "Gallerel.Agent.Azure-functions-enabled"),
             new SchemaInputAttrMsgsWithTestId("Functions.AzureMonitoringIsEnabled", FieldType.Checkbox, "Azure Monitoring is Enabled (enables the threshold based Monitoring)", "When checked, Monitoring uses the logs from Azure Monitoring (Application Insights).", new AttributeShowOnCheckbox("Functions.Enabled"), new MessageRequired(), "Gallerel.Agent.Azure-functions-azuremonitoringisenabled"),
-            new SchemaInputAttrMsgsWithTestId("Functions.Description", FieldType.Area, "Description", "User-friendly description for this function configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-functions-description")
+            new SchemaInputAttrMsgsWithTestId("Functions.Description", FieldType.textarea, "Description", "User-friendly description for this function configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-functions-description")
         ]);
 
             // Global thresholds used by every function whose entry keeps Use global thresholds
@@ -107,7 +107,7 @@ namespace Gallerel.Agent.Azure.Services
             SchemaContainersWithTestId schemaTabs = new(ContainerType.Tabs, "Gallerel.Agent.Azure-keyvaults-tabs");
             schemaTabs.AddSchemaInContainer("tabGeneral", "<i class=\"far fa-fw fa-gear\"></i> General", [
             new SchemaCheckboxOverrideWithTestId("KeyVault.Enabled", "Enable monitoring of Key Vault", "When checked, Monitoring of Azure Key Vault is enabled, otherwise it is not.", "Gallerel.Agent.Azure-keyvault-enabled"),
-            new SchemaInputAttrMsgsWithTestId("KeyVault.Description", FieldType.Area, "Description", "The user-friendly description for this Key Vault configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-keyvault-description"),
+            new SchemaInputAttrMsgsWithTestId("KeyVault.Description", FieldType.textarea, "Description", "The user-friendly description for this Key Vault configuration", new AttributeRequired { Required = false }, new MessageRequired(), "Gallerel.Agent.Azure-keyvault-description"),
         ]);
 
             // Both limits are whole days before expiry and the form only accepts 1 to 365, so a

@@ -43,7 +43,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             // ExcludeChildFolders repeat takes it as a child. Its entries are honoured only when
             // IncludeChildFolders is checked.
             SchemaContainersWithTestId blobContainerExcludeChildFolders =
-                new(ContainerType.Repeat, "Gallerel.Agent.Azure-storage-excludechildfolders-accordion");
+                new(ContainerType.accordion, "Gallerel.Agent.Azure-storage-excludechildfolders-accordion");
 
             // The header shows the folder Name typed in the row, so each collapsed entry is
             // identified by the folder it excludes. Name is the only field and it is required, so
@@ -230,7 +230,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             // Blob Containers Accordion (Repeat)
             blobContainersAccordion = new SchemaContainersWithTestId(
-                ContainerType.Repeat,
+                ContainerType.accordion,
                 "Gallerel.Agent.Azure-storage-blobcontainers-accordion");
 
             // The header is an Angular expression bound to the live model. $parent.$parent.$index
@@ -431,7 +431,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             // FileShare Accordion
             fileShareAccordion = new SchemaContainersWithTestId(
-                ContainerType.Repeat,
+                ContainerType.accordion,
                 "Gallerel.Agent.Azure-storage-fileshares-accordion");
 
             // The path mirrors the blob container header, with FileShares in place of
@@ -447,7 +447,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         {
             // Queue exclusion schema
             queueExcludeFilterAccordion = new SchemaContainersWithTestId(
-                ContainerType.Repeat,
+                ContainerType.accordion,
                 "Gallerel.Agent.Azure-storage-queue-excludefilters-accordion");
 
             // Queue is a single object on each storage account, not a list. So this path goes
@@ -478,7 +478,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
             // Specific filter queue settings schema
             specificQueuesSchema = new SchemaContainersWithTestId(
-                ContainerType.Repeat,
+                ContainerType.accordion,
                 "Gallerel.Agent.Azure-storage-specificqueues-accordion");
 
             // Same path shape as the exclude filters: Queue is not repeated, so only
@@ -739,7 +739,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             // the file share, blob and queue headers. That is because storage rows sit directly
             // inside a subscription row.
             storageSchemaAccordion = new SchemaContainersWithTestId(
-                ContainerType.Repeat,
+                ContainerType.accordion,
                 "Gallerel.Agent.Azure-storage-accordion");
 
             // Add to individual Storage Account Accordion

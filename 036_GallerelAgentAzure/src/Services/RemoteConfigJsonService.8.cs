@@ -40,34 +40,34 @@ namespace Gallerel.Agent.Azure.Services
             // Subscriptions[0].EventGridTopics.ExcludeFilters[1].Filter. The path segment
             // "EventGridTopics.ExcludeFilters" must stay in step with the repeat's name below, or
             // the heading points at a different list.
-            var containerRegExFiter = new SchemaContainersWithTestId(type: ContainerType.accordion,
+            var containerRegExFiter = new SchemaContainersWithTestId(containerType: ContainerType.accordion,
                                                                      testId: "Gallerel.Agent.Azure-eventgrid-excludefilters-accordion");
             // Filter is marked required and uses a MessageRequired with no custom text, unlike the
             // Event Hub specific fields, which set their own messages.
             containerRegExFiter.AddSchemaInContainer
             (
-                name: "accordion-excludefilter",
-                nameDisplay: "<span><i class=\"far fa-fw fa-filter\" title=\"Exclude Filter\"></i></span> Filter: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventGridTopics.ExcludeFilters[$index].Filter}}",
-                schemas: new List<ISchema>
+                label: "accordion-excludefilter",
+                labelRenderUi: "<span><i class=\"far fa-fw fa-filter\" title=\"Exclude Filter\"></i></span> Filter: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventGridTopics.ExcludeFilters[$index].Filter}}",
+                children: new List<ISchema>
                 {
                     new SchemaCheckboxOverrideWithTestId
                         (
-                            name: "Enabled",
-                            nameDisplay: "Enabled",
-                            tipPopover: "When checked, this RegEx is in use",
+                            property: "Enabled",
+                            labelRenderUi: "Enabled",
+                            description: "When checked, this RegEx is in use",
                             testId: "Gallerel.Agent.Azure-eventgrid-excludefilter-enabled"
                         ),
                     new SchemaInputAttrMsgsWithTestId
                         (
-                            name: "Filter",
-                            type: FieldType.text,
-                            nameDisplay: "Filter expression",
-                            tooltip: "RegEx filter used to match Event Grid Topic names",
+                            property: "Filter",
+                            fieldType: FieldType.text,
+                            labelRenderUi: "Filter expression",
+                            description: "RegEx filter used to match Event Grid Topic names",
                             attr: new AttributeRequired()
                             {
                                 Required = true
                             },
-                            msg: new MessageRequired(),
+                            msgs: new MessageRequired(),
                             testId: "Gallerel.Agent.Azure-eventgrid-excludefilter-filter"
                         )
                 }
@@ -75,22 +75,22 @@ namespace Gallerel.Agent.Azure.Services
 
             // Each AddSchemaInContainer call on this container adds one tab, identified by its
             // name and labelled by the HTML in nameDisplay.
-            var containerTabs = new SchemaContainersWithTestId(type: ContainerType.TABS,
+            var containerTabs = new SchemaContainersWithTestId(containerType: ContainerType.tab,
                                                                testId: "Gallerel.Agent.Azure-eventgrid-tabs");
 
             // Holds the master switch for this subscription's Event Grid Topics monitoring; its
             // name is a path from the subscription entry, not from a list element.
             containerTabs.AddSchemaInContainer
             (
-                name: "tabGeneral",
-                nameDisplay: "<i class=\"far fa-fw fa-gear\"></i> General",
-                schemas: new List<ISchema>
+                label: "tabGeneral",
+                labelRenderUi: "<i class=\"far fa-fw fa-gear\"></i> General",
+                children: new List<ISchema>
                 {
                     new SchemaCheckboxOverrideWithTestId
                         (
-                            name: "EventGridTopics.Enabled",
-                            nameDisplay: "Enable monitoring of Event Grid Topics",
-                            tipPopover: "When checked, Event Grid Topics will be monitored",
+                            property: "EventGridTopics.Enabled",
+                            labelRenderUi: "Enable monitoring of Event Grid Topics",
+                            description: "When checked, Event Grid Topics will be monitored",
                             testId: "Gallerel.Agent.Azure-eventgrid-enabled"
                         )
                 }
@@ -102,16 +102,16 @@ namespace Gallerel.Agent.Azure.Services
             // in its declared parameter position.
             containerTabs.AddSchemaInContainer
             (
-                name: "tabExcludeFilters",
-                nameDisplay: "<i class=\"far fa-filter\"></i> Exclude Filters",
-                schemas: new List<ISchema>
+                label: "tabExcludeFilters",
+                labelRenderUi: "<i class=\"far fa-filter\"></i> Exclude Filters",
+                children: new List<ISchema>
                 {
                     new SchemaRepeatWithTestId
                         (
-                            name: "EventGridTopics.ExcludeFilters",
-                            nameDisplay: "Event Grid Topics exclusion filter",
-                            tipPopover: "Whether the agent should exclude Event Grid Topics that have a matching name with RegEx",
-                            schemas: new List<ISchema>
+                            repeatProperty: "EventGridTopics.ExcludeFilters",
+                            labelRenderUi: "Event Grid Topics exclusion filter",
+                            description: "Whether the agent should exclude Event Grid Topics that have a matching name with RegEx",
+                            children: new List<ISchema>
                             {
                                 containerRegExFiter
                             },
@@ -138,32 +138,32 @@ namespace Gallerel.Agent.Azure.Services
             // Mirrors the Event Grid filter accordion, but the heading path goes through
             // EventHub.ExcludeFilters. That path must match the repeat named
             // "EventHub.ExcludeFilters" in the Exclude Filters tab.
-            var containerEventHubExcludeFiterAccordion = new SchemaContainersWithTestId(type: ContainerType.accordion,
+            var containerEventHubExcludeFiterAccordion = new SchemaContainersWithTestId(containerType: ContainerType.accordion,
                                                                                         testId: "Gallerel.Agent.Azure-eventhub-excludefilters-accordion");
             containerEventHubExcludeFiterAccordion.AddSchemaInContainer
             (
-                name: "accordion-excludefilter",
-                nameDisplay: "<span><i class=\"far fa-fw fa-filter\" title=\"Exclude Filter\"></i></span> Filter: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventHub.ExcludeFilters[$index].Filter}}",
-                schemas: new List<ISchema>
+                label: "accordion-excludefilter",
+                labelRenderUi: "<span><i class=\"far fa-fw fa-filter\" title=\"Exclude Filter\"></i></span> Filter: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventHub.ExcludeFilters[$index].Filter}}",
+                children: new List<ISchema>
                 {
                     new SchemaCheckboxOverrideWithTestId
                         (
-                            name: "Enabled",
-                            nameDisplay: "Enabled",
-                            tipPopover: "When checked, this RegEx is in use",
+                            property: "Enabled",
+                            labelRenderUi: "Enabled",
+                            description: "When checked, this RegEx is in use",
                             testId: "Gallerel.Agent.Azure-eventhub-excludefilter-enabled"
                         ),
                     new SchemaInputAttrMsgsWithTestId
                         (
-                            name: "Filter",
-                            type: FieldType.text,
-                            nameDisplay: "Filter expression",
-                            tooltip: "RegEx filter used to match Event Hub names",
+                            property: "Filter",
+                            fieldType: FieldType.text,
+                            labelRenderUi: "Filter expression",
+                            description: "RegEx filter used to match Event Hub names",
                             attr: new AttributeRequired()
                             {
                                 Required = true
                             },
-                            msg: new MessageRequired(),
+                            msgs: new MessageRequired(),
                             testId: "Gallerel.Agent.Azure-eventhub-excludefilter-filter"
                         )
                 }
@@ -171,7 +171,7 @@ namespace Gallerel.Agent.Azure.Services
 
             // Defines one specific-hub item. Its heading joins two fields of the same element with
             // a slash, so NamespaceName "ns1" and EventHubName "hub1" display as "ns1/hub1".
-            var containerEventHubSpecificAccordion = new SchemaContainersWithTestId(type: ContainerType.accordion,
+            var containerEventHubSpecificAccordion = new SchemaContainersWithTestId(containerType: ContainerType.accordion,
                                                                                     testId: "Gallerel.Agent.Azure-eventhub-specific-accordion");
             // NamespaceName and EventHubName are always required and carry custom messages.
             // FlowWarningTimeSpan is required only relative to the sibling "Enabled" checkbox,
@@ -180,28 +180,28 @@ namespace Gallerel.Agent.Azure.Services
             // an example of that format, 1.02:30:00 means one day, two hours and thirty minutes.
             containerEventHubSpecificAccordion.AddSchemaInContainer
             (
-                name: "accordion-specificeventhub",
-                nameDisplay: "<span><i class=\"fas fa-fw fa-bullseye\" title=\"Specific Event Hub\"></i></span> Event Hub: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventHub.SpecificEventHubs[$index].NamespaceName}}/{{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventHub.SpecificEventHubs[$index].EventHubName}}",
-                schemas: new List<ISchema>
+                label: "accordion-specificeventhub",
+                labelRenderUi: "<span><i class=\"fas fa-fw fa-bullseye\" title=\"Specific Event Hub\"></i></span> Event Hub: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventHub.SpecificEventHubs[$index].NamespaceName}}/{{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$index].EventHub.SpecificEventHubs[$index].EventHubName}}",
+                children: new List<ISchema>
                 {
                     new SchemaCheckboxOverrideWithTestId
                         (
-                            name: "Enabled",
-                            nameDisplay: "Enabled",
-                            tipPopover: "When checked, this specific Event Hub is data-flow monitored using the window below",
+                            property: "Enabled",
+                            labelRenderUi: "Enabled",
+                            description: "When checked, this specific Event Hub is data-flow monitored using the window below",
                             testId: "Gallerel.Agent.Azure-eventhub-specific-enabled"
                         ),
                     new SchemaInputAttrMsgsWithTestId
                         (
-                            name: "NamespaceName",
-                            type: FieldType.text,
-                            nameDisplay: "Namespace",
-                            tooltip: "Name of the Event Hubs namespace that contains the Event Hub",
+                            property: "NamespaceName",
+                            fieldType: FieldType.text,
+                            labelRenderUi: "Namespace",
+                            description: "Name of the Event Hubs namespace that contains the Event Hub",
                             attr: new AttributeRequired()
                             {
                                 Required = true
                             },
-                            msg: new MessageRequired
+                            msgs: new MessageRequired
                             {
                                 Required = "Namespace is required"
                             },
@@ -209,15 +209,15 @@ namespace Gallerel.Agent.Azure.Services
                         ),
                     new SchemaInputAttrMsgsWithTestId
                         (
-                            name: "EventHubName",
-                            type: FieldType.text,
-                            nameDisplay: "Event Hub",
-                            tooltip: "Name of the Event Hub within the namespace",
+                            property: "EventHubName",
+                            fieldType: FieldType.text,
+                            labelRenderUi: "Event Hub",
+                            description: "Name of the Event Hub within the namespace",
                             attr: new AttributeRequired()
                             {
                                 Required = true
                             },
-                            msg: new MessageRequired
+                            msgs: new MessageRequired
                             {
                                 Required = "Event Hub name is required"
                             },
@@ -225,12 +225,12 @@ namespace Gallerel.Agent.Azure.Services
                         ),
                     new SchemaInputAttrMsgsWithTestId
                         (
-                            name: "FlowWarningTimeSpan",
-                            type: FieldType.text,
-                            nameDisplay: "Flow warning TimeSpan",
-                            tooltip: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
+                            property: "FlowWarningTimeSpan",
+                            fieldType: FieldType.text,
+                            labelRenderUi: "Flow warning TimeSpan",
+                            description: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
                             attr: new AttributeShowRequiredOnCheckbox("Enabled", false),
-                            msg: new MessageRequired
+                            msgs: new MessageRequired
                             {
                                 Required = "Flow warning TimeSpan is required when this specific Event Hub is enabled"
                             },
@@ -241,7 +241,7 @@ namespace Gallerel.Agent.Azure.Services
 
             // Each AddSchemaInContainer call on this container adds one tab, just as in the Event
             // Grid method.
-            var containerTabs = new SchemaContainersWithTestId(type: ContainerType.TABS,
+            var containerTabs = new SchemaContainersWithTestId(containerType: ContainerType.tab,
                                                                testId: "Gallerel.Agent.Azure-eventhub-tabs");
 
             // The General tab pairs two switches with a time span field. The field's
@@ -251,32 +251,32 @@ namespace Gallerel.Agent.Azure.Services
             // from it. The same TEXT-only format applies as in the specific-hub item.
             containerTabs.AddSchemaInContainer
             (
-                name: "tabGeneral",
-                nameDisplay: "<i class=\"far fa-fw fa-gear\"></i> General",
-                schemas: new List<ISchema>
+                label: "tabGeneral",
+                labelRenderUi: "<i class=\"far fa-fw fa-gear\"></i> General",
+                children: new List<ISchema>
                 {
                     new SchemaCheckboxOverrideWithTestId
                         (
-                            name: "EventHub.Enabled",
-                            nameDisplay: "Enable monitoring of Event Hub",
-                            tipPopover: "When checked, The Event Hub will be monitored",
+                            property: "EventHub.Enabled",
+                            labelRenderUi: "Enable monitoring of Event Hub",
+                            description: "When checked, The Event Hub will be monitored",
                             testId: "Gallerel.Agent.Azure-eventhub-enabled"
                         ),
                     new SchemaCheckboxOverrideWithTestId
                         (
-                            name: "EventHub.FlowMonitoringEnabled",
-                            nameDisplay: "Enable data flow monitoring",
-                            tipPopover: "When checked, the agent warns if an Event Hub stops receiving new events. Requires the 'Monitoring Reader' (or Reader) role on the namespace for the App Registration",
+                            property: "EventHub.FlowMonitoringEnabled",
+                            labelRenderUi: "Enable data flow monitoring",
+                            description: "When checked, the agent warns if an Event Hub stops receiving new events. Requires the 'Monitoring Reader' (or Reader) role on the namespace for the App Registration",
                             testId: "Gallerel.Agent.Azure-eventhub-flowmonitoring-enabled"
                         ),
                     new SchemaInputAttrMsgsWithTestId
                         (
-                            name: "EventHub.FlowWarningTimeSpan",
-                            type: FieldType.text,
-                            nameDisplay: "Flow warning TimeSpan",
-                            tooltip: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
+                            property: "EventHub.FlowWarningTimeSpan",
+                            fieldType: FieldType.text,
+                            labelRenderUi: "Flow warning TimeSpan",
+                            description: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
                             attr: new AttributeShowRequiredOnCheckbox("EventHub.FlowMonitoringEnabled", false),
-                            msg: new MessageRequired
+                            msgs: new MessageRequired
                             {
                                 Required = "Flow warning TimeSpan is required when data flow monitoring is enabled"
                             },
@@ -290,16 +290,16 @@ namespace Gallerel.Agent.Azure.Services
             // Grid counterpart.
             containerTabs.AddSchemaInContainer
             (
-                name: "tabExcludeFilters",
-                nameDisplay: "<i class=\"far fa-filter\"></i> Exclude Filters",
-                schemas: new List<ISchema>
+                label: "tabExcludeFilters",
+                labelRenderUi: "<i class=\"far fa-filter\"></i> Exclude Filters",
+                children: new List<ISchema>
                 {
                     new SchemaRepeatWithTestId
                         (
-                            name: "EventHub.ExcludeFilters",
-                            nameDisplay: "Event Hub exclusion filter",
-                            tipPopover: "Whether the agent should exclude the Event Hub(s) that have a matching name with RegEx",
-                            schemas: new List<ISchema>
+                            repeatProperty: "EventHub.ExcludeFilters",
+                            labelRenderUi: "Event Hub exclusion filter",
+                            description: "Whether the agent should exclude the Event Hub(s) that have a matching name with RegEx",
+                            children: new List<ISchema>
                             {
                                 containerEventHubExcludeFiterAccordion
                             },
@@ -316,16 +316,16 @@ namespace Gallerel.Agent.Azure.Services
             // is ignored.
             containerTabs.AddSchemaInContainer
             (
-                name: "tabSpecificEventHubMonitoring",
-                nameDisplay: "<i class=\"fas fa-bullseye\"></i> Specific Event Hub Monitoring",
-                schemas: new List<ISchema>
+                label: "tabSpecificEventHubMonitoring",
+                labelRenderUi: "<i class=\"fas fa-bullseye\"></i> Specific Event Hub Monitoring",
+                children: new List<ISchema>
                 {
                     new SchemaRepeatWithTestId
                         (
-                            name: "EventHub.SpecificEventHubs",
-                            nameDisplay: "Specific Event Hubs",
-                            tipPopover: "Monitor named Event Hubs (namespace + name) for data flow, each with its own warning window. A hub also matched by an Exclude Filter is dropped from monitoring (the Exclude Filter wins); a wrong namespace is reported as a warning that names the correct one, and an unknown hub name is ignored.",
-                            schemas: new List<ISchema>
+                            repeatProperty: "EventHub.SpecificEventHubs",
+                            labelRenderUi: "Specific Event Hubs",
+                            description: "Monitor named Event Hubs (namespace + name) for data flow, each with its own warning window. A hub also matched by an Exclude Filter is dropped from monitoring (the Exclude Filter wins); a wrong namespace is reported as a warning that names the correct one, and an unknown hub name is ignored.",
+                            children: new List<ISchema>
                             {
                                 containerEventHubSpecificAccordion
                             },

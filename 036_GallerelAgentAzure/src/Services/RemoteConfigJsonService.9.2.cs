@@ -43,7 +43,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     private static List<ISchema> SettingsWebJobsTriggeredUI()
     {
         var specificWebJobsContainer = new SchemaContainersWithTestId(
-            ContainerType.panelwarning,
+            ContainerType.accordion,
             testId: "Gallerel.Agent.Azure-webjobstriggered-specificwebjobs-accordion");
 
         // The accordion title binds to the Name of each repeated item, indexed by the outer

@@ -78,7 +78,7 @@ public partial class RemoteConfigJsonService
                 ),
             new SchemaInputAttrMsgsWithTestId(
                 Name: "ConnectionString",
-                FieldType: FieldType.Secret,
+                FieldType: FieldType.password,
                 Label: "Connection string",
                 Help: "Connection string for the Azure Cosmos DB account to use for this monitoring configuration (required)",
                 new AttributeRequired() { Required = false },

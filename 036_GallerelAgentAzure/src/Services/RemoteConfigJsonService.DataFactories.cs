@@ -29,7 +29,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Built first because the Specific Pipelines repeat near the end embeds it. Its container
         // type is Repeat rather than Tabs, and its test id must stay distinct from every other id
         // in the form.
-        var specificPipelinesAccordion = new SchemaContainersWithTestId(Libraries.Agent.AutoFields.Types.ContainerType.Repeat, "Gallerel.Agent.Azure-datafactory-specificpipelines-accordion");
+        var specificPipelinesAccordion = new SchemaContainersWithTestId(Libraries.Agent.AutoFields.Types.ContainerType.accordion, "Gallerel.Agent.Azure-datafactory-specificpipelines-accordion");
         // The header template indexes two levels deep: $parent.$index picks the enclosing
         // subscription and $index picks this pipeline within it, so pipeline 2 under subscription
         // 0 reads Subscriptions[0].DataFactories.SpecificPipelines[2].Name. The threshold fields
