@@ -53,7 +53,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaCheckboxOverrideWithTestId
                         (
                             property: "Enabled",
-                            labelRenderUi: "Enabled",
+                            label: "Enabled",
                             description: "When checked, this RegEx is in use",
                             testId: "Gallerel.Agent.Azure-eventgrid-excludefilter-enabled"
                         ),
@@ -61,7 +61,7 @@ namespace Gallerel.Agent.Azure.Services
                         (
                             property: "Filter",
                             fieldType: FieldType.text,
-                            labelRenderUi: "Filter expression",
+                            label: "Filter expression",
                             description: "RegEx filter used to match Event Grid Topic names",
                             attr: new AttributeRequired()
                             {
@@ -89,7 +89,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaCheckboxOverrideWithTestId
                         (
                             property: "EventGridTopics.Enabled",
-                            labelRenderUi: "Enable monitoring of Event Grid Topics",
+                            label: "Enable monitoring of Event Grid Topics",
                             description: "When checked, Event Grid Topics will be monitored",
                             testId: "Gallerel.Agent.Azure-eventgrid-enabled"
                         )
@@ -109,7 +109,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaRepeatWithTestId
                         (
                             repeatProperty: "EventGridTopics.ExcludeFilters",
-                            labelRenderUi: "Event Grid Topics exclusion filter",
+                            label: "Event Grid Topics exclusion filter",
                             description: "Whether the agent should exclude Event Grid Topics that have a matching name with RegEx",
                             children: new List<ISchema>
                             {
@@ -149,7 +149,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaCheckboxOverrideWithTestId
                         (
                             property: "Enabled",
-                            labelRenderUi: "Enabled",
+                            label: "Enabled",
                             description: "When checked, this RegEx is in use",
                             testId: "Gallerel.Agent.Azure-eventhub-excludefilter-enabled"
                         ),
@@ -157,7 +157,7 @@ namespace Gallerel.Agent.Azure.Services
                         (
                             property: "Filter",
                             fieldType: FieldType.text,
-                            labelRenderUi: "Filter expression",
+                            label: "Filter expression",
                             description: "RegEx filter used to match Event Hub names",
                             attr: new AttributeRequired()
                             {
@@ -187,7 +187,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaCheckboxOverrideWithTestId
                         (
                             property: "Enabled",
-                            labelRenderUi: "Enabled",
+                            label: "Enabled",
                             description: "When checked, this specific Event Hub is data-flow monitored using the window below",
                             testId: "Gallerel.Agent.Azure-eventhub-specific-enabled"
                         ),
@@ -195,7 +195,7 @@ namespace Gallerel.Agent.Azure.Services
                         (
                             property: "NamespaceName",
                             fieldType: FieldType.text,
-                            labelRenderUi: "Namespace",
+                            label: "Namespace",
                             description: "Name of the Event Hubs namespace that contains the Event Hub",
                             attr: new AttributeRequired()
                             {
@@ -211,7 +211,7 @@ namespace Gallerel.Agent.Azure.Services
                         (
                             property: "EventHubName",
                             fieldType: FieldType.text,
-                            labelRenderUi: "Event Hub",
+                            label: "Event Hub",
                             description: "Name of the Event Hub within the namespace",
                             attr: new AttributeRequired()
                             {
@@ -227,7 +227,7 @@ namespace Gallerel.Agent.Azure.Services
                         (
                             property: "FlowWarningTimeSpan",
                             fieldType: FieldType.text,
-                            labelRenderUi: "Flow warning TimeSpan",
+                            label: "Flow warning TimeSpan",
                             description: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
                             attr: new AttributeShowRequiredOnCheckbox("Enabled", false),
                             msgs: new MessageRequired
@@ -258,14 +258,14 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaCheckboxOverrideWithTestId
                         (
                             property: "EventHub.Enabled",
-                            labelRenderUi: "Enable monitoring of Event Hub",
+                            label: "Enable monitoring of Event Hub",
                             description: "When checked, The Event Hub will be monitored",
                             testId: "Gallerel.Agent.Azure-eventhub-enabled"
                         ),
                     new SchemaCheckboxOverrideWithTestId
                         (
                             property: "EventHub.FlowMonitoringEnabled",
-                            labelRenderUi: "Enable data flow monitoring",
+                            label: "Enable data flow monitoring",
                             description: "When checked, the agent warns if an Event Hub stops receiving new events. Requires the 'Monitoring Reader' (or Reader) role on the namespace for the App Registration",
                             testId: "Gallerel.Agent.Azure-eventhub-flowmonitoring-enabled"
                         ),
@@ -273,7 +273,7 @@ namespace Gallerel.Agent.Azure.Services
                         (
                             property: "EventHub.FlowWarningTimeSpan",
                             fieldType: FieldType.text,
-                            labelRenderUi: "Flow warning TimeSpan",
+                            label: "Flow warning TimeSpan",
                             description: "Warn when no events arrive within this time span. Use hours:minutes:seconds (e.g 00:10:00 = 10 minutes) or days.hours:minutes:seconds for longer windows (e.g 1.02:30:00 = 1 day 2 hours 30 minutes). Hours 0-23, minutes and seconds 00-59.",
                             attr: new AttributeShowRequiredOnCheckbox("EventHub.FlowMonitoringEnabled", false),
                             msgs: new MessageRequired
@@ -297,7 +297,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaRepeatWithTestId
                         (
                             repeatProperty: "EventHub.ExcludeFilters",
-                            labelRenderUi: "Event Hub exclusion filter",
+                            label: "Event Hub exclusion filter",
                             description: "Whether the agent should exclude the Event Hub(s) that have a matching name with RegEx",
                             children: new List<ISchema>
                             {
@@ -323,7 +323,7 @@ namespace Gallerel.Agent.Azure.Services
                     new SchemaRepeatWithTestId
                         (
                             repeatProperty: "EventHub.SpecificEventHubs",
-                            labelRenderUi: "Specific Event Hubs",
+                            label: "Specific Event Hubs",
                             description: "Monitor named Event Hubs (namespace + name) for data flow, each with its own warning window. A hub also matched by an Exclude Filter is dropped from monitoring (the Exclude Filter wins); a wrong namespace is reported as a warning that names the correct one, and an unknown hub name is ignored.",
                             children: new List<ISchema>
                             {
