@@ -182,9 +182,9 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
 		var actions = new List<Libraries.Agent.Dtos.Mustache.ActionDto>(base.GetActions(categoryName));
 
 		// These field instances are shared by every action built in this call.
-		var resourceNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "resourceName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Text, Description = "Name of the resource" };
-		var categoryNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "categoryName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Text, Description = "Name of the category" };
-		var applicationNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "applicationName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Text, Description = "Name of the application" };
+		var resourceNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "resourceName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.String, Description = "Name of the resource" };
+		var categoryNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "categoryName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.String, Description = "Name of the category" };
+		var applicationNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "applicationName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.String, Description = "Name of the application" };
 		var pageField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "page", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Number, Description = "Page to show" };
 
 		// The category checks are independent ifs. Any given name matches at most one of them, so

@@ -111,7 +111,7 @@ public class FunctionActionService : IFunctionActionService
                 functionName,
                 invokeUrl,
                 requestBody ?? string.Empty,
-                ApiRequestMethod.Post,
+                ApiRequestMethod.POST,
                 new Dictionary<string, string>(),
                 null);
 
@@ -2580,14 +2580,14 @@ public class FunctionActionService : IFunctionActionService
 
         // Only POST and PUT become POST; every other method, including a missing one, is sent as
         // GET, and a GET never carries a body.
-        var method = Libraries.Api.Requests.ApiRequestMethod.Get;
+        var method = Libraries.Api.Requests.ApiRequestMethod.GET;
         if (string.Equals(request.HTTPMethod, "POST", StringComparison.OrdinalIgnoreCase) ||
             string.Equals(request.HTTPMethod, "PUT", StringComparison.OrdinalIgnoreCase))
         {
-            method = Libraries.Api.Requests.ApiRequestMethod.Post;
+            method = Libraries.Api.Requests.ApiRequestMethod.POST;
         }
 
-        string? body = method == Libraries.Api.Requests.ApiRequestMethod.Get ? null : request.Body;
+        string? body = method == Libraries.Api.Requests.ApiRequestMethod.GET ? null : request.Body;
 
         var queryParams = new Flurl.QueryParamCollection();
         if (request.QueryParameter != null)

@@ -2074,7 +2074,7 @@ public class WebJobActionService : IWebJobActionService
     private static string FormatShortDuration(TimeSpan duration)
     {
         return Gallerel.Libraries.Common.Generic.TimeSpans.ToReadableString(
-            Gallerel.Libraries.Common.Generic.TimeSpans.Floor(duration, 1), 1, Gallerel.Libraries.Common.Generic.TimeSpans.DisplayFormat.Abbreviated);
+            Gallerel.Libraries.Common.Generic.TimeSpans.Floor(duration, 1), 1, Gallerel.Libraries.Common.Generic.TimeSpans.DisplayFormat.Short);
     }
 
     private static string FormatFullDuration(TimeSpan duration)
