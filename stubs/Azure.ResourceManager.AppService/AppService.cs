@@ -195,8 +195,9 @@ public class SitePublicCertificateCollection
     {
         try
         {
-            var json = ArmRest.For(_site).Send(RequestMethod.Get, $"{_site.Id}/publicCertificates/{publicCertificateName}", AppServiceExtensions.ApiVersion, null, cancellationToken);
-            return Response.FromValue<SitePublicCertificateResource?>(new SitePublicCertificateResource(new SitePublicCertificateData(json)), null!)!;
+            var rest = ArmRest.For(_site);
+            var json = rest.Send(RequestMethod.Get, $"{_site.Id}/publicCertificates/{publicCertificateName}", AppServiceExtensions.ApiVersion, null, cancellationToken);
+            return Response.FromValue<SitePublicCertificateResource?>(new SitePublicCertificateResource(rest.ArmClient, json.Id(), new SitePublicCertificateData(json)), null!)!;
         }
         catch (RequestFailedException ex) when (ex.Status == 404)
         {
@@ -212,9 +213,9 @@ public class SitePublicCertificateCollection
     }
 }
 
-public class SitePublicCertificateResource
+public class SitePublicCertificateResource : ArmResource
 {
-    internal SitePublicCertificateResource(SitePublicCertificateData data) => Data = data;
+    internal SitePublicCertificateResource(ArmClient client, ResourceIdentifier id, SitePublicCertificateData data) : base(client, id) => Data = data;
 
     public virtual SitePublicCertificateData Data { get; }
 }

@@ -48,10 +48,10 @@ public partial class ActionsController : ActionsControllerGenerated
                     if (subscription != null && !string.IsNullOrWhiteSpace(resourceGroupName) && !string.IsNullOrWhiteSpace(agentName))
                     {
                         var webJobResult = await _webJobActionService.StopAsync(
-                            webAppName: data.ResourceName,
+                            resourceName: data.ResourceName,
                             subscriptionId: subscription.SubscriptionId,
                             resourceGroupName: resourceGroupName,
-                            agentName: agentName);
+                            siteName: agentName);
 
                         result = webJobResult;
                     }
@@ -159,7 +159,7 @@ public partial class ActionsController : ActionsControllerGenerated
                     // null here.
                     if (subscription != null)
                     {
-                        var enableResult = await _functionActionService.EnableAsync(data.ResourceName, appName: agentName, subscriptionId: subscription.SubscriptionId, resourceGroupName: resourceGroupName);
+                        var enableResult = await _functionActionService.EnableAsync(data.ResourceName, functionAppName: agentName, subscriptionId: subscription.SubscriptionId, resourceGroupName: resourceGroupName);
                         result = enableResult;
                     }
                     else
@@ -221,7 +221,7 @@ public partial class ActionsController : ActionsControllerGenerated
                     // before the service is called.
                     if (subscription != null)
                     {
-                        var disableResult = await _functionActionService.DisableAsync(data.ResourceName, appName: agentName, subscriptionId: subscription.SubscriptionId, resourceGroupName: resourceGroupName);
+                        var disableResult = await _functionActionService.DisableAsync(data.ResourceName, functionAppName: agentName, subscriptionId: subscription.SubscriptionId, resourceGroupName: resourceGroupName);
                         result = disableResult;
                     }
                     else

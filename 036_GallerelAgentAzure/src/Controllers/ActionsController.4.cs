@@ -35,7 +35,7 @@ public partial class ActionsController : ActionsControllerGenerated
 
             // throwIfNotFound is false, so an unknown subscription gives a null subscription
             // instead of an exception. The switch below turns that into an ArgumentException.
-            var (displayNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, throwIfNotFound: false);
+            var (displayNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, createPlaceholderSubscriptionForResourceId: false);
             // The second ApplicationName segment is passed as the resource group. A name with
             // fewer than two segments yields an empty string.
             var resourceGroupName = displayNameParts.Length > 1 ? displayNameParts[1] : string.Empty;
@@ -94,7 +94,7 @@ public partial class ActionsController : ActionsControllerGenerated
         {
             _logger.LogInformation("Delete action requested for category '{CategoryName}', resource '{ResourceName}'", data.CategoryName, data.ResourceName);
 
-            var (displayNameParts, configSubscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, throwIfNotFound: false);
+            var (displayNameParts, configSubscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, createPlaceholderSubscriptionForResourceId: false);
             // Under this action's three-part layout, the second segment is the subscription
             // display name and the third is the management service name. Both must be non-blank,
             // or the guard below rejects the request.
@@ -148,7 +148,7 @@ public partial class ActionsController : ActionsControllerGenerated
         {
             _logger.LogInformation("TestApiInvoke action requested for category '{CategoryName}', resource '{ResourceName}'", data.CategoryName, data.ResourceName);
 
-            var (displayNameParts, configSubscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, throwIfNotFound: false);
+            var (displayNameParts, configSubscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, createPlaceholderSubscriptionForResourceId: false);
             var subscriptionDisplayName = displayNameParts.Length > 1 ? displayNameParts[1] : string.Empty;
             // The third segment is used as the service name. When it is blank the guard fails and
             // the request ends as a 500.
@@ -191,7 +191,7 @@ public partial class ActionsController : ActionsControllerGenerated
             _logger.LogInformation("SendToEventHub action requested for category '{CategoryName}', resource '{ResourceName}'", data.CategoryName, data.ResourceName);
 
             // Parse application name: {SubscriptionDisplayName}/{ResourceGroupDisplayName}/{NamespaceDisplayName}
-            var (displayNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, throwIfNotFound: false);
+            var (displayNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, createPlaceholderSubscriptionForResourceId: false);
             // The namespace comes from the third segment, the resource group from the second. A
             // blank namespace sends the request to the error arm.
             var namespaceDisplayName = displayNameParts.Length > 2 ? displayNameParts[2] : string.Empty;
@@ -280,7 +280,7 @@ public partial class ActionsController : ActionsControllerGenerated
                 throw new ArgumentException($"Category '{data.CategoryName}' does not support the ExecuteKustoQuery action.");
             }
 
-            var (displayNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, throwIfNotFound: false);
+            var (displayNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, createPlaceholderSubscriptionForResourceId: false);
             var resourceGroupName = displayNameParts.Length > 1 ? displayNameParts[1] : string.Empty;
             // The first segment is the subscription display name, used here only in the error
             // message when no subscription matches.

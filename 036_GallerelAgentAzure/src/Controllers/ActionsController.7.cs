@@ -641,10 +641,10 @@ public partial class ActionsController
         // is left to the service.
         return await GetCachedAzureActionAsync(
             nameof(GetFunctionDetailsViewModelAsync),
-            parameterizationCategory: "functions",
+            categoryFamily: "functions",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _functionActionService.GetDetailsViewModelAsync(
+            factory: _ => _functionActionService.GetDetailsViewModelAsync(
                 resourceName!,
                 applicationName!));
     }
@@ -659,10 +659,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             nameof(GetFunctionEditViewModelAsync),
-            parameterizationCategory: "functions",
+            categoryFamily: "functions",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _functionActionService.GetEditViewModelAsync(
+            factory: _ => _functionActionService.GetEditViewModelAsync(
                 resourceName!,
                 applicationName!));
     }
@@ -681,10 +681,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             nameof(GetCosmosDBDetailsViewModelAsync),
-            parameterizationCategory: "cosmosdb",
+            categoryFamily: "cosmosdb",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _cosmosDBActionService.GetDetailsViewModelAsync(
+            factory: _ => _cosmosDBActionService.GetDetailsViewModelAsync(
                 resourceName!,
                 applicationName!));
     }
@@ -713,10 +713,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             nameof(GetCosmosDBCreateContainerViewModelAsync),
-            parameterizationCategory: "cosmosdb",
+            categoryFamily: "cosmosdb",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _cosmosDBActionService.GetCreateContainerViewModelAsync(
+            factory: _ => _cosmosDBActionService.GetCreateContainerViewModelAsync(
                 resourceName!,
                 applicationName!));
     }
@@ -731,10 +731,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             nameof(GetCosmosDBThroughputViewModelAsync),
-            parameterizationCategory: "cosmosdb",
+            categoryFamily: "cosmosdb",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _cosmosDBActionService.GetThroughputViewModelAsync(
+            factory: _ => _cosmosDBActionService.GetThroughputViewModelAsync(
                 resourceName!,
                 applicationName!));
     }
@@ -749,10 +749,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             nameof(GetCosmosDBKeysViewModelAsync),
-            parameterizationCategory: "cosmosdb",
+            categoryFamily: "cosmosdb",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _cosmosDBActionService.GetKeysViewModelAsync(
+            factory: _ => _cosmosDBActionService.GetKeysViewModelAsync(
                 resourceName!,
                 applicationName!));
     }
@@ -767,10 +767,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             nameof(GetCosmosDBQueryViewModelAsync),
-            parameterizationCategory: "cosmosdb",
+            categoryFamily: "cosmosdb",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _cosmosDBActionService.GetQueryViewModelAsync(
+            factory: _ => _cosmosDBActionService.GetQueryViewModelAsync(
                 resourceName!,
                 applicationName!));
     }
@@ -791,10 +791,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             cacheVariant,
-            parameterizationCategory: "cosmosdb",
+            categoryFamily: "cosmosdb",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _cosmosDBActionService.GetContainerDetailsViewModelAsync(
+            factory: _ => _cosmosDBActionService.GetContainerDetailsViewModelAsync(
                 resourceName!,
                 applicationName!,
                 paginationParameters.Page));
@@ -810,10 +810,10 @@ public partial class ActionsController
 
         return await GetCachedAzureActionAsync(
             nameof(GetCosmosDBContainerPostViewModelAsync),
-            parameterizationCategory: "cosmosdb",
+            categoryFamily: "cosmosdb",
             resourceName: resourceName,
             applicationName: applicationName,
-            queryFactory: _ => _cosmosDBActionService.GetContainerPostViewModelAsync(
+            factory: _ => _cosmosDBActionService.GetContainerPostViewModelAsync(
                 resourceName!,
                 applicationName!));
     }

@@ -471,7 +471,7 @@ public partial class ActionsController : ActionsControllerGenerated
             "apimanagement",
             resourceName,
             applicationName,
-            _ => _apiManagementActionService.GetApiTestViewModelAsync(resourceName, applicationName, suggestNumberOfOperations: 1));
+            _ => _apiManagementActionService.GetApiTestViewModelAsync(resourceName, applicationName, page: 1));
 
         return viewModel;
     } // GetAPIManagementServiceAPITestViewModelAsync

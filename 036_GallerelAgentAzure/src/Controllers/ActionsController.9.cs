@@ -153,7 +153,7 @@ public partial class ActionsController : ActionsControllerGenerated
         _logger.LogDebug("Getting Storage Queue list view for {ResourceName} in {ApplicationName}", resourceName, applicationName);
 
         // Cache key includes pagination params
-        var cacheKey = $"{nameof(GetStorageQueueListViewModelAsync)}:{global::System.Text.Json.JsonSerializer.Serialize(paginationParameters)}";
+        var cacheKey = $"{nameof(GetStorageQueueListViewModelAsync)}:{(global::System.Text.Json.JsonSerializer.Serialize(paginationParameters))}";
         // Serializing the whole parameter object puts every filter in the key, including ones
         // added later, at the cost of a longer key.
         return await GetCachedAzureActionAsync(cacheKey, "storage", resourceName, applicationName, _ =>
@@ -186,7 +186,7 @@ public partial class ActionsController : ActionsControllerGenerated
                 resourceName,
                 applicationName,
                 "Web Site - Web App",
-                ct: default));
+                cancellationToken: default));
     }
 
     protected override async Task<object> GetWebSiteFunctionAppDetailsViewModelAsync(string resourceName, string applicationName)
@@ -198,7 +198,7 @@ public partial class ActionsController : ActionsControllerGenerated
                 resourceName,
                 applicationName,
                 "Web Site - Function App",
-                ct: default));
+                cancellationToken: default));
     }
 
     protected override async Task<object> GetFunctionFailedExecutionHistoryViewModelAsync(string resourceName, string applicationName)

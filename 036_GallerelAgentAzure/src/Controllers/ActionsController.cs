@@ -586,7 +586,7 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
 				data.CategoryName, data.ResourceName);
 
 			// Resolve subscription context and typed 3-part resolver parts from ApplicationName.
-			var (applicationNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, strictValidation: false);
+			var (applicationNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, createPlaceholderSubscriptionForResourceId: false);
 			// Part 0 is not used here. A missing part becomes null, which the whitespace checks in
 			// the switch reject.
 			var applicationName = applicationNameParts.Length > 1 ? applicationNameParts[1] : null;

@@ -47,6 +47,7 @@ namespace Gallerel.Agent.Azure.DataPipelines
 	public Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.Models.StorageMonitoringUnionType StorageMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.AppServices.Monitoring.Models.AppServicesMonitoringUnionType AppServicesMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Models.FunctionsMonitoringUnionType FunctionsMonitoringType {get;set;}
+	public Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Models.FunctionMetricsMonitoringUnionType FunctionMetricsMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.DataFactory.Monitoring.Models.DataFactoryMonitoringUnionType DataFactoryMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.ApiManagement.Monitoring.Models.ApiManagementMonitoringUnionType ApiManagementMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.EventHub.Monitoring.Models.EventHubMonitoringUnionType EventHubMonitoringType {get;set;}

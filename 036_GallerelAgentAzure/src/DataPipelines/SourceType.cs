@@ -29,4 +29,6 @@ public enum SourceType
     MonitoringSubscription,
     LoggingAzureActivity,
     MonitoringSqlManagedInstance,
+    MonitoringFunctionApp,
+    MonitoringFunctionMetrics,
 }

@@ -148,7 +148,7 @@ public static class ServiceCollectionExtensions
         // This is the only provider wrapped with function invocation. OpenAI and Azure clients are
         // returned without it. A null model becomes an empty string here, where the other
         // providers pass it through unchanged.
-        return new OllamaApiClient(endpoint, config.DeploymentOrModel ?? string.Empty).AsBuilder()
+        return ((IChatClient)new OllamaApiClient(endpoint, config.DeploymentOrModel ?? string.Empty)).AsBuilder()
                                                                                       .UseFunctionInvocation()
                                                                                       .Build();
     }

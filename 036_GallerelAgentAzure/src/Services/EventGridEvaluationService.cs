@@ -49,8 +49,8 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 				resourceGroup,
 				provisioningState,
 				subscriptionCount,
-				provisioningFailed: false,
-				binding: subscriptionCount > 0
+				isProvisioned: false,
+				hasSubscriptions: subscriptionCount > 0
 			);
 		}
 
@@ -65,8 +65,8 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 				resourceGroup,
 				provisioningState,
 				subscriptionCount,
-				provisioningFailed: false,
-				binding: subscriptionCount > 0
+				isProvisioned: false,
+				hasSubscriptions: subscriptionCount > 0
 			);
 		}
 
@@ -81,8 +81,8 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 				resourceGroup,
 				provisioningState,
 				subscriptionCount: 0,
-				provisioningFailed: true,
-				binding: false
+				isProvisioned: true,
+				hasSubscriptions: false
 			);
 		}
 
@@ -117,8 +117,8 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 				topicName,
 				provisioningState,
 				deadLetterEnabled,
-				subscriptionExpiring: false,
-				binding: false
+				isProvisioned: false,
+				isExpired: false
 			);
 		}
 
@@ -133,8 +133,8 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 				topicName,
 				provisioningState,
 				deadLetterEnabled,
-				subscriptionExpiring: true,
-				binding: true
+				isProvisioned: true,
+				isExpired: true
 			);
 		}
 
@@ -148,9 +148,9 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 				topicName,
 				provisioningState,
 				deadLetterEnabled,
-				subscriptionExpiring: false,
-				binding: false,
-				expirationDays: CalculateDaysUntilExpiration(expirationTimeUtc)
+				isProvisioned: false,
+				isExpiringSoon: false,
+				daysUntilExpiration: CalculateDaysUntilExpiration(expirationTimeUtc)
 			);
 		}
 
@@ -167,9 +167,9 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 					topicName,
 					provisioningState,
 					deadLetterEnabled,
-					subscriptionExpiring: true,
-					binding: true,
-					expirationDays: daysUntilExpiration
+					isProvisioned: true,
+					isExpiringSoon: true,
+					daysUntilExpiration: daysUntilExpiration
 				);
 			}
 		}
@@ -185,9 +185,9 @@ public class EventGridEvaluationService : IEventGridEvaluationService
 				topicName,
 				provisioningState,
 				deadLetterEnabled: false,
-				subscriptionExpiring: true,
-				binding: false,
-				expirationDays: CalculateDaysUntilExpiration(expirationTimeUtc)
+				isProvisioned: true,
+				isExpiringSoon: false,
+				daysUntilExpiration: CalculateDaysUntilExpiration(expirationTimeUtc)
 			);
 		}
 

@@ -41,8 +41,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				eventHubName,
 				namespaceName,
 				status,
-				disabled: true,
-				sendDisabled: false
+				isDisabled: true,
+				isSendDisabled: false
 			);
 		}
 
@@ -54,8 +54,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				eventHubName,
 				namespaceName,
 				status,
-				disabled: false,
-				sendDisabled: true
+				isDisabled: false,
+				isSendDisabled: true
 			);
 		}
 
@@ -72,8 +72,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 			eventHubName,
 			namespaceName,
 			status,
-			disabled: false,
-			sendDisabled: false
+			isDisabled: false,
+			isSendDisabled: false
 		);
 	}
 
@@ -107,8 +107,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				namespaceName,
 				provisioningState,
 				status,
-				provisioningFailed: false,
-				namespaceInactive: activeStatus
+				isProvisioned: false,
+				isActive: activeStatus
 			);
 		}
 
@@ -122,8 +122,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				namespaceName,
 				provisioningState,
 				status,
-				provisioningFailed: true,
-				namespaceInactive: false
+				isProvisioned: true,
+				isActive: false
 			);
 		}
 

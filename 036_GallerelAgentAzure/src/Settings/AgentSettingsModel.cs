@@ -43,6 +43,11 @@ public class Monitoring
 	/// </summary>
 	public int IntervalInSeconds { get; set; }
 	public string Proxy { get; set; } = string.Empty;
+	/// <summary>
+	/// The Azure Resource Manager and Azure AD sign-in addresses; blank means public Azure.
+	/// </summary>
+	public string ManagementEndpoint { get; set; } = string.Empty;
+	public string AuthorityHost { get; set; } = string.Empty;
 
 	public MonitorPipelinesConfiguration MonitorPipelinesConfiguration { get; set; } = new MonitorPipelinesConfiguration();
 

@@ -389,7 +389,7 @@ public class ApplicationInsightsActionService : IApplicationInsightsActionServic
                 applicationType: component.Properties?.Application_Type,
                 instrumentationKey: component.Properties?.InstrumentationKey,
                 connectionString: component.Properties?.ConnectionString,
-                appId: component.Properties?.AppId,
+                applicationId: component.Properties?.AppId,
                 flowType: component.Properties?.Flow_Type,
                 requestSource: component.Properties?.Request_Source,
                 samplingPercentage: component.Properties?.SamplingPercentage,
@@ -530,7 +530,7 @@ public class ApplicationInsightsActionService : IApplicationInsightsActionServic
                 applicationInsightsName,
                 $"Query executed successfully, returned {rows.Count} rows",
                 resolvedQuery,
-                columnHeaders: columns,
+                columns: columns,
                 columnTypes: columnTypes,
                 rows: rows,
                 executionTimeMs: stopwatch.ElapsedMilliseconds));

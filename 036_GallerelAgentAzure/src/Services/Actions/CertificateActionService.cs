@@ -550,7 +550,7 @@ public class CertificateActionService : ICertificateActionService
 	private (SubscriptionSettings? Subscription, string ResourceGroupName) ResolveCertificateApplication(
 		string applicationName)
 	{
-		var (tokens, subscription) = AgentHelper.ParseApplicationName(applicationName, _settings, useNamePart: true);
+		var (tokens, subscription) = AgentHelper.ParseApplicationName(applicationName, _settings, createPlaceholderSubscriptionForResourceId: true);
 		// With fewer than two tokens the resource group is empty, and that empty name is passed on
 		// to the Azure lookups unchanged.
 		var resourceGroupName = tokens.Length >= 2 ? tokens[1] : string.Empty;

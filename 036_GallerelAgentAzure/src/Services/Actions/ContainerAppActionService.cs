@@ -94,7 +94,7 @@ public class ContainerAppActionService : IContainerAppActionService
 			var (parts, subscription) = AgentHelper.ParseApplicationName(
 				applicationName,
 				_settings,
-				requireMoreThanOnePart: false);
+				createPlaceholderSubscriptionForResourceId: false);
 
 			var subscriptionDisplayName = parts.Length > 0 ? parts[0] : string.Empty;
 			var resourceGroupName = parts.Length > 1 ? parts[1] : string.Empty;
@@ -366,7 +366,7 @@ public class ContainerAppActionService : IContainerAppActionService
             var (parts, subscription) = AgentHelper.ParseApplicationName(
                 applicationName,
                 _settings,
-                requireMoreThanOnePart: false);
+                createPlaceholderSubscriptionForResourceId: false);
 
             var subscriptionDisplayName = parts.Length > 0 ? parts[0] : string.Empty;
             var resourceGroupName = parts.Length > 1 ? parts[1] : string.Empty;
@@ -598,7 +598,7 @@ public class ContainerAppActionService : IContainerAppActionService
         var (parts, subscription) = AgentHelper.ParseApplicationName(
             applicationName,
             _settings,
-            requireMoreThanOnePart: false);
+            createPlaceholderSubscriptionForResourceId: false);
 
         var resourceGroupName = parts.Length > 1 ? parts[1] : string.Empty;
 

@@ -220,7 +220,7 @@ public class DataFactoryActionService : IDataFactoryActionService
                 resourceGroupName,
                 dataFactoryName,
                 pipelineName,
-                isRecoveryMode: isRecoveryMode,
+                isRecovery: isRecoveryMode,
                 startFromFailure: startFromFailure,
                 referencePipelineRunId: effectiveRunId);
 

@@ -73,15 +73,14 @@ public class EventGridActionService : IEventGridActionService
                 return Task.FromResult(EventGridDetailsResult.Failed(topicName, $"Event Grid Topic '{topicName}' not found"));
 
             return Task.FromResult(EventGridDetailsResult.Succeeded(
-                Name: topicName,
-                Message: $"Successfully retrieved Event Grid Topic '{topicName}'",
-                Endpoint: topic.Properties?.Endpoint,
-                InputSchema: topic.Properties?.InputSchema,
-                ProvisioningState: topic.Properties?.ProvisioningState,
-                PublicNetworkAccess: topic.Properties?.PublicNetworkAccess,
-                AutoCreateTopicWithFirstSubscription: null,
-                Location: topic.Location,
-                Tags: topic.Tags));
+                topicName: topicName,
+                message: $"Successfully retrieved Event Grid Topic '{topicName}'",
+                endpoint: topic.Properties?.Endpoint,
+                inputSchema: topic.Properties?.InputSchema,
+                provisioningState: topic.Properties?.ProvisioningState,
+                publicNetworkAccess: topic.Properties?.PublicNetworkAccess,
+                location: topic.Location,
+                tags: topic.Tags));
         }
         catch (Exception ex)
         {
@@ -601,8 +600,8 @@ public class EventGridActionService : IEventGridActionService
             await _saveProtectedSettingsService.SaveAsync(settings);
 
             return ResourceGroupDetailsResult.Succeeded(
-                Name: string.Empty,
-                Message: $"Monitored resource groups saved for subscription '{subscription.DisplayName}'");
+                resourceGroupName: string.Empty,
+                message: $"Monitored resource groups saved for subscription '{subscription.DisplayName}'");
         }
         catch (Exception ex)
         {

@@ -213,8 +213,8 @@ public class EventHubActionService(
                 properties?.Status ?? "Active",
                 consumerGroups.Count,
                 consumerGroups,
-                createdAt: properties != null ? new DateTimeOffset(properties.CreatedAt, TimeSpan.Zero) : null,
-                updatedAt: properties != null ? new DateTimeOffset(properties.UpdatedAt, TimeSpan.Zero) : null));
+                createdAtUtc: properties != null ? new DateTimeOffset(properties.CreatedAt, TimeSpan.Zero) : null,
+                updatedAtUtc: properties != null ? new DateTimeOffset(properties.UpdatedAt, TimeSpan.Zero) : null));
         } catch (Exception ex) {
             logger.LogError(ex, "Error getting details for Event Hub '{EventHubName}' in namespace '{NamespaceName}'",
                 eventHubName, namespaceName);
@@ -549,7 +549,7 @@ public class EventHubActionService(
         // The raw split on '/' wins whenever it yields more tokens than ParseApplicationName. This
         // keeps index 2 (the namespace) available for the callers, which read tokens positionally
         // as subscription, resource group, namespace.
-        var (tokens, subscription) = AgentHelper.ParseApplicationName(applicationName, settings, throwExceptions: false);
+        var (tokens, subscription) = AgentHelper.ParseApplicationName(applicationName, settings, createPlaceholderSubscriptionForResourceId: false);
 
         // ParseApplicationName may legitimately yield fewer tokens than the full path; prefer
         // the raw split when it holds more tokens (namespace drill-down scenarios).

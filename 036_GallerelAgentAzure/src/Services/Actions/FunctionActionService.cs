@@ -323,7 +323,7 @@ public class FunctionActionService : IFunctionActionService
 
             return Task.FromResult(FunctionActionResult.Succeeded(
                 $"Function '{functionName}' invoked successfully (HTTP {statusCode})",
-                data: responseBody,
+                responseBody: responseBody,
                 statusCode: statusCode));
         }
         catch (Exception ex)
@@ -931,12 +931,11 @@ public class FunctionActionService : IFunctionActionService
 
             // Query execution history - fetch more records for pagination
             var result = manager.GetFunctionExecutionHistory(
-                appInsightsAppId: appInsightsAppId,
-                siteName: functionAppName,
+                appId: appInsightsAppId,
+                functionAppWebSiteName: functionAppName,
                 functionName: functionName!,
-                pageSize: page * pageSize, // Fetch enough records for current page
-                lookbackTimeSpan: 15, // Default lookback
-                lookbackOffSet: 0);
+                maxRows: page * pageSize, // Fetch enough records for current page
+                minutes: 15); // Default lookback
 
             var entries = MapHistoryEntries(result);
 
@@ -1387,9 +1386,8 @@ public class FunctionActionService : IFunctionActionService
                             appInsightsAppId,
                             siteName!,
                             resourceName,
-                            pageSize: 500,
-                            lookbackTimeSpan: lookbackMinutes,
-                            lookbackOffSet: 0);
+                            maxRows: 500,
+                            minutes: lookbackMinutes);
                         failedFunctions = MapExecutionHistoryRows(result, threshold.DurationWarning, threshold.DurationError);
                     }
                 }
@@ -2060,10 +2058,9 @@ public class FunctionActionService : IFunctionActionService
                             appInsightsAppId,
                             siteName!,
                             resourceName,
-                            pageSize: isNotLimited ? 5000 : 500, // Limit to comply with App Insights limitations
-                            lookbackTimeSpan: lookbackMinutes,
-                            lookbackOffSet: 0,
-                            filterFailedOnly: false);
+                            maxRows: isNotLimited ? 5000 : 500, // Limit to comply with App Insights limitations
+                            minutes: lookbackMinutes,
+                            success: null);
                         failedFunctions = MapExecutionHistoryRows(result, threshold.DurationWarning, threshold.DurationError);
                     }
                 }

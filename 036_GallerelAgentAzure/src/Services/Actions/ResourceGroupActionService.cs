@@ -90,7 +90,7 @@ namespace Gallerel.Agent.Azure.Services.Actions
 
                 return Task.FromResult(
                     ResourceGroupDetailsResult.Succeeded(
-                        resourceName: resourceGroupName,
+                        resourceGroupName: resourceGroupName,
                         message: $"Resource Group '{resourceGroupName}' details retrieved successfully",
                         subscriptionId: subscriptionId,
                         location: resourceGroupDetails.Location,
@@ -98,8 +98,8 @@ namespace Gallerel.Agent.Azure.Services.Actions
                         managedBy: resourceGroupDetails.ManagedBy,
                         resourceId: resourceGroupDetails.Id,
                         tags: resourceGroupDetails.Tags,
-                        createdTime: resourceGroupDetails.CreatedTime != default ? new System.DateTimeOffset(resourceGroupDetails.CreatedTime) : (System.DateTimeOffset?)null,
-                        changedTime: resourceGroupDetails.ChangedTime != default ? new System.DateTimeOffset(resourceGroupDetails.ChangedTime) : (System.DateTimeOffset?)null));
+                        createdOn: resourceGroupDetails.CreatedTime != default ? new System.DateTimeOffset(resourceGroupDetails.CreatedTime) : (System.DateTimeOffset?)null,
+                        lastModifiedOn: resourceGroupDetails.ChangedTime != default ? new System.DateTimeOffset(resourceGroupDetails.ChangedTime) : (System.DateTimeOffset?)null));
             }
             catch (Exception ex)
             {
@@ -325,7 +325,7 @@ namespace Gallerel.Agent.Azure.Services.Actions
                 await _saveProtectedSettingsService.SaveAsync(agentSettings);
 
                 return ResourceGroupDetailsResult.Succeeded(
-                    resourceName: resourceName,
+                    resourceGroupName: resourceName,
                     message: $"Description saved for Resource Group '{resourceName}'");
             }
             catch (Exception ex)

@@ -227,7 +227,7 @@ namespace Gallerel.Agent.Azure.DataPipelines.AppRegistration.Monitoring
 
 				// Get credentials for the subscription
 				var cred = await AzureCredentialHelper.GetCredentialAsync(
-					subscription.CredentialSettings,
+					subscription,
 					this._logger);
 
 				try

@@ -7,6 +7,7 @@ using Gallerel.Agent.Azure.Settings.Storage;
 using System.Collections.Concurrent;
 using System.Threading.Channels;
 using Azure.Storage.Queues;
+using static Azure.ResourceManager.Storage.StorageExtensions;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 
@@ -676,7 +677,7 @@ public class AzureStorageMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
                                 // Every blob under the prefix is listed and kept in memory before
                                 // filtering, so large containers cost one listing page per 5000
                                 // blobs.
-                                await foreach (var blob in containerClient.GetBlobsAsync(prefix: prefix, cancellationToken: stoppingToken))
+                                await foreach (var blob in containerClient.GetBlobsAsync(global::Azure.Storage.Blobs.Models.BlobTraits.None, global::Azure.Storage.Blobs.Models.BlobStates.None, prefix, stoppingToken))
                                 {
                                     var name = blob.Name;
                                     // The short name is the part after the last '/'. For example,

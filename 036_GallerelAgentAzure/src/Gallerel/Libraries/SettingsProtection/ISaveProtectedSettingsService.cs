@@ -47,4 +47,13 @@ public interface ISaveProtectedSettingsService
         AgentSettingsModel agentSettingsModel,
         RelaySettings relaySettings,
         AllowedHostsSettingsModel allowedHostsSettingsModel);
+
+    /// <summary>
+    /// Builds the combined content of a whole settings root without writing it.
+    /// </summary>
+    string Serialize(SettingsRoot settingsRoot);
+    /// <summary>
+    /// Reads the persisted settings text, or null when nothing is persisted.
+    /// </summary>
+    Task<string?> ReadPersistedAsync();
 }

@@ -55,6 +55,11 @@ namespace Gallerel.Libraries.SettingsProtection
             _filePath = Path.Combine(webHostEnvironment.ContentRootPath, SettingFileName.Value);
         }
 
+        public override async Task<string?> ReadPersistedAsync()
+        {
+            return File.Exists(_filePath) ? await File.ReadAllTextAsync(_filePath) : null;
+        }
+
         protected override async Task PersistAsync(string protectedSettings)
         {
             await _writeLock.WaitAsync();

@@ -43,6 +43,22 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     /// <param name="protectedSettings">The JSON string to persist.</param>
     protected abstract Task PersistAsync(string protectedSettings);
 
+    /// <inheritdoc/>
+    public abstract Task<string?> ReadPersistedAsync();
+
+    /// <inheritdoc/>
+    public string Serialize(SettingsRoot settingsRoot) =>
+        Serialize(
+            new EnvironmentSettingsModel { Environment = settingsRoot.Environment },
+            new VersionSettingsModel { Version = settingsRoot.Version },
+            settingsRoot.SecretManagement,
+            settingsRoot.AiDiagnostics,
+            settingsRoot.Serilog,
+            new ConnectionStringsSettingsModel { ConnectionStrings = settingsRoot.ConnectionStrings },
+            settingsRoot.Settings,
+            settingsRoot.Relay,
+            new AllowedHostsSettingsModel { AllowedHosts = settingsRoot.AllowedHosts });
+
     #region Protect methods
 
     /// <inheritdoc/>

@@ -24,4 +24,9 @@ public class AppServicesMonitoringUnionType
     /// Collection of Web App monitoring data.
     /// </summary>
     public List<WebAppMonitoringData> WebApps { get; set; } = [];
+
+    /// <summary>
+    /// Collection of Function App monitoring data.
+    /// </summary>
+    public List<FunctionAppMonitoringData> FunctionApps { get; set; } = [];
 }

@@ -160,7 +160,7 @@ public class StorageAccountMonitorDataProcessor : IMonitorProcessor<MonitorUnion
     private void AddOrUpdate(Resource resource)
     {
         // Matches on Name and Application only, not CategoryId, and an existing match is replaced.
-        _ = Resources.AddOrReplace(resource,
+        Resources.AddOrReplace(resource,
             r => r.Name == resource.Name &&
             r.Application == resource.Application);
     }

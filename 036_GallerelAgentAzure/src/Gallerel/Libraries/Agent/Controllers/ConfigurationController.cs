@@ -1314,7 +1314,7 @@ public class ConfigurationController : ControllerBase
     {
         // Reads the settings file as it is persisted.
         var settingsPath = Path.Combine(webHostEnvironment.ContentRootPath, SettingFileName.Value);
-        var settings = File.ReadAllText(settingsPath);
+        var settings = System.IO.File.ReadAllText(settingsPath);
         var version = this.GetVersion(versionModel.Value);
 
         return (settings, version);
