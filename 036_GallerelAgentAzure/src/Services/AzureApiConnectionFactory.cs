@@ -25,10 +25,24 @@ public class AzureApiConnectionFactory : IAzureApiConnectionFactory
     /// </summary>
     public IAzureApiConnection Create(string tenantId, string clientId, string clientSecret)
     {
-        return new AzureApiConnection(tenantId, clientId, clientSecret)
+        var monitoring = _settings.CurrentValue.Monitoring;
+        var connection = new AzureApiConnection(tenantId, clientId, clientSecret)
         {
-            Proxy = OutboundProxy.Create(_settings.CurrentValue.Monitoring.Proxy)
+            Proxy = OutboundProxy.Create(monitoring.Proxy)
         };
+
+        // The management and sign-in addresses of the settings; blank keeps public Azure.
+        if (!string.IsNullOrWhiteSpace(monitoring.ManagementEndpoint))
+        {
+            connection.ManagementEndpoint = monitoring.ManagementEndpoint;
+        }
+
+        if (!string.IsNullOrWhiteSpace(monitoring.AuthorityHost))
+        {
+            connection.AuthorityHost = monitoring.AuthorityHost;
+        }
+
+        return connection;
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using Azure.Core;
 using Azure.Identity;
+using Azure.Monitor.Query;
 using Azure.ResourceManager;
 
 using Gallerel.Agent.Azure.Settings;
@@ -40,4 +41,10 @@ public static class AzureCredentialHelper
         string.IsNullOrWhiteSpace(ManagementEndpoint)
             ? new ArmClient(credential)
             : new ArmClient(credential, null, new ArmClientOptions { Environment = new ArmEnvironment(new Uri(ManagementEndpoint), ArmEnvironment.AzurePublicCloud.Audience) });
+
+    /// <summary>An Azure Monitor metrics client at the configured management address.</summary>
+    public static MetricsQueryClient CreateMetricsClient(TokenCredential credential) =>
+        string.IsNullOrWhiteSpace(ManagementEndpoint)
+            ? new MetricsQueryClient(credential)
+            : new MetricsQueryClient(new Uri(ManagementEndpoint), credential, new MetricsQueryClientOptions { Audience = new MetricsQueryAudience(ArmEnvironment.AzurePublicCloud.Audience) });
 }

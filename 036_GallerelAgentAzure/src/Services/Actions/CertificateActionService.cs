@@ -474,11 +474,11 @@ public class CertificateActionService : ICertificateActionService
 
 		// Builds a new credential and ArmClient on every call from the subscription's tenant,
 		// client id and secret.
-		var credential = new ClientSecretCredential(
+		var credential = AzureCredentialHelper.CreateCredential(
 			subscription.TenantId,
 			subscription.ClientId,
 			subscription.ClientSecret);
-		var armClient = new ArmClient(credential);
+		var armClient = AzureCredentialHelper.CreateArmClient(credential);
 
 		var siteId = WebSiteResource.CreateResourceIdentifier(
 			subscription.SubscriptionId, resourceGroupName, siteName);

@@ -860,12 +860,12 @@ public class ContainerAppActionService : IContainerAppActionService
 		int bufferLines,
 		CancellationToken cancellationToken)
 	{
-		var credential = new ClientSecretCredential(
+		var credential = AzureCredentialHelper.CreateCredential(
 			subscription.TenantId,
 			subscription.ClientId,
 			subscription.ClientSecret);  // pragma: allowlist secret
 
-		var armClient = new ArmClient(credential);
+		var armClient = AzureCredentialHelper.CreateArmClient(credential);
 		var containerAppResource = armClient.GetContainerAppResource(new ResourceIdentifier(containerAppId));
 
 		var authToken = await containerAppResource.GetAuthTokenAsync(cancellationToken);

@@ -1420,8 +1420,8 @@ namespace Gallerel.Agent.Azure.Services.Actions
 				return null;
 			}
 
-			ClientSecretCredential credential = new(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
-			ArmClient armClient = new(credential);
+			ClientSecretCredential credential = AzureCredentialHelper.CreateCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
+			ArmClient armClient = AzureCredentialHelper.CreateArmClient(credential);
 			SubscriptionResource subscriptionResource = armClient.GetSubscriptionResource(SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId));
 
 			// The account is found by scanning every Cosmos account in the subscription and

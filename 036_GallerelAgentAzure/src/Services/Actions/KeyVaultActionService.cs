@@ -444,7 +444,7 @@ public class KeyVaultActionService : IKeyVaultActionService
 
             // Authenticates with the subscription's tenant, client ID and secret directly,
             // independent of the connection factory.
-            var credential = new ClientSecretCredential(
+            var credential = AzureCredentialHelper.CreateCredential(
                 subscription.TenantId,
                 subscription.ClientId,
                 subscription.ClientSecret);

@@ -222,7 +222,7 @@ public class AzureAppServicesMonitorDataCollector(ILogger<AzureAppServicesMonito
             {
                 // Each subscription uses its own credentials, so one subscription's failure is
                 // caught below and does not stop the others.
-                var armClient = new ArmClient(new ClientSecretCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret));
+                var armClient = Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateArmClient(Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret));
 
                 var subscriptionId = SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId);
                 var subscriptionResource = armClient.GetSubscriptionResource(subscriptionId);
@@ -407,7 +407,7 @@ public class AzureAppServicesMonitorDataCollector(ILogger<AzureAppServicesMonito
 
             try
             {
-                var armClient = new ArmClient(new ClientSecretCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret));
+                var armClient = Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateArmClient(Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret));
 
                 var subscriptionId = SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId);
                 var subscriptionResource = armClient.GetSubscriptionResource(subscriptionId);
@@ -565,7 +565,7 @@ public class AzureAppServicesMonitorDataCollector(ILogger<AzureAppServicesMonito
         {
             try
             {
-                var armClient = new ArmClient(new ClientSecretCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret));
+                var armClient = Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateArmClient(Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret));
 
                 var subscriptionId = SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId);
                 var subscriptionResource = armClient.GetSubscriptionResource(subscriptionId);

@@ -166,12 +166,12 @@ public class AzureCertificateMonitorDataCollector
                     {
                         // A new credential and client are built per subscription per cycle, so
                         // credential changes from a reload take effect on the next cycle.
-                        var credentials = new global::Azure.Identity.ClientSecretCredential(
+                        var credentials = AzureCredentialHelper.CreateCredential(
                             subscription.TenantId,
                             subscription.ClientId,
                             subscription.ClientSecret);
 
-                        var armClient = new ArmClient(credentials);
+                        var armClient = AzureCredentialHelper.CreateArmClient(credentials);
                         var subscriptionResourceId = global::Azure.ResourceManager.Resources.SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId);
                         var subscriptionResource = armClient.GetSubscriptionResource(subscriptionResourceId);
                         var excludeFilters = subscription.Certificates.ExcludeFilters;

@@ -154,12 +154,12 @@ public class AzureKeyVaultMonitorDataCollector(
                 // One credential serves both the management-plane listing and the data-plane key,
                 // secret and certificate clients, so the service principal needs access on both
                 // planes.
-                var credential = new ClientSecretCredential(
+                var credential = Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateCredential(
                     subscription.TenantId,
                     subscription.ClientId,
                     subscription.ClientSecret);
 
-                var armClient = new ArmClient(credential);
+                var armClient = Gallerel.Agent.Azure.Services.AzureCredentialHelper.CreateArmClient(credential);
                 var subscriptionResource = armClient.GetSubscriptionResource(
                     SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId));
 

@@ -290,12 +290,12 @@ public class AzureSqlManagedInstanceMonitorDataCollector : IDataCollector<Monito
       {
         // Each subscription uses its own app registration; the same credential is passed on for
         // the metric, database and health reads.
-        var credential = new ClientSecretCredential(
+        var credential = AzureCredentialHelper.CreateCredential(
             subscription.TenantId,
             subscription.ClientId,
             subscription.ClientSecret);
 
-        var armClient = new ArmClient(credential);
+        var armClient = AzureCredentialHelper.CreateArmClient(credential);
         var subscriptionId = SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId);
         var subscriptionResource = armClient.GetSubscriptionResource(subscriptionId);
 
@@ -456,7 +456,7 @@ public class AzureSqlManagedInstanceMonitorDataCollector : IDataCollector<Monito
     // Shared by the main metric query and the lookback query; the worker query is called without
     // it.
     var resiliencePipeline = AzureResiliencePolicies.CreateAzureRetryPolicy(logger, maxAttempts: 3);
-    var metricsClient = new MetricsQueryClient(credential);
+    var metricsClient = AzureCredentialHelper.CreateMetricsClient(credential);
     // Captured once so the CPU window and the lookback window share one reference time.
     var now = DateTimeOffset.UtcNow;
 
@@ -681,7 +681,7 @@ public class AzureSqlManagedInstanceMonitorDataCollector : IDataCollector<Monito
       try
       {
         // A separate ArmClient built from the same credential as the subscription listing.
-        var availability = await new ArmClient(credential)
+        var availability = await AzureCredentialHelper.CreateArmClient(credential)
             .GetAvailabilityStatusAsync(instance.Id, filter: null, expand: null, cancellationToken: stoppingToken);
 
         // Missing properties leave both health fields null.

@@ -232,11 +232,11 @@ public class AzureStorageMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
             {
                 // A new credential and ArmClient are created for every subscription in every pass,
                 // so each cycle builds four per subscription.
-                var credential = new global::Azure.Identity.ClientSecretCredential(
+                var credential = AzureCredentialHelper.CreateCredential(
                     subscription.TenantId,
                     subscription.ClientId,
                     subscription.ClientSecret);
-                var armClient = new global::Azure.ResourceManager.ArmClient(credential);
+                var armClient = AzureCredentialHelper.CreateArmClient(credential);
 
                 // Unlike the other three passes, this listing is not wrapped in the retry policy.
                 // A transient failure here skips every account of the subscription for this cycle
@@ -363,11 +363,11 @@ public class AzureStorageMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
 
             try
             {
-                var credential = new global::Azure.Identity.ClientSecretCredential(
+                var credential = AzureCredentialHelper.CreateCredential(
                     subscription.TenantId,
                     subscription.ClientId,
                     subscription.ClientSecret);
-                var armClient = new global::Azure.ResourceManager.ArmClient(credential);
+                var armClient = AzureCredentialHelper.CreateArmClient(credential);
 
                 // The retry delegate receives its own token from the policy, which is passed
                 // through to the listing.
@@ -601,11 +601,11 @@ public class AzureStorageMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
 
             try
             {
-                var credential = new global::Azure.Identity.ClientSecretCredential(
+                var credential = AzureCredentialHelper.CreateCredential(
                     subscription.TenantId,
                     subscription.ClientId,
                     subscription.ClientSecret);
-                var armClient = new global::Azure.ResourceManager.ArmClient(credential);
+                var armClient = AzureCredentialHelper.CreateArmClient(credential);
 
                 var armAccounts = await retryPolicy.ExecuteAsync(async ct =>
                     await GetArmStorageAccountsAsync(armClient, subscription.SubscriptionId, ct),
@@ -813,11 +813,11 @@ public class AzureStorageMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
 
             try
             {
-                var credential = new global::Azure.Identity.ClientSecretCredential(
+                var credential = AzureCredentialHelper.CreateCredential(
                     subscription.TenantId,
                     subscription.ClientId,
                     subscription.ClientSecret);
-                var armClient = new global::Azure.ResourceManager.ArmClient(credential);
+                var armClient = AzureCredentialHelper.CreateArmClient(credential);
 
                 var armAccounts = await retryPolicy.ExecuteAsync(async ct =>
                     await GetArmStorageAccountsAsync(armClient, subscription.SubscriptionId, ct),

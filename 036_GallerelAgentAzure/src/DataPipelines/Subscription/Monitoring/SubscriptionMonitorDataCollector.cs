@@ -197,10 +197,10 @@ public class SubscriptionMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
                 stoppingToken.ThrowIfCancellationRequested();
 
                 // Use the shared Azure credentials
-                var credential = new ClientSecretCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
+                var credential = AzureCredentialHelper.CreateCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
                 // A new client secret credential and ArmClient are built for every subscription on
                 // every cycle, from that subscription's own tenant, client id and secret.
-                var client = new ArmClient(credential);
+                var client = AzureCredentialHelper.CreateArmClient(credential);
 
                 // Get subscription resource
                 var subscriptionResource = client.GetSubscriptionResource(SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId));
@@ -305,10 +305,10 @@ public class SubscriptionMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
             try
             {
                 // Use the shared Azure credentials
-                var credential = new ClientSecretCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
+                var credential = AzureCredentialHelper.CreateCredential(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
                 // Built again here rather than reused from the subscription pass, since each pass
                 // loops over the configuration separately.
-                var client = new ArmClient(credential);
+                var client = AzureCredentialHelper.CreateArmClient(credential);
 
                 // Get subscription resource once
                 var subscriptionResource = client.GetSubscriptionResource(SubscriptionResource.CreateResourceIdentifier(subscription.SubscriptionId));
