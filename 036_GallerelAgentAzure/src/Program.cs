@@ -43,6 +43,9 @@ using Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Processors;
 using Gallerel.Agent.Azure.DataPipelines.KeyVault.Monitoring;
 using Gallerel.Agent.Azure.DataPipelines.KeyVault.Monitoring.BackgroundServices;
 using Gallerel.Agent.Azure.DataPipelines.KeyVault.Monitoring.Processors;
+using Gallerel.Agent.Azure.DataPipelines.SqlManagedInstance.Monitoring;
+using Gallerel.Agent.Azure.DataPipelines.SqlManagedInstance.Monitoring.BackgroundServices;
+using Gallerel.Agent.Azure.DataPipelines.SqlManagedInstance.Monitoring.Processors;
 using Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring;
 using Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.BackgroundServices;
 using Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.Processors;
@@ -116,6 +119,8 @@ public class Program
         builder.Services.AddProcessor<DataFactoryPipelineMonitorDataProcessor, MonitorUnionType, SourceType>("Monitoring");
         builder.Services.AddCollector<AzureCosmosDBMonitorDataCollector, AzureCosmosDBMonitoringBackgroundService, MonitorUnionType, SourceType, AgentSettingsModel>();
         builder.Services.AddProcessor<CosmosDBMonitorDataProcessor, MonitorUnionType, SourceType>("Monitoring");
+        builder.Services.AddCollector<AzureSqlManagedInstanceMonitorDataCollector, AzureSqlManagedInstanceMonitoringBackgroundService, MonitorUnionType, SourceType, AgentSettingsModel>();
+        builder.Services.AddProcessor<SqlManagedInstanceMonitorDataProcessor, MonitorUnionType, SourceType>("Monitoring");
         builder.Services.AddCollector<AzureKeyVaultMonitorDataCollector, AzureKeyVaultMonitoringBackgroundService, MonitorUnionType, SourceType, AgentSettingsModel>();
         builder.Services.AddProcessor<KeyVaultMonitorDataProcessor, MonitorUnionType, SourceType>("Monitoring");
         builder.Services.AddCollector<AzureAppRegistrationMonitorDataCollector, AzureAppRegistrationMonitoringBackgroundService, MonitorUnionType, SourceType, AgentSettingsModel>();

@@ -48,6 +48,8 @@ public class CategoryTypeService : ICategoryTypeService
         Category(ResourceCategoryIds.COSMOSDB, ResourceCategoryNames.COSMOSDB),
         Category(ResourceCategoryIds.COSMOSDBCONTAINER, ResourceCategoryNames.COSMOSDBCONTAINER),
         Category(ResourceCategoryIds.COSMOSDBSCRIPT, ResourceCategoryNames.COSMOSDBSCRIPT),
+        // The id SqlManagedInstanceMonitorDataProcessor gives its resources, under the generated actions' category name.
+        Category(34, "SQL Managed Instance"),
     ];
 
     private static CategoryDto Category(int id, string name) => new() { CategoryId = id, Name = name, Description = "" };

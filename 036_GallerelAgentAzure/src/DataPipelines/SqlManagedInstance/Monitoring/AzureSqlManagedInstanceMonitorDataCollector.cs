@@ -455,7 +455,7 @@ public class AzureSqlManagedInstanceMonitorDataCollector : IDataCollector<Monito
 
     // Shared by the main metric query and the lookback query; the worker query is called without
     // it.
-    var resiliencePipeline = AzureResiliencePolicies.CreateAzureRetryPolicy(logger, maxAttempts: 3);
+    var resiliencePipeline = AzureResiliencePolicies.CreateAzureRetryPolicy(logger, retryCount: 3);
     var metricsClient = AzureCredentialHelper.CreateMetricsClient(credential);
     // Captured once so the CPU window and the lookback window share one reference time.
     var now = DateTimeOffset.UtcNow;
