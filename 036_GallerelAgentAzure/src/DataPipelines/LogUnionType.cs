@@ -22,14 +22,14 @@ namespace Gallerel.Agent.Azure.DataPipelines
 	/// Has no members of its own; everything it offers comes from UnionTypeBase keyed by
 	/// SourceType.
 	/// </summary>
-	public class LogUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<Libraries.Azure.Agent.SourceType>
+	public class LogUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<SourceType>
 	{}
 
 	/// <summary>
 	/// Gathers one setting object per monitored resource type into a single model, next to the
 	/// shared inventory refresh interval.
 	/// </summary>
-	public class MonitorUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<Libraries.Azure.Agent.SourceType>
+	public class MonitorUnionType: Gallerel.Libraries.Agent.Abstractions.UnionTypeBase<SourceType>
 	{
 	/// <summary>
 	/// The interval at which Azure resource inventory is refreshed.
@@ -43,9 +43,11 @@ namespace Gallerel.Agent.Azure.DataPipelines
 	/// type that was never set.
 	/// </summary>
 	public Gallerel.Agent.Azure.DataPipelines.AiDiagnostics.Monitoring.Models.AIDiagnosticsUnionType AIDiagnosticsType {get;set;}
+	public Gallerel.Agent.Azure.DataPipelines.SqlManagedInstance.Monitoring.Models.SqlManagedInstanceMonitoringUnionType SqlManagedInstanceMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.Models.StorageMonitoringUnionType StorageMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.AppServices.Monitoring.Models.AppServicesMonitoringUnionType AppServicesMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Models.FunctionsMonitoringUnionType FunctionsMonitoringType {get;set;}
+	public Gallerel.Agent.Azure.DataPipelines.Functions.Monitoring.Models.FunctionMetricsMonitoringUnionType FunctionMetricsMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.DataFactory.Monitoring.Models.DataFactoryMonitoringUnionType DataFactoryMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.ApiManagement.Monitoring.Models.ApiManagementMonitoringUnionType ApiManagementMonitoringType {get;set;}
 	public Gallerel.Agent.Azure.DataPipelines.EventHub.Monitoring.Models.EventHubMonitoringUnionType EventHubMonitoringType {get;set;}

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Gallerel.Agent.Azure.DataPipelines.EventHub.Listeners;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
 namespace Gallerel.Agent.Azure.Services;
@@ -42,8 +41,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				eventHubName,
 				namespaceName,
 				status,
-				disabled: true,
-				sendDisabled: false
+				isDisabled: true,
+				isSendDisabled: false
 			);
 		}
 
@@ -55,8 +54,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				eventHubName,
 				namespaceName,
 				status,
-				disabled: false,
-				sendDisabled: true
+				isDisabled: false,
+				isSendDisabled: true
 			);
 		}
 
@@ -73,8 +72,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 			eventHubName,
 			namespaceName,
 			status,
-			disabled: false,
-			sendDisabled: false
+			isDisabled: false,
+			isSendDisabled: false
 		);
 	}
 
@@ -108,8 +107,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				namespaceName,
 				provisioningState,
 				status,
-				provisioningFailed: false,
-				namespaceInactive: activeStatus
+				isProvisioned: false,
+				isActive: activeStatus
 			);
 		}
 
@@ -123,8 +122,8 @@ public class EventHubEvaluationService : IEventHubEvaluationService
 				namespaceName,
 				provisioningState,
 				status,
-				provisioningFailed: true,
-				namespaceInactive: false
+				isProvisioned: true,
+				isActive: false
 			);
 		}
 

@@ -1,9 +1,8 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.Azure.Common;
-using Gallerel.Agent.Azure.Connections.Interfaces;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Agent.Azure.Models.Actions;
-using Gallerel.Agent.Azure.Models.AppServices;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.ApplicationInsights.Components;
@@ -390,7 +389,7 @@ public class ApplicationInsightsActionService : IApplicationInsightsActionServic
                 applicationType: component.Properties?.Application_Type,
                 instrumentationKey: component.Properties?.InstrumentationKey,
                 connectionString: component.Properties?.ConnectionString,
-                appId: component.Properties?.AppId,
+                applicationId: component.Properties?.AppId,
                 flowType: component.Properties?.Flow_Type,
                 requestSource: component.Properties?.Request_Source,
                 samplingPercentage: component.Properties?.SamplingPercentage,
@@ -531,7 +530,7 @@ public class ApplicationInsightsActionService : IApplicationInsightsActionServic
                 applicationInsightsName,
                 $"Query executed successfully, returned {rows.Count} rows",
                 resolvedQuery,
-                columnHeaders: columns,
+                columns: columns,
                 columnTypes: columnTypes,
                 rows: rows,
                 executionTimeMs: stopwatch.ElapsedMilliseconds));
