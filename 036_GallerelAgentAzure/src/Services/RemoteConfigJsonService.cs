@@ -14,7 +14,6 @@ using Gallerel.Libraries.Agent.AutoFields.Messages;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 using Gallerel.Libraries.Agent.AutoFields.Types;
-using Gallerel.Libraries.Agent.LogLevel;
 
 using Newtonsoft.Json;
 
@@ -168,7 +167,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // Validity is tied to the unchecked state, the same as key size.
         var certificateValidityDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.WindowsCertificateStore.CertificateValidityDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Validity (Days)",
             description: "Number of days the generated certificate will be valid before expiration.",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -180,7 +179,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         // remain.
         var expirationThresholdDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.WindowsCertificateStore.ExpirationThresholdDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Expiration Warning Threshold (Days)",
             description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -236,7 +235,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var certificateValidityDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.ApiCertificateStore.CertificateValidityDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Validity (Days)",
             description: "Number of days the generated certificate will be valid before expiration.",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -245,7 +244,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var expirationThresholdDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.ApiCertificateStore.ExpirationThresholdDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Expiration Warning Threshold (Days)",
             description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -298,7 +297,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var certificateValidityDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.FileCertificateStore.CertificateValidityDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Validity (Days)",
             description: "Number of days the generated certificate will be valid before expiration.",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -307,7 +306,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
 
         var expirationThresholdDaysSchema = new SchemaInputAttrMsgsWithTestId(
             name: "SecretManagement.CertificateProvider.FileCertificateStore.ExpirationThresholdDays",
-            type: FieldType.numeric,
+            type: FieldType.number,
             label: "Expiration Warning Threshold (Days)",
             description: "When the certificate is this many days from expiration, the app will consider it \"about to expire\" and may trigger automatic renewal (if enabled).",
             new AttributeShowRequiredOnCheckbox(checkboxFieldName: "SecretManagement.AutoGenerateCertificate", @checked: false),
@@ -339,7 +338,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         [
             new SchemaInputAttrMsgs(
                 name: "Settings.Monitoring.IntervalInSeconds",
-                type: FieldType.numeric,
+                type: FieldType.number,
                 label: "Global polling interval",
                 description: "Set the polling interval in seconds",
                 new AttributeRequiredMaxMin

@@ -9,6 +9,7 @@ using global::Gallerel.Agent.Azure.Settings.AppRegistration;
 using global::Gallerel.Agent.Azure.Settings.AppServices;
 using global::Gallerel.Agent.Azure.Settings.Certificates;
 using global::Gallerel.Agent.Azure.Settings.ContainerApp;
+using global::Gallerel.Agent.Azure.Settings.SqlManagedInstance;
 using global::Gallerel.Agent.Azure.Settings.CosmosDB;
 using global::Gallerel.Agent.Azure.Settings.DataFactory;
 using global::Gallerel.Agent.Azure.Settings.EventGrid;
@@ -42,10 +43,20 @@ public class Monitoring
 	/// </summary>
 	public int IntervalInSeconds { get; set; }
 	public string Proxy { get; set; } = string.Empty;
+	/// <summary>
+	/// The Azure Resource Manager and Azure AD sign-in addresses; blank means public Azure.
+	/// </summary>
+	public string ManagementEndpoint { get; set; } = string.Empty;
+	public string AuthorityHost { get; set; } = string.Empty;
 
 	public MonitorPipelinesConfiguration MonitorPipelinesConfiguration { get; set; } = new MonitorPipelinesConfiguration();
 
 	public List<SubscriptionSettings> Subscriptions { get; set; } = new List<SubscriptionSettings>();
+
+	/// <summary>
+	/// The tenants a subscription can take its credentials from (by TenantName).
+	/// </summary>
+	public List<TenantSettings> Tenants { get; set; } = [];
 }
 
 public class LogSettings
@@ -68,6 +79,10 @@ public class SubscriptionSettings
 	public bool Enabled { get; set; } = true;
 	public string DisplayName { get; set; } = string.Empty;
 	public string TenantId { get; set; } = string.Empty;
+	/// <summary>
+	/// The DisplayName of the tenant entry whose TenantId, ClientId and ClientSecret this subscription uses; blank keeps its own.
+	/// </summary>
+	public string TenantName { get; set; } = string.Empty;
 	public string SubscriptionId { get; set; } = string.Empty;
 	public List<ResourceGroupSettings> ResourceGroups { get; set; } = [];
 	public string ClientId { get; set; } = string.Empty;
@@ -94,6 +109,7 @@ public class SubscriptionSettings
 	public EventHubConfiguration EventHub { get; set; }
 	public FunctionConfiguration Functions { get; set; }
 	public KeyVaultConfiguration KeyVault { get; set; }
+	public SqlManagedInstanceConfiguration SqlManagedInstances { get; set; }
 	public List<CosmosDBConfiguration> CosmosDBs { get; set; } = [];
 	public List<StorageAccountConfiguration> Storages { get; set; } = [];
 	public WebJobsContinuousSettings WebJobsContinuous { get; set; }

@@ -14,7 +14,6 @@ using Gallerel.Agent.Azure.Models.Actions;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Agent.Azure.Settings.DataFactory;
 using Gallerel.Agent.Azure.Settings.Enums;
-using Gallerel.Libraries.Azure.Connections.Exceptions;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.DataFactory;
 using Gallerel.Libraries.Azure.Models.DataFactory.DataFactoryPipeline;
@@ -221,7 +220,7 @@ public class DataFactoryActionService : IDataFactoryActionService
                 resourceGroupName,
                 dataFactoryName,
                 pipelineName,
-                isRecoveryMode: isRecoveryMode,
+                isRecovery: isRecoveryMode,
                 startFromFailure: startFromFailure,
                 referencePipelineRunId: effectiveRunId);
 

@@ -4,19 +4,10 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 using Gallerel.Agent.Azure.Common;
-using Gallerel.Agent.Azure.Consts;
 using Gallerel.Agent.Azure.Models.Actions;
-using Gallerel.Agent.Azure.Models.Resources.Request;
-using Gallerel.Agent.Azure.Models.Resources.Response;
-using Gallerel.Agent.Azure.Queries;
-using Gallerel.Agent.Azure.Services.Monitor;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Agent.Azure.Settings.Functions;
-using Gallerel.Libraries.Agent.CosmosDB;
 using Gallerel.Libraries.Api.Requests;
-using Gallerel.Libraries.Api.ViewModels;
-using Gallerel.Libraries.Async;
-using Gallerel.Libraries.Azure.ApplicationInsights.Queries;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.ApplicationInsights.Query.Response;
@@ -120,7 +111,7 @@ public class FunctionActionService : IFunctionActionService
                 functionName,
                 invokeUrl,
                 requestBody ?? string.Empty,
-                ApiRequestMethod.Post,
+                ApiRequestMethod.POST,
                 new Dictionary<string, string>(),
                 null);
 
@@ -332,7 +323,7 @@ public class FunctionActionService : IFunctionActionService
 
             return Task.FromResult(FunctionActionResult.Succeeded(
                 $"Function '{functionName}' invoked successfully (HTTP {statusCode})",
-                data: responseBody,
+                responseBody: responseBody,
                 statusCode: statusCode));
         }
         catch (Exception ex)
@@ -940,12 +931,11 @@ public class FunctionActionService : IFunctionActionService
 
             // Query execution history - fetch more records for pagination
             var result = manager.GetFunctionExecutionHistory(
-                appInsightsAppId: appInsightsAppId,
-                siteName: functionAppName,
+                appId: appInsightsAppId,
+                functionAppWebSiteName: functionAppName,
                 functionName: functionName!,
-                pageSize: page * pageSize, // Fetch enough records for current page
-                lookbackTimeSpan: 15, // Default lookback
-                lookbackOffSet: 0);
+                maxRows: page * pageSize, // Fetch enough records for current page
+                minutes: 15); // Default lookback
 
             var entries = MapHistoryEntries(result);
 
@@ -1396,9 +1386,8 @@ public class FunctionActionService : IFunctionActionService
                             appInsightsAppId,
                             siteName!,
                             resourceName,
-                            pageSize: 500,
-                            lookbackTimeSpan: lookbackMinutes,
-                            lookbackOffSet: 0);
+                            maxRows: 500,
+                            minutes: lookbackMinutes);
                         failedFunctions = MapExecutionHistoryRows(result, threshold.DurationWarning, threshold.DurationError);
                     }
                 }
@@ -2069,10 +2058,9 @@ public class FunctionActionService : IFunctionActionService
                             appInsightsAppId,
                             siteName!,
                             resourceName,
-                            pageSize: isNotLimited ? 5000 : 500, // Limit to comply with App Insights limitations
-                            lookbackTimeSpan: lookbackMinutes,
-                            lookbackOffSet: 0,
-                            filterFailedOnly: false);
+                            maxRows: isNotLimited ? 5000 : 500, // Limit to comply with App Insights limitations
+                            minutes: lookbackMinutes,
+                            success: null);
                         failedFunctions = MapExecutionHistoryRows(result, threshold.DurationWarning, threshold.DurationError);
                     }
                 }
@@ -2589,14 +2577,14 @@ public class FunctionActionService : IFunctionActionService
 
         // Only POST and PUT become POST; every other method, including a missing one, is sent as
         // GET, and a GET never carries a body.
-        var method = Libraries.Api.Requests.ApiRequestMethod.Get;
+        var method = Libraries.Api.Requests.ApiRequestMethod.GET;
         if (string.Equals(request.HTTPMethod, "POST", StringComparison.OrdinalIgnoreCase) ||
             string.Equals(request.HTTPMethod, "PUT", StringComparison.OrdinalIgnoreCase))
         {
-            method = Libraries.Api.Requests.ApiRequestMethod.Post;
+            method = Libraries.Api.Requests.ApiRequestMethod.POST;
         }
 
-        string? body = method == Libraries.Api.Requests.ApiRequestMethod.Get ? null : request.Body;
+        string? body = method == Libraries.Api.Requests.ApiRequestMethod.GET ? null : request.Body;
 
         var queryParams = new Flurl.QueryParamCollection();
         if (request.QueryParameter != null)

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Gallerel.MonitoringAgent.DynamicsCRM.Models
 {
     /// <summary>
@@ -30,14 +28,5 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Models
         Green,
         Yellow,
         Red
-    }
-
-    /// <summary>
-    /// A bar series of whole numbers for the charts.
-    /// </summary>
-    public class BarIntDataSet
-    {
-        public string label { get; set; }
-        public List<int> data { get; set; }
     }
 }
