@@ -1,9 +1,9 @@
 using Gallerel.Agent.LogicApps;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Loggers;
-using VALRITO.Libraries.Service.Models;
-using IM.Libraries.ServiceApi;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Loggers;
+using Gallerel.Libraries.Service.Models;
+using Gallerel.Libraries.Service;
 using Gallerel.Agent.LogicApps.Models;
 
 namespace Gallerel.Agent.LogicAppsHost

@@ -2,11 +2,11 @@ using System.IO;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Threading;
-using VALRITO.Libraries.Common.Time;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Models.Generic.Diagnostics;
-using IM.Libraries.MonitorAgents;
+using Gallerel.Libraries.Common.Time;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Models.Generic.Diagnostics;
+using Gallerel.Libraries.Agents;
 using Gallerel.Agent.LogicApps.Models;
 using Gallerel.Agent.LogicApps.Models.Settings;
 using Gallerel.Agent.LogicApps.WorkerItems;
@@ -29,7 +29,7 @@ namespace Gallerel.Agent.LogicApps
         {
             // Order matters: the source manager is created before the API and the monitor that
             // share it, and all work items are added before StartAll.
-            this.Log("Initialize", LogLevel.Verbose);
+            this.Log("Initialize", LogLevel.DEBUG);
 
             // Verify that we got all required configuration file.
             this.VerifyEnvironment();

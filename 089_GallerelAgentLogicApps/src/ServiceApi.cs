@@ -1,37 +1,34 @@
-using IM.Libraries.ServiceApi;
-using IM.Libraries.ServiceApi.Models;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Models;
 using LazyCache;
 using Newtonsoft.Json;
 using Gallerel.Agent.LogicApps.Contracts;
 using Gallerel.Agent.LogicApps.Helpers;
 using Gallerel.Agent.LogicApps.Models;
 using Gallerel.Agent.LogicApps.Models.Settings;
-using Gallerel.Agent.LogicApps.Templates;
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Common.Assemblies;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using VALRITO.Models.Generic.AutoFields;
-using VALRITO.Models.Generic.Exceptions;
-using VALRITO.Models.Generic.Mustache;
-using VALRITO.Models.Generic.Mustache.Actions;
-using VALRITO.Models.Generic.Mustache.Fields;
-using IM.Libraries.Azure.Utils.Managers;
-using IM.Libraries.Azure.Utils.Models.LogicApps;
-using IM.Libraries.Contracts.DataContracts;
-using IM.Libraries.Contracts.RestApi;
-using IM.Libraries.Contracts.ServiceContracts;
-using IM.Libraries.MonitorAgents.Helpers;
-using IM.Libraries.MonitorAgents.MonitorPoints;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Common.Assemblies;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.Mustache;
+using Gallerel.Libraries.Models.Generic.Mustache.Actions;
+using Gallerel.Libraries.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models.LogicApps;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Contracts.LogRestApi;
+using Gallerel.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Agents.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Web;
-using Action = VALRITO.Models.Generic.Mustache.Actions.Action;
+using Action = Gallerel.Libraries.Models.Generic.Mustache.Actions.Action;
 
 namespace Gallerel.Agent.LogicApps
 {
@@ -329,6 +326,8 @@ namespace Gallerel.Agent.LogicApps
                         subscriptionSettings.Log = subscription.Log;
                         subscriptionSettings.Monitor = subscription.Monitor;
                         subscriptionSettings.ResourceGroups = subscription.ResourceGroups;
+                        subscriptionSettings.ManagementEndpoint = subscription.ManagementEndpoint;
+                        subscriptionSettings.AuthorityHost = subscription.AuthorityHost;
                     }
                     else
                     {
@@ -354,9 +353,9 @@ namespace Gallerel.Agent.LogicApps
         {
             // The three Field objects are created once per call and shared by every action in the
             // list, so changing one action's field changes it for all of them.
-            Field identifier = new Field { Name = "resourceName", FieldType = FieldType.Text_mandatory, Description = "Name of the resource" };
-            Field categoryName = new Field { Name = "categoryName", FieldType = FieldType.Text_mandatory, Description = "Name of the category" };
-            Field applicationName = new Field { Name = "applicationName", FieldType = FieldType.Text_mandatory, Description = "Name of the application" };
+            Field identifier = new Field { Name = "resourceName", FieldType = FieldType.String, Description = "Name of the resource" };
+            Field categoryName = new Field { Name = "categoryName", FieldType = FieldType.String, Description = "Name of the category" };
+            Field applicationName = new Field { Name = "applicationName", FieldType = FieldType.String, Description = "Name of the application" };
 
             List<Action> actions = new List<Action>();
 
@@ -503,7 +502,7 @@ namespace Gallerel.Agent.LogicApps
                     Data = new Error
                     {
                         Title = "Clearing Logic App Runs",
-                        Message = $"Runs from Logic App '{resourceName}' will no longer evaluate runs that are older than {clearTime.ToFormatedDateTime(settings.CultureInfo)}"
+                        Message = $"Runs from Logic App '{resourceName}' will no longer evaluate runs that are older than {clearTime.ToFormattedDateTime(settings.CultureInfo)}"
                     }
                 };
 
@@ -584,12 +583,12 @@ namespace Gallerel.Agent.LogicApps
 
             // A manager is built for each call from the matched subscription's connection, scoped
             // to the app's resource group.
-            var logicAppsManager = new LogicAppsManager(ref subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
+            var logicAppsManager = new LogicAppsManager(subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
             Error error = new Error();
 
             // A false result is shown with the "Exception" template but is still returned as 200
             // OK. Only thrown exceptions leave this method differently.
-            if (logicAppsManager.EnableLogicApp(resourceName))
+            if (logicAppsManager.EnableWorkflow(resourceName))
             {
                 error.Title = "Success";
                 error.Message = $"The Logic App '{resourceName}' is now enabled";
@@ -632,10 +631,10 @@ namespace Gallerel.Agent.LogicApps
                 return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Azure subscription specified");
             }
 
-            var logicAppsManager = new LogicAppsManager(ref subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
+            var logicAppsManager = new LogicAppsManager(subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
             Error error = new Error();
 
-            if (logicAppsManager.DisableLogicApp(resourceName))
+            if (logicAppsManager.DisableWorkflow(resourceName))
             {
                 error.Title = "Success";
                 error.Message = $"The Logic App '{resourceName}' is now disabled";
@@ -678,12 +677,12 @@ namespace Gallerel.Agent.LogicApps
                 return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Azure subscription specified");
             }
 
-            var logicAppsManager = new LogicAppsManager(ref subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
+            var logicAppsManager = new LogicAppsManager(subscriptionSettings.AzureConnectionManager, subscriptionSettings.SubscriptionId, logicApp.resourceGroup, subscriptionSettings.SubscriptionName);
             Error error = new Error();
 
             // The run is resubmitted against logicApp.name from the source lookup, not against
             // resourceName. Identifier names the run inside that app.
-            if (logicAppsManager.ResubmitRun(logicApp.name, identifier))
+            if (logicAppsManager.ResubmitRun(logicApp.name, logicAppsManager.GetTrigger(logicApp.name), identifier))
             {
                 error.Title = "Success";
                 error.Message = $"The Logic App Run '{identifier}' in Logic App '{logicApp.name}' has been resubmitted";

@@ -1,9 +1,8 @@
-using IM.Libraries.Azure.Utils.Models.LogicApps;
-using IM.Libraries.Contracts.DataContracts;
-using IM.Libraries.Contracts.DataContracts.Statuses;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Loggers;
+using Gallerel.Libraries.Azure.Models.LogicApps;
+using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Loggers;
 using Gallerel.Agent.LogicApps.DAL;
 using Gallerel.Agent.LogicApps.Models;
 using Gallerel.Agent.LogicApps.Models.Storage.Runs;

@@ -1,7 +1,7 @@
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using VALRITO.Models.Generic.Api.Collection_Json;
-using IM.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Contracts.ServiceContracts;
 
 namespace Gallerel.Agent.LogicApps.Contracts
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 using Newtonsoft.Json;
 using Gallerel.Agent.LogicApps.Models.Storage.LogStatus;
 

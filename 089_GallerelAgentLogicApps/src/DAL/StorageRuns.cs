@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 using Newtonsoft.Json;
 using Gallerel.Agent.LogicApps.Models.Storage.Runs;
 

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using VALRITO.Models.Generic.AutoFields;
-using VALRITO.Models.Generic.AutoFields.Attributes;
-using VALRITO.Models.Generic.AutoFields.Messages;
-using VALRITO.Models.Generic.AutoFields.Schemas;
-using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
-using VALRITO.Models.Generic.AutoFields.Types;
+using Gallerel.Libraries.Models.Generic.AutoFields;
+using Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
+using Gallerel.Libraries.Models.Generic.AutoFields.Messages;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas;
+using Gallerel.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+using Gallerel.Libraries.Models.Generic.AutoFields.Types;
 using Newtonsoft.Json;
 using Gallerel.Agent.LogicApps.Models.Settings;
 
@@ -24,7 +24,7 @@ namespace Gallerel.Agent.LogicApps.Helpers
             container.values = new LogicAppsStaticValues();
             container.schema = new List<ISchema>();
 
-            var tabs = new SchemaContainers(ContainerType.Tabs);
+            var tabs = new SchemaContainers(ContainerType.tab);
 
             // New subscription entries start with monitoring and logging on and LogAgentId 5, so a
             // freshly added row already satisfies the logging fields.
@@ -57,15 +57,15 @@ namespace Gallerel.Agent.LogicApps.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Configuration name", "Name of this configuration",
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Configuration name", "Name of this configuration",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Name is required" }),
                 new SchemaCheckbox("Monitor.Enabled", "Enable monitoring", "When checked, Logic Apps found within this configuration will be monitored"),
                 new SchemaCheckbox("Log.Enabled", "Enable logging", "When checked; Runs (events and payload) are logged from your Logic Apps"),
-                new SchemaInputAttrMsgs("Log.LogAPI", FieldType.Text, "LogAPI URI", "The LogAPI URI, e.g. http://localhost/Gallerel/LogAPI/",
+                new SchemaInputAttrMsgs("Log.LogAPI", FieldType.text, "LogAPI URI", "The LogAPI URI, e.g. http://localhost/Gallerel/LogAPI/",
                     new AttrShowRequiredOnCheckbox("Log.Enabled"),
                     new MessageRequired { Required = "LogAPI URI is required" }),
-                new SchemaInputAttrMsgs("Log.LogAgentId", FieldType.Number, "Log Agent Value Id", "A unique positive integer (id) for this Log Agent",
+                new SchemaInputAttrMsgs("Log.LogAgentId", FieldType.number, "Log Agent Value Id", "A unique positive integer (id) for this Log Agent",
                     new AttrShowRequiredOnCheckbox("Log.Enabled"),
                     new MessageRequired { Required = "Log Agent Value Id is required" })
             };
@@ -85,16 +85,16 @@ namespace Gallerel.Agent.LogicApps.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInputAttrMsgs("TenantId", FieldType.Text, "Tenant Id", "Information about the Tenant Id (GUID)",
+                new SchemaInputAttrMsgs("TenantId", FieldType.text, "Tenant Id", "Information about the Tenant Id (GUID)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "TenantId is required." }),
-                new SchemaInputAttrMsgs("SubscriptionId", FieldType.Text, "Subscription Id", "Information about the Subscription Id (GUID)",
+                new SchemaInputAttrMsgs("SubscriptionId", FieldType.text, "Subscription Id", "Information about the Subscription Id (GUID)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Subscription is required." }),
-                new SchemaInputAttrMsgs("ClientId", FieldType.Text, "Client Id", "Information about the ClientId (GUID)",
+                new SchemaInputAttrMsgs("ClientId", FieldType.text, "Client Id", "Information about the ClientId (GUID)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Client Id is required." }),
-                new SchemaInputAttrMsgs("ClientSecret", FieldType.Password, "Client Secret", "Information about the Client Secret (ends with =)",
+                new SchemaInputAttrMsgs("ClientSecret", FieldType.password, "Client Secret", "Information about the Client Secret (ends with =)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Client Secret is required." })
             };
@@ -106,8 +106,8 @@ namespace Gallerel.Agent.LogicApps.Helpers
         /// </summary>
         private static List<ISchema> RepeatSubscriptionsSchema()
         {
-            var accordion = new SchemaContainers(ContainerType.Accordion);
-            var tabs = new SchemaContainers(ContainerType.Tabs);
+            var accordion = new SchemaContainers(ContainerType.accordion);
+            var tabs = new SchemaContainers(ContainerType.tab);
 
             tabs.AddSchemaInContainer("tabSBConnection", "<span><i class=\"far fa-fw fa-cog\" title=\"Basic settings\"></i></span> Basic", GetSubscriptionBasics());
             // The tab title counts resource groups via $index, which is the position of the
@@ -125,7 +125,7 @@ namespace Gallerel.Agent.LogicApps.Helpers
         {
             var fields = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Name", "Name of the Azure resource group to monitor",
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Name", "Name of the Azure resource group to monitor",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Name is required" })
             };
@@ -135,7 +135,7 @@ namespace Gallerel.Agent.LogicApps.Helpers
             var logicApps = new SchemaRepeat("LogicAppsSettings", "Logic App Runs Clear Date Time configurations ({{$AutoField.this.Subscriptions[$parent.$index].ResourceGroups[$index].LogicAppsSettings.length}})", "", RepeatLogicAppsSchema(), new LogicAppSettings { Name = string.Empty, ClearDateTime = string.Empty });
             fields.Add(logicApps);
 
-            var accordion = new SchemaContainers(ContainerType.Accordion);
+            var accordion = new SchemaContainers(ContainerType.accordion);
             accordion.AddSchemaInContainer("accordionResourceGroupsSpecifics", "Resource Group: {{$AutoField.this.Subscriptions[$parent.$index].ResourceGroups[$index].Name}}", fields);
 
             return new List<ISchema> { accordion };
@@ -145,13 +145,13 @@ namespace Gallerel.Agent.LogicApps.Helpers
         {
             var fields = new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Name", FieldType.Text, "Name", "Name of the Azure Logic App to monitor",
+                new SchemaInputAttrMsgs("Name", FieldType.text, "Name", "Name of the Azure Logic App to monitor",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Name is required" }),
-                new SchemaInput("ClearDateTime", FieldType.Text, "Clear Date Time", "Clear/Ignore all failed runs that occurred before this time, runs with an older date time will not be evaluated/displayed")
+                new SchemaInput("ClearDateTime", FieldType.text, "Clear Date Time", "Clear/Ignore all failed runs that occurred before this time, runs with an older date time will not be evaluated/displayed")
             };
 
-            var accordion = new SchemaContainers(ContainerType.Accordion);
+            var accordion = new SchemaContainers(ContainerType.accordion);
             // Three levels deep: $parent.$parent.$index is the subscription, $parent.$index the
             // resource group, $index the logic app.
             accordion.AddSchemaInContainer("accordionsSpecificLogicApps", "Name: {{$AutoField.this.Subscriptions[$parent.$parent.$index].ResourceGroups[$parent.$index].LogicAppsSettings[$index].Name}}", fields);
@@ -163,7 +163,7 @@ namespace Gallerel.Agent.LogicApps.Helpers
         {
             return new List<ISchema>
             {
-                new SchemaInputAttrMsgs("Environment", FieldType.Text, "Environment", "The name for the type of environment (Test/Prod/QA)",
+                new SchemaInputAttrMsgs("Environment", FieldType.text, "Environment", "The name for the type of environment (Test/Prod/QA)",
                     new AttributeRequired { Required = true },
                     new MessageRequired { Required = "Environment is required" }),
                 new SchemaCheckbox("Debug", "Debug", "When checked, the monitoring agent writes detailed debug information to the local log file. This option is disabled by default"),

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Service.Models;
 using Gallerel.Agent.LogicApps.Models.Settings;
 using System.Collections.Generic;
 namespace Gallerel.Agent.LogicApps.Models

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Generic.Attributes;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 using Gallerel.Agent.LogicApps.Models.Settings;
 

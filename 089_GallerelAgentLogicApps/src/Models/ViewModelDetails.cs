@@ -1,6 +1,6 @@
 using System;
 
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 
 using Gallerel.Agent.LogicApps.Models.Settings;
 

@@ -1,8 +1,8 @@
 using Flurl;
 
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 
 namespace Gallerel.Agent.LogicApps.Models
 {
@@ -67,7 +67,7 @@ namespace Gallerel.Agent.LogicApps.Models
             if (run.endTime.HasValue)
             {
                 // The elapsed time is floored before it is made readable.
-                this.Duration = VALRITO.Libraries.Common.Generic.TimeSpans.Floor(run.endTime.Value.Subtract(run.startTime), 1).ToReadableString(1, TimeSpans.DisplayFormat.WhenRelevant);
+                this.Duration = Gallerel.Libraries.Common.Generic.TimeSpans.Floor(run.endTime.Value.Subtract(run.startTime), 1).ToReadableString(1, TimeSpans.DisplayFormat.Full);
             }
 
             // Log View

@@ -1,8 +1,8 @@
-using IM.Libraries.Azure.Utils.Managers;
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Service.Models;
-using VALRITO.Libraries.Service.WorkItems.Base;
-using IM.Libraries.Contracts.ServiceApi.RequestAndResponses;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Service.Models;
+using Gallerel.Libraries.Service.WorkItems.Base;
 using LazyCache;
 using Gallerel.Agent.LogicApps;
 using Gallerel.Agent.LogicApps.DAL;
@@ -24,7 +24,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 
 		private ExtendedServiceSettings _settingsExtended;
 
-		private VALRITO.Libraries.Service.Contracts.IServiceSettings _settings;
+		private Gallerel.Libraries.Service.Contracts.IServiceSettings _settings;
 
 		private LogHelper _logHelper;
 
@@ -35,7 +35,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 
 		#region Constructor
 
-		public LogicAppsLogWorkItem(double interval, string currentUser, ref VALRITO.Libraries.Service.Contracts.IServiceSettings settings)
+		public LogicAppsLogWorkItem(double interval, string currentUser, ref Gallerel.Libraries.Service.Contracts.IServiceSettings settings)
 			: base(interval, currentUser, ref settings, "LogicAppsLogWorkItem")
 		{
 			// set local settings to be able to cast to your specific settings.
@@ -95,7 +95,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 						}
 
 						// Add connection manager
-						subscription.AzureConnectionManager = new AzureConnectionManager(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
+						subscription.AzureConnectionManager = new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret) { ManagementEndpoint = subscription.ManagementEndpoint, AuthorityHost = subscription.AuthorityHost };
 
 						// The subscription name is cached for one day per subscription id, so the
 						// name lookup is not repeated every interval.

@@ -1,12 +1,11 @@
-using IM.Libraries.Azure.Utils.Managers;
-using IM.Libraries.Azure.Utils.Models;
-using IM.Libraries.Azure.Utils.Models.LogicApps;
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Service.Models;
-using VALRITO.Libraries.Service.WorkItems.Base;
-using IM.Libraries.Contracts.DataContracts;
-using IM.Libraries.Contracts.DataContracts.Statuses;
-using IM.Libraries.Contracts.ServiceApi.RequestAndResponses;
+using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models;
+using Gallerel.Libraries.Azure.Models.LogicApps;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Service.Models;
+using Gallerel.Libraries.Service.WorkItems.Base;
+using Gallerel.Libraries.Contracts.DataContracts;
 using LazyCache;
 using Gallerel.Agent.LogicApps;
 using Gallerel.Agent.LogicApps.DAL;
@@ -39,7 +38,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 
 		#region Constructor
 
-		public LogicAppsMonitorWorkItem(ref SourceManager sourceManager, double interval, string currentUser, ref VALRITO.Libraries.Service.Contracts.IServiceSettings settings)
+		public LogicAppsMonitorWorkItem(ref SourceManager sourceManager, double interval, string currentUser, ref Gallerel.Libraries.Service.Contracts.IServiceSettings settings)
 			: base(interval, currentUser, ref settings, "LogicAppsMonitorWorkItem")
 		{
 			// set local settings to be able to cast to your specific settings.
@@ -70,7 +69,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 					base.LogDebug(String.Format("Getting logic apps status of subscription. SubscriptionId = '{0}' and TenantId = '{1}'", subscription.SubscriptionId, subscription.TenantId));
 
 					// Add connection manager
-					subscription.AzureConnectionManager = new AzureConnectionManager(subscription.TenantId, subscription.ClientId, subscription.ClientSecret);
+					subscription.AzureConnectionManager = new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret) { ManagementEndpoint = subscription.ManagementEndpoint, AuthorityHost = subscription.AuthorityHost };
 
 					// Shares the key format with the log worker, but each work item has its own
 					// CachingService, so the name may be looked up once by each.
@@ -86,7 +85,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 						{
 							try
 							{
-								LogicAppsManager lam = new LogicAppsManager(ref subscription.AzureConnectionManager, subscription.SubscriptionId, resourceGroup.Name, subscription.SubscriptionName);
+								LogicAppsManager lam = new LogicAppsManager(subscription.AzureConnectionManager, subscription.SubscriptionId, resourceGroup.Name, subscription.SubscriptionName);
 
 								resourceGroup.LogicApps = lam.GetLogicApps();
 
@@ -109,7 +108,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 											{
 												if (string.IsNullOrWhiteSpace(retentionDays.ClearDateTime))
 												{
-													la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.Desc);
+													la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.DESC);
 												}
 												else
 												{
@@ -119,21 +118,21 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 													// all failed runs are fetched, as if it were blank.
 													if (DateTime.TryParse(retentionDays.ClearDateTime, out clearDateTime))
 													{
-														la.runs = lam.GetLogicAppRunsByName(la.name, clearDateTime, "Failed", OrderByEnum.Desc);
+														la.runs = lam.GetLogicAppRunsByName(la.name, clearDateTime, "Failed", OrderByEnum.DESC);
 													}
 													else
 													{
-														la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.Desc);
+														la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.DESC);
 													}
 												}
 											}
 											else
 											{
-												la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.Desc);
+												la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.DESC);
 											}
 
 											// Get latest run to determine time for latest run success + health...
-											la.lastRun = lam.GetLogicAppRunsByName(la.name, null, null, OrderByEnum.Desc, true).FirstOrDefault();
+											la.lastRun = lam.GetLogicAppRunsByName(la.name, null, null, OrderByEnum.DESC, true).FirstOrDefault();
 										}
 										catch
 										{

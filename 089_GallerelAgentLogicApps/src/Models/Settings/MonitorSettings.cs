@@ -1,4 +1,3 @@
-using Gallerel.Agent.LogicApps.Storage;
 
 namespace Gallerel.Agent.LogicApps.Models.Settings
 {

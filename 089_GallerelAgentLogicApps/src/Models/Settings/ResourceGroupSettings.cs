@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 
 using Newtonsoft.Json;
 

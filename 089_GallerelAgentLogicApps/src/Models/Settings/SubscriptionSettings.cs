@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IM.Libraries.Azure.Utils.Managers;
+using Gallerel.Libraries.Azure.Connections.Interfaces;
 
 using Newtonsoft.Json;
 
@@ -20,7 +20,7 @@ namespace Gallerel.Agent.LogicApps.Models.Settings
         }
 
         [JsonIgnore]
-        public IAzureConnectionManager AzureConnectionManager;
+        public IAzureApiConnection AzureConnectionManager;
 
         [JsonIgnore]
         public string SubscriptionName;
@@ -36,6 +36,13 @@ namespace Gallerel.Agent.LogicApps.Models.Settings
         public string ClientId { get; set; }
 
         public string ClientSecret { get; set; }
+
+        /// <summary>
+        /// The Azure management API and the sign-in it takes its token from (public Azure unless
+        /// the settings name others).
+        /// </summary>
+        public string ManagementEndpoint { get; set; } = "https://management.azure.com/";
+        public string AuthorityHost { get; set; } = "https://login.microsoftonline.com/";
 
         public LogSettings Log { get; set; }
 

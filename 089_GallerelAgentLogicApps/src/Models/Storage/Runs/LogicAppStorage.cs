@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 
 namespace Gallerel.Agent.LogicApps.Models.Storage.Runs
 {
@@ -15,7 +15,8 @@ namespace Gallerel.Agent.LogicApps.Models.Storage.Runs
         }
 
         /// <summary>
-        /// The app's runs must not be null, because they are iterated without a check.
+        /// An app whose runs could not be read (null) is stored without runs, which the source
+        /// reports as a warning.
         /// </summary>
         public LogicAppStorage(LogicApp la)
         {
@@ -26,12 +27,12 @@ namespace Gallerel.Agent.LogicApps.Models.Storage.Runs
 
             var LogicAppRuns = new List<LogicAppRunStorage>();
 
-            foreach (var r in la.runs)
+            foreach (var r in la.runs ?? new List<LogicAppRun>())
             {
                 LogicAppRuns.Add(new LogicAppRunStorage(r));
             }
 
-            this.Runs = LogicAppRuns;
+            this.Runs = la.runs == null ? null : LogicAppRuns;
         }
 
         public string Name { get; set; }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using IM.Libraries.Azure.Utils.Models.LogicApps;
+using Gallerel.Libraries.Azure.Models.LogicApps;
 
 namespace Gallerel.Agent.LogicApps.Models.Storage.Runs
 {
