@@ -3,7 +3,6 @@ using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.Loggers;
 using Gallerel.Libraries.Service.Models;
-using Gallerel.Libraries.Service;
 using Gallerel.Agent.LogicApps.Models;
 
 namespace Gallerel.Agent.LogicAppsHost

@@ -9,7 +9,6 @@ using Gallerel.Agent.LogicApps.Models.Settings;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.AutoFields;

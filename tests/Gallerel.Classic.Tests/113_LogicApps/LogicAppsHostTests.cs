@@ -121,12 +121,12 @@ namespace Gallerel.Classic.Tests.LogicApps
 
         public void Dispose() => _azure.Dispose();
 
-        private static string Run(string name, string status, string start, string end) =>
+        internal static string Run(string name, string status, string start, string end) =>
             $"{{\"id\":\"{Workflows}/orders/runs/{name}\",\"name\":\"{name}\",\"properties\":{{\"status\":\"{status}\",\"startTime\":\"2024-03-01T{start}:00Z\"" +
             (end == null ? "" : $",\"endTime\":\"2024-03-01T{end}:00Z\"") + $",\"correlation\":{{\"clientTrackingId\":\"track-{name}\"}}" +
             (status == "Failed" ? ",\"error\":{\"code\":\"ActionFailed\",\"message\":\"An action failed.\"}" : "") + "}}";
 
-        private static string Runs(params string[] runs) => "{\"value\":[" + string.Join(",", runs) + "]}";
+        internal static string Runs(params string[] runs) => "{\"value\":[" + string.Join(",", runs) + "]}";
 
         private static string Workflow(string group, string name, string state) =>
             $"{{\"id\":\"/subscriptions/{Sub}/resourceGroups/{group}/providers/Microsoft.Logic/workflows/{name}\",\"name\":\"{name}\",\"location\":\"westeurope\",\"properties\":{{\"state\":\"{state}\",\"createdTime\":\"2024-01-01T10:00:00Z\"}}}}";
@@ -136,7 +136,7 @@ namespace Gallerel.Classic.Tests.LogicApps
         /// "POST /api/LogEvent#ApplicationInterchangeId"); any other GET gets 404, any other POST 200.
         /// Requests holds "METHOD path?query credential" (the token request with its client).
         /// </summary>
-        private sealed class FakeAzure : IDisposable
+        internal sealed class FakeAzure : IDisposable
         {
             private readonly HttpListener _listener = new HttpListener();
             private readonly ConcurrentDictionary<string, (int, string)> _answers = new ConcurrentDictionary<string, (int, string)>();
