@@ -95,11 +95,9 @@ namespace Gallerel.Agent.LogicApps
 			{
 				string subscriptionName = subscription.Name;
 
-				// The literal has no $ prefix, so a subscription with a blank name is reported
-				// under the fixed text "{subscription.SubscriptionId}", and all such subscriptions
-				// share one application.
+				// A subscription whose name is not known (its fetch failed) is reported under its id.
 				if (string.IsNullOrWhiteSpace(subscriptionName))
-					subscriptionName = "{subscription.SubscriptionId}";
+					subscriptionName = $"{subscription.SubscriptionId}";
 
 				// Find application
 
@@ -293,11 +291,11 @@ namespace Gallerel.Agent.LogicApps
 		/// Updating brackets the save so readers wait on a half-written store; an exception in
 		/// SaveRuns leaves Updating true and readers blocked.
 		/// </summary>
-		internal void UpdateLogicApps(List<LogicApp> logicApps)
+		internal void UpdateLogicApps(List<LogicApp> logicApps, List<SubscriptionFetchError> fetchErrors)
 		{
 			Updating = true;
 
-			this._storage.SaveRuns(logicApps);
+			this._storage.SaveRuns(logicApps, fetchErrors);
 
 			Updating = false;
 		}

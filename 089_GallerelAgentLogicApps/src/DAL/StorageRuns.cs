@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Gallerel.Libraries.Azure.Models.LogicApps;
 using Newtonsoft.Json;
+using Gallerel.Agent.LogicApps.Models;
 using Gallerel.Agent.LogicApps.Models.Storage.Runs;
 
 namespace Gallerel.Agent.LogicApps.DAL
@@ -38,11 +39,11 @@ namespace Gallerel.Agent.LogicApps.DAL
             }
         }
 
-        internal void SaveRuns(List<LogicApp> logicApps)
+        internal void SaveRuns(List<LogicApp> logicApps, List<SubscriptionFetchError> fetchErrors)
         {
             // Replaces the whole snapshot rather than merging, so apps absent from this call
             // disappear from storage.
-            _runsStorage = new RunsStorage(logicApps);
+            _runsStorage = new RunsStorage(logicApps, fetchErrors);
             using (var writer = File.CreateText(GetFilePath(RunsFileName)))
             {
                 var serializer = new JsonSerializer();

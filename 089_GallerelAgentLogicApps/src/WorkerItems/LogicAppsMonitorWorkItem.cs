@@ -204,7 +204,7 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 			}
 
 			// Move to cache
-			_sourceManager.UpdateLogicApps(logicApps);
+			_sourceManager.UpdateLogicApps(logicApps, fetchErrors);
 		}
 
 		#endregion

@@ -78,7 +78,9 @@ namespace Gallerel.Classic.Tests.AgentLogicApps
                 Assert.Equal((2, "Logic app state is NotSpecified"), resources["broken#1"]);
                 // Its runs could not be read.
                 Assert.Equal((1, "Logic app does not yet have a run."), resources["broken#2"]);
-                Assert.Equal(0, resources["Integration Sub#4"].Item1);
+                // A resource group without Logic Apps is reported on the subscription.
+                Assert.Equal(3, resources["Integration Sub#4"].Item1);
+                Assert.Contains("'empty-rg'", resources["Integration Sub#4"].Item2);
                 Assert.Contains("Integration Sub/integration-rg/orders", source["Applications"].Select(a => (string)a["Name"]));
 
                 // The failed runs are read from the clear time on, with the bearer token of the sign-in.
@@ -237,10 +239,7 @@ namespace Gallerel.Classic.Tests.AgentLogicApps
         /// </summary>
         private static T Create<T>(string folder, string settingsFile, string serviceModel) where T : InHostDomain
         {
-            var config = Path.Combine(folder, "app.config");
-            File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>{serviceModel}</configuration>");
-            var domain = AppDomain.CreateDomain(folder, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config, ShadowCopyFiles = "false" });
-            var runner = (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
+            var runner = ClassicDomain.Create<T>(folder, settingsFile, serviceModel);
             runner.StartHostProgram();
             return runner;
         }
