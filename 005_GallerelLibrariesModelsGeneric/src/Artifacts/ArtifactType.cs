@@ -17,6 +17,7 @@ namespace Gallerel.Libraries.Models.Generic.Artifacts
 		Process,
 		Webapi = 7,
 		ParticipatingIntegrationEndPoint = 8,
-		MonitoringAgent = 9
+		MonitoringAgent = 9,
+		AgentIdentity = 10
 	}
 }
