@@ -20,11 +20,21 @@ public class ClientScriptTests
         host.Answers["/api/MonitorViews/1/"] = (200, WebClientHost.Item("""{"MonitorViewId":1,"Name":"Queues","CustomizedColumns":[],"UserPermissions":[{"ObjectType":782,"Permitted":true}]}"""));
         host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":60,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFieldValues":[]}}]}}""");
         host.Answers["/api/Search/FlowEvent"] = (200, WebClientHost.Item("""{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFields":[],"Comments":[],"Integrations":[],"Services":[]}"""));
+        // The user may also see (754) and modify services (846).
+        host.Answers["/api/settings"] = (200, WebClientHost.Item("""{"CurrentUser":{"UserId":1,"Name":"tester","Roles":[{"RoleId":0,"Name":"Administrator"}]},"UserPermissions":[{"ObjectType":110,"Permitted":true},{"ObjectType":210,"Permitted":true},{"ObjectType":982,"Permitted":true},{"ObjectType":837,"Permitted":true},{"ObjectType":842,"Permitted":true},{"ObjectType":846,"Permitted":true},{"ObjectType":754,"Permitted":true}],"CustomerName":"Test","Environment":"Test"}"""));
+        // Repository access to Services (350, 360), Articles (470, 480) and Maps (530, 540); Mapify active.
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":350,"Permitted":true},{"ObjectType":360,"Permitted":true},{"ObjectType":470,"Permitted":true},{"ObjectType":480,"Permitted":true},{"ObjectType":530,"Permitted":true},{"ObjectType":540,"Permitted":true}]}"""));
+        host.Answers["/api/Settings/ActiveParts"] = (200, WebClientHost.Items("""{"Key":"Log","Value":1}""", """{"Key":"Monitor","Value":1}""", """{"Key":"Repository","Value":1}""", """{"Key":"Mapify","Value":1}"""));
+        host.Answers["/api/Maps/1"] = (200, WebClientHost.Item("""{"MapId":1,"Name":"Order landscape","SelectedMapTypes":[2,3]}"""));
+        host.Answers["/api/Services/1"] = (200, WebClientHost.Item("""{"ServiceId":1,"Name":"Order intake","Description":"Takes orders","Direction":1,"System":{"SystemId":2,"Name":"ERP"},"Tags":[],"CustomMetaDatas":[]}"""));
+        host.Answers["/api/Articles/4"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","Content":"# Orders\n\nOrders **arrive** by queue."}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
             ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"),
-            ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js") })
+            ("repository", "/Repository"), ("services", "/Repository/Services"), ("service", "/Repository/Service/1"), ("serviceEdit", "/Repository/ItemEdit?item=Service&id=1"), ("article", "/Repository/Article/4"), ("map", "/Repository/Map/1"),
+            ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
+            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, name.EndsWith(".js") ? name : name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
