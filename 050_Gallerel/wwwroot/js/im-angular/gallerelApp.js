@@ -16,4 +16,16 @@ gallerelApp.run(['$rootScope', '$templateCache', 'nCommon', function ($rootScope
     $rootScope.enumState = enumState;
     // The tables name their pager "custom-ng-table/pager.html": ng-table's own.
     $templateCache.put('custom-ng-table/pager.html', $templateCache.get('ng-table/pager.html'));
+    // and the cards' tables "custom-ng-table/pager-card.html": the same.
+    $templateCache.put('custom-ng-table/pager-card.html', $templateCache.get('ng-table/pager.html'));
 }]);
+
+// The pickers' choices: the item's text, HTML-escaped, with what was searched for marked.
+gallerelApp.filter('highlightHtmlSafe', function () {
+    return function (text, search) {
+        var html = $('<div>').text(text == null ? '' : String(text)).html();
+        if (!search) return html;
+        var escaped = $('<div>').text(search).html().replace(/[.*+?^${}()|[\]\\]/g, '\\$&');
+        return html.replace(new RegExp(escaped, 'gi'), '<span class="ui-select-highlight">$&</span>');
+    };
+});
