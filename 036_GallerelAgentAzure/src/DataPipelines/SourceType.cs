@@ -28,4 +28,7 @@ public enum SourceType
     AIDiagnostics,
     MonitoringSubscription,
     LoggingAzureActivity,
+    MonitoringSqlManagedInstance,
+    MonitoringFunctionApp,
+    MonitoringFunctionMetrics,
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Gallerel.Agent.Azure;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Agent.Azure.Settings.AppServices;
-using Gallerel.Agent.Azure.AutoFields;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
 using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
@@ -44,7 +43,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     private static List<ISchema> SettingsWebJobsTriggeredUI()
     {
         var specificWebJobsContainer = new SchemaContainersWithTestId(
-            ContainerType.panelwarning,
+            ContainerType.accordion,
             testId: "Gallerel.Agent.Azure-webjobstriggered-specificwebjobs-accordion");
 
         // The accordion title binds to the Name of each repeated item, indexed by the outer
