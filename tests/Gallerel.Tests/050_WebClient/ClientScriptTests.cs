@@ -20,11 +20,15 @@ public class ClientScriptTests
         host.Answers["/api/MonitorViews/1/"] = (200, WebClientHost.Item("""{"MonitorViewId":1,"Name":"Queues","CustomizedColumns":[],"UserPermissions":[{"ObjectType":782,"Permitted":true}]}"""));
         host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":60,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFieldValues":[]}}]}}""");
         host.Answers["/api/Search/FlowEvent"] = (200, WebClientHost.Item("""{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFields":[],"Comments":[],"Integrations":[],"Services":[]}"""));
+        host.Answers["/api/Users/1"] = (200, WebClientHost.Item("""{"UserId":1,"Name":"Ann","Domain":"CORP","DomainUserName":"CORP\\ann","Roles":[{"RoleId":2,"Name":"Operators"}]}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
             ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"),
-            ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js") })
+            ("user", "/Admin/User/1"), ("systemParameter", "/Admin/SystemParameter/CustomerName"), ("logAgent", "/Admin/LogAgent"),
+            ("users", "/Admin/Users"), ("exportRoles", "/Export/Index?type=Roles"), ("manageLicense", "/Admin/ManageLicense"),
+            ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
+            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, name.EndsWith(".js") ? name : name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
@@ -38,6 +42,6 @@ public class ClientScriptTests
         await node.WaitForExitAsync();
         Assert.True(node.ExitCode == 0, $"{await output}{errors}(pages kept in {pages})");
         Directory.Delete(pages, true);
-        Assert.Contains($"# pass {tests.Length}", await output);
+        Assert.Contains($"# pass {tests.Sum(t => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(t), @"^test\(", System.Text.RegularExpressions.RegexOptions.Multiline).Count)}", await output);
     }
 }

@@ -16,4 +16,5 @@ gallerelApp.run(['$rootScope', '$templateCache', 'nCommon', function ($rootScope
     $rootScope.enumState = enumState;
     // The tables name their pager "custom-ng-table/pager.html": ng-table's own.
     $templateCache.put('custom-ng-table/pager.html', $templateCache.get('ng-table/pager.html'));
+    $templateCache.put('custom-ng-table/pager-card.html', $templateCache.get('ng-table/pager.html'));
 }]);

@@ -12,10 +12,13 @@ const scripts = ['jquery.js', 'scripts.js', 'GallerelScripts.js'].map(f => path.
     .concat(path.join(client, 'node_modules/angular-mocks/angular-mocks.js'));
 
 function open(name, answer, stand) {
-    const html = fs.readFileSync(path.join(pages, name + '.html'), 'utf8').replace(/<script[^>]*><\/script>/g, '').replace(' ng-app="gallerelApp"', '');
+    const page = fs.readFileSync(path.join(pages, name + '.html'), 'utf8');
+    // The repository and administration bundles where the page links them.
+    const bundles = ['GallerelScriptsRepository.js', 'GallerelScriptsAdmin.js'].filter(f => page.includes('/weboptimizer/js/' + f)).map(f => path.join(pages, f));
+    const html = page.replace(/<script[^>]*><\/script>/g, '').replace(' ng-app="gallerelApp"', '');
     const dom = new JSDOM(html, { runScripts: 'outside-only', url: 'http://localhost/' });
     const window = dom.window;
-    for (const file of scripts) window.eval(fs.readFileSync(file, 'utf8'));
+    for (const file of scripts.concat(bundles)) window.eval(fs.readFileSync(file, 'utf8'));
     if (stand) stand(window);
     // ngMock's $httpBackend alone (the whole ngMock module would start the app on an element of its own).
     // A script's error fails the test instead of going to the console.

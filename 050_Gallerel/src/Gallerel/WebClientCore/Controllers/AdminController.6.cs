@@ -130,7 +130,7 @@ namespace Gallerel.WebClientCore.Controllers
                 ViewBag.Id = id;
             }
 
-            return View(id.HasValue ? "Edit Log Agent" : "Add Log Agent");
+            return View((object)(id.HasValue ? "Edit Log Agent" : "Add Log Agent"));
         }
 
         [GallerelActivePart(GallerelFeatures.Mapify)]

@@ -1,0 +1,22 @@
+// Log Agents (/Admin/LogAgents): the log agents from api/LogAgents in an ng-table filtered by name, deleted ones on
+// request.
+gallerelApp.controller('logAgentsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+    $scope.apiCalls = webApiService.connection();
+    $scope.filters = { filter: '', includeDeleted: false };
+    $scope.numberOfItems = 0;
+    $scope.pagination = { length: 0 };
+
+    $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
+        getData: function (params) {
+            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            return webApiService.get('api/LogAgents', query, $scope.apiCalls).then(function (result) {
+                var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                params.total(total);
+                $scope.numberOfItems = $scope.pagination.length = total;
+                return result.items;
+            }, function () { return []; });
+        }
+    });
+
+    $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
+}]);

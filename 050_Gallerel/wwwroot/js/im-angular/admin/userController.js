@@ -1,0 +1,41 @@
+// User (/Admin/User/{id}): one user's name, information, e-mail address and roles, loaded from api/Users/{id}, or a
+// new user from the page's blank model. The roles are picked in the role modal through `rolesManager`; Save puts
+// the user to api/Users/{id}, or posts a new one to api/Users.
+gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
+    $scope.apiCalls = webApiService.connection();
+    $scope.pristine = true;
+
+    $scope.init = function (id) {
+        if (id == null) {
+            $scope.user = angular.copy($window.userModel || {});
+            $scope.user.Roles = $scope.user.Roles || [];
+            $scope.addUser = true;
+            return;
+        }
+        webApiService.get('api/Users/' + id, null, $scope.apiCalls).then(function (result) {
+            $scope.user = result.items[0];
+            $scope.user.Roles = $scope.user.Roles || [];
+            $scope.userAvailable = true;
+        });
+    };
+
+    // The role modal registers itself here, opens on the user's roles and hands back the ones confirmed.
+    $scope.rolesManager = {
+        setModal: function (modal) { this.modal = modal; },
+        open: function () { this.modal.open($scope.user.Roles); },
+        confirm: function (roles) { $scope.user.Roles = roles; }
+    };
+
+    $scope.save = function () {
+        $scope.pristine = false;
+        $scope.saved = false;
+        if ($scope.UserForm && $scope.UserForm.$invalid) return;
+        var saved = $scope.addUser ? webApiService.post('api/Users', $scope.user, $scope.apiCalls)
+            : webApiService.put('api/Users/' + $scope.user.UserId, $scope.user, $scope.apiCalls);
+        saved.then(function (result) {
+            $scope.user = result.items[0] || $scope.user;
+            $scope.addUser = false;
+            $scope.userAvailable = $scope.saved = true;
+        });
+    };
+}]);
