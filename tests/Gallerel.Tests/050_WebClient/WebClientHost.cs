@@ -61,6 +61,7 @@ public sealed class WebClientHost : WebApplicationFactory<Gallerel.WebClientCore
         builder.ConfigureTestServices(services =>
         {
             services.AddHttpClient("WebApiClient", c => c.DefaultRequestHeaders.Add("X-User", "tester"));
+            services.AddHttpClient("ApiConnectionManagerClient", c => c.DefaultRequestHeaders.Add("X-User", "tester"));
             if (!_signedIn) return;
             // The configured Windows (Negotiate) scheme signs "tester" in, as Kerberos would.
             services.PostConfigure<AuthenticationOptions>(o => o.SchemeMap["Negotiate"].HandlerType = typeof(TestUser));

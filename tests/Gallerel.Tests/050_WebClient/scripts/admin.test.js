@@ -71,7 +71,7 @@ test('export posts the checked roles and downloads the file the web client made 
         $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([{ RoleId: 2, Name: 'Operators' }, { RoleId: 3, Name: 'Auditors' }]));
         $httpBackend.whenPOST(/^\/localapi\/Export\/Download/).respond((method, url, data) => {
             parcels = JSON.parse(data);
-            return [200, { Collection: { Items: [{ Href: 'http://localhost/Export/Download?file=abc' }] } }];
+            return [200, { collection: { items: [{ href: 'http://localhost/Export/Download?file=abc' }] } }];
         });
     });
     page.flush();

@@ -75,9 +75,7 @@ public class ExportController : ControllerBase
         {
         }
 
-        // This manager is built with an empty base address, unlike the GET overload, which passes
-        // the configured endpoint.
-        ApiConnectionManagerCore ApiConnectionManager = new(_httpClientFactory, string.Empty) { UseDefaultCredentials = true };
+        ApiConnectionManagerCore ApiConnectionManager = new(_httpClientFactory, _webApiBaseAddress, string.Empty) { UseDefaultCredentials = true };
 
         var response10 = await ApiConnectionManager.PostRequest("api/Port/Complement", json);
 

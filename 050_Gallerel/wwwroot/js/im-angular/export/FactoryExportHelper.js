@@ -31,7 +31,8 @@ var FactoryExportHelper = {
                 $http.post(webClientBaseUrl + 'localapi/Export/Download', [{ ParcelTypeId: parcelTypeId, Items: items }],
                     { params: { description: $scope.export.description, fileName: $scope.export.fileName || null } }).then(function (response) {
                         $scope.apiCalls.state = enumState.Done;
-                        $scope.download = response.data.Collection.Items[0].Href;
+                        // This route answers in camel case.
+                        $scope.download = response.data.collection.items[0].href;
                         $window.location.href = $scope.download;
                     }, function (response) {
                         var error = response.data && response.data.Collection && response.data.Collection.Error;
