@@ -94,3 +94,16 @@ test('the licence page shows the Web API\'s licence, and its refusal of a key th
     assert.ok(!stored);
     assert.match(page.text('body'), /The product key is not valid for this customer/);
 });
+
+test('log audit search sends the form as searchJson and shows the audits found', () => {
+    let searchJson;
+    const page = open('logAudit', $httpBackend => {
+        $httpBackend.whenGET(/^\/LogAudit\/Search\?/).respond((method, url) => {
+            searchJson = JSON.parse(new URL(url, 'http://localhost').searchParams.get('searchJson'));
+            return [200, '<table><tr><td>Edit User</td></tr></table>'];
+        });
+    });
+    page.act($ => { $('input[ng-model="searchParameters.Operation"]').val('Edit User').trigger('input'); $('form[name=logAuditSearchForm] button[type=submit]').trigger('click'); });
+    assert.deepEqual(searchJson, { Users: [], Levels: [], Page: 1, NumberOfItems: 50, Operation: 'Edit User' });
+    assert.equal(page.text('#LogAuditSearchResult td'), 'Edit User');
+});

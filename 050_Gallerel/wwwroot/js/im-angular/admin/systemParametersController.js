@@ -2,14 +2,14 @@
 // the filter narrows by key, value and description. On a parameter's page (/Admin/SystemParameter/{key}) `edit`
 // loads the one parameter (api/SystemParameters/GetByKey/{key}) and `save` puts its value back
 // (api/SystemParameters/{key}).
-gallerelApp.controller('systemParametersController', ['$scope', '$filter', 'NgTableParams', 'webApiService', function ($scope, $filter, NgTableParams, webApiService) {
+gallerelApp.controller('systemParametersController', ['$scope', '$q', '$filter', 'NgTableParams', 'webApiService', function ($scope, $q, $filter, NgTableParams, webApiService) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '' };
     var systemParameters = null;
 
     $scope.tableParams = new NgTableParams({ page: 1, count: 50 }, {
         getData: function (params) {
-            var loaded = systemParameters ? Promise.resolve(systemParameters) :
+            var loaded = systemParameters ? $q.when(systemParameters) :
                 webApiService.get('api/SystemParameters', null, $scope.apiCalls).then(function (result) { return systemParameters = result.items; }, function () { return []; });
             return loaded.then(function (items) {
                 var shown = $filter('filter')(items, $scope.filters.filter);
