@@ -28,13 +28,16 @@ public class ClientScriptTests
         host.Answers["/api/Maps/1"] = (200, WebClientHost.Item("""{"MapId":1,"Name":"Order landscape","SelectedMapTypes":[2,3]}"""));
         host.Answers["/api/Services/1"] = (200, WebClientHost.Item("""{"ServiceId":1,"Name":"Order intake","Description":"Takes orders","Direction":1,"System":{"SystemId":2,"Name":"ERP"},"Tags":[],"CustomMetaDatas":[]}"""));
         host.Answers["/api/Articles/4"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","Content":"# Orders\n\nOrders **arrive** by queue."}"""));
+        host.Answers["/api/Users/1"] = (200, WebClientHost.Item("""{"UserId":1,"Name":"Ann","Domain":"CORP","DomainUserName":"CORP\\ann","Roles":[{"RoleId":2,"Name":"Operators"}]}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
             ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"),
             ("repository", "/Repository"), ("services", "/Repository/Services"), ("service", "/Repository/Service/1"), ("serviceEdit", "/Repository/ItemEdit?item=Service&id=1"), ("article", "/Repository/Article/4"), ("map", "/Repository/Map/1"),
+            ("user", "/Admin/User/1"), ("systemParameter", "/Admin/SystemParameter/CustomerName"), ("logAgent", "/Admin/LogAgent"),
+            ("users", "/Admin/Users"), ("exportRoles", "/Export/Index?type=Roles"), ("manageLicense", "/Admin/ManageLicense"), ("logAudit", "/LogAudit"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
-            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js") })
+            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, name.EndsWith(".js") ? name : name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
@@ -48,6 +51,6 @@ public class ClientScriptTests
         await node.WaitForExitAsync();
         Assert.True(node.ExitCode == 0, $"{await output}{errors}(pages kept in {pages})");
         Directory.Delete(pages, true);
-        Assert.Contains($"# pass {tests.Length}", await output);
+        Assert.Contains($"# pass {tests.Sum(t => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(t), @"^test\(", System.Text.RegularExpressions.RegexOptions.Multiline).Count)}", await output);
     }
 }
