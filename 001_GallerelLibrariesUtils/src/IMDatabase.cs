@@ -66,6 +66,35 @@ namespace Gallerel.Libraries.Utils
         }
 
         /// <summary>
+        /// The server's product version (SERVERPROPERTY('ProductVersion')).
+        /// </summary>
+        public static string GetSqlServerVersion(string connectionString)
+        {
+            using (var connection = new SqlConnection(connectionString))
+            using (var command = new SqlCommand("SELECT CAST(SERVERPROPERTY('ProductVersion') AS nvarchar(128))", connection))
+            {
+                connection.Open();
+                return command.ExecuteScalar() as string;
+            }
+        }
+
+        /// <summary>
+        /// Drops the database on the server (Windows authentication); with closeConnections, open sessions are
+        /// rolled back first.
+        /// </summary>
+        public static void Delete(string database, string server, bool closeConnections)
+        {
+            using (var connection = new SqlConnection(CreateConnectionString("master", server, true)))
+            using (var command = new SqlCommand("DECLARE @sql nvarchar(max) = CASE WHEN @close = 1 THEN N'ALTER DATABASE ' + QUOTENAME(@name) + N' SET SINGLE_USER WITH ROLLBACK IMMEDIATE; ' ELSE N'' END + N'DROP DATABASE ' + QUOTENAME(@name); EXEC (@sql)", connection))
+            {
+                command.Parameters.AddWithValue("@name", database);
+                command.Parameters.AddWithValue("@close", closeConnections);
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
         /// Returns the full path to SqlPackage.exe, or an empty string when none is found. The
         /// registry is tried first, then well-known folders. Versions step down by 10 from the
         /// given one, e.g. 200, 190, … 10.

@@ -1,9 +1,9 @@
-using VALRITO.Libraries.Common;
+using Gallerel.Libraries.Common;
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Service;
 using System.Net;
 
 namespace Gallerel.Service.UpdateServiceHost
@@ -48,8 +48,8 @@ namespace Gallerel.Service.UpdateServiceHost
 
             // Console App
             var version = Assembly.GetExecutingAssembly().GetName().Version;
-            VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLogo();
-            VALRITO.Libraries.Common.Gallerel.ConsoleApp.WriteLine($"Gallerel Install and Update - {version}", ConsoleColor.Green);
+            Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLogo();
+            Gallerel.Libraries.Common.Gallerel.ConsoleApp.WriteLine($"Gallerel Install and Update - {version}", ConsoleColor.Green);
             
             Console.WriteLine();
             Console.WriteLine(" In console mode");
@@ -60,7 +60,7 @@ namespace Gallerel.Service.UpdateServiceHost
 
             try
             {
-                VALRITO.Libraries.Common.Gallerel.ConsoleApp.UseControlledTermination();
+                Gallerel.Libraries.Common.Gallerel.ConsoleApp.UseControlledTermination();
 
                 // Manually create the service host
                 Console.Write(" Starting the service... ");
@@ -76,7 +76,7 @@ namespace Gallerel.Service.UpdateServiceHost
                 Console.WriteLine("");
 
                 // Blocks until termination is requested; nothing below runs before that.
-                VALRITO.Libraries.Common.Gallerel.ConsoleApp.WaitOnTermination();
+                Gallerel.Libraries.Common.Gallerel.ConsoleApp.WaitOnTermination();
 
                 Console.Write(" Stopping the service... ");
 
@@ -85,7 +85,7 @@ namespace Gallerel.Service.UpdateServiceHost
 
                 Console.WriteLine("OK!");
 
-                VALRITO.Libraries.Common.Gallerel.ConsoleApp.PostTermination();
+                Gallerel.Libraries.Common.Gallerel.ConsoleApp.PostTermination();
             }
             catch (Exception Err)
             {

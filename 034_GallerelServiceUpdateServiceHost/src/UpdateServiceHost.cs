@@ -1,9 +1,9 @@
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Service;
 using Gallerel.Service.UpdateService;
 using System.ComponentModel;
 using System.ServiceProcess;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Models;
 
 namespace Gallerel.Service.UpdateServiceHost
 {

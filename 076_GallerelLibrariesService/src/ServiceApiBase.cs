@@ -594,6 +594,8 @@ public abstract class ServiceApiBase : Log4NetLogger, IBaseContract
         return Response_InternalServerError(code, title, finalMessage);
     }
 
+    protected ApiCollection Response_BadRequest(List<Error> errors = null) => Response_BadRequest("400", "Bad Request", "The required parameters must be set!", errors);
+
     protected ApiCollection Response_BadRequest(string code, string title, string message, List<Error> errors = null)
     {
         var badRequestCollection = new ApiCollection

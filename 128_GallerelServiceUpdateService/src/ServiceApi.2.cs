@@ -7,27 +7,21 @@ using System.Security.Principal;
 using System.ServiceProcess;
 using System.Text;
 using System.Timers;
-using VALRITO.Libraries.Api.ApiCall;
-using VALRITO.Libraries.Api.ApiHandlers;
-using VALRITO.Libraries.Common.Config;
-using VALRITO.Libraries.Common.Windows.Security;
-using VALRITO.Libraries.Contracts;
-using VALRITO.Libraries.Contracts.ServiceContracts;
-using VALRITO.Libraries.DTOConveters.DTOConveters.Utilities;
-using VALRITO.Libraries.DTOConveters.DTOConveters.Utilities.Extensions;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Base.SQL.AvailabilityGroups;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Models.Update.Types.Abstract;
-using VALRITO.Libraries.Model.Contracts.Update;
-using VALRITO.Libraries.Model.Update.Types;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Loggers;
+using Gallerel.Libraries.Common.Windows.Security;
+using Gallerel.Libraries.Contracts;
+using Gallerel.Libraries.Contracts.ServiceContracts;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Base.SQL.AvailabilityGroups;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Models.Update.Types.Abstract;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Loggers;
 using Gallerel.Service.UpdateService.Helpers;
-using VALRITO.Libraries.Utils;
+using Gallerel.Libraries.Utils;
 using LazyCache;
 using Microsoft.Data.SqlClient;
+using Database = Gallerel.Libraries.Models.Update.Types.Database;
 
 namespace Gallerel.Service.UpdateService
 {
@@ -115,7 +109,7 @@ namespace Gallerel.Service.UpdateService
     /// </summary>
     /// <param name="dacPacFile"></param>
     /// <returns></returns>
-    public ApiCollection DatabaseUpload(VALRITO.Libraries.Models.Update.Upload.DacPacFile dacPacFile)
+    public ApiCollection DatabaseUpload(Gallerel.Libraries.Models.Update.Upload.DacPacFile dacPacFile)
     {
       try
       {
@@ -791,7 +785,7 @@ namespace Gallerel.Service.UpdateService
     /// </summary>
     /// <param name="account"></param>
     /// <returns></returns>
-    public ApiCollection TestAccount(VALRITO.Libraries.Models.Update.Account account)
+    public ApiCollection TestAccount(Gallerel.Libraries.Models.Update.Account account)
     {
       try
       {

@@ -1,14 +1,12 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Common.Exceptions;
-using VALRITO.Libraries.Common.Utils;
-using VALRITO.Libraries.Core;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Artifacts;
-using VALRITO.Libraries.Models.Generic.File;
-using VALRITO.Libraries.Models.Update;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Core;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Artifacts;
+using Gallerel.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Service;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -17,16 +15,14 @@ using System.Reflection;
 using System.ServiceModel.Activation;
 using Microsoft.SqlServer.Dac;
 using Gallerel.Service.UpdateService.Contracts;
-using VALRITO.Libraries.Common.Utils.Helpers;
-using VALRITO.Libraries.Models.Update.Upload;
+using Gallerel.Libraries.Models.Update.Upload;
 using System.IO;
-using VALRITO.Libraries.Common.Windows.Security;
+using Gallerel.Libraries.Common.Windows.Security;
 using Gallerel.Service.UpdateService.Helpers;
 using Microsoft.SqlServer.Dac.Extensions;
 using System.Security.Principal;
-using VALRITO.Libraries.Common.Data;
+using Gallerel.Libraries.Common.Data;
 using Microsoft.Data.SqlClient;
-using VALRITO.Libraries.Common.Synchronization;
 
 namespace Gallerel.Service.UpdateService
 {
@@ -54,26 +50,26 @@ namespace Gallerel.Service.UpdateService
                     return this.Response_Unauthorized();
                 }
 
-                var errors = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error>();
+                var errors = new List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error>();
 
                 #region Parameters
 
                 if (zipFile == null)
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'dacPacFile'", Message = "The string parameter 'dacPacFile' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'dacPacFile'", Message = "The string parameter 'dacPacFile' must be set" });
                     return this.Response_BadRequest("400", "Missing parameter", "The required parameters must be set!");
                 }
                 if (zipFile.Version == null || string.IsNullOrWhiteSpace(zipFile.Version.ToString()))
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing dacPacFile parameter 'Version'", Message = "The string parameter 'Version' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing dacPacFile parameter 'Version'", Message = "The string parameter 'Version' must be set" });
                 }
                 if (string.IsNullOrWhiteSpace(zipFile.Filename))
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing dacPacFile parameter 'Filename'", Message = "The string parameter 'Filename' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing dacPacFile parameter 'Filename'", Message = "The string parameter 'Filename' must be set" });
                 }
                 if (string.IsNullOrWhiteSpace(zipFile.File))
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing dacPacFile parameter 'File'", Message = "The string parameter 'File' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing dacPacFile parameter 'File'", Message = "The string parameter 'File' must be set" });
                 }
 
                 if (errors.Count > 0)
@@ -138,22 +134,22 @@ namespace Gallerel.Service.UpdateService
                     return this.Response_Unauthorized();
                 }
 
-                var errors = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error>();
+                var errors = new List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error>();
 
                 #region Parameters
 
                 if (serverPath == null)
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'serverPath'", Message = "The string parameter 'serverPath' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'serverPath'", Message = "The string parameter 'serverPath' must be set" });
                     return this.Response_BadRequest("400", "Missing parameter", "The required parameters must be set!");
                 }
                 if (string.IsNullOrWhiteSpace(serverPath.Server))
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing service parameter 'Server'", Message = "The string parameter 'Server' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing service parameter 'Server'", Message = "The string parameter 'Server' must be set" });
                 }
                 if (string.IsNullOrWhiteSpace(serverPath.Path))
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing service parameter 'Path'", Message = "The string parameter 'Path' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing service parameter 'Path'", Message = "The string parameter 'Path' must be set" });
                 }
 
                 if (errors.Count > 0)
@@ -289,11 +285,11 @@ namespace Gallerel.Service.UpdateService
 
                 #region Parameters
 
-                var errors = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error>();
+                var errors = new List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error>();
 
                 if (artifact == null)
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'artifact'", Message = "The string parameter 'artifact' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'artifact'", Message = "The string parameter 'artifact' must be set" });
                     return this.Response_BadRequest("400", "Missing parameter", "The required parameters must be set!");
                 }
 
@@ -333,11 +329,11 @@ namespace Gallerel.Service.UpdateService
 
                 #region Parameters
 
-                var errors = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error>();
+                var errors = new List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error>();
 
                 if (artifact == null)
                 {
-                    errors.Add(new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'artifact'", Message = "The string parameter 'artifact' must be set" });
+                    errors.Add(new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error { Title = "Missing parameter 'artifact'", Message = "The string parameter 'artifact' must be set" });
                     return this.Response_BadRequest("400", "Missing parameter", "The required parameters must be set!");
                 }
 
@@ -373,7 +369,7 @@ namespace Gallerel.Service.UpdateService
         /// <param name="database"></param>
         /// <param name="readOnly"></param>
         /// <returns></returns>
-        private ApiCollection SetReadOnly(VALRITO.Libraries.Models.Update.Types.Database database, bool readOnly)
+        private ApiCollection SetReadOnly(Gallerel.Libraries.Models.Update.Types.Database database, bool readOnly)
         {
             try
             {
@@ -418,7 +414,7 @@ namespace Gallerel.Service.UpdateService
         /// </summary>
         /// <param name="database"></param>
         /// <returns></returns>
-        public ApiCollection SetReadOnly(VALRITO.Libraries.Models.Update.Types.Database database)
+        public ApiCollection SetReadOnly(Gallerel.Libraries.Models.Update.Types.Database database)
         {
             return SetReadOnly(database, true);
         }
@@ -428,7 +424,7 @@ namespace Gallerel.Service.UpdateService
         /// </summary>
         /// <param name="database"></param>
         /// <returns></returns>
-        public ApiCollection UnsetReadOnly(VALRITO.Libraries.Models.Update.Types.Database database)
+        public ApiCollection UnsetReadOnly(Gallerel.Libraries.Models.Update.Types.Database database)
         {
             return SetReadOnly(database, false);
         }
@@ -501,7 +497,7 @@ namespace Gallerel.Service.UpdateService
 
                 if (agent == null)
                 {
-                    agent = monitorAgentManager.Save(new VALRITO.Libraries.Model.Config.MonitorAgent { ServiceURL = agentSource.AgentUri, Name = agentSource.AgentName, AuthenticationKey = agentSource.ApiKey, AuthenticationEnabled = true, PollingInterval = 60, CreatedBy = agentSource.CurrentUser }, Guid.NewGuid());
+                    agent = monitorAgentManager.Save(new Gallerel.Libraries.Model.Config.MonitorAgent { ServiceURL = agentSource.AgentUri, Name = agentSource.AgentName, AuthenticationKey = agentSource.ApiKey, AuthenticationEnabled = true, PollingInterval = 60, CreatedBy = agentSource.CurrentUser }, Guid.NewGuid());
                 }
                 else
                 {
@@ -674,7 +670,7 @@ namespace Gallerel.Service.UpdateService
         /// </summary>
         /// <param name="database"></param>
         /// <returns></returns>
-        public ApiCollection LogAgentSourcesGetAll(VALRITO.Libraries.Models.Update.Types.Database database)
+        public ApiCollection LogAgentSourcesGetAll(Gallerel.Libraries.Models.Update.Types.Database database)
         {
             try
             {

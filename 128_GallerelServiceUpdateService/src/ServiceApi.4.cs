@@ -1,11 +1,11 @@
-using VALRITO.Libraries.Common;
-using VALRITO.Libraries.Common.Windows.Security;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Utils;
+using Gallerel.Libraries.Common;
+using Gallerel.Libraries.Common.Windows.Security;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Utils;
 using LazyCache;
 using Microsoft.Web.Administration;
 using Gallerel.Service.UpdateService.Contracts;
@@ -21,7 +21,7 @@ namespace Gallerel.Service.UpdateService;
 /// Handles the invoking of the business logics and maps responses from business logic Enums to REST Responses.
 /// To map the responses we use common functions in the base class (ServiceApiBase) to create the Response (RESTResponse).
 /// </summary>
-/// <seealso cref="VALRITO.Libraries.Service.ServiceApiBase" />
+/// <seealso cref="Gallerel.Libraries.Service.ServiceApiBase" />
 /// <seealso cref="Gallerel.Service.UpdateService.Contracts.IUpdateServiceContract" />
 public partial class ServiceApi : ServiceApiBase, IUpdateServiceContract
 {
@@ -317,7 +317,7 @@ public partial class ServiceApi : ServiceApiBase, IUpdateServiceContract
       // Create Item to be used in AutoComplete
       Item item = new Item
       {
-        Data = new VALRITO.Libraries.Models.Update.AutocompleteInformation
+        Data = new Gallerel.Libraries.Models.Update.AutocompleteInformation
         {
           Value = site.Name,
           Description = $"Id: {site.Id}\r\nBindings: {bindings}\r\nNumber of Web Applications: {site.Applications.Count}"
@@ -417,7 +417,7 @@ public partial class ServiceApi : ServiceApiBase, IUpdateServiceContract
       // Create Item to be used in AutoComplete
       Item item = new Item
       {
-        Data = new VALRITO.Libraries.Models.Update.AutocompleteInformation
+        Data = new Gallerel.Libraries.Models.Update.AutocompleteInformation
         {
           Value = webDirectory.Path,
           Description = "PhysicalPath: " + webDirectory.PhysicalPath
@@ -430,7 +430,7 @@ public partial class ServiceApi : ServiceApiBase, IUpdateServiceContract
       collection.Items.Sort(
    delegate (Item itm1, Item itm2)
    {
-     return ((VALRITO.Libraries.Models.Update.AutocompleteInformation)itm1.Data).Value.CompareTo(((VALRITO.Libraries.Models.Update.AutocompleteInformation)itm2.Data).Value);
+     return ((Gallerel.Libraries.Models.Update.AutocompleteInformation)itm1.Data).Value.CompareTo(((Gallerel.Libraries.Models.Update.AutocompleteInformation)itm2.Data).Value);
    }
 );
     }
@@ -536,7 +536,7 @@ public partial class ServiceApi : ServiceApiBase, IUpdateServiceContract
       // Create Item to be used in AutoComplete
       Item item = new Item
       {
-        Data = new VALRITO.Libraries.Models.Update.AutocompleteInformation
+        Data = new Gallerel.Libraries.Models.Update.AutocompleteInformation
         {
           Value = applicationPool.Name,
           Description = "Status: " + applicationPool.State.ToString() +
@@ -551,7 +551,7 @@ public partial class ServiceApi : ServiceApiBase, IUpdateServiceContract
       collection.Items.Sort(
    delegate (Item itm1, Item itm2)
    {
-     return ((VALRITO.Libraries.Models.Update.AutocompleteInformation)itm1.Data).Value.CompareTo(((VALRITO.Libraries.Models.Update.AutocompleteInformation)itm2.Data).Value);
+     return ((Gallerel.Libraries.Models.Update.AutocompleteInformation)itm1.Data).Value.CompareTo(((Gallerel.Libraries.Models.Update.AutocompleteInformation)itm2.Data).Value);
    }
 );
     }

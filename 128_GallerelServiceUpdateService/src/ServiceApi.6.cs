@@ -1,10 +1,10 @@
-using VALRITO.Libraries.Common.Windows.Security;
-using VALRITO.Libraries.Core;
-using VALRITO.Libraries.Model.Config.SystemParameters;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Service;
+using Gallerel.Libraries.Common.Windows.Security;
+using Gallerel.Libraries.Core;
+using Gallerel.Libraries.Model.Config.SystemParameters;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Service;
 using Newtonsoft.Json;
 using Gallerel.Service.UpdateService.Contracts;
 using Gallerel.Service.UpdateService.Extensions;
@@ -419,22 +419,22 @@ namespace Gallerel.Service.UpdateService
 
             var userManager = new UserManager(database.GetConnectionString(), inputData.CurrentUser);
 
-            IList<VALRITO.Libraries.Model.Config.User> dbUsers = userManager.GetAll();
+            IList<Gallerel.Libraries.Model.Config.User> dbUsers = userManager.GetAll();
 
             //Get Administrator role
-            var role = new VALRITO.Libraries.Model.Config.Role { RoleId = 0 };
+            var role = new Gallerel.Libraries.Model.Config.Role { RoleId = 0 };
 
             foreach (var user in administrators)
             {
-                VALRITO.Libraries.Model.Config.User user2Save;
-                var dbUser = dbUsers.FirstOrDefault(a => VALRITO.Libraries.Common.Generic.Strings.Compare(a.DomainUserName, user.DomainUserName, true));
+                Gallerel.Libraries.Model.Config.User user2Save;
+                var dbUser = dbUsers.FirstOrDefault(a => Gallerel.Libraries.Common.Generic.Strings.Compare(a.DomainUserName, user.DomainUserName, true));
                 if (dbUser == null)
                 {
-                    user2Save = new VALRITO.Libraries.Model.Config.User
+                    user2Save = new Gallerel.Libraries.Model.Config.User
                     {
                         DomainUserName = user.DomainUserName,
                         Description = user.Description,
-                        Roles = new List<VALRITO.Libraries.Model.Config.Role>() { role }
+                        Roles = new List<Gallerel.Libraries.Model.Config.Role>() { role }
                     };
 
                     userManager.Save(user2Save, databaseId);

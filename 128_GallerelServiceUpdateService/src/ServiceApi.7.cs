@@ -1,13 +1,12 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Windows.Security;
-using VALRITO.Libraries.Contracts.Types;
-using VALRITO.Libraries.Models;
-using VALRITO.Libraries.Models.Generic;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Artifacts;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Utils;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Windows.Security;
+using Gallerel.Libraries.Models;
+using Gallerel.Libraries.Models.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Artifacts;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Utils;
 using log4net;
 using Newtonsoft.Json;
 using Gallerel.Service.UpdateService.Contracts;
@@ -19,11 +18,11 @@ using System.Linq;
 using System.Security.Principal;
 using System.ServiceModel.Web;
 using System.ServiceProcess;
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Service.Models;
 
 namespace Gallerel.Service.UpdateService
 {
-    public partial class ServiceApi : VALRITO.Libraries.Service.ServiceApiBase, IUpdateServiceContract
+    public partial class ServiceApi : Gallerel.Libraries.Service.ServiceApiBase, IUpdateServiceContract
     {
         /// <summary>
         /// Puts the given artifact into maintenance mode.
@@ -590,7 +589,7 @@ namespace Gallerel.Service.UpdateService
         /// <summary>
         /// Install the Windows Service from DTO.
         /// </summary>
-        /// <param name="service"><see cref="VALRITO.Libraries.Models.Update.Types.WindowsService"/>.</param>
+        /// <param name="service"><see cref="Gallerel.Libraries.Models.Update.Types.WindowsService"/>.</param>
         /// <returns><see cref="ApiCollection"/>.</returns>
         public ApiCollection ServiceInstall(WindowsService service)
         {

@@ -1,13 +1,11 @@
-using VALRITO.Libraries.Common.API.Constants;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Update;
-using VALRITO.Libraries.Models.Update.AppSettings;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Models.Update.Types.Abstract;
-using VALRITO.Libraries.Service.Models;
-using VALRITO.Libraries.Utils;
-using Gallerel.Service.UpdateService.Common;
+using Gallerel.Libraries.Common.Generic;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update.AppSettings;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Models.Update.Types.Abstract;
+using Gallerel.Libraries.Service.Models;
+using Gallerel.Libraries.Utils;
 using Gallerel.Service.UpdateService.Helpers;
 using System;
 using System.Collections.Generic;
@@ -38,7 +36,7 @@ namespace Gallerel.Service.UpdateService
 
             string filePathZip = Path.Combine(filePath, "upload", service.Version.ToString(), service.Filename);
 
-            if (!IsInsideFolder(Path.Combine(filePath, "upload"), filePathZip))
+            if (!IsInsideBaseFolder(Path.Combine(filePath, "upload"), filePathZip))
             {
                 LogError("The uploaded file '" + service.Filename + "' is not located in the upload folder");
                 return Response_NotFound("404", "File is not available", "The uploaded file '" + service.Filename + "' is not available");
@@ -71,7 +69,7 @@ namespace Gallerel.Service.UpdateService
             }
 
             // Try to install the service
-            if (VALRITO.Libraries.Utils.WindowsServiceAdministration.InstallService(service.ServiceName, Path.Combine(mainPath, service.Folder, service.Executable), VALRITO.Libraries.Utils.WindowsServiceAdministration.StartType.Automatic, logonAs, service.ServiceAccount.Password, service.Server, out string output))
+            if (Gallerel.Libraries.Utils.WindowsServiceAdministration.InstallService(service.ServiceName, Path.Combine(mainPath, service.Folder, service.Executable), Gallerel.Libraries.Utils.WindowsServiceAdministration.StartType.auto, logonAs, service.ServiceAccount.Password, service.Server, out string output))
             {
                 LogDebug("Installed windows service\r\n" + output);
 
@@ -146,7 +144,7 @@ namespace Gallerel.Service.UpdateService
 
             if (description != null)
             {
-                VALRITO.Libraries.Utils.WindowsServiceAdministration.ChangeDescription(service.ServiceName, description: description, machine: service.Server);
+                Gallerel.Libraries.Utils.WindowsServiceAdministration.ChangeDescription(service.ServiceName, description: description, serverName: service.Server);
             }
 
             return true;
@@ -170,7 +168,7 @@ namespace Gallerel.Service.UpdateService
             {
                 filePathZip = Path.Combine(filePath, "upload", service.Version.ToString(), service.Filename);
 
-                if (!IsInsideFolder(Path.Combine(filePath, "upload"), filePathZip))
+                if (!IsInsideBaseFolder(Path.Combine(filePath, "upload"), filePathZip))
                 {
                     LogError("The uploaded file '" + service.Filename + "' is not located in the upload folder");
                     return Response_NotFound("404", "File is not available", "The uploaded file '" + service.Filename + "' is not available");
@@ -281,11 +279,11 @@ namespace Gallerel.Service.UpdateService
                 // Re-apply old connectionstrings to new web.config
                 foreach (ConnectionString item in connectionStrings)
                 {
-                    if (oldPath && VALRITO.Libraries.Common.Generic.Strings.Compare(item.Name, "IMConfig", true))
+                    if (oldPath && Gallerel.Libraries.Common.Generic.Strings.Compare(item.Name, "IMConfig", true))
                     {
-                        item.Action = VALRITO.Libraries.Models.Update.AppSettings.SettingsAction.Remove;
+                        item.Action = Gallerel.Libraries.Models.Update.AppSettings.SettingsAction.Remove;
                         AppConfigHelper.SetConnectionString(appConfig, item);
-                        item.Action = VALRITO.Libraries.Models.Update.AppSettings.SettingsAction.Add;
+                        item.Action = Gallerel.Libraries.Models.Update.AppSettings.SettingsAction.Add;
                         item.Name = "GallerelConfigDatabase";
                     }
                     AppConfigHelper.SetConnectionString(appConfig, item);
@@ -304,7 +302,7 @@ namespace Gallerel.Service.UpdateService
                 if (oldPath)
                 {
                     // Update windows service path to new host
-                    VALRITO.Libraries.Utils.WindowsServiceAdministration.ChangePathForService(service.ServiceName, Path.Combine(path, service.Folder, service.AppConfig.Filename.Replace(".config", "")), service.Server, out var output);
+                    Gallerel.Libraries.Utils.WindowsServiceAdministration.ChangePathForService(service.ServiceName, Path.Combine(path, service.Folder, service.AppConfig.Filename.Replace(".config", "")), service.Server, out var output);
                     LogDebug("Change windows service path\r\n" + output);
                 }
 
@@ -392,7 +390,7 @@ namespace Gallerel.Service.UpdateService
             return mainPath;
         }
 
-        private static bool IsInsideFolder(string baseFolder, string candidate)
+        private static bool IsInsideBaseFolder(string baseFolder, string candidate)
         {
             string basePath = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(candidate);

@@ -1,10 +1,10 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Common.Windows.Security;
-using VALRITO.Libraries.Models.Generic.Api;
-using VALRITO.Libraries.Models.Update;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Common.Windows.Security;
+using Gallerel.Libraries.Models.Generic.Api;
+using Gallerel.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
 using LazyCache;
 using Gallerel.Service.UpdateService.Contracts;
 using Gallerel.Service.UpdateService.Helpers;
@@ -15,6 +15,8 @@ using System.Linq;
 using System.Security;
 using System.ServiceModel;
 using System.ServiceModel.Web;
+using DatabaseServer = Gallerel.Libraries.Models.Update.DatabaseServer;
+using Collection_Json = Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 
 namespace Gallerel.Service.UpdateService
 {
@@ -35,6 +37,22 @@ namespace Gallerel.Service.UpdateService
 		{
 			_settings = settings;
 			_cache = new CachingService();
+		}
+
+		// The update service runs no actions and keeps no settings file of its own.
+		public override Collection_Json.ApiCollection Actions(string filter = "")
+		{
+			return IsAuthenticated() ? Response_Ok(new Collection_Json.Collection { Items = new List<Collection_Json.Item>() }) : Response_Unauthorized();
+		}
+
+		public override Collection_Json.ApiCollection Configuration()
+		{
+			return IsAuthenticated() ? Response_Ok(CreateCollection_SingleOk(_settings)) : Response_Unauthorized();
+		}
+
+		public override Collection_Json.ApiCollection SaveConfiguration(string configuration)
+		{
+			return IsAuthenticated() ? Response_BadRequest("400", "Not supported", "The update service has no configuration to save") : Response_Unauthorized();
 		}
 
 		public Collection_Json.ApiCollection DatabaseAllInformations(Database database)
@@ -65,10 +83,10 @@ namespace Gallerel.Service.UpdateService
 				if (database.Account != null && !database.Account.IsValid(out string error))
 					return Response_BadRequest("400", "Account is not valid", $"The Account is not valid error: '{error}'");
 
-				List<VALRITO.Libraries.Models.Generic.Artifacts.ArtifactInformation> result_ = DatabaseHelper.GetAllInformation(database);
+				List<Gallerel.Libraries.Models.Generic.Artifacts.ArtifactInformation> result_ = DatabaseHelper.GetAllInformation(database);
 				Collection_Json.Collection result = new Collection_Json.Collection() { Items = new List<Collection_Json.Item>() };
 
-				foreach (VALRITO.Libraries.Models.Generic.Artifacts.ArtifactInformation item in result_)
+				foreach (Gallerel.Libraries.Models.Generic.Artifacts.ArtifactInformation item in result_)
 				{
 					result.Items.Add(new Collection_Json.Item() { Data = item });
 				}
@@ -110,14 +128,14 @@ namespace Gallerel.Service.UpdateService
 					IsValid = DatabaseHelper.TestConnection(database)
 				};
 
-				VALRITO.Libraries.Models.Generic.Base.SQL.AvailabilityGroups.AvailabilityGroup availabilityGroup = DatabaseHelper.GetAlwaysOnAvailabilityGroup(database);
+				Gallerel.Libraries.Models.Generic.Base.SQL.AvailabilityGroups.AvailabilityGroup availabilityGroup = DatabaseHelper.GetAlwaysOnAvailabilityGroup(database);
 
 				if (availabilityGroup != null)
 				{
 					result.IsAvailabilityGroup = true;
 					result.AvailabilityGroupName = availabilityGroup.Name;
 					result.BackupPath = DatabaseHelper.GetDefaultBackup(database);
-					result.SeedingModeFullyAutomatic = availabilityGroup.Replicas.All(r => r.SeedingMode == VALRITO.Libraries.Models.Generic.Base.SQL.AvailabilityGroups.SeedingMode.Automatic);
+					result.SeedingModeFullyAutomatic = availabilityGroup.Replicas.All(r => r.SeedingMode == Gallerel.Libraries.Models.Generic.Base.SQL.AvailabilityGroups.SeedingMode.AUTOMATIC);
 				}
 
 				LogDebug($"DatabaseTestConnection Response_Ok_WithEtag true");
@@ -529,7 +547,7 @@ namespace Gallerel.Service.UpdateService
 
 				bool requirementsFulfilled;
 				string missingLinkedServer;
-				VALRITO.Libraries.Service.Loggers.Log4NetLogger logger = new VALRITO.Libraries.Service.Loggers.Log4NetLogger(ref _settings);
+				Gallerel.Libraries.Service.Loggers.Log4NetLogger logger = new Gallerel.Libraries.Service.Loggers.Log4NetLogger(ref _settings);
 
 				if (database.Account == null)
 				{

@@ -6,6 +6,7 @@ namespace Microsoft.Web.Administration;
 public sealed class Site : ConfigurationElement
 {
 	public string Name { get; set; } = "";
+	public long Id { get; set; }
 	public ApplicationCollection Applications { get; } = new();
 	public BindingCollection Bindings { get; } = new();
 	public ObjectState State => throw ServerManager.NotSupported();
@@ -47,6 +48,7 @@ public sealed class Binding : ConfigurationElement
 	public string Protocol { get; set; } = "";
 	public string Host { get; set; } = "";
 	public IPEndPoint? EndPoint { get; set; }
+	public string BindingInformation { get; set; } = "";
 }
 
 public sealed class BindingCollection : ConfigurationElementCollectionBase<Binding>

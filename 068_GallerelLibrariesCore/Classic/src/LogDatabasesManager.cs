@@ -1,4 +1,5 @@
 // Classic (net48) side of 068's LogDatabasesManager: the active log database and its availability, through the same procedures as 016's LogDatabases.
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using Dapper;
@@ -9,10 +10,41 @@ namespace Gallerel.Libraries.Core
     public class LogDatabasesManager
     {
         private readonly string _connectionString;
+        private readonly string _domainUser;
 
         public LogDatabasesManager(string connectionString, string domainUser)
         {
             _connectionString = connectionString;
+            _domainUser = domainUser;
+        }
+
+        public List<LogDatabase> GetAll()
+        {
+            using (var connection = new SqlConnection(_connectionString))
+            {
+                return connection.Query<LogDatabase>("cnfg_LogDatabases_SelectAll", commandType: CommandType.StoredProcedure).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Updates the log database's row (read-only flag, dates, server); answers the stored row.
+        /// </summary>
+        public LogDatabase Save(LogDatabase logDatabase, Guid correlationId)
+        {
+            var p = new DynamicParameters();
+            p.Add("@logDatabaseId", logDatabase.LogDatabaseId);
+            p.Add("@isCloudServer", logDatabase.IsCloudServer ?? false);
+            p.Add("@host", logDatabase.Host);
+            p.Add("@serverName", logDatabase.GetFullServerName());
+            p.Add("@isRemoteServer", logDatabase.IsRemoteServer);
+            p.Add("@isReadOnly", logDatabase.IsReadOnly);
+            p.Add("@databaseName", logDatabase.Database);
+            p.Add("@domainUser", _domainUser);
+            p.Add("@correlationId", correlationId);
+            using (var connection = new SqlConnection(_connectionString))
+            {
+                return connection.Query<LogDatabase>("cnfg_LogDatabases_Update", p, commandType: CommandType.StoredProcedure).FirstOrDefault();
+            }
         }
 
         /// <summary>

@@ -8,9 +8,9 @@ using System.IO;
 using System.Threading;
 using System.Xml;
 
-using VALRITO.Libraries.Common.Generic;
+using Gallerel.Libraries.Common.Generic;
 
-using VALRITO.Libraries.Models.Update.AppSettings;
+using Gallerel.Libraries.Models.Update.AppSettings;
 
 namespace Gallerel.Service.UpdateService.Helpers
 {

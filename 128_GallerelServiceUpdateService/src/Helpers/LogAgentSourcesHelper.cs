@@ -1,5 +1,7 @@
-using VALRITO.Libraries.Common.Sql;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Common.Sql;
+using Gallerel.Libraries.Model.Config;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Utils.Extensions;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
 using System.Data;

@@ -1,12 +1,13 @@
-using VALRITO.Libraries.Common.Sql;
-using VALRITO.Libraries.Contracts;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Common.Sql;
+using Gallerel.Libraries.Contracts;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Utils.Extensions;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
 using System.Data;
 using Microsoft.SqlServer.Dac;
 using System.IO.Compression;
-using VALRITO.Libraries.Utils;
+using Gallerel.Libraries.Utils;
 
 namespace Gallerel.Service.UpdateService.Helpers
 {

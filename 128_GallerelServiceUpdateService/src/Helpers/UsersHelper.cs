@@ -1,7 +1,8 @@
-using VALRITO.Libraries.Common.Sql;
-using VALRITO.Libraries.Contracts;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
-using VALRITO.Libraries.Utils;
+using Gallerel.Libraries.Common.Sql;
+using Gallerel.Libraries.Contracts;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Utils;
+using Gallerel.Libraries.Utils.Extensions;
 using Microsoft.Data.SqlClient;
 using Microsoft.SqlServer.Dac;
 using System;

@@ -26,7 +26,11 @@ public static class Impersonation
     public enum LogonTypes
     {
         Interactive = 2,
-        Batch = 4
+        Batch = 4,
+        NewCredentials = 9,
+        NewCredential = 9,
+        LOGON32_LOGON_NEW_CREDENTIALS = 9,
+        LOGON32_LOGON_NEW_CREDENTIALS_INBOUND = 9
     }
 
     /// <summary>
@@ -59,12 +63,28 @@ public static class Impersonation
     /// <summary>
     /// Impersonates the account until the returned context is disposed.
     /// </summary>
-    public static WindowsImpersonationContext WithAccountv2(DomainUser domainUser, string password, LogonTypes logonType)
+    public static WindowsImpersonationContext WithAccountv2(DomainUser domainUser, string password, LogonTypes logonType = LogonTypes.Interactive)
     {
         using (var token = Logon(domainUser.GetDomain(), domainUser.GetUser(), password, logonType))
             return new WindowsIdentity(token.DangerousGetHandle()).Impersonate();
     }
 #endif
+
+    /// <summary>
+    /// Signs the account in and out: 0 when it signs in, else the Win32 error code.
+    /// </summary>
+    public static int TestAccount(DomainUser domainUser, string password, LogonTypes logonType)
+    {
+        try
+        {
+            using (Logon(domainUser.GetDomain(), domainUser.GetUser(), password, logonType))
+                return 0;
+        }
+        catch (Win32Exception ex)
+        {
+            return ex.NativeErrorCode;
+        }
+    }
 
     /// <summary>
     /// Runs the action as the account.

@@ -177,6 +177,11 @@ namespace Gallerel.Libraries.Model.Config.SystemParameters
         /// Only supports types in AuthenticationTypes.
         /// </summary>
         public string Type { get; set; }
+
+        /// <summary>
+        /// The secret is stored protected (the update service protects it when it saves the parameter).
+        /// </summary>
+        public bool Protected { get; set; }
     }
 
     /// <summary>
