@@ -52,7 +52,7 @@ namespace Gallerel.UpdateClient.ApiControllers
 		[ActionName("LatestOnline")]
 		public UpdateFile LatestOnline()
 		{
-			var apiManager = new VALRITO.Libraries.Api.ApiConnectionManager("https://api.updates.example/api/", "");
+			var apiManager = new Gallerel.Libraries.Api.ApiConnectionManager("https://api.updates.example/api/", "");
 			bool isApiAlive = apiManager.IsAlive();
 			// When the service does not answer, the action returns null instead of throwing.
 			if (isApiAlive == true)

@@ -1,7 +1,8 @@
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Utils;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Utils;
 using Gallerel.UpdateClient.Helpers;
 using Gallerel.UpdateClient.Models.Modals;
+using LazyCache;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -286,11 +287,11 @@ namespace Gallerel.UpdateClient.ApiControllers
                 {
                     // Deserializing into the target type is the whole check; any parse error is
                     // reported through the catch with the library's message.
-                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<VALRITO.Libraries.Model.Config.SystemParameters.ContextPropertiesFilter>(json);
+                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<Gallerel.Libraries.Model.Config.SystemParameters.ContextPropertiesFilter>(json);
                 }
                 else if (string.Equals(key, "DatabaseMaintenance"))
                 {
-                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<VALRITO.Libraries.Model.Config.SystemParameters.DatabaseMaintenance>(json);
+                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<Gallerel.Libraries.Model.Config.SystemParameters.DatabaseMaintenance>(json);
                 }
                 else if (string.Equals(key, "HideAdditionalFieldValuesInLogViews"))
                 {
@@ -312,7 +313,7 @@ namespace Gallerel.UpdateClient.ApiControllers
                 }
                 else if (string.Equals(key, "ResendWebhookSettings"))
                 {
-                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<VALRITO.Libraries.Model.Config.SystemParameters.ResendWebhookSettings>(json);
+                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<Gallerel.Libraries.Model.Config.SystemParameters.ResendWebhookSettings>(json);
 
                     // Verify that all Webhooks have 
                     // - unique DisplayName
@@ -349,7 +350,7 @@ namespace Gallerel.UpdateClient.ApiControllers
                 }
                 else if (string.Equals(key, "ResubmitContextValuesForActiveMQ"))
                 {
-                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<List<VALRITO.Libraries.Model.Config.SystemParameters.ResubmitContextValuesForActiveMQ>>(json);
+                    var temp = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Gallerel.Libraries.Model.Config.SystemParameters.ResubmitContextValuesForActiveMQ>>(json);
                 }
                 else if (string.Equals(key, "SqlPackageParams"))
                 {

@@ -1,15 +1,12 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Common.Network.AutoDiscovery;
-using VALRITO.Libraries.Model.Artifacts;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Api.Link_Json;
-using VALRITO.Libraries.Models.Update;
-using VALRITO.Libraries.Models.Update.AppSettings;
-using VALRITO.Libraries.Models.Update.DatabaseServer;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Models.Update.Types.Abstract;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Common.Network.AutoDiscovery;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update.AppSettings;
+using Gallerel.Libraries.Models.Update.DatabaseServer;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Models.Update.Types.Abstract;
 using Newtonsoft.Json;
-using Gallerel.UpdateClient.Extensions;
 using Gallerel.UpdateClient.Helpers;
 using Gallerel.UpdateClient.Models.Settings;
 using System;
@@ -90,7 +87,7 @@ namespace Gallerel.UpdateClient.ApiControllers
                 var probeHelper = ProbeHelper.Instance;
                 var locations = probeHelper.Get();
 
-                var responseCollection = new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Collection
+                var responseCollection = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection
                 {
                     Items = new List<Item>()
                 };
@@ -115,7 +112,7 @@ namespace Gallerel.UpdateClient.ApiControllers
 							var requester = new ApiConnectionManager(addr.Uri, UpdateServiceKey);
 							var connectable = requester.IsAlive();
 
-							VALRITO.Libraries.Models.Generic.Artifacts.Information info = null;
+							Gallerel.Libraries.Models.Generic.Artifacts.Information info = null;
 
 							if (connectable)
 							{
@@ -128,7 +125,7 @@ namespace Gallerel.UpdateClient.ApiControllers
 							{
 								clientVersion = "<span class=\"text-danger\"><i class=\"far fa-fw fa-exclamation-triangle\"></i> Could not get the version of the Gallerel Update Service</span>";
 							}
-							else if (!VALRITO.Libraries.Common.Generic.Strings.Compare(info.Version, serverVersion))
+							else if (!Gallerel.Libraries.Common.Generic.Strings.Compare(info.Version, serverVersion))
 							{
 								clientVersion = $"<span class=\"text-danger\"><i class=\"far fa-fw fa-exclamation-triangle\"></i>There is a mismatch in the version for the Gallerel Update Client ({clientVersion}) and the Gallerel Update Service ({serverVersion})</span>";
 							}
@@ -574,7 +571,7 @@ namespace Gallerel.UpdateClient.ApiControllers
                     item.Files = JsonConvert.DeserializeObject<ApiCollection>(res.Body).ToObject<List<UploadedFileInfo>>();
                 }
 
-                var responseCollection = new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Collection
+                var responseCollection = new Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection
                 {
                     Items = addresses.Select(item => new Item
                         {
@@ -632,7 +629,7 @@ namespace Gallerel.UpdateClient.ApiControllers
                 var res = thisRequester.GetAction("UploadedFileDownload", $"path={apiPath}&fileName={apiFileName}");
                 if (res.Exception != null)
                 {
-                    throw new VALRITO.Libraries.Api.Exceptions.ApiResponseException(res);
+                    throw new Gallerel.Libraries.Api.Exceptions.ApiResponseException(res);
                 }
 
                 var apiCollection = JsonConvert.DeserializeObject<ApiCollection>(res.Body);

@@ -1,15 +1,11 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Api.Customer_Extensions;
-using VALRITO.Libraries.Models.Generic.Artifacts;
-using VALRITO.Libraries.Models.Generic.File;
-using VALRITO.Libraries.Models.Update;
-using VALRITO.Libraries.Models.Update.Artifacts;
-using VALRITO.Libraries.Models.Update.Artifacts.Log_API;
-using VALRITO.Libraries.Models.Update.Artifacts.Log_Service;
-using VALRITO.Libraries.Models.Update.Artifacts.Monitor_Service;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
-using VALRITO.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Artifacts;
+using Gallerel.Libraries.Models.Generic.File;
+using Gallerel.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update.Artifacts;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Models.Update.Types;
 using Newtonsoft.Json;
 using Gallerel.UpdateClient.Exceptions;
 using Gallerel.UpdateClient.Models;
@@ -81,7 +77,7 @@ namespace Gallerel.UpdateClient.Helpers
 				}
 
 				// Create a apiConnectionManager to the artifact's service
-				ApiConnectionManager localApiConnectionManager = new ApiConnectionManager(baseAddress: serviceAddress, apiKey: "<API_KEY>");
+				ApiConnectionManager localApiConnectionManager = new ApiConnectionManager(uri: serviceAddress, xApiKey: "<API_KEY>");
 
 				// Never throws; a failed call gives an entry with IsAlive set to false.
 				var ai = GetArtifactInformation(localApiConnectionManager, artifact);

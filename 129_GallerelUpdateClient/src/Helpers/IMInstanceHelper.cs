@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Models.Generic.Artifacts;
+using Gallerel.Libraries.Api;
+using Gallerel.Libraries.Models.Generic.Artifacts;
 using System;
 
 namespace Gallerel.UpdateClient.Helpers

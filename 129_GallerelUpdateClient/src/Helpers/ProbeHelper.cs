@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Common.Network.AutoDiscovery;
+using Gallerel.Libraries.Common.Network.AutoDiscovery;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

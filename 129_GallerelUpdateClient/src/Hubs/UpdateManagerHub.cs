@@ -1,8 +1,8 @@
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Update;
-using VALRITO.Libraries.Models.Update.Types;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Models;
 using Microsoft.AspNet.SignalR;
 using Newtonsoft.Json;
 using Gallerel.UpdateClient.Exceptions;

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using System.Collections.Generic;
 using System.Threading;
 using Newtonsoft.Json;

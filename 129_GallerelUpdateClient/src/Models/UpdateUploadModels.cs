@@ -1,9 +1,9 @@
 using System;
-using VALRITO.Libraries.Models.Update.Types;
+using Gallerel.Libraries.Models.Update.Types;
 namespace Gallerel.UpdateClient.Models
 {
     using System.Web;
-    using VALRITO.Libraries.Models.Update;
+    using Gallerel.Libraries.Models.Update;
     using Newtonsoft.Json;
 
 

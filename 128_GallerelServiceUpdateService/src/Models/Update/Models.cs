@@ -46,6 +46,18 @@ namespace Gallerel.Libraries.Models.Update.DatabaseServer
     }
 }
 
+namespace Gallerel.Libraries.Models.Update.Artifacts
+{
+    /// <summary>
+    /// An artifact's information as the update client shows it, with the Windows service's state when the artifact
+    /// is a service.
+    /// </summary>
+    public class ExtendedArtifactInformation : Generic.Artifacts.ArtifactInformation
+    {
+        public System.ServiceProcess.ServiceControllerStatus? ServiceStatus { get; set; }
+    }
+}
+
 namespace Gallerel.Libraries.Models.Update.Upload
 {
     /// <summary>
@@ -106,6 +118,16 @@ namespace Gallerel.Libraries.Models.Update.Gallerel.Config
         public bool IsDeleted { get; set; }
 
         public Model.Config.BizTalkLogAgent BizTalkLogAgent { get; set; }
+    }
+
+    /// <summary>
+    /// An administrator as the install form lists it.
+    /// </summary>
+    public class InstallConfigureMiniUser
+    {
+        public string DomainUserName { get; set; }
+
+        public string Description { get; set; }
     }
 
     public class QuickAddAgentSource

@@ -39,6 +39,10 @@ namespace Gallerel.Libraries.Models.Update.Types
 
         public bool UseAzureSqlManagedInstance { get; set; }
 
+        public bool Encryption { get; set; }
+
+        public bool TrustServerCertificate { get; set; }
+
         public string BackupPath { get; set; }
 
         public string DefaultPath { get; set; }
@@ -51,7 +55,7 @@ namespace Gallerel.Libraries.Models.Update.Types
         /// </summary>
         public string GetConnectionString(bool withDatabase = true)
         {
-            var builder = new SqlConnectionStringBuilder { DataSource = Server, TrustServerCertificate = true };
+            var builder = new SqlConnectionStringBuilder { DataSource = Server, Encrypt = Encryption, TrustServerCertificate = TrustServerCertificate };
             if (withDatabase && !string.IsNullOrWhiteSpace(Name))
                 builder.InitialCatalog = Name;
             if (SqlAuthentication != null && !string.IsNullOrWhiteSpace(SqlAuthentication.Name))
@@ -86,6 +90,8 @@ namespace Gallerel.Libraries.Models.Update.Types
         public string VirtualPath { get; set; }
 
         public ApplicationPool ApplicationPool { get; set; }
+
+        public Account ImpersonationAccount { get; set; }
 
         public AppConfig WebConfig { get; set; }
     }

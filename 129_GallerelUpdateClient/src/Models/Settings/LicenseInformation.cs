@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.ProductSecurity;
+using Gallerel.Libraries.Models.Generic.ProductSecurity;
 using System;
 
 namespace Gallerel.UpdateClient.Models.Settings

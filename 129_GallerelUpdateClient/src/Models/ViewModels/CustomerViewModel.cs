@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update;
 
 namespace Gallerel.UpdateClient.Models.ViewModels
 {

@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Models.Generic.Artifacts;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Models.Generic.Artifacts;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
 using Gallerel.UpdateClient.Models.Settings;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,11 @@
-using VALRITO.Libraries.Models.Update;
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Models.Update;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
 using System.Collections.Generic;
 
 namespace Gallerel.UpdateClient.Models.ViewModels
 {
     using System.Linq;
-    using VALRITO.Libraries.Common.Generic;
+    using Gallerel.Libraries.Common.Generic;
 
     public class ManageLogDatabasesViewModel
     {

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Update.Gallerel.Config;
+using Gallerel.Libraries.Models.Update.Gallerel.Config;
 
 namespace Gallerel.UpdateClient.Models.ViewModels
 {

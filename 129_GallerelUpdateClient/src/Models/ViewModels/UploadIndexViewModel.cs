@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.ReleaseNotes;
+using Gallerel.Libraries.Models.Generic.ReleaseNotes;
 using Gallerel.UpdateClient.Models.Settings;
 using System;
 using System.Collections.Generic;
