@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -116,7 +115,7 @@ namespace Gallerel.UpdateClient.ApiControllers
         /// <summary>
         /// The update services' X-ApiKey, from the settings (appSettings UpdateServiceKey).
         /// </summary>
-        protected static string UpdateServiceKey => ConfigurationManager.AppSettings["UpdateServiceKey"];
+        protected static string UpdateServiceKey => UpdateHelper.UpdateServiceKey;
 
         private static HttpResponseMessage Json(HttpStatusCode status, ApiCollection apiCollection)
         {

@@ -27,6 +27,12 @@ namespace Gallerel.UpdateClient.Helpers
     /// </summary>
     public class UpdateHelper
     {
+        /// <summary>
+        /// The update services' X-ApiKey, from the settings (appSettings UpdateServiceKey); read once, before anything
+        /// loads System.Web, after which Mono reads the program's appSettings no more.
+        /// </summary>
+        internal static readonly string UpdateServiceKey = System.Configuration.ConfigurationManager.AppSettings["UpdateServiceKey"];
+
         private readonly Log4NetLogger _log;
 
         public UpdateHelper(ref IServiceSettings settings)
@@ -54,9 +60,9 @@ namespace Gallerel.UpdateClient.Helpers
                     throw new UpdateException($"The version {version} is not in the versions folder");
 
                 var parts = new List<(string Name, string Address, BaseType Part, string Operation)>();
-                if (installation.DatabaseInstallation != null)
+                var db = database ?? installation.DatabaseInstallation?.Database;
+                if (db != null)
                 {
-                    var db = database ?? installation.DatabaseInstallation.Database;
                     db.Filename = ConfigDacPacFileNameFromVersion(Version.Parse(version));
                     parts.Add((UpdaterConstants.ConfigurationDatabase, installation.DatabaseInstallation.ServiceAddress, db, "DatabaseUpdate"));
                 }
@@ -133,7 +139,7 @@ namespace Gallerel.UpdateClient.Helpers
             if (!File.Exists(packagePath))
                 return new Error { Code = "404", Message = $"The package '{Path.GetFileName(packagePath)}' is not in the version's folder" };
 
-            var requester = new ApiConnectionManager(address, System.Configuration.ConfigurationManager.AppSettings["UpdateServiceKey"]) { Timeout = 600 };
+            var requester = new ApiConnectionManager(address, UpdateServiceKey) { Timeout = 600 };
             var file = Convert.ToBase64String(File.ReadAllBytes(packagePath));
             var upload = part is Database
                 ? requester.PostAction("DatabaseUpload", new DacPacFile { Version = part.Version, Filename = part.Filename, File = file })
