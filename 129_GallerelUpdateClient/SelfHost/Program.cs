@@ -29,6 +29,7 @@ namespace Gallerel.UpdateClient.SelfHost
             {
                 var config = new HttpConfiguration();
                 WebApiConfig.Register(config);
+                config.EnsureInitialized();
                 app.UseWebApi(config);
                 new Startup().Configuration(app);
             });

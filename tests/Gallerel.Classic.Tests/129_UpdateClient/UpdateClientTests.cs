@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -13,13 +14,13 @@ using Newtonsoft.Json.Linq;
 namespace Gallerel.Classic.Tests.UpdateClient
 {
     /// <summary>
-    /// The update client's OWIN self-host (129/SelfHost) in its own AppDomain, whose app.config holds the update
-    /// services' key, over App_Data written here: one customer whose parts all name the update service started by
-    /// the fixture.
+    /// The update client's OWIN self-host (129/SelfHost) as its README line starts it, with the App.config shipped
+    /// beside it (the update services' key) and the address given on its command line, over App_Data written here:
+    /// one customer whose parts all name the update service started by the fixture.
     /// </summary>
     public sealed class ClientHost : IDisposable
     {
-        private readonly AppDomain _domain;
+        private readonly Process _process;
 
         public ClientHost()
         {
@@ -43,10 +44,30 @@ namespace Gallerel.Classic.Tests.UpdateClient
             };
             File.WriteAllText(Path.Combine(Data, "settings.json"), new JArray { new JObject { ["Name"] = "Acme", ["Installations"] = new JArray { installation } } }.ToString());
 
-            var config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
-            File.WriteAllText(config, $"<configuration><appSettings><add key=\"UpdateServiceKey\" value=\"{UpdateServiceProcess.Key}\"/></appSettings></configuration>");
-            _domain = AppDomain.CreateDomain(Url, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
-            ((ClientRunner)_domain.CreateInstanceAndUnwrap(typeof(ClientRunner).Assembly.FullName, typeof(ClientRunner).FullName)).Start(Url);
+            _process = Process.Start(new ProcessStartInfo("mono", $"Gallerel.UpdateClient.SelfHost.exe {Url}")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            _process.OutputDataReceived += (s, e) => { };
+            _process.ErrorDataReceived += (s, e) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            for (var i = 0; i < 120; i++)
+            {
+                try
+                {
+                    using (var client = new WebClient())
+                        client.DownloadString(Url + "api/Instances/GetCustomers");
+                    break;
+                }
+                catch (WebException)
+                {
+                    Thread.Sleep(250);
+                }
+            }
         }
 
         public string Url { get; }
@@ -55,15 +76,16 @@ namespace Gallerel.Classic.Tests.UpdateClient
 
         public void Dispose()
         {
-            AppDomain.Unload(_domain);
+            try
+            {
+                _process.Kill();
+                _process.WaitForExit(10000);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+
             Directory.Delete(Data, true);
-        }
-
-        public class ClientRunner : MarshalByRefObject
-        {
-            private IDisposable _app;
-
-            public void Start(string url) => _app = Gallerel.UpdateClient.SelfHost.Program.Start(url);
         }
     }
 
