@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Caching.Hybrid;
 using Microsoft.Extensions.Options;
 
-using Gallerel.Agent.Azure.Attributes;
 using Gallerel.Agent.Azure.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Agent.Azure.Services;
 using Gallerel.Agent.Azure.Extensions;
@@ -183,9 +182,9 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
 		var actions = new List<Libraries.Agent.Dtos.Mustache.ActionDto>(base.GetActions(categoryName));
 
 		// These field instances are shared by every action built in this call.
-		var resourceNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "resourceName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Text, Description = "Name of the resource" };
-		var categoryNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "categoryName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Text, Description = "Name of the category" };
-		var applicationNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "applicationName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Text, Description = "Name of the application" };
+		var resourceNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "resourceName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.String, Description = "Name of the resource" };
+		var categoryNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "categoryName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.String, Description = "Name of the category" };
+		var applicationNameField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "applicationName", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.String, Description = "Name of the application" };
 		var pageField = new Libraries.Agent.Dtos.Mustache.FieldDto { Name = "page", FieldType = Libraries.Agent.Dtos.Mustache.FieldTypeDto.Number, Description = "Page to show" };
 
 		// The category checks are independent ifs. Any given name matches at most one of them, so
@@ -587,7 +586,7 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
 				data.CategoryName, data.ResourceName);
 
 			// Resolve subscription context and typed 3-part resolver parts from ApplicationName.
-			var (applicationNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, strictValidation: false);
+			var (applicationNameParts, subscription) = AgentHelper.ParseApplicationName(data.ApplicationName, _agentSettings, createPlaceholderSubscriptionForResourceId: false);
 			// Part 0 is not used here. A missing part becomes null, which the whitespace checks in
 			// the switch reject.
 			var applicationName = applicationNameParts.Length > 1 ? applicationNameParts[1] : null;

@@ -69,7 +69,7 @@ public partial class RemoteConfigJsonService
                 ),
             new SchemaInputAttrMsgsWithTestId(
                 "Description",
-                FieldType.Textarea,
+                FieldType.textarea,
                 "Description",
                 "User-friendly description for this Azure Cosmos DB monitoring configuration",
                 new AttributeRequired() { Required = false },
@@ -78,7 +78,7 @@ public partial class RemoteConfigJsonService
                 ),
             new SchemaInputAttrMsgsWithTestId(
                 Name: "ConnectionString",
-                FieldType: FieldType.Secret,
+                FieldType: FieldType.password,
                 Label: "Connection string",
                 Help: "Connection string for the Azure Cosmos DB account to use for this monitoring configuration (required)",
                 new AttributeRequired() { Required = false },
@@ -164,7 +164,7 @@ public partial class RemoteConfigJsonService
                 TestId: "Gallerel.Agent.Azure-cosmosdb-query-container"),
             new SchemaInputAttrMsgsWithTestId(
                 "Description",
-                FieldType.Textarea,
+                FieldType.textarea,
                 "Description",
                 "User-friendly description for this query",
                 new AttributeRequired() { Required = false },
