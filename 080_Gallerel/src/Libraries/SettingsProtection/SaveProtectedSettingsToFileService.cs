@@ -24,15 +24,18 @@ public class SaveProtectedSettingsToFileService : SaveProtectedSettingsToFileSer
     private static readonly SemaphoreSlim _writeLock = new(1, 1);
 
     private string _filePath;
+    private readonly Microsoft.Extensions.Configuration.IConfigurationRoot _configuration;
 
     public SaveProtectedSettingsToFileService(
         SecretManager secretManager,
         ILogger<SaveProtectedSettingsToFileService> logger,
         Microsoft.AspNetCore.Hosting.IWebHostEnvironment webHostEnvironment,
-        IServiceScopeFactory serviceScopeFactory
+        IServiceScopeFactory serviceScopeFactory,
+        Microsoft.Extensions.Configuration.IConfiguration configuration
                 ) : base(secretManager, logger, serviceScopeFactory)
     {
         _filePath = Path.Combine(webHostEnvironment.ContentRootPath, SettingFileName.Value);
+        _configuration = (Microsoft.Extensions.Configuration.IConfigurationRoot)configuration;
     }
 
     protected override async Task PersistAsync(string protectedSettings)
@@ -64,6 +67,10 @@ public class SaveProtectedSettingsToFileService : SaveProtectedSettingsToFileSer
 
                 // Atomic replace on NTFS: observers never see a partial file.
                 File.Move(tmpPath, _filePath, overwrite: true);
+
+                // The settings are read back at once, so the next save starts from this one and
+                // not from an older file that the delayed reload on change read before this write.
+                _configuration.Reload();
             }
             finally
             {
