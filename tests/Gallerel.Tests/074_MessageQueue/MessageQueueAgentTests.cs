@@ -100,7 +100,9 @@ public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObse
     /// <summary>
     /// GET source answers 304 until the first collection is processed. A broker that has just
     /// started may answer the queue advisory after the collector's first look, so the queues can
-    /// first show in the next cycle, a minute later.
+    /// first show in the next cycle, a minute later; the advisories stop being read after a 200 ms
+    /// pause, which a loaded machine can make between two queues, and MSMQ is read by a collector of
+    /// its own, so each queue the tests read is waited for.
     /// </summary>
     public async Task<List<JsonElement>> ResourcesAsync()
     {
@@ -112,7 +114,7 @@ public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObse
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     List<JsonElement> resources = [.. (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Resources").EnumerateArray()];
-                    if (i >= 180 || resources.Any(r => r.GetProperty("Name").GetString() == Busy)) return resources;
+                    if (i >= 240 || new[] { Busy, Quiet, "MSMQ Service" }.All(n => resources.Any(r => r.GetProperty("Name").GetString() == n))) return resources;
                 }
             }
             catch (HttpRequestException) { }
