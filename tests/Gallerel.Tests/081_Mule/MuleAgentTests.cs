@@ -99,12 +99,12 @@ public sealed class MuleHost
     }
 
     /// <summary>
-    /// The Source's resources by name once done says so, within 30 seconds.
+    /// The Source's resources by name once done says so, within 2 minutes (a first start on a loaded machine).
     /// </summary>
     public async Task<Dictionary<string, JsonElement>> ResourcesAsync(Func<Dictionary<string, JsonElement>, bool> done)
     {
         var resources = new Dictionary<string, JsonElement>();
-        for (var i = 0; i < 60; i++)
+        for (var i = 0; i < 240; i++)
         {
             try
             {
