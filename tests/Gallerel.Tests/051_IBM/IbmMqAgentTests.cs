@@ -206,6 +206,14 @@ public sealed class IbmMqAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
     }
 }
 
+/// <summary>
+/// The agent's Serilog logger becomes the process's static logger, which each agent host built in this test
+/// process takes over in turn; these tests read the agent's log file, so they run alone, after the others.
+/// </summary>
+[CollectionDefinition(nameof(IbmMqAgentCollection), DisableParallelization = true)]
+public class IbmMqAgentCollection;
+
+[Collection(nameof(IbmMqAgentCollection))]
 public class IbmMqAgentTests(IbmMqAgentHost host) : IClassFixture<IbmMqAgentHost>
 {
     [Fact]
