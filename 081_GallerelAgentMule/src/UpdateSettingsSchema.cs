@@ -53,6 +53,9 @@ public static class UpdateSettingsSchema
         }).ToList();
 
         await scope.ServiceProvider.GetRequiredService<ISaveProtectedSettingsService>().SaveAsync(settingsRoot);
+        // Read back now: the collectors, built when the app runs, take their settings once and miss a
+        // reload on change that comes before they start listening for it.
+        ((IConfigurationRoot)app.Configuration).Reload();
         File.Move(legacyPath, legacyPath + ".backup", overwrite: true);
         logger.LogInformation("Took over {Mules} Mule 3.x and {Mules4} Mule 4.x sources from Settings.json (schema {Version}).", monitoring.Mules.Count, monitoring.Mules4.Count, legacy.Version);
     }
