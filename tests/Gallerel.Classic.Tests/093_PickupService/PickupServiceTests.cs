@@ -391,7 +391,8 @@ namespace Gallerel.Classic.Tests.PickupService
                 Url = $"http://127.0.0.1:{FreePort()}/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
-                Task.Run(() =>
+                // Its own thread: a test process busy with hosts may be slow to give Task.Run a pool thread.
+                new System.Threading.Thread(() =>
                 {
                     while (_listener.IsListening)
                     {
@@ -423,7 +424,7 @@ namespace Gallerel.Classic.Tests.PickupService
                         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                         context.Response.Close();
                     }
-                });
+                }) { IsBackground = true }.Start();
             }
 
             public string Url { get; }
