@@ -32,7 +32,19 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
             Url = $"http://127.0.0.1:{DynamicsCRMHostTests.FreePort()}";
             _host = new ServiceHost(this, new Uri(Url + "/XRMServices/2011/Organization.svc/web"));
             _host.AddServiceEndpoint(typeof(IOrganizationService), new BasicHttpBinding(), "");
-            _host.Open();
+            // Opened on a thread of its own: under Mono, opening this host leaves an ambient transaction on the opening
+            // thread, completed when the host closes, which on a test pool thread fails later tests' database
+            // connections ("The current TransactionScope is already complete").
+            Exception error = null;
+            var opening = new Thread(() =>
+            {
+                try { _host.Open(); }
+                catch (Exception ex) { error = ex; }
+            });
+            opening.Start();
+            opening.Join();
+            if (error != null)
+                throw error;
         }
 
         public string Url { get; }
