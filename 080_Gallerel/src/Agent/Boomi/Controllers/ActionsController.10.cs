@@ -9,10 +9,12 @@ using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Gallerel.Agent.Boomi.Models.Boomi;
 using Gallerel.Agent.Boomi.Models.Boomi.Api;
+using Gallerel.Agent.Boomi.Secrets;
 using Gallerel.Agent.Boomi.Settings;
 using Gallerel.Agent.Boomi.Settings.Models;
 using Gallerel.Libraries.Agent.Dtos;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
+using Gallerel.Libraries.Agent.Models.Api.Responses;
 using Gallerel.SourceGenerators.ActionControllerBase;
 
 namespace Gallerel.Agent.Boomi.Controllers;
@@ -20,80 +22,102 @@ namespace Gallerel.Agent.Boomi.Controllers;
 public partial class ActionsController : Gallerel.SourceGenerators.ActionControllerBase.ActionsControllerGenerated
 {
     /// <summary>
-    /// UpdateAtomProperties - Update Atom configuration properties.
+    /// ReRunAllDocuments - Rerun all failed documents for a specific application.
     /// </summary>
-    [HttpPost("UpdateAtomProperties")]
+    [Consumes("application/json")]
+    [Produces("application/json")]
     [Tags("Actions")]
     [ProducesResponseType(typeof(ApiCollectionDto), 200)]
     [ProducesResponseType(400)]
+    [ProducesResponseType(404)]
     [ProducesResponseType(500)]
-    [EndpointSummary("Update Atom configuration properties.")]
-    public async Task<IActionResult> UpdateAtomProperties([FromBody] Gallerel.Libraries.Agent.Dtos.Actions.ActionPostRequestDto request)
+    [EndpointSummary("Rerun all failed documents for a specific application.")]
+    public async Task<IActionResult> ReRunAllDocuments([FromBody] Gallerel.Libraries.Agent.Dtos.Actions.ActionPostRequestDto request)
     {
-        _logger.LogInformation("UpdateAtomProperties endpoint hit");
+        _logger.LogInformation("ReRunAllDocuments called for resource '{ResourceName}' in application '{ApplicationName}'", request.ResourceName, request.ApplicationName);
 
         try
         {
-            // A null body would otherwise throw below, and the catch block also dereferences
-            // request, so this must stay ahead of the try-body work.
-            if (request == null)
+            var executionId = request.ResourceName;
+            var applicationName = request.ApplicationName;
+            var dataJson = request.Data;
+
+            // The account name is the part before the first '|', so "acct|app" looks up account
+            // "acct".
+            var parts = applicationName.Split('|');
+            // String.Split always returns at least one element, so this check never fires; an
+            // empty ApplicationName yields an empty account name and ends as 404.
+            if (parts.Length < 1)
             {
-                _logger.LogError("UpdateAtomProperties: request is null - model binding failed");
-                return BadRequest(new { message = "Request body could not be deserialized" });
+                return BadRequest(new { message = "Invalid application name format" });
             }
 
-            _logger.LogInformation("UpdateAtomProperties: ResourceName={ResourceName}, ApplicationName={ApplicationName}, CategoryName={CategoryName}, DataLength={DataLength}",
-                request.ResourceName, request.ApplicationName, request.CategoryName, request.Data?.Length ?? 0);
-
-            if (string.IsNullOrEmpty(request.Data))
-            {
-                _logger.LogError("UpdateAtomProperties: Data property is null or empty");
-                return BadRequest(new { message = "Data property is required" });
-            }
-
-            // Here the account name is the part before the first '/', a different separator from
-            // ReRunAllDocuments; "acct/atom" selects "acct".
-            var parsed = request.ApplicationName.Split('/');
-            var accountName = parsed.Length > 0 ? parsed[0] : request.ApplicationName;
+            var accountName = parts[0];
             var agentSettingsModel = _agentSettingsMonitor.CurrentValue;
             var monitoring = agentSettingsModel.Monitoring;
-            var account = monitoring?.Accounts?.FirstOrDefault(a => a.Name.Equals(accountName, StringComparison.OrdinalIgnoreCase) && a.Enabled)
-                          ?? throw new Exception($"Account '{accountName}' not found or not enabled");
+            // Match is exact and case-sensitive here, unlike UpdateAtomProperties, and disabled
+            // accounts count as not found.
+            var account = monitoring?.Accounts?.FirstOrDefault(a => a.Name == accountName && a.Enabled);
+            if (account == null)
+                return NotFound(new { message = $"Account '{accountName}' not found or not enabled" });
 
-            var atomUpdateDataJson = request.Data;
-            // Numbers sent as strings, e.g. "30" for PurgeHistoryDays, are accepted, and property
-            // names match regardless of case.
-            var atomUpdateOptions = new JsonSerializerOptions
+            // Prefer Data over ResourceName as the execution id; Data may be either a JSON object
+            // carrying "executionId" or the bare id itself.
+            var rerunExecutionId = dataJson ?? executionId;
+
+            if (!string.IsNullOrWhiteSpace(dataJson))
             {
-                PropertyNameCaseInsensitive = true,
-                NumberHandling = JsonNumberHandling.AllowReadingFromString
+                try
+                {
+                    // Only a JSON object deserializes here; a plain id string like "abc-123"
+                    // throws and lands in the catch, which keeps it as the id.
+                    var dataObj = JsonSerializer.Deserialize<Dictionary<string, object?>>(dataJson);
+                    if (dataObj != null && dataObj.ContainsKey("executionId"))
+                    {
+                        // A null "executionId" value leaves the earlier choice in place instead of
+                        // blanking it.
+                        rerunExecutionId = dataObj["executionId"]?.ToString() ?? rerunExecutionId;
+                    }
+                }
+                catch
+                {
+                    rerunExecutionId = dataJson;
+                }
+            }
+
+            // Only documents in "ERROR" status are requested for rerun.
+            var result = await _boomiApiService.RerunDocumentsAsync(account, rerunExecutionId, "ERROR");
+
+            var response = new ApiCollectionDto
+            {
+                Collection = new CollectionDto
+                {
+                    Items = [
+                        new ItemDto
+                        {
+                            Data = new
+                            {
+                                success = true,
+                                message = $"Documents have been queued for rerun.",
+                                executionId = rerunExecutionId,
+                                originalExecutionId = result.OriginalExecutionId,
+                                documentType = result.Type
+                            }
+                        }
+                    ],
+                    Href = new Uri(HttpContext.Request.GetDisplayUrl()),
+                    Version = FileVersionInfo.GetVersionInfo(Assembly.GetAssembly(GetType())!.Location).FileVersion
+                }
             };
-            var atomUpdate = JsonSerializer.Deserialize<AtomUpdate>(atomUpdateDataJson, atomUpdateOptions);
 
-            _logger.LogInformation("Deserialized AtomUpdate: PurgeHistoryDays={PurgeHistoryDays}, ForceRestartTime={ForceRestartTime}, PurgeImmediate={PurgeImmediate}",
-                atomUpdate?.PurgeHistoryDays, atomUpdate?.ForceRestartTime, atomUpdate?.PurgeImmediate);
-
-            // A JSON literal null deserializes to null rather than throwing, hence this explicit
-            // check.
-            if (atomUpdate == null)
-                throw new Exception("Invalid atom update data");
-
-            var boomiAtoms = await _boomiApiService.GetAtomsAsync(account);
-            // The atom is matched by name against ResourceName ignoring case, and its Id is then
-            // copied into the update, so any AtomId sent in Data is replaced.
-            var targetAtom = boomiAtoms.FirstOrDefault(a => a.Name.Equals(request.ResourceName, StringComparison.OrdinalIgnoreCase)) ?? throw new Exception($"Atom '{request.ResourceName}' not found");
-            atomUpdate.AtomId = targetAtom.Id;
-
-            var updateResult = await _boomiApiService.UpdateAtomPropertiesAsync(account, atomUpdate);
-            _logger.LogDebug("Update atom properties Succeeded for {ResourceName}", request.ResourceName);
-            return Ok(CreateSuccessResponse($"Boomi Atom '{request.ResourceName}' properties updated successfully"));
+            return Ok(response);
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, "UpdateAtomProperties error for '{ResourceName}'", request.ResourceName);
-            // Failures are reported with HTTP 200 and an error payload, not a 500, so callers must
-            // inspect the body to tell success from failure.
-            return Ok(CreateErrorResponse($"Failed to update Atom properties. Exception:{ex.Message}"));
+            // Any failure, including from the API call, becomes a 500 whose message carries the
+            // exception text.
+            _logger.LogError(ex, "Error rerunning documents for resource '{ResourceName}' in application '{ApplicationName}'", request.ResourceName, request.ApplicationName);
+            return StatusCode(500, new { message = $"Failed to rerun documents: {ex.Message}" });
         }
     }
 }

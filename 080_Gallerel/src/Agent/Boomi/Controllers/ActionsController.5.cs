@@ -6,15 +6,25 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.AspNetCore.Http.Extensions;
 using Gallerel.Agent.Boomi.Helpers;
+using Gallerel.Agent.Boomi.Models.Responses;
 using Gallerel.Agent.Boomi.Models.Requests;
+using Gallerel.ClaimsAgent.Helpers;
+using Gallerel.Libraries.Agent.Dtos.ActionControllerBase.GetAccountProofOfWork;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Actions;
+using Gallerel.Libraries.Agent.Enums;
+using Gallerel.Libraries.PdfGenerator;
+using Gallerel.Libraries.PdfGenerator.HtmlConverters;
 using Gallerel.Agent.Boomi.Models.Boomi;
 using Gallerel.Agent.Boomi.Models.ViewModels;
 using Gallerel.Agent.Boomi.Services;
+using Gallerel.Agent.Boomi.Services.LLM;
 using Gallerel.Agent.Boomi.Settings;
+using Gallerel.Agent.Boomi.Settings.Mail;
 using Gallerel.Agent.Boomi.Settings.Models;
+using Gallerel.SourceGenerators.Attributes;
 using Gallerel.SourceGenerators.ActionControllerBase;
+using Boomi.Environment;
 using Boomi.ErrorStore;
 using Boomi.Execution;
 
@@ -23,16 +33,90 @@ namespace Gallerel.Agent.Boomi.Controllers
     public partial class ActionsController: ActionsControllerGenerated
     {
         /// <summary>
-        /// Adds or updates one certificate expiry threshold on a monitored account and persists the
-        /// whole settings object. ResourceName is the certificate name. ApplicationName is
-        /// "account" or "account/environment". Data is a JSON SaveCertificateThresholdRequest.
+        /// UpdateAtomProperties action - Updates Atom disk settings in Boomi Platform via Components API
+        /// Expects IsCertificateThreshold, PreferredFreeSpaceMb, and CriticalFreeSpaceMb in request.Data
         /// </summary>
         [HttpPost]
-        [Route("savecertificatethreshold")]
-        public async Task<IActionResult> SaveCertificateThreshold([FromBody] ActionPostRequestDto request, [FromServices] Gallerel.Libraries.SettingsProtection.ISaveProtectedSettingsService saveSettingsService)
+        [Route("updateatomproperties")]
+        public async Task<IActionResult> UpdateAtomProperties([FromBody] ActionPostRequestDto request)
         {
-            // Every failure below, including a failed save, ends in the catch, which returns 500
-            // with the exception message.
+            // The shared handler validates the arguments and resolves the account before invoking
+            // this delegate.
+            return await HandleActionRequestAsync(
+                request,
+                "UpdateAtomProperties",
+                async (resourceName, categoryName, applicationName, account) =>
+                {
+                    _logger.LogInformation("Updating Atom properties for resourceName: {ResourceName}, guid: {AtomGuid}",
+                        resourceName, request.ResourceId);
+
+                    // Validate and deserialize request body
+                    if (string.IsNullOrEmpty(request.Data))
+                    {
+                        _logger.LogWarning("UpdateAtomProperties: data parameter is null or empty");
+                        return BadRequest(new { Success = false, Message = "Request data is required" });
+                    }
+
+                    var updateRequest = JsonSerializer.Deserialize<UpdateAtomPropertiesRequest>(request.Data, new JsonSerializerOptions
+                    {
+                        PropertyNameCaseInsensitive = true,
+                        AllowTrailingCommas = true
+                    });
+
+                    // ResourceId is required for every branch below, including the threshold
+                    // branches, because each one keys on it.
+                    if (updateRequest == null || string.IsNullOrEmpty(request.ResourceId))
+                    {
+                        _logger.LogWarning("UpdateAtomProperties: Invalid deserialization result");
+                        return BadRequest(new { Success = false, Message = "Invalid request data" });
+                    }
+
+                    // Check if this is a max capacity threshold update (for Host Queue)
+                    if (updateRequest.IsMaxCapacityThreshold)
+                    {
+                        // Threshold flags are checked before the Atom update. A request with a
+                        // flag set never reaches the Platform API. Max-capacity takes precedence
+                        // when both flags are set.
+                        return await SaveMaxCapacityThreshold(request.ResourceId, updateRequest);
+                    }
+
+                    // Check if this is a certificate threshold update
+                    if (updateRequest.IsCertificateThreshold)
+                    {
+                        // This is the private overload keyed by ResourceId, not the HTTP action
+                        // above.
+                        return await SaveCertificateThreshold(request.ResourceId, updateRequest);
+                    }
+
+                    // Update Atom via Boomi Platform CreateOrUpdate API
+                    var result = await _boomiApiService.UpdateAtomAsync(account, request.ResourceId, updateRequest.Name ?? "", updateRequest.PreferredFreeSpaceMb, updateRequest.CriticalFreeSpaceMb);
+
+                    // A Platform failure is reported as 400 with the service's message rather than
+                    // as an exception.
+                    if (result.Success)
+                    {
+                        _logger.LogInformation("Successfully updated Atom: {AtomGuid}", request.ResourceId);
+                        return Ok(new { Success = true, Message = result.Message });
+                    }
+                    else
+                    {
+                        _logger.LogWarning("Failed to update Atom: {AtomGuid}", request.ResourceId);
+                        return BadRequest(new { Success = false, Message = result.Message });
+                    }
+                }
+            );
+        }
+
+        /// <summary>
+        /// ClearFailedRuns action - Clears failed runs and updates ClearDateTime threshold
+        /// Records from ErrorRange created before ClearDateTime are filtered out in Get actions
+        /// </summary>
+        [HttpPost]
+        [Route("clearfailedruns")]
+        public async Task<IActionResult> ClearFailedRuns([FromBody] ActionPostRequestDto request, [FromServices] Gallerel.Libraries.SettingsProtection.ISaveProtectedSettingsService saveSettingsService)
+        {
+            // Any exception, including a failed save, becomes a 500 whose message carries the
+            // exception text.
             try
             {
                 // Validate args and connection
@@ -42,53 +126,18 @@ namespace Gallerel.Agent.Boomi.Controllers
                     request.ApplicationName
                 );
 
-                _logger.LogInformation("Saving certificate threshold settings for certificate '{ResourceName}' in account '{ApplicationName}'",
-                    resourceName, applicationName);
+                _logger.LogInformation("Clearing failed runs for account '{ApplicationName}' with scope: {Scope}",
+                    applicationName, request.Scope);
 
-                // Validate that data is provided
-                if (string.IsNullOrEmpty(request.Data))
-                {
-                    _logger.LogWarning("SaveCertificateThreshold: data parameter is null or empty");
-                    // An empty body is rejected before deserialization, so Deserialize never sees
-                    // an empty string.
-                    return BadRequest(new { Message = "Data object should not be null" });
-                }
+                // Get current time
+                var clearTime = DateTimeOffset.UtcNow;
 
-                // Deserialize request body
-                var certRequest = JsonSerializer.Deserialize<SaveCertificateThresholdRequest>(request.Data, new JsonSerializerOptions
-                {
-                    PropertyNameCaseInsensitive = true,
-                    NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowReadingFromString
-                });
-
-                // Deserialize returns null when Data is the JSON literal null. Malformed JSON
-                // throws instead and reaches the 500 path.
-                if (certRequest == null)
-                {
-                    _logger.LogWarning("SaveCertificateThreshold: Failed to deserialize request data");
-                    return BadRequest(new { Message = "Failed to deserialize request data" });
-                }
-
-                // Get current settings
+                // Update ClearDateTime in memory settings
                 var appSettings = _agentSettingsMonitor.CurrentValue;
+                // Split always yields at least one element, so [0] is safe. "acme/prod" gives
+                // "acme".
+                var accountName = applicationName.Split('/')[0]; // Extract account name from "accountName/environmentName" format
 
-                // Extract account name from application name
-                var appParts = applicationName.Split('/');
-                // Split always yields at least one element, so the fallback is never taken.
-                // "acme/prod" gives account "acme" and environment "prod". "acme" gives
-                // environment "".
-                string accountName = appParts.Length > 0 ? appParts[0] : applicationName;
-                // An empty environment name makes the threshold apply to the account as a whole
-                // rather than to one environment.
-                string environmentName = appParts.Length > 1 ? appParts[1] : string.Empty;
-
-                // Certificate threshold uses the resourceName (certificate name) to identify the threshold
-                string certificateName = resourceName;
-
-                _logger.LogDebug("SaveCertificateThreshold: accountName='{AccountName}', environmentName='{EnvironmentName}', certificateName='{CertificateName}'",
-                    accountName, environmentName, certificateName);
-
-                // Account names are matched case-insensitively, so "ACME" finds "acme".
                 var account = appSettings.Monitoring.Accounts.FirstOrDefault(a =>
                     a.Name.Equals(accountName, StringComparison.OrdinalIgnoreCase));
 
@@ -98,60 +147,16 @@ namespace Gallerel.Agent.Boomi.Controllers
                     return NotFound(new { Message = $"Boomi account '{accountName}' not found" });
                 }
 
-                // Handle new threshold creation vs. updating existing one
-                if (certRequest.IsNew)
-                {
-                    // Create a new CertificateThreshold object
-                    var newThreshold = new CertificateThreshold
-                    {
-                        Name = certificateName,
-                        EnvironmentName = environmentName,
-                        WarningDays = certRequest.WarningDays,
-                        ErrorDays = certRequest.ErrorDays,
-                        Description = certRequest.Description
-                    };
-
-                    // This changes the object returned by the settings monitor in place. The
-                    // change becomes durable only when SaveAsync below persists it.
-                    account.CertificateSpecific.Add(newThreshold);
-                    _logger.LogInformation("Created new CertificateThreshold for certificate '{CertificateName}', environment '{EnvironmentName}'",
-                        certificateName, environmentName ?? "All");
-                }
-                else
-                {
-                    // Update existing threshold
-                    var certificateThreshold = account.CertificateSpecific.FirstOrDefault(ct =>
-                        string.Equals(ct.Name, certificateName, StringComparison.OrdinalIgnoreCase) &&
-                        string.Equals(ct.EnvironmentName ?? "", environmentName ?? "", StringComparison.OrdinalIgnoreCase));
-
-                    // The lookup matched on name and environment, both case-insensitively, with a
-                    // null stored environment treated as "". An account-wide threshold is
-                    // therefore found by an application name that has no environment part.
-                    if (certificateThreshold != null)
-                    {
-                        certificateThreshold.WarningDays = certRequest.WarningDays;
-                        certificateThreshold.ErrorDays = certRequest.ErrorDays;
-                        certificateThreshold.Description = certRequest.Description;
-                        _logger.LogInformation("Updated existing CertificateThreshold for certificate '{CertificateName}', environment '{EnvironmentName}'",
-                            certificateName, environmentName ?? "All");
-                    }
-                    else
-                    {
-                        _logger.LogWarning("CertificateThreshold not found for certificate '{CertificateName}', environment '{EnvironmentName}'",
-                            certificateName, environmentName ?? "All");
-                        // Nothing is saved on this path, so settings on disk stay unchanged.
-                        return NotFound(new { Message = $"Certificate threshold for '{certificateName}' not found" });
-                    }
-                }
+                // Only a timestamp is stored. Read actions then hide records created before it
+                // through FilterExecutionsByClearDateTime. No records are removed here.
+                account.ClearDateTime = clearTime;
 
                 // Save settings
                 await saveSettingsService.SaveAsync(appSettings);
 
-                // Reached only after SaveAsync completed without throwing.
-                _logger.LogInformation("Successfully saved certificate threshold settings for certificate '{CertificateName}'", certificateName);
+                _logger.LogInformation("Successfully cleared failed runs for account '{AccountName}' at {ClearTime}",
+                    accountName, clearTime);
 
-                // Uses the same collection envelope as the other actions. Version is the file
-                // version of the assembly that contains this controller.
                 var response = new ApiCollectionDto
                 {
                     Collection = new CollectionDto
@@ -163,9 +168,10 @@ namespace Gallerel.Agent.Boomi.Controllers
                                 Data = new
                                 {
                                     Success = true,
-                                    Message = "Certificate threshold settings saved successfully",
-                                    CertificateName = certificateName,
-                                    EnvironmentName = environmentName
+                                    Message = $"Failed runs cleared successfully at {clearTime:yyyy-MM-dd HH:mm:ss} UTC",
+                                    ProcessName = resourceName,
+                                    ApplicationName = applicationName,
+                                    ClearedAt = clearTime
                                 }
                             }
                         },
@@ -178,622 +184,8 @@ namespace Gallerel.Agent.Boomi.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, "Error saving certificate threshold settings for certificate '{ResourceName}' in account '{ApplicationName}'",
-                    request.ResourceName, request.ApplicationName);
-                // The exception message is passed through to the caller in the response body.
-                return StatusCode(500, new { Message = $"Failed to save certificate threshold settings: {ex.Message}" });
-            }
-        }
-
-        /// <summary>
-        /// Re-runs all execution records from the current account by submitting ProcessData entries
-        /// to Boomi Platform via the Atom Submit API, then marks the original records as reprocessed.
-        /// </summary>
-        [HttpPost]
-        [Route("rerunalldocuments")]
-        public async Task<IActionResult> ReRunAllDocuments([FromBody] ActionPostRequestDto request)
-        {
-            return await HandleActionRequestAsync(
-                request,
-                "ReRunAllDocuments",
-                async (resourceName, categoryName, applicationName, account) =>
-                {
-                    _logger.LogInformation("ReRunAllDocuments: starting for account '{ApplicationName}'", applicationName);
-
-                    var accountId = account.AccountId;
-
-                    // 1. Fetch failed execution records within the lookback period
-                    var statuses = new List<ExecutionRecordStatus>
-                    {
-                        ExecutionRecordStatus.ERROR,
-                        ExecutionRecordStatus.INPROCESS
-                    };
-                    // Both ERROR and INPROCESS records are fetched, limited to the account's
-                    // MaxLookbackTime window.
-                    var executionRecords = await _boomiApiService.GetExecutionRecordsAsync(account, statuses, account.MaxLookbackTime);
-
-                    _logger.LogInformation("ReRunAllDocuments: found {Count} execution records to re-run", executionRecords.Count);
-
-                    if (executionRecords.Count == 0)
-                    {
-                        // Returns success with zero counts, because an empty result is not treated
-                        // as an error.
-                        return Ok(new
-                        {
-                            Success = true,
-                            Message = $"No failed documents found to re-run.",
-                            Summary = new { TotalFound = 0, Successful = 0, Failed = 0, Skipped = 0 }
-                        });
-                    }
-
-                    // All ids go to a single metadata call. One execution can yield several
-                    // document metadata entries.
-                    var executionIds = executionRecords.Select(r => r.ExecutionId).ToList();
-
-                    // 2. Fetch document metadata for all execution records
-                    var documentMetadataList = await _boomiApiService.GetDocumentMetadataAsync(account, executionIds);
-
-                    _logger.LogInformation("ReRunAllDocuments: retrieved {Count} document metadata records", documentMetadataList.Count);
-
-                    if (documentMetadataList.Count == 0)
-                    {
-                        return Ok(new
-                        {
-                            Success = false,
-                            Message = "No document metadata found for any execution records.",
-                            Summary = new { TotalFound = executionRecords.Count, Successful = 0, Failed = 0, Skipped = 0 }
-                        });
-                    }
-
-                    // 3. Fetch ProcessData for each document (parallel)
-                    var processDataTasks = documentMetadataList.Select(meta =>
-                        _boomiApiService.GetProcessDataXmlAsync(account, meta.ExecutionId, meta.DocumentIndex, meta.Attempt)
-                            .ContinueWith(t => new { Metadata = meta, ProcessDataXml = t.IsCompletedSuccessfully ? t.Result : string.Empty })
-                    ).ToList();
-
-                    // Each continuation turns a faulted or cancelled fetch into an empty string.
-                    // WhenAll therefore never throws for a single document, and those documents
-                    // are counted as noProcessData below.
-                    var processDataResults = await Task.WhenAll(processDataTasks);
-
-                    _logger.LogInformation("ReRunAllDocuments: retrieved ProcessData for {Count} documents", processDataResults.Length);
-
-                    // 4. Prepare submissions: skip ReportingOnly records, submit the rest
-                    var eligibleItems = new List<(string AtomId, string ProcessId, string ExecutionId, byte[] Payload)>();
-                    var skipped = 0;
-                    var noProcessData = 0;
-
-                    // Build a lookup from ExecutionId to ExecutionRecord for eligibility check
-                    var executionRecordMap = executionRecords.ToDictionary(r => r.ExecutionId);
-
-                    // The map above is built with ToDictionary, which throws if two execution
-                    // records share an ExecutionId.
-                    foreach (var item in processDataResults)
-                    {
-                        // Find the matching execution record to check eligibility
-                        if (!executionRecordMap.TryGetValue(item.Metadata.ExecutionId, out var execRecord))
-                        {
-                            _logger.LogWarning("ReRunAllDocuments: no matching execution record for ExecutionId={ExecutionId}, skipping",
-                                item.Metadata.ExecutionId);
-                            skipped++;
-                            continue;
-                        }
-
-                        // Skip ReportingOnly documents — only actual Inbound documents can be re-run
-                        if (execRecord.DocumentType == ExecutionRecordDocumentType.ReportingOnly)
-                        {
-                            skipped++;
-                            continue;
-                        }
-
-                        // Documents whose ProcessData fetch failed or returned nothing arrive here
-                        // empty and are counted separately from the skipped ones.
-                        if (string.IsNullOrEmpty(item.ProcessDataXml))
-                        {
-                            noProcessData++;
-                            continue;
-                        }
-
-                        var (atomGuid, processGuid) = BoomiApiService.ExtractIdsFromProcessData(item.ProcessDataXml);
-
-                        // Use ExtractIdsFromProcessData values, falling back to execution record properties
-                        var effectiveAtomGuid = !string.IsNullOrEmpty(atomGuid) ? atomGuid : execRecord.AtomId.ToString();
-                        // Ids read from the ProcessData XML win. The execution record is used only
-                        // when the XML yields an empty value.
-                        var effectiveProcessGuid = !string.IsNullOrEmpty(processGuid) ? processGuid : execRecord.ProcessId.ToString();
-
-                        // The payload sent to the Atom is the UTF-8 encoding of the fetched
-                        // ProcessData XML.
-                        eligibleItems.Add((effectiveAtomGuid, effectiveProcessGuid, item.Metadata.ExecutionId, System.Text.Encoding.UTF8.GetBytes(item.ProcessDataXml)));
-                    }
-
-                    _logger.LogInformation("ReRunAllDocuments: eligible={Eligible}, skipped={Skipped}, noProcessData={NoProcessData}",
-                        eligibleItems.Count, skipped, noProcessData);
-
-                    if (eligibleItems.Count == 0)
-                    {
-                        return Ok(new
-                        {
-                            Success = false,
-                            Message = $"No eligible documents to re-run. Skipped {skipped} ReportingOnly records.",
-                            Summary = new { TotalFound = executionRecords.Count, Successful = 0, Failed = 0, Skipped = skipped + noProcessData }
-                        });
-                    }
-
-                    // 5. Create a process properties override to disable notifications during reprocessing
-                    // Extract AtomId from execution records
-                    var atomId = executionRecords.FirstOrDefault()?.AtomId.ToString();
-                    // The override is built for the first record's Atom only. That one override is
-                    // then sent with every submission below, whatever Atom each item targets.
-                    if (string.IsNullOrEmpty(atomId))
-                    {
-                        return BadRequest(new
-                        {
-                            Success = false,
-                            Message = "Failed to extract AtomId from execution records. Cannot proceed without it."
-                        });
-                    }
-
-                    _logger.LogInformation("ReRunAllDocuments: Creating process properties override for AtomId={AtomId}", atomId);
-
-                    // The override is created before any submission. An empty result stops the
-                    // request before anything is submitted, so no document is re-run with
-                    // notifications enabled.
-                    var overrideXml = await _boomiApiService.CreateProcessPropertiesOverrideXml(account, atomId);
-                    if (string.IsNullOrEmpty(overrideXml))
-                    {
-                        return BadRequest(new
-                        {
-                            Success = false,
-                            Message = $"Failed to create process properties override for AtomId={atomId}. Cannot proceed with reprocessing."
-                        });
-                    }
-
-                    _logger.LogInformation("ReRunAllDocuments: Successfully created process properties override for AtomId={AtomId}", atomId);
-
-                    // 6. Resubmit each document and mark as reprocessed
-                    var successful = 0;
-                    var failed = 0;
-                    var reprocessedExecutionIds = new List<string>();
-
-                    // Submissions run one at a time. A failed result or an exception is counted
-                    // and the loop continues, so one bad document does not stop the rest.
-                    foreach (var doc in eligibleItems)
-                    {
-                        try
-                        {
-                            // Submit to Atom
-                            var (success, message) = await _boomiApiService.ResubmitDocumentToAtomAsync(
-                                account, doc.AtomId, doc.ProcessId, doc.ProcessId, doc.Payload, overrideXml);
-
-                            if (success)
-                            {
-                                successful++;
-                                // Only executions submitted successfully are collected.
-                                reprocessedExecutionIds.Add(doc.ExecutionId);
-                            }
-                            else
-                            {
-                                _logger.LogWarning("ReRunAllDocuments: Failed to submit document ExecutionId={ExecutionId}: {Message}",
-                                    doc.ExecutionId, message);
-                                failed++;
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            _logger.LogWarning(ex, "ReRunAllDocuments: Exception submitting document ExecutionId={ExecutionId}", doc.ExecutionId);
-                            failed++;
-                        }
-                    }
-
-                    _logger.LogInformation("ReRunAllDocuments: successful={Successful}, failed={Failed}", successful, failed);
-
-                    // Success is true whenever the loop ran, even if every submission failed.
-                    // Callers must read Summary.Failed.
-                    return Ok(new
-                    {
-                        Success = true,
-                        Message = $"Re-running completed. Submitted {successful} documents successfully with notifications disabled. {failed} failed. Skipped {skipped} ReportingOnly records.",
-                        NotificationsDisabled = true,
-                        Summary = new
-                        {
-                            TotalFound = executionRecords.Count,
-                            Successful = successful,
-                            Failed = failed,
-                            Skipped = skipped + noProcessData
-                        }
-                    });
-                }
-            );
-        }
-
-        /// <summary>
-        /// Returns the text after the first colon of the first line whose trimmed start is "key:".
-        /// For example, key "Status" and the line "  Status: Done" give "Done". Returns "" when no
-        /// line matches. StartsWith uses the culture-sensitive string overload.
-        /// </summary>
-        private string ExtractValue(string logText, string key)
-        {
-            var lines = logText.Split('\n');
-            var keyPrefix = key + ":";
-            var line = lines.FirstOrDefault(l => l.Trim().StartsWith(keyPrefix));
-            if (line != null)
-            {
-                return line.Substring(line.IndexOf(':') + 1).Trim();
-            }
-            return string.Empty;
-        }
-
-        private string GetAccountIdFromApplication(string applicationName)
-        {
-            var account = GetAccountFromApplication(applicationName);
-            // Yields "" rather than null when no account matches.
-            return account?.AccountId ?? string.Empty;
-        }
-
-        /// <summary>
-        /// A null applicationName gives a null account name. No account matches it, so the result
-        /// is null.
-        /// </summary>
-        private Settings.Models.BoomiAccount? GetAccountFromApplication(string applicationName)
-        {
-            // Boomi: application name is "Platform" when committed to Boomi, or boomiAccountName when in accumulate mode
-            var accountName = applicationName?.Split('/').FirstOrDefault() ?? applicationName;
-            var settings = _agentSettingsMonitor.CurrentValue;
-            return settings.Monitoring?.Accounts?.FirstOrDefault(a =>
-                a.Name.Equals(accountName, StringComparison.OrdinalIgnoreCase));
-        }
-
-        /// <summary>
-        /// Best effort only. Any exception is logged and swallowed, so records keep whatever
-        /// ExecutionFullFolderPath they already had and callers continue normally.
-        /// </summary>
-        private async Task PopulateExecutionFolderPathsAsync(BoomiAccount account, List<ExecutionRecord> executions)
-        {
-            try
-            {
-                // Step 1: Get ComponentMetadata for all unique process IDs
-                var processIds = executions.Select(e => e.ProcessId.ToString()).Distinct().ToList();
-                // Distinct ids keep the metadata request to one entry per process, however many
-                // executions share it.
-                if (!processIds.Any())
-                {
-                    _logger.LogDebug("No process IDs found in execution records");
-                    return;
-                }
-
-                var componentMetadataList = await _boomiApiService.GetComponentMetadataAsync(account, processIds);
-                if (!componentMetadataList.Any())
-                {
-                    _logger.LogDebug("No ComponentMetadata found for processes");
-                    return;
-                }
-
-                // Step 2: Extract unique folder IDs and resolve them
-                var folderIds = componentMetadataList
-                    .Select(cm => cm.FolderId)
-                    .Where(fid => !string.IsNullOrEmpty(fid))
-                    .Distinct()
-                    .ToList();
-
-                // Metadata without a folder id is dropped, so processes at no folder get no path.
-                if (!folderIds.Any())
-                {
-                    _logger.LogDebug("No folder IDs found in ComponentMetadata");
-                    return;
-                }
-
-                var folders = await _boomiApiService.GetFoldersAsync(account, folderIds);
-
-                // Step 3: Populate ExecutionFullFolderPath for each execution record
-                foreach (var execution in executions)
-                {
-                    // This is a linear search per execution. It is acceptable because the metadata
-                    // list holds at most one entry per distinct process.
-                    var componentData = componentMetadataList.FirstOrDefault(cm => cm.ComponentId == execution.ProcessId);
-                    if (componentData != null)
-                    {
-                        var folder = folders.FirstOrDefault(f => f.Id == componentData.FolderId);
-                        if (folder != null && !string.IsNullOrEmpty(folder.FullPath))
-                        {
-                            // The Boomi full path is normalized before display. Executions with no
-                            // matching folder or an empty path are left untouched.
-                            execution.ExecutionFullFolderPath = FolderPathHelper.NormalizeBoomiPath(folder.FullPath);
-                        }
-                    }
-                }
-
-                _logger.LogDebug("Populated folder paths for {Count} execution records", executions.Count);
-            }
-            catch (Exception ex)
-            {
-                _logger.LogWarning(ex, "Error populating execution folder paths - folder paths will be empty");
-            }
-        }
-
-        /// <summary>
-        /// Action: GetProcessLogView - Get process log view for a specific document index within an execution
-        /// Returns a modal with links to the main log, payloads, and error log
-        /// </summary>
-        [HttpGet]
-        [Route("getprocesslogview")]
-        public async Task<IActionResult> GetProcessLogView(
-            [FromQuery] string resourceName,
-            [FromQuery] string categoryName,
-            [FromQuery] string applicationName,
-            [FromQuery] string executionId,
-            [FromQuery] string index)
-        {
-            // The query parameters are wrapped in a request DTO so the shared handler applies the
-            // same validation and account lookup as the POST actions.
-            return await HandleActionRequestAsync(
-                new ActionPostRequestDto
-                {
-                    ResourceName = resourceName,
-                    CategoryName = categoryName,
-                    ApplicationName = applicationName
-                },
-                "GetProcessLogView",
-                async (resourceName, categoryName, applicationName, account) =>
-                {
-                    _logger.LogInformation("GetProcessLogView for {ResourceName} (Execution {ExecutionId}, Index {Index})",
-                        resourceName, executionId, index);
-
-                    // Both parameters are required. The index must also be an integer, because
-                    // int.Parse below throws otherwise and the catch turns that into 400.
-                    if (string.IsNullOrEmpty(executionId) || string.IsNullOrEmpty(index))
-                    {
-                        _logger.LogWarning("Missing executionId or index parameter");
-                        return BadRequest(new { Message = "Execution ID and document index are required" });
-                    }
-
-                    try
-                    {
-                        // Build execution URL: filter to the specific document index
-                        var executionUrl = $"{clearQueryParams()}&executionId={executionId}";
-                        if (!string.IsNullOrEmpty(index))
-                        {
-                            executionUrl = $"{executionUrl}&index={index}";
-                        }
-
-                        // Fetch document metadata and execution record in parallel
-                        var documentLogTask = _boomiApiService.GetDocumentLogDataAsync(account, executionId, int.Parse(index));
-                        var logTask = _boomiApiService.GetExecutionLogAsync(account, executionId, -1);
-                        var executionsTask = _boomiApiService.GetExecutionRecordsAsync(account, new List<ExecutionRecordStatus>(), account.MaxLookbackTime);
-
-                        // All three calls run concurrently. If any one throws, WhenAll rethrows
-                        // and the whole view fails with 400.
-                        await Task.WhenAll(documentLogTask, logTask, executionsTask);
-
-                        // The tasks have already completed, so these awaits only unwrap their
-                        // results.
-                        var documentLog = await documentLogTask;
-                        var executionRecords = await executionsTask;
-
-                        // ExecutionIds are compared case-insensitively. No match leaves
-                        // executionRecord null, and the status message and error link are then
-                        // empty.
-                        var executionRecord = executionRecords.FirstOrDefault(er =>
-                            string.Equals(er.ExecutionId, executionId, StringComparison.OrdinalIgnoreCase));
-
-                        // Always fetch the document's StatusMessage from execution record
-                        var documentStatusMessage = executionRecord?.StatusMessage ?? string.Empty;
-
-                        // Calculate the error rowid the same way GetErrors action does
-                        // so the modal links to the correct error detail page
-                        string? errorRowId = null;
-                        if (executionRecord != null)
-                        {
-                            // The same ClearDateTime filter as the error listing is applied, so an
-                            // execution cleared by ClearFailedRuns gets no error link even though
-                            // its log still shows.
-                            var filteredExecutions = FilterExecutionsByClearDateTime(account, new List<ExecutionRecord> { executionRecord });
-                            var errors = await GetErrorsFromExecutionsAsync(account, filteredExecutions);
-                            var matchingError = errors.FirstOrDefault(e => e.ExecutionId == executionId);
-                            if (matchingError != null)
-                            {
-                                // The row id is Base64Url-encoded so it can travel in a URL to the
-                                // error detail page.
-                                errorRowId = EncodeToBase64Url(matchingError.RowId);
-                            }
-                        }
-
-                        // Fetch error log
-                        string errorLogContent = string.Empty;
-                        bool hasErrorLog = false;
-                        string? errorLogFileName = null;
-
-                        // Error log failures are contained here. The document log view is still
-                        // returned with a placeholder message.
-                        try
-                        {
-                            // Fetch error log from Log API (error.log only)
-                            var errorLog = await _boomiApiService.GetErrorLogFromLogAPIAsync(account, resourceName);
-
-                            if (!string.IsNullOrEmpty(errorLog))
-                            {
-                                errorLogContent = errorLog;
-                                hasErrorLog = true;
-
-                                // Characters invalid in file names are removed rather than
-                                // replaced. For example, "a/b" becomes "ab".
-                                var safeExecutionId = string.Concat(executionId.Split(Path.GetInvalidFileNameChars()));
-                                errorLogFileName = $"{safeExecutionId}_{index}_error-log.txt";
-
-                                _logger.LogInformation("✅ Fetched error log for execution {ExecutionId}", executionId);
-                            }
-                            else
-                            {
-                                _logger.LogDebug("No error log available for execution {ExecutionId}", executionId);
-                                errorLogContent = "No error log available for this execution.";
-                                hasErrorLog = false;
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            _logger.LogWarning(ex, "Error fetching error log for execution {ExecutionId}", executionId);
-                            errorLogContent = "Error log could not be retrieved.";
-                            hasErrorLog = false;
-                        }
-
-                        // Format log content for better readability
-                        var formattedLog = documentLog;
-
-                        var safeExecutionIdForFiles = string.Concat(executionId.Split(Path.GetInvalidFileNameChars()));
-                        var logFileName = $"{safeExecutionIdForFiles}_{index}_log.txt";
-
-                        var viewModel = new ProcessLogViewModel
-                        {
-                            ResourceId = resourceName,
-                            CategoryName = categoryName,
-                            ApplicationName = applicationName,
-                            ExecutionId = executionId,
-                            Index = int.TryParse(index, out var parsedIndex) ? parsedIndex : 0,
-                            ViewModalTitle = $"Process Log - {resourceName} (Execution {executionId}, Index #{index})",
-                            DocumentLog = formattedLog,
-                            HasDocumentLog = !string.IsNullOrEmpty(documentLog),
-                            ErrorLog = errorLogContent,
-                            HasErrorLog = hasErrorLog,
-                            FileNameDocumentLog = logFileName,
-                            FileNameErrorLog = errorLogFileName,
-                            ExecutionUrl = executionUrl,
-                            ExecutionRecord = executionRecord,
-                            StatusMessage = documentStatusMessage,
-                            ErrorRowId = errorRowId
-                        };
-
-                        _logger.LogInformation("✅ Process log view retrieved for {ResourceName}, execution {ExecutionId}, index {Index}",
-                            resourceName, executionId, index);
-
-                        return Ok(viewModel);
-                    }
-                    catch (Exception ex)
-                    {
-                        _logger.LogError(ex, "❌ Error retrieving process log view for {ResourceName}, execution {ExecutionId}",
-                            resourceName, executionId);
-                        return BadRequest(new
-                        {
-                            Success = false,
-                            Message = $"Error retrieving process log view: {ex.Message}"
-                        });
-                    }
-                }
-            );
-        }
-
-        /// <summary>
-        /// Builds one page of 20 ERROR and INPROCESS executions for the account report, newest
-        /// first. Every failure yields an empty model on page 1 instead of an error response.
-        /// </summary>
-        protected override async Task<object?> GetAccountReportingViewModelAsync(string resourceName, string applicationName)
-        {
-            try
-            {
-                var categoryName = _categoryTypes.Account.Name;
-                var (rn, cn, an) = ValidateArgsAndConnection(resourceName, categoryName, applicationName);
-                resourceName = rn;
-                categoryName = cn;
-                applicationName = an;
-
-                _logger.LogDebug("Getting Account Reporting for resource {ResourceName} in application {ApplicationName}",
-                    resourceName, applicationName);
-
-                var page = 1;
-                // The page comes from the query string, because this override receives only
-                // resource and application names.
-                if (HttpContext.Request.Query.TryGetValue("page", out var pageValues))
-                {
-                    // A failed parse sets page to 0, which the clamp below raises to 1.
-                    int.TryParse(pageValues, out page);
-                }
-                page = Math.Max(1, page);
-
-                // For Boomi, applicationName is "Platform" for committed accounts (look up by resource name)
-                // or boomiAccountName for accumulate accounts
-                var account = GetAccountFromApplication(applicationName);
-                // An unknown account still yields a renderable, empty report rather than an error.
-                if (account == null)
-                {
-                    _logger.LogWarning("Account not found for application {ApplicationName}", applicationName);
-                    return await Task.FromResult<object?>(new ProcessReportingViewModel
-                    {
-                        ViewModalTitle = $"Process report for Account {resourceName}",
-                        ActionName = "Reporting",
-                        ExecutionRecords = new List<ExecutionRecord>(),
-                        Page = page,
-                        TotalItems = 0,
-                        AccountId = string.Empty
-                    });
-                }
-
-                // Initialize Boomi API with account credentials
-                _boomiApiService.Initialize(account);
-
-                // Get failed execution records within the account's lookback period
-                var statuses = new List<Gallerel.Agent.Boomi.Models.Boomi.ExecutionRecordStatus> { ExecutionRecordStatus.ERROR, ExecutionRecordStatus.INPROCESS };
-                
-                // The window is limited by the account's MaxLookbackTime. The ClearDateTime
-                // cut-off is applied separately below.
-                var executionRecords = await _boomiApiService.GetExecutionRecordsAsync(account, statuses, account.MaxLookbackTime);
-                
-                _logger.LogDebug("Retrieved {Count} execution records for account {AccountName}", 
-                    executionRecords.Count, account.Name);
-                
-                // Populate ExecutionFullFolderPath for each execution record
-                if (executionRecords.Any())
-                {
-                    // Folder paths are filled before the ClearDateTime filter, so the lookup also
-                    // covers records that are then dropped.
-                    await PopulateExecutionFolderPathsAsync(account, executionRecords);
-                }
-                
-                // Filter executions by ClearDateTime (exclude executions before clear time)
-                executionRecords = FilterExecutionsByClearDateTime(account, executionRecords);
-                
-                // Sort by execution time descending (most recent first)
-                executionRecords = executionRecords.OrderByDescending(e => e.ExecutionTime).ToList();
-
-                // Paginate
-                var totalItems = executionRecords.Count;
-                // For example, 41 items give Ceiling(41/20) = 3 pages, and 0 items give 0 pages.
-                var totalPages = (int)Math.Ceiling(totalItems / 20d);
-                // Clamps a page past the end to the last page. With no items the page becomes 1
-                // and the slice below is empty.
-                page = Math.Min(page, Math.Max(1, totalPages));
-
-                // Page 3 of 41 items skips 40 and takes the single remaining record.
-                var pagedRecords = executionRecords.Skip((page - 1) * 20).Take(20).ToList();
-
-                var viewModel = new ProcessReportingViewModel
-                {
-                    ExecutionRecords = pagedRecords,
-                    AccountId = account.AccountId,
-                    ViewModalTitle = $"Process report for Account {resourceName}",
-                    ActionName = "Reporting",
-                    Page = page,
-                    PageSize = 20,
-                    TotalItems = totalItems,
-                    WarningTimeSpan = account.WarningTimeSpan.ToString(@"hh\:mm\:ss"),
-                    ErrorTimeSpan = account.ErrorTimeSpan.ToString(@"hh\:mm\:ss"),
-                    EnableThresholdEvaluation = account.EnableThresholdEvaluation
-                };
-
-                return await Task.FromResult<object?>(viewModel);
-            }
-            catch (Exception ex)
-            {
-                // The error is logged and an empty report is returned, so the modal renders
-                // instead of failing.
-                _logger.LogError(ex, "Error getting Account Reporting for resource {ResourceName}", resourceName);
-                return await Task.FromResult<object?>(new ProcessReportingViewModel
-                {
-                    ViewModalTitle = $"Process report for Account {resourceName}",
-                    ActionName = "Reporting",
-                    ExecutionRecords = new List<ExecutionRecord>(),
-                    Page = 1,
-                    TotalItems = 0,
-                    AccountId = string.Empty
-                });
+                _logger.LogError(ex, "Error clearing failed runs for account '{ApplicationName}'", request.ApplicationName);
+                return StatusCode(500, new { Message = $"Failed to clear failed runs: {ex.Message}" });
             }
         }
     }
