@@ -137,7 +137,7 @@ public class ActionFiltersTestsBase : PlaywrightBaseTest
         {
             // Expect the row to show the expected status
             await Expect(rowLocator).ToContainTextAsync(status, new() { Timeout = 960_000 });
-        }, selector: "#refreshBtn");
+        }, refreshBtnSelector: "#refreshBtn");
 
         await WaitForResultAndRefresh(async () =>
         {
@@ -158,7 +158,7 @@ public class ActionFiltersTestsBase : PlaywrightBaseTest
 
             // Rerun an existing failed Workflow run
             await Expect(rowLocator).ToHaveCountAsync(2, new() { Timeout = 960_000 });
-        }, selector: "#refreshBtn");
+        }, refreshBtnSelector: "#refreshBtn");
     }
 
     public async Task T04_LogicApp_Without_Filters_InLogView(int expectedNumberOfLogEvents, string workflowUrl)

@@ -93,13 +93,13 @@ namespace Gallerel.Agent.AzureLogicApps.PlaywrightTests
 
             var workflowRunId = await TriggerRun(Values.StatefulTriggerWorkflowUrl, content);
 
-            await GoToMonitorView(appType: "LogicApps");
+            await GoToMonitorView(name: "LogicApps");
 
-            await SelectCategory(category: "Logic App");
+            await SelectCategory(name: "Logic App");
 
             await FilterResourcesByName(workflowName);
 
-            await ExecuteRemoteAction(action: "View Trigger History");
+            await ExecuteRemoteAction(remoteActionName: "View Trigger History");
 
             // We are on the trigger history page
             // Grab a reference to the row for the RunId we test
@@ -117,7 +117,7 @@ namespace Gallerel.Agent.AzureLogicApps.PlaywrightTests
                 // The timeout is in milliseconds: 16 * 60 * 1000 = 960000, or 16 minutes, to allow
                 // for the delay before the run shows up in the agent's history.
                 await Expect(rowLocator).ToContainTextAsync(status, new LocatorAssertionsToContainTextOptions() { Timeout = 16 * 60 * 1000 }); // Await Succeeded within 16 minutes
-            }, refreshButtonSelector: "#refreshBtn");
+            }, refreshBtnSelector: "#refreshBtn");
 
             // The history link id is built from the run id, so it only matches once the row for
             // this run is present.
@@ -220,13 +220,13 @@ namespace Gallerel.Agent.AzureLogicApps.PlaywrightTests
             // expects the trigger itself to be reported as Failed.
             var workflowRunId = await TriggerRun(Values.StatefulTriggerWorkflowUrl, "123", true);
 
-            await GoToMonitorView(appType: "LogicApps");
+            await GoToMonitorView(name: "LogicApps");
 
-            await SelectCategory(category: "Logic App");
+            await SelectCategory(name: "Logic App");
 
             await FilterResourcesByName(workflowName);
 
-            await ExecuteRemoteAction(action: "View Trigger History");
+            await ExecuteRemoteAction(remoteActionName: "View Trigger History");
 
             // We are on the trigger history page
             // Grab a reference to the row for the RunId we test
@@ -242,7 +242,7 @@ namespace Gallerel.Agent.AzureLogicApps.PlaywrightTests
                 // Same 16-minute limit (960000 ms) as the success test, here waiting for the
                 // trigger to show Failed.
                 await Expect(rowLocator).ToContainTextAsync(status, new LocatorAssertionsToContainTextOptions() { Timeout = 16 * 60 * 1000 }); // Await Failed within 16 minutes
-            }, refreshButtonSelector: "#refreshBtn");
+            }, refreshBtnSelector: "#refreshBtn");
         }
     }
 }
