@@ -53,7 +53,7 @@ using Gallerel.Libraries.Authorization.Policies;
                 WriteLiteral("\r\n        var timeUnits = ");
 #nullable restore
 #line 5 "D:\a\_work\1\s\Build\Deploy\Temp_WebClientCore\Views\Shared\Admin\TimeIntervals\TimeIntervalsPartial.cshtml"
-                            Write(ViewBag.TimeUnits);
+                            Write(Html.Raw((string)ViewBag.TimeUnits));
 
 #line default
 #line hidden

@@ -1,6 +1,6 @@
 // webApiService: calls the web client's API routes (api/... passed on to the Web API, localapi/... answered by the
-// web client), which answer in Collection+JSON, and gives back the items' data and the pagination. A call keeps its
-// state and error message on a connection ({state, message}) that the view shows.
+// web client), which answer in Collection+JSON, and gives back the items' data, the pagination and the headers. A
+// call keeps its state and error message on a connection ({state, message}) that the view shows.
 gallerelApp.factory('webApiService', ['$http', '$q', function ($http, $q) {
     function connection() {
         return { state: enumState.Idle, message: null, enumState: enumState };
@@ -16,7 +16,8 @@ gallerelApp.factory('webApiService', ['$http', '$q', function ($http, $q) {
             var collection = (response.data && response.data.Collection) || {};
             return {
                 items: (collection.Items || []).map(function (item) { return item.Data; }),
-                pagination: collection.Pagination || {}
+                pagination: collection.Pagination || {},
+                headers: response.headers
             };
         }, function (response) {
             var error = response.data && response.data.Collection && response.data.Collection.Error;

@@ -1,0 +1,44 @@
+// Applications (/Admin/Applications): the applications from api/Applications in an ng-table filtered by name, deleted
+// ones on request; Delete and Restore act on the application set by setSelectedApplication
+// once their confirm modal is answered.
+gallerelApp.controller('applicationsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+    $scope.apiCalls = webApiService.connection();
+    $scope.filters = { filter: '', includeDeleted: false };
+    $scope.tableData = [];
+    $scope.numberOfItems = 0;
+    $scope.pagination = { length: 0 };
+
+    $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
+        getData: function (params) {
+            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            return webApiService.get('api/Applications', query, $scope.apiCalls).then(function (result) {
+                var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                params.total(total);
+                $scope.numberOfItems = $scope.pagination.length = total;
+                return $scope.tableData = result.items;
+            }, function (message) {
+                $scope.tableData = [];
+                $scope.tableData.message = message;
+                return [];
+            });
+        }
+    });
+
+    $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
+
+    $scope.setSelectedApplication = function (application) { $scope.selectedApplication = application; };
+
+    $scope.deleteApplication = function () {
+        webApiService.remove('api/Applications/' + $scope.selectedApplication.ApplicationId, $scope.apiCalls).then(function () {
+            $('#ConfirmModalDelete').modal('hide');
+            $scope.tableParams.reload();
+        });
+    };
+
+    $scope.restoreApplication = function () {
+        webApiService.put('api/Applications/' + $scope.selectedApplication.ApplicationId + '/Restore', null, $scope.apiCalls).then(function () {
+            $('#ConfirmModalRestore').modal('hide');
+            $scope.tableParams.reload();
+        });
+    };
+}]);
