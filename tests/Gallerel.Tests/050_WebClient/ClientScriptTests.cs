@@ -29,11 +29,20 @@ public class ClientScriptTests
         host.Answers["/api/Services/1"] = (200, WebClientHost.Item("""{"ServiceId":1,"Name":"Order intake","Description":"Takes orders","Direction":1,"System":{"SystemId":2,"Name":"ERP"},"Tags":[],"CustomMetaDatas":[]}"""));
         host.Answers["/api/Articles/4"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","Content":"# Orders\n\nOrders **arrive** by queue."}"""));
         host.Answers["/api/Users/1"] = (200, WebClientHost.Item("""{"UserId":1,"Name":"Ann","Domain":"CORP","DomainUserName":"CORP\\ann","Roles":[{"RoleId":2,"Name":"Operators"}]}"""));
+        // C4 pages (the set, and the diagram outside any set that the server checks), component types, BPMs: the BPM part
+        // active, repository access to C4 sets (550) and BPMs (490, 500), the C4 edit rights (636, 699, 715) added.
+        void Prepend(string path, string list, string items) => host.Answers[path] = (200, host.Answers[path].Json.Replace($"\"{list}\":[", $"\"{list}\":[{items},"));
+        Prepend("/api/Settings/ActiveParts", "Items", """{"Data":{"Key":"BPM","Value":1}}""");
+        Prepend("/api/settings/repository/permissions", "UserPermissions", """{"ObjectType":550,"Permitted":true},{"ObjectType":490,"Permitted":true},{"ObjectType":500,"Permitted":true}""");
+        Prepend("/api/settings", "UserPermissions", """{"ObjectType":636,"Permitted":true},{"ObjectType":699,"Permitted":true},{"ObjectType":715,"Permitted":true}""");
+        host.Answers["/api/C4DiagramSets/1"] = (200, WebClientHost.Item("""{"C4DiagramSetId":1,"Name":"Order platform"}"""));
+        host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
             ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"),
             ("repository", "/Repository"), ("services", "/Repository/Services"), ("service", "/Repository/Service/1"), ("serviceEdit", "/Repository/ItemEdit?item=Service&id=1"), ("article", "/Repository/Article/4"), ("map", "/Repository/Map/1"),
+            ("c4DiagramSets", "/Repository/C4DiagramSets"), ("c4DiagramSet", "/Repository/C4DiagramSetDetail/1"), ("c4Diagram", "/Repository/C4DiagramView/1"), ("componentTypes", "/Repository/ComponentTypes"), ("componentType", "/Repository/ComponentTypeDetail/1"), ("bpmEdit", "/Repository/ItemEdit?item=BPM&id=1"), ("bpms", "/Repository/BPMs"),
             ("user", "/Admin/User/1"), ("systemParameter", "/Admin/SystemParameter/CustomerName"), ("logAgent", "/Admin/LogAgent"),
             ("users", "/Admin/Users"), ("exportRoles", "/Export/Index?type=Roles"), ("manageLicense", "/Admin/ManageLicense"), ("logAudit", "/LogAudit"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),

@@ -1,0 +1,73 @@
+const test = require('node:test');
+const assert = require('node:assert');
+const { open, collection } = require('./page');
+
+// The custom-metadata editor and article pickers the C4 pages render belong to other repository scripts: where they
+// are not written, empty controllers stand in.
+const others = window => {
+    const app = window.angular.module('gallerelApp');
+    for (const name of ['customMetaDataEditorController', 'articleLinkPickerModalController'])
+        if (!app._invokeQueue.some(q => q[1] === 'register' && q[2][0] === name)) app.controller(name, ['$scope', $scope => { $scope.init = () => {}; }]);
+};
+
+const diagram = {
+    C4DiagramId: 1, C4DiagramSetId: 0, Name: 'Order context', DiagramState: 1,
+    Nodes: [{ C4DiagramNodeId: 11, Alias: 'shop', DisplayName: 'Web shop', X: 100, Y: 80 }, { C4DiagramNodeId: 12, Alias: 'erp', EntityName: 'ERP' }],
+    Connectors: [{ C4DiagramConnectorId: 21, SourceC4DiagramNodeId: 11, TargetC4DiagramNodeId: 12, Label: 'sends orders to' }]
+};
+const answerDiagram = $httpBackend => {
+    $httpBackend.whenGET('/api/C4Diagrams/1').respond(collection([diagram]));
+    $httpBackend.whenGET('/api/C4Diagrams/1/mermaid').respond(200, 'C4Context\n  System(shop, "Web shop")');
+};
+
+test('a diagram set lists its diagrams', () => {
+    let asked;
+    const set = open('c4DiagramSet', $httpBackend => {
+        // The set's role modal names ng-table header templates that no view holds.
+        $httpBackend.whenGET(/^permissions-table\//).respond(200, '');
+        $httpBackend.whenGET('/api/C4DiagramSets/1').respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform' }]));
+        $httpBackend.whenGET(/^\/api\/C4Diagrams\?/).respond((method, url) => {
+            asked = new URL(url, 'http://localhost');
+            return [200, collection([{ C4DiagramId: 1, C4DiagramSetId: 1, Name: 'Order context', Level: 1, DiagramState: 1 }, { C4DiagramId: 2, C4DiagramSetId: 1, Name: 'Order containers', Level: 2, DiagramState: 2 }])];
+        });
+    });
+    set.flush();
+    assert.equal(asked.searchParams.get('c4DiagramSetId'), '1');
+    assert.equal(set.text('[data-testid="breadcrumb-set-name"]'), 'Order platform');
+    const rows = set.$('tr[ng-repeat^="diagram in $data"]');
+    assert.deepEqual(rows.map((i, r) => set.$(r).find('[data-testid="diagram-name-link"]').text()).get(), ['Order context', 'Order containers']);
+    assert.match(rows.eq(1).text().replace(/\s+/g, ' '), /Container \(L2\).*Draft/);
+    assert.equal(rows.eq(0).find('[data-testid="diagram-name-link"]').attr('href'), '/Repository/C4DiagramDetail?setId=1&id=1');
+});
+
+test('a C4 diagram draws its nodes and the connectors between them', () => {
+    const view = open('c4Diagram', answerDiagram, others);
+    view.flush();
+    const nodes = view.$('#mermaid-c4-view .c4-node');
+    assert.deepEqual(nodes.map((i, n) => view.$(n).text()).get(), ['Web shop', 'ERP']);
+    assert.equal(nodes.eq(0).css('left'), '100px');
+    const lines = view.$('#mermaid-c4-view svg line');
+    assert.deepEqual(lines.map((i, l) => view.$(l).attr('data-from') + '>' + view.$(l).attr('data-to')).get(), ['11>12']);
+    assert.equal(view.text('#mermaid-c4-view svg text'), 'sends orders to');
+});
+
+test('a C4 diagram\'s properties saved are put to its route, with an empty Name nothing is sent', () => {
+    const puts = [];
+    const view = open('c4Diagram', $httpBackend => {
+        answerDiagram($httpBackend);
+        $httpBackend.whenPUT('/api/C4Diagrams/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
+    }, others);
+    view.flush();
+    view.act($ => $('[data-testid="view-edit-properties-btn"]').trigger('click'));
+    assert.equal(view.$('#c4EditName').val(), 'Order context');
+    const save = view.$('#c4EditPropertiesModal .modal-footer button:contains(Save)').first();
+    view.act($ => $('#c4EditDescription').val('How orders reach the ERP').trigger('input'));
+    view.act(() => save.trigger('click'));
+    assert.equal(puts.length, 1);
+    assert.equal(puts[0].C4DiagramId, 1);
+    assert.equal(puts[0].Description, 'How orders reach the ERP');
+
+    view.act($ => $('#c4EditName').val('').trigger('input'));
+    view.act(() => save.trigger('click'));
+    assert.equal(puts.length, 1);
+});
