@@ -20,7 +20,16 @@ const answerDiagram = $httpBackend => {
     $httpBackend.whenGET('/api/C4Diagrams/1/mermaid').respond(200, 'C4Context\n  System(shop, "Web shop")');
 };
 
-test('a diagram set lists its diagrams', () => {
+test('the diagram sets are listed, and a set lists its diagrams', () => {
+    const sets = open('c4DiagramSets', $httpBackend => {
+        $httpBackend.whenGET(/^\/api\/C4DiagramSets\?/).respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform', ActiveDiagramCount: 1, DraftDiagramCount: 1 }]));
+    });
+    sets.flush();
+    const setRows = sets.$('tr[ng-repeat^="set in $data"]');
+    assert.equal(setRows.length, 1);
+    assert.equal(setRows.find('a').text(), 'Order platform');
+    assert.equal(setRows.find('a').attr('href'), '/Repository/C4DiagramSetDetail/1');
+
     let asked;
     const set = open('c4DiagramSet', $httpBackend => {
         // The set's role modal names ng-table header templates that no view holds.
