@@ -38,7 +38,7 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
                 .css({ position: 'absolute', left: at[node.C4DiagramNodeId].x, top: at[node.C4DiagramNodeId].y, transform: 'translate(-50%, -50%)' }).appendTo(surface);
         });
         var svg = $(document.createElementNS('http://www.w3.org/2000/svg', 'svg')).attr({ 'class': 'c4-connectors', width: size, height: size })
-            .css({ position: 'absolute', left: 0, top: 0, 'pointer-events': 'none' }).prependTo(surface);
+            .css({ position: 'absolute', left: 0, top: 0, overflow: 'visible', 'pointer-events': 'none' }).prependTo(surface);
         ($scope.diagram.Connectors || []).forEach(function (connector) {
             var from = at[connector.SourceC4DiagramNodeId], to = at[connector.TargetC4DiagramNodeId];
             if (!from || !to) return;
