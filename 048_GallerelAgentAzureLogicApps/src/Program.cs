@@ -2,9 +2,13 @@
  * Starts the agent's web host: the settings in Settings.json beside the project ("AgentSettings",
  * unprotected on read and written back protected by the settings protection services; its Serilog
  * configuration under "Logging:LogLevel"), the X-ApiKey authentication of 088, the Azure
- * management and token services, and the agent's own controllers.
+ * management and token services, the agent database's data access, and the agent's own controllers.
  */
 using Gallerel.Agent.AzureLogicApps.Authentication;
+using Gallerel.Agent.AzureLogicApps.DAL;
+using Gallerel.Agent.AzureLogicApps.DAL.Data;
+using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
+using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
@@ -37,10 +41,19 @@ public class Program
         builder.Services.AddSingleton<IAzureApiService, AzureApiService>();
         builder.Services.AddSingleton<IRemoteConfigJsonService, RemoteConfigJsonService>();
         builder.Services.AddSingleton<Gallerel.Agent.Core.Abstractions.IDiagnosticsService, DiagnosticsService>();
+        builder.Services.AddScoped<IViewRenderService, ViewRenderService>();
+
+        // The agent's own SQL Server database (MonitorAgentConnectionString), through the cache.
+        builder.Services.AddCaching();
+        builder.Services.AddScoped<DapperContext>();
+        builder.Services.AddScoped<ISubscriptionsDataAccess, SubscriptionsDataAccess>();
+        builder.Services.AddScoped<IResourceGroupsDataAccess, ResourceGroupsDataAccess>();
+        builder.Services.AddScoped<IWebSitesDataAccess, WebSitesDataAccess>();
+        builder.Services.AddScoped<IWorkflowsDataAccess, WorkflowsDataAccess>();
 
         // Only this agent's controllers: the libraries it references (066 through 088) bring
         // controllers of their own on the same routes.
-        builder.Services.AddControllers().ConfigureApplicationPartManager(partManager =>
+        builder.Services.AddControllersWithViews().ConfigureApplicationPartManager(partManager =>
             partManager.ApplicationParts.Where(part => part.Name != typeof(Program).Assembly.GetName().Name).ToList()
                 .ForEach(part => partManager.ApplicationParts.Remove(part)));
         builder.Services.AddWindowsService();

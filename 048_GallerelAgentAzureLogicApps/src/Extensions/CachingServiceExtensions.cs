@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Gallerel.Agent.AzureLogicApps.Caching;
+using Gallerel.Agent.AzureLogicApps.Services.Caching;
 
 namespace Gallerel.Agent.AzureLogicApps.Extensions
 {
@@ -13,7 +14,7 @@ namespace Gallerel.Agent.AzureLogicApps.Extensions
         public static IServiceCollection AddCaching(this IServiceCollection services)
         {
             services.AddDistributedMemoryCache();
-            services.TryAddSingleton<ICache, InMemoryCache>();
+            services.TryAddSingleton<ICache, InMemoryCacheService>();
 
             return services;
         }

@@ -16,17 +16,26 @@ public sealed class LogicAppsHost
     public LogicAppsHost()
     {
         var root = Directory.CreateTempSubdirectory("la048").FullName;
-        File.WriteAllText(Path.Combine(root, "Settings.json"), """
+        // The agent database's address is a port nothing listens on.
+        var sqlPort = FreePort();
+        File.WriteAllText(Path.Combine(root, "Settings.json"), $$"""
             { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
-                "MonitorAgentConnectionString": "Server=127.0.0.1,1433;Connect Timeout=1", "Subscriptions": [] } }
+                "MonitorAgentConnectionString": "Server=127.0.0.1,{{sqlPort}};Connect Timeout=1",
+                "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "ResourceGroups": [ { "Enabled": true, "Name": "rg-logicapps" } ] } ] } }
             """);
+        var port = FreePort();
+        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.AzureLogicApps"];
+        new Thread(() => typeof(Gallerel.Agent.AzureLogicApps.Program).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+    }
+
+    private static int FreePort()
+    {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.AzureLogicApps"];
-        new Thread(() => typeof(Gallerel.Agent.AzureLogicApps.Program).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
-        Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+        return port;
     }
 
     public async Task<HttpResponseMessage> GetAsync(string path, string? apiKey)
@@ -64,5 +73,20 @@ public class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicA
         using var zip = new ZipArchive(unzipped);
         var text = string.Join("\n", zip.Entries.Select(e => new StreamReader(e.Open()).ReadToEnd()));
         Assert.Contains("Name: Gallerel.Agent.AzureLogicApps", text);
+    }
+
+    [Fact]
+    public async Task Source_reports_each_enabled_subscription_unavailable_while_the_agent_database_cannot_be_reached()
+    {
+        var response = await host.GetAsync("source", "YOUR_API_KEY");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.True(response.Headers.Contains("ETag"));
+        var source = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        Assert.Equal(6, source.GetProperty("categories").GetArrayLength());
+        Assert.Equal("Test subscription", source.GetProperty("applications")[0].GetProperty("name").GetString());
+        var resource = Assert.Single(source.GetProperty("resources").EnumerateArray());
+        Assert.Equal(5, resource.GetProperty("categoryId").GetInt32());
+        Assert.Equal(3, resource.GetProperty("statusCode").GetInt32());
+        Assert.StartsWith("Can not connect to the Agent database", resource.GetProperty("logText").GetString());
     }
 }

@@ -15,10 +15,12 @@ using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
+using Gallerel.Contracts.Agent.ApiCollection;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 using Gallerel.Agent.AzureLogicApps.Services;
+using Gallerel.Agent.Core;
 
 namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 {

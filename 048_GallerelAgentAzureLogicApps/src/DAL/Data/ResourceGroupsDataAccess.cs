@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
 using Gallerel.Agent.AzureLogicApps.Caching;
+using Gallerel.Agent.AzureLogicApps.Services.Caching;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 

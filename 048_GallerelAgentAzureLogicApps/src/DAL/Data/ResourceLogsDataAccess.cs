@@ -11,8 +11,8 @@ namespace Gallerel.Agent.AzureLogicApps.DAL.Data
     /// <summary>
     /// Class ResourceLogsDataAccess.
     /// </summary>
-    /// <seealso cref="DataAccessConnect" />
-    public class ResourceLogsDataAccess : DataAccessConnect
+    /// <seealso cref="DAL.Base.DataAccess" />
+    public class ResourceLogsDataAccess : DAL.Base.DataAccess
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="ResourceLogsDataAccess" /> class.

@@ -1,5 +1,6 @@
 using Dapper;
 using Gallerel.Agent.AzureLogicApps.Caching;
+using Gallerel.Agent.AzureLogicApps.Services.Caching;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using System.Data.SqlClient;

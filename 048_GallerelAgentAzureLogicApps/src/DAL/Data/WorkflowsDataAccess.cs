@@ -6,9 +6,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
 using Gallerel.Agent.AzureLogicApps.Caching;
+using Gallerel.Agent.AzureLogicApps.Services.Caching;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.DAL.TableTypes;
-using Gallerel.Agent.AzureLogicApps.Enums;
+using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 
 namespace Gallerel.Agent.AzureLogicApps.DAL.Data

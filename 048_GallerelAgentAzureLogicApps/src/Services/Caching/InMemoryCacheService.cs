@@ -13,10 +13,11 @@ using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
+using Gallerel.Agent.AzureLogicApps.Caching;
 
 namespace Gallerel.Agent.AzureLogicApps.Services.Caching;
 
-public class InMemoryCacheService : ICacheService
+public class InMemoryCacheService : ICacheService, ICache
 {
     /// <summary>
     /// The lock is static, so all instances share it, while each instance has its own key set.

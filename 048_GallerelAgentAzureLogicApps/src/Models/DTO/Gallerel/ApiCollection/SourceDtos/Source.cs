@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
+using Application = Gallerel.Contracts.Agent.Source.ApplicationDto;
+using Category = Gallerel.Contracts.Agent.Source.CategoryDto;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection.SourceDtos
 {
