@@ -5,6 +5,8 @@
  * management and token services, the agent database's data access, and the agent's own controllers.
  */
 using Gallerel.Agent.AzureLogicApps.Authentication;
+using Gallerel.Agent.AzureLogicApps.BackgroundServices;
+using Gallerel.Agent.AzureLogicApps.BackgroundServices.Handlers;
 using Gallerel.Agent.AzureLogicApps.DAL;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
@@ -50,6 +52,19 @@ public class Program
         builder.Services.AddScoped<IResourceGroupsDataAccess, ResourceGroupsDataAccess>();
         builder.Services.AddScoped<IWebSitesDataAccess, WebSitesDataAccess>();
         builder.Services.AddScoped<IWorkflowsDataAccess, WorkflowsDataAccess>();
+
+        // The resources background service: subscriptions, resource groups, websites and workflows from
+        // Azure into the agent database (DataAccess), through its chains of handlers.
+        builder.Services.AddSingleton<Services.Caching.ICacheService>(sp => sp.GetRequiredService<Services.Caching.InMemoryCacheService>());
+        builder.Services.AddSingleton<Services.Caching.InMemoryCacheService>();
+        builder.Services.AddSingleton<DataAccess.Data.RunHistoryRetentionSchemaSupport>();
+        builder.Services.AddScoped<DataAccess.DapperContext>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.ISubscriptionsDataAccess, DataAccess.Data.SubscriptionsDataAccess>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IResourceGroupsDataAccess, DataAccess.Data.ResourceGroupsDataAccess>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IWebSitesDataAccess, DataAccess.Data.WebSitesDataAccess>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowsDataAccess, DataAccess.Data.WorkflowsDataAccess>();
+        builder.Services.AddChainOfResponsibilityHandler();
+        builder.Services.AddHostedService<ResourcesBackgroundService>();
 
         // Only this agent's controllers: the libraries it references (066 through 088) bring
         // controllers of their own on the same routes.

@@ -13,15 +13,21 @@ public sealed class LogicAppsHost
 {
     public HttpClient Http { get; }
 
+    /// <summary>The agent's Serilog file (Settings.json's Logging:LogLevel:WriteTo).</summary>
+    public string LogFile { get; }
+
     public LogicAppsHost()
     {
         var root = Directory.CreateTempSubdirectory("la048").FullName;
+        LogFile = Path.Combine(root, "agent.log");
         // The agent database's address is a port nothing listens on.
         var sqlPort = FreePort();
         File.WriteAllText(Path.Combine(root, "Settings.json"), $$"""
             { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
                 "MonitorAgentConnectionString": "Server=127.0.0.1,{{sqlPort}};Connect Timeout=1",
-                "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "ResourceGroups": [ { "Enabled": true, "Name": "rg-logicapps" } ] } ] } }
+                "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "ResourceGroups": [ { "Enabled": true, "Name": "rg-logicapps" } ] } ] },
+              "Logging": { "LogLevel": { "MinimumLevel": { "Default": "Information" },
+                "WriteTo": [ { "Name": "File", "Args": { "path": "{{LogFile}}" } } ] } } }
             """);
         var port = FreePort();
         string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.AzureLogicApps"];
@@ -88,5 +94,25 @@ public class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicA
         Assert.Equal(5, resource.GetProperty("categoryId").GetInt32());
         Assert.Equal(3, resource.GetProperty("statusCode").GetInt32());
         Assert.StartsWith("Can not connect to the Agent database", resource.GetProperty("logText").GetString());
+    }
+
+    [Fact]
+    public async Task Resources_background_service_reads_the_subscriptions_from_the_agent_database_on_its_first_run()
+    {
+        // The first run lists the subscriptions in the agent database (Subscriptions_SelectAll) before
+        // it asks Azure for them; the database's address is a closed port, so the run ends at that call.
+        var log = "";
+        for (var attempt = 0; attempt < 120 && !log.Contains("ResourcesBackgroundService.DoWorkAsync"); attempt++)
+        {
+            await Task.Delay(500);
+            if (File.Exists(host.LogFile))
+            {
+                using var reader = new StreamReader(new FileStream(host.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete));
+                log = await reader.ReadToEndAsync();
+            }
+        }
+        Assert.Contains("Microsoft.Data.SqlClient.SqlException", log);
+        Assert.Contains("DataAccess.Data.SubscriptionsDataAccess.SelectAllAsync()", log);
+        Assert.Contains("ResourcesBackgroundService.DoWorkAsync", log);
     }
 }

@@ -79,19 +79,19 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         PreserveKind(result, item);
 
         // Save Workflow Result message to Cache
-        await _cache.SetAsync($"{CacheKeys.Workflow.Prefix}_{result.WorkflowId}", result, CacheKeys.Workflow.Duration);
+        await _cache.SetAsync($"{CacheKeys.Workflow.Key}_{result.WorkflowId}", result, CacheKeys.Workflow.Duration);
         // This key has the same shape as the one SelectByNameAsync reads, so a name lookup finds
         // the new row without a query; ResourceGroup.Subscription is set by the three-way mapping.
-        await _cache.SetAsync($"{CacheKeys.Workflow.Prefix}_{result.ResourceGroup.Subscription.AzureName}_{result.ResourceGroup.AzureName}_{result.AzureName}", result, CacheKeys.Workflow.Duration);
+        await _cache.SetAsync($"{CacheKeys.Workflow.Key}_{result.ResourceGroup.Subscription.AzureName}_{result.ResourceGroup.AzureName}_{result.AzureName}", result, CacheKeys.Workflow.Duration);
         // Remove cached list of Workflows
-        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Prefix}_{result.ResourceGroup.ResourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Key}_{result.ResourceGroup.ResourceGroupId}");
         // List and count entries are removed rather than patched, so their next read reloads them
         // from the database.
-        await _cache.RemoveAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Prefix);
-        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.WorkflowCount.Prefix}_{result.ResourceGroup.ResourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Key);
+        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.WorkflowCount.Key}_{result.ResourceGroup.ResourceGroupId}");
         // Trigger counts live under the WorkflowCount prefix with an extra Triggers segment, so
         // they are removed separately from the run counts.
-        await _cache.RemoveAsync<List<DbWorkflowCount>>($"{CacheKeys.WorkflowCount.Prefix}_Triggers_{result.ResourceGroup.ResourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflowCount>>($"{CacheKeys.WorkflowCount.Key}_Triggers_{result.ResourceGroup.ResourceGroupId}");
 
         // Return
         return result;
@@ -121,15 +121,15 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         PreserveKind(result, item);
 
         // Save Workflow Result message to Cache
-        await _cache.SetAsync($"{CacheKeys.Workflow.Prefix}_{result.WorkflowId}", result, CacheKeys.Workflow.Duration);
-        await _cache.SetAsync($"{CacheKeys.Workflow.Prefix}_{result.ResourceGroup.Subscription.AzureName}_{result.ResourceGroup.AzureName}_{result.AzureName}", result, CacheKeys.Workflow.Duration);
+        await _cache.SetAsync($"{CacheKeys.Workflow.Key}_{result.WorkflowId}", result, CacheKeys.Workflow.Duration);
+        await _cache.SetAsync($"{CacheKeys.Workflow.Key}_{result.ResourceGroup.Subscription.AzureName}_{result.ResourceGroup.AzureName}_{result.AzureName}", result, CacheKeys.Workflow.Duration);
         // Remove cached list of Workflows
-        await _cache.RemoveAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Prefix);
+        await _cache.RemoveAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Key);
         // The same resource-group list and count entries as on insert are dropped, since state
         // changes alter those lists.
-        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Prefix}_{result.ResourceGroup.ResourceGroupId}");
-        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.WorkflowCount.Prefix}_{result.ResourceGroup.ResourceGroupId}");
-        await _cache.RemoveAsync<List<DbWorkflowCount>>($"{CacheKeys.WorkflowCount.Prefix}_Triggers_{result.ResourceGroup.ResourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Key}_{result.ResourceGroup.ResourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.WorkflowCount.Key}_{result.ResourceGroup.ResourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflowCount>>($"{CacheKeys.WorkflowCount.Key}_Triggers_{result.ResourceGroup.ResourceGroupId}");
 
         // Return
         return result;
@@ -145,7 +145,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
     public async Task<DbWorkflow> SelectByIdAsync(Guid workflowId)
     {
         // Check Cache for existing item
-        var cachedWorkflow = await _cache.GetAsync<DbWorkflow>($"{CacheKeys.Workflow.Prefix}_{workflowId}");
+        var cachedWorkflow = await _cache.GetAsync<DbWorkflow>($"{CacheKeys.Workflow.Key}_{workflowId}");
         // A hit returns without a query; only non-null results are cached, so an unknown id
         // reaches the database on every call.
         if (cachedWorkflow != null) return cachedWorkflow;
@@ -161,7 +161,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         if (result != null)
         {
             // Save Workflow Result message to Cache
-            await _cache.SetAsync($"{CacheKeys.Workflow.Prefix}_{workflowId}", result, CacheKeys.Workflow.Duration);
+            await _cache.SetAsync($"{CacheKeys.Workflow.Key}_{workflowId}", result, CacheKeys.Workflow.Duration);
         }
 
         return result;
@@ -173,7 +173,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
     public async Task<List<DbWorkflow>> SelectByResourceGroupIdAsync(Guid resourceGroupId)
     {
         // Check Cache for existing item
-        var cachedResult = await _cache.GetAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Prefix}_{resourceGroupId}");
+        var cachedResult = await _cache.GetAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Key}_{resourceGroupId}");
         if (cachedResult != null) return cachedResult;
 
         var p = new DynamicParameters();
@@ -186,7 +186,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         if (result != null)
         {
             // Save Workflow Result message to Cache
-            await _cache.SetAsync($"{CacheKeys.Workflows.Prefix}_{resourceGroupId}", result, CacheKeys.Workflows.Duration);
+            await _cache.SetAsync($"{CacheKeys.Workflows.Key}_{resourceGroupId}", result, CacheKeys.Workflows.Duration);
         }
 
         return result;
@@ -207,7 +207,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         }
 
         // Check Cache for existing item
-        var cachedResult = await _cache.GetAsync<DbWorkflow>($"{CacheKeys.Workflow.Prefix}_{subscriptionName}_{resourceGroupName}_{name}");
+        var cachedResult = await _cache.GetAsync<DbWorkflow>($"{CacheKeys.Workflow.Key}_{subscriptionName}_{resourceGroupName}_{name}");
         if (cachedResult != null) return cachedResult;
 
         var p = new DynamicParameters();
@@ -224,7 +224,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         {
             // The key is built from the row's own names rather than the arguments, so later calls
             // hit it only when the two match.
-            await _cache.SetAsync($"{CacheKeys.Workflow.Prefix}_{result.ResourceGroup.Subscription.AzureName}_{result.ResourceGroup.AzureName}_{result.AzureName}", result, CacheKeys.Workflow.Duration);
+            await _cache.SetAsync($"{CacheKeys.Workflow.Key}_{result.ResourceGroup.Subscription.AzureName}_{result.ResourceGroup.AzureName}_{result.AzureName}", result, CacheKeys.Workflow.Duration);
         }
 
         return result;
@@ -276,7 +276,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
     public async Task<DbWorkflowLight> GetDbWorkflowLightByAzureIdAsync(string azureId, Guid subscriptionId)
     {
         // Check Cache for existing item
-        var cachedResult = await _cache.GetAsync<DbWorkflowLight>($"{CacheKeys.WorkflowLight.Prefix}_{azureId}_{subscriptionId}");
+        var cachedResult = await _cache.GetAsync<DbWorkflowLight>($"{CacheKeys.WorkflowLight.Key}_{azureId}_{subscriptionId}");
         if (cachedResult != null) return cachedResult;
 
         var p = new DynamicParameters();
@@ -294,7 +294,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         if (result != null)
         {
             // Save Workflow Result message to Cache
-            await _cache.SetAsync($"{CacheKeys.WorkflowLight.Prefix}_{azureId}_{subscriptionId}", result, CacheKeys.WorkflowLight.Duration);
+            await _cache.SetAsync($"{CacheKeys.WorkflowLight.Key}_{azureId}_{subscriptionId}", result, CacheKeys.WorkflowLight.Duration);
         }
 
         return result;
@@ -354,7 +354,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
     public async Task<List<DbWorkflow>> SelectAllAsync()
     {
         // Check Cache for existing item
-        var cachedResult = await _cache.GetAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Prefix);
+        var cachedResult = await _cache.GetAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Key);
         // Only the WorkflowAll entry is checked, and every insert, update and disable call removes
         // it.
         if (cachedResult != null) return cachedResult;
@@ -365,7 +365,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         var result = await MultiMappingQueryAsync("Workflows_SelectAll", new DynamicParameters());
 
         // Save Workflow Result message to Cache
-        await _cache.SetAsync(CacheKeys.WorkflowAll.Prefix, result, CacheKeys.WorkflowAll.Duration);
+        await _cache.SetAsync(CacheKeys.WorkflowAll.Key, result, CacheKeys.WorkflowAll.Duration);
 
         return result;
     }
@@ -390,10 +390,10 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
             );
 
         // Remove cached list of Workflows
-        await _cache.RemoveAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Prefix);
-        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Prefix}_{resourceGroupId}");
-        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.WorkflowCount.Prefix}_{resourceGroupId}");
-        await _cache.RemoveAsync<List<DbWorkflowCount>>($"{CacheKeys.WorkflowCount.Prefix}_Triggers_{resourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflow>>(CacheKeys.WorkflowAll.Key);
+        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.Workflows.Key}_{resourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflow>>($"{CacheKeys.WorkflowCount.Key}_{resourceGroupId}");
+        await _cache.RemoveAsync<List<DbWorkflowCount>>($"{CacheKeys.WorkflowCount.Key}_Triggers_{resourceGroupId}");
 
         return result;
 

@@ -5,6 +5,9 @@ namespace Gallerel.Agent.AzureLogicApps.DataAccess.Data.Abstraction;
 
 public interface IWorkflowsDataAccess
 {
+	/// <summary>True when the connected database accepts per-workflow run history retention.</summary>
+	bool RunHistoryRetentionSupported { get; }
+
 	Task<DbWorkflow> InsertAsync(DbWorkflow item);
 
 	Task<DbWorkflow> SelectByIdAsync(Guid workflowId);
