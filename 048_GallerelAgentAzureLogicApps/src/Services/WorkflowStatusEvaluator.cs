@@ -80,7 +80,7 @@ public static class WorkflowStatusEvaluator
             // not judged and only the retention rule can change the result. For example, a clear
             // at 10:00 with a 60-minute lookback holds back the run checks until 11:00. ClearTime
             // is compared with UtcNow, so it has to be stored in UTC.
-            var clearTimeAfterLookback = dbWorkflow.ClearTime.Value + TimeSpan.FromMinutes(workflowSetting.LookbackTimeSpan);
+            var clearTimeAfterLookback = dbWorkflow.ClearTime.Value + TimeSpan.FromMinutes((int)workflowSetting.LookbackTimeSpan);
 
             if (DateTime.UtcNow <= clearTimeAfterLookback)
             {

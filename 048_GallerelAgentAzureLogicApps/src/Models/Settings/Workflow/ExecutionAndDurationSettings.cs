@@ -71,6 +71,38 @@ public abstract class ExecutionAndDurationSettings
     /// Set the value to -1 to disable the threshold.
     /// </summary>
     public int MaxInvocationCountError { get; set; } = -1;
+
+    /// <summary>
+    /// Days of run history the workflow keeps in Azure.
+    /// <para />
+    /// Set the value to -1 to disable the threshold.
+    /// </summary>
+    public int MinRetentionDaysWarning { get; set; } = -1;
+
+    /// <summary>
+    /// Days of run history the workflow keeps in Azure.
+    /// <para />
+    /// Set the value to -1 to disable the threshold.
+    /// </summary>
+    public int MinRetentionDaysError { get; set; } = -1;
+
+    /// <summary>
+    /// Days of run history the workflow keeps in Azure.
+    /// <para />
+    /// Set the value to -1 to disable the threshold.
+    /// </summary>
+    public int MaxRetentionDaysWarning { get; set; } = -1;
+
+    /// <summary>
+    /// Days of run history the workflow keeps in Azure.
+    /// <para />
+    /// Set the value to -1 to disable the threshold.
+    /// </summary>
+    public int MaxRetentionDaysError { get; set; } = -1;
+
+    /// <summary>Whether any of the run history retention thresholds is set (not -1).</summary>
+    public bool HasRunHistoryRetentionThreshold() =>
+        MinRetentionDaysWarning > -1 || MinRetentionDaysError > -1 || MaxRetentionDaysWarning > -1 || MaxRetentionDaysError > -1;
 }
 
 /// <summary>
