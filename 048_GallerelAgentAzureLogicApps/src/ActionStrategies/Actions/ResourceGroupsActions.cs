@@ -40,7 +40,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
             , IWorkflowsDataAccess workflowsDataAccess
             , IWorkflowRunsDataAccess workflowRunsDataAccess
             , Microsoft.AspNetCore.Hosting.IWebHostEnvironment webHostEnvironment
-            , IWebSitesDataAccess webSitesDataAccess, Services.ISettingsProtectionService<Models.Settings.SettingsModel> settingsProtectionService, ILogger<ResourceGroupsActions> logger)
+            , IWebSitesDataAccess webSitesDataAccess, ISettingsProtectionService<Models.Settings.SettingsModel> settingsProtectionService, ILogger<ResourceGroupsActions> logger)
             : base(settings, viewRenderService, azureApiService, subscriptionsDataAccess, resourceGroupsDataAccess, workflowsDataAccess, workflowRunsDataAccess, webHostEnvironment,settingsProtectionService, logger)
         {
        
