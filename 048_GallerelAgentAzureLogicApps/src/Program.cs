@@ -2,9 +2,15 @@
  * Starts the agent's web host: the settings in Settings.json beside the project ("AgentSettings",
  * unprotected on read and written back protected by the settings protection services; its Serilog
  * configuration under "Logging:LogLevel"), the X-ApiKey authentication of 088, the Azure
- * management and token services, and the agent's own controllers.
+ * management and token services, the agent database's data access, and the agent's own controllers.
  */
 using Gallerel.Agent.AzureLogicApps.Authentication;
+using Gallerel.Agent.AzureLogicApps.BackgroundServices;
+using Gallerel.Agent.AzureLogicApps.BackgroundServices.Handlers;
+using Gallerel.Agent.AzureLogicApps.DAL;
+using Gallerel.Agent.AzureLogicApps.DAL.Data;
+using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
+using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
@@ -37,10 +43,32 @@ public class Program
         builder.Services.AddSingleton<IAzureApiService, AzureApiService>();
         builder.Services.AddSingleton<IRemoteConfigJsonService, RemoteConfigJsonService>();
         builder.Services.AddSingleton<Gallerel.Agent.Core.Abstractions.IDiagnosticsService, DiagnosticsService>();
+        builder.Services.AddScoped<IViewRenderService, ViewRenderService>();
+
+        // The agent's own SQL Server database (MonitorAgentConnectionString), through the cache.
+        builder.Services.AddCaching();
+        builder.Services.AddScoped<DapperContext>();
+        builder.Services.AddScoped<ISubscriptionsDataAccess, SubscriptionsDataAccess>();
+        builder.Services.AddScoped<IResourceGroupsDataAccess, ResourceGroupsDataAccess>();
+        builder.Services.AddScoped<IWebSitesDataAccess, WebSitesDataAccess>();
+        builder.Services.AddScoped<IWorkflowsDataAccess, WorkflowsDataAccess>();
+
+        // The resources background service: subscriptions, resource groups, websites and workflows from
+        // Azure into the agent database (DataAccess), through its chains of handlers.
+        builder.Services.AddSingleton<Services.Caching.ICacheService>(sp => sp.GetRequiredService<Services.Caching.InMemoryCacheService>());
+        builder.Services.AddSingleton<Services.Caching.InMemoryCacheService>();
+        builder.Services.AddSingleton<DataAccess.Data.RunHistoryRetentionSchemaSupport>();
+        builder.Services.AddScoped<DataAccess.DapperContext>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.ISubscriptionsDataAccess, DataAccess.Data.SubscriptionsDataAccess>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IResourceGroupsDataAccess, DataAccess.Data.ResourceGroupsDataAccess>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IWebSitesDataAccess, DataAccess.Data.WebSitesDataAccess>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowsDataAccess, DataAccess.Data.WorkflowsDataAccess>();
+        builder.Services.AddChainOfResponsibilityHandler();
+        builder.Services.AddHostedService<ResourcesBackgroundService>();
 
         // Only this agent's controllers: the libraries it references (066 through 088) bring
         // controllers of their own on the same routes.
-        builder.Services.AddControllers().ConfigureApplicationPartManager(partManager =>
+        builder.Services.AddControllersWithViews().ConfigureApplicationPartManager(partManager =>
             partManager.ApplicationParts.Where(part => part.Name != typeof(Program).Assembly.GetName().Name).ToList()
                 .ForEach(part => partManager.ApplicationParts.Remove(part)));
         builder.Services.AddWindowsService();
