@@ -28,12 +28,25 @@ public class ClientScriptTests
         host.Answers["/api/Maps/1"] = (200, WebClientHost.Item("""{"MapId":1,"Name":"Order landscape","SelectedMapTypes":[2,3]}"""));
         host.Answers["/api/Services/1"] = (200, WebClientHost.Item("""{"ServiceId":1,"Name":"Order intake","Description":"Takes orders","Direction":1,"System":{"SystemId":2,"Name":"ERP"},"Tags":[],"CustomMetaDatas":[]}"""));
         host.Answers["/api/Articles/4"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","Content":"# Orders\n\nOrders **arrive** by queue."}"""));
+        // The repository lists and items (issue 57): the user may see and edit them (the types their list rows and edit footers ask for),
+        // has repository access to all of them (300-590), and each item page's item.
+        host.Answers["/api/settings"] = (200, host.Answers["/api/settings"].Json.Replace("\"UserPermissions\":[", "\"UserPermissions\":[" + string.Join(",", new[] { 626, 641, 643, 644, 646, 680, 686, 692, 716, 720, 726, 728, 732, 736, 850, 6801 }.Select(t => "{\"ObjectType\":" + t + ",\"Permitted\":true}")) + ","));
+        host.Answers["/api/settings/repository/permissions"] = (200, host.Answers["/api/settings/repository/permissions"].Json.Replace("\"UserPermissions\":[", "\"UserPermissions\":[" + string.Join(",", Enumerable.Range(30, 30).Select(t => "{\"ObjectType\":" + t * 10 + ",\"Permitted\":true}")) + ","));
+        foreach (var (route, data) in new[] { ("integrations/1/", """{"IntegrationId":1,"Name":"Order flow","Description":"Orders in"}"""), ("Systems/1", """{"SystemId":1,"Name":"ERP","Description":"Books orders"}"""), ("EndPoints/1", """{"EndPointId":1,"Name":"Orders queue","Description":"Takes orders"}"""),
+            ("Contracts/1", """{"ContractId":1,"Name":"Order contract","Description":"Orders"}"""), ("MessageTypes/1", """{"MessageTypeId":1,"Name":"Order","Description":"An order"}"""), ("Domains/1", """{"DomainId":1,"Name":"Sales","Description":"Selling"}"""),
+            ("CustomFields/1", """{"CustomFieldId":1,"Name":"Owner","Description":"Who owns it"}"""), ("CustomMetaDatas/1", """{"CustomMetaDataId":1,"Name":"Cost centre","Description":"Where it is booked"}""") })
+            host.Answers["/api/" + route] = (200, WebClientHost.Item(data));
         host.Answers["/api/Users/1"] = (200, WebClientHost.Item("""{"UserId":1,"Name":"Ann","Domain":"CORP","DomainUserName":"CORP\\ann","Roles":[{"RoleId":2,"Name":"Operators"}]}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
             ("flowSearch", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("viewDetails", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"),
             ("repository", "/Repository"), ("services", "/Repository/Services"), ("service", "/Repository/Service/1"), ("serviceEdit", "/Repository/ItemEdit?item=Service&id=1"), ("article", "/Repository/Article/4"), ("map", "/Repository/Map/1"),
+            ("integrations", "/Repository/Integrations"), ("integration", "/Repository/Integration/1"), ("integrationEdit", "/Repository/ItemEdit?item=Integration&id=1"), ("systems", "/Repository/Systems"), ("system", "/Repository/System/1"), ("systemEdit", "/Repository/ItemEdit?item=System&id=1"),
+            ("endPoints", "/Repository/EndPoints"), ("endPoint", "/Repository/EndPoint/1"), ("endPointEdit", "/Repository/ItemEdit?item=EndPoint&id=1"), ("contracts", "/Repository/Contracts"), ("contract", "/Repository/Contract/1"), ("contractEdit", "/Repository/ItemEdit?item=Contract&id=1"),
+            ("messageTypes", "/Repository/MessageTypes"), ("messageType", "/Repository/MessageType/1"), ("messageTypeEdit", "/Repository/ItemEdit?item=MessageType&id=1"), ("domains", "/Repository/Domains"), ("domain", "/Repository/Domain/1"), ("domainEdit", "/Repository/ItemEdit?item=Domain&id=1"),
+            ("customFields", "/Repository/CustomFields"), ("customField", "/Repository/CustomField/1"), ("customFieldEdit", "/Repository/ItemEdit?item=CustomField&id=1"), ("customMetaDatas", "/Repository/CustomMetaDatas"), ("customMetaData", "/Repository/CustomMetaData/1"), ("customMetaDataEdit", "/Repository/ItemEdit?item=CustomMetaData&id=1"),
+            ("articles", "/Repository/Articles"), ("snippets", "/Repository/Snippets"), ("documentationHealth", "/Repository/DocumentationHealth"), ("maps", "/Repository/Maps"),
             ("user", "/Admin/User/1"), ("systemParameter", "/Admin/SystemParameter/CustomerName"), ("logAgent", "/Admin/LogAgent"),
             ("users", "/Admin/Users"), ("exportRoles", "/Export/Index?type=Roles"), ("manageLicense", "/Admin/ManageLicense"), ("logAudit", "/LogAudit"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),

@@ -8,8 +8,8 @@ test('repository overview counts the items of each card, Services lists them and
         $httpBackend.whenGET(/^\/api\/EndPoints\?/).respond(collection([{ EndPointId: 4 }]));
     });
     overview.flush();
-    assert.equal(overview.text('[ng-init="loadIntegrations()"] .badge'), '3');
-    assert.equal(overview.text('[ng-init="loadEndPoints()"] .badge'), '1');
+    assert.equal(overview.text('[ng-init="loadIntegrations()"] .badge[title]'), '3');
+    assert.equal(overview.text('[ng-init="loadEndPoints()"] .badge[title]'), '1');
 
     let asked;
     const list = open('services', $httpBackend => {

@@ -1,0 +1,90 @@
+// What the repository's list and edit controllers share: a list screen's ng-table over its api/<Types> route, and an
+// item's edit form, loaded from and saved to api/<Types>/{id} (a new item is POSTed to api/<Types>). The repository
+// pages' pickers are ui-select's (its script is in the user bundle).
+gallerelApp.requires.push('ui.select');
+
+gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', function (NgTableParams, webApiService, $window) {
+    return {
+        // The list: the items of the page, filtered by text, tags and deleted ones, as servicesController lists (params: the
+        // route's other query values).
+        list: function ($scope, route, params) {
+            var extra = params;
+            $scope.apiCalls = webApiService.connection();
+            $scope.filters = { filter: '', tags: [], includeDeleted: false };
+            $scope.tableData = [];
+            $scope.numberOfItems = 0;
+            $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
+                getData: function (params) {
+                    var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, extra);
+                    if ($scope.filters.tags.length) query.tagIds = JSON.stringify($scope.filters.tags);
+                    return webApiService.get(route, query, $scope.apiCalls).then(function (result) {
+                        var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                        params.total(total);
+                        $scope.tableData = result.items;
+                        $scope.numberOfItems = total;
+                        return result.items;
+                    }, function (message) {
+                        $scope.tableData = [];
+                        $scope.tableData.message = message;
+                        return [];
+                    });
+                }
+            });
+            $scope.$watch('filters', function (value, old) { if (value !== old) $scope.tableParams.reload(); }, true);
+            $scope.selectDirectorTags = {
+                open: function (tags) { $scope.filters.tags = (tags || []).map(function (tag) { return tag.TagId; }); }
+            };
+        },
+
+        // The edit form of one item: $scope[name] (its id in name + 'Id'), $scope.add<Name> and $scope.<name>Available;
+        // Save waits for a change and for the form's required fields; saveAndClose goes back to the list.
+        item: function ($scope, name, route, listPage) {
+            var Name = name.charAt(0).toUpperCase() + name.slice(1);
+            $scope.apiCalls = webApiService.connection();
+            $scope.pristine = true;
+
+            function watch() {
+                $scope.pristine = true;
+                var stop = $scope.$watch(name, function (value, old) {
+                    if (value !== old) { $scope.pristine = false; stop(); }
+                }, true);
+            }
+
+            $scope.init = function (id) {
+                $scope[name + 'Id'] = id;
+                $scope['add' + Name] = id == null;
+                if (id == null) {
+                    $scope[name] = { Name: '', Description: '' };
+                    watch();
+                    return;
+                }
+                webApiService.get(route + '/' + id, null, $scope.apiCalls).then(function (result) {
+                    $scope[name] = result.items[0];
+                    $scope[name + 'Available'] = !!$scope[name];
+                    watch();
+                });
+            };
+
+            $scope.save = function () {
+                $scope.mainForm.$setSubmitted();
+                if ($scope.mainForm.$invalid) return null;
+                var item = $scope[name];
+                var request = $scope['add' + Name]
+                    ? webApiService.post(route, item, $scope.apiCalls)
+                    : webApiService.put(route + '/' + $scope[name + 'Id'], item, $scope.apiCalls);
+                return request.then(function (result) {
+                    $scope[name] = result.items[0] || item;
+                    $scope[name + 'Id'] = $scope[name][Name + 'Id'] || $scope[name + 'Id'];
+                    $scope['add' + Name] = false;
+                    $scope[name + 'Available'] = true;
+                    watch();
+                });
+            };
+
+            $scope.saveAndClose = function () {
+                var saved = $scope.save();
+                if (saved) saved.then(function () { $window.location.href = webClientBaseUrl + 'Repository/' + listPage; });
+            };
+        }
+    };
+}]);
