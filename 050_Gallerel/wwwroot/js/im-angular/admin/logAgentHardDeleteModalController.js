@@ -1,0 +1,12 @@
+// The log agents' hard-delete modal (LogAgentHardDeleteModal): its manager hands itself to init(modalId, manager) and gets the modal back to open and close.
+// Nothing on the built pages opens it yet (the scripts that would are not written), so only that.
+gallerelApp.controller('logAgentHardDeleteModalController', ['$scope', function ($scope) {
+    $scope.modal = { isMaximized: false };
+    $scope.init = function (modalId, manager) {
+        $scope.manager = manager;
+        $scope.modal.open = function () { $('#' + modalId).modal('show'); };
+        $scope.modal.close = function () { $('#' + modalId).modal('hide'); };
+        return $scope.modal;
+    };
+    $scope.cancelModal = function () { $scope.modal.close(); };
+}]);
