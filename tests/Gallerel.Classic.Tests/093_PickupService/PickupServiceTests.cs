@@ -40,10 +40,7 @@ namespace Gallerel.Classic.Tests.PickupService
         [Fact]
         public void ServiceHostStartsUnderMonoServiceRaisesAnOldSettingsFileAndStops()
         {
-            var folder = ClassicDomain.NewFolder();
-            var bin = AppDomain.CurrentDomain.BaseDirectory;
-            foreach (var file in Directory.GetFiles(bin, "*.dll").Concat(Directory.GetFiles(bin, "Gallerel.LogAgent.PickupServiceHost.exe*")))
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            var folder = HostFolder();
             var settingsFile = Path.Combine(folder, "Settings.json");
             var lists = new[] { "Folders", "AMQPs", "MSMQs", "ServiceBusQueues", "PostgreSQLs", "EventHubs", "AnypointMQs", "SQLServers", "BlobContainers" };
             var settings = new JObject { ["Environment"] = "Test", ["Version"] = "2.0" };
@@ -52,12 +49,7 @@ namespace Gallerel.Classic.Tests.PickupService
             settings["ActiveMQs"] = new JArray(new JObject { ["Enabled"] = false, ["Host"] = "127.0.0.1", ["Port"] = 61616, ["Queue"] = "i55.none", ["ActiveConsumers"] = 40, ["LogAPI"] = "http://127.0.0.1:5040" });
             File.WriteAllText(settingsFile, settings.ToString());
 
-            var host = Process.Start(new ProcessStartInfo("mono-service", $"--no-daemon -l:{Path.Combine(folder, "lock")} -d:{folder} Gallerel.LogAgent.PickupServiceHost.exe")
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            host.OutputDataReceived += (sender, line) => { };
-            host.ErrorDataReceived += (sender, line) => { };
-            host.BeginOutputReadLine();
-            host.BeginErrorReadLine();
+            var host = StartHost(folder);
             try
             {
                 var watch = Stopwatch.StartNew();
@@ -260,13 +252,42 @@ namespace Gallerel.Classic.Tests.PickupService
                     EventHubConnectionString = $"Endpoint=sb://127.0.0.1:{closed}/", EventHubName = "i55", StorageAccountName = "i55", StorageAccountKey = "aTU1", StorageContainerName = "i55"
                 }, "test");
                 Assert.Contains("Azure.Messaging.EventHubs", Assert.ThrowsAny<Exception>(() => eventHub.TryToStartConnectionAsync().GetAwaiter().GetResult()).StackTrace);
+            }
+        }
 
-                using (var blobService = new LogApi())
+        /// <summary>
+        /// The blob pickup runs in the service host's own process: in this test process other parts' tests may already have
+        /// bound a second copy of the Azure client's dependencies (System.Memory), and the blob client then fails
+        /// (MissingMethodException) before it sends anything.
+        /// </summary>
+        [Fact]
+        public void BlobContainerPickupFromTheServiceHostReachesTheBlobService()
+        {
+            using (var logApi = new LogApi())
+            using (var blobService = new LogApi())
+            {
+                var folder = HostFolder();
+                File.WriteAllText(Path.Combine(folder, "Settings.json"), JsonConvert.SerializeObject(new
                 {
-                    var blob = new AzureBlobStorageConfiguration { LogAPI = Api(logApi), ContainerName = "logs", BlobStorageConnectionString = $"DefaultEndpointsProtocol=http;AccountName=i55;AccountKey=aTU1;BlobEndpoint={blobService.Url}i55" };
-                    Run(WorkItem("AzureBlobStoragePickupWorkItem", blob));
+                    Environment = "Test", Version = "3.7",
+                    BlobContainers = new[] { new { Enabled = true, ContainerName = "logs", BlobStorageConnectionString = $"DefaultEndpointsProtocol=http;AccountName=i55;AccountKey=aTU1;BlobEndpoint={blobService.Url}i55", LogAPI = Api(logApi) } }
+                }));
+
+                var host = StartHost(folder);
+                try
+                {
+                    // Each source's first run comes after its 30 s interval.
+                    var watch = Stopwatch.StartNew();
+                    while (blobService.Requests.Count == 0 && watch.Elapsed < TimeSpan.FromSeconds(120) && !host.HasExited)
+                        System.Threading.Thread.Sleep(500);
+
                     // The access check first asks the blob service for the container, which this listener doesn't know.
                     Assert.Equal("/i55/logs", blobService.Requests.First().Path);
+                    Assert.Equal("/api/IsAlive", logApi.Requests.First().Path);
+                }
+                finally
+                {
+                    if (!host.HasExited) host.Kill();
                 }
             }
         }
@@ -280,6 +301,27 @@ namespace Gallerel.Classic.Tests.PickupService
                 Gallerel.Libraries.Service.WorkItems.WorkItemController.Instance.StopAll();
                 return new[] { count.FoldersCount, count.PostgreSQLCount, count.ActiveMQCount };
             }
+        }
+
+        /// <summary>A folder holding the service host (095) with the test's binaries, for mono-service.</summary>
+        private static string HostFolder()
+        {
+            var folder = ClassicDomain.NewFolder();
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (var file in Directory.GetFiles(bin, "*.dll").Concat(Directory.GetFiles(bin, "Gallerel.LogAgent.PickupServiceHost.exe*")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            return folder;
+        }
+
+        private static Process StartHost(string folder)
+        {
+            var host = Process.Start(new ProcessStartInfo("mono-service", $"--no-daemon -l:{Path.Combine(folder, "lock")} -d:{folder} Gallerel.LogAgent.PickupServiceHost.exe")
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            host.OutputDataReceived += (sender, line) => { };
+            host.ErrorDataReceived += (sender, line) => { };
+            host.BeginOutputReadLine();
+            host.BeginErrorReadLine();
+            return host;
         }
 
         private static string Event(string name) => JsonConvert.SerializeObject(new LogEvent

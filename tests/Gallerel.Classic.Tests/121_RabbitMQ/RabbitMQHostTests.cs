@@ -155,6 +155,8 @@ namespace Gallerel.Classic.Tests.RabbitMQ
         {
             var request = WebRequest.CreateHttp(Api + path);
             request.Method = method;
+            // A new connection each call: Mono reuses an idle one the management API may have closed ("Error writing headers").
+            request.KeepAlive = false;
             request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("guest:guest")));
             if (body != null)
             {
