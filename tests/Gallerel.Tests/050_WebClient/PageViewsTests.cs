@@ -36,4 +36,17 @@ public class PageViewsTests
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains($"<h1>{title}</h1>", html);
     }
+
+    [Theory]
+    [InlineData("/Admin/Tags", "ng-controller=\"tagsController\"")]
+    [InlineData("/Admin/Stylesheet/3", "ng-init=\"init(3)\"")]
+    [InlineData("/Admin/MonitorAgents", "ng-controller=\"monitorAgentsController\"")]
+    public async Task AdminPage_LinkedFromTheListsIsServed(string url, string marker)
+    {
+        using var host = new WebClientHost();
+        var response = await host.CreateClient().GetAsync(url);
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains(marker, html);
+    }
 }

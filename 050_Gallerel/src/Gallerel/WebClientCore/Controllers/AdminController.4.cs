@@ -158,5 +158,27 @@ namespace Gallerel.WebClientCore.Controllers
         {
             return View();
         }
+
+        [Authorize(Policy = "Administrator")]
+        public ActionResult Stylesheet(int? id)
+        {
+            // The page starts from this blank model when adding, and loads the stylesheet itself by id.
+            ViewBag.StylesheetModel = JsonConvert.SerializeObject(new Gallerel.Libraries.Model.Config.Stylesheet
+            {
+                Name = "",
+                Description = "",
+                Template = "",
+            });
+
+            ViewBag.Id = id;
+
+            return View((object)$"{(id.HasValue ? "Edit Stylesheet" : "Add Stylesheet")}");
+        }
+
+        [Authorize(Policy = "Administrator")]
+        public ActionResult Tags()
+        {
+            return View();
+        }
     }
 }

@@ -141,6 +141,12 @@ namespace Gallerel.WebClientCore.Controllers
             return View();
         }
 
+        [Authorize(Policy = "Administrator")]
+        public ActionResult MonitorAgents()
+        {
+            return View();
+        }
+
         #endregion
 
         #region LogView
