@@ -60,7 +60,7 @@ public class ClientScriptTests
             ("users", "/Admin/Users"), ("exportRoles", "/Export/Index?type=Roles"), ("manageLicense", "/Admin/ManageLicense"), ("logAudit", "/LogAudit"),
             ("alarmPlugins", "/Admin/AlarmPlugins"), ("applications", "/Admin/Applications"), ("categories", "/Admin/Categories"), ("stylesheets", "/Admin/Stylesheets"),
             ("timeIntervals", "/Admin/TimeIntervals"), ("userNotifications", "/Admin/UserNotifications"), ("alarmQueues", "/Admin/AlarmQueues"), ("resources", "/Admin/Resources"),
-            ("tags", "/Admin/Tags"),
+            ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, name.EndsWith(".js") ? name : name + ".html"), await client.GetStringAsync(url));
