@@ -7,6 +7,7 @@ using Gallerel.Libraries.Api.Extensions;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.Mustache.Actions;
 using Gallerel.Libraries.Models.Generic.Mustache.Fields;
+using Gallerel.Libraries.Models.Generic.Settings;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
@@ -18,10 +19,8 @@ using Gallerel.Agent.AzureLogicApps.ActionStrategies;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.Agent;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
-using Gallerel.Contracts.Agent.ApiCollection;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
-using Gallerel.Agent.Core;
 using Gallerel.Agent.Core.Services;
 
 namespace Gallerel.Agent.AzureLogicApps.ApiControllers

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
-using Gallerel.Agent.Core;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
 using Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization;
 using Collection = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection;

@@ -10,7 +10,6 @@ using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
-using Gallerel.Agent.Core;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
 using Gallerel.Agent.Core.Services;
 using Gallerel.Agent.AzureLogicApps.ActionStrategies;

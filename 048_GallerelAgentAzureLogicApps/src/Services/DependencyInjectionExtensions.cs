@@ -7,7 +7,6 @@ using Gallerel.Agent.AzureLogicApps.BackgroundServices;
 using Gallerel.Agent.AzureLogicApps.DependencyInjection;
 using Gallerel.Agent.AzureLogicApps.DependencyInjection.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
-using Gallerel.Agent.Core;
 using Gallerel.Agent.Core.Services;
 
 namespace Gallerel.Agent.AzureLogicApps.Services;

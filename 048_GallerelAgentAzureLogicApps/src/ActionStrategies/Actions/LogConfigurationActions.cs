@@ -6,12 +6,10 @@ using Gallerel.Agent.AzureLogicApps.ActionStrategies.Strategy;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
-using Gallerel.Contracts.Agent.ApiCollection;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 using Gallerel.Agent.AzureLogicApps.Services;
-using Gallerel.Agent.Core;
 using Gallerel.Agent.Core.Services;
 
 using System.Collections.Concurrent;
