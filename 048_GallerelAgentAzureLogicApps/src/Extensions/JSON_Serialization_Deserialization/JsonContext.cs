@@ -7,6 +7,7 @@
  * covered; other types get no metadata from it.
  */
 using System.Text.Json.Serialization;
+using Gallerel.Libraries.Models.Generic.File;
 
 namespace Gallerel.Agent.AzureLogicApps.Extensions.JSON_Serialization_Deserialization;
 
