@@ -9,7 +9,8 @@ using Microsoft.Extensions.Options;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
-using Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization;
+using Gallerel.Agent.Core;
+using Gallerel.Agent.AzureLogicApps.Extensions.JSON_Serialization_Deserialization;
 using Collection = Gallerel.Libraries.Models.Generic.Api.Collection_Json.Collection;
 
 namespace Gallerel.Agent.AzureLogicApps.ApiControllers

@@ -62,7 +62,7 @@ public sealed class LogicAppsHost
     }
 }
 
-public class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicAppsHost>
+public partial class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicAppsHost>
 {
     [Fact]
     public async Task Diagnostics_download_needs_the_api_key_and_zips_the_agent_information()

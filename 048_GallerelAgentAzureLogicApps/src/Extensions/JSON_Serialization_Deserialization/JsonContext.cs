@@ -28,6 +28,7 @@ namespace Gallerel.Agent.AzureLogicApps.Extensions.JSON_Serialization_Deserializ
 [JsonSerializable(typeof(Gallerel.Contracts.Agent.AutoFields.RemoteConfigurationDto))]
 [JsonSerializable(typeof(Transfer))]
 [JsonSerializable(typeof(Models.Settings.SettingsModel))]
+[JsonSerializable(typeof(Models.Settings.SettingsJsonModel))]
 [JsonSerializable(typeof(Models.Dtos.AzureApi.AzureApiLocationsResponse))]
 [JsonSerializable(typeof(Models.Dtos.AzureApi.LocationDto))]
 [JsonSerializable(typeof(Models.Dtos.AzureApi.AzureDiagnosticSettingsResourceResponse))]

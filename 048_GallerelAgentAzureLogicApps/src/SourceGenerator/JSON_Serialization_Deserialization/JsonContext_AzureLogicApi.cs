@@ -19,7 +19,6 @@ namespace Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deser
     // JsonElement lets payloads of unknown shape be read without a DTO.
     [JsonSourceGenerationOptions(PropertyNamingPolicy = JsonKnownNamingPolicy.Unspecified)]
     [JsonSerializable(typeof(SettingsModel))]
-    [JsonSerializable(typeof(SettingsJsonModel))]
 
     // Gallerel DTOs
     [JsonSerializable(typeof(Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection))]
