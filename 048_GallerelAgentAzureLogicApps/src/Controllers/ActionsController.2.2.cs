@@ -18,7 +18,6 @@ using Gallerel.Agent.AzureLogicApps.Templates.AdditionalParameters;
 using Gallerel.Agent.AzureLogicApps.Filters;
 
 using Gallerel.Contracts.Agent.ApiCollection;
-using Gallerel.Contracts.Agent.Exceptions;
 using Gallerel.Contracts.Agent.Actions;
 
 namespace Gallerel.Agent.AzureLogicApps.Controllers;
@@ -77,7 +76,7 @@ public partial class ActionsController : ActionsControllerGenerated
         var listOfStatusCodes = new List<int>();
         listOfStatusCodes = TryParseStatusCodeIds(logicappviewrunhistory.statusCodeIds);
 
-        (List<DbWorkflowRun> dbWorkflowRuns, int totalNumberOfItems) = await _workflowRunsDataAccess.SelectWorkflowRunsAsync(dbWorkflow.WorkflowId, pageSize: 25, logicappviewrunhistory.page, listOfStatusCodes, IsRuns: true, filterDateTimeFrom, filterDateTimeTo, filterIdentifier);
+        (List<DbWorkflowRun> dbWorkflowRuns, int totalNumberOfItems) = await _workflowRunsDataAccess.SelectWorkflowRunsAsync(dbWorkflow.WorkflowId, 25, logicappviewrunhistory.page, listOfStatusCodes, true, filterDateTimeFrom, filterDateTimeTo, filterIdentifier);
         ArgumentNullException.ThrowIfNull(dbWorkflowRuns, $"Failed to find a Workflow Runs that matches the provided information. WorkflowId: {dbWorkflow.WorkflowId}");
 
         var runs = new List<object>();
@@ -91,7 +90,7 @@ public partial class ActionsController : ActionsControllerGenerated
         // The page size must stay equal to the pageSize passed to the query above, or the page
         // links will not line up with the rows shown. For example, 60 matching items give three
         // pages of 25, 25 and 10.
-        var paginationViewModel = new PaginationViewModel(totalNumberOfItems, page: logicappviewrunhistory.page, pageSize: 25);
+        var paginationViewModel = new PaginationViewModel(totalNumberOfItems, page: logicappviewrunhistory.page, numberOfItems: 25);
         paginationViewModel.GeneratePages();
 
         string? localClearDateTime = null;
@@ -99,7 +98,7 @@ public partial class ActionsController : ActionsControllerGenerated
         {
             // ClearTime is shown in the server's local time and formatted with the configured
             // culture. ToLocalTime treats a value of unspecified kind as UTC.
-            localClearDateTime = Extensions.DateTimes.ToFormattedDateTime(dbWorkflow.ClearTime.Value.ToLocalTime(), _settings.CultureInfo);
+            localClearDateTime = Gallerel.Libraries.Common.Generic.DateTimes.ToFormattedDateTime(dbWorkflow.ClearTime.Value.ToLocalTime(), _settings.CultureInfo);
         }
 
         string stateIcon = @"<i class=""far fa-fw fa-play-circle text-success""></i>";
@@ -182,7 +181,7 @@ public partial class ActionsController : ActionsControllerGenerated
         var listOfStatusCodes = new List<int>();
         listOfStatusCodes = TryParseStatusCodeIds(logicappviewtriggerhistory.statusCodeIds);
 
-        (List<DbWorkflowRun> dbWorkflowTriggers, int totalNumberOfItems) = await _workflowRunsDataAccess.SelectWorkflowTriggersAsync(dbWorkflow.WorkflowId, pageSize: 25, logicappviewtriggerhistory.page, listOfStatusCodes, IsRuns: false, filterDateTimeFrom, filterDateTimeTo, filterIdentifier);
+        (List<DbWorkflowRun> dbWorkflowTriggers, int totalNumberOfItems) = await _workflowRunsDataAccess.SelectWorkflowTriggersAsync(dbWorkflow.WorkflowId, 25, logicappviewtriggerhistory.page, listOfStatusCodes, false, filterDateTimeFrom, filterDateTimeTo, filterIdentifier);
         ArgumentNullException.ThrowIfNull(dbWorkflowTriggers, $"Failed to find a Workflow Triggers that matches the provided information. WorkflowId: {dbWorkflow.WorkflowId}");
 
         var triggers = new List<object>();
@@ -192,13 +191,13 @@ public partial class ActionsController : ActionsControllerGenerated
         }
 
         // The page size must match the 25 passed to the trigger query above.
-        var paginationViewModel = new PaginationViewModel(totalNumberOfItems, page: logicappviewtriggerhistory.page, pageSize: 25);
+        var paginationViewModel = new PaginationViewModel(totalNumberOfItems, page: logicappviewtriggerhistory.page, numberOfItems: 25);
         paginationViewModel.GeneratePages();
 
         string? localClearDateTime = null;
         if (dbWorkflow.ClearTime.HasValue)
         {
-            localClearDateTime = Extensions.DateTimes.ToFormattedDateTime(dbWorkflow.ClearTime.Value.ToLocalTime(), _settings.CultureInfo);
+            localClearDateTime = Gallerel.Libraries.Common.Generic.DateTimes.ToFormattedDateTime(dbWorkflow.ClearTime.Value.ToLocalTime(), _settings.CultureInfo);
         }
 
         string stateIcon = @"<i class=""far fa-fw fa-play-circle text-success""></i>";
@@ -278,7 +277,7 @@ public partial class ActionsController : ActionsControllerGenerated
                         }
                     },
                 },
-                Template = GetTemplates(new List<string>{nameof(Execute)}),
+                Template = GetTemplates(new List<string>{"Execute"}),
                 Href = new(HttpContext.Request.GetDisplayUrl()),
                 Version = FileVersionInfo.GetVersionInfo(Assembly.GetAssembly(GetType())!.Location).FileVersion!
             }
@@ -289,14 +288,14 @@ public partial class ActionsController : ActionsControllerGenerated
 
     protected override async Task<object> SaveLogicAppAsync(ActionPostRequestDto postRequest)
     {
-        // This is an exact, case-sensitive match. Every other command falls through to the base
-        // handler.
+        // This is an exact, case-sensitive match. Every other command falls through to the
+        // thresholds save.
         if (postRequest.ActionCommand == "InactivateWorkflow")
         {
             return await InactivateWorkflowAsync(postRequest);
         }
 
-        return await base.SaveLogicAppAsync(postRequest);
+        return await SaveLogicAppThresholdsAsync(postRequest);
     }
 
     /// <summary>
@@ -379,7 +378,7 @@ public partial class ActionsController : ActionsControllerGenerated
         // model, such as a database timeout, becomes the error response below.
         try
         {
-            (List<DbWorkflowRun> dbWorkflowRuns, int totalNumberOfItems) = await _workflowRunsDataAccess.SelectFailedWorkflowRunsAsync(dbWorkflow.WorkflowId, pageSize: 25, index: failedrunsmanage.page, new List<int> { WorkflowRunsStatus.FAILED.StatusCode }, isRuns: true);
+            (List<DbWorkflowRun> dbWorkflowRuns, int totalNumberOfItems) = await _workflowRunsDataAccess.SelectFailedWorkflowRunsAsync(dbWorkflow.WorkflowId, 25, failedrunsmanage.page, new List<int> { WorkflowRunsStatus.FAILED.StatusCode }, true);
 
             for (int i = 0; i < dbWorkflowRuns.Count; i++)
             {
@@ -387,7 +386,7 @@ public partial class ActionsController : ActionsControllerGenerated
             }
 
             // The page size must match the 25 passed to the failed-runs query.
-            var paginationViewModel = new PaginationViewModel(totalNumberOfItems, page: failedrunsmanage.page, pageSize: 25);
+            var paginationViewModel = new PaginationViewModel(totalNumberOfItems, page: failedrunsmanage.page, numberOfItems: 25);
             paginationViewModel.GeneratePages();
 
             return new
@@ -500,7 +499,7 @@ public partial class ActionsController : ActionsControllerGenerated
         // model becomes the error response below.
         try
         {
-            (List<DbWorkflowRun> dbWorkflowTriggers, int totalNumberOfTriggersItems) = await _workflowRunsDataAccess.SelectFailedWorkflowTriggersAsync(dbWorkflow.WorkflowId, pageSize: 25, failedtriggersmanage.page, new List<int> { WorkflowRunsStatus.FAILED.StatusCode }, isRuns: false);
+            (List<DbWorkflowRun> dbWorkflowTriggers, int totalNumberOfTriggersItems) = await _workflowRunsDataAccess.SelectFailedWorkflowTriggersAsync(dbWorkflow.WorkflowId, 25, failedtriggersmanage.page, new List<int> { WorkflowRunsStatus.FAILED.StatusCode }, false);
 
             for (int i = 0; i < dbWorkflowTriggers.Count; i++)
             {
@@ -508,7 +507,7 @@ public partial class ActionsController : ActionsControllerGenerated
             }
 
             // pagination based on total count returned by DB
-            var paginationViewModel = new PaginationViewModel(totalNumberOfTriggersItems, page: failedtriggersmanage.page, pageSize: 25);
+            var paginationViewModel = new PaginationViewModel(totalNumberOfTriggersItems, page: failedtriggersmanage.page, numberOfItems: 25);
             paginationViewModel.GeneratePages();
 
             return new

@@ -17,10 +17,8 @@ using Gallerel.Agent.AzureLogicApps.Filters;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Dtos.Gallerel;
-using Gallerel.Agent.Configuration;
-using Gallerel.Agent.Configuration.Interfaces;
+using Gallerel.Libraries.Common.Generic;
 using Gallerel.Agent.Controllers;
-using Gallerel.Agent.Models.Dtos.Agent;
 
 namespace Gallerel.Agent.AzureLogicApps.Controllers;
 
@@ -32,10 +30,7 @@ namespace Gallerel.Agent.AzureLogicApps.Controllers;
 [ApiController]
 [Authorize]
 [MaintenanceModeGate]
-public partial class ActionsController(
-    TimeProvider time, IConfiguration configuration, IGallerelAgentConfigurationService gallerelAgentSettings,
-    IApiDescriptionGroupCollectionProvider apiGroups, IAppEnvironment environment)
-    : ActionsControllerGenerated(time, configuration, gallerelAgentSettings, apiGroups, environment)
+public partial class ActionsController : ActionsControllerGenerated
 {
     /// <summary>
     /// Views the edit details for a specific Logic App.
@@ -63,7 +58,7 @@ public partial class ActionsController(
         // The resource name is matched case-insensitively, so "orders" finds an entry stored as
         // "Orders". If several entries match, the first one wins.
         var specificWorkflowSetting = subscriptionSettingsDb?.Workflows.SpecificWorkflowSettings.FirstOrDefault(x =>
-            x.Resource.Equals(resourceName, StringComparison.OrdinalIgnoreCase));
+            x.ShortName.Equals(resourceName, StringComparison.OrdinalIgnoreCase));
 
         if (specificWorkflowSetting == null)
         {

@@ -33,7 +33,7 @@ public partial class ActionsController : ActionsControllerGenerated
     /// </summary>
     /// <param name="postRequest">The post request.</param>
                                                             /// <returns>The executed action message<see cref="Task{TResult}"/>.</returns>
-                                                            protected override async Task<object> SaveLogicAppAsync(ActionPostRequestDto postRequest)
+                                                            private async Task<object> SaveLogicAppThresholdsAsync(ActionPostRequestDto postRequest)
                                                             {
                                                                 // The names this call returns are written back onto
                                                                 // the request. The workflow lookup, the ShortName
@@ -76,7 +76,7 @@ public partial class ActionsController : ActionsControllerGenerated
                                                                 // The subscription is matched on the id from the
                                                                 // database record, not on anything posted. If
                                                                 // several entries share an id, the first one wins.
-                                                                var subscription = _settings.Subscriptions.FirstOrDefault(s => s.SubscriptionId == dbSubscription.SubscriptionId);
+                                                                var subscription = _settings.Subscriptions.FirstOrDefault(s => s.GetAzureId == dbSubscription.AzureId);
 
                                                                 // Without a matching subscription entry there is
                                                                 // nowhere to store the thresholds, so the request
@@ -86,7 +86,7 @@ public partial class ActionsController : ActionsControllerGenerated
                                                                 // Workflow entries are matched by exact,
                                                                 // case-sensitive equality of Name with the resolved
                                                                 // resource name.
-                                                                var workFlowSetting = subscription?.Workflows.SpecificWorkflowSettings.FirstOrDefault(f => f.Name == postRequest.ResourceName);
+                                                                var workFlowSetting = subscription?.Workflows.SpecificWorkflowSettings.FirstOrDefault(f => f.ShortName == postRequest.ResourceName);
 
                                                                 if (workFlowSetting == null)
                                                                 {

@@ -19,13 +19,12 @@ using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Dtos.Gallerel;
-using Gallerel.Agent.AzureLogicApps.Models.Options;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.ResourceGroup;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow;
 using Gallerel.Agent.AzureLogicApps.Services;
-using Gallerel.Agent.Core.Extensions;
+using Gallerel.Libraries.Api.Extensions;
 using Gallerel.Contracts.Agent.Source;
 
 namespace Gallerel.Agent.AzureLogicApps.Controllers;

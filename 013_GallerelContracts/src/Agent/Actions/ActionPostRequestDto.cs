@@ -28,5 +28,10 @@ namespace Gallerel.Contracts.Agent.Actions
         /// </summary>
         public string? Data { get; set; }
 
+        /// <summary>
+        /// The command of a Save post, for an action that Saves more than one way (e.g. "InactivateWorkflow").
+        /// </summary>
+        public string? ActionCommand { get; set; }
+
     }
 }

@@ -23,6 +23,11 @@ namespace Gallerel.Contracts.Agent.Source
         /// <summary>
         /// Represents a service status indicating that the service is not available.
         /// </summary>
-        UNAVAILABLE
+        UNAVAILABLE,
+
+        /// <summary>
+        /// A resource whose configuration does not match what can be reached: reported as an error.
+        /// </summary>
+        Misconfigured = ERROR
     }
 }
