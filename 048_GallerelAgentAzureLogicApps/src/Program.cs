@@ -52,6 +52,16 @@ public class Program
         builder.Services.AddScoped<IResourceGroupsDataAccess, ResourceGroupsDataAccess>();
         builder.Services.AddScoped<IWebSitesDataAccess, WebSitesDataAccess>();
         builder.Services.AddScoped<IWorkflowsDataAccess, WorkflowsDataAccess>();
+        builder.Services.AddScoped<IWorkflowRunsDataAccess, WorkflowRunsDataAccess>();
+
+        // The action routes' strategies, one per category (ApiControllers/ActionsController).
+        builder.Services.AddSingleton<AzureApiService>();
+        builder.Services.AddScoped<ActionStrategies.ActionsStrategyFactory>();
+        builder.Services.AddScoped<ActionStrategies.Actions.LogicAppsActions>();
+        builder.Services.AddScoped<ActionStrategies.Actions.ResourceGroupsActions>();
+        builder.Services.AddScoped<ActionStrategies.Actions.SubscriptionsActions>();
+        builder.Services.AddScoped<ActionStrategies.Actions.LogConfigurationActions>();
+        builder.Services.AddScoped<ActionStrategies.Actions.LogicAppsFailedRunsActions>();
 
         // The resources background service: subscriptions, resource groups, websites and workflows from
         // Azure into the agent database (DataAccess), through its chains of handlers.

@@ -23,6 +23,12 @@ public static class Strings
     }
 
     /// <summary>
+    /// Tell if two strings are equal, ignoring case; two nulls are equal.
+    /// </summary>
+    public static bool EqualsTo(this string? firstString, string? secondString) =>
+        string.Equals(firstString, secondString, StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>
     /// Replace _ with whitespace
     /// </summary>
     /// <param name="source"></param>

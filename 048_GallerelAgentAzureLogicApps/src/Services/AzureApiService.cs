@@ -81,8 +81,12 @@ public class AzureApiService(ITokenService tokenService, IOptionsMonitor<Setting
         return (await response.Content.ReadFromJsonAsync<TResponse>(cancellationToken))!;
     }
 
-    public async Task PutAsync<TRequest>(string partUrl, string tokenKey, Dictionary<string, string> headers, TRequest body, CancellationToken cancellationToken = default)
-        => await SendAsync(HttpMethod.Put, partUrl, tokenKey, JsonContent.Create(body), headers, cancellationToken);
+    /// <summary>ARM answers a PUT with the resource as stored.</summary>
+    public async Task<TRequest> PutAsync<TRequest>(string partUrl, string tokenKey, Dictionary<string, string> headers, TRequest body, CancellationToken cancellationToken = default)
+    {
+        var response = await SendAsync(HttpMethod.Put, partUrl, tokenKey, JsonContent.Create(body), headers, cancellationToken);
+        return (await response.Content.ReadFromJsonAsync<TRequest>(cancellationToken))!;
+    }
 
     public Task<SubscriptionDTO> GetSubscriptionFromAzure(SubscriptionSettings settingsSubscription, CancellationToken cancellationToken = default)
         => GetAsync<SubscriptionDTO>($"subscriptions/{settingsSubscription.GetAzureId}?api-version=2020-01-01", Key(settingsSubscription), cancellationToken);
@@ -94,7 +98,7 @@ public class AzureApiService(ITokenService tokenService, IOptionsMonitor<Setting
         => [.. await GetListAsync<ResourceGroupDTO>($"subscriptions/{settingsSubscription.GetAzureId}/resourcegroups?api-version=2021-04-01", Key(settingsSubscription), cancellationToken)];
 
     public Task<ResourceGroupDTO> GetResourceGroupByNameFromAzure(SubscriptionSettings settingsSubscription, string resourceGroupName, CancellationToken cancellationToken = default)
-        => GetAsync<ResourceGroupDTO>($"subscriptions/{settingsSubscription.GetAzureId}/resourcegroups/{resourceGroupName}?api-version=2021-04-01", Key(settingsSubscription), cancellationToken);
+        => GetAsync<ResourceGroupDTO>($"subscriptions/{settingsSubscription.GetAzureId}/resourcegroups/{resourceGroupName}?api-version=2021-04-01&$expand=createdTime,changedTime", Key(settingsSubscription), cancellationToken);
 
     public async Task<List<WorkflowDTO>> GetConsumptionWorkflowByResourceGroupFromAzure(SubscriptionSettings subscriptionSettings, string resourceGroup, CancellationToken cancellationToken = default)
         => [.. await GetListAsync<WorkflowDTO>($"subscriptions/{subscriptionSettings.GetAzureId}/resourceGroups/{resourceGroup}/providers/Microsoft.Logic/workflows?api-version=2016-06-01", Key(subscriptionSettings), cancellationToken)];

@@ -11,6 +11,7 @@ namespace Gallerel.Libraries.Models.Generic.Mustache.Fields
 		String,
 		JSON,
 		HiddenField,
-		Hidden
+		Hidden,
+		TEXTBOX
 	}
 }

@@ -19,9 +19,16 @@ using Gallerel.Agent.AzureLogicApps.ActionStrategies.Strategy;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi;
+using Gallerel.Agent.AzureLogicApps.Models.Dtos.AzureApi;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
+using Gallerel.Contracts.Agent.ApiCollection;
+using Gallerel.Agent.Core;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
+using Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow;
+using Gallerel.Agent.AzureLogicApps.Extensions;
+using PaginationViewModel = Gallerel.Agent.AzureLogicApps.Models.ViewModels.PaginationViewModel;
+using LookBackTimeSpanEnum = Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow.LookBackTimeSpanEnum;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.Core.Services;
@@ -633,7 +640,7 @@ public class LogicAppsActions : ActionStrategyBase
             }
 
             // #1860 Populate clear filter box when not available
-            var clearFilterBoxContent = dbWorkflow.ClearTime.HasValue ? dbWorkflow.ClearTime.Value.ToFormattedDateTime(_settings.CultureInfo, useLocal: false) : "";
+            var clearFilterBoxContent = dbWorkflow.ClearTime.HasValue ? dbWorkflow.ClearTime.Value.ToFormattedDateTime(_settings.CultureInfo) : "";
 
             var apiCollection = new ApiCollectionDto
             {
@@ -1116,7 +1123,7 @@ public class LogicAppsActions : ActionStrategyBase
     {
 
         var list = new List<object>();
-        foreach (var pair in Gallerel.Agent.AzureLogicApps.Models.Settings.Lookback.LookbackTimeSpans)
+        foreach (var pair in Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow.LookBack.LookbackTimeSpans)
         {
 
             list.Add(new

@@ -6,12 +6,14 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.AzureLogicApps.ActionStrategies.Strategy;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
-using Gallerel.Agent.AzureLogicApps.Logger;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
+using Gallerel.Contracts.Agent.ApiCollection;
+using Gallerel.Agent.Core;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
+using PaginationViewModel = Gallerel.Agent.AzureLogicApps.Models.ViewModels.PaginationViewModel;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.Core.Services;
 using System.Net;
@@ -36,7 +38,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
         /// Builds one page of failed runs, plus subscription and resource group links, for the
         /// ManageFailedWorkflowRuns template.
         /// </summary>
-        public async override Task<(ApiCollectionDto Payload, HttpStatusCode StatusCode)> ListFailedWorkflowRuns(string resourceName, string categoryName, string applicationName, int page, Uri uri)
+        public async override Task<(ApiCollectionDto, HttpStatusCode)> ListFailedWorkflowRuns(string resourceName, string categoryName, string applicationName, int page, Uri uri)
         {
             try
             {
@@ -139,7 +141,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
         /// <summary>
         /// Marks the runs of one workflow as deleted in a single call. No list of ids is involved.
         /// </summary>
-        public async override Task<(ApiCollectionDto Payload, HttpStatusCode StatusCode)> ClearAllFailedWorkflowRuns(string resourceName, string categoryName, string applicationName, Uri uri)
+        public async override Task<(ApiCollectionDto, HttpStatusCode)> ClearAllFailedWorkflowRuns(string resourceName, string categoryName, string applicationName, Uri uri)
         {
             try
             {
@@ -195,7 +197,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
         /// Marks a chosen set of runs as deleted. The body holds a JSON array of objects with an
         /// Id.
         /// </summary>
-        public async override Task<(ApiCollectionDto Payload, HttpStatusCode StatusCode)> ClearWorkflowRuns(string resourceName, string categoryName, string applicationName, string data, Uri uri)
+        public async override Task<(ApiCollectionDto, HttpStatusCode)> ClearWorkflowRuns(string resourceName, string categoryName, string applicationName, string data, Uri uri)
         {
             try
             {
@@ -269,7 +271,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
         /// <summary>
         /// Saves a comment on one run and returns the updated run as the item data.
         /// </summary>
-        public async override Task<(ApiCollectionDto Payload, HttpStatusCode StatusCode)> UpdateWorkflowRunDetails(string resourceName, string categoryName, string applicationName, string data, Uri uri)
+        public async override Task<(ApiCollectionDto, HttpStatusCode)> UpdateWorkflowRunDetails(string resourceName, string categoryName, string applicationName, string data, Uri uri)
         {
             try
             {

@@ -15,8 +15,11 @@ using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
+using Gallerel.Contracts.Agent.ApiCollection;
+using Gallerel.Agent.Core;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
+using Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 using Gallerel.Agent.AzureLogicApps.Services;
 
@@ -38,7 +41,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
             , IWorkflowsDataAccess workflowsDataAccess
             , IWorkflowRunsDataAccess workflowRunsDataAccess
             , Microsoft.AspNetCore.Hosting.IWebHostEnvironment webHostEnvironment
-            , IWebSitesDataAccess webSitesDataAccess, Services.ISettingsProtectionService<Models.Settings.SettingsModel> settingsProtectionService, ILogger<ResourceGroupsActions> logger)
+            , IWebSitesDataAccess webSitesDataAccess, ISettingsProtectionService<Models.Settings.SettingsModel> settingsProtectionService, ILogger<ResourceGroupsActions> logger)
             : base(settings, viewRenderService, azureApiService, subscriptionsDataAccess, resourceGroupsDataAccess, workflowsDataAccess, workflowRunsDataAccess, webHostEnvironment,settingsProtectionService, logger)
         {
        

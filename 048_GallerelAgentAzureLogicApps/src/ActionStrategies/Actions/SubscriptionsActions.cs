@@ -6,6 +6,8 @@ using Gallerel.Agent.AzureLogicApps.ActionStrategies.Strategy;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models.DTO.Gallerel.ApiCollection;
+using Gallerel.Contracts.Agent.ApiCollection;
+using Gallerel.Agent.Core;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 using Gallerel.Agent.AzureLogicApps.Services;
@@ -36,7 +38,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 		{
 		}
 
-		public async override Task<(ApiCollectionDto ApiCollectionDto, HttpStatusCode StatusCode)> Details(string resourceName, string categoryName, string applicationName, Uri uri)
+		public async override Task<(ApiCollectionDto, HttpStatusCode)> Details(string resourceName, string categoryName, string applicationName, Uri uri)
 		{
 			try
 			{
@@ -92,7 +94,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 			}
 		}
 
-		public override async Task<(ApiCollectionDto ApiCollectionDto, HttpStatusCode StatusCode)> Statistics(string resourceName, string categoryName, string applicationName, Uri uri)
+		public override async Task<(ApiCollectionDto, HttpStatusCode)> Statistics(string resourceName, string categoryName, string applicationName, Uri uri)
 		{
 			try
 			{
@@ -243,7 +245,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 			}
 		}
 
-		public override async Task<(ApiCollectionDto ApiCollectionDto, HttpStatusCode StatusCode)> Save(string resourceName, string categoryName, string applicationName, string data, Uri uri)
+		public override async Task<(ApiCollectionDto, HttpStatusCode)> Save(string resourceName, string categoryName, string applicationName, string data, Uri uri)
 		{
 			try
 			{
@@ -327,7 +329,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 		/// from settings when configured; configured groups absent from Azure are added with
 		/// IsMissingInAzure set. The result is sorted by DisplayName.
 		/// </summary>
-		private static ResourceGroupViewModel CreateMonitoredResourceGroupsDetails(Models.DTO.AzureApi.SubscriptionDTO azureSubscription, Models.Settings.Subscription.SubscriptionSettings subscriptionSettings, List<Models.DTO.AzureApi.ResourceGroupDTO> azureResourceGroups)
+		private static ResourceGroupViewModel CreateMonitoredResourceGroupsDetails(Models.Dtos.AzureApi.SubscriptionDTO azureSubscription, Models.Settings.Subscription.SubscriptionSettings subscriptionSettings, List<Models.Dtos.AzureApi.ResourceGroupDTO> azureResourceGroups)
 		{
 			var settings = new ResourceGroupViewModel
 			{

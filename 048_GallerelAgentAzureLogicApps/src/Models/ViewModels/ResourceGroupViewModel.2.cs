@@ -65,9 +65,9 @@ public class ResourceGroupViewModelBase
 
     public string ResourceGroupLocation { get; set; }
 
-    public DateTime? CreatedTimeFormatted { get; set; }
+    public string? CreatedTimeFormatted { get; set; }
 
-    public DateTime? ChangedTimeFormatted { get; set; }
+    public string? ChangedTimeFormatted { get; set; }
 
     public bool ShowDisableInConfig { get; set; }
 

@@ -50,7 +50,7 @@ namespace Gallerel.Agent.AzureLogicApps.Services.Abstraction
         /// Headers are non-nullable here, unlike the PostAsync overloads, so pass an empty
         /// dictionary when no headers are needed.
         /// </summary>
-        Task PutAsync<TRequest>(string partUrl, string tokenKey, Dictionary<string, string> headers, TRequest body, CancellationToken cancellationToken = default);
+        Task<TRequest> PutAsync<TRequest>(string partUrl, string tokenKey, Dictionary<string, string> headers, TRequest body, CancellationToken cancellationToken = default);
         /// <summary>
         /// Several runs go out in one call and one BatchResponse list comes back, so callers should
         /// inspect each entry rather than treat a completed task as success for every run.
