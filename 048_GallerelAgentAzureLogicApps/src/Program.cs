@@ -2,7 +2,8 @@
  * Starts the agent's web host: the settings in Settings.json beside the project ("AgentSettings",
  * unprotected on read and written back protected by the settings protection services; its Serilog
  * configuration under "Logging:LogLevel"), the X-ApiKey authentication of 088, the Azure
- * management and token services, the agent database's data access, and the agent's own controllers.
+ * management and token services, the agent database's data access, the background services (resources,
+ * Event Hubs ingestion, runs, cleanup), and the agent's own controllers.
  */
 using Gallerel.Agent.AzureLogicApps.Authentication;
 using Gallerel.Agent.AzureLogicApps.BackgroundServices;
@@ -65,6 +66,15 @@ public class Program
         builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowsDataAccess, DataAccess.Data.WorkflowsDataAccess>();
         builder.Services.AddChainOfResponsibilityHandler();
         builder.Services.AddHostedService<ResourcesBackgroundService>();
+
+        // The Event Hubs ingestion: the diagnostic logs of the subscriptions' Event Hubs into the
+        // agent database (WorkflowRunRecords), turned into workflow runs (WorkflowRuns), and its cleanup.
+        builder.Services.AddSingleton<ICompressionService, CompressionService>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowRunRecordsDataAccess, DataAccess.Data.WorkflowRunRecordsDataAccess>();
+        builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowRunsDataAccess, DataAccess.Data.WorkflowRunsDataAccess>();
+        builder.Services.AddHostedService<EventHubBackgroundService>();
+        builder.Services.AddHostedService<ToWorkflowRunsBackgroundService>();
+        builder.Services.AddHostedService<CleanupBackgroundService>();
 
         // Only this agent's controllers: the libraries it references (066 through 088) bring
         // controllers of their own on the same routes.

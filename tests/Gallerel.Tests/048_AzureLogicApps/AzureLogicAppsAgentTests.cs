@@ -1,7 +1,13 @@
+using System.Diagnostics;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
+using Azure.Messaging.EventHubs;
+using Azure.Messaging.EventHubs.Processor;
+using Gallerel.Agent.AzureLogicApps.BackgroundServices;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 
 namespace Gallerel.Tests.AzureLogicApps;
 
@@ -15,6 +21,9 @@ public sealed class LogicAppsHost
 
     /// <summary>The agent's Serilog file (Settings.json's Logging:LogLevel:WriteTo).</summary>
     public string LogFile { get; }
+
+    /// <summary>The agent's services, taken from the host its Program builds (the "HostBuilt" event).</summary>
+    public IServiceProvider? Services { get; private set; }
 
     public LogicAppsHost()
     {
@@ -30,9 +39,29 @@ public sealed class LogicAppsHost
                 "WriteTo": [ { "Name": "File", "Args": { "path": "{{LogFile}}" } } ] } } }
             """);
         var port = FreePort();
+        DiagnosticListener.AllListeners.Subscribe(new HostBuiltObserver(host =>
+        {
+            if (host.Services.GetRequiredService<IHostEnvironment>().ContentRootPath.TrimEnd('/') == root) Services = host.Services;
+        }));
         string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.AzureLogicApps"];
         new Thread(() => typeof(Gallerel.Agent.AzureLogicApps.Program).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+    }
+
+    private sealed class HostBuiltObserver(Action<IHost> built) : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>
+    {
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "Microsoft.Extensions.Hosting") listener.Subscribe(this);
+        }
+
+        public void OnNext(KeyValuePair<string, object?> e)
+        {
+            if (e.Key == "HostBuilt" && e.Value is IHost host) built(host);
+        }
+
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
     }
 
     private static int FreePort()
@@ -42,6 +71,21 @@ public sealed class LogicAppsHost
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
+    }
+
+    public async Task<string> WaitForLogAsync(string text)
+    {
+        var log = "";
+        for (var attempt = 0; attempt < 120 && !log.Contains(text); attempt++)
+        {
+            await Task.Delay(500);
+            if (File.Exists(LogFile))
+            {
+                using var reader = new StreamReader(new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete));
+                log = await reader.ReadToEndAsync();
+            }
+        }
+        return log;
     }
 
     public async Task<HttpResponseMessage> GetAsync(string path, string? apiKey)
@@ -114,5 +158,36 @@ public class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicA
         Assert.Contains("Microsoft.Data.SqlClient.SqlException", log);
         Assert.Contains("DataAccess.Data.SubscriptionsDataAccess.SelectAllAsync()", log);
         Assert.Contains("ResourcesBackgroundService.DoWorkAsync", log);
+    }
+
+    private static async Task<bool> ProcessEventAsync(LogicAppsHost host, string body)
+    {
+        for (var attempt = 0; attempt < 120 && host.Services == null; attempt++) await Task.Delay(500);
+        var eventHubService = host.Services!.GetServices<IHostedService>().OfType<EventHubBackgroundService>().Single();
+        var checkpointed = false;
+        await eventHubService.ProcessEventHandler(new ProcessEventArgs(
+            EventHubsModelFactory.PartitionContext("ns.servicebus.windows.net", "logicapps", "$Default", "0", default),
+            EventHubsModelFactory.EventData(new BinaryData(body), sequenceNumber: 7, offsetString: "7"),
+            _ => { checkpointed = true; return Task.CompletedTask; },
+            CancellationToken.None));
+        return checkpointed;
+    }
+
+    [Fact]
+    public async Task Event_hub_processor_stores_an_event_through_WorkflowRunRecords_Insert_and_checkpoints_it_only_once_stored()
+    {
+        // The agent database's address is a closed port, so storing the event ends at its connect.
+        var checkpointed = await ProcessEventAsync(host, """{ "records": [ { "category": "WorkflowRuntime", "operationName": "Microsoft.Logic/workflows/workflowRunCompleted" } ] }""");
+
+        var log = await host.WaitForLogAsync("Failed to store event 7");
+        Assert.Contains("DataAccess.Data.WorkflowRunRecordsDataAccess.InsertAsync", log);
+        Assert.Contains("EventHubBackgroundService.ProcessEventHandler", log);
+        Assert.False(checkpointed);
+    }
+
+    [Fact]
+    public async Task Event_hub_processor_checkpoints_FunctionAppLogs_without_storing_them()
+    {
+        Assert.True(await ProcessEventAsync(host, """{ "records": [ { "category": "FunctionAppLogs" } ] }"""));
     }
 }

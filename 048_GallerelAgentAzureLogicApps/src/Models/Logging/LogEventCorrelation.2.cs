@@ -1,4 +1,4 @@
-using Gallerel.Agent.AzureLogicApps.Extensions;
+using Gallerel.Libraries.Common.Generic;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.Logging;
 

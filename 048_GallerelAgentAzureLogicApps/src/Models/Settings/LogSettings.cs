@@ -15,6 +15,11 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings
         /// LogSettingsBase, so it has no nested FailedRun of its own.
         /// </summary>
         public LogSettingsBase FailedRun { get; set; } = new LogSettingsBase();
+
+        /// <summary>
+        /// The subscription's logging exclude filters; a resource group's own list overrides them.
+        /// </summary>
+        public List<LoggingExcludeFilter> LoggingExcludeFilters { get; set; } = [];
     }
 
     public class LogSettingsBase
