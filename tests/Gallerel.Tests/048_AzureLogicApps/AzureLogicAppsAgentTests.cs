@@ -190,4 +190,20 @@ public class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicA
     {
         Assert.True(await ProcessEventAsync(host, """{ "records": [ { "category": "FunctionAppLogs" } ] }"""));
     }
+
+    [Fact]
+    public async Task Runs_background_service_reads_the_stored_event_hub_records_on_its_first_run()
+    {
+        var log = await host.WaitForLogAsync("ToWorkflowRunsBackgroundService.DoWorkAsync");
+        Assert.Contains("Failed to process WorkflowRunRecords", log);
+        Assert.Contains("DataAccess.Data.WorkflowRunRecordsDataAccess.SelectNextWorkflowRunRecordsAsync()", log);
+    }
+
+    [Fact]
+    public async Task Cleanup_background_service_removes_old_workflow_runs_and_records_on_its_first_run()
+    {
+        var log = await host.WaitForLogAsync("WorkflowRunRecordsDataAccess.Cleanup()");
+        Assert.Contains("Error during cleanup of the workflow runs in the agent database. Workflow runs days to keep: 30, successful: 7", log);
+        Assert.Contains("DataAccess.Data.WorkflowRunsDataAccess.CleanupAsync(Int32 daysToKeepWorkflowRuns, Boolean statusCodeEquals7)", log);
+    }
 }
