@@ -604,9 +604,9 @@ public class SourceController : ControllerBase
 
         else
         {
-            // A hub counts as missing when the holder reports false for its name. Disabled hubs
-            // are checked as well.
-            var missingEventHubProcessors = settingsSubscription.EventHubs.Where(eh => _sourceHolder.GetEventhubStatus(eh.EventHubName) == false);
+            // A hub counts as missing when the holder reports false for its processor key. Disabled
+            // hubs are checked as well.
+            var missingEventHubProcessors = settingsSubscription.EventHubs.Where(eh => _sourceHolder.GetEventhubStatus(eh.GetProcessorKey()) == false);
             if (missingEventHubProcessors.Any())
             {
                 resourceStatusCode = ResourceStatusCode.ERROR;
