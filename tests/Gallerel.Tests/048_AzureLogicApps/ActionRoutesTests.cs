@@ -87,13 +87,14 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
         }
     }
 
-    // Without the resources background service: its timer takes its name in 088's process-wide
+    // Without the agent's background services: their timers take their names in 088's process-wide
     // synchronizer, which the agent of AzureLogicAppsAgentTests holds in this test process.
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
         builder.ConfigureTestServices(services =>
         {
             services.AddSingleton<ITokenService, TestTokens>();
-            services.Remove(services.Single(s => s.ImplementationType == typeof(Gallerel.Agent.AzureLogicApps.BackgroundServices.ResourcesBackgroundService)));
+            foreach (var service in services.Where(s => s.ImplementationType?.Namespace == typeof(Gallerel.Agent.AzureLogicApps.BackgroundServices.ResourcesBackgroundService).Namespace).ToList())
+                services.Remove(service);
         });
 
     public HttpClient Agent()
