@@ -1,16 +1,13 @@
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Api.Exceptions;
-using Gallerel.Libraries.Avatars;
 using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Managers.Monitor;
 using Gallerel.Libraries.Azure.Models.Monitor.DiagnosticSettings;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
-using Gallerel.Libraries.Azure.Models.Subscriptions.Enum;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Security;
 using Gallerel.Libraries.Service;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
@@ -26,7 +23,6 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
-using Gallerel.Libraries.Azure.Models.Subscriptions.LogicApps.Standard;
 using LazyCache;
 using log4net;
 

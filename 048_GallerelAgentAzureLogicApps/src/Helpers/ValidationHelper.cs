@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using System;
 using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns;
-using Gallerel.Agent.AzureLogicApps.Models.Settings.LogSettingsBase;
+using static Gallerel.Agent.AzureLogicApps.Models.Settings.LogSettingsBase;
 
 namespace Gallerel.Agent.AzureLogicApps.Helpers
 {

@@ -1,4 +1,5 @@
 using Gallerel.Agent.AzureLogicApps.Models;
+using ResourcesApplications = Gallerel.MonitoringAgent.Database.Models.ResourcesApplications;
 
 using System.Collections.Generic;
 

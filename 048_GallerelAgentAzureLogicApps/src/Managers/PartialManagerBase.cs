@@ -1,6 +1,7 @@
 using Gallerel.Libraries.Service.Contracts;
 using log4net;
 using Gallerel.Agent.AzureLogicApps.Models;
+using ResourcesApplications = Gallerel.MonitoringAgent.Database.Models.ResourcesApplications;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Interfaces;
 using Gallerel.Agent.AzureLogicApps.WorkerItems;
 using System;

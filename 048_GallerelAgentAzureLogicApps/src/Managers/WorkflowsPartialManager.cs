@@ -10,6 +10,7 @@ using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.DAL.TableTypes;
 using Gallerel.Agent.AzureLogicApps.Models;
+using ResourcesApplications = Gallerel.MonitoringAgent.Database.Models.ResourcesApplications;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Comparers;

@@ -1,5 +1,3 @@
-using Gallerel.Agent.AzureLogicApps.Models.Dtos.AzureApi;
-
 namespace Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 
 /// <summary>

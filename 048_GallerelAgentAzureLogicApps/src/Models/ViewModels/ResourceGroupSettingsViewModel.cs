@@ -9,7 +9,6 @@
  * without null checks.
  */
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
-using Gallerel.Agent.AzureLogicApps.Models.Settings.ResourceGroup;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 

@@ -129,7 +129,7 @@ public class ResourceGroupViewModelDetails : ResourceGroupViewModelBase
     /// Gets or sets the error.
     /// </summary>
     /// <value>The error.</value>
-    public Contracts.Agent.ApiCollection.ErrorDto? Error { get; set; }
+    public Gallerel.Contracts.Agent.ApiCollection.ErrorDto? Error { get; set; }
 
     /// <summary>
     /// TRUE if an ERRORis present.
