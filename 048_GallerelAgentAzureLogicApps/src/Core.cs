@@ -41,12 +41,12 @@ namespace Gallerel.Agent.AzureLogicApps
             // Init manager
             try
             {
-                this.Log("Check database", LogLevel.Info);
+                this.Log("Check database", LogLevel.Information);
                 // The installer is expected to sit beside the executing assembly, and a missing
                 // file throws from Process.Start and is rethrown below.
                 var directoryPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Gallerel.DatabaseInstaller.AzureLogicApps.exe");
                 var message = ExecuteExe(directoryPath);
-                this.Log(message, LogLevel.Info);
+                this.Log(message, LogLevel.Information);
 
             }
             catch (Exception ex)

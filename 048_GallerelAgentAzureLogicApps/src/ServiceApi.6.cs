@@ -440,7 +440,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Execute");
+                    collection.Template = GetTemplate("Execute");
                 }
                 else
                 {
@@ -452,7 +452,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Exception");
+                    collection.Template = GetTemplate("Exception");
                 }
 
                 // A failed enable still returns an OK response. The failure is shown through the
@@ -543,7 +543,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Execute");
+                    collection.Template = GetTemplate("Execute");
                 }
                 else
                 {
@@ -555,7 +555,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Exception");
+                    collection.Template = GetTemplate("Exception");
                 }
 
                 // A failed disable still returns an OK response, using the "Exception" template.

@@ -616,9 +616,9 @@ namespace Gallerel.Agent.AzureLogicApps
 
         private ApiCollection InactiveErrorResponse(DbWorkflow dbWorkflow)
         {
-            // None means the workflow is gone from both Azure and the configuration. A null return
+            // Inactive means the workflow is gone from both Azure and the configuration. A null return
             // tells the caller it may continue with the action.
-            if (Gallerel.Agent.AzureLogicApps.Models.Database.InternalStatus.None == dbWorkflow.InternalStatus)
+            if (Gallerel.Agent.AzureLogicApps.Models.Database.InternalStatus.Inactive == dbWorkflow.InternalStatus)
             {
                 var error = new Error()
                 {

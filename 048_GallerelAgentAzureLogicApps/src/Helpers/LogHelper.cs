@@ -11,6 +11,7 @@ using Gallerel.Libraries.Contracts.LogRestApi;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 
 namespace Gallerel.Agent.AzureLogicApps.Helpers
@@ -59,9 +60,10 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 		/// <summary>
 		/// Forwards unsent workflow runs in batches until a batch comes back smaller than 500 or
 		/// the service stops. Exceptions are logged and swallowed, and a summary is always logged
-		/// at the end.
+		/// at the end. The failed-run worker (largeRecords) takes the failed runs of each batch,
+		/// the other worker the rest.
 		/// </summary>
-		public void SyncEvents(SubscriptionSettings subscription, IAzureApiConnection azureApiConnection)
+		public void SyncEvents(SubscriptionSettings subscription, IAzureApiConnection azureApiConnection, bool largeRecords)
         {
 			// Performance
 			Stopwatch swTotal = new Stopwatch();
@@ -93,6 +95,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 						// Get all Workflow Runs with IsMessageSentToLogDatabase false and subscriptionId
 						var workflowRunsDataAccess = new WorkflowRunsDataAccess(_settings.MonitorAgentConnectionString);
 						List<DbWorkflowRun> workflowRuns;
+						List<DbWorkflowRun> batch;
 
 						do
 						{
@@ -100,7 +103,8 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 							swLocal.Start();
 
 							// Get messages from database
-							workflowRuns = workflowRunsDataAccess.SelectNotLogged(currentDbSubscription.SubscriptionId);
+							batch = workflowRunsDataAccess.SelectNotLogged(currentDbSubscription.SubscriptionId);
+							workflowRuns = batch?.Where(r => Strings.Compare(r.Status, "Failed", true) == largeRecords).ToList();
 							// Null and empty results both end the loop; the empty list keeps the
 							// loop condition from reading a null.
 							if (workflowRuns == null || workflowRuns.Count <= 0)
@@ -117,7 +121,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 							ThreadPool threadPool = new ThreadPool();
 							// A new helper per batch holds only that batch's runs, so the summary
 							// counts at the end reflect the last batch handled.
-							this.threadSyncHelper = new ThreadSyncHelper(subscription, azureApiConnection, currentDbSubscription, workflowRuns);
+							this.threadSyncHelper = new ThreadSyncHelper(subscription, azureApiConnection, workflowRuns);
 
 							// Thread count scales with batch size: 50 or more runs use 10 threads,
 							// 5 to 49 use 2, fewer than 5 use 1.
@@ -160,7 +164,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 
 							// Polls every 50 ms until all workers are done, logging progress about
 							// once a minute.
-							while (threadPool.HaveAlive())
+							while (threadPool.IsAlive())
 							{
 								// Print debug every minute
 								if (swLocal.ElapsedMilliseconds > 60000)
@@ -183,7 +187,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 
 							// Same clean-up
 							this.threadSyncHelper.Stop();
-						} while (workflowRuns.Count == 500);
+						} while (batch.Count == 500);
 					}
 					else
 					{

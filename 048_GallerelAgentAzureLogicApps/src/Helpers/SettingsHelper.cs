@@ -1,4 +1,5 @@
 using System;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
@@ -12,12 +13,12 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
         {
             try
             {
-                var longValue = Doubles.ParseCultureSafe(value);
+                var longValue = Extensions.Doubles.ParseCultureSafe(value);
                 if (!double.IsNaN(longValue))
                 {
                     // Milliseconds become ticks, then partial seconds are dropped: 1500.7 ms is
                     // 15,007,000 ticks, shown as 1 second.
-                    return TimeSpan.FromTicks((long)(longValue * TimeSpan.TicksPerMillisecond)).Floor(TimeSpans.Precision.Second).ToReadableString(TimeSpans.Precision.Second, TimeSpans.DisplayFormat.Short);
+                    return TimeSpan.FromTicks((long)(longValue * TimeSpan.TicksPerMillisecond)).Floor(1).ToReadableString(1, TimeSpans.DisplayFormat.Short);
                 }
             }
             catch (Exception ex)

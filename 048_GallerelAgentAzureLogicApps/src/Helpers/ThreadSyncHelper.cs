@@ -78,7 +78,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
         /// </summary>
         public LogSettingsBase GetFilterConfiguration(string resourceGroupName, string status)
         {
-            var logConfiguration = Subscription.Log;
+            LogSettingsBase logConfiguration = Subscription.Log;
 
             if (Strings.Compare(status, "Failed", true) && Subscription.Log.FailedRun != null)
             {

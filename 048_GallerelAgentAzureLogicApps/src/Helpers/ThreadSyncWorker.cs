@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
-using System.Runtime.Caching;
+using Gallerel.Libraries.Common.Cache;
 using System.Text;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Api.Exceptions;
@@ -21,7 +21,8 @@ using LazyCache;
 using log4net;
 using Newtonsoft.Json;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
-using Gallerel.Agent.AzureLogicApps.Extensions;
+using static Gallerel.Agent.AzureLogicApps.Extensions.ContextExtension;
+using static Gallerel.Agent.AzureLogicApps.Extensions.HelperExtensions;
 using Gallerel.Agent.AzureLogicApps.Managers;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
@@ -72,7 +73,7 @@ public class ThreadSyncWorker : ValidationHelper
 
         // See above from where we get name of the memory cache instance. This is to make sure that each ThreadSyncWorker get their own separate instance :-)
         // Helps with concurrency issues.
-        _cache = new CachingService(new MemoryCache(name));
+        _cache = new CachingService(CacheManager.Instance.GetCache(name));
     }
 
     #endregion
@@ -532,7 +533,7 @@ public class ThreadSyncWorker : ValidationHelper
             context = context.MergeLeft(CreateRunContext(workflowRun, dbWorkflowRun));
         }
 
-        var logEvent = CreateTriggerDefaultEvent(logAgentId, dbWorkflowRun, workflowRun, logEventCorrelation, LogEventEventDirection.In, context, true);
+        var logEvent = CreateTriggerDefaultEvent(logAgentId, dbWorkflowRun, workflowRun, logEventCorrelation, LogEventEventDirection.Incoming, context, true);
 
         logEvent.ServiceInstanceActivityId = logEventCorrelation.TriggerServiceInstanceActivityId;
         logEvent.LogText = "";
@@ -560,7 +561,7 @@ public class ThreadSyncWorker : ValidationHelper
             context = context.MergeLeft(CreateRunContext(workflowRun, dbWorkflowRun));
         }
 
-        var logEvent = CreateTriggerDefaultEvent(logAgentId, dbWorkflowRun, workflowRun, logEventCorrelation, LogEventEventDirection.Out, context, false);
+        var logEvent = CreateTriggerDefaultEvent(logAgentId, dbWorkflowRun, workflowRun, logEventCorrelation, LogEventEventDirection.Outgoing, context, false);
 
         logEvent.ServiceInstanceActivityId = logEventCorrelation.TriggerServiceInstanceActivityId;
         logEvent.LogText = "Trigger fired, start a new run";
@@ -582,18 +583,18 @@ public class ThreadSyncWorker : ValidationHelper
         DateTimeOffset logDateTime;
         LogEventEndPointDirection endPointDirection;
 
-        // A trigger start event is endpoint A, direction In, at the trigger StartTime. An end
-        // event is endpoint B, direction Out, at EndTime. Both events need both trigger times set,
+        // A trigger start event is endpoint Receive, direction Incoming, at the trigger StartTime. An end
+        // event is endpoint Send, direction Outgoing, at EndTime. Both events need both trigger times set,
         // since .Value and the processing time read them.
         if (isStart)
         {
             logDateTime = new DateTimeOffset(workflowRun.Properties.Trigger.StartTime.Value, TimeSpan.Zero);
-            endPointDirection = LogEventEndPointDirection.A;
+            endPointDirection = LogEventEndPointDirection.Receive;
         }
         else
         {
             logDateTime = new DateTimeOffset(workflowRun.Properties.Trigger.EndTime.Value, TimeSpan.Zero);
-            endPointDirection = LogEventEndPointDirection.B;
+            endPointDirection = LogEventEndPointDirection.Send;
         }
 
         var logEvent = CreateDefaultEvent(logAgentId, dbWorkflowRun, logEventCorrelation, context, logDateTime, endPointDirection, logEventEventDirection, processingTime);
@@ -862,7 +863,7 @@ public class ThreadSyncWorker : ValidationHelper
             EventDirection = logEventEventDirection,
             EndPointName = dbWorkflowRun.Workflow.Name,
             EndPointUri = dbWorkflowRun.Workflow.AccessEndpoint,
-            EndPointTypeId = LogEventEndPointType.LogicApps,
+            EndPointTypeId = LogEventEndPointType.MicrosoftAzureLogicApps,
             LogStatus = 0,
             Context = context
         };
@@ -886,8 +887,8 @@ public class ThreadSyncWorker : ValidationHelper
             else
                 logDateTime = new DateTimeOffset(action.Value.StartTime.Value, TimeSpan.Zero);
 
-            endPointDirection = LogEventEndPointDirection.A;
-            logEventEventDirection = LogEventEventDirection.In;
+            endPointDirection = LogEventEndPointDirection.Receive;
+            logEventEventDirection = LogEventEventDirection.Incoming;
         }
         else
         {
@@ -928,8 +929,8 @@ public class ThreadSyncWorker : ValidationHelper
                     additionalText = "No start or end time found for this action";
                 }
             }
-            endPointDirection = LogEventEndPointDirection.B;
-            logEventEventDirection = LogEventEventDirection.Out;
+            endPointDirection = LogEventEndPointDirection.Send;
+            logEventEventDirection = LogEventEventDirection.Outgoing;
         }
 
         var logEvent = CreateDefaultEvent(logAgentId, dbWorkflowRun, logEventCorrelation, context, logDateTime, endPointDirection, logEventEventDirection, processingTime);
@@ -1174,7 +1175,7 @@ public class ThreadSyncWorker : ValidationHelper
         {
             var response = JsonConvert.DeserializeObject<LogReceipt>(result.Body);
 
-            if (response.Status != LogReceiptStatus.OK)
+            if (response.Status != LogReceiptStatus.Ok)
             {
                 _log.Error("Can not log the Log Event to the LogAPI. Error: '" + response.ErrorMessage + "'");
 

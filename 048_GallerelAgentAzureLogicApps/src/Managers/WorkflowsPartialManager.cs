@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
@@ -13,6 +14,7 @@ using Gallerel.Agent.AzureLogicApps.Models;
 using ResourcesApplications = Gallerel.MonitoringAgent.Database.Models.ResourcesApplications;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
+using Gallerel.Agent.AzureLogicApps.Models.Settings.Abstract;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Comparers;
 
 namespace Gallerel.Agent.AzureLogicApps.Managers
@@ -262,7 +264,7 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
             }
             
             //Get Workflow Thresholds for the current Workflow
-            var thresholds = subscription.Workflows.SpecificWorkflowSettings.FirstOrDefault(f => f.UseGlobalThresholds == false && f.ShortName.Compare(dbWorkflow.ShortName, true)
+            ExecutionAndDurationSettings thresholds = subscription.Workflows.SpecificWorkflowSettings.FirstOrDefault(f => f.UseGlobalThresholds == false && f.ShortName.Compare(dbWorkflow.ShortName, true)
             && f.ResourceGroupName.Compare(dbResourceGroup.Name, true)
             && f.WebSite.Compare(dbWorkflow.WebSiteName, true));
             
@@ -281,7 +283,7 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                     CategoryId = AzureLogicAppCategories.LogicApp,
                     Name = name,
                     Description = $"Azure Subscription: {dbSubscription.AzureName}{Environment.NewLine}Resource Group: {dbResourceGroup.GetName()}",
-                    StatusCode = dbWorkflow.GetStatusCode(out var logText),
+                    StatusCode = (ResourceStatusCode)dbWorkflow.GetStatusCode(out var logText),
                     LogText = logText
                 };
 

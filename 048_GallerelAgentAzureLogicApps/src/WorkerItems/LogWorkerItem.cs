@@ -18,7 +18,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
         private ExtendedServiceSettings _settingsExtended;
         private IServiceSettings _settings;
         private readonly bool _largeRecords;
-        private LogAPIHelper _logHelper;
+        private LogHelper _logHelper;
 
         public LogWorkerItem(double interval, string currentUser, ref IServiceSettings settings, bool largeRecords)
             : base(interval, currentUser, ref settings, "LogWorkerItem")
@@ -85,7 +85,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
 
                     // A new helper per subscription keeps it reachable from StateChanged only
                     // while that subscription syncs.
-                    _logHelper = new LogAPIHelper(ref _settings);
+                    _logHelper = new LogHelper(ref _settings);
                     _logHelper.SyncEvents(subscription, api, _largeRecords);
                 }
                 catch (Exception e)

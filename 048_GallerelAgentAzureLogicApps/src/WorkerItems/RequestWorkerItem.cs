@@ -4,7 +4,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using System.Runtime.Caching;
+    using Gallerel.Libraries.Common.Cache;
     using System.Security.Principal;
     using System.Threading.Tasks;
 
@@ -66,7 +66,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
 
             // Each work item gets its own named MemoryCache, so cached Azure responses are not
             // shared between subscriptions.
-            this._cache = new CachingService(new MemoryCache(this.WorkItemName));
+            this._cache = new CachingService(CacheManager.Instance.GetCache(this.WorkItemName));
 
             this.OnStateChangeRequested += this.WorkItem_OnStateChangeRequested;
         }

@@ -5,7 +5,7 @@ namespace Gallerel.Libraries.Common.Time
         /// <summary>
         /// Work item intervals are in milliseconds.
         /// </summary>
-        public static double SecondsToMilliseconds(double seconds)
+        public static double SecondsToMilliseconds(this double seconds)
         {
             return seconds * 1000;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Newtonsoft.Json;
 
@@ -48,6 +49,22 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings
 
         [JsonIgnore]
         public int RunCount { get; set; }
+
+        /// <summary>
+        /// Every Event Hub has its hub, container and both connection strings set.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsValidEventHubConfiguration => EventHubs == null || EventHubs.All(eh =>
+            !string.IsNullOrWhiteSpace(eh.EventHubName) && !string.IsNullOrWhiteSpace(eh.EventHubConnectionString) &&
+            !string.IsNullOrWhiteSpace(eh.StorageContainerName) && !string.IsNullOrWhiteSpace(eh.StorageConnectionString));
+
+        /// <summary>
+        /// The configuration's name, or the Azure subscription id when it has none.
+        /// </summary>
+        public string GetNameOrDefault()
+        {
+            return string.IsNullOrWhiteSpace(Name) ? AzureId : Name;
+        }
     }
 
     /// <summary>
