@@ -11,6 +11,7 @@ using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Abstract;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
+using LazyCache;
 using Polly;
 using System;
 using System.Collections.Generic;
@@ -73,7 +74,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     // CreatedTime and ChangedTime
                     var resourceGroupMeta = _cache.GetOrAdd(
                        $"GetResourceGroup-{subscriptionSettings.AzureId}_{resourceName}",
-                       () => sm.GetResourceGroup(resourceName), DateTimeOffset.UtcNow.AddMinutes(15)); // 15 minutes lifetime
+                       () => sm.GetResourceGroup(subscriptionSettings.AzureId, resourceName), DateTimeOffset.UtcNow.AddMinutes(15)); // 15 minutes lifetime
 
                     if (resourceGroupMeta != null)
                     {

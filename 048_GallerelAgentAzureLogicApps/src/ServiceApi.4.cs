@@ -29,7 +29,7 @@ namespace Gallerel.Agent.AzureLogicApps
         internal string TryToReadableString(string value) {
             try
             {
-                double milliseconds = Doubles.ParseCultureSafe(value);
+                double milliseconds = Extensions.Doubles.ParseCultureSafe(value);
 
                 // A NaN parse result falls through and the original text is returned unchanged.
                 if (!double.IsNaN(milliseconds))

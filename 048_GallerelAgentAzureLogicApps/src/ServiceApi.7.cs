@@ -130,7 +130,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 Logging = settings.Log.Enabled,
                 LoggingAgentId = settings.Log.LogAgentId,
                 pagination,
-                StatusCodes = WorkflowRunsStatus.GetWorkflowRunsStatus().OrderBy(run => run.Status),
+                StatusCodes = Models.ViewModels.WorkflowRunsStatus.GetWorkflowRunsStatus().OrderBy(run => run.Status),
                 ClearTime = tmpClearTime,
                 ClearTimeIcon = tmpEvaluationIcon,
                 ClearTimeText = tmpEvaluationText,

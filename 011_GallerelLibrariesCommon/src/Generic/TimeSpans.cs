@@ -16,6 +16,8 @@ public static class TimeSpans
         HoursMinutesSeconds,
         // the largest whole unit alone, a year being 365 days
         Years,
+        // the whole span in milliseconds, e.g. "1500.5 ms"
+        Total_Milliseconds,
         Classic = Full,
         Display = Short,
         Long = Full,
@@ -48,6 +50,11 @@ public static class TimeSpans
             var duration = span.Duration();
             var (value, unit) = duration.TotalDays >= 365 ? ((int)(duration.TotalDays / 365), "year") : duration.Days > 0 ? (duration.Days, "day") : duration.Hours > 0 ? (duration.Hours, "hour") : duration.Minutes > 0 ? (duration.Minutes, "minute") : (duration.Seconds, "second");
             return $"{(span < TimeSpan.Zero ? "-" : string.Empty)}{value} {unit}{(value == 1 ? string.Empty : "s")}";
+        }
+
+        if (displayFormat == DisplayFormat.Total_Milliseconds)
+        {
+            return Math.Round(span.TotalMilliseconds, Math.Max(0, fractionsDecimals)).ToString(CultureInfo.InvariantCulture) + " ms";
         }
 
         if (DoubleTimeSpanValuesToShow > 0)

@@ -1,3 +1,4 @@
+using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Service.Contracts;
 using log4net;

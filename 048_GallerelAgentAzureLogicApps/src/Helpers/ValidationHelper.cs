@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System;
-using Gallerel.Agent.AzureLogicApps.Extensions;
+using static Gallerel.Agent.AzureLogicApps.Extensions.HelperExtensions;
 using Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns;
 using static Gallerel.Agent.AzureLogicApps.Models.Settings.LogSettingsBase;
 

@@ -61,7 +61,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
             foreach (var subscription in _settingsExtended.Subscriptions.Where(s => s.Enabled && s.Log.Enabled))
             {
                 // Should we continue the work or not?
-                if (State != WorkItemState.ThreeSecondWait && State != WorkItemState.ThirtySecondWait)
+                if (State != WorkItemState.Running)
                 {
                     _log.Info($"Workitem state is: '{State}'. Hence, the Run is abandoned. No work to log of events to Gallerel on this occasion.");
                     break;

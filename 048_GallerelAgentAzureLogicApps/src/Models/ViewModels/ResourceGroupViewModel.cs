@@ -57,13 +57,13 @@ public class ResourceGroupViewModelBase
     /// Gets or sets the created time formatted.
     /// </summary>
     /// <value>The created time formatted.</value>
-    public DateTime? CreatedTimeFormatted { get; set; }
+    public string CreatedTimeFormatted { get; set; }
 
     /// <summary>
     /// Gets or sets the changed time formatted.
     /// </summary>
     /// <value>The changed time formatted.</value>
-    public DateTime? ChangedTimeFormatted { get; set; }
+    public string ChangedTimeFormatted { get; set; }
 
     /// <summary>
     /// Gets or sets a value indicating whether the disable in configuration option is shown.

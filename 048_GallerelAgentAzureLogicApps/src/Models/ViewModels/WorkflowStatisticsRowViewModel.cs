@@ -1,5 +1,5 @@
 using Gallerel.Agent.AzureLogicApps.Extensions;
-using Gallerel.Agent.AzureLogicApps.Models.Settings.Abstract;
+using Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 
