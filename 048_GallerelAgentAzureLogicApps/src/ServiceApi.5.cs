@@ -2,21 +2,14 @@ using Gallerel.Libraries.Api.Exceptions;
 using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Libraries.Azure.Managers;
-using Gallerel.Libraries.Azure.Models.Exceptions;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.ServiceContracts;
-using Gallerel.Libraries.Models.Data.Statistics;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.Exceptions;
 using Gallerel.Libraries.Service;
 using Gallerel.Agent.AzureLogicApps.Contracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
-using Gallerel.Agent.AzureLogicApps.Models.BackgroundJobs;
 using Gallerel.Agent.AzureLogicApps.Models.Data;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
-using Gallerel.Agent.AzureLogicApps.Models.Database.Status;
-using Gallerel.Agent.AzureLogicApps.Models.Enums;
-using Gallerel.Agent.AzureLogicApps.Models.Repositories;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 using System;
@@ -97,8 +90,8 @@ namespace Gallerel.Agent.AzureLogicApps
                                 Name = workflow.Key,
                                 MaxInvocationCount = workflow.Max(w => w.MaxInvocationCount),
                                 TotalInvocationCount = workflow.Sum(w => w.TotalInvocationCount),
-                                ExecutionCount = workflow.FirstOrDefault(w => w.StatusCode == (int)LogicAppStatuses.Succeeded)?.ExecutionCount ?? 0,
-                                FailedExecutionCount = workflow.FirstOrDefault(w => w.StatusCode != (int)LogicAppStatuses.Succeeded)?.ExecutionCount ?? 0,
+                                ExecutionCount = workflow.FirstOrDefault(w => w.StatusCode == (int)Models.Database.WorkflowRunStatus.Succeeded)?.ExecutionCount ?? 0,
+                                FailedExecutionCount = workflow.FirstOrDefault(w => w.StatusCode != (int)Models.Database.WorkflowRunStatus.Succeeded)?.ExecutionCount ?? 0,
                                 MaxDurationMilliseconds = workflow.Max(w => w.MaxDuration),
                                 MinDurationMilliseconds = workflow.Min(w => w.MinDuration),
                                 AvgDuration = TryToReadableString($"{averageDuration}"),
