@@ -6,11 +6,11 @@ using System.ServiceProcess;
 using Gallerel.Agent.AzureLogicApps;
 using Gallerel.Agent.AzureLogicApps.Models;
 
-using VALRITO.Libraries.Common.Gallerel;
-using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Loggers;
-using VALRITO.Libraries.Service.Models;
+using Gallerel.Libraries.Common.Gallerel;
+using Gallerel.Libraries.Service;
+using Gallerel.Libraries.Service.Contracts;
+using Gallerel.Libraries.Service.Loggers;
+using Gallerel.Libraries.Service.Models;
 
 namespace Gallerel.Agent.AzureLogicAppsHost
 {

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.ServiceProcess;
 
 
-using VALRITO.Libraries.Common.Gallerel;
+using Gallerel.Libraries.Common.Gallerel;
 
 namespace Gallerel.Agent.AzureLogicAppsHost
 {

@@ -1,14 +1,17 @@
 using System.Data.SqlClient;
+#if !NET48
 using Microsoft.Extensions.Options;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
+#endif
 using System.Data;
 
 namespace Gallerel.Agent.AzureLogicApps.DAL
 {
-    public class DapperContext
+    public partial class DapperContext
     {
         private readonly string _connectionString;
 
+#if !NET48
         /// <summary>
         /// Reads the connection string once per scope from the options snapshot, so settings
         /// changes apply to new scopes.
@@ -16,6 +19,7 @@ namespace Gallerel.Agent.AzureLogicApps.DAL
         public DapperContext(IOptionsSnapshot<SettingsModel> settingsModelSnapshot) {
             _connectionString = settingsModelSnapshot.Value.MonitorAgentConnectionString;
         }
+#endif
 
         /// <summary>
         /// Returns a new unopened connection each call; the caller opens and disposes it.

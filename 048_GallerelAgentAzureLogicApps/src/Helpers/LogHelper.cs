@@ -85,7 +85,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 					// Get SubscriptionId (could be a new subscription)
 					SubscriptionsDataAccess subscriptionsDataAccess = new SubscriptionsDataAccess(_settings.MonitorAgentConnectionString);
 
-					var currentDbSubscription = subscriptionsDataAccess.SelectByUniqueKey(subscription.Name, subscription.GetAzureId);
+					var currentDbSubscription = subscriptionsDataAccess.SelectByUniqueKey(subscription.GetAzureId);
 					if (currentDbSubscription != null)
 					{
 						ResourceGroupsDataAccess resourceGroupsDataAccess = new ResourceGroupsDataAccess(_settings.MonitorAgentConnectionString);

@@ -12,7 +12,7 @@ using Gallerel.Agent.AzureLogicApps.Models.Database;
 
 namespace Gallerel.Agent.AzureLogicApps.DAL.Data;
 
-public class ResourceGroupsDataAccess : IResourceGroupsDataAccess
+public partial class ResourceGroupsDataAccess : IResourceGroupsDataAccess
 {
     private readonly DapperContext _context;
     private readonly ICache _cache;

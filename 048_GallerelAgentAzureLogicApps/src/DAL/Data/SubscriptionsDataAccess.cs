@@ -11,7 +11,7 @@ namespace Gallerel.Agent.AzureLogicApps.DAL.Data;
 /// Reads go through the cache first; writes refresh the single-subscription entries and drop the
 /// cached full list so the next SelectAllAsync reloads it.
 /// </summary>
-public class SubscriptionsDataAccess : ISubscriptionsDataAccess
+public partial class SubscriptionsDataAccess : ISubscriptionsDataAccess
 {
     private readonly DapperContext _context;
     private readonly ICache _cache;

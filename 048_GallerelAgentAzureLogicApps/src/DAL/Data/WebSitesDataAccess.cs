@@ -10,7 +10,7 @@ namespace Gallerel.Agent.AzureLogicApps.DAL.Data;
 /// Web site lists are cached per resource group; writes only evict the list of the resource group
 /// carried by the item passed in.
 /// </summary>
-public class WebSitesDataAccess : IWebSitesDataAccess
+public partial class WebSitesDataAccess : IWebSitesDataAccess
 {
     private readonly DapperContext _context;
     private readonly ICache _cache;

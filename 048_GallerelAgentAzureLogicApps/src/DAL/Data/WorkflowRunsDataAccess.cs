@@ -6,7 +6,7 @@ using Gallerel.Agent.AzureLogicApps.Utility;
 
 namespace Gallerel.Agent.AzureLogicApps.DAL.Data;
 
-public class WorkflowRunsDataAccess : IWorkflowRunsDataAccess
+public partial class WorkflowRunsDataAccess : IWorkflowRunsDataAccess
 {
     private readonly DapperContext _context;
 

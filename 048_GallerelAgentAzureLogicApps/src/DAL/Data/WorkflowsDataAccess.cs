@@ -18,7 +18,7 @@ namespace Gallerel.Agent.AzureLogicApps.DAL.Data
 	/// Workflow data access through stored procedures, with a cache in front of reads. Writes
 	/// refresh the single-item entries and drop the list and count entries that could now be stale.
 	/// </summary>
-	public class WorkflowsDataAccess : IWorkflowsDataAccess
+	public partial class WorkflowsDataAccess : IWorkflowsDataAccess
 	{
 		private readonly DapperContext _context;
 		private readonly ICache _cache;

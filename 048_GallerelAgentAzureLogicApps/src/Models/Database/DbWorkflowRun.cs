@@ -55,9 +55,9 @@ public class DbWorkflowRun : DbCreatedChangedItem
 
         Status = record.Properties.Status;
 
-        // The generic Enum.Parse matches case-sensitively and throws ArgumentException for names
+        // Enum.Parse matches case-sensitively and throws ArgumentException for names
         // it does not know, so Status must spell a WorkflowRunStatus member exactly.
-        this.StatusCode = (WorkflowRunStatus)Enum.Parse<WorkflowRunStatus>(Status);
+        this.StatusCode = (WorkflowRunStatus)Enum.Parse(typeof(WorkflowRunStatus), Status);
 
         this.StartTime = record.Properties.StartTime.Value;
         this.EndTime = record.Properties.EndTime;
