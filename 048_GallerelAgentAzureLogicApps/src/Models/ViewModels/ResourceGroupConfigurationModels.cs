@@ -1,4 +1,3 @@
-using Gallerel.Agent.Core;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 

@@ -1,6 +1,5 @@
 using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
-using Gallerel.Agent.Core;
 using Gallerel.Contracts.Agent.ApiCollection;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.ViewModels;

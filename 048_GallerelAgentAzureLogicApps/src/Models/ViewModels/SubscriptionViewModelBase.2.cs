@@ -1,5 +1,4 @@
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
-using Gallerel.Agent.Core;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 
