@@ -154,7 +154,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         // The average is truncated to whole milliseconds by the int cast. For
                         // example, 1500, 2000 and 2501 ms average to 2000.33, which becomes 2000.
                         // A group is never empty, so Average cannot throw here.
-                        var avg = (int)wf.Select(s => s.NumberOfTotalTimeInMilliseconds).Average();
+                        var avg = (int)wf.Select(s => s.AvgDuration).Average();
 
 
                         // This is overwritten on every pass, so the view model keeps the
@@ -176,22 +176,22 @@ namespace Gallerel.Agent.AzureLogicApps
                                 AzureId = wf.First().AzureId,
                                 Name = wf.Key,
 
-                                ExecutionCount = wf.FirstOrDefault(x => x.Within7Days)?.ExecutionCount != null ? wf.FirstOrDefault(x => x.Within7Days).ExecutionCount : 0,
+                                ExecutionCount = wf.FirstOrDefault(x => x.StatusCode == (int)Models.Database.WorkflowRunStatus.Succeeded)?.ExecutionCount ?? 0,
 
-                                MaxInvocationCount = wf.Max(x => x.NumberOfRuns),
-                                TotalInvocationCount = wf.Sum(x => x.NumberOfRuns),
+                                MaxInvocationCount = wf.Max(x => x.MaxInvocationCount),
+                                TotalInvocationCount = wf.Sum(x => x.TotalInvocationCount),
 
-                                FailedExecutionCount = wf.FirstOrDefault(x => x.Within7Days)?.ExecutionCount != null ? wf.FirstOrDefault(x => x.Within7Days).ExecutionCount : 0,
+                                FailedExecutionCount = wf.FirstOrDefault(x => x.StatusCode != (int)Models.Database.WorkflowRunStatus.Succeeded)?.ExecutionCount ?? 0,
 
-                                MaxDurationMilliseconds = wf.Max(x => x.NumberOfTotalTimeInMilliseconds),
-                                MinDurationMilliseconds = wf.Min(x => x.NumberOfTotalTimeInMilliseconds),
+                                MaxDurationMilliseconds = wf.Max(x => x.MaxDuration),
+                                MinDurationMilliseconds = wf.Min(x => x.MinDuration),
                                 AvgDuration = TryToReadableString(avg.ToString()),
-                                FirstRun = DateTimes.ToFormattedDateTime(wf.Min(x => x.NewestFirstRun), _settings.CultureInfo, false),
-                                FirstRunDateTime = wf.Min(x => x.NewestFirstRun),
-                                LastRun = DateTimes.ToFormattedDateTime(wf.Max(x => x.NewestLastRun), _settings.CultureInfo, false),
-                                LastRunDateTime = wf.Max(x => x.NewestLastRun),
+                                FirstRun = DateTimes.ToFormattedDateTime(wf.Min(x => x.FirstRun), _settings.CultureInfo, false),
+                                FirstRunDateTime = wf.Min(x => x.FirstRun),
+                                LastRun = DateTimes.ToFormattedDateTime(wf.Max(x => x.LastRun), _settings.CultureInfo, false),
+                                LastRunDateTime = wf.Max(x => x.LastRun),
 
-                                LookbackTimeSpan = workflowSettings.LookbackTimeSpan,
+                                LookbackTimeSpan = (Models.Settings.Workflow.LookBackTimeSpanEnum)workflowSettings.LookbackTimeSpan,
 
                                 DurationError = workflowSettings.DurationError,
                                 DurationWarning = workflowSettings.DurationWarning,
@@ -233,15 +233,15 @@ namespace Gallerel.Agent.AzureLogicApps
                     if (newestLastRun != null)
                         newestLastRun.IsNewestLastRun = true;
 
-                    // Rows whose average reads "N/A" are left out of the slowest and fastest
-                    // ranking. If every row is "N/A", neither flag is set.
-                    var max = viewModel.Workflows.Where(x => x.AvgDuration != "N/A")
-                                .OrderByDescending(x => CalculateRunTime(x.AvgDuration)).FirstOrDefault();
+                    // Rows with a zero duration are left out of the slowest and fastest ranking.
+                    // If every row is zero, neither flag is set.
+                    var max = viewModel.Workflows.Where(x => x.MaxDurationMilliseconds > 0)
+                                .OrderByDescending(x => x.MaxDurationMilliseconds).FirstOrDefault();
                     if (max != null)
                         max.IsSlowest = true;
 
-                    var min = viewModel.Workflows.Where(x => x.AvgDuration != "N/A")
-                                .OrderBy(x => CalculateRunTime(x.AvgDuration)).FirstOrDefault();
+                    var min = viewModel.Workflows.Where(x => x.MinDurationMilliseconds > 0)
+                                .OrderBy(x => x.MinDurationMilliseconds).FirstOrDefault();
                     if (min != null)
                         min.IsFastest = true;
 
@@ -249,12 +249,11 @@ namespace Gallerel.Agent.AzureLogicApps
                     if (maxExecution != null)
                         maxExecution.IsHighestExecutionCount = true;
 
-                    viewModel.Workflows.ForEach(AddRecommendedIndividualAbsoluteSettings);
+                    // Reading Icon sets each row's LogText from its thresholds.
+                    viewModel.Workflows.ForEach(x => x.Icon.GetType());
 
                     // This sort runs after the flags are set, so the flags are not affected by it.
-                    // List.Sort is unstable, so rows with equal Within7Days values may change
-                    // relative order. False sorts before true.
-                    viewModel.Workflows.Sort((x, y) => x.Within7Days.CompareTo(y.Within7Days));
+                    viewModel.Workflows.Sort((x, y) => x.Name.CompareTo(y.Name));
                 }
 
                 #endregion
@@ -280,7 +279,7 @@ namespace Gallerel.Agent.AzureLogicApps
                             FirstRun = "N/A",
                             LastRun = "N/A",
 
-                            LookbackTimeSpan = subscriptionSettings.Workflows.LookbackTimeSpan,
+                            LookbackTimeSpan = (Models.Settings.Workflow.LookBackTimeSpanEnum)subscriptionSettings.Workflows.LookbackTimeSpan,
                             MaxExecutionCountError = subscriptionSettings.Workflows.MaxExecutionCountError,
                             MaxExecutionCountWarning = subscriptionSettings.Workflows.MaxExecutionCountWarning,
 

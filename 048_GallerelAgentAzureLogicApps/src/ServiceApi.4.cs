@@ -144,7 +144,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         resourceGroupsDataAccess.SelectBySubscriptionId(dbSubscription.SubscriptionId);
 
                     // Create View Model
-                    var responseData = this.CreateMonitoredResourceGroupsDetails(subscription, subscriptionSettings, dbResourceGroups,
+                    var responseData = CreateMonitoredResourceGroupsDetails(subscription, subscriptionSettings, dbResourceGroups,
                         resourceGroupOnAzure);
 
                     var collection = CreateCollection_SingleOk(responseData);

@@ -266,7 +266,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 var result = new List<Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRunResult>();
 
                 // Set TriggerName to default trigger if empty
-                workFlowRuns.SetDefaultTriggerNameIfEmpty();
+                DbWorkflowRunExtensions.SetDefaultTriggerNameIfEmpty(workFlowRuns);
 
                 // Resubmit agains the right azure handler
                 if (!string.IsNullOrWhiteSpace(logicAppName))

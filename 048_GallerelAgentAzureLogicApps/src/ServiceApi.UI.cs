@@ -338,7 +338,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 resourceGroupViewModelDetails.HasWebSiteName = resourceGroupViewModelDetails.ChangedViewModel.Any(ws => !string.IsNullOrWhiteSpace(ws.WebSiteName));
                 // A Created value marks a Consumption workflow row, because those rows carry a
                 // creation date.
-                resourceGroupViewModelDetails.HasConsumption = resourceGroupViewModelDetails.ChangedViewModel.Any(ws => ws.Created.HasValue);
+                resourceGroupViewModelDetails.HasConsumption = resourceGroupViewModelDetails.ChangedViewModel.Any(ws => !string.IsNullOrWhiteSpace(ws.Created));
                 
                 var webSiteList = new DAL.Data.WebSitesDataAccess(_settings.MonitorAgentConnectionString).SelectByResourceGroupId(dbResourceGroup.ResourceGroupId);
                 // When the data access returns null, HasStoppedWebSites keeps its default.

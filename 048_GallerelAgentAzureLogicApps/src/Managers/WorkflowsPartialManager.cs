@@ -537,7 +537,7 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                 {
                     // failedRunsCount may be null when the workflow has no entry in the count
                     // query.
-                    var res = new Resource {ApplicationId = applicationId, CategoryId = AzureLogicAppCategories.LogicAppRuns, Name = $"{name} - [Failed Runs]", Description = $"Azure Subscription: {dbSubscription.AzureName}{Environment.NewLine}Resource Group: {dbResourceGroup.GetName()}", StatusCode = dbWorkflow.GetRunStatusCode(failedRunsCount, out string logText), LogText = logText};
+                    var res = new Resource {ApplicationId = applicationId, CategoryId = AzureLogicAppCategories.LogicAppRuns, Name = $"{name} - [Failed Runs]", Description = $"Azure Subscription: {dbSubscription.AzureName}{Environment.NewLine}Resource Group: {dbResourceGroup.GetName()}", StatusCode = (ResourceStatusCode)dbWorkflow.GetRunStatusCode(failedRunsCount, out string logText), LogText = logText};
                     result.Resources.Add(res);
                 }
             }

@@ -957,7 +957,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
                      !webSiteDb.State.Compare(webSite.Properties.State, true) || !webSiteDb.Location.Compare(webSite.Location, true))
             {
                 webSiteDb.State = webSite.Properties.State;
-                webSiteDb.Enabled = webSite.Properties.Enabled;
+                webSiteDb.Enabled = webSite.Properties.Enabled ?? false;
                 webSiteDb.Location = webSite.Location;
                 webSiteDb.InternalStatus = InternalStatus.Active;
                 webSiteDb = webSitesDataAccess.Update(webSiteDb);

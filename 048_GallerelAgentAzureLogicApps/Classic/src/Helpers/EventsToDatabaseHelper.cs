@@ -11,6 +11,7 @@ using Gallerel.Libraries.Common.Generic;
 
 using Newtonsoft.Json;
 
+using Gallerel.Agent.AzureLogicApps.DAL;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Models;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
@@ -74,7 +75,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 
         private bool Insert<T>(T records, int count, SequentialGuid correlationId)
         {
-            new WorkflowRunRecordsDataAccess(_settings.MonitorAgentConnectionString).Insert(Compress(records));
+            Sync.Run(new WorkflowRunRecordsDataAccess(new DapperContext(_settings.MonitorAgentConnectionString)).InsertAsync(Compress(records)));
             Log4NetDebug($"{correlationId}: stored {count} records for subscription '{_dbSubscription?.AzureName ?? _subscriptionSettings.Name}'");
             return true;
         }

@@ -20,9 +20,9 @@ public class DateTimeCreatedChangedViewModel
 
     public string WebSiteName { get; set; }
 
-    public DateTime? Created { get; set; }
+    public string Created { get; set; }
 
-    public DateTime? Changed { get; set; }
+    public string Changed { get; set; }
 
     public string DiagnosticsIcon { get; set; }
     public string DiagnosticsTitleText { get; set; }

@@ -134,11 +134,11 @@ public class WorkflowStatisticsRowViewModel : ExecutionAndDurationSettings
 
     public string Name { get; set; }
     
-    public DateTime? LastRun { get; set; }
+    public string LastRun { get; set; }
     
     public DateTime LastRunDateTime { get; set; }
 
-    public DateTime? FirstRun { get; set; }
+    public string FirstRun { get; set; }
     
     public DateTime FirstRunDateTime { get; set; }
 
