@@ -133,7 +133,7 @@ namespace Gallerel.Agent.AzureLogicApps
 		private List<Location> GetLocations(SubscriptionSettings subscriptionSettings)
 		{
 			var azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId,
-				subscriptionSettings.ClientSecret);
+				subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
 			var subscriptionsManager = new SubscriptionsManager(azureApiConnection);
 			// ApiResponseException is retried three times after waits of 1, 3 and 6 seconds (up to
 			// 10 seconds in total); any other exception or a fourth failure propagates.

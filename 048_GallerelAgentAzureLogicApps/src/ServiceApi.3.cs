@@ -51,7 +51,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Resource Groups for the Azure subscription specified");
 
                 // Get meta-data using Rest Api
-                IAzureApiConnection apiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                IAzureApiConnection apiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
                 var sm = new SubscriptionsManager(apiConnection);
 
                 // Policy:

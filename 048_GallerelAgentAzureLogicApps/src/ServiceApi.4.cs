@@ -124,7 +124,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 var subscriptionSettings = _settings.Subscriptions.FirstOrDefault(s => s.Name == applicationName);
                 if (subscriptionSettings != null)
                 {
-                    var azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                    var azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
                     var subscriptionsManager = new SubscriptionsManager(azureConnection);
 
                     // Get Subscription

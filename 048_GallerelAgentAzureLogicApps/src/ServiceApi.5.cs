@@ -36,7 +36,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     // A new connection is built with this subscription's own tenant and client
                     // credentials on each call, so different subscriptions can use different
                     // service principals.
-                    var subscriptionsManager = new SubscriptionsManager(new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret));
+                    var subscriptionsManager = new SubscriptionsManager(new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret) { ManagementEndpoint = subscription.ManagementEndpoint, AuthorityHost = subscription.AuthorityHost });
 
                     var azureSubscription = subscriptionsManager.GetSubscription(subscription.AzureId);
                     var resourceGroups = subscriptionsManager.GetResourceGroups(subscription.AzureId);

@@ -255,7 +255,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Resource Groups for the Azure subscription specified");
                 }
 
-                IAzureApiConnection azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                IAzureApiConnection azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
 
                 var subscriptionsManager = new SubscriptionsManager(azureApiConnection);
 

@@ -491,7 +491,7 @@ namespace Gallerel.Agent.AzureLogicApps
         {
             var diagnostics = new List<Diagnostic>();
 
-            var azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, (string)subscriptionSettings.ClientSecret);
+            var azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, (string)subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
 
             // Only ApiResponseException is retried, three times, after waits of 1, 3 and 6
             // seconds, so there are up to four attempts and about 10 seconds of waiting in all.

@@ -157,7 +157,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     return Response_BadRequest("1", "Input data incorrect", $"The Logic App '{workflowName}' is a Standard workflow of '{webSite}', which can not be run from the agent");
                 }
 
-                var azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                var azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
                 var logicAppsManager = new LogicAppsManager(azureConnection, subscriptionSettings.AzureId, resourceGroupName, subscriptionSettings.AzureName);
                 logicAppsManager.Run(workflowName, logicAppsManager.GetTrigger(workflowName));
 

@@ -23,7 +23,7 @@ namespace Gallerel.Agent.AzureLogicApps
         /// </summary>
         private static IAzureApiConnection GetAzureApiConnection(SubscriptionSettings subscriptionSettings)
         {
-            return new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+            return new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
         }
 
         /// <summary>

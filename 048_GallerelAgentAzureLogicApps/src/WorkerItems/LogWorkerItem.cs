@@ -81,7 +81,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
                             subscription.TenantId,
                             subscription.ClientId,
                             subscription.ClientSecret)
-                        { Debug = _settingsExtended.ExtendedDebug };
+                        { ManagementEndpoint = subscription.ManagementEndpoint, AuthorityHost = subscription.AuthorityHost, Debug = _settingsExtended.ExtendedDebug };
 
                     // A new helper per subscription keeps it reachable from StateChanged only
                     // while that subscription syncs.

@@ -165,7 +165,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
             try
             {
                 var apiConnection = new AzureApiConnection(this._subscriptionSettings.TenantId, this._subscriptionSettings.ClientId,
-                    this._subscriptionSettings.ClientSecret);
+                    this._subscriptionSettings.ClientSecret) { ManagementEndpoint = this._subscriptionSettings.ManagementEndpoint, AuthorityHost = this._subscriptionSettings.AuthorityHost };
 
                 var subscriptionsManager = new SubscriptionsManager(apiConnection) { Debug = this._settings.ExtendedDebug };
                 return (apiConnection, subscriptionsManager);

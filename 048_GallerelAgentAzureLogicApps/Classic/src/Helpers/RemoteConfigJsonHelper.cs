@@ -47,6 +47,8 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
                 Required("TenantId", FieldType.text, "Tenant Id", "Id of the Azure AD tenant to sign in to"),
                 Required("ClientId", FieldType.text, "Client Id", "Id of the client (service principal)"),
                 Required("ClientSecret", FieldType.password, "Client Secret", "Secret of the client"),
+                new SchemaInput("ManagementEndpoint", FieldType.text, "Management API", "The Azure management API, e.g. https://management.azure.com/"),
+                new SchemaInput("AuthorityHost", FieldType.text, "Sign-in", "The Azure sign-in, e.g. https://login.microsoftonline.com/"),
                 new SchemaRepeat("EventHubs", "Event Hubs", "The Event Hubs the Logic Apps' diagnostic logs are sent to", new List<ISchema>
                 {
                     new SchemaCheckbox("Enabled", "Enabled", "When enabled, the Event Hub is read"),

@@ -30,6 +30,16 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings
         public string ClientId { get; set; }
         public string ClientSecret { get; set; }
 
+        /// <summary>
+        /// The Azure management API; public Azure unless set.
+        /// </summary>
+        public string ManagementEndpoint { get; set; } = "https://management.azure.com/";
+
+        /// <summary>
+        /// The sign-in the client-credentials token is taken from; public Azure unless set.
+        /// </summary>
+        public string AuthorityHost { get; set; } = "https://login.microsoftonline.com/";
+
         public List<EventHubSettings> EventHubs { get; set; } = new List<EventHubSettings>();
         public List<ResourceGroupSettings> ResourceGroups { get; set; } = new List<ResourceGroupSettings>();
         public LogSettings Log { get; set; } = new LogSettings();
