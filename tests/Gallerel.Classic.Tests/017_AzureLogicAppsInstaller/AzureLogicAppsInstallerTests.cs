@@ -73,7 +73,7 @@ namespace Gallerel.Classic.Tests.Installers
 
         private static InstallerRun Run(string connectionString, string arguments)
         {
-            // 053's host is not built yet: the installer only needs its exe to exist and its .exe.config. Its
+            // Beside the installer as in 053's folder: it only needs the host's exe to exist and its .exe.config. Its
             // SettingsFile is the installer's own, as shipped: Mono's appSettings are read-only, so another
             // value would throw where the installer copies it over.
             return InstallerRun.Start("Gallerel.DatabaseInstaller.AzureLogicApps.exe", arguments, folder =>
