@@ -4,7 +4,6 @@ using System.Linq;
 using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.Subscriptions;
-using Gallerel.Libraries.Common.Exceptions;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Models.Generic.Api;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
@@ -12,7 +11,7 @@ using Gallerel.Libraries.Service;
 using Gallerel.Agent.AzureLogicApps.Contracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Models;
-using Gallerel.Agent.AzureLogicApps.Models.Constants;
+using static Gallerel.Agent.AzureLogicApps.Models.Constants;
 using Gallerel.Agent.AzureLogicApps.Models.Data;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
@@ -30,7 +29,7 @@ namespace Gallerel.Agent.AzureLogicApps
         internal string TryToReadableString(string value) {
             try
             {
-                double milliseconds = Doubles.ParseCultureSafe(value);
+                double milliseconds = Extensions.Doubles.ParseCultureSafe(value);
 
                 // A NaN parse result falls through and the original text is returned unchanged.
                 if (!double.IsNaN(milliseconds))
@@ -125,7 +124,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 var subscriptionSettings = _settings.Subscriptions.FirstOrDefault(s => s.Name == applicationName);
                 if (subscriptionSettings != null)
                 {
-                    var azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                    var azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
                     var subscriptionsManager = new SubscriptionsManager(azureConnection);
 
                     // Get Subscription
@@ -145,7 +144,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         resourceGroupsDataAccess.SelectBySubscriptionId(dbSubscription.SubscriptionId);
 
                     // Create View Model
-                    var responseData = this.CreateMonitoredResourceGroupsDetails(subscription, subscriptionSettings, dbResourceGroups,
+                    var responseData = CreateMonitoredResourceGroupsDetails(subscription, subscriptionSettings, dbResourceGroups,
                         resourceGroupOnAzure);
 
                     var collection = CreateCollection_SingleOk(responseData);

@@ -9,17 +9,11 @@ using System.ServiceModel;
 using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Libraries.Azure.Managers;
-using Gallerel.Libraries.Azure.Models.Azure;
 using Gallerel.Libraries.Common;
-using Gallerel.Libraries.Common.DataAccess.SqlClient;
 using Gallerel.Libraries.Common.Generic;
-using Gallerel.Libraries.Common.Ini;
 using Gallerel.Libraries.Common.Mustache;
 using Gallerel.Libraries.Contracts.LogRestApi;
-using Gallerel.Libraries.Logging;
-using Gallerel.Libraries.Logging.Wrappers;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Models.Generic.LogRestApi.LogRest.RequestModels;
 using Gallerel.Libraries.Models.Generic.Mustache.ViewModels;
 using Gallerel.Libraries.Service;
 using Gallerel.Libraries.Service.Models;
@@ -31,10 +25,8 @@ using Newtonsoft.Json;
 using Gallerel.Agent.AzureLogicApps.Contracts;
 using Gallerel.Agent.AzureLogicApps.DAL.Data;
 using Gallerel.Agent.AzureLogicApps.Models;
-using Gallerel.Agent.AzureLogicApps.Models.Azure.ARM;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Data;
-using Gallerel.Agent.AzureLogicApps.Models.MustacheViewModels;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
 
@@ -406,7 +398,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     Items = new List<Item>()
                 };
 
-                IAzureApiConnection azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                IAzureApiConnection azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
 
                 bool result = false;
 
@@ -448,7 +440,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Execute");
+                    collection.Template = GetTemplate("Execute");
                 }
                 else
                 {
@@ -460,7 +452,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Exception");
+                    collection.Template = GetTemplate("Exception");
                 }
 
                 // A failed enable still returns an OK response. The failure is shown through the
@@ -506,7 +498,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     return Response_BadRequest("1", "Input data incorrect", "There is a problem with matching the Logic App with the current Azure subscription");
                 }
 
-                IAzureApiConnection azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                IAzureApiConnection azureConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
 
                 bool result = false;
 
@@ -551,7 +543,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Execute");
+                    collection.Template = GetTemplate("Execute");
                 }
                 else
                 {
@@ -563,7 +555,7 @@ namespace Gallerel.Agent.AzureLogicApps
                         Data = def
                     });
 
-                    collection.Template = this.GetTemplate("Exception");
+                    collection.Template = GetTemplate("Exception");
                 }
 
                 // A failed disable still returns an OK response, using the "Exception" template.

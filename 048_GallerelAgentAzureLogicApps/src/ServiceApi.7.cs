@@ -130,7 +130,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 Logging = settings.Log.Enabled,
                 LoggingAgentId = settings.Log.LogAgentId,
                 pagination,
-                StatusCodes = WorkflowRunsStatus.GetWorkflowRunsStatus().OrderBy(run => run.Status),
+                StatusCodes = Models.ViewModels.WorkflowRunsStatus.GetWorkflowRunsStatus().OrderBy(run => run.Status),
                 ClearTime = tmpClearTime,
                 ClearTimeIcon = tmpEvaluationIcon,
                 ClearTimeText = tmpEvaluationText,
@@ -266,7 +266,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 var result = new List<Gallerel.Libraries.Azure.Models.LogicApps.WorkflowRuns.Resubmit.ResubmitWorkflowRunResult>();
 
                 // Set TriggerName to default trigger if empty
-                workFlowRuns.SetDefaultTriggerNameIfEmpty();
+                DbWorkflowRunExtensions.SetDefaultTriggerNameIfEmpty(workFlowRuns);
 
                 // Resubmit agains the right azure handler
                 if (!string.IsNullOrWhiteSpace(logicAppName))

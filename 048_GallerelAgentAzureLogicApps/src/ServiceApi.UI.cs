@@ -15,10 +15,8 @@ using Gallerel.Agent.AzureLogicApps.Models.Data;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.ViewModels;
-using Gallerel.Agent.AzureLogicApps.UIModels;
-using Gallerel.Agent.AzureLogicApps.WeWeb.Models;
 using Gallerel.Contracts;
-using Gallerel.Models.ProgressModels;
+using LazyCache;
 using Polly;
 using System;
 using System.Collections.Generic;
@@ -257,7 +255,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     return Response_BadRequest("1", "Input data incorrect", "The provided information does not match any of the Resource Groups for the Azure subscription specified");
                 }
 
-                IAzureApiConnection azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret);
+                IAzureApiConnection azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
 
                 var subscriptionsManager = new SubscriptionsManager(azureApiConnection);
 

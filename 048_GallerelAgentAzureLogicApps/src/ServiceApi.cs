@@ -491,7 +491,7 @@ namespace Gallerel.Agent.AzureLogicApps
         {
             var diagnostics = new List<Diagnostic>();
 
-            var azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, (string)subscriptionSettings.ClientSecret);
+            var azureApiConnection = new AzureApiConnection(subscriptionSettings.TenantId, subscriptionSettings.ClientId, (string)subscriptionSettings.ClientSecret) { ManagementEndpoint = subscriptionSettings.ManagementEndpoint, AuthorityHost = subscriptionSettings.AuthorityHost };
 
             // Only ApiResponseException is retried, three times, after waits of 1, 3 and 6
             // seconds, so there are up to four attempts and about 10 seconds of waiting in all.
@@ -616,9 +616,9 @@ namespace Gallerel.Agent.AzureLogicApps
 
         private ApiCollection InactiveErrorResponse(DbWorkflow dbWorkflow)
         {
-            // None means the workflow is gone from both Azure and the configuration. A null return
+            // Inactive means the workflow is gone from both Azure and the configuration. A null return
             // tells the caller it may continue with the action.
-            if (Gallerel.Agent.AzureLogicApps.Models.Database.InternalStatus.None == dbWorkflow.InternalStatus)
+            if (Gallerel.Agent.AzureLogicApps.Models.Database.InternalStatus.Inactive == dbWorkflow.InternalStatus)
             {
                 var error = new Error()
                 {

@@ -18,7 +18,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
         private ExtendedServiceSettings _settingsExtended;
         private IServiceSettings _settings;
         private readonly bool _largeRecords;
-        private LogAPIHelper _logHelper;
+        private LogHelper _logHelper;
 
         public LogWorkerItem(double interval, string currentUser, ref IServiceSettings settings, bool largeRecords)
             : base(interval, currentUser, ref settings, "LogWorkerItem")
@@ -61,7 +61,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
             foreach (var subscription in _settingsExtended.Subscriptions.Where(s => s.Enabled && s.Log.Enabled))
             {
                 // Should we continue the work or not?
-                if (State != WorkItemState.ThreeSecondWait && State != WorkItemState.ThirtySecondWait)
+                if (State != WorkItemState.Running)
                 {
                     _log.Info($"Workitem state is: '{State}'. Hence, the Run is abandoned. No work to log of events to Gallerel on this occasion.");
                     break;
@@ -81,11 +81,11 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
                             subscription.TenantId,
                             subscription.ClientId,
                             subscription.ClientSecret)
-                        { Debug = _settingsExtended.ExtendedDebug };
+                        { ManagementEndpoint = subscription.ManagementEndpoint, AuthorityHost = subscription.AuthorityHost, Debug = _settingsExtended.ExtendedDebug };
 
                     // A new helper per subscription keeps it reachable from StateChanged only
                     // while that subscription syncs.
-                    _logHelper = new LogAPIHelper(ref _settings);
+                    _logHelper = new LogHelper(ref _settings);
                     _logHelper.SyncEvents(subscription, api, _largeRecords);
                 }
                 catch (Exception e)

@@ -4,7 +4,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using System.Runtime.Caching;
+    using Gallerel.Libraries.Common.Cache;
     using System.Security.Principal;
     using System.Threading.Tasks;
 
@@ -66,7 +66,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
 
             // Each work item gets its own named MemoryCache, so cached Azure responses are not
             // shared between subscriptions.
-            this._cache = new CachingService(new MemoryCache(this.WorkItemName));
+            this._cache = new CachingService(CacheManager.Instance.GetCache(this.WorkItemName));
 
             this.OnStateChangeRequested += this.WorkItem_OnStateChangeRequested;
         }
@@ -165,7 +165,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
             try
             {
                 var apiConnection = new AzureApiConnection(this._subscriptionSettings.TenantId, this._subscriptionSettings.ClientId,
-                    this._subscriptionSettings.ClientSecret);
+                    this._subscriptionSettings.ClientSecret) { ManagementEndpoint = this._subscriptionSettings.ManagementEndpoint, AuthorityHost = this._subscriptionSettings.AuthorityHost };
 
                 var subscriptionsManager = new SubscriptionsManager(apiConnection) { Debug = this._settings.ExtendedDebug };
                 return (apiConnection, subscriptionsManager);
@@ -957,7 +957,7 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
                      !webSiteDb.State.Compare(webSite.Properties.State, true) || !webSiteDb.Location.Compare(webSite.Location, true))
             {
                 webSiteDb.State = webSite.Properties.State;
-                webSiteDb.Enabled = webSite.Properties.Enabled;
+                webSiteDb.Enabled = webSite.Properties.Enabled ?? false;
                 webSiteDb.Location = webSite.Location;
                 webSiteDb.InternalStatus = InternalStatus.Active;
                 webSiteDb = webSitesDataAccess.Update(webSiteDb);

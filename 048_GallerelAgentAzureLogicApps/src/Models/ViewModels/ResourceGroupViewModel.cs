@@ -57,13 +57,13 @@ public class ResourceGroupViewModelBase
     /// Gets or sets the created time formatted.
     /// </summary>
     /// <value>The created time formatted.</value>
-    public DateTime? CreatedTimeFormatted { get; set; }
+    public string CreatedTimeFormatted { get; set; }
 
     /// <summary>
     /// Gets or sets the changed time formatted.
     /// </summary>
     /// <value>The changed time formatted.</value>
-    public DateTime? ChangedTimeFormatted { get; set; }
+    public string ChangedTimeFormatted { get; set; }
 
     /// <summary>
     /// Gets or sets a value indicating whether the disable in configuration option is shown.
@@ -129,7 +129,7 @@ public class ResourceGroupViewModelDetails : ResourceGroupViewModelBase
     /// Gets or sets the error.
     /// </summary>
     /// <value>The error.</value>
-    public Contracts.Agent.ApiCollection.ErrorDto? Error { get; set; }
+    public Gallerel.Contracts.Agent.ApiCollection.ErrorDto? Error { get; set; }
 
     /// <summary>
     /// TRUE if an ERRORis present.
