@@ -3,7 +3,7 @@
  * unprotected on read and written back protected by the settings protection services; its Serilog
  * configuration under "Logging:LogLevel"), the X-ApiKey authentication of 088, the Azure
  * management and token services, the agent database's data access, the background services (resources,
- * Event Hubs ingestion, runs, cleanup), and the agent's own controllers.
+ * Event Hubs ingestion, runs, logging, cleanup), and the agent's own controllers.
  */
 using Gallerel.Agent.AzureLogicApps.Authentication;
 using Gallerel.Agent.AzureLogicApps.BackgroundServices;
@@ -48,21 +48,11 @@ public class Program
 
         // The agent's own SQL Server database (MonitorAgentConnectionString), through the cache.
         builder.Services.AddCaching();
-        builder.Services.AddScoped<DapperContext>();
-        builder.Services.AddScoped<ISubscriptionsDataAccess, SubscriptionsDataAccess>();
-        builder.Services.AddScoped<IResourceGroupsDataAccess, ResourceGroupsDataAccess>();
-        builder.Services.AddScoped<IWebSitesDataAccess, WebSitesDataAccess>();
-        builder.Services.AddScoped<IWorkflowsDataAccess, WorkflowsDataAccess>();
-        builder.Services.AddScoped<IWorkflowRunsDataAccess, WorkflowRunsDataAccess>();
+        builder.Services.AddDataAccessRepositoryItems();
 
         // The action routes' strategies, one per category (ApiControllers/ActionsController).
         builder.Services.AddSingleton<AzureApiService>();
-        builder.Services.AddScoped<ActionStrategies.ActionsStrategyFactory>();
-        builder.Services.AddScoped<ActionStrategies.Actions.LogicAppsActions>();
-        builder.Services.AddScoped<ActionStrategies.Actions.ResourceGroupsActions>();
-        builder.Services.AddScoped<ActionStrategies.Actions.SubscriptionsActions>();
-        builder.Services.AddScoped<ActionStrategies.Actions.LogConfigurationActions>();
-        builder.Services.AddScoped<ActionStrategies.Actions.LogicAppsFailedRunsActions>();
+        builder.Services.AddActionStrategies();
 
         // The resources background service: subscriptions, resource groups, websites and workflows from
         // Azure into the agent database (DataAccess), through its chains of handlers.
@@ -75,16 +65,16 @@ public class Program
         builder.Services.AddScoped<DataAccess.Data.Abstraction.IWebSitesDataAccess, DataAccess.Data.WebSitesDataAccess>();
         builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowsDataAccess, DataAccess.Data.WorkflowsDataAccess>();
         builder.Services.AddChainOfResponsibilityHandler();
-        builder.Services.AddHostedService<ResourcesBackgroundService>();
 
         // The Event Hubs ingestion: the diagnostic logs of the subscriptions' Event Hubs into the
-        // agent database (WorkflowRunRecords), turned into workflow runs (WorkflowRuns), and its cleanup.
+        // agent database (WorkflowRunRecords), turned into workflow runs (WorkflowRuns), logged to
+        // the Log API, and its cleanup.
         builder.Services.AddSingleton<ICompressionService, CompressionService>();
         builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowRunRecordsDataAccess, DataAccess.Data.WorkflowRunRecordsDataAccess>();
         builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowRunsDataAccess, DataAccess.Data.WorkflowRunsDataAccess>();
-        builder.Services.AddHostedService<EventHubBackgroundService>();
-        builder.Services.AddHostedService<ToWorkflowRunsBackgroundService>();
-        builder.Services.AddHostedService<CleanupBackgroundService>();
+        // The background services in their order (resources, Event Hubs, runs, logging, cleanup);
+        // the services it adds only where none is registered are all registered above.
+        builder.Services.AddAgentServices();
 
         // Only this agent's controllers: the libraries it references (066 through 088) bring
         // controllers of their own on the same routes.

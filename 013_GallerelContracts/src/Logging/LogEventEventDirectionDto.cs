@@ -31,6 +31,12 @@ namespace Gallerel.Contracts.Logging
         InternalOutgoing = 34,
         Process = 64,
         ProcessIncoming = 65,
-        ProcessOutgoing = 66
+        ProcessOutgoing = 66,
+        // The phases of a run's trigger and actions that 048's logging service sends: single bits
+        // above Process (64), so they combine with none of the direction flags above.
+        Received = 128,
+        BeginProcess = 256,
+        Completed = 512,
+        Started = 1024
     }
 }

@@ -24,6 +24,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gallerel.Agent.Core;
 using Gallerel.Contracts.Logging;
+using static Gallerel.Libraries.Common.Generic.DateTimes;
 using Microsoft.Extensions.Hosting;
 
 namespace Gallerel.Agent.AzureLogicApps.BackgroundServices;
@@ -246,7 +247,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
 
                                     if (workflowRuntimeLog.OperationName.Contains("workflowTriggerStarted", StringComparison.CurrentCultureIgnoreCase))
                                     {
-                                        logEventEndPointDirection = LogEventEndPointDirectionDto.ReceivedFromExternalParty;
+                                        logEventEndPointDirection = LogEventEndPointDirectionDto.Receive;
                                         processingModuleType = "Microsoft.Logic/workflows/triggers";
                                         originalMessageTypeName = $"{MESSAGETYPE_TRIGGGER} - {dbWorkflowRun.Workflow?.AzureName}/{workflowRuntimeLog.Properties?.Resource?.TriggerName}/In";
                                         logEventEventDirectionDto = LogEventEventDirectionDto.BeginProcess;
@@ -255,7 +256,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                                     }
                                     else if (workflowRuntimeLog.OperationName.Contains("workflowTriggerCompleted", StringComparison.CurrentCultureIgnoreCase))
                                     {
-                                        logEventEndPointDirection = LogEventEndPointDirectionDto.SentToExternalParty;
+                                        logEventEndPointDirection = LogEventEndPointDirectionDto.Send;
                                         processingModuleType = "Microsoft.Logic/workflows/triggers";
                                         originalMessageTypeName = $"{MESSAGETYPE_TRIGGGER} - {dbWorkflowRun.Workflow?.AzureName}/{workflowRuntimeLog.Properties?.Resource?.TriggerName}/Out";
                                         logEventEventDirectionDto = LogEventEventDirectionDto.Completed;
@@ -268,7 +269,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                                         processingModuleType = "Microsoft.Logic/workflows/runs/actions";
                                         originalMessageTypeName = $"{MESSAGETYPE_ACTION} - {dbWorkflowRun?.Workflow?.AzureName}/{workflowRuntimeLog?.Properties?.Resource.ActionName}/In";
                                         processingModuleName = workflowRuntimeLog?.Properties?.Resource.ActionName ?? "Unknown";
-                                        logEventEndPointDirection = LogEventEndPointDirectionDto.ReceivedFromExternalParty;
+                                        logEventEndPointDirection = LogEventEndPointDirectionDto.Receive;
                                         logEventEventDirectionDto = LogEventEventDirectionDto.Started;
                                         serviceInstanceActivityId = (Guid)logEventCorrelation.ActionServiceInstanceActivityId;
                                     }
@@ -277,7 +278,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                                         processingModuleType = "Microsoft.Logic/workflows/runs/actions";
                                         originalMessageTypeName = $"{MESSAGETYPE_ACTION} - {dbWorkflowRun?.Workflow?.AzureName}/{workflowRuntimeLog?.Properties?.Resource.ActionName}/Out";
                                         processingModuleName = workflowRuntimeLog.Properties.Resource.ActionName;
-                                        logEventEndPointDirection = LogEventEndPointDirectionDto.SentToExternalParty;
+                                        logEventEndPointDirection = LogEventEndPointDirectionDto.Send;
                                         logEventEventDirectionDto = LogEventEventDirectionDto.Completed;
                                         serviceInstanceActivityId = (Guid)logEventCorrelation.ActionServiceInstanceActivityId;
                                     }
@@ -321,7 +322,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                                         ProcessingModuleName = processingModuleName,
                                         EventDirection = logEventEventDirectionDto,
                                         ProcessingModuleType = processingModuleType,
-                                        EndPointTypeId = LogEventEndPointTypeDto.AzureLogicApps,
+                                        EndPointTypeId = LogEventEndPointTypeDto.MicrosoftAzureLogicApps,
                                         LogStatus = statusCode,
                                         LogText = logText,
                                         Context = new Dictionary<string, string>
@@ -1314,7 +1315,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
     {
         string? logTextWarning = null;
         DateTimeOffset logDateTime;
-        var endPointDirection = LogEventEndPointDirectionDto.SentToExternalParty;
+        var endPointDirection = LogEventEndPointDirectionDto.Send;
         LogEventEventDirectionDto logEventEventDirection;
         int? processingTime = GetProcessingTimeFromAction(action, repetition);
 
@@ -1327,7 +1328,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                 ? new DateTimeOffset(repetition.Properties.StartTime.Value, TimeSpan.Zero)
                 : new DateTimeOffset(action.Value.StartTime.Value, TimeSpan.Zero);
 
-            endPointDirection = LogEventEndPointDirectionDto.ReceivedFromExternalParty;
+            endPointDirection = LogEventEndPointDirectionDto.Receive;
             logEventEventDirection = LogEventEventDirectionDto.Started;
         }
         else
@@ -1374,7 +1375,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                 }
             }
 
-            endPointDirection = LogEventEndPointDirectionDto.SentToExternalParty;
+            endPointDirection = LogEventEndPointDirectionDto.Send;
             logEventEventDirection = LogEventEventDirectionDto.Completed;
         }
 
@@ -1819,14 +1820,14 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                 logDateTime = new DateTimeOffset((DateTime)workflowRun.Properties.Trigger.StartTime,
                     TimeSpan.Zero);
 
-                logEventEndPointDirection = LogEventEndPointDirectionDto.ReceivedFromExternalParty;
+                logEventEndPointDirection = LogEventEndPointDirectionDto.Receive;
             }
             else
             {
                 logDateTime = new DateTimeOffset(workflowRun.Properties.Trigger.EndTime.Value,
                     TimeSpan.Zero);
 
-                logEventEndPointDirection = LogEventEndPointDirectionDto.SentToExternalParty;
+                logEventEndPointDirection = LogEventEndPointDirectionDto.Send;
             }
         }
 
@@ -1865,7 +1866,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
             EventDirection = logEventEventDirection,
             EndPointName = dbWorkflowRun.Workflow?.Name,
             EndPointUri = dbWorkflowRun.Workflow?.AccessEndpoint,
-            EndPointTypeId = LogEventEndPointTypeDto.AzureLogicApps,
+            EndPointTypeId = LogEventEndPointTypeDto.MicrosoftAzureLogicApps,
             LogStatus = 0, // No Error
             Context = context.Count() > 0 ? context : null,
         };

@@ -11,6 +11,7 @@ using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
+using Gallerel.Agent.Core;
 using Gallerel.Agent.Core.Services;
 using Gallerel.Agent.AzureLogicApps.ActionStrategies;
 using Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions;
@@ -70,7 +71,7 @@ namespace Gallerel.Agent.AzureLogicApps.Extensions
             services.AddHostedService<CleanupBackgroundService>();
             // TryAdd keeps registrations made earlier, so replacements must be added before this
             // call.
-            services.TryAddSingleton<ISettingsProtectionService<SettingsModel>, SettingsProtectionService>();
+            services.TryAddSingleton<ISettingsProtectionService<SettingsModel>, SettingsModelProtectionService>();
             services.TryAddSingleton<SourceHolder>();
             services.TryAddSingleton<ITokenService, TokenService>();
             services.TryAddSingleton<IRemoteConfigJsonService, RemoteConfigJsonService>();

@@ -29,20 +29,6 @@ public static class Strings
         string.Equals(firstString, secondString, StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
-    /// Replace _ with whitespace
-    /// </summary>
-    /// <param name="source"></param>
-    /// <returns></returns>
-    /// <exception cref="ArgumentNullException"></exception>
-    public static string ReplaceUnderscoreWithWhiteSpace(this string source)
-    {
-        if (string.IsNullOrWhiteSpace(source))
-            throw new ArgumentNullException(source);
-
-        return source.Replace("_", " ");
-    }
-
-    /// <summary>
     /// Converts milliseconds in string to readable timespan based on resource tuning settings.
     /// </summary>
     /// <param name="value">Milliseconds as string</param>

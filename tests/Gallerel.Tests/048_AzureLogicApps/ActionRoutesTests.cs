@@ -87,13 +87,15 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
         }
     }
 
-    // Without the resources background service: its timer takes its name in 088's process-wide
-    // synchronizer, which the agent of AzureLogicAppsAgentTests holds in this test process.
+    // Without the agent's background services (resources, Event Hubs, runs, logging, cleanup): each
+    // timer takes its name in 088's process-wide synchronizer, which the agent of
+    // AzureLogicAppsAgentTests holds in this test process.
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
         builder.ConfigureTestServices(services =>
         {
             services.AddSingleton<ITokenService, TestTokens>();
-            services.Remove(services.Single(s => s.ImplementationType == typeof(Gallerel.Agent.AzureLogicApps.BackgroundServices.ResourcesBackgroundService)));
+            foreach (var service in services.Where(s => s.ImplementationType?.IsAssignableTo(typeof(Gallerel.Agent.Core.AgentBackgroundService<Gallerel.Agent.AzureLogicApps.Models.Settings.SettingsModel>)) == true).ToList())
+                services.Remove(service);
         });
 
     public HttpClient Agent()

@@ -6,6 +6,8 @@ using System.Text.Json;
 using Azure.Messaging.EventHubs;
 using Azure.Messaging.EventHubs.Processor;
 using Gallerel.Agent.AzureLogicApps.BackgroundServices;
+using Gallerel.Agent.AzureLogicApps.Models.Database;
+using Gallerel.Agent.AzureLogicApps.Services.Caching;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -25,6 +27,8 @@ public sealed class LogicAppsHost
     /// <summary>The agent's services, taken from the host its Program builds (the "HostBuilt" event).</summary>
     public IServiceProvider? Services { get; private set; }
 
+    public const string SubscriptionId = "00000000-0000-0000-0000-000000000148";
+
     public LogicAppsHost()
     {
         var root = Directory.CreateTempSubdirectory("la048").FullName;
@@ -34,7 +38,7 @@ public sealed class LogicAppsHost
         File.WriteAllText(Path.Combine(root, "Settings.json"), $$"""
             { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
                 "MonitorAgentConnectionString": "Server=127.0.0.1,{{sqlPort}};Connect Timeout=1",
-                "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "ResourceGroups": [ { "Enabled": true, "Name": "rg-logicapps" } ] } ] },
+                "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "SubscriptionId": "{{SubscriptionId}}", "ResourceGroups": [ { "Enabled": true, "Name": "rg-logicapps" } ] } ] },
               "Logging": { "LogLevel": { "MinimumLevel": { "Default": "Information" },
                 "WriteTo": [ { "Name": "File", "Args": { "path": "{{LogFile}}" } } ] } } }
             """);
@@ -73,10 +77,10 @@ public sealed class LogicAppsHost
         return port;
     }
 
-    public async Task<string> WaitForLogAsync(string text)
+    public async Task<string> WaitForLogAsync(string text, int attempts = 120)
     {
         var log = "";
-        for (var attempt = 0; attempt < 120 && !log.Contains(text); attempt++)
+        for (var attempt = 0; attempt < attempts && !log.Contains(text); attempt++)
         {
             await Task.Delay(500);
             if (File.Exists(LogFile))
@@ -197,6 +201,24 @@ public partial class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixtur
         var log = await host.WaitForLogAsync("ToWorkflowRunsBackgroundService.DoWorkAsync");
         Assert.Contains("Failed to process WorkflowRunRecords", log);
         Assert.Contains("DataAccess.Data.WorkflowRunRecordsDataAccess.SelectNextWorkflowRunRecordsAsync()", log);
+    }
+
+    [Fact]
+    public async Task Logging_background_service_selects_the_not_logged_runs_of_a_subscription_the_agent_database_holds()
+    {
+        // The subscription is found in the agent's cache, so the run goes on to the runs not yet
+        // logged (WorkflowRuns_SelectNotLogged); the database's address is a closed port, so it ends there.
+        for (var attempt = 0; attempt < 120 && host.Services == null; attempt++) await Task.Delay(500);
+        var cache = host.Services!.GetRequiredService<ICacheService>();
+        var azureId = Guid.Parse(LogicAppsHost.SubscriptionId);
+        var log = "";
+        for (var attempt = 0; attempt < 12 && !log.Contains("WorkflowRunsDataAccess.SelectNotLoggedRecordsAsync"); attempt++)
+        {
+            await cache.SetAsync($"{CacheKeys.Subscription.Key}_{azureId}", new DbSubscription { SubscriptionId = Guid.NewGuid(), AzureId = azureId }, CacheKeys.Subscription.Duration);
+            log = await host.WaitForLogAsync("WorkflowRunsDataAccess.SelectNotLoggedRecordsAsync", 20);
+        }
+        Assert.Contains("Error in LoggingBackgroundService while fetching data from db. Select not Logged", log);
+        Assert.Contains("DataAccess.Data.WorkflowRunsDataAccess.SelectNotLoggedRecordsAsync(Guid subscriptionId)", log);
     }
 
     [Fact]

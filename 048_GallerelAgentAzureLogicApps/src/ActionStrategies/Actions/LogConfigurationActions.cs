@@ -112,7 +112,7 @@ public class LogConfigurationActions : ActionStrategyBase
 				var config = new DiagnosticsConfiguration
 				{
 					Enabled = eventhubsSetting.Enabled,
-					IsValid = _sourceHolder.GetEventhubStatus(eventhubsSetting.EventHubName),
+					IsValid = _sourceHolder.GetEventhubStatus(eventhubsSetting.GetProcessorKey()),
 					EventHubName = eventhubsSetting.EventHubName,
 					StorageContainerName = eventhubsSetting.StorageContainerName,
 					WebProxy = eventhubsSetting.WebProxy
