@@ -102,7 +102,7 @@ public sealed class LogicAppsHost
                 if (apiKey != null) request.Headers.Add("X-ApiKey", apiKey);
                 return await Http.SendAsync(request);
             }
-            catch (HttpRequestException) when (attempt < 100)
+            catch (HttpRequestException) when (attempt < 300)
             {
                 await Task.Delay(200);
             }

@@ -50,7 +50,7 @@ public sealed class LogicAppsControllersHost
                 if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
                 return await Http.SendAsync(request);
             }
-            catch (HttpRequestException) when (attempt < 100)
+            catch (HttpRequestException) when (attempt < 300)
             {
                 await Task.Delay(200);
             }
