@@ -1,4 +1,3 @@
-using Gallerel.Agent.AzureLogicApps.Models.Settings.Interfaces;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow;
 
@@ -12,7 +11,7 @@ using Gallerel.Agent.Core.Abstractions;
 /// file.
 /// </summary>
 [AgentSettings]
-public class SettingsModel : SettingsModelBase, IAgentDatabaseSettings
+public class SettingsModel : SettingsModelBase
 {
     /// <summary>
     /// Protection walks this list without a null check, so it must not be null.
