@@ -1,8 +1,5 @@
 using System.Data.SqlClient;
-#if !NET48
-using Microsoft.Extensions.Options;
-using Gallerel.Agent.AzureLogicApps.Models.Settings;
-#endif
+using Gallerel.Agent.AzureLogicApps.Models.Settings.Interfaces;
 using System.Data;
 
 namespace Gallerel.Agent.AzureLogicApps.DAL
@@ -11,15 +8,13 @@ namespace Gallerel.Agent.AzureLogicApps.DAL
     {
         private readonly string _connectionString;
 
-#if !NET48
         /// <summary>
-        /// Reads the connection string once per scope from the options snapshot, so settings
+        /// Reads the connection string once per scope from the settings snapshot, so settings
         /// changes apply to new scopes.
         /// </summary>
-        public DapperContext(IOptionsSnapshot<SettingsModel> settingsModelSnapshot) {
-            _connectionString = settingsModelSnapshot.Value.MonitorAgentConnectionString;
+        public DapperContext(IAgentDatabaseSettings settingsModelSnapshot) {
+            _connectionString = settingsModelSnapshot.MonitorAgentConnectionString;
         }
-#endif
 
         /// <summary>
         /// Returns a new unopened connection each call; the caller opens and disposes it.

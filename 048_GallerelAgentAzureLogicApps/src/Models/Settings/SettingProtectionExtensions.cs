@@ -34,6 +34,9 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings
                     settings = protectionService.Unprotect(settings);
                 });
 
+            // DapperContext reads the agent database's connection string from the scope's snapshot.
+            builder.Services.AddScoped<Interfaces.IAgentDatabaseSettings>(sp => sp.GetRequiredService<Microsoft.Extensions.Options.IOptionsSnapshot<SettingsModel>>().Value);
+
             // Need to register the SettingsModelProtectSettingsBackgroundService as a background service to be able to use it in the AddSettingsProtectionService method
             builder.Services.AddHostedService<SettingsModelProtectSettingsBackgroundService>();
         }

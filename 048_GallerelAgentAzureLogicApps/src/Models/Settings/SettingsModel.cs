@@ -1,3 +1,4 @@
+using Gallerel.Agent.AzureLogicApps.Models.Settings.Interfaces;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Workflow;
 
@@ -11,7 +12,7 @@ using Gallerel.Agent.Core.Abstractions;
 /// file.
 /// </summary>
 [AgentSettings]
-public class SettingsModel : SettingsModelBase
+public class SettingsModel : SettingsModelBase, IAgentDatabaseSettings
 {
     /// <summary>
     /// Protection walks this list without a null check, so it must not be null.

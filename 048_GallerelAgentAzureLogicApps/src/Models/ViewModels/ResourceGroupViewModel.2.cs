@@ -50,36 +50,6 @@ public class ResourceGroupViewModel
     }
 }
 
-public class ResourceGroupViewModelBase
-{
-    public string Name { get; set; }
-
-    public string LinkToAzurePortal { get; set; }
-
-    public string TenantId { get; set; }
-
-    public Guid SubscriptionId { get; set; }
-
-    public string SubscriptionName { get; set; }
-
-    public string ResourceGroupLocation { get; set; }
-
-    public string? CreatedTimeFormatted { get; set; }
-
-    public string? ChangedTimeFormatted { get; set; }
-
-    public bool ShowDisableInConfig { get; set; }
-
-    public string Description { get; set; }
-
-    /// <summary>
-    /// These two setters are internal, so only code in this assembly can set them.
-    /// </summary>
-    public bool EnableLogging { get; internal set; }
-
-    public bool UseGlobalLogging { get; internal set; }
-}
-
 public class ResourceGroupViewModelDetails : ResourceGroupViewModelBase
 {
     public bool HasWebSiteName { get; set; } = false;
