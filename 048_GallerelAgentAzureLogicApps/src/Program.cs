@@ -6,6 +6,7 @@
  * Event Hubs ingestion, runs, logging, cleanup), and the agent's own controllers.
  */
 using Gallerel.Agent.AzureLogicApps.Authentication;
+using Gallerel.Agent.AzureLogicApps.Diagnostics;
 using Gallerel.Agent.AzureLogicApps.BackgroundServices;
 using Gallerel.Agent.AzureLogicApps.BackgroundServices.Handlers;
 using Gallerel.Agent.AzureLogicApps.DAL;
@@ -43,7 +44,7 @@ public class Program
         builder.Services.AddSingleton<ITokenService, TokenService>();
         builder.Services.AddSingleton<IAzureApiService, AzureApiService>();
         builder.Services.AddSingleton<IRemoteConfigJsonService, RemoteConfigJsonService>();
-        builder.Services.AddSingleton<Gallerel.Agent.Core.Abstractions.IDiagnosticsService, DiagnosticsService>();
+        builder.Services.AddDiagnostics();
         builder.Services.AddScoped<IViewRenderService, ViewRenderService>();
 
         // The agent's own SQL Server database (MonitorAgentConnectionString), through the cache.

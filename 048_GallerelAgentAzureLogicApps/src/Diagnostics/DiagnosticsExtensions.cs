@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
+using Gallerel.Agent.Core.Abstractions;
 using Gallerel.Agent.Core.Services;
 
 using Swashbuckle.AspNetCore.SwaggerUI;
