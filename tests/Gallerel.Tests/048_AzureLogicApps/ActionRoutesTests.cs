@@ -113,7 +113,9 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
 }
 
 // WebApplicationFactory takes the first host any thread builds in the process, so this host is
-// built while no other test starts one.
+// built while no other test starts one. The agent's hosts log through Serilog's static logger,
+// which the host built last sets (and a disposed one silences), so the 048 hosts run one class
+// after another, alone.
 [CollectionDefinition(nameof(ActionRoutesTests), DisableParallelization = true)]
 public class ActionRoutesCollection;
 

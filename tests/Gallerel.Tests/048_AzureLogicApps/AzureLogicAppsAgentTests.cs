@@ -110,6 +110,7 @@ public sealed class LogicAppsHost
     }
 }
 
+[Collection(nameof(ActionRoutesTests))]
 public partial class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixture<LogicAppsHost>
 {
     [Fact]

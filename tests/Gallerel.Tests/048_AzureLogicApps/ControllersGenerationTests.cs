@@ -58,6 +58,7 @@ public sealed class LogicAppsControllersHost
     }
 }
 
+[Collection(nameof(ActionRoutesTests))]
 public class ControllersGenerationTests(LogicAppsControllersHost host) : IClassFixture<LogicAppsControllersHost>
 {
     [Fact]
