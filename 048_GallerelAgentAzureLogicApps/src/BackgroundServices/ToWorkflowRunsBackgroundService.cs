@@ -19,6 +19,7 @@ using Gallerel.Agent.AzureLogicApps.Models.Dtos.EventHub;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Services;
 using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
+using Gallerel.Agent.AzureLogicApps.Services.MiddlewareServices;
 using LoggingStatus = Gallerel.Agent.AzureLogicApps.Models.Database.LoggingStatus;
 
 namespace Gallerel.Agent.AzureLogicApps.BackgroundServices;

@@ -14,6 +14,7 @@ using System.Text.RegularExpressions;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.ResourceGroup;
 using Gallerel.Agent.AzureLogicApps.Models.Settings.Subscription;
+using Gallerel.Agent.AzureLogicApps.Services.MiddlewareServices;
 
 namespace Gallerel.Agent.AzureLogicApps.Services;
 

@@ -14,6 +14,7 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Types
 		select,
 		password,
 		NotSet,
-		guid
+		guid,
+		checkboxes
 	}
 }

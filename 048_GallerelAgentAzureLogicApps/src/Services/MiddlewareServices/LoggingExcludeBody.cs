@@ -11,7 +11,6 @@ using System.Text.Json;
 
 using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models;
-using Gallerel.Agent.AzureLogicApps.Models.API;
 using Gallerel.Agent.AzureLogicApps.Services.Caching;
 
 namespace Gallerel.Agent.AzureLogicApps.Services.MiddlewareServices;
@@ -20,13 +19,13 @@ public enum LoggingExcludeMatchKind
 {
     NotExcluded = 0,
     Skipped = 1,
-    Matched = 2
+    Excluded = 2
 }
 
 public sealed record LoggingExcludeMatchResult(LoggingExcludeMatchKind Kind, string? Description = null)
 {
     /// <summary>
-    /// Shared instances for the two outcomes that carry no description. A Matched result is
+    /// Shared instances for the two outcomes that carry no description. An Excluded result is
     /// constructed each time with its own description.
     /// </summary>
     public static readonly LoggingExcludeMatchResult NotExcluded = new(LoggingExcludeMatchKind.NotExcluded);

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
+using Gallerel.Libraries.Azure.Models.Monitor.DiagnosticSettings;
+using LogSettingsDto = Gallerel.Libraries.Azure.Models.Monitor.DiagnosticSettings.LogSettings;
 
 namespace Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi
 {

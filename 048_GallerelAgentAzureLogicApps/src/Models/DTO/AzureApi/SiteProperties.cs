@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using Newtonsoft.Json;
+using Gallerel.Agent.AzureLogicApps.Models.Dtos.AzureApi;
 
 #nullable enable
 namespace Gallerel.Agent.AzureLogicApps.Models.DTO.AzureApi {
