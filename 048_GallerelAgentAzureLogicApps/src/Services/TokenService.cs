@@ -78,7 +78,7 @@ public class TokenService : ITokenService
 
         foreach (var subscription in _settings.Subscriptions)
         {
-            var authority = $"https://login.microsoftonline.com/{subscription.TenantId}";
+            var authority = $"{_settings.AuthorityHost.TrimEnd('/')}/{subscription.TenantId}";
 
             var app = ConfidentialClientApplicationBuilder.Create(subscription.ClientId)
                 .WithClientSecret(subscription.ClientSecret)

@@ -2,33 +2,61 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Gallerel.Agent.AzureLogicApps.Services.Abstraction;
+using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
+using Gallerel.Agent.AzureLogicApps.Models.Database;
 
 namespace Gallerel.Tests.AzureLogicApps;
 
-// Stands in for Microsoft Entra ID, which the agent's TokenService asks for its Azure Resource Manager tokens.
-public sealed class TestTokens : ITokenService
+// Stands in for the agent database (SQL Server, which can't be had here) behind the workflow and
+// run data access: the workflow wf-orders with one failed run of the manual trigger; every call is recorded.
+public class AgentDatabase : DispatchProxy
 {
-    public Task<string> GetTokenForAzureApi(string key) => Task.FromResult("token-for-" + key);
-    public Task<string> GetTokenForAzureResourceApi(string key) => Task.FromResult("token-for-" + key);
+    public static readonly Guid FailedRunId = Guid.NewGuid();
+    public const string FailedRunName = "08584737551867954143243946780CU57";
+    public static ConcurrentQueue<string> Calls { get; } = new();
+
+    protected override object? Invoke(MethodInfo? method, object?[]? args)
+    {
+        Calls.Enqueue($"{method!.Name} {string.Join(" ", args!.Select(arg => arg is IEnumerable<Guid> ids ? string.Join(",", ids) : arg))}");
+        object? result = method.Name switch
+        {
+            "SelectByNameAsync" when Equals(args[2], "wf-orders") => new DbWorkflow { Name = "wf-orders", AzureName = "wf-orders", AzureId = LogicAppsActionsHost.WorkflowId, Location = "westeurope", Kind = "Stateful" },
+            "SelectByIdsAsync" => ((List<Guid>)args[0]!).Where(id => id == FailedRunId).Select(id => new DbWorkflowRun { WorkflowRunId = id, AzureName = FailedRunName, Status = "Failed" }).ToList(),
+            "UpdateIsResubmittedAsync" => ((List<Guid>)args[0]!).Count,
+            _ => null
+        };
+        return method.ReturnType == typeof(Task) ? Task.CompletedTask
+            : typeof(Task).GetMethod(nameof(Task.FromResult))!.MakeGenericMethod(method.ReturnType.GetGenericArguments()[0]).Invoke(null, [result]);
+    }
 }
 
 /// <summary>
 /// The agent started through its Program with its Settings.json in a temporary content root, its
 /// AzureManagementEndpoint pointing at a local fake of Azure Resource Manager that records each
-/// request and answers from its routes.
+/// request and answers from its routes, and its AuthorityHost at a local HTTPS fake of Microsoft
+/// Entra ID's token endpoint (the sign-in library talks HTTPS only, so its certificate is put in
+/// the user's root store while the tests run).
 /// </summary>
 public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.AzureLogicApps.Program>
 {
     public const string SubscriptionId = "00000000-0000-0000-0000-000000000048";
+    public const string WorkflowId = $"/subscriptions/{SubscriptionId}/resourceGroups/rg-logicapps/providers/Microsoft.Logic/workflows/wf-orders";
     private readonly HttpListener arm = new();
+    private readonly X509Certificate2 certificate;
+    private readonly WebApplication entra;
 
     public ConcurrentQueue<string> ArmRequests { get; } = new();
+    public ConcurrentQueue<string> TokenRequests { get; } = new();
     public string Root { get; } = Directory.CreateTempSubdirectory("la048actions").FullName;
 
     public LogicAppsActionsHost()
@@ -41,10 +69,34 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
         arm.Start();
         _ = Task.Run(ServeArmAsync);
 
+        var request = new CertificateRequest("CN=127.0.0.1", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddIpAddress(IPAddress.Loopback);
+        request.CertificateExtensions.Add(names.Build());
+        using var created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        certificate = X509CertificateLoader.LoadPkcs12(created.Export(X509ContentType.Pfx), null);
+        using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+        {
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(X509CertificateLoader.LoadCertificate(certificate.RawData));
+        }
+
+        var entraPort = FreePort();
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, entraPort, listen => listen.UseHttps(certificate)));
+        entra = builder.Build();
+        entra.MapPost("/{tenant}/oauth2/v2.0/token", async (string tenant, HttpRequest token) =>
+        {
+            var form = await token.ReadFormAsync();
+            TokenRequests.Enqueue($"{tenant} {form["client_id"]} {form["client_secret"]} {form["scope"]}");
+            return Results.Json(new { token_type = "Bearer", access_token = $"entra-token-for-{form["client_id"]}", expires_in = 3600, ext_expires_in = 3600 });
+        });
+        entra.StartAsync().GetAwaiter().GetResult();
+
         File.WriteAllText(Path.Combine(Root, "Settings.json"), $$"""
             { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
                 "MonitorAgentConnectionString": "Server=127.0.0.1,{{FreePort()}};Connect Timeout=1",
-                "AzureManagementEndpoint": "http://127.0.0.1:{{armPort}}/",
+                "AzureManagementEndpoint": "http://127.0.0.1:{{armPort}}/", "AuthorityHost": "https://127.0.0.1:{{entraPort}}/",
                 "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "SubscriptionId": "{{SubscriptionId}}",
                   "TenantId": "tenant", "ClientId": "client", "ClientSecret": "secret",
                   "EventHubs": [ { "Enabled": true, "EventHubName": "hub-logicapps" } ],
@@ -63,21 +115,26 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
         return port;
     }
 
-    // One Consumption workflow in the resource group, with one diagnostic setting to the configured event hub.
+    // One Consumption workflow in the resource group, with one diagnostic setting to the configured
+    // event hub and one failed run; a batch takes each of its requests (recorded) with 202.
     private async Task ServeArmAsync()
     {
-        var workflowId = $"/subscriptions/{SubscriptionId}/resourceGroups/rg-logicapps/providers/Microsoft.Logic/workflows/wf-orders";
         while (arm.IsListening)
         {
             var context = await arm.GetContextAsync();
             var path = context.Request.Url!.AbsolutePath;
             ArmRequests.Enqueue($"{context.Request.HttpMethod} {context.Request.Url.PathAndQuery} {context.Request.Headers["Authorization"]}");
+            List<JsonElement> batch = path == "/batch" ? [.. (await JsonSerializer.DeserializeAsync<JsonElement>(context.Request.InputStream)).GetProperty("requests").EnumerateArray()] : [];
+            foreach (var request in batch)
+                ArmRequests.Enqueue($"{request.GetProperty("httpMethod")} {request.GetProperty("url")}");
             object? answer = path switch
             {
-                _ when path.EndsWith("/providers/Microsoft.Logic/workflows") => new { value = new[] { new { id = workflowId, name = "wf-orders", location = "westeurope" } } },
+                _ when path.EndsWith("/providers/Microsoft.Logic/workflows") => new { value = new[] { new { id = WorkflowId, name = "wf-orders", location = "westeurope" } } },
                 _ when path.EndsWith("/providers/Microsoft.Web/sites") => new { value = Array.Empty<object>() },
-                _ when path == workflowId + "/providers/Microsoft.Insights/diagnosticSettings" => new { value = new[] { new { id = workflowId + "/providers/microsoft.insights/diagnosticSettings/to-hub", name = "to-hub",
+                _ when path == WorkflowId + "/providers/Microsoft.Insights/diagnosticSettings" => new { value = new[] { new { id = WorkflowId + "/providers/microsoft.insights/diagnosticSettings/to-hub", name = "to-hub",
                     properties = new { eventHubName = "hub-logicapps", logs = new[] { new { category = "WorkflowRuntime", enabled = true } } } } } },
+                _ when path == $"{WorkflowId}/runs/{AgentDatabase.FailedRunName}" => new { id = path, name = AgentDatabase.FailedRunName, properties = new { status = "Failed" } },
+                "/batch" => new { responses = batch.Select(request => new { name = request.GetProperty("name").GetString(), httpStatusCode = 202 }) },
                 _ => null
             };
             context.Response.StatusCode = answer is null ? 404 : 200;
@@ -93,7 +150,8 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
         builder.ConfigureTestServices(services =>
         {
-            services.AddSingleton<ITokenService, TestTokens>();
+            services.AddScoped(_ => DispatchProxy.Create<IWorkflowsDataAccess, AgentDatabase>());
+            services.AddScoped(_ => DispatchProxy.Create<IWorkflowRunsDataAccess, AgentDatabase>());
             foreach (var service in services.Where(s => s.ImplementationType?.IsAssignableTo(typeof(Gallerel.Agent.Core.AgentBackgroundService<Gallerel.Agent.AzureLogicApps.Models.Settings.SettingsModel>)) == true).ToList())
                 services.Remove(service);
         });
@@ -108,6 +166,12 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
     protected override void Dispose(bool disposing)
     {
         arm.Close();
+        entra.StopAsync().GetAwaiter().GetResult();
+        using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+        {
+            store.Open(OpenFlags.ReadWrite);
+            store.Remove(certificate);
+        }
         base.Dispose(disposing);
     }
 }
@@ -156,7 +220,7 @@ public class ActionRoutesTests(LogicAppsActionsHost host) : IClassFixture<LogicA
     }
 
     [Fact]
-    public async Task Log_configuration_details_read_the_workflows_and_their_diagnostic_settings_from_azure_resource_manager()
+    public async Task Log_configuration_details_read_the_workflows_and_their_diagnostic_settings_from_azure_resource_manager_with_a_token_from_the_authority_host()
     {
         var response = await host.Agent().GetAsync("details?resourceName=Test%20subscription&categoryName=Log%20Configuration&applicationName=Test%20subscription");
 
@@ -168,6 +232,33 @@ public class ActionRoutesTests(LogicAppsActionsHost host) : IClassFixture<LogicA
         Assert.Equal("to-hub", setting.GetProperty("diagnosticsName").GetString());
         Assert.Equal("hub-logicapps", setting.GetProperty("eventHubName").GetString());
         Assert.Contains("{{#diagnosticsSettings}}", collection.GetProperty("Template").GetProperty("data")[0].GetString());
-        Assert.Contains(host.ArmRequests, request => request == $"GET /subscriptions/{LogicAppsActionsHost.SubscriptionId}/resourceGroups/rg-logicapps/providers/Microsoft.Logic/workflows?api-version=2016-06-01 Bearer token-for-tenant_client_secret");
+        Assert.Contains(host.ArmRequests, request => request == $"GET /subscriptions/{LogicAppsActionsHost.SubscriptionId}/resourceGroups/rg-logicapps/providers/Microsoft.Logic/workflows?api-version=2016-06-01 Bearer entra-token-for-client");
+        Assert.Contains("tenant client secret https://management.azure.com/.default", host.TokenRequests);
+    }
+
+    [Fact]
+    public async Task Go_to_azure_portal_links_the_monitor_view_of_the_run_read_from_azure_resource_manager()
+    {
+        var response = await host.Agent().GetAsync($"gotoazureportal?resourceName=wf-orders&categoryName=Logic%20App&applicationName=Test%20subscription/rg-logicapps&identifier={AgentDatabase.FailedRunName}");
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var link = (await Collection(response)).GetProperty("Items")[0].GetProperty("Data").GetProperty("link").GetString()!;
+        var run = $"{LogicAppsActionsHost.WorkflowId}/runs/{AgentDatabase.FailedRunName}";
+        Assert.StartsWith($"https://portal.azure.com/#view/Microsoft_Azure_EMA/WorkflowMonitorBlade/id/{Uri.EscapeDataString(LogicAppsActionsHost.WorkflowId)}/location/westeurope/resourceId/{Uri.EscapeDataString(run)}/runProperties~/", link);
+        Assert.Contains(Uri.EscapeDataString("\"status\":\"Failed\""), link);
+        Assert.EndsWith("/isReadOnly~/false", link);
+    }
+
+    [Fact]
+    public async Task Resubmit_posts_the_selected_runs_to_their_triggers_in_one_batch_and_marks_them_resubmitted()
+    {
+        var data = JsonSerializer.Serialize(new[] { new { id = AgentDatabase.FailedRunId } });
+
+        var response = await host.Agent().PostAsJsonAsync("resubmitWorkflowRuns", new { resourceName = "wf-orders", categoryName = "Failed Runs", applicationName = "Test subscription/rg-logicapps", data });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("Successfully resubmitted all selected runs for Logic App 'wf-orders'", (await Collection(response)).GetProperty("Items")[0].GetProperty("Data").GetProperty("Message").GetString());
+        Assert.Contains($"POST {LogicAppsActionsHost.WorkflowId}/triggers/manual/histories/{AgentDatabase.FailedRunName}/resubmit?api-version=2016-06-01", host.ArmRequests);
+        Assert.Contains($"UpdateIsResubmittedAsync {AgentDatabase.FailedRunId} True", AgentDatabase.Calls);
     }
 }

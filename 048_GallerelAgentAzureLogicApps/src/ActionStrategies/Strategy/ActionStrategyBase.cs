@@ -2,13 +2,16 @@
  * The base of the agent's action strategies (one per category, picked by ActionsStrategyFactory):
  * the settings unprotected for the request, the Azure client and the agent database's data access,
  * one virtual method per action route (a category without the action answers 404 "Wrong Category",
- * as the classic ServiceApi does), and the helpers the strategies share: resolving the posted
- * names to the subscription's settings and database records, the error responses, the embedded
- * templates, saving Settings.json, a workflow's diagnostic settings and one row of a run list.
+ * as the classic ServiceApi does; gotoazureportal and resubmitWorkflowRuns, which the classic
+ * ServiceApi answers for any category, are answered here), and the helpers the strategies share:
+ * resolving the posted names to the subscription's settings and database records, the error
+ * responses, the embedded templates, saving Settings.json, a workflow's diagnostic settings and
+ * one row of a run list.
  */
 using System.Diagnostics;
 using System.Net;
 using System.Reflection;
+using System.Text.Json;
 
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
 using Gallerel.Agent.AzureLogicApps.Extensions;
@@ -75,13 +78,117 @@ public abstract class ActionStrategyBase
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> DiagnosticsSettings(string resourceName, string categoryName, string applicationName, Uri uri) => WrongCategory(uri);
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> WorkflowRunsHistory(string resourceName, string categoryName, string applicationName, int page, string dateTimeFrom, string dateTimeTo, string statusCodeIds, Uri uri) => WrongCategory(uri);
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> ListFailedWorkflowRuns(string resourceName, string categoryName, string applicationName, int page, Uri uri) => WrongCategory(uri);
-    public virtual Task<(ApiCollectionDto?, HttpStatusCode)> GoToAzurePortal(string resourceName, string categoryName, string applicationName, string identifier, Uri uri) => WrongCategory(uri);
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> ClearWorkflowRuns(string resourceName, string categoryName, string applicationName, string data, Uri uri) => WrongCategory(uri);
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> DeleteDiagnosticsSettings(string resourceName, string categoryName, string applicationName, string data, Uri uri) => WrongCategory(uri);
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> Save(string resourceName, string categoryName, string applicationName, string data, Uri uri) => WrongCategory(uri);
-    public virtual Task<(ApiCollectionDto?, HttpStatusCode)> Resubmit(string resourceName, string categoryName, string applicationName, string data, Uri uri) => WrongCategory(uri);
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> CreateDiagnosticsSettings(string resourceName, string categoryName, string applicationName, string data, Uri uri) => WrongCategory(uri);
     public virtual Task<(ApiCollectionDto?, HttpStatusCode)> UpdateWorkflowRunDetails(string resourceName, string categoryName, string applicationName, string data, Uri uri) => WrongCategory(uri);
+
+    /// <summary>
+    /// The Azure portal's monitor view of one run (identifier, its Azure name) of the workflow the
+    /// names give, as the classic ServiceApi answers it for any category: the run is read from
+    /// Azure Resource Manager (a Standard workflow's through its website's host runtime).
+    /// </summary>
+    public virtual async Task<(ApiCollectionDto?, HttpStatusCode)> GoToAzurePortal(string resourceName, string categoryName, string applicationName, string identifier, Uri uri)
+    {
+        try
+        {
+            var error = CommonActionsWorkflows(ref resourceName, ref categoryName, ref applicationName, uri, out var subscriptionSettings, out var subscriptionName, out var resourceGroupName, out var name, out var webSiteName);
+            if (error.Item1 != null)
+            {
+                return (error.Item1, error.Item2!.Value);
+            }
+
+            var dbWorkflow = await _workflowsDataAccess.SelectByNameAsync(subscriptionName, resourceGroupName, name, webSiteName!);
+            if (dbWorkflow == null)
+            {
+                return Response_BadRequest("1", "Input data incorrect", "There is a problem with matching the Logic App with the current Azure subscription", uri);
+            }
+
+            var runUrl = string.IsNullOrWhiteSpace(webSiteName)
+                ? $"subscriptions/{subscriptionSettings.GetAzureId}/resourceGroups/{resourceGroupName}/providers/Microsoft.Logic/workflows/{name}/runs/{identifier}?api-version=2016-06-01"
+                : $"subscriptions/{subscriptionSettings.GetAzureId}/resourceGroups/{resourceGroupName}/providers/Microsoft.Web/sites/{webSiteName}/hostruntime/runtime/webhooks/workflow/api/management/workflows/{name}/runs/{identifier}?api-version=2018-11-01";
+            var run = await _azureApiService.GetStandardWorkFlowRunDetailsAsyncByUrl(runUrl + "&$expand=properties/actions,properties/connectionParameters,workflow/properties", subscriptionSettings);
+
+            var link = "https://portal.azure.com/#view/Microsoft_Azure_EMA/WorkflowMonitorBlade/id/" + Flurl.Url.Encode(dbWorkflow.AzureId) + "/location/" + Flurl.Url.Encode(dbWorkflow.Location)
+                + "/resourceId/" + Flurl.Url.Encode(run.Id) + "/runProperties~/" + Flurl.Url.Encode(JsonSerializer.Serialize(run.Properties)) + "/isReadOnly~/false";
+
+            return (new ApiCollectionDto { Collection = new CollectionDto { Items = [new ItemDto { Data = new { Link = link } }], Href = uri } }, HttpStatusCode.OK);
+        }
+        catch (Exception exception)
+        {
+            _logger.LogError(exception, "Encountered error while trying to open - view Logic App run in Azure Portal");
+
+            return Response_InternalServerError("500", "Error to open Logic App run", "Encountered error while trying to open - view Logic App run in Azure Portal", uri);
+        }
+    }
+
+    /// <summary>
+    /// Resubmits the runs data lists ([{"id": workflow run id}]) of the workflow the names give
+    /// through their triggers, in one Azure Resource Manager batch, and marks the runs Azure took
+    /// (200 or 202) as resubmitted, as the classic ServiceApi does for any category.
+    /// </summary>
+    public virtual async Task<(ApiCollectionDto?, HttpStatusCode)> Resubmit(string resourceName, string categoryName, string applicationName, string data, Uri uri)
+    {
+        try
+        {
+            var error = CommonActionsWorkflows(ref resourceName, ref categoryName, ref applicationName, uri, out var subscriptionSettings, out var subscriptionName, out var resourceGroupName, out var name, out var webSiteName);
+            if (error.Item1 != null)
+            {
+                return (error.Item1, error.Item2!.Value);
+            }
+
+            var dbWorkflow = await _workflowsDataAccess.SelectByNameAsync(subscriptionName, resourceGroupName, name, webSiteName!);
+            if (dbWorkflow == null)
+            {
+                return Response_BadRequest("1", "Input data incorrect", "There is a problem with matching the Logic App with the current Azure subscription", uri);
+            }
+
+            var ids = JsonSerializer.Deserialize<List<GuidId>>(data);
+            var dbWorkflowRuns = await _workflowRunsDataAccess.SelectByIdsAsync(ids?.Select(o => o.Id).ToList()!);
+            DbWorkflowRunExtensions.SetDefaultTriggerNameIfEmpty(dbWorkflowRuns);
+
+            var runs = dbWorkflowRuns.Select(run => new ResubmitWorkflowRun(run.AzureName, run.TriggerName)).ToList();
+            var result = string.IsNullOrWhiteSpace(webSiteName)
+                ? await _azureApiService.ResubmitConsumptionWorkflowRun(subscriptionSettings, resourceGroupName, name, runs)
+                : await _azureApiService.ResubmitStandardWorkflowRun(subscriptionSettings, resourceGroupName, webSiteName, name, runs);
+
+            var resubmitted = new List<Guid>();
+            if (result.Count > 0)
+            {
+                foreach (var item in result)
+                {
+                    if (item.HttpStatusCode == (int)HttpStatusCode.Forbidden)
+                    {
+                        throw new Exception($"Forbidden: The Client '{subscriptionSettings.ClientId}' is not allowed to perform this Action. Please validate membership with the 'Logic App Contributor' role");
+                    }
+
+                    if (item.HttpStatusCode is 200 or 202)
+                    {
+                        resubmitted.Add(dbWorkflowRuns.First(run => run.AzureName.Compare(item.Name)).WorkflowRunId);
+                    }
+                }
+
+                await _workflowRunsDataAccess.UpdateIsResubmittedAsync(resubmitted, true);
+            }
+
+            if (resubmitted.Count == result.Count)
+            {
+                return (new ApiCollectionDto { Collection = new CollectionDto { Items = [new ItemDto { Data = new ErrorDto { Title = "Success", Message = $"Successfully resubmitted all selected runs for Logic App '{resourceName}'" } }], Href = uri } }, HttpStatusCode.OK);
+            }
+
+            return resubmitted.Count == 0
+                ? Response_InternalServerError("500", "Error", "There is a failure to resubmit the runs. All failed, no action was taken", uri)
+                : Response_InternalServerError("500", "Error", $"There is a failure to resubmit one or more Runs. Success rate: {resubmitted.Count} of {result.Count}", uri);
+        }
+        catch (Exception e)
+        {
+            var error = $"Error occurred when trying to resubmit runs for Logic App '{resourceName}', Error: {e.Message}";
+            _logger.LogError(e, error);
+
+            return Response_InternalServerError("500", "Error", error, uri);
+        }
+    }
 
     /// <summary>The template embedded as Gallerel.Agent.AzureLogicApps.Templates.{name}.html.</summary>
     public static TemplateDto GetTemplate(string name)

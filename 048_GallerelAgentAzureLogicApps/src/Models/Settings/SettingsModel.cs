@@ -38,4 +38,9 @@ public class SettingsModel : SettingsModelBase, IAgentDatabaseSettings
     /// The Azure Resource Manager address AzureApiService calls.
     /// </summary>
     public string AzureManagementEndpoint { get; set; } = "https://management.azure.com/";
+
+    /// <summary>
+    /// The Microsoft Entra ID address TokenService signs in at, the tenant id after it.
+    /// </summary>
+    public string AuthorityHost { get; set; } = "https://login.microsoftonline.com/";
 }
