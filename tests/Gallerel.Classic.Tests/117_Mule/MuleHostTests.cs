@@ -60,7 +60,9 @@ namespace Gallerel.Classic.Tests.Mule
 
             using (var agent = new Agent(Settings(unreachable)))
             {
-                var source = agent.WaitForSource(s => s.Resources.Count(r => r.Name.StartsWith("Offline")) == 2 && s.Resources.Any(r => r.Name.EndsWith("srv-b")));
+                // The runtime, CloudHub and hybrid work items fill the source each on its own.
+                var source = agent.WaitForSource(s => s.Resources.Count(r => r.Name.StartsWith("Offline")) == 2 && s.Resources.Any(r => r.Name.EndsWith("srv-b"))
+                                                      && s.Resources.Any(r => r.Name.EndsWith("Cloud Hub/shop-api")) && s.Resources.Any(r => r.Name == "ordersFlow"), 240);
                 var resources = source.Resources.ToDictionary(r => r.Name, r => (r.CategoryId, (int)r.StatusCode, r.LogText ?? ""));
 
                 // Mule 3.x: applications, endpoints, connectors and flows from the runtime's agent.
