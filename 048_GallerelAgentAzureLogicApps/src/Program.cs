@@ -52,7 +52,6 @@ public class Program
         builder.Services.AddDataAccessRepositoryItems();
 
         // The action routes' strategies, one per category (ApiControllers/ActionsController).
-        builder.Services.AddSingleton<AzureApiService>();
         builder.Services.AddActionStrategies();
 
         // The resources background service: subscriptions, resource groups, websites and workflows from
@@ -70,11 +69,10 @@ public class Program
         // The Event Hubs ingestion: the diagnostic logs of the subscriptions' Event Hubs into the
         // agent database (WorkflowRunRecords), turned into workflow runs (WorkflowRuns), logged to
         // the Log API, and its cleanup.
-        builder.Services.AddSingleton<ICompressionService, CompressionService>();
         builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowRunRecordsDataAccess, DataAccess.Data.WorkflowRunRecordsDataAccess>();
         builder.Services.AddScoped<DataAccess.Data.Abstraction.IWorkflowRunsDataAccess, DataAccess.Data.WorkflowRunsDataAccess>();
-        // The background services in their order (resources, Event Hubs, runs, logging, cleanup);
-        // the services it adds only where none is registered are all registered above.
+        // The background services in their order (resources, Event Hubs, runs, logging, cleanup),
+        // with the services they take that are not registered above (AzureApiService, CompressionService).
         builder.Services.AddAgentServices();
 
         // Only this agent's controllers: the libraries it references (066 through 088) bring

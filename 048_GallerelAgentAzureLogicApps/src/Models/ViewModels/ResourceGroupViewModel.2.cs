@@ -50,6 +50,40 @@ public class ResourceGroupViewModel
     }
 }
 
+// This file's copy of ResourceGroupViewModelBase repeats the one built once, in the library both agents
+// share (ResourceGroupViewModelBase.cs), so it stays out of the build.
+#if AZURE_LOGIC_APPS_OWN_RESOURCE_GROUP_VIEW_MODEL_BASE
+public class ResourceGroupViewModelBase
+{
+    public string Name { get; set; }
+
+    public string LinkToAzurePortal { get; set; }
+
+    public string TenantId { get; set; }
+
+    public Guid SubscriptionId { get; set; }
+
+    public string SubscriptionName { get; set; }
+
+    public string ResourceGroupLocation { get; set; }
+
+    public string? CreatedTimeFormatted { get; set; }
+
+    public string? ChangedTimeFormatted { get; set; }
+
+    public bool ShowDisableInConfig { get; set; }
+
+    public string Description { get; set; }
+
+    /// <summary>
+    /// These two setters are internal, so only code in this assembly can set them.
+    /// </summary>
+    public bool EnableLogging { get; internal set; }
+
+    public bool UseGlobalLogging { get; internal set; }
+}
+#endif
+
 public class ResourceGroupViewModelDetails : ResourceGroupViewModelBase
 {
     public bool HasWebSiteName { get; set; } = false;
