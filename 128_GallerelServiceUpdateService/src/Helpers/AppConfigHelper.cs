@@ -498,10 +498,13 @@ namespace Gallerel.Service.UpdateService.Helpers
         {
             var list = new List<ConnectionString>();
 
-            // Every entry in the collection is returned with the add action, so applying the list
-            // again adds or updates each one.
+            // Every entry the file itself holds is returned with the add action, so applying the
+            // list again adds or updates each one; those inherited from machine.config are not.
             for (int i = 0; i < configuration.ConnectionStrings.ConnectionStrings.Count; i++)
             {
+                if (!configuration.ConnectionStrings.ConnectionStrings[i].ElementInformation.IsPresent)
+                    continue;
+
                 var setting = new ConnectionString
                 {
                     Action = SettingsAction.add,

@@ -189,6 +189,61 @@ namespace Gallerel.Classic.Tests.UpdateService
         }
 
         [Fact]
+        public void WebApplicationUpdateKeepsTheInstalledSettingsInTheNewWebConfig()
+        {
+            const string config = "<configuration><appSettings><add key=\"Environment\" value=\"{0}\" /></appSettings><system.web><identity impersonate=\"{1}\" /></system.web></configuration>";
+            var target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(target, "WebAPI"));
+            File.WriteAllText(Path.Combine(target, "WebAPI", "web.config"), string.Format(config, "Production", "true"));
+            var package = UpdateServiceProcess.Package(("WebAPI/web.config", string.Format(config, "Default", "false")), ("WebAPI/bin/Gallerel.WebApi.dll", "6.2"));
+            UpdateServiceProcess.Call("Upload", UpdateServiceProcess.Key, new JObject { ["Version"] = "6.2.0.0", ["Filename"] = "webapi.zip", ["File"] = package }.ToString());
+            var application = new JObject
+            {
+                ["Server"] = "127.0.0.1", ["Path"] = target, ["Folder"] = "WebAPI", ["Filename"] = "webapi.zip", ["Version"] = "6.2.0.0",
+                ["ApplicationPool"] = new JObject { ["Name"] = "GallerelWebApi" }, ["WebConfig"] = new JObject { ["Filename"] = "web.config" }
+            };
+
+            try
+            {
+                var answer = JObject.Parse(UpdateServiceProcess.Call("WebApplicationUpdate", UpdateServiceProcess.Key, application.ToString()).Body);
+
+                Assert.Equal(JTokenType.Null, answer["Collection"]["Error"].Type);
+                Assert.True(File.Exists(Path.Combine(target, "WebAPI", "bin", "Gallerel.WebApi.dll")));
+                var webConfig = File.ReadAllText(Path.Combine(target, "WebAPI", "web.config"));
+                Assert.Contains("<add key=\"Environment\" value=\"Production\" />", webConfig);
+                Assert.Contains("<identity impersonate=\"true\" />", webConfig);
+            }
+            finally
+            {
+                Directory.Delete(target, true);
+            }
+        }
+
+        [Fact]
+        public void MalformedBodyIsAnsweredBadRequestAndTheHostKeepsServing()
+        {
+            var answer = UpdateServiceProcess.Call("Upload", UpdateServiceProcess.Key, "{\"Name\":");
+
+            Assert.Equal(HttpStatusCode.BadRequest, answer.Status);
+            Assert.Equal("400", (string)JObject.Parse(answer.Body)["Collection"]["Error"]["Code"]);
+            Assert.Equal("true", UpdateServiceProcess.Call("IsAlive", null).Body);
+        }
+
+        [Fact]
+        public void DatabaseOperationAnswersTheConnectionErrorAndTheServiceKeepsRunning()
+        {
+            var database = new JObject { ["Server"] = "127.0.0.1,1433", ["Name"] = "GallerelConfig", ["SqlAuthentication"] = new JObject { ["Name"] = "sa", ["Password"] = "p" } };
+            var answer = JObject.Parse(UpdateServiceProcess.Call("DatabaseTestConnection", UpdateServiceProcess.Key, database.ToString()).Body);
+            Assert.Contains("error occurred while establishing a connection to SQL Server", (string)answer["Collection"]["Error"]["Message"]);
+
+            // The upload's GC.Collect runs the finalizers of what SqlClient left behind.
+            var upload = UpdateServiceProcess.Call("Upload", UpdateServiceProcess.Key, new JObject { ["Version"] = "6.4.0.0", ["Filename"] = "database.zip", ["File"] = UpdateServiceProcess.Package(("a.txt", "a")) }.ToString());
+            Assert.Equal(HttpStatusCode.OK, upload.Status);
+            Thread.Sleep(1000);
+            Assert.Equal("true", UpdateServiceProcess.Call("IsAlive", null).Body);
+        }
+
+        [Fact]
         public void InformationNamesTheServiceVersion()
         {
             var information = JObject.Parse(UpdateServiceProcess.Call("Information", UpdateServiceProcess.Key).Body)["Collection"]["Items"][0]["Data"];

@@ -167,7 +167,8 @@ namespace Gallerel.Libraries.Models.Update.AppSettings
     }
 
     /// <summary>
-    /// One change to an installed application's .config file: the element found at XmlPath.
+    /// One change to an installed application's .config file: the element found at XmlPath, which
+    /// each kind of setting starts with the path of the element it stands for.
     /// </summary>
     public abstract class ConfigSetting
     {
@@ -180,6 +181,11 @@ namespace Gallerel.Libraries.Models.Update.AppSettings
 
     public class Add : ConfigSetting
     {
+        public Add()
+        {
+            XmlPath = "/configuration/appSettings/add";
+        }
+
         public string Key { get; set; }
 
         public string Value { get; set; }
@@ -196,6 +202,11 @@ namespace Gallerel.Libraries.Models.Update.AppSettings
 
     public class EndPoint : ConfigSetting
     {
+        public EndPoint()
+        {
+            XmlPath = "/configuration/system.serviceModel/services/service/endpoint";
+        }
+
         public string Name { get; set; }
 
         public string Address { get; set; }
@@ -203,6 +214,11 @@ namespace Gallerel.Libraries.Models.Update.AppSettings
 
     public class Identity : ConfigSetting
     {
+        public Identity()
+        {
+            XmlPath = "/configuration/system.web/identity";
+        }
+
         public bool Impersonate { get; set; }
 
         public Account Account { get; set; }
@@ -216,6 +232,10 @@ namespace Gallerel.Libraries.Models.Update.AppSettings
 
     public class IdentityRaw : ConfigSetting
     {
+        public IdentityRaw()
+        {
+            XmlPath = "/configuration/system.web/identity";
+        }
     }
 
     /// <summary>

@@ -1,7 +1,9 @@
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
+using System.Net;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
@@ -27,7 +29,7 @@ namespace Gallerel.Libraries.Contracts.Formatters
                 return base.GetRequestDispatchFormatter(operationDescription, endpoint);
             }
 
-            return new NewtonsoftJsonDispatchFormatter(operationDescription, null, endpoint.Address.Uri);
+            return new NewtonsoftJsonDispatchFormatter(operationDescription, base.GetReplyDispatchFormatter(operationDescription, endpoint), endpoint.Address.Uri);
         }
 
         protected override IDispatchMessageFormatter GetReplyDispatchFormatter(OperationDescription operationDescription,
@@ -39,6 +41,32 @@ namespace Gallerel.Libraries.Contracts.Formatters
             }
 
             return new NewtonsoftJsonDispatchFormatter(operationDescription, base.GetReplyDispatchFormatter(operationDescription, endpoint), null);
+        }
+
+        /// <summary>
+        /// A body the formatter cannot read is answered with the reply the formatter made for it;
+        /// Mono writes any other fault with an empty namespace, which ends the host.
+        /// </summary>
+        protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            base.AddServerErrorHandlers(endpoint, endpointDispatcher);
+            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new BadRequestErrorHandler());
+        }
+
+        private class BadRequestErrorHandler : IErrorHandler
+        {
+            public bool HandleError(Exception error)
+            {
+                return false;
+            }
+
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                if (error is NewtonsoftJsonDispatchFormatter.BadRequestException badRequest)
+                {
+                    fault = badRequest.Reply;
+                }
+            }
         }
 
         /// <summary>
@@ -102,16 +130,26 @@ namespace Gallerel.Libraries.Contracts.Formatters
 
             // A bare body is the one parameter itself; a wrapped body is an object holding each
             // parameter by name.
-            if (parts.Count == 1 && style != WebMessageBodyStyle.Wrapped && style != WebMessageBodyStyle.WrappedRequest)
+            try
             {
-                parameters[0] = JsonConvert.DeserializeObject(json, parts[0].Type);
-                return;
-            }
+                if (parts.Count == 1 && style != WebMessageBodyStyle.Wrapped && style != WebMessageBodyStyle.WrappedRequest)
+                {
+                    parameters[0] = JsonConvert.DeserializeObject(json, parts[0].Type);
+                    return;
+                }
 
-            var body = JObject.Parse(json);
-            foreach (var part in parts)
+                var body = JObject.Parse(json);
+                foreach (var part in parts)
+                {
+                    parameters[part.Index] = body[part.Name]?.ToObject(part.Type);
+                }
+            }
+            catch (JsonException ex)
             {
-                parameters[part.Index] = body[part.Name]?.ToObject(part.Type);
+                // Answered 400 with the error collection the services answer a bad request with.
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.BadRequest;
+                var error = new ApiCollection { Collection = new Collection { Error = new Error { Code = "400", Title = "Bad Request", Message = ex.Message } } };
+                throw new BadRequestException(SerializeReply(message.Version, parameters, error), ex);
             }
         }
 
@@ -130,6 +168,16 @@ namespace Gallerel.Libraries.Contracts.Formatters
             var reply = Message.CreateMessage(messageVersion, _operation.Messages[1].Action, new RawBodyWriter(body));
             reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Raw));
             return reply;
+        }
+
+        internal class BadRequestException : Exception
+        {
+            public BadRequestException(Message reply, Exception innerException) : base(innerException.Message, innerException)
+            {
+                Reply = reply;
+            }
+
+            public Message Reply { get; }
         }
 
         private class RawBodyWriter : BodyWriter
