@@ -28,8 +28,6 @@ namespace Gallerel.UpdateClient.ApiControllers
     /// </summary>
     public class UpdateServiceController : BaseApiController
     {
-        private const string UpdateServiceKey = "<update-service-security-key>";
-
         /// <summary>
         /// Check if API is alive
         /// GET: api/updateservice/isalive/?address=

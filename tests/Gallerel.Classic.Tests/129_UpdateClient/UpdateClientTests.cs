@@ -158,7 +158,7 @@ namespace Gallerel.Classic.Tests.UpdateClient
         }
 
         [Fact]
-        public void LocateFindsTheUpdateServiceByItsBeacon()
+        public void LocateFindsTheUpdateServiceByItsBeaconAndReadsItsVersionWithTheKey()
         {
             JToken found = null;
             for (var i = 0; i < 20 && found == null; i++)
@@ -170,6 +170,9 @@ namespace Gallerel.Classic.Tests.UpdateClient
 
             Assert.NotNull(found);
             Assert.Contains("Connectable: Yes", (string)found["Data"]["Description"]);
+            // Information needs the update service's key.
+            var version = FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Gallerel.Service.UpdateService.dll")).FileVersion;
+            Assert.Contains("Version: " + version, (string)found["Data"]["Description"]);
         }
 
         private string Get(string path)
