@@ -19,6 +19,9 @@ public sealed class NeHost : IDisposable
     // The windows below are weekday and time of the agent's local clock inside one day, so the host
     // runs in a fixed zone where it is about noon (Etc/GMT+N is N hours behind UTC).
     private readonly string? _zone = Environment.GetEnvironmentVariable("TZ");
+    // Settings files are watched by polling (every 4 s, as on a share or in a container), so a copy of
+    // the settings that reloads only on its own watcher lags the rewrite the start makes.
+    private readonly string? _polling = Environment.GetEnvironmentVariable("DOTNET_USE_POLLING_FILE_WATCHER");
 
     public string Root { get; } = Directory.CreateTempSubdirectory("ne045").FullName;
     public HttpClient Http { get; }
@@ -32,6 +35,7 @@ public sealed class NeHost : IDisposable
     {
         Environment.SetEnvironmentVariable("TZ", $"Etc/GMT{DateTime.UtcNow.Hour - 12:+0;-0;+0}");
         TimeZoneInfo.ClearCachedData();
+        Environment.SetEnvironmentVariable("DOTNET_USE_POLLING_FILE_WATCHER", "1");
         var now = DateTimeOffset.UtcNow;
         var local = DateTime.Now;
         _events = new()
@@ -86,6 +90,7 @@ public sealed class NeHost : IDisposable
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("TZ", _zone);
+        Environment.SetEnvironmentVariable("DOTNET_USE_POLLING_FILE_WATCHER", _polling);
         TimeZoneInfo.ClearCachedData();
     }
 
@@ -93,7 +98,7 @@ public sealed class NeHost : IDisposable
     {
         var request = context.Request;
         var auth = request.Headers["Authorization"] ?? "";
-        Seen.Enqueue($"{request.HttpMethod} {request.Url!.AbsolutePath} {auth}");
+        Seen.Enqueue($"{request.HttpMethod} {request.Url!.AbsolutePath} {auth} {await new StreamReader(request.InputStream).ReadToEndAsync()}");
         var path = request.Url.AbsolutePath.ToLowerInvariant().Trim('/').Split('/');
         var logView = int.TryParse(request.QueryString["logViewId"] ?? (path.Length > 2 ? path[2] : ""), out var id) ? id : 0;
 

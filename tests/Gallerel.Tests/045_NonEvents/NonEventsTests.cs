@@ -40,6 +40,15 @@ public class NonEventsTests(NeHost host) : IClassFixture<NeHost>
     }
 
     [Fact]
+    public async Task The_first_token_request_after_start_posts_the_plain_client_secret_though_the_start_protected_it_in_the_file()
+    {
+        await host.ResourceAsync("Orders", 0);
+
+        Assert.EndsWith("client_secret=s3cret", host.Seen.First(s => s.StartsWith("POST /token")));
+        Assert.Contains("\"ClientSecret\": \"PROTECTED_", File.ReadAllText(host.SettingsFile));
+    }
+
+    [Fact]
     public async Task Ack_nak_correlation_marks_the_order_that_got_no_acknowledgement()
     {
         Assert.Contains("not yet received a response", Text(await host.ResourceAsync("Order acknowledgements", 2)));
