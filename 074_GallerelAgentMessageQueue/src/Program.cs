@@ -2,8 +2,10 @@
  * Starts the message-queue agent: shared agent services and settings protection, the monitor and
  * log channels keyed by SourceType, one collector per broker kind (ActiveMQ, Anypoint MQ, Azure
  * Service Bus, MSMQ) with its processors through DataCollectorServiceExtensions, AI diagnostics,
- * the helpers the actions use, categories and controllers. After Build it wires decryption into
- * configuration and updates the settings schema, then maps the endpoints and runs.
+ * the helpers the actions use, categories and controllers, and Serilog from the settings' Serilog
+ * section (the one its settings tree keeps and the schema update fills). After Build it wires
+ * decryption into configuration, creates the certificate (so the schema update's save protects the
+ * secrets) and updates the settings schema, then maps the endpoints and runs.
  */
 using Gallerel.Agent.MessageQueue.Abstractions.Msmq;
 using Gallerel.Agent.MessageQueue.BackgroundServices;
@@ -40,7 +42,10 @@ using Gallerel.Agent.MessageQueue.Settings;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Extensions;
 using Gallerel.Libraries.Agent.Settings;
+using Gallerel.Libraries.SecretManagement.Extensions;
 using Gallerel.Libraries.SettingsProtection;
+
+using Serilog;
 
 namespace Gallerel.Agent.MessageQueue;
 
@@ -130,6 +135,9 @@ public class Program
         builder.Services.AddWindowsService();
         string? subPath = builder.ConfigureHttpSysWhenRunningAsWindowsService();
 
+        builder.Host.UseSerilog((context, configuration) => configuration
+            .ReadFrom.Configuration(context.Configuration, new Serilog.Settings.Configuration.ConfigurationReaderOptions { SectionName = "Serilog:LogLevel" }));
+
         var app = builder.Build();
 
         app.MapDefaultEndpoints();
@@ -140,6 +148,8 @@ public class Program
         }
 
         builder.Configuration.AddDecryption(app.Services);
+
+        await app.CreateCertificateIfNonExistAsync();
 
         await UpdateSettingsSchema.UpdateToSettingsSchemaVersionAsync(app);
 

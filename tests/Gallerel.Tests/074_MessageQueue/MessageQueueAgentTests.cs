@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Apache.NMS;
 using Apache.NMS.ActiveMQ;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,10 +17,10 @@ using Gallerel.Libraries.Agent.Dtos.Monitoring;
 namespace Gallerel.Tests.MessageQueueAgent;
 
 /// <summary>
-/// Starts the agent's own Program on 127.0.0.1 with a settings file in a temporary content root. It
-/// watches the ActiveMQ broker that .ci/run starts (OpenWire 61616, STOMP 61613), only the queues of
-/// this fixture (an include filter), with the thresholds warning 2 / error 4 messages, and an MSMQ
-/// computer on 127.0.0.1 (Message Queuing does not run here).
+/// Starts the agent's own Program on 127.0.0.1 with the appsettings.json it ships, copied into a temporary
+/// content root. It watches the ActiveMQ broker that .ci/run starts (OpenWire 61616, STOMP 61613), only
+/// the queues of this fixture (its include filter in place of the shipped one), with the thresholds
+/// warning 2 / error 4 messages, and an MSMQ computer on 127.0.0.1 (Message Queuing does not run here).
 /// </summary>
 public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>
 {
@@ -28,6 +29,7 @@ public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObse
     public string Busy => Prefix + "busy";
     public string Quiet => Prefix + "quiet";
     public string Root { get; } = Directory.CreateTempSubdirectory("agent074").FullName;
+    public string SettingsFile => Path.Combine(Root, "appsettings.json");
     public HttpClient Http { get; }
     public IServiceProvider Services { get; private set; } = null!;
 
@@ -35,16 +37,10 @@ public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObse
     {
         Send(Busy, 5);
         Send(Quiet, 1);
-        File.WriteAllText(Path.Combine(Root, "appsettings.json"), $$"""
-            { "Environment": "Test", "Version": "9.0.0",
-              "SecretManagement": { "AutoGenerateCertificate": true, "DefaultCertificateStoreId": "FileCertificateStore" },
-              "Settings": { "Monitoring": { "IntervalInSeconds": 60,
-                "ActiveMQs": [ { "BrokerId": "00000000-0000-0000-0000-000000000074", "Name": "Local", "ConnectionString": "{{Broker}}",
-                  "ExcludeFilters": [ { "Filter": "!^{{Prefix.Replace(".", "\\\\.")}}", "Enabled": true } ],
-                  "EvaluationType": 1, "WarningLimit": 2, "ErrorLimit": 4, "WarningTimeSpan": "01:00:00", "ErrorTimeSpan": "02:00:00" } ],
-                "Msmqs": [ { "ComputerId": "00000000-0000-0000-0000-000000000075", "Enabled": true, "Name": "Local MSMQ", "ConnectionString": "127.0.0.1",
-                  "ListPrivateQueues": true, "EvaluationType": 1, "WarningLimit": 100, "ErrorLimit": 500, "WarningTimeSpan": "01:00:00", "ErrorTimeSpan": "02:00:00" } ] } } }
-            """);
+        var repo = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(repo.FullName, "Gallerel.sln"))) repo = repo.Parent!;
+        var shipped = File.ReadAllText(Path.Combine(repo.FullName, "074_GallerelAgentMessageQueue", "appsettings.json"));
+        File.WriteAllText(SettingsFile, shipped.Replace("\"!^i38\\\\.\"", $"\"!^{Prefix.Replace(".", "\\\\.")}\""));
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -138,11 +134,46 @@ public class MessageQueueAgentTests(MessageQueueAgentHost host) : IClassFixture<
         Assert.Equal(2, Get(host.Busy).GetProperty("StatusCode").GetInt32());
         Assert.Equal("Error the queue depth is above the threshold of 4 messages", Get(host.Busy).GetProperty("LogText").GetString());
         Assert.Equal(0, Get(host.Quiet).GetProperty("StatusCode").GetInt32());
-        Assert.Equal(0, Get("Local").GetProperty("StatusCode").GetInt32());
+        Assert.Equal(0, Get("Local ActiveMQ").GetProperty("StatusCode").GetInt32());
         // Only the fixture's own queues pass the include filter.
         Assert.All(resources.Where(r => r.GetProperty("CategoryId").GetInt32() == 201), r => Assert.StartsWith(host.Prefix, r.GetProperty("Name").GetString()));
         // MSMQ is reached through its service check, which cannot run on this system.
         Assert.Equal(2, Get("MSMQ Service").GetProperty("StatusCode").GetInt32());
+    }
+
+    [Fact]
+    public async Task The_shipped_settings_reach_the_broker_and_its_secrets_are_protected_on_the_first_write_back()
+    {
+        var resources = await host.ResourcesAsync();
+
+        Assert.Equal(0, resources.Single(r => r.GetProperty("Name").GetString() == "Local ActiveMQ").GetProperty("StatusCode").GetInt32());
+        var broker = JsonNode.Parse(File.ReadAllText(host.SettingsFile))!["Settings"]!["Monitoring"]!["ActiveMQs"]![0]!;
+        Assert.StartsWith("PROTECTED_", (string)broker["ConnectionString"]!);
+    }
+
+    [Fact]
+    public async Task Configuration_is_read_with_the_agents_schema_saved_with_its_secrets_protected_and_a_bad_value_is_refused()
+    {
+        JsonNode Anypoint(JsonNode root) => root["Settings"]!["Monitoring"]!["AnypointMQs"]![0]!;
+        JsonNode Saved() => Anypoint(JsonNode.Parse(File.ReadAllText(host.SettingsFile))!);
+        await host.ResourcesAsync();
+
+        var read = JsonNode.Parse(await host.Http.GetStringAsync("configuration"))!["Collection"]!["Items"]![0]!["Data"]!;
+        Assert.Contains("tabActiveMqs", (string)read["Schema"]!);
+        var settings = JsonNode.Parse((string)read["Settings"]!)!;
+        Assert.Equal("Local ActiveMQ", (string)settings["Settings"]!["Monitoring"]!["ActiveMQs"]![0]!["Name"]!);
+
+        Anypoint(settings)["WarningLimit"] = "many";
+        var refused = await host.Http.PutAsJsonAsync("saveconfiguration", settings.ToJsonString());
+        Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
+        Assert.Equal(100, (int)Saved()["WarningLimit"]!);
+
+        Anypoint(settings)["WarningLimit"] = 150;
+        Anypoint(settings)["Password"] = "n3w-secret";
+        var saved = await host.Http.PutAsJsonAsync("saveconfiguration", settings.ToJsonString());
+        Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
+        Assert.Equal(150, (int)Saved()["WarningLimit"]!);
+        Assert.StartsWith("PROTECTED_", (string)Saved()["Password"]!);
     }
 
     [Fact]
@@ -151,10 +182,10 @@ public class MessageQueueAgentTests(MessageQueueAgentHost host) : IClassFixture<
         var queue = host.Prefix + "post";
         MessageQueueAgentHost.Send(queue, 1);
 
-        (await host.ActionAsync("postmessage", queue, "ActiveMQ Queue", "Local", new { QueueName = queue, Message = "posted by 074", CorrelationId = "c-074" })).EnsureSuccessStatusCode();
+        (await host.ActionAsync("postmessage", queue, "ActiveMQ Queue", "Local ActiveMQ", new { QueueName = queue, Message = "posted by 074", CorrelationId = "c-074" })).EnsureSuccessStatusCode();
         var posted = MessageQueueAgentHost.Browse(queue).Single(m => m.Text == "posted by 074");
 
-        var deleted = await host.ActionAsync("deletemessages", queue, "ActiveMQ Queue", "Local", new { Identifiers = new[] { Uri.EscapeDataString(posted.Id) } });
+        var deleted = await host.ActionAsync("deletemessages", queue, "ActiveMQ Queue", "Local ActiveMQ", new { Identifiers = new[] { Uri.EscapeDataString(posted.Id) } });
         Assert.Contains("Deleted '1' out of '1' messages", await deleted.Content.ReadAsStringAsync());
         Assert.Equal(["m0"], MessageQueueAgentHost.Browse(queue).Select(m => m.Text));
     }
@@ -162,7 +193,7 @@ public class MessageQueueAgentTests(MessageQueueAgentHost host) : IClassFixture<
     [Fact]
     public async Task A_post_to_a_queue_the_broker_does_not_list_is_refused()
     {
-        var response = await host.ActionAsync("postmessage", host.Prefix + "none", "ActiveMQ Queue", "Local", new { QueueName = host.Prefix + "none", Message = "x" });
+        var response = await host.ActionAsync("postmessage", host.Prefix + "none", "ActiveMQ Queue", "Local ActiveMQ", new { QueueName = host.Prefix + "none", Message = "x" });
 
         Assert.Contains("Queue Not Found", await response.Content.ReadAsStringAsync());
         Assert.Empty(MessageQueueAgentHost.Browse(host.Prefix + "none"));
