@@ -1016,13 +1016,13 @@ public class ActionsController(
 
         var muleApplication = _muleHelperSvc.GetHybridsApplications(muleObject, environment).FirstOrDefault(app => app.Id == applicationId);
 
-        // Performance metrics are fetched but not placed in the view model.
+        // The monitoring query's answer for this one application; null when it failed.
         var meatrics = _muleHelperSvc.GetApplicationPerformance(applicationId, muleObject, environment);
 
         if (muleApplication != null)
         {
             var apiCollection = GetApiCollection(
-            new MuleHybridApplicationDetailsViewModel(muleApplication, serverName, muleFlows)
+            new MuleHybridApplicationDetailsViewModel(muleApplication, serverName, muleFlows) { Metrics = meatrics?.Applications?.FirstOrDefault()?.Metrics }
             );
 
             apiCollection.Collection.Template = GetTemplates([

@@ -38,4 +38,9 @@ public class MuleHybridApplicationDetailsViewModel
     /// Gets the list of flows belonging to this application.
     /// </summary>
     public List<HybridsFlow> Flows { get; set; }
+
+    /// <summary>
+    /// Gets the application's message count, error count and response time over the last hour.
+    /// </summary>
+    public HybridPerformanceMetrics? Metrics { get; set; }
 }

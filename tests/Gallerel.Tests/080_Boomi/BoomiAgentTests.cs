@@ -11,9 +11,10 @@ using Gallerel.Agent.Boomi.Models;
 namespace Gallerel.Tests.Boomi;
 
 /// <summary>
-/// The Boomi agent's own Program in a temporary content root, against an HttpListener on 127.0.0.1
-/// that answers as the AtomSphere platform API of account "acme-1" (Settings:Monitoring:ApiUri) and
-/// records what it is sent.
+/// The Boomi agent's own Program in a temporary content root with its shipped appsettings.json
+/// (ApiUri and the execution interval set here), against an HttpListener on 127.0.0.1 that answers
+/// as the AtomSphere platform API of account "acme-123456", fails its first atom and account reads
+/// (the platform down once) and records what it is sent.
 /// </summary>
 public sealed class BoomiHost
 {
@@ -22,12 +23,15 @@ public sealed class BoomiHost
     public const string Molecule = "33333333-3333-3333-3333-333333333333";
     public const string Orders = "55555555-5555-5555-5555-555555555555";
     public const string Invoices = "66666666-6666-6666-6666-666666666666";
-    private const string Api = "/api/rest/v1/acme-1/";
+    private const string Api = "/api/rest/v1/acme-123456/";
 
     public string Root { get; } = Directory.CreateTempSubdirectory("boomi080").FullName;
     public HttpClient Http { get; }
     public ConcurrentQueue<string> Seen { get; } = new();
+    public JsonNode Shipped { get; }
+    public string Repo { get; }
     private readonly string _endpoint = $"http://127.0.0.1:{FreePort()}/";
+    private readonly ConcurrentDictionary<string, bool> _failed = new();
 
     public BoomiHost()
     {
@@ -36,14 +40,14 @@ public sealed class BoomiHost
         listener.Start();
         _ = Task.Run(async () => { while (true) { var context = await listener.GetContextAsync(); _ = Task.Run(() => AnswerAsync(context)); } });
 
-        File.WriteAllText(Path.Combine(Root, "appsettings.json"), $$"""
-            { "Environment": "Test", "Version": "9.0.0", "AllowedHosts": "*",
-              "SecretManagement": { "AutoGenerateCertificate": true, "DefaultCertificateStoreId": "FileCertificateStore" },
-              "AiDiagnostics": { "Enabled": false },
-              "Settings": { "Monitoring": { "ApiUri": "{{_endpoint}}api/rest/v1/", "GlobalRateOfApiRequests": 60, "ExecutionRecordsRateOfApiRequests": 0.05,
-                "Accounts": [ { "Enabled": true, "Name": "Acme", "AccountId": "acme-1", "Username": "monitor", "PasswordToken": "secret",
-                                "UseTokenAuthentication": true, "MaxLookbackTime": 7, "CertificateWarningDays": 60, "CertificateErrorDays": 30 } ] } } }
-            """);
+        var repo = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(repo.FullName, "Gallerel.sln"))) repo = repo.Parent!;
+        Repo = repo.FullName;
+        Shipped = JsonNode.Parse(File.ReadAllText(Path.Combine(Repo, "080_Gallerel", "appsettings.json")))!;
+        var settings = Shipped.DeepClone();
+        settings["Settings"]!["Monitoring"]!["ApiUri"] = _endpoint + "api/rest/v1/";
+        settings["Settings"]!["Monitoring"]!["ExecutionRecordsRateOfApiRequests"] = 0.05;
+        File.WriteAllText(Path.Combine(Root, "appsettings.json"), settings.ToJsonString());
 
         var port = FreePort();
         string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.Boomi"];
@@ -90,10 +94,10 @@ public sealed class BoomiHost
             {"certificateId":"c1","certificateName":"api-cert","environmentName":"Production","containerName":"atom-prod","expirationDate":"{{Ago(TimeSpan.FromDays(-10))}}"}
             """), "application/json"),
         ("POST", "Atom/bulk") => (200, $$$$"""
-            {"@type":"BulkResponse","response":[{"statusCode":200,"Result":{"id":"{{{{Molecule}}}}","name":"mol-1","status":"ONLINE","type":"MOLECULE",
-             "cluster":{"node":[{"nodeId":"n1","hostName":"h1","status":"STOPPING"},{"nodeId":"n2","hostName":"h2","status":"STOPPING"}]}}}]}
+            {"@type":"BulkResponse","response":[{"statusCode":200,"Result":{"id":"{{{{Molecule}}}}","name":"mol-1","status":"ONLINE","type":"MOLECULE","hostName":"mol-host","currentVersion":"24.10.0",
+             "cluster":{"node":[{"nodeId":"n1","hostName":"h1","status":"STOPPING"},{"nodeId":"n2","hostName":"h2","status":"STOPPING","clusterProblem":"Cannot reach h1"}]}}}]}
             """, "application/json"),
-        ("GET", "Account/acme-1") => (200, """{"accountId":"acme-1","name":"Acme Inc","status":"active"}""", "application/json"),
+        ("GET", "Account/acme-123456") => (200, """{"accountId":"acme-123456","name":"Acme Inc","status":"active"}""", "application/json"),
         ("POST", "GenericConnectorRecord/query") when body.Contains("exec-1") =>
             (200, Page("""{"id":"gcr-1","executionId":"exec-1","documentIndex":0,"connectorType":"http","actionType":"Listen","status":"ERROR","errorMessage":"Connection refused"}"""), "application/json"),
         ("POST", "GenericConnectorRecord/query") => (200, Page(""), "application/json"),
@@ -130,7 +134,9 @@ public sealed class BoomiHost
         }
         else
         {
-            var (status, text, type) = path.StartsWith(Api) ? Answer(request.HttpMethod, path[Api.Length..], body) : (404, "{}", "application/json");
+            var (status, text, type) = !path.StartsWith(Api) ? (404, "{}", "application/json")
+                : path is Api + "Atom/query" or Api + "Account/acme-123456" && _failed.TryAdd(path, true) ? (503, """{"message":"down"}""", "application/json")
+                : Answer(request.HttpMethod, path[Api.Length..], body);
             context.Response.StatusCode = status;
             context.Response.ContentType = type;
             bytes = Encoding.UTF8.GetBytes(text);
@@ -197,6 +203,7 @@ public sealed class BoomiHost
 public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
 {
     private const string ProcessApplication = "Acme/Production/atom-prod/Sales";
+    private static readonly string Token = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("BOOMI_TOKEN.monitor@acme.example:boomi-token"));
 
     private static string Data(JsonNode? answer, string name) => (string)answer!["Collection"]!["Items"]![0]!["Data"]![name]!;
 
@@ -208,7 +215,8 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
         Assert.Equal((0, ""), resources["1/Acme/Production/atom-prod"]);
         Assert.Equal((2, "Atom is Offline"), resources["1/Acme/Production/atom-down"]);
         // The molecule comes from the second page of the atom query; its cluster has every node stopping.
-        Assert.Equal((2, "All node status are not running"), resources["6/Acme/Production/mol-1"]);
+        Assert.Equal(2, resources["6/Acme/Production/mol-1"].Status);
+        Assert.Contains("\nAll node status are not running\n", resources["6/Acme/Production/mol-1"].Text);
         Assert.Single(resources.Keys, k => k.StartsWith("6/"));
         Assert.Equal((0, ""), resources["2/" + ProcessApplication + "/Orders"]);
         Assert.Equal((2, "Process schedules are stopped"), resources["2/" + ProcessApplication + "/Invoices"]);
@@ -216,11 +224,58 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
         Assert.Equal((0, ""), resources["3/" + ProcessApplication + "/Invoices"]);
         Assert.StartsWith("Certificate expires on", resources["7/Acme/Production/Certificates/api-cert"].Text);
         Assert.Equal(2, resources["7/Acme/Production/Certificates/api-cert"].Status);
-        Assert.Equal((0, ""), resources["4/Acme/acme-1"]);
+        Assert.Equal((0, ""), resources["4/Acme/acme-123456"]);
 
-        var token = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("BOOMI_TOKEN.monitor:secret"));
-        Assert.Contains(host.Seen, s => s == $"POST /api/rest/v1/acme-1/Atom/queryMore {token} page-2");
-        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-1/ExecutionRecord/query ") && s.Contains("\"BETWEEN\"") && s.Contains("\"INPROCESS\""));
+        Assert.Contains(host.Seen, s => s == $"POST /api/rest/v1/acme-123456/Atom/queryMore {Token} page-2");
+        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-123456/ExecutionRecord/query ") && s.Contains("\"BETWEEN\"") && s.Contains("\"INPROCESS\""));
+    }
+
+    [Fact]
+    public async Task The_shipped_settings_sign_in_with_their_token_and_save_it_protected()
+    {
+        Assert.False(Path.IsPathRooted((string)host.Shipped["Serilog"]!["LogLevel"]!["WriteTo"]![0]!["Args"]!["path"]!));
+
+        await host.ResourcesAsync();
+
+        Assert.Contains(host.Seen, s => s == $"GET /api/rest/v1/acme-123456/Account/acme-123456 {Token}");
+        var account = Assert.Single(JsonNode.Parse(File.ReadAllText(Path.Combine(host.Root, "appsettings.json")))!["Settings"]!["Monitoring"]!["Accounts"]!.AsArray())!;
+        Assert.Equal("acme-123456", (string)account["AccountId"]!);
+        Assert.StartsWith("PROTECTED_", (string)account["PasswordToken"]!);
+    }
+
+    [Fact]
+    public async Task Molecule_details_show_the_status_host_and_nodes_the_processor_keeps()
+    {
+        await host.ResourcesAsync();
+        // A Debug build reads its templates from the working folder as "Templates\{name}.html".
+        File.Copy(Path.Combine(host.Repo, "080_Gallerel/src/Agent/Boomi/Templates/Molecule_Details.html"), @"Templates\Molecule_Details.html", overwrite: true);
+
+        JsonNode? collection = null, data = null;
+        for (var i = 0; i < 20 && (data?["Nodes"]?.AsArray().Count ?? 0) == 0; i++, await Task.Delay(500))
+        {
+            collection = JsonNode.Parse(await host.Http.GetStringAsync("details?resourceName=mol-1&categoryName=Molecule&applicationName=Acme%2FProduction"))!["Collection"]!;
+            data = collection["Items"]![0]!["Data"];
+        }
+
+        Assert.Equal((BoomiHost.Molecule, "ONLINE", "mol-host", "24.10.0"), ((string)data!["Id"]!, (string)data["Status"]!, (string)data["HostName"]!, (string)data["CurrentVersion"]!));
+        Assert.Equal(["n1 h1 STOPPING ", "n2 h2 STOPPING Cannot reach h1"],
+            data["Nodes"]!.AsArray().Select(n => $"{n!["NodeId"]} {n["HostName"]} {n["Status"]} {n["ClusterProblem"]}"));
+        Assert.Contains("{{#Nodes}}", (string)collection!["Template"]!["data"]![0]!);
+    }
+
+    [Fact]
+    public async Task The_account_resource_stands_once_after_the_platform_failed()
+    {
+        var resources = await host.ResourcesAsync();
+        for (var i = 0; i < 20 && resources.GetValueOrDefault("4/Acme/acme-123456").Status != 0; i++, await Task.Delay(500))
+        {
+            resources = await host.ResourcesAsync();
+        }
+
+        // The first account read failed (UNAVAILABLE), the next one found the account: one resource, OK.
+        Assert.True(host.Seen.Count(s => s.StartsWith("GET /api/rest/v1/acme-123456/Account/")) >= 2);
+        Assert.Equal("4/Acme/acme-123456", Assert.Single(resources.Keys, k => k.StartsWith("4/")));
+        Assert.Equal((0, ""), resources["4/Acme/acme-123456"]);
     }
 
     [Fact]
@@ -229,12 +284,12 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
         await host.ResourcesAsync();
 
         Assert.Equal("Boomi process 'Orders' Executed successfully", Data((await host.ActionAsync("executeprocess", "Orders", "Process", ProcessApplication)).Answer, "Success"));
-        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-1/ExecutionRequest ") && s.EndsWith($$"""{"@type":"ExecutionRequest","atomId":"{{BoomiHost.Online}}","processId":"{{BoomiHost.Orders}}"}"""));
+        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-123456/ExecutionRequest ") && s.EndsWith($$"""{"@type":"ExecutionRequest","atomId":"{{BoomiHost.Online}}","processId":"{{BoomiHost.Orders}}"}"""));
 
         await host.ActionAsync("startprocessschedule", "Invoices", "Process", ProcessApplication);
-        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-1/ProcessScheduleStatus/pss-invoices ") && s.Contains("\"enabled\":true"));
+        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-123456/ProcessScheduleStatus/pss-invoices ") && s.Contains("\"enabled\":true"));
         await host.ActionAsync("stopprocessschedule", "Orders", "Process", ProcessApplication);
-        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-1/ProcessScheduleStatus/pss-orders ") && s.Contains("\"enabled\":false"));
+        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-123456/ProcessScheduleStatus/pss-orders ") && s.Contains("\"enabled\":false"));
 
         // An already stopped schedule is not stopped again, and an offline atom runs nothing.
         Assert.Equal("Boomi process schedule is already Stopped", Data((await host.ActionAsync("stopprocessschedule", "Invoices", "Process", ProcessApplication)).Answer, "Success"));
@@ -252,7 +307,7 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
         var (status, answer) = await host.ActionAsync("UpdateAtomProperties", "atom-prod", "Atom", "Acme/Production", """{"PurgeHistoryDays":"14","PurgeImmediate":true,"ForceRestartTime":3600000}""");
         Assert.Equal(HttpStatusCode.OK, status);
         Assert.Equal("Boomi Atom 'atom-prod' properties updated successfully", Data(answer, "Success"));
-        Assert.Contains(host.Seen, s => s.StartsWith($"POST /api/rest/v1/acme-1/Atom/{BoomiHost.Online} ")
+        Assert.Contains(host.Seen, s => s.StartsWith($"POST /api/rest/v1/acme-123456/Atom/{BoomiHost.Online} ")
             && s.EndsWith($$"""{"id":"{{BoomiHost.Online}}","purgeHistoryDays":14,"purgeImmediate":true,"forceRestartTime":3600000}"""));
 
         Assert.Equal(HttpStatusCode.BadRequest, (await host.ActionAsync("UpdateAtomProperties", "atom-down", "Atom", "Acme/Production")).Status);
@@ -298,16 +353,16 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
     {
         await host.ResourcesAsync();
 
-        var (status, answer) = await host.ActionAsync("rerunalldocuments", "acme-1", "Account", "Acme");
+        var (status, answer) = await host.ActionAsync("rerunalldocuments", "acme-123456", "Account", "Acme");
 
         Assert.Equal(HttpStatusCode.OK, status);
         Assert.Equal(1, (int)answer!["Summary"]!["Successful"]!);
         var payload = Convert.ToBase64String(Encoding.UTF8.GetBytes($"""<ProcessData atomId="{BoomiHost.Online}" processId="{BoomiHost.Orders}"><order id="7"/></ProcessData>"""));
-        var resubmit = Assert.Single(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-1/ExecutionRequest ") && s.Contains("<bns:ExecutionRequest"));
+        var resubmit = Assert.Single(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-123456/ExecutionRequest ") && s.Contains("<bns:ExecutionRequest"));
         Assert.Contains($"""atomId="{BoomiHost.Online}" processId="{BoomiHost.Orders}">""", resubmit);
         Assert.Contains($"""<bns:DynamicProcessProperty name="document" value="{payload}" />""", resubmit);
         Assert.Contains("""<ProcessPropertyValue key="sendNotifications" value="false" /><ProcessPropertyValue key="region" value="eu" />""", resubmit);
-        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-1/ConnectorDocument ") && s.EndsWith("""{"genericConnectorRecordId":"gcr-1"}"""));
+        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-123456/ConnectorDocument ") && s.EndsWith("""{"genericConnectorRecordId":"gcr-1"}"""));
     }
 
     [Fact]
@@ -321,7 +376,7 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
         Assert.Equal("SEVERE Connection refused\n at Connector.Send\n", (string)view["ErrorLog"]!);
         Assert.Contains("Error: Connection refused", (string)view["DocumentLog"]!);
         Assert.Equal("Connection refused", (string)view["StatusMessage"]!);
-        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-1/ProcessLog ") && s.EndsWith("""{"executionId":"exec-1","logLevel":"SEVERE"}"""));
+        Assert.Contains(host.Seen, s => s.StartsWith("POST /api/rest/v1/acme-123456/ProcessLog ") && s.EndsWith("""{"executionId":"exec-1","logLevel":"SEVERE"}"""));
 
         // A log view without an execution is refused before the platform is asked.
         var missing = await host.Http.PostAsync("GetProcessLogView?applicationName=Acme", null);

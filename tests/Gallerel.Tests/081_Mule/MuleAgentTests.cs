@@ -53,6 +53,9 @@ public sealed class MuleHost
             """);
         Answer("GET /anypoint/hybrid/api/v1/applications/41/flows", """{"data":[{"id":501,"name":"inventoryFlow","desiredStatus":"STARTED"},{"id":502,"name":"syncFlow","desiredStatus":"STOPPED"}]}""");
         Answer("GET /anypoint/hybrid/api/v1/applications/42/flows", """{"data":[{"id":503,"name":"payFlow","desiredStatus":"STARTED"}]}""");
+        Answer("GET /anypoint/monitoring/query/api/v1/organizations/org-1/environments/env-1/applications", """
+            {"applications":[{"id":41,"metrics":{"messageCount":{"aggregate":{"count":120}},"errorCount":{"aggregate":{"count":3}},"responseTime":{"aggregate":{"min":5,"max":90,"avg":21.5}}}}]}
+            """);
         Answer("GET /anypoint/hybrid/api/v1/servers", """{"data":[{"id":7,"name":"srv-a","status":"RUNNING"},{"id":8,"name":"srv-b","status":"DISCONNECTED"}]}""");
 
         File.WriteAllText(Path.Combine(Root, "appsettings.json"), $$"""
@@ -226,6 +229,20 @@ public class MuleAgentTests(MuleHost host) : IClassFixture<MuleHost>
         var data = cloudHub["Collection"]!["Items"]![0]!["Data"]!;
         Assert.Equal(2, (int)data["WorkersAmount"]!);
         Assert.Equal(["second", "first"], data["Logs"]!.AsArray().Select(l => (string)l!["Message"]!));
+    }
+
+    [Fact]
+    public async Task Hybrid_application_details_show_the_metrics_of_the_last_hour()
+    {
+        await AllSourcesReadAsync();
+
+        var details = JsonNode.Parse(await host.Http.GetStringAsync("applicationdetails?resourceName=Anypoint%2FSandbox%2Fsrv-a%2Finventory&applicationName=inventory"))!["Collection"]!;
+        var metrics = details["Items"]![0]!["Data"]!["Metrics"]!;
+        Assert.Equal((120, 3, 21.5), ((int)metrics["MessageCount"]!["Aggregate"]!["Count"]!, (int)metrics["ErrorCount"]!["Aggregate"]!["Count"]!, (double)metrics["ResponseTime"]!["Aggregate"]!["Avg"]!));
+        // The template ships in the agent (the test host is not its entry assembly, so the answer carries none here).
+        using var template = typeof(SourceInformation).Assembly.GetManifestResourceStream("Gallerel.Agent.Mule.Templates.HybridMuleApplicationDetails.html")!;
+        Assert.Contains("{{#Metrics}}<tr><th>Messages (last hour)</th><td>{{MessageCount.Aggregate.Count}}</td>", new StreamReader(template).ReadToEnd());
+        Assert.Contains(host.Seen, s => s.StartsWith("GET /anypoint/monitoring/query/api/v1/organizations/org-1/environments/env-1/applications Bearer tok-1"));
     }
 
     [Fact]

@@ -188,7 +188,8 @@ public class BoomiAccountProcessor(
                 Application = boomiData.AccountName,
                 ApplicationDescription = $"Boomi Account: {boomiData.AccountName}",
                 CategoryId = categoryId,
-                Name = boomiData.AccountName,
+                // Named as the OK resource below, so either state replaces the other.
+                Name = boomiData.AccountId ?? boomiData.AccountName,
                 Description = $"Account ID: {boomiData.AccountId ?? "unknown"}",
                 StatusCode = ResourceStatusCodeDto.UNAVAILABLE,
                 LogText = statusInfo,
@@ -205,7 +206,7 @@ public class BoomiAccountProcessor(
         var description = status == ResourceStatusCodeDto.OK ? string.Empty : logText;
         // The resource Name prefers the AccountId over the display name. The fallback delete key
         // prefers Name, so the two keys only match when Name is null or equal to the id.
-        var accountName = account.AccountId ?? account.Name ?? "Unknown Account";
+        var accountName = boomiData.AccountId ?? account.AccountId ?? account.Name ?? "Unknown Account";
 
         var resource = new Resource
         {

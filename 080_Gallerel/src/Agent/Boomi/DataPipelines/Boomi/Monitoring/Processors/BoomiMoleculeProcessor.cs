@@ -223,7 +223,7 @@ public class BoomiMoleculeProcessor
             Name = atom.Name,
             Description = $"Molecule ID: {atom.Id}",
             StatusCode = statusCode,
-            LogText = logText,
+            LogText = DetailsText(logText, atom.Status, atom.HostName, atom.DateInstalled, atom.CurrentVersion, null),
             ErrorCode = statusCode != ResourceStatusCodeDto.OK ? 1 : 0
         };
 
@@ -272,12 +272,21 @@ public class BoomiMoleculeProcessor
             Name = moleculeCluster.Name,
             Description = $"Molecule ID: {moleculeCluster.Id}",
             StatusCode = statusCode,
-            LogText = logText,
+            LogText = DetailsText(logText, moleculeCluster.Status, moleculeCluster.HostName, moleculeCluster.DateInstalled, moleculeCluster.CurrentVersion, moleculeCluster.Cluster?.Node),
             ErrorCode = statusCode != ResourceStatusCodeDto.OK ? 1 : 0
         };
 
         return resource;
     }
+
+    /// <summary>
+    /// The LogText the Molecule details read: "Status:" first, the other "Key: value" lines and the
+    /// rating, then the cluster's nodes after "Node Details:" as "- host (node id): STATUS - problem".
+    /// </summary>
+    private static string DetailsText(string rating, string? status, string? hostName, DateTimeOffset installed, string? version, List<Node>? nodes) =>
+        string.Join('\n', new[] { $"Status: {status}", $"Hostname: {hostName}", $"Installed: {installed:u}", $"Version: {version}", rating }
+            .Concat(nodes is { Count: > 0 } ? nodes.Select(n => $"- {n.HostName} ({n.NodeId}): {n.Status}" + (string.IsNullOrEmpty(n.ClusterProblem) ? "" : $" - {n.ClusterProblem}")).Prepend("Node Details:") : [])
+            .Where(line => line.Length > 0));
 
     private string? GetEnvironmentNameForMolecule(string moleculeName)
     {
