@@ -158,7 +158,8 @@ public sealed class BoomiHost
 
     /// <summary>
     /// The Source's resources, "Category/Application/Name" to (StatusCode, LogText), once the
-    /// certificate is there (the last of a first collection), within 30 seconds.
+    /// certificate, the processes and an OK account are there (the account read again after its
+    /// first failure), within 30 seconds.
     /// </summary>
     public async Task<Dictionary<string, (int Status, string Text)>> ResourcesAsync()
     {
@@ -172,7 +173,8 @@ public sealed class BoomiHost
                     .ToDictionary(a => a.GetProperty("ApplicationId").GetInt32(), a => a.GetProperty("Name").GetString());
                 var resources = source.RootElement.GetProperty("Resources").EnumerateArray().ToList();
                 names = resources.Select(r => r.GetProperty("Name").GetString()!).ToList();
-                if (names.Contains("api-cert") && names.Contains("Invoices"))
+                if (names.Contains("api-cert") && names.Contains("Invoices")
+                    && resources.Any(r => r.GetProperty("CategoryId").GetInt32() == 4 && r.GetProperty("StatusCode").GetInt32() == 0))
                 {
                     return resources.ToDictionary(
                         r => $"{r.GetProperty("CategoryId").GetInt32()}/{applications[r.GetProperty("ApplicationId").GetInt32()]}/{r.GetProperty("Name").GetString()}",
@@ -267,10 +269,6 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
     public async Task The_account_resource_stands_once_after_the_platform_failed()
     {
         var resources = await host.ResourcesAsync();
-        for (var i = 0; i < 20 && resources.GetValueOrDefault("4/Acme/acme-123456").Status != 0; i++, await Task.Delay(500))
-        {
-            resources = await host.ResourcesAsync();
-        }
 
         // The first account read failed (UNAVAILABLE), the next one found the account: one resource, OK.
         Assert.True(host.Seen.Count(s => s.StartsWith("GET /api/rest/v1/acme-123456/Account/")) >= 2);
