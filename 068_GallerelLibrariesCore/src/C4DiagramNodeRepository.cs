@@ -76,6 +76,11 @@ namespace Gallerel.Libraries.Core
             return this._c4DiagramNodesContext.DeleteAsync(nodeId, correlationId);
 		}
 
+		public virtual Task DeleteViewStateAsync(int c4DiagramId, int nodeId)
+		{
+            return this._c4DiagramNodesContext.DeleteViewStateAsync(c4DiagramId, nodeId);
+		}
+
 		/// <summary>
 		/// The filter string is passed through untouched; this class applies no default for null or
 		/// empty.

@@ -190,6 +190,21 @@ namespace Gallerel.Libraries.DAL.Config
         }
 
         /// <summary>
+        /// Deletes the view state of one node in one diagram (DeleteNode calls it before the node row).
+        /// </summary>
+        /// <exception cref="System.Exception">Stored Procedure cnfg_C4DiagramNodeViewStates_Delete failed!</exception>
+        public virtual async Task DeleteViewStateAsync(int c4DiagramId, int nodeId)
+        {
+            var commandParameters = new DynamicParameters();
+
+            commandParameters.Add("@c4DiagramId", c4DiagramId);
+            commandParameters.Add("@c4DiagramNodeId", nodeId);
+            commandParameters.Add("@domainUser", currentUser);
+
+            await ExecuteAsync(commandParameters, "cnfg_C4DiagramNodeViewStates_Delete");
+        }
+
+        /// <summary>
         /// Selects Container-level logical nodes available for C4DiagramNodes in the specified diagram set.
         /// </summary>
         /// <param name="setId">The diagram set identifier.</param>

@@ -323,6 +323,10 @@ public partial class C4DiagramsController : ControllerBase
         return await _c4repository.GetByIdAsync(id);
     }
 
+    /// <summary>Removes a node's view state in one diagram; DeleteNode calls it inside its transaction, before the node row.</summary>
+    private Task DeleteViewStateAsync(int c4DiagramId, int nodeId)
+        => _nodeRepository.DeleteViewStateAsync(c4DiagramId, nodeId);
+
     private NotFoundObjectResult DiagramNotFound(int id)
     {
         // The 404 body is built as an API collection like every other error here, carrying only

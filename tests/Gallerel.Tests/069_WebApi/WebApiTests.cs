@@ -70,6 +70,18 @@ public class WebApiTests(WebApiHost host) : IClassFixture<WebApiHost>
         Assert.True(sql > 0);
     }
 
+    // DeleteNode is routed to C4DiagramsController (not 404/405): creating the controller reads a system parameter from the config database.
+    [Fact]
+    public async Task DeleteNode_IsRoutedToTheControllerWhichAsksTheConfigDatabase()
+    {
+        var before = host.SqlConnections;
+        var response = await host.Client().DeleteAsync("api/C4Diagrams/40/nodes/715");
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.Equal("Unhandled Exception", Error(await response.Content.ReadAsStringAsync(), "title"));
+        Assert.True(host.SqlConnections > before);
+    }
+
     // A good request reaches its manager and the DAL before any key check: routes the key filter leaves out (administration),
     // and controllers that read UseContracts through SystemParameterManager while they are created (import/export, repository).
     [Theory]
