@@ -30,8 +30,9 @@ public class Program
         var builder = WebApplication.CreateBuilder(args);
         builder.Configuration.AddJsonFile(Path.Combine(builder.Environment.ContentRootPath, "Settings.json"), optional: false, reloadOnChange: true);
 
-        // Settings.json keeps the Serilog configuration under Logging:LogLevel, the shape 088's
-        // settings writer gives it.
+        // Serilog's configuration is read under Logging:LogLevel, the shape 088's settings writer gives
+        // Settings.json; appsettings.json (read first by the builder) holds the set-up that stays when
+        // the configuration route saves only Logging:LogLevel:Gallerel there.
         builder.Host.UseSerilog((context, logger) => logger.ReadFrom.Configuration(context.Configuration, new ConfigurationReaderOptions { SectionName = "Logging:LogLevel" }));
 
         builder.AddSettingsProtectionService();

@@ -1,6 +1,6 @@
 /*
  * Picks the action strategy of a request's category (the category names of CategoryTypes),
- * resolved from the request's services.
+ * resolved from the request's services; a category none of them serves gets the base strategy.
  */
 using Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions;
 using Gallerel.Agent.AzureLogicApps.ActionStrategies.Strategy;
@@ -20,6 +20,7 @@ public class ActionsStrategyFactory(IServiceProvider serviceProvider)
         if (categoryName == CategoryTypes.AZURERESOURCEGROUP.Name) return serviceProvider.GetRequiredService<ResourceGroupsActions>();
         if (categoryName == CategoryTypes.LOGCONFIGURATION.Name) return serviceProvider.GetRequiredService<LogConfigurationActions>();
 
-        throw new ArgumentException($"The category '{categoryName}' has no actions", nameof(categoryName));
+        // Any other category gets the base, whose category-bound actions answer 404 "Wrong Category".
+        return ActivatorUtilities.CreateInstance<ActionStrategyBase>(serviceProvider, serviceProvider.GetRequiredService<ILogger<ActionStrategyBase>>());
     }
 }

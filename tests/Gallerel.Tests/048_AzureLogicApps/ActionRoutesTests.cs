@@ -197,6 +197,18 @@ public class ActionRoutesTests(LogicAppsActionsHost host) : IClassFixture<LogicA
         Assert.Equal(["EnableLogicApp", "DisableLogicApp", "Details", "Inactivate", "Edit", "IgnoreEvaluation", "WorkflowRunsHistory"], actions);
     }
 
+    // An action the category lacks, and any action of a category no strategy serves, answer 404 "Wrong Category".
+    [Theory]
+    [InlineData("statistics?resourceName=wf-orders&categoryName=Logic%20App&applicationName=Test%20subscription/rg-logicapps")]
+    [InlineData("details?resourceName=wf-orders&categoryName=Queue&applicationName=Test%20subscription/rg-logicapps")]
+    public async Task Action_of_a_category_without_it_answers_wrong_category(string url)
+    {
+        var response = await host.Agent().GetAsync(url);
+
+        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        Assert.Equal("Wrong Category", (await Collection(response)).GetProperty("Error").GetProperty("Title").GetString());
+    }
+
     [Fact]
     public async Task Workflow_action_for_an_application_of_no_configured_subscription_is_refused_before_any_call()
     {

@@ -1,7 +1,7 @@
 /*
  * The base of the agent's action strategies (one per category, picked by ActionsStrategyFactory):
  * the settings unprotected for the request, the Azure client and the agent database's data access,
- * one virtual method per action route (a category without the action answers 404 "Wrong Category",
+ * one virtual method per action route (a category without the action, or unknown, answers 404 "Wrong Category",
  * as the classic ServiceApi does; gotoazureportal and resubmitWorkflowRuns, which the classic
  * ServiceApi answers for any category, are answered here), and the helpers the strategies share:
  * resolving the posted names to the subscription's settings and database records, the error
@@ -31,7 +31,7 @@ using Microsoft.Extensions.Options;
 
 namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Strategy;
 
-public abstract class ActionStrategyBase
+public class ActionStrategyBase
 {
     protected readonly SettingsModel _settings;
     protected readonly IViewRenderService _viewRenderService;
@@ -47,7 +47,7 @@ public abstract class ActionStrategyBase
     // Diagnostic settings and websites read from Azure stay 15 minutes (the classic agent's cache).
     private static readonly MemoryCache _cache = new(new MemoryCacheOptions());
 
-    protected ActionStrategyBase(IOptionsSnapshot<SettingsModel> settings, IViewRenderService viewRenderService, AzureApiService azureApiService,
+    public ActionStrategyBase(IOptionsSnapshot<SettingsModel> settings, IViewRenderService viewRenderService, AzureApiService azureApiService,
         ISubscriptionsDataAccess subscriptionsDataAccess, IResourceGroupsDataAccess resourceGroupsDataAccess, IWorkflowsDataAccess workflowsDataAccess,
         IWorkflowRunsDataAccess workflowRunsDataAccess, IWebHostEnvironment webHostEnvironment,
         ISettingsProtectionService<SettingsModel> settingsProtectionService, ILogger logger)
