@@ -1141,11 +1141,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             var numberOfMessagesWithoutRefCount = 0;
             var statusCode = ResourceStatusCode.Success;
 
-            // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
-            var connectionStrings = GetMsgBoxDbConnectionStrings();
-
             try
             {
+                // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
+                var connectionStrings = GetMsgBoxDbConnectionStrings();
+
                 foreach (var connectionString in connectionStrings)
                 {
                     // Summed across every MessageBox database.
@@ -1198,11 +1198,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             var numberOfMessagesWithoutRefCount = 0;
             var statusCode = ResourceStatusCode.Success;
 
-            // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
-            var connectionStrings = await GetMsgBoxDbConnectionStringsAsync(cancellationToken).ConfigureAwait(false);
-
             try
             {
+                // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
+                var connectionStrings = await GetMsgBoxDbConnectionStringsAsync(cancellationToken).ConfigureAwait(false);
+
                 foreach (var connectionString in connectionStrings)
                 {
                     numberOfMessagesWithoutRefCount += await CountSqlQueryAsync(($"MsgBox_ViewCountofMessagesWithoutRefCount"), connectionString.ConnectionString, cancellationToken).ConfigureAwait(false);
@@ -1253,11 +1253,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             var numberOfMessagesWithNegativeRefCount = 0;
             var statusCode = ResourceStatusCode.Success;
 
-            // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
-            var connectionStrings = GetMsgBoxDbConnectionStrings();
-
             try
             {
+                // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
+                var connectionStrings = GetMsgBoxDbConnectionStrings();
+
                 foreach (var connectionString in connectionStrings)
                 {
                     numberOfMessagesWithNegativeRefCount += CountSqlQuery($"MsgBox_ViewCountofMessagesWithNegativeRefCount", connectionString.ConnectionString);
@@ -1313,11 +1313,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             var numberOfMessagesWithNegativeRefCount = 0;
             var statusCode = ResourceStatusCode.Success;
 
-            // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
-            var connectionStrings = await GetMsgBoxDbConnectionStringsAsync(cancellationToken).ConfigureAwait(false);
-
             try
             {
+                // Get first MessageBox database info from current BizTalk BizTalkMsgBoxDb 
+                var connectionStrings = await GetMsgBoxDbConnectionStringsAsync(cancellationToken).ConfigureAwait(false);
+
                 foreach (var connectionString in connectionStrings)
                 {
                     numberOfMessagesWithNegativeRefCount += await CountSqlQueryAsync($"MsgBox_ViewCountofMessagesWithNegativeRefCount", connectionString.ConnectionString, cancellationToken).ConfigureAwait(false);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.Libraries.Service.WorkItems.Base;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
@@ -15,6 +16,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.WorkerItems
     {
         private readonly SourceManager _sourceManager;
         private IServiceSettings _settings;
+        private readonly Dictionary<string, object> _lastRead = new Dictionary<string, object>();
 
         internal BizTalkBaseWorkItem(ref SourceManager sourceManager, double interval, string currentUser, ref IServiceSettings settings)
             : base(interval, currentUser, ref settings)
@@ -26,28 +28,50 @@ namespace Gallerel.MonitoringAgent.BizTalk.WorkerItems
 
         protected override void Run()
         {
-            try
-            {
-                var connector = _sourceManager.Connector;
+            var connector = _sourceManager.Connector;
 
-                var group = connector.GetGroupInformation();
+            var group = Read("the group information", connector.GetGroupInformation, null);
+            if (group != null)
+            {
                 _sourceManager.BizTalkGroupName = group.Name;
                 _sourceManager.GroupUpdate(group);
+            }
 
-                _sourceManager.ResourcesUpdateApplications(connector.GetApplicationResources());
-                _sourceManager.ResourcesUpdateSendPorts(connector.GetSendPortResources());
-                _sourceManager.ResourcesUpdateReceiveLocation(connector.GetReceiveLocationResources());
-                _sourceManager.ResourcesUpdateSendPortGroup(connector.SelectAllSendPortGroups());
-                _sourceManager.ResourcesUpdateOrchestration(connector.GetOrchestrationResources());
-                _sourceManager.UpdatePipelines(new HealthCheckHelper(ref _settings).GetTrackingForPipelines());
+            _sourceManager.ResourcesUpdateApplications(Read("the applications", connector.GetApplicationResources, []));
+            _sourceManager.ResourcesUpdateSendPorts(Read("the send ports", connector.GetSendPortResources, []));
+            _sourceManager.ResourcesUpdateReceiveLocation(Read("the receive locations", connector.GetReceiveLocationResources, []));
+            _sourceManager.ResourcesUpdateSendPortGroup(Read("the send port groups", connector.SelectAllSendPortGroups, []));
+            _sourceManager.ResourcesUpdateOrchestration(Read("the orchestrations", connector.GetOrchestrationResources, []));
+            _sourceManager.UpdatePipelines(Read("the pipeline tracking", () => new HealthCheckHelper(ref _settings).GetTrackingForPipelines(), []));
 
-                var instanceHelper = new InstanceHelper(ref _settings, _sourceManager);
-                _sourceManager.ResourcesUpdateInstances(instanceHelper.GetInstanceResources());
+            var instanceHelper = new InstanceHelper(ref _settings, _sourceManager);
+            _sourceManager.ResourcesUpdateInstances(Read("the instances", instanceHelper.GetInstanceResources, []));
+            try
+            {
                 _sourceManager.PushInstanceMetrics(instanceHelper.GetInstancesMetrics());
             }
             catch (Exception ex)
             {
-                LogError("There is a problem reading the BizTalk group from its management database", ex);
+                LogError("There is a problem reading the instance metrics of the BizTalk group", ex);
+            }
+        }
+
+        /// <summary>
+        /// Reads one part of the group. A part that cannot be read keeps what its last read gave
+        /// (nothing before the first), so the source answers with what the agent has.
+        /// </summary>
+        private T Read<T>(string part, Func<T> read, T none)
+        {
+            try
+            {
+                var value = read();
+                _lastRead[part] = value;
+                return value;
+            }
+            catch (Exception ex)
+            {
+                LogError($"There is a problem reading {part} of the BizTalk group from its management database", ex);
+                return _lastRead.TryGetValue(part, out var last) ? (T)last : none;
             }
         }
     }

@@ -63,15 +63,17 @@ namespace Gallerel.MonitoringAgent.BizTalk.WorkerItems
                         _counters.IsUpdating = false;
                     }
                 }
-
-                var throttling = new ThrottlingHelper(ref _settings, _sourceManager.GetThrottlingState()).UpdateThrottlingResource(_counters.ThrottlingLastHistory);
-                _sourceManager.ResourcesUpdateHealthCheckThrottling(throttling);
-                _sourceManager.PerformanceCountersUpdate(_counters);
             }
             catch (Exception ex)
             {
                 LogError($"There is a problem reading the performance counters '{MessageAgentCategory}'", ex);
             }
+
+            // The throttling is rated from the histories read so far, also when this read failed,
+            // so the source is answered with what the agent has.
+            var throttling = new ThrottlingHelper(ref _settings, _sourceManager.GetThrottlingState()).UpdateThrottlingResource(_counters.ThrottlingLastHistory);
+            _sourceManager.ResourcesUpdateHealthCheckThrottling(throttling);
+            _sourceManager.PerformanceCountersUpdate(_counters);
         }
     }
 }

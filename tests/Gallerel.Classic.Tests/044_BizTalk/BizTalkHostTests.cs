@@ -89,6 +89,24 @@ namespace Gallerel.Classic.Tests.BizTalk
             }
         }
 
+        [Fact]
+        public void SourceAnswersWithTheHealthCheckWhoseStatementsReachSqlClient()
+        {
+            using (var agent = new Agent())
+            {
+                var source = agent.Call("Source", Key);
+                Assert.Equal(HttpStatusCode.OK, source.Status);
+                var resources = JObject.Parse(source.Body)["Resources"].ToDictionary(r => (string)r["Name"]);
+
+                // Each check loads its embedded statement and fails where SqlClient opens 127.0.0.1,1433
+                // (under Mono, at the Windows identity of Integrated Security).
+                foreach (var name in new[] { "Orphaned DTA service instances", "Messages with negative ref count", "Messages without ref count", "Tracking for default pipelines", "SQL Agent jobs", "Spool count" })
+                    Assert.Equal(3, (int)resources[name]["StatusCode"]);
+                Assert.EndsWith("The method or operation is not implemented.", (string)resources["Tracking for default pipelines"]["LogText"]);
+                Assert.DoesNotContain(resources.Values, r => ((string)r["LogText"] ?? "").Contains("is not in assembly"));
+            }
+        }
+
         [Theory]
         [InlineData(3, 10, 0, 0)]   // below the warning count: unchanged
         [InlineData(6, 10, 0, 1)]   // above the warning count
