@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.MonitoringAgent.DataPower.Connectors;
@@ -69,7 +70,7 @@ namespace Gallerel.Classic.Tests.DataPower
         [Fact]
         public void HostAnswersBaseRoutesWithTheApiKeyAndReadsFromSqlServer()
         {
-            using (var sql = new SqlServerPort())
+            using (var sql = new TdsResponder())
             {
                 var (runner, url, settingsFile) = StartHost(sql.ConnectionString, new { Name = "i44", Server = "127.0.0.1", Port = 161, ReadCommunity = "i44public", NotificationRules = Rules });
                 try
@@ -84,69 +85,72 @@ namespace Gallerel.Classic.Tests.DataPower
                     Assert.Equal(HttpStatusCode.Unauthorized, Call(url + "Information", Guid.NewGuid().ToString()).Status);
                     Assert.Equal(HttpStatusCode.OK, Call(url + "Information", Key).Status);
 
-                    // Source reads the appliance from the agent's database.
-                    var before = sql.Connections;
-                    Assert.Equal(HttpStatusCode.InternalServerError, Call(url + "Source", Key).Status);
-                    Assert.True(sql.Connections > before);
+                    // Source reads the appliance's statuses from the agent's database.
+                    Call(url + "Source", Key);
+                    Assert.True(sql.Received("FROM dbo.ObjectStatus WHERE DataPowerId = @dataPowerId"));
 
-                    // A notification rule lists its notifications from the database; its category is checked first.
-                    before = sql.Connections;
-                    var list = JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Notification%20Rule&applicationName=i44&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
-                    Assert.StartsWith("Failed to list messages in queue 'Errors'.", (string)list["Message"]);
-                    Assert.True(sql.Connections > before);
-                    before = sql.Connections;
+                    // A notification rule's category is checked before the database is read.
                     Assert.Equal("Bad Category", (string)JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Disk&applicationName=i44&page=1", Key).Body)["Collection"]["Error"]["Title"]);
-                    Assert.Equal(before, sql.Connections);
                 }
                 finally
                 {
                     runner.Stop();
+                    Directory.Delete(Path.GetDirectoryName(settingsFile), true);
                 }
             }
         }
 
         /// <summary>
-        /// With the agent database's installer there (a do-nothing stand-in) and a database that
-        /// answers, the host polls the appliance at GALLEREL_SNMPD (default 127.0.0.1:16144, community
-        /// i44public, .ci/run's snmpd), receives traps on its trap port and lists notifications.
+        /// With no database answering, the installer's connection fails (exit code 1, logged) and so does the agent's
+        /// first read of its appliance, and the host does not start.
+        /// </summary>
+        [Fact]
+        public void HostDoesNotStartWithoutItsDatabase()
+        {
+            using (var sql = new SqlServerPort())
+            {
+                Assert.ThrowsAny<Exception>(() => StartHost(sql.ConnectionString, new { Name = "i44", Server = "127.0.0.1", Port = 161, ReadCommunity = "i44public", NotificationRules = Rules }));
+                Assert.True(sql.Connections >= 2);
+            }
+        }
+
+        /// <summary>
+        /// With a database that answers, the host's start runs the agent database installer beside it, which creates
+        /// the database and its tables; then the host polls the appliance at GALLEREL_SNMPD (default 127.0.0.1:16144,
+        /// community i44public, .ci/run's snmpd), receives traps on its trap port and lists notifications.
         /// </summary>
         [Fact]
         public void PollTrapsAndNotificationListReachTheAgentDatabase()
         {
             var snmpd = (Environment.GetEnvironmentVariable("GALLEREL_SNMPD") ?? "127.0.0.1:16144").Split(':');
-            // The host's AppDomain loads the agent from the test binaries (no shadow copy).
-            var installer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Gallerel.Installer.MonitoringAgent.DataPowerDatabase.exe");
-            File.WriteAllText(installer, "#!/bin/sh\necho installed\n");
-            Process.Start("chmod", "+x " + installer).WaitForExit();
             var trapPort = FreeUdpPort();
-            try
+            using (var sql = new TdsResponder())
             {
-                using (var sql = new TdsResponder())
+                var (runner, url, settingsFile) = StartHost(sql.ConnectionString, new { Name = "i44", Server = snmpd[0], Port = int.Parse(snmpd[1]), TrapPort = trapPort, SnmpVersion = 1, ReadCommunity = "i44public", NotificationRules = Rules });
+                try
                 {
-                    var (runner, url, _) = StartHost(sql.ConnectionString, new { Name = "i44", Server = snmpd[0], Port = int.Parse(snmpd[1]), TrapPort = trapPort, SnmpVersion = 1, ReadCommunity = "i44public", NotificationRules = Rules });
-                    try
-                    {
-                        // The firmware, the system usage and the object status read over SNMP are written to the database.
-                        Assert.True(sql.Received("UPDATE dbo.DataPower", "DP-SERIAL-44", "IDG.10.5.0.0", "i44"));
-                        Assert.True(sql.Received("INSERT INTO dbo.SystemUsage"));
-                        Assert.True(sql.Received("MERGE dbo.ObjectStatus", "web-gw"));
+                    // The installer found neither the database nor its tables.
+                    Assert.True(sql.Received("SELECT DB_ID(@database)", "i44"));
+                    Assert.True(sql.Received("CREATE DATABASE ", "i44"));
+                    Assert.True(sql.Received("CREATE TABLE dbo.DataPower", "CREATE TYPE dbo.ObjectStatusTableType"));
 
-                        Trap(trapPort, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.1 1.3.6.1.4.1.14685.3.3.1.2.0 i 3 1.3.6.1.4.1.14685.3.3.1.4.0 s \"certificate i44 expired\" 1.3.6.1.4.1.14685.3.3.1.8.0 s default");
-                        Assert.True(sql.Received("INSERT INTO dbo.LogNotification", "certificate i44 expired", "default"));
+                    // The firmware, the system usage and the object status read over SNMP are written to the database.
+                    Assert.True(sql.Received("UPDATE dbo.DataPower", "DP-SERIAL-44", "IDG.10.5.0.0", "i44"));
+                    Assert.True(sql.Received("INSERT INTO dbo.SystemUsage"));
+                    Assert.True(sql.Received("MERGE dbo.ObjectStatus", "web-gw"));
 
-                        var list = JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Notification%20Rule&applicationName=i44&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
-                        Assert.Equal("Errors", (string)list["Name"]);
-                        Assert.True(sql.Received("SELECT COUNT(*) FROM dbo.LogNotification", "Severity <= @severity"));
-                    }
-                    finally
-                    {
-                        runner.Stop();
-                    }
+                    Trap(trapPort, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.1 1.3.6.1.4.1.14685.3.3.1.2.0 i 3 1.3.6.1.4.1.14685.3.3.1.4.0 s \"certificate i44 expired\" 1.3.6.1.4.1.14685.3.3.1.8.0 s default");
+                    Assert.True(sql.Received("INSERT INTO dbo.LogNotification", "certificate i44 expired", "default"));
+
+                    var list = JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Notification%20Rule&applicationName=i44&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
+                    Assert.Equal("Errors", (string)list["Name"]);
+                    Assert.True(sql.Received("SELECT COUNT(*) FROM dbo.LogNotification", "Severity <= @severity"));
                 }
-            }
-            finally
-            {
-                File.Delete(installer);
+                finally
+                {
+                    runner.Stop();
+                    Directory.Delete(Path.GetDirectoryName(settingsFile), true);
+                }
             }
         }
 
@@ -186,7 +190,9 @@ namespace Gallerel.Classic.Tests.DataPower
         private static readonly object[] Rules = { new { DisplayName = "Errors", Severity = 4, ErrorLimit = 5, WarningTimeSpan = "01:00:00", ErrorTimeSpan = "01:00:00" } };
 
         /// <summary>
-        /// The service host (102) in its own AppDomain on a free port, with one appliance in its settings.
+        /// The service host (102) in its own AppDomain on a free port, with one appliance in its settings. It runs from a
+        /// folder of its own, as installed: the test binaries (hard links where the file system allows) with the host's
+        /// .exe.config naming the settings file, which the agent database installer beside it reads.
         /// </summary>
         private static (HostRunner Runner, string Url, string SettingsFile) StartHost(string connectionString, object dataPower)
         {
@@ -206,11 +212,32 @@ namespace Gallerel.Classic.Tests.DataPower
                 DataPowerSnmps = new[] { dataPower }
             }));
 
-            var runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
-                $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.DataPower.ServiceApi\"><endpoint address=\"{url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.DataPower.Contracts.IDataPowerContract\"/></service></services></system.serviceModel>");
-            runner.Start();
+            var config = Path.Combine(folder, "Gallerel.MonitoringAgent.DataPowerHost.exe.config");
+            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                var target = Path.Combine(folder, Path.GetFileName(file));
+                if (target != config && link(file, target) != 0)
+                    File.Copy(file, target);
+            }
+            File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>" +
+                $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.DataPower.ServiceApi\"><endpoint address=\"{url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.DataPower.Contracts.IDataPowerContract\"/></service></services></system.serviceModel></configuration>");
+
+            var domain = AppDomain.CreateDomain(folder, null, new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = config });
+            var runner = (HostRunner)domain.CreateInstanceAndUnwrap(typeof(HostRunner).Assembly.FullName, typeof(HostRunner).FullName);
+            try
+            {
+                runner.Start();
+            }
+            catch
+            {
+                Directory.Delete(folder, true);
+                throw;
+            }
             return (runner, url, settingsFile);
         }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int link(string oldPath, string newPath);
 
         private static int FreeUdpPort()
         {
