@@ -156,8 +156,8 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase,
                 // and flag radio values are not negated.
                 object data = new
                 {
-                    errorTimeSpan = group.CertificateUsage.WarningTimeSpan,
-                    warningTimeSpan = group.CertificateUsage.ErrorTimeSpan,
+                    errorTimeSpan = group.CertificateUsage.ErrorTimeSpan,
+                    warningTimeSpan = group.CertificateUsage.WarningTimeSpan,
                     expireText = group.CertificateUsage.Description,
                     validateCertificatePurpose = true,
                     sourceIsCertificateStore = sourceIsCertificateStore,

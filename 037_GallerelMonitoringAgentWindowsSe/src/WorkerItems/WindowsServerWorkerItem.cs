@@ -355,7 +355,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.WorkerItems
                 }
 
                 var application = new Application { ApplicationId = server.CertificateApplicationIds[0], Name = $"{server.Name}\\{usage.CurrentUserDisplayName}", Description = server.Description };
-                ReadStore(lists, StoreLocation.CurrentUser, StoreName.My.ToString(), application, () => SecurityValidationHelper.OpenRemoteCurrentUserCertificateStoreSafely(server.Address, StoreName.My), usage.CurrentUserDisplayName);
+                ReadStore(lists, StoreLocation.CurrentUser, StoreName.My, application, () => SecurityValidationHelper.OpenRemoteCurrentUserCertificateStoreSafely(server.Address, StoreName.My), usage.CurrentUserDisplayName);
             }
 
             foreach (var certificate in lists.ValidCertificates.ToList())

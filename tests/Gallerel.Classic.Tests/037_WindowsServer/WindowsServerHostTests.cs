@@ -128,6 +128,38 @@ namespace Gallerel.Classic.Tests.WindowsServer
         }
 
         [Fact]
+        public void TheCertificateEditFormShowsEachThresholdAsConfigured()
+        {
+            using (var agent = new Agent(Group()))
+            {
+                var data = JObject.Parse(agent.Call("Edit?resourceName=X509%20Certificate%20-%20Store&categoryName=X509%20Certificate%20-%20Store&applicationName=localhost", Key).Body)["Collection"]["Items"][0]["Data"]["data"];
+
+                Assert.Equal((30, 90), ((int)data["errorTimeSpan"], (int)data["warningTimeSpan"]));
+            }
+        }
+
+        [Fact]
+        public void AnExpiredCurrentUserCertificateIsListedAmongTheExpiredOnes()
+        {
+            var name = "i71-expired-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var file = AddCertificate(name, 0, expired: true);
+            try
+            {
+                using (var agent = new Agent(Group(currentUserCertificates: true)))
+                {
+                    Assert.DoesNotContain(agent.Source(), r => ((string)r["Name"]).Contains(name));
+
+                    var data = JObject.Parse(agent.Call("Details?resourceName=localhost%5Cagent&categoryName=X509%20Certificate%20-%20Store&applicationName=localhost%5Cagent&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
+                    Assert.Contains(data["ViewModel"]["ExpiredCertificates"], c => (string)c["SubjectSimpleName"] == name);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void WindowsChecksAreFollowedToTheirWindowsCallAndReportItsFailure()
         {
             using (var agent = new Agent(Group(windowsChecks: true)))
@@ -146,13 +178,24 @@ namespace Gallerel.Classic.Tests.WindowsServer
         }
 
         /// <summary>
-        /// Makes a self-signed certificate with openssl that expires in the given days and puts it
-        /// in the current user's My store, which Mono keeps as files.
+        /// Makes a self-signed certificate with openssl that expires in the given days (or, expired, one valid
+        /// through January 2020 only) and puts it in the current user's My store, which Mono keeps as files.
         /// </summary>
-        private static string AddCertificate(string name, int days)
+        private static string AddCertificate(string name, int days, bool expired = false)
         {
             var folder = ClassicDomain.NewFolder();
-            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout \"{folder}/key.pem\" -out \"{folder}/cert.pem\" -days {days} -subj /CN={name}");
+            if (expired)
+            {
+                File.WriteAllText(Path.Combine(folder, "ca.cnf"), "[ca]\ndefault_ca=i71\n[i71]\ndatabase=index.txt\nnew_certs_dir=.\nserial=serial\ndefault_md=sha256\npolicy=any\n[any]\ncommonName=supplied\n");
+                File.WriteAllText(Path.Combine(folder, "index.txt"), "");
+                File.WriteAllText(Path.Combine(folder, "serial"), "01\n");
+                Run("openssl", $"req -new -newkey rsa:2048 -nodes -keyout \"{folder}/key.pem\" -out \"{folder}/req.pem\" -subj /CN={name}");
+                Run("openssl", $"ca -batch -config ca.cnf -selfsign -keyfile key.pem -in req.pem -out cert.pem -startdate 20200101000000Z -enddate 20200201000000Z -notext", folder);
+            }
+            else
+            {
+                Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout \"{folder}/key.pem\" -out \"{folder}/cert.pem\" -days {days} -subj /CN={name}");
+            }
             Run("openssl", $"x509 -in \"{folder}/cert.pem\" -outform der -out \"{folder}/cert.cer\"");
 
             var store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "certs", "My");
@@ -163,9 +206,9 @@ namespace Gallerel.Classic.Tests.WindowsServer
             return file;
         }
 
-        private static void Run(string program, string arguments)
+        private static void Run(string program, string arguments, string folder = null)
         {
-            using (var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            using (var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true, WorkingDirectory = folder ?? "" }))
             {
                 process.StandardError.ReadToEnd();
                 process.WaitForExit();

@@ -16,8 +16,10 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Data
 		public Application Application { get; internal set; }
 
 		/// <summary>
-		/// Gets the certificate chain.
+		/// Gets the certificate chain. It is read by the checks and left out of the views' JSON
+		/// (no template reads it; Mono cannot serialize the certificates it holds).
 		/// </summary>
+		[Newtonsoft.Json.JsonIgnore]
 		public X509Chain Chain { get; internal set; }
 
 		/// <summary>
