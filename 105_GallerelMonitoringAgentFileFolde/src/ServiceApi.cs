@@ -857,8 +857,11 @@ namespace Gallerel.MonitoringAgent.FileFolder
 
         private void SaveSettingsAndClearCache(SettingsModel settingsModel, out List<Error> errors)
         {
-            // Update the file.
-            settingsModel.IsValidConfiguration(out errors);
+            // Update the file, only with a valid configuration (as SaveConfiguration does).
+            if (!settingsModel.IsValidConfiguration(out errors))
+            {
+                return;
+            }
 
             // Update running settings
             _settings.EnableDebugOutput = settingsModel.Debug;

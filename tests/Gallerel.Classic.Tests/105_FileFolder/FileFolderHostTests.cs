@@ -157,6 +157,20 @@ namespace Gallerel.Classic.Tests.FileFolder
             }
         }
 
+        [Fact]
+        public void AFolderSaveIsWrittenOnlyWhenTheConfigurationIsValid()
+        {
+            using (var agent = new Agent(f => $",\"Folders\":[{Local("Local", f.Local)}]"))
+            {
+                var refused = agent.Save("Local", "{\"Description\":\"i71\",\"WarningTimeSpan\":\"soon\",\"ErrorTimeSpan\":\"1.00:00:00\"}");
+                Assert.Equal(HttpStatusCode.InternalServerError, refused.Status);
+                Assert.Equal("01:00:00", (string)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Folders"][0]["WarningTimeSpan"]);
+
+                Assert.Equal(HttpStatusCode.OK, agent.Save("Local", "{\"Description\":\"i71\",\"WarningTimeSpan\":\"02:00:00\",\"ErrorTimeSpan\":\"1.00:00:00\"}").Status);
+                Assert.Equal("02:00:00", (string)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Folders"][0]["WarningTimeSpan"]);
+            }
+        }
+
         /// <summary>
         /// The 071 host in its own AppDomain, with the host kit (app.config, settings file) and
         /// this test's own folders on disk, on the FTP root and in the SFTP home.
@@ -178,7 +192,7 @@ namespace Gallerel.Classic.Tests.FileFolder
                 Ftp = "/i46/" + id;
                 FtpRoot = "/tmp/ff056/ftp" + Ftp;
                 Sftp = "/tmp/ff056/sftp/i46/" + id;
-                var settingsFile = Path.Combine(folder, "settings.json");
+                var settingsFile = SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(settingsFile, "{\"Environment\":\"Test\",\"Version\":\"2.3\",\"CultureInfo\":\"en-US\",\"Applications\":[{\"ApplicationId\":1,\"Name\":\"Files\"}]" + configurations(this) + "}");
                 _runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
                     $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.FileFolder.ServiceApi\"><endpoint address=\"{_url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.FileFolder.Contracts.IFileFolderContract\"/></service></services></system.serviceModel>");
@@ -186,6 +200,8 @@ namespace Gallerel.Classic.Tests.FileFolder
             }
 
             public string Local { get; }
+
+            public string SettingsFile { get; }
 
             /// <summary>The FTP folder as the FTP client names it, and as it is on disk.</summary>
             public string Ftp { get; }
@@ -214,12 +230,22 @@ namespace Gallerel.Classic.Tests.FileFolder
                     return reader.ReadToEnd();
             }
 
-            public (HttpStatusCode Status, string Body) Call(string path, string apiKey)
+            public (HttpStatusCode Status, string Body) Save(string folder, string data) =>
+                Call("Save", Key, new JObject { ["resourceName"] = folder, ["categoryName"] = "SMB/Windows", ["applicationName"] = "Files", ["data"] = data }.ToString());
+
+            public (HttpStatusCode Status, string Body) Call(string path, string apiKey, string body = null)
             {
                 var request = WebRequest.CreateHttp(_url + path);
                 request.Timeout = 60000;
                 if (apiKey != null)
                     request.Headers.Add("X-ApiKey", apiKey);
+                if (body != null)
+                {
+                    request.Method = "POST";
+                    request.ContentType = "application/json";
+                    using (var writer = new StreamWriter(request.GetRequestStream()))
+                        writer.Write(body);
+                }
 
                 HttpWebResponse response;
                 try
