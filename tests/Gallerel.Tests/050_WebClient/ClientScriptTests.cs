@@ -45,6 +45,8 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":636,"Permitted":true},{"ObjectType":699,"Permitted":true},{"ObjectType":715,"Permitted":true}""");
         host.Answers["/api/C4DiagramSets/1"] = (200, WebClientHost.Item("""{"C4DiagramSetId":1,"Name":"Order platform"}"""));
         host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
+        // What the web client's own JSON routes answer, which the page tests hand to the scripts as they came.
+        host.Answers["/api/logaudits"] = (200, WebClientHost.Items("""{"Operation":"Saved System 3","CreatedBy":"tester","Created":"2026-12-18T10:00:00+00:00"}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
@@ -61,9 +63,10 @@ public class ClientScriptTests
             ("alarmPlugins", "/Admin/AlarmPlugins"), ("applications", "/Admin/Applications"), ("categories", "/Admin/Categories"), ("stylesheets", "/Admin/Stylesheets"),
             ("timeIntervals", "/Admin/TimeIntervals"), ("userNotifications", "/Admin/UserNotifications"), ("alarmQueues", "/Admin/AlarmQueues"), ("resources", "/Admin/Resources"),
             ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"),
+            ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })
-            await File.WriteAllTextAsync(Path.Combine(pages, name.EndsWith(".js") ? name : name + ".html"), await client.GetStringAsync(url));
+            await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;

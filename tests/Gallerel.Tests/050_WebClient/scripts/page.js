@@ -46,4 +46,7 @@ const collection = (items, total) => ({ Collection: { Items: items.map(d => ({ D
 // A page ClientScriptTests rendered, as it came.
 const rendered = name => fs.readFileSync(path.join(pages, name + '.html'), 'utf8');
 
-module.exports = { open, collection, rendered };
+// What one of the web client's JSON routes answered (ClientScriptTests fetched it), parsed.
+const answered = name => JSON.parse(fs.readFileSync(path.join(pages, name), 'utf8'));
+
+module.exports = { open, collection, rendered, answered };
