@@ -33,3 +33,17 @@ test('monitor views list with their state, a monitor view lists its resources wi
     assert.deepEqual(excluded, { ResourceId: 6 });
     assert.equal(view.$('#MonitorViewLiveTab input:checked').length, 0);
 });
+
+test('the monitor page\'s widget counts every monitor view: it sends no "null" state or integration', () => {
+    const asked = [];
+    const page = open('monitorViews', $httpBackend => {
+        $httpBackend.whenGET(/^\/localapi\/MonitorViews\?/).respond((method, url) => {
+            asked.push(url);
+            return /null/.test(url) ? [400, {}] : [200, collection([{ MonitorViewId: 1, StatusCode: 2 }, { MonitorViewId: 2, StatusCode: 0 }])];
+        });
+    });
+    page.flush();
+    assert.ok(asked.length >= 2, asked.join());
+    assert.deepEqual(asked.filter(url => /null/.test(url)), []);
+    assert.match(page.text('#MonitorViewsChartWidget'), /OK: 1.*Error: 1 2 Monitor Views/);
+});
