@@ -47,6 +47,8 @@ public class ClientScriptTests
         host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
         // What the web client's own JSON routes answer, which the page tests hand to the scripts as they came.
         host.Answers["/api/logaudits"] = (200, WebClientHost.Items("""{"Operation":"Saved System 3","CreatedBy":"tester","Created":"2026-12-18T10:00:00+00:00"}"""));
+        host.Answers["/api/Resources/5"] = (200, WebClientHost.Item("""{"ResourceId":5,"Name":"ERP inbound queue","MonitorAgent":{"Name":"MSMQ agent"}}"""));
+        host.Answers["/api/Resources/5/MonitorEvents"] = (200, WebClientHost.Items("""{"MonitorEventId":"00000000-0000-0000-0000-000000000008","LogDateTime":"2026-12-18T10:00:00+00:00","StatusCode":2,"LogText":"12 messages waiting","Resource":{"ResourceId":5,"Name":"ERP inbound queue","MonitorAgent":{"Name":"MSMQ agent"}}}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
@@ -63,7 +65,7 @@ public class ClientScriptTests
             ("alarmPlugins", "/Admin/AlarmPlugins"), ("applications", "/Admin/Applications"), ("categories", "/Admin/Categories"), ("stylesheets", "/Admin/Stylesheets"),
             ("timeIntervals", "/Admin/TimeIntervals"), ("userNotifications", "/Admin/UserNotifications"), ("alarmQueues", "/Admin/AlarmQueues"), ("resources", "/Admin/Resources"),
             ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"),
-            ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"),
+            ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"), ("resourceHistory", "/Monitor/ResourceHistoryDetails/5"), ("resourceHistory.json", "/localapi/MonitorViews/Resources/5/MonitorEvents"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));

@@ -1,6 +1,6 @@
 const test = require('node:test');
 const assert = require('node:assert');
-const { open, collection } = require('./page');
+const { open, collection, answered } = require('./page');
 
 test('monitor views list with their state, a monitor view lists its resources with theirs', () => {
     const views = [{ MonitorViewId: 1, Name: 'Queues', StatusCode: 2 }, { MonitorViewId: 2, Name: 'Files', StatusCode: 0 }];
@@ -46,4 +46,14 @@ test('the monitor page\'s widget counts every monitor view: it sends no "null" s
     assert.ok(asked.length >= 2, asked.join());
     assert.deepEqual(asked.filter(url => /null/.test(url)), []);
     assert.match(page.text('#MonitorViewsChartWidget'), /OK: 1.*Error: 1 2 Monitor Views/);
+});
+
+test('a resource\'s history lists its monitor events as the web client answers them', () => {
+    const page = open('resourceHistory', $httpBackend => {
+        $httpBackend.whenGET('/localapi/MonitorViews/Resources/5/MonitorEvents').respond(answered('resourceHistory.json'));
+    });
+    page.flush();
+    const rows = page.$('tr[ng-repeat^="history in histories"]');
+    assert.equal(rows.length, 1);
+    assert.match(rows.eq(0).text().replace(/\s+/g, ' '), /^ ?2026-12-\d\d \d\d:00:00 ?2 ?12 messages waiting/);
 });

@@ -287,6 +287,7 @@ public class MonitorViewsController : ControllerBase
     [ActionName(@"MonitorEvents")]
     [HttpGet]
     [Route("{id:int}/MonitorEvents")]
+    [WebClientCustomContractResolver]
     public async Task<ActionResult<ApiCollection>> GetMonitorEventsByMonitorViewId(
         int id,
         string fromDate,
@@ -405,6 +406,7 @@ public class MonitorViewsController : ControllerBase
     [HttpGet]
     [Route("Resources/{resourceId:int}/MonitorEvents")]
     [Route("{monitorViewId:int}/Resources/{resourceId:int}/MonitorEvents")]
+    [WebClientCustomContractResolver]
     public async Task<ActionResult<ApiCollection>> GetMonitorEventsByResourceId(
         int resourceId,
         int? monitorViewId = null,
