@@ -43,6 +43,8 @@ public class ClientScriptTests
         Prepend("/api/Settings/ActiveParts", "Items", """{"Data":{"Key":"BPM","Value":1}}""");
         Prepend("/api/settings/repository/permissions", "UserPermissions", """{"ObjectType":550,"Permitted":true},{"ObjectType":490,"Permitted":true},{"ObjectType":500,"Permitted":true}""");
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":636,"Permitted":true},{"ObjectType":699,"Permitted":true},{"ObjectType":715,"Permitted":true}""");
+        // The Message Types list's statistics columns (MessageTypeView, 733).
+        Prepend("/api/settings", "UserPermissions", """{"ObjectType":733,"Permitted":true}""");
         host.Answers["/api/C4DiagramSets/1"] = (200, WebClientHost.Item("""{"C4DiagramSetId":1,"Name":"Order platform"}"""));
         host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
         // What the web client's own JSON routes answer, which the page tests hand to the scripts as they came.

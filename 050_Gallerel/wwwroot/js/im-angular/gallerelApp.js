@@ -29,3 +29,14 @@ gallerelApp.filter('highlightHtmlSafe', function () {
         return html.replace(new RegExp(escaped, 'gi'), '<span class="ui-select-highlight">$&</span>');
     };
 });
+
+// A size with its unit: value | formatUnit:{unit:'B', numberOfDecimals:1} gives 512 B, 1.5 kB, 2.0 MB (steps of 1024).
+gallerelApp.filter('formatUnit', function () {
+    return function (value, options) {
+        if (value == null || value === '' || isNaN(value)) return '';
+        options = options || {};
+        var prefixes = ['', 'k', 'M', 'G', 'T', 'P'], size = Math.abs(+value), step = 0;
+        while (size >= 1024 && step < prefixes.length - 1) { size /= 1024; step++; }
+        return (value < 0 ? '-' : '') + (step ? size.toFixed(options.numberOfDecimals || 0) : size) + ' ' + prefixes[step] + (options.unit || '');
+    };
+});

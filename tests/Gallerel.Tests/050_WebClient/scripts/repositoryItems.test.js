@@ -70,3 +70,10 @@ test('Articles and Snippets list their document type, documentation health lists
     assert.ok(maps.$('tr[ng-repeat^="map in $data"] a[href="/Repository/Map/1"]').length > 0);
     assert.match(rendered('map'), /Order landscape/);
 });
+
+test('the Message Types list shows the body sizes seen, each in its unit', () => {
+    const page = open('messageTypes', $httpBackend => $httpBackend.whenGET(/^\/api\/MessageTypes\?/).respond(collection([{ MessageTypeId: 1, Name: 'Order', MaxSeenSize: 1536, MaxSeenRecentSize: 512 }])));
+    page.flush();
+    const row = page.$('tr[ng-repeat^="messageType in $data"]').text().replace(/\s+/g, ' ');
+    assert.match(row, /Order .*1\.5 kB 512 B/);
+});
