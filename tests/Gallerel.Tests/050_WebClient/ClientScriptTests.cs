@@ -66,7 +66,7 @@ public class ClientScriptTests
             ("users", "/Admin/Users"), ("exportRoles", "/Export/Index?type=Roles"), ("manageLicense", "/Admin/ManageLicense"), ("logAudit", "/LogAudit"),
             ("alarmPlugins", "/Admin/AlarmPlugins"), ("applications", "/Admin/Applications"), ("categories", "/Admin/Categories"), ("stylesheets", "/Admin/Stylesheets"),
             ("timeIntervals", "/Admin/TimeIntervals"), ("userNotifications", "/Admin/UserNotifications"), ("alarmQueues", "/Admin/AlarmQueues"), ("resources", "/Admin/Resources"),
-            ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"),
+            ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"), ("claims", "/Admin/Claims"),
             ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"), ("resourceHistory", "/Monitor/ResourceHistoryDetails/5"), ("resourceHistory.json", "/localapi/MonitorViews/Resources/5/MonitorEvents"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })

@@ -1,0 +1,36 @@
+const test = require('node:test');
+const assert = require('node:assert');
+const { open, collection } = require('./page');
+
+test('claims are listed with the policies that use them; one is edited and saved, another added', () => {
+    const puts = [], posts = [];
+    const page = open('claims', $httpBackend => {
+        $httpBackend.whenGET(/^\/api\/Claims\?/).respond(collection([{ ClaimId: 1, Key: 'department', Value: 'sales', Description: 'Sales staff', Policies: [{ PolicyId: 2, Name: 'Sales readers' }] }, { ClaimId: 2, Key: 'department', Value: 'it', Description: '', Policies: [] }]));
+        $httpBackend.whenGET(/^\/api\/Claims\/(\d+\/)?IsKeyValueAvailable\?/).respond((method, url) => [200, collection([!/value=it(&|$)/.test(url)])]);
+        $httpBackend.whenPUT('/api/Claims/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
+        $httpBackend.whenPOST('/api/Claims').respond((method, url, data) => { posts.push(JSON.parse(data)); return [201, collection([JSON.parse(data)])]; });
+    });
+    page.flush();
+    const rows = () => page.$('tr[ng-repeat^="claim in $data"]');
+    assert.equal(rows().length, 2);
+    assert.match(rows().eq(0).text().replace(/\s+/g, ' '), /department .*sales .*Sales readers/);
+
+    const edit = (row, key, value) => {
+        page.act(() => row.find('input[ng-model="claim.Key"]').val(key).trigger('input'));
+        page.act(() => row.find('input[ng-model="claim.Value"]').val(value).trigger('input'));
+    };
+    page.act(() => rows().eq(0).find('[title=Edit]').trigger('click'));
+    edit(rows().eq(0), 'department', 'it');
+    assert.ok(!rows().eq(0).find('span:contains(already in use)').hasClass('ng-hide'));
+    page.act(() => rows().eq(0).find('.btn:contains(Save)').trigger('click'));
+    edit(rows().eq(0), 'department', 'sales-eu');
+    page.act(() => rows().eq(0).find('.btn:contains(Save)').trigger('click'));
+    assert.deepEqual(puts, [{ ClaimId: 1, Key: 'department', Value: 'sales-eu', Description: 'Sales staff' }]);
+
+    page.act($ => $('.btn:contains(Add Claim)').trigger('click'));
+    page.act(() => rows().eq(0).find('.btn:contains(Save)').trigger('click'));
+    assert.ok(!rows().eq(0).find('span:contains(This field is required)').first().hasClass('ng-hide'));
+    edit(rows().eq(0), 'region', 'north');
+    page.act(() => rows().eq(0).find('.btn:contains(Save)').trigger('click'));
+    assert.deepEqual(posts, [{ ClaimId: null, Key: 'region', Value: 'north', Description: '' }]);
+});
