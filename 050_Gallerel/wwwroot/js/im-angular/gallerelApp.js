@@ -18,6 +18,19 @@ gallerelApp.run(['$rootScope', '$templateCache', 'nCommon', function ($rootScope
     $templateCache.put('custom-ng-table/pager.html', $templateCache.get('ng-table/pager.html'));
     // and the cards' tables "custom-ng-table/pager-card.html": the same.
     $templateCache.put('custom-ng-table/pager-card.html', $templateCache.get('ng-table/pager.html'));
+    // The permission tables' column headers (the user and role pages, the role modal): 'permissions-table/col-X.html'.
+    angular.forEach({
+        'log-views-access': ['Access', 'May open the Log'], 'monitor-views-access': ['Access', 'May open the Monitor Views'],
+        'repository-access': ['Access', 'May see the items'], 'repository-create': ['Create', 'May add items'], 'repository-modify': ['Modify', 'May change and delete items'],
+        'log-view-access': ['Access', 'May search the Log View'], 'log-view-context': ['Context', 'May see the events\' context values'],
+        'log-view-body': ['Body', 'May see the messages\' bodies'], 'log-view-transformed': ['Transformed', 'May see the bodies through their stylesheets'],
+        'log-resend': ['Resend', 'May resend messages'], 'log-repair': ['Repair', 'May repair and resend messages'],
+        'monitor-view-access': ['Access', 'May open the Monitor View'], 'monitor-execute-action': ['Actions', 'May run the resources\' remote actions'],
+        'monitor-view-metrics': ['Metrics', 'May see the resources\' metrics'], 'monitor-view-history': ['History', 'May see the resources\' history'],
+        'monitor-view-repository': ['Repository', 'May see the resources\' repository items'], 'monitor-view-articles': ['Articles', 'May see the resources\' articles']
+    }, function (header, column) {
+        $templateCache.put('permissions-table/col-' + column + '.html', '<span title="' + header[1] + '">' + header[0] + '</span>');
+    });
 }]);
 
 // The pickers' choices: the item's text, HTML-escaped, with what was searched for marked.

@@ -15,8 +15,6 @@ test('users list with their roles; a user\'s roles are changed in the role modal
 
     let saved;
     const user = open('user', $httpBackend => {
-        // The permission tabs' column headers (templates no part of the tree holds).
-        $httpBackend.whenGET(/^permissions-table\//).respond('');
         $httpBackend.whenGET('/api/Users/1').respond(collection([{ UserId: 1, Name: 'Ann', DomainUserName: 'CORP\\ann', Roles: [{ RoleId: 2, Name: 'Operators' }] }]));
         $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([{ RoleId: 2, Name: 'Operators' }, { RoleId: 3, Name: 'Auditors' }]));
         $httpBackend.whenPUT('/api/Users/1').respond((method, url, data) => { saved = JSON.parse(data); return [200, collection([saved])]; });
@@ -35,6 +33,16 @@ test('users list with their roles; a user\'s roles are changed in the role modal
     user.act($ => $('.footer button:contains(Save)').trigger('click'));
     assert.deepEqual(saved.Roles.map(r => r.RoleId), [3]);
     assert.match(user.text('body'), /The User is saved/);
+});
+
+test('the user page\'s permission columns are headed from their templates', () => {
+    const user = open('user', $httpBackend => {
+        $httpBackend.whenGET('/api/Users/1').respond(collection([{ UserId: 1, Name: 'Ann', Roles: [] }]));
+        $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([]));
+    });
+    user.flush();
+    const headers = user.$('th[ng-include^="\'permissions-table/"]').map((i, th) => user.$(th).text().trim()).get();
+    assert.deepEqual(headers, ['Access', 'Access', 'Access', 'Create', 'Modify']);
 });
 
 test('a system parameter is edited and saved to its key', () => {
