@@ -53,6 +53,19 @@ public class WebClientJobTests
         Assert.Contains("The product key has expired", await response.Content.ReadAsStringAsync());
     }
 
+    // A page the Web API refuses for the licence (426) shows the refusal on the 4xx error page.
+    [Fact]
+    public async Task LicenceRefusal_OnAPage_ShowsTheRefusal()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/MonitorViews/7/"] = (426, WebClientHost.Error(426, "The product key has expired"));
+        var response = await host.CreateClient().GetAsync("/Monitor/MonitorView/7");
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.True(response.StatusCode != HttpStatusCode.InternalServerError, html);
+        Assert.True(html.Contains("426 - Upgrade Required"), html);
+        Assert.Contains("The product key of Gallerel is missing, invalid or expired.", html);
+    }
+
     [Fact]
     public async Task MessageView_ShowsTheEventTheWebApiReturned()
     {
