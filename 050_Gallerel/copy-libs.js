@@ -84,4 +84,8 @@ for (const [to, from] of Object.entries(files)) {
     fs.mkdirSync(path.dirname(target), { recursive: true });
     fs.copyFileSync(path.join(nm, from), target);
 }
+// BaseStyles' gallerel.min.css carries Bootstrap (the version of the bundles' bootstrap.min.js), which the markup's
+// classes, modals and dropdowns need, followed by Gallerel's own rules (gallerel.css).
+const bootstrapCss = fs.readFileSync(path.join(nm, 'bootstrap/dist/css/bootstrap.min.css'), 'utf8').replace(/\/\*# sourceMappingURL=.*\*\/\s*$/, '');
+fs.writeFileSync(path.join(wwwroot, 'css/gallerel/gallerel.min.css'), bootstrapCss + '\n' + fs.readFileSync(path.join(wwwroot, 'css/gallerel/gallerel.css'), 'utf8'));
 console.log(`copy-libs: ${Object.keys(files).length} files under wwwroot`);

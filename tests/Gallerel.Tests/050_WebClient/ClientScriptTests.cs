@@ -69,7 +69,7 @@ public class ClientScriptTests
             ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"), ("claims", "/Admin/Claims"),
             ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"), ("resourceHistory", "/Monitor/ResourceHistoryDetails/5"), ("resourceHistory.json", "/localapi/MonitorViews/Resources/5/MonitorEvents"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
-            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })
+            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
             await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;

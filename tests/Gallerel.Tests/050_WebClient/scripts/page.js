@@ -48,5 +48,7 @@ const rendered = name => fs.readFileSync(path.join(pages, name + '.html'), 'utf8
 
 // What one of the web client's JSON routes answered (ClientScriptTests fetched it), parsed.
 const answered = name => JSON.parse(fs.readFileSync(path.join(pages, name), 'utf8'));
+// and as it came.
+answered.text = name => fs.readFileSync(path.join(pages, name), 'utf8');
 
 module.exports = { open, collection, rendered, answered };
