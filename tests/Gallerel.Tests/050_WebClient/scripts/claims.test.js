@@ -34,3 +34,23 @@ test('claims are listed with the policies that use them; one is edited and saved
     page.act(() => rows().eq(0).find('.btn:contains(Save)').trigger('click'));
     assert.deepEqual(posts, [{ ClaimId: null, Key: 'region', Value: 'north', Description: '' }]);
 });
+
+test('a claim row\'s Delete picks the row and asks first; the modal refuses it while a policy uses the claim', () => {
+    const removed = [];
+    const page = open('claims', $httpBackend => {
+        $httpBackend.whenGET(/^\/api\/Claims\?/).respond(collection([{ ClaimId: 1, Key: 'department', Value: 'sales', Policies: [{ PolicyId: 2, Name: 'Sales readers' }] }, { ClaimId: 2, Key: 'department', Value: 'it', Policies: [] }]));
+        $httpBackend.whenDELETE(/^\/api\/Claims\//).respond((method, url) => { removed.push(url); return [200, collection([true])]; });
+    });
+    page.flush();
+    const rows = page.$('tr[ng-repeat^="claim in $data"]');
+    const yes = () => page.$('#ConfirmModalDelete button:contains(Yes)');
+    assert.ok(rows.eq(0).find('a:contains(Restore)').hasClass('ng-hide'));
+    page.act(() => rows.eq(0).find('a:contains(Delete)').trigger('click'));
+    assert.ok(page.$('#ConfirmModalDelete').hasClass('show'));
+    assert.match(page.text('#ConfirmModalDelete .modal-body'), /You can't delete this Claim: department = sales\. It is used in these Policies: Sales readers/);
+    assert.ok(yes().prop('disabled'));
+    page.act(() => rows.eq(1).find('a:contains(Delete)').trigger('click'));
+    assert.ok(!yes().prop('disabled'));
+    page.act(() => yes().trigger('click'));
+    assert.deepEqual(removed, ['/api/Claims/2']);
+});
