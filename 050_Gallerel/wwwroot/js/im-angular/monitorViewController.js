@@ -1,7 +1,7 @@
 // Monitor View (/Monitor/MonitorView/{id}): its resources with their state (live tab), from
 // localapi/MonitorViews/{id}/Resources, and its monitoring agents, which can be asked to sync now; selected
-// resources can be excluded from the view.
-gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService', function ($scope, $q, webApiService) {
+// resources can be excluded from the view, and a resource's remote actions run (nAgent.js).
+gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService', 'RemoteActionManager', function ($scope, $q, webApiService, RemoteActionManager) {
     $scope.apiCalls = webApiService.connection();
     $scope.apiCallsNotifications = webApiService.connection();
     $scope.resources = [];
@@ -12,6 +12,8 @@ gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService'
 
     $scope.init = function (monitorViewId) {
         $scope.monitorViewId = monitorViewId;
+        // A resource's remote actions, where the page holds their modal (the user may run them in this view).
+        if ($('.modal[data-manager="remoteActionManager"]').length) $scope.remoteActionManager = RemoteActionManager(monitorViewId);
         return $scope.loadResources();
     };
 

@@ -31,3 +31,27 @@ test('log views list, the search lists the events found, an event opens', () => 
     assert.match(details.text('main'), /Order 4711 received/);
     assert.ok(details.$('main .api-message').first().hasClass('ng-hide'));
 });
+
+test('a found event is resent from its row; the modal lists the Web API\'s outcome', () => {
+    let posted;
+    const search = open('logView', $httpBackend => {
+        $httpBackend.whenGET(/^\/Log\/FlowSearch\?/).respond(rendered('flowSearch'));
+        $httpBackend.whenPOST('/api/Message/Resend?logViewId=1&useOriginalFilenames=false').respond((method, url, data) => {
+            posted = JSON.parse(data);
+            return [200, collection([{ StatusOk: true, Message: 'Sent to orders.out' }])];
+        });
+    });
+    search.act($ => {
+        $('input[type=datetime-local]').first().val('2026-12-18T09:00').trigger('input');
+        search.submit('#FlowSearchForm');
+    });
+    search.act($ => $('#FlowSearchResult a:contains(Resend)').first().trigger('click'));
+    assert.ok(search.$('#ResendMessageModal').hasClass('show'));
+    assert.match(search.text('#ResendMessageModal .modal-body'), /Resend 1 message/);
+    search.act($ => {
+        $('#ResendMessageModalComment').val('once more').trigger('input');
+        $('#ResendMessageModal button:contains(Resend)').trigger('click');
+    });
+    assert.deepEqual(posted, [{ EventId: '00000000-0000-0000-0000-000000000001', LogDatabaseId: 1, Comment: 'once more' }]);
+    assert.equal(search.text('#ResendMessageModal li'), 'Resent: Sent to orders.out');
+});

@@ -57,3 +57,27 @@ test('a resource\'s history lists its monitor events as the web client answers t
     assert.equal(rows.length, 1);
     assert.match(rows.eq(0).text().replace(/\s+/g, ' '), /^ ?2026-12-\d\d \d\d:00:00 ?2 ?12 messages waiting/);
 });
+
+test('a resource\'s remote action runs from its row, and its modal shows the agent\'s answer through the agent\'s template', () => {
+    const executed = [];
+    const view = open('monitorView', $httpBackend => {
+        $httpBackend.whenGET('/localapi/MonitorViews/1/Resources?filter=&numberOfItems=1000&page=1').respond(collection([
+            { ResourceId: 5, Name: 'ERP inbound queue', StatusCode: 2, MonitorAgent: { Name: 'MSMQ agent' }, Category: { Name: 'Queue' }, Application: { Name: 'ERP' } }]));
+        $httpBackend.whenGET('/api/Resources/5/Actions?monitorViewId=1').respond(collection([{ Name: 'details', DisplayName: 'Details', Method: 'GET' }]));
+        $httpBackend.whenPOST('/api/Resources/5/ExecuteAction?monitorViewId=1').respond((method, url, data) => {
+            executed.push(JSON.parse(data));
+            return [200, { Collection: { Items: [{ Data: { Title: 'ERP inbound queue', Message: '12 <waiting>' } }], Template: { data: ['{{#items}}<p class="answer">{{data.Title}}: {{data.Message}}</p>{{/items}}', '<form data-action="Save"><input name="Limit" value="20" /></form>'] } } }];
+        });
+    });
+    view.flush();
+    view.act($ => $('#MonitorViewLiveTab tbody tr button:contains(Action)').trigger('click'));
+    view.act($ => $('#MonitorViewLiveTab tbody tr a:contains(Details)').trigger('click'));
+    assert.deepEqual(executed[0], { Name: 'details', Method: 'GET', Query: 'resourceName=ERP%20inbound%20queue&categoryName=Queue&applicationName=ERP', Body: null });
+    assert.ok(view.$('#RemoteActionModal').hasClass('show'));
+    assert.match(view.text('#RemoteActionModal .modal-title'), /Details ERP inbound queue/);
+    assert.equal(view.text('#RemoteActionModal .answer'), 'ERP inbound queue: 12 <waiting>');
+    // The answer's form runs the action it names, with its fields.
+    view.act($ => $('#RemoteActionModal form').trigger('submit'));
+    assert.equal(executed[1].Name, 'Save');
+    assert.deepEqual(JSON.parse(executed[1].Body), { ResourceName: 'ERP inbound queue', CategoryName: 'Queue', ApplicationName: 'ERP', Data: '{"Limit":"20"}' });
+});

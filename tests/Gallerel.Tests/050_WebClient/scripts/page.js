@@ -16,7 +16,7 @@ function open(name, answer, stand) {
     // The repository and administration bundles where the page links them.
     const bundles = ['GallerelScriptsRepository.js', 'GallerelScriptsAdmin.js'].filter(f => page.includes('/weboptimizer/js/' + f)).map(f => path.join(pages, f));
     const html = page.replace(/<script[^>]*><\/script>/g, '').replace(' ng-app="gallerelApp"', '');
-    const dom = new JSDOM(html, { runScripts: 'outside-only', url: 'http://localhost/' });
+    const dom = new JSDOM(html, { runScripts: 'outside-only', url: 'http://localhost/', pretendToBeVisual: true }); // visual: Bootstrap's dropdowns (Popper) ask for animation frames
     const window = dom.window;
     for (const file of scripts.concat(bundles)) window.eval(fs.readFileSync(file, 'utf8'));
     if (stand) stand(window);
