@@ -799,7 +799,7 @@ WriteAttributeValue("", 17989, tabId, 17989, 8, false);
 EndWriteAttribute();
 WriteLiteral(" data-toggle=\"tab\">\r\n                            <i class=\"far fa-magnifying-glass-location\"></i> Search Field Values (");
 #line (220,101)-(220,143) "/Views/Shared/Log/FlowEventNoHeader.cshtml"
-Write(ViewBag.VisibleSearchFieldValues.Count);
+Write(ViewBag.VisibleSearchFieldValues); // the controller sets the number of visible values
 
 #line default
 #line hidden

@@ -77,6 +77,20 @@ public class WebClientJobTests
         Assert.Contains(host.Calls, c => c.StartsWith("GET /api/Search/FlowEvent?logViewId=1&eventId=00000000-0000-0000-0000-000000000001"));
     }
 
+    // The event's tabs show its search field values and, where the log view permits, its context values.
+    [Fact]
+    public async Task MessageView_ShowsTheEventsSearchFieldAndContextValues()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","CustomizedColumns":[],"AvailableDisplayFields":[],"UserPermissions":[{"ObjectType":CONTEXT,"Permitted":true}]}""".Replace("CONTEXT", ((int)Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.METADATACONTEXTVALUE_MANAGE).ToString())));
+        host.Answers["/api/Search/FlowEvent"] = (200, WebClientHost.Item("""{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"SequenceNo":9,"LogText":"Order 4711 received","Context":{"Customer":"ACME"},"EventDetailsSearchFields":[{"SearchFieldId":3,"Name":"Order number","TotalNumberOfSearchFieldValues":1,"SearchFieldValues":[{"Value":"4711"}]}],"Comments":[],"Integrations":[],"Services":[]}"""));
+        var response = await host.CreateClient().GetAsync("/Log/FlowEvent?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1");
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, html);
+        Assert.Matches(@"id=""searchTab_[^""]*"">\s*<dl[^>]*>\s*<dt[^>]*>Order number</dt>\s*<dd[^>]*>4711</dd>", html);
+        Assert.Matches(@"id=""contextTab_[^""]*"">[\s\S]*<td>Customer</td><td>ACME</td>", html);
+    }
+
     [Theory]
     [InlineData("/Log/LogView/1", "Could not find Log View matching the provided id: 1")]
     [InlineData("/Monitor/MonitorView/1", "Page Not Found")]

@@ -54,3 +54,13 @@ test('a claim row\'s Delete picks the row and asks first; the modal refuses it w
     page.act(() => yes().trigger('click'));
     assert.deepEqual(removed, ['/api/Claims/2']);
 });
+
+test('the Is Deleted column comes with deleted claims, its header with its cells', () => {
+    const page = open('claims', $httpBackend => $httpBackend.whenGET(/^\/api\/Claims\?/).respond(collection([{ ClaimId: 1, Key: 'department', Value: 'sales', IsDeleted: true, Policies: [] }])));
+    page.flush();
+    const columns = () => [page.$('table[ng-table] thead th').length, page.$('tr[ng-repeat^="claim in $data"] > td').length];
+    assert.deepEqual(columns(), [5, 5]);
+    page.act($ => $('input[ng-model="filters.includeDeleted"]').trigger('click'));
+    assert.deepEqual(columns(), [6, 6]);
+    assert.equal(page.text('tr[ng-repeat^="claim in $data"] .table-col-deleted .badge:not(.ng-hide)'), 'Deleted');
+});

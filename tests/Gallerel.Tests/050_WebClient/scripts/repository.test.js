@@ -30,3 +30,16 @@ test('repository overview counts the items of each card, Services lists them and
     // An article's page renders its Markdown.
     assert.match(rendered('article'), /<h2>Order flow<\/h2>\s*<h1 id="orders">Orders<\/h1>\s*<p>Orders <strong>arrive<\/strong> by queue.<\/p>/);
 });
+
+test('a Services row\'s tag filters the list by it until the filter is cleared', () => {
+    const asked = [];
+    const page = open('services', $httpBackend => $httpBackend.whenGET(/^\/api\/Services\?/).respond((method, url) => {
+        asked.push(new URL(url, 'http://localhost').searchParams.get('tagIds'));
+        return [200, collection([{ ServiceId: 1, Name: 'Order intake', Tags: [{ TagId: 5, Name: 'sales' }] }])];
+    }));
+    page.flush();
+    page.act($ => $('tr[ng-repeat^="service in $data"] button:contains(sales)').trigger('click'));
+    assert.match(page.text('.tag-filter'), /1 tag\(s\)/);
+    page.act($ => $('.tag-filter button:contains(Clear)').trigger('click'));
+    assert.deepEqual(asked, [null, '[5]', null]);
+});

@@ -26,3 +26,13 @@ test('a service edited and saved is put to its route, with an empty Name the for
     assert.ok(!message.hasClass('ng-hide'));
     assert.equal(puts.length, 1);
 });
+
+test('a service\'s edit page lists its related items in their cards', () => {
+    const edit = open('serviceEdit', $httpBackend => {
+        $httpBackend.whenGET('/api/Services/1').respond(collection([{ ServiceId: 1, Name: 'Order intake', Integrations: [{ IntegrationId: 2, Name: 'Order flow' }], TransportContracts: [{ Name: 'Order over queue' }] }]));
+    });
+    edit.flush();
+    const card = title => edit.$('.card-header').filter((i, header) => edit.$(header).text().trim() === title).siblings('ul').text().trim();
+    assert.equal(card('Integrations'), 'Order flow');
+    assert.equal(card('Transport Contracts'), 'Order over queue');
+});
