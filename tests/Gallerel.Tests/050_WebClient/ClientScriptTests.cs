@@ -15,10 +15,10 @@ public class ClientScriptTests
     {
         using var host = new WebClientHost();
         host.Answers["/api/systemParameters/AI"] = (200, WebClientHost.Item("""{"EnableMcpChat":true}"""));
-        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","UserPermissions":[{"ObjectType":100,"Permitted":true},{"ObjectType":110,"Permitted":true}],"CustomizedColumns":[],"AvailableDisplayFields":[],"GroupByFields":[]}"""));
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","UserPermissions":[{"ObjectType":100,"Permitted":true},{"ObjectType":110,"Permitted":true},{"ObjectType":654,"Permitted":true},{"ObjectType":1023,"Permitted":true}],"CustomizedColumns":[],"AvailableDisplayFields":[],"GroupByFields":[]}"""));
         host.Answers["/api/MathematicalOperators"] = (200, WebClientHost.Items("""{"MathematicalOperatorId":1,"DisplayName":"Equals"}"""));
-        host.Answers["/api/MonitorViews/1/"] = (200, WebClientHost.Item("""{"MonitorViewId":1,"Name":"Queues","CustomizedColumns":[],"UserPermissions":[{"ObjectType":782,"Permitted":true}]}"""));
-        host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":60,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFieldValues":[]}}]}}""");
+        host.Answers["/api/MonitorViews/1/"] = (200, WebClientHost.Item("""{"MonitorViewId":1,"Name":"Queues","CustomizedColumns":[],"UserPermissions":[{"ObjectType":782,"Permitted":true},{"ObjectType":701,"Permitted":true}]}"""));
+        host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":60,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","NumberOfMessageBodies":1,"SearchFieldValues":[]}}]}}""");
         host.Answers["/api/Search/FlowEvent"] = (200, WebClientHost.Item("""{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFields":[],"Comments":[],"Integrations":[],"Services":[]}"""));
         // The user may also see (754) and modify services (846).
         host.Answers["/api/settings"] = (200, WebClientHost.Item("""{"CurrentUser":{"UserId":1,"Name":"tester","Roles":[{"RoleId":0,"Name":"Administrator"}]},"UserPermissions":[{"ObjectType":110,"Permitted":true},{"ObjectType":210,"Permitted":true},{"ObjectType":982,"Permitted":true},{"ObjectType":837,"Permitted":true},{"ObjectType":842,"Permitted":true},{"ObjectType":846,"Permitted":true},{"ObjectType":754,"Permitted":true}],"CustomerName":"Test","Environment":"Test"}"""));
@@ -43,8 +43,14 @@ public class ClientScriptTests
         Prepend("/api/Settings/ActiveParts", "Items", """{"Data":{"Key":"BPM","Value":1}}""");
         Prepend("/api/settings/repository/permissions", "UserPermissions", """{"ObjectType":550,"Permitted":true},{"ObjectType":490,"Permitted":true},{"ObjectType":500,"Permitted":true}""");
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":636,"Permitted":true},{"ObjectType":699,"Permitted":true},{"ObjectType":715,"Permitted":true}""");
+        // The Message Types list's statistics columns (MessageTypeView, 733).
+        Prepend("/api/settings", "UserPermissions", """{"ObjectType":733,"Permitted":true}""");
         host.Answers["/api/C4DiagramSets/1"] = (200, WebClientHost.Item("""{"C4DiagramSetId":1,"Name":"Order platform"}"""));
         host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
+        // What the web client's own JSON routes answer, which the page tests hand to the scripts as they came.
+        host.Answers["/api/logaudits"] = (200, WebClientHost.Items("""{"Operation":"Saved System 3","CreatedBy":"tester","Created":"2026-12-18T10:00:00+00:00"}"""));
+        host.Answers["/api/Resources/5"] = (200, WebClientHost.Item("""{"ResourceId":5,"Name":"ERP inbound queue","MonitorAgent":{"Name":"MSMQ agent"}}"""));
+        host.Answers["/api/Resources/5/MonitorEvents"] = (200, WebClientHost.Items("""{"MonitorEventId":"00000000-0000-0000-0000-000000000008","LogDateTime":"2026-12-18T10:00:00+00:00","StatusCode":2,"LogText":"12 messages waiting","Resource":{"ResourceId":5,"Name":"ERP inbound queue","MonitorAgent":{"Name":"MSMQ agent"}}}"""));
         var client = host.CreateClient();
         var pages = Directory.CreateTempSubdirectory("gallerel-050-pages").FullName;
         foreach (var (name, url) in new[] { ("dashboard", "/"), ("logViews", "/Log"), ("logView", "/Log/LogView/1"), ("monitorViews", "/Monitor"), ("monitorView", "/Monitor/MonitorView/1"),
@@ -60,10 +66,11 @@ public class ClientScriptTests
             ("users", "/Admin/Users"), ("exportRoles", "/Export/Index?type=Roles"), ("manageLicense", "/Admin/ManageLicense"), ("logAudit", "/LogAudit"),
             ("alarmPlugins", "/Admin/AlarmPlugins"), ("applications", "/Admin/Applications"), ("categories", "/Admin/Categories"), ("stylesheets", "/Admin/Stylesheets"),
             ("timeIntervals", "/Admin/TimeIntervals"), ("userNotifications", "/Admin/UserNotifications"), ("alarmQueues", "/Admin/AlarmQueues"), ("resources", "/Admin/Resources"),
-            ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"),
+            ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"), ("claims", "/Admin/Claims"),
+            ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"), ("resourceHistory", "/Monitor/ResourceHistoryDetails/5"), ("resourceHistory.json", "/localapi/MonitorViews/Resources/5/MonitorEvents"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
-            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js") })
-            await File.WriteAllTextAsync(Path.Combine(pages, name.EndsWith(".js") ? name : name + ".html"), await client.GetStringAsync(url));
+            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
+            await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;

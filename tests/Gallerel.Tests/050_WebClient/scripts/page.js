@@ -16,7 +16,7 @@ function open(name, answer, stand) {
     // The repository and administration bundles where the page links them.
     const bundles = ['GallerelScriptsRepository.js', 'GallerelScriptsAdmin.js'].filter(f => page.includes('/weboptimizer/js/' + f)).map(f => path.join(pages, f));
     const html = page.replace(/<script[^>]*><\/script>/g, '').replace(' ng-app="gallerelApp"', '');
-    const dom = new JSDOM(html, { runScripts: 'outside-only', url: 'http://localhost/' });
+    const dom = new JSDOM(html, { runScripts: 'outside-only', url: 'http://localhost/', pretendToBeVisual: true }); // visual: Bootstrap's dropdowns (Popper) ask for animation frames
     const window = dom.window;
     for (const file of scripts.concat(bundles)) window.eval(fs.readFileSync(file, 'utf8'));
     if (stand) stand(window);
@@ -46,4 +46,9 @@ const collection = (items, total) => ({ Collection: { Items: items.map(d => ({ D
 // A page ClientScriptTests rendered, as it came.
 const rendered = name => fs.readFileSync(path.join(pages, name + '.html'), 'utf8');
 
-module.exports = { open, collection, rendered };
+// What one of the web client's JSON routes answered (ClientScriptTests fetched it), parsed.
+const answered = name => JSON.parse(fs.readFileSync(path.join(pages, name), 'utf8'));
+// and as it came.
+answered.text = name => fs.readFileSync(path.join(pages, name), 'utf8');
+
+module.exports = { open, collection, rendered, answered };
