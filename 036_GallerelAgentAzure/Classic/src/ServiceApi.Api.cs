@@ -159,8 +159,7 @@ namespace Gallerel.Agent.Azure
         public const string SettingsVersion = "2.0";
 
         /// <summary>
-        /// Copies the settings file's subscriptions onto the running settings, each with its
-        /// connection to the Azure management API and sign-in it names.
+        /// Copies the settings file's subscriptions onto the running settings.
         /// </summary>
         public static void UpdateServiceSettingsFromModel(ref IServiceSettings settings, SettingsModel settingsModel)
         {
@@ -174,12 +173,7 @@ namespace Gallerel.Agent.Azure
 
             foreach (var subscription in extendedSettings.Subscriptions)
             {
-                subscription.AzureAPIConnection = new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret)
-                {
-                    ManagementEndpoint = subscription.ManagementEndpoint,
-                    AuthorityHost = subscription.AuthorityHost
-                };
-
+                // Its connection to Azure is made on first use (SubscriptionSettings.AzureAPIConnection).
                 subscription.AddMissingSections();
 
                 // The storage accounts belong to the subscription they are listed under.

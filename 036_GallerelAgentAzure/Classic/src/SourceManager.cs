@@ -120,6 +120,17 @@ namespace Gallerel.Agent.Azure
                 return (_webSites.Where(w => w.Kind != null && w.Kind.Contains("functionapp")).ToList(), _functions, _appSettings, _components);
         }
 
+        /// <summary>
+        /// An app registration or key vault by name, as the app services work item last found it.
+        /// </summary>
+        internal object GetCollected(string categoryName, string name)
+        {
+            lock (_lock)
+                return categoryName == "Key Vault"
+                    ? (object)_keyVaults.FirstOrDefault(k => Strings.Compare(k.Name, name, true))
+                    : _appRegistrations.FirstOrDefault(a => Strings.Compare(a.Name, name, true));
+        }
+
         internal List<WebJob> WebJobs
         {
             get { lock (_lock) return _webJobs; }

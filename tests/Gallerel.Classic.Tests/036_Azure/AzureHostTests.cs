@@ -61,6 +61,40 @@ namespace Gallerel.Classic.Tests.AzureAgent
             }
         }
 
+        [Fact]
+        public void DetailsReadTheResourceFromAzureAndTheSubscriptionSavesItsMonitoredGroups()
+        {
+            _azure.Answer("GET", $"{Group}/providers/Microsoft.EventGrid/topics/orders",
+                "{\"id\":\"" + Group + "/providers/Microsoft.EventGrid/topics/orders\",\"name\":\"orders\",\"location\":\"westeurope\",\"tags\":{\"team\":\"integration\"}," +
+                "\"properties\":{\"endpoint\":\"https://orders.westeurope-1.eventgrid.azure.net/api/events\",\"provisioningState\":\"Succeeded\"}}");
+            _azure.Answer("GET", $"{Group}/providers/Microsoft.EventGrid/topics/missing", "{\"error\":{\"code\":\"ResourceNotFound\"}}", 404);
+            _azure.Answer("GET", $"/subscriptions/{Sub}", "{\"id\":\"/subscriptions/" + Sub + "\",\"subscriptionId\":\"" + Sub + "\",\"displayName\":\"Integration (Azure)\",\"state\":\"Enabled\"}");
+            _azure.Answer("GET", $"/subscriptions/{Sub}/resourcegroups", "{\"value\":[{\"id\":\"" + Group + "\",\"name\":\"integration-rg\",\"location\":\"westeurope\"},{\"name\":\"other-rg\",\"location\":\"northeurope\"}]}");
+
+            using (var agent = new Agent(Settings()))
+            {
+                var topic = agent.Action("orders", "Event Grid Topic", "Integration/integration-rg", "Details");
+                Assert.Equal(HttpStatusCode.OK, topic.Status);
+                var data = JObject.Parse(topic.Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("orders", (string)data["Name"]);
+                Assert.Contains(data["Properties"], p => (string)p["Key"] == "endpoint" && ((string)p["Value"]).StartsWith("https://orders."));
+                Assert.Contains("{{#Properties}}", (string)JObject.Parse(topic.Body)["Collection"]["Template"]["data"][0]);
+                Assert.Contains(_azure.Requests, r => r.StartsWith($"GET {Group}/providers/Microsoft.EventGrid/topics/orders?") && r.EndsWith("Bearer tok-036"));
+                Assert.Equal(HttpStatusCode.NotFound, agent.Action("missing", "Event Grid Topic", "Integration/integration-rg", "Details").Status);
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("orders", "Event Grid Topic", "Elsewhere/integration-rg", "Details").Status);
+
+                var groups = JObject.Parse(agent.Action("Integration", "Azure Subscription", "Integration", "Details").Body)["Collection"]["Items"][0]["Data"]["ResourceGroups"];
+                Assert.Equal(new[] { "integration-rg:True", "other-rg:False" }, groups.Select(g => $"{g["Name"]}:{g["IsMonitored"]}"));
+
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("Integration", "Azure Subscription", "Integration", "SaveMonitoredResourceGroups", "{\"ResourceGroupNames\":[]}").Status);
+                var save = agent.Action("Integration", "Azure Subscription", "Integration", "SaveMonitoredResourceGroups", "{\"ResourceGroupNames\":[\"other-rg\"]}");
+                Assert.True(save.Status == HttpStatusCode.OK, save.Body);
+                var saved = JObject.Parse(File.ReadAllText(agent.SettingsFile))["Subscriptions"][0]["ResourceGroups"];
+                Assert.Equal(new[] { "integration-rg:False", "other-rg:True" }, saved.Select(g => $"{g["Name"]}:{g["Enabled"]}"));
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call($"Azure/orders/Event%20Grid%20Topic/Integration/Details", null).Status);
+            }
+        }
+
         public void Dispose() => _azure.Dispose();
 
         /// <summary>
@@ -72,6 +106,8 @@ namespace Gallerel.Classic.Tests.AzureAgent
         {
             private readonly HttpListener _listener = new HttpListener();
             private readonly ConcurrentQueue<string> _requests = new ConcurrentQueue<string>();
+            private readonly ConcurrentQueue<string> _bodies = new ConcurrentQueue<string>();
+            private readonly ConcurrentDictionary<string, (int Status, string Body)> _answers = new ConcurrentDictionary<string, (int Status, string Body)>();
 
             public FakeAzure()
             {
@@ -87,6 +123,17 @@ namespace Gallerel.Classic.Tests.AzureAgent
             public string Url { get; }
 
             public string[] Requests => _requests.ToArray();
+
+            /// <summary>
+            /// "METHOD path body" of each management request.
+            /// </summary>
+            public string[] Bodies => _bodies.ToArray();
+
+            /// <summary>
+            /// Answers METHOD on path (no query) with the status and body from now on.
+            /// </summary>
+            public void Answer(string method, string path, string body, int status = 200) =>
+                _answers[$"{method} {path.ToLowerInvariant()}"] = (status, body);
 
             private void Serve()
             {
@@ -110,7 +157,10 @@ namespace Gallerel.Classic.Tests.AzureAgent
                     }
 
                     _requests.Enqueue($"{request.HttpMethod} {request.Url.PathAndQuery} {request.Headers["Authorization"]}".TrimEnd());
-                    if (path.EndsWith("/resourcegroups", StringComparison.OrdinalIgnoreCase))
+                    _bodies.Enqueue($"{request.HttpMethod} {path} {body}");
+                    if (_answers.TryGetValue($"{request.HttpMethod} {path.ToLowerInvariant()}", out var answer))
+                        Reply(context, answer.Status, answer.Body);
+                    else if (path.EndsWith("/resourcegroups", StringComparison.OrdinalIgnoreCase))
                         Reply(context, 200, "{\"value\":[{\"id\":\"" + Group + "\",\"name\":\"integration-rg\",\"location\":\"westeurope\"}]}");
                     else if (path.EndsWith("/Microsoft.DataFactory/factories", StringComparison.OrdinalIgnoreCase))
                         Reply(context, 200, "{\"value\":[{\"id\":\"" + Group + "/providers/Microsoft.DataFactory/factories/df-036\",\"name\":\"df-036\",\"location\":\"westeurope\",\"properties\":{\"provisioningState\":\"Succeeded\"}}]}");
@@ -146,21 +196,41 @@ namespace Gallerel.Classic.Tests.AzureAgent
                 _url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
                 probe.Stop();
                 var folder = ClassicDomain.NewFolder();
-                var settingsFile = Path.Combine(folder, "settings.json");
-                File.WriteAllText(settingsFile, settings);
-                _runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
+                SettingsFile = Path.Combine(folder, "settings.json");
+                File.WriteAllText(SettingsFile, settings);
+                _runner = ClassicDomain.Create<HostRunner>(folder, SettingsFile,
                     $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.Agent.Azure.ServiceApi\"><endpoint address=\"{_url}\" binding=\"webHttpBinding\" contract=\"Gallerel.Agent.Azure.Contracts.IAzureContract\"/></service></services></system.serviceModel>");
                 _runner.Start();
             }
 
+            public string SettingsFile { get; }
+
             public void RunNow(string workItem) => Assert.True(_runner.RunNow(workItem));
 
-            public (HttpStatusCode Status, string Body) Call(string path, string apiKey)
+            /// <summary>
+            /// An action route: Azure/{resourceName}/{categoryName}/{applicationName}/{route}, the
+            /// names escaped as the web client sends them; a POST (with data, or when asked for)
+            /// carries the names and the data in its body too, where Mono's WCF reads them.
+            /// </summary>
+            public (HttpStatusCode Status, string Body) Action(string resourceName, string categoryName, string applicationName, string route, string data = null, bool post = false) =>
+                Call($"Azure/{Uri.EscapeDataString(resourceName)}/{Uri.EscapeDataString(categoryName)}/{Uri.EscapeDataString(Uri.EscapeDataString(applicationName))}/{route}", Key,
+                    data != null || post ? "POST" : "GET",
+                    data != null || post ? new JObject { ["resourceName"] = resourceName, ["categoryName"] = categoryName, ["applicationName"] = applicationName, ["data"] = data }.ToString() : null);
+
+            public (HttpStatusCode Status, string Body) Call(string path, string apiKey, string method = "GET", string body = null)
             {
                 var request = WebRequest.CreateHttp(_url + path);
                 request.Timeout = 60000;
+                request.Method = method;
                 if (apiKey != null)
                     request.Headers.Add("X-ApiKey", apiKey);
+
+                if (body != null)
+                {
+                    request.ContentType = "application/json";
+                    using (var writer = new StreamWriter(request.GetRequestStream()))
+                        writer.Write(body);
+                }
 
                 HttpWebResponse response;
                 try

@@ -1,5 +1,6 @@
 using Gallerel.Agent.Azure.Base.Models.Settings;
 using Gallerel.Agent.Azure.Models.Functions;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Libraries.Azure.Models.AppServices.WebJobs;
 using Newtonsoft.Json;
@@ -55,8 +56,18 @@ namespace Gallerel.Agent.Azure.Models.Settings
         /// <summary>
         /// The connection to the management API, made from the settings above at start.
         /// </summary>
+        /// <summary>
+        /// The connection to the management API and sign-in the subscription names; made on first
+        /// use for a subscription read from the settings file.
+        /// </summary>
         [JsonIgnore]
-        public IAzureApiConnection AzureAPIConnection { get; set; }
+        public IAzureApiConnection AzureAPIConnection
+        {
+            get => _azureApiConnection ?? (_azureApiConnection = new AzureApiConnection(TenantId, ClientId, ClientSecret) { ManagementEndpoint = ManagementEndpoint, AuthorityHost = AuthorityHost });
+            set => _azureApiConnection = value;
+        }
+
+        private IAzureApiConnection _azureApiConnection;
 
         /// <summary>
         /// The subscription's name and state as Azure reports them.
