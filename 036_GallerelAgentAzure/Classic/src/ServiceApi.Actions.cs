@@ -363,10 +363,6 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection History(string resourceName, string categoryName, string applicationName, int page)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection ListFiles(string resourceName, string categoryName, string applicationName, int page)
         {
@@ -453,15 +449,7 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection Start(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection Stop(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
 
         public ApiCollection SaveApplicationInsightsConfiguration(string resourceName, string categoryName, string applicationName, string data)
@@ -474,10 +462,6 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection WebSiteDetailsOnSync(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection SaveAPIManagementServiceLoggerConfiguration(string resourceName, string categoryName, string applicationName, string data)
         {
@@ -534,29 +518,9 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection StartWebJob(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection StopWebJob(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection RunWebJob(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection DownloadWebJobOutput(string resourceName, string categoryName, string applicationName, string identifier)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection DownloadAllWebJobOutput(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
     }
 }

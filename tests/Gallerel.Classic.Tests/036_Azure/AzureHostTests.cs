@@ -95,6 +95,46 @@ namespace Gallerel.Classic.Tests.AzureAgent
             }
         }
 
+        [Fact]
+        public void WebSitesAndWebJobsStartStopRunAndShowTheirHistoryAndOutputFromAzure()
+        {
+            var site = $"{Group}/providers/Microsoft.Web/sites/shop";
+            _azure.Answer("POST", $"{site}/stop", "{}");
+            _azure.Answer("POST", $"{site}/continuouswebjobs/feeder/start", "{}");
+            _azure.Answer("POST", $"{site}/triggeredwebjobs/nightly/run", "{}", 202);
+            _azure.Answer("GET", $"{site}/triggeredwebjobs/nightly", "{\"id\":\"" + site + "/triggeredwebjobs/nightly\",\"name\":\"shop/nightly\",\"properties\":{\"name\":\"nightly\",\"run_command\":\"run.cmd\",\"status\":\"Ready\"}}");
+            _azure.Answer("GET", $"{site}/triggeredwebjobs/nightly/history", "{\"value\":[" +
+                "{\"properties\":{\"id\":\"201\",\"name\":\"201\",\"status\":\"Success\",\"start_time\":\"2026-05-01T01:00:00Z\",\"end_time\":\"2026-05-01T01:02:00Z\",\"output_url\":\"" + _azure.Url + "scm/nightly/201/output_log.txt\"}}," +
+                "{\"properties\":{\"id\":\"202\",\"name\":\"202\",\"status\":\"Failed\",\"start_time\":\"2026-05-02T01:00:00Z\",\"end_time\":\"2026-05-02T01:00:30Z\",\"output_url\":\"" + _azure.Url + "scm/nightly/202/output_log.txt\"}}]}");
+            _azure.Answer("GET", "/scm/nightly/201/output_log.txt", "copied 12 orders");
+            _azure.Answer("GET", "/scm/nightly/202/output_log.txt", "database timeout");
+
+            using (var agent = new Agent(Settings()))
+            {
+                Assert.Contains("was asked to stop", agent.Action("shop", "Web Site - Web App", "Integration/integration-rg", "Stop", post: true).Body);
+                // Azure answers 404 for the start of a site it does not know: the Exception template says so.
+                Assert.Contains("could not start", agent.Action("gone", "Web Site - Web App", "Integration/integration-rg", "Start", post: true).Body);
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("orders", "Event Grid Topic", "Integration/integration-rg", "Start", post: true).Status);
+
+                string WebJob(string operation, string name, string category) => agent.Call(operation, Key, "POST",
+                    new JObject { ["resourceName"] = name, ["categoryName"] = category, ["applicationName"] = "Integration/integration-rg/shop" }.ToString()).Body;
+                Assert.Contains("was asked to start", WebJob("StartWebJob", "feeder", "Web Job - Continuous"));
+                Assert.Contains("was asked to run", WebJob("RunWebJob", "nightly", "Web Job - Triggered"));
+                Assert.Contains("Argument for", WebJob("StopWebJob", "", "Web Job - Continuous"));
+
+                var history = JObject.Parse(agent.Action("nightly", "Web Job - Triggered", "Integration/integration-rg/shop", "History/Page/1").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("run.cmd", (string)history["Command"]);
+                Assert.Equal(new[] { "202:Failed", "201:Success" }, history["Rows"].Select(r => $"{r["Name"]}:{r["Status"]}"));
+
+                var output = agent.Call($"DownloadWebJobOutput?resourceName=nightly&categoryName=Web%20Job%20-%20Triggered&applicationName=Integration%2Fintegration-rg%2Fshop&identifier={Uri.EscapeDataString((string)history["Rows"][1]["FullPath"])}", Key);
+                Assert.Equal("copied 12 orders", Encoding.UTF8.GetString(Convert.FromBase64String((string)JObject.Parse(output.Body)["Collection"]["Items"][0]["Data"]["Content"])));
+                var all = agent.Call("DownloadAllWebJobOutput?resourceName=nightly&categoryName=Web%20Job%20-%20Triggered&applicationName=Integration%2Fintegration-rg%2Fshop", Key);
+                var text = Encoding.UTF8.GetString(Convert.FromBase64String((string)JObject.Parse(all.Body)["Collection"]["Items"][0]["Data"]["Content"]));
+                Assert.True(text.IndexOf("database timeout") < text.IndexOf("copied 12 orders"), text);
+                Assert.Contains(_azure.Requests, r => r == $"POST {site}/stop?api-version=2024-04-01 Bearer tok-036");
+            }
+        }
+
         public void Dispose() => _azure.Dispose();
 
         /// <summary>
