@@ -90,6 +90,18 @@ namespace Gallerel.Agent.Azure
             return Response_InternalServerError("500", "Exception", message);
         }
 
+        /// <summary>
+        /// A member of the action's JSON data, by name in any case; data that is not a JSON
+        /// object is the value itself.
+        /// </summary>
+        private static string DataField(string data, string name)
+        {
+            if (string.IsNullOrWhiteSpace(data) || !data.TrimStart().StartsWith("{"))
+                return data;
+
+            return (string)(JObject.Parse(data).GetValue(name, StringComparison.OrdinalIgnoreCase) as JValue);
+        }
+
         private static Template GetTemplate(string name) =>
             EmbeddedResources.GetTemplate($"Gallerel.Agent.Azure.Templates.{name}.html", Assembly.GetAssembly(typeof(ServiceApi)));
 
@@ -292,10 +304,6 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection ClearAllFailedFunctions(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection DeleteQueueMessage(string resourceName, string categoryName, string applicationName, string data)
         {
@@ -322,41 +330,21 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection DeleteFunctionKey(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
 
-        public ApiCollection Disable(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection Edit(string resourceName, string categoryName, string applicationName)
         {
             return Response_NotImplemented();
         }
 
-        public ApiCollection Enable(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection ExecuteKustoQuery(string resourceName, string categoryName, string applicationName, string queryName)
         {
             return Response_NotImplemented();
         }
 
-        public ApiCollection FunctionHistoryOnSync(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection GetFunctionRunLog(string resourceName, string categoryName, string applicationName, string operationId, string invocationId, int page)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection GetPartitionsRuntimeMetadata(string resourceName, string categoryName, string applicationName, string consumerGroupName)
         {
@@ -369,10 +357,6 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection ManageFunctionKeys(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection PostToEventHubPage(string resourceName, string categoryName, string applicationName)
         {
@@ -389,35 +373,15 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection RenewFunctionKey(string resourceName, string categoryName, string applicationName, string KeyName, string keyValue)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection TestFunction(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection TestFunction_Invoke(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection ListFailedFunctions(string resourceName, string categoryName, string applicationName, int page)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection PostMessage(string resourceName, string categoryName, string applicationName, string data)
         {
             return Response_NotImplemented();
         }
 
-        public ApiCollection SaveSpecificFunction(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection SaveSpecificWebJob(string resourceName, string categoryName, string applicationName, string data)
         {

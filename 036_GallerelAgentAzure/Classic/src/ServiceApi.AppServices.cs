@@ -108,6 +108,8 @@ namespace Gallerel.Agent.Azure
                     case "Web Job - Triggered":
                     case "Web Job - Continuous":
                         return View(GetWebJobHistory(subscription, resourceGroup, parent, resourceName, categoryName), "WebJobHistory");
+                    case "Function":
+                        return View(GetFunctionHistory(subscription, resourceGroup, parent, resourceName, page), "FunctionHistory");
                     default:
                         return Response_BadRequest("1", "Input data incorrect", $"The category '{categoryName}' has no history");
                 }

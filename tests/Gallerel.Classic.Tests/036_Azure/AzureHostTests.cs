@@ -135,6 +135,55 @@ namespace Gallerel.Classic.Tests.AzureAgent
             }
         }
 
+        [Fact]
+        public void FunctionsAreSwitchedTestedAndTheirExecutionsKeysAndFailuresShownFromAzure()
+        {
+            var site = $"{Group}/providers/Microsoft.Web/sites/fn-036";
+            _azure.Answer("PUT", $"{site}/functions/ingest/properties/state", "{}");
+            _azure.Answer("POST", $"{site}/config/appsettings/list", "{\"properties\":{\"APPINSIGHTS_INSTRUMENTATIONKEY\":\"ik-036\"}}");
+            _azure.Answer("GET", $"/subscriptions/{Sub}/providers/Microsoft.Insights/components", "{\"value\":[{\"id\":\"" + Group + "/providers/Microsoft.Insights/components/ai-036\",\"name\":\"ai-036\",\"properties\":{\"AppId\":\"app-036\",\"InstrumentationKey\":\"ik-036\"}}]}");
+            _azure.Answer("POST", "/v1/apps/app-036/query", "{\"tables\":[{\"name\":\"PrimaryResult\",\"columns\":[{\"name\":\"timestamp\"},{\"name\":\"id\"},{\"name\":\"success\"},{\"name\":\"resultCode\"},{\"name\":\"duration\"},{\"name\":\"operation_Id\"},{\"name\":\"invocationId\"}]," +
+                "\"rows\":[[\"2026-05-02T10:00:00Z\",\"r2\",\"False\",\"500\",\"812\",\"op-2\",\"inv-2\"],[\"2026-05-02T09:00:00Z\",\"r1\",\"True\",\"200\",\"95\",\"op-1\",\"inv-1\"]]}]}");
+            _azure.Answer("POST", $"{site}/functions/ingest/listkeys", "{\"default\":\"key-1\",\"ops\":\"key-2\"}");
+            _azure.Answer("DELETE", $"{site}/functions/ingest/keys/ops", "{}");
+            _azure.Answer("GET", $"{site}/functions/ingest", "{\"id\":\"" + site + "/functions/ingest\",\"name\":\"fn-036/ingest\",\"properties\":{\"name\":\"ingest\",\"invoke_url_template\":\"" + _azure.Url + "api/ingest\"," +
+                "\"test_data\":\"{\\\"orders\\\":3}\",\"config\":{\"bindings\":[{\"type\":\"httpTrigger\",\"authLevel\":\"function\",\"methods\":[\"post\"]}]}}}");
+            _azure.Answer("POST", "/api/ingest", "accepted 3 orders");
+            const string App = "Integration/integration-rg/fn-036";
+
+            using (var agent = new Agent(Settings().Replace("\"AuthorityHost\"", $"\"ApplicationInsightsEndpoint\":\"{_azure.Url}\",\"AuthorityHost\"")))
+            {
+                Assert.Contains("to disable the function 'ingest'", agent.Action("ingest", "Function", App, "Disable", post: true).Body);
+                Assert.Contains(_azure.Bodies, b => b.StartsWith($"PUT {site}/functions/ingest/properties/state ") && b.Contains("disabled"));
+
+                var history = JObject.Parse(agent.Action("ingest", "Function", App, "History/Page/1").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal(new[] { "inv-2:False:500", "inv-1:True:200" }, history["Rows"].Select(r => $"{r["InvocationId"]}:{r["Status"]}:{r["StatusCode"]}"));
+                Assert.Contains(_azure.Bodies, b => b.StartsWith("POST /v1/apps/app-036/query ") && b.Contains("ago(15m)") && b.Contains("operation_Name =~ 'ingest'"));
+
+                var keys = JObject.Parse(agent.Action("ingest", "Function", App, "AzureFunctionApp/ManageFunctionKeys").Body)["Collection"]["Items"][0]["Data"]["Keys"];
+                Assert.Equal(new[] { "default", "ops" }, keys.Select(k => (string)k["Name"]));
+                Assert.Contains("delete the key 'ops'", agent.Action("ingest", "Function", App, "AzureFunctionApp/DeleteFunctionKey", "{\"keyName\":\"ops\"}").Body);
+
+                var test = JObject.Parse(agent.Action("ingest", "Function", App, "AzureFunctionApp/Execute/Invoke").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("{\"orders\":3}", (string)test["TestData"]);
+                var run = JObject.Parse(agent.Action("ingest", "Function", App, "AzureFunctionApp/Execute/Invoke", "{\"HttpMethod\":\"POST\",\"Body\":\"{\\\"orders\\\":3}\",\"FunctionKey\":\"key-1\"}").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("200:accepted 3 orders", $"{run["StatusCode"]}:{run["Body"]}");
+                Assert.Contains(_azure.Bodies, b => b == "POST /api/ingest {\"orders\":3}");
+
+                Assert.Contains("no longer counts failed executions", agent.Action("ingest", "Function - Failed Execution", App, "ExecuteClearAllFailedFunctions", "{}").Body);
+                var cleared = JObject.Parse(File.ReadAllText(agent.SettingsFile))["Subscriptions"][0]["Functions"]["SpecificFunctions"][0];
+                Assert.Equal("ingest/fn-036/integration-rg", $"{cleared["Name"]}/{cleared["WebSite"]}/{cleared["ResourceGroupName"]}");
+                Assert.NotNull((DateTime?)cleared["ClearDateTimeUTC"]);
+                var failed = JObject.Parse(agent.Action("ingest", "Function - Failed Execution", App, "AzureFunctionApp/ListFailedFunctions/Page/1").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal(1, (int)failed["SelectedLookBackTimeSpanValue"]);
+                Assert.Contains(_azure.Bodies, b => b.StartsWith("POST /v1/apps/app-036/query ") && b.Contains("ago(1m)") && b.Contains("success =~ 'false'"));
+
+                _azure.Answer("POST", "/v1/apps/app-036/query", "{\"tables\":[{\"columns\":[{\"name\":\"timestamp\"},{\"name\":\"message\"},{\"name\":\"logLevel\"}],\"rows\":[[\"2026-05-02T10:00:01Z\",\"Order 17 rejected\",\"Error\"]]}]}");
+                var log = JObject.Parse(agent.Action("ingest", "Function", App, "AzureFunctionApp/GetFunctionRunLog/operation_Id/op-2/invocation_Id/inv-2/Page/1").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("Error:Order 17 rejected", $"{log["Lines"][0]["Level"]}:{log["Lines"][0]["Message"]}");
+            }
+        }
+
         public void Dispose() => _azure.Dispose();
 
         /// <summary>

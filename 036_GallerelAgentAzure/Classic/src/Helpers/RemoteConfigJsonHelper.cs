@@ -43,6 +43,7 @@ namespace Gallerel.Agent.Azure.Helpers
                 Required("ClientSecret", FieldType.password, "Client Secret", "Secret of the client"),
                 new SchemaInput("ManagementEndpoint", FieldType.text, "Management API", "The Azure management API, e.g. https://management.azure.com/"),
                 new SchemaInput("AuthorityHost", FieldType.text, "Sign-in", "The Azure sign-in, e.g. https://login.microsoftonline.com/"),
+                new SchemaInput("ApplicationInsightsEndpoint", FieldType.text, "Application Insights API", "The Application Insights query API, e.g. https://api.applicationinsights.io/"),
                 new SchemaRepeat("ResourceGroups", "Resource Groups", "The resource groups to monitor", new List<ISchema>
                 {
                     Required("Name", FieldType.text, "Resource Group", "Name of the Azure resource group to monitor"),

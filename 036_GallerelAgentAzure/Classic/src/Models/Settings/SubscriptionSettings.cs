@@ -38,6 +38,11 @@ namespace Gallerel.Agent.Azure.Models.Settings
         /// </summary>
         public string AuthorityHost { get; set; } = "https://login.microsoftonline.com/";
 
+        /// <summary>
+        /// The Application Insights query API the function histories and Kusto queries go to.
+        /// </summary>
+        public string ApplicationInsightsEndpoint { get; set; } = "https://api.applicationinsights.io/";
+
         public List<ResourceGroupSettings> ResourceGroups { get; set; } = new List<ResourceGroupSettings>();
         public List<StorageAccountConfiguration> Storages { get; set; } = new List<StorageAccountConfiguration>();
         public APIManagementServiceConfiguration APIManagements { get; set; }
@@ -63,7 +68,7 @@ namespace Gallerel.Agent.Azure.Models.Settings
         [JsonIgnore]
         public IAzureApiConnection AzureAPIConnection
         {
-            get => _azureApiConnection ?? (_azureApiConnection = new AzureApiConnection(TenantId, ClientId, ClientSecret) { ManagementEndpoint = ManagementEndpoint, AuthorityHost = AuthorityHost });
+            get => _azureApiConnection ?? (_azureApiConnection = new AzureApiConnection(TenantId, ClientId, ClientSecret) { ManagementEndpoint = ManagementEndpoint, AuthorityHost = AuthorityHost, ApplicationInsightsEndpoint = ApplicationInsightsEndpoint });
             set => _azureApiConnection = value;
         }
 
