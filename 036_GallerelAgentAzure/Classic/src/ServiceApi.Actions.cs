@@ -305,15 +305,7 @@ namespace Gallerel.Agent.Azure
         }
 
 
-        public ApiCollection DeleteQueueMessage(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection Download(string resourceName, string categoryName, string applicationName, string identifier)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection Create(string resourceName, string categoryName, string applicationName)
         {
@@ -325,10 +317,6 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection DeleteStorageItem(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
 
 
@@ -352,10 +340,6 @@ namespace Gallerel.Agent.Azure
         }
 
 
-        public ApiCollection ListFiles(string resourceName, string categoryName, string applicationName, int page)
-        {
-            return Response_NotImplemented();
-        }
 
 
         public ApiCollection PostToEventHubPage(string resourceName, string categoryName, string applicationName)
@@ -377,10 +361,6 @@ namespace Gallerel.Agent.Azure
 
 
 
-        public ApiCollection PostMessage(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
 
         public ApiCollection SaveSpecificWebJob(string resourceName, string categoryName, string applicationName, string data)
@@ -388,25 +368,13 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection SaveSpecificQueue(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection Save(string resourceName, string categoryName, string applicationName, string data)
         {
             return Response_NotImplemented();
         }
 
-        public ApiCollection SaveSpecificFile(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection SaveSpecificBlob(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
         public ApiCollection SendToEventHub(string resourceName, string categoryName, string applicationName, string data)
         {

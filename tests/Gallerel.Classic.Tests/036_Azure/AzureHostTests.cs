@@ -184,6 +184,45 @@ namespace Gallerel.Classic.Tests.AzureAgent
             }
         }
 
+        [Fact]
+        public void StorageListsRatesDeletesPostsAndSavesTheItemsOfItsContainersAndQueues()
+        {
+            var old = DateTime.UtcNow.AddDays(-3).ToString("R");
+            var fresh = DateTime.UtcNow.AddMinutes(-5).ToString("R");
+            string Blob(string name, string modified) => $"<Blob><Name>{name}</Name><Properties><Creation-Time>{modified}</Creation-Time><Last-Modified>{modified}</Last-Modified><Etag>0x1</Etag><Content-Length>42</Content-Length><BlobType>BlockBlob</BlobType></Properties></Blob>";
+            _azure.Answer("GET", "/st036/inbox", "");
+            _azure.Answer("GET", "/st036/inbox?comp=list", $"<?xml version=\"1.0\" encoding=\"utf-8\"?><EnumerationResults ServiceEndpoint=\"{_azure.Url}st036/\" ContainerName=\"inbox\"><Blobs>{Blob("late.json", old)}{Blob("new.json", fresh)}</Blobs><NextMarker /></EnumerationResults>");
+            _azure.Answer("DELETE", "/st036/inbox/late.json", "", 202);
+            _azure.Answer("GET", "/st036/orders?comp=metadata", "");
+            _azure.Answer("POST", "/st036/orders/messages", "<?xml version=\"1.0\" encoding=\"utf-8\"?><QueueMessagesList><QueueMessage><MessageId>m-1</MessageId><InsertionTime>" + fresh + "</InsertionTime><ExpirationTime>" + fresh + "</ExpirationTime><PopReceipt>p-1</PopReceipt><TimeNextVisible>" + fresh + "</TimeNextVisible></QueueMessage></QueueMessagesList>", 201);
+            _azure.Answer("GET", $"{Group}/providers/Microsoft.Storage/storageAccounts/st036", "{\"id\":\"" + Group + "/providers/Microsoft.Storage/storageAccounts/st036\",\"name\":\"st036\",\"location\":\"westeurope\"}");
+            var storage = $",\"Storages\":[{{\"Enabled\":true,\"Name\":\"st036\",\"ConnectionString\":\"DefaultEndpointsProtocol=http;AccountName=st036;AccountKey=aTU1;BlobEndpoint={_azure.Url}st036;QueueEndpoint={_azure.Url}st036\"," +
+                "\"BlobContainers\":[{\"DisplayName\":\"Inbox\",\"Name\":\"inbox\",\"Filter\":\".*\",\"WarningTimeSpan\":\"01:00:00\",\"ErrorTimeSpan\":\"1.00:00:00\"}]}]}]}";
+            const string App = "Integration/integration-rg/st036";
+
+            using (var agent = new Agent(Settings().Substring(0, Settings().Length - 3) + storage))
+            {
+                var inbox = agent.Action("Inbox", "Storage - Blob Container", App, "AzureStorage/Files/Page/1");
+                Assert.True(inbox.Status == HttpStatusCode.OK, inbox.Body);
+                var blobs = JObject.Parse(inbox.Body)["Collection"]["Items"][0]["Data"]["Blobs"];
+                Assert.Equal(new[] { "/st036/inbox/new.json:0", "/st036/inbox/late.json:2" }, blobs.Select(b => $"{b["FullPath"]}:{b["StatusCode"]}"));
+
+                var deleted = agent.Action("Inbox", "Storage - Blob Container", App, "AzureStorage/DeleteStorageItem", new JObject { ["identifier"] = blobs[1]["FullPathEncoded"] }.ToString()).Body;
+                Assert.True(deleted.Contains("was deleted"), deleted);
+                Assert.Contains("could not be deleted", agent.Action("Inbox", "Storage - Blob Container", App, "AzureStorage/DeleteStorageItem", "gone.json").Body);
+
+                Assert.Contains("was posted", agent.Action("orders", "Storage - Queue", App, "AzureEventHub/PostMessage", "{\"message\":\"hello 036\"}").Body);
+                Assert.Contains(_azure.Bodies, b => b.StartsWith("POST /st036/orders/messages ") && b.Contains("<MessageText>hello 036</MessageText>"));
+
+                Assert.Equal(HttpStatusCode.OK, agent.Action("Inbox", "Storage - Blob Container", App, "AzureStorage/SaveSpecificBlob", "{\"Name\":\"inbox\",\"Filter\":\"\\\\.json$\",\"WarningTimeSpan\":\"00:30:00\",\"ErrorTimeSpan\":\"02:00:00\"}").Status);
+                Assert.Equal(HttpStatusCode.OK, agent.Action("orders", "Storage - Queue", App, "ServiceBus/SaveSpecificQueue", "{\"Enabled\":true,\"WarningLimit\":5,\"ErrorLimit\":10}").Status);
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("orders", "Storage - Queue", App, "ServiceBus/SaveSpecificQueue", "not json").Status);
+                var saved = JObject.Parse(File.ReadAllText(agent.SettingsFile))["Subscriptions"][0]["Storages"][0];
+                Assert.Equal("Inbox:\\.json$:00:30:00", $"{saved["BlobContainers"][0]["DisplayName"]}:{saved["BlobContainers"][0]["Filter"]}:{saved["BlobContainers"][0]["WarningTimeSpan"]}");
+                Assert.Equal("orders:5:10", $"{saved["Queue"]["SpecificQueues"][0]["Name"]}:{saved["Queue"]["SpecificQueues"][0]["WarningLimit"]}:{saved["Queue"]["SpecificQueues"][0]["ErrorLimit"]}");
+            }
+        }
+
         public void Dispose() => _azure.Dispose();
 
         /// <summary>
@@ -219,7 +258,8 @@ namespace Gallerel.Classic.Tests.AzureAgent
             public string[] Bodies => _bodies.ToArray();
 
             /// <summary>
-            /// Answers METHOD on path (no query) with the status and body from now on.
+            /// Answers METHOD on path (no query; "path?comp=X" for Azure Storage's comp) with the
+            /// status and body from now on.
             /// </summary>
             public void Answer(string method, string path, string body, int status = 200) =>
                 _answers[$"{method} {path.ToLowerInvariant()}"] = (status, body);
@@ -247,7 +287,9 @@ namespace Gallerel.Classic.Tests.AzureAgent
 
                     _requests.Enqueue($"{request.HttpMethod} {request.Url.PathAndQuery} {request.Headers["Authorization"]}".TrimEnd());
                     _bodies.Enqueue($"{request.HttpMethod} {path} {body}");
-                    if (_answers.TryGetValue($"{request.HttpMethod} {path.ToLowerInvariant()}", out var answer))
+                    var comp = request.QueryString["comp"];
+                    if ((comp != null && _answers.TryGetValue($"{request.HttpMethod} {path.ToLowerInvariant()}?comp={comp}", out var answer))
+                        || _answers.TryGetValue($"{request.HttpMethod} {path.ToLowerInvariant()}", out answer))
                         Reply(context, answer.Status, answer.Body);
                     else if (path.EndsWith("/resourcegroups", StringComparison.OrdinalIgnoreCase))
                         Reply(context, 200, "{\"value\":[{\"id\":\"" + Group + "\",\"name\":\"integration-rg\",\"location\":\"westeurope\"}]}");
@@ -264,7 +306,11 @@ namespace Gallerel.Classic.Tests.AzureAgent
             {
                 var bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json";
+                context.Response.ContentType = body.StartsWith("<") ? "application/xml" : "application/json";
+                // Azure Storage reads these of every answer.
+                context.Response.Headers["ETag"] = "\"0x8D036\"";
+                context.Response.Headers["Last-Modified"] = "Fri, 01 May 2026 10:00:00 GMT";
+                context.Response.Headers["x-ms-request-id"] = Guid.NewGuid().ToString();
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();

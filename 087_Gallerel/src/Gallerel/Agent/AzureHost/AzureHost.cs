@@ -31,6 +31,12 @@ namespace Gallerel.Agent.AzureHost
         {
             try
             {
+                // Under Mono, System.Web's first URL encoding (of a storage path in an action's
+                // view) reads its encoder from the web configuration, which then stands in for the
+                // service's own: appSettings, and so SettingsFile, read empty from then on. The
+                // default encoder, set first, leaves the service's configuration in place.
+                System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
+
                 // Create Default Settings used to Load settings file
                 _settings = new ExtendedServiceSettings
                     { ServiceName = ServiceName, DefaultCacheTime = 30 };
