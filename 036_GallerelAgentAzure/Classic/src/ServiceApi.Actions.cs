@@ -102,6 +102,12 @@ namespace Gallerel.Agent.Azure
             return (string)(JObject.Parse(data).GetValue(name, StringComparison.OrdinalIgnoreCase) as JValue);
         }
 
+        /// <summary>
+        /// The {eventName} of the route that matched the request.
+        /// </summary>
+        private static string EventName() =>
+            System.ServiceModel.Web.WebOperationContext.Current?.IncomingRequest.UriTemplateMatch?.BoundVariables["eventName"];
+
         private static Template GetTemplate(string name) =>
             EmbeddedResources.GetTemplate($"Gallerel.Agent.Azure.Templates.{name}.html", Assembly.GetAssembly(typeof(ServiceApi)));
 
@@ -430,25 +436,9 @@ namespace Gallerel.Agent.Azure
             return Response_NotImplemented();
         }
 
-        public ApiCollection DataFactory_Pipeline_HistoryOnSync(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection SaveSpecificDataFactoryPipeline(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection DataFactory_Pipeline_IgnorePreviousFailedRuns(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection DataFactory_Pipeline_Rerun(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
 
 

@@ -110,6 +110,9 @@ namespace Gallerel.Agent.Azure
                         return View(GetWebJobHistory(subscription, resourceGroup, parent, resourceName, categoryName), "WebJobHistory");
                     case "Function":
                         return View(GetFunctionHistory(subscription, resourceGroup, parent, resourceName, page), "FunctionHistory");
+                    case "Data Factory Pipeline":
+                    case "Data Factory Pipeline - Failed Run":
+                        return View(GetPipelineHistory(subscription, resourceGroup, parent, resourceName, categoryName, null), "PipelineHistory");
                     default:
                         return Response_BadRequest("1", "Input data incorrect", $"The category '{categoryName}' has no history");
                 }

@@ -223,6 +223,43 @@ namespace Gallerel.Classic.Tests.AzureAgent
             }
         }
 
+        [Fact]
+        public void DataFactoryPipelinesShowTheirRunsRerunAndIgnoreTheFailedOnes()
+        {
+            var factory = $"{Group}/providers/Microsoft.DataFactory/factories/df-036";
+            string Run(string id, string status, int minutesAgo) => "{\"runId\":\"" + id + "\",\"runGroupId\":\"" + id + "\",\"pipelineName\":\"copy\",\"status\":\"" + status + "\",\"message\":\"" + status + " run\"," +
+                "\"runStart\":\"" + DateTime.UtcNow.AddMinutes(-minutesAgo).ToString("o") + "\",\"runEnd\":\"" + DateTime.UtcNow.AddMinutes(1 - minutesAgo).ToString("o") + "\",\"durationInMs\":60000,\"lastUpdated\":\"" + DateTime.UtcNow.ToString("o") + "\",\"invokedBy\":{\"name\":\"Manual\"}}";
+            var runs = "{\"value\":[" + Run("run-2", "Succeeded", 5) + "," + Run("run-1", "Failed", 10) + "]}";
+            _azure.Answer("POST", $"{Group}/providers//Microsoft.DataFactory/factories/df-036/queryPipelineRuns", runs);
+            _azure.Answer("POST", $"{factory}/queryPipelineRuns", runs);
+            _azure.Answer("POST", $"{factory}/pipelines/copy/createRun", "{\"runId\":\"run-3\"}");
+            const string App = "Integration/integration-rg/df-036";
+
+            using (var agent = new Agent(Settings()))
+            {
+                var history = agent.Action("copy", "Data Factory Pipeline", App, "History/Page/1");
+                Assert.True(history.Status == HttpStatusCode.OK, history.Body);
+                var data = JObject.Parse(history.Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal(new[] { "run-2:Succeeded", "run-1:Failed" }, data["Runs"].Select(r => $"{r["RunId"]}:{r["Status"]}"));
+                Assert.Equal("Runs of the last 15 minutes", (string)data["LookBackInTimeNote"]);
+                Assert.Contains(_azure.Bodies, b => b.Contains("queryPipelineRuns") && b.Contains("copy"));
+
+                Assert.Contains("runs again as 'run-3'", agent.Action("copy", "Data Factory Pipeline - Failed Run", App, "AzureDataFactory/Rerun", "{\"runId\":\"run-1\"}").Body);
+                Assert.True(_azure.Requests.Any(r => r.StartsWith($"POST {factory}/pipelines/copy/createRun?") && r.Contains("referencePipelineRunId=run-1") && r.ToLowerInvariant().Contains("isrecovery=true")), string.Join("\n", _azure.Requests));
+
+                Assert.Contains("no longer counts runs before", agent.Action("copy", "Data Factory Pipeline - Failed Run", App, "AzureDataFactory/IgnorePreviousFailedRuns", "{}").Body);
+                Assert.Equal(HttpStatusCode.OK, agent.Action("copy", "Data Factory Pipeline", App, "AzureDataFactory/SaveSpecificDataFactoryPipeline", "{\"UseGlobalThresholds\":false,\"DurationWarning\":30000}").Status);
+                var saved = JObject.Parse(File.ReadAllText(agent.SettingsFile))["Subscriptions"][0]["DataFactories"]["SpecificPipelines"].Single();
+                Assert.Equal("copy/df-036/integration-rg/False/30000", $"{saved["Name"]}/{saved["DataFactoryName"]}/{saved["ResourceGroupName"]}/{saved["UseGlobalThresholds"]}/{saved["DurationWarning"]}");
+                Assert.NotNull((DateTime?)saved["ClearDateTimeUTC"]);
+
+                // The failed runs are looked for since they were ignored, not over the pipeline's lookback.
+                var failed = JObject.Parse(agent.Action("copy", "Data Factory Pipeline - Failed Run", App, "History/Page/1").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("Runs of the last 0 minutes", (string)failed["LookBackInTimeNote"]);
+                Assert.Contains(_azure.Bodies, b => b.Contains("queryPipelineRuns") && b.Contains("Failed"));
+            }
+        }
+
         public void Dispose() => _azure.Dispose();
 
         /// <summary>
