@@ -40,9 +40,9 @@ namespace Gallerel.Agent.Azure
             if (!IsAuthenticated())
                 return Response_Unauthorized();
 
-            resourceName = resourceName == null ? string.Empty : Url.Decode(resourceName, false);
-            categoryName = categoryName == null ? string.Empty : Url.Decode(categoryName, false);
-            applicationName = applicationName == null ? string.Empty : Url.Decode(applicationName, false);
+            resourceName = Url.Decode(resourceName ?? Bound(nameof(resourceName)) ?? string.Empty, false);
+            categoryName = Url.Decode(categoryName ?? Bound(nameof(categoryName)) ?? string.Empty, false);
+            applicationName = Url.Decode(applicationName ?? Bound(nameof(applicationName)) ?? string.Empty, false);
 
             if (string.IsNullOrWhiteSpace(resourceName))
                 return Response_BadRequest("-1", "Argument for 'resourceName' is missing.", "The name of the resource must be provided.");
@@ -103,10 +103,16 @@ namespace Gallerel.Agent.Azure
         }
 
         /// <summary>
+        /// A variable of the route that matched the request. Mono's WCF takes a POST's
+        /// arguments from its body only, so one the body lacks is read from the address.
+        /// </summary>
+        private static string Bound(string name) =>
+            System.ServiceModel.Web.WebOperationContext.Current?.IncomingRequest.UriTemplateMatch?.BoundVariables[name];
+
+        /// <summary>
         /// The {eventName} of the route that matched the request.
         /// </summary>
-        private static string EventName() =>
-            System.ServiceModel.Web.WebOperationContext.Current?.IncomingRequest.UriTemplateMatch?.BoundVariables["eventName"];
+        private static string EventName() => Bound("eventName");
 
         private static Template GetTemplate(string name) =>
             EmbeddedResources.GetTemplate($"Gallerel.Agent.Azure.Templates.{name}.html", Assembly.GetAssembly(typeof(ServiceApi)));
@@ -333,25 +339,13 @@ namespace Gallerel.Agent.Azure
         }
 
 
-        public ApiCollection ExecuteKustoQuery(string resourceName, string categoryName, string applicationName, string queryName)
-        {
-            return Response_NotImplemented();
-        }
-
-
-
-        public ApiCollection GetPartitionsRuntimeMetadata(string resourceName, string categoryName, string applicationName, string consumerGroupName)
-        {
-            return Response_NotImplemented();
-        }
 
 
 
 
-        public ApiCollection PostToEventHubPage(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
+
+
+
 
         public ApiCollection TestApi(string resourceName, string categoryName, string applicationName, int page)
         {
@@ -382,23 +376,11 @@ namespace Gallerel.Agent.Azure
 
 
 
-        public ApiCollection SendToEventHub(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
 
 
 
-        public ApiCollection SaveApplicationInsightsConfiguration(string resourceName, string categoryName, string applicationName, string data)
-        {
-            return Response_NotImplemented();
-        }
 
-        public ApiCollection SelectAIQueryToExecute(string resourceName, string categoryName, string applicationName)
-        {
-            return Response_NotImplemented();
-        }
 
 
         public ApiCollection SaveAPIManagementServiceLoggerConfiguration(string resourceName, string categoryName, string applicationName, string data)

@@ -62,18 +62,18 @@ namespace Gallerel.Agent.Azure
         }
 
         public ApiCollection StartWebJob(string resourceName, string categoryName, string applicationName) =>
-            WebJobAction(resourceName, categoryName, applicationName, "Web Job - Continuous", "start", (manager, site) => manager.StartContinuousWebJob(site, resourceName));
+            WebJobAction(resourceName, categoryName, applicationName, "Web Job - Continuous", "start", (manager, site, name) => manager.StartContinuousWebJob(site, name));
 
         public ApiCollection StopWebJob(string resourceName, string categoryName, string applicationName) =>
-            WebJobAction(resourceName, categoryName, applicationName, "Web Job - Continuous", "stop", (manager, site) => manager.StopContinuousWebJob(site, resourceName));
+            WebJobAction(resourceName, categoryName, applicationName, "Web Job - Continuous", "stop", (manager, site, name) => manager.StopContinuousWebJob(site, name));
 
         public ApiCollection RunWebJob(string resourceName, string categoryName, string applicationName) =>
-            WebJobAction(resourceName, categoryName, applicationName, "Web Job - Triggered", "run", (manager, site) => manager.RunTriggeredWebJob(site, resourceName, out _));
+            WebJobAction(resourceName, categoryName, applicationName, "Web Job - Triggered", "run", (manager, site, name) => manager.RunTriggeredWebJob(site, name, out _));
 
         /// <summary>
         /// Starts, stops or runs the Web Job of the site the application name ends with.
         /// </summary>
-        private ApiCollection WebJobAction(string resourceName, string categoryName, string applicationName, string category, string verb, Func<WebSitesManager, string, bool> action)
+        private ApiCollection WebJobAction(string resourceName, string categoryName, string applicationName, string category, string verb, Func<WebSitesManager, string, string, bool> action)
         {
             var response = ActionArguments(ref resourceName, ref categoryName, ref applicationName, out var subscription, out var resourceGroup, out var site);
             if (response != null)
@@ -85,7 +85,7 @@ namespace Gallerel.Agent.Azure
             try
             {
                 var manager = new WebSitesManager(subscription.AzureAPIConnection, subscription.SubscriptionId, resourceGroup);
-                return action(manager, site)
+                return action(manager, site, resourceName)
                     ? Executed("Success", $"The Web Job '{resourceName}' of '{site}' was asked to {verb}")
                     : Executed("Error", $"Unknown error, please check Azure Portal for more information. The Web Job '{resourceName}' of '{site}' could not {verb}", false);
             }

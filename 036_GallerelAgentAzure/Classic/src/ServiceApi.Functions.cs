@@ -27,10 +27,10 @@ namespace Gallerel.Agent.Azure
         private const int FunctionRowsPerPage = 25;
 
         public ApiCollection Enable(string resourceName, string categoryName, string applicationName) =>
-            FunctionAction(resourceName, categoryName, applicationName, "enable", (manager, site) => manager.EnableFunction(site, resourceName));
+            FunctionAction(resourceName, categoryName, applicationName, "enable", (manager, site, name) => manager.EnableFunction(site, name));
 
         public ApiCollection Disable(string resourceName, string categoryName, string applicationName) =>
-            FunctionAction(resourceName, categoryName, applicationName, "disable", (manager, site) => manager.DisableFunction(site, resourceName));
+            FunctionAction(resourceName, categoryName, applicationName, "disable", (manager, site, name) => manager.DisableFunction(site, name));
 
         /// <summary>
         /// Renews a function key, with the value given or (none given) one Azure makes.
@@ -38,7 +38,7 @@ namespace Gallerel.Agent.Azure
         public ApiCollection RenewFunctionKey(string resourceName, string categoryName, string applicationName, string KeyName, string keyValue) =>
             string.IsNullOrWhiteSpace(KeyName)
                 ? Response_BadRequest("-1", "Argument for 'KeyName' is missing.", "The name of the key must be provided.")
-                : FunctionAction(resourceName, categoryName, applicationName, $"renew the key '{KeyName}' of", (manager, site) => manager.CreateOrUpdateFunctionKey(site, resourceName, KeyName, keyValue) != null);
+                : FunctionAction(resourceName, categoryName, applicationName, $"renew the key '{KeyName}' of", (manager, site, name) => manager.CreateOrUpdateFunctionKey(site, name, KeyName, keyValue) != null);
 
         /// <summary>
         /// Deletes the function key the data names ({"keyName": ...} or the name itself).
@@ -48,10 +48,10 @@ namespace Gallerel.Agent.Azure
             var keyName = DataField(data, "keyName");
             return string.IsNullOrWhiteSpace(keyName)
                 ? Response_BadRequest("-1", "Argument for 'keyName' is missing.", "The name of the key must be provided.")
-                : FunctionAction(resourceName, categoryName, applicationName, $"delete the key '{keyName}' of", (manager, site) => manager.DeleteFunctionKey(site, resourceName, keyName));
+                : FunctionAction(resourceName, categoryName, applicationName, $"delete the key '{keyName}' of", (manager, site, name) => manager.DeleteFunctionKey(site, name, keyName));
         }
 
-        private ApiCollection FunctionAction(string resourceName, string categoryName, string applicationName, string verb, Func<WebSitesManager, string, bool> action)
+        private ApiCollection FunctionAction(string resourceName, string categoryName, string applicationName, string verb, Func<WebSitesManager, string, string, bool> action)
         {
             var response = ActionArguments(ref resourceName, ref categoryName, ref applicationName, out var subscription, out var resourceGroup, out var site);
             if (response != null)
@@ -60,7 +60,7 @@ namespace Gallerel.Agent.Azure
             try
             {
                 var manager = new WebSitesManager(subscription.AzureAPIConnection, subscription.SubscriptionId, resourceGroup);
-                return action(manager, site)
+                return action(manager, site, resourceName)
                     ? Executed("Success", $"Azure was asked to {verb} the function '{resourceName}' of '{site}'")
                     : Executed("Error", $"Unknown error, please check Azure Portal for more information. Could not {verb} the function '{resourceName}' of '{site}'", false);
             }
@@ -77,9 +77,12 @@ namespace Gallerel.Agent.Azure
         /// The function's executions over the lookback the data names ({"lookbackTimeSpan": minutes}).
         /// </summary>
         public ApiCollection FunctionHistoryOnSync(string resourceName, string categoryName, string applicationName, string data) =>
-            FunctionHistory(resourceName, categoryName, applicationName, 1, int.TryParse(DataField(data, "lookbackTimeSpan"), out var minutes) ? minutes : (int?)null, categoryName == "Function - Failed Execution");
+            FunctionHistory(resourceName, categoryName, applicationName, 1, int.TryParse(DataField(data, "lookbackTimeSpan"), out var minutes) ? minutes : (int?)null, null);
 
-        private ApiCollection FunctionHistory(string resourceName, string categoryName, string applicationName, int page, int? minutes, bool failedOnly)
+        /// <summary>
+        /// The executions, only the failed ones when asked for or (not asked) for a failed execution's category.
+        /// </summary>
+        private ApiCollection FunctionHistory(string resourceName, string categoryName, string applicationName, int page, int? minutes, bool? failedOnly)
         {
             var response = ActionArguments(ref resourceName, ref categoryName, ref applicationName, out var subscription, out var resourceGroup, out var site);
             if (response != null)
@@ -87,7 +90,7 @@ namespace Gallerel.Agent.Azure
 
             try
             {
-                return View(GetFunctionHistory(subscription, resourceGroup, site, resourceName, page, minutes, failedOnly), "FunctionHistory");
+                return View(GetFunctionHistory(subscription, resourceGroup, site, resourceName, page, minutes, failedOnly ?? categoryName == "Function - Failed Execution"), "FunctionHistory");
             }
             catch (Exception ex)
             {

@@ -71,18 +71,18 @@ namespace Gallerel.Agent.Azure
         /// A blob, file or queue message (gzip compressed), by its path or message id.
         /// </summary>
         public ApiCollection Download(string resourceName, string categoryName, string applicationName, string identifier) =>
-            StorageItemAction(resourceName, categoryName, applicationName, identifier, "download", (manager, storage, item) =>
+            StorageItemAction(resourceName, categoryName, applicationName, identifier, "download", (manager, storage, name, category, item) =>
             {
-                switch (categoryName)
+                switch (category)
                 {
                     case "Storage - Blob Container":
-                        var container = GetBlobContainer(storage, resourceName);
+                        var container = GetBlobContainer(storage, name);
                         return AzureStorageHelper.DownloadBlob(ItemPath(item, container.Name), manager, container);
                     case "Storage - File Share":
-                        var share = GetFileShare(storage, resourceName);
+                        var share = GetFileShare(storage, name);
                         return AzureStorageHelper.DownloadFile(ItemPath(item, share.Name), manager, share);
                     default:
-                        return AzureStorageHelper.DownloadQueueMessage(manager, resourceName, item);
+                        return AzureStorageHelper.DownloadQueueMessage(manager, name, item);
                 }
             });
 
@@ -90,44 +90,44 @@ namespace Gallerel.Agent.Azure
         /// Deletes the blob or file the data names ({"identifier": path} or the path itself).
         /// </summary>
         public ApiCollection DeleteStorageItem(string resourceName, string categoryName, string applicationName, string data) =>
-            StorageItemAction(resourceName, categoryName, applicationName, DataField(data, "identifier"), "delete", (manager, storage, item) =>
+            StorageItemAction(resourceName, categoryName, applicationName, DataField(data, "identifier"), "delete", (manager, storage, name, category, item) =>
             {
-                var name = categoryName == "Storage - File Share" ? GetFileShare(storage, resourceName).Name : GetBlobContainer(storage, resourceName).Name;
-                var path = ItemPath(item, name);
-                var deleted = categoryName == "Storage - File Share"
-                    ? manager.DeleteFiles(name, new List<string> { path })
-                    : manager.DeleteBlobs(name, new List<string> { path });
+                var container = category == "Storage - File Share" ? GetFileShare(storage, name).Name : GetBlobContainer(storage, name).Name;
+                var path = ItemPath(item, container);
+                var deleted = category == "Storage - File Share"
+                    ? manager.DeleteFiles(container, new List<string> { path })
+                    : manager.DeleteBlobs(container, new List<string> { path });
 
                 return deleted.TryGetValue(path, out var done) && done
-                    ? new Error { Title = "Success", Message = $"'{item}' was deleted from '{resourceName}'" }
-                    : new Error { Title = "Error", Message = $"'{item}' could not be deleted from '{resourceName}'" };
+                    ? new Error { Title = "Success", Message = $"'{item}' was deleted from '{name}'" }
+                    : new Error { Title = "Error", Message = $"'{item}' could not be deleted from '{name}'" };
             });
 
         /// <summary>
         /// Deletes the queue message the data names ({"identifier": id} or the id itself).
         /// </summary>
         public ApiCollection DeleteQueueMessage(string resourceName, string categoryName, string applicationName, string data) =>
-            StorageItemAction(resourceName, categoryName, applicationName, DataField(data, "identifier"), "delete", (manager, storage, item) =>
+            StorageItemAction(resourceName, categoryName, applicationName, DataField(data, "identifier"), "delete", (manager, storage, name, category, item) =>
             {
-                AzureStorageHelper.DeleteQueueMessage(manager, resourceName, item);
-                return new Error { Title = "Success", Message = $"The message '{item}' was deleted from the queue '{resourceName}'" };
+                AzureStorageHelper.DeleteQueueMessage(manager, name, item);
+                return new Error { Title = "Success", Message = $"The message '{item}' was deleted from the queue '{name}'" };
             });
 
         /// <summary>
         /// Puts the data ({"message": text} or the text itself) on the queue.
         /// </summary>
         public ApiCollection PostMessage(string resourceName, string categoryName, string applicationName, string data) =>
-            StorageItemAction(resourceName, categoryName, applicationName, DataField(data, "message"), "post", (manager, storage, item) =>
+            StorageItemAction(resourceName, categoryName, applicationName, DataField(data, "message"), "post", (manager, storage, name, category, item) =>
             {
-                AzureStorageHelper.ActionPostMessage(manager, new QueueMessageData { QueueName = resourceName, Message = Encoding.UTF8.GetBytes(item) });
-                return new Error { Title = "Success", Message = $"The message was posted to the queue '{resourceName}'" };
+                AzureStorageHelper.ActionPostMessage(manager, new QueueMessageData { QueueName = name, Message = Encoding.UTF8.GetBytes(item) });
+                return new Error { Title = "Success", Message = $"The message was posted to the queue '{name}'" };
             });
 
         /// <summary>
         /// Runs an action on one item of a storage account's container, share or queue; an Error
         /// it gives is shown with Execute (or Exception, titled Error), anything else is the answer.
         /// </summary>
-        private ApiCollection StorageItemAction(string resourceName, string categoryName, string applicationName, string item, string verb, Func<StorageManager, StorageAccountConfiguration, string, object> action)
+        private ApiCollection StorageItemAction(string resourceName, string categoryName, string applicationName, string item, string verb, Func<StorageManager, StorageAccountConfiguration, string, string, string, object> action)
         {
             var response = ActionArguments(ref resourceName, ref categoryName, ref applicationName, out _, out _, out _);
             if (response != null)
@@ -139,7 +139,7 @@ namespace Gallerel.Agent.Azure
             try
             {
                 var storage = AzureStorageHelper.GetStorageFromApplicationName(applicationName, out _);
-                var result = action(AzureStorageHelper.CreateStorageManagerForStorage(applicationName, storage), storage, Flurl.Url.Decode(item, false));
+                var result = action(AzureStorageHelper.CreateStorageManagerForStorage(applicationName, storage), storage, resourceName, categoryName, Flurl.Url.Decode(item, false));
 
                 return result is Error message
                     ? Executed(message.Title, message.Message, message.Title != "Error")

@@ -242,6 +242,8 @@ namespace Gallerel.Classic.Tests.AzureAgent
                 var data = JObject.Parse(history.Body)["Collection"]["Items"][0]["Data"];
                 Assert.Equal(new[] { "run-2:Succeeded", "run-1:Failed" }, data["Runs"].Select(r => $"{r["RunId"]}:{r["Status"]}"));
                 Assert.Equal("Runs of the last 15 minutes", (string)data["LookBackInTimeNote"]);
+                // The runs' views format with the running settings, which are not sent with them.
+                Assert.DoesNotContain("ClientSecret", history.Body);
                 Assert.Contains(_azure.Bodies, b => b.Contains("queryPipelineRuns") && b.Contains("copy"));
 
                 Assert.Contains("runs again as 'run-3'", agent.Action("copy", "Data Factory Pipeline - Failed Run", App, "AzureDataFactory/Rerun", "{\"runId\":\"run-1\"}").Body);
@@ -257,6 +259,36 @@ namespace Gallerel.Classic.Tests.AzureAgent
                 var failed = JObject.Parse(agent.Action("copy", "Data Factory Pipeline - Failed Run", App, "History/Page/1").Body)["Collection"]["Items"][0]["Data"];
                 Assert.Equal("Runs of the last 0 minutes", (string)failed["LookBackInTimeNote"]);
                 Assert.Contains(_azure.Bodies, b => b.Contains("queryPipelineRuns") && b.Contains("Failed"));
+            }
+        }
+
+        [Fact]
+        public void EventHubsTakeMessagesAndApplicationInsightsRunTheirSavedQueries()
+        {
+            _azure.Answer("GET", $"{Group}/providers/Microsoft.EventHub/namespaces/ns-036/eventhubs/orders", "{\"id\":\"" + Group + "/providers/Microsoft.EventHub/namespaces/ns-036/eventhubs/orders\",\"name\":\"orders\",\"properties\":{\"partitionCount\":4,\"status\":\"Active\"}}");
+            _azure.Answer("GET", $"{Group}/providers/Microsoft.Insights/components/ai-036", "{\"id\":\"" + Group + "/providers/Microsoft.Insights/components/ai-036\",\"name\":\"ai-036\",\"properties\":{\"AppId\":\"app-036\",\"InstrumentationKey\":\"ik-036\"}}");
+            _azure.Answer("POST", "/v1/apps/app-036/query", "{\"tables\":[{\"name\":\"PrimaryResult\",\"columns\":[{\"name\":\"name\"},{\"name\":\"duration\"}],\"rows\":[[\"POST /orders\",\"1530\"]]}]}");
+            var settings = Settings().Replace("\"AuthorityHost\"", $"\"ApplicationInsightsEndpoint\":\"{_azure.Url}\",\"ApplicationInsightsConfiguration\":{{\"Queries\":[{{\"DisplayName\":\"Exceptions\",\"ExecuteCommand\":\"exceptions | take 5\"}}]}},\"AuthorityHost\"");
+
+            using (var agent = new Agent(settings))
+            {
+                var pageAnswer = agent.Action("orders", "Event Hub", "Integration/integration-rg/ns-036", "AzureEventHub/PostMessage");
+                Assert.True(pageAnswer.Status == HttpStatusCode.OK, pageAnswer.Body);
+                var page = JObject.Parse(pageAnswer.Body)["Collection"]["Items"][0]["Data"];
+                Assert.Contains(page["Properties"], p => (string)p["Key"] == "partitionCount" && (string)p["Value"] == "4");
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("orders", "Event Hub", "Integration/integration-rg/ns-036", "AzureEventHub/SendToEventHub", "").Status);
+
+                const string App = "Integration/integration-rg";
+                Assert.Equal(new[] { "Exceptions" }, JObject.Parse(agent.Action("ai-036", "Application Insights", App, "SaveEvents/Query").Body)["Collection"]["Items"][0]["Data"]["Queries"].Select(q => (string)q["DisplayName"]));
+                Assert.Equal(HttpStatusCode.OK, agent.Action("ai-036", "Application Insights", App, "SaveEvents/Save", "{\"Description\":\"Order API\",\"Queries\":[{\"DisplayName\":\"Slow\",\"ExecuteCommand\":\"requests | where duration > 1000\"}]}").Status);
+                Assert.Equal(new[] { "Exceptions", "Slow" }, JObject.Parse(agent.Action("ai-036", "Application Insights", App, "SaveEvents/Query").Body)["Collection"]["Items"][0]["Data"]["Queries"].Select(q => (string)q["DisplayName"]));
+
+                var executed = agent.Action("ai-036", "Application Insights", App, "Slow/Execute", post: true);
+                Assert.True(executed.Status == HttpStatusCode.OK, executed.Body);
+                var result = JObject.Parse(executed.Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("POST /orders:1530", $"{result["Tables"][0]["rows"][0][0]}:{result["Tables"][0]["rows"][0][1]}");
+                Assert.Contains(_azure.Bodies, b => b.StartsWith("POST /v1/apps/app-036/query ") && b.Contains("requests | where duration > 1000"));
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("ai-036", "Application Insights", App, "Unknown/Execute", post: true).Status);
             }
         }
 
@@ -382,12 +414,11 @@ namespace Gallerel.Classic.Tests.AzureAgent
             /// <summary>
             /// An action route: Azure/{resourceName}/{categoryName}/{applicationName}/{route}, the
             /// names escaped as the web client sends them; a POST (with data, or when asked for)
-            /// carries the names and the data in its body too, where Mono's WCF reads them.
+            /// carries the data in its body.
             /// </summary>
             public (HttpStatusCode Status, string Body) Action(string resourceName, string categoryName, string applicationName, string route, string data = null, bool post = false) =>
                 Call($"Azure/{Uri.EscapeDataString(resourceName)}/{Uri.EscapeDataString(categoryName)}/{Uri.EscapeDataString(Uri.EscapeDataString(applicationName))}/{route}", Key,
-                    data != null || post ? "POST" : "GET",
-                    data != null || post ? new JObject { ["resourceName"] = resourceName, ["categoryName"] = categoryName, ["applicationName"] = applicationName, ["data"] = data }.ToString() : null);
+                    data != null || post ? "POST" : "GET", data != null || post ? new JObject { ["data"] = data }.ToString() : null);
 
             public (HttpStatusCode Status, string Body) Call(string path, string apiKey, string method = "GET", string body = null)
             {

@@ -5,5 +5,9 @@ namespace Gallerel.Agent.Azure.Models.Data
     /// </summary>
     public class KustoQuery
     {
+        public bool Visible { get; set; } = true;
+        public string DisplayName { get; set; }
+        public string Description { get; set; }
+        public string ExecuteCommand { get; set; }
     }
 }

@@ -164,7 +164,15 @@ namespace Gallerel.Agent.Azure.Models.Settings
 
     public class ApplicationInsightsConfiguration
     {
+        public string Description { get; set; }
         public List<ExcludeFilter> ExcludeFilters { get; set; } = new List<ExcludeFilter>();
+
+        /// <summary>
+        /// The Kusto queries every Application Insights offers, beside its own.
+        /// </summary>
+        public List<Data.KustoQuery> Queries { get; set; } = new List<Data.KustoQuery>();
+
+        public List<Data.SpecificApplicationInsightsConfiguration> SpecificApplicationInsights { get; set; } = new List<Data.SpecificApplicationInsightsConfiguration>();
     }
 
     public class EventGridTopicConfiguration

@@ -32,13 +32,16 @@ namespace Gallerel.Agent.Azure.Models.ViewModels
         public DateTimeOffset LastUpdated { get; set; }
 
         /// <summary>
-        /// The settings file the view formats its dates with (CultureInfo).
+        /// The settings file the view formats its dates with (CultureInfo); not sent with the
+        /// view, as it holds the subscriptions' client secrets.
         /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public SettingsModel Settings { get; set; }
 
         /// <summary>
-        /// The running service settings, for the views that format with them.
+        /// The running service settings, for the views that format with them; not sent either.
         /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public ExtendedServiceSettings ExtendedServiceSettings { get; set; }
 
         public PaginationViewModel Pagination { get; set; } = new PaginationViewModel();
