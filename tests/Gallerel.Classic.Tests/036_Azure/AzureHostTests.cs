@@ -292,6 +292,75 @@ namespace Gallerel.Classic.Tests.AzureAgent
             }
         }
 
+        [Fact]
+        public void ApiManagementListsAndTestsItsApisKeepsItsLoggersAndTheApisMonitoredOnTheirOwn()
+        {
+            var service = $"{Group}/providers/Microsoft.ApiManagement/service/apim-036";
+            _azure.Answer("GET", service, "{\"id\":\"" + service + "\",\"name\":\"apim-036\",\"properties\":{\"gatewayUrl\":\"" + _azure.Url + "gw\"}}");
+            _azure.Answer("GET", $"{service}/apis", "{\"value\":[{\"id\":\"" + service + "/apis/orders\",\"name\":\"orders\",\"properties\":{\"displayName\":\"Orders\",\"path\":\"orders\"}}," +
+                "{\"id\":\"" + service + "/apis/billing\",\"name\":\"billing\",\"properties\":{\"displayName\":\"Billing\",\"path\":\"billing\"}}]}");
+            _azure.Answer("GET", $"{service}/apis/orders", "{\"id\":\"" + service + "/apis/orders\",\"name\":\"orders\",\"properties\":{\"displayName\":\"Orders\",\"path\":\"orders\"}}");
+            _azure.Answer("GET", $"{service}/apis/orders/operations", "{\"value\":[{\"name\":\"get-order\",\"properties\":{\"method\":\"GET\",\"urlTemplate\":\"/order/{id}\",\"templateParameters\":[{\"name\":\"id\",\"type\":\"string\"}]}}]}");
+            _azure.Answer("GET", "/gw/orders/order/17", "order 17 shipped");
+            _azure.Answer("PUT", $"{service}/loggers/ehlog", "{\"name\":\"ehlog\"}");
+            _azure.Answer("DELETE", $"{service}/loggers/ehlog", "");
+            const string App = "Integration/integration-rg/apim-036";
+
+            using (var agent = new Agent(Settings()))
+            {
+                Assert.Contains("is monitored on its own", agent.Action("Orders (orders)", "API Management Service - API", App, "ApiManagement/ApiConfig/Save", "{}").Body);
+                var apis = JObject.Parse(agent.Action("apim-036", "API Management Service", "Integration/integration-rg", "ApiManagement/APIDetailsOnPagination/Page/1/Apis").Body)["Collection"]["Items"][0]["Data"]["Apis"];
+                Assert.Equal(new[] { "billing:False", "orders:True" }, apis.Select(a => $"{a["Name"]}:{a["IsMonitored"]}"));
+                Assert.Contains("no longer monitored", agent.Action("Orders (orders)", "API Management Service - API", App, "ApiManagement/DeleteSpecificAPI/Api/orders").Body);
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("Orders (orders)", "API Management Service - API", App, "ApiManagement/DeleteSpecificAPI/Api/orders").Status);
+
+                var operations = JObject.Parse(agent.Action("Orders (orders)", "API Management Service - API", App, "Test/1").Body)["Collection"]["Items"][0]["Data"]["Operations"];
+                Assert.Equal($"get-order:{_azure.Url}gw/orders/order/{{id}}", $"{operations[0]["OperationName"]}:{operations[0]["FullRequestUrl"]}");
+                var called = JObject.Parse(agent.Action("Orders (orders)", "API Management Service - API", App, "Test/Invoke",
+                    "{\"OperationName\":\"get-order\",\"TemplateParameters\":[{\"Name\":\"id\",\"DefaultValue\":\"17\"}],\"Headers\":[{\"Name\":\"Ocp-Apim-Subscription-Key\",\"Value\":\"k-1\"}]}").Body)["Collection"]["Items"][0]["Data"];
+                Assert.Equal("200:order 17 shipped", $"{called["StatusCode"]}:{called["Body"]}");
+
+                Assert.Equal("azureEventHub", (string)JObject.Parse(agent.Action("apim-036", "API Management Service", "Integration/integration-rg", "Create").Body)["Collection"]["Items"][0]["Data"]["LoggerType"]);
+                Assert.Contains("'ehlog' of 'apim-036' was saved", agent.Action("apim-036", "API Management Service", "Integration/integration-rg", "ApiManagement/SaveLoggerConfig/Save",
+                    "{\"Name\":\"ehlog\",\"Description\":\"to the hub\",\"CredentialName\":\"orders\",\"CredentialConnectionString\":\"Endpoint=sb://ns-036/\"}").Body);
+                Assert.Contains(_azure.Bodies, b => b.StartsWith($"PUT {service}/loggers/ehlog ") && b.Contains("\"loggerType\":\"azureEventHub\"") && b.Contains("\"connectionString\":\"Endpoint=sb://ns-036/\""));
+                Assert.Contains("was deleted", agent.Action("ehlog", "API Management Service - Logger", App, "Delete", post: true).Body);
+
+                Assert.Equal(HttpStatusCode.OK, agent.Action("apim-036", "API Management Service - Certificate", App, "ApiCertificate/SaveThresholds/Save", "{\"Enabled\":true,\"WarningLimit\":20,\"ErrorLimit\":5}").Status);
+                var saved = JObject.Parse(File.ReadAllText(agent.SettingsFile))["Subscriptions"][0]["APIManagements"];
+                Assert.Equal("apim-036:0:20", $"{saved["Services"][0]["Name"]}:{saved["Services"][0]["SpecificConfigurations"].Count()}:{saved["Certificates"]["WarningLimit"]}");
+            }
+        }
+
+        [Fact]
+        public void EditShowsAResourcesMonitoringSettingsAndSaveWritesThemByCategory()
+        {
+            _azure.Answer("GET", $"{Group}/providers/Microsoft.Web/sites/shop", "{\"id\":\"" + Group + "/providers/Microsoft.Web/sites/shop\",\"name\":\"shop\",\"properties\":{\"state\":\"Running\"}}");
+
+            using (var agent = new Agent(Settings()))
+            {
+                JToken Fields(string name, string category, string app) => JObject.Parse(agent.Action(name, category, app, "Edit").Body)["Collection"]["Items"][0]["Data"];
+                var certificates = Fields("Certificates", "Certificate", "Integration/integration-rg");
+                Assert.Equal("Certificate/SaveThresholds/Save", (string)certificates["SaveRoute"]);
+                Assert.Contains(certificates["Fields"], f => (string)f["Key"] == "WarningLimit" && (string)f["Value"] == "30");
+
+                Assert.Equal(HttpStatusCode.OK, agent.Action("Certificates", "Certificate", "Integration/integration-rg", "Save", "{\"Enabled\":true,\"WarningLimit\":\"45\",\"ErrorLimit\":\"10\"}").Status);
+                Assert.Contains(Fields("Certificates", "Certificate", "Integration/integration-rg")["Fields"], f => (string)f["Key"] == "WarningLimit" && (string)f["Value"] == "45");
+
+                Assert.Equal(HttpStatusCode.OK, agent.Action("nightly", "Web Job - Triggered", "Integration/integration-rg/shop", "AzureAppService/SaveSpecificWebJob", "{\"WarningTimeSpan\":\"00:10:00\",\"DurationError\":600}").Status);
+                Assert.Contains(Fields("nightly", "Web Job - Triggered", "Integration/integration-rg/shop")["Fields"], f => (string)f["Key"] == "DurationError" && (string)f["Value"] == "600");
+                Assert.Equal(HttpStatusCode.OK, agent.Action("Registrations", "App Registration", "Integration", "AppRegistration/SaveThresholds/Save", "{\"Enabled\":true,\"WarningLimit\":21,\"ErrorLimit\":3}").Status);
+
+                var saved = JObject.Parse(File.ReadAllText(agent.SettingsFile))["Subscriptions"][0];
+                Assert.Equal("45/nightly:shop:00:10:00/21:14", $"{saved["Certificates"]["WarningLimit"]}/{saved["WebJobsTriggered"]["SpecificWebJobs"][0]["Name"]}:{saved["WebJobsTriggered"]["SpecificWebJobs"][0]["WebSite"]}:{saved["WebJobsTriggered"]["SpecificWebJobs"][0]["WarningTimeSpan"]}/{saved["AppRegistration"]["WarningLimit"]}:{saved["AppRegistration"]["CertificateThresholds"]["WarningLimit"]}");
+
+                // The web site sync shares the AzureAppService/{eventName} route with the Web Job save.
+                Assert.Equal("shop", (string)JObject.Parse(agent.Action("shop", "Web Site - Web App", "Integration/integration-rg", "AzureAppService/WebSiteDetailsOnSync", "{}").Body)["Collection"]["Items"][0]["Data"]["Name"]);
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("orders", "Event Grid Topic", "Integration/integration-rg", "Save", "{}").Status);
+                Assert.Equal(HttpStatusCode.BadRequest, agent.Action("Certificates", "Certificate", "Integration/integration-rg", "Save", "{\"WarningLimit\":\"many\"}").Status);
+            }
+        }
+
         public void Dispose() => _azure.Dispose();
 
         /// <summary>

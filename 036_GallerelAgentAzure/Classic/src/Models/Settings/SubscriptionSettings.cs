@@ -214,5 +214,21 @@ namespace Gallerel.Agent.Azure.Models.Settings
     public class WebJobTriggeredSettings
     {
         public bool Enabled { get; set; } = true;
+
+        /// <summary>
+        /// The thresholds of single triggered Web Jobs, as the Edit action saves them.
+        /// </summary>
+        public List<WebJobsTriggeredSpecificSettings> SpecificWebJobs { get; set; } = new List<WebJobsTriggeredSpecificSettings>();
+    }
+
+    public class WebJobsTriggeredSpecificSettings
+    {
+        public string Name { get; set; }
+        public string WebSite { get; set; }
+        public string ResourceGroupName { get; set; }
+        public string WarningTimeSpan { get; set; }
+        public string ErrorTimeSpan { get; set; }
+        public int DurationWarning { get; set; } = -1;
+        public int DurationError { get; set; } = -1;
     }
 }
