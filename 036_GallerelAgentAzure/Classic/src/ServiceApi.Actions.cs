@@ -4,13 +4,11 @@ using Gallerel.Agent.Azure.Models;
 using Gallerel.Agent.Azure.Models.Settings;
 using Gallerel.Agent.Azure.Models.ViewModels;
 using Gallerel.Libraries.Api.Exceptions;
-using Gallerel.Libraries.Api.Extensions;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Managers.AppServices.Certificates;
 using Gallerel.Libraries.Common.Assemblies;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
-using Gallerel.Libraries.Service.Contracts;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -128,14 +126,7 @@ namespace Gallerel.Agent.Azure
 
             saved.AddMissingSections();
             change(saved);
-
-            IServiceSettings settings = _settings;
-            UpdateServiceSettingsFromModel(ref settings, settingsModel);
-            WriteToSettingsFileJson(settingsModel);
-
-            var cache = new Cache();
-            cache.Remove(_cacheKeyConfiguration);
-            cache.Remove(_cacheKeySource);
+            ApplySettings(settingsModel);
         }
 
         public ApiCollection Details(string resourceName, string categoryName, string applicationName)

@@ -107,21 +107,28 @@ namespace Gallerel.Agent.Azure
                 if (!IsAuthenticated())
                     return Response_Unauthorized();
 
-                var settingsModel = RefreshToLatestVersion(JsonConvert.DeserializeObject<SettingsModel>(configuration));
-                IServiceSettings settings = _settings;
-                UpdateServiceSettingsFromModel(ref settings, settingsModel);
-                WriteToSettingsFileJson(settingsModel);
-
-                var cache = new Cache();
-                cache.Remove(_cacheKeyConfiguration);
-                cache.Remove(_cacheKeySource);
-
+                ApplySettings(RefreshToLatestVersion(JsonConvert.DeserializeObject<SettingsModel>(configuration)));
                 return Configuration();
             }
             catch (Exception ex)
             {
                 return Response_InternalServerError("500", "Error", ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Runs on the settings and writes them to the settings file; the cached configuration
+        /// and source are made anew.
+        /// </summary>
+        private void ApplySettings(SettingsModel settingsModel)
+        {
+            IServiceSettings settings = _settings;
+            UpdateServiceSettingsFromModel(ref settings, settingsModel);
+            WriteToSettingsFileJson(settingsModel);
+
+            var cache = new Cache();
+            cache.Remove(_cacheKeyConfiguration);
+            cache.Remove(_cacheKeySource);
         }
 
         public override ApiCollection ExportConfiguration()
