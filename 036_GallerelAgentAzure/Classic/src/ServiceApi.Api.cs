@@ -107,21 +107,28 @@ namespace Gallerel.Agent.Azure
                 if (!IsAuthenticated())
                     return Response_Unauthorized();
 
-                var settingsModel = RefreshToLatestVersion(JsonConvert.DeserializeObject<SettingsModel>(configuration));
-                IServiceSettings settings = _settings;
-                UpdateServiceSettingsFromModel(ref settings, settingsModel);
-                WriteToSettingsFileJson(settingsModel);
-
-                var cache = new Cache();
-                cache.Remove(_cacheKeyConfiguration);
-                cache.Remove(_cacheKeySource);
-
+                ApplySettings(RefreshToLatestVersion(JsonConvert.DeserializeObject<SettingsModel>(configuration)));
                 return Configuration();
             }
             catch (Exception ex)
             {
                 return Response_InternalServerError("500", "Error", ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Runs on the settings and writes them to the settings file; the cached configuration
+        /// and source are made anew.
+        /// </summary>
+        private void ApplySettings(SettingsModel settingsModel)
+        {
+            IServiceSettings settings = _settings;
+            UpdateServiceSettingsFromModel(ref settings, settingsModel);
+            WriteToSettingsFileJson(settingsModel);
+
+            var cache = new Cache();
+            cache.Remove(_cacheKeyConfiguration);
+            cache.Remove(_cacheKeySource);
         }
 
         public override ApiCollection ExportConfiguration()
@@ -159,8 +166,7 @@ namespace Gallerel.Agent.Azure
         public const string SettingsVersion = "2.0";
 
         /// <summary>
-        /// Copies the settings file's subscriptions onto the running settings, each with its
-        /// connection to the Azure management API and sign-in it names.
+        /// Copies the settings file's subscriptions onto the running settings.
         /// </summary>
         public static void UpdateServiceSettingsFromModel(ref IServiceSettings settings, SettingsModel settingsModel)
         {
@@ -174,12 +180,7 @@ namespace Gallerel.Agent.Azure
 
             foreach (var subscription in extendedSettings.Subscriptions)
             {
-                subscription.AzureAPIConnection = new AzureApiConnection(subscription.TenantId, subscription.ClientId, subscription.ClientSecret)
-                {
-                    ManagementEndpoint = subscription.ManagementEndpoint,
-                    AuthorityHost = subscription.AuthorityHost
-                };
-
+                // Its connection to Azure is made on first use (SubscriptionSettings.AzureAPIConnection).
                 subscription.AddMissingSections();
 
                 // The storage accounts belong to the subscription they are listed under.

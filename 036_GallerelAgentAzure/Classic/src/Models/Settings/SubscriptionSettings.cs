@@ -1,5 +1,6 @@
 using Gallerel.Agent.Azure.Base.Models.Settings;
 using Gallerel.Agent.Azure.Models.Functions;
+using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Connections.Interfaces;
 using Gallerel.Libraries.Azure.Models.AppServices.WebJobs;
 using Newtonsoft.Json;
@@ -37,6 +38,11 @@ namespace Gallerel.Agent.Azure.Models.Settings
         /// </summary>
         public string AuthorityHost { get; set; } = "https://login.microsoftonline.com/";
 
+        /// <summary>
+        /// The Application Insights query API the function histories and Kusto queries go to.
+        /// </summary>
+        public string ApplicationInsightsEndpoint { get; set; } = "https://api.applicationinsights.io/";
+
         public List<ResourceGroupSettings> ResourceGroups { get; set; } = new List<ResourceGroupSettings>();
         public List<StorageAccountConfiguration> Storages { get; set; } = new List<StorageAccountConfiguration>();
         public APIManagementServiceConfiguration APIManagements { get; set; }
@@ -55,8 +61,18 @@ namespace Gallerel.Agent.Azure.Models.Settings
         /// <summary>
         /// The connection to the management API, made from the settings above at start.
         /// </summary>
+        /// <summary>
+        /// The connection to the management API and sign-in the subscription names; made on first
+        /// use for a subscription read from the settings file.
+        /// </summary>
         [JsonIgnore]
-        public IAzureApiConnection AzureAPIConnection { get; set; }
+        public IAzureApiConnection AzureAPIConnection
+        {
+            get => _azureApiConnection ?? (_azureApiConnection = new AzureApiConnection(TenantId, ClientId, ClientSecret) { ManagementEndpoint = ManagementEndpoint, AuthorityHost = AuthorityHost, ApplicationInsightsEndpoint = ApplicationInsightsEndpoint });
+            set => _azureApiConnection = value;
+        }
+
+        private IAzureApiConnection _azureApiConnection;
 
         /// <summary>
         /// The subscription's name and state as Azure reports them.
@@ -148,7 +164,15 @@ namespace Gallerel.Agent.Azure.Models.Settings
 
     public class ApplicationInsightsConfiguration
     {
+        public string Description { get; set; }
         public List<ExcludeFilter> ExcludeFilters { get; set; } = new List<ExcludeFilter>();
+
+        /// <summary>
+        /// The Kusto queries every Application Insights offers, beside its own.
+        /// </summary>
+        public List<Data.KustoQuery> Queries { get; set; } = new List<Data.KustoQuery>();
+
+        public List<Data.SpecificApplicationInsightsConfiguration> SpecificApplicationInsights { get; set; } = new List<Data.SpecificApplicationInsightsConfiguration>();
     }
 
     public class EventGridTopicConfiguration
@@ -190,5 +214,21 @@ namespace Gallerel.Agent.Azure.Models.Settings
     public class WebJobTriggeredSettings
     {
         public bool Enabled { get; set; } = true;
+
+        /// <summary>
+        /// The thresholds of single triggered Web Jobs, as the Edit action saves them.
+        /// </summary>
+        public List<WebJobsTriggeredSpecificSettings> SpecificWebJobs { get; set; } = new List<WebJobsTriggeredSpecificSettings>();
+    }
+
+    public class WebJobsTriggeredSpecificSettings
+    {
+        public string Name { get; set; }
+        public string WebSite { get; set; }
+        public string ResourceGroupName { get; set; }
+        public string WarningTimeSpan { get; set; }
+        public string ErrorTimeSpan { get; set; }
+        public int DurationWarning { get; set; } = -1;
+        public int DurationError { get; set; } = -1;
     }
 }
