@@ -37,7 +37,9 @@ public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
 
     public AzureAgentHost()
     {
-        var request = new CertificateRequest("CN=127.0.0.1", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        // A name of its own: a chain is built by its issuer's name, and another test's certificate for 127.0.0.1 in the
+        // user's root store would otherwise be taken for this one's issuer.
+        var request = new CertificateRequest($"CN=127.0.0.1 {Guid.NewGuid()}", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         var names = new SubjectAlternativeNameBuilder();
         names.AddIpAddress(IPAddress.Loopback);
         request.CertificateExtensions.Add(names.Build());
