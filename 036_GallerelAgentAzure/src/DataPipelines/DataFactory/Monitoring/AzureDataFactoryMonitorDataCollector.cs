@@ -116,7 +116,9 @@ public class AzureDataFactoryMonitorDataCollector(
                     SubscriptionDisplayName = subscription.DisplayName,
                     ResourceGroup = resourceGroup,
                     PipelineRunsMonitoringIsEnabled = configuration.PipelineRunsMonitoringIsEnabled,
-                    Runs = runs.Where(run => string.Equals(run.PipelineName, pipeline.Name, StringComparison.OrdinalIgnoreCase) && run.RunStart >= now.AddMinutes(-lookback))
+                    // Runs started before the pipeline's ClearDateTimeUTC (set by "Ignore previous runs") no longer count.
+                    Runs = runs.Where(run => string.Equals(run.PipelineName, pipeline.Name, StringComparison.OrdinalIgnoreCase) && run.RunStart >= now.AddMinutes(-lookback)
+                            && run.RunStart >= (specific?.ClearDateTimeUTC ?? DateTime.MinValue))
                         .Select(run => ToRunData(run, factory.Name, resourceGroup, subscription.DisplayName)).ToList(),
                     MaxExecutionCountError = thresholds?.MaxExecutionCountError ?? configuration.MaxExecutionCountError,
                     MaxExecutionCountWarning = thresholds?.MaxExecutionCountWarning ?? configuration.MaxExecutionCountWarning,
