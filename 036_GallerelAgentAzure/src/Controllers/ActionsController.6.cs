@@ -70,7 +70,7 @@ namespace Gallerel.Agent.Azure.Controllers
                 // GetCachedAzureActionAsync and rely on this call to see fresh state.
                 await InvalidateAzureActionCacheAsync();
 
-                return OkExecuteAction(new { Success = true, IsSuccess = false, isSuccess = true, Message = typedResult.Message });
+                return OkExecuteActionByMemberName(new { Success = true, IsSuccess = false, isSuccess = true, Message = typedResult.Message });
             }
             catch (Exception ex)
             {
@@ -468,7 +468,7 @@ namespace Gallerel.Agent.Azure.Controllers
                 // from Name to FileName to "output_log.txt". Size falls back to 0, content type to
                 // "application/octet-stream" and format to "RAW". The file content is base64 text
                 // and is an empty string when absent.
-                return OkExecuteAction(new
+                return OkExecuteActionByMemberName(new
                 {
                     Success = result.Success,
                     IsSuccess = !result.Success,
@@ -534,7 +534,7 @@ namespace Gallerel.Agent.Azure.Controllers
                 // This uses the same response shape as the single download. The fallback file name
                 // is the WebJob name followed by "_output_log.zip", and the fallback format is
                 // "ZIP".
-                return OkExecuteAction(new
+                return OkExecuteActionByMemberName(new
                 {
                     Success = result.Success,
                     IsSuccess = !result.Success,

@@ -344,6 +344,14 @@ public partial class ActionsController
     }
 
     /// <summary>
+    /// Like <see cref="OkExecuteAction"/>, for data whose members differ only in case (IsSuccess beside
+    /// isSuccess): System.Text.Json matches member and constructor parameter names without case and
+    /// refuses such a type, so its members are written as a map, each under its own name.
+    /// </summary>
+    private ActionResult<ApiCollectionDto> OkExecuteActionByMemberName(object data) =>
+        OkExecuteAction(data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data)));
+
+    /// <summary>
     /// Extracts data from JSON envelope format, handling nested data properties.
     /// </summary>
     /// <param name="jsonData">The JSON data from the envelope</param>
