@@ -20,8 +20,8 @@ namespace Gallerel.Tests.AzureAgent;
 /// <summary>
 /// Starts the agent's own Program on 127.0.0.1 with a settings file in a temporary content root,
 /// whose management and sign-in addresses point at a local HTTPS listener that answers as Azure:
-/// tokens, the subscription with its resource group, and one Event Grid topic without event
-/// subscriptions. The listener's certificate is put in the user's root store while the tests run,
+/// tokens, the subscription with its resource group, one Event Grid topic without event
+/// subscriptions, and a data factory whose pipeline has a succeeded and a failed run. The listener's certificate is put in the user's root store while the tests run,
 /// since the Azure clients talk to Azure over HTTPS only.
 /// </summary>
 public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>, IDisposable
@@ -34,10 +34,13 @@ public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
     public ConcurrentQueue<string> AzureRequests { get; } = new();
     private readonly X509Certificate2 _certificate;
     private readonly WebApplication _azure;
+    private readonly DateTime _runStart = DateTime.UtcNow.AddMinutes(-5);
+    public const int IntervalInSeconds = 10;
 
     public AzureAgentHost()
     {
-        var request = new CertificateRequest("CN=127.0.0.1", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        // A subject of its own: another test's CN=127.0.0.1 root in the store would be taken as this one's issuer.
+        var request = new CertificateRequest($"CN=agent036-{Guid.NewGuid():N}", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         var names = new SubjectAlternativeNameBuilder();
         names.AddIpAddress(IPAddress.Loopback);
         request.CertificateExtensions.Add(names.Build());
@@ -60,10 +63,10 @@ public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
         File.WriteAllText(Path.Combine(Root, "appsettings.json"), $$"""
             { "Environment": "Test", "Version": "9.0.0",
               "SecretManagement": { "AutoGenerateCertificate": true, "DefaultCertificateStoreId": "FileCertificateStore" },
-              "Settings": { "Monitoring": { "IntervalInSeconds": 60, "ManagementEndpoint": "{{azure}}", "AuthorityHost": "{{azure}}",
+              "Settings": { "Monitoring": { "IntervalInSeconds": {{IntervalInSeconds}}, "ManagementEndpoint": "{{azure}}", "AuthorityHost": "{{azure}}",
                 "Subscriptions": [ { "DisplayName": "Test", "TenantId": "{{TenantId}}", "SubscriptionId": "{{SubscriptionId}}",
                   "ClientId": "00000000-0000-0000-0000-000000000362", "ClientSecret": "client-secret-036",
-                  "ResourceGroups": [ { "Name": "rg-036" } ], "EventGridTopics": { "Enabled": true } } ] } } }
+                  "ResourceGroups": [ { "Name": "rg-036" } ], "EventGridTopics": { "Enabled": true }, "DataFactories": { "Enabled": true } } ] } } }
             """);
 
         var port = FreePort();
@@ -93,6 +96,9 @@ public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
         var subscription = $"/subscriptions/{SubscriptionId}";
         var group = $"{subscription}/resourceGroups/rg-036";
         var rg = $$$"""{"id":"{{{group}}}","name":"rg-036","location":"westeurope","properties":{"provisioningState":"Succeeded"}}""";
+        var factory = $$$"""{"id":"{{{group}}}/providers/Microsoft.DataFactory/factories/df-036","name":"df-036","location":"westeurope","properties":{"provisioningState":"Succeeded"}}""";
+        string Run(string id, string status, int minutes) =>
+            $$"""{"runId":"{{id}}","pipelineName":"pipe-036","status":"{{status}}","runStart":"{{_runStart.AddMinutes(minutes):o}}","runEnd":"{{_runStart.AddMinutes(minutes + 1):o}}","durationInMs":100,"lastUpdated":"{{_runStart.AddMinutes(minutes + 1):o}}","message":"{{status}} here"}""";
         (int status, string json) = path switch
         {
             _ when path.EndsWith("/oauth2/v2.0/token") => (200, """{"token_type":"Bearer","access_token":"t036","expires_in":3600,"ext_expires_in":3600}"""),
@@ -102,6 +108,12 @@ public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
             _ when path.Equals(subscription + "/resourcegroups", StringComparison.OrdinalIgnoreCase) => (200, $$"""{"value":[{{rg}}]}"""),
             _ when path.EndsWith("/providers/Microsoft.EventGrid/topics", StringComparison.OrdinalIgnoreCase) =>
                 (200, $$$"""{"value":[{"id":"{{{group}}}/providers/Microsoft.EventGrid/topics/orders-topic","name":"orders-topic","location":"westeurope","properties":{"provisioningState":"Succeeded","endpoint":"https://orders-topic.westeurope-1.eventgrid.azure.net/api/events"}}]}"""),
+            _ when path.EndsWith("/providers/Microsoft.DataFactory/factories", StringComparison.OrdinalIgnoreCase) => (200, $$"""{"value":[{{factory}}]}"""),
+            _ when path.EndsWith("/factories/df-036", StringComparison.OrdinalIgnoreCase) => (200, factory),
+            _ when path.EndsWith("/factories/df-036/pipelines", StringComparison.OrdinalIgnoreCase) =>
+                (200, $$$"""{"value":[{"id":"{{{group}}}/providers/Microsoft.DataFactory/factories/df-036/pipelines/pipe-036","name":"pipe-036","properties":{"activities":[{"name":"wait","type":"Wait"}]}}]}"""),
+            _ when path.EndsWith("/factories/df-036/queryPipelineRuns", StringComparison.OrdinalIgnoreCase) =>
+                (200, $$"""{"value":[{{Run("run-ok-036", "Succeeded", 0)}},{{Run("run-failed-036", "Failed", 1)}}]}"""),
             _ when context.Request.Method == "GET" => (200, """{"value":[]}"""),
             _ => (404, """{"error":{"code":"ResourceNotFound","message":"Not found here"}}""")
         };
@@ -212,5 +224,51 @@ public class AzureAgentTests(AzureAgentHost host) : IClassFixture<AzureAgentHost
         var monitor = host.Services.GetRequiredService<IOptionsMonitor<AgentSettingsModel>>();
         Assert.True(SpinWait.SpinUntil(() => monitor.CurrentValue.Monitoring.Subscriptions[0].ClientSecret == "new-secret-036", TimeSpan.FromSeconds(20)));
         Assert.StartsWith("PROTECTED_", JsonSerializer.Deserialize<JsonElement>(file).GetProperty("Settings").GetProperty("Monitoring").GetProperty("Subscriptions")[0].GetProperty("ClientSecret").GetString());
+    }
+
+    [Fact]
+    public async Task History_of_a_pipeline_lists_its_runs_without_the_filters_the_action_does_not_list()
+    {
+        var history = await host.Http.GetAsync("History?resourceName=pipe-036&categoryName=Data%20Factory%20Pipeline&applicationName=Test/rg-036/df-036");
+
+        Assert.Equal(HttpStatusCode.OK, history.StatusCode);
+        var body = await history.Content.ReadAsStringAsync();
+        Assert.Contains("run-failed-036", body);
+        Assert.Contains("run-ok-036", body);
+    }
+
+    [Fact]
+    public async Task Ignoring_previous_failed_runs_clears_the_failed_runs_resource_in_the_next_cycle()
+    {
+        async Task<int> FailedRunsStatusAsync() => (await host.ResourcesAsync("pipe-036"))
+            .Single(r => r.GetProperty("Name").GetString() == "pipe-036" && r.GetProperty("CategoryId").GetInt32() == 25).GetProperty("StatusCode").GetInt32();
+        Assert.Equal(2, await FailedRunsStatusAsync());
+
+        var ignored = await host.Http.PostAsJsonAsync("dataFactory_pipeline_ignorepreviousfailedruns",
+            new { ResourceName = "pipe-036", CategoryName = "Data Factory Pipeline - Failed Run", ApplicationName = "Test/rg-036/df-036" });
+
+        Assert.Equal(HttpStatusCode.OK, ignored.StatusCode);
+        var status = 2;
+        for (var i = 0; i < 3 * AzureAgentHost.IntervalInSeconds && status != 0; i++)
+        {
+            await Task.Delay(1000);
+            status = await FailedRunsStatusAsync();
+        }
+
+        Assert.Equal(0, status);
+    }
+
+    [Fact]
+    public async Task Saving_the_monitored_resource_groups_answers_with_IsSuccess_and_isSuccess_apart()
+    {
+        var data = JsonSerializer.Serialize(new { SubscriptionId = AzureAgentHost.SubscriptionId, ResourceGroupNames = new[] { "rg-036" } });
+
+        var saved = await host.Http.PostAsJsonAsync("savemonitoredresourcegroups", new { ResourceName = "Test", CategoryName = "Azure Subscription", ApplicationName = "Test", Data = data });
+
+        Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
+        var answer = (await saved.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data");
+        Assert.False(answer.GetProperty("IsSuccess").GetBoolean());
+        Assert.True(answer.GetProperty("isSuccess").GetBoolean());
+        Assert.Equal("Monitored resource groups saved for subscription 'Test'", answer.GetProperty("Message").GetString());
     }
 }
