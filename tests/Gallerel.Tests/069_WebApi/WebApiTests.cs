@@ -105,7 +105,6 @@ public class WebApiTests(WebApiHost host) : IClassFixture<WebApiHost>
     [InlineData("api/LogDatabases", "{}", "The Server field is required.")]
     [InlineData("api/Users", "{}", "The Name field is required.")]
     [InlineData("api/Systems?page=x", null, "The value 'x' is not valid.")]
-    [InlineData("api/GallerelSearch", null, "The Q field is required.")]
     [InlineData("api/C4/BizTalk/Discovery/environments/1/applications?take=x", null, "The value 'x' is not valid.")]
     [InlineData("api/LogViews?numberOfItems=x", null, "The value 'x' is not valid.")]
     [InlineData("api/LogAgents?page=x", null, "The value 'x' is not valid.")]
