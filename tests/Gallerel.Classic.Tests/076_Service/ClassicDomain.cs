@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml.Linq;
 
 namespace Gallerel.Classic.Tests.Service
 {
@@ -9,13 +10,22 @@ namespace Gallerel.Classic.Tests.Service
     /// </summary>
     public static class ClassicDomain
     {
+        /// <summary>
+        /// The test assembly's binding redirects, so that a domain binds each older reference (Azure.Storage's
+        /// System.Memory 4.0.2.0 beside Azure.Core's 4.0.5.0) to the one assembly of the folder, as the hosts' own
+        /// .exe.config files do; without them Mono may bind the two to different images and a method whose
+        /// signature holds a ReadOnlySpan is not found.
+        /// </summary>
+        public static readonly string BindingRedirects =
+            XDocument.Load(typeof(ClassicDomain).Assembly.Location + ".config").Root?.Element("runtime")?.ToString() ?? "";
+
         public static string NewFolder() =>
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 
         public static T Create<T>(string folder, string settingsFile, string serviceModel = "") where T : MarshalByRefObject
         {
             var config = Path.Combine(folder, "app.config");
-            File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>{serviceModel}</configuration>");
+            File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>{serviceModel}{BindingRedirects}</configuration>");
             var domain = AppDomain.CreateDomain(folder, null, new AppDomainSetup
             {
                 ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,

@@ -299,7 +299,7 @@ namespace Gallerel.Classic.Tests.LogicApps
         private static T Create<T>(string folder, string settingsFile, string serviceModel) where T : MarshalByRefObject
         {
             var config = Path.Combine(folder, "app.config");
-            File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>{serviceModel}</configuration>");
+            File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>{serviceModel}{ClassicDomain.BindingRedirects}</configuration>");
             var domain = AppDomain.CreateDomain(folder, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             domain.ExecuteAssembly(typeof(LogicAppsHost).Assembly.Location);
             return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
