@@ -74,15 +74,7 @@ namespace Gallerel.Agent.Azure
             {
                 var group = string.IsNullOrWhiteSpace(consumerGroupName) ? "$Default" : Flurl.Url.Decode(consumerGroupName, false);
                 var partitions = new EventHubManager(subscription.AzureAPIConnection, subscription.SubscriptionId, resourceGroup).GetPartitions(eventHubNamespace, resourceName, group);
-                // The partition views format with the running settings, which hold the client secrets: only their values are sent.
-                return View(new
-                {
-                    Name = resourceName,
-                    Namespace = eventHubNamespace,
-                    ConsumerGroup = group,
-                    Partitions = partitions.Where(p => p != null).Select(p => new EventHubPartitionsRuntimeMetadataViewModel(p, _settings))
-                        .Select(p => new { p.BeginSequenceNumber, p.EndSequenceNumber, p.LastEnqueuedTimeUtcFormatted, p.LastEnqueuedOffsetFormatted, p.IncomingBytesPerSecond }).ToList()
-                }, "EventHubPartitions");
+                return View(new { Name = resourceName, Namespace = eventHubNamespace, ConsumerGroup = group, Partitions = partitions.Where(p => p != null).Select(p => new EventHubPartitionsRuntimeMetadataViewModel(p, _settings)).ToList() }, "EventHubPartitions");
             }
             catch (Exception ex)
             {

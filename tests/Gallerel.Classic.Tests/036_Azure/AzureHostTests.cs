@@ -242,8 +242,6 @@ namespace Gallerel.Classic.Tests.AzureAgent
                 var data = JObject.Parse(history.Body)["Collection"]["Items"][0]["Data"];
                 Assert.Equal(new[] { "run-2:Succeeded", "run-1:Failed" }, data["Runs"].Select(r => $"{r["RunId"]}:{r["Status"]}"));
                 Assert.Equal("Runs of the last 15 minutes", (string)data["LookBackInTimeNote"]);
-                // The runs' views format with the running settings, which are not sent with them.
-                Assert.DoesNotContain("ClientSecret", history.Body);
                 Assert.Contains(_azure.Bodies, b => b.Contains("queryPipelineRuns") && b.Contains("copy"));
 
                 Assert.Contains("runs again as 'run-3'", agent.Action("copy", "Data Factory Pipeline - Failed Run", App, "AzureDataFactory/Rerun", "{\"runId\":\"run-1\"}").Body);

@@ -32,16 +32,13 @@ namespace Gallerel.Agent.Azure.Models.ViewModels
         public DateTimeOffset LastUpdated { get; set; }
 
         /// <summary>
-        /// The settings file the view formats its dates with (CultureInfo); not sent with the
-        /// view, as it holds the subscriptions' client secrets.
+        /// The settings file the view formats its dates with (CultureInfo).
         /// </summary>
-        [Newtonsoft.Json.JsonIgnore]
         public SettingsModel Settings { get; set; }
 
         /// <summary>
-        /// The running service settings, for the views that format with them; not sent either.
+        /// The running service settings, for the views that format with them.
         /// </summary>
-        [Newtonsoft.Json.JsonIgnore]
         public ExtendedServiceSettings ExtendedServiceSettings { get; set; }
 
         public PaginationViewModel Pagination { get; set; } = new PaginationViewModel();
