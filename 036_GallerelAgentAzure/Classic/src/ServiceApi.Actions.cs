@@ -1,4 +1,3 @@
-using Flurl;
 using Gallerel.Agent.Azure.Helpers;
 using Gallerel.Agent.Azure.Models;
 using Gallerel.Agent.Azure.Models.Settings;
@@ -38,9 +37,9 @@ namespace Gallerel.Agent.Azure
             if (!IsAuthenticated())
                 return Response_Unauthorized();
 
-            resourceName = Url.Decode(resourceName ?? Bound(nameof(resourceName)) ?? string.Empty, false);
-            categoryName = Url.Decode(categoryName ?? Bound(nameof(categoryName)) ?? string.Empty, false);
-            applicationName = Url.Decode(applicationName ?? Bound(nameof(applicationName)) ?? string.Empty, false);
+            resourceName = UrlEncodedToString(resourceName ?? Bound(nameof(resourceName)));
+            categoryName = UrlEncodedToString(categoryName ?? Bound(nameof(categoryName)));
+            applicationName = UrlEncodedToString(applicationName ?? Bound(nameof(applicationName)));
 
             if (string.IsNullOrWhiteSpace(resourceName))
                 return Response_BadRequest("-1", "Argument for 'resourceName' is missing.", "The name of the resource must be provided.");

@@ -118,7 +118,7 @@ namespace Gallerel.Agent.Azure
         /// </summary>
         public ApiCollection Save(string resourceName, string categoryName, string applicationName, string data)
         {
-            switch (Decoded(categoryName ?? Bound(nameof(categoryName))))
+            switch (UrlEncodedToString(categoryName ?? Bound(nameof(categoryName))))
             {
                 case "Web Job - Triggered": return SaveSpecificWebJob(resourceName, categoryName, applicationName, data);
                 case "Storage - Blob Container": return SaveSpecificBlob(resourceName, categoryName, applicationName, data);
@@ -137,8 +137,6 @@ namespace Gallerel.Agent.Azure
                     return IsAuthenticated() ? Response_BadRequest("1", "Input data incorrect", $"The category '{categoryName}' has nothing to save") : Response_Unauthorized();
             }
         }
-
-        private static string Decoded(string value) => value == null ? null : Flurl.Url.Decode(value, false);
 
         /// <summary>
         /// Saves a triggered Web Job's own thresholds (a WebJobsTriggeredSpecificSettings). Its
