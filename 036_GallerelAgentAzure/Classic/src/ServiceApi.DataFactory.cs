@@ -7,7 +7,6 @@ using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Linq;
 
 namespace Gallerel.Agent.Azure
 {
@@ -130,8 +129,7 @@ namespace Gallerel.Agent.Azure
 
                 SaveSubscription(subscription, saved =>
                 {
-                    var specific = saved.DataFactories.SpecificPipelines.FirstOrDefault(p =>
-                        Strings.Compare(p.DataFactoryName, factory, true) && Strings.Compare(p.Name, resourceName, true) && Strings.Compare(p.ResourceGroupName, resourceGroup, true));
+                    var (_, specific) = DataFactoryHelper.GetGlobalOrSpecificThresholdSetting(saved.DataFactories, resourceGroup, factory, resourceName);
                     if (specific == null)
                         saved.DataFactories.SpecificPipelines.Add(specific = new SpecificDataFactoryConfiguration());
 

@@ -104,7 +104,7 @@ namespace Gallerel.Agent.Azure
                 case "Certificate":
                     return subscription.Certificates;
                 case "Data Factory Pipeline":
-                    return subscription.DataFactories.SpecificPipelines.FirstOrDefault(p => Strings.Compare(p.DataFactoryName, parent, true) && Strings.Compare(p.Name, name, true) && Strings.Compare(p.ResourceGroupName, resourceGroup, true))
+                    return DataFactoryHelper.GetGlobalOrSpecificThresholdSetting(subscription.DataFactories, resourceGroup, parent, name).Item2
                         ?? new SpecificDataFactoryConfiguration { Name = name, DataFactoryName = parent, ResourceGroupName = resourceGroup, LookbackTimeSpan = subscription.DataFactories.LookbackTimeSpan };
                 case "App Registration":
                     return subscription.AppRegistration;
