@@ -59,9 +59,6 @@ namespace Gallerel.Agent.Azure.Models.Settings
         public WebJobsContinuouSettings WebJobsContinuous { get; set; }
 
         /// <summary>
-        /// The connection to the management API, made from the settings above at start.
-        /// </summary>
-        /// <summary>
         /// The connection to the management API and sign-in the subscription names; made on first
         /// use for a subscription read from the settings file.
         /// </summary>
@@ -164,7 +161,6 @@ namespace Gallerel.Agent.Azure.Models.Settings
 
     public class ApplicationInsightsConfiguration
     {
-        public string Description { get; set; }
         public List<ExcludeFilter> ExcludeFilters { get; set; } = new List<ExcludeFilter>();
 
         /// <summary>
