@@ -28,8 +28,7 @@ namespace Gallerel.Agent.Azure.Models.ViewModels
                 SubscriptionName = subscriptionName,
                 ResourceGroupName = resourceGroupName,
                 ResourceType = Read("type"),
-                Tags = (json.GetValue("tags", StringComparison.OrdinalIgnoreCase) as JObject)?.Properties()
-                    .Select(t => new KeyValuePair<string, string>(t.Name, (string)t.Value)).OrderBy(t => t.Key).ToList() ?? new List<KeyValuePair<string, string>>()
+                Tags = ServiceApi.GetTags2((json.GetValue("tags", StringComparison.OrdinalIgnoreCase) as JObject)?.ToObject<Dictionary<string, string>>())
             };
 
             if (!string.IsNullOrEmpty(view.Id))
