@@ -53,7 +53,7 @@ public class WebClientJobTests
         Assert.Contains("The product key has expired", await response.Content.ReadAsStringAsync());
     }
 
-    // A page the Web API refuses for the licence (426) shows the refusal on the 4xx error page.
+    // A page the Web API refuses for the licence (426) shows the refusal: the 4xx error page renders the licence page.
     [Fact]
     public async Task LicenceRefusal_OnAPage_ShowsTheRefusal()
     {
@@ -64,6 +64,7 @@ public class WebClientJobTests
         Assert.True(response.StatusCode != HttpStatusCode.InternalServerError, html);
         Assert.True(html.Contains("426 - Upgrade Required"), html);
         Assert.Contains("The product key of Gallerel is missing, invalid or expired.", html);
+        Assert.Contains("Nothing will be lost while you update your license.", html);
     }
 
     [Fact]
