@@ -4,7 +4,6 @@ using Gallerel.Agent.Azure.Models;
 using Gallerel.Agent.Azure.Models.Settings;
 using Gallerel.Libraries.Api;
 using Gallerel.Libraries.Api.Extensions;
-using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Contracts.DataContracts;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.AutoFields;
