@@ -37,9 +37,9 @@ namespace Gallerel.Agent.Azure
             if (!IsAuthenticated())
                 return Response_Unauthorized();
 
-            resourceName = UrlEncodedToString(resourceName ?? Bound(nameof(resourceName)));
-            categoryName = UrlEncodedToString(categoryName ?? Bound(nameof(categoryName)));
-            applicationName = UrlEncodedToString(applicationName ?? Bound(nameof(applicationName)));
+            resourceName = UrlEncodedToString(resourceName);
+            categoryName = UrlEncodedToString(categoryName);
+            applicationName = UrlEncodedToString(applicationName);
 
             if (string.IsNullOrWhiteSpace(resourceName))
                 return Response_BadRequest("-1", "Argument for 'resourceName' is missing.", "The name of the resource must be provided.");
@@ -100,16 +100,10 @@ namespace Gallerel.Agent.Azure
         }
 
         /// <summary>
-        /// A variable of the route that matched the request. Mono's WCF takes a POST's
-        /// arguments from its body only, so one the body lacks is read from the address.
-        /// </summary>
-        private static string Bound(string name) =>
-            System.ServiceModel.Web.WebOperationContext.Current?.IncomingRequest.UriTemplateMatch?.BoundVariables[name];
-
-        /// <summary>
         /// The {eventName} of the route that matched the request.
         /// </summary>
-        private static string EventName() => Bound("eventName");
+        private static string EventName() =>
+            System.ServiceModel.Web.WebOperationContext.Current?.IncomingRequest.UriTemplateMatch?.BoundVariables["eventName"];
 
         private static Template GetTemplate(string name) =>
             EmbeddedResources.GetTemplate($"Gallerel.Agent.Azure.Templates.{name}.html", Assembly.GetAssembly(typeof(ServiceApi)));

@@ -90,7 +90,7 @@ namespace Gallerel.Agent.Azure
         /// Application Insights and shows its tables.
         /// </summary>
         public ApiCollection ExecuteKustoQuery(string resourceName, string categoryName, string applicationName, string queryName) =>
-            string.IsNullOrWhiteSpace(queryName = queryName ?? Bound(nameof(queryName)))
+            string.IsNullOrWhiteSpace(queryName)
                 ? Response_BadRequest("-1", "Argument for 'queryName' is missing.", "The name of the query must be provided.")
                 : KustoQueries(resourceName, categoryName, applicationName, Flurl.Url.Decode(queryName, false));
 

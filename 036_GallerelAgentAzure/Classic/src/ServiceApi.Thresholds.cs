@@ -118,7 +118,7 @@ namespace Gallerel.Agent.Azure
         /// </summary>
         public ApiCollection Save(string resourceName, string categoryName, string applicationName, string data)
         {
-            switch (UrlEncodedToString(categoryName ?? Bound(nameof(categoryName))))
+            switch (UrlEncodedToString(categoryName))
             {
                 case "Web Job - Triggered": return SaveSpecificWebJob(resourceName, categoryName, applicationName, data);
                 case "Storage - Blob Container": return SaveSpecificBlob(resourceName, categoryName, applicationName, data);

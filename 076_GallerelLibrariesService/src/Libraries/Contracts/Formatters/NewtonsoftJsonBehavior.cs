@@ -138,10 +138,14 @@ namespace Gallerel.Libraries.Contracts.Formatters
                     return;
                 }
 
+                // A name the body does not hold is taken from the address, as WCF's URI template
+                // formatter hands it over.
                 var body = JObject.Parse(json);
+                var bound = WebOperationContext.Current.IncomingRequest.UriTemplateMatch?.BoundVariables;
                 foreach (var part in parts)
                 {
-                    parameters[part.Index] = body[part.Name]?.ToObject(part.Type);
+                    var value = body[part.Name] ?? (bound?[part.Name] is string text ? new JValue(text) : null);
+                    parameters[part.Index] = value?.ToObject(part.Type);
                 }
             }
             catch (JsonException ex)
