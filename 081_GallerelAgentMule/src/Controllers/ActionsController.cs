@@ -1004,7 +1004,8 @@ public class ActionsController(
     {
         (resourceName, _, applicationName) = ValidateArgsAndConnection(resourceName, _categoryTypes.Mule_Application.Name, applicationName);
 
-        var (muleApplicationName, serverName) = _muleHelperSvc.GetApplicationAndServerName(resourceName);
+        // A hybrid resource is "mule/environment/server/application": the server is the third part.
+        var serverName = resourceName.Split('/') is { Length: > 2 } parts ? parts[2] : resourceName;
 
         var muleObject = GetMuleObjectByApplicationName(applicationName);
 

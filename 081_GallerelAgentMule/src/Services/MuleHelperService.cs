@@ -97,10 +97,15 @@ public class MuleHelperService(ILogger<MuleHelperService> logger, IOptionsMonito
 
     /// <summary>
     /// Message count, errors and response times of the application over the last hour; null when
-    /// the monitoring query does not answer.
+    /// there is no runtime or the monitoring query does not answer.
     /// </summary>
     public HybridMonitoringPerformance GetApplicationPerformance(int applicationId, Mule4Object mule, AnypointEnvironment environment)
     {
+        if (mule is null)
+        {
+            return null!;
+        }
+
         var to = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         var response = GetHybridConnectionManager(mule, environment.EnvironmentId!, environment.Environment!)
             .GetMonitoringRequest($"applications?appIds={applicationId}&from={to - 3600000}&to={to}");
@@ -145,6 +150,11 @@ public class MuleHelperService(ILogger<MuleHelperService> logger, IOptionsMonito
 
     private T? ReadHybrid<T>(Mule4Object mule, AnypointEnvironment environment, string path)
     {
+        if (mule is null)
+        {
+            return default;
+        }
+
         var response = GetHybridConnectionManager(mule, environment.EnvironmentId!, environment.Environment!).GetRequest(path);
         ThrowOnError(response, "hybrid", path);
         return JsonConvert.DeserializeObject<HybridsResponse<T>>(response.Body)!.Data;

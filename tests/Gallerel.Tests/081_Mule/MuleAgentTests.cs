@@ -135,7 +135,7 @@ public sealed class MuleHost
     }
 }
 
-public class MuleAgentTests(MuleHost host) : IClassFixture<MuleHost>
+public partial class MuleAgentTests(MuleHost host) : IClassFixture<MuleHost>
 {
     private static (int Status, string Text) Rating(Dictionary<string, JsonElement> resources, string name) =>
         (resources[name].GetProperty("StatusCode").GetInt32(), resources[name].GetProperty("LogText").GetString()!);
