@@ -278,6 +278,16 @@ namespace Gallerel.Classic.Tests.NonEvents
         }
 
         [Fact]
+        public void FieldOfAnotherJsonTypeIsAnsweredBadRequestAndTheHostKeepsServing()
+        {
+            var response = _host.Call("SaveFullInterval", body: new { resourceName = new { n = "Invoices" }, categoryName = "Full Interval", applicationName = "Invoices", data = "{}" });
+
+            Assert.Equal(HttpStatusCode.BadRequest, response.Status);
+            Assert.Equal("400", (string)JObject.Parse(response.Body)["Collection"]["Error"]["Code"]);
+            Assert.Equal("true", _host.Call("IsAlive", null).Body);
+        }
+
+        [Fact]
         public void IntervalThatEndsBeforeItStartsIsRefused()
         {
             var before = File.ReadAllText(_host.SettingsFile);
