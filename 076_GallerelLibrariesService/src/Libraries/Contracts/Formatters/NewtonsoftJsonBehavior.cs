@@ -148,11 +148,11 @@ namespace Gallerel.Libraries.Contracts.Formatters
                     parameters[part.Index] = value?.ToObject(part.Type);
                 }
             }
-            catch (Exception ex) when (ex is JsonException || ex is ArgumentException)
+            catch (Exception ex) when (ex is JsonException || ex is ArgumentException || ex is FormatException || ex is OverflowException)
             {
-                // A body that is not Json, or a field of another Json type than its parameter
-                // (ToObject's ArgumentException), is answered 400 with the error collection the
-                // services answer a bad request with.
+                // A body that is not Json, or a field that ToObject cannot convert to its parameter
+                // (an object for a string, text or too large a number for an int), is answered 400
+                // with the error collection the services answer a bad request with.
                 WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.BadRequest;
                 var error = new ApiCollection { Collection = new Collection { Error = new Error { Code = "400", Title = "Bad Request", Message = ex.Message } } };
                 throw new BadRequestException(SerializeReply(message.Version, parameters, error), ex);
