@@ -34,6 +34,29 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
             $scope.selectDirectorTags = {
                 open: function (tags) { $scope.filters.tags = (tags || []).map(function (tag) { return tag.TagId; }); }
             };
+            this.rowActions($scope, route);
+        },
+
+        // A list row's Delete and Restore, as the admin lists have them: setSelected<Name>(item) picks the row for the
+        // confirm modals (their text names selected<Name>), and Yes sends DELETE api/<Types>/N or PUT
+        // api/<Types>/N/Restore (N: the item's <Name>Id), closes the modal and reloads the list. <Name> is the route's
+        // type without its plural s (api/EndPoints: setSelectedEndPoint, deleteEndPoint, restoreEndPoint).
+        rowActions: function ($scope, route) {
+            var Name = route.replace(/^.*\//, '').replace(/s$/, '');
+            var selected = 'selected' + Name;
+            function act(request, modalId) {
+                request.then(function () {
+                    $('#' + modalId).modal('hide');
+                    $scope.tableParams.reload();
+                });
+            }
+            $scope['setSelected' + Name] = function (item) { $scope[selected] = item; };
+            $scope['delete' + Name] = function () {
+                act(webApiService.remove(route + '/' + $scope[selected][Name + 'Id'], $scope.apiCalls), 'ConfirmModalDelete');
+            };
+            $scope['restore' + Name] = function () {
+                act(webApiService.put(route + '/' + $scope[selected][Name + 'Id'] + '/Restore', null, $scope.apiCalls), 'ConfirmModalRestore');
+            };
         },
 
         // The edit form of one item: $scope[name] (its id in name + 'Id'), $scope.add<Name> and $scope.<name>Available;

@@ -1,6 +1,7 @@
 // Monitoring Agents (/Admin/MonitorAgents): the agents from api/MonitorAgents in an ng-table filtered by name, deleted
 // ones on request; each listed agent's online state from api/MonitorAgents/IsAlive/Batch ('error' when the check fails).
-gallerelApp.controller('monitorAgentsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// A row's Delete and Restore: repositoryManagers.rowActions.
+gallerelApp.controller('monitorAgentsController', ['$scope', 'NgTableParams', 'webApiService', 'repositoryManagers', function ($scope, NgTableParams, webApiService, repositoryManagers) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.tableData = [];
@@ -36,4 +37,6 @@ gallerelApp.controller('monitorAgentsController', ['$scope', 'NgTableParams', 'w
     });
 
     $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
+
+    repositoryManagers.rowActions($scope, 'api/MonitorAgents');
 }]);

@@ -1,6 +1,7 @@
 // Services (/Repository/Services): the services from api/Services in an ng-table, filtered by text, tags and
 // deleted ones; each row links to the service's item page.
-gallerelApp.controller('servicesController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// A row's Delete and Restore: repositoryManagers.rowActions.
+gallerelApp.controller('servicesController', ['$scope', 'NgTableParams', 'webApiService', 'repositoryManagers', function ($scope, NgTableParams, webApiService, repositoryManagers) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', tags: [], includeDeleted: false };
     $scope.tableData = [];
@@ -31,4 +32,6 @@ gallerelApp.controller('servicesController', ['$scope', 'NgTableParams', 'webApi
             $scope.filters.tags = (tags || []).map(function (tag) { return tag.TagId; });
         }
     };
+
+    repositoryManagers.rowActions($scope, 'api/Services');
 }]);
