@@ -991,9 +991,23 @@ Write(await Html.PartialAsync("Log/FlowEvent", Model));
 #line default
 #line hidden
 #nullable disable
+            WriteLiteral("\r\n    </div>\r\n");
+            // The Resend Message modal the toolbar's Resend button opens (openResendMessage), under the
+            // same permission as the button.
+            if (Model.LogView.IsPermitted(Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.ResendMessage))
+            {
+                Write(await Html.PartialAsync("Modals/ResendMessageModal", new Gallerel.WebClientCore.Models.ResendMessageModal
+                {
+                    ModalId = "ResendMessageModal",
+                    Title = "Resend Message",
+                    Icon = "<i class=\"fas fa-fw fa-repeat\"></i>",
+                    JSManager = "resendMessageManager",
+                    RepairPermission = Model.LogView.IsPermitted(Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.MessageRepairManual)
+                }));
+            }
             // Closes the div opened with ng-controller, ending the scope that every Angular
             // expression above relies on.
-            WriteLiteral("\r\n    </div>\r\n</div>");
+            WriteLiteral("</div>");
         }
         #pragma warning restore 1998
         /// <summary>

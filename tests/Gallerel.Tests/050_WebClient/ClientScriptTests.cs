@@ -45,6 +45,9 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":636,"Permitted":true},{"ObjectType":699,"Permitted":true},{"ObjectType":715,"Permitted":true}""");
         // The Message Types list's statistics columns (MessageTypeView, 733).
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":733,"Permitted":true}""");
+        // The log view lets the user resend a message (ResendMessage, 640), and the event has a body: the message page's Resend.
+        Prepend("/api/logViews/1", "UserPermissions", """{"ObjectType":640,"Permitted":true}""");
+        host.Answers["/api/Search/FlowEvent"] = (200, host.Answers["/api/Search/FlowEvent"].Json.Replace("\"LogText\"", "\"NumberOfMessageBodies\":1,\"LogText\""));
         host.Answers["/api/C4DiagramSets/1"] = (200, WebClientHost.Item("""{"C4DiagramSetId":1,"Name":"Order platform"}"""));
         host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
         // What the web client's own JSON routes answer, which the page tests hand to the scripts as they came.
