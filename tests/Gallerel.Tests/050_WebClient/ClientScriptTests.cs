@@ -45,6 +45,8 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":636,"Permitted":true},{"ObjectType":699,"Permitted":true},{"ObjectType":715,"Permitted":true}""");
         // The Message Types list's statistics columns (MessageTypeView, 733).
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":733,"Permitted":true}""");
+        // An end point's page shows its services (AESATServicetypeList, 1052), C4 usage (C4AspNetCoreBuilder, 1053) and statistics (Statistics, 1055).
+        Prepend("/api/settings", "UserPermissions", """{"ObjectType":1052,"Permitted":true},{"ObjectType":1053,"Permitted":true},{"ObjectType":1055,"Permitted":true}""");
         host.Answers["/api/C4DiagramSets/1"] = (200, WebClientHost.Item("""{"C4DiagramSetId":1,"Name":"Order platform"}"""));
         host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
         // What the web client's own JSON routes answer, which the page tests hand to the scripts as they came.
@@ -67,6 +69,7 @@ public class ClientScriptTests
             ("alarmPlugins", "/Admin/AlarmPlugins"), ("applications", "/Admin/Applications"), ("categories", "/Admin/Categories"), ("stylesheets", "/Admin/Stylesheets"),
             ("timeIntervals", "/Admin/TimeIntervals"), ("userNotifications", "/Admin/UserNotifications"), ("alarmQueues", "/Admin/AlarmQueues"), ("resources", "/Admin/Resources"),
             ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"), ("claims", "/Admin/Claims"),
+            ("port", "/Admin/Port"),
             ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"), ("resourceHistory", "/Monitor/ResourceHistoryDetails/5"), ("resourceHistory.json", "/localapi/MonitorViews/Resources/5/MonitorEvents"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
