@@ -28,6 +28,7 @@ gallerelApp.controller('endPointStatisticsController', ['$scope', 'NgTableParams
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', dateFromTo: '', includeDeleted: false };
     $scope.statistics = { noId: false, loaded: false, total: 0 };
+    $scope.pagination = { length: 0 };
 
     $scope.logDateTimeFormat = function (value) { return value ? moment(value).format(format) : ''; };
     $scope.logDateTimeFormatUtc = function (value) { return value ? moment.utc(value).format(format) : ''; };
@@ -60,7 +61,7 @@ gallerelApp.controller('endPointStatisticsController', ['$scope', 'NgTableParams
                 return webApiService.get('api/EndPoints/' + item.EndPointId + '/LogPoints', query, $scope.apiCalls).then(function (result) {
                     var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                     params.total(total);
-                    $scope.statistics.total = total;
+                    $scope.statistics.total = $scope.pagination.length = total;
                     $scope.statistics.loaded = true;
                     draw(result.items);
                     return result.items;
