@@ -48,6 +48,8 @@ public class ClientScriptTests
         // The log view lets the user resend a message (ResendMessage, 640), and the event has a body: the message page's Resend.
         Prepend("/api/logViews/1", "UserPermissions", """{"ObjectType":640,"Permitted":true}""");
         host.Answers["/api/Search/FlowEvent"] = (200, host.Answers["/api/Search/FlowEvent"].Json.Replace("\"LogText\"", "\"NumberOfMessageBodies\":1,\"LogText\""));
+        // An end point's page shows its services (AESATServicetypeList, 1052), C4 usage (C4AspNetCoreBuilder, 1053) and statistics (Statistics, 1055).
+        Prepend("/api/settings", "UserPermissions", """{"ObjectType":1052,"Permitted":true},{"ObjectType":1053,"Permitted":true},{"ObjectType":1055,"Permitted":true}""");
         host.Answers["/api/C4DiagramSets/1"] = (200, WebClientHost.Item("""{"C4DiagramSetId":1,"Name":"Order platform"}"""));
         host.Answers["/api/C4Diagrams/1"] = (200, WebClientHost.Item("""{"C4DiagramId":1,"C4DiagramSetId":0,"Name":"Order context"}"""));
         // What the web client's own JSON routes answer, which the page tests hand to the scripts as they came.
@@ -70,6 +72,7 @@ public class ClientScriptTests
             ("alarmPlugins", "/Admin/AlarmPlugins"), ("applications", "/Admin/Applications"), ("categories", "/Admin/Categories"), ("stylesheets", "/Admin/Stylesheets"),
             ("timeIntervals", "/Admin/TimeIntervals"), ("userNotifications", "/Admin/UserNotifications"), ("alarmQueues", "/Admin/AlarmQueues"), ("resources", "/Admin/Resources"),
             ("tags", "/Admin/Tags"), ("monitorAgents", "/Admin/MonitorAgents"), ("stylesheet", "/Admin/Stylesheet/3"), ("claims", "/Admin/Claims"),
+            ("port", "/Admin/Port"),
             ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"), ("resourceHistory", "/Monitor/ResourceHistoryDetails/5"), ("resourceHistory.json", "/localapi/MonitorViews/Resources/5/MonitorEvents"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
