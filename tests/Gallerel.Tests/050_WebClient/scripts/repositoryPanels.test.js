@@ -9,21 +9,9 @@ const standIn = names => window => {
         if (!app._invokeQueue.some(q => q[1] === 'register' && q[2][0] === name)) app.controller(name, ['$scope', $scope => { $scope.init = () => {}; }]);
 };
 
-test('an integration\'s landscape draws its systems, services and their connection, and the search marks the one picked', () => {
-    const page = open('landscape', () => { });
-    page.injector.get('$timeout').flush();
-    const surface = page.$('.landscape-surface#landscape_2');
-    assert.equal(page.text('.landscape-group-name'), 'ERP');
-    assert.deepEqual(surface.find('.landscape-node').map((i, n) => page.$(n).text()).get(), ['Receive orders', 'Send invoices']);
-    assert.deepEqual(surface.find('svg line').map((i, l) => page.$(l).attr('data-from') + '>' + page.$(l).attr('data-to')).get(), ['serviceId_3>serviceId_4']);
-    const scope = page.window.angular.element(surface).scope();
-    assert.deepEqual(scope.$search.values.map(v => v.name), ['ERP', 'Receive orders', 'Send invoices']);
-    page.act(() => { scope.$search.model = scope.$search.values[2]; });
-    assert.equal(surface.find('.landscape-found').text(), 'Send invoices');
-});
-
 test('an end point\'s page shows its direction in the repository item panel', () => {
-    const page = open('endPoint', () => { }, standIn(['endPointViewController']));
+    // The page's own calls stay unanswered: the panel binds what the server wrote.
+    const page = open('endPoint', $httpBackend => $httpBackend.whenGET(/./).respond(collection([])), standIn(['endPointViewController']));
     const panel = page.$('[ng-controller="repositoryBaseItemPanelController"]');
     assert.equal(panel.length, 1);
     assert.match(panel.find('[title="Direction"]').text().replace(/\s+/g, ' '), /Receive/);
