@@ -93,3 +93,42 @@ gallerelApp.controller('claimsController', ['$scope', 'NgTableParams', 'webApiSe
     $scope.deleteClaim = function () { act(webApiService.remove('api/Claims/' + $scope.selectedClaim.ClaimId, $scope.apiCalls), 'ConfirmModalDelete'); };
     $scope.restoreClaim = function () { act(webApiService.put('api/Claims/' + $scope.selectedClaim.ClaimId + '/Restore', null, $scope.apiCalls), 'ConfirmModalRestore'); };
 }]);
+
+// Policies (/Admin/Policies): the policies from api/Policies in an ng-table filtered by text, deleted ones on request;
+// Delete and Restore act on the policy set by setSelectedPolicy once their confirm modal is answered.
+gallerelApp.controller('policiesController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+    $scope.apiCalls = webApiService.connection();
+    $scope.filters = { filter: '', includeDeleted: false };
+    $scope.tableData = [];
+    $scope.numberOfItems = 0;
+
+    $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
+        getData: function (params) {
+            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            return webApiService.get('api/Policies', query, $scope.apiCalls).then(function (result) {
+                var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                params.total(total);
+                $scope.numberOfItems = total;
+                return $scope.tableData = result.items;
+            }, function (message) {
+                $scope.tableData = [];
+                $scope.tableData.message = message;
+                return [];
+            });
+        }
+    });
+
+    $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
+
+    $scope.setSelectedPolicy = function (policy) { $scope.selectedPolicy = policy; };
+
+    function act(request, modalId) {
+        request.then(function () {
+            $('#' + modalId).modal('hide');
+            $scope.tableParams.reload();
+        });
+    }
+
+    $scope.deletePolicy = function () { act(webApiService.remove('api/Policies/' + $scope.selectedPolicy.PolicyId, $scope.apiCalls), 'ConfirmModalDelete'); };
+    $scope.restorePolicy = function () { act(webApiService.put('api/Policies/' + $scope.selectedPolicy.PolicyId + '/Restore', null, $scope.apiCalls), 'ConfirmModalRestore'); };
+}]);
