@@ -108,3 +108,19 @@ test('the log database update guide stops the services, and builds the SqlPackag
     assert.match(page.text('#collapse_Step3'), /Archive Databases \(1 of 2 to update\)/);
     assert.equal(page.text('samp[ng-bind-html="archivedLogDatabasesCommandHtml"]'), 'SqlPackage.exe /Action:Publish /SourceFile:"C:\\Gallerel\\LoggingService\\Gallerel.LogDatabase.dacpac" /TargetServerName:"SQL01" /TargetDatabaseName:"GallerelLog2025" /SourceEncryptConnection:False /SourceTrustServerCertificate:False /TargetEncryptConnection:False /TargetTrustServerCertificate:False');
 });
+
+test('the article editor loads an article, and Save (off until something changed) puts the changed article', () => {
+    const saved = [];
+    const page = open('articleEdit', $httpBackend => {
+        $httpBackend.whenGET('/api/Articles/4').respond(collection([{ ArticleId: 4, Title: 'Order flow', Slug: 'order-flow', Content: '# Orders', ContentType: 0 }]));
+        $httpBackend.whenPUT('/api/Articles/4').respond((method, url, data) => { saved.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
+        // The custom metadata editor on the page is another script's (when it is not written, an empty one stands in).
+    }, window => window.angular.module('gallerelApp').config(['$controllerProvider', p => { if (!p.has('customMetaDataEditorController')) p.register('customMetaDataEditorController', ['$scope', scope => { scope.init = () => {}; }]); }]));
+    page.flush();
+    const save = page.$('button[ng-click="save()"]').first();
+    assert.equal(page.$('input[ng-model="article.Title"]').val(), 'Order flow');
+    assert.ok(save.prop('disabled'));
+    page.act($ => $('input[ng-model="article.Title"]').val('Order flow, 2027').trigger('input'));
+    page.act(() => save.trigger('click'));
+    assert.deepEqual(saved.map(a => [a.ArticleId, a.Title, a.Slug]), [[4, 'Order flow, 2027', 'order-flow']]);
+});

@@ -1,6 +1,6 @@
 // User (/Admin/User/{id}): one user's name, information, e-mail address and roles, loaded from api/Users/{id}, or a
 // new user from the page's blank model. The roles are picked in the role modal through `rolesManager`; Save puts
-// the user to api/Users/{id}, or posts a new one to api/Users.
+// the user to api/Users/{id}, or posts a new one to api/Users; Delete and Restore once their confirm modal is answered.
 gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
@@ -36,6 +36,21 @@ gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', 
             $scope.user = result.items[0] || $scope.user;
             $scope.addUser = false;
             $scope.userAvailable = $scope.saved = true;
+        });
+    };
+
+    // Delete and Restore, from the edit footer, once their confirm modal is answered.
+    $scope.deleteUser = function () {
+        webApiService.remove('api/Users/' + $scope.user.UserId, $scope.apiCalls).then(function () {
+            $('#ConfirmModalDelete').modal('hide');
+            $scope.user.IsDeleted = true;
+        });
+    };
+
+    $scope.restoreUser = function () {
+        webApiService.put('api/Users/' + $scope.user.UserId + '/Restore', null, $scope.apiCalls).then(function () {
+            $('#ConfirmModalRestore').modal('hide');
+            $scope.user.IsDeleted = false;
         });
     };
 }]);
