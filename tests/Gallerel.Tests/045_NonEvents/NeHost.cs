@@ -159,7 +159,7 @@ public sealed class NeHost : IDisposable
             try
             {
                 using var source = JsonDocument.Parse(await Http.GetStringAsync("source"));
-                resource = source.RootElement.GetProperty("Resources").EnumerateArray().FirstOrDefault(r => r.GetProperty("Name").GetString() == name).Clone();
+                resource = source.RootElement.GetProperty("Resources").EnumerateArray().Where(r => r.GetProperty("Name").GetString() == name).Select(r => r.Clone()).FirstOrDefault();
                 if (resource.ValueKind != JsonValueKind.Undefined && resource.GetProperty("StatusCode").GetInt32() == statusCode)
                     return resource;
             }
