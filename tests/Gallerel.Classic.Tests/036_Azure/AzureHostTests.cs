@@ -375,10 +375,7 @@ namespace Gallerel.Classic.Tests.AzureAgent
 
             public FakeAzure()
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
+                Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
@@ -462,10 +459,7 @@ namespace Gallerel.Classic.Tests.AzureAgent
 
             public Agent(string settings)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(SettingsFile, settings);

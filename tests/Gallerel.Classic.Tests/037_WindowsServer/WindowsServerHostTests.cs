@@ -227,10 +227,7 @@ namespace Gallerel.Classic.Tests.WindowsServer
 
             public Agent(string group)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(SettingsFile, "{\"Environment\":\"Test\",\"Debug\":false,\"Version\":\"4.3\",\"Groups\":[" + group + "]}");

@@ -211,10 +211,7 @@ namespace Gallerel.Classic.Tests.BizTalk
 
             public Agent()
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 SettingsFile = Path.Combine(folder, "settings.json");
                 // An old version, so that the host writes the file back with every section filled.

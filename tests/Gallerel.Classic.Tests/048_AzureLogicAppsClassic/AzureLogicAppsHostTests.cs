@@ -31,10 +31,10 @@ namespace Gallerel.Classic.Tests.AzureLogicAppsClassic
                     .Concat(Directory.GetFiles(bin, "Gallerel.Agent.AzureLogicAppsHost.exe*")).Concat(Directory.GetFiles(bin, "Gallerel.DatabaseInstaller.AzureLogicApps.exe*")))
                     File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
 
-                var url = $"http://127.0.0.1:{FreePort()}/";
+                var url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var config = Path.Combine(folder, "Gallerel.Agent.AzureLogicAppsHost.exe.config");
                 File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8048/", url));
-                var azure = $"http://127.0.0.1:{FreePort()}/";
+                var azure = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 File.WriteAllText(Path.Combine(folder, "Settings.json"), new JObject
                 {
                     ["Environment"] = "Test", ["Version"] = "3.3", ["CultureInfo"] = "en-US",
@@ -121,15 +121,6 @@ namespace Gallerel.Classic.Tests.AzureLogicAppsClassic
             using (response)
             using (var reader = new StreamReader(response.GetResponseStream()))
                 return (response.StatusCode, reader.ReadToEnd());
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -22,10 +22,7 @@ namespace Gallerel.Classic.Tests.Agents
         [Fact]
         public void HostAnswersIsAliveAndOnlyGivesInformationAndSourceForTheApiKey()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            var url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
             var folder = ClassicDomain.NewFolder();
             var settingsFile = Path.Combine(folder, "settings.json");
             File.WriteAllText(settingsFile, "{\"Environment\":\"Test\"}");

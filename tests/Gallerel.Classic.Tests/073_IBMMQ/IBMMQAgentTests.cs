@@ -104,8 +104,8 @@ namespace Gallerel.Classic.Tests.IBMMQ
 
             public Agent()
             {
-                _url = $"http://127.0.0.1:{FreePort()}/";
-                QueueManagerPort = FreePort();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
+                QueueManagerPort = TestPorts.FreePort();
                 var folder = ClassicDomain.NewFolder();
                 SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(SettingsFile, "{\"Environment\":\"Test\",\"Version\":\"1.6\",\"QueueManagers\":[{\"Name\":\"QM1\",\"Server\":\"127.0.0.1\",\"Manager\":\"QM1\"," +
@@ -148,15 +148,6 @@ namespace Gallerel.Classic.Tests.IBMMQ
             }
 
             public void Dispose() => _runner.Stop();
-
-            private static int FreePort()
-            {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                return port;
-            }
         }
 
         public class HostRunner : MarshalByRefObject

@@ -45,7 +45,7 @@ namespace Gallerel.Classic.Tests.CloudLogger
             File.WriteAllText(settingsFile, JsonConvert.SerializeObject(new
             {
                 Customer = "i29" + Guid.NewGuid().ToString("N").Substring(0, 8), Environment = "Test", Version = "1.0",
-                ConnectionString = $"Data Source=127.0.0.1,{FreePort()};Connect Timeout=5",
+                ConnectionString = $"Data Source=127.0.0.1,{TestPorts.FreePort()};Connect Timeout=5",
                 ActiveMQ = new { Host = "127.0.0.1", Port = 61616 }
             }));
 
@@ -181,7 +181,7 @@ namespace Gallerel.Classic.Tests.CloudLogger
         private static ExtendedServiceSettings Settings() => new ExtendedServiceSettings
         {
             ServiceName = "Cloud Logger Service", Customer = "i29" + Guid.NewGuid().ToString("N").Substring(0, 8), Environment = "Test",
-            ConnectionString = $"Data Source=127.0.0.1,{FreePort()};Initial Catalog=GallerelConfig;User ID=gallerel;Password=gallerel;Connect Timeout=5",
+            ConnectionString = $"Data Source=127.0.0.1,{TestPorts.FreePort()};Initial Catalog=GallerelConfig;User ID=gallerel;Password=gallerel;Connect Timeout=5",
             LogAgentValueId = 85, OriginalMessageTypeName = "CloudEvent", AdjustUnspecifiedLogDateTimeToUtc = true,
             ActiveMQ = new ActiveMQSettings { ConnectionString = Broker, ActiveConsumers = 1 }
         };
@@ -221,15 +221,6 @@ namespace Gallerel.Classic.Tests.CloudLogger
         {
             try { return JObject.Parse(File.ReadAllText(file)); }
             catch (Exception) { return null; }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

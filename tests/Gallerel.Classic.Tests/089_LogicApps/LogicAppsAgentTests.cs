@@ -165,10 +165,7 @@ namespace Gallerel.Classic.Tests.AgentLogicApps
 
             public Agent(string settings)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(SettingsFile, settings);

@@ -101,7 +101,7 @@ namespace Gallerel.Classic.Tests.IBMIntegrationBus
         {
             using (var logApi = new LogApi("true"))
             {
-                var queueManagerPort = FreePort();
+                var queueManagerPort = TestPorts.FreePort();
                 var workItem = WorkItem(logApi.Url, queueManagerPort);
 
                 var error = Assert.Throws<TargetInvocationException>(() => Call(workItem, "Run")).InnerException;
@@ -122,15 +122,6 @@ namespace Gallerel.Classic.Tests.IBMIntegrationBus
         private static object Call(object target, string method, params object[] arguments) =>
             target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, arguments);
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Answers every request with the given body, and 404 for the version, as the Log API (040)
         /// does; keeps each request's path and body.
@@ -141,7 +132,7 @@ namespace Gallerel.Classic.Tests.IBMIntegrationBus
 
             public LogApi(string answer)
             {
-                Url = $"http://127.0.0.1:{FreePort()}/";
+                Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
                 Task.Run(() =>

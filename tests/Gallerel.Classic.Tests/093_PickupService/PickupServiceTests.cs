@@ -82,7 +82,7 @@ namespace Gallerel.Classic.Tests.PickupService
             File.WriteAllText(settingsFile, JsonConvert.SerializeObject(new
             {
                 Environment = "Test", Version = "3.7",
-                Folders = new[] { new { Enabled = true, Folder = folder, LogAPI = new { LogApiBaseUrl = $"http://127.0.0.1:{FreePort()}/" } }, new { Enabled = false, Folder = folder, LogAPI = new { LogApiBaseUrl = "" } } },
+                Folders = new[] { new { Enabled = true, Folder = folder, LogAPI = new { LogApiBaseUrl = $"http://127.0.0.1:{TestPorts.FreePort()}/" } }, new { Enabled = false, Folder = folder, LogAPI = new { LogApiBaseUrl = "" } } },
                 PostgreSQLs = new object[0]
             }));
 
@@ -172,7 +172,7 @@ namespace Gallerel.Classic.Tests.PickupService
         {
             var folder = ClassicDomain.NewFolder();
             File.WriteAllText(Path.Combine(folder, "order.json"), Event("order"));
-            var configuration = new FolderConfiguration { Enabled = true, Folder = folder, LogAPI = new GallerelLogApi { LogApiBaseUrl = $"http://127.0.0.1:{FreePort()}" } };
+            var configuration = new FolderConfiguration { Enabled = true, Folder = folder, LogAPI = new GallerelLogApi { LogApiBaseUrl = $"http://127.0.0.1:{TestPorts.FreePort()}" } };
 
             Run(WorkItem("FilePickupWorkItem", configuration));
             Assert.True(File.Exists(Path.Combine(folder, "order.json")));
@@ -236,7 +236,7 @@ namespace Gallerel.Classic.Tests.PickupService
                 var sql = new SQLConfiguration { LogAPI = Api(logApi), ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=i55;Integrated Security=True;Connect Timeout=5" };
                 Assert.Contains("Microsoft.Data.SqlClient.SqlConnection.Open", Assert.ThrowsAny<Exception>(() => Sync(new Gallerel.LogAgent.PickupService.Helpers.SQLHelper(Settings(), sql))).ToString());
 
-                var closed = FreePort();
+                var closed = TestPorts.FreePort();
                 var amqp = Pickup("AMQPPickupWorkItem", new AMQPConfiguration { LogAPI = Api(logApi), ConnectionString = $"amqp://127.0.0.1:{closed}", Queue = "i55" });
                 Assert.Equal(SocketError.ConnectionRefused, Assert.IsType<SocketException>(amqp).SocketErrorCode);
 
@@ -411,15 +411,6 @@ namespace Gallerel.Classic.Tests.PickupService
             catch (Exception) { return null; }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Answers as the Log API (040): api/IsAlive, api/LogEvent with a receipt that refuses events named "refused",
         /// and a token endpoint; any other path gets 404. Keeps each request's path, Authorization and body.
@@ -430,7 +421,7 @@ namespace Gallerel.Classic.Tests.PickupService
 
             public LogApi()
             {
-                Url = $"http://127.0.0.1:{FreePort()}/";
+                Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
                 // Its own thread: a test process busy with hosts may be slow to give Task.Run a pool thread.

@@ -34,10 +34,7 @@ namespace Gallerel.Classic.Tests.Database
             var wrong = new NpgsqlConnectionStringBuilder(orders) { Password = "wrong" }.ConnectionString;
             var sqlServer = "Data Source=127.0.0.1,1433;Initial Catalog=msdb;Integrated Security=True;Connect Timeout=5";
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
 
             var folder = ClassicDomain.NewFolder();
             SettingsFile = Path.Combine(folder, "settings.json");

@@ -196,10 +196,7 @@ namespace Gallerel.Classic.Tests.DataPower
         /// </summary>
         private static (HostRunner Runner, string Url, string SettingsFile) StartHost(string connectionString, object dataPower)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            var url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
 
             var folder = ClassicDomain.NewFolder();
             var settingsFile = Path.Combine(folder, "settings.json");

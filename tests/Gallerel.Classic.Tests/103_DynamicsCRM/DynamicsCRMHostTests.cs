@@ -29,7 +29,7 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
 
         public OrganizationService()
         {
-            Url = $"http://127.0.0.1:{DynamicsCRMHostTests.FreePort()}";
+            Url = $"http://127.0.0.1:{TestPorts.FreePort()}";
             _host = new ServiceHost(this, new Uri(Url + "/XRMServices/2011/Organization.svc/web"));
             _host.AddServiceEndpoint(typeof(IOrganizationService), new BasicHttpBinding(), "");
             // Opened on a thread of its own: under Mono, opening this host leaves an ambient transaction on the opening
@@ -155,22 +155,13 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
             }
         }
 
-        internal static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// The service host (104) in its own AppDomain on a free port, with one instance in a
         /// settings file of version 1.0.
         /// </summary>
         private static (HostRunner Runner, string Url, string SettingsFile) StartHost(string connectionString, string organizationUri)
         {
-            var url = $"http://127.0.0.1:{FreePort()}/";
+            var url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
             var folder = ClassicDomain.NewFolder();
             var settingsFile = Path.Combine(folder, "settings.json");
             File.WriteAllText(settingsFile, JsonConvert.SerializeObject(new

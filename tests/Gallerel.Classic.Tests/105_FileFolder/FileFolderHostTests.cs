@@ -76,10 +76,7 @@ namespace Gallerel.Classic.Tests.FileFolder
         public void MissingFoldersAndServersGiveTheirErrorStates()
         {
             int closedPort;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            closedPort = TestPorts.FreePort();
 
             using (var agent = new Agent(f =>
                 $",\"Folders\":[{Local("Local missing", f.Local + "/missing")}]" +
@@ -182,10 +179,7 @@ namespace Gallerel.Classic.Tests.FileFolder
 
             public Agent(Func<Agent, string> configurations)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 var id = Path.GetFileName(folder);
                 Local = Directory.CreateDirectory(Path.Combine(folder, "local")).FullName;

@@ -38,10 +38,7 @@ namespace Gallerel.Classic.Tests.LogFileEvents
                 "\"StartMatch\":" + match.Replace("{0}", "Start to") + "},\"EndMatch\":" + match.Replace("{0}", "End of") + ",\"IsDisabled\":" + (endDisabled ? "true" : "false") + "}}";
             var settings = Path.Combine(folder, "settings.json");
             File.WriteAllText(settings, "{\"Environment\":\"Test\",\"Version\":\"1.1\",\"Applications\":[{\"ApplicationId\":1,\"Name\":\"Logs\"}],\"LogFileEvents\":[" + Event("Jobs", false) + "," + Event("Starts", true) + "]}");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            var url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
             var runner = ClassicDomain.Create<HostRunner>(folder, settings,
                 $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.LogFileEvents.ServiceApi\"><endpoint address=\"{url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.LogFileEvents.Contracts.ILogFileEventsContract\"/></service></services></system.serviceModel>");
             runner.Start();

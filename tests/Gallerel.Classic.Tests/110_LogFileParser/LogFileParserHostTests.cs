@@ -133,10 +133,7 @@ namespace Gallerel.Classic.Tests.LogFileParser
 
             public Agent(string configurations)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 _logs = Directory.CreateDirectory(Path.Combine(folder, "logs")).FullName;
                 SettingsFile = Path.Combine(folder, "settings.json");

@@ -155,10 +155,7 @@ namespace Gallerel.Classic.Tests.LogicApps
                 Answer($"GET {Workflows}/billing/runs", 200, Runs());
                 Answer($"GET {Workflows}/orders/triggers", 200, "{\"value\":[{\"name\":\"manual\"}]}");
 
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
+                Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
@@ -226,10 +223,7 @@ namespace Gallerel.Classic.Tests.LogicApps
 
             public Agent(string settings)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(SettingsFile, settings);

@@ -169,10 +169,7 @@ namespace Gallerel.Classic.Tests.MessageQueue
 
             public Agent(string settings)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 var settingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(settingsFile, settings);
@@ -235,10 +232,7 @@ namespace Gallerel.Classic.Tests.MessageQueue
 
             public ManagementApi()
             {
-                var port = new TcpListener(IPAddress.Loopback, 0);
-                port.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-                port.Stop();
+                Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
                 Task.Run(() =>

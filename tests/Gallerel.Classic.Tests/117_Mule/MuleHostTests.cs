@@ -282,10 +282,7 @@ namespace Gallerel.Classic.Tests.Mule
 
             public static int ClosedPort()
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
+                var port = TestPorts.FreePort();
                 return port;
             }
 

@@ -42,12 +42,12 @@ namespace Gallerel.Classic.Tests.NonEvents
                 [3] = new List<(DateTimeOffset, string, string)> { (now.AddMinutes(-30), "Order", "A"), (now.AddMinutes(-28), "Ack", "A"), (now.AddMinutes(-30), "Order", "B") },
             };
 
-            var api = $"http://127.0.0.1:{FreePort()}/";
+            var api = $"http://127.0.0.1:{TestPorts.FreePort()}/";
             _listener.Prefixes.Add(api);
             _listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();
 
-            Url = $"http://127.0.0.1:{FreePort()}/";
+            Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
             string Uri(int logView, string searchJson = "{}") => $"{api}api/Search/FlowSearch?logViewId={logView}&searchJson={WebUtility.UrlEncode(searchJson)}";
             object MinMax(int min) => new { Min = min, Max = -1, LogText = "" };
             object View(string name, int logView, object[] monthly, int auth = 0) => new
@@ -195,15 +195,6 @@ namespace Gallerel.Classic.Tests.NonEvents
                 return Collection(hits.Cast<object>().ToArray());
 
             return Collection(hits.GroupBy(e => e.Group).Select((g, i) => (object)new { GroupNumber = i + 1, Values = new[] { g.Key }, Events = g.ToList() }).ToArray());
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()

@@ -189,10 +189,7 @@ namespace Gallerel.Classic.Tests.RabbitMQ
 
             public Agent(string broker)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 var settingsFile = SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(settingsFile, "{\"Environment\":\"Test\",\"Version\":\"1.7\",\"CultureInfo\":\"en-US\",\"Brokers\":[" + broker + "]}");

@@ -35,10 +35,7 @@ namespace Gallerel.Classic.Tests.SQL
             var sqlServer = "Data Source=127.0.0.1,1433;Initial Catalog=msdb;Integrated Security=True;Connect Timeout=5";
             var thresholds = new { Enabled = true, ApplicationId = 1, WarningTimeSpan = "1.00:00:00", ErrorTimeSpan = "2.00:00:00" };
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
 
             var folder = ClassicDomain.NewFolder();
             SettingsFile = Path.Combine(folder, "settings.json");

@@ -50,10 +50,7 @@ namespace Gallerel.Classic.Tests.WebServices
         public void EndpointsAreRatedByStatusBodyAndTimeout()
         {
             int closedPort;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            closedPort = TestPorts.FreePort();
 
             var services = string.Join(",",
                 Service("ok", "json", BodyIsUp),
@@ -170,10 +167,7 @@ namespace Gallerel.Classic.Tests.WebServices
 
             public Endpoints()
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
@@ -223,10 +217,7 @@ namespace Gallerel.Classic.Tests.WebServices
 
             public Agent(string webServices)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                _url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-                listener.Stop();
+                _url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
                 var folder = ClassicDomain.NewFolder();
                 SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(SettingsFile, "{\"Environment\":\"Test\",\"Version\":\"1.6\",\"Applications\":[{\"ApplicationId\":1,\"Name\":\"Local\"}],\"WebServices\":[" + webServices + "]}");

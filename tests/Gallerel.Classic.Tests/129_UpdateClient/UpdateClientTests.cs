@@ -24,10 +24,7 @@ namespace Gallerel.Classic.Tests.UpdateClient
 
         public ClientHost()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            Url = $"http://127.0.0.1:{TestPorts.FreePort()}/";
 
             Directory.CreateDirectory(Path.Combine(Data, "versions", "6.3.0.0"));
             File.WriteAllBytes(Path.Combine(Data, "versions", "6.3.0.0", "monitoringservice.zip"), Convert.FromBase64String(UpdateServiceProcess.Package(("Monitoring Service/readme.txt", "6.3"))));

@@ -50,13 +50,7 @@ public sealed class DatabaseAgentHost
                 "AzureSqlDatabases": [ { "ConfigurationId": "00000000-0000-0000-0000-000000000144", "Name": "Azure SQL", "ConnectionString": "{{sqlServer}}" } ] } } }
             """);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.Database"];
-        new Thread(() => typeof(CategoryTypeService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(CategoryTypeService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.Database"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 

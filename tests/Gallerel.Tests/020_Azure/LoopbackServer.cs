@@ -14,10 +14,7 @@ public sealed class LoopbackServer : IDisposable
 
     public LoopbackServer(Func<HttpListenerRequest, (int Status, string Body)> handler)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        BaseUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-        probe.Stop();
+        BaseUrl = $"http://127.0.0.1:{TestPorts.FreePort()}/";
         _listener.Prefixes.Add(BaseUrl);
         _listener.Start();
         Task.Run(async () =>

@@ -26,7 +26,7 @@ public sealed class McpHost
 
     private McpHost()
     {
-        Issuer = $"http://127.0.0.1:{FreePort()}";
+        Issuer = $"http://127.0.0.1:{TestPorts.FreePort()}";
         var idp = new HttpListener();
         idp.Prefixes.Add(Issuer + "/");
         idp.Start();
@@ -43,9 +43,7 @@ public sealed class McpHost
               "Authentication": { "RequireHttpsMetadata": false, "Audiences": [ "gallerel-mcp" ] } }
             """);
 
-        var port = FreePort();
-        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}"];
-        new Thread(() => typeof(Gallerel.Core.McpServer.Tools.ToolRefusal).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(Gallerel.Core.McpServer.Tools.ToolRefusal), p => ["--contentRoot", root, "--urls", $"http://127.0.0.1:{p}"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
         for (var i = 0; i < 60 && !IsUp(); i++) Thread.Sleep(500);
     }
@@ -90,14 +88,5 @@ public sealed class McpHost
             using var client = await listener.AcceptTcpClientAsync();
             Interlocked.Increment(ref _sqlConnections);
         }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

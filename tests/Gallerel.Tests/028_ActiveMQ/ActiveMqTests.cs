@@ -70,10 +70,7 @@ public class ActiveMqTests
     [Fact]
     public void WebApiResend_ToAnAddressWithNoBroker_ReportsTheConnectionErrorInItsStatus()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = TestPorts.FreePort();
 
         var status = Resend(new MessageToActiveMq { ConnectionString = $"tcp://127.0.0.1:{port}", Destination = NewQueue(), Body = "x"u8.ToArray() });
 

@@ -105,12 +105,7 @@ public sealed class PickupServiceAgentHost : IDisposable
         };
         File.WriteAllText(Path.Combine(Root, "appsettings.json"), settings.ToJsonString());
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.PickupService"];
-        new Thread(() => typeof(Gallerel.Agent.PickupService.LogDatabaseService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(Gallerel.Agent.PickupService.LogDatabaseService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.PickupService"]);
     }
 
     /// <summary>A log event as the sources carry it, told apart by its LogText.</summary>

@@ -55,13 +55,7 @@ public sealed class LfpHost
 
     public static HttpClient Start(string root)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.LogFileParser"];
-        new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(SourceInformation), p => ["--contentRoot", root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.LogFileParser"]);
         return new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 

@@ -52,7 +52,7 @@ public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
             store.Add(X509CertificateLoader.LoadCertificate(_certificate.RawData));
         }
 
-        var azurePort = FreePort();
+        var azurePort = TestPorts.FreePort();
         var builder = WebApplication.CreateSlimBuilder();
         builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, azurePort, listen => listen.UseHttps(_certificate)));
         _azure = builder.Build();
@@ -69,22 +69,11 @@ public sealed class AzureAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
                   "ResourceGroups": [ { "Name": "rg-036" } ], "EventGridTopics": { "Enabled": true }, "DataFactories": { "Enabled": true } } ] } } }
             """);
 
-        var port = FreePort();
         using var subscription = DiagnosticListener.AllListeners.Subscribe(this);
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.Azure"];
-        new Thread(() => typeof(CategoryTypeService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(CategoryTypeService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.Azure"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
         SpinWait.SpinUntil(() => Services != null, TimeSpan.FromSeconds(60));
         Services?.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.WaitHandle.WaitOne(TimeSpan.FromSeconds(60));
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>Azure AD's token endpoint and the Resource Manager reads of this subscription.</summary>

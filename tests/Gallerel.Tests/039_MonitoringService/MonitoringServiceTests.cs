@@ -22,10 +22,7 @@ public class MonitoringServiceTests(MonitoringServiceHost host) : IClassFixture<
     /// </summary>
     private static (string Url, Task<(string Method, string Path, string ApiKey, string Body)> Request) Listen(int status, string body = "")
     {
-        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = TestPorts.FreePort();
         var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();
@@ -48,7 +45,7 @@ public class MonitoringServiceTests(MonitoringServiceHost host) : IClassFixture<
     {
         var connections = 0;
         var args = MonitoringServiceHost.Args(() => Interlocked.Increment(ref connections));
-        new Thread(() => global::Gallerel.Service.MonitoringServiceCore.Program.Main(args)) { IsBackground = true }.Start();
+        TestPorts.Run(() => global::Gallerel.Service.MonitoringServiceCore.Program.Main(args));
 
         for (var i = 0; i < 60 && Volatile.Read(ref connections) < 2; i++)
         {

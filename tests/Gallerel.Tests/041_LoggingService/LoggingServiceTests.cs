@@ -45,7 +45,7 @@ public class LoggingServiceTests(LoggingServiceHost host) : IClassFixture<Loggin
     {
         var sql = new SqlPort();
         string[] args = ["--contentRoot", sql.ContentRoot(), "--urls", "http://127.0.0.1:0", "--applicationName", "Gallerel.Service.LoggingServiceCore"];
-        new Thread(() => typeof(LoggingServiceGlobalState).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        TestPorts.Run(() => typeof(LoggingServiceGlobalState).Assembly.EntryPoint!.Invoke(null, [args]));
 
         for (var i = 0; i < 100 && sql.Connections < 2; i++) await Task.Delay(200);
 

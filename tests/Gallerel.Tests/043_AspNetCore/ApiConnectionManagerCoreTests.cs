@@ -10,10 +10,7 @@ public class ApiConnectionManagerCoreTests
     // Answers one request with the given status and body and hands back what it received.
     private static async Task<(bool? alive, Exception? error, string? path, string? apiKey)> CallIsAlive(HttpStatusCode status, string body)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = TestPorts.FreePort();
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();

@@ -46,7 +46,7 @@ public sealed class NeHost : IDisposable
             [4] = [(now.AddMinutes(-40), "Payment", null)],
         };
 
-        var api = $"http://127.0.0.1:{FreePort()}/";
+        var api = $"http://127.0.0.1:{TestPorts.FreePort()}/";
         var listener = new HttpListener();
         listener.Prefixes.Add(api);
         listener.Start();
@@ -81,9 +81,7 @@ public sealed class NeHost : IDisposable
                     "MatchingEvents": [ { "MessageTypes": [ { "Name": "Order" } ] }, { "MessageTypes": [ { "Name": "Ack" } ], "WarningTimeSpan": "00:05:00", "ErrorTimeSpan": "00:10:00" } ] } ] } } }
             """);
 
-        var port = FreePort();
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.NonEvents"];
-        new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(SourceInformation), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.NonEvents"]);
         Http = new HttpClient { BaseAddress = new System.Uri($"http://127.0.0.1:{port}/") };
     }
 
@@ -137,15 +135,6 @@ public sealed class NeHost : IDisposable
 
         var groups = hits.GroupBy(e => e.Group).Select((g, i) => (object)new { GroupNumber = i + 1, Values = new[] { g.Key }, Events = g.ToList() }).ToList();
         return Collection(groups);
-    }
-
-    internal static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>

@@ -98,7 +98,7 @@ public class RemoteConfigurationBootstrapTests
     [Fact]
     public async Task A_missing_configuration_document_is_seeded_with_the_agents_client_credentials_token()
     {
-        var api = $"http://127.0.0.1:{NeHost.FreePort()}/";
+        var api = $"http://127.0.0.1:{TestPorts.FreePort()}/";
         var seen = new System.Collections.Concurrent.ConcurrentQueue<string>();
         using var listener = new HttpListener();
         listener.Prefixes.Add(api);

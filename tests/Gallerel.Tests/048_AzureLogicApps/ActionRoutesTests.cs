@@ -61,10 +61,7 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
 
     public LogicAppsActionsHost()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var armPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var armPort = TestPorts.FreePort();
         arm.Prefixes.Add($"http://127.0.0.1:{armPort}/");
         arm.Start();
         _ = Task.Run(ServeArmAsync);
@@ -83,7 +80,7 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
             store.Add(X509CertificateLoader.LoadCertificate(certificate.RawData));
         }
 
-        var entraPort = FreePort();
+        var entraPort = TestPorts.FreePort();
         var builder = WebApplication.CreateSlimBuilder();
         builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, entraPort, listen => listen.UseHttps(certificate)));
         entra = builder.Build();
@@ -97,7 +94,7 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
 
         File.WriteAllText(Path.Combine(Root, "Settings.json"), $$"""
             { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
-                "MonitorAgentConnectionString": "Server=127.0.0.1,{{FreePort()}};Connect Timeout=1",
+                "MonitorAgentConnectionString": "Server=127.0.0.1,{{TestPorts.FreePort()}};Connect Timeout=1",
                 "AzureManagementEndpoint": "http://127.0.0.1:{{armPort}}/", "AuthorityHost": "https://127.0.0.1:{{entraPort}}/",
                 "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "SubscriptionId": "{{SubscriptionId}}",
                   "TenantId": "tenant", "ClientId": "client", "ClientSecret": "secret",
@@ -106,15 +103,6 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
               "Logging": { "LogLevel": { "MinimumLevel": { "Default": "Warning" } } } }
             """);
         Environment.SetEnvironmentVariable("ASPNETCORE_TEST_CONTENTROOT_GALLEREL_AGENT_AZURELOGICAPPS", Root);
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     // One Consumption workflow in the resource group, with one diagnostic setting to the configured

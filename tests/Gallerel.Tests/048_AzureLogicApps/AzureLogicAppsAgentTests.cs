@@ -34,7 +34,7 @@ public sealed class LogicAppsHost
         var root = Directory.CreateTempSubdirectory("la048").FullName;
         LogFile = Path.Combine(root, "agent.log");
         // The agent database's address is a port nothing listens on.
-        var sqlPort = FreePort();
+        var sqlPort = TestPorts.FreePort();
         File.WriteAllText(Path.Combine(root, "Settings.json"), $$"""
             { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
                 "MonitorAgentConnectionString": "Server=127.0.0.1,{{sqlPort}};Connect Timeout=1",
@@ -42,13 +42,11 @@ public sealed class LogicAppsHost
               "Logging": { "LogLevel": { "MinimumLevel": { "Default": "Information" },
                 "WriteTo": [ { "Name": "File", "Args": { "path": "{{LogFile}}" } } ] } } }
             """);
-        var port = FreePort();
         DiagnosticListener.AllListeners.Subscribe(new HostBuiltObserver(host =>
         {
             if (host.Services.GetRequiredService<IHostEnvironment>().ContentRootPath.TrimEnd('/') == root) Services = host.Services;
         }));
-        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.AzureLogicApps"];
-        new Thread(() => typeof(Gallerel.Agent.AzureLogicApps.Program).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(Gallerel.Agent.AzureLogicApps.Program), p => ["--contentRoot", root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.AzureLogicApps"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 
@@ -66,15 +64,6 @@ public sealed class LogicAppsHost
 
         public void OnCompleted() { }
         public void OnError(Exception error) { }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     public async Task<string> WaitForLogAsync(string text, int attempts = 120)

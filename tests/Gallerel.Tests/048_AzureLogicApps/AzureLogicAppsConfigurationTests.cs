@@ -87,10 +87,7 @@ public partial class AzureLogicAppsAgentTests
 
         public AgentProcess(string root)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
+            Url = $"http://127.0.0.1:{TestPorts.FreePort()}";
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
             var agent = Path.Combine(AgentFolder(), "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net10.0", "Gallerel.Agent.AzureLogicApps.dll");
             foreach (var arg in new[] { agent, "--contentRoot", root, "--urls", Url }) start.ArgumentList.Add(arg);

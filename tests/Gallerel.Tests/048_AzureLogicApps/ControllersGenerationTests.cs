@@ -19,24 +19,13 @@ public sealed class LogicAppsControllersHost
         // The agent database's address is a port nothing listens on.
         File.WriteAllText(Path.Combine(root, "Settings.json"), $$"""
             { "AgentSettings": { "Environment": "Test", "CultureInfo": "en-US", "Version": "1.0.0", "EnforceHttps": false,
-                "MonitorAgentConnectionString": "Server=127.0.0.1,{{FreePort()}};Connect Timeout=1",
+                "MonitorAgentConnectionString": "Server=127.0.0.1,{{TestPorts.FreePort()}};Connect Timeout=1",
                 "Subscriptions": [ { "Enabled": true, "Name": "Test subscription", "SubscriptionId": "00000000-0000-0000-0000-000000000048",
                   "ResourceGroups": [ { "Enabled": true, "Name": "rg-logicapps" } ] } ] },
               "Logging": { "LogLevel": { "MinimumLevel": { "Default": "Warning" } } } }
             """);
-        var port = FreePort();
-        string[] args = ["--contentRoot", root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.AzureLogicApps.Controllers"];
-        new Thread(() => typeof(Gallerel.Agent.AzureLogicApps.Controllers.Program).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(Gallerel.Agent.AzureLogicApps.Controllers.Program), p => ["--contentRoot", root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.AzureLogicApps.Controllers"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     public async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string? apiKey, string? json = null)

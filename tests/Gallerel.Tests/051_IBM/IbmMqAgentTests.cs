@@ -114,15 +114,10 @@ public sealed class IbmMqAgentHost : IObserver<DiagnosticListener>, IObserver<Ke
         };
         File.WriteAllText(Path.Combine(Root, "appsettings.json"), settings.ToJsonString());
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
 
         // The agent's host is caught as it is built, for the batch processor the tests hand messages to.
         using var subscription = DiagnosticListener.AllListeners.Subscribe(this);
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.IBM"];
-        new Thread(() => typeof(IBMMQMessageService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(IBMMQMessageService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.IBM"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
         SpinWait.SpinUntil(() => Services != null, TimeSpan.FromSeconds(60));
     }

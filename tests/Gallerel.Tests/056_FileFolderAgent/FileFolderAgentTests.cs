@@ -43,12 +43,7 @@ public sealed class FileFolderAgentHost
                 "Folders": [ { "Name": "SMB share", "ApplicationId": 1, "Folder": "{{Root}}", "Impersonation": { "Enabled": true, "DomainUser": "CORP\\svc", "Password": "p" } } ] } } }
             """);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.FileFolder"];
-        new Thread(() => typeof(LocationsService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(LocationsService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.FileFolder"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 

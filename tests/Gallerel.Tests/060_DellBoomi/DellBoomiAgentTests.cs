@@ -27,7 +27,7 @@ public sealed class DellBoomiHost
     public string Root { get; } = Directory.CreateTempSubdirectory("boomi060").FullName;
     public HttpClient Http { get; }
     public ConcurrentQueue<string> Seen { get; } = new();
-    private readonly string _endpoint = $"http://127.0.0.1:{FreePort()}/";
+    private readonly string _endpoint = $"http://127.0.0.1:{TestPorts.FreePort()}/";
 
     public DellBoomiHost()
     {
@@ -44,9 +44,7 @@ public sealed class DellBoomiHost
                              "CertificateWarningDays": 60, "CertificateErrorDays": 30 } ] }
             """);
 
-        var port = FreePort();
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.MonitoringAgent.DellBoomi.App"];
-        new Thread(() => typeof(BoomiStateHolder).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(BoomiStateHolder), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.MonitoringAgent.DellBoomi.App"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/api/") };
         Http.DefaultRequestHeaders.Add("X-ApiKey", "YOUR_API_KEY");
     }
@@ -127,15 +125,6 @@ public sealed class DellBoomiHost
         context.Response.ContentLength64 = bytes.Length;
         await context.Response.OutputStream.WriteAsync(bytes);
         context.Response.Close();
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>

@@ -42,15 +42,10 @@ public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObse
         var shipped = File.ReadAllText(Path.Combine(repo.FullName, "074_GallerelAgentMessageQueue", "appsettings.json"));
         File.WriteAllText(SettingsFile, shipped.Replace("\"!^i38\\\\.\"", $"\"!^{Prefix.Replace(".", "\\\\.")}\""));
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
 
         // The agent's host is caught as it is built, for the services the tests read.
         using var subscription = DiagnosticListener.AllListeners.Subscribe(this);
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.MessageQueue"];
-        new Thread(() => typeof(CategoryTypeService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(CategoryTypeService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.MessageQueue"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
         SpinWait.SpinUntil(() => Services != null, TimeSpan.FromSeconds(60));
     }

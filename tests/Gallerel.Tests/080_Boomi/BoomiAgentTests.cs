@@ -30,7 +30,7 @@ public sealed class BoomiHost
     public ConcurrentQueue<string> Seen { get; } = new();
     public JsonNode Shipped { get; }
     public string Repo { get; }
-    private readonly string _endpoint = $"http://127.0.0.1:{FreePort()}/";
+    private readonly string _endpoint = $"http://127.0.0.1:{TestPorts.FreePort()}/";
     private readonly ConcurrentDictionary<string, bool> _failed = new();
 
     public BoomiHost()
@@ -49,9 +49,7 @@ public sealed class BoomiHost
         settings["Settings"]!["Monitoring"]!["ExecutionRecordsRateOfApiRequests"] = 0.05;
         File.WriteAllText(Path.Combine(Root, "appsettings.json"), settings.ToJsonString());
 
-        var port = FreePort();
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.Boomi"];
-        new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(SourceInformation), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.Boomi"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 
@@ -145,15 +143,6 @@ public sealed class BoomiHost
         context.Response.ContentLength64 = bytes.Length;
         await context.Response.OutputStream.WriteAsync(bytes);
         context.Response.Close();
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>

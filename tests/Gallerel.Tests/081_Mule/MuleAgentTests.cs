@@ -26,7 +26,7 @@ public sealed class MuleHost
 
     public MuleHost()
     {
-        var endpoint = $"http://127.0.0.1:{FreePort()}/";
+        var endpoint = $"http://127.0.0.1:{TestPorts.FreePort()}/";
         var listener = new HttpListener();
         listener.Prefixes.Add(endpoint);
         listener.Start();
@@ -70,7 +70,7 @@ public sealed class MuleHost
                             "Environments": [ { "Enabled": true, "Environment": "Sandbox", "EnvironmentId": "env-1" } ] } ] }
             """);
 
-        var port = FreePort();
+        var port = TestPorts.FreePort();
         string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.Mule"];
         new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
@@ -90,15 +90,6 @@ public sealed class MuleHost
         context.Response.ContentLength64 = bytes.Length;
         await context.Response.OutputStream.WriteAsync(bytes);
         context.Response.Close();
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>

@@ -44,15 +44,10 @@ public sealed class RabbitMqAgentHost : IObserver<DiagnosticListener>, IObserver
                 { "ConfigurationId": "00000000-0000-0000-0000-000000000083", "Name": "Wrong password", "APIUri": "http://127.0.0.1:15672/api", "Username": "guest", "Password": "wrong" } ] } } }
             """);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
 
         // The agent's host is caught as it is built, for the services the Details probe needs.
         using var subscription = DiagnosticListener.AllListeners.Subscribe(this);
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.RabbitMQ"];
-        new Thread(() => typeof(WebRequesterService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(WebRequesterService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.RabbitMQ"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
         SpinWait.SpinUntil(() => Services != null, TimeSpan.FromSeconds(60));
     }

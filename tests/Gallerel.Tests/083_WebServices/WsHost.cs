@@ -19,7 +19,7 @@ public sealed class WsHost
 
     public WsHost()
     {
-        var endpoint = $"http://127.0.0.1:{FreePort()}/";
+        var endpoint = $"http://127.0.0.1:{TestPorts.FreePort()}/";
         var listener = new HttpListener();
         listener.Prefixes.Add(endpoint);
         listener.Start();
@@ -56,9 +56,7 @@ public sealed class WsHost
             { "Metrics": [ { "Name": "ok", "Uri": "{{endpoint}}ok", "ResponseTime": { "LastUpdated": "{{minute}}", "PastHour": [ { "LogDateTime": "{{minute}}", "Milliseconds": 42.5 } ] } } ] }
             """);
 
-        var port = FreePort();
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.WebServices"];
-        new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(SourceInformation), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.WebServices"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 
@@ -84,15 +82,6 @@ public sealed class WsHost
         context.Response.StatusCode = status;
         await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(text));
         context.Response.Close();
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>
