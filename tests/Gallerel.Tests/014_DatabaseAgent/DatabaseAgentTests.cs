@@ -50,13 +50,7 @@ public sealed class DatabaseAgentHost
                 "AzureSqlDatabases": [ { "ConfigurationId": "00000000-0000-0000-0000-000000000144", "Name": "Azure SQL", "ConnectionString": "{{sqlServer}}" } ] } } }
             """);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.Database"];
-        new Thread(() => typeof(CategoryTypeService).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(CategoryTypeService), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.Database"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 
@@ -71,7 +65,7 @@ public sealed class DatabaseAgentHost
             try
             {
                 using var source = JsonDocument.Parse(await Http.GetStringAsync("source"));
-                resource = source.RootElement.GetProperty("Resources").EnumerateArray().FirstOrDefault(r => r.GetProperty("Name").GetString() == name).Clone();
+                resource = source.RootElement.GetProperty("Resources").EnumerateArray().Where(r => r.GetProperty("Name").GetString() == name).Select(r => r.Clone()).FirstOrDefault();
                 if (resource.ValueKind != JsonValueKind.Undefined && resource.GetProperty("StatusCode").GetInt32() == (int)statusCode)
                     return resource;
             }
