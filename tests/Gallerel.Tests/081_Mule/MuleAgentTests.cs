@@ -70,9 +70,7 @@ public sealed class MuleHost
                             "Environments": [ { "Enabled": true, "Environment": "Sandbox", "EnvironmentId": "env-1" } ] } ] }
             """);
 
-        var port = TestPorts.FreePort();
-        string[] args = ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{port}", "--applicationName", "Gallerel.Agent.Mule"];
-        new Thread(() => typeof(SourceInformation).Assembly.EntryPoint!.Invoke(null, [args])) { IsBackground = true }.Start();
+        var port = TestPorts.Start(typeof(SourceInformation), p => ["--contentRoot", Root, "--urls", $"http://127.0.0.1:{p}", "--applicationName", "Gallerel.Agent.Mule"]);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
     }
 
