@@ -2,8 +2,9 @@
 // content type, loaded from api/Articles/{id}, or a new one from the page's blank model (the documentsUrl of the
 // form's data-article-context). Save (once something changed and the Title is given) puts it to api/Articles/{id}, or
 // posts a new one to api/Articles; Save and close then goes back to the list. The related-item cards list the
-// article's applications, categories and resources; their modals get their manager (applicationsManager ...).
-gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', function ($scope, $element, $window, webApiService) {
+// article's applications, categories and resources; their modals get their manager (applicationsManager ...), as does
+// the Refresh from BizTalk options modal. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
+gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', function ($scope, $element, $window, webApiService, CustomMetaDataManager) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
     var stop;
@@ -12,10 +13,12 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
     $scope.applicationsManager = modalManager();
     $scope.categoriesManager = modalManager();
     $scope.resourcesManager = modalManager();
+    $scope.bizTalkRefreshOptionsManager = modalManager();
+    $scope.customMetaDataManager = new CustomMetaDataManager('api/Articles', 0x80); // CustomMetaDataRepositoryTypes.Articles
 
     function show(article) {
         if (stop) stop();
-        $scope.article = article;
+        $scope.article = $scope.customMetaDataManager.repositoryItem = article;
         $scope.articleId = article.ArticleId;
         $scope.pristine = true;
         var loaded = angular.copy(article);

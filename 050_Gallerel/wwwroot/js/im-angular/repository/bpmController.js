@@ -1,18 +1,20 @@
 // A BPM's edit page (/Repository/ItemEdit?item=BPM&id={id}): loads the BPM from api/BPMs/{id} into the form of
-// Parts/BPMMainPart (a new one starts empty); the toolbar links to its page, its log search and its export.
-gallerelApp.controller('bpmController', ['$scope', 'webApiService', function ($scope, webApiService) {
+// Parts/BPMMainPart (a new one starts empty), whose custom metadata card shows and edits the BPM's CustomMetaDatas; the
+// toolbar links to its page, its log search and its export.
+gallerelApp.controller('bpmController', ['$scope', 'webApiService', 'CustomMetaDataManager', function ($scope, webApiService, CustomMetaDataManager) {
     $scope.apiCalls = webApiService.connection();
+    $scope.customMetaDataManager = new CustomMetaDataManager('api/BPMs', 0x100); // CustomMetaDataRepositoryTypes.BPMs
     $scope.pristine = true;
 
     $scope.init = function (id) {
         $scope.addBPM = id == null;
         if ($scope.addBPM) {
-            $scope.bpm = { Name: '', Description: '' };
+            $scope.bpm = $scope.customMetaDataManager.repositoryItem = { Name: '', Description: '' };
             return;
         }
         $scope.bpmId = id;
         webApiService.get('api/BPMs/' + id, null, $scope.apiCalls).then(function (result) {
-            $scope.bpm = result.items[0];
+            $scope.bpm = $scope.customMetaDataManager.repositoryItem = result.items[0];
             $scope.bpmAvailable = !!$scope.bpm;
         });
     };

@@ -1,10 +1,11 @@
 // A C4 diagram's page (/Repository/C4DiagramView/{id}): the diagram from api/C4Diagrams/{id} and its Mermaid markup
 // from api/C4Diagrams/{id}/mermaid (which the Mermaid and Print buttons wait for). The diagram is drawn where the
 // markup would be rendered, as plain elements: a node per diagram node at its place (on a circle when it has none),
-// an SVG line per connector with its label. Edit opens the edit-properties modal, whose Save puts the edited
-// diagram to api/C4Diagrams/{id}.
-gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http', 'webApiService', 'c4DiagramHelpers', function ($scope, $element, $http, webApiService, c4DiagramHelpers) {
+// an SVG line per connector with its label. Edit opens the edit-properties modal (with its custom metadata), whose Save
+// puts the edited diagram to api/C4Diagrams/{id}.
+gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', function ($scope, $element, $http, webApiService, c4DiagramHelpers, CustomMetaDataManager) {
     $scope.apiCalls = webApiService.connection();
+    $scope.customMetaDataManager = new CustomMetaDataManager('api/C4Diagrams', 0x800); // CustomMetaDataRepositoryTypes.C4Diagrams
     $scope.c4Routes = c4DiagramHelpers.routes;
     $scope.isLoading = true;
 
@@ -62,7 +63,7 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
     };
 
     $scope.openEditPropertiesModal = function () {
-        $scope.editDiagram = angular.copy($scope.diagram);
+        $scope.editDiagram = $scope.customMetaDataManager.repositoryItem = angular.copy($scope.diagram);
         $scope.editPropertiesModalManager.modal.open();
     };
     $scope.isEditDiagramArchived = function () { return $scope.editDiagram && $scope.editDiagram.DiagramState === 3; };
