@@ -80,10 +80,10 @@ public class ClientScriptTests
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
             await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
-        // The administration pages of issue 80 (item 4): a role, the policies, a time interval, search fields, monitor views, the log database update guide, the article editor.
+        // The administration pages of issue 80 (item 4): a role, the policies, a time interval, search fields, monitor views, the log database update guide, the article editor, a snippet's (the Refresh from BizTalk options modal).
         host.Answers["/api/Roles/2"] = (200, WebClientHost.Item("""{"RoleId":2,"Name":"Operators"}"""));
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":7100,"Permitted":true},{"ObjectType":7101,"Permitted":true}"""); // create and modify Articles
-        foreach (var (name, url) in new[] { ("role", "/Admin/Role/2"), ("policies", "/Admin/Policies"), ("timeInterval", "/Admin/TimeInterval/3"), ("searchFields", "/Admin/SearchFields"), ("adminMonitorViews", "/Admin/MonitorViews"), ("logDatabasesUpdateGuide", "/Admin/LogDatabasesUpdateGuide"), ("articleEdit", "/Admin/Article/4") })
+        foreach (var (name, url) in new[] { ("role", "/Admin/Role/2"), ("policies", "/Admin/Policies"), ("timeInterval", "/Admin/TimeInterval/3"), ("searchFields", "/Admin/SearchFields"), ("adminMonitorViews", "/Admin/MonitorViews"), ("logDatabasesUpdateGuide", "/Admin/LogDatabasesUpdateGuide"), ("articleEdit", "/Admin/Article/4"), ("snippetEdit", "/Repository/ItemEdit?item=Snippet&id=4") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         // The repository lists once more for a user with every right, whose rows' menus hold Delete and Restore (rowActions.test.js).
         Prepend("/api/settings", "UserPermissions", string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()));

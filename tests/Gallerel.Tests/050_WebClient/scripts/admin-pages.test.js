@@ -114,8 +114,8 @@ test('the article editor loads an article, and Save (off until something changed
     const page = open('articleEdit', $httpBackend => {
         $httpBackend.whenGET('/api/Articles/4').respond(collection([{ ArticleId: 4, Title: 'Order flow', Slug: 'order-flow', Content: '# Orders', ContentType: 0 }]));
         $httpBackend.whenPUT('/api/Articles/4').respond((method, url, data) => { saved.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
-        // The custom metadata editor on the page is another script's (when it is not written, an empty one stands in).
-    }, window => window.angular.module('gallerelApp').config(['$controllerProvider', p => { if (!p.has('customMetaDataEditorController')) p.register('customMetaDataEditorController', ['$scope', scope => { scope.init = () => {}; }]); }]));
+        $httpBackend.whenGET('/api/Articles/CustomMetaDatas').respond(collection([])); // the custom metadata editor's
+    });
     page.flush();
     const save = page.$('button[ng-click="save()"]').first();
     assert.equal(page.$('input[ng-model="article.Title"]').val(), 'Order flow');

@@ -13,9 +13,7 @@ test('BPMs are listed, and a BPM\'s edit page shows its fields', () => {
 
     const edit = open('bpmEdit', $httpBackend => {
         $httpBackend.whenGET('/api/BPMs/1').respond(collection([{ BPMId: 1, Name: 'Order to cash', Description: 'From order to payment' }]));
-    }, window => {
-        const app = window.angular.module('gallerelApp');
-        if (!app._invokeQueue.some(q => q[1] === 'register' && q[2][0] === 'customMetaDataEditorController')) app.controller('customMetaDataEditorController', ['$scope', $scope => { $scope.init = () => {}; }]);
+        $httpBackend.whenGET('/api/BPMs/CustomMetaDatas').respond(collection([]));
     });
     edit.flush();
     assert.equal(edit.$('#Name').val(), 'Order to cash');

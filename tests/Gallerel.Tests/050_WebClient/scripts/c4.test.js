@@ -2,14 +2,6 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// The custom-metadata editor and article pickers the C4 pages render belong to other repository scripts: where they
-// are not written, empty controllers stand in.
-const others = window => {
-    const app = window.angular.module('gallerelApp');
-    for (const name of ['customMetaDataEditorController', 'articleLinkPickerModalController'])
-        if (!app._invokeQueue.some(q => q[1] === 'register' && q[2][0] === name)) app.controller(name, ['$scope', $scope => { $scope.init = () => {}; }]);
-};
-
 const diagram = {
     C4DiagramId: 1, C4DiagramSetId: 0, Name: 'Order context', DiagramState: 1,
     Nodes: [{ C4DiagramNodeId: 11, Alias: 'shop', DisplayName: 'Web shop', X: 100, Y: 80 }, { C4DiagramNodeId: 12, Alias: 'erp', EntityName: 'ERP' }],
@@ -18,6 +10,7 @@ const diagram = {
 const answerDiagram = $httpBackend => {
     $httpBackend.whenGET('/api/C4Diagrams/1').respond(collection([diagram]));
     $httpBackend.whenGET('/api/C4Diagrams/1/mermaid').respond(200, 'C4Context\n  System(shop, "Web shop")');
+    $httpBackend.whenGET('/api/C4Diagrams/CustomMetaDatas').respond(collection([])); // the custom metadata editor of the edit properties
 };
 
 test('the diagram sets are listed, and a set lists its diagrams', () => {
@@ -50,7 +43,7 @@ test('the diagram sets are listed, and a set lists its diagrams', () => {
 });
 
 test('a C4 diagram draws its nodes and the connectors between them', () => {
-    const view = open('c4Diagram', answerDiagram, others);
+    const view = open('c4Diagram', answerDiagram);
     view.flush();
     const nodes = view.$('#mermaid-c4-view .c4-node');
     assert.deepEqual(nodes.map((i, n) => view.$(n).text()).get(), ['Web shop', 'ERP']);
@@ -65,7 +58,7 @@ test('a C4 diagram\'s properties saved are put to its route, with an empty Name 
     const view = open('c4Diagram', $httpBackend => {
         answerDiagram($httpBackend);
         $httpBackend.whenPUT('/api/C4Diagrams/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
-    }, others);
+    });
     view.flush();
     view.act($ => $('[data-testid="view-edit-properties-btn"]').trigger('click'));
     assert.equal(view.$('#c4EditName').val(), 'Order context');
