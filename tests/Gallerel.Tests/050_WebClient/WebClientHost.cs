@@ -62,6 +62,8 @@ public sealed class WebClientHost : WebApplicationFactory<Gallerel.WebClientCore
         {
             services.AddHttpClient("WebApiClient", c => c.DefaultRequestHeaders.Add("X-User", "tester"));
             services.AddHttpClient("ApiConnectionManagerClient", c => c.DefaultRequestHeaders.Add("X-User", "tester"));
+            // A cache of its own: LazyCache's default one is shared by the process, so another host's answers (its active parts) would stand here.
+            services.AddSingleton<LazyCache.IAppCache>(new LazyCache.CachingService(new LazyCache.Providers.MemoryCacheProvider(new Microsoft.Extensions.Caching.Memory.MemoryCache(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions()))));
             if (!_signedIn) return;
             // The configured Windows (Negotiate) scheme signs "tester" in, as Kerberos would.
             services.PostConfigure<AuthenticationOptions>(o => o.SchemeMap["Negotiate"].HandlerType = typeof(TestUser));
