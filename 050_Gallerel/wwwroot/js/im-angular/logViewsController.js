@@ -9,7 +9,7 @@ gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApi
     $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
         getData: function (params) {
             var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter };
-            if ($scope.filters.tags.length) query.tagIds = JSON.stringify($scope.filters.tags);
+            if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
             return webApiService.get('localapi/LogViews', query, $scope.defaultConnection).then(function (result) {
                 var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                 params.total(total);

@@ -17,7 +17,7 @@ gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'we
                 var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter };
                 if (statusCode != null) query.statusCode = statusCode;
                 if (integrationId != null) query.integrationId = integrationId;
-                if ($scope.filters.tags.length) query.tagIds = JSON.stringify($scope.filters.tags);
+                if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
                 return webApiService.get('localapi/MonitorViews', query, $scope.apiCalls).then(function (result) {
                     var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                     params.total(total);

@@ -41,5 +41,5 @@ test('a Services row\'s tag filters the list by it until the filter is cleared',
     page.act($ => $('tr[ng-repeat^="service in $data"] button:contains(sales)').trigger('click'));
     assert.match(page.text('.tag-filter'), /1 tag\(s\)/);
     page.act($ => $('.tag-filter button:contains(Clear)').trigger('click'));
-    assert.deepEqual(asked, [null, '[5]', null]);
+    assert.deepEqual(asked, [null, '5', null]);
 });

@@ -16,7 +16,7 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
             $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
                 getData: function (params) {
                     var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, extra);
-                    if ($scope.filters.tags.length) query.tagIds = JSON.stringify($scope.filters.tags);
+                    if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
                     return webApiService.get(route, query, $scope.apiCalls).then(function (result) {
                         var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                         params.total(total);

@@ -10,7 +10,7 @@ gallerelApp.controller('servicesController', ['$scope', 'NgTableParams', 'webApi
     $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
         getData: function (params) {
             var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
-            if ($scope.filters.tags.length) query.tagIds = JSON.stringify($scope.filters.tags);
+            if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
             return webApiService.get('api/Services', query, $scope.apiCalls).then(function (result) {
                 var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                 params.total(total);
