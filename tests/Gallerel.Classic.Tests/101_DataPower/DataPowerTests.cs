@@ -63,6 +63,17 @@ namespace Gallerel.Classic.Tests.DataPower
         public void Dispose() => _listener.Stop();
     }
 
+    /// <summary>
+    /// The host's domain runs from a folder of its own (the installer beside the host's exe), so Mono loads a second
+    /// image of each assembly there; run while no other test's domain is resolving the same assemblies, or one of those
+    /// may bind System.Memory from both folders (Method not found on a ReadOnlySpan signature).
+    /// </summary>
+    [CollectionDefinition(nameof(DataPowerTests), DisableParallelization = true)]
+    public class DataPowerHostFolder
+    {
+    }
+
+    [Collection(nameof(DataPowerTests))]
     public class DataPowerTests
     {
         private const string Key = "00000000-0000-0000-0000-000000000000";
