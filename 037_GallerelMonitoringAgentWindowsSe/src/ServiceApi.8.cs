@@ -6,7 +6,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel.Web;
 using System.Text.Json.Nodes;
-using System.Web.Caching;
+using Gallerel.Libraries.Api.Extensions;
 using Newtonsoft.Json;
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.Libraries.Contracts.ServiceContracts;
