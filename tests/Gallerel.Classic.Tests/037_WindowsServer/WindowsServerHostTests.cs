@@ -91,6 +91,22 @@ namespace Gallerel.Classic.Tests.WindowsServer
         }
 
         [Fact]
+        public void AThresholdSaveIsShownByTheNextConfigurationAnswer()
+        {
+            using (var agent = new Agent(Group("[{\"Enabled\":true,\"Name\":\"Loopback\",\"Address\":\"127.0.0.1\",\"Duration\":60,\"WarningLimit\":100,\"ErrorLimit\":500}]")))
+            {
+                Func<JToken> loopback = () => JObject.Parse((string)JObject.Parse(agent.Call("Configuration", Key).Body)["Collection"]["Items"][0]["Data"]["Settings"])["Groups"][0]["PingOptions"][0];
+                Assert.Equal(100, (int)loopback()["WarningLimit"]);
+
+                var save = new JObject { ["resourceName"] = "Loopback", ["categoryName"] = "Ping", ["applicationName"] = "localhost", ["data"] = "{\"Duration\":90,\"WarningLimit\":50,\"ErrorLimit\":200}" };
+                Assert.Equal(HttpStatusCode.OK, agent.Call("SavePingThresholds", Key, "POST", save.ToString()).Status);
+
+                var saved = loopback();
+                Assert.Equal((50, 200, 90), ((int)saved["WarningLimit"], (int)saved["ErrorLimit"], (int)saved["Duration"]));
+            }
+        }
+
+        [Fact]
         public void PingRunsForRealAndAnUnknownHostIsReported()
         {
             var ping = "[{\"Enabled\":true,\"Name\":\"Loopback\",\"Address\":\"127.0.0.1\",\"Duration\":60,\"WarningLimit\":100,\"ErrorLimit\":500}," +
