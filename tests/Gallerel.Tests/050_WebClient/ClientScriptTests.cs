@@ -85,6 +85,13 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":7100,"Permitted":true},{"ObjectType":7101,"Permitted":true}"""); // create and modify Articles
         foreach (var (name, url) in new[] { ("role", "/Admin/Role/2"), ("policies", "/Admin/Policies"), ("timeInterval", "/Admin/TimeInterval/3"), ("searchFields", "/Admin/SearchFields"), ("adminMonitorViews", "/Admin/MonitorViews"), ("logDatabasesUpdateGuide", "/Admin/LogDatabasesUpdateGuide"), ("articleEdit", "/Admin/Article/4"), ("snippetEdit", "/Repository/ItemEdit?item=Snippet&id=4") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // A BizTalk port's end point page (issue 88): a receive location (type 1) of Log Agent 1, with the Document buttons.
+        host.Answers["/api/EndPoints/2"] = (200, WebClientHost.Item("""{"EndPointId":2,"Name":"ReceiveOrders","LogAgent":{"LogAgentId":1},"EndPointType":{"EndPointTypeId":1}}"""));
+        await File.WriteAllTextAsync(Path.Combine(pages, "bizTalkEndPoint.html"), await client.GetStringAsync("/Repository/EndPoint/2"));
+        // The Diagram Sets and a set's page with the Generate from BizTalk wizard: the right to add sets and to create diagrams.
+        Prepend("/api/settings", "UserPermissions", string.Join(",", new[] { Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Page_C4DiagramSets, Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Modeler_Diagrams_CreateDiagram }.Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}")));
+        foreach (var (name, url) in new[] { ("bizTalkC4DiagramSets", "/Repository/C4DiagramSets"), ("bizTalkC4DiagramSet", "/Repository/C4DiagramSetDetail/1") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         // The repository lists once more for a user with every right, whose rows' menus hold Delete and Restore (rowActions.test.js).
         Prepend("/api/settings", "UserPermissions", string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()));
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })

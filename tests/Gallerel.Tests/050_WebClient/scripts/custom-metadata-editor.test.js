@@ -64,6 +64,7 @@ test('a snippet\'s edit page holds the Refresh from BizTalk options modal, which
     const page = open('snippetEdit', $httpBackend => {
         $httpBackend.whenGET('/api/Articles/4').respond(collection([{ ArticleId: 4, Title: 'Order header', DocumentType: 1 }]));
         $httpBackend.whenGET('/api/Articles/CustomMetaDatas').respond(collection([]));
+        $httpBackend.whenGET('/api/C4/BizTalk/articles/4/options').respond({ ArticleId: 4, DocumentKind: 'BizTalk Building Block' });
     });
     page.flush();
     page.act(() => page.window.angular.element(page.$('[ng-controller=articleController]')).scope().bizTalkRefreshOptionsManager.open());

@@ -4,8 +4,10 @@
 // posts a new one to api/Articles; Save and close then goes back to the list. The related-item cards list the
 // article's applications, categories and resources; their modals get their manager (applicationsManager ...), as does
 // the Refresh from BizTalk options modal. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
-gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', function ($scope, $element, $window, webApiService, CustomMetaDataManager) {
+// A BizTalk-generated one's Refresh from BizTalk regenerates it (bizTalkArticleRefreshService) and loads it again.
+gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService', function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService) {
     $scope.apiCalls = webApiService.connection();
+    $scope.bizTalkCalls = webApiService.connection();
     $scope.pristine = true;
     var stop;
 
@@ -39,6 +41,11 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
             show(result.items[0]);
             $scope.articleAvailable = true;
         });
+    };
+
+    $scope.isBizTalkGenerated = function () { return !!($scope.article && $scope.article.GenerationSource === 'BizTalk'); };
+    $scope.refreshFromBizTalk = function () {
+        bizTalkArticleRefreshService.refresh([$scope.article.ArticleId], null, null, $scope.bizTalkCalls).then(function () { $scope.init($scope.article.ArticleId); });
     };
 
     $scope.isShipped = function () { return !!($scope.article && $scope.article.IsShipped); };

@@ -9,6 +9,10 @@ gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$window', 'Ng
     $scope.numberOfItems = 0;
     $scope.pagination = { length: 0 };
 
+    // From BizTalk Application opens the Generate from BizTalk wizard (its modal hands itself to this manager) on this set.
+    $scope.bizTalkWizardModal = { setModal: function (modal) { this.modal = modal; } };
+    $scope.openBizTalkWizardForSet = function () { $scope.bizTalkWizardModal.modal.open($scope.diagramSet); };
+
     $scope.init = function (setId) {
         $scope.fixedSetId = setId;
         webApiService.get('api/C4DiagramSets/' + setId, null, $scope.apiCalls).then(function (result) {

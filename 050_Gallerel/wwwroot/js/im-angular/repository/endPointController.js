@@ -5,9 +5,10 @@ gallerelApp.controller('endPointController', ['$scope', 'repositoryManagers', fu
 }]);
 
 // An end point's page (/Repository/EndPoint/N): the end point from api/EndPoints/{id} (its Services card and the
-// statistics read it), the C4 diagrams that use it from api/EndPoints/{id}/c4usage, and Print.
-gallerelApp.controller('endPointViewController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
+// statistics read it), the C4 diagrams that use it from api/EndPoints/{id}/c4usage, Print, and its BizTalk buttons' runs.
+gallerelApp.controller('endPointViewController', ['$scope', '$window', 'webApiService', 'bizTalkEndPointArticleService', function ($scope, $window, webApiService, bizTalkEndPointArticleService) {
     $scope.apiCalls = webApiService.connection();
+    $scope.endPointArticle = bizTalkEndPointArticleService;
     $scope.c4Usages = [];
 
     $scope.init = function (id) {
