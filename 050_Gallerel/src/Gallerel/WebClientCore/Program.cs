@@ -55,6 +55,10 @@ app.UseAuthorization();
 
 app.MapDefaultEndpoints();
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+// The addresses the pages link to beside the default route: a repository list row's edit icon, and a C4 diagram in a set.
+app.MapControllerRoute("repositoryEdit", "Repository/{item}/{id}/Edit", new { controller = "Repository", action = "Edit" });
+app.MapControllerRoute("c4Diagram", "{controller}/C4DiagramSets/{setId}/Diagrams/{id}", new { action = "C4DiagramDetail" }, new { controller = "Repository|Admin" });
+app.MapControllerRoute("c4DiagramDesign", "{controller}/C4DiagramSets/{setId}/Diagrams/{id}/design", new { action = "C4DiagramDesign" }, new { controller = "Repository|Admin" });
 app.MapBlazorHub();
 app.MapHub<McpChatHub>("/hubs/mcpchat");
 

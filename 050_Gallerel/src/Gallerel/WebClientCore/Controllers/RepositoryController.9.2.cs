@@ -1,6 +1,9 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Gallerel.Libraries.Model.Config;
+using Gallerel.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
+using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Helpers;
 using Gallerel.WebClientCore.Services;
 using System;
@@ -16,6 +19,9 @@ namespace Gallerel.WebClientCore.Controllers
         /// Opens the editor for one repository kind; id is passed on as given, and the other query
         /// values apply only to some kinds.
         /// </summary>
+        // The gates of the newer Edit (RepositoryController.8.3.cs); the Repository policy also reads the user's settings, which every page's ViewBag needs.
+        [Authorize(Policy = "Repository")]
+        [GallerelActivePart(IntegrationManagerLight.SaveRepositoryItem)]
         public async Task<ViewResult> Edit(string item, int? id, bool showRelations, int? resourceId, int? categoryId, int? applicationId, int? templateId, int? profileId)
         {
             // Mermaid diagrams are kept from starting on load for every editor page, including the
