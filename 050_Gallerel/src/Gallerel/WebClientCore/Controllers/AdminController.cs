@@ -195,7 +195,7 @@ namespace Gallerel.WebClientCore.Controllers
         public async Task<ActionResult> CustomField(int? id)
         {
             await SetReservedArticleTagNamesOnViewBagAsync();
-            return View();
+            return View(await _repositoryService.EditCustomField(id, ViewBag));
         }
         [GallerelActivePart(IntegrationManagerLight.Configuration)]
         [Authorize(Policy = "Repository_A:Repository_CustomFields")]
@@ -227,7 +227,7 @@ namespace Gallerel.WebClientCore.Controllers
         public async Task<ActionResult> EndPoint(int? id)
         {
             await SetReservedArticleTagNamesOnViewBagAsync();
-            return View();
+            return View(await _repositoryService.EditEndPoint(id, ViewBag));
         }
         [GallerelActivePart(IntegrationManagerLight.EndPoints)]
         [Authorize(Policy = "Repository_A:Repository_EndPoints")]
@@ -245,7 +245,7 @@ namespace Gallerel.WebClientCore.Controllers
         public async Task<ActionResult> Integration(int? id)
         {
             await SetReservedArticleTagNamesOnViewBagAsync();
-            return View();
+            return View(await _repositoryService.EditIntegration(id, ViewBag));
         }
         [GallerelActivePart(IntegrationManagerLight.Integrations)]
         [Authorize(Policy = "Repository_A:Repository_Integrations")]
