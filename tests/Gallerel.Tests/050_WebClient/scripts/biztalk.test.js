@@ -19,7 +19,7 @@ test('an end point\'s Document this port generates its Building Block, Document 
     });
     page.flush();
     page.act($ => $('[data-testid="endpoint-document-port"]').trigger('click'));
-    assert.deepEqual(posts[0], { LogAgentValueId: 5, BizTalkApplicationNames: ['Orders'], Articles: { BuildingBlocks: ['rp:ReceiveOrders'], BindEndPoints: true } });
+    assert.deepEqual(posts[0], { LogAgentValueId: 5, BizTalkApplicationNames: ['Orders'], Articles: { ExistingArticlesMode: 'Update', OrchestrationDesign: 'Odx', BuildingBlocks: ['rp:ReceiveOrders'], BindEndPoints: true } });
     assert.equal(page.$('[data-testid="endpoint-article-outcome"] a').attr('href'), '/Repository/Article/12');
     assert.equal(page.text('[data-testid="endpoint-article-outcome"]'), 'ReceiveOrders ReceiveOrders Created');
 

@@ -1,7 +1,8 @@
 // The BizTalk buttons of an end point's page (Document this port, Document the integration), its endPointArticle; the
 // run shows in Parts/_BizTalkArticleRun (busy, outcome, error). Both read the end point's BizTalk context (its
 // environment, port, applications, building block and routes) from api/C4/BizTalk/articles/endpoints/{id}/context, then
-// run api/C4/BizTalk/articles/generate: runPort the port's Building Block, run an Integration Article of its routes.
+// run api/C4/BizTalk/articles/generate: runPort the port's Building Block, run an Integration Article of its routes (existing
+// articles updated, orchestrations as ODX, the wizard's defaults; the Web API refuses a request without them).
 gallerelApp.factory('bizTalkEndPointArticleService', ['$http', '$q', function ($http, $q) {
     var runner = { busy: false, outcome: null, error: null };
 
@@ -17,7 +18,7 @@ gallerelApp.factory('bizTalkEndPointArticleService', ['$http', '$q', function ($
         runner.busyText = busyText;
         runner.outcome = runner.error = null;
         return call('GET', 'api/C4/BizTalk/articles/endpoints/' + id + '/context').then(function (context) {
-            return call('POST', 'api/C4/BizTalk/articles/generate', { LogAgentValueId: context.LogAgentValueId, BizTalkApplicationNames: context.Applications, Articles: articles(context) });
+            return call('POST', 'api/C4/BizTalk/articles/generate', { LogAgentValueId: context.LogAgentValueId, BizTalkApplicationNames: context.Applications, Articles: angular.extend({ ExistingArticlesMode: 'Update', OrchestrationDesign: 'Odx' }, articles(context)) });
         }).then(function (result) {
             var document = (result.Documents || [])[0];
             runner.outcome = document
