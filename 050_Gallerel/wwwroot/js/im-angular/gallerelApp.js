@@ -9,11 +9,20 @@ gallerelApp.config(['$httpProvider', '$qProvider', function ($httpProvider, $qPr
     $qProvider.errorOnUnhandledRejections(false);
 }]);
 
-// What every view reads from its scope: the common helpers, the status helper and the call states.
+// What every view reads from its scope: the common helpers, the status and custom metadata helpers, the call states
+// and the log's date formats.
 gallerelApp.run(['$rootScope', '$templateCache', 'nCommon', function ($rootScope, $templateCache, nCommon) {
     $rootScope.nCommon = nCommon;
     $rootScope.StatusCodeHelper = StatusCodeHelper;
+    $rootScope.CustomMetaDataRepositoryTypeHelper = CustomMetaDataRepositoryTypeHelper;
+    $rootScope.CustomMetaDataHelper = CustomMetaDataHelper;
     $rootScope.enumState = enumState;
+    // A DateTimeOffset from the Web API in local time (nCommon's), with its own UTC offset, in UTC; an event date is
+    // 'No Events' where none was counted.
+    $rootScope.logDateTimeFormat = nCommon.fromOffsetToLocalFormatted;
+    $rootScope.logDateTimeFormatWithUtcOffset = function (value) { return value ? moment.parseZone(value).format('YYYY-MM-DD HH:mm:ss Z') : ''; };
+    $rootScope.logDateTimeFormatUtc = function (value) { return value ? moment.utc(value).format('YYYY-MM-DD HH:mm:ss') : ''; };
+    $rootScope.formatEventDate = function (value, count) { return count ? nCommon.fromOffsetToLocalFormatted(value) : 'No Events'; };
     // The tables name their pager "custom-ng-table/pager.html": ng-table's own.
     $templateCache.put('custom-ng-table/pager.html', $templateCache.get('ng-table/pager.html'));
     // and the cards' tables "custom-ng-table/pager-card.html": the same.

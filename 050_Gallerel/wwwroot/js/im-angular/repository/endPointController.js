@@ -30,10 +30,6 @@ gallerelApp.controller('endPointStatisticsController', ['$scope', 'NgTableParams
     $scope.statistics = { noId: false, loaded: false, total: 0 };
     $scope.pagination = { length: 0 };
 
-    $scope.logDateTimeFormat = function (value) { return value ? moment(value).format(format) : ''; };
-    $scope.logDateTimeFormatUtc = function (value) { return value ? moment.utc(value).format(format) : ''; };
-    $scope.logDateTimeFormatWithUtcOffset = function (value) { return value ? moment.parseZone(value).format(format + ' Z') : ''; };
-    $scope.formatEventDate = function (value, count) { return count ? $scope.logDateTimeFormat(value) : 'No Events'; };
     $scope.daysToKeep = function (days) { return days > 0 ? days : 'Forever'; };
     $scope.showDatePicker = function () { $('[name=dateFromTo]').focus(); };
 

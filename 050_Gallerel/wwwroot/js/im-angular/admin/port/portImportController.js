@@ -3,14 +3,10 @@
 // it, Download gets its file through localapi/Export/Download, and Delete and Restore act on the row set by
 // setSelectedPort once their confirm modal is answered.
 gallerelApp.controller('portImportController', ['$scope', '$http', '$window', 'NgTableParams', 'webApiService', function ($scope, $http, $window, NgTableParams, webApiService) {
-    var format = 'YYYY-MM-DD HH:mm:ss';
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false, includeProcessed: false };
     $scope.tableData = [];
     $scope.numberOfPorts = 0;
-
-    $scope.logDateTimeFormat = function (value) { return value ? moment(value).format(format) : ''; };
-    $scope.logDateTimeFormatWithUtcOffset = function (value) { return value ? moment.parseZone(value).format(format + ' Z') : ''; };
 
     $scope.tableParams = new NgTableParams({ page: 1, count: 25, sorting: { Created: 'desc' } }, {
         getData: function (params) {
