@@ -29,6 +29,8 @@ const files = {
     // ScriptChartJs, ScriptFontAwesomeJs
     'lib/Chart.js/chart.min.js': 'chart.js/dist/chart.min.js',
     'js/fontawesome/all.min.js': '@fortawesome/fontawesome-free/js/all.min.js',
+    // ScriptMermaidJs
+    'lib/mermaid/mermaid.min.js': 'mermaid/dist/mermaid.min.js',
     // userScripts
     'lib/angular.js/angular.min.js': 'angular/angular.min.js',
     'lib/angular-sanitize/angular-sanitize.min.js': 'angular-sanitize/angular-sanitize.min.js',

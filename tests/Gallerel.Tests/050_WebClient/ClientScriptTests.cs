@@ -78,7 +78,7 @@ public class ClientScriptTests
             ("port", "/Admin/Port"),
             ("auditLogs.json", "/Widget/GetTopXLogAuditsByLevel?top=10&level=-1"), ("resourceHistory", "/Monitor/ResourceHistoryDetails/5"), ("resourceHistory.json", "/localapi/MonitorViews/Resources/5/MonitorEvents"),
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
-            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
+            ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("mermaid.js", "/weboptimizer/js/mermaid.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
             await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
         // The administration pages of issue 80 (item 4): a role, the policies, a time interval, search fields, monitor views, the log database update guide, the article editor, a snippet's (the Refresh from BizTalk options modal).
         host.Answers["/api/Roles/2"] = (200, WebClientHost.Item("""{"RoleId":2,"Name":"Operators"}"""));

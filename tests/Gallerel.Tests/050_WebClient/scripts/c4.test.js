@@ -42,17 +42,6 @@ test('the diagram sets are listed, and a set lists its diagrams', () => {
     assert.equal(rows.eq(0).find('[data-testid="diagram-name-link"]').attr('href'), '/Repository/C4DiagramDetail?setId=1&id=1');
 });
 
-test('a C4 diagram draws its nodes and the connectors between them', () => {
-    const view = open('c4Diagram', answerDiagram);
-    view.flush();
-    const nodes = view.$('#mermaid-c4-view .c4-node');
-    assert.deepEqual(nodes.map((i, n) => view.$(n).text()).get(), ['Web shop', 'ERP']);
-    assert.equal(nodes.eq(0).css('left'), '100px');
-    const lines = view.$('#mermaid-c4-view svg line');
-    assert.deepEqual(lines.map((i, l) => view.$(l).attr('data-from') + '>' + view.$(l).attr('data-to')).get(), ['11>12']);
-    assert.equal(view.text('#mermaid-c4-view svg text'), 'sends orders to');
-});
-
 test('a C4 diagram\'s properties saved are put to its route, with an empty Name nothing is sent', () => {
     const puts = [];
     const view = open('c4Diagram', $httpBackend => {

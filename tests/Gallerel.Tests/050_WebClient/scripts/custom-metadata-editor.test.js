@@ -48,7 +48,7 @@ test('a C4 diagram\'s edit properties hold its custom metadata, which Save puts 
     const puts = [];
     const page = open('c4Diagram', $httpBackend => {
         $httpBackend.whenGET('/api/C4Diagrams/1').respond(collection([{ C4DiagramId: 1, C4DiagramSetId: 0, Name: 'Order context', DiagramState: 1, Nodes: [], Connectors: [], CustomMetaDatas: held }]));
-        $httpBackend.whenGET('/api/C4Diagrams/1/mermaid').respond(200, 'C4Context');
+        $httpBackend.whenGET('/api/C4Diagrams/1/mermaid').respond(200, 'C4Context\n  title Order context');
         $httpBackend.whenGET('/api/C4Diagrams/CustomMetaDatas').respond(collection(definitions));
         $httpBackend.whenPUT('/api/C4Diagrams/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
     });

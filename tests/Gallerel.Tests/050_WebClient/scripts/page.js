@@ -19,6 +19,13 @@ function open(name, answer, stand) {
     const dom = new JSDOM(html, { runScripts: 'outside-only', url: 'http://localhost/', pretendToBeVisual: true }); // visual: Bootstrap's dropdowns (Popper) ask for animation frames
     const window = dom.window;
     for (const file of scripts.concat(bundles)) window.eval(fs.readFileSync(file, 'utf8'));
+    // npm's Mermaid (the layout's bundle of its own) where the page holds Mermaid markup: run as the browser runs a script
+    // (its top-level var is then a global), with the text sizes jsdom does not lay out.
+    if (page.includes('class="mermaid"')) {
+        window.SVGElement.prototype.getBBox = function () { return { x: 0, y: 0, width: 8 * this.textContent.length, height: 16 }; };
+        window.SVGElement.prototype.getComputedTextLength = function () { return 8 * this.textContent.length; };
+        require('vm').runInContext(fs.readFileSync(path.join(pages, 'mermaid.js'), 'utf8'), dom.getInternalVMContext());
+    }
     if (stand) stand(window);
     // ngMock's $httpBackend alone (the whole ngMock module would start the app on an element of its own).
     // A script's error fails the test instead of going to the console.

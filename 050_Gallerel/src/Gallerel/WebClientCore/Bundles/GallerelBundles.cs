@@ -62,6 +62,18 @@ namespace Gallerel.WebClientCore.Bundles
             ];
 
         /// <summary>
+        /// Mermaid, which draws the diagrams of the pages' Mermaid markup, on a route of its own like Chart JS.
+        /// </summary>
+        public static (string outputUrl, string[] scripts) ScriptMermaidJs()
+            => checkBundle("~/weboptimizer/js/mermaid.js", ScriptMermaidJSFiles);
+
+        static readonly string[] ScriptMermaidJSFiles =
+            [
+                // https://mermaid.js.org
+                $"/lib/mermaid/mermaid{_useMin}.js"
+            ];
+
+        /// <summary>
         /// Gets the bundle name and bundle javascript files
         /// </summary>
         /// <returns></returns>

@@ -115,6 +115,8 @@ public static class DependencyInjectionExtensions
 
             assetPipeline.AddJavaScriptBundle(GallerelBundles.ScriptFontAwesomeJs().outputUrl, settings, GallerelBundles.ScriptFontAwesomeJs().scripts).AddResponseHeader("X-Content-Type-Options", "nosniff");
 
+            assetPipeline.AddJavaScriptBundle(GallerelBundles.ScriptMermaidJs().outputUrl, settings, GallerelBundles.ScriptMermaidJs().scripts).AddResponseHeader("X-Content-Type-Options", "nosniff");
+
             assetPipeline.AddJavaScriptBundle(GallerelBundles.ScriptsCodeMirrorJs().outputUrl, settings, GallerelBundles.ScriptsCodeMirrorJs().scripts).AddResponseHeader("X-Content-Type-Options", "nosniff");
 
             assetPipeline.AddJavaScriptBundle(GallerelBundles.ScriptsJsPlumbtoolkit().outputUrl, settings, GallerelBundles.ScriptsJsPlumbtoolkit().scripts).AddResponseHeader("X-Content-Type-Options", "nosniff");

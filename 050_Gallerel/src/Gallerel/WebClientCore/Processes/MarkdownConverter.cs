@@ -125,7 +125,7 @@ namespace Gallerel.WebClientCore.Processes
 
         /// <summary>
         /// Normalizes GitHub-style Mermaid containers (<c>:::mermaid</c> … <c>:::</c>) to fenced code blocks, so Markdig renders them as
-        /// <c>class="language-mermaid"</c> blocks.
+        /// <c>&lt;pre class="mermaid"&gt;</c> blocks (its diagram extension), which the page's Mermaid draws.
         /// </summary>
         /// <remarks>Container markers inside of a fenced code block are left intact.</remarks>
         public static string NormalizeMermaidContainers(string markdown)
