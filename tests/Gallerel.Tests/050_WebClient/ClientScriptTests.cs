@@ -92,6 +92,11 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", string.Join(",", new[] { Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Page_C4DiagramSets, Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Modeler_Diagrams_CreateDiagram }.Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}")));
         foreach (var (name, url) in new[] { ("bizTalkC4DiagramSets", "/Repository/C4DiagramSets"), ("bizTalkC4DiagramSet", "/Repository/C4DiagramSetDetail/1") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // The edit pages of issue 86 (rows 1-4): a monitor view, a log view, a search field, an alarm plugin, each edited and added.
+        host.Answers["/api/Alarms/2"] = (200, WebClientHost.Item("""{"AlarmId":2,"Name":"Mail the operators"}"""));
+        foreach (var (name, url) in new[] { ("adminMonitorView", "/Admin/MonitorView/1"), ("adminMonitorViewAdd", "/Admin/MonitorView"), ("adminLogView", "/Admin/LogView/1"), ("adminLogViewAdd", "/Admin/LogView"),
+            ("adminSearchField", "/Admin/SearchField/4"), ("adminSearchFieldAdd", "/Admin/SearchField"), ("alarmPlugin", "/Admin/AlarmPlugin/2"), ("alarmPluginAdd", "/Admin/AlarmPlugin") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         // The repository lists once more for a user with every right, whose rows' menus hold Delete and Restore (rowActions.test.js).
         Prepend("/api/settings", "UserPermissions", string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()));
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
