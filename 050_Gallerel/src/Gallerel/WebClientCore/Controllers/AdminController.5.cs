@@ -248,7 +248,7 @@ namespace Gallerel.WebClientCore.Controllers
             var responseApplication = await _getDataService.GetDataInApiCollection($"api/Applications/{id}");
             var application = responseApplication.ToObject<Application>();
 
-            return View(application?.Name);
+            return View(application);
         }
 
         [Authorize(Policy = "Administrator")]
@@ -342,7 +342,7 @@ namespace Gallerel.WebClientCore.Controllers
             var responseCategory = await _getDataService.GetDataInApiCollection($"api/Categories/{id}");
             var category = responseCategory.ToObject<Category>();
 
-            return View(category?.Name);
+            return View(category);
         }
 
         [Authorize(Policy = "Administrator")]
