@@ -85,6 +85,11 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":7100,"Permitted":true},{"ObjectType":7101,"Permitted":true}"""); // create and modify Articles
         foreach (var (name, url) in new[] { ("role", "/Admin/Role/2"), ("policies", "/Admin/Policies"), ("timeInterval", "/Admin/TimeInterval/3"), ("searchFields", "/Admin/SearchFields"), ("adminMonitorViews", "/Admin/MonitorViews"), ("logDatabasesUpdateGuide", "/Admin/LogDatabasesUpdateGuide"), ("articleEdit", "/Admin/Article/4"), ("snippetEdit", "/Repository/ItemEdit?item=Snippet&id=4") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // The administration item pages of issue 86: an application, a category, a resource and a policy.
+        host.Answers["/api/Applications/1"] = (200, WebClientHost.Item("""{"ApplicationId":1,"Name":"Orders"}"""));
+        host.Answers["/api/Categories/1"] = (200, WebClientHost.Item("""{"CategoryId":1,"Name":"Orders"}"""));
+        foreach (var (name, url) in new[] { ("application", "/Admin/Application/1"), ("category", "/Admin/Category/1"), ("resource", "/Admin/Resource/5"), ("policy", "/Admin/Policy/7") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         // The repository lists once more for a user with every right, whose rows' menus hold Delete and Restore (rowActions.test.js).
         Prepend("/api/settings", "UserPermissions", string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()));
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })

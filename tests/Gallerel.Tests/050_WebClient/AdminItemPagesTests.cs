@@ -1,0 +1,36 @@
+using System.Net;
+
+namespace Gallerel.Tests.WebClient;
+
+/// <summary>Issue 86: pages linked from served pages whose views were in no part of the tree.</summary>
+public class AdminItemPagesTests
+{
+    [Theory]
+    [InlineData("/Admin/Application/1", "<h1>Orders</h1>")]
+    [InlineData("/Admin/Category/1", "<h1>Queues</h1>")]
+    [InlineData("/Admin/Resource/5?tab=history", "<h1>ERP inbound queue</h1>")]
+    [InlineData("/Admin/Policy", "<h1>Add Policy</h1>")]
+    public async Task ItemPage_RendersWithItsTitle(string url, string title)
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/Applications/1"] = (200, WebClientHost.Item("""{"ApplicationId":1,"Name":"Orders"}"""));
+        host.Answers["/api/Categories/1"] = (200, WebClientHost.Item("""{"CategoryId":1,"Name":"Queues"}"""));
+        host.Answers["/api/Resources/5"] = (200, WebClientHost.Item("""{"ResourceId":5,"Name":"ERP inbound queue"}"""));
+        var response = await host.CreateClient().GetAsync(url);
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains(title, html);
+    }
+
+    /// <summary>A log result row's "view formatted": Message/View shows the message as the StylesheetContent view, here pretty-printed JSON as text.</summary>
+    [Fact]
+    public async Task MessageView_ShowsTheMessageInTheStylesheetContentView()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/LogEvents/Body"] = (200, """{"Order":4711}""");
+        var response = await host.CreateClient().GetAsync("/Message/View?logViewId=1&messageId=00000000-0000-0000-0000-000000000001&logDatabaseId=1&prettyPrint=true");
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("<pre>{&#xA;  &quot;Order&quot;: 4711&#xA;}</pre>", html);
+    }
+}
