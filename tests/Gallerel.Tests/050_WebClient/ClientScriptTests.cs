@@ -97,6 +97,11 @@ public class ClientScriptTests
         foreach (var (name, url) in new[] { ("adminMonitorView", "/Admin/MonitorView/1"), ("adminMonitorViewAdd", "/Admin/MonitorView"), ("adminLogView", "/Admin/LogView/1"), ("adminLogViewAdd", "/Admin/LogView"),
             ("adminSearchField", "/Admin/SearchField/4"), ("adminSearchFieldAdd", "/Admin/SearchField"), ("alarmPlugin", "/Admin/AlarmPlugin/2"), ("alarmPluginAdd", "/Admin/AlarmPlugin") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // The administration item pages of issue 86: an application, a category, a resource and a policy.
+        host.Answers["/api/Applications/1"] = (200, WebClientHost.Item("""{"ApplicationId":1,"Name":"Orders"}"""));
+        host.Answers["/api/Categories/1"] = (200, WebClientHost.Item("""{"CategoryId":1,"Name":"Orders"}"""));
+        foreach (var (name, url) in new[] { ("application", "/Admin/Application/1"), ("category", "/Admin/Category/1"), ("resource", "/Admin/Resource/5"), ("policy", "/Admin/Policy/7") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         // The repository lists once more for a user with every right, whose rows' menus hold Delete and Restore (rowActions.test.js).
         Prepend("/api/settings", "UserPermissions", string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()));
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
