@@ -55,3 +55,15 @@ test('a found event is resent from its row; the modal lists the Web API\'s outco
     assert.deepEqual(posted, [{ EventId: '00000000-0000-0000-0000-000000000001', LogDatabaseId: 1, Comment: 'once more' }]);
     assert.equal(search.text('#ResendMessageModal li'), 'Resent: Sent to orders.out');
 });
+
+test('a found event\'s "view formatted" shows the message as its stylesheet renders it', () => {
+    const search = open('logView', $httpBackend => $httpBackend.whenGET(/^\/Log\/FlowSearch\?/).respond(rendered('flowSearch')));
+    search.act($ => {
+        $('input[type=datetime-local]').first().val('2026-12-18T09:00').trigger('input');
+        search.submit('#FlowSearchForm');
+    });
+    search.act($ => $('#FlowSearchResult button:contains(Order as HTML)').first().trigger('click'));
+    assert.ok(search.$('#viewMessageModal').hasClass('show'));
+    assert.match(search.text('#viewMessageModal .modal-title'), /Order as HTML/);
+    assert.match(search.$('#viewMessageModal iframe').attr('src'), /^\/Message\/View\?logViewId=1&stylesheetId=3&logDatabaseId=1&eventId=/);
+});
