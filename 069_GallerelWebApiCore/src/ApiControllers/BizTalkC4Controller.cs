@@ -102,16 +102,6 @@ public class BizTalkC4Controller(
     public Task<ActionResult> GetStoredOptions(int articleId) => Run("Could not read the BizTalk Article options", () =>
         Task.FromResult<ActionResult>(refresh.GetStoredOptions(articleId) is { } options ? Ok(options) : NotFound(ApiCollectionHelper.GetApiCollection(404, $"Article {articleId} is not a generated BizTalk Article.", null))));
 
-    /// <summary>The route selection of a saved Integration Article.</summary>
-    [HttpGet("articles/{articleId:int}/selection")]
-    public Task<ActionResult> GetSelection(int articleId) => Run("Could not read the BizTalk Article selection", () =>
-        Task.FromResult<ActionResult>(refresh.GetSelection(articleId) is { } selection ? Ok(selection) : NotFound(ApiCollectionHelper.GetApiCollection(404, $"Article {articleId} is not a generated BizTalk Integration Article.", null))));
-
-    /// <summary>Changes the routes of a saved Integration Article and regenerates it.</summary>
-    [HttpPut("articles/{articleId:int}/selection")]
-    public Task<ActionResult> UpdateSelection(int articleId, [FromBody] BizTalkArticleSelectionUpdateRequest request, CancellationToken ct) =>
-        Run("Could not update the BizTalk Article selection", async () => Ok(await refresh.UpdateSelectionAsync(articleId, request, DomainUser, Guid.NewGuid(), ct)));
-
     /// <summary>The BizTalk port and routes a log End Point resolves to, for its document buttons.</summary>
     [HttpGet("articles/endpoints/{endPointId:int}/context")]
     public Task<ActionResult> GetEndPointContext(int endPointId, CancellationToken ct) =>

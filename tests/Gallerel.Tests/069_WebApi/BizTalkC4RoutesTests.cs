@@ -22,8 +22,6 @@ public class BizTalkC4RoutesTests(WebApiHost host) : IClassFixture<WebApiHost>
     [InlineData("POST", "api/C4/BizTalk/articles/generate")]
     [InlineData("POST", "api/C4/BizTalk/articles/refresh")]
     [InlineData("GET", "api/C4/BizTalk/articles/7/options")]
-    [InlineData("GET", "api/C4/BizTalk/articles/7/selection")]
-    [InlineData("PUT", "api/C4/BizTalk/articles/7/selection")]
     [InlineData("GET", "api/C4/BizTalk/articles/endpoints/5/context")]
     public async Task Route_IsMappedBehindTheKeyCheck(string method, string url)
     {
@@ -47,8 +45,6 @@ public class BizTalkC4RoutesTests(WebApiHost host) : IClassFixture<WebApiHost>
     [InlineData(nameof(BizTalkC4Controller.Refresh), typeof(IBizTalkArticleRefreshService), "RefreshWithOptionsAsync", "\"OrchestrationDesign\":\"None\"",
         """{"ArticleIds":[7],"BizTalkMonitorAgentId":2,"Options":{"OrchestrationDesign":"None"}}""")]
     [InlineData(nameof(BizTalkC4Controller.GetStoredOptions), typeof(IBizTalkArticleRefreshService), "GetStoredOptions", "7", null)]
-    [InlineData(nameof(BizTalkC4Controller.GetSelection), typeof(IBizTalkArticleRefreshService), "GetSelection", "7", null)]
-    [InlineData(nameof(BizTalkC4Controller.UpdateSelection), typeof(IBizTalkArticleRefreshService), "UpdateSelectionAsync", "route-1", """{"RouteIds":["route-1"]}""")]
     [InlineData(nameof(BizTalkC4Controller.GetEndPointContext), typeof(IBizTalkEndPointArticleService), "GetContextAsync", "7", null)]
     public async Task Action_HandsTheBodyToItsServiceWhichAsksTheConfigDatabase(string action, Type service, string call, string sent, string? json)
     {

@@ -135,20 +135,14 @@ gallerelApp.controller('policiesController', ['$scope', 'NgTableParams', 'webApi
 
 // Policy (/Admin/Policy/{id}, /Admin/Policy to add one): the policy's name, description, claims and roles, loaded from
 // api/Policies/{id}, the claims and roles to choose from api/Claims and api/Roles. Save (once the Name is given) puts
-// it to api/Policies/{id}, or posts a new one to api/Policies.
-gallerelApp.controller('policyController', ['$scope', 'webApiService', function ($scope, webApiService) {
-    $scope.apiCalls = webApiService.connection();
-    $scope.pristine = true;
-
+// it to api/Policies/{id}, or posts a new one to api/Policies (repositoryManagers.item).
+gallerelApp.controller('policyController', ['$scope', 'webApiService', 'repositoryManagers', function ($scope, webApiService, repositoryManagers) {
+    repositoryManagers.item($scope, 'policy', 'api/Policies', 'Policies');
+    var load = $scope.init;
     $scope.init = function (id) {
         webApiService.get('api/Claims', { numberOfItems: -1 }, $scope.apiCalls).then(function (result) { $scope.claims = result.items; });
         webApiService.get('api/Roles', { numberOfItems: -1 }, $scope.apiCalls).then(function (result) { $scope.roles = result.items; });
-        if (id == null) {
-            $scope.policy = { Claims: [], Roles: [] };
-            $scope.addPolicy = true;
-            return;
-        }
-        webApiService.get('api/Policies/' + id, null, $scope.apiCalls).then(function (result) { $scope.policy = result.items[0]; });
+        load(id);
     };
 
     function indexOf(list, key, item) {
@@ -162,17 +156,5 @@ gallerelApp.controller('policyController', ['$scope', 'webApiService', function 
         $scope.policy[list] = $scope.policy[list] || [];
         if (at >= 0) $scope.policy[list].splice(at, 1);
         else $scope.policy[list].push(item);
-    };
-
-    $scope.save = function () {
-        $scope.pristine = false;
-        if (!$scope.policy.Name) return;
-        var saved = $scope.addPolicy ? webApiService.post('api/Policies', $scope.policy, $scope.apiCalls)
-            : webApiService.put('api/Policies/' + $scope.policy.PolicyId, $scope.policy, $scope.apiCalls);
-        saved.then(function (result) {
-            $scope.policy = result.items[0] || $scope.policy;
-            $scope.addPolicy = false;
-            $scope.pristine = true;
-        });
     };
 }]);
