@@ -15,9 +15,19 @@ using Newtonsoft.Json.Linq;
 namespace Gallerel.Classic.Tests.AzureAgent
 {
     /// <summary>
+    /// The storage listing calls Azure.Core with a ReadOnlySpan signature: run while no other test's domain is resolving
+    /// the same assemblies, or Mono may bind System.Memory twice (two full runs failed it with Method not found).
+    /// </summary>
+    [CollectionDefinition(nameof(AzureHostTests), DisableParallelization = true)]
+    public class AzureHostDomain
+    {
+    }
+
+    /// <summary>
     /// The classic Azure agent's service host (087 over 036/Classic) in its own AppDomain, against a
     /// loopback listener that answers as the Azure sign-in and management API.
     /// </summary>
+    [Collection(nameof(AzureHostTests))]
     public class AzureHostTests : IDisposable
     {
         private const string Key = "00000000-0000-0000-0000-000000000000";
