@@ -107,6 +107,9 @@ public class ClientScriptTests
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
 
+        // Issue 93 (map page): the map's edit page, where its diagram is editable.
+        await File.WriteAllTextAsync(Path.Combine(pages, "mapEdit.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Map&id=1"));
+
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

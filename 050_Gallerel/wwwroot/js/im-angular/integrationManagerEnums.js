@@ -46,3 +46,53 @@ var CustomMetaDataHelper = {
     },
     getIcon: function (dataType) { return '<i class="far fa-fw ' + (CustomMetaDataHelper.icons[dataType] || 'fa-tag') + '"></i>'; }
 };
+
+// MapType: the kinds of item on a map (MapObject.Type), their names as the enumeration spells them (shown with spaces
+// between the words), plurals and icons (HTML for ng-bind-html).
+var MapHelper = {
+    names: (function (list) {
+        var names = {};
+        list.split(',').forEach(function (entry) { var pair = entry.split(' '); names[pair[0]] = pair[1].replace(/([a-z])([A-Z])/g, '$1 $2'); });
+        return names;
+    })(
+        '1 Integration,2 System,3 Service,4 Contract,5 TransportContract,6 MessageType,7 EndPoint,8 BPM,9 Domain,' +
+        '10 CustomMetaData,11 Article,12 ArticleTag,13 ComponentType,14 C4DiagramSet,15 C4Diagram,100 Resource,' +
+        '101 MonitorView,102 MonitorAgent,103 Application,104 Category,105 Alarm,200 LogView,201 LogAgent,' +
+        '202 SearchField,203 SearchFieldExpression,204 LogStatusCode,205 DisplayFieldConfiguration,206 DisplayField,' +
+        '300 Stylesheet,301 Role,302 UserNotification,303 TimeIntervalConfiguration,304 TimeInterval,305 Schema,' +
+        '306 EndPointInProcess,307 MonitorApplication,308 MonitorCategory,309 ConnectedComponentType,310 C4DiagramNode,' +
+        '311 MonitorAlarm,312 MonitorSource,313 LogAgentSource,314 StyleSheet,315 Messagetype,316 Endpoint,317 Bpm,' +
+        '318 Customfield,319 AssetArticleReference,320 FileAssetArticleReference,321 Componenttype,322 Monitorview,' +
+        '323 Alarmplugin,324 Displayfieldconfiguration,325 Usernotification,326 Source,327 Logview,328 Logagent,' +
+        '329 Displayfield,330 Timeintervalconfig,331 Logagentvalue,332 Searchfield,333 Searchfieldexpression,' +
+        '334 Stylesheets,335 User,336 ActiveDirectoryGroup,337 Policy,338 Claim,339 Timeintervaldefinition,340 Tag,' +
+        '341 ApplicationGroup,342 Component,343 TransportJob,344 LogicalOperation,345 EndpointGroup,346 ComponentGroup,' +
+        '347 Zone,348 C4NodeEntity,349 Logging,350 MessageInformation,351 MessageContext,352 SPN,353 MessageBodyValue,' +
+        '354 VisualizationParticipantDetails,355 Message,356 MessageBody,357 VisualizationParticipant,' +
+        '358 MessageTypeVersion,359 ExpressionType,360 SPNGroup,361 Visualization,362 VisualizationParticipantGroup,' +
+        '363 Location,364 MsgDefinition,365 InterchangeProcessType,366 ServiceInstance,367 Activity,' +
+        '368 ServiceOperation,369 MessageFlow,370 FlowSegment,371 LatestStateLocation,372 LatestEndpointHealthStatus,' +
+        '373 LatestLocationHealthStatus,374 LatestLocationActivityHealthStatus,375 LatestStateMessageFlow,' +
+        '376 LatestStateServiceInstance,377 ServiceContract,378 ProcessingContext,379 ExecutionInstance,380 Artifact,' +
+        '381 Context,382 Properties,383 Data,384 ErrorData,385 ErrorProperties,386 Environment,387 ProcessingServer,' +
+        '388 Process,389 ProcessStep,390 ProcessTrigger,391 ProcessGroup,392 Profile,393 Server,394 ActivityInstance,' +
+        '395 Operation,396 Protocol,397 Step,398 Module,399 ServiceGroup,400 Action,401 Setting,402 Rule,403 Workflow,' +
+        '404 Trigger,405 Schedule,406 Template,407 TemplateVersion,408 Parameter,409 MapifyField,410 EventDetail,' +
+        '411 EventComment,412 Repository,413 ResourceDetail,414 ResourceDynamicValue,415 NotProcessable,416 Map,' +
+        '417 Receiver,418 SendPort,419 Backend,420 BackendInformation,421 ReceivePort,422 Listener,423 SchemaType,' +
+        '424 ListenerInformation,425 OrchestrationType,426 ProcessingSend,427 OrchestrationSend,428 ProcessingReceive,' +
+        '429 OrchestrationReceive,430 ProcessingBackend,431 SchemaReferencedByMapType,432 MonitorViews,433 Categories,' +
+        '434 LogViews,435 Resources,436 Applications,437 Placeholders,438 Expressions,439 Status,440 DisplayFields,' +
+        '441 TimeIntervals,442 MachineNames,443 All,444 Diagram4SetType,445 Diagram4Type,446 MessageView,' +
+        '447 LogMessageView,448 LogAgentValueView,449 TimeIntervalConfig,450 CustomValues,451 RepositoryRelation,' +
+        '452 ArticleReference,453 Asset,454 Expression,455 MonitorHistoryItem,456 ResourceOwner,457 SnapshotItem,' +
+        '458 SharedAsset,459 File,460 C4ComponentType,461 NotSet,462 BPMDataTransform,463 MapTypeStencil,' +
+        '464 MapTypeChart,465 ImageAsset,466 FileAsset,467 Link,468 RuleMapify,469 MessageBox,470 StringDictionary,' +
+        '471 UserPermission,472 OrchestrationInstance,473 OrchestrationService,474 Unknown,475 View,476 Queue,477 Alert,' +
+        '478 subscription'),
+    icons: { 1: 'fa-puzzle-piece', 2: 'fa-cube', 3: 'fa-gear', 4: 'fa-handshake', 6: 'fa-file', 7: 'fa-sign-in-alt', 8: 'fa-arrow-progress', 9: 'fa-users-between-lines',
+        11: 'fa-newspaper', 14: 'fa-diagram-nested', 15: 'fa-chart-diagram', 100: 'fa-lightbulb-on', 335: 'fa-user', 416: 'fa-chart-network' },
+    getName: function (type) { return MapHelper.names[type] || ''; },
+    getPlural: function (type) { var name = MapHelper.getName(type); return /s$/.test(name) ? name : name.replace(/y$/, 'ie') + 's'; },
+    getIcon: function (type) { return '<i class="far fa-fw ' + (MapHelper.icons[type] || 'fa-circle') + '" title="' + MapHelper.getName(type) + '"></i>'; }
+};

@@ -1,6 +1,13 @@
-// A saved map's page (/Repository/Map/{id}): names the map to the diagram through its manager.
-gallerelApp.controller('mapController', ['$scope', function ($scope) {
-    $scope.init = function (mapId) {
+// A saved map's page (/Repository/Map/{id}) names the map to the diagram through its manager. The map's edit page
+// (/Repository/ItemEdit?item=Map&id=N, init(id, true)) loads it from api/Maps/{id} and saves it there
+// (repositoryManagers.item), and hands it to the editable diagram, whose searches write their settings into it.
+gallerelApp.controller('mapController', ['$scope', 'repositoryManagers', function ($scope, repositoryManagers) {
+    repositoryManagers.item($scope, 'map', 'api/Maps', 'Maps');
+    var load = $scope.init;
+    $scope.init = function (mapId, edit) {
         $scope.mapManager = { mapId: mapId };
+        if (!edit) return;
+        load(mapId);
+        $scope.$watch('map', function (map) { $scope.mapManager.map = map; });
     };
 }]);
