@@ -7,7 +7,10 @@ const { open, collection, rendered } = require('./page');
 // emptied, shows the Name's message and sends nothing.
 function listAndEdit(list, route, key, item) {
     const id = item[key.charAt(0).toUpperCase() + key.slice(1) + 'Id'];
-    const page = open(list, $httpBackend => $httpBackend.whenGET(new RegExp('^/api/' + route + '\\?')).respond(collection([item])));
+    const page = open(list, $httpBackend => {
+        $httpBackend.whenGET(new RegExp('^/api/' + route + '\\?')).respond(collection([item]));
+        $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([])); // the Contracts list's component type categories
+    });
     page.flush();
     const rows = page.$(`tr[ng-repeat^="${key} in $data"]`);
     assert.equal(rows.length, 1);

@@ -16,6 +16,7 @@ test('a repository list\'s row is deleted or restored once its confirm modal, wh
         const page = open(name, $httpBackend => {
             $httpBackend.whenGET(new RegExp(`^/api/${route}\\?`)).respond(collection([{ [Name + 'Id']: 4, Name: 'Orders', IsDeleted: false }, { [Name + 'Id']: 5, Name: 'Invoices', IsDeleted: true }]));
             $httpBackend.whenGET(/^\/api\/MonitorAgents\/IsAlive\//).respond(collection([]));
+            $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([])); // the Contracts list's component type categories
             const record = (method, url) => { calls.push(method + ' ' + url); return [200, collection([])]; };
             $httpBackend.whenDELETE(new RegExp(`^/api/${route}/`)).respond(record);
             $httpBackend.whenPUT(new RegExp(`^/api/${route}/`)).respond(record);

@@ -47,4 +47,7 @@ gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$window', 'Ng
     $scope.viewDiagram = function (diagram) {
         $window.location.href = $scope.c4Routes.diagramDetail(diagram.C4DiagramSetId, diagram.C4DiagramId);
     };
+
+    // Mermaid draws the set with its diagrams (MermaidModalService); Mapify is not written (README).
+    $scope.openSetMermaid = function () { $scope.openMermaidModal(MapTypeEnum.C4DiagramSet, $scope.fixedSetId); };
 }]);

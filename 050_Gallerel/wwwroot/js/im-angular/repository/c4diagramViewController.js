@@ -52,4 +52,7 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
         $scope.editPropertiesModalManager.modal.open();
     };
     $scope.isEditDiagramArchived = function () { return $scope.editDiagram && $scope.editDiagram.DiagramState === 3; };
+
+    // The Mermaid modal shows the diagram's markup with zoom, print, copy and download (MermaidModalService).
+    $scope.openMermaidView = function () { $scope.openMermaidSource($scope.mermaidSource, $scope.diagram.Name); };
 }]);

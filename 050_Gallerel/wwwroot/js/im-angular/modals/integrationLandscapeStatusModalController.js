@@ -1,0 +1,38 @@
+// The status modal of a BPM diagram's item (Modals/Repository/LandscapeStatusModal, "Resources for the '{name}' {what}"):
+// its manager hands itself to init(modalId, manager, isAdministrator) and gets the modal back, whose open(name, what,
+// resources) lists the resources in an ng-table that the headers sort; a row's Action menu loads the resource's remote
+// actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer (or a metric's) in the Remote Action
+// modal. Only the BPM diagram opens it, which is not drawn (bpmDiagramController).
+gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', 'NgTableParams', 'RemoteActionManager', function ($scope, NgTableParams, RemoteActionManager) {
+    $scope.modal = new ModalHandle();
+    $scope.filters = { filter: '' };
+    $scope.rs = {};
+    $scope.remoteActionManager = $scope.metricsManager = RemoteActionManager();
+    $scope.tableParams = new NgTableParams({ count: 25 }, { dataset: [] });
+
+    $scope.init = function (modalId, manager, isAdministrator) {
+        $scope.modal.setId(modalId);
+        $scope.isAdministrator = isAdministrator;
+        return {
+            open: function (name, what, resources) {
+                $scope.name = name;
+                $scope.what = what;
+                $scope.numberOfResources = (resources || []).length;
+                $scope.tableParams.settings({ dataset: resources || [] });
+                $scope.modal.open();
+            },
+            close: function () { $scope.modal.close(); }
+        };
+    };
+
+    $scope.sortBy = function (field) { $scope.tableParams.sorting(field, $scope.tableParams.isSortBy(field, 'asc') ? 'desc' : 'asc'); };
+    $scope.sortByClass = function (field) { return { 'sort-asc': $scope.tableParams.isSortBy(field, 'asc'), 'sort-desc': $scope.tableParams.isSortBy(field, 'desc') }; };
+
+    $scope.loadActions = function (resource) {
+        var manager = $scope.remoteActionManager;
+        $scope.rs[resource.ResourceId] = { loading: 1 };
+        return manager.loadActions(resource).then(function () {
+            $scope.rs[resource.ResourceId] = angular.extend({ loading: 2, permissionActions: true }, manager.actions[resource.ResourceId]);
+        });
+    };
+}]);

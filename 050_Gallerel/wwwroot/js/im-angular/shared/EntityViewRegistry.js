@@ -1,0 +1,19 @@
+// EntityViewRegistry: the repository item types Full Details shows, by MapType: the name, the Web API route, the id
+// property, the icon, the list property that holds such items in another item, and the type's own page (where it has
+// one). ofItem tells a list row's type by its id property.
+gallerelApp.factory('EntityViewRegistry', [function () {
+    var types = [
+        ['Contract', 'Contracts', 'fa-handshake', 'Repository/Contract'], ['TransportContract', 'TransportContracts', 'fa-handshake'],
+        ['Service', 'Services', 'fa-gear', 'Repository/Service'], ['EndPoint', 'EndPoints', 'fa-sign-in-alt', 'Repository/EndPoint'],
+        ['Integration', 'Integrations', 'fa-puzzle-piece', 'Repository/Integration'], ['System', 'Systems', 'fa-cube', 'Repository/System'],
+        ['MessageType', 'MessageTypes', 'fa-file', 'Repository/MessageType'], ['BPM', 'BPMs', 'fa-arrow-progress', 'Repository/BPM'],
+        ['Domain', 'Domains', 'fa-users-between-lines', 'Repository/Domain'], ['Resource', 'Resources', 'fa-lightbulb-on', 'Admin/Resource']
+    ].map(function (t) {
+        return { mapType: MapTypeEnum[t[0]], name: t[0], list: t[1], route: 'api/' + t[1], idKey: t[0] + 'Id', iconHtml: '<i class="far fa-fw ' + t[2] + '"></i>', page: t[3] };
+    });
+    return {
+        types: types,
+        get: function (mapType) { return types.filter(function (type) { return type.mapType === mapType; })[0]; },
+        ofItem: function (item) { return types.filter(function (type) { return item && item[type.idKey] != null; })[0]; }
+    };
+}]);
