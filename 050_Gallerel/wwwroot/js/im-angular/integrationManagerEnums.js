@@ -47,14 +47,14 @@ var CustomMetaDataHelper = {
     getIcon: function (dataType) { return '<i class="far fa-fw ' + (CustomMetaDataHelper.icons[dataType] || 'fa-tag') + '"></i>'; }
 };
 
-// MapType: the kinds of item on a map (MapObject.Type), their names as the enumeration spells them (shown with spaces
-// between the words), plurals and icons (HTML for ng-bind-html).
-var MapHelper = {
-    names: (function (list) {
-        var names = {};
-        list.split(',').forEach(function (entry) { var pair = entry.split(' '); names[pair[0]] = pair[1].replace(/([a-z])([A-Z])/g, '$1 $2'); });
-        return names;
-    })(
+// MapType: the kinds of item on a map (MapObject.Type) as the Web API numbers them, by the enumeration's names
+// (MapTypeEnum.Service ..., as the views name them); MapHelper: their names (shown with spaces between the words),
+// plurals and icons (HTML for ng-bind-html).
+var MapTypeEnum = (function (list) {
+    var values = {};
+    list.split(',').forEach(function (entry) { var pair = entry.split(' '); values[pair[1]] = +pair[0]; });
+    return values;
+})(
         '1 Integration,2 System,3 Service,4 Contract,5 TransportContract,6 MessageType,7 EndPoint,8 BPM,9 Domain,' +
         '10 CustomMetaData,11 Article,12 ArticleTag,13 ComponentType,14 C4DiagramSet,15 C4Diagram,100 Resource,' +
         '101 MonitorView,102 MonitorAgent,103 Application,104 Category,105 Alarm,200 LogView,201 LogAgent,' +
@@ -89,7 +89,14 @@ var MapHelper = {
         '458 SharedAsset,459 File,460 C4ComponentType,461 NotSet,462 BPMDataTransform,463 MapTypeStencil,' +
         '464 MapTypeChart,465 ImageAsset,466 FileAsset,467 Link,468 RuleMapify,469 MessageBox,470 StringDictionary,' +
         '471 UserPermission,472 OrchestrationInstance,473 OrchestrationService,474 Unknown,475 View,476 Queue,477 Alert,' +
-        '478 subscription'),
+        '478 subscription');
+
+var MapHelper = {
+    names: (function () {
+        var names = {};
+        Object.keys(MapTypeEnum).forEach(function (name) { names[MapTypeEnum[name]] = name.replace(/([a-z])([A-Z])/g, '$1 $2'); });
+        return names;
+    })(),
     icons: { 1: 'fa-puzzle-piece', 2: 'fa-cube', 3: 'fa-gear', 4: 'fa-handshake', 6: 'fa-file', 7: 'fa-sign-in-alt', 8: 'fa-arrow-progress', 9: 'fa-users-between-lines',
         11: 'fa-newspaper', 14: 'fa-diagram-nested', 15: 'fa-chart-diagram', 100: 'fa-lightbulb-on', 335: 'fa-user', 416: 'fa-chart-network' },
     getName: function (type) { return MapHelper.names[type] || ''; },
