@@ -668,4 +668,37 @@ public partial class C4DiagramsController : ControllerBase
             return ChildEndpointError(ex, $"Could not delete link from C4 diagram", nameof(DeleteLink), id, linkId);
         }
     }
+
+    /// <summary>
+    /// Links the diagram's nodes to the diagrams of its set that hold the same entity (moved here from C4DiagramsController.8.2.cs).
+    /// </summary>
+    [ProducesResponseType(typeof(C4DiagramLinkSyncResult), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(Error), StatusCodes.Status401Unauthorized)]
+    [ProducesResponseType(typeof(Error), StatusCodes.Status404NotFound)]
+    [ProducesResponseType(typeof(Error), StatusCodes.Status500InternalServerError)]
+    [HttpPost("{id:int}/links/synchronize")]
+    [Authorize(Policy = "Administrator | Repository_M:Repository_C4DiagramSets")]
+    [C4RepositoryAccess(C4RepositoryUse.Modify)]
+    public async Task<ActionResult> SynchronizeLinks(int id, [FromBody] C4DiagramLinkSyncRequest request, [FromServices] IC4DiagramLinkSyncService linkSyncService)
+    {
+        var correlationId = SequentialGuid.NewSequentialGuid();
+
+        try
+        {
+            var diagram = await ResolveDiagramAsync(id);
+            if (diagram == null) return DiagramNotFound(id);
+
+            // A missing body or a missing AddOnly defaults to add-only, so existing links are
+            // not removed unless the caller explicitly sends false. DryRun defaults to false,
+            // so a call without a body does write.
+            var addOnly = request?.AddOnly ?? true;
+            var result = await linkSyncService.SynchronizeLinksAsync(id, diagram.C4DiagramSetId, addOnly, correlationId, request?.DryRun ?? false);
+
+            return Ok(result);
+        }
+        catch (Exception ex)
+        {
+            return ChildEndpointError(ex, "Could not synchronize links for C4 diagram", nameof(SynchronizeLinks), diagramId: id);
+        }
+    }
 }

@@ -107,6 +107,11 @@ public class ClientScriptTests
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
 
+        // Issue 92 (designer, diagram page): the designer and a diagram in a set (C4DiagramView/2 leads to its detail address), the set one the user may change.
+        host.Answers["/api/C4DiagramSets/1/CanModify"] = (200, WebClientHost.Item("true"));
+        foreach (var (name, url) in new[] { ("c4Designer", "/Repository/C4DiagramDesign?setId=1&id=2"), ("c4DiagramInSet", "/Repository/C4DiagramDetail?setId=1&id=2") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

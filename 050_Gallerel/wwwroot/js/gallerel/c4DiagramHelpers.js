@@ -1,12 +1,15 @@
 // The C4 pages' shared names: the addresses of the C4 pages (the Repository controller's actions) and the names and
-// badges of a diagram's level (DiagramType, L0-L5) and state (C4DiagramState).
+// badges of a diagram's level (DiagramType, L0-L5) and state (C4DiagramState); and draw, with which a page has Mermaid
+// draw a diagram's markup in an element, once it has drawn the one before (a page draws again after a change), saying
+// on the page's connection (its API message) why markup Mermaid cannot read is not drawn, instead of leaving it uncaught.
 // The C4 and component-type pages' filters are ui-select pickers.
 if (gallerelApp.requires.indexOf('ui.select') < 0) gallerelApp.requires.push('ui.select');
 
-gallerelApp.factory('c4DiagramHelpers', [function () {
+gallerelApp.factory('c4DiagramHelpers', ['$rootScope', function ($rootScope) {
     var levels = ['System Landscape', 'Context', 'Container', 'Component', 'Dynamic', 'Deployment'];
     var states = { 1: ['Active', 'badge-success'], 2: ['Draft', 'badge-warning'], 3: ['Archived', 'badge-danger'] };
     var url = function (path) { return webClientBaseUrl + 'Repository/' + path; };
+    var drawn = Promise.resolve();
     return {
         routes: {
             root: function () { return url(''); },
@@ -18,6 +21,16 @@ gallerelApp.factory('c4DiagramHelpers', [function () {
         },
         levelName: function (level) { return levels[level] != null ? levels[level] + ' (L' + level + ')' : ''; },
         stateName: function (state) { return (states[state] || [''])[0]; },
-        stateBadgeClass: function (state) { return (states[state] || [null, 'badge-secondary'])[1]; }
+        stateBadgeClass: function (state) { return (states[state] || [null, 'badge-secondary'])[1]; },
+        draw: function (element, source, conn) {
+            drawn = drawn.then(function () {
+                return mermaid.run({ nodes: element.removeAttr('data-processed').text(source).get() });
+            })['catch'](function (error) {
+                conn.state = enumState.Error;
+                conn.message = 'The diagram could not be drawn: ' + ((error && error.message) || error);
+                $rootScope.$applyAsync();
+            });
+            return drawn;
+        }
     };
 }]);
