@@ -32,6 +32,7 @@ gallerelApp.factory('webApiService', ['$http', '$q', function ($http, $q) {
         get: function (url, params, conn) { return call({ method: 'GET', url: url, params: params }, conn); },
         post: function (url, data, conn) { return call({ method: 'POST', url: url, data: data }, conn); },
         put: function (url, data, conn) { return call({ method: 'PUT', url: url, data: data }, conn); },
+        patch: function (url, data, conn) { return call({ method: 'PATCH', url: url, data: data }, conn); },
         remove: function (url, conn) { return call({ method: 'DELETE', url: url }, conn); }
     };
 }]);
