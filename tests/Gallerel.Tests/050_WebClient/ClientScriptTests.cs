@@ -107,6 +107,12 @@ public class ClientScriptTests
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
 
+        // Issue 94 (articles, snippets, templates, document profiles, custom metadata editor): as a user with every right sees them, a
+        // snippet's edit page (Clone), a BPM's (the inline Custom Metadata form), a Document Profile's and the Articles list.
+        foreach (var (name, url) in new[] { ("allRightsSnippetEdit", "/Repository/ItemEdit?item=Snippet&id=4"), ("allRightsBpmEdit", "/Repository/ItemEdit?item=BPM&id=1"),
+            ("documentProfileEdit", "/Repository/DocumentProfile/4/Edit"), ("allRightsArticles", "/Repository/Articles") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -71,3 +71,22 @@ test('a snippet\'s edit page holds the Refresh from BizTalk options modal, which
     assert.ok(page.$('#BizTalkRefreshOptionsModal').hasClass('show'));
     assert.equal(page.text('#BizTalkRefreshOptionsModal .modal-header'), 'Refresh from BizTalk with other options');
 });
+
+test('a BPM\'s edit page makes a new Custom Metadata inline: Save waits for a Name, then posts it for BPMs and shows the fields again', () => {
+    const posts = [];
+    let loads = 0;
+    const page = open('allRightsBpmEdit', $httpBackend => {
+        $httpBackend.whenGET('/api/BPMs/1').respond(collection([{ BPMId: 1, Name: 'Order to cash', CustomMetaDatas: held }]));
+        $httpBackend.whenGET('/api/BPMs/CustomMetaDatas').respond(() => { loads++; return [200, collection(definitions)]; });
+        $httpBackend.whenPOST('/api/CustomMetaDatas').respond((method, url, data) => { posts.push(JSON.parse(data)); return [201, collection([JSON.parse(data)])]; });
+    });
+    page.flush();
+    page.act($ => $('[data-testid="cmd-add-btn"]').trigger('click'));
+    const save = page.$('[data-testid="inline-cmd-save-btn"]');
+    assert.ok(save.prop('disabled'));
+    page.act($ => $('[data-testid="inline-cmd-definition-editor"] input[name=defName]').val('Owner').trigger('input'));
+    page.act(() => save.trigger('click'));
+    assert.deepEqual(posts.map(p => [p.Name, p.DataType, p.RepositoryTypes]), [['Owner', 0, 0x100]]);
+    assert.equal(loads, 2);
+    assert.ok(page.$('[data-testid="inline-cmd-definition-editor"]').hasClass('ng-hide'));
+});

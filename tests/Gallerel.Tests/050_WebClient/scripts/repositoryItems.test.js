@@ -47,10 +47,13 @@ test('Custom Metadata list, open and save custom metadata', () => listAndEdit('c
 test('Articles and Snippets list their document type, documentation health lists its findings, Maps lists maps; each opens its page', () => {
     const asked = [];
     for (const [name, page] of [['articles', 'Article'], ['snippets', 'Snippet']]) {
-        const list = open(name, $httpBackend => $httpBackend.whenGET(/^\/api\/Articles\?/).respond((method, url) => {
-            asked.push(new URL(url, 'http://localhost').searchParams.get('documentType'));
-            return [200, collection([{ ArticleId: 4, Title: 'Order flow', DocumentType: 0 }])];
-        }));
+        const list = open(name, $httpBackend => {
+            $httpBackend.whenGET(/^\/api\/Articles\?/).respond((method, url) => {
+                asked.push(new URL(url, 'http://localhost').searchParams.get('documentType'));
+                return [200, collection([{ ArticleId: 4, Title: 'Order flow', DocumentType: 0 }])];
+            });
+            $httpBackend.whenGET(/^\/api\/Articles\/Revisions\/Counts\?/).respond(collection([]));
+        });
         list.flush();
         assert.match(list.text('tr[ng-repeat^="article in $data"]'), /Order flow/);
         assert.equal(list.$(`tr[ng-repeat^="article in $data"] a[href="/Repository/${page}/4"]`).length, 1);

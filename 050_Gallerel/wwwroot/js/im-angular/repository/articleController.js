@@ -5,61 +5,143 @@
 // article's applications, categories and resources; their modals get their manager (applicationsManager ...), as does
 // the Refresh from BizTalk options modal. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
 // A BizTalk-generated one's Refresh from BizTalk regenerates it (bizTalkArticleRefreshService) and loads it again.
-gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService', function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService) {
-    $scope.apiCalls = webApiService.connection();
-    $scope.bizTalkCalls = webApiService.connection();
-    $scope.pristine = true;
-    var stop;
-
-    function modalManager() { return { setModal: function (modal) { this.modal = modal; }, open: function () { this.modal.open(); } }; }
-    $scope.applicationsManager = modalManager();
-    $scope.categoriesManager = modalManager();
-    $scope.resourcesManager = modalManager();
-    $scope.bizTalkRefreshOptionsManager = modalManager();
-    $scope.customMetaDataManager = new CustomMetaDataManager('api/Articles', 0x80); // CustomMetaDataRepositoryTypes.Articles
-
-    function show(article) {
-        if (stop) stop();
-        $scope.article = $scope.customMetaDataManager.repositoryItem = article;
-        $scope.articleId = article.ArticleId;
+// A new article's slug follows its title (articleNamingService); Clone asks the copy's name and opens the copy
+// (DuplicateManager); the Delete and Restore confirms delete (api/Articles/N) or restore (.../Restore) it; the History
+// card and the revision modal are the article's history (articleHistoryService); its Document Profile and sections
+// are articleCompositeService's. A Document Profile's structure (its parts: snippets, content and generated sections)
+// is loaded from and, on Save, put to api/Articles/N/Parts. The pickers of the page's editors get their managers.
+gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService',
+    'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService',
+    function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService, articleNamingService, DuplicateManager, articleHistoryService, articleCompositeService) {
+        $scope.apiCalls = webApiService.connection();
+        $scope.bizTalkCalls = webApiService.connection();
         $scope.pristine = true;
-        var loaded = angular.copy(article);
-        stop = $scope.$watch('article', function (value) { $scope.pristine = angular.equals(value, loaded); }, true);
-    }
+        var stop, kinds = ['Article', 'Snippet', 'Template', 'DocumentProfile'];
 
-    $scope.init = function (id) {
-        var context = angular.fromJson($element[0].querySelector('[data-article-context]').getAttribute('data-article-context'));
-        $scope.articleContext = context;
-        if (id == null) {
-            var blank = angular.copy(context.documentsUrl || {});
-            if (blank.DocumentType == null) blank.DocumentType = context.documentType;
-            show(blank);
-            $scope.addArticle = true;
-            return;
+        function modalManager() { return { setModal: function (modal) { this.modal = modal; }, open: function () { this.modal.open(); } }; }
+        $scope.applicationsManager = modalManager();
+        $scope.categoriesManager = modalManager();
+        $scope.resourcesManager = modalManager();
+        $scope.bizTalkRefreshOptionsManager = modalManager();
+        $scope.customMetaDataManager = new CustomMetaDataManager('api/Articles', 0x80); // CustomMetaDataRepositoryTypes.Articles
+        ['articleLinkPickerManager', 'snippetPickerManager', 'templatePickerManager', 'iconPickerManager', 'imagePickerManager', 'compareManager'].forEach(function (name) { $scope[name] = new ModalManager(); });
+        $scope.profileCompositeWorkspaceModal = new ModalHandle();
+        $scope.profileCompositeWorkspaceModal.setId('ProfileCompositeWorkspaceModal');
+        $scope.openCompositeWorkspaceFullscreen = function () { $scope.profileCompositeWorkspaceModal.open(); };
+        articleNamingService.follow($scope, function () { return $scope.addArticle; });
+        var composite = articleCompositeService.attach($scope, { profileChange: 'ConfirmModalDocumentProfileChange', danglingDelete: 'ConfirmModalDanglingContentPartDelete' });
+
+        function show(article) {
+            if (stop) stop();
+            $scope.article = $scope.customMetaDataManager.repositoryItem = article;
+            $scope.articleId = article.ArticleId;
+            $scope.pristine = true;
+            var loaded = angular.copy(article);
+            stop = $scope.$watch('article', function (value) { $scope.pristine = angular.equals(value, loaded); }, true);
+            if (!$scope.history || $scope.history.articleId !== article.ArticleId) {
+                $scope.history = articleHistoryService.create(article.ArticleId, function () { $scope.init(article.ArticleId); }, $scope.compareManager);
+            }
+            if (article.ArticleId) {
+                $scope.loadComposite();
+                if ($scope.articleContext.documentType === 3) loadDesigner(article.ArticleId);
+            }
         }
-        webApiService.get('api/Articles/' + id, null, $scope.apiCalls).then(function (result) {
-            show(result.items[0]);
-            $scope.articleAvailable = true;
-        });
-    };
 
-    $scope.isBizTalkGenerated = function () { return !!($scope.article && $scope.article.GenerationSource === 'BizTalk'); };
-    $scope.refreshFromBizTalk = function () {
-        bizTalkArticleRefreshService.refresh([$scope.article.ArticleId], null, null, $scope.bizTalkCalls).then(function () { $scope.init($scope.article.ArticleId); });
-    };
+        $scope.init = function (id) {
+            var context = angular.fromJson($element[0].querySelector('[data-article-context]').getAttribute('data-article-context'));
+            $scope.articleContext = context;
+            if (id == null) {
+                var blank = angular.copy(context.documentsUrl || {});
+                if (blank.DocumentType == null) blank.DocumentType = context.documentType;
+                show(blank);
+                $scope.addArticle = true;
+                return;
+            }
+            webApiService.get('api/Articles/' + id, null, $scope.apiCalls).then(function (result) {
+                show(result.items[0]);
+                $scope.articleAvailable = true;
+            });
+        };
 
-    $scope.isShipped = function () { return !!($scope.article && $scope.article.IsShipped); };
+        $scope.isBizTalkGenerated = function () { return !!($scope.article && $scope.article.GenerationSource === 'BizTalk'); };
+        $scope.refreshFromBizTalk = function () {
+            bizTalkArticleRefreshService.refresh([$scope.article.ArticleId], null, null, $scope.bizTalkCalls).then(function () { $scope.init($scope.article.ArticleId); });
+        };
 
-    $scope.save = function (close) {
-        if ($scope.pristine || !$scope.article.Title) return;
-        var saved = $scope.addArticle ? webApiService.post('api/Articles', $scope.article, $scope.apiCalls)
-            : webApiService.put('api/Articles/' + $scope.article.ArticleId, $scope.article, $scope.apiCalls);
-        saved.then(function (result) {
-            if (close) { $window.location.href = $element[0].querySelector('.footer a').getAttribute('href'); return; }
-            show(result.items[0] || $scope.article);
-            $scope.addArticle = false;
-            $scope.articleAvailable = true;
-        });
-    };
-    $scope.saveAndClose = function () { $scope.save(true); };
-}]);
+        $scope.isShipped = function () { return !!($scope.article && $scope.article.IsShipped); };
+
+        $scope.save = function (close) {
+            if ($scope.pristine || !$scope.article.Title) return;
+            var saved = $scope.addArticle ? webApiService.post('api/Articles', $scope.article, $scope.apiCalls)
+                : webApiService.put('api/Articles/' + $scope.article.ArticleId, $scope.article, $scope.apiCalls);
+            saved.then(function (result) {
+                var article = result.items[0] || $scope.article, parts = saveDesigner(article.ArticleId) || composite.save(article.ArticleId);
+                return parts ? parts.then(function () { return article; }) : article;
+            }).then(function (article) {
+                if (close) { $window.location.href = $element[0].querySelector('.footer a').getAttribute('href'); return; }
+                show(article);
+                $scope.addArticle = false;
+                $scope.articleAvailable = true;
+            });
+        };
+        $scope.saveAndClose = function () { $scope.save(true); };
+
+        $scope.deleteArticle = function () {
+            webApiService.remove('api/Articles/' + $scope.article.ArticleId, $scope.apiCalls).then(function () {
+                $('#ConfirmModalDelete').modal('hide');
+                $scope.init($scope.article.ArticleId);
+            });
+        };
+        $scope.restoreArticle = function () {
+            webApiService.put('api/Articles/' + $scope.article.ArticleId + '/Restore', null, $scope.apiCalls).then(function () {
+                $('#ConfirmModalRestore').modal('hide');
+                $scope.init($scope.article.ArticleId);
+            });
+        };
+
+        function openCopy(copy) { $window.location.href = webClientBaseUrl + 'Repository/ItemEdit?item=' + kinds[copy.DocumentType] + '&id=' + copy.ArticleId; }
+        $scope.duplicateManager = new DuplicateManager('api/Articles', openCopy);
+        $scope.copyAsTemplateManager = new DuplicateManager('api/Articles', openCopy, { targetDocumentType: 2 });
+        $scope.openCloneModal = function () { $scope.duplicateManager.open($scope.article.ArticleId); };
+
+        // A Document Profile's structure.
+        var designer = $scope.documentProfileDesigner = { parts: [], snippetOptions: [], generatedSections: [] };
+        function loadDesigner(id) {
+            webApiService.get('api/Articles/' + id + '/Parts', null, $scope.apiCalls).then(function (result) {
+                designer.parts = result.items.map(function (p) {
+                    return { id: p.DocumentProfilePartId, kind: p.Kind, name: p.Name, snippetArticleId: p.SnippetArticleId, sectionKey: p.SectionKey, isMasterContentPart: p.IsMasterContentPart, isRequired: p.IsRequired };
+                });
+            });
+            webApiService.get('api/Articles', { documentType: 1, numberOfItems: 1000, page: 1 }).then(function (result) {
+                designer.snippetOptions = result.items.map(function (s) { return { id: s.ArticleId, name: s.Title }; });
+            });
+            webApiService.get('api/Articles/GeneratedSections').then(function (result) {
+                designer.generatedSections = result.items.map(function (s) { return { key: s.Key, title: s.Title, description: s.Description, profileKind: s.ProfileKind }; });
+            });
+        }
+        function saveDesigner(id) {
+            if ($scope.articleContext.documentType !== 3) return null;
+            return webApiService.put('api/Articles/' + id + '/Parts', {
+                Parts: designer.parts.map(function (p, i) {
+                    return { DocumentProfilePartId: p.id, Kind: p.kind, Name: p.name, SnippetArticleId: p.snippetArticleId, SectionKey: p.sectionKey, SortOrder: i, IsMasterContentPart: !!p.isMasterContentPart, IsRequired: !!p.isRequired };
+                })
+            }, $scope.apiCalls);
+        }
+        function addPart(kind) {
+            designer.parts.push({ kind: kind, name: '', isMasterContentPart: kind === 0 && !designer.parts.some(function (p) { return p.isMasterContentPart; }) });
+            $scope.pristine = false;
+        }
+        $scope.addSnippetPart = function () { addPart(1); };
+        $scope.addContentPart = function () { addPart(0); };
+        $scope.addGeneratedPart = function () { addPart(2); };
+        $scope.removeDesignerPart = function (index) { designer.parts.splice(index, 1); $scope.pristine = false; };
+        $scope.setMasterContentPart = function (part) {
+            designer.parts.forEach(function (p) { p.isMasterContentPart = p === part; });
+            $scope.pristine = false;
+        };
+        $scope.onGeneratedSectionChanged = function (part) {
+            var section = designer.generatedSections.filter(function (s) { return s.key === part.sectionKey; })[0];
+            if (section && !part.name) part.name = section.title;
+            $scope.pristine = false;
+        };
+    }]);

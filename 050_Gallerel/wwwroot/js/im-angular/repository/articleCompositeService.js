@@ -1,0 +1,91 @@
+// articleCompositeService: an article's Document Profile on its editor's scope (the article edit page, the C4 article
+// editor), for scope.article. attach($scope, modalIds) gives the Document Profile picker (the Document Profiles from
+// api/Articles?documentType=3 as it opens; a change asks first, modalIds.profileChange), the profile-based article's sections
+// (the composite workspace: api/Articles/N/Composite, or its preview under the newly chosen profile), the sections
+// left without a place under it (danglingResolver: Delete asks first, modalIds.danglingDelete, and takes effect on
+// save), and save(articleId), which puts the sections' text, the profile change and the deletions to
+// api/Articles/N/Composite.
+gallerelApp.factory('articleCompositeService', ['webApiService', function (webApiService) {
+    return {
+        attach: function ($scope, modalIds) {
+            var apiCalls = webApiService.connection(), change = null;
+            $scope.documentProfile = { selectedProfileId: null, profiles: [] };
+            $scope.compositeEditor = { parts: [], activeTab: 'editor' };
+            $scope.danglingResolver = { items: [] };
+            $scope.onDocumentProfileSelectToggled = function (isOpen) {
+                if (!isOpen) return;
+                webApiService.get('api/Articles', { documentType: 3, numberOfItems: 1000, page: 1 }, apiCalls).then(function (result) {
+                    $scope.documentProfile.profiles = result.items.map(function (p) { return { id: p.ArticleId, title: p.Title }; });
+                });
+            };
+
+            $scope.canUseDocumentProfiles = function () { return !!$scope.article && !$scope.article.DocumentType; };
+            $scope.isProfileBasedArticle = function () { return !!$scope.article && !!$scope.article.DocumentProfileId; };
+            $scope.getProfileTitle = function (profile) { return profile ? profile.title : 'No profile (free-form Article)'; };
+            $scope.hasDanglingContentParts = function () { return $scope.danglingResolver.items.length > 0; };
+
+            // The sections of the article under its profile, or under the one just chosen (preview).
+            function load(profileId) {
+                var id = $scope.article.ArticleId, query = profileId ? { preview: true, documentProfileId: profileId } : null;
+                if (!id) return;
+                $scope.compositeEditor.loading = true;
+                webApiService.get('api/Articles/' + id + '/Composite', query, apiCalls).then(function (result) {
+                    var composite = result.items[0];
+                    $scope.compositeEditor.parts = composite.Parts.map(function (part) {
+                        return { partId: part.DocumentProfilePartId, kind: part.Kind, name: part.Name, content: part.Content, readOnlyContent: part.Content, generatedBody: part.Content,
+                            contentType: part.ContentType, isMasterContentPart: part.IsMasterContentPart, isRequired: part.IsRequired, snippetArticleId: part.SnippetArticleId };
+                    });
+                    $scope.danglingResolver.items = composite.DanglingParts.map(function (d) {
+                        return { contentArticleId: d.ContentArticleId, partName: d.PartName, preview: d.Content };
+                    });
+                })['finally'](function () { $scope.compositeEditor.loading = false; });
+            }
+            $scope.loadComposite = function () {
+                change = null;
+                $scope.documentProfile.selectedProfileId = $scope.article.DocumentProfileId || null;
+                if ($scope.isProfileBasedArticle()) load();
+            };
+            $scope.onCompositePartContentChanged = function () { $scope.pristine = false; };
+
+            $scope.onDocumentProfileChanged = function () {
+                $scope.documentProfileChangeConfirm = { message: 'Change the Document Profile of "' + $scope.article.Title + '"? Its sections follow the new profile when it is saved.' };
+                $('#' + modalIds.profileChange).modal('show');
+            };
+            $scope.confirmDocumentProfileChange = function () {
+                change = { profileId: $scope.documentProfile.selectedProfileId };
+                $scope.article.DocumentProfileId = change.profileId;
+                $scope.pristine = false;
+                $('#' + modalIds.profileChange).modal('hide');
+                load(change.profileId);
+            };
+            $scope.cancelDocumentProfileChange = function () { $scope.documentProfile.selectedProfileId = $scope.article.DocumentProfileId || null; };
+
+            $scope.requestDeleteDanglingContentPart = function (item) {
+                $scope.danglingResolver.pendingDelete = item;
+                $('#' + modalIds.danglingDelete).modal('show');
+            };
+            $scope.confirmDeleteDanglingContentPart = function () {
+                $scope.danglingResolver.pendingDelete.resolution = 'delete';
+                $scope.danglingResolver.pendingDelete = null;
+                $scope.pristine = false;
+                $('#' + modalIds.danglingDelete).modal('hide');
+            };
+            $scope.cancelDeleteDanglingContentPart = function () { $scope.danglingResolver.pendingDelete = null; };
+            $scope.undoDanglingResolution = function (item) { item.resolution = null; };
+
+            return {
+                // Whether there is anything to put: a profile-based article's sections, or a profile change.
+                save: function (articleId) {
+                    if (!change && !$scope.isProfileBasedArticle()) return null;
+                    return webApiService.put('api/Articles/' + articleId + '/Composite', {
+                        ChangeDocumentProfile: !!change, DocumentProfileId: $scope.article.DocumentProfileId,
+                        ContentParts: $scope.compositeEditor.parts.filter(function (p) { return p.kind === 0; })
+                            .map(function (p) { return { PartId: p.partId, Content: p.content, ContentType: p.contentType }; }),
+                        Resolutions: $scope.danglingResolver.items.filter(function (d) { return d.resolution === 'delete'; })
+                            .map(function (d) { return { ContentArticleId: d.contentArticleId, Action: 0 }; })
+                    }, apiCalls);
+                }
+            };
+        }
+    };
+}]);
