@@ -2,9 +2,9 @@
 // editor), for scope.article. attach($scope, modalIds) gives the Document Profile picker (the Document Profiles from
 // api/Articles?documentType=3 as it opens; a change asks first, modalIds.profileChange), the profile-based article's sections
 // (the composite workspace: api/Articles/N/Composite, or its preview under the newly chosen profile), the sections
-// left without a place under it (danglingResolver: Delete asks first, modalIds.danglingDelete, and takes effect on
-// save), and save(articleId), which puts the sections' text, the profile change and the deletions to
-// api/Articles/N/Composite.
+// left without a place under it (danglingResolver: Delete asks first, modalIds.danglingDelete, or Move into a Content
+// part; each takes effect on save), and save(articleId), which puts the sections' text, the profile change and those
+// resolutions to api/Articles/N/Composite.
 gallerelApp.factory('articleCompositeService', ['webApiService', function (webApiService) {
     return {
         attach: function ($scope, modalIds) {
@@ -72,6 +72,11 @@ gallerelApp.factory('articleCompositeService', ['webApiService', function (webAp
             };
             $scope.cancelDeleteDanglingContentPart = function () { $scope.danglingResolver.pendingDelete = null; };
             $scope.undoDanglingResolution = function (item) { item.resolution = null; };
+            $scope.danglingPlacementOptions = [{ key: 0, name: 'At the end' }, { key: 1, name: 'At the start' }];
+            $scope.getDanglingMoveTargets = function () {
+                return $scope.compositeEditor.parts.filter(function (p) { return p.kind === 0; }).map(function (p) { return { key: p.partId, name: p.name }; });
+            };
+            $scope.moveDanglingContentPart = function (item) { item.resolution = 'move'; $scope.pristine = false; };
 
             return {
                 // Whether there is anything to put: a profile-based article's sections, or a profile change.
@@ -81,8 +86,10 @@ gallerelApp.factory('articleCompositeService', ['webApiService', function (webAp
                         ChangeDocumentProfile: !!change, DocumentProfileId: $scope.article.DocumentProfileId,
                         ContentParts: $scope.compositeEditor.parts.filter(function (p) { return p.kind === 0; })
                             .map(function (p) { return { PartId: p.partId, Content: p.content, ContentType: p.contentType }; }),
-                        Resolutions: $scope.danglingResolver.items.filter(function (d) { return d.resolution === 'delete'; })
-                            .map(function (d) { return { ContentArticleId: d.contentArticleId, Action: 0 }; })
+                        Resolutions: $scope.danglingResolver.items.filter(function (d) { return d.resolution; }).map(function (d) {
+                            return d.resolution === 'move' ? { ContentArticleId: d.contentArticleId, Action: 1, TargetPartId: d.moveTarget.key, Placement: d.movePlacement ? d.movePlacement.key : 0 }
+                                : { ContentArticleId: d.contentArticleId, Action: 0 };
+                        })
                     }, apiCalls);
                 }
             };

@@ -9,10 +9,13 @@
 // (DuplicateManager); the Delete and Restore confirms delete (api/Articles/N) or restore (.../Restore) it; the History
 // card and the revision modal are the article's history (articleHistoryService); its Document Profile and sections
 // are articleCompositeService's. A Document Profile's structure (its parts: snippets, content and generated sections)
-// is loaded from and, on Save, put to api/Articles/N/Parts. The pickers of the page's editors get their managers.
+// is loaded from and, on Save, put to api/Articles/N/Parts; a Snippet part's preview shows the snippet's page in the
+// blank modal. Create From Template opens a new article on the Template picked, whose variables left open Apply
+// Variables fills in. The pickers of the page's editors get their managers.
 gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService',
-    'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService',
-    function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService, articleNamingService, DuplicateManager, articleHistoryService, articleCompositeService) {
+    'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService', 'articleTemplateVariablesService',
+    function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService, articleNamingService, DuplicateManager, articleHistoryService,
+        articleCompositeService, articleTemplateVariablesService) {
         $scope.apiCalls = webApiService.connection();
         $scope.bizTalkCalls = webApiService.connection();
         $scope.pristine = true;
@@ -55,6 +58,7 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
                 if (blank.DocumentType == null) blank.DocumentType = context.documentType;
                 show(blank);
                 $scope.addArticle = true;
+                $scope.templateVariables = { unresolved: context.unresolvedVariables || [], values: {} };
                 return;
             }
             webApiService.get('api/Articles/' + id, null, $scope.apiCalls).then(function (result) {
@@ -104,6 +108,19 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.copyAsTemplateManager = new DuplicateManager('api/Articles', openCopy, { targetDocumentType: 2 });
         $scope.openCloneModal = function () { $scope.duplicateManager.open($scope.article.ArticleId); };
 
+        // A new article from a Template (Repository/ItemEdit?item=Article&templateId=N), whose {{ variables }} the server
+        // could not fill in are typed in and applied to its content.
+        $scope.openTemplatePicker = function () {
+            $scope.templatePickerManager.open({
+                documentType: 2, select: function (template) { $window.location.href = webClientBaseUrl + 'Repository/ItemEdit?item=Article&templateId=' + template.ArticleId; }
+            });
+        };
+        $scope.templateVariablePlaceholder = function (name) { return '{{ ' + name + ' }}'; };
+        $scope.applyTemplateVariableValues = function () {
+            $scope.article.Content = articleTemplateVariablesService.apply($scope.article.Content, $scope.templateVariables.values);
+            $scope.templateVariables.unresolved = articleTemplateVariablesService.names($scope.article.Content);
+        };
+
         // A Document Profile's structure.
         var designer = $scope.documentProfileDesigner = { parts: [], snippetOptions: [], generatedSections: [] };
         function loadDesigner(id) {
@@ -138,6 +155,12 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.setMasterContentPart = function (part) {
             designer.parts.forEach(function (p) { p.isMasterContentPart = p === part; });
             $scope.pristine = false;
+        };
+        $scope.getSnippetEditHref = function (part) { return part.snippetArticleId ? webClientBaseUrl + 'Repository/ItemEdit?item=Snippet&id=' + part.snippetArticleId : null; };
+        $scope.snippetPartPreviewManager = {};
+        $scope.openDocumentProfileSnippetPreview = function (part) {
+            $scope.snippetPartPreviewManager.url = webClientBaseUrl + 'Repository/Article/' + part.snippetArticleId;
+            $('#DocumentProfileSnippetPreviewModal').modal('show');
         };
         $scope.onGeneratedSectionChanged = function (part) {
             var section = designer.generatedSections.filter(function (s) { return s.key === part.sectionKey; })[0];

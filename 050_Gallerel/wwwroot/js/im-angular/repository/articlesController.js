@@ -4,7 +4,8 @@
 // Template (the same with targetDocumentType 2), Compare... (the Article Compare modal, compareManager), Purge
 // Revisions (api/Articles/Bulk/PurgeRevisions, all of them or all but the newest) and Hard Delete
 // (api/Articles/N/HardDelete), once confirmed, then the list is loaded again. Add's From Template... and With Document
-// Profile... pick one in their picker and open a new article on it (Add's address with templateId or profileId).
+// Profile... pick one in their picker and open a new article on it (Repository/ItemEdit?item=Article with templateId or
+// profileId).
 gallerelApp.controller('articlesController', ['$scope', '$element', '$window', 'repositoryManagers', 'webApiService', 'DuplicateManager',
     function ($scope, $element, $window, repositoryManagers, webApiService, DuplicateManager) {
         $scope.articleContext = angular.fromJson($element.attr('data-article-context') || '{}');
@@ -61,8 +62,7 @@ gallerelApp.controller('articlesController', ['$scope', '$element', '$window', '
         function createFrom(manager, documentType, parameter) {
             manager.open({
                 documentType: documentType, select: function (article) {
-                    var add = $element[0].querySelector('.page-btn-toolbar a.btn-success').getAttribute('href');
-                    $window.location.href = add + (add.indexOf('?') < 0 ? '?' : '&') + parameter + '=' + article.ArticleId;
+                    $window.location.href = webClientBaseUrl + 'Repository/ItemEdit?item=Article&' + parameter + '=' + article.ArticleId;
                 }
             });
         }

@@ -5,8 +5,8 @@
 // Continue to editor, the content (Back returns). Save posts a new article to api/Articles or puts it to
 // api/Articles/N (and its profile's sections), closes the modal and hands the saved article to saved(article).
 // Nothing on the built C4 pages opens it (the diagram's nodes and their articles are edited in the designer).
-gallerelApp.controller('c4ArticleEditorController', ['$scope', 'webApiService', 'articleNamingService', 'articleCompositeService',
-    function ($scope, webApiService, articleNamingService, articleCompositeService) {
+gallerelApp.controller('c4ArticleEditorController', ['$scope', 'webApiService', 'articleNamingService', 'articleCompositeService', 'articleTemplateVariablesService',
+    function ($scope, webApiService, articleNamingService, articleCompositeService, articleTemplateVariablesService) {
         var saved;
         $scope.modal = new ModalHandle();
         $scope.apiCalls = webApiService.connection();
@@ -50,11 +50,6 @@ gallerelApp.controller('c4ArticleEditorController', ['$scope', 'webApiService', 
         };
 
         // Create From Template: the Template's content, with the {{ variables }} it holds to fill in.
-        function variables(text) {
-            var names = [];
-            (text || '').replace(/\{\{\s*([\w.]+)\s*\}\}/g, function (all, name) { if (names.indexOf(name) < 0) names.push(name); });
-            return names;
-        }
         $scope.openTemplatePicker = function () {
             $scope.templatePickerManager.open({
                 documentType: 2, select: function (template) {
@@ -63,15 +58,13 @@ gallerelApp.controller('c4ArticleEditorController', ['$scope', 'webApiService', 
                         $scope.article.Content = $scope.templateSelection.Content;
                         $scope.article.ContentType = $scope.templateSelection.ContentType;
                         $scope.templateVariableValues = {};
-                        $scope.templateUnresolvedVariables = variables($scope.article.Content);
+                        $scope.templateUnresolvedVariables = articleTemplateVariablesService.names($scope.article.Content);
                     });
                 }
             });
         };
         $scope.applyTemplateVariableValues = function () {
-            angular.forEach($scope.templateVariableValues, function (value, name) {
-                if (value) $scope.article.Content = $scope.article.Content.split(new RegExp('\\{\\{\\s*' + name.replace(/\./g, '\\.') + '\\s*\\}\\}')).join(value);
-            });
-            $scope.templateUnresolvedVariables = variables($scope.article.Content);
+            $scope.article.Content = articleTemplateVariablesService.apply($scope.article.Content, $scope.templateVariableValues);
+            $scope.templateUnresolvedVariables = articleTemplateVariablesService.names($scope.article.Content);
         };
     }]);
