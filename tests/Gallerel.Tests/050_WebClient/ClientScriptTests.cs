@@ -112,6 +112,10 @@ public class ClientScriptTests
         // Issue 92 (designer, diagram page): the designer and a diagram in a set (C4DiagramView/2 leads to its detail address), the set one the user may change.
         host.Answers["/api/C4DiagramSets/1/CanModify"] = (200, WebClientHost.Item("true"));
         foreach (var (name, url) in new[] { ("c4Designer", "/Repository/C4DiagramDesign?setId=1&id=2"), ("c4DiagramInSet", "/Repository/C4DiagramDetail?setId=1&id=2") })
+        // Issue 94 (articles, snippets, templates, document profiles, custom metadata editor): as a user with every right sees them, a
+        // snippet's edit page (Clone), a BPM's (the inline Custom Metadata form), a Document Profile's and the Articles list.
+        foreach (var (name, url) in new[] { ("allRightsSnippetEdit", "/Repository/ItemEdit?item=Snippet&id=4"), ("allRightsBpmEdit", "/Repository/ItemEdit?item=BPM&id=1"),
+            ("documentProfileEdit", "/Repository/DocumentProfile/4/Edit"), ("allRightsArticles", "/Repository/Articles") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
