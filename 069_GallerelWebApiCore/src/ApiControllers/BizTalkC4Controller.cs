@@ -1,6 +1,6 @@
 /*
- * The POST and GET endpoints the Web Client's BizTalk C4 wizard, end point buttons and Refresh from
- * BizTalk call: each passes its body to one registered BizTalk C4 or article service and returns
+ * The POST, PUT and GET endpoints the Web Client's BizTalk C4 wizard, end point, integration and system buttons,
+ * route picker and Refresh from BizTalk call: each passes its body to one registered BizTalk C4 or article service and returns
  * what it produces. Errors as in BizTalkDiscoveryController: a not-found exception becomes a 404, an
  * argument exception a 400, anything else a 500 with an ApiCollection error body.
  */
@@ -31,6 +31,7 @@ public class BizTalkC4Controller(
     IBizTalkArticleGenerationService articles,
     IBizTalkArticleRefreshService refresh,
     IBizTalkEndPointArticleService endPoints,
+    IBizTalkSystemArticleService systems,
     ILogger<BizTalkC4Controller> logger) : ControllerBase
 {
     private string DomainUser => HttpContext.User?.Identity?.Name ?? "unknown";
@@ -101,6 +102,45 @@ public class BizTalkC4Controller(
     [HttpGet("articles/{articleId:int}/options")]
     public Task<ActionResult> GetStoredOptions(int articleId) => Run("Could not read the BizTalk Article options", () =>
         Task.FromResult<ActionResult>(refresh.GetStoredOptions(articleId) is { } options ? Ok(options) : NotFound(ApiCollectionHelper.GetApiCollection(404, $"Article {articleId} is not a generated BizTalk Article.", null))));
+
+    /// <summary>The route selection of a saved Integration Article.</summary>
+    [HttpGet("articles/{articleId:int}/selection")]
+    public Task<ActionResult> GetSelection(int articleId) => Run("Could not read the BizTalk Article selection", () =>
+        Task.FromResult<ActionResult>(refresh.GetSelection(articleId) is { } selection ? Ok(selection) : NotFound(ApiCollectionHelper.GetApiCollection(404, $"Article {articleId} is not a generated BizTalk Integration Article.", null))));
+
+    /// <summary>Changes the routes of a saved Integration Article and regenerates it.</summary>
+    [HttpPut("articles/{articleId:int}/selection")]
+    public Task<ActionResult> UpdateSelection(int articleId, [FromBody] BizTalkArticleSelectionUpdateRequest request, CancellationToken ct) =>
+        Run("Could not update the BizTalk Article selection", async () => Ok(await refresh.UpdateSelectionAsync(articleId, request, DomainUser, Guid.NewGuid(), ct)));
+
+    /// <summary>The route selections of those of the articles that are generated Integration Articles.</summary>
+    [HttpPost("articles/select")]
+    public Task<ActionResult> GetSelections([FromBody] BizTalkArticleSelectionsRequest request) => Run("Could not read the BizTalk Article selections", () =>
+        Task.FromResult<ActionResult>(request.ArticleIds.Count > BizTalkArticleSelectionsRequest.MaxArticles
+            ? BadRequest(ApiCollectionHelper.GetApiCollection(400, $"At most {BizTalkArticleSelectionsRequest.MaxArticles} articles a request.", null))
+            : Ok(refresh.GetSelections(request.ArticleIds))));
+
+    /// <summary>The Integration Articles of an environment that carry one of the titles, with their selections.</summary>
+    [HttpPost("articles/resolve")]
+    public Task<ActionResult> ResolveTitles([FromQuery] long logAgentValueId, [FromBody] BizTalkArticleTitlesRequest request) => Run("Could not resolve the BizTalk Article titles", () =>
+        Task.FromResult<ActionResult>(request.Titles.Count > BizTalkArticleTitlesRequest.MaxTitles
+            ? BadRequest(ApiCollectionHelper.GetApiCollection(400, $"At most {BizTalkArticleTitlesRequest.MaxTitles} titles a request.", null))
+            : Ok(refresh.FindSelectionsByTitles(logAgentValueId, request.Titles))));
+
+    /// <summary>The BizTalk applications a System stands for, in each environment, for its Document this application.</summary>
+    [HttpGet("articles/systems/{systemId:int}/context")]
+    public Task<ActionResult> GetSystemContext(int systemId, CancellationToken ct) =>
+        Run("Could not read the BizTalk context of the System", async () => Ok(await systems.GetContextAsync(systemId, ct)));
+
+    /// <summary>Of the Systems given, those that stand for a BizTalk application.</summary>
+    [HttpGet("articles/systems/with-application")]
+    public Task<ActionResult> GetSystemIdsWithApplication([FromQuery] List<int> systemIds, CancellationToken ct) =>
+        Run("Could not read the Systems of the BizTalk applications", async () => Ok(await systems.GetSystemIdsWithApplicationAsync(systemIds, ct)));
+
+    /// <summary>The Systems the applications of an environment are assigned to.</summary>
+    [HttpGet("articles/environments/{logAgentValueId:long}/application-systems")]
+    public Task<ActionResult> GetApplicationSystems(long logAgentValueId) => Run("Could not read the Systems of the BizTalk applications", () =>
+        Task.FromResult<ActionResult>(Ok(systems.GetApplicationSystems(logAgentValueId))));
 
     /// <summary>The BizTalk port and routes a log End Point resolves to, for its document buttons.</summary>
     [HttpGet("articles/endpoints/{endPointId:int}/context")]

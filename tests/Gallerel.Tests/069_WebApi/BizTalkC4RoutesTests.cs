@@ -23,6 +23,13 @@ public class BizTalkC4RoutesTests(WebApiHost host) : IClassFixture<WebApiHost>
     [InlineData("POST", "api/C4/BizTalk/articles/refresh")]
     [InlineData("GET", "api/C4/BizTalk/articles/7/options")]
     [InlineData("GET", "api/C4/BizTalk/articles/endpoints/5/context")]
+    [InlineData("GET", "api/C4/BizTalk/articles/7/selection")]
+    [InlineData("PUT", "api/C4/BizTalk/articles/7/selection")]
+    [InlineData("POST", "api/C4/BizTalk/articles/select")]
+    [InlineData("POST", "api/C4/BizTalk/articles/resolve?logAgentValueId=3")]
+    [InlineData("GET", "api/C4/BizTalk/articles/systems/7/context")]
+    [InlineData("GET", "api/C4/BizTalk/articles/systems/with-application?systemIds=7")]
+    [InlineData("GET", "api/C4/BizTalk/articles/environments/3/application-systems")]
     public async Task Route_IsMappedBehindTheKeyCheck(string method, string url)
     {
         var before = host.SqlConnections;
@@ -46,6 +53,13 @@ public class BizTalkC4RoutesTests(WebApiHost host) : IClassFixture<WebApiHost>
         """{"ArticleIds":[7],"BizTalkMonitorAgentId":2,"Options":{"OrchestrationDesign":"None"}}""")]
     [InlineData(nameof(BizTalkC4Controller.GetStoredOptions), typeof(IBizTalkArticleRefreshService), "GetStoredOptions", "7", null)]
     [InlineData(nameof(BizTalkC4Controller.GetEndPointContext), typeof(IBizTalkEndPointArticleService), "GetContextAsync", "7", null)]
+    [InlineData(nameof(BizTalkC4Controller.GetSelection), typeof(IBizTalkArticleRefreshService), "GetSelection", "7", null)]
+    [InlineData(nameof(BizTalkC4Controller.UpdateSelection), typeof(IBizTalkArticleRefreshService), "UpdateSelectionAsync", "route-1", """{"RouteIds":["route-1"]}""")]
+    [InlineData(nameof(BizTalkC4Controller.GetSelections), typeof(IBizTalkArticleRefreshService), "GetSelections", "[7,8]", """{"ArticleIds":[7,8]}""")]
+    [InlineData(nameof(BizTalkC4Controller.ResolveTitles), typeof(IBizTalkArticleRefreshService), "FindSelectionsByTitles", "[3,[\"INT0042\"]]", """{"Titles":["INT0042"]}""")]
+    [InlineData(nameof(BizTalkC4Controller.GetSystemContext), typeof(IBizTalkSystemArticleService), "GetContextAsync", "7", null)]
+    [InlineData(nameof(BizTalkC4Controller.GetSystemIdsWithApplication), typeof(IBizTalkSystemArticleService), "GetSystemIdsWithApplicationAsync", "[7,8]", "[7,8]")]
+    [InlineData(nameof(BizTalkC4Controller.GetApplicationSystems), typeof(IBizTalkSystemArticleService), "GetApplicationSystems", "3", null)]
     public async Task Action_HandsTheBodyToItsServiceWhichAsksTheConfigDatabase(string action, Type service, string call, string sent, string? json)
     {
         using var scope = host.Services.CreateScope();
@@ -54,7 +68,7 @@ public class BizTalkC4RoutesTests(WebApiHost host) : IClassFixture<WebApiHost>
         var controller = ActivatorUtilities.CreateInstance<BizTalkC4Controller>(scope.ServiceProvider, recorder);
         controller.ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider } };
         var method = typeof(BizTalkC4Controller).GetMethod(action)!;
-        var arguments = method.GetParameters().Select(p => p.ParameterType == typeof(int) ? 7
+        var arguments = method.GetParameters().Select(p => p.ParameterType == typeof(int) ? 7 : p.ParameterType == typeof(long) ? 3L
             : p.ParameterType == typeof(CancellationToken) ? CancellationToken.None : JsonConvert.DeserializeObject(json!, p.ParameterType)).ToArray();
         var before = host.SqlConnections;
 
