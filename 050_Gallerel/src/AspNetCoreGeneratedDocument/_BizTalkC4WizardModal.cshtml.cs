@@ -1790,13 +1790,13 @@ WriteLiteral(@"                   <strong>Masked values:</strong> {{generationRe
                             <br />
                             <small class=""text-muted"">Correlation id {{generationResult.Articles.CorrelationId}}</small>
 ");
-// These two run links have no leading slash, so the browser resolves them against the current
-// page's path. The per-document links below start with "/" and resolve from the site root.
+// These two run links start with "/", as the per-document links below do, so they resolve from the
+// site root.
 WriteLiteral(@"                            <div class=""mt-1"" data-testid=""biztalk-wizard-articles-run-links"">
-                                <a class=""alert-link"" ng-href=""Repository/Articles?generationRun={{generationResult.Articles.CorrelationId}}"" target=""_blank"" rel=""noopener"" data-testid=""biztalk-wizard-articles-run-link"">
+                                <a class=""alert-link"" ng-href=""/Repository/Articles?generationRun={{generationResult.Articles.CorrelationId}}"" target=""_blank"" rel=""noopener"" data-testid=""biztalk-wizard-articles-run-link"">
                                     <i class=""far fa-fw fa-arrow-up-right-from-square""></i> Show the Articles of this run
                                 </a>
-                                <a class=""alert-link ml-3"" ng-href=""Repository/Snippets?generationRun={{generationResult.Articles.CorrelationId}}"" target=""_blank"" rel=""noopener"" data-testid=""biztalk-wizard-building-blocks-run-link"">
+                                <a class=""alert-link ml-3"" ng-href=""/Repository/Snippets?generationRun={{generationResult.Articles.CorrelationId}}"" target=""_blank"" rel=""noopener"" data-testid=""biztalk-wizard-building-blocks-run-link"">
                                     <i class=""far fa-fw fa-arrow-up-right-from-square""></i> Show the Building Blocks of this run
                                 </a>
                             </div>

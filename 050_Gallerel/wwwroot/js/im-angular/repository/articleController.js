@@ -4,7 +4,8 @@
 // posts a new one to api/Articles; Save and close then goes back to the list. The related-item cards list the
 // article's applications, categories and resources; their modals get their manager (applicationsManager ...), as does
 // the Refresh from BizTalk options modal. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
-// A BizTalk-generated one's Refresh from BizTalk regenerates it (bizTalkArticleRefreshService) and loads it again.
+// A BizTalk-generated one's Refresh from BizTalk regenerates it (bizTalkArticleRefreshService) and loads it again, or
+// shows why the Web API refused to (its message panel).
 gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService', function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService) {
     $scope.apiCalls = webApiService.connection();
     $scope.bizTalkCalls = webApiService.connection();
@@ -45,7 +46,11 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
 
     $scope.isBizTalkGenerated = function () { return !!($scope.article && $scope.article.GenerationSource === 'BizTalk'); };
     $scope.refreshFromBizTalk = function () {
-        bizTalkArticleRefreshService.refresh([$scope.article.ArticleId], null, null, $scope.bizTalkCalls).then(function () { $scope.init($scope.article.ArticleId); });
+        bizTalkArticleRefreshService.refresh([$scope.article.ArticleId], null, null, $scope.bizTalkCalls).then(function (result) {
+            var refused = bizTalkArticleRefreshService.refused(result);
+            if (refused) $scope.bizTalkCalls.message = 'Not refreshed: ' + refused;
+            else $scope.init($scope.article.ArticleId);
+        });
     };
 
     $scope.isShipped = function () { return !!($scope.article && $scope.article.IsShipped); };

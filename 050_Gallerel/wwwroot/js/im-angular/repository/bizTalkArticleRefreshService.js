@@ -1,7 +1,7 @@
 // Refresh from BizTalk: an article's stored refresh options (api/C4/BizTalk/articles/{id}/options), and the refresh of
 // BizTalk-generated articles, POSTing their ids, and the options when chosen (Refresh from BizTalk options modal), to
 // api/C4/BizTalk/articles/refresh. The connection (as webApiService's) holds a call's state and error message; the
-// promise gives the Web API's answer (the options; the run's Runs and Refused).
+// promise gives the Web API's answer (the options; the run's Runs and Refused); refused(answer) words its refusals.
 gallerelApp.factory('bizTalkArticleRefreshService', ['$http', '$q', 'webApiService', function ($http, $q, webApiService) {
     function call(method, url, data, conn) {
         conn = conn || webApiService.connection();
@@ -22,6 +22,9 @@ gallerelApp.factory('bizTalkArticleRefreshService', ['$http', '$q', 'webApiServi
         options: function (articleId, conn) { return call('GET', 'api/C4/BizTalk/articles/' + articleId + '/options', null, conn); },
         refresh: function (articleIds, options, bizTalkMonitorAgentId, conn) {
             return call('POST', 'api/C4/BizTalk/articles/refresh', { ArticleIds: articleIds, Options: options || null, BizTalkMonitorAgentId: bizTalkMonitorAgentId || null }, conn);
+        },
+        refused: function (result) {
+            return (result.Refused || []).map(function (refusal) { return (refusal.Title ? refusal.Title + ': ' : '') + refusal.Reason; }).join(' ') || null;
         }
     };
 }]);

@@ -5,11 +5,16 @@
 // Applications and Building Block articles, bindings, existing ones, tags and technical detail), Diagram Types (when
 // chosen) and Confirm. Generate POSTs the run to api/C4/BizTalk/generate into a new set named after the environment and
 // applications, or, opened from a set's page, into that set; a set of the new name (409) is offered to be added to or
-// versioned. Not written: the grounding step (systems for the applications and external parties), Dynamic's runtime
-// evidence, the monitoring agents, Integration Article definitions (route picker) and their previews.
-gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$http', '$q', function ($scope, $element, $http, $q) {
-    var discovery = 'api/C4/BizTalk/Discovery/environments', targetSet = null;
-    var labels = { environment: 'Environment', options: 'Options', application: 'Applications', articles: 'Articles', diagrams: 'Diagram Types', confirm: 'Confirm' };
+// versioned. Options: the BizTalk monitoring agents (api/MonitorAgents of type BizTalk) for Add monitoring. Articles: the
+// Integration Key pattern's suggestions (routes/suggestions), accepted as one Integration Article each, or defined and
+// edited in the route picker (bizTalkRoutePickerService), and previewed (api/C4/BizTalk/articles/preview). Grounding: a
+// System for each application (its stored one, articles/environments/{id}/application-systems, another picked, or one
+// created on generate) and the Integration whose landscape the run updates. Diagram Types: the applications'
+// recommendations, Dynamic's from the runtime evidence of a DTA window (applications/{name}/recommendations). Not
+// written: the external parties and Quick Add System of the grounding step.
+gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$http', '$q', 'webApiService', 'bizTalkRoutePickerService', function ($scope, $element, $http, $q, webApiService, pickers) {
+    var discovery = 'api/C4/BizTalk/Discovery/environments', targetSet = null, format = 'YYYY-MM-DD HH:mm:ss';
+    var labels = { environment: 'Environment', options: 'Options', application: 'Applications', articles: 'Articles', grounding: 'Grounding', diagrams: 'Diagram Types', confirm: 'Confirm' };
     $scope.modal = { isMaximized: false };
 
     function call(method, url, data, params) {
@@ -29,6 +34,15 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         $scope.generateC4Diagrams = $scope.generateGallerelRepositoryArtifacts = $scope.generateSnapshotProvenanceCustomMetadata = true;
         $scope.generateArticles = $scope.addMonitoring = false;
         $scope.bizTalkMonitorAgents = [];
+        $scope.selectedBizTalkMonitorAgentId = null;
+        $scope.applicationGroundingPlans = null;
+        $scope.updateIntegrationLandscape = true;
+        $scope.selectedTargetIntegration = null;
+        $scope.newTargetIntegrationName = '';
+        $scope.runtimeEvidenceFilters = { rangeText: '', maxEntries: 500, validationError: null };
+        $scope.appliedRuntimeEvidence = null;
+        $scope.runtimeEvidenceChecked = $scope.hasPendingRecommendationRefresh = false;
+        $scope.recommendationError = $scope.recommendationRefreshMessage = null;
         $scope.articleSettings = null;
         $scope.articles = { definitions: [], touchedApplications: [], bindC4Nodes: true, bindMonitoringResources: true, bindRepositoryEntities: true, bindEndPoints: true, existingMode: 'Update', includePipelineStages: true, includePipelineConfiguration: true, orchestrationDesign: 'Odx' };
         $scope.diagramTypeOptions = [
@@ -40,12 +54,16 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         $scope.generating = $scope.confirmingDiscard = false;
         $scope.generationResult = $scope.generationError = $scope.conflictInfo = $scope.environmentError = $scope.applicationError = null;
         $scope.environmentSkipped = false;
+        $scope.bizTalkMonitorAgentError = null;
         $scope.createSelectedSet = targetSet;
         $scope.onGenerationTargetsChanged();
     }
 
     function start() {
         reset();
+        $scope.loadingBizTalkMonitorAgents = true;
+        webApiService.get('api/MonitorAgents', { agentType: 'BizTalk', numberOfItems: 100, page: 1 }).then(function (result) { $scope.bizTalkMonitorAgents = result.items; },
+            function (message) { $scope.bizTalkMonitorAgentError = message; }).finally(function () { $scope.loadingBizTalkMonitorAgents = false; });
         $scope.loadingEnvironments = true;
         call('GET', discovery).then(function (environments) {
             $scope.environments = environments.map(function (env) {
@@ -70,7 +88,7 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
 
     // Steps.
     $scope.onGenerationTargetsChanged = function () {
-        var keys = ['environment', 'options', 'application'].concat($scope.generateArticles ? ['articles'] : [], $scope.generateC4Diagrams ? ['diagrams'] : [], ['confirm']);
+        var keys = ['environment', 'options', 'application'].concat($scope.generateArticles ? ['articles'] : [], ['grounding'], $scope.generateC4Diagrams ? ['diagrams'] : [], ['confirm']);
         $scope.steps = keys.map(function (key, i) { return { key: key, number: i + 1, label: labels[key] }; });
     };
     function index() { return $scope.steps.map(function (s) { return s.key; }).indexOf($scope.step); }
@@ -84,15 +102,27 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         $scope.step = $scope.steps[index() + 1].key;
         $scope.reached[$scope.step] = true;
         if ($scope.step === 'articles' && !$scope.articleSettings) loadArticleSettings();
+        if ($scope.step === 'grounding') loadGrounding();
     };
     $scope.hasGenerationTarget = function () { return $scope.generateC4Diagrams || $scope.generateArticles; };
+
+    // Options: the monitoring agent (the one there is, or the one picked), and the repository artifacts the grounding needs.
+    $scope.onAddMonitoringChanged = function () {
+        $scope.selectedBizTalkMonitorAgentId = $scope.addMonitoring && $scope.bizTalkMonitorAgents.length === 1 ? $scope.bizTalkMonitorAgents[0].MonitorAgentId : null;
+    };
+    $scope.selectedBizTalkMonitorAgent = function (id) { if (arguments.length) $scope.selectedBizTalkMonitorAgentId = id; return $scope.selectedBizTalkMonitorAgentId; };
+    $scope.getSelectedBizTalkMonitorAgentName = function () {
+        return ($scope.bizTalkMonitorAgents.filter(function (agent) { return agent.MonitorAgentId === $scope.selectedBizTalkMonitorAgentId; })[0] || {}).Name;
+    };
+    $scope.onGenerateRepositoryArtifactsChanged = function () { $scope.applicationGroundingPlans = null; };
     $scope.canAdvance = function () {
         switch ($scope.step) {
             case 'environment': return !!$scope.selectedEnvironment;
             case 'options': return $scope.hasGenerationTarget();
             case 'application': return $scope.selectedApplications.length > 0;
             case 'articles': return $scope.canLeaveArticlesStep();
-            case 'diagrams': return $scope.getSelectedDiagramTypes().length > 0;
+            case 'grounding': return $scope.isApplicationGroundingComplete() && (!$scope.generateC4Diagrams || !$scope.updateIntegrationLandscape || $scope.isIntegrationSelectionComplete());
+            case 'diagrams': return $scope.getSelectedDiagramTypes().length > 0 && !($scope.isDynamicDiagramSelected() && ($scope.hasPendingRecommendationRefresh || $scope.runtimeEvidenceFilters.validationError));
         }
         return false;
     };
@@ -135,8 +165,61 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         $scope.articleSettingsError = null;
         call('GET', discovery + '/' + $scope.selectedEnvironment.LogAgentValueId + '/article-settings').then(function (settings) {
             $scope.articleSettings = settings;
+            previewPattern();
         }, function (error) { $scope.articleSettingsError = error.message; }).finally(function () { $scope.loadingArticleSettings = false; });
     }
+
+    // Integration Articles: the pattern's suggestions, accepted one Article a key; or defined in the route picker.
+    function previewPattern() {
+        var a = $scope.articles;
+        a.loadingPatternPreview = true;
+        a.patternPreviewError = null;
+        call('GET', discovery + '/' + $scope.selectedEnvironment.LogAgentValueId + '/routes/suggestions', null, { pattern: a.integrationKeyPattern || undefined }).then(function (preview) {
+            a.patternPreview = angular.extend(preview, { SuggestionCount: preview.Suggestions.length });
+        }, function (error) { a.patternPreviewError = error.message; }).finally(function () { a.loadingPatternPreview = false; });
+    }
+    $scope.onIntegrationKeyPatternChanged = previewPattern;
+    $scope.resetIntegrationKeyPattern = function () { $scope.articles.integrationKeyPattern = ''; previewPattern(); };
+    function profileId() { return $scope.articles.integrationProfile ? $scope.articles.integrationProfile.ArticleId : null; }
+    function touch(applications) { $scope.articles.touchedApplications = $scope.articles.touchedApplications.concat(applications.filter(function (name) { return $scope.articles.touchedApplications.indexOf(name) < 0; })); }
+    $scope.acceptSuggestions = function () {
+        var a = $scope.articles, keys = a.definitions.map(function (d) { return d.IntegrationKey; }), added = 0;
+        a.patternPreview.Suggestions.forEach(function (suggestion) {
+            if (keys.indexOf(suggestion.Key) >= 0) return;
+            a.definitions.push({ Title: suggestion.Key, IntegrationKey: suggestion.Key, IntegrationKeyPattern: a.integrationKeyPattern || null, RouteIds: suggestion.RouteIds, DocumentProfileId: profileId() });
+            touch(suggestion.Applications);
+            added++;
+        });
+        a.acceptMessage = added + ' Integration Article(s) added' + (added < a.patternPreview.Suggestions.length ? '; the others were defined already.' : '.');
+    };
+    $scope.clearIntegrationArticles = function () { $scope.articles.definitions = []; $scope.articles.acceptMessage = null; };
+    function picked(definition) {
+        var others = $scope.articles.definitions.filter(function (d) { return d !== definition; });
+        return pickers.open({ logAgentValueId: $scope.selectedEnvironment.LogAgentValueId, pattern: $scope.articles.integrationKeyPattern, myApplications: names(),
+            profiles: $scope.articleSettings.Profiles, documentProfile: $scope.articles.integrationProfile, maxArticles: $scope.maxArticles(), remainingArticles: $scope.maxArticles() - $scope.articleCount(),
+            runTitles: others.map(function (d) { return d.Title; }), runRouteIds: [].concat.apply([], others.map(function (d) { return d.RouteIds; })),
+            title: definition && definition.Title, routeIds: definition && definition.RouteIds, editing: !!definition, articleId: definition && definition.ArticleId });
+    }
+    $scope.defineIntegrationArticle = function () {
+        return picked(null).then(function (definition) { $scope.articles.definitions.push(definition); }, angular.noop);
+    };
+    $scope.editIntegrationArticle = function (definition) {
+        return picked(definition).then(function (changed) { $scope.articles.definitions[$scope.articles.definitions.indexOf(definition)] = changed; }, angular.noop);
+    };
+    $scope.removeIntegrationArticle = function (definition) { $scope.articles.definitions.splice($scope.articles.definitions.indexOf(definition), 1); };
+    $scope.definitionRouteCount = function (definition) { return definition.RouteIds.length; };
+    $scope.definitionProfileName = function (definition) {
+        return ($scope.articleSettings.Profiles.filter(function (profile) { return profile.ArticleId === definition.DocumentProfileId; })[0] || {}).Title;
+    };
+    // A row's preview: the whole run planned without writing, that row's Article rendered.
+    $scope.previewArticle = function (index) {
+        var a = $scope.articles;
+        a.previewIndex = index;
+        a.loadingPreview = true;
+        a.preview = a.previewError = null;
+        return call('POST', 'api/C4/BizTalk/articles/preview', { LogAgentValueId: $scope.selectedEnvironment.LogAgentValueId, BizTalkApplicationNames: names(), Articles: articlesRequest(), SampleIndex: index })
+            .then(function (preview) { a.preview = preview; }, function (error) { a.previewError = error.message; }).finally(function () { a.loadingPreview = false; });
+    };
     $scope.articleApplications = function () { return $scope.articleSettings ? $scope.articleSettings.Applications : []; };
     $scope.integrationProfiles = $scope.buildingBlockProfiles = $scope.entryPointProfiles = $scope.applicationOverviewProfiles = function () { return $scope.articleSettings ? $scope.articleSettings.Profiles : []; };
     $scope.maxArticles = function () { return $scope.articleSettings ? $scope.articleSettings.MaxArticlesPerRun : 0; };
@@ -171,9 +254,100 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         };
     }
 
-    // Diagram types.
+    // Grounding: a System for each application of the run, the one stored for it when there is one, else created on
+    // generate under the name given; and the Integration whose landscape is updated.
+    $scope.systemRoute = webClientBaseUrl + 'Repository/System';
+    function loadGrounding() {
+        $scope.onUpdateIntegrationLandscapeChanged();
+        if ($scope.applicationGroundingPlans || !$scope.generateGallerelRepositoryArtifacts) return;
+        $scope.loadingApplicationGrounding = true;
+        call('GET', 'api/C4/BizTalk/articles/environments/' + $scope.selectedEnvironment.LogAgentValueId + '/application-systems').then(function (assigned) {
+            $scope.applicationGroundingPlans = names().concat($scope.articles.touchedApplications.filter(function (name) { return names().indexOf(name) < 0; })).map(function (name) {
+                var system = assigned.filter(function (a) { return a.ApplicationName.toLowerCase() === name.toLowerCase(); })[0];
+                return { BizTalkApplicationName: name, SelectedSystem: system ? { SystemId: system.SystemId, Name: system.SystemName } : null, CreateIfMissing: true, SystemNameForCreate: name, ProposedSystemName: name };
+            });
+        }, function () { $scope.applicationGroundingPlans = []; }).finally(function () { $scope.loadingApplicationGrounding = false; });
+    }
+    $scope.getGroundingPlanMode = function (plan) {
+        return plan.SelectedSystem && plan.SelectedSystem.SystemId ? 'Existing' : plan.CreateIfMissing && (plan.SystemNameForCreate || '').trim() ? 'Create' : 'Unresolved';
+    };
+    $scope.getGroundingPlanStatus = function (plan) {
+        return { Existing: 'Bound to the System ' + (plan.SelectedSystem || {}).Name, Create: 'The System ' + plan.SystemNameForCreate + ' is created on generate', Unresolved: 'Choose a System or create one' }[$scope.getGroundingPlanMode(plan)];
+    };
+    $scope.isApplicationGroundingComplete = function () {
+        return !$scope.generateGallerelRepositoryArtifacts || ($scope.applicationGroundingPlans || []).every(function (plan) { return $scope.getGroundingPlanMode(plan) !== 'Unresolved'; });
+    };
+    $scope.getGroundingSummaryText = function () {
+        if (!$scope.generateGallerelRepositoryArtifacts) return 'Skipped (no repository artifacts)';
+        return ($scope.applicationGroundingPlans || []).map(function (plan) { return plan.BizTalkApplicationName + ': ' + $scope.getGroundingPlanStatus(plan); }).join('; ');
+    };
+    function lister(route) {
+        var director = { values: [], load: function ($select) {
+            return webApiService.get(route, { filter: $select.search, numberOfItems: 25, page: 1 }).then(function (result) { director.values = result.items; });
+        } };
+        return director;
+    }
+    $scope.selectDirectorScopeSystems = lister('api/Systems');
+    $scope.selectDirectorIntegrations = lister('api/Integrations');
+    $scope.onUpdateIntegrationLandscapeChanged = function () {
+        if ($scope.updateIntegrationLandscape && !$scope.newTargetIntegrationName && !$scope.selectedTargetIntegration) $scope.newTargetIntegrationName = $scope.getResolvedDiagramSetName();
+    };
+    $scope.isIntegrationSelectionComplete = function () { return !!$scope.selectedTargetIntegration || !!($scope.newTargetIntegrationName || '').trim(); };
+    $scope.getIntegrationSummaryText = function () {
+        if (!$scope.updateIntegrationLandscape) return 'Not updated';
+        return $scope.selectedTargetIntegration ? $scope.selectedTargetIntegration.Name : 'Created or reused by name: ' + $scope.newTargetIntegrationName;
+    };
+
+    // Diagram types; Dynamic needs runtime activity in the DTA window (by default the last 7 days, at most 500 entries).
     $scope.getSelectedDiagramTypes = function () { return $scope.diagramTypeOptions.filter(function (dt) { return dt.selected; }); };
     $scope.isDynamicDiagramSelected = function () { return $scope.getSelectedDiagramTypes().some(function (dt) { return dt.key === 'dynamic'; }); };
+    $scope.runtimeEvidenceMaxEntriesLimit = 5000;
+    function range() {
+        var parts = ($scope.runtimeEvidenceFilters.rangeText || '').split(' - ');
+        return parts.length === 2 ? { from: moment(parts[0], format, true), to: moment(parts[1], format, true) } : null;
+    }
+    $scope.onRuntimeEvidenceRangeInputChanged = function () {
+        var r = range(), f = $scope.runtimeEvidenceFilters;
+        f.validationError = !f.rangeText ? null : !r || !r.from.isValid() || !r.to.isValid() ? 'Give the window as ' + format + ' - ' + format + '.' : r.from.isAfter(r.to) ? 'The window ends before it starts.' : null;
+        $scope.hasPendingRecommendationRefresh = true;
+    };
+    $scope.onRuntimeEvidenceMaxEntriesChanged = function () {
+        var f = $scope.runtimeEvidenceFilters, max = f.maxEntries;
+        f.validationError = !(max >= 1 && max <= $scope.runtimeEvidenceMaxEntriesLimit && max % 1 === 0) ? 'Max entries is a whole number from 1 to ' + $scope.runtimeEvidenceMaxEntriesLimit + '.' : null;
+        $scope.hasPendingRecommendationRefresh = true;
+    };
+    $scope.showRuntimeEvidenceDateRangePicker = function () { $('#biztalkWizardRuntimeEvidenceDateRange').focus(); };
+    function windowOf(bounds) {
+        return bounds && bounds.from ? bounds.from.format(format) + ' - ' + bounds.to.format(format) + ', at most ' + bounds.maxEntries + ' entries' : 'The last 7 days, at most ' + (bounds ? bounds.maxEntries : 500) + ' entries';
+    }
+    $scope.getRuntimeEvidenceFromText = function () { var r = range(); return r && r.from.isValid() ? r.from.format(format) : '7 days ago'; };
+    $scope.getRuntimeEvidenceToText = function () { var r = range(); return r && r.to.isValid() ? r.to.format(format) : 'now'; };
+    $scope.getAppliedRuntimeEvidenceWindowSummary = function () { return windowOf($scope.appliedRuntimeEvidence); };
+    $scope.refreshRecommendations = function () {
+        var r = range(), bounds = angular.extend({ maxEntries: $scope.runtimeEvidenceFilters.maxEntries }, r && r.from.isValid() && r.to.isValid() ? r : {});
+        var params = { includeRuntimeEvidence: true, maxEntries: bounds.maxEntries, fromDate: bounds.from ? bounds.from.format() : undefined, toDate: bounds.to ? bounds.to.format() : undefined };
+        $scope.loadingRecommendations = true;
+        $scope.recommendationError = null;
+        return $q.all(names().map(function (name) {
+            return call('GET', discovery + '/' + $scope.selectedEnvironment.LogAgentValueId + '/applications/' + encodeURIComponent(name) + '/recommendations', null, params);
+        })).then(function (answers) {
+            var recommendations = [].concat.apply([], answers);
+            $scope.diagramTypeOptions.forEach(function (dt) {
+                var mine = recommendations.filter(function (rec) { return rec.DiagramType.toLowerCase() === dt.key; });
+                if (!mine.length) return;
+                dt.isRecommended = mine.some(function (rec) { return rec.IsSuitable; });
+                dt.reason = mine.map(function (rec) { return rec.Reason; }).join(' ');
+                if (dt.key !== 'dynamic') return;
+                dt.disabled = !dt.isRecommended;
+                dt.isAutoSelectedByRecommendation = dt.selected = dt.isRecommended;
+            });
+            $scope.appliedRuntimeEvidence = bounds;
+            $scope.runtimeEvidenceChecked = true;
+            $scope.hasPendingRecommendationRefresh = false;
+            $scope.recommendationRefreshMessage = 'Dynamic eligibility refreshed.';
+        }, function (error) { $scope.recommendationError = error.message; }).finally(function () { $scope.loadingRecommendations = false; });
+    };
+    $scope.onDiagramTypeSelectionChanged = function (dt) { if (dt.key === 'dynamic' && dt.selected && !$scope.runtimeEvidenceChecked) $scope.refreshRecommendations(); };
 
     // Confirm and generate.
     $scope.canGenerateBizTalk = function () { return !$scope.generating && $scope.selectedApplications.length > 0 && (!$scope.generateC4Diagrams || $scope.getSelectedDiagramTypes().length > 0); };
@@ -186,8 +360,20 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
             GenerateC4Diagrams: $scope.generateC4Diagrams, DiagramTypesToGenerate: $scope.generateC4Diagrams ? $scope.getSelectedDiagramTypes().map(function (dt) { return dt.type; }) : [],
             DiagramSetName: $scope.getResolvedDiagramSetName(), GenerateGallerelRepositoryArtifacts: $scope.generateGallerelRepositoryArtifacts,
             GenerateSnapshotProvenanceCustomMetadata: $scope.generateSnapshotProvenanceCustomMetadata, AddMonitoring: $scope.addMonitoring,
-            GenerateArticles: $scope.generateArticles, Articles: $scope.generateArticles ? articlesRequest() : null
+            BizTalkMonitorAgentId: $scope.addMonitoring ? $scope.selectedBizTalkMonitorAgentId : null,
+            GenerateArticles: $scope.generateArticles, Articles: $scope.generateArticles ? articlesRequest() : null,
+            ApplicationGroundings: $scope.generateGallerelRepositoryArtifacts ? ($scope.applicationGroundingPlans || []).map(function (plan) {
+                var system = plan.SelectedSystem && plan.SelectedSystem.SystemId ? plan.SelectedSystem : null;
+                return { BizTalkApplicationName: plan.BizTalkApplicationName, ScopeEntityType: 'System', ScopeEntityId: system ? system.SystemId : null, ScopeEntityName: system ? system.Name : plan.SystemNameForCreate, CreateIfMissing: !!plan.CreateIfMissing };
+            }) : [],
+            UpdateIntegrationLandscape: $scope.generateC4Diagrams && $scope.updateIntegrationLandscape,
+            TargetIntegrationId: $scope.selectedTargetIntegration ? $scope.selectedTargetIntegration.IntegrationId : null,
+            TargetIntegrationName: $scope.selectedTargetIntegration ? $scope.selectedTargetIntegration.Name : $scope.newTargetIntegrationName || null
         };
+        if ($scope.generateC4Diagrams && $scope.isDynamicDiagramSelected() && $scope.appliedRuntimeEvidence) {
+            var bounds = $scope.appliedRuntimeEvidence;
+            angular.extend(request, { FromDate: bounds.from ? bounds.from.format() : null, ToDate: bounds.to ? bounds.to.format() : null, MaxEntries: bounds.maxEntries });
+        }
         if ($scope.createSelectedSet) resolution = { ConflictResolution: 'update', ExistingDiagramSetId: $scope.createSelectedSet.C4DiagramSetId };
         if (resolution) angular.extend(request, resolution);
         return call('POST', 'api/C4/BizTalk/generate', request).then(function (result) { $scope.generationResult = result; }, function (error) {

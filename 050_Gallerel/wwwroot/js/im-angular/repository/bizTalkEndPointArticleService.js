@@ -1,5 +1,6 @@
-// The BizTalk buttons of an end point's page (Document this port, Document the integration), its endPointArticle; the
-// run shows in Parts/_BizTalkArticleRun (busy, outcome, error). Both read the end point's BizTalk context (its
+// The BizTalk buttons of an end point's page, its edit page and the End Points list's rows (Document this port, Document
+// the integration), their endPointArticle; the run shows in Parts/_BizTalkArticleRun (busy, outcome, error). canDocument:
+// a BizTalk port (types 1 to 5) of a Log Agent, as the end point's page decides on the server. Both read the end point's BizTalk context (its
 // environment, port, applications, building block and routes) from api/C4/BizTalk/articles/endpoints/{id}/context, then
 // run api/C4/BizTalk/articles/generate: runPort the port's Building Block, run an Integration Article of its routes (existing
 // articles updated, orchestrations as ODX, the wizard's defaults; the Web API refuses a request without them).
@@ -27,6 +28,10 @@ gallerelApp.factory('bizTalkEndPointArticleService', ['$http', '$q', function ($
         }, function (message) { runner.error = message; }).finally(function () { runner.busy = false; });
     }
 
+    runner.canDocument = function (endPoint) {
+        var type = endPoint && endPoint.EndPointType && endPoint.EndPointType.EndPointTypeId;
+        return !!(endPoint && endPoint.LogAgent && endPoint.LogAgent.LogAgentId > 0 && type >= 1 && type <= 5);
+    };
     runner.runPort = function (id) {
         return start(id, 'Documenting the port ...', function (context) { return { BuildingBlocks: [context.BuildingBlock], BindEndPoints: true }; });
     };

@@ -1,7 +1,8 @@
 // Diagram Sets (/Repository/C4DiagramSets): the sets from api/C4DiagramSets in an ng-table, filtered by text; each
-// links to its set's page.
+// links to its set's page. The Generate from BizTalk wizard's modal hands itself to bizTalkWizardModal.
 gallerelApp.controller('c4diagramSetsController', ['$scope', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', function ($scope, NgTableParams, webApiService, c4DiagramHelpers) {
     $scope.apiCalls = webApiService.connection();
+    $scope.bizTalkWizardModal = new ModalManager();
     $scope.c4Routes = c4DiagramHelpers.routes;
     $scope.filters = { filter: '' };
     $scope.tableData = [];

@@ -1,7 +1,9 @@
 // The edit page of an end point (/Repository/ItemEdit?item=EndPoint&id=N): loads it from api/EndPoints/{id} and saves it there
-// with PUT (a new one with POST to api/EndPoints), once its required fields are filled in (repositoryManagers.item).
-gallerelApp.controller('endPointController', ['$scope', 'repositoryManagers', function ($scope, repositoryManagers) {
+// with PUT (a new one with POST to api/EndPoints), once its required fields are filled in (repositoryManagers.item); its
+// BizTalk buttons: endPointArticle.
+gallerelApp.controller('endPointController', ['$scope', 'repositoryManagers', 'bizTalkEndPointArticleService', function ($scope, repositoryManagers, bizTalkEndPointArticleService) {
     repositoryManagers.item($scope, 'endPoint', 'api/EndPoints', 'EndPoints');
+    $scope.endPointArticle = bizTalkEndPointArticleService;
 }]);
 
 // An end point's page (/Repository/EndPoint/N): the end point from api/EndPoints/{id} (its Services card and the
