@@ -106,6 +106,9 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()));
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
+        // Issue 96 (BizTalk articles, route picker, wizard): the Integrations, Systems and End Points lists and an integration's edit page, with their BizTalk parts.
+        foreach (var (name, url) in new[] { ("bizTalkIntegrations", "/Repository/Integrations"), ("bizTalkIntegrationEdit", "/Repository/Integration/1/Edit"), ("bizTalkSystems", "/Repository/Systems"), ("bizTalkEndPoints", "/Repository/EndPoints") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
