@@ -4,10 +4,14 @@ const { open, collection, rendered } = require('./page');
 
 // A repository list screen shows the items it was given, its row's View link opens the item's page (rendered by the
 // web client from the Web API's item); the item's edit page PUTs the changed fields to its route and, with the Name
-// emptied, shows the Name's message and sends nothing.
+// emptied, shows the Name's message and sends nothing. The BizTalk parts' look-ups (issue 96) find nothing.
+const noBizTalk = $httpBackend => {
+    $httpBackend.whenGET(/^\/api\/Articles\/Links(\/Counts)?\?/).respond(collection([]));
+    $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/articles\/systems\/with-application\?/).respond([]);
+};
 function listAndEdit(list, route, key, item) {
     const id = item[key.charAt(0).toUpperCase() + key.slice(1) + 'Id'];
-    const page = open(list, $httpBackend => $httpBackend.whenGET(new RegExp('^/api/' + route + '\\?')).respond(collection([item])));
+    const page = open(list, $httpBackend => { noBizTalk($httpBackend); $httpBackend.whenGET(new RegExp('^/api/' + route + '\\?')).respond(collection([item])); });
     page.flush();
     const rows = page.$(`tr[ng-repeat^="${key} in $data"]`);
     assert.equal(rows.length, 1);
@@ -18,6 +22,7 @@ function listAndEdit(list, route, key, item) {
 
     const puts = [];
     const edit = open(key + 'Edit', $httpBackend => {
+        noBizTalk($httpBackend);
         $httpBackend.whenGET(`/api/${route}/${id}`).respond(collection([item]));
         $httpBackend.whenPUT(`/api/${route}/${id}`).respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
     });
