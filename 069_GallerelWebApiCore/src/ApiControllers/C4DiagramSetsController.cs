@@ -1,6 +1,6 @@
 /*
  * Serves the REST endpoints for C4 diagram sets: a paged and cached list, single reads, create,
- * edit, delete, permanent delete, restore, tags, ZIP exports in rendered and text formats,
+ * edit, delete, permanent delete, restore, tags, link sync, ZIP exports in rendered and text formats,
  * generation from landscape or BPM data, assistance reads and writes, and Draft creation from
  * bindings. Almost every set-scoped action first calls GetC4DiagramSetForRequestAsync, which asks
  * the security service whether the caller may see the set and turns a refusal into the matching
@@ -11,6 +11,7 @@
  * in memory. Unexpected exceptions are caught per action, logged with the request URI and returned
  * as a 500 ApiCollection.
  */
+using System.Transactions;
 using LazyCache;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -77,6 +78,10 @@ public class C4DiagramSetsController : ControllerBase
     /// and answers 503 before it loads any diagrams.
     /// </summary>
     private readonly IMermaidRenderingService _mermaidRenderer;
+    /// <summary>
+    /// Finds and adds the links between a set's diagrams for SyncLinks.
+    /// </summary>
+    private readonly IC4DiagramLinkSyncService _linkSyncService;
     private readonly IC4ILGeneratorService _generatorService;
     private readonly IC4DiagramAssistanceService _assistanceService;
     private readonly IC4DiagramAssistanceSuppressionStore _suppressionStore;
@@ -108,7 +113,7 @@ public class C4DiagramSetsController : ControllerBase
         IC4DiagramSetSecurityService securityService, C4DiagramRepository diagramRepository,
         IMermaidRenderingService mermaidRenderer, IC4ILGeneratorService generatorService,
         IC4DiagramAssistanceService assistanceService, IC4DiagramAssistanceSuppressionStore suppressionStore,
-        IC4DiagramAssistanceImpactService impactService,
+        IC4DiagramAssistanceImpactService impactService, IC4DiagramLinkSyncService linkSyncService,
         Gallerel.Libraries.Core.ServiceManager serviceManager = null,
         Gallerel.Libraries.Core.ContractManager contractManager = null)
     {
@@ -122,6 +127,7 @@ public class C4DiagramSetsController : ControllerBase
         _assistanceService = assistanceService;
         _suppressionStore = suppressionStore;
         _impactService = impactService;
+        _linkSyncService = linkSyncService;
         _serviceManager = serviceManager;
         _contractManager = contractManager;
     }
@@ -813,6 +819,160 @@ public class C4DiagramSetsController : ControllerBase
         var apiCollection = ApiCollectionHelper.GetApiCollection(500, message, ex);
         _logger.LogError(ex, @"Uri: '{C4DiagramSets_RequestUri}', {C4DiagramSets_Action}: {C4DiagramSets_ErrorMessage}", HttpContext.GetRequestUriString(), action, apiCollection.GetErrorMessageForLog());
         return StatusCode(500, apiCollection);
+    }
+
+
+    ///<summary>
+    /// Synchronizes diagram links for a limited selection of component diagrams in a set.
+    /// Links are validated against direct and integration containers in the same diagram set.
+    ///</summary>
+    [ProducesResponseType(200, Type = typeof(C4DiagramSetSyncLinksResult))]
+    [ProducesResponseType(400, Type = typeof(Error))]
+    [ProducesResponseType(401, Type = typeof(Error))]
+    [ProducesResponseType(404, Type = typeof(Error))]
+    [ProducesResponseType(500, Type = typeof(Error))]
+    [HttpPost]
+    [Route("{id:int}/sync-links")]
+    [Authorize(Policy = "Administrator | Repository_M:Repository_C4DiagramSets")]
+    public async Task<ActionResult<C4DiagramSetSyncLinksResult>> SyncLinks(
+        int id,
+        [FromBody] C4DiagramSetSyncLinksRequest request,
+        bool includeRestricted = false)
+    {
+        var correlationId = SequentialGuid.NewSequentialGuid();
+        try
+        {
+            if (request?.DiagramIds == null || request.DiagramIds.Count == 0)
+            {
+                var badRequestError = ApiCollectionHelper.GetApiCollection(400, "At least one diagram ID must be provided.");
+                return BadRequest(badRequestError);
+            }
+
+            var (errorResult, _) = await GetC4DiagramSetForRequestAsync(id, includeRestricted);
+
+            if (errorResult != null)
+                return errorResult;
+
+            var aggregated = new C4DiagramSetSyncLinksResult();
+            var selectedDiagramIds = request.DiagramIds.Distinct().ToHashSet();
+
+            using (var transactionScope = new TransactionScope(
+                       TransactionScopeOption.Required,
+                       TransactionScopeAsyncFlowOption.Enabled))
+            {
+                foreach (var diagramId in request.DiagramIds)
+                {
+                    var syncResult = await _linkSyncService.SynchronizeLinksAsync(
+                        diagramId,
+                        id,
+                        request.AddOnly,
+                        correlationId,
+                        allowedTargetDiagramIds: selectedDiagramIds);
+
+                    aggregated.DiagramsSynced++;
+                    aggregated.LinksCreated += syncResult.LinksCreated;
+                    aggregated.LinksRemoved += syncResult.LinksRemoved;
+                    aggregated.DuplicatesSkipped += syncResult.DuplicatesSkipped;
+
+                    if (syncResult.Warnings?.Count > 0)
+                    {
+                        foreach (var warning in syncResult.Warnings)
+                        {
+                            if (!string.IsNullOrWhiteSpace(warning)
+                                && !aggregated.Warnings.Contains(warning))
+                                aggregated.Warnings.Add(warning);
+                        }
+                    }
+                }
+
+                transactionScope.Complete();
+            }
+
+            return Ok(aggregated);
+        }
+        catch (Exception exception)
+        {
+            var errorResult = ApiCollectionHelper.GetApiCollection(500, "Could not synchronize diagram links for the set", exception);
+
+            _logger.LogError(
+                exception,
+                "Uri: '{C4DiagramSets_SyncLinks_RequestUri}', {C4DiagramSets_SyncLinks_ErrorMessage}",
+                HttpContext.GetRequestUriString(),
+                errorResult.GetErrorMessageForLog());
+
+            return StatusCode(500, errorResult);
+        }
+    }
+
+    ///<summary>
+    /// Removes diagram links for a limited selection of component diagrams in a set.
+    ///</summary>
+    [ProducesResponseType(200, Type = typeof(C4DiagramSetSyncLinksResult))]
+    [ProducesResponseType(400, Type = typeof(Error))]
+    [ProducesResponseType(401, Type = typeof(Error))]
+    [ProducesResponseType(404, Type = typeof(Error))]
+    [ProducesResponseType(500, Type = typeof(Error))]
+    [HttpPost]
+    [Route("{id:int}/sync-links/clear")]
+    [Authorize(Policy = "Administrator | Repository_M:Repository_C4DiagramSets")]
+    public async Task<ActionResult<C4DiagramSetSyncLinksResult>> ClearLinks(
+        int id,
+        [FromBody] C4DiagramSetSyncLinksRequest request,
+        bool includeRestricted = false)
+    {
+        var correlationId = SequentialGuid.NewSequentialGuid();
+        try
+        {
+            if (request?.DiagramIds == null || request.DiagramIds.Count == 0)
+            {
+                var badRequestError = ApiCollectionHelper.GetApiCollection(400, "At least one diagram ID must be provided.");
+                return BadRequest(badRequestError);
+            }
+
+            var (errorResult, _) = await GetC4DiagramSetForRequestAsync(id, includeRestricted);
+
+            if (errorResult != null)
+                return errorResult;
+
+            var aggregated = new C4DiagramSetSyncLinksResult();
+
+            using (var transactionScope = new TransactionScope(
+                       TransactionScopeOption.Required,
+                       TransactionScopeAsyncFlowOption.Enabled))
+            {
+                foreach (var diagramId in request.DiagramIds)
+                {
+                    var links = await _diagramRepository.GetLinksForDiagramAsync(diagramId);
+                    var candidateLinks = request.IncludeManualLinks
+                        ? links
+                        : links.Where(link => link.IsAutoCreated).ToList();
+
+                    aggregated.DiagramsSynced++;
+                    aggregated.LinksRemoved += candidateLinks.Count;
+
+                    foreach (var link in candidateLinks)
+                    {
+                        await _diagramRepository.DeleteLinkAsync(link.C4DiagramLinkId, correlationId);
+                    }
+                }
+
+                transactionScope.Complete();
+            }
+
+            return Ok(aggregated);
+        }
+        catch (Exception exception)
+        {
+            var errorResult = ApiCollectionHelper.GetApiCollection(500, "Could not remove diagram links for the set", exception);
+
+            _logger.LogError(
+                exception,
+                "Uri: '{C4DiagramSets_ClearLinks_RequestUri}', {C4DiagramSets_ClearLinks_ErrorMessage}",
+                HttpContext.GetRequestUriString(),
+                errorResult.GetErrorMessageForLog());
+
+            return StatusCode(500, errorResult);
+        }
     }
 
 
