@@ -107,6 +107,10 @@ public class ClientScriptTests
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
 
+        // Issue 92 (C4 sets): a set's page, the Diagram Sets list and /Admin/C4Diagrams for the user with every right.
+        foreach (var (name, url) in new[] { ("c4SetAllRights", "/Repository/C4DiagramSetDetail/1"), ("c4SetsAllRights", "/Repository/C4DiagramSets"), ("c4DiagramsAdmin", "/Admin/C4Diagrams") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -71,6 +71,7 @@ const generated = [200, { DiagramSetId: 3, DiagramsCreated: 3, DiagramsGenerated
 test('the Generate from BizTalk wizard generates the applications picked, a set of that name is added to on request, a set\'s page generates into it', () => {
     const posts = [];
     const page = open('bizTalkC4DiagramSets', $httpBackend => {
+        $httpBackend.whenGET(/^permissions-table\/|^\/api\/Roles\?/).respond((method, url) => [200, url[0] === '/' ? collection([]) : '']); // the set modal's role modal
         $httpBackend.whenGET(/^\/api\/C4DiagramSets\?/).respond(collection([]));
         answerWizard(posts, [[409, { Message: 'A Diagram Set named so exists.', ExistingDiagramSetId: 3 }], generated])($httpBackend);
     });
@@ -89,6 +90,7 @@ test('the Generate from BizTalk wizard generates the applications picked, a set 
     const setPosts = [];
     const set = open('bizTalkC4DiagramSet', $httpBackend => {
         $httpBackend.whenGET(/^permissions-table\//).respond(200, '');
+        $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([])); // the role modal of the set's Edit
         $httpBackend.whenGET('/api/C4DiagramSets/1').respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform' }]));
         $httpBackend.whenGET(/^\/api\/C4Diagrams\?/).respond(collection([]));
         answerWizard(setPosts, [generated])($httpBackend);

@@ -15,6 +15,7 @@ const answerDiagram = $httpBackend => {
 
 test('the diagram sets are listed, and a set lists its diagrams', () => {
     const sets = open('c4DiagramSets', $httpBackend => {
+        $httpBackend.whenGET(/^permissions-table\/|^\/api\/Roles\?/).respond((method, url) => [200, url[0] === '/' ? collection([]) : '']); // the set modal's role modal
         $httpBackend.whenGET(/^\/api\/C4DiagramSets\?/).respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform', ActiveDiagramCount: 1, DraftDiagramCount: 1 }]));
     });
     sets.flush();
@@ -27,6 +28,7 @@ test('the diagram sets are listed, and a set lists its diagrams', () => {
     const set = open('c4DiagramSet', $httpBackend => {
         // The set's role modal names ng-table header templates that no view holds.
         $httpBackend.whenGET(/^permissions-table\//).respond(200, '');
+        $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([])); // the role modal of the set's Edit
         $httpBackend.whenGET('/api/C4DiagramSets/1').respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform' }]));
         $httpBackend.whenGET(/^\/api\/C4Diagrams\?/).respond((method, url) => {
             asked = new URL(url, 'http://localhost');

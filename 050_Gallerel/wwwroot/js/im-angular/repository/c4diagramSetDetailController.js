@@ -1,7 +1,10 @@
 // A diagram set's page (/Repository/C4DiagramSetDetail/{id}): the set from api/C4DiagramSets/{id} in the header and
 // its diagrams from api/C4Diagrams?c4DiagramSetId={id} in an ng-table, filtered by text and state; a row's name
-// and View lead to the diagram's page.
-gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$window', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', function ($scope, $window, NgTableParams, webApiService, c4DiagramHelpers) {
+// and View lead to the diagram's page. The list's calls are c4DiagramsList's, Edit is c4DiagramSetEditor's (the set
+// reloaded once saved) and the exports c4DiagramExport's. Sync opens the set's diagrams (Active and Draft, filtered by
+// state), and Sync or, confirmed, Clear selected links posts the checked ones to api/C4DiagramSets/{id}/sync-links or
+// sync-links/clear and shows what the Web API did.
+gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$http', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', 'c4DiagramsList', 'c4DiagramSetEditor', 'c4DiagramExport', function ($scope, $http, NgTableParams, webApiService, c4DiagramHelpers, c4DiagramsList, c4DiagramSetEditor, c4DiagramExport) {
     $scope.apiCalls = webApiService.connection();
     $scope.c4Routes = c4DiagramHelpers.routes;
     $scope.filters = { filter: '', diagramState: null };
@@ -15,10 +18,14 @@ gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$window', 'Ng
 
     $scope.init = function (setId) {
         $scope.fixedSetId = setId;
-        webApiService.get('api/C4DiagramSets/' + setId, null, $scope.apiCalls).then(function (result) {
-            $scope.diagramSet = result.items[0];
-        });
+        loadSet();
     };
+    function loadSet() {
+        webApiService.get('api/C4DiagramSets/' + $scope.fixedSetId, null, $scope.apiCalls).then(function (result) {
+            $scope.diagramSet = result.items[0];
+            $scope.showSyncButton = true;
+        });
+    }
 
     $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
         getData: function (params) {
@@ -41,10 +48,52 @@ gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$window', 'Ng
 
     $scope.$watch('filters', function (value, old) { if (value !== old) $scope.tableParams.reload(); }, true);
 
-    $scope.getC4LevelName = c4DiagramHelpers.levelName;
-    $scope.getDiagramStateName = c4DiagramHelpers.stateName;
-    $scope.getDiagramStateBadgeClass = c4DiagramHelpers.stateBadgeClass;
-    $scope.viewDiagram = function (diagram) {
-        $window.location.href = $scope.c4Routes.diagramDetail(diagram.C4DiagramSetId, diagram.C4DiagramId);
+
+    c4DiagramsList.attach($scope);
+    c4DiagramExport.attach($scope);
+    c4DiagramSetEditor.attach($scope, function () {
+        loadSet();
+        $scope.tableParams.reload();
+    });
+    $scope.startEditSet = function () { $scope.editDiagramSet($scope.diagramSet, $scope.numberOfItems); };
+
+    $scope.setSyncLinksModal = new ModalHandle();
+    $scope.getDiagramTypeName = c4DiagramHelpers.levelName;
+    $scope.openSyncModal = function () {
+        $scope.syncResult = $scope.syncError = null;
+        $scope.syncFilterActive = $scope.syncFilterDraft = true;
+        return webApiService.get('api/C4Diagrams', { c4DiagramSetId: $scope.fixedSetId, numberOfItems: -1, page: 1 }, $scope.apiCalls).then(function (result) {
+            $scope.syncDiagramList = result.items.filter(function (d) { return d.DiagramState !== 3; }).map(function (d) { return { diagram: d, checked: true, visible: true }; });
+            $scope.onSyncCheckChanged();
+            $scope.setSyncLinksModal.open();
+        });
     };
+    $scope.toggleSyncFilter = function (state) {
+        if (state === 'active') $scope.syncFilterActive = !$scope.syncFilterActive;
+        else $scope.syncFilterDraft = !$scope.syncFilterDraft;
+        $scope.syncDiagramList.forEach(function (item) { item.visible = item.diagram.DiagramState === 1 ? $scope.syncFilterActive : $scope.syncFilterDraft; });
+        $scope.onSyncCheckChanged();
+    };
+    function syncChecked() { return $scope.syncDiagramList.filter(function (item) { return item.checked && item.visible; }).map(function (item) { return item.diagram.C4DiagramId; }); }
+    $scope.onSyncCheckChanged = function () { $scope.syncCheckedCount = syncChecked().length; };
+
+    // The two routes answer the counts themselves (C4DiagramSetSyncLinksResult), an error in Collection+JSON.
+    function postSync(route, body) {
+        $scope.syncLoading = true;
+        return $http.post(webClientBaseUrl + 'api/C4DiagramSets/' + $scope.fixedSetId + '/' + route, body).then(function (response) {
+            $scope.syncResult = response.data;
+        }, function (response) {
+            var error = response.data && response.data.Collection && response.data.Collection.Error;
+            $scope.syncError = error && error.Message ? error.Message : 'The call failed (' + response.status + ')';
+        })['finally'](function () { $scope.syncLoading = false; });
+    }
+    $scope.executeSyncLinks = function () { return postSync('sync-links', { DiagramIds: syncChecked(), AddOnly: true }); };
+    $scope.openClearSyncLinksConfirm = function () { $('#ConfirmModalClearSyncLinks').modal('show'); };
+    $scope.executeClearSyncLinks = function () {
+        $('#ConfirmModalClearSyncLinks').modal('hide');
+        return postSync('sync-links/clear', { DiagramIds: syncChecked() });
+    };
+    $scope.getSyncResultPrimaryText = function (result) { return result ? result.DiagramsSynced + ' diagrams: ' + result.LinksCreated + ' links created, ' + result.LinksRemoved + ' removed' : ''; };
+    $scope.getSyncResultSecondaryLines = function (result) { return result && result.DuplicatesSkipped ? [result.DuplicatesSkipped + ' duplicates skipped'] : []; };
+    $scope.getSyncResultWarnings = function (result) { return (result && result.Warnings) || []; };
 }]);

@@ -1,6 +1,7 @@
 // Diagram Sets (/Repository/C4DiagramSets): the sets from api/C4DiagramSets in an ng-table, filtered by text; each
-// links to its set's page.
-gallerelApp.controller('c4diagramSetsController', ['$scope', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', function ($scope, NgTableParams, webApiService, c4DiagramHelpers) {
+// links to its set's page. Add Diagram Set opens c4DiagramSetEditor's modal on a new Layered set; once saved the list
+// reloads.
+gallerelApp.controller('c4diagramSetsController', ['$scope', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', 'c4DiagramSetEditor', function ($scope, NgTableParams, webApiService, c4DiagramHelpers, c4DiagramSetEditor) {
     $scope.apiCalls = webApiService.connection();
     $scope.c4Routes = c4DiagramHelpers.routes;
     $scope.filters = { filter: '' };
@@ -25,4 +26,7 @@ gallerelApp.controller('c4diagramSetsController', ['$scope', 'NgTableParams', 'w
     });
 
     $scope.$watch('filters', function (value, old) { if (value !== old) $scope.tableParams.reload(); }, true);
+
+    c4DiagramSetEditor.attach($scope, function () { $scope.tableParams.reload(); });
+    $scope.openCreateSetModal = function () { $scope.editDiagramSet({ Name: '', Description: '', WebSite: '', DiagramMode: 1, Tags: [] }); };
 }]);

@@ -1,0 +1,117 @@
+// The C4 diagrams list (Admin/Repository/C4DiagramsPartial and its _C4DiagramsTable) on a page's scope, which lists the
+// diagrams in tableParams: c4DiagramsList.attach(scope) gives it the list's calls. A row's View opens the diagram's page;
+// New Diagram opens the create modal on the page's set, whose Create posts the diagram to api/C4Diagrams (a layered
+// Container or Component diagram, which has no scope here, once the override is confirmed, with
+// allowLayeredScopeOverride) and offers to open it in the designer; a row's Edit Properties opens the edit-properties
+// modal on the diagram from api/C4Diagrams/{id}, whose Save puts it there and whose Permanently Delete (an archived
+// diagram) deletes it; Clone as Draft posts to api/C4Diagrams/{id}/Clone, Archive to api/C4Diagrams/Delete/Batch and
+// Hard Delete deletes api/C4Diagrams/{id}, each confirmed; the list reloads.
+gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager) {
+    var levels = [0, 1, 2, 3, 4, 5].map(function (level) { return { Value: level, Name: c4DiagramHelpers.levelName(level) }; });
+    var states = [1, 2].map(function (state) { return { Value: state, Name: c4DiagramHelpers.stateName(state) }; });
+    var modes = [{ Value: 0, Name: 'Free Draw', Icon: 'far fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'far fa-layer-group' }];
+    var layerName = { 2: 'Container', 3: 'Component' };
+    return {
+        attach: function ($scope) {
+            function reload() { $scope.tableParams.reload(); }
+            $scope.c4LevelOptions = levels;
+            $scope.c4StateOptions = states;
+            $scope.c4DiagramModeOptions = modes;
+            $scope.createDiagramModal = new ModalHandle();
+            $scope.createLayeredOverrideModal = new ModalHandle();
+            $scope.customMetaDataManager = new CustomMetaDataManager('api/C4Diagrams', 0x800); // CustomMetaDataRepositoryTypes.C4Diagrams
+            $scope.getC4LevelName = c4DiagramHelpers.levelName;
+            $scope.getDiagramStateName = c4DiagramHelpers.stateName;
+            $scope.getDiagramStateBadgeClass = c4DiagramHelpers.stateBadgeClass;
+            $scope.viewDiagram = function (diagram) { $window.location.href = c4DiagramHelpers.routes.diagramDetail(diagram.C4DiagramSetId, diagram.C4DiagramId); };
+
+            // New Diagram: the modal on the page's set (its mode is the diagram's); a Context diagram by default.
+            $scope.openCreateDialog = function () {
+                $scope.createSelectedSet = $scope.diagramSet;
+                $scope.newDiagram = { Name: '', Description: '', Level: levels[1], DiagramState: states[1], DiagramMode: modes[$scope.diagramSet.DiagramMode] || modes[1], CopyTagsFromSet: false };
+                $scope.createDiagramModal.open();
+            };
+            $scope.cancelCreateDiagram = function () { $scope.createDiagramModal.close(); };
+
+            // A layered Container or Component diagram without an Architectural Scope is refused (422), unless created
+            // with the explicit override.
+            function layer() { return $scope.newDiagram ? layerName[$scope.newDiagram.Level.Value] : ''; }
+            $scope.createHasLayeredScopeBlockReason = function () { return !!layer() && $scope.newDiagram.DiagramMode.Value === 1; };
+            $scope.getCreateLayeredScopeBlockTitle = function () { return 'Layered ' + layer() + ' diagram without scope'; };
+            $scope.getCreateLayeredScopeBlockReason = function () { return 'A layered ' + layer() + ' diagram needs a System as its Architectural Scope.'; };
+            $scope.getCreateLayeredScopeBlockAction = function () { return 'Open the parent layer and use Generate next layer from a focused node or boundary to infer its scope.'; };
+            $scope.openCreateLayeredScopeOverrideDialog = function () { $scope.createLayeredOverrideModal.open(); };
+            $scope.cancelCreateLayeredScopeOverride = function () { $scope.createLayeredOverrideModal.close(); };
+            $scope.confirmCreateLayeredScopeOverride = function () {
+                $scope.createLayeredOverrideModal.close();
+                create(true);
+            };
+            $scope.isCreateDiagramButtonDisabled = function () { return !$scope.newDiagram || !$scope.newDiagram.Name || $scope.createCreatingSet || $scope.createHasLayeredScopeBlockReason(); };
+            $scope.createDiagram = function () { return $scope.isCreateDiagramButtonDisabled() ? null : create(false); };
+
+            function create(allowLayeredScopeOverride) {
+                if (!$scope.newDiagram.Name) return null;
+                var diagram = {
+                    C4DiagramSetId: $scope.createSelectedSet.C4DiagramSetId, Name: $scope.newDiagram.Name, Description: $scope.newDiagram.Description,
+                    DiagramType: $scope.newDiagram.Level.Value, DiagramState: $scope.newDiagram.DiagramState.Value, DiagramMode: $scope.newDiagram.DiagramMode.Value,
+                    Tags: $scope.newDiagram.CopyTagsFromSet ? $scope.createSelectedSet.Tags : []
+                };
+                $scope.createCreatingSet = true;
+                return webApiService.post('api/C4Diagrams' + (allowLayeredScopeOverride ? '?allowLayeredScopeOverride=true' : ''), diagram, $scope.apiCalls).then(function (result) {
+                    $scope.createCreatedDiagram = result.items[0];
+                    $scope.createDiagramModal.close();
+                    $('#ConfirmModalOpenCreatedC4DiagramDesigner').modal('show');
+                    reload();
+                })['finally'](function () { $scope.createCreatingSet = false; });
+            }
+            $scope.onConfirmOpenCreatedDiagramDesigner = function () { $scope.openDesigner($scope.createCreatedDiagram); };
+            $scope.onDeclineOpenCreatedDiagramDesigner = function () { $('#ConfirmModalOpenCreatedC4DiagramDesigner').modal('hide'); };
+
+            $scope.openDesigner = function (diagram) { $window.location.href = c4DiagramHelpers.routes.diagramDesign(diagram.C4DiagramSetId, diagram.C4DiagramId); };
+            $scope.cloneDiagramAsDraft = function (diagram) {
+                return webApiService.post('api/C4Diagrams/' + diagram.C4DiagramId + '/Clone?diagramState=2', {}, $scope.apiCalls).then(reload);
+            };
+
+            // Archive and Hard Delete act on the row picked, once their confirm modal is answered.
+            $scope.setSelectedDiagram = function (diagram) { $scope.selectedDiagram = diagram; };
+            $scope.archiveDiagram = function () {
+                return webApiService.post('api/C4Diagrams/Delete/Batch', { Ids: [$scope.selectedDiagram.C4DiagramId] }, $scope.apiCalls).then(function () {
+                    $('#ConfirmModalArchive').modal('hide');
+                    reload();
+                });
+            };
+            $scope.deleteDiagram = function () {
+                return webApiService.remove('api/C4Diagrams/' + $scope.selectedDiagram.C4DiagramId, $scope.apiCalls).then(function () {
+                    $('#ConfirmModalDelete').modal('hide');
+                    reload();
+                });
+            };
+
+            // The edit-properties modal edits the diagram on this scope; its Save and the archived diagram's
+            // Permanently Delete come back here.
+            $scope.editPropertiesModalManager = {
+                save: function () {
+                    $scope.isEditSaving = true;
+                    return webApiService.put('api/C4Diagrams/' + $scope.editDiagram.C4DiagramId, $scope.editDiagram, $scope.apiCalls).then(reload)['finally'](function () {
+                        $scope.isEditSaving = false;
+                    });
+                }
+            };
+            $scope.openEditPropertiesModal = function (diagram) {
+                return webApiService.get('api/C4Diagrams/' + diagram.C4DiagramId, null, $scope.apiCalls).then(function (result) {
+                    $scope.editDiagram = $scope.customMetaDataManager.repositoryItem = result.items[0];
+                    $scope.editPropertiesModalManager.modal.open();
+                });
+            };
+            $scope.isEditDiagramArchived = function () { return !!$scope.editDiagram && $scope.editDiagram.DiagramState === 3; };
+            $scope.showDeleteEditedDiagramConfirm = function () { $('#ConfirmModalDeleteEditedDiagram').modal('show'); };
+            $scope.deleteEditedDiagram = function () {
+                return webApiService.remove('api/C4Diagrams/' + $scope.editDiagram.C4DiagramId, $scope.apiCalls).then(function () {
+                    $('#ConfirmModalDeleteEditedDiagram').modal('hide');
+                    $scope.editPropertiesModalManager.modal.close();
+                    reload();
+                });
+            };
+        }
+    };
+}]);
