@@ -107,6 +107,17 @@ public class ClientScriptTests
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
 
+        // Issue 92 (C4 import, component types, icon picker): the Component Types list and a type's page with their edit form
+        // (Admin/ComponentTypeEditForm), for the user with every right; a set's page with its Import for one who may create C4
+        // diagrams but not modify them (the page's edit-properties modal stays out).
+        foreach (var (name, url) in new[] { ("componentTypesAllRights", "/Repository/ComponentTypes"), ("componentTypeAllRights", "/Repository/ComponentTypeDetail/1"),
+            ("componentTypeEditForm", "/Admin/ComponentTypeEditForm") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        var allRights = host.Answers["/api/settings"];
+        host.Answers["/api/settings"] = (200, allRights.Json.Replace("{\"ObjectType\":" + (int)Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryModule_C4Diagram_Modify + ",\"Permitted\":true},", ""));
+        await File.WriteAllTextAsync(Path.Combine(pages, "c4ImportSet.html"), await client.GetStringAsync("/Repository/C4DiagramSetDetail/1"));
+        host.Answers["/api/settings"] = allRights;
+
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -1,9 +1,10 @@
 // A diagram set's page (/Repository/C4DiagramSetDetail/{id}): the set from api/C4DiagramSets/{id} in the header and
 // its diagrams from api/C4Diagrams?c4DiagramSetId={id} in an ng-table, filtered by text and state; a row's name
-// and View lead to the diagram's page.
-gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$window', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', function ($scope, $window, NgTableParams, webApiService, c4DiagramHelpers) {
+// and View lead to the diagram's page. Import opens the C4 import (c4ImportWizard) on this set.
+gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$window', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', 'c4ImportWizard', function ($scope, $window, NgTableParams, webApiService, c4DiagramHelpers, c4ImportWizard) {
     $scope.apiCalls = webApiService.connection();
     $scope.c4Routes = c4DiagramHelpers.routes;
+    c4ImportWizard($scope);
     $scope.filters = { filter: '', diagramState: null };
     $scope.tableData = [];
     $scope.numberOfItems = 0;

@@ -1,14 +1,18 @@
 // A component type's page (/Repository/ComponentTypeDetail/{id}): the type from api/C4ComponentTypes/{id} and the
-// diagram elements that use it from api/C4ComponentTypes/{id}/Usage, each linked to its diagram and set.
-gallerelApp.controller('componentTypeDetailController', ['$scope', 'webApiService', 'c4DiagramHelpers', function ($scope, webApiService, c4DiagramHelpers) {
+// diagram elements that use it from api/C4ComponentTypes/{id}/Usage, each linked to its diagram and set; Edit, Delete,
+// Restore and Permanently Delete change the type (componentTypes, as the list does).
+gallerelApp.controller('componentTypeDetailController', ['$scope', '$window', 'webApiService', 'c4DiagramHelpers', 'componentTypes', function ($scope, $window, webApiService, c4DiagramHelpers, componentTypes) {
     $scope.apiCalls = webApiService.connection();
     $scope.usage = [];
+    $scope.ctIconPickerManager = new ModalManager();
 
     $scope.init = function (id) {
-        webApiService.get('api/C4ComponentTypes/' + id, null, $scope.apiCalls).then(function (result) {
+        $scope.typeId = id;
+        return webApiService.get('api/C4ComponentTypes/' + id, null, $scope.apiCalls).then(function (result) {
             $scope.componentType = result.items[0];
             $scope.componentTypeAvailable = !!$scope.componentType;
             $scope.categoryName = $scope.componentType.Category || 'Uncategorized';
+            $scope.icon = componentTypes.icon($scope.componentType);
             return webApiService.get('api/C4ComponentTypes/' + id + '/Usage', null, $scope.apiCalls);
         }).then(function (result) {
             $scope.usage = $scope.usageRows = result.items;
@@ -21,4 +25,13 @@ gallerelApp.controller('componentTypeDetailController', ['$scope', 'webApiServic
     $scope.isOverridden = function (row) { return row.Source === 'Overridden'; };
     $scope.getDiagramStateName = c4DiagramHelpers.stateName;
     $scope.getDiagramStateBadgeClass = c4DiagramHelpers.stateBadgeClass;
+
+    function reload() { return $scope.init($scope.typeId); }
+    $scope.editType = function () { componentTypes.form($scope, $scope.componentType, reload); };
+    // Only a deleted type that nothing uses any more can be deleted for good; then the page goes back to the list.
+    $scope.canPermanentlyDelete = function () { return !!$scope.componentType && $scope.componentType.IsDeleted && !$scope.componentType.IsBuiltIn && $scope.usageLoaded && !$scope.usage.length; };
+    componentTypes.actions($scope, 'componentType', 'ConfirmModalHardDeleteComponentType', function (what, outcome) {
+        if (what === 'hardDelete' && (outcome.DeletedIds || []).length) $window.location.href = webClientBaseUrl + 'Repository/ComponentTypes';
+        else return reload();
+    });
 }]);
