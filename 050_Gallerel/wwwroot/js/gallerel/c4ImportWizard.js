@@ -12,7 +12,6 @@ gallerelApp.factory('c4ImportWizard', ['$timeout', '$window', '$sce', 'webApiSer
         { description: 'PlantUML with the C4-PlantUML macros (@startuml ... @enduml).', placeholder: '@startuml\n!include <C4/C4_Context>\nPerson(user, "User")\n@enduml', accept: '.puml,.plantuml,.txt', ext: '.puml' },
         { description: 'Structurizr DSL workspace (model and views).', placeholder: 'workspace {\n  model {\n    user = person "User"\n  }\n}', accept: '.dsl,.txt', ext: '.dsl' },
         { description: 'Draw.io (diagrams.net) XML of a C4 diagram.', placeholder: '<mxfile>...</mxfile>', accept: '.drawio,.xml', ext: '.drawio' }];
-    var levels = ['System Landscape', 'Context', 'Container', 'Component', 'Dynamic', 'Deployment'];
     var svgImage = function (svg) { return 'data:image/svg+xml;base64,' + btoa(unescape(encodeURIComponent(svg || ''))); };
 
     return function ($scope) {
@@ -20,16 +19,17 @@ gallerelApp.factory('c4ImportWizard', ['$timeout', '$window', '$sce', 'webApiSer
         $scope.importModal = new ModalHandle();
         $scope.importIconPickerManager = new ModalManager();
         $scope.importApiCalls = webApiService.connection();
-        $scope.c4LevelOptions = levels.map(function (name, i) { return { Name: name + ' (L' + i + ')', Value: i }; });
-        $scope.c4StateOptions = [{ Name: 'Active', Value: 1 }, { Name: 'Draft', Value: 2 }];
-        $scope.c4DiagramModeOptions = [{ Name: 'Layered', Value: 1, Icon: 'far fa-layer-group' }, { Name: 'Free Draw', Value: 0, Icon: 'far fa-pen-nib' }];
+        // The level, state and mode pickers (the same lists as the create-diagram modal's).
+        $scope.c4LevelOptions = [0, 1, 2, 3, 4, 5].map(function (level) { return { Value: level, Name: c4DiagramHelpers.levelName(level) }; });
+        $scope.c4StateOptions = [1, 2].map(function (state) { return { Value: state, Name: c4DiagramHelpers.stateName(state) }; });
+        $scope.c4DiagramModeOptions = [{ Value: 0, Name: 'Free Draw', Icon: 'far fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'far fa-layer-group' }];
         c4EntityResolver.attach($scope);
 
         function reset(setId) {
             angular.extend($scope, {
                 importStep: setId ? 1 : 0, importSkippedStep0: !!setId, importSelectedSet: null, importCreateNewSet: false, importNewSetName: '', importNewSetDescription: '',
                 importSetError: null, importSourceFormat: 0, importTab: 'paste', importMarkup: '', importFileName: null, importDiagramName: '', importNameManual: false,
-                importDiagramLevel: null, importDiagramSubType: null, importChoices: { diagramState: $scope.c4StateOptions[1], diagramMode: $scope.c4DiagramModeOptions[0] },
+                importDiagramLevel: null, importDiagramSubType: null, importChoices: { diagramState: $scope.c4StateOptions[0], diagramMode: $scope.c4DiagramModeOptions[1] },
                 importPreserveGeometry: false, importDrawioSplitFlowOnNewLine: true, importDrawioSplitFlowOnComma: false, importDrawioSplitFlowOnSemicolon: false,
                 importValidation: null, importValidationValid: false, importValidationSummary: null, importValidationError: null, importMermaidPreviewMarkup: null,
                 importPreviewError: false, importPreviewNoMermaid: false, importPreviewZoomPercent: 100, importScopeEntity: null, importScopeEntityName: null,
@@ -119,7 +119,7 @@ gallerelApp.factory('c4ImportWizard', ['$timeout', '$window', '$sce', 'webApiSer
                 validation(null).then(function (result) {
                     var parsed = result.items[0].ParsedDiagram || {};
                     if (!$scope.importNameManual && parsed.DiagramTitle) $scope.importDiagramName = parsed.DiagramTitle;
-                    if (!$scope.importDiagramLevel && levels[parsed.DiagramType]) $scope.onImportLevelChange($scope.importDiagramLevel = $scope.c4LevelOptions[parsed.DiagramType]);
+                    if (!$scope.importDiagramLevel && $scope.c4LevelOptions[parsed.DiagramType]) $scope.onImportLevelChange($scope.importDiagramLevel = $scope.c4LevelOptions[parsed.DiagramType]);
                     $scope.importValidationValid = result.items[0].IsValid;
                     $scope.importMermaidPreviewMarkup = result.items[0].MermaidPreview || ($scope.importSourceFormat === 0 ? $scope.importMarkup : null);
                     $scope.importPreviewNoMermaid = !$scope.importMermaidPreviewMarkup;
