@@ -3,10 +3,11 @@
 // and View lead to the diagram's page. The list's calls are c4DiagramsList's, Edit is c4DiagramSetEditor's (the set
 // reloaded once saved) and the exports c4DiagramExport's. Sync opens the set's diagrams (Active and Draft, filtered by
 // state), and Sync or, confirmed, Clear selected links posts the checked ones to api/C4DiagramSets/{id}/sync-links or
-// sync-links/clear and shows what the Web API did.
-gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$http', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', 'c4DiagramsList', 'c4DiagramSetEditor', 'c4DiagramExport', function ($scope, $http, NgTableParams, webApiService, c4DiagramHelpers, c4DiagramsList, c4DiagramSetEditor, c4DiagramExport) {
+// sync-links/clear and shows what the Web API did. Import opens the C4 import (c4ImportWizard) on this set.
+gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$http', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', 'c4DiagramsList', 'c4DiagramSetEditor', 'c4DiagramExport', 'c4ImportWizard', function ($scope, $http, NgTableParams, webApiService, c4DiagramHelpers, c4DiagramsList, c4DiagramSetEditor, c4DiagramExport, c4ImportWizard) {
     $scope.apiCalls = webApiService.connection();
     $scope.c4Routes = c4DiagramHelpers.routes;
+    c4ImportWizard($scope);
     $scope.filters = { filter: '', diagramState: null };
     $scope.tableData = [];
     $scope.numberOfItems = 0;

@@ -1,7 +1,9 @@
 // C4 Diagrams (/Admin/C4Diagrams): every diagram from api/C4Diagrams in an ng-table, filtered by text and state, with
-// the diagrams list's calls (c4DiagramsList: a row's Edit Properties, Clone as Draft, Archive, Hard Delete ...).
-gallerelApp.controller('c4diagramsController', ['$scope', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', 'c4DiagramsList', function ($scope, NgTableParams, webApiService, c4DiagramHelpers, c4DiagramsList) {
+// the diagrams list's calls (c4DiagramsList: a row's Edit Properties, Clone as Draft, Archive, Hard Delete ...) and the
+// C4 import (c4ImportWizard), into a set chosen or created in its first step.
+gallerelApp.controller('c4diagramsController', ['$scope', 'NgTableParams', 'webApiService', 'c4DiagramHelpers', 'c4DiagramsList', 'c4ImportWizard', function ($scope, NgTableParams, webApiService, c4DiagramHelpers, c4DiagramsList, c4ImportWizard) {
     $scope.apiCalls = webApiService.connection();
+    c4ImportWizard($scope);
     $scope.c4Routes = c4DiagramHelpers.routes;
     $scope.filters = { filter: '', diagramState: null };
     $scope.tableData = [];
