@@ -22,6 +22,10 @@ gallerelApp.factory('c4DiagramHelpers', ['$rootScope', function ($rootScope) {
         levelName: function (level) { return levels[level] != null ? levels[level] + ' (L' + level + ')' : ''; },
         stateName: function (state) { return (states[state] || [''])[0]; },
         stateBadgeClass: function (state) { return (states[state] || [null, 'badge-secondary'])[1]; },
+        // The level, state and mode pickers of the create-diagram modal and the import.
+        levelOptions: levels.map(function (name, level) { return { Value: level, Name: name + ' (L' + level + ')' }; }),
+        stateOptions: [1, 2].map(function (state) { return { Value: state, Name: states[state][0] }; }),
+        modeOptions: [{ Value: 0, Name: 'Free Draw', Icon: 'far fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'far fa-layer-group' }],
         draw: function (element, source, conn) {
             drawn = drawn.then(function () {
                 return mermaid.run({ nodes: element.removeAttr('data-processed').text(source).get() });

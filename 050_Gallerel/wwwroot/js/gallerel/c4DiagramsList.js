@@ -7,9 +7,7 @@
 // diagram) deletes it; Clone as Draft posts to api/C4Diagrams/{id}/Clone, Archive to api/C4Diagrams/Delete/Batch and
 // Hard Delete deletes api/C4Diagrams/{id}, each confirmed; the list reloads.
 gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager) {
-    var levels = [0, 1, 2, 3, 4, 5].map(function (level) { return { Value: level, Name: c4DiagramHelpers.levelName(level) }; });
-    var states = [1, 2].map(function (state) { return { Value: state, Name: c4DiagramHelpers.stateName(state) }; });
-    var modes = [{ Value: 0, Name: 'Free Draw', Icon: 'far fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'far fa-layer-group' }];
+    var levels = c4DiagramHelpers.levelOptions, states = c4DiagramHelpers.stateOptions, modes = c4DiagramHelpers.modeOptions;
     var layerName = { 2: 'Container', 3: 'Component' };
     return {
         attach: function ($scope) {

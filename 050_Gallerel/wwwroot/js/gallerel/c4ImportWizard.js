@@ -20,9 +20,9 @@ gallerelApp.factory('c4ImportWizard', ['$timeout', '$window', '$sce', 'webApiSer
         $scope.importIconPickerManager = new ModalManager();
         $scope.importApiCalls = webApiService.connection();
         // The level, state and mode pickers (the same lists as the create-diagram modal's).
-        $scope.c4LevelOptions = [0, 1, 2, 3, 4, 5].map(function (level) { return { Value: level, Name: c4DiagramHelpers.levelName(level) }; });
-        $scope.c4StateOptions = [1, 2].map(function (state) { return { Value: state, Name: c4DiagramHelpers.stateName(state) }; });
-        $scope.c4DiagramModeOptions = [{ Value: 0, Name: 'Free Draw', Icon: 'far fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'far fa-layer-group' }];
+        $scope.c4LevelOptions = c4DiagramHelpers.levelOptions;
+        $scope.c4StateOptions = c4DiagramHelpers.stateOptions;
+        $scope.c4DiagramModeOptions = c4DiagramHelpers.modeOptions;
         c4EntityResolver.attach($scope);
 
         function reset(setId) {
