@@ -158,6 +158,7 @@ function toArticles(answer) {
     const page = open('bizTalkC4DiagramSets', $httpBackend => {
         $httpBackend.whenGET(/^\/api\/C4DiagramSets\?/).respond(collection([]));
         answer($httpBackend, calls);
+        $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([])); // the role modal of the set's Edit
         answerWizard(calls, [[200, { ...generated[1], Articles: { CorrelationId: 'run-1', Counts: {}, Documents: [], Warnings: [] } }]])($httpBackend);
         $httpBackend.whenGET('/api/C4/BizTalk/Discovery/environments/5/article-settings').respond({ DefaultIntegrationKeyPattern: '^(INT\\d+)', MaxArticlesPerRun: 10, Profiles: [], Applications: [] });
         $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/Discovery\/environments\/5\/routes\/suggestions/).respond({ PatternInvalid: false, RouteCount: 3, MatchedRouteCount: 2, Suggestions: [{ Key: 'INT0042', RouteIds: ['sp:SP_Orders', 'sp:SP_Audit'], Applications: ['Orders'] }] });

@@ -8,6 +8,8 @@ test('a set\'s Import validates the markup, takes its scope, resolves its elemen
     const sent = [];
     const page = open('c4ImportSet', $httpBackend => {
         $httpBackend.whenGET('/api/C4DiagramSets/1').respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform', DiagramMode: 1 }]));
+        $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([])); // the role modal of the set's Edit
+        $httpBackend.whenGET(/^\/api\/(Integrations|C4ComponentTypes)\?/).respond(collection([])); // the BizTalk wizard's Integration and the Component Type pickers
         $httpBackend.whenGET(/^\/api\/C4Diagrams\?/).respond(collection([{ C4DiagramId: 4, C4DiagramSetId: 1, Name: 'Orders' }]));
         $httpBackend.whenPOST('/api/C4Diagrams/import/validate').respond((m, u, body) => { sent.push(JSON.parse(body)); return [200, collection([validated('Orders')])]; });
         $httpBackend.whenGET('/api/Systems?filter=Web&numberOfItems=25&page=1').respond(collection([{ SystemId: 3, Name: 'Webshop' }]));

@@ -54,6 +54,7 @@ test('a set\'s Mermaid draws the set\'s relations, a diagram\'s Mermaid its own 
     const asked = [], markups = [];
     const set = open('c4DiagramSet', $httpBackend => {
         $httpBackend.whenGET(/^\/api\/C4Diagram/).respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform' }]));
+        $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([])); // the role modal of the set's Edit
         $httpBackend.whenGET(/^\/api\/Mapify\/Relations\?/).respond((method, url) => { asked.push(url); return [200, collection([{ Nodes: [{ Id: 'C4DiagramSet_1', Label: 'Order platform' }], Edges: [] }])]; });
     }, drawing(markups));
     set.flush();
