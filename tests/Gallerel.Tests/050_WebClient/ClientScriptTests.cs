@@ -107,6 +107,9 @@ public class ClientScriptTests
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
 
+        // Issue 93 (images and files): the Images page for that user (edit, upload, archive), whose upload modal is the image picker (images.test.js).
+        await File.WriteAllTextAsync(Path.Combine(pages, "images.html"), await client.GetStringAsync("/Repository/Images"));
+
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

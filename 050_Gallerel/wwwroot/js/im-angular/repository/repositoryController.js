@@ -1,6 +1,6 @@
 // Repository (/Repository): a card per repository type the user may see; each card's ng-init loads the items of
 // its Web API list route, and its badge counts them (repository.<types>.length).
-gallerelApp.controller('repositoryController', ['$scope', 'webApiService', function ($scope, webApiService) {
+gallerelApp.controller('repositoryController', ['$scope', 'webApiService', 'sharedAssets', function ($scope, webApiService, sharedAssets) {
     $scope.apiCalls = webApiService.connection();
     $scope.repository = {};
 
@@ -22,6 +22,15 @@ gallerelApp.controller('repositoryController', ['$scope', 'webApiService', funct
     $scope.loadArticleDocuments = function (statsKey, pluralType) {
         return load(pluralType, 'api/Articles', { documentType: statsKey.charAt(0).toUpperCase() + statsKey.slice(1) });
     };
+
+    // Images and Files: the shared assets of their kind (api/SharedAssets?kind=).
+    ['image', 'file'].forEach(function (kind) {
+        $scope['load' + kind.charAt(0).toUpperCase() + kind.slice(1) + 's'] = function () {
+            return sharedAssets.list({ kind: kind, page: 1, pageSize: 2147483647 }, $scope.apiCalls).then(function (result) {
+                $scope.repository[kind + 's'] = result.items;
+            });
+        };
+    });
 
     $scope.loadDocumentationHealth = function () {
         return webApiService.get('api/Articles/DocumentationHealth', null, $scope.apiCalls).then(function (result) {
