@@ -135,6 +135,8 @@ public class ClientScriptTests
         host.Answers["/api/settings"] = (200, allRights.Json.Replace("{\"ObjectType\":" + (int)Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryModule_C4Diagram_Modify + ",\"Permitted\":true},", ""));
         await File.WriteAllTextAsync(Path.Combine(pages, "c4ImportSet.html"), await client.GetStringAsync("/Repository/C4DiagramSetDetail/1"));
         host.Answers["/api/settings"] = allRights;
+        // Issue 93 (images and files): the Images page for a user with every right (edit, upload, archive), whose upload modal is the image picker (images.test.js).
+        await File.WriteAllTextAsync(Path.Combine(pages, "images.html"), await client.GetStringAsync("/Repository/Images"));
 
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
