@@ -113,6 +113,13 @@ public class ClientScriptTests
             ("documentProfileEdit", "/Repository/DocumentProfile/4/Edit"), ("allRightsArticles", "/Repository/Articles") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
+        // Issue 93 (duplicate, documentation health, message types, service/integration/BPM edit, hard delete): the pages as a user with
+        // every right sees them (the lists, rendered above, too), with the create and modify rights of Integrations and BPMs (6800, 6801, 10470, 10471).
+        Prepend("/api/settings", "UserPermissions", """{"ObjectType":6800,"Permitted":true},{"ObjectType":6801,"Permitted":true},{"ObjectType":10470,"Permitted":true},{"ObjectType":10471,"Permitted":true}""");
+        foreach (var (name, url) in new[] { ("allRightsBPMs", "/Repository/BPMs"), ("allRightsResources", "/Admin/Resources"), ("allRightsDocumentationHealth", "/Repository/DocumentationHealth"),
+            ("allRightsServiceEdit", "/Repository/ItemEdit?item=Service&id=1"), ("allRightsIntegrationEdit", "/Repository/ItemEdit?item=Integration&id=1"), ("allRightsBpmDuplicate", "/Repository/ItemEdit?item=BPM&id=1") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -61,8 +61,8 @@ test('Articles and Snippets list their document type, documentation health lists
     assert.deepEqual([...new Set(asked)], ['0', '1']);
     assert.match(rendered('article'), /<h2>Order flow<\/h2>/);
 
-    const health = open('documentationHealth', $httpBackend => $httpBackend.whenGET(/^\/api\/Articles\/DocumentationHealth\?/)
-        .respond(collection([{ ArticleId: 4, Title: 'Order flow', RouteSegment: 'Article', Detail: 'No owner named' }])));
+    const health = open('documentationHealth', $httpBackend => $httpBackend.whenGET(/^\/api\/Articles\/DocumentationHealth/)
+        .respond(collection([{ ArticleId: 4, Title: 'Order flow', DocumentType: 0, Detail: 'No owner named' }])));
     health.flush();
     assert.match(health.text('tr[ng-repeat="item in $data"]'), /Order flow.*No owner named/);
     assert.equal(health.$('tr[ng-repeat="item in $data"] a[href="/Repository/Article/4"]').length, 1);

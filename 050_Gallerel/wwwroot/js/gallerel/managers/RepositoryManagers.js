@@ -3,7 +3,7 @@
 // pages' pickers are ui-select's (its script is in the user bundle).
 gallerelApp.requires.push('ui.select');
 
-gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', function (NgTableParams, webApiService, $window) {
+gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', 'DuplicateManager', function (NgTableParams, webApiService, $window, DuplicateManager) {
     return {
         // The list: the items of the page, filtered by text, tags and deleted ones, as servicesController lists (params: the
         // route's other query values).
@@ -41,16 +41,27 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
         // confirm modals (their text names selected<Name>), and Yes sends DELETE api/<Types>/N or PUT
         // api/<Types>/N/Restore (N: the item's <Name>Id), closes the modal and reloads the list. <Name> is the route's
         // type without its plural s (api/EndPoints: setSelectedEndPoint, deleteEndPoint, restoreEndPoint).
+        // Also the row's Duplicate, duplicateSelected<Name>(item): the Duplicate modal (DuplicateManager, POST
+        // api/<Types>/N/Duplicate), then the list reloads; and Hard Delete, hardDelete.confirm(items): the list's
+        // RepositoryHardDeleteModal (hardDeleteModalManager, repositoryHardDeleteModalController), then the list reloads.
         rowActions: function ($scope, route) {
             var Name = route.replace(/^.*\//, '').replace(/s$/, '');
             var selected = 'selected' + Name;
+            function reload() { $scope.tableParams.reload(); }
             function act(request, modalId) {
                 request.then(function () {
                     $('#' + modalId).modal('hide');
-                    $scope.tableParams.reload();
+                    reload();
                 });
             }
             $scope['setSelected' + Name] = function (item) { $scope[selected] = item; };
+            $scope.duplicateManager = new DuplicateManager(route, reload);
+            $scope['duplicateSelected' + Name] = function (item) {
+                $scope[selected] = item;
+                $scope.duplicateManager.open(item[Name + 'Id']);
+            };
+            $scope.hardDeleteModalManager = new ModalManager();
+            $scope.hardDelete = { confirm: function (items) { $scope.hardDeleteModalManager.open(items, reload); } };
             $scope['delete' + Name] = function () {
                 act(webApiService.remove(route + '/' + $scope[selected][Name + 'Id'], $scope.apiCalls), 'ConfirmModalDelete');
             };
@@ -60,11 +71,27 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
         },
 
         // The edit form of one item: $scope[name] (its id in name + 'Id'), $scope.add<Name> and $scope.<name>Available;
-        // Save waits for a change and for the form's required fields; saveAndClose goes back to the list.
+        // Save waits for a change and for the form's required fields; saveAndClose goes back to the list. The Delete and
+        // Restore confirms' delete<Name>/restore<Name> send DELETE api/<Types>/N or PUT api/<Types>/N/Restore and load it
+        // again; confirmClose leaves without saving; Duplicate (duplicateManager.modal.show()) opens the copy's edit page.
         item: function ($scope, name, route, listPage) {
             var Name = name.charAt(0).toUpperCase() + name.slice(1);
             $scope.apiCalls = webApiService.connection();
             $scope.pristine = true;
+
+            function act(request, modalId) {
+                request.then(function () {
+                    $('#' + modalId).modal('hide');
+                    $scope.init($scope[name + 'Id']);
+                });
+            }
+            $scope['delete' + Name] = function () { act(webApiService.remove(route + '/' + $scope[name + 'Id'], $scope.apiCalls), 'ConfirmModalDelete'); };
+            $scope['restore' + Name] = function () { act(webApiService.put(route + '/' + $scope[name + 'Id'] + '/Restore', null, $scope.apiCalls), 'ConfirmModalRestore'); };
+            $scope.confirmClose = function () { $window.location.href = webClientBaseUrl + 'Repository/' + listPage; };
+            $scope.duplicateManager = new DuplicateManager(route, function (copy) {
+                $window.location.href = webClientBaseUrl + 'Repository/ItemEdit?item=' + Name + '&id=' + copy[Name + 'Id'];
+            });
+            $scope.duplicateManager.modal = { show: function () { $scope.duplicateManager.open($scope[name + 'Id']); } };
 
             function watch() {
                 $scope.pristine = true;
@@ -106,7 +133,7 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
 
             $scope.saveAndClose = function () {
                 var saved = $scope.save();
-                if (saved) saved.then(function () { $window.location.href = webClientBaseUrl + 'Repository/' + listPage; });
+                if (saved) saved.then($scope.confirmClose);
             };
         }
     };

@@ -1,6 +1,7 @@
 // Resources (/Admin/Resources): the resources from api/Resources in an ng-table filtered by name, deleted ones on
 // request; a row's Monitor Views menu lists the views that hold it (api/Resources/{id}/MonitorViews), and Delete and
-// Restore act on the resource set by setSelectedResource once their confirm modal is answered.
+// Restore act on the resource set by setSelectedResource once their confirm modal is answered; Hard Delete
+// (hardDelete.confirm) too, through POST api/Resources/HardDelete/Batch.
 gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
@@ -43,6 +44,21 @@ gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webAp
             $('#ConfirmModalDeleteResource').modal('hide');
             $scope.tableParams.reload();
         });
+    };
+
+    $scope.hardDelete = {
+        targets: [],
+        confirm: function (resources) {
+            $scope.hardDelete.targets = resources;
+            $('#ConfirmModalHardDeleteResources').modal('show');
+        },
+        run: function () {
+            var ids = $scope.hardDelete.targets.map(function (resource) { return resource.ResourceId; });
+            webApiService.post('api/Resources/HardDelete/Batch', { Ids: ids }, $scope.apiCalls).then(function () {
+                $('#ConfirmModalHardDeleteResources').modal('hide');
+                $scope.tableParams.reload();
+            });
+        }
     };
 
     $scope.restoreResource = function () {

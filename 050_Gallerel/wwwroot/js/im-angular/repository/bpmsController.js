@@ -1,5 +1,6 @@
 // BPMs (/Repository/BPMs): the BPMs from api/BPMs in an ng-table, filtered by text, tags and deleted ones.
-gallerelApp.controller('bpmsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// A row's Delete, Restore and Duplicate: repositoryManagers.rowActions.
+gallerelApp.controller('bpmsController', ['$scope', 'NgTableParams', 'webApiService', 'repositoryManagers', function ($scope, NgTableParams, webApiService, repositoryManagers) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', tags: [], includeDeleted: false };
     $scope.tableData = [];
@@ -31,4 +32,6 @@ gallerelApp.controller('bpmsController', ['$scope', 'NgTableParams', 'webApiServ
             $scope.filters.tags = (tags || []).map(function (tag) { return tag.TagId; });
         }
     };
+
+    repositoryManagers.rowActions($scope, 'api/BPMs');
 }]);

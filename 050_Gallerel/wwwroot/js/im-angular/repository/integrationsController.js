@@ -1,5 +1,12 @@
 // Integrations (/Repository/Integrations): the integrations from api/Integrations in an ng-table (repositoryManagers.list), filtered by
-// text, tags and deleted ones; each row links to its item page.
-gallerelApp.controller('integrationsController', ['$scope', 'repositoryManagers', function ($scope, repositoryManagers) {
+// text, tags and deleted ones; each row links to its item page. init() gives the Copy API URL modal the list's address
+// (apiURL: as filtered now; apiURL2: all of them).
+gallerelApp.controller('integrationsController', ['$scope', '$window', 'repositoryManagers', function ($scope, $window, repositoryManagers) {
     repositoryManagers.list($scope, 'api/Integrations');
+    $scope.init = function () {
+        $scope.apiURL2 = $window.location.origin + webClientBaseUrl + 'api/Integrations';
+        $scope.$watch('filters', function (filters) {
+            $scope.apiURL = $scope.apiURL2 + '?' + $.param({ filter: filters.filter, includeDeleted: filters.includeDeleted });
+        }, true);
+    };
 }]);

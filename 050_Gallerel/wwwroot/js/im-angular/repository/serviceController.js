@@ -1,49 +1,40 @@
 // A service's edit page (/Admin/Service/{id}, /Repository/ItemEdit?item=Service): loads the service from
 // api/Services/{id} and saves it there with PUT (a new one with POST to api/Services), once its required fields
-// are filled in.
-gallerelApp.controller('serviceController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
-    $scope.apiCalls = webApiService.connection();
-    $scope.pristine = true;
-
+// are filled in; its Delete, Restore and Duplicate (repositoryManagers.item). A saved service's Direction or System
+// changed in its form asks first (ConfirmModalChangeDirection, ConfirmModalChangeSystem): Yes keeps the change and
+// drops the relations with other services it loses, No puts the old value back.
+gallerelApp.controller('serviceController', ['$scope', 'webApiService', 'repositoryManagers', function ($scope, webApiService, repositoryManagers) {
+    repositoryManagers.item($scope, 'service', 'api/Services', 'Services');
+    var init = $scope.init;
     $scope.init = function (id, showBpms) {
         $scope.showBpms = showBpms;
-        $scope.addService = id == null;
-        if ($scope.addService) {
-            $scope.service = { Name: '', Description: '' };
-            watch();
-            return;
-        }
-        webApiService.get('api/Services/' + id, null, $scope.apiCalls).then(function (result) {
-            $scope.service = result.items[0];
-            $scope.serviceAvailable = !!$scope.service;
-            watch();
-        });
+        init(id);
     };
+    $scope.resourcesManager = new ModalManager();
 
-    // Save stays disabled until a field changes.
-    function watch() {
-        $scope.pristine = true;
-        var stop = $scope.$watch('service', function (value, old) {
-            if (value !== old) { $scope.pristine = false; stop(); }
-        }, true);
+    // The systems to choose from, and the Direction and System the service was loaded (or last confirmed) with.
+    webApiService.get('api/Systems', { numberOfItems: 1000, page: 1 }).then(function (result) { $scope.systems = result.items; });
+    var kept = {};
+    $scope.$watch('service', function (service) { if (service) kept = { Direction: service.Direction, System: service.System }; });
+    $scope.onDirectionChanged = function () { if (!$scope.addService) $('#ConfirmModalChangeDirection').modal('show'); };
+    $scope.onSystemChanged = function () { if (!$scope.addService) $('#ConfirmModalChangeSystem').modal('show'); };
+
+    function related(keep) {
+        ['ServiceRelationsInbound', 'ServiceRelationsOutbound'].forEach(function (list) {
+            $scope.service[list] = ($scope.service[list] || []).filter(keep);
+        });
     }
-
-    $scope.save = function () {
-        $scope.mainForm.$setSubmitted();
-        if ($scope.mainForm.$invalid) return null;
-        var request = $scope.addService
-            ? webApiService.post('api/Services', $scope.service, $scope.apiCalls)
-            : webApiService.put('api/Services/' + $scope.service.ServiceId, $scope.service, $scope.apiCalls);
-        return request.then(function (result) {
-            $scope.service = result.items[0] || $scope.service;
-            $scope.addService = false;
-            $scope.serviceAvailable = true;
-            watch();
-        });
+    $scope.changeDirectionOfService = function () {
+        related(function () { return false; });
+        kept.Direction = $scope.service.Direction;
+        $('#ConfirmModalChangeDirection').modal('hide');
     };
-
-    $scope.saveAndClose = function () {
-        var saved = $scope.save();
-        if (saved) saved.then(function () { $window.location.href = webClientBaseUrl + 'Repository/Services'; });
+    $scope.resetDirectionOfService = function () { $scope.service.Direction = kept.Direction; };
+    $scope.changeSystemOfService = function () {
+        var old = (kept.System || {}).SystemId;
+        related(function (other) { return !other.System || other.System.SystemId !== old; });
+        kept.System = $scope.service.System;
+        $('#ConfirmModalChangeSystem').modal('hide');
     };
+    $scope.resetSystemOfService = function () { $scope.service.System = kept.System; };
 }]);
