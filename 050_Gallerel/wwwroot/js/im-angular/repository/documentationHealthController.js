@@ -83,7 +83,9 @@ gallerelApp.controller('documentationHealthController', ['$scope', '$q', 'NgTabl
             $q.all([1, 2, 3].map(function (type) {
                 return webApiService.get('api/Articles', { filter: $select.search, documentType: type, numberOfItems: 10, page: 1 });
             })).then(function (results) {
-                self.values = [].concat.apply([], results.map(function (result) { return result.items; }));
+                var ids = {};
+                self.values = [].concat.apply([], results.map(function (result) { return result.items; }))
+                    .filter(function (doc) { return !ids[doc.ArticleId] && (ids[doc.ArticleId] = true); });
             });
         },
         loadMore: function () { }

@@ -12,8 +12,8 @@ gallerelApp.controller('messageTypesController', ['$scope', 'repositoryManagers'
     $scope.editRetention = function (messageType) {
         var consolidate = { messageType: {}, status: 0 };
         kinds.forEach(function (kind) {
-            consolidate.messageType['DaysToKeep' + kind] = messageType['DaysToKeep' + kind];
-            consolidate['keep' + kind + 'Forever'] = messageType['DaysToKeep' + kind] == null;
+            var days = consolidate.messageType['DaysToKeep' + kind] = messageType['DaysToKeep' + kind] == null ? null : messageType['DaysToKeep' + kind];
+            consolidate['keep' + kind + 'Forever'] = days === null;
         });
         $scope.selectedMessageTypes = [messageType];
         $scope.retention.consolidate = consolidate;
