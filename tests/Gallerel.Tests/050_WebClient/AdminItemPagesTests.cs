@@ -10,6 +10,7 @@ public class AdminItemPagesTests
     [InlineData("/Admin/Category/1", "<h1>Queues</h1>")]
     [InlineData("/Admin/Resource/5?tab=history", "<h1>ERP inbound queue</h1>")]
     [InlineData("/Admin/Policy", "<h1>Add Policy</h1>")]
+    [InlineData("/Admin/BPM/2", "ng-controller=\"bpmController\"")] // issue 95: the BPMs list's edit link
     public async Task ItemPage_RendersWithItsTitle(string url, string title)
     {
         using var host = new WebClientHost();
@@ -32,5 +33,20 @@ public class AdminItemPagesTests
         var html = await response.Content.ReadAsStringAsync();
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("<pre>{&#xA;  &quot;Order&quot;: 4711&#xA;}</pre>", html);
+    }
+
+    /// <summary>Issue 95: with stylesheet scripts enabled (the system parameter), the view of a message a stylesheet transformed holds its scripts back no more.</summary>
+    [Fact]
+    public async Task MessageView_WithStylesheetScriptsEnabled_SetsNoScriptPolicy()
+    {
+        using var host = new WebClientHost();
+        // The body as BodySafe sends it: encrypted with the message id.
+        var body = Gallerel.Libraries.Common.Generic.Streams.Encrypt(new MemoryStream("<Order>4711</Order>"u8.ToArray()), "00000000000000000000000000000001");
+        host.Answers["/api/LogEvents/BodySafe"] = (200, "base64:" + Convert.ToBase64String(body.ToArray()));
+        host.Answers["/api/systemParameters/StylesheetScriptsEnabled"] = (200, WebClientHost.Item("true"));
+        host.Answers["/api/stylesheets/3/ToTransform"] = (200, WebClientHost.Item("""{"StylesheetId":3,"Name":"Order","TemplateType":0,"RenderAsHTML":true,"Template":"<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><b><xsl:value-of select='Order'/></b></xsl:template></xsl:stylesheet>"}"""));
+        var html = await host.CreateClient().GetStringAsync("/Message/View?logViewId=1&messageId=00000000-0000-0000-0000-000000000001&logDatabaseId=1&stylesheetId=3");
+        Assert.Contains("<b>4711</b>", html);
+        Assert.DoesNotContain("Content-Security-Policy", html);
     }
 }

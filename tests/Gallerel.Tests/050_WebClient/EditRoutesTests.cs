@@ -62,4 +62,16 @@ public class EditRoutesTests
         Assert.Contains($"ng-controller=\"{controller}\"", html);
         Assert.Contains("ng-init=\"init(5", html);
     }
+
+    // Issue 95: a Log View's (or Monitor View's) edit icon on a repository page opens its edit page in the administration area.
+    [Fact]
+    public async Task LogViewEditIcon_OpensTheAdminEditPage()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings/repository/permissions"] = RepositoryAccess;
+        var response = await host.CreateClient().GetAsync("/Repository/LogView/1/Edit");
+        Assert.Equal("/Admin/LogView/1", response.RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("ng-controller=\"adminLogViewController\"", await response.Content.ReadAsStringAsync());
+    }
 }

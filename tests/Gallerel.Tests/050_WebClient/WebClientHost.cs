@@ -42,7 +42,9 @@ public sealed class WebClientHost : WebApplicationFactory<Gallerel.WebClientCore
             var (status, json) = Answers.TryGetValue(ctx.Request.Path, out var a) ? a : (200, Items());
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = "application/json";
-            await ctx.Response.WriteAsync(json);
+            // An answer "base64:..." is a binary body (a message body as BodySafe sends it).
+            if (json.StartsWith("base64:")) await ctx.Response.Body.WriteAsync(Convert.FromBase64String(json[7..]));
+            else await ctx.Response.WriteAsync(json);
         });
         _api.StartAsync().GetAwaiter().GetResult();
         UseKestrel(0); // Negotiate sign-in needs Kestrel's connection features

@@ -147,6 +147,11 @@ namespace Gallerel.WebClientCore.Controllers
             return View();
         }
 
+        // A BPM's edit page (/Admin/BPM/N, the BPMs list's edit link) with the model the repository's editor gives it
+        // (RepositoryController.Edit); the first commit's BPM action (AdminController.6.2.cs) does not compile yet.
+        [Authorize(Policy = nameof(UserRoleOption.Administrator))]
+        public async Task<ActionResult> BPM(int? id) => View(await _repositoryService.EditBPM(id, ViewBag));
+
 
 
         [Authorize(Policy = nameof(UserRoleOption.Administrator))]

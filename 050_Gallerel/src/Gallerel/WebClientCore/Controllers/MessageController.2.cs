@@ -420,6 +420,7 @@ public class MessageController : Controller
             };
 
             var renderAsHTML = false;
+            var stylesheetScriptsEnabled = false;
 
             using (var messageBodyStream = new MemoryStream())
             {
@@ -623,7 +624,7 @@ public class MessageController : Controller
                                 stylesheet = localModel0.ToObject<Stylesheet>();
 
                                 // Are scripts enabled for stylesheets?
-                                includeScript = await GetStylesheetScriptsEnabledAsync();
+                                includeScript = stylesheetScriptsEnabled = await GetStylesheetScriptsEnabledAsync();
 
                                 // RenderAsHTML is passed to the StylesheetContent view and is only
                                 // used when raw output is not requested.
@@ -800,7 +801,7 @@ public class MessageController : Controller
                 return cr;
             }
 
-            return View("StylesheetContent", new StylesheetContentModel(renderAsHTML, cr.Content));
+            return View("StylesheetContent", new StylesheetContentModel(renderAsHTML, cr.Content, stylesheetScriptsEnabled));
         }
         catch (Exception ex)
         {

@@ -22,8 +22,13 @@ namespace Gallerel.WebClientCore.Controllers
         // The gates of the newer Edit (RepositoryController.8.3.cs); the Repository policy also reads the user's settings, which every page's ViewBag needs.
         [Authorize(Policy = "Repository")]
         [GallerelActivePart(IntegrationManagerLight.SaveRepositoryItem)]
-        public async Task<ViewResult> Edit(string item, int? id, bool showRelations, int? resourceId, int? categoryId, int? applicationId, int? templateId, int? profileId)
+        public async Task<ActionResult> Edit(string item, int? id, bool showRelations, int? resourceId, int? categoryId, int? applicationId, int? templateId, int? profileId)
         {
+            // Log and monitor views are edited in the administration area (/Admin/LogView/N, /Admin/MonitorView/N).
+            foreach (var adminItem in new[] { "LogView", "MonitorView" })
+                if (string.Equals(item, adminItem, StringComparison.OrdinalIgnoreCase))
+                    return RedirectToAction(adminItem, "Admin", new { id });
+
             // Mermaid diagrams are kept from starting on load for every editor page, including the
             // not-found page.
             ViewBag.MermaidAutoStart = false;
