@@ -1,6 +1,6 @@
 // Log View search (/Log/LogView/{id}): the search form's filters (ng-init from the server) go as searchJson to
 // /Log/FlowSearch, whose result (events or groups) is shown below the form and bound to this scope: paging and the
-// buttons of the result call back here.
+// buttons of the result call back here (the checked rows' bulk delete too).
 gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$element', 'webApiService', function ($scope, $http, $compile, $element, webApiService) {
     $scope.searchParameters = { filterGroups: [] };
     $scope.postGroupSearchParameters = { filterGroups: [] };
@@ -89,6 +89,24 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
     $scope.setPage = function (page) {
         $scope.page = page;
         return $scope.search();
+    };
+
+    // Bulk delete of the result rows checked (tableControl, or a group's tableControlGroupBy): asks first with their
+    // count (ConfirmModalBulkDelete), and its Yes, bulkDelete(true), removes them (api/Message/Remove) and searches again.
+    $scope.bulkDelete = function (confirmed) {
+        var rows = [], controls = [$scope.tableControl];
+        angular.forEach($scope.tableControlGroupBy, function (control) { controls.push(control); });
+        angular.forEach(controls, function (control) {
+            angular.forEach(control && control.items, function (item) { if (item && item.checked) rows.push({ EventId: item.data.eventId, LogDatabaseId: item.data.logDatabaseId }); });
+        });
+        $scope.amountToBulkDelete = rows.length;
+        if (!confirmed) return $('#ConfirmModalBulkDelete').modal('show');
+        if (!rows.length) return;
+        var logViewId = $element.find('input[name=logViewId]').val();
+        return webApiService.post('api/Message/Remove?logViewId=' + logViewId, rows, $scope.searchConnection).then(function () {
+            $('#ConfirmModalBulkDelete').modal('hide');
+            return $scope.search();
+        });
     };
 
     $scope.scrollTo = function (id) {

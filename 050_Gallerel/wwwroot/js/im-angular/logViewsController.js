@@ -34,7 +34,9 @@ gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApi
         }
     };
 
-    // Duplicate and Delete work on the selected log view, after their modal asks.
+    // Duplicate and Delete work on the selected log view (a row's Delete picks it), after their modal asks.
+    $scope.setSelectedLogView = function (logView) { $scope.selectedLogView = logView; };
+
     $scope.duplicateSelectedLogView = function (logView) {
         $scope.selectedLogView = logView;
         $('#DuplicateModal').modal('show');

@@ -8,9 +8,11 @@ gallerelApp.controller('messageDetailsController', ['$scope', 'webApiService', f
     };
 }]);
 
-// One event's tabs (FlowEvent): its ids, from the server.
+// One event's tabs (FlowEvent): its ids, from the server. Its Repository Model link shows the tab the server rendered
+// with the event's transport contracts, services, contracts and integrations.
 gallerelApp.controller('flowEventController', ['$scope', function ($scope) {
     $scope.commentsCount = 0;
+    $scope.showRepositoryModel = function (tabId) { $('a[href="#' + tabId + '"]').tab('show'); };
     $scope.init = function (logViewId, eventId, logDatabaseId) {
         $scope.event = { logViewId: logViewId, eventId: eventId, logDatabaseId: logDatabaseId };
     };

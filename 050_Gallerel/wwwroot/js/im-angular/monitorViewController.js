@@ -1,7 +1,7 @@
 // Monitor View (/Monitor/MonitorView/{id}): its resources with their state (live tab), from
 // localapi/MonitorViews/{id}/Resources, and its monitoring agents, which can be asked to sync now; selected
 // resources can be excluded from the view, and a resource's remote actions run (nAgent.js).
-gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService', 'RemoteActionManager', function ($scope, $q, webApiService, RemoteActionManager) {
+gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService', 'RemoteActionManager', 'distributedNotifications', function ($scope, $q, webApiService, RemoteActionManager, distributedNotifications) {
     $scope.apiCalls = webApiService.connection();
     $scope.apiCallsNotifications = webApiService.connection();
     $scope.resources = [];
@@ -15,6 +15,11 @@ gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService'
         // A resource's remote actions, where the page holds their modal (the user may run them in this view).
         if ($('.modal[data-manager="remoteActionManager"]').length) $scope.remoteActionManager = RemoteActionManager(monitorViewId);
         return $scope.loadResources();
+    };
+
+    // The Distributed Notifications tab (shown to an administrator when the view has alarm plugins).
+    $scope.showDistributedNotificationsTable = function () {
+        $scope.distributedNotifications = distributedNotifications({ MonitorViewIds: [$scope.monitorViewId] });
     };
 
     $scope.loadResources = function () {
@@ -52,5 +57,24 @@ gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService'
             $('#ConfirmModalExcludeFromMonitorView').modal('hide');
             return $scope.loadResources();
         });
+    };
+}]);
+
+// Distributed notifications (Monitor/Tabs/MonitorViewDistributedNotificationsTab, on a monitor view's and an alarm
+// plugin's page): those sent in the last 24 hours for the data source's monitor views or alarm plugins
+// (api/DistributedNotifications/Search), newest first, 25 a page.
+gallerelApp.factory('distributedNotifications', ['webApiService', function (webApiService) {
+    return function (dataSource) {
+        var list = { items: [], apiCalls: webApiService.connection() };
+        list.load = function (page) {
+            list.page = page || 1;
+            var searchJson = { From: moment().subtract(1, 'days').format(), DataSource: dataSource, NumberOfItems: 25, Page: list.page };
+            return webApiService.get('api/DistributedNotifications/Search', { searchJson: JSON.stringify(searchJson) }, list.apiCalls).then(function (result) {
+                list.items = result.items;
+                list.total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+            });
+        };
+        list.load();
+        return list;
     };
 }]);

@@ -42,6 +42,9 @@ gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'we
         }
     };
 
+    // A row's Delete picks the monitor view; Yes in its confirm modal deletes it.
+    $scope.setSelectedMonitorView = function (monitorView) { $scope.selectedMonitorView = monitorView; };
+
     $scope.deleteMonitorView = function () {
         webApiService.remove('api/MonitorViews/' + $scope.selectedMonitorView.MonitorViewId, $scope.apiCalls).then(function () {
             $('#ConfirmModalDelete').modal('hide');

@@ -16,6 +16,7 @@ test('users list with their roles; a user\'s roles are changed in the role modal
     let saved;
     const user = open('user', $httpBackend => {
         $httpBackend.whenGET('/api/Users/1').respond(collection([{ UserId: 1, Name: 'Ann', DomainUserName: 'CORP\\ann', Roles: [{ RoleId: 2, Name: 'Operators' }] }]));
+        $httpBackend.whenGET('/api/Users/1/Permissions').respond(collection([]));
         $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([{ RoleId: 2, Name: 'Operators' }, { RoleId: 3, Name: 'Auditors' }]));
         $httpBackend.whenPUT('/api/Users/1').respond((method, url, data) => { saved = JSON.parse(data); return [200, collection([saved])]; });
     });
@@ -35,14 +36,20 @@ test('users list with their roles; a user\'s roles are changed in the role modal
     assert.match(user.text('body'), /The User is saved/);
 });
 
-test('the user page\'s permission columns are headed from their templates', () => {
+test('the user page\'s permission columns are headed from their templates; its Log tab lists what its roles grant', () => {
     const user = open('user', $httpBackend => {
         $httpBackend.whenGET('/api/Users/1').respond(collection([{ UserId: 1, Name: 'Ann', Roles: [] }]));
         $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([]));
+        // Issue 95: the permissions of the user's roles together.
+        $httpBackend.whenGET('/api/Users/1/Permissions').respond(collection([{ ObjectType: 100, Permitted: true },
+            { ObjectType: 110, ObjectId: 1, Permitted: true, Object: { Name: 'Orders' }, Permissions: [{ ObjectType: 1100, Permitted: false }] }]));
     });
     user.flush();
     const headers = user.$('th[ng-include^="\'permissions-table/"]').map((i, th) => user.$(th).text().trim()).get();
     assert.deepEqual(headers, ['Access', 'Access', 'Access', 'Create', 'Modify']);
+    user.act($ => $('a[ng-click="logLoad()"]').trigger('click'));
+    assert.match(user.text('a[ng-click="logLoad()"]'), /Log Permissions \(1\)/);
+    assert.match(user.text('#permissions-log-tab tr[ng-repeat="item in $data"]'), /Orders Allow.*Deny/);
 });
 
 test('a system parameter is edited and saved to its key', () => {

@@ -1,9 +1,13 @@
 // Alarm Plugin (/Admin/AlarmPlugin/{id}, Admin/AlarmPlugins/AlarmPluginPartial): one alarm plugin's name, description
 // and web site, with the monitor views it serves, loaded from api/Alarms/{id}, or a new one. A shipped (default)
 // plugin keeps its name and is not deleted. Save (once the Name is given) puts it to api/Alarms/{id}, or posts a new
-// one to api/Alarms; Delete and Restore once their confirm modal is answered. The Configuration tab's schema-driven
-// fields (autoField), the test buttons and the distributed notifications are not written.
-gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', function ($scope, webApiService) {
+// one to api/Alarms; Delete and Restore once their confirm modal is answered. The Configuration tab holds its type
+// (a default plugin, api/Alarms?onlyDefaults=true): a new type takes that type's default configuration
+// (api/Alarms/{guid}/GetDefaultConfiguration); its schema-driven fields (autoField: the schema from
+// api/Alarms/{id}/WithFields) are not drawn, as npm serves no autofields. Execute and Restore Alarm test send the plugin
+// an Error or an OK alarm (api/Alarms/{id}/ExecuteTest, through the Monitoring Service), and the Distributed
+// Notifications tab lists what it sent (distributedNotifications, monitorViewController.js).
+gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', 'distributedNotifications', function ($scope, webApiService, distributedNotifications) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
     $scope.autoField = null;
@@ -20,6 +24,43 @@ gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', func
             $scope.isDefaultAlarmPlugin = $scope.alarmPlugin.IsDefault;
             $scope.alarmPluginAvailable = true;
         });
+        webApiService.get('api/Alarms/' + id + '/WithFields').then(function (result) { $scope.autoField = { schema: result.items[0].Fields }; });
+    };
+
+    // The type picker: the default plugins by name.
+    $scope.selectDirectorAlarmPluginTypes = {
+        values: [],
+        load: function ($select) {
+            webApiService.get('api/Alarms', { onlyDefaults: true, numberOfItems: 100, filter: $select ? $select.search : '' }).then(function (result) {
+                $scope.selectDirectorAlarmPluginTypes.values = result.items;
+            });
+        },
+        loadMore: angular.noop
+    };
+
+    // A type picked: its plugin and default settings replace the plugin's.
+    $scope.onAlarmPluginTypeChange = function () {
+        var type = $scope.container.alarmPluginType;
+        if (!type) return;
+        webApiService.get('api/Alarms/' + type.Assembly.PluginGUID + '/GetDefaultConfiguration', null, $scope.apiCalls).then(function (result) {
+            var configuration = result.items[0];
+            $scope.alarmPlugin.Assembly = configuration.plugin.Assembly;
+            $scope.alarmPlugin.Settings = configuration.Settings;
+            $scope.autoField = { schema: configuration.SettingsSchema };
+        });
+    };
+
+    // The Control card's tests: an Error alarm, then an OK one to restore (MonitorStatusCode 2 and 0).
+    function test(status) {
+        webApiService.post('api/Alarms/' + $scope.alarmPlugin.AlarmId + '/ExecuteTest', { alarm: $scope.alarmPlugin, status: status }, $scope.apiCalls).then(function (result) {
+            $scope.apiCalls.message = 'Alarm test sent' + (result.items[0] ? ': ' + result.items[0] : '');
+        });
+    }
+    $scope.alarmPluginExecuteAlarmTest = function () { test(2); };
+    $scope.alarmPluginRestoreAlarmTest = function () { test(0); };
+
+    $scope.showDistributedNotificationsTable = function () {
+        $scope.distributedNotifications = distributedNotifications({ AlarmIds: [$scope.alarmPlugin.AlarmId] });
     };
 
     $scope.save = function () {

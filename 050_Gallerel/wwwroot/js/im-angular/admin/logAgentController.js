@@ -1,6 +1,7 @@
 // Log Agent (/Admin/LogAgent/{id}): one log agent, loaded from api/LogAgents/{id}, or a new one. Save refuses a
 // form the view marks invalid (an empty name, no value id) and otherwise puts it to api/LogAgents/{id}, or posts a
-// new one to api/LogAgents; Delete and Restore ask first (their confirm modals).
+// new one to api/LogAgents; Delete and Restore ask first (their confirm modals). Its BizTalk configuration's Add
+// fills in the defaults.
 gallerelApp.controller('logAgentController', ['$scope', 'webApiService', function ($scope, webApiService) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
@@ -30,6 +31,17 @@ gallerelApp.controller('logAgentController', ['$scope', 'webApiService', functio
                 show(result);
                 $scope.saved = true;
             });
+    };
+
+    // The BizTalk configuration's Add: the databases' usual names and the defaults the form's hints give (poll every
+    // 30 seconds, at most 5000 events and 500 message/context rows a poll; the end point sync, off, at the same
+    // period); the servers are the user's to fill in.
+    $scope.setBizTalkDefaults = function () {
+        $scope.logAgent.BizTalkLogAgent = {
+            IsActive: true, MgmtDatabaseName: 'BizTalkMgmtDb', DTADatabaseName: 'BizTalkDTADb', MgmtServerName: '', DTAServerName: '',
+            CopyTrackedEventsAndDataPollingInterval: 30, MaxNumberOfEvents: 5000, MaxNumberOfDataRows: 500,
+            SyncEndPointsTracking: false, SyncEndPointsPollingInterval: 30
+        };
     };
 
     $scope.deleteLogAgent = function () {

@@ -1,6 +1,7 @@
 // Log Agents (/Admin/LogAgents): the log agents from api/LogAgents in an ng-table filtered by name, deleted ones on
-// request.
-gallerelApp.controller('logAgentsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// request. A row's Delete and Restore go through their confirm modals (repositoryManagers.rowActions); a deleted
+// one's Hard Delete opens the hard-delete modal (LogAgentHardDeleteModal) on it, and the list reloads after it.
+gallerelApp.controller('logAgentsController', ['$scope', 'NgTableParams', 'webApiService', 'repositoryManagers', function ($scope, NgTableParams, webApiService, repositoryManagers) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.numberOfItems = 0;
@@ -17,6 +18,12 @@ gallerelApp.controller('logAgentsController', ['$scope', 'NgTableParams', 'webAp
             }, function () { return []; });
         }
     });
+
+    repositoryManagers.rowActions($scope, 'api/LogAgents');
+    $scope.hardDeleteModalManager = new ModalManager();
+    $scope.openHardDelete = function (logAgent) {
+        $scope.hardDeleteModalManager.open(logAgent, function () { $scope.tableParams.reload(); });
+    };
 
     $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
 }]);

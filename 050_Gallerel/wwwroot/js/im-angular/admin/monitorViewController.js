@@ -30,7 +30,8 @@ gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webA
         confirm: function (roles) { $scope.monitorView.Roles = roles; }
     };
     $scope.alarmPluginsManager = { setModal: function (modal) { this.modal = modal; } };
-    $scope.customizedColumns = { setModal: function (modal) { this.modal = modal; }, items: { selected: [] } };
+    // The customized columns are resource columns (DisplayFieldViewType HealthMonitoring).
+    $scope.customizedColumns = { setModal: function (modal) { this.modal = modal; }, items: { selected: [] }, viewType: 128 };
 
     $scope.save = function () {
         $scope.pristine = false;

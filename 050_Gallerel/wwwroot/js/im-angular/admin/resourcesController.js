@@ -1,6 +1,7 @@
 // Resources (/Admin/Resources): the resources from api/Resources in an ng-table filtered by name, deleted ones on
 // request; a row's Monitor Views menu lists the views that hold it (api/Resources/{id}/MonitorViews), and Delete and
-// Restore act on the resource set by setSelectedResource once their confirm modal is answered.
+// Restore act on the resource set by setSelectedResource once their confirm modal is answered; a row's expand button
+// shows its log text.
 gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
@@ -34,6 +35,17 @@ gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webAp
             $scope.monitorViewsList = result.items;
             $scope.monitorViewsListLoading = result.items.length ? 2 : 3;
         });
+    };
+
+    // A row's expand button: a row under it with the resource's last log text, removed again by a second click (the
+    // button's carets turn).
+    $scope.expandResource = function ($event, resourceId) {
+        var button = $($event.currentTarget), row = button.closest('tr'), next = row.next('.resource-expanded');
+        button.children().toggleClass('ng-hide');
+        if (next.length) return next.remove();
+        var resource = $scope.tableData.filter(function (r) { return r.ResourceId === resourceId; })[0] || {};
+        $('<tr class="resource-expanded"><td><pre class="m-0 small"></pre></td></tr>').insertAfter(row)
+            .find('td').attr('colspan', row.children().length).find('pre').text(resource.LogText || 'No log text.');
     };
 
     $scope.setSelectedResource = function (resource) { $scope.selectedResource = resource; };

@@ -1,8 +1,8 @@
 // Stylesheet (/Admin/Stylesheet/{id}): one stylesheet's name, description, template and options, loaded from
 // api/Stylesheets/{id}, or a new one from the page's blank model. Save (once something changed) puts it to
 // api/Stylesheets/{id}, or posts a new one to api/Stylesheets; Delete and Restore once their confirm modal is answered.
-// A shipped (system) stylesheet is read-only.
-gallerelApp.controller('stylesheetController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
+// A shipped (system) stylesheet is read-only; its Clone to customize opens the duplicate modal. The template edit modal: below.
+gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'webApiService', function ($scope, $window, $http, webApiService) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
 
@@ -27,6 +27,9 @@ gallerelApp.controller('stylesheetController', ['$scope', '$window', 'webApiServ
         });
     };
 
+    // A shipped stylesheet's "Clone to customize": the duplicate modal (DuplicateModal, its duplicateManager) on it.
+    $scope.openCloneModal = function () { $('#DuplicateModal').modal('show'); };
+
     $scope.isSystem = function () { return !!($scope.stylesheet && $scope.stylesheet.IsSystem); };
 
     $scope.save = function () {
@@ -37,6 +40,35 @@ gallerelApp.controller('stylesheetController', ['$scope', '$window', 'webApiServ
             $scope.addStylesheet = false;
             $scope.stylesheetAvailable = true;
         });
+    };
+
+    // The edit modal (EditStylesheetModal): the template and a sample message in its two tabs, the sample as the
+    // template renders it (Admin/StylesheetPreviewXslt or Liquid) in Preview, or its Invalid Input notice. Confirm puts the edited template into the
+    // stylesheet (and with close shuts the modal); Undo goes back to the stylesheet's template.
+    var modal = '#EditStylesheetModal';
+    $scope.settingsPristine = true;
+    function preview() {
+        var liquid = $scope.stylesheet.TemplateType === 1;
+        $http.post(webClientBaseUrl + 'Admin/StylesheetPreview' + (liquid ? 'Liquid' : 'Xslt'), [$('#previewStylesheet').val(), $('#previewInputData').val()],
+            { params: { renderAsHTML: !!$scope.stylesheet.RenderAsHTML, contentIsJson: !!$scope.stylesheet.ContentIsJson } })
+            .then(function (response) { $('#previewOutputModal').html(response.data); $('#previewOutputXSLTErrorModal, #previewOutputLiquidErrorModal').addClass('d-none'); },
+                function () { $('#previewOutputModal').empty(); $(liquid ? '#previewOutputLiquidErrorModal' : '#previewOutputXSLTErrorModal').removeClass('d-none'); });
+    }
+    $(document).on('show.bs.modal', modal, function () { $scope.$applyAsync($scope.fnStylesheetUndoChangesModal); })
+        .on('input', modal + ' textarea', function () { $scope.$applyAsync(function () { $scope.settingsPristine = false; }); preview(); });
+    $scope.fnModalToggleTab = function (tab) {
+        $('#preview-stylesheet-tab, #preview-input-data-tab').addClass('d-none').removeClass('show active');
+        $('#' + tab).removeClass('d-none').addClass('show active');
+    };
+    $scope.fnSaveStylesheetModal = function (close) {
+        $scope.stylesheet.Template = $('#previewStylesheet').val();
+        $scope.settingsPristine = true;
+        if (close) $(modal).modal('hide');
+    };
+    $scope.fnStylesheetUndoChangesModal = function () {
+        $('#previewStylesheet').val($scope.stylesheet.Template || '');
+        $scope.settingsPristine = true;
+        preview();
     };
 
     $scope.deleteStylesheet = function () {

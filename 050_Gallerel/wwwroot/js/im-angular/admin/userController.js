@@ -1,9 +1,12 @@
 // User (/Admin/User/{id}): one user's name, information, e-mail address and roles, loaded from api/Users/{id}, or a
 // new user from the page's blank model. The roles are picked in the role modal through `rolesManager`; Save puts
 // the user to api/Users/{id}, or posts a new one to api/Users; Delete and Restore once their confirm modal is answered.
-gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
+// The Log, Monitor and Repository Permissions tabs show what the user's roles grant together
+// (api/Users/{id}/Permissions, through nPermissions).
+gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', 'nPermissions', function ($scope, $window, webApiService, nPermissions) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
+    var permissions = [], load = nPermissions.tabs($scope, function () { return permissions; });
 
     $scope.init = function (id) {
         if (id == null) {
@@ -16,6 +19,10 @@ gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', 
             $scope.user = result.items[0];
             $scope.user.Roles = $scope.user.Roles || [];
             $scope.userAvailable = true;
+        });
+        webApiService.get('api/Users/' + id + '/Permissions').then(function (result) {
+            permissions = result.items;
+            load();
         });
     };
 

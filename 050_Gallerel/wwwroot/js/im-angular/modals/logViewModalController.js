@@ -1,0 +1,47 @@
+// The Log View and Monitor View pickers (Modals/LogViewModal, MonitorViewModal; the second's controller in
+// monitorViewModalController.js): each lists the views of its route (api/LogViews, api/MonitorViews; filtered, deleted
+// ones on request) with those chosen so far checked. A page opens one by its modal id,
+// viewsModals.open(modalId, chosen ids, confirm), and Confirm hands confirm the ids checked.
+gallerelApp.factory('viewsModals', function () {
+    return { open: function (modalId, ids, confirm) { this[modalId](ids, confirm); } };
+});
+
+function viewsModalController(route, idName) {
+    return ['$scope', 'webApiService', 'viewsModals', function ($scope, webApiService, viewsModals) {
+        var modalId, confirmed;
+        $scope.filters = { filter: '', includeDeleted: false };
+        $scope.apiCalls = webApiService.connection();
+        $scope.chosen = [];
+
+        $scope.load = function () {
+            var query = { numberOfItems: 1000, page: 1, filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            return webApiService.get(route, query, $scope.apiCalls).then(function (result) {
+                result.items.forEach(function (view) { view.checked = $scope.chosen.indexOf(view[idName]) >= 0; });
+                $scope.views = result.items;
+            });
+        };
+        $scope.$watch('filters', function (value, old) { if (value !== old) $scope.load(); }, true);
+
+        $scope.toggle = function (view) {
+            $scope.chosen = $scope.chosen.filter(function (id) { return id !== view[idName]; });
+            if (view.checked) $scope.chosen.push(view[idName]);
+        };
+
+        $scope.init = function (id) {
+            modalId = id;
+            viewsModals[id] = function (ids, confirm) {
+                $scope.chosen = (ids || []).slice();
+                confirmed = confirm;
+                $scope.load();
+                $('#' + modalId).modal('show');
+            };
+        };
+
+        $scope.confirm = function () {
+            confirmed($scope.chosen.slice());
+            $('#' + modalId).modal('hide');
+        };
+    }];
+}
+
+gallerelApp.controller('logViewModalController', viewsModalController('api/LogViews', 'LogViewId'));
