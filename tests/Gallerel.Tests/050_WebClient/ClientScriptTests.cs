@@ -145,6 +145,9 @@ public class ClientScriptTests
             ("allRightsServiceEdit", "/Repository/ItemEdit?item=Service&id=1"), ("allRightsIntegrationEdit", "/Repository/ItemEdit?item=Integration&id=1"), ("allRightsBpmDuplicate", "/Repository/ItemEdit?item=BPM&id=1") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
+        // Issue 95 (administration, log and monitor pages): the log agents' and the administration's log views' lists.
+        foreach (var (name, url) in new[] { ("logAgents", "/Admin/LogAgents"), ("adminLogViews", "/Admin/LogViews") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
