@@ -12,6 +12,8 @@ test('a repository list\'s Duplicate posts the copy\'s name, its Hard Delete rev
         const page = open('allRights' + route, $httpBackend => {
             $httpBackend.whenGET(new RegExp(`^/api/${route}\\?`)).respond(collection([{ [Name + 'Id']: 4, Name: 'Orders', IsDeleted: false }, { [Name + 'Id']: 5, Name: 'Invoices', IsDeleted: true }]));
             $httpBackend.whenGET(/^\/api\/Resources\/\d+\/MonitorViews/).respond(collection([]));
+            $httpBackend.whenGET(/^\/api\/(C4ComponentTypes$|Articles\/Links\/Counts\?)/).respond(collection([])); // the Contracts' type filter, the Integrations' articles
+            $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/articles\/systems\/with-application\?/).respond([]); // the Systems' articles
             $httpBackend.whenPOST(/\/HardDelete\/Impact$/).respond((method, url, data) => { calls.push(method + ' ' + url + ' ' + data); return [200, collection([{ Items: [], Entities: [], Effects: [{ Effect: 'Removed', What: 'TagLinks', Count: 2 }], Views: [], Bpms: [] }])]; });
             $httpBackend.whenPOST(/./).respond(recorder(calls));
             $httpBackend.whenDELETE(/./).respond(recorder(calls));
@@ -57,7 +59,7 @@ test('an edit page\'s Duplicate posts the copy\'s name to its item\'s route, its
         const calls = [], stored = { [Name + 'Id']: 1, Name: 'Orders', IsDeleted: false };
         const page = open(name, $httpBackend => {
             $httpBackend.whenGET(`/api/${route}/1`).respond(() => [200, collection([stored])]);
-            $httpBackend.whenGET(/^\/api\/(Systems|BPMs)\?|CustomMetaDatas/).respond(collection([]));
+            $httpBackend.whenGET(/^\/api\/(Systems|BPMs)\?|CustomMetaDatas|^\/api\/Articles\/Links\?/).respond(collection([]));
             $httpBackend.whenPOST(/./).respond(recorder(calls));
             $httpBackend.whenDELETE(/./).respond((method, url) => { stored.IsDeleted = true; return recorder(calls)(method, url); });
             $httpBackend.whenPUT(/./).respond((method, url) => { stored.IsDeleted = false; return recorder(calls)(method, url); });
