@@ -1,5 +1,6 @@
 // Log Views (/Log): the log views the user may open, from localapi/LogViews, in an ng-table filtered by name and tags.
-gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// A row's Duplicate: the duplicate modal (DuplicateManager, POST api/LogViews/N/Duplicate), then the list reloads.
+gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApiService', 'DuplicateManager', function ($scope, NgTableParams, webApiService, DuplicateManager) {
     $scope.defaultConnection = webApiService.connection();
     $scope.filters = { filter: '', tags: [] };
     $scope.tableData = [];
@@ -37,9 +38,10 @@ gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApi
     // Duplicate and Delete work on the selected log view (a row's Delete picks it), after their modal asks.
     $scope.setSelectedLogView = function (logView) { $scope.selectedLogView = logView; };
 
+    $scope.duplicateManager = new DuplicateManager('api/LogViews', function () { $scope.tableParams.reload(); });
     $scope.duplicateSelectedLogView = function (logView) {
         $scope.selectedLogView = logView;
-        $('#DuplicateModal').modal('show');
+        $scope.duplicateManager.open(logView.LogViewId);
     };
 
     $scope.deleteLogView = function () {

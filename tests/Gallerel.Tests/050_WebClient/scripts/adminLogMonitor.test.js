@@ -127,6 +127,35 @@ test('a log view\'s and a monitor view\'s Delete remove the view the row picked,
     }
 });
 
+test('a log view\'s and a monitor view\'s Duplicate post the copy\'s name; a shipped stylesheet\'s clone is a new stylesheet', () => {
+    for (const [name, list, route, id] of [['logViews', /^\/localapi\/LogViews/, 'LogViews', 'LogViewId'], ['adminLogViews', /^\/api\/LogViews\?/, 'LogViews', 'LogViewId'],
+        ['adminMonitorViews', /^\/api\/MonitorViews\?/, 'MonitorViews', 'MonitorViewId']]) {
+        const posted = [];
+        const page = open(name, $httpBackend => {
+            $httpBackend.whenGET(list).respond(collection([{ [id]: 6, Name: 'Orders', IsDeleted: false, Tags: [] }]));
+            $httpBackend.whenGET(/^\/api\/UserNotifications\//).respond(collection([]));
+            $httpBackend.whenPOST(`/api/${route}/6/Duplicate`).respond((method, url, data) => { posted.push(body(data)); return [200, collection([{ [id]: 7 }])]; });
+        });
+        page.flush();
+        page.act($ => $('a.dropdown-item:contains(Duplicate)').first().trigger('click'));
+        const duplicate = page.$('#DuplicateModal button:contains(Duplicate)');
+        assert.ok(duplicate.prop('disabled'), name); // no name given yet
+        page.act($ => $('#DuplicateModalName').val('Orders copy').trigger('input'));
+        page.act(() => duplicate.trigger('click'));
+        assert.deepEqual(posted, [{ Name: 'Orders copy' }], name);
+    }
+    const added = [];
+    const page = open('stylesheet', $httpBackend => {
+        $httpBackend.whenGET('/api/Stylesheets/3').respond(collection([{ StylesheetId: 3, Name: 'Order', IsSystem: true, TemplateType: 0, Template: '<xsl:stylesheet/>' }]));
+        $httpBackend.whenPOST('/api/Stylesheets').respond((method, url, data) => { added.push(body(data)); return [200, collection([{ StylesheetId: 9 }])]; });
+    });
+    page.flush();
+    page.act($ => $('[data-testid=stylesheet-clone-to-customize]').trigger('click'));
+    page.act($ => $('#DuplicateModalName').val('My order').trigger('input'));
+    page.act($ => $('#DuplicateModal button:contains(Duplicate)').trigger('click'));
+    assert.deepEqual(added.map(s => [s.StylesheetId, s.Name, s.IsSystem, s.Template]), [[0, 'My order', false, '<xsl:stylesheet/>']]);
+});
+
 test('in Administration a log view is deleted and restored once confirmed', () => {
     const calls = [];
     const page = open('adminLogViews', $httpBackend => {

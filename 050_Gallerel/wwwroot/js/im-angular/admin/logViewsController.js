@@ -1,13 +1,8 @@
 // Log Views in Administration (/Admin/LogViews, Admin/LogViews/LogViewsPartial): every log view from api/LogViews in an
 // ng-table filtered by text and by the tags picked from a row's tag buttons, deleted ones on request (the repository
 // lists' repositoryManagers.list). Delete and Restore act on the view set by setSelectedLogView once their confirm
-// modal is answered (deleteLogView, restoreLogView: DELETE api/LogViews/N, PUT api/LogViews/N/Restore); Duplicate opens
-// the duplicate modal on the view.
+// modal is answered (deleteLogView, restoreLogView: DELETE api/LogViews/N, PUT api/LogViews/N/Restore); Duplicate
+// (duplicateSelectedLogView) opens the duplicate modal on the view, POST api/LogViews/N/Duplicate.
 gallerelApp.controller('adminLogViewsController', ['$scope', 'repositoryManagers', function ($scope, repositoryManagers) {
     repositoryManagers.list($scope, 'api/LogViews');
-
-    $scope.duplicateSelectedLogView = function (logView) {
-        $scope.selectedLogView = logView;
-        $('#DuplicateModal').modal('show');
-    };
 }]);

@@ -1,8 +1,8 @@
 // Monitor Views in Administration (/Admin/MonitorViews): every monitor view with its state from api/MonitorViews in an
 // ng-table filtered by text and by the tags picked from a row's tag buttons, deleted ones on request. Delete and
 // Restore act on the view set by setSelectedMonitorView once their confirm modal is answered; Duplicate opens the
-// duplicate modal on the view.
-gallerelApp.controller('adminMonitorViewsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// duplicate modal on the view (DuplicateManager, POST api/MonitorViews/N/Duplicate), then the list reloads.
+gallerelApp.controller('adminMonitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'DuplicateManager', function ($scope, NgTableParams, webApiService, DuplicateManager) {
     $scope.apiCalls = webApiService.connection();
     $scope.apiCallsNotifications = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false, tags: [] };
@@ -34,9 +34,10 @@ gallerelApp.controller('adminMonitorViewsController', ['$scope', 'NgTableParams'
 
     $scope.setSelectedMonitorView = function (monitorView) { $scope.selectedMonitorView = monitorView; };
 
+    $scope.duplicateManager = new DuplicateManager('api/MonitorViews', function () { $scope.tableParams.reload(); });
     $scope.duplicateSelectedMonitorView = function (monitorView) {
         $scope.selectedMonitorView = monitorView;
-        $('#DuplicateModal').modal('show');
+        $scope.duplicateManager.open(monitorView.MonitorViewId);
     };
 
     function act(request, modalId) {

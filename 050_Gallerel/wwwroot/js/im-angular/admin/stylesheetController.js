@@ -2,7 +2,7 @@
 // api/Stylesheets/{id}, or a new one from the page's blank model. Save (once something changed) puts it to
 // api/Stylesheets/{id}, or posts a new one to api/Stylesheets; Delete and Restore once their confirm modal is answered.
 // A shipped (system) stylesheet is read-only; its Clone to customize opens the duplicate modal. The template edit modal: below.
-gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'webApiService', function ($scope, $window, $http, webApiService) {
+gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'webApiService', 'DuplicateManager', function ($scope, $window, $http, webApiService, DuplicateManager) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
 
@@ -27,8 +27,15 @@ gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'w
         });
     };
 
-    // A shipped stylesheet's "Clone to customize": the duplicate modal (DuplicateModal, its duplicateManager) on it.
-    $scope.openCloneModal = function () { $('#DuplicateModal').modal('show'); };
+    // A shipped stylesheet's "Clone to customize": the duplicate modal (DuplicateModal, its duplicateManager) on it. No
+    // Duplicate route serves stylesheets: the clone is a new stylesheet (POST api/Stylesheets) with this one's settings
+    // under the given name, whose page then opens.
+    $scope.duplicateManager = new DuplicateManager('api/Stylesheets', function (copy) { $window.location.href = webClientBaseUrl + 'Admin/Stylesheet/' + copy.StylesheetId; });
+    $scope.duplicateManager.duplicate = function () {
+        var self = this, copy = angular.extend(angular.copy($scope.stylesheet), { StylesheetId: 0, Name: this.name, IsSystem: false });
+        return webApiService.post('api/Stylesheets', copy, this.apiCalls).then(function (result) { self.close(); self.done(result.items[0]); });
+    };
+    $scope.openCloneModal = function () { $scope.duplicateManager.open($scope.stylesheet.StylesheetId); };
 
     $scope.isSystem = function () { return !!($scope.stylesheet && $scope.stylesheet.IsSystem); };
 
