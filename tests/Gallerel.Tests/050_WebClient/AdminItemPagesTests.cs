@@ -11,12 +11,15 @@ public class AdminItemPagesTests
     [InlineData("/Admin/Resource/5?tab=history", "<h1>ERP inbound queue</h1>")]
     [InlineData("/Admin/Policy", "<h1>Add Policy</h1>")]
     [InlineData("/Admin/BPM/2", "ng-controller=\"bpmController\"")] // issue 95: the BPMs list's edit link
+    [InlineData("/Admin/Domain/1", "ng-controller=\"domainController\"")] // the Domains list's edit link
+    [InlineData("/Admin/Map/1", "ng-controller=\"mapController\"")] // the Maps list's edit link
     public async Task ItemPage_RendersWithItsTitle(string url, string title)
     {
         using var host = new WebClientHost();
         host.Answers["/api/Applications/1"] = (200, WebClientHost.Item("""{"ApplicationId":1,"Name":"Orders"}"""));
         host.Answers["/api/Categories/1"] = (200, WebClientHost.Item("""{"CategoryId":1,"Name":"Queues"}"""));
         host.Answers["/api/Resources/5"] = (200, WebClientHost.Item("""{"ResourceId":5,"Name":"ERP inbound queue"}"""));
+        host.Answers["/api/Settings/ActiveParts"] = (200, WebClientHost.Items("""{"Key":"Log","Value":1}""", """{"Key":"Monitor","Value":1}""", """{"Key":"Repository","Value":1}""", """{"Key":"Mapify","Value":1}""")); // a map's page
         var response = await host.CreateClient().GetAsync(url);
         var html = await response.Content.ReadAsStringAsync();
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);

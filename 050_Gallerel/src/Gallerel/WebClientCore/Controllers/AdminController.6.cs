@@ -147,10 +147,18 @@ namespace Gallerel.WebClientCore.Controllers
             return View();
         }
 
-        // A BPM's edit page (/Admin/BPM/N, the BPMs list's edit link) with the model the repository's editor gives it
-        // (RepositoryController.Edit); the first commit's BPM action (AdminController.6.2.cs) does not compile yet.
+        // A BPM's, a Domain's and a Map's edit pages (/Admin/BPM/N, /Admin/Domain/N, /Admin/Map/N, their lists' edit links)
+        // with the model the repository's editor gives them (RepositoryController.Edit); the first commit's actions
+        // (AdminController.6.2.cs) do not compile yet.
         [Authorize(Policy = nameof(UserRoleOption.Administrator))]
         public async Task<ActionResult> BPM(int? id) => View(await _repositoryService.EditBPM(id, ViewBag));
+
+        [Authorize(Policy = nameof(UserRoleOption.Administrator))]
+        public async Task<ActionResult> Domain(int? id) => View(await _repositoryService.EditDomain(id, ViewBag));
+
+        [GallerelActivePart(GallerelFeatures.Mapify)]
+        [Authorize(Policy = nameof(UserRoleOption.Administrator))]
+        public async Task<ActionResult> Map(int? id) => View(await _repositoryService.EditMap(id, ViewBag));
 
 
 
