@@ -938,6 +938,160 @@ public class C4DiagramSetsController : ControllerBase
         }
     }
 
+    ///<summary>
+    /// Synchronizes diagram links for a limited selection of component diagrams in a set.
+    /// Links are validated against direct and integration containers in the same diagram set.
+    ///</summary>
+    [ProducesResponseType(200, Type = typeof(C4DiagramSetSyncLinksResult))]
+    [ProducesResponseType(400, Type = typeof(Error))]
+    [ProducesResponseType(401, Type = typeof(Error))]
+    [ProducesResponseType(404, Type = typeof(Error))]
+    [ProducesResponseType(500, Type = typeof(Error))]
+    [HttpPost]
+    [Route("{id:int}/sync-links")]
+    [Authorize(Policy = "Administrator | Repository_M:Repository_C4DiagramSets")]
+    public async Task<ActionResult<C4DiagramSetSyncLinksResult>> SyncLinks(
+        int id,
+        [FromBody] C4DiagramSetSyncLinksRequest request,
+        bool includeRestricted = false)
+    {
+        var correlationId = SequentialGuid.NewSequentialGuid();
+        try
+        {
+            if (request?.DiagramIds == null || request.DiagramIds.Count == 0)
+            {
+                var badRequestError = ApiCollectionHelper.GetApiCollection(400, "At least one diagram ID must be provided.");
+                return BadRequest(badRequestError);
+            }
+
+            var (errorResult, _) = await GetC4DiagramSetForRequestAsync(id, includeRestricted);
+
+            if (errorResult != null)
+                return errorResult;
+
+            var aggregated = new C4DiagramSetSyncLinksResult();
+            var selectedDiagramIds = request.DiagramIds.Distinct().ToHashSet();
+
+            using (var transactionScope = new TransactionScope(
+                       TransactionScopeOption.Required,
+                       TransactionScopeAsyncFlowOption.Enabled))
+            {
+                foreach (var diagramId in request.DiagramIds)
+                {
+                    var syncResult = await _linkSyncService.SynchronizeLinksAsync(
+                        diagramId,
+                        id,
+                        request.AddOnly,
+                        correlationId,
+                        resolveReverseMapLinks: false,
+                        resolveAgainstDiagramIds: selectedDiagramIds);
+
+                    aggregated.DiagramsSynced++;
+                    aggregated.LinksCreated += syncResult.LinksCreated;
+                    aggregated.LinksRemoved += syncResult.LinksRemoved;
+                    aggregated.DuplicatesSkipped += syncResult.DuplicatesSkipped;
+
+                    if (syncResult.Warnings?.Count > 0)
+                    {
+                        foreach (var warning in syncResult.Warnings)
+                        {
+                            if (!string.IsNullOrWhiteSpace(warning)
+                                && !aggregated.Warnings.Contains(warning))
+                                aggregated.Warnings.Add(warning);
+                        }
+                    }
+                }
+
+                transactionScope.Complete();
+            }
+
+            return Ok(aggregated);
+        }
+        catch (Exception exception)
+        {
+            var errorResult = ApiCollectionHelper.GetApiCollection(500, "Could not synchronize diagram links for the set", exception);
+
+            _logger.LogError(
+                exception,
+                "Uri: '{C4DiagramSets_SyncLinks_RequestUri}', {C4DiagramSets_SyncLinks_ErrorMessage}",
+                HttpContext.GetRequestUriString(),
+                errorResult.GetErrorMessageForLog());
+
+            return StatusCode(500, errorResult);
+        }
+    }
+
+    ///<summary>
+    /// Removes diagram links for a limited selection of component diagrams in a set.
+    ///</summary>
+    [ProducesResponseType(200, Type = typeof(C4DiagramSetSyncLinksResult))]
+    [ProducesResponseType(400, Type = typeof(Error))]
+    [ProducesResponseType(401, Type = typeof(Error))]
+    [ProducesResponseType(404, Type = typeof(Error))]
+    [ProducesResponseType(500, Type = typeof(Error))]
+    [HttpPost]
+    [Route("{id:int}/sync-links/clear")]
+    [Authorize(Policy = "Administrator | Repository_M:Repository_C4DiagramSets")]
+    public async Task<ActionResult<C4DiagramSetSyncLinksResult>> ClearLinks(
+        int id,
+        [FromBody] C4DiagramSetSyncLinksRequest request,
+        bool includeRestricted = false)
+    {
+        var correlationId = SequentialGuid.NewSequentialGuid();
+        try
+        {
+            if (request?.DiagramIds == null || request.DiagramIds.Count == 0)
+            {
+                var badRequestError = ApiCollectionHelper.GetApiCollection(400, "At least one diagram ID must be provided.");
+                return BadRequest(badRequestError);
+            }
+
+            var (errorResult, _) = await GetC4DiagramSetForRequestAsync(id, includeRestricted);
+
+            if (errorResult != null)
+                return errorResult;
+
+            var aggregated = new C4DiagramSetSyncLinksResult();
+
+            using (var transactionScope = new TransactionScope(
+                       TransactionScopeOption.Required,
+                       TransactionScopeAsyncFlowOption.Enabled))
+            {
+                foreach (var diagramId in request.DiagramIds)
+                {
+                    var links = await _diagramRepository.GetLinksForDiagramAsync(diagramId);
+                    var candidateLinks = request.IncludeManualLinks
+                        ? links
+                        : links.Where(link => link.IsAutoCreated).ToList();
+
+                    aggregated.DiagramsSynced++;
+                    aggregated.LinksRemoved += candidateLinks.Count;
+
+                    foreach (var link in candidateLinks)
+                    {
+                        await _diagramRepository.DeleteLinkAsync(link.C4DiagramLinkId, correlationId);
+                    }
+                }
+
+                transactionScope.Complete();
+            }
+
+            return Ok(aggregated);
+        }
+        catch (Exception exception)
+        {
+            var errorResult = ApiCollectionHelper.GetApiCollection(500, "Could not remove diagram links for the set", exception);
+
+            _logger.LogError(
+                exception,
+                "Uri: '{C4DiagramSets_ClearLinks_RequestUri}', {C4DiagramSets_ClearLinks_ErrorMessage}",
+                HttpContext.GetRequestUriString(),
+                errorResult.GetErrorMessageForLog());
+
+            return StatusCode(500, errorResult);
+        }
+    }
+
     /// <summary>
     /// Generates or refreshes C4 diagrams for a given diagram set from the current Integration Landscape.
     /// </summary>

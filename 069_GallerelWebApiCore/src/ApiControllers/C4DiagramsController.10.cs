@@ -670,7 +670,7 @@ public partial class C4DiagramsController : ControllerBase
     }
 
     /// <summary>
-    /// Links the diagram's nodes to the diagrams of its set that hold the same entity (moved here from C4DiagramsController.8.2.cs).
+    /// Links the diagram's nodes to the diagrams of its set that hold the same entity (copied from C4DiagramsController.8.2.cs, which stays out of the build).
     /// </summary>
     [ProducesResponseType(typeof(C4DiagramLinkSyncResult), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(Error), StatusCodes.Status401Unauthorized)]

@@ -353,6 +353,35 @@ namespace Gallerel.WebApiCore.ApiControllers
         [ProducesResponseType(typeof(Error), StatusCodes.Status401Unauthorized)]
         [ProducesResponseType(typeof(Error), StatusCodes.Status404NotFound)]
         [ProducesResponseType(typeof(Error), StatusCodes.Status500InternalServerError)]
+        [HttpPost("{id:int}/links/synchronize")]
+        [Authorize(Policy = "Administrator | Repository_M:Repository_C4DiagramSets")]
+        public async Task<ActionResult> SynchronizeLinks(int id, [FromBody] C4DiagramLinkSyncRequest request)
+        {
+            var correlationId = SequentialGuid.NewSequentialGuid();
+
+            try
+            {
+                var diagram = await ResolveDiagramAsync(id);
+                if (diagram == null) return DiagramNotFound(id);
+
+                // A missing body or a missing AddOnly defaults to add-only, so existing links are
+                // not removed unless the caller explicitly sends false. DryRun defaults to false,
+                // so a call without a body does write.
+                var addOnly = request?.AddOnly ?? true;
+                var result = await _linkSyncService.SynchronizeLinksAsync(id, diagram.C4DiagramSetId, addOnly, correlationId, request?.DryRun ?? false);
+
+                return Ok(result);
+            }
+            catch (Exception ex)
+            {
+                return ChildEndpointError(ex, "Could not synchronize links for C4 diagram", nameof(SynchronizeLinks), diagramId: id);
+            }
+        }
+
+        [ProducesResponseType(typeof(C4DiagramLinkSyncResult), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(Error), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(Error), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(Error), StatusCodes.Status500InternalServerError)]
         [HttpGet("{id:int}/sync-links/preview")]
         [Authorize(Policy = "Administrator | Repository_A:Repository_C4DiagramSets")]
         public async Task<ActionResult> PreviewSyncLinks(int id)

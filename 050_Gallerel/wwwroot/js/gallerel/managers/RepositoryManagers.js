@@ -6,7 +6,7 @@ gallerelApp.requires.push('ui.select');
 gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', 'DuplicateManager', function (NgTableParams, webApiService, $window, DuplicateManager) {
     return {
         // The list: the items of the page, filtered by text, tags and deleted ones, as servicesController lists (params: the
-        // route's other query values).
+        // route's other query values, or a function that gives them as the list loads).
         list: function ($scope, route, params) {
             var extra = params;
             $scope.apiCalls = webApiService.connection();
@@ -15,7 +15,7 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
             $scope.numberOfItems = 0;
             $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
                 getData: function (params) {
-                    var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, extra);
+                    var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, angular.isFunction(extra) ? extra() : extra);
                     if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
                     return webApiService.get(route, query, $scope.apiCalls).then(function (result) {
                         var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
