@@ -147,8 +147,9 @@ public sealed class BoomiHost
 
     /// <summary>
     /// The Source's resources, "Category/Application/Name" to (StatusCode, LogText), once the
-    /// certificate, the processes and an OK account are there (the account read again after its
-    /// first failure), within 30 seconds.
+    /// certificate, the processes, an OK account (the account read again after its first failure)
+    /// and the molecule's cluster nodes are there, within 30 seconds. The molecule is rated from the
+    /// atom query first and from its cluster (the bulk Atom read) later in the same cycle.
     /// </summary>
     public async Task<Dictionary<string, (int Status, string Text)>> ResourcesAsync()
     {
@@ -163,7 +164,8 @@ public sealed class BoomiHost
                 var resources = source.RootElement.GetProperty("Resources").EnumerateArray().ToList();
                 names = resources.Select(r => r.GetProperty("Name").GetString()!).ToList();
                 if (names.Contains("api-cert") && names.Contains("Invoices")
-                    && resources.Any(r => r.GetProperty("CategoryId").GetInt32() == 4 && r.GetProperty("StatusCode").GetInt32() == 0))
+                    && resources.Any(r => r.GetProperty("CategoryId").GetInt32() == 4 && r.GetProperty("StatusCode").GetInt32() == 0)
+                    && resources.Any(r => r.GetProperty("CategoryId").GetInt32() == 6 && r.GetProperty("LogText").GetString()!.Contains("Node Details:")))
                 {
                     return resources.ToDictionary(
                         r => $"{r.GetProperty("CategoryId").GetInt32()}/{applications[r.GetProperty("ApplicationId").GetInt32()]}/{r.GetProperty("Name").GetString()}",
