@@ -148,6 +148,25 @@ public class ClientScriptTests
         // Issue 95 (administration, log and monitor pages): the log agents' and the administration's log views' lists.
         foreach (var (name, url) in new[] { ("logAgents", "/Admin/LogAgents"), ("adminLogViews", "/Admin/LogViews") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
+        // Issue 102 item 1 (integration landscape): integration 7, contracts on, its services 71 and 72 in the Webshop (71 placed
+        // by its saved landscape, 71 receives and hands to 72 within the system, contract 81 to 71) and 73 in the ERP, which 72
+        // sends to; integration 8's one service in no system. The landscape templates and the Toolkit's bundle as served.
+        host.Answers["/api/systemParameters/UseContracts"] = (200, WebClientHost.Item("true"));
+        host.Answers["/api/BPMs"] = (200, """{"Collection":{"Version":"1.0","Href":"","Items":[],"Pagination":{"TotalNumberOfItemsAvailable":0}}}""");
+        foreach (var (route, data) in new[] { ("integrations/7/", """{"IntegrationId":7,"Name":"Webshop orders","Services":[{"ServiceId":71},{"ServiceId":72},{"ServiceId":73}],"Contracts":[{"ContractId":81}]}"""),
+            ("integrations/7/IntegrationLandscape", """{"IntegrationLandscapeId":1,"DisplayMode":0,"Positions":"[{\"id\":71,\"type\":2,\"x\":15,\"y\":100}]"}"""),
+            ("contracts/81", """{"ContractId":81,"Name":"Order schema","System":{"SystemId":2},"Service":{"ServiceId":71}}"""),
+            ("services/71", """{"ServiceId":71,"Name":"Order intake","Direction":0,"IsOutboundWithinSystem":true,"System":{"SystemId":2},"TransportContracts":[],"Contracts":[{"ContractId":81}],"ServiceRelationsOutbound":[{"ServiceId":72,"Direction":1}]}"""),
+            ("services/72", """{"ServiceId":72,"Name":"Order to ERP","Direction":1,"System":{"SystemId":2},"TransportContracts":[],"ServiceRelationsInbound":[{"ServiceId":71}],"ServiceRelationsOutbound":[{"ServiceId":73,"Direction":0}]}"""),
+            ("services/73", """{"ServiceId":73,"Name":"ERP order inbox","Direction":0,"IsOutboundWithinSystem":false,"System":{"SystemId":3},"TransportContracts":[],"ServiceRelationsInbound":[{"ServiceId":72}]}"""),
+            ("systems/2", """{"SystemId":2,"Name":"Webshop"}"""), ("systems/3", """{"SystemId":3,"Name":"ERP"}"""),
+            ("integrations/8/", """{"IntegrationId":8,"Name":"Payroll","Services":[{"ServiceId":74}]}"""), ("services/74", """{"ServiceId":74,"Name":"Salary file","Direction":1,"TransportContracts":[]}""") })
+            host.Answers["/api/" + route] = (200, WebClientHost.Item(data));
+        foreach (var (name, url) in new[] { ("integrationLandscape", "/Repository/IntegrationLandscape/7"), ("integrationLandscapeNoSystems", "/Repository/IntegrationLandscape/8"),
+            ("landscapeSystem.html", "/Repository/IntegrationLandscapeTemplate?type=system"), ("landscapeService.html", "/Repository/IntegrationLandscapeTemplate?type=service"),
+            ("landscapeContract.html", "/Repository/IntegrationLandscapeTemplate?type=contract"), ("jsplumbtoolkit.js", "/weboptimizer/js/jsplumbtoolkit.js") })
+            await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

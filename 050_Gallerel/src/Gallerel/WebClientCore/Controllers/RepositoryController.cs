@@ -412,6 +412,8 @@ namespace Gallerel.WebClientCore.Controllers
         }
 
         [GallerelActivePart(IntegrationManagerLight.Integration)]
+        // The landscape page's policy, which reads the user's settings that the ViewBag filter needs.
+        [Authorize(Policy = "Repository_AC:Repository_Integrations,Repository_Services,Repository_Systems")]
         public ActionResult IntegrationLandscapeTemplate(string type)
         {
             // Maps the request type to a template file name, for example "service" gives

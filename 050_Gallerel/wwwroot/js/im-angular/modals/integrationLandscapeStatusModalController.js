@@ -1,8 +1,9 @@
-// The status modal of a BPM diagram's item (Modals/Repository/LandscapeStatusModal, "Resources for the '{name}' {what}"):
+// The status modal of a landscape's or BPM diagram's item (Modals/Repository/LandscapeStatusModal, "Resources for the '{name}' {what}"):
 // its manager hands itself to init(modalId, manager, isAdministrator) and gets the modal back, whose open(name, what,
 // resources) lists the resources in an ng-table that the headers sort; a row's Action menu loads the resource's remote
 // actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer (or a metric's) in the Remote Action
-// modal. Only the BPM diagram opens it, which is not drawn (bpmDiagramController).
+// modal. The integration landscape's item status opens it (integrationLandscapeTabController); the BPM diagram, not drawn
+// (bpmDiagramController), does not.
 gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', 'NgTableParams', 'RemoteActionManager', function ($scope, NgTableParams, RemoteActionManager) {
     $scope.modal = new ModalHandle();
     $scope.filters = { filter: '' };
