@@ -1,7 +1,7 @@
 /*
  * The custom icon library (cnfg_IconAssets) that the Web Client's icon picker lists, uploads to and deletes from, and
  * whose SVG a custom Component Type's icon shows (api/icons/custom/{id}, the address ComponentTypeIconHtml and the
- * Mermaid generator give). Reads and changes take the Component Types' policies.
+ * Mermaid generator give; api/icons/resolve, the Mapify modal's header). Reads and changes take the Component Types' policies.
  */
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
@@ -41,6 +41,16 @@ public class IconsController(ILogger<IconsController> logger, IconAssetRepositor
         var icon = await repository.GetByIdAsync(id);
         return icon == null ? NotFound(id) : File(System.Text.Encoding.UTF8.GetBytes(icon.SvgContent), icon.ContentType ?? "image/svg+xml");
     });
+
+    /// <summary>
+    /// An icon by its source and reference, as the Web Client's Mapify modal shows an item's own icon: a custom icon is
+    /// its SVG (the reference is its id); no Azure or Mermaid icon is served here, so those answer 404.
+    /// </summary>
+    [HttpGet("~/api/icons/resolve")]
+    public Task<ActionResult> Resolve(string source, string reference) =>
+        string.Equals(source, "custom", StringComparison.OrdinalIgnoreCase) && int.TryParse(reference, out var id)
+            ? Svg(id)
+            : Task.FromResult<ActionResult>(NotFound(ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"No {source} icon is served here.")));
 
     /// <summary>
     /// Uploads an SVG icon (its Name, Category, FileName and SvgContent); 400 without a name or an SVG.

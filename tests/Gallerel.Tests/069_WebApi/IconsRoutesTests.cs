@@ -18,6 +18,7 @@ public class IconsRoutesTests(WebApiHost host) : IClassFixture<WebApiHost>
     [InlineData("POST", "api/icons/custom")]
     [InlineData("PUT", "api/icons/custom/3")]
     [InlineData("DELETE", "api/icons/custom/3")]
+    [InlineData("GET", "api/icons/resolve?source=custom&reference=3")]
     public async Task Route_IsMappedBehindTheKeyCheck(string method, string url)
     {
         var before = host.SqlConnections;
@@ -46,5 +47,20 @@ public class IconsRoutesTests(WebApiHost host) : IClassFixture<WebApiHost>
 
         Assert.Equal(status, result.StatusCode);
         Assert.Equal(asked, host.SqlConnections > before);
+    }
+
+    // The Mapify modal's icon by source: only a custom icon (by its id) is served; an Azure or Mermaid one answers 404
+    // without asking the config database.
+    [Fact]
+    public async Task Resolve_ServesCustomIconsOnly()
+    {
+        using var scope = host.Services.CreateScope();
+        var controller = ActivatorUtilities.CreateInstance<IconsController>(scope.ServiceProvider);
+        var before = host.SqlConnections;
+
+        var result = (ObjectResult)await controller.Resolve("mermaid", "icons/mermaid/aws/s3.svg");
+
+        Assert.Equal(404, result.StatusCode);
+        Assert.Equal(before, host.SqlConnections);
     }
 }

@@ -11,8 +11,12 @@ using Gallerel.WebClientCore.Hubs;
 using Gallerel.WebClientCore.Infrastructure;
 using Gallerel.WebClientCore.Services;
 using Gallerel.WebClientCore.SettingsModel;
+using Microsoft.AspNetCore.Rewrite;
 
 var builder = WebApplication.CreateBuilder(args);
+// Blazor's _framework/blazor.server.js is a static web asset of the build (the Mapify modal's), served from there in
+// every environment, not only in Development; a published site has it in wwwroot.
+builder.WebHost.UseStaticWebAssets();
 
 builder.AddServiceDefaults();
 builder.Services.Configure<AuthenticationSettingsModel>(builder.Configuration.GetSection("Authentication"));
@@ -47,6 +51,10 @@ builder.Services.AddProblemDetails();
 var app = builder.Build();
 
 app.UseExceptionHandler();
+// Blazor's list of its script initializers, its import of the Mapify modal's module and the modal's icon address are
+// relative to the page: on a nested page (/Repository/Contracts) they are asked for beside it, and are answered from the
+// site's root (the hub's address is set where the layout starts Blazor).
+app.UseRewriter(new RewriteOptions().AddRewrite(@"^.+?/(_blazor/initializers|js/gallerel/mapifyModal\.js|api/icons/resolve)$", "$1", skipRemainingRules: true));
 app.UseWebOptimizer();
 app.UseStaticFiles();
 app.UseRouting();

@@ -70,8 +70,9 @@ gallerelApp.controller('c4diagramSetDetailController', ['$scope', '$http', 'NgTa
         });
     };
 
-    // Mermaid draws the set with its diagrams (MermaidModalService); Mapify is not written (README).
+    // Mermaid draws the set with its diagrams (MermaidModalService), Mapify too (MapifyModalService).
     $scope.openSetMermaid = function () { $scope.openMermaidModal(MapTypeEnum.C4DiagramSet, $scope.fixedSetId); };
+    $scope.openSetMapify = function () { $scope.openMapifyModal(MapTypeEnum.C4DiagramSet, $scope.fixedSetId); };
     $scope.toggleSyncFilter = function (state) {
         if (state === 'active') $scope.syncFilterActive = !$scope.syncFilterActive;
         else $scope.syncFilterDraft = !$scope.syncFilterDraft;

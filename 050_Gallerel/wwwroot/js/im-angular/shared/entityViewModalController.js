@@ -1,7 +1,7 @@
 // The Full Details modal (Modals/EntityViewModal): hands itself to EntityViewModalService. It shows an item of a type
 // EntityViewRegistry knows, from api/<Types>/{id}: its fields (EntityViewFields), its page links and the cards of the
 // items it lists (EntityViewLinks), a message type's statistics; a named or listed item opens in the modal in its place.
-gallerelApp.controller('entityViewModalController', ['$scope', 'webApiService', 'EntityViewModalService', 'EntityViewRegistry', 'EntityViewFields', 'EntityViewLinks', function ($scope, webApiService, EntityViewModalService, EntityViewRegistry, EntityViewFields, EntityViewLinks) {
+gallerelApp.controller('entityViewModalController', ['$scope', 'webApiService', 'EntityViewModalService', 'EntityViewRegistry', 'EntityViewFields', 'EntityViewLinks', 'MapifyModalService', function ($scope, webApiService, EntityViewModalService, EntityViewRegistry, EntityViewFields, EntityViewLinks, MapifyModalService) {
     var vm = $scope.vm = { cards: [], infoFields: [], sections: [], specialSections: [], pageLinks: [], extraLinks: [] };
     $scope.modal = new ModalHandle();
     $scope.apiCalls = webApiService.connection();
@@ -42,6 +42,9 @@ gallerelApp.controller('entityViewModalController', ['$scope', 'webApiService', 
     vm.hasCards = function () { return vm.cards.some(function (card) { return card.items.length > 0; }); };
     vm.canNavigate = function (mapType) { return !!EntityViewRegistry.get(mapType) && allowed(mapType, 'view'); };
     vm.navigate = function (mapType, id, name) { open(mapType, id, name); };
+    // The item in the Mapify modal, where the page has it (MapifyModalService).
+    vm.canOpenInMapify = MapifyModalService.isAvailable;
+    vm.openInMapify = function (mapType, id) { MapifyModalService.open(mapType, id); };
     vm.canCollapseCard = function () { return true; };
     vm.isCardCollapsed = function (card) { return !!card.collapsed; };
     vm.toggleCard = function (card) { card.collapsed = !card.collapsed; };
