@@ -31,6 +31,7 @@ gallerelApp.controller('bizTalkRoutePickerModalController', ['$scope', '$q', 'bi
         lastTerm = p.search.filter;
         return pickers.call('GET', 'api/C4/BizTalk/Discovery/environments/' + options.logAgentValueId + '/routes', null, params).then(function (result) {
             p.result = result;
+            $scope.pager.total = result.Total;
             sync();
         }, function (message) { p.error = message; }).finally(function () { p.loading = false; });
     }
