@@ -527,7 +527,7 @@ Write(await Html.PartialAsync("Panels/ApiMessageTablePanel", new ApiMessagePanel
                    // The helper gets the ContractFull permission and the scoped settings, so the
                    // name cell can differ by user rights. The row variable name and tableParams
                    // are passed as plain strings.
-                   Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.ContractFull, "contract", null, null, null, null, false, false, routeValues: "tableParams"));
+                   Write(Html.NameViewEditUrl(Url, _scopedSettings.Settings, PermissionObjectTypes.ContractFull, "contract", null, null, null, null, false, false, ngTable: "tableParams"));
 
 #line default
 #line hidden
