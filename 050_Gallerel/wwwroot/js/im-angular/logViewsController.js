@@ -1,6 +1,8 @@
 // Log Views (/Log): the log views the user may open, from localapi/LogViews, in an ng-table filtered by name and tags.
 // A row's Duplicate: the duplicate modal (DuplicateManager, POST api/LogViews/N/Duplicate), then the list reloads.
-gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApiService', 'DuplicateManager', function ($scope, NgTableParams, webApiService, DuplicateManager) {
+// The With Selected menu's Delete, Restore and Manage Tags of the checked views (withSelectedBatch:
+// POST api/LogViews/Delete|Restore|Tags/Batch), the Admin Log View (0) kept out.
+gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApiService', 'DuplicateManager', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, DuplicateManager, withSelectedBatch) {
     $scope.defaultConnection = webApiService.connection();
     $scope.filters = { filter: '', tags: [] };
     $scope.tableData = [];
@@ -50,4 +52,6 @@ gallerelApp.controller('logViewsController', ['$scope', 'NgTableParams', 'webApi
             $scope.tableParams.reload();
         });
     };
+    withSelectedBatch.attach($scope, 'api/LogViews', 'LogViewId');
+    $scope.batch.isProtected = function (logView) { return logView.LogViewId === 0; }; // the Admin Log View
 }]);

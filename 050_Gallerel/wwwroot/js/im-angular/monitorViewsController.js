@@ -1,6 +1,8 @@
 // Monitor Views (/Monitor): the monitor views the user may open with their state, from localapi/MonitorViews
 // (optionally only those in a state or of an integration), in an ng-table filtered by name and tags.
-gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'nCommon', function ($scope, NgTableParams, webApiService, nCommon) {
+// The With Selected menu's Delete, Restore and Manage Tags of the checked views (withSelectedBatch:
+// POST api/MonitorViews/Delete|Restore|Tags/Batch).
+gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'nCommon', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, nCommon, withSelectedBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', tags: [] };
     $scope.tableData = [];
@@ -51,4 +53,5 @@ gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'we
             $scope.tableParams.reload();
         });
     };
+    withSelectedBatch.attach($scope, 'api/MonitorViews', 'MonitorViewId');
 }]);

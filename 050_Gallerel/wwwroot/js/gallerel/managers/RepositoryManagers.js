@@ -3,7 +3,7 @@
 // pages' pickers are ui-select's (its script is in the user bundle).
 gallerelApp.requires.push('ui.select');
 
-gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', 'DuplicateManager', function (NgTableParams, webApiService, $window, DuplicateManager) {
+gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', 'DuplicateManager', 'withSelectedBatch', 'hardDeleteBatch', function (NgTableParams, webApiService, $window, DuplicateManager, withSelectedBatch, hardDeleteBatch) {
     return {
         // The list: the items of the page, filtered by text, tags and deleted ones, as servicesController lists (params: the
         // route's other query values, or a function that gives them as the list loads).
@@ -44,6 +44,9 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
         // Also the row's Duplicate, duplicateSelected<Name>(item): the Duplicate modal (DuplicateManager, POST
         // api/<Types>/N/Duplicate), then the list reloads; and Hard Delete, hardDelete.confirm(items): the list's
         // RepositoryHardDeleteModal (hardDeleteModalManager, repositoryHardDeleteModalController), then the list reloads.
+        // The With Selected menu's: multiCheck (the rows of the page checked), batch (Delete, Restore and Manage Tags of
+        // the checked rows: POST api/<Types>/Delete|Restore|Tags/Batch) and hardDelete's count of the checked deleted ones
+        // (withSelectedBatch, hardDeleteBatch); the Manage Tags pickers' choices (selectDirectorTags, selectDirectorArticleTags).
         rowActions: function ($scope, route) {
             var Name = route.replace(/^.*\//, '').replace(/s$/, '');
             var selected = 'selected' + Name;
@@ -61,7 +64,9 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
                 $scope.duplicateManager.open(item[Name + 'Id']);
             };
             $scope.hardDeleteModalManager = new ModalManager();
-            $scope.hardDelete = { confirm: function (items) { $scope.hardDeleteModalManager.open(items, reload); } };
+            withSelectedBatch.attach($scope, route, Name + 'Id');
+            $scope.hardDelete = hardDeleteBatch($scope.multiCheck, { isProtected: function (item) { return $scope.batch.isProtected(item); },
+                open: function (items) { $scope.hardDeleteModalManager.open(items, reload); } });
             $scope['delete' + Name] = function () {
                 act(webApiService.remove(route + '/' + $scope[selected][Name + 'Id'], $scope.apiCalls), 'ConfirmModalDelete');
             };

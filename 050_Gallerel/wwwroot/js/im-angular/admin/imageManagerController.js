@@ -3,7 +3,10 @@
 // found by text and shown in three layouts; a card's View (with Previous and Next), Copy Reference and Edit (metadata,
 // tags and the file replaced; a changed slug is confirmed first); Archive, Restore and Hard Delete through their
 // confirm modals; Upload New opens the image picker (UploadAssetModal, uploadAssetPickerManager) on its upload form.
-gallerelApp.controller('imageManagerController', ['$scope', 'NgTableParams', 'sharedAssets', 'webApiService', function ($scope, NgTableParams, sharedAssets, webApiService) {
+// The With Selected menu's Archive, Restore, Manage Tags and Permanently Delete of the checked assets (multiCheck, batch,
+// hardDelete): 069 has no batch routes for them, so each asset is archived, restored, saved with its tags or erased.
+gallerelApp.controller('imageManagerController', ['$scope', '$q', 'NgTableParams', 'sharedAssets', 'webApiService', 'multiCheck', 'withSelectedBatch', 'hardDeleteBatch',
+    function ($scope, $q, NgTableParams, sharedAssets, webApiService, multiCheck, withSelectedBatch, hardDeleteBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.tableData = $scope.images = [];
     $scope.totalImages = 0;
@@ -149,4 +152,29 @@ gallerelApp.controller('imageManagerController', ['$scope', 'NgTableParams', 'sh
     $scope.archiveImage = function () { act(sharedAssets.archive, 'ConfirmModalDeleteImage'); };
     $scope.restoreImage = function () { act(sharedAssets.restore, 'ConfirmModalRestoreImage'); };
     $scope.hardDeleteImage = function () { act(sharedAssets.hardDelete, 'ConfirmModalHardDeleteImage'); };
+
+    // Each asset's call, its status as a batch route gives it.
+    function each(ids, request) {
+        return $q.all(ids.map(function (id) {
+            return request(id).then(function () { return 'Done'; }, function () { return 'Fail'; });
+        })).then(function (statuses) { return { items: statuses }; });
+    }
+    function reload() { $scope.tableParams.reload(); }
+    $scope.multiCheck = multiCheck($scope, function () { return $scope.images; }, 'SharedAssetId');
+    $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', key: 'SharedAssetId', done: reload, send: function (action, ids, body) {
+        if (action === 'Tags') {
+            var assets = {};
+            $scope.multiCheck.selected().forEach(function (image) { assets[image.SharedAssetId] = image; });
+            return each(ids, function (id) {
+                var tags = (assets[id].Tags || []).filter(function (tag) { return body.RemoveTagIds.indexOf(tag.TagId) < 0; });
+                body.AddTagIds.forEach(function (tagId) { if (!tags.some(function (tag) { return tag.TagId === tagId; })) tags.push({ TagId: tagId }); });
+                return sharedAssets.update(angular.extend({}, assets[id], { Tags: tags }), $scope.apiCalls);
+            });
+        }
+        return each(ids, function (id) { return (action === 'Delete' ? sharedAssets.archive : sharedAssets.restore)(id, $scope.apiCalls); });
+    } });
+    $scope.hardDelete = hardDeleteBatch($scope.multiCheck, { modalId: 'ConfirmModalBatchHardDeleteImage', done: reload, send: function (images) {
+        return each(images.map(function (image) { return image.SharedAssetId; }), function (id) { return sharedAssets.hardDelete(id, $scope.apiCalls); });
+    } });
+    withSelectedBatch.tagChoices($scope.selectDirectorArticleTags = {});
 }]);

@@ -2,7 +2,9 @@
 // ng-table filtered by text and by the tags picked from a row's tag buttons, deleted ones on request. Delete and
 // Restore act on the view set by setSelectedMonitorView once their confirm modal is answered; Duplicate opens the
 // duplicate modal on the view (DuplicateManager, POST api/MonitorViews/N/Duplicate), then the list reloads.
-gallerelApp.controller('adminMonitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'DuplicateManager', function ($scope, NgTableParams, webApiService, DuplicateManager) {
+// The With Selected menu's Delete, Restore and Manage Tags of the checked views (withSelectedBatch:
+// POST api/MonitorViews/Delete|Restore|Tags/Batch).
+gallerelApp.controller('adminMonitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'DuplicateManager', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, DuplicateManager, withSelectedBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.apiCallsNotifications = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false, tags: [] };
@@ -49,4 +51,5 @@ gallerelApp.controller('adminMonitorViewsController', ['$scope', 'NgTableParams'
 
     $scope.deleteMonitorView = function () { act(webApiService.remove('api/MonitorViews/' + $scope.selectedMonitorView.MonitorViewId, $scope.apiCalls), 'ConfirmModalDelete'); };
     $scope.restoreMonitorView = function () { act(webApiService.put('api/MonitorViews/' + $scope.selectedMonitorView.MonitorViewId + '/Restore', null, $scope.apiCalls), 'ConfirmModalRestore'); };
+    withSelectedBatch.attach($scope, 'api/MonitorViews', 'MonitorViewId');
 }]);

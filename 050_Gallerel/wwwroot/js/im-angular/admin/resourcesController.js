@@ -1,8 +1,11 @@
 // Resources (/Admin/Resources): the resources from api/Resources in an ng-table filtered by name, deleted ones on
 // request; a row's Monitor Views menu lists the views that hold it (api/Resources/{id}/MonitorViews), and Delete and
 // Restore act on the resource set by setSelectedResource once their confirm modal is answered; Hard Delete
-// (hardDelete.confirm) too, through POST api/Resources/HardDelete/Batch; a row's expand button shows its log text.
-gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// (hardDelete.confirm) too, through POST api/Resources/HardDelete/Batch; a row's expand button shows its log text. The
+// With Selected menu's Delete, Restore, Manage Tags and Permanently Delete of the checked resources (multiCheck, batch:
+// api/Resources/Delete|Restore|Tags/Batch; hardDelete).
+gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webApiService', 'multiCheck', 'withSelectedBatch', 'hardDeleteBatch',
+    function ($scope, NgTableParams, webApiService, multiCheck, withSelectedBatch, hardDeleteBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.tableData = [];
@@ -57,20 +60,13 @@ gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webAp
         });
     };
 
-    $scope.hardDelete = {
-        targets: [],
-        confirm: function (resources) {
-            $scope.hardDelete.targets = resources;
-            $('#ConfirmModalHardDeleteResources').modal('show');
-        },
-        run: function () {
-            var ids = $scope.hardDelete.targets.map(function (resource) { return resource.ResourceId; });
-            webApiService.post('api/Resources/HardDelete/Batch', { Ids: ids }, $scope.apiCalls).then(function () {
-                $('#ConfirmModalHardDeleteResources').modal('hide');
-                $scope.tableParams.reload();
-            });
-        }
-    };
+    function reload() { $scope.tableParams.reload(); }
+    $scope.multiCheck = multiCheck($scope, function () { return $scope.tableData; }, 'ResourceId');
+    $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', route: 'api/Resources', key: 'ResourceId', done: reload });
+    $scope.hardDelete = hardDeleteBatch($scope.multiCheck, { modalId: 'ConfirmModalHardDeleteResources', done: reload, send: function (resources) {
+        return webApiService.post('api/Resources/HardDelete/Batch', { Ids: resources.map(function (resource) { return resource.ResourceId; }) }, $scope.apiCalls);
+    } });
+    withSelectedBatch.tagChoices($scope.selectDirectorTags = {});
 
     $scope.restoreResource = function () {
         webApiService.put('api/Resources/' + $scope.selectedResource.ResourceId + '/Restore', null, $scope.apiCalls).then(function () {

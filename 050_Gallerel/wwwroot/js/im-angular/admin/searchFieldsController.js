@@ -2,7 +2,9 @@
 // the tags picked from a row's tag buttons, deleted ones on request; a field whose list has no expressions is marked
 // (it takes no values). Delete and Restore act on the field set by setSelectedSearchField once their confirm modal
 // is answered.
-gallerelApp.controller('adminSearchFieldsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// The With Selected menu's Delete, Restore and Manage Tags of the checked fields (withSelectedBatch:
+// POST api/SearchFields/Delete|Restore|Tags/Batch).
+gallerelApp.controller('adminSearchFieldsController', ['$scope', 'NgTableParams', 'webApiService', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, withSelectedBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false, tags: [] };
     $scope.tableData = [];
@@ -47,4 +49,5 @@ gallerelApp.controller('adminSearchFieldsController', ['$scope', 'NgTableParams'
 
     $scope.deleteSearchField = function () { act(webApiService.remove('api/SearchFields/' + $scope.selectedSearchField.SearchFieldId, $scope.apiCalls), 'ConfirmModalDelete'); };
     $scope.restoreSearchField = function () { act(webApiService.put('api/SearchFields/' + $scope.selectedSearchField.SearchFieldId + '/Restore', null, $scope.apiCalls), 'ConfirmModalRestore'); };
+    withSelectedBatch.attach($scope, 'api/SearchFields', 'SearchFieldId');
 }]);

@@ -71,12 +71,13 @@ gallerelApp.controller('articleCompareModalController', ['$scope', '$element', '
     $scope.init = function (modalId, manager) {
         $scope.manager = manager;
         $scope.modal.setId(modalId);
-        $scope.modal.open = function (articleId, revision) {
+        // otherId: the right side another document (a list's two checked ones), else the same one now.
+        $scope.modal.open = function (articleId, revision, otherId) {
             compare.left = {};
             compare.right = {};
             compare.ready = false;
             ModalHandle.prototype.open.call($scope.modal);
-            loadSide(compare.right, articleId);
+            loadSide(compare.right, otherId || articleId);
             return loadSide(compare.left, articleId, revision ? revision.ArticleRevisionId : 'newest');
         };
         return $scope.modal;

@@ -5,11 +5,28 @@
 // Revisions (api/Articles/Bulk/PurgeRevisions, all of them or all but the newest) and Hard Delete
 // (api/Articles/N/HardDelete), once confirmed, then the list is loaded again. Add's From Template... and With Document
 // Profile... pick one in their picker and open a new article on it (Repository/ItemEdit?item=Article with templateId or
-// profileId).
-gallerelApp.controller('articlesController', ['$scope', '$element', '$window', 'repositoryManagers', 'webApiService', 'DuplicateManager',
-    function ($scope, $element, $window, repositoryManagers, webApiService, DuplicateManager) {
+// profileId). The With Selected menu's Delete, Restore, Manage Tags (manageTags) and Permanently Delete (hardDelete) of
+// the checked documents go to api/Articles/Bulk/Delete, Restore, Tags and HardDelete, a shipped one kept out; the
+// documents a refused hard delete names (their live users) show above the list (hardDeleteBlockers). Its Purge
+// revisions, Compare (2) and Export act on the checked documents too.
+gallerelApp.controller('articlesController', ['$scope', '$element', '$window', '$http', 'repositoryManagers', 'webApiService', 'DuplicateManager', 'withSelectedBatch', 'hardDeleteBatch',
+    function ($scope, $element, $window, $http, repositoryManagers, webApiService, DuplicateManager, withSelectedBatch, hardDeleteBatch) {
         $scope.articleContext = angular.fromJson($element.attr('data-article-context') || '{}');
         repositoryManagers.list($scope, 'api/Articles', { documentType: $scope.articleContext.articleDocumentType || 0 });
+        $scope.isShipped = function (article) { return !!article.IsShipped; };
+        function bulk(action, ids, body) { return webApiService.post('api/Articles/Bulk/' + action, angular.extend({ Ids: ids }, body), $scope.apiCalls); }
+        $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', key: 'ArticleId', send: bulk, done: reload });
+        $scope.batch.isProtected = $scope.isShipped;
+        $scope.hardDeleteBlockers = [];
+        $scope.hardDelete = hardDeleteBatch($scope.multiCheck, { isProtected: $scope.isShipped, modalId: 'ConfirmModalBulkHardDelete', send: function (articles) {
+            return bulk('HardDelete', articles.map(function (article) { return article.ArticleId; }));
+        }, done: function (result) {
+            $scope.hardDeleteBlockers = [].concat.apply([], result.items.filter(function (item) { return item.Status === 'Refused'; }).map(function (item) {
+                return item.Blockers && item.Blockers.length ? item.Blockers.map(function (blocker) { return { Code: blocker.ArticleId, Title: blocker.Title, Message: blocker.Reason }; })
+                    : [{ Code: item.ArticleId, Title: item.Title, Message: item.Message }];
+            }));
+            reload();
+        } });
 
         $scope.revisionCounts = {};
         $scope.$watch('tableData', function (articles) {
@@ -22,7 +39,7 @@ gallerelApp.controller('articlesController', ['$scope', '$element', '$window', '
         function reload() { $scope.tableParams.reload(); }
 
         $scope.compareManager = new ModalManager();
-        $scope.manageTags = new ModalManager();
+        $scope.manageTags = $scope.batch.tags;
         $scope.createFromTemplatePickerManager = new ModalManager();
         $scope.createFromProfilePickerManager = new ModalManager();
         $scope.duplicateManager = new DuplicateManager('api/Articles', reload);
@@ -37,15 +54,36 @@ gallerelApp.controller('articlesController', ['$scope', '$element', '$window', '
             $scope.copyAsTemplateManager.open(article.ArticleId);
         };
         $scope.openCompare = function (article) { $scope.compareManager.open(article.ArticleId); };
+        // The With Selected menu's Compare (2): the two checked documents side by side; its Export: the checked
+        // documents in one ZIP (api/Articles/Bulk/Export), downloaded.
+        $scope.openCompareSelected = function () {
+            var two = $scope.multiCheck.selected();
+            if (two.length === 2) $scope.compareManager.open(two[0].ArticleId, null, two[1].ArticleId);
+        };
+        $scope.bulkExport = function () {
+            var ids = $scope.multiCheck.selected().map(function (article) { return article.ArticleId; });
+            return $http.post(webClientBaseUrl + 'api/Articles/Bulk/Export', { Ids: ids }, { responseType: 'blob' }).then(function (response) {
+                var name = /filename="?([^";]+)/.exec(response.headers('Content-Disposition') || '');
+                var link = document.createElement('a');
+                link.href = URL.createObjectURL(response.data);
+                link.download = name ? name[1] : 'articles-export.zip';
+                link.click();
+            });
+        };
 
+        // A row's, or without one the checked documents' (the With Selected menu's Purge revisions).
         $scope.openPurgeRevisions = function (article) {
-            $scope.purgeRevisions = { article: article, mode: 'all', keepNewest: 1 };
+            $scope.purgeRevisions = { articles: article ? [article] : $scope.multiCheck.selected(), mode: 'all', keepNewest: 1 };
             $('#ArticlePurgeRevisionsModal').modal('show');
         };
-        $scope.purgeRevisionsSubject = function () { return $scope.purgeRevisions && $scope.purgeRevisions.article.Title; };
+        $scope.purgeRevisionsSubject = function () {
+            var articles = $scope.purgeRevisions && $scope.purgeRevisions.articles;
+            return articles && (articles.length === 1 ? articles[0].Title : articles.length + ' documents');
+        };
         $scope.runPurgeRevisions = function () {
             var purge = $scope.purgeRevisions;
-            webApiService.post('api/Articles/Bulk/PurgeRevisions', { Ids: [purge.article.ArticleId], KeepNewest: purge.mode === 'keep' ? purge.keepNewest : null }, $scope.apiCalls).then(function () {
+            var ids = purge.articles.map(function (article) { return article.ArticleId; });
+            webApiService.post('api/Articles/Bulk/PurgeRevisions', { Ids: ids, KeepNewest: purge.mode === 'keep' ? purge.keepNewest : null }, $scope.apiCalls).then(function () {
                 $('#ArticlePurgeRevisionsModal').modal('hide');
                 $scope.revisionCounts = {};
                 reload();

@@ -52,9 +52,11 @@ gallerelApp.factory('bizTalkIntegrationArticleService', ['$q', 'webApiService', 
             }
             return counts[integrationId] > 0;
         };
-        runner.refreshMany = function (integrationIds) {
+        // integrations: their ids, or the list's rows (the With Selected menu's checked ones: those with linked Articles).
+        runner.refreshMany = function (integrations) {
+            var ids = integrations.filter(function (row) { return !row.IntegrationId || counts[row.IntegrationId] > 0; }).map(function (row) { return row.IntegrationId || row; });
             return run('Refreshing from BizTalk ...', function () {
-                return articlesOf(integrationIds).then(function (selections) {
+                return articlesOf(ids).then(function (selections) {
                     return selections.length ? refreshes.refresh(selections.map(function (selection) { return selection.ArticleId; })) : $q.reject(none);
                 });
             });

@@ -2,9 +2,9 @@
 // document type picked) in an ng-table, filtered by text and by the rules picked (or clicked in the counts or a row),
 // each linking to the article it is about; Reload computes them again. A soft-deleted document's Restore
 // (PUT api/Articles/N/Restore) and Permanently Delete (DELETE api/Articles/N/HardDelete), an orphan link's Unlink
-// (POST api/Articles/Links/Delete/Batch), each once confirmed. The Change impact card: the documents that depend on the
+// (POST api/Articles/Links/Delete/Batch, the orphan links checked, multiCheck), each once confirmed. The Change impact card: the documents that depend on the
 // Snippet, Template or Document Profile picked (api/Articles/N/Impact, to the depth given).
-gallerelApp.controller('documentationHealthController', ['$scope', '$q', 'NgTableParams', 'webApiService', function ($scope, $q, NgTableParams, webApiService) {
+gallerelApp.controller('documentationHealthController', ['$scope', '$q', 'NgTableParams', 'webApiService', 'multiCheck', function ($scope, $q, NgTableParams, webApiService, multiCheck) {
     var kinds = ['Article', 'Snippet', 'Template', 'DocumentProfile'];
     var icons = ['far fa-fw fa-file-lines', 'far fa-fw fa-puzzle-piece', 'far fa-fw fa-book-blank', 'far fa-fw fa-id-card'];
     // DocumentationHealthRule's values.
@@ -45,6 +45,7 @@ gallerelApp.controller('documentationHealthController', ['$scope', '$q', 'NgTabl
             });
         }
     });
+    $scope.multiCheck = multiCheck($scope, function () { return $scope.tableParams.data; }, 'LinkId');
     $scope.$watch('filters.filter', function (value, old) { if (value !== old) $scope.tableParams.reload(); });
     $scope.reloadTable = $scope.reloadFindings = function () { $scope.tableParams.reload(); };
     $scope.isRuleSelected = function (rule) { return $scope.filters.rules.indexOf(rule) >= 0; };

@@ -49,4 +49,13 @@ gallerelApp.controller('messageTypesController', ['$scope', 'repositoryManagers'
 
     $scope.reindexModalManager = new ReindexModalManager('api/MessageTypes/Reindex');
     $scope.reindex = function (messageType) { $scope.reindexModalManager.open([{ MessageTypeId: messageType.MessageTypeId, Name: messageType.Name }]); };
+    // The With Selected menu's Edit Retention (the modal on the first one's days, saved to all) and Reindex of the checked ones.
+    $scope.editRetentionMultiple = function (messageTypes) {
+        if (!messageTypes.length) return;
+        $scope.editRetention(messageTypes[0]);
+        $scope.selectedMessageTypes = messageTypes;
+    };
+    $scope.reindexMultiple = function (messageTypes) {
+        $scope.reindexModalManager.open(messageTypes.map(function (messageType) { return { MessageTypeId: messageType.MessageTypeId, Name: messageType.Name }; }));
+    };
 }]);
