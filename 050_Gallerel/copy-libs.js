@@ -90,4 +90,12 @@ for (const [to, from] of Object.entries(files)) {
 // classes, modals and dropdowns need, followed by Gallerel's own rules (gallerel.css).
 const bootstrapCss = fs.readFileSync(path.join(nm, 'bootstrap/dist/css/bootstrap.min.css'), 'utf8').replace(/\/\*# sourceMappingURL=.*\*\/\s*$/, '');
 fs.writeFileSync(path.join(wwwroot, 'css/gallerel/gallerel.min.css'), bootstrapCss + '\n' + fs.readFileSync(path.join(wwwroot, 'css/gallerel/gallerel.css'), 'utf8'));
-console.log(`copy-libs: ${Object.keys(files).length} files under wwwroot`);
+// EJ2 (baseScripts' ej2.min.js, BaseStyles' fluent.min.css): npm's ej2-diagrams and the EJ2 packages it needs, their
+// browser builds (each adds itself to the global `ej`) joined in the order they need each other, and their Fluent styles.
+const ej2 = ['base', 'data', 'buttons', 'popups', 'splitbuttons', 'inputs', 'lists', 'navigations', 'diagrams'].map(p => `@syncfusion/ej2-${p}`);
+const noMap = text => text.replace(/\/\/# sourceMappingURL=.*\s*$/, '');
+fs.mkdirSync(path.join(wwwroot, 'js/ej2'), { recursive: true });
+fs.writeFileSync(path.join(wwwroot, 'js/ej2/ej2.min.js'), ej2.map(p => noMap(fs.readFileSync(path.join(nm, p, `dist/global/${p.slice(11)}.min.js`), 'utf8'))).join('\n'));
+fs.mkdirSync(path.join(wwwroot, 'css/ej2/styles'), { recursive: true });
+fs.writeFileSync(path.join(wwwroot, 'css/ej2/styles/fluent.min.css'), ej2.filter(p => !p.endsWith('-data')).map(p => fs.readFileSync(path.join(nm, p, 'styles/fluent.css'), 'utf8')).join('\n'));
+console.log(`copy-libs: ${Object.keys(files).length + 2} files under wwwroot`);
