@@ -148,6 +148,8 @@ public class ClientScriptTests
         // Issue 95 (administration, log and monitor pages): the log agents' and the administration's log views' lists.
         foreach (var (name, url) in new[] { ("logAgents", "/Admin/LogAgents"), ("adminLogViews", "/Admin/LogViews") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // Issue 101 (BPM diagrams): a BPM's edit page with its designer, for the user with the BPMs' create and modify rights.
+        await File.WriteAllTextAsync(Path.Combine(pages, "bpmDesigner.html"), await client.GetStringAsync("/Repository/ItemEdit?item=BPM&id=1"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

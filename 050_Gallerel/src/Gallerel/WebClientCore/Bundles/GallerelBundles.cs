@@ -658,6 +658,8 @@ namespace Gallerel.WebClientCore.Bundles
             $"js/im-angular/modals/c4GenerateFromBpmModalController.js",
             $"js/im-angular/repository/bpmsController.js",
             $"js/im-angular/repository/bpmDiagramController.js",
+            $"js/im-angular/modals/selectServiceModalController.js",
+            $"js/im-angular/modals/selectBPMModalController.js",
 
             $"js/im-angular/managers/ActiveDirectoryGroupsManager.js",
             "js/gallerel/c4DiagramHelpers.js",

@@ -2,7 +2,7 @@
 // its manager hands itself to init(modalId, manager, isAdministrator) and gets the modal back, whose open(name, what,
 // resources) lists the resources in an ng-table that the headers sort; a row's Action menu loads the resource's remote
 // actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer (or a metric's) in the Remote Action
-// modal. Only the BPM diagram opens it, which is not drawn (bpmDiagramController).
+// modal. The BPM diagram opens it from a service's status badge (bpmDiagramController).
 gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', 'NgTableParams', 'RemoteActionManager', function ($scope, NgTableParams, RemoteActionManager) {
     $scope.modal = new ModalHandle();
     $scope.filters = { filter: '' };

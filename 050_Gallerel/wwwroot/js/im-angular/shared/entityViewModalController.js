@@ -1,10 +1,12 @@
 // The Full Details modal (Modals/EntityViewModal): hands itself to EntityViewModalService. It shows an item of a type
 // EntityViewRegistry knows, from api/<Types>/{id}: its fields (EntityViewFields), its page links and the cards of the
-// items it lists (EntityViewLinks), a message type's statistics; a named or listed item opens in the modal in its place.
+// items it lists (EntityViewLinks), a message type's statistics, a BPM's diagram (Parts/BPMDiagram, read-only, through
+// bpmDiagramManager); a named or listed item opens in the modal in its place.
 gallerelApp.controller('entityViewModalController', ['$scope', 'webApiService', 'EntityViewModalService', 'EntityViewRegistry', 'EntityViewFields', 'EntityViewLinks', function ($scope, webApiService, EntityViewModalService, EntityViewRegistry, EntityViewFields, EntityViewLinks) {
     var vm = $scope.vm = { cards: [], infoFields: [], sections: [], specialSections: [], pageLinks: [], extraLinks: [] };
     $scope.modal = new ModalHandle();
     $scope.apiCalls = webApiService.connection();
+    $scope.bpmDiagramManager = {};
 
     // The map types' view and edit permissions, as the server wrote them; a type without an entry is left to its page.
     $scope.init = function (modalId, permissions) {
@@ -34,8 +36,9 @@ gallerelApp.controller('entityViewModalController', ['$scope', 'webApiService', 
             vm.infoFields = EntityViewFields.info(item);
             vm.cards = EntityViewLinks.cards(item);
             vm.hasCustomFields = !!(item.CustomFields && item.CustomFields.length);
-            vm.pagePart = mapType === MapTypeEnum.MessageType ? 'messageTypeStatistics' : null;
+            vm.pagePart = mapType === MapTypeEnum.MessageType ? 'messageTypeStatistics' : mapType === MapTypeEnum.BPM ? 'bpmDiagram' : null;
             vm.state = 'ready';
+            if (mapType === MapTypeEnum.BPM) $scope.bpmDiagramManager.draw(item);
         }, function () { vm.state = 'error'; });
     }
 
