@@ -275,28 +275,34 @@ gallerelApp.controller('bpmDiagramController', ['$scope', '$element', '$q', '$ti
     }
     function setLaneDomain(lane, domain) {
         lane.addInfo = { domainId: domain.DomainId };
-        lane.header.annotation.content = domain.Name;
-        diagram.dataBind();
+        redraw();
+    }
+
+    // A lane or phase added: the BPM as the diagram holds it, with the lane (phase), drawn again.
+    function redraw(change) {
+        var bpm = angular.extend({}, $scope.bpm, read());
+        if (change) change(bpm);
+        $scope.bpm = bpm;
+        render();
         changed();
     }
 
     function addLane() {
         pickDomain(function (domain) {
-            var sw = diagram.nameTable[SWIMLANE];
-            diagram.addLanes(sw, [{ id: ej.base.getUniqueID('lane'), height: 100, addInfo: { domainId: domain.DomainId }, header: { width: LANE_HEADER, annotation: { content: domain.Name } } }], sw.shape.lanes.length);
-            changed();
+            redraw(function (bpm) { bpm.Lanes.push({ LaneId: bpm.Lanes.length, BPMId: bpm.BPMId, DomainId: domain.DomainId, Height: 100, Services: [], Processes: [] }); });
         }, angular.noop);
     }
 
     function addPhase() {
-        var sw = diagram.nameTable[SWIMLANE], phases = sw.shape.phases, last = phases[phases.length - 1].offset;
-        diagram.addPhases(sw, [{ id: ej.base.getUniqueID('phase'), offset: last + 200, header: { annotation: { content: 'Phase ' + (phases.length + 1) } } }]);
-        changed();
+        redraw(function (bpm) {
+            bpm.Width += 200;
+            bpm.Phases.push({ PhaseId: bpm.Phases.length, BPMId: bpm.BPMId, Offset: bpm.Width });
+        });
     }
 
     // The selected symbols and connectors, or the selected lane or phase.
     function remove() {
-        var sw = diagram.nameTable[SWIMLANE];
+        var sw = diagram.nameTable[SWIMLANE], structure = null;
         diagram.selectedItems.nodes.slice().forEach(function (node) {
             var id = node.id.indexOf(SWIMLANE) === 0 ? node.id.slice(SWIMLANE.length) : null;
             var lane = id && sw.shape.lanes.filter(function (l) { return id === l.id + '0' || id.indexOf(l.id + '_') === 0; })[0];
@@ -304,9 +310,10 @@ gallerelApp.controller('bpmDiagramController', ['$scope', '$element', '$q', '$ti
             if (lane) diagram.removeLane(sw, lane);
             else if (phase && sw.shape.phases.length > 1) diagram.removePhase(sw, phase);
             else if (node.id !== SWIMLANE && !id) diagram.remove(node);
+            structure = structure || lane || phase;
         });
         diagram.selectedItems.connectors.slice().forEach(function (c) { diagram.remove(c); });
-        changed();
+        if (structure) redraw(); else changed();
     }
 
     // --- Event counts and monitoring ---
