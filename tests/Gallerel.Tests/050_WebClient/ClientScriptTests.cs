@@ -167,6 +167,9 @@ public class ClientScriptTests
             ("landscapeSystem.html", "/Repository/IntegrationLandscapeTemplate?type=system"), ("landscapeService.html", "/Repository/IntegrationLandscapeTemplate?type=service"),
             ("landscapeContract.html", "/Repository/IntegrationLandscapeTemplate?type=contract"), ("jsplumbtoolkit.js", "/weboptimizer/js/jsplumbtoolkit.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
+
+        // Issue 101 (BPM diagrams): a BPM's edit page with its designer, for the user with the BPMs' create and modify rights.
+        await File.WriteAllTextAsync(Path.Combine(pages, "bpmDesigner.html"), await client.GetStringAsync("/Repository/ItemEdit?item=BPM&id=1"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

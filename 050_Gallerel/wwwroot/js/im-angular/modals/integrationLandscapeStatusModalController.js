@@ -2,8 +2,8 @@
 // its manager hands itself to init(modalId, manager, isAdministrator) and gets the modal back, whose open(name, what,
 // resources) lists the resources in an ng-table that the headers sort; a row's Action menu loads the resource's remote
 // actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer (or a metric's) in the Remote Action
-// modal. The integration landscape's item status opens it (integrationLandscapeTabController); the BPM diagram, not drawn
-// (bpmDiagramController), does not.
+// modal. The integration landscape's item status opens it (integrationLandscapeTabController), and the BPM diagram
+// from a service's status badge (bpmDiagramController).
 gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', 'NgTableParams', 'RemoteActionManager', function ($scope, NgTableParams, RemoteActionManager) {
     $scope.modal = new ModalHandle();
     $scope.filters = { filter: '' };
