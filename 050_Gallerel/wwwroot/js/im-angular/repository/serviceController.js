@@ -16,8 +16,10 @@ gallerelApp.controller('serviceController', ['$scope', 'webApiService', 'reposit
     webApiService.get('api/Systems', { numberOfItems: 1000, page: 1 }).then(function (result) { $scope.systems = result.items; });
     var kept = {};
     $scope.$watch('service', function (service) { if (service) kept = { Direction: service.Direction, System: service.System }; });
-    $scope.onDirectionChanged = function () { if (!$scope.addService) $('#ConfirmModalChangeDirection').modal('show'); };
-    $scope.onSystemChanged = function () { if (!$scope.addService) $('#ConfirmModalChangeSystem').modal('show'); };
+    // Asked only when the value differs from the kept one: the selects also report a change as their options load (the
+    // Direction as null before the service is loaded).
+    $scope.onDirectionChanged = function () { if (!$scope.addService && $scope.service.Direction != kept.Direction) $('#ConfirmModalChangeDirection').modal('show'); };
+    $scope.onSystemChanged = function () { if (!$scope.addService && ($scope.service.System || {}).SystemId !== (kept.System || {}).SystemId) $('#ConfirmModalChangeSystem').modal('show'); };
 
     function related(keep) {
         ['ServiceRelationsInbound', 'ServiceRelationsOutbound'].forEach(function (list) {
