@@ -57,6 +57,8 @@ app.MapDefaultEndpoints();
 // A set's address (the Web API's generation answer, the Mermaid modal's parent-set link) opens the set's page, before the
 // default route takes it for the list of all sets.
 app.MapControllerRoute("c4DiagramSet", "{controller}/C4DiagramSets/{id:int}", new { action = "C4DiagramSetDetail" }, new { controller = "Repository|Admin" });
+// So does a component type's (its name in the Component Types list).
+app.MapControllerRoute("componentType", "Repository/ComponentTypes/{id:int}", new { controller = "Repository", action = "ComponentTypeDetail" });
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
 // The addresses the pages link to beside the default route: a repository list row's edit icon, and a C4 diagram in a set.
 app.MapControllerRoute("repositoryEdit", "Repository/{item}/{id}/Edit", new { controller = "Repository", action = "Edit" });
