@@ -8,7 +8,7 @@
 // Hard Delete deletes api/C4Diagrams/{id}, each confirmed; the list reloads.
 gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager) {
     var levels = c4DiagramHelpers.levelOptions, states = c4DiagramHelpers.stateOptions, modes = c4DiagramHelpers.modeOptions;
-    var layerName = { 2: 'Container', 3: 'Component' };
+    var layerName = { 2: 'Container', 3: 'Component' }, levelIcons = ['fa-globe', 'fa-sitemap', 'fa-cubes', 'fa-cube', 'fa-route', 'fa-server'];
     return {
         attach: function ($scope) {
             function reload() { $scope.tableParams.reload(); }
@@ -19,6 +19,10 @@ gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHel
             $scope.createLayeredOverrideModal = new ModalHandle();
             $scope.customMetaDataManager = new CustomMetaDataManager('api/C4Diagrams', 0x800); // CustomMetaDataRepositoryTypes.C4Diagrams
             $scope.getC4LevelName = c4DiagramHelpers.levelName;
+            // The table's Level column: a diagram's level is its DiagramType (L0-L5), shown with an icon.
+            $scope.$watchCollection('tableParams.data', function (rows) { (rows || []).forEach(function (diagram) { diagram.Level = diagram.DiagramType; }); });
+            $scope.getC4LevelBadgeClass = function (level) { return levels[level] ? 'badge-info' : 'badge-light'; };
+            $scope.getC4LevelIcon = function (level) { return levels[level] ? '<i class="fas fa-fw ' + levelIcons[level] + '"></i>' : ''; };
             $scope.getDiagramStateName = c4DiagramHelpers.stateName;
             $scope.getDiagramStateBadgeClass = c4DiagramHelpers.stateBadgeClass;
             $scope.viewDiagram = function (diagram) { $window.location.href = c4DiagramHelpers.routes.diagramDetail(diagram.C4DiagramSetId, diagram.C4DiagramId); };

@@ -32,7 +32,7 @@ test('the diagram sets are listed, and a set lists its diagrams', () => {
         $httpBackend.whenGET('/api/C4DiagramSets/1').respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform' }]));
         $httpBackend.whenGET(/^\/api\/C4Diagrams\?/).respond((method, url) => {
             asked = new URL(url, 'http://localhost');
-            return [200, collection([{ C4DiagramId: 1, C4DiagramSetId: 1, Name: 'Order context', Level: 1, DiagramState: 1 }, { C4DiagramId: 2, C4DiagramSetId: 1, Name: 'Order containers', Level: 2, DiagramState: 2 }])];
+            return [200, collection([{ C4DiagramId: 1, C4DiagramSetId: 1, Name: 'Order context', DiagramType: 1, DiagramState: 1 }, { C4DiagramId: 2, C4DiagramSetId: 1, Name: 'Order containers', DiagramType: 2, DiagramState: 2 }])];
         });
     });
     set.flush();
