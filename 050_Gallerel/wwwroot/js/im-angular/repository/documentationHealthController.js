@@ -47,6 +47,8 @@ gallerelApp.controller('documentationHealthController', ['$scope', '$q', 'NgTabl
     });
     $scope.$watch('filters.filter', function (value, old) { if (value !== old) $scope.tableParams.reload(); });
     $scope.reloadTable = $scope.reloadFindings = function () { $scope.tableParams.reload(); };
+    // Reload is disabled while the findings load: the table's state is that of the page's calls.
+    $scope.$watchGroup(['apiCalls.state', 'tableData'], function (values) { angular.extend($scope.tableData, { apiState: values[0], enumState: enumState }); });
     $scope.isRuleSelected = function (rule) { return $scope.filters.rules.indexOf(rule) >= 0; };
     $scope.toggleRule = function (rule) {
         var at = $scope.filters.rules.indexOf(rule);
