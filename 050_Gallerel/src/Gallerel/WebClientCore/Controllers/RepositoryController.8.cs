@@ -123,10 +123,10 @@ namespace Gallerel.WebClientCore.Controllers {
 
         /// <summary>
         /// Maps the item names that open the document workspace to their document type, matched
-        /// without regard to case; "Article" maps to the Document type.
+        /// without regard to case; "Article" gets the Article page (Create From Template).
         /// </summary>
         private static readonly Dictionary<string, ArticleDocumentType> ArticleWorkspaceItems = new(StringComparer.OrdinalIgnoreCase) {
-            ["Article"] = ArticleDocumentType.Document,
+            ["Article"] = ArticleDocumentType.Article,
             ["Snippet"] = ArticleDocumentType.Snippet,
             ["Template"] = ArticleDocumentType.Template,
             ["DocumentProfile"] = ArticleDocumentType.DocumentProfile

@@ -158,10 +158,10 @@ namespace Gallerel.WebClientCore.Controllers
 
                 case "Article":
                     {
-                        // Only the dynamic article case forwards templateId and profileId.
-                        // Snippet, Template and DocumentProfile ignore them even when they are
-                        // supplied.
-                        var result = await _repositoryService.EditArticle(id, resourceId, categoryId, applicationId, ArticleDocumentType.DynamicArticle, ViewBag, templateId, profileId);
+                        // Only the article case forwards templateId and profileId (a new Article
+                        // from a Template or a Document Profile). Snippet, Template and
+                        // DocumentProfile ignore them even when they are supplied.
+                        var result = await _repositoryService.EditArticle(id, resourceId, categoryId, applicationId, ArticleDocumentType.Article, ViewBag, templateId, profileId);
 
                         return View("~/Views/Admin/Article.cshtml", result);
                     }

@@ -250,18 +250,18 @@ public class RepositoryService
             }
         }
 
-        // A brand-new Article editor can also start from an existing reusable Content Part.
+        // A brand-new Article editor can also start from an existing Document Profile.
         if (!id.HasValue && profileId.HasValue && article.DocumentProfileId == null && documentType == ArticleDocumentType.Article)
         {
-            // Skipped when the Template step already set a document profile. A deleted Content
-            // Part, or an Article of any other type, leaves the new Article unchanged.
+            // Skipped when the Template step already set a document profile. A deleted Document
+            // Profile, or an Article of any other type, leaves the new Article unchanged.
             ApiCollection profileResponse = await _getDataService.GetDataInApiCollection($"api/Articles/{profileId.Value}", null);
             Article profile = profileResponse?.Collection?.Items?.Count > 0 ? profileResponse.ToObject<Article>() : null;
 
-            if (profile?.DocumentType == ArticleDocumentType.ContentPart && !profile.IsDeleted)
+            if (profile?.DocumentType == ArticleDocumentType.DocumentProfile && !profile.IsDeleted)
             {
                 article.DocumentProfileId = profile.ArticleId;
-                // Tying the Article to a Content Part also switches its content type to Html.
+                // Tying the Article to a Document Profile also switches its content type to Html.
                 article.ContentType = ArticleContentType.Html;
             }
         }
