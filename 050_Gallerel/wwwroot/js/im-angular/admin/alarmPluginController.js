@@ -17,7 +17,11 @@ gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', 'dis
         if (id == null) {
             $scope.alarmPlugin = { Name: '', MonitorViews: [] };
             $scope.addAlarmPlugin = true;
-            return;
+            // A new plugin starts on the first type, whose picker and configuration then show.
+            return $scope.selectDirectorAlarmPluginTypes.load().then(function () {
+                $scope.container.alarmPluginType = $scope.selectDirectorAlarmPluginTypes.values[0];
+                $scope.onAlarmPluginTypeChange();
+            });
         }
         webApiService.get('api/Alarms/' + id, null, $scope.apiCalls).then(function (result) {
             $scope.alarmPlugin = result.items[0];
@@ -31,7 +35,7 @@ gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', 'dis
     $scope.selectDirectorAlarmPluginTypes = {
         values: [],
         load: function ($select) {
-            webApiService.get('api/Alarms', { onlyDefaults: true, numberOfItems: 100, filter: $select ? $select.search : '' }).then(function (result) {
+            return webApiService.get('api/Alarms', { onlyDefaults: true, numberOfItems: 100, filter: $select ? $select.search : '' }).then(function (result) {
                 $scope.selectDirectorAlarmPluginTypes.values = result.items;
             });
         },
@@ -52,7 +56,8 @@ gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', 'dis
 
     // The Control card's tests: an Error alarm, then an OK one to restore (MonitorStatusCode 2 and 0).
     function test(status) {
-        webApiService.post('api/Alarms/' + $scope.alarmPlugin.AlarmId + '/ExecuteTest', { alarm: $scope.alarmPlugin, status: status }, $scope.apiCalls).then(function (result) {
+        // The Web API tests the plugin it is given, a new one too (its id unused, 0).
+        webApiService.post('api/Alarms/' + ($scope.alarmPlugin.AlarmId || 0) + '/ExecuteTest', { alarm: $scope.alarmPlugin, status: status }, $scope.apiCalls).then(function (result) {
             $scope.apiCalls.message = 'Alarm test sent' + (result.items[0] ? ': ' + result.items[0] : '');
         });
     }
