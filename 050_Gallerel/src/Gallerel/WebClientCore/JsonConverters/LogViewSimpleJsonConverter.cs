@@ -39,7 +39,6 @@ public class LogViewSimpleJsonConverter : JsonConverter
 
       writer.WriteStartArray();
 
-      // Every element is cast to ArticleTag, so any other element type throws here.
       foreach (Tag tag in logView.Tags)
       {
         tagConverter.WriteJson(writer, tag, serializer);

@@ -10,13 +10,13 @@ namespace Gallerel.WebClientCore.JsonConverters
     {
         public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer)
         {
-            // Throws for values that are not an ArticleTag; CanConvert does not filter types.
-            var articleTag = (Libraries.Model.Config.ArticleTag)value;
+            // A log or monitor view's Tag (its callers); CanConvert does not filter types.
+            var tag = (Libraries.Model.Config.Tag)value;
 
             writer.WriteStartObject();
 
-            writer.WritePropertyName("ArticleTagId"); writer.WriteValue(articleTag.ArticleTagId);
-            writer.WritePropertyName("Name"); writer.WriteValue(articleTag.Name);
+            writer.WritePropertyName("TagId"); writer.WriteValue(tag.TagId);
+            writer.WritePropertyName("Name"); writer.WriteValue(tag.Name);
 
             writer.WriteEndObject();
         }
