@@ -169,14 +169,16 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         }, function (error) { $scope.articleSettingsError = error.message; }).finally(function () { $scope.loadingArticleSettings = false; });
     }
 
-    // Integration Articles: the pattern's suggestions, accepted one Article a key; or defined in the route picker.
+    // Integration Articles: the pattern's suggestions (the answer to the latest pattern typed), accepted one Article a
+    // key; or defined in the route picker.
+    var previews = 0;
     function previewPattern() {
-        var a = $scope.articles;
+        var a = $scope.articles, asked = ++previews;
         a.loadingPatternPreview = true;
         a.patternPreviewError = null;
         call('GET', discovery + '/' + $scope.selectedEnvironment.LogAgentValueId + '/routes/suggestions', null, { pattern: a.integrationKeyPattern || undefined }).then(function (preview) {
-            a.patternPreview = angular.extend(preview, { SuggestionCount: preview.Suggestions.length });
-        }, function (error) { a.patternPreviewError = error.message; }).finally(function () { a.loadingPatternPreview = false; });
+            if (asked === previews) a.patternPreview = angular.extend(preview, { SuggestionCount: preview.Suggestions.length });
+        }, function (error) { if (asked === previews) a.patternPreviewError = error.message; }).finally(function () { if (asked === previews) a.loadingPatternPreview = false; });
     }
     $scope.onIntegrationKeyPatternChanged = previewPattern;
     $scope.resetIntegrationKeyPattern = function () { $scope.articles.integrationKeyPattern = ''; previewPattern(); };

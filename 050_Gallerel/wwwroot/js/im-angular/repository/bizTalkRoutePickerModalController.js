@@ -6,7 +6,7 @@
 // goes back). In edit mode Update gives the ticked routes for the target Article, showing those added and removed. The
 // existing Articles the ticked routes are in can be refreshed (bizTalkArticleRefreshService).
 gallerelApp.controller('bizTalkRoutePickerModalController', ['$scope', '$q', 'bizTalkRoutePickerService', 'bizTalkArticleRefreshService', function ($scope, $q, pickers, bizTalkArticleRefreshService) {
-    var options = {}, deferred = null, modalId, documented = {}, lastTerm = '';
+    var options = {}, deferred = null, modalId, documented = {}, lastTerm = '', requests = 0;
     $scope.modal = { isMaximized: false };
     $scope.facetGroups = [
         { name: 'application', label: 'Application', icon: 'fa-cubes', list: 'Applications', help: 'The application of the subscriber' },
@@ -22,17 +22,19 @@ gallerelApp.controller('bizTalkRoutePickerModalController', ['$scope', '$q', 'bi
     function items() { return $scope.picker.result ? $scope.picker.result.Items : []; }
     function normal(title) { return (title || '').toLowerCase().replace(/[^a-z0-9]/g, ''); }
 
+    // Only the answer to the latest request is shown (a search sends one a keystroke).
     function load() {
-        var p = $scope.picker, params = angular.extend({ term: p.search.filter || undefined, integrationKeyPattern: p.pattern || undefined, sortBy: $scope.sort.field || undefined,
+        var p = $scope.picker, asked = ++requests, params = angular.extend({ term: p.search.filter || undefined, integrationKeyPattern: p.pattern || undefined, sortBy: $scope.sort.field || undefined,
             sortDescending: $scope.sort.descending || undefined, skip: ($scope.pager.page - 1) * $scope.pager.size, take: $scope.pager.size }, $scope.query);
         if (p.onlyMyApplications) params.anyOfApplications = p.myApplications;
         p.loading = true;
         p.error = null;
         lastTerm = p.search.filter;
         return pickers.call('GET', 'api/C4/BizTalk/Discovery/environments/' + options.logAgentValueId + '/routes', null, params).then(function (result) {
+            if (asked !== requests) return;
             p.result = result;
             sync();
-        }, function (message) { p.error = message; }).finally(function () { p.loading = false; });
+        }, function (message) { if (asked === requests) p.error = message; }).finally(function () { if (asked === requests) p.loading = false; });
     }
     function reload() { $scope.pager.page = 1; return load(); }
 
