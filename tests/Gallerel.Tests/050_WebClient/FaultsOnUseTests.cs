@@ -1,0 +1,54 @@
+using System.Net;
+
+namespace Gallerel.Tests.WebClient;
+
+// Issue 100: faults seen on use that the host answers (a component type's address, a new article from a Template or a
+// Document Profile, views with tags).
+public class FaultsOnUseTests
+{
+    // A component type's name in the list (/Repository/ComponentTypes/N) opens that type's page, not the list.
+    [Fact]
+    public async Task ComponentTypeAddress_OpensTheTypesPage()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/Settings/ActiveParts"] = (200, WebClientHost.Items("""{"Key":"Repository","Value":1}""", """{"Key":"Mapify","Value":1}"""));
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":550,"Permitted":true}]}"""));
+        var response = await host.CreateClient().GetAsync("/Repository/ComponentTypes/3");
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("ng-controller=\"componentTypeDetailController\"", html);
+        Assert.Contains("init(3", html);
+    }
+
+    // The Articles list's From Template... and With Document Profile... (Repository/ItemEdit?item=Article&templateId|profileId=N)
+    // open a new article on the Template's content, or on the Document Profile, and offer Create From Template.
+    [Theory]
+    [InlineData("templateId=21", "/api/Articles/21", """{"ArticleId":21,"Title":"Runbook","DocumentType":2,"Content":"Runbook of {{ Owner }}","Tags":[],"CustomMetaDatas":[]}""", "\"Content\":\"Runbook of {{ Owner }}\"")]
+    [InlineData("profileId=31", "/api/Articles/31", """{"ArticleId":31,"Title":"Integration profile","DocumentType":3}""", "\"DocumentProfileId\":31")]
+    public async Task NewArticleFromTemplateOrProfile_StartsOnIt(string query, string route, string document, string expected)
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":470,"Permitted":true},{"ObjectType":480,"Permitted":true}]}"""));
+        host.Answers["/api/settings"] = (200, host.Answers["/api/settings"].Json.Replace("\"UserPermissions\":[", "\"UserPermissions\":[" + string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()) + ","));
+        host.Answers[route] = (200, WebClientHost.Item(document));
+        var response = await host.CreateClient().GetAsync("/Repository/ItemEdit?item=Article&" + query);
+        var html = WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("GET " + route, host.Calls);
+        Assert.Contains(expected, html);
+        Assert.Contains("Create From Template", html);
+    }
+
+    // The user's monitor and log views (the /Monitor and /Log pages' lists) with their tags.
+    [Theory]
+    [InlineData("/localapi/MonitorViews", "/api/MonitorViews", """{"MonitorViewId":1,"Name":"Queues","Tags":[{"TagId":4,"Name":"orders"}]}""")]
+    [InlineData("/localapi/LogViews", "/api/LogViews", """{"LogViewId":1,"Name":"Orders","Tags":[{"TagId":4,"Name":"orders"}]}""")]
+    public async Task ViewsWithTags_AreListed(string path, string route, string view)
+    {
+        using var host = new WebClientHost();
+        host.Answers[route] = (200, WebClientHost.Item(view));
+        var response = await host.CreateClient().GetAsync(path);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("\"Tags\":[{\"TagId\":4,\"Name\":\"orders\"}]", await response.Content.ReadAsStringAsync());
+    }
+}
