@@ -1,12 +1,14 @@
 // The C4 diagrams list (Admin/Repository/C4DiagramsPartial and its _C4DiagramsTable) on a page's scope, which lists the
 // diagrams in tableParams: c4DiagramsList.attach(scope) gives it the list's calls. A row's View opens the diagram's page;
-// New Diagram opens the create modal on the page's set, whose Create posts the diagram to api/C4Diagrams (a layered
-// Container or Component diagram, which has no scope here, once the override is confirmed, with
-// allowLayeredScopeOverride) and offers to open it in the designer; a row's Edit Properties opens the edit-properties
+// New Diagram opens the create modal on the page's set, another picked or a new one in its set selector
+// (c4DiagramSetSelectorService; a new set is posted to api/C4DiagramSets first), whose Create posts the diagram to
+// api/C4Diagrams (a layered Container or Component diagram with the System searched by name in its Architectural Scope
+// box, or without one once the override is confirmed, with allowLayeredScopeOverride) and offers to open it in the
+// designer; a row's Edit Properties opens the edit-properties
 // modal on the diagram from api/C4Diagrams/{id}, whose Save puts it there and whose Permanently Delete (an archived
 // diagram) deletes it; Clone as Draft posts to api/C4Diagrams/{id}/Clone, Archive to api/C4Diagrams/Delete/Batch and
 // Hard Delete deletes api/C4Diagrams/{id}, each confirmed; the list reloads.
-gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager) {
+gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', 'c4DiagramSetSelectorService', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager, c4DiagramSetSelectorService) {
     var levels = c4DiagramHelpers.levelOptions, states = c4DiagramHelpers.stateOptions, modes = c4DiagramHelpers.modeOptions;
     var layerName = { 2: 'Container', 3: 'Component' };
     return {
@@ -23,10 +25,16 @@ gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHel
             $scope.getDiagramStateBadgeClass = c4DiagramHelpers.stateBadgeClass;
             $scope.viewDiagram = function (diagram) { $window.location.href = c4DiagramHelpers.routes.diagramDetail(diagram.C4DiagramSetId, diagram.C4DiagramId); };
 
-            // New Diagram: the modal on the page's set (its mode is the diagram's); a Context diagram by default.
+            // New Diagram: the modal on the page's set, or the set picked (its mode is the diagram's); a Context diagram by default.
+            c4DiagramSetSelectorService.attach($scope, function (set) { if (set) $scope.newDiagram.DiagramMode = modes[set.DiagramMode] || modes[1]; });
             $scope.openCreateDialog = function () {
-                $scope.createSelectedSet = $scope.diagramSet;
-                $scope.newDiagram = { Name: '', Description: '', Level: levels[1], DiagramState: states[1], DiagramMode: modes[$scope.diagramSet.DiagramMode] || modes[1], CopyTagsFromSet: false };
+                $scope.createSelectedSet = $scope.diagramSet || null;
+                $scope.createNewSetMode = false;
+                $scope.newDiagram = { Name: '', Description: '', Level: levels[1], DiagramState: states[1], DiagramMode: modes[($scope.diagramSet || {}).DiagramMode] || modes[1], CopyTagsFromSet: false };
+                $scope.createClearScopeEntity();
+                scopeBox.text = '';
+                $scope.createScopeSearchResults = [];
+                $scope.app.c4Picker.load();
                 $scope.createDiagramModal.open();
             };
             $scope.cancelCreateDiagram = function () { $scope.createDiagramModal.close(); };
@@ -34,7 +42,8 @@ gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHel
             // A layered Container or Component diagram without an Architectural Scope is refused (422), unless created
             // with the explicit override.
             function layer() { return $scope.newDiagram ? layerName[$scope.newDiagram.Level.Value] : ''; }
-            $scope.createHasLayeredScopeBlockReason = function () { return !!layer() && $scope.newDiagram.DiagramMode.Value === 1; };
+            $scope.createRequiresScopeSelection = function () { return !!layer() && $scope.newDiagram.DiagramMode.Value === 1; };
+            $scope.createHasLayeredScopeBlockReason = function () { return $scope.createRequiresScopeSelection() && !$scope.createScopeEntityId; };
             $scope.getCreateLayeredScopeBlockTitle = function () { return 'Layered ' + layer() + ' diagram without scope'; };
             $scope.getCreateLayeredScopeBlockReason = function () { return 'A layered ' + layer() + ' diagram needs a System as its Architectural Scope.'; };
             $scope.getCreateLayeredScopeBlockAction = function () { return 'Open the parent layer and use Generate next layer from a focused node or boundary to infer its scope.'; };
@@ -44,16 +53,47 @@ gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHel
                 $scope.createLayeredOverrideModal.close();
                 create(true);
             };
-            $scope.isCreateDiagramButtonDisabled = function () { return !$scope.newDiagram || !$scope.newDiagram.Name || $scope.createCreatingSet || $scope.createHasLayeredScopeBlockReason(); };
+            // The Architectural Scope (C4ModelRules: a System): the box, in an ng-if scope of its own, writes its text and
+            // whether its list is open through these accessors; each text typed lists the Systems of that name.
+            var scopeBox = { text: '', open: false };
+            Object.defineProperty($scope, 'createScopeSearchText', { get: function () { return scopeBox.text; }, set: function (text) { scopeBox.text = text; searchScope(text); } });
+            Object.defineProperty($scope, 'createScopePickerOpen', { get: function () { return scopeBox.open; }, set: function (open) { scopeBox.open = open; } });
+            $scope.createScopeEntityTypeLabel = function () { return 'System'; };
+            function searchScope(text) {
+                $scope.createScopeSearching = true;
+                webApiService.get('api/Systems', { filter: text, numberOfItems: 25, page: 1 }).then(function (result) {
+                    if (text === scopeBox.text) $scope.createScopeSearchResults = result.items.map(function (system) { return { type: 1, id: system.SystemId, name: system.Name }; });
+                })['finally'](function () { if (text === scopeBox.text) $scope.createScopeSearching = false; });
+            }
+            $scope.createSelectScopeEntity = function (item) {
+                $scope.createScopeEntityId = item.id;
+                $scope.createScopeEntityName = item.name;
+                scopeBox.open = false;
+            };
+            $scope.createClearScopeEntity = function () { $scope.createScopeEntityId = $scope.createScopeEntityName = null; };
+
+            $scope.isCreateDiagramButtonDisabled = function () {
+                return !$scope.newDiagram || !$scope.newDiagram.Name || $scope.createCreatingSet || $scope.createHasLayeredScopeBlockReason() || !$scope.app.c4Picker.setName();
+            };
             $scope.createDiagram = function () { return $scope.isCreateDiagramButtonDisabled() ? null : create(false); };
 
             function create(allowLayeredScopeOverride) {
                 if (!$scope.newDiagram.Name) return null;
+                if ($scope.createNewSetMode) {
+                    var newSet = $scope.app.c4Picker.newSet, set = { Name: newSet.Name.trim(), Description: newSet.Description, DiagramMode: $scope.newDiagram.DiagramMode.Value };
+                    $scope.createCreatingSet = true;
+                    return webApiService.post('api/C4DiagramSets', set, $scope.apiCalls).then(function (result) {
+                        $scope.createSelectedSet = result.items[0];
+                        $scope.createNewSetMode = false;
+                        return create(allowLayeredScopeOverride);
+                    }, function () { $scope.createCreatingSet = false; });
+                }
                 var diagram = {
                     C4DiagramSetId: $scope.createSelectedSet.C4DiagramSetId, Name: $scope.newDiagram.Name, Description: $scope.newDiagram.Description,
                     DiagramType: $scope.newDiagram.Level.Value, DiagramState: $scope.newDiagram.DiagramState.Value, DiagramMode: $scope.newDiagram.DiagramMode.Value,
                     Tags: $scope.newDiagram.CopyTagsFromSet ? $scope.createSelectedSet.Tags : []
                 };
+                if ($scope.createRequiresScopeSelection() && $scope.createScopeEntityId) angular.extend(diagram, { ScopeEntityType: 1, ScopeEntityId: $scope.createScopeEntityId });
                 $scope.createCreatingSet = true;
                 return webApiService.post('api/C4Diagrams' + (allowLayeredScopeOverride ? '?allowLayeredScopeOverride=true' : ''), diagram, $scope.apiCalls).then(function (result) {
                     $scope.createCreatedDiagram = result.items[0];

@@ -1,7 +1,7 @@
 // c4EntityResolver: the C4 import's Review & Resolve step (its table of the elements the Web API's validation matched,
 // _C4ImportModal step 4) and the Resolve modal (_C4ImportResolveModal): each row is bound to an existing Repository item
-// (listed from that item type's api route), created, or left unbound; rows(matches) starts the table, resolutions()
-// gives the apply request's ConflictResolutions.
+// (listed from that item type's api route), created (a System with its Position Hint, a Domain with its Default Boundary Type),
+// or left unbound; rows(matches) starts the table, resolutions() gives the apply request's ConflictResolutions.
 gallerelApp.factory('c4EntityResolver', ['webApiService', function (webApiService) {
     // The tabs that bind to an existing item: the Repository route they list and the C4NodeEntityType they bind.
     var tabs = {
@@ -12,14 +12,22 @@ gallerelApp.factory('c4EntityResolver', ['webApiService', function (webApiServic
     };
     var c4Types = ['None', 'Internal System', 'External System', 'Person', 'External Person'];
     var containerTypes = ['None', 'Web App', 'Mobile App', 'API', 'Database', 'Message Bus', 'Microservice', 'Function', 'Event Stream', 'File Store', 'Single Page App', 'Queue', 'Cache', 'Software'];
+    var positionHints = ['None', 'Place at Top', 'Place at Bottom']; // C4PositionHint
+    var boundaryTypes = ['None', 'Boundary', 'System Boundary', 'Enterprise Boundary', 'Container Boundary', 'Deployment Node']; // C4BoundaryType (C4DiagramHelper's names)
     var options = function (names) { return names.map(function (name, i) { return { Name: name, Value: i }; }); };
 
     return { attach: function ($scope) {
         $scope.importResolveModal = new ModalHandle();
         $scope.c4SystemTypeOptions = options(c4Types).slice(1, 4);
         $scope.c4ContainerTypeOptions = options(containerTypes);
-        $scope.c4PositionHintOptions = [];
-        $scope.c4BoundaryTypeOptions = [];
+        $scope.c4PositionHintOptions = options(positionHints);
+        $scope.c4BoundaryTypeOptions = options(boundaryTypes).map(function (opt) { return angular.extend(opt, { Icon: 'far fa-fw fa-vector-square' }); });
+        // The Container and Default Boundary Type pickers (ui-selects, each a scope of its own) bind these names: accessors,
+        // so that a pick reaches this scope.
+        ['importResolveSelectedContainerType', 'importResolveSelectedBoundaryType'].forEach(function (name) {
+            var picked;
+            Object.defineProperty($scope, name, { get: function () { return picked; }, set: function (value) { picked = value; } });
+        });
         $scope.importResolvePageSizeOptions = [10, 25, 50];
         $scope.importResolvePageSize = 25;
         $scope.importResolveFormData = {};
@@ -122,9 +130,11 @@ gallerelApp.factory('c4EntityResolver', ['webApiService', function (webApiServic
                 selectedEntityId: resolution.ExistingEntityId || match.MatchedEntityId, selectedEntityName: match.resolvedName || match.MatchedEntityName,
                 targetName: resolution.TargetName || match.SuggestedCreateName || match.ImportName, description: resolution.Description || match.ImportDescription,
                 c4Type: String(resolution.C4Type || match.MatchedC4Type || (match.ImportActorKind === 1 ? 3 : 1)), c4PersonRole: resolution.C4PersonRole,
-                c4Technology: resolution.C4Technology || match.ImportTechnology, componentTypeId: resolution.ComponentTypeId || match.ComponentTypeId, defaultTypeLabel: resolution.DefaultTypeLabel
+                c4Technology: resolution.C4Technology || match.ImportTechnology, componentTypeId: resolution.ComponentTypeId || match.ComponentTypeId, defaultTypeLabel: resolution.DefaultTypeLabel,
+                c4PositionHint: resolution.C4PositionHint != null ? resolution.C4PositionHint : match.ImportPositionHint || 0
             };
             $scope.importResolveSelectedContainerType = $scope.c4ContainerTypeOptions[resolution.ContainerType || match.SuggestedContainerType || 0];
+            $scope.importResolveSelectedBoundaryType = $scope.c4BoundaryTypeOptions[resolution.DefaultBoundaryType != null ? resolution.DefaultBoundaryType : match.ImportBoundaryType || 0];
             $scope.importResolveTab = ['UseExistingService', 'UseExistingSystem', 'UseExistingContract', 'UseExistingEndPoint', 'UseExisting', 'CreateNew', 'LeaveUnbound'].filter($scope.resolveOffersTab)[0];
             if (match.resolvedStatus === 'New') $scope.importResolveTab = 'CreateNew';
             if (match.resolvedStatus === 'External') $scope.importResolveTab = 'LeaveUnbound';
@@ -182,6 +192,8 @@ gallerelApp.factory('c4EntityResolver', ['webApiService', function (webApiServic
             } else if (tab === 'CreateNew') {
                 resolve(match, 'New', { Resolution: 2, TargetName: form.targetName.trim(), Description: form.description, C4Type: match.EntityKind === 0 ? +form.c4Type : null,
                     C4PersonRole: form.c4PersonRole, C4Technology: form.c4Technology, ComponentTypeId: form.componentTypeId, DefaultTypeLabel: form.defaultTypeLabel,
+                    C4PositionHint: match.EntityKind === 0 ? form.c4PositionHint : null,
+                    DefaultBoundaryType: match.EntityKind === 1 && $scope.importResolveSelectedBoundaryType ? $scope.importResolveSelectedBoundaryType.Value || null : null,
                     ContainerType: match.EntityKind === 2 && $scope.importResolveSelectedContainerType ? $scope.importResolveSelectedContainerType.Value : null }, form.targetName.trim());
             } else {
                 resolve(match, 'External', { Resolution: 3 });

@@ -95,7 +95,7 @@ test('the Generate from BizTalk wizard generates the applications picked, a set 
         $httpBackend.whenGET(/^permissions-table\//).respond(200, '');
         $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([])); // the role modal of the set's Edit
         $httpBackend.whenGET('/api/C4DiagramSets/1').respond(collection([{ C4DiagramSetId: 1, Name: 'Order platform' }]));
-        $httpBackend.whenGET(/^\/api\/C4Diagrams\?/).respond(collection([]));
+        $httpBackend.whenGET(/^\/api\/C4Diagrams\?|^\/api\/C4DiagramSets\?/).respond(collection([])); // the set's diagrams, the wizard's set selector
         answerWizard(setPosts, [generated])($httpBackend);
     });
     set.flush();

@@ -44,13 +44,17 @@ test('the diagram sets are listed, and a set lists its diagrams', () => {
     assert.equal(rows.eq(0).find('[data-testid="diagram-name-link"]').attr('href'), '/Repository/C4DiagramDetail?setId=1&id=1');
 });
 
-test('a C4 diagram\'s properties saved are put to its route, with an empty Name nothing is sent', () => {
+test('a C4 diagram\'s properties saved are put to its route, with an empty Name nothing is sent; its Sync reaches its route', () => {
     const puts = [];
     const view = open('c4Diagram', $httpBackend => {
         answerDiagram($httpBackend);
         $httpBackend.whenPUT('/api/C4Diagrams/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
+        $httpBackend.whenPOST('/api/C4Diagrams/1/links/synchronize').respond((method, url, data) => { puts.push(data); return [200, { LinksCreated: 2, LinksRemoved: 0, Warnings: [] }]; });
     });
     view.flush();
+    view.act($ => $('[data-testid="sync-proceed-btn"]').trigger('click'));
+    assert.match(view.text('[data-testid="sync-result-summary"]'), /2 link\(s\) created/);
+    assert.deepEqual(puts.splice(0), ['{"AddOnly":true}']);
     view.act($ => $('[data-testid="view-edit-properties-btn"]').trigger('click'));
     assert.equal(view.$('#c4EditName').val(), 'Order context');
     const save = view.$('#c4EditPropertiesModal .modal-footer button:contains(Save)').first();
@@ -65,14 +69,14 @@ test('a C4 diagram\'s properties saved are put to its route, with an empty Name 
     assert.equal(puts.length, 1);
 });
 
-test('a diagram in a set: Print, SVG, Sync, Navigate with its state badges and Permanently Delete reach their routes', () => {
+test('a diagram in a set: Print, SVG, Navigate with its state badges and Permanently Delete reach their routes', () => {
     const calls = [];
     const view = open('c4DiagramInSet', $httpBackend => {
         $httpBackend.whenGET('/api/C4Diagrams/2').respond(collection([{ C4DiagramId: 2, C4DiagramSetId: 1, Name: 'Order containers', DiagramState: 3 }]));
         $httpBackend.whenGET('/api/C4Diagrams/2/mermaid').respond(200, 'C4Context\n  System(shop, "Web shop")');
         $httpBackend.whenGET('/api/C4Diagrams/CustomMetaDatas').respond(collection([]));
         $httpBackend.whenGET('/api/C4Diagrams/2/export.svg').respond(() => { calls.push('svg'); return [200, '<svg/>']; });
-        $httpBackend.whenPOST('/api/C4Diagrams/2/links/synchronize').respond((method, url, data) => { calls.push(data); return [200, { LinksCreated: 2, LinksRemoved: 0, Warnings: [] }]; });
+        $httpBackend.whenGET(/^\/api\/C4Diagrams\/2\/links$|scope-coverage$/).respond([]);
         const link = (id, name, state) => ({ TargetC4DiagramId: id, TargetDiagramSetId: 1, TargetDiagramName: name, TargetDiagramState: state, PillKind: 2 });
         $httpBackend.whenGET('/api/C4Diagrams/2/view-mode').respond({ GroupedLinks: { Parent: [link(1, 'Order context', 1)], Children: [link(3, 'Order components', 2)] } });
         $httpBackend.whenDELETE('/api/C4Diagrams/2').respond(() => { calls.push('delete'); return [204, '']; });
@@ -80,8 +84,6 @@ test('a diagram in a set: Print, SVG, Sync, Navigate with its state badges and P
     view.flush();
     view.act($ => $('[ng-click="printDiagram()"]').first().trigger('click'));
     view.act($ => $('[ng-click="exportImage(\'svg\')"]').trigger('click'));
-    view.act($ => $('[data-testid="sync-proceed-btn"]').trigger('click'));
-    assert.match(view.text('[data-testid="sync-result-summary"]'), /2 link\(s\) created/);
     view.act($ => $('.c4-scope-navigation-dropdown .dropdown-toggle').trigger('click'));
     assert.deepEqual(view.$('[data-testid="navigate-pill"]').map((i, p) => view.$(p).attr('data-pill-kind')).get(), ['zoom-out', 'zoom-out']);
     view.act($ => $('[data-testid="navigate-state-filters"] button:contains(Draft)').trigger('click'));
@@ -89,5 +91,5 @@ test('a diagram in a set: Print, SVG, Sync, Navigate with its state badges and P
     view.act($ => $('[data-testid="view-edit-properties-btn"]').trigger('click'));
     view.act($ => $('[data-testid="edit-properties-delete-btn"]').trigger('click'));
     view.act($ => $('#ConfirmModalDeleteEditedDiagram button:contains(Yes)').trigger('click'));
-    assert.deepEqual(calls, ['print', 'svg', '{"AddOnly":true}', 'delete']);
+    assert.deepEqual(calls, ['print', 'svg', 'delete']);
 });

@@ -40,7 +40,7 @@ test('a set\'s page edits its set, creates, edits, clones, archives and deletes 
 
     page.act($ => $('[data-testid="set-new-diagram-btn"]').first().trigger('click'));
     page.act($ => $('#c4DiagramName').val('Order flow').trigger('input'));
-    page.act($ => $('#CreateC4DiagramModal button:contains(Create)').trigger('click'));
+    page.act($ => $('#CreateC4DiagramModal .modal-footer button:contains(Create)').trigger('click'));
     assert.deepEqual(writes(calls.splice(0)), [['POST', '/api/C4Diagrams', { C4DiagramSetId: 1, Name: 'Order flow', Description: '', DiagramType: 1, DiagramState: 2, DiagramMode: 1, Tags: [] }]]);
 
     const rows = () => page.$('tr[ng-repeat^="diagram in $data"]');

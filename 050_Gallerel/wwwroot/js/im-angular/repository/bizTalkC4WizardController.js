@@ -3,8 +3,9 @@
 // is chosen at once), Options (C4 diagrams, Articles or both, repository artifacts, provenance), Applications (the
 // environment's, searched by name), Articles (when chosen: the environment's article settings; Entry Point,
 // Applications and Building Block articles, bindings, existing ones, tags and technical detail), Diagram Types (when
-// chosen) and Confirm. Generate POSTs the run to api/C4/BizTalk/generate into a new set named after the environment and
-// applications, or, opened from a set's page, into that set; a set of the new name (409) is offered to be added to or
+// chosen) and Confirm. Generate POSTs the run to api/C4/BizTalk/generate into the set picked in Confirm's set selector
+// (c4DiagramSetSelectorService; opened from a set's page, that set) or a new set, named as typed there or after the
+// environment and applications; a set of the new name (409) is offered to be added to or
 // versioned. Options: the BizTalk monitoring agents (api/MonitorAgents of type BizTalk) for Add monitoring. Articles: the
 // Integration Key pattern's suggestions (routes/suggestions), accepted as one Integration Article each, or defined and
 // edited in the route picker (bizTalkRoutePickerService), and previewed (api/C4/BizTalk/articles/preview). Grounding: a
@@ -12,7 +13,7 @@
 // created on generate) and the Integration whose landscape the run updates. Diagram Types: the applications'
 // recommendations, Dynamic's from the runtime evidence of a DTA window (applications/{name}/recommendations). Not
 // written: the external parties and Quick Add System of the grounding step.
-gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$http', '$q', 'webApiService', 'bizTalkRoutePickerService', function ($scope, $element, $http, $q, webApiService, pickers) {
+gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$http', '$q', 'webApiService', 'bizTalkRoutePickerService', 'c4DiagramSetSelectorService', function ($scope, $element, $http, $q, webApiService, pickers, c4DiagramSetSelectorService) {
     var discovery = 'api/C4/BizTalk/Discovery/environments', targetSet = null, format = 'YYYY-MM-DD HH:mm:ss';
     var labels = { environment: 'Environment', options: 'Options', application: 'Applications', articles: 'Articles', grounding: 'Grounding', diagrams: 'Diagram Types', confirm: 'Confirm' };
     $scope.modal = { isMaximized: false };
@@ -56,11 +57,14 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         $scope.environmentSkipped = false;
         $scope.bizTalkMonitorAgentError = null;
         $scope.createSelectedSet = targetSet;
+        $scope.createNewSetMode = false;
         $scope.onGenerationTargetsChanged();
     }
 
+    c4DiagramSetSelectorService.attach($scope, function (set) { $scope.createSelectedSet = set; });
     function start() {
         reset();
+        $scope.app.c4Picker.load();
         $scope.loadingBizTalkMonitorAgents = true;
         webApiService.get('api/MonitorAgents', { agentType: 'BizTalk', numberOfItems: 100, page: 1 }).then(function (result) { $scope.bizTalkMonitorAgents = result.items; },
             function (message) { $scope.bizTalkMonitorAgentError = message; }).finally(function () { $scope.loadingBizTalkMonitorAgents = false; });
@@ -156,7 +160,7 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         if ($scope.createSelectedSet) return $scope.createSelectedSet.Name;
         return $scope.selectedEnvironment ? $scope.selectedEnvironment.Name + ' - ' + names().join(', ') : '';
     };
-    $scope.getResolvedDiagramSetName = $scope.getSuggestedSetName;
+    $scope.getResolvedDiagramSetName = function () { return $scope.app.c4Picker.setName() || $scope.getSuggestedSetName(); };
     $scope.hasDiagramSetSelection = function () { return names().length > 0; };
 
     // Articles.

@@ -3,7 +3,8 @@
 // for), which Mermaid draws in the view's #mermaid-c4-view. Edit opens the edit-properties modal (with its custom
 // metadata), whose Save puts the edited diagram to api/C4Diagrams/{id} and whose Permanently Delete (an archived
 // diagram) deletes it. Print prints the page; SVG and PNG download api/C4Diagrams/{id}/export.svg|png; the sync links
-// modal's Sync posts to api/C4Diagrams/{id}/links/synchronize; Navigate lists the diagrams the view mode's links lead to.
+// modal's Sync posts to api/C4Diagrams/{id}/links/synchronize; Navigate lists the diagrams the view mode's links lead to,
+// and the set's diagrams by scope and level from its scope coverage (api/C4DiagramSets/{setId}/scope-coverage).
 gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http', '$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', function ($scope, $element, $http, $window, webApiService, c4DiagramHelpers, CustomMetaDataManager) {
     $scope.apiCalls = webApiService.connection();
     $scope.customMetaDataManager = new CustomMetaDataManager('api/C4Diagrams', 0x800); // CustomMetaDataRepositoryTypes.C4Diagrams
@@ -97,12 +98,27 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
     $scope.getSyncResultWarnings = function (result) { return result.Warnings || []; };
 
     // Navigate (a diagram in a set): the diagrams the view mode's links (parents, children, siblings, alternates) lead
-    // to, as pills, shown for the states selected by the badges (Active, Draft).
+    // to, as pills, and the set's diagrams from its scope coverage: the Landscape row's, then each scope's by level;
+    // each shown for the states selected by the badges (Active, Draft).
     var pillKinds = ['None', 'Explicit', 'Zoom out', 'Drill down', 'Relationship', 'Related diagrams', 'Owner', 'Up', 'Navigation', 'Unspecified'];
-    var navigationLinks = [];
+    var navigationLinks = [], coverageRows = [];
     $scope.scopeNavigation = { available: false, pills: [], parentTargets: [], scopeGroups: [], otherGroups: [], states: [1, 2] };
-    function showPills() {
-        $scope.scopeNavigation.pills = navigationLinks.filter(function (link) { return $scope.isScopeNavigationStateSelected(link.TargetDiagramState); });
+    function showNavigation() {
+        var nav = $scope.scopeNavigation, shown = function (d) { return $scope.isScopeNavigationStateSelected(d.DiagramState); };
+        nav.pills = navigationLinks.filter(function (link) { return $scope.isScopeNavigationStateSelected(link.TargetDiagramState); });
+        var groups = coverageRows.map(function (row) {
+            return {
+                scopeKey: row.ScopeKey, scopeName: row.Label, isLandscape: row.RowKind === 'Landscape',
+                isCurrentScope: !!row.ScopeEntityId && row.ScopeEntityId === $scope.diagram.ScopeEntityId && row.ScopeEntityType === $scope.diagram.ScopeEntityType,
+                levels: Object.keys(row.Cells || {}).map(function (level) {
+                    return { levelKey: level, levelName: c4DiagramHelpers.levelName(+level), diagrams: (row.Cells[level].Diagrams || []).filter(shown) };
+                }).filter(function (level) { return level.diagrams.length > 0; })
+            };
+        });
+        nav.parentTargets = [].concat.apply([], groups.filter(function (g) { return g.isLandscape; }).map(function (g) {
+            return [].concat.apply([], g.levels.map(function (level) { return level.diagrams; }));
+        }));
+        nav.scopeGroups = groups.filter(function (g) { return !g.isLandscape && g.levels.length > 0; });
     }
     $scope.reloadScopeNavigation = function () {
         $http.get(webClientBaseUrl + 'api/C4Diagrams/' + $scope.diagramId + '/view-mode').then(function (response) {
@@ -110,7 +126,11 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
             navigationLinks = [].concat(groups.Parent || [], groups.Children || [], groups.Sibling || [], groups.Alternate || []).map(function (link) {
                 return angular.extend({ TargetDiagramId: link.TargetC4DiagramId }, link);
             });
-            showPills();
+            showNavigation();
+        });
+        $http.get(webClientBaseUrl + 'api/C4DiagramSets/' + $scope.setId + '/scope-coverage').then(function (response) {
+            coverageRows = response.data.Rows || [];
+            showNavigation();
         });
     };
     $scope.isScopeNavigationStateSelected = function (state) { return $scope.scopeNavigation.states.indexOf(state) >= 0; };
@@ -118,7 +138,7 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
         $event.stopPropagation();
         var states = $scope.scopeNavigation.states, at = states.indexOf(state);
         if (at >= 0) states.splice(at, 1); else states.push(state);
-        showPills();
+        showNavigation();
     };
     $scope.getScopeNavigationPillKind = function (pill) {
         var name = pillKinds[pill.PillKind] || '';
@@ -126,4 +146,5 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
     };
     $scope.isScopeNavigationPillDraft = function (pill) { return pill.TargetDiagramState === 2; };
     $scope.openScopeNavigationPill = function (pill) { $window.location.href = $scope.c4Routes.diagramDetail(pill.TargetDiagramSetId, pill.TargetDiagramId); };
+    $scope.openScopeNavigationDiagram = function (target) { $window.location.href = $scope.c4Routes.diagramDetail($scope.setId, target.C4DiagramId); };
 }]);
