@@ -27,6 +27,7 @@ test('a diagram in a set lists its related diagrams from its links (Remove delet
         $httpBackend.whenGET('/api/C4DiagramSets/1/scope-coverage').respond(coverage);
     });
     page.flush();
+    assert.equal(page.text('[data-testid="diagram-title"]'), 'Order flow');
     assert.deepEqual(names(page, '[data-testid="related-diagram-link"] .c4-link-entry-name'), ['Order components', 'Order context']);
     assert.equal(page.$('[data-testid="related-diagram-link"]').first().attr('href'), '/Repository/C4DiagramDetail?setId=1&id=3');
     assert.deepEqual(names(page, '[data-testid="steps-list"] .c4-step-title, [data-testid="steps-list"] .c4-steps-node-names'), ['places the order', 'Web shop ERP', 'confirms it', 'ERP Web shop']);

@@ -9,6 +9,9 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
     $scope.apiCalls = webApiService.connection();
     $scope.customMetaDataManager = new CustomMetaDataManager('api/C4Diagrams', 0x800); // CustomMetaDataRepositoryTypes.C4Diagrams
     $scope.c4Routes = c4DiagramHelpers.routes;
+    $scope.getC4LevelName = c4DiagramHelpers.levelName;
+    $scope.getDiagramStateName = c4DiagramHelpers.stateName;
+    $scope.getDiagramStateBadgeClass = c4DiagramHelpers.stateBadgeClass;
     $scope.isLoading = true;
 
     $scope.init = function (diagramId) {
