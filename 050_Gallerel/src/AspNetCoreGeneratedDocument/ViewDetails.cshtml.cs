@@ -1005,6 +1005,16 @@ Write(await Html.PartialAsync("Log/FlowEvent", Model));
                     RepairPermission = Model.LogView.IsPermitted(Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.MessageRepairManual)
                 }));
             }
+            // The modals of the toolbar's Repair and Resubmit (openRepairMessage) and the View raw message entry
+            // (openViewRawMessage), under the same permissions as their openers.
+            if (Model.LogView.IsPermitted(Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.ResendMessage) && Model.LogView.IsPermitted(Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.ResubmitMessage))
+            {
+                Write(await Html.PartialAsync("Modals/RepairMessageModal", new Gallerel.WebClientCore.Models.Modals.StandardEditModal { ModalId = "RepairMessageModal", AriaLabelledBy = "repairMessageModal", Title = "Repair and Resubmit", JSManager = "repairMessageManager" }));
+            }
+            if (Model.LogView.IsPermitted(Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.ViewMessageBody))
+            {
+                Write(await Html.PartialAsync("Modals/ViewRawMessageModal", new Gallerel.WebClientCore.Models.Modals.StandardEditModal { ModalId = "ViewRawMessageModal", AriaLabelledBy = "viewRawMessageModal", Title = "View Message", JSManager = "viewRawMessageManager" }));
+            }
             // Closes the div opened with ng-controller, ending the scope that every Angular
             // expression above relies on.
             WriteLiteral("</div>");
