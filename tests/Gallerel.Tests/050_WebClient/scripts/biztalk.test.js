@@ -138,6 +138,7 @@ test('an integration\'s Edit BizTalk routes opens the route picker on its Integr
     const page = open('bizTalkIntegrationEdit', $httpBackend => {
         $httpBackend.whenGET('/api/Integrations/1').respond(collection([{ IntegrationId: 1, Name: 'Order flow' }]));
         linked($httpBackend);
+        $httpBackend.whenGET('/api/Articles/Links?entityId=1&entityType=3').respond(collection([])); // the documentation card
         $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/Discovery\/environments\/5\/routes\?/).respond(routes);
         $httpBackend.whenPUT('/api/C4/BizTalk/articles/12/selection').respond((method, url, data) => { puts.push(JSON.parse(data)); return refreshed; });
     });

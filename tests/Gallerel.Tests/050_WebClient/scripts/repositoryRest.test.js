@@ -89,6 +89,7 @@ test('a service\'s changed Direction or System is confirmed: No puts it back, Ye
         $httpBackend.whenGET('/api/Services/1').respond(collection([{ ServiceId: 1, Name: 'Order intake', Direction: 0, System: { SystemId: 2, Name: 'ERP' },
             ServiceRelationsInbound: [{ ServiceId: 3, System: { SystemId: 2 } }], ServiceRelationsOutbound: [{ ServiceId: 4, System: { SystemId: 7 } }] }]));
         $httpBackend.whenGET(/^\/api\/Systems\?/).respond(collection([{ SystemId: 2, Name: 'ERP' }, { SystemId: 7, Name: 'Webshop' }]));
+        $httpBackend.whenGET(/^\/api\/Articles\/Links\?/).respond(collection([])); // the documentation card
         $httpBackend.whenPUT('/api/Services/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
     });
     edit.flush();

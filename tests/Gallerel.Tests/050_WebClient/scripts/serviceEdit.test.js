@@ -5,7 +5,7 @@ const { open, collection } = require('./page');
 test('a service edited and saved is put to its route, with an empty Name the form says so and sends nothing', () => {
     const puts = [];
     const edit = open('serviceEdit', $httpBackend => {
-        $httpBackend.whenGET(/^\/api\/Systems\?/).respond(collection([]));
+        $httpBackend.whenGET(/^\/api\/(Systems|Articles\/Links)\?/).respond(collection([])); // and the documentation card's links
         $httpBackend.whenGET('/api/Services/1').respond(collection([{ ServiceId: 1, Name: 'Order intake', Description: 'Takes orders' }]));
         $httpBackend.whenPUT('/api/Services/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
     });
@@ -30,7 +30,7 @@ test('a service edited and saved is put to its route, with an empty Name the for
 
 test('a service\'s edit page lists its related items in their cards', () => {
     const edit = open('serviceEdit', $httpBackend => {
-        $httpBackend.whenGET(/^\/api\/Systems\?/).respond(collection([]));
+        $httpBackend.whenGET(/^\/api\/(Systems|Articles\/Links)\?/).respond(collection([])); // and the documentation card's links
         $httpBackend.whenGET('/api/Services/1').respond(collection([{ ServiceId: 1, Name: 'Order intake', Integrations: [{ IntegrationId: 2, Name: 'Order flow' }], TransportContracts: [{ Name: 'Order over queue' }] }]));
     });
     edit.flush();
