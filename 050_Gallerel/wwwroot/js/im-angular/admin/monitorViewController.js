@@ -4,9 +4,9 @@
 // (monitorViewModel: the default roles, the application's or monitor agent's name). The roles are picked in the role
 // modal through `rolesManager`; the alarm plugin and display field modals register with `alarmPluginsManager` and
 // `customizedColumns`. Save (once the Name and a role are given) puts it to api/MonitorViews/{id}, or posts a new one
-// to api/MonitorViews; Delete and Restore once their confirm modal is answered. The Resources tab (the live resources,
-// the included ones) and the customized columns panel are not written.
-gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
+// to api/MonitorViews; Delete and Restore once their confirm modal is answered. Its Resources tab: monitorViewResources
+// (below). The customized columns panel is not written.
+gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webApiService', 'NgTableParams', function ($scope, $window, webApiService, NgTableParams) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
 
@@ -20,8 +20,11 @@ gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webA
             $scope.monitorView = result.items[0];
             $scope.monitorView.Roles = $scope.monitorView.Roles || [];
             $scope.monitorViewAvailable = true;
+            $scope.resourcesInMonitorViewManager.items.display = $scope.monitorView.Resources || [];
+            $scope.resourceTableParams.reload();
         });
     };
+    monitorViewResources($scope, webApiService, NgTableParams);
 
     // The role modal registers itself here, opens on the monitor view's roles and hands back the ones confirmed.
     $scope.rolesManager = {
@@ -60,3 +63,40 @@ gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webA
         });
     };
 }]);
+
+// A monitor view's Resources tab (MonitorViewPartial): the resources the view holds now, from
+// api/MonitorViews/{id}/Resources in an ng-table filtered by name (their unfiltered count in the tab's title,
+// liveResourcesCount), each with its Exclude (POST api/MonitorViews/{id}/ExcludeResource, which also drops it from the
+// view's included resources); the included ones (monitorView.Resources) on the card of resourcesInMonitorViewManager.
+function monitorViewResources($scope, webApiService, NgTableParams) {
+    $scope.filters = { filter: '' };
+    $scope.apiCallResources = webApiService.connection();
+    $scope.numberOfItems = 0;
+    $scope.resourcePagination = [];
+    $scope.resourcesInMonitorViewManager = $scope.resourcesInMonitorViewManager || {};
+    $scope.resourcesInMonitorViewManager.items = { display: [] };
+
+    $scope.resourceTableParams = new NgTableParams({ page: 1, count: 25 }, {
+        getData: function (params) {
+            if (!$scope.monitorView || !$scope.monitorView.MonitorViewId) return [];
+            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter };
+            return webApiService.get('api/MonitorViews/' + $scope.monitorView.MonitorViewId + '/Resources', query, $scope.apiCallResources).then(function (result) {
+                var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                params.total(total);
+                $scope.numberOfItems = total;
+                if (!$scope.filters.filter) $scope.liveResourcesCount = total;
+                return $scope.resourcePagination = result.items;
+            });
+        }
+    });
+    $scope.$watch('filters.filter', function (value, old) { if (value !== old) $scope.resourceTableParams.reload(); });
+
+    $scope.excludedClick = function (resource, $event) {
+        if ($event) $event.stopPropagation();
+        webApiService.post('api/MonitorViews/' + $scope.monitorView.MonitorViewId + '/ExcludeResource', { ResourceId: resource.ResourceId }, $scope.apiCallResources).then(function () {
+            $scope.monitorView.Resources = ($scope.monitorView.Resources || []).filter(function (r) { return r.ResourceId !== resource.ResourceId; });
+            $scope.resourcesInMonitorViewManager.items.display = $scope.monitorView.Resources;
+            $scope.resourceTableParams.reload();
+        });
+    };
+}
