@@ -42,6 +42,12 @@ public class Contract : RepositoryItem
    public TransportContract? TransportContract { get; set; }
 
    /// <summary>
+   /// The message types of the contract's transport contract (the integration page's overview lists them).
+   /// </summary>
+   [Newtonsoft.Json.JsonIgnore, global::System.Text.Json.Serialization.JsonIgnore]
+   public List<MessageType>? MessageTypes => TransportContract?.MessageTypes;
+
+   /// <summary>
    /// Gets or sets list of Integrations.
    /// </summary>
    public List<Integration>? Integrations { get; set; }

@@ -78,6 +78,12 @@ namespace Gallerel.Libraries.Model.Config
         public IList<Service> Services { get; set; }
 
         /// <summary>
+        /// The systems of the end point's services, once each (the integration page's overview lists them).
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore, global::System.Text.Json.Serialization.JsonIgnore]
+        public List<System> Systems => (Services ?? new List<Service>()).Where(s => s?.System != null).Select(s => s.System).GroupBy(s => s.SystemId).Select(g => g.First()).ToList();
+
+        /// <summary>
         /// Gets or sets the default type of the message.
         /// </summary>
         /// <value>The type of the default message.</value>

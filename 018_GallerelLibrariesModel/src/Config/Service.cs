@@ -78,6 +78,17 @@ namespace Gallerel.Libraries.Model.Config {
       }
       public List<TransportContract> TransportContracts { get; set; }
       public List<Contract> Contracts { get; set; }
+
+      // The end points of the service's transport contracts, once each: those that send, and the others (receiving,
+      // bidirectional or of no known direction); the integration page's overview lists them.
+      [Newtonsoft.Json.JsonIgnore, global::System.Text.Json.Serialization.JsonIgnore]
+      public List<EndPoint> SendingEndpoints => EndPointsOf(true);
+      [Newtonsoft.Json.JsonIgnore, global::System.Text.Json.Serialization.JsonIgnore]
+      public List<EndPoint> ReceivingEndpoints => EndPointsOf(false);
+
+      private List<EndPoint> EndPointsOf(bool sending) =>
+         (TransportContracts ?? new()).SelectMany(t => t.EndPoints ?? new()).GroupBy(e => e.EndPointId).Select(g => g.First())
+            .Where(e => new[] { Direction.Send, Direction.SendFirst, Direction.SendLast, Direction.TwoWaySend, Direction.SendEqSendRaised, Direction.SendSystem }.Contains(e.DirectionId) == sending).ToList();
       public int C4ContainerType {
          get; set;
       }

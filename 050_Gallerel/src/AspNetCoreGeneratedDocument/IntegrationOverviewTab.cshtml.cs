@@ -342,7 +342,7 @@ WriteAttributeValue("", 1978, reportsLink, 1978, 10, false);
                 // has at least one entry. The match is by ServiceId, not by reference, so a
                 // contract whose service is not part of this configuration gets no pill.
                 var serviceWithCorrectContract = Model.SystemConfiguration.Services.FirstOrDefault(s => {
-                    return s.ServiceId == contract.Service.ServiceId;
+                    return s.ServiceId == contract.Service?.ServiceId;
                 });
 
                 // Only the contract pill depends on this match. Its message types below are

@@ -15,5 +15,13 @@ namespace Gallerel.Libraries.Authorization.Policies
             get => _settings;
             set => _settings = value;
         }
+
+        // What the integration page's overview may show: links to reports and tickets, and its connected-view and
+        // create-view buttons. No setting of Gallerel names those links or turns the buttons on, so they stay off.
+        public OverviewLinks Links { get; } = new();
+
+        public OverviewPageContent PageContent { get; } = new();
+
+        public OverviewEnableView EnableView { get; } = new();
     }
 }

@@ -38,7 +38,7 @@ namespace Gallerel.WebClientCore.Controllers
     public async Task<FullIntegrationViewModel> GetFullIntegrationViewModel(Gallerel.Libraries.Model.Config.Integration integration, List<string> apiCalls)
     {
       var _apiGetCall = String.Empty;
-      var viewModel = new FullIntegrationViewModel { Integration = integration };
+      var viewModel = new FullIntegrationViewModel { Integration = integration, EnvironmentName = _settings?.Environment, EnvironmentColor = _settings?.EnvironmentColor, CustomerName = _settings?.CustomerName };
 
       // The contract pass runs only when the view enables contracts and the integration lists
       // some; the service pass below runs either way.

@@ -2116,15 +2116,15 @@ public static class HtmlExtensions
 
     /// <summary>
     /// Null optional codes fall back to 0, 1, 2 and 3 for the OK, warning, error and unavailable
-    /// expectations, and a null ResourceId falls back to 0. Any failure, including a null list, is
-    /// swallowed and returns an empty string, so script reading this must handle that.
+    /// expectations, and a null ResourceId falls back to 0. A null list gives an empty list ("[]");
+    /// any failure is swallowed and returns an empty string, so script reading this must handle that.
     /// </summary>
     public static string ResourceStatusCodeJson(this IHtmlHelper helper, List<Resource> resources)
     {
         var json = string.Empty;
         try
         {
-            json = JsonConvert.SerializeObject(resources.Select(r =>
+            json = JsonConvert.SerializeObject((resources ?? []).Select(r =>
                 new
                 {
                     ResourceId = r.ResourceId ?? 0,

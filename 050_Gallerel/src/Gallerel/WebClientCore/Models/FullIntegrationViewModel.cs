@@ -34,5 +34,25 @@ namespace Gallerel.WebClientCore.Models
 
         // Navigation support
         public bool NamesPageBreadcrumb { get; set; }
+
+        // The overview tab: the environment and customer the Web API's settings name, and the integration seen as a
+        // configuration of its services there.
+        public string EnvironmentName { get; set; }
+        public string EnvironmentColor { get; set; }
+        public string CustomerName { get; set; }
+
+        public IntegrationSystemConfiguration SystemConfiguration => new()
+        {
+            Name = Integration?.Name,
+            IsDeleted = Integration?.IsDeleted == true,
+            Domain = CustomerName,
+            Machine = new IntegrationMachine { Environment = EnvironmentName, EnvironmentColor = EnvironmentColor },
+            Services = Services
+        };
+
+        public string MachineName => Integration?.Name;
+
+        /// <summary>No page lists an integration's configuration exceptions, so the header links none.</summary>
+        public RepositoryLinks RepositoryLinks { get; set; }
     }
 }
