@@ -148,6 +148,24 @@ public class ClientScriptTests
         // Issue 95 (administration, log and monitor pages): the log agents' and the administration's log views' lists.
         foreach (var (name, url) in new[] { ("logAgents", "/Admin/LogAgents"), ("adminLogViews", "/Admin/LogViews") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
+        // Issue 105 (items 3-6): an end point's page with its documentation card (as the user with every right sees it); the
+        // message page of an event with a stored body, whose log view lets the user resend and resubmit it and view its body
+        // (640, 1058, 1056: Repair and Resubmit, View raw message); the log search whose rows view it raw (1022, 653);
+        // CodeMirror's bundle (the log pages' raw message editor); and, from a host whose Web API turns the Windows AD groups
+        // on (the web client keeps that switch from its first page on), a Windows AD group's page.
+        Prepend("/api/logViews/1", "UserPermissions", """{"ObjectType":1058,"Permitted":true},{"ObjectType":1056,"Permitted":true},{"ObjectType":1022,"Permitted":true},{"ObjectType":653,"Permitted":true}""");
+        host.Answers["/api/Search/FlowEvent"] = (200, host.Answers["/api/Search/FlowEvent"].Json.Replace("\"LogText\"", "\"MessageGuid\":\"00000000-0000-0000-0000-000000000009\",\"LogText\""));
+        host.Answers["/api/Search/FlowSearch"] = (200, host.Answers["/api/Search/FlowSearch"].Json.Replace("\"LogText\"", "\"MessageGuid\":\"00000000-0000-0000-0000-000000000009\",\"LogText\""));
+        foreach (var (name, url) in new[] { ("repairViewDetails.html", "/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"),
+            ("rawLogView.html", "/Log/LogView/1"), ("rawFlowSearch.html", "/Log/FlowSearch?logViewId=1&searchJson=%7B%22Page%22%3A1%2C%22NumberOfItems%22%3A50%7D"), ("codemirror.js", "/weboptimizer/js/codemirror.js"), ("docsEndPoint.html", "/Repository/EndPoint/1") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name), await client.GetStringAsync(url));
+        using (var adHost = new WebClientHost())
+        {
+            adHost.Answers["/api/systemParameters/UseActiveDirectoryGroups"] = (200, WebClientHost.Item("true"));
+            adHost.Answers["/api/ActiveDirectoryGroups/3"] = (200, WebClientHost.Item("""{"ActiveDirectoryGroupId":3,"Domain":"CORP","Name":"Operators","DomainGroupName":"CORP\\Operators"}"""));
+            await File.WriteAllTextAsync(Path.Combine(pages, "activeDirectoryGroup.html"), await adHost.CreateClient().GetStringAsync("/Admin/ActiveDirectoryGroup/3"));
+        }
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
