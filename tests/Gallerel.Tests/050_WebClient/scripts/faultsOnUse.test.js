@@ -17,6 +17,7 @@ test('a service\'s edit page opens without asking to change its Direction or Sys
     const edit = open('allRightsServiceEdit', $httpBackend => {
         $httpBackend.whenGET('/api/Services/1').respond(collection([{ ServiceId: 1, Name: 'Order intake', Direction: 1, System: { SystemId: 2, Name: 'ERP' }, ServiceRelationsInbound: [{ ServiceId: 3 }] }]));
         $httpBackend.whenGET(/^\/api\/Systems\?/).respond(collection([{ SystemId: 2, Name: 'ERP', Description: 'Books orders' }, { SystemId: 7, Name: 'Webshop' }]));
+        $httpBackend.whenGET('/api/Articles/Links?entityId=1&entityType=2').respond(collection([])); // the documentation card
         $httpBackend.whenPUT('/api/Services/1').respond((method, url, data) => { puts.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
     });
     edit.flush();
@@ -137,6 +138,7 @@ test('a typed search keeps the answer to its latest request: the route picker\'s
     const route = (id, name) => ({ Id: id, SubscriberName: name, SubscriberKind: 'SendPort', SubscriberApplicationName: 'Orders', Sources: [], PublishedBy: [], ActivatingReceiveShapes: [], AlsoIn: [] });
     const routes = (...items) => ({ Total: items.length, Skip: 0, Take: 50, Items: items, Applications: [], EntryPoints: [], SubscriberTypes: [], Adapters: [], MessageTypes: [], Properties: [], Statuses: [], IntegrationKeys: [] });
     const page = open('bizTalkIntegrationEdit', $httpBackend => {
+        $httpBackend.whenGET('/api/Articles/Links?entityId=1&entityType=3').respond(collection([])); // the documentation card
         $httpBackend.whenGET('/api/Integrations/1').respond(collection([{ IntegrationId: 1, Name: 'Order flow' }]));
         $httpBackend.whenGET('/api/Articles/Links?entityId=1&entityType=Integration').respond(collection([{ ArticleId: 12, EntityId: 1 }]));
         $httpBackend.whenPOST('/api/C4/BizTalk/articles/select').respond([{ ArticleId: 12, LogAgentValueId: 5, Title: 'INT0042: Orders', Routes: [] }]);

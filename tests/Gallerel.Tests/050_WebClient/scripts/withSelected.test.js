@@ -134,6 +134,7 @@ test('the route picker pages through the routes with its pager, which offers no 
     const gets = [];
     const route = id => ({ Id: id, SubscriberName: id, SubscriberKind: 'SendPort', Sources: [], PublishedBy: [], ActivatingReceiveShapes: [], AlsoIn: [] });
     const page = open('bizTalkIntegrationEdit', $httpBackend => {
+        $httpBackend.whenGET('/api/Articles/Links?entityId=1&entityType=3').respond(collection([])); // the documentation card
         $httpBackend.whenGET('/api/Integrations/1').respond(collection([{ IntegrationId: 1, Name: 'Order flow' }]));
         $httpBackend.whenGET('/api/Articles/Links?entityId=1&entityType=Integration').respond(collection([{ ArticleId: 12, EntityId: 1 }]));
         $httpBackend.whenPOST('/api/C4/BizTalk/articles/select').respond([{ ArticleId: 12, LogAgentValueId: 5, Title: 'INT0042: Orders', Routes: [] }]);
