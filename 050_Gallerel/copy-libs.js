@@ -90,4 +90,33 @@ for (const [to, from] of Object.entries(files)) {
 // classes, modals and dropdowns need, followed by Gallerel's own rules (gallerel.css).
 const bootstrapCss = fs.readFileSync(path.join(nm, 'bootstrap/dist/css/bootstrap.min.css'), 'utf8').replace(/\/\*# sourceMappingURL=.*\*\/\s*$/, '');
 fs.writeFileSync(path.join(wwwroot, 'css/gallerel/gallerel.min.css'), bootstrapCss + '\n' + fs.readFileSync(path.join(wwwroot, 'css/gallerel/gallerel.css'), 'utf8'));
+// CodeMirror's merge add-on takes diff_match_patch as a browser global: npm's file without its CommonJS export lines.
+fs.mkdirSync(path.join(wwwroot, 'lib/diff-match-patch'), { recursive: true });
+fs.writeFileSync(path.join(wwwroot, 'lib/diff-match-patch/diff_match_patch.js'),
+    fs.readFileSync(path.join(nm, 'diff-match-patch/index.js'), 'utf8').replace(/^module\.exports.*$/gm, ''));
+// The icon picker's Font Awesome and Mermaid sets, as catalogues by category (lib/icons/*.json): Font Awesome's free
+// icons with their labels and style (icon-families.json) in the categories of categories.yml, the brand icons no
+// category names under Brands; Mermaid's architecture icons (cloud, database, disk, internet, server) as SVGs.
+const fa = path.join(nm, '@fortawesome/fontawesome-free/metadata'), families = require(path.join(fa, 'icon-families.json'));
+const faIcons = {}, faCategories = [];
+for (const [name, icon] of Object.entries(families)) {
+    const styles = icon.familyStylesByLicense.free.map(s => s.style);
+    faIcons[name] = [icon.label, styles.includes('brands') ? 'fab' : styles.includes('solid') ? 'fas' : 'far'];
+}
+for (const line of fs.readFileSync(path.join(fa, 'categories.yml'), 'utf8').split('\n')) {
+    let m;
+    if ((m = /^'?([^' ][^']*?)'?:\s*$/.exec(line))) faCategories.push({ slug: m[1], label: m[1], icons: [] });
+    else if ((m = /^ {4}- '?([^']+?)'?\s*$/.exec(line))) faCategories[faCategories.length - 1].icons.push(m[1]);
+    else if ((m = /^ {2}label: '?(.+?)'?\s*$/.exec(line))) faCategories[faCategories.length - 1].label = m[1];
+}
+const categorised = new Set([].concat(...faCategories.map(c => c.icons)));
+faCategories.push({ slug: 'brands', label: 'Brands', icons: Object.keys(faIcons).filter(name => !categorised.has(name) && faIcons[name][1] === 'fab') });
+const mermaidChunks = path.join(nm, 'mermaid/dist/chunks/mermaid.core');
+const architecture = fs.readFileSync(path.join(mermaidChunks, fs.readdirSync(mermaidChunks).find(f => /^architectureDiagram-.*\.mjs$/.test(f))), 'utf8');
+const [, wrapStart, wrapEnd] = /var wrapIcon = [^`]*`([^`]*)\$\{icon\}([^`]*)`/.exec(architecture);
+const mermaidIcons = [...architecture.matchAll(/(\w+): \{\s*body: wrapIcon\(\s*'([^']+)'/g)]
+    .map(([, name, body]) => ({ name, svg: '<svg xmlns="http://www.w3.org/2000/svg" viewBox="0 0 80 80">' + wrapStart + body + wrapEnd + '</svg>' }));
+fs.mkdirSync(path.join(wwwroot, 'lib/icons'), { recursive: true });
+fs.writeFileSync(path.join(wwwroot, 'lib/icons/fontawesome.json'), JSON.stringify({ categories: faCategories, icons: faIcons }));
+fs.writeFileSync(path.join(wwwroot, 'lib/icons/mermaid.json'), JSON.stringify({ categories: [{ slug: 'architecture', label: 'Architecture', icons: mermaidIcons }] }));
 console.log(`copy-libs: ${Object.keys(files).length} files under wwwroot`);

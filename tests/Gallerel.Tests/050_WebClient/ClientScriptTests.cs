@@ -148,6 +148,10 @@ public class ClientScriptTests
         // Issue 95 (administration, log and monitor pages): the log agents' and the administration's log views' lists.
         foreach (var (name, url) in new[] { ("logAgents", "/Admin/LogAgents"), ("adminLogViews", "/Admin/LogViews") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+
+        // Issue 103 (items 6-8): the icon picker's Font Awesome and Mermaid catalogues and the CodeMirror bundle (the compare's side by side panes), as served.
+        foreach (var (name, url) in new[] { ("fontawesome.json", "/lib/icons/fontawesome.json"), ("mermaid.json", "/lib/icons/mermaid.json"), ("codemirror.js", "/weboptimizer/js/codemirror.js") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -54,6 +54,7 @@ const answerWizard = (posts, answers) => $httpBackend => {
     $httpBackend.whenGET('/api/C4/BizTalk/Discovery/environments/5/applications').respond([{ Name: 'Orders', ReceivePortCount: 2 }, { Name: 'Invoices', ReceivePortCount: 1 }]);
     $httpBackend.whenGET(/^\/api\/(MonitorAgents|Integrations|Systems)\?/).respond(collection([]));
     $httpBackend.whenGET('/api/C4/BizTalk/articles/environments/5/application-systems').respond([]);
+    $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/Discovery\/environments\/5\/external-parties\?/).respond([]);
     $httpBackend.whenPOST('/api/C4/BizTalk/generate').respond((method, url, data) => { posts.push(JSON.parse(data)); return answers[posts.length - 1]; });
 };
 // Through the wizard's steps: the one environment is chosen at once (Options), then Applications, Orders, Grounding, Diagram Types, Confirm, Generate.

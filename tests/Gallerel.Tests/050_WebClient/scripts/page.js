@@ -26,6 +26,13 @@ function open(name, answer, stand) {
         window.SVGElement.prototype.getComputedTextLength = function () { return 8 * this.textContent.length; };
         require('vm').runInContext(fs.readFileSync(path.join(pages, 'mermaid.js'), 'utf8'), dom.getInternalVMContext());
     }
+    // CodeMirror where the page links it (the repository pages: an article compare's side by side panes), with the text
+    // measures jsdom does not lay out.
+    if (page.includes('/weboptimizer/js/codemirror.js')) {
+        window.Range.prototype.getBoundingClientRect = () => ({ left: 0, right: 0, top: 0, bottom: 0, width: 0, height: 0 });
+        window.Range.prototype.getClientRects = () => [];
+        window.eval(fs.readFileSync(path.join(pages, 'codemirror.js'), 'utf8'));
+    }
     if (stand) stand(window);
     // ngMock's $httpBackend alone (the whole ngMock module would start the app on an element of its own).
     // A script's error fails the test instead of going to the console.

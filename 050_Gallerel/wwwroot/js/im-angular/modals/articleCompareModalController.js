@@ -3,8 +3,8 @@
 // the document's current text (api/Articles/N, right) with that revision, or else its newest one, or else the current
 // text again (left); each side steps to an older or newer revision (api/Articles/N/Revisions) or changes to another
 // document of a kind (the picker inside the modal). The difference (articleCompareService) is shown inline, by lines,
-// words or characters, whitespace ignored on request, Previous and Next change scroll to it, Swap swaps the sides.
-// The side by side panes (n-merge-view) are not drawn: their directive is not written (README).
+// words or characters, whitespace ignored on request, Previous and Next change scroll to it, Swap swaps the sides; or
+// side by side (n-merge-view: CodeMirror's merge add-on), drawn each time that view is shown (refreshToken).
 gallerelApp.controller('articleCompareModalController', ['$scope', '$element', 'webApiService', 'articleCompareService', function ($scope, $element, webApiService, articleCompareService) {
     var reasons = ['Saved', 'Generator run', 'Document Profile change', 'Restore', 'Administrative edit'];
     var limits = { chars: 10240, words: 40960 }, changeIndex = -1;
@@ -57,7 +57,7 @@ gallerelApp.controller('articleCompareModalController', ['$scope', '$element', '
     compare.older = function (side) { return compare.choose(side, side.olderOption); };
     compare.newer = function (side) { return compare.choose(side, side.newerOption); };
     compare.select = function (target) { compare.target = target; };
-    compare.setView = function (view) { compare.view = view; };
+    compare.setView = function (view) { compare.view = view; if (view === 'side-by-side') $scope.refreshToken = ($scope.refreshToken || 0) + 1; };
     compare.setMode = function (mode) { compare.mode = mode; render(); };
     compare.allows = function (mode) {
         return !limits[mode] || Math.max((compare.left.text || '').length, (compare.right.text || '').length) <= limits[mode];

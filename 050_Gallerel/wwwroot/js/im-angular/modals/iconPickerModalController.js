@@ -1,15 +1,18 @@
 // The icon picker modal (Modals/IconPickerModal): the custom SVG icons of api/icons/custom, grouped by category, searched
-// by name, uploaded, renamed and deleted. Its manager, a ModalManager on the page (ng-init="xManager.setModal(init('Id',
+// by name, uploaded, renamed and deleted; and the Font Awesome and Mermaid sets, from the catalogues copy-libs.js writes
+// (lib/icons/fontawesome.json, lib/icons/mermaid.json), by category. Its manager, a ModalManager on the page (ng-init="xManager.setModal(init('Id',
 // xManager))"), opens it with xManager.open(current, onUse, staged): current is the icon in use ({iconSource,
-// iconReference}), onUse(icon) gets the icon chosen with Use ({iconSource: 'custom', iconReference: its id, IconSource:
-// 3, IconReference, imageUrl, displayName}), staged the SVGs an import offers to upload ([{Name, SvgContent}]). A page
+// iconReference}), onUse(icon) gets the icon chosen with Use ({iconSource, iconReference, IconSource, IconReference,
+// displayName}: 'custom', its id and 3, with imageUrl; 'fontawesome', its classes ('fas fa-user') and 1, with faClass;
+// 'mermaid', icons/mermaid/<category>/<name>.svg and 4, with imageUrl), staged the SVGs an import offers to upload ([{Name, SvgContent}]). A page
 // that renders the picker without opening it (no manager of its own) gets the ModalManager its ng-init names from here.
-gallerelApp.controller('iconPickerModalController', ['$scope', '$attrs', '$q', 'webApiService', function ($scope, $attrs, $q, webApiService) {
-    var route = 'api/icons/custom', icons = [], onUse = null, manager = ($attrs.ngInit || '').split('.')[0];
+gallerelApp.controller('iconPickerModalController', ['$scope', '$attrs', '$q', '$http', 'webApiService', function ($scope, $attrs, $q, $http, webApiService) {
+    var route = 'api/icons/custom', icons = [], sets = [], seen = {}, onUse = null, manager = ($attrs.ngInit || '').split('.')[0];
     if (manager && !$scope[manager]) $scope.$parent[manager] = new ModalManager();
     $scope.apiCalls = webApiService.connection();
     $scope.modal = { isMaximized: false };
-    $scope.categoryGroups = [{ type: 'custom', groupName: 'Custom', icon: 'far fa-upload', expanded: true, categories: [] }];
+    $scope.categoryGroups = [{ type: 'custom', groupName: 'Custom', icon: 'far fa-upload', expanded: true, categories: [] },
+        { type: 'fontawesome', groupName: 'Font Awesome', icon: 'fab fa-font-awesome', categories: [] }, { type: 'mermaid', groupName: 'Mermaid', icon: 'fas fa-diagram-project', categories: [] }];
     $scope.filteredIcons = [];
     $scope.stagedIcons = [];
     $scope.uploadPanel = { visible: false };
@@ -35,6 +38,35 @@ gallerelApp.controller('iconPickerModalController', ['$scope', '$attrs', '$q', '
             imageUrl: webClientBaseUrl + route + '/' + id };
     }
 
+    // The Font Awesome and Mermaid sets: a set's catalogue is read once a page, when its group is opened or a search asks
+    // for it; its categories, each with its icons, in the set's group of the sidebar.
+    var catalogues = {
+        fontawesome: function (data, cat) {
+            return cat.icons.map(function (name) {
+                var reference = data.icons[name][1] + ' fa-' + name;
+                return { iconSource: 'fontawesome', iconReference: reference, IconSource: 1, IconReference: reference, faClass: reference, displayName: data.icons[name][0], category: cat.label };
+            });
+        },
+        mermaid: function (data, cat) {
+            return cat.icons.map(function (icon) {
+                var reference = 'icons/mermaid/' + cat.slug + '/' + icon.name + '.svg';
+                return { iconSource: 'mermaid', iconReference: reference, IconSource: 4, IconReference: reference, displayName: icon.name, category: cat.label,
+                    imageUrl: 'data:image/svg+xml;base64,' + btoa(icon.svg) };
+            });
+        }
+    };
+    function loadSet(group) {
+        if (!catalogues[group.type]) return $q.when();
+        group.loading = group.loading || $http.get(webClientBaseUrl + 'lib/icons/' + group.type + '.json').then(function (response) {
+            group.categories = response.data.categories.map(function (cat) {
+                var list = catalogues[group.type](response.data, cat);
+                list.forEach(function (icon) { if (!seen[icon.iconReference]) sets.push(seen[icon.iconReference] = icon); });
+                return { type: group.type, slug: cat.slug, displayName: cat.label, icon: 'far fa-folder', count: list.length, icons: list };
+            });
+        }, function () { group.loading = null; }); // no catalogue (copy-libs.js not run): the group stays empty
+        return group.loading;
+    }
+
     function load(select) {
         $scope.isLoading = true;
         return webApiService.get(route, null, $scope.apiCalls).then(function (result) {
@@ -54,16 +86,19 @@ gallerelApp.controller('iconPickerModalController', ['$scope', '$attrs', '$q', '
     function filter() {
         var query = ($scope.searchQuery || '').toLowerCase(), category = $scope.selectedCategory;
         $scope.isSearchActive = !!query;
-        $scope.filteredIcons = query ? icons.filter(function (icon) { return icon.displayName.toLowerCase().indexOf(query) >= 0; })
-            : category ? icons.filter(function (icon) { return icon.category === category.slug; }) : [];
+        $scope.filteredIcons = query ? icons.concat(sets).filter(function (icon) { return (icon.displayName + ' ' + icon.iconReference).toLowerCase().indexOf(query) >= 0; })
+            : category ? category.icons || icons.filter(function (icon) { return icon.category === category.slug; }) : [];
     }
 
-    $scope.toggleCategoryGroup = function (group) { group.expanded = !group.expanded; };
+    $scope.toggleCategoryGroup = function (group) { group.expanded = !group.expanded; loadSet(group); };
     $scope.getGroupTotalCount = function (group) { return group.categories.reduce(function (n, cat) { return n + cat.count; }, 0); };
     $scope.selectCategory = function (cat) { $scope.selectedCategory = cat; $scope.searchQuery = ''; filter(); };
-    $scope.onSearchChange = filter;
+    $scope.onSearchChange = function () {
+        filter();
+        if ($scope.searchQuery) $q.all($scope.categoryGroups.map(loadSet)).then(filter);
+    };
     $scope.canonicalIconKey = function (icon) { return icon.iconSource + ':' + icon.iconReference; };
-    $scope.isSelected = function (icon) { return !!$scope.pickedIcon && $scope.pickedIcon.iconReference === icon.iconReference; };
+    $scope.isSelected = function (icon) { return !!$scope.pickedIcon && $scope.canonicalIconKey($scope.pickedIcon) === $scope.canonicalIconKey(icon); };
     $scope.selectIcon = function (icon) { $scope.pickedIcon = icon; };
     $scope.getIconTooltip = function (icon) { return icon.displayName + ' (' + icon.category + ')'; };
     $scope.isCurrentIconFontAwesome = function () { return $scope.currentSelectedIcon.iconSource === 'fontawesome'; };

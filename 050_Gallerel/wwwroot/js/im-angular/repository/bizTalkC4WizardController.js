@@ -10,10 +10,12 @@
 // edited in the route picker (bizTalkRoutePickerService), and previewed (api/C4/BizTalk/articles/preview). Grounding: a
 // System for each application (its stored one, articles/environments/{id}/application-systems, another picked, or one
 // created on generate) and the Integration whose landscape the run updates. Diagram Types: the applications'
-// recommendations, Dynamic's from the runtime evidence of a DTA window (applications/{name}/recommendations). Not
-// written: the external parties and Quick Add System of the grounding step.
+// recommendations, Dynamic's from the runtime evidence of a DTA window (applications/{name}/recommendations). The
+// grounding step's external parties (Discovery/environments/{id}/external-parties of the chosen applications, when the
+// run makes repository artifacts and C4 diagrams), each bound to an existing System, one created on generate, or left
+// unbound, sent with generate; its System pickers' Quick Add System POSTs the searched name to api/Systems.
 gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$http', '$q', 'webApiService', 'bizTalkRoutePickerService', function ($scope, $element, $http, $q, webApiService, pickers) {
-    var discovery = 'api/C4/BizTalk/Discovery/environments', targetSet = null, format = 'YYYY-MM-DD HH:mm:ss';
+    var discovery = 'api/C4/BizTalk/Discovery/environments', targetSet = null, format = 'YYYY-MM-DD HH:mm:ss', externalPartiesOf = null;
     var labels = { environment: 'Environment', options: 'Options', application: 'Applications', articles: 'Articles', grounding: 'Grounding', diagrams: 'Diagram Types', confirm: 'Confirm' };
     $scope.modal = { isMaximized: false };
 
@@ -36,6 +38,9 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
         $scope.bizTalkMonitorAgents = [];
         $scope.selectedBizTalkMonitorAgentId = null;
         $scope.applicationGroundingPlans = null;
+        $scope.externalPartyPlans = $scope.externalPartyGroups = [];
+        $scope.externalPartyFilter = { text: '', unboundOnly: false };
+        $scope.externalPartyError = externalPartiesOf = null;
         $scope.updateIntegrationLandscape = true;
         $scope.selectedTargetIntegration = null;
         $scope.newTargetIntegrationName = '';
@@ -259,6 +264,7 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
     $scope.systemRoute = webClientBaseUrl + 'Repository/System';
     function loadGrounding() {
         $scope.onUpdateIntegrationLandscapeChanged();
+        loadExternalParties();
         if ($scope.applicationGroundingPlans || !$scope.generateGallerelRepositoryArtifacts) return;
         $scope.loadingApplicationGrounding = true;
         call('GET', 'api/C4/BizTalk/articles/environments/' + $scope.selectedEnvironment.LogAgentValueId + '/application-systems').then(function (assigned) {
@@ -289,6 +295,75 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
     }
     $scope.selectDirectorScopeSystems = lister('api/Systems');
     $scope.selectDirectorIntegrations = lister('api/Integrations');
+    // External parties: one plan a party (its suggested System bound, else unbound, a System of its name offered to be
+    // created), in groups by GroupKey that start collapsed; loaded again when the environment or the applications changed.
+    function loadExternalParties() {
+        var key = $scope.selectedEnvironment.LogAgentValueId + ':' + names().join('\n');
+        if (!$scope.generateGallerelRepositoryArtifacts || !$scope.generateC4Diagrams || externalPartiesOf === key) return;
+        externalPartiesOf = key;
+        $scope.loadingExternalParties = true;
+        $scope.externalPartyError = null;
+        call('GET', discovery + '/' + $scope.selectedEnvironment.LogAgentValueId + '/external-parties', null, { applications: names() }).then(function (parties) {
+            var groups = {};
+            $scope.externalPartyPlans = parties.map(function (party) {
+                return angular.extend(party, { SelectedSystem: party.SuggestedSystemId ? { SystemId: party.SuggestedSystemId, Name: party.SuggestedSystemDisplayName || party.SuggestedSystemName } : null,
+                    CreateSystem: false, SystemNameForCreate: party.SuggestedSystemName || party.Label,
+                    MemberSummary: party.Members.map(function (m) { return (m.ApplicationName ? m.ApplicationName + ' › ' : '') + m.Name; }).join(', ') });
+            });
+            $scope.externalPartyGroups = [];
+            $scope.externalPartyPlans.forEach(function (plan) {
+                if (!groups[plan.GroupKey]) $scope.externalPartyGroups.push(groups[plan.GroupKey] = { GroupKey: plan.GroupKey, GroupLabel: plan.GroupLabel, Transport: plan.Transport, Plans: [] });
+                groups[plan.GroupKey].Plans.push(plan);
+            });
+        }, function (error) {
+            externalPartiesOf = null;
+            $scope.externalPartyPlans = $scope.externalPartyGroups = [];
+            $scope.externalPartyError = error.message;
+        }).finally(function () { $scope.loadingExternalParties = false; });
+    }
+    function externalPartyMode(plan) {
+        return plan.SelectedSystem && plan.SelectedSystem.SystemId ? 'Existing' : plan.CreateSystem && (plan.SystemNameForCreate || '').trim() ? 'Create' : 'Unbound';
+    }
+    $scope.countExternalPartiesByMode = function (mode) { return $scope.externalPartyPlans.filter(function (plan) { return externalPartyMode(plan) === mode; }).length; };
+    $scope.countGroupPartiesByMode = function (group, mode) { return group.Plans.filter(function (plan) { return externalPartyMode(plan) === mode; }).length; };
+    $scope.isExternalPartyGroupOpen = function (group) { return !!group.Open; };
+    $scope.getExternalPartyStatus = function (plan) {
+        return { Existing: 'Bound to ' + (plan.SelectedSystem || {}).Name, Create: 'New System ' + (plan.SystemNameForCreate || '').trim() + ' on generate', Unbound: 'Unbound: Context only' }[externalPartyMode(plan)];
+    };
+    $scope.externalPartyMatches = function (plan) {
+        var text = ($scope.externalPartyFilter.text || '').toLowerCase();
+        return (!$scope.externalPartyFilter.unboundOnly || externalPartyMode(plan) === 'Unbound') && (!text || (plan.Label + ' ' + plan.MemberSummary).toLowerCase().indexOf(text) >= 0);
+    };
+    $scope.applyExternalPartyGroupSystem = function (group) { group.Plans.forEach(function (plan) { plan.SelectedSystem = group.ApplySystem || null; }); };
+    $scope.getExternalPartySummaryText = function () {
+        if (!$scope.generateGallerelRepositoryArtifacts || !$scope.generateC4Diagrams || !$scope.externalPartyPlans.length) return 'None';
+        return $scope.countExternalPartiesByMode('Existing') + ' bound, ' + $scope.countExternalPartiesByMode('Create') + ' new, ' + $scope.countExternalPartiesByMode('Unbound') + ' unbound';
+    };
+    function externalPartyGroundings() {
+        if (!$scope.generateGallerelRepositoryArtifacts || !$scope.generateC4Diagrams) return [];
+        return $scope.externalPartyPlans.map(function (plan) {
+            var mode = externalPartyMode(plan);
+            return { PartyKey: plan.PartyKey, Mode: { Existing: 'BindExisting', Create: 'CreateAndBind', Unbound: 'Unbound' }[mode],
+                SystemId: mode === 'Existing' ? plan.SelectedSystem.SystemId : null, SystemName: mode === 'Existing' ? plan.SelectedSystem.Name : mode === 'Create' ? plan.SystemNameForCreate.trim() : null };
+        });
+    }
+
+    // Quick Add System (a System picker's search that found none): the searched name POSTed to api/Systems, the new
+    // System then chosen in that picker (an application's, a party's, or a group's for all its parties); a refusal is
+    // shown with the external parties.
+    $scope.quickAddGroundingSystem = function ($select, target, kind) {
+        var name = ($select.search || '').trim();
+        if (!name) return null;
+        $scope.externalPartyError = null;
+        return webApiService.post('api/Systems', { Name: name }).then(function (result) {
+            var system = result.items[0];
+            $scope.selectDirectorScopeSystems.values.push(system);
+            if (kind === 'group') { target.ApplySystem = system; $scope.applyExternalPartyGroupSystem(target); }
+            else target.SelectedSystem = system;
+            $select.close();
+        }, function (message) { $scope.externalPartyError = 'Quick Add System: ' + message; });
+    };
+
     $scope.onUpdateIntegrationLandscapeChanged = function () {
         if ($scope.updateIntegrationLandscape && !$scope.newTargetIntegrationName && !$scope.selectedTargetIntegration) $scope.newTargetIntegrationName = $scope.getResolvedDiagramSetName();
     };
@@ -366,6 +441,7 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
                 var system = plan.SelectedSystem && plan.SelectedSystem.SystemId ? plan.SelectedSystem : null;
                 return { BizTalkApplicationName: plan.BizTalkApplicationName, ScopeEntityType: 'System', ScopeEntityId: system ? system.SystemId : null, ScopeEntityName: system ? system.Name : plan.SystemNameForCreate, CreateIfMissing: !!plan.CreateIfMissing };
             }) : [],
+            ExternalPartyGroundings: externalPartyGroundings(),
             UpdateIntegrationLandscape: $scope.generateC4Diagrams && $scope.updateIntegrationLandscape,
             TargetIntegrationId: $scope.selectedTargetIntegration ? $scope.selectedTargetIntegration.IntegrationId : null,
             TargetIntegrationName: $scope.selectedTargetIntegration ? $scope.selectedTargetIntegration.Name : $scope.newTargetIntegrationName || null
