@@ -2,16 +2,8 @@
 // monitor view's Resources tab and a Windows AD group's page.
 const test = require('node:test');
 const assert = require('node:assert');
-const fs = require('fs');
-const path = require('path');
 const { open, collection, rendered } = require('./page');
 
-// CodeMirror's bundle, which the log pages link, with the text measures jsdom does not lay out.
-const codeMirror = window => {
-    window.Range.prototype.getBoundingClientRect = () => ({ left: 0, right: 0, top: 0, bottom: 0, width: 0, height: 0 });
-    window.Range.prototype.getClientRects = () => ({ length: 0, item: () => null });
-    window.eval(fs.readFileSync(path.join(process.env.GALLEREL_PAGES, 'codemirror.js'), 'utf8'));
-};
 const editorIn = (page, modal) => page.$(modal + ' .CodeMirror')[0].CodeMirror;
 
 test('Repair and Resubmit loads the message into the editor and posts it edited to its File destination; without a Filename it posts nothing', () => {
@@ -22,7 +14,7 @@ test('Repair and Resubmit loads the message into the editor and posts it edited 
         $httpBackend.whenPOST('/api/Message/Destinations?logViewId=1').respond(collection([{ DestinationType: 0, File: { Filename: 'order.xml', Path: 'C:\\out' } }]));
         $httpBackend.whenGET('/api/Message/GetResendWebhookSettings').respond(collection([{ EditableURI: true, Webhooks: [] }]));
         $httpBackend.whenPOST('/api/Message/Repair?logViewId=1').respond((method, url, data) => { posted.push(JSON.parse(data)); return [200, collection([{ StatusOk: true }])]; });
-    }, codeMirror);
+    });
     page.act($ => $('button[ng-click^="openRepairMessage"]').trigger('click'));
     assert.ok(page.$('#RepairMessageModal').hasClass('show'));
     const editor = editorIn(page, '#RepairMessageModal');
@@ -44,7 +36,7 @@ test('a found event\'s View message body shows its body in the raw message edito
     const page = open('rawLogView', $httpBackend => {
         $httpBackend.whenGET(/^\/Log\/FlowSearch\?/).respond(rendered('rawFlowSearch'));
         $httpBackend.whenGET(/^\/Message\/View\?bodyId=0&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1&logViewId=1&messageId=00000000-0000-0000-0000-000000000009&raw=true$/).respond('<Order>4711</Order>');
-    }, codeMirror);
+    });
     page.act($ => { $('input[type=datetime-local]').first().val('2026-12-18T09:00').trigger('input'); page.submit('#FlowSearchForm'); });
     page.act($ => $('#FlowSearchResult a:contains(View message body)').first().trigger('click'));
     assert.ok(page.$('#ViewRawMessageModal').hasClass('show'));
