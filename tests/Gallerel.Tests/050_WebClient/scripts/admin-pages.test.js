@@ -11,11 +11,13 @@ test('a role is loaded with its Windows users; its name is saved, and it is dele
         $httpBackend.whenGET('/api/Roles/2').respond(collection([{ RoleId: 2, Name: 'Operators', Description: 'Run the queues', Permissions: [{ ObjectType: 100, Permitted: true }], Users: [{ UserId: 1, Name: 'CORP\\ann' }] }]));
         $httpBackend.whenPUT('/api/Roles/2').respond((method, url, data) => { calls.push(`PUT ${url} ${JSON.parse(data).Name} ${JSON.parse(data).Permissions.length}`); return [200, collection([JSON.parse(data)])]; });
         $httpBackend.whenDELETE('/api/Roles/2').respond((method, url) => { calls.push(`DELETE ${url}`); return [200, collection([])]; });
+        $httpBackend.whenGET(/^\/api\/Roles\/2\/IsNameAvailable\?name=Queue(\+|%20)operators$/).respond(collection([true]));
     });
     page.flush();
     assert.equal(page.$('input[ng-model="role.Name"]').val(), 'Operators');
     assert.equal(page.text('.card:has(> .card-header:contains(Users)) li'), 'CORP\\ann');
-    page.act($ => { $('input[ng-model="role.Name"]').val('Queue operators').trigger('input'); $('.footer button:contains(Save)').trigger('click'); });
+    page.act($ => $('input[ng-model="role.Name"]').val('Queue operators').trigger('input'));
+    page.act($ => $('.footer button:contains(Save)').trigger('click'));
     page.act($ => { $('.footer button:contains(Delete)').trigger('click'); $('#ConfirmModalDelete button:contains(Yes)').trigger('click'); });
     assert.deepEqual(calls, ['PUT /api/Roles/2 Queue operators 1', 'DELETE /api/Roles/2']);
     assert.ok(!page.$('.footer button:contains(Restore)').hasClass('ng-hide'));

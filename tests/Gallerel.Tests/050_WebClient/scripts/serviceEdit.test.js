@@ -34,7 +34,7 @@ test('a service\'s edit page lists its related items in their cards', () => {
         $httpBackend.whenGET('/api/Services/1').respond(collection([{ ServiceId: 1, Name: 'Order intake', Integrations: [{ IntegrationId: 2, Name: 'Order flow' }], TransportContracts: [{ Name: 'Order over queue' }] }]));
     });
     edit.flush();
-    const card = title => edit.$('.card-header').filter((i, header) => edit.$(header).text().trim() === title).siblings('ul').text().trim();
+    const card = title => edit.$('.card-header').filter((i, header) => edit.$(header).text().replace(/Edit$/, '').trim() === title).siblings('ul').text().trim();
     assert.equal(card('Integrations'), 'Order flow');
     assert.equal(card('Transport Contracts'), 'Order over queue');
 });

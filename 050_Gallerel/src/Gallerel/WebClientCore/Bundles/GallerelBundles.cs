@@ -416,6 +416,7 @@ namespace Gallerel.WebClientCore.Bundles
                 $"/js/gallerel/directives/nWebClientBaseUrl.js",
                 $"/js/gallerel/directives/nMergeView.js",
                 $"/js/gallerel/directives/nSplitPane.js",
+                $"/js/gallerel/directives/nTableDirectives.js",
 
                 $"/js/im-angular/libraries/im-hrefWebSiteDirective.js",
                 $"/js/gallerel/services/textLinks.js",
@@ -777,6 +778,7 @@ namespace Gallerel.WebClientCore.Bundles
 
             // Active Directory Group
             $"/js/im-angular/modals/activeDirectoryGroupModalController.js",
+            $"/js/im-angular/modals/userModalController.js",
 
             // TimeInterval
             $"/js/im-angular/modals/timeIntervalModalController.js",

@@ -5,7 +5,8 @@ gallerelApp.requires.push('ui.select');
 
 gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', 'DuplicateManager', 'withSelectedBatch', 'hardDeleteBatch', function (NgTableParams, webApiService, $window, DuplicateManager, withSelectedBatch, hardDeleteBatch) {
     return {
-        // The list: the items of the page, filtered by text, tags and deleted ones, as servicesController lists (params: the
+        // The list: the items of the page, filtered by text, tags and deleted ones and sorted as its n-sort badges sort it
+        // (orderBy Field or -Field), as servicesController lists (params: the
         // route's other query values, or a function that gives them as the list loads).
         list: function ($scope, route, params) {
             var extra = params;
@@ -17,6 +18,8 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
                 getData: function (params) {
                     var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, angular.isFunction(extra) ? extra() : extra);
                     if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
+                    var sorting = params.orderBy()[0];
+                    if (sorting) query.orderBy = sorting.replace(/^\+/, '');
                     return webApiService.get(route, query, $scope.apiCalls).then(function (result) {
                         var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                         params.total(total);

@@ -7,8 +7,10 @@
 // api/Alarms/{id}/WithFields) are not drawn, as npm serves no autofields. Execute and Restore Alarm test send the plugin
 // an Error or an OK alarm (api/Alarms/{id}/ExecuteTest, through the Monitoring Service), and the Distributed
 // Notifications tab lists what it sent (distributedNotifications, monitorViewController.js).
-gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', 'distributedNotifications', function ($scope, webApiService, distributedNotifications) {
+gallerelApp.controller('alarmPluginController', ['$scope', 'webApiService', 'distributedNotifications', 'viewsModals', function ($scope, webApiService, distributedNotifications, viewsModals) {
     $scope.apiCalls = webApiService.connection();
+    // The Monitor Views card's Edit: the monitor view picker puts the chosen views on the plugin, which Save sends.
+    $scope.monitorViewsManager = viewsModals.manager($scope, 'EditMonitorViews', 'alarmPlugin.MonitorViews', 'MonitorViewId');
     $scope.pristine = true;
     $scope.autoField = null;
     $scope.container = {};

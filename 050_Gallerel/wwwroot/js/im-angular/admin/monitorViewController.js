@@ -2,8 +2,8 @@
 // Admin/MonitorViews/MonitorViewPartial): one monitor view's name, description and web site, with its roles,
 // integrations and alarm plugins, loaded from api/MonitorViews/{id}, or a new one from the page's blank model
 // (monitorViewModel: the default roles, the application's or monitor agent's name). The roles are picked in the role
-// modal through `rolesManager`; the alarm plugin and display field modals register with `alarmPluginsManager` and
-// `customizedColumns`. Save (once the Name and a role are given) puts it to api/MonitorViews/{id}, or posts a new one
+// modal through `rolesManager`, the integrations and alarm plugins in theirs through `integrationsManager` and
+// `alarmPluginsManager` (the cards' Edit); the display field modal registers with `customizedColumns`. Save (once the Name and a role are given) puts it to api/MonitorViews/{id}, or posts a new one
 // to api/MonitorViews; Delete and Restore once their confirm modal is answered. The Resources tab (the live resources,
 // the included ones) and the customized columns panel are not written.
 gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
@@ -29,7 +29,8 @@ gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webA
         open: function () { this.modal.open($scope.monitorView.Roles); },
         confirm: function (roles) { $scope.monitorView.Roles = roles; }
     };
-    $scope.alarmPluginsManager = { setModal: function (modal) { this.modal = modal; } };
+    $scope.integrationsManager = new ListManager($scope, 'monitorView.Integrations');
+    $scope.alarmPluginsManager = new ListManager($scope, 'monitorView.Alarms');
     // The customized columns are resource columns (DisplayFieldViewType HealthMonitoring).
     $scope.customizedColumns = { setModal: function (modal) { this.modal = modal; }, items: { selected: [] }, viewType: 128 };
 

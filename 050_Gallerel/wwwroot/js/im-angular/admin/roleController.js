@@ -1,11 +1,15 @@
 // Role (/Admin/Role/{id}): one role's name and description, loaded from api/Roles/{id}, or a new role from the page's
 // blank model (roleModel); with sign-in other than Windows, the policies that grant it (api/Policies/GetByRoleId).
 // Save (once the Name is given) puts the role to api/Roles/{id}, or posts a new one to api/Roles; Delete and Restore
-// once their confirm modal is answered. The shipped Administrator role (RoleId 0) is read-only. The permission tabs
+// once their confirm modal is answered (and its form's checks pass: the Name at most 256 characters and no other
+// role's, api/Roles/{id}/IsNameAvailable). The shipped Administrator role (RoleId 0) is read-only. The permission tabs
 // show the role's permissions (nPermissions; the C4 sets named from api/C4DiagramSets); the Log and Monitor tabs' Edit
 // picks the views the role holds (the Log View and Monitor View modals: role.MessageViewIds, stored by Save).
-gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 'nPermissions', 'viewsModals', function ($scope, $window, webApiService, nPermissions, viewsModals) {
+gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 'nPermissions', 'viewsModals', 'nameInUse', function ($scope, $window, webApiService, nPermissions, viewsModals, nameInUse) {
     $scope.apiCalls = webApiService.connection();
+    $scope.nInUse = nameInUse('api/Roles', function () { return ($scope.role || {}).RoleId; });
+    // With Windows sign-in, the Users card's Edit: the user picker puts the chosen users on the role, which Save sends.
+    $scope.usersManager = new ListManager($scope, 'role.Users');
     $scope.pristine = true;
     $scope.policies = [];
     var permissions = nPermissions.tabs($scope, function () { return ($scope.role || {}).Permissions; });
@@ -55,7 +59,7 @@ gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 
 
     $scope.save = function () {
         $scope.pristine = false;
-        if (!$scope.role || !$scope.role.Name || $scope.role.RoleId === 0) return;
+        if (!$scope.role || !$scope.role.Name || $scope.role.RoleId === 0 || ($scope.RoleForm && ($scope.RoleForm.$invalid || $scope.RoleForm.$pending))) return;
         var saved = $scope.addRole ? webApiService.post('api/Roles', $scope.role, $scope.apiCalls)
             : webApiService.put('api/Roles/' + $scope.role.RoleId, $scope.role, $scope.apiCalls);
         saved.then(function (result) {

@@ -1,10 +1,13 @@
 // User (/Admin/User/{id}): one user's name, information, e-mail address and roles, loaded from api/Users/{id}, or a
 // new user from the page's blank model. The roles are picked in the role modal through `rolesManager`; Save puts
-// the user to api/Users/{id}, or posts a new one to api/Users; Delete and Restore once their confirm modal is answered.
+// the user to api/Users/{id}, or posts a new one to api/Users, once its form's checks pass (a Domain\UserName no other
+// user has, api/Users/{id}/IsNameAvailable, and an e-mail address of the form name@domain.tld); Delete and Restore once their confirm modal is answered.
 // The Log, Monitor and Repository Permissions tabs show what the user's roles grant together
 // (api/Users/{id}/Permissions, through nPermissions).
-gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', 'nPermissions', function ($scope, $window, webApiService, nPermissions) {
+gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', 'nPermissions', 'nameInUse', function ($scope, $window, webApiService, nPermissions, nameInUse) {
     $scope.apiCalls = webApiService.connection();
+    $scope.nInUse = nameInUse('api/Users', function () { return ($scope.user || {}).UserId; });
+    $scope.mailAddressPattern = /^[^@\s]+@[^@\s]+\.[^@\s]+$/;
     $scope.pristine = true;
     var permissions = [], load = nPermissions.tabs($scope, function () { return permissions; });
 

@@ -34,3 +34,97 @@ function ModalManager() { this.modal = null; }
 ModalManager.prototype.setModal = function (modal) { this.modal = modal; };
 ModalManager.prototype.open = function () { return this.modal.open.apply(this.modal, arguments); };
 ModalManager.prototype.close = function () { return this.modal.close.apply(this.modal, arguments); };
+
+// ListManager: the manager of a related-item card's Edit (Cards/UsersCard, its JSManager) and of the picker modal that
+// registers with it: open() opens the modal on the items the scope expression `list` holds (e.g. 'service.Resources'),
+// confirm(items) puts the chosen ones there, so the card shows them and the item's Save sends them.
+// $scope.resourcesManager = new ListManager($scope, 'service.Resources').
+function ListManager($scope, list) { ModalManager.call(this); this.scope = $scope; this.list = list; }
+ListManager.prototype = Object.create(ModalManager.prototype);
+ListManager.prototype.open = function () { return this.modal.open(this.scope.$eval(this.list) || []); };
+ListManager.prototype.confirm = function (items) { this.scope.$eval(this.list + ' = items', { items: items }); };
+
+// pickerModalController(route, idName): the controller of a picker modal (Modals/RoleModal, ResourceModal,
+// ApplicationModal, AlarmPluginModal; IntegrationModal, ServiceModal, ContractModal, CustomFieldModal, CategoryModal)
+// that picks items of a route for the page's manager. `init(modalId, manager)` gives the manager the modal, which opens
+// on the items chosen so far (manager.open() passes them: modal.open(items)); All lists the route's items (filtered,
+// sorted, deleted ones on request) with the chosen ones checked (by idName), Selected lists the chosen ones, and Confirm
+// hands them to manager.confirm.
+function pickerModalController(route, idName) {
+    return ['$scope', '$filter', 'NgTableParams', 'webApiService', function ($scope, $filter, NgTableParams, webApiService) {
+        var manager, modalId, opened, selected = [];
+        var all = { filters: { filter: '', includeDeleted: false }, masterCheckbox: false, pagination: { length: 0 }, count: 0, showCount: 0 };
+        var chosen = { filters: { filter: '' }, masterCheckbox: false, pagination: { length: 0 }, count: 0 };
+        $scope.tableControl = { table: { all: all, selected: chosen } };
+        $scope.tableData = [];
+
+        function isChosen(item) { return selected.some(function (r) { return r[idName] === item[idName]; }); }
+
+        all.ngTable = new NgTableParams({ page: 1, count: 10 }, {
+            getData: function (params) {
+                if (!opened) return [];
+                var query = { numberOfItems: params.count(), page: params.page(), filter: all.filters.filter, includeDeleted: all.filters.includeDeleted };
+                var sorting = params.orderBy()[0];
+                if (sorting) query.orderBy = sorting.replace(/^\+/, '');
+                return webApiService.get(route, query).then(function (result) {
+                    var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
+                    params.total(total);
+                    all.count = all.showCount = all.pagination.length = total;
+                    result.items.forEach(function (item) { item.checked = isChosen(item); });
+                    return $scope.tableData = result.items;
+                }, function (message) {
+                    $scope.tableData = [];
+                    $scope.tableData.message = message;
+                    return [];
+                });
+            }
+        });
+
+        chosen.ngTable = new NgTableParams({ page: 1, count: 10 }, {
+            getData: function (params) {
+                var shown = $filter('filter')(selected, chosen.filters.filter);
+                params.total(shown.length);
+                chosen.count = chosen.pagination.length = selected.length;
+                return shown.slice((params.page() - 1) * params.count(), params.page() * params.count());
+            }
+        });
+
+        $scope.$watchGroup(['tableControl.table.all.filters.filter', 'tableControl.table.all.filters.includeDeleted'], function (value, old) { if (value !== old) all.ngTable.reload(); });
+        $scope.$watch('tableControl.table.selected.filters.filter', function (value, old) { if (value !== old) chosen.ngTable.reload(); });
+
+        function choose(item, on) {
+            selected = selected.filter(function (r) { return r[idName] !== item[idName]; });
+            if (on) selected.push(item);
+            $scope.tableData.forEach(function (r) { if (r[idName] === item[idName]) r.checked = on; });
+            chosen.masterCheckbox = false;
+            chosen.ngTable.reload();
+        }
+
+        $scope.tableControl.checkboxChange = function (item, fromSelected) { choose(item, fromSelected ? false : item.checked); };
+        $scope.tableControl.checkboxAllMasterChange = function () { $scope.tableData.forEach(function (item) { choose(item, all.masterCheckbox); }); };
+        $scope.tableControl.checkboxSelectedMasterChange = function () { selected.slice().forEach(function (item) { choose(item, false); }); };
+
+        $scope.init = function (id, jsManager) {
+            modalId = id;
+            manager = jsManager;
+            $scope.modal = {
+                isMaximized: false,
+                open: function (items) {
+                    opened = true;
+                    selected = (items || []).slice();
+                    all.masterCheckbox = false;
+                    all.ngTable.reload();
+                    chosen.ngTable.reload();
+                    $('#' + modalId).modal('show');
+                },
+                close: function () { $('#' + modalId).modal('hide'); }
+            };
+            return $scope.modal;
+        };
+
+        $scope.confirm = function () {
+            manager.confirm(selected.slice());
+            $('#' + modalId).modal('hide');
+        };
+    }];
+}

@@ -1,14 +1,29 @@
 // The Log View and Monitor View pickers (Modals/LogViewModal, MonitorViewModal; the second's controller in
 // monitorViewModalController.js): each lists the views of its route (api/LogViews, api/MonitorViews; filtered, deleted
 // ones on request) with those chosen so far checked. A page opens one by its modal id,
-// viewsModals.open(modalId, chosen ids, confirm), and Confirm hands confirm the ids checked.
+// viewsModals.open(modalId, chosen ids, confirm), and Confirm hands confirm the ids checked (and the views loaded, by
+// id). A related-item card's Edit opens one through viewsModals.manager($scope, modalId, list, idName): on the views the
+// scope expression `list` holds, and Confirm puts the chosen views there.
 gallerelApp.factory('viewsModals', function () {
-    return { open: function (modalId, ids, confirm) { this[modalId](ids, confirm); } };
+    var modals = {
+        open: function (modalId, ids, confirm) { this[modalId](ids, confirm); },
+        manager: function ($scope, modalId, list, idName) {
+            return {
+                open: function () {
+                    var held = $scope.$eval(list) || [];
+                    modals.open(modalId, held.map(function (view) { return view[idName]; }), function (ids, views) {
+                        $scope.$eval(list + ' = items', { items: ids.map(function (id) { return views[id] || held.filter(function (view) { return view[idName] === id; })[0]; }) });
+                    });
+                }
+            };
+        }
+    };
+    return modals;
 });
 
 function viewsModalController(route, idName) {
     return ['$scope', 'webApiService', 'viewsModals', function ($scope, webApiService, viewsModals) {
-        var modalId, confirmed;
+        var modalId, confirmed, loaded = {};
         $scope.filters = { filter: '', includeDeleted: false };
         $scope.apiCalls = webApiService.connection();
         $scope.chosen = [];
@@ -16,7 +31,7 @@ function viewsModalController(route, idName) {
         $scope.load = function () {
             var query = { numberOfItems: 1000, page: 1, filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
             return webApiService.get(route, query, $scope.apiCalls).then(function (result) {
-                result.items.forEach(function (view) { view.checked = $scope.chosen.indexOf(view[idName]) >= 0; });
+                result.items.forEach(function (view) { view.checked = $scope.chosen.indexOf(view[idName]) >= 0; loaded[view[idName]] = view; });
                 $scope.views = result.items;
             });
         };
@@ -38,7 +53,7 @@ function viewsModalController(route, idName) {
         };
 
         $scope.confirm = function () {
-            confirmed($scope.chosen.slice());
+            confirmed($scope.chosen.slice(), loaded);
             $('#' + modalId).modal('hide');
         };
     }];

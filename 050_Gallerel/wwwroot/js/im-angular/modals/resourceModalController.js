@@ -1,12 +1,3 @@
-// The resources modal (EditModalResources): its manager hands itself to init(modalId, manager) and gets the modal back to open and close.
-// Nothing on the built pages opens it yet (its managers and the cards that would are not written), so only that.
-gallerelApp.controller('resourceModalController', ['$scope', function ($scope) {
-    $scope.modal = { isMaximized: false };
-    $scope.init = function (modalId, manager) {
-        $scope.manager = manager;
-        $scope.modal.open = function () { $('#' + modalId).modal('show'); };
-        $scope.modal.close = function () { $('#' + modalId).modal('hide'); };
-        return $scope.modal;
-    };
-    $scope.cancelModal = function () { $scope.modal.close(); };
-}]);
+// The resources modal (Modals/ResourceModal, EditModalResources): picks resources (api/Resources) for the page's
+// manager (the service's and the article's resourcesManager), as pickerModalController (ModalManager.js) does.
+gallerelApp.controller('resourceModalController', pickerModalController('api/Resources', 'ResourceId'));

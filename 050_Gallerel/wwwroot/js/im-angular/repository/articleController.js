@@ -2,11 +2,12 @@
 // content type, loaded from api/Articles/{id}, or a new one from the page's blank model (the documentsUrl of the
 // form's data-article-context). Save (once something changed and the Title is given) puts it to api/Articles/{id}, or
 // posts a new one to api/Articles; Save and close then goes back to the list. The related-item cards list the
-// article's applications, categories and resources; their modals get their manager (applicationsManager ...), as does
-// the Refresh from BizTalk options modal. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
+// article's applications, categories and resources, and their Edit picks them in their modals (applicationsManager ...:
+// the chosen ones are put on the article, which Save sends); the Refresh from BizTalk options modal gets its manager. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
 // A BizTalk-generated one's Refresh from BizTalk regenerates it (bizTalkArticleRefreshService) and loads it again, or
 // shows why the Web API refused to (its message panel).
-// A new article's slug follows its title (articleNamingService); Clone asks the copy's name and opens the copy
+// A new article's slug follows its title (articleNamingService); a slug that breaks its pattern or that another article
+// has (api/Articles/{id}/IsSlugAvailable) is refused; Clone asks the copy's name and opens the copy
 // (DuplicateManager); the Delete and Restore confirms delete (api/Articles/N) or restore (.../Restore) it; the History
 // card and the revision modal are the article's history (articleHistoryService); its Document Profile and sections
 // are articleCompositeService's. A Document Profile's structure (its parts: snippets, content and generated sections)
@@ -14,18 +15,18 @@
 // blank modal. Create From Template opens a new article on the Template picked, whose variables left open Apply
 // Variables fills in. The pickers of the page's editors get their managers.
 gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService',
-    'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService', 'articleTemplateVariablesService',
+    'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService', 'articleTemplateVariablesService', 'nameInUse',
     function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService, articleNamingService, DuplicateManager, articleHistoryService,
-        articleCompositeService, articleTemplateVariablesService) {
+        articleCompositeService, articleTemplateVariablesService, nameInUse) {
         $scope.apiCalls = webApiService.connection();
         $scope.bizTalkCalls = webApiService.connection();
         $scope.pristine = true;
         var stop, kinds = ['Article', 'Snippet', 'Template', 'DocumentProfile'];
 
         function modalManager() { return { setModal: function (modal) { this.modal = modal; }, open: function () { this.modal.open(); } }; }
-        $scope.applicationsManager = modalManager();
-        $scope.categoriesManager = modalManager();
-        $scope.resourcesManager = modalManager();
+        $scope.applicationsManager = new ListManager($scope, 'article.Applications');
+        $scope.categoriesManager = new ListManager($scope, 'article.Categories');
+        $scope.resourcesManager = new ListManager($scope, 'article.Resources');
         $scope.bizTalkRefreshOptionsManager = modalManager();
         $scope.customMetaDataManager = new CustomMetaDataManager('api/Articles', 0x80); // CustomMetaDataRepositoryTypes.Articles
         ['articleLinkPickerManager', 'snippetPickerManager', 'templatePickerManager', 'iconPickerManager', 'imagePickerManager', 'compareManager'].forEach(function (name) { $scope[name] = new ModalManager(); });
@@ -33,6 +34,7 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.profileCompositeWorkspaceModal.setId('ProfileCompositeWorkspaceModal');
         $scope.openCompositeWorkspaceFullscreen = function () { $scope.profileCompositeWorkspaceModal.open(); };
         articleNamingService.follow($scope, function () { return $scope.addArticle; });
+        $scope.nSlugInUse = nameInUse('api/Articles', function () { return ($scope.article || {}).ArticleId; }, 'slug');
         var composite = articleCompositeService.attach($scope, { profileChange: 'ConfirmModalDocumentProfileChange', danglingDelete: 'ConfirmModalDanglingContentPartDelete' });
 
         function show(article) {
@@ -80,7 +82,7 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.isShipped = function () { return !!($scope.article && $scope.article.IsShipped); };
 
         $scope.save = function (close) {
-            if ($scope.pristine || !$scope.article.Title) return;
+            if ($scope.pristine || !$scope.article.Title || !$scope.article.Slug) return;
             var saved = $scope.addArticle ? webApiService.post('api/Articles', $scope.article, $scope.apiCalls)
                 : webApiService.put('api/Articles/' + $scope.article.ArticleId, $scope.article, $scope.apiCalls);
             saved.then(function (result) {

@@ -6,10 +6,11 @@ gallerelApp.factory('articleNamingService', [function () {
     }
     return {
         slug: slug,
-        // Puts onTitleChanged and onSlugChanged on the editor's scope, for its document in scope.article; isNew()
+        // Puts onTitleChanged, onSlugChanged and the slug's pattern (articleSlugPattern) on the editor's scope, for its document in scope.article; isNew()
         // tells whether the document is not saved yet.
         follow: function ($scope, isNew) {
             var typed = false;
+            $scope.articleSlugPattern = /^[a-z0-9-]+$/;
             $scope.onTitleChanged = function () { if (isNew() && !typed) $scope.article.Slug = slug($scope.article.Title); };
             $scope.onSlugChanged = function () { typed = true; };
         }

@@ -10,7 +10,10 @@ gallerelApp.controller('serviceController', ['$scope', 'webApiService', 'reposit
         $scope.showBpms = showBpms;
         init(id);
     };
-    $scope.resourcesManager = new ModalManager();
+    // The Resources, Integrations and Custom Fields cards' Edit: their pickers put the chosen ones on the service, which Save sends.
+    $scope.resourcesManager = new ListManager($scope, 'service.Resources');
+    $scope.integrationsManager = new ListManager($scope, 'service.Integrations');
+    $scope.customFieldsManager = new ListManager($scope, 'service.CustomFields');
 
     // The systems to choose from, and the Direction and System the service was loaded (or last confirmed) with.
     webApiService.get('api/Systems', { numberOfItems: 1000, page: 1 }).then(function (result) { $scope.systems = result.items; });
