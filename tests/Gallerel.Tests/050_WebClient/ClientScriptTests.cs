@@ -170,6 +170,11 @@ public class ClientScriptTests
 
         // Issue 101 (BPM diagrams): a BPM's edit page with its designer, for the user with the BPMs' create and modify rights.
         await File.WriteAllTextAsync(Path.Combine(pages, "bpmDesigner.html"), await client.GetStringAsync("/Repository/ItemEdit?item=BPM&id=1"));
+
+        // Issue 105 items 9 and 10 (related-item cards' Edit): a service's edit page for a user who may create and modify services (7540, 7541).
+        foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
+            Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
+        await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -577,6 +577,7 @@ namespace Gallerel.WebClientCore.Bundles
             $"js/im-angular/admin/logAgentsController.js",
 
             $"js/im-angular/admin/logAgentHardDeleteModalController.js",
+            $"js/im-angular/modals/logStatusCodesModalController.js",
 
             // Agent - Monitoring Agent
             $"js/im-angular/admin/monitorAgentController.js",

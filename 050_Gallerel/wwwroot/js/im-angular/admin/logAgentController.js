@@ -1,11 +1,13 @@
 // Log Agent (/Admin/LogAgent/{id}): one log agent, loaded from api/LogAgents/{id}, or a new one. Save refuses a
 // form the view marks invalid (an empty name, no value id) and otherwise puts it to api/LogAgents/{id}, or posts a
 // new one to api/LogAgents; Delete and Restore ask first (their confirm modals). Its BizTalk configuration's Add
-// fills in the defaults.
+// fills in the defaults. The Log Status Codes card's Edit edits its status codes (Modals/LogStatusCodesModal).
 gallerelApp.controller('logAgentController', ['$scope', 'webApiService', function ($scope, webApiService) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
     $scope.valueIdAvailable = $scope.valueIdSizeCorrect = true;
+    // The Log Status Codes card's Edit: its modal puts the edited codes on the log agent, which Save sends.
+    $scope.logStatusCodesManager = new ListManager($scope, 'logAgent.LogStatusCodes');
 
     function show(result) {
         $scope.logAgent = result.items[0] || $scope.logAgent;

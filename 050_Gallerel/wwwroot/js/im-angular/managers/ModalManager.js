@@ -128,3 +128,52 @@ function pickerModalController(route, idName) {
         };
     }];
 }
+
+// listEditorModalController(blank, required, choices): the controller of an editor modal of a list the page's manager
+// holds (Modals/TransportContractModal, LogStatusCodesModal): `init(modalId, manager)` gives the manager the modal,
+// which opens on a copy of the items (manager.open() passes them) as rows; Add appends a copy of `blank`, Remove drops a
+// row; `choices` ({ EndPoints: ['api/EndPoints', 'EndPointId'] ...}) are loaded as the modal opens, and addTo(row,
+// 'EndPoints', item) / removeFrom add one to a row's list or take it out. Confirm hands the rows to manager.confirm,
+// unless a row lacks its `required` field (then `invalid` says so and nothing is handed back).
+function listEditorModalController(blank, required, choices) {
+    return ['$scope', 'webApiService', function ($scope, webApiService) {
+        var manager, modalId;
+        $scope.rows = [];
+        $scope.choices = {};
+        $scope.apiCalls = webApiService.connection();
+
+        $scope.init = function (id, jsManager) {
+            modalId = id;
+            manager = jsManager;
+            $scope.modal = {
+                isMaximized: false,
+                open: function (items) {
+                    $scope.rows = angular.copy(items || []);
+                    $scope.invalid = false;
+                    angular.forEach(choices, function (source, list) {
+                        webApiService.get(source[0], { numberOfItems: 1000, page: 1 }, $scope.apiCalls).then(function (result) { $scope.choices[list] = result.items; });
+                    });
+                    $('#' + modalId).modal('show');
+                },
+                close: function () { $('#' + modalId).modal('hide'); }
+            };
+            return $scope.modal;
+        };
+
+        $scope.add = function () { $scope.rows.push(angular.copy(blank)); };
+        $scope.remove = function (row) { $scope.rows.splice($scope.rows.indexOf(row), 1); };
+        $scope.addTo = function (row, list, item) {
+            var idName = choices[list][1];
+            if (!item || (row[list] || []).some(function (held) { return held[idName] === item[idName]; })) return;
+            row[list] = (row[list] || []).concat([item]);
+        };
+        $scope.removeFrom = function (row, list, item) { row[list] = row[list].filter(function (held) { return held !== item; }); };
+
+        $scope.confirm = function () {
+            $scope.invalid = $scope.rows.some(function (row) { return row[required] == null || row[required] === ''; });
+            if ($scope.invalid) return;
+            manager.confirm($scope.rows);
+            $('#' + modalId).modal('hide');
+        };
+    }];
+}

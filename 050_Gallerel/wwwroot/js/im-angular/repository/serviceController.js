@@ -10,10 +10,12 @@ gallerelApp.controller('serviceController', ['$scope', 'webApiService', 'reposit
         $scope.showBpms = showBpms;
         init(id);
     };
-    // The Resources, Integrations and Custom Fields cards' Edit: their pickers put the chosen ones on the service, which Save sends.
+    // The Resources, Integrations, Custom Fields and Transport Contracts cards' Edit: their modals put the chosen (or edited)
+    // ones on the service, which Save sends.
     $scope.resourcesManager = new ListManager($scope, 'service.Resources');
     $scope.integrationsManager = new ListManager($scope, 'service.Integrations');
     $scope.customFieldsManager = new ListManager($scope, 'service.CustomFields');
+    $scope.transportContractsManager = new ListManager($scope, 'service.TransportContracts');
 
     // The systems to choose from, and the Direction and System the service was loaded (or last confirmed) with.
     webApiService.get('api/Systems', { numberOfItems: 1000, page: 1 }).then(function (result) { $scope.systems = result.items; });
