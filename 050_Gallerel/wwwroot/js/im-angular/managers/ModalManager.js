@@ -134,7 +134,7 @@ function pickerModalController(route, idName) {
 // which opens on a copy of the items (manager.open() passes them) as rows; Add appends a copy of `blank`, Remove drops a
 // row; `choices` ({ EndPoints: ['api/EndPoints', 'EndPointId'] ...}) are loaded as the modal opens, and addTo(row,
 // 'EndPoints', item) / removeFrom add one to a row's list or take it out. Confirm hands the rows to manager.confirm,
-// unless a row lacks its `required` field (then `invalid` says so and nothing is handed back).
+// unless a row lacks its `required` field (then `invalid` says so, until the rows change, and nothing is handed back).
 function listEditorModalController(blank, required, choices) {
     return ['$scope', 'webApiService', function ($scope, webApiService) {
         var manager, modalId;
@@ -160,6 +160,7 @@ function listEditorModalController(blank, required, choices) {
             return $scope.modal;
         };
 
+        $scope.$watch('rows', function () { $scope.invalid = false; }, true);
         $scope.add = function () { $scope.rows.push(angular.copy(blank)); };
         $scope.remove = function (row) { $scope.rows.splice($scope.rows.indexOf(row), 1); };
         $scope.addTo = function (row, list, item) {
