@@ -3,7 +3,9 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-const cardItems = (page, title) => page.$(`.card:has(> .card-header:contains(${title})) li`).map((i, li) => li.textContent.trim()).get().join(', ');
+// A card by its title (its header's text but the Edit button), and the items it lists.
+const card = (page, title) => page.$('.card-header').filter((i, header) => header.textContent.replace(/Edit\s*$/, '').trim() === title).parent();
+const cardItems = (page, title) => card(page, title).find('li').map((i, li) => li.textContent.trim()).get().join(', ');
 const recorder = list => (method, url, data) => { list.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; };
 
 test('a role\'s Name is refused past 256 characters and when another role has it (the form says so, Save sends nothing), and saved when free', () => {
@@ -153,4 +155,22 @@ test('a log agent\'s status code without its status is not taken (the modal says
     page.act($ => $('#LogStatusCodesModal tbody input').eq(0).val('200').trigger('input'));
     page.act($ => $('#LogStatusCodesModal button:contains(Confirm)').trigger('click'));
     assert.equal(cardItems(page, 'Log Status Codes'), '200 Delivered');
+});
+
+test('a stylesheet\'s Message Types card Edit picks a message type, saved with the stylesheet beside its message types by name', () => {
+    const saved = [];
+    const page = open('stylesheet', $httpBackend => {
+        $httpBackend.whenGET('/api/Stylesheets/3').respond(collection([{ StylesheetId: 3, Name: 'Order as HTML', Template: '<xsl:stylesheet/>', TemplateType: 0,
+            MessageTypes: [{ StylesheetId: 3, MessageTypeName: 'Legacy order' }] }]));
+        $httpBackend.whenGET(/^\/api\/MessageTypes\?/).respond(collection([{ MessageTypeId: 6, Name: 'Order/1.0' }]));
+        $httpBackend.whenPUT('/api/Stylesheets/3').respond(recorder(saved));
+    });
+    page.flush();
+    assert.equal(cardItems(page, 'Message Types'), '');
+    page.act(() => card(page, 'Message Types').find('button:contains(Edit)').trigger('click'));
+    page.act($ => $('#EditModalMessageTypes_0').trigger('click'));
+    page.act($ => $('#EditModalMessageTypes button:contains(Confirm)').trigger('click'));
+    assert.equal(cardItems(page, 'Message Types'), 'Order/1.0');
+    page.act($ => $('button[ng-click="save()"]').first().trigger('click'));
+    assert.deepEqual(saved.map(s => s.MessageTypes.map(m => [m.MessageTypeId, m.MessageTypeName])), [[[6, 'Order/1.0'], [undefined, 'Legacy order']]]);
 });

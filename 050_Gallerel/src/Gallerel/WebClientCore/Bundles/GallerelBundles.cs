@@ -544,6 +544,7 @@ namespace Gallerel.WebClientCore.Bundles
             $"js/gallerel/modals/systemModalController.js",
             $"js/gallerel/modals/domainModalController.js",
             $"js/gallerel/modals/messageTypeModalController.js",
+            $"js/im-angular/modals/messageTypesByNameModalController.js",
             $"js/im-angular/modals/serviceModalController.js",
             $"js/im-angular/modals/endPointModalController.js",
             $"js/im-angular/modals/contractModalController.js",

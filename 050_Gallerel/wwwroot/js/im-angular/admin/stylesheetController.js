@@ -2,12 +2,32 @@
 // api/Stylesheets/{id}, or a new one from the page's blank model. Save (once something changed) puts it to
 // api/Stylesheets/{id}, or posts a new one to api/Stylesheets; Delete and Restore once their confirm modal is answered.
 // A shipped (system) stylesheet is read-only; its Clone to customize opens the duplicate modal. The template edit modal: below.
+// Its Message Types cards' Edit pick the message types it serves (below).
 gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'webApiService', 'DuplicateManager', function ($scope, $window, $http, webApiService, DuplicateManager) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
 
+    // The Message Types cards: the message types the stylesheet serves (its MessageTypes), those with an id
+    // (messageTypesForCard, picked from api/MessageTypes) and those by name only (messageTypesByNameForCard, edited by
+    // name); either card's Edit puts them back on the stylesheet, which Save sends.
+    function cards(stylesheet) {
+        var held = stylesheet.MessageTypes || [];
+        $scope.messageTypesForCard = held.filter(function (m) { return m.MessageTypeId; }).map(function (m) { return { MessageTypeId: m.MessageTypeId, Name: m.MessageTypeName }; });
+        $scope.messageTypesByNameForCard = held.filter(function (m) { return !m.MessageTypeId; }).map(function (m) { return { Name: m.MessageTypeName }; });
+    }
+    ['messageTypesForCard', 'messageTypesByNameForCard'].forEach(function (list) {
+        var manager = $scope[list === 'messageTypesForCard' ? 'messageTypesManager' : 'messageTypesByNameManager'] = new ListManager($scope, list);
+        manager.confirm = function (items) {
+            $scope[list] = items;
+            $scope.stylesheet.MessageTypes = $scope.messageTypesForCard.concat($scope.messageTypesByNameForCard).map(function (m) {
+                return { StylesheetId: $scope.stylesheet.StylesheetId, MessageTypeId: m.MessageTypeId, MessageTypeName: m.Name };
+            });
+        };
+    });
+
     function show(stylesheet) {
         $scope.stylesheet = stylesheet;
+        cards(stylesheet);
         $scope.pristine = true;
         var loaded = angular.copy(stylesheet);
         var stop = $scope.$watch('stylesheet', function (value) {
