@@ -1,9 +1,10 @@
 // The edit forms' validators. Each sets its error on the input's ngModel (the form's $invalid then stops Save):
 // n-maxlength="256" (nMaxlength: at most that many characters), n-pattern="expr" (nPattern: the value matches the
 // scope's RegExp), n-in-use="expr" (inUse: the scope's check, a function of the value that answers, or promises,
-// whether another item already has it; asked once the user changed the value, pending while asked), n-unique="expr" (unique: false while the expression is),
-// n-domain-user-validator (domainUser: Domain\UserName). n-maxlength-text and n-pattern-text, and the in-use and
-// domain user errors, show their message under the input; an empty value is left to `required`.
+// whether another item already has it; asked once the user changed the value, pending while asked), n-unique="expr"
+// (unique: false while the expression is), n-domain-user-validator (domainUser: Domain\UserName). n-maxlength-text and
+// n-pattern-text, and the in-use and domain user errors, show their message under the input; an empty value is left to
+// `required`.
 function nFeedback(scope, element, ngModel, key, text) {
     var message = angular.element('<div class="invalid-feedback d-block ng-hide"></div>').text(text);
     element.after(message);
