@@ -192,6 +192,11 @@ public class ClientScriptTests
         // Issue 103 (items 6-8): the icon picker's Font Awesome and Mermaid catalogues and the CodeMirror bundle (the compare's side by side panes), as served.
         foreach (var (name, url) in new[] { ("fontawesome.json", "/lib/icons/fontawesome.json"), ("mermaid.json", "/lib/icons/mermaid.json"), ("codemirror.js", "/weboptimizer/js/codemirror.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, name), await client.GetStringAsync(url));
+
+        // Issue 105 items 9 and 10 (related-item cards' Edit): a service's edit page for a user who may create and modify services (7540, 7541).
+        foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
+            Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
+        await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

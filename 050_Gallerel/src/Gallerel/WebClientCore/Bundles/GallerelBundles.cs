@@ -416,6 +416,7 @@ namespace Gallerel.WebClientCore.Bundles
                 $"/js/gallerel/directives/nWebClientBaseUrl.js",
                 $"/js/gallerel/directives/nMergeView.js",
                 $"/js/gallerel/directives/nSplitPane.js",
+                $"/js/gallerel/directives/nTableDirectives.js",
 
                 $"/js/im-angular/libraries/im-hrefWebSiteDirective.js",
                 $"/js/gallerel/services/textLinks.js",
@@ -543,6 +544,7 @@ namespace Gallerel.WebClientCore.Bundles
             $"js/gallerel/modals/systemModalController.js",
             $"js/gallerel/modals/domainModalController.js",
             $"js/gallerel/modals/messageTypeModalController.js",
+            $"js/im-angular/modals/messageTypesByNameModalController.js",
             $"js/im-angular/modals/serviceModalController.js",
             $"js/im-angular/modals/endPointModalController.js",
             $"js/im-angular/modals/contractModalController.js",
@@ -576,6 +578,7 @@ namespace Gallerel.WebClientCore.Bundles
             $"js/im-angular/admin/logAgentsController.js",
 
             $"js/im-angular/admin/logAgentHardDeleteModalController.js",
+            $"js/im-angular/modals/logStatusCodesModalController.js",
 
             // Agent - Monitoring Agent
             $"js/im-angular/admin/monitorAgentController.js",
@@ -777,6 +780,7 @@ namespace Gallerel.WebClientCore.Bundles
 
             // Active Directory Group
             $"/js/im-angular/modals/activeDirectoryGroupModalController.js",
+            $"/js/im-angular/modals/userModalController.js",
 
             // TimeInterval
             $"/js/im-angular/modals/timeIntervalModalController.js",
