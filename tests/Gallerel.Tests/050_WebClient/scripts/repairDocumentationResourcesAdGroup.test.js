@@ -78,10 +78,10 @@ test('the documentation card lists the Articles linked to a service, links one p
     assert.equal(endPoint.$(card + ' button').length, 0);
 });
 
-test('a monitor view\'s Resources tab lists the resources it holds, filtered by name, and excludes one', () => {
-    const asked = [], posted = [];
+test('a monitor view\'s Resources tab lists the resources it holds, filtered by name, and excludes one; its included resources card picks one, saved with the view', () => {
+    const asked = [], posted = [], saved = [];
     const page = open('adminMonitorView', $httpBackend => {
-        $httpBackend.whenGET('/api/MonitorViews/1').respond(collection([{ MonitorViewId: 1, Name: 'Queues', Roles: [], Resources: [{ ResourceId: 5, Name: 'ERP inbound queue' }] }]));
+        $httpBackend.whenGET('/api/MonitorViews/1').respond(collection([{ MonitorViewId: 1, Name: 'Queues', Roles: [{ RoleId: 2, Name: 'Operators' }], Resources: [{ ResourceId: 5, Name: 'ERP inbound queue' }] }]));
         $httpBackend.whenGET(/^\/api\/MonitorViews\/1\/Resources\?/).respond((method, url) => {
             const filter = new URL(url, 'http://localhost').searchParams.get('filter');
             asked.push(filter);
@@ -89,6 +89,8 @@ test('a monitor view\'s Resources tab lists the resources it holds, filtered by 
             return [200, collection(resources)];
         });
         $httpBackend.whenPOST('/api/MonitorViews/1/ExcludeResource').respond((method, url, data) => { posted.push(JSON.parse(data)); return [200, collection(['Deleted'])]; });
+        $httpBackend.whenGET(/^\/api\/Resources\?/).respond(collection([{ ResourceId: 6, Name: 'Invoices out' }]));
+        $httpBackend.whenPUT('/api/MonitorViews/1').respond((method, url, data) => { saved.push(JSON.parse(data)); return [200, collection([JSON.parse(data)])]; });
         $httpBackend.whenGET(/./).respond(collection([]));
     });
     page.flush();
@@ -105,6 +107,13 @@ test('a monitor view\'s Resources tab lists the resources it holds, filtered by 
     page.act($ => $('#monitor-tab tr:contains(ERP inbound queue) .exclude-btn').trigger('click'));
     assert.deepEqual(posted, [{ ResourceId: 5 }]);
     assert.doesNotMatch(page.text('#monitor-tab .card:has(.card-header:contains(Resources included))'), /ERP inbound queue/);
+
+    page.act($ => $('#monitor-tab .card-header:contains(Resources included) button:contains(Edit)').trigger('click'));
+    page.act($ => $('#EditModal_ResourcesInMonitorViews_0').trigger('click'));
+    page.act($ => $('#EditModal_ResourcesInMonitorViews button:contains(Confirm)').trigger('click'));
+    assert.match(page.text('#monitor-tab .card:has(.card-header:contains(Resources included))'), /Invoices out/);
+    page.act($ => $('.footer button:contains(Save)').first().trigger('click'));
+    assert.deepEqual(saved.map(view => view.Resources.map(r => r.ResourceId)), [[6]]);
 });
 
 test('a Windows AD group is loaded and saved as DOMAIN\\Group; a name without its domain is not saved', () => {

@@ -75,8 +75,11 @@ function monitorViewResources($scope, webApiService, NgTableParams) {
     $scope.apiCallResources = webApiService.connection();
     $scope.numberOfItems = 0;
     $scope.resourcePagination = [];
-    $scope.resourcesInMonitorViewManager = $scope.resourcesInMonitorViewManager || {};
+    // The card's Edit opens the resources modal on the included ones; those confirmed are the view's, saved with it.
+    $scope.resourcesInMonitorViewAction = 'Resources included in';
+    $scope.resourcesInMonitorViewManager = new ListManager($scope, 'monitorView.Resources');
     $scope.resourcesInMonitorViewManager.items = { display: [] };
+    $scope.resourcesInMonitorViewManager.confirm = function (items) { $scope.monitorView.Resources = this.items.display = items; };
 
     $scope.resourceTableParams = new NgTableParams({ page: 1, count: 25 }, {
         getData: function (params) {
