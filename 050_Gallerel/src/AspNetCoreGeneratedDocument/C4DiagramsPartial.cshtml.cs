@@ -641,6 +641,14 @@ Write(await Html.PartialAsync("Modals/ConfirmModal", new ConfirmModal() { Confir
 #line default
 #line hidden
 #nullable disable
+            // Issue 105: the confirms of the table's With Selected menu (its Delete archives; Manage Tags) and of its
+            // Permanently Delete (hardDeleteDiagrams, the administrator's), under the permission the menu is written under.
+            if (canModifyC4)
+            {
+                Write(await Html.PartialAsync("Parts/Tables/_WithSelectedModals", new Gallerel.WebClientCore.Models.Parts.Tables.WithSelectedModalsPart("C4 Diagram") { DeleteVerb = "Archive", DeleteNote = "Edit Properties sets an archived diagram back to Draft.", ShowTags = true, SelectDirector = "selectDirectorTags" }));
+                if (Html.IsAdministrator())
+                    Write(await Html.PartialAsync("Modals/ConfirmModal", new ConfirmModal { ConfirmModalId = "ConfirmModalHardDeleteDiagrams", AriaLabelledBy = "confirmModalHardDeleteDiagrams", Title = "Confirm intent to Hard Delete", Icon = "<i class=\"far fa-fw fa-trash-xmark\"></i>", Text = "Permanently delete <strong>{{hardDeleteDiagrams.targets.length}}</strong> archived " + AngularSafeHtml.Counted("hardDeleteDiagrams.targets.length", "C4 Diagram", "C4 Diagrams") + "? This cannot be undone. A diagram that is still referenced is refused; the result says which.", YesClick = "hardDeleteDiagrams.run()", YesDisabled = "hardDeleteDiagrams.running" }));
+            }
             // This modal is written with no permission check, as is the table below. A user who
             // can neither create nor modify still gets the compare selector and the diagram list.
             WriteLiteral("\r\n<div class=\"modal\" id=\"c4CompareTargetSelectorModal\" ng-init=\"compareTargetSelectorModal.setId(\'c4CompareTargetSelectorModal\')\" ng-class=\"{ \'modal-fullscreen\': compareTargetSelectorModal.isMaximized, \'modal-no-fullscreen\': !compareTargetSelectorModal.isMaximized }\" tabindex=\"-1\" role=\"dialog\" aria-labelledby=\"c4CompareTargetSelectorModalLabel\" data-testid=\"compare-target-selector-modal\">\r\n    <div class=\"modal-dialog modal-lg\" role=\"document\">\r\n        <div class=\"modal-content\">\r\n            ");

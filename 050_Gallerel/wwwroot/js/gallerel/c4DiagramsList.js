@@ -7,8 +7,11 @@
 // designer; a row's Edit Properties opens the edit-properties
 // modal on the diagram from api/C4Diagrams/{id}, whose Save puts it there and whose Permanently Delete (an archived
 // diagram) deletes it; Clone as Draft posts to api/C4Diagrams/{id}/Clone, Archive to api/C4Diagrams/Delete/Batch and
-// Hard Delete deletes api/C4Diagrams/{id}, each confirmed; the list reloads.
-gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', 'c4DiagramSetSelectorService', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager, c4DiagramSetSelectorService) {
+// Hard Delete deletes api/C4Diagrams/{id}, each confirmed; the list reloads. The With Selected menu's Manage Tags, Delete
+// (archives: an archived diagram, DiagramState 3, counts as deleted) and Permanently Delete of the checked diagrams
+// (multiCheck, batch: POST api/C4Diagrams/Tags|Delete/Batch; hardDeleteDiagrams: the archived ones, POST
+// api/C4Diagrams/HardDelete/Batch, its refusals shown on the page's apiCalls).
+gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', 'c4DiagramSetSelectorService', 'multiCheck', 'withSelectedBatch', 'hardDeleteBatch', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager, c4DiagramSetSelectorService, multiCheck, withSelectedBatch, hardDeleteBatch) {
     var levels = c4DiagramHelpers.levelOptions, states = c4DiagramHelpers.stateOptions, modes = c4DiagramHelpers.modeOptions;
     var layerName = { 2: 'Container', 3: 'Component' }, levelIcons = ['fa-globe', 'fa-sitemap', 'fa-cubes', 'fa-cube', 'fa-route', 'fa-server'];
     return {
@@ -22,7 +25,7 @@ gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHel
             $scope.customMetaDataManager = new CustomMetaDataManager('api/C4Diagrams', 0x800); // CustomMetaDataRepositoryTypes.C4Diagrams
             $scope.getC4LevelName = c4DiagramHelpers.levelName;
             // The table's Level column: a diagram's level is its DiagramType (L0-L5), shown with an icon.
-            $scope.$watchCollection('tableParams.data', function (rows) { (rows || []).forEach(function (diagram) { diagram.Level = diagram.DiagramType; }); });
+            $scope.$watchCollection('tableParams.data', function (rows) { (rows || []).forEach(function (diagram) { diagram.Level = diagram.DiagramType; diagram.IsDeleted = diagram.DiagramState === 3; }); });
             $scope.getC4LevelBadgeClass = function (level) { return levels[level] ? 'badge-info' : 'badge-light'; };
             $scope.getC4LevelIcon = function (level) { return levels[level] ? '<i class="fas fa-fw ' + levelIcons[level] + '"></i>' : ''; };
             $scope.getDiagramStateName = c4DiagramHelpers.stateName;
@@ -128,6 +131,23 @@ gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHel
                     reload();
                 });
             };
+
+            // /Admin/C4Diagrams has its menu's multiCheck and batch from repositoryManagers.list; a set's page gets them here.
+            if (!$scope.batch) {
+                $scope.multiCheck = multiCheck($scope, function () { return $scope.tableParams.data; }, 'C4DiagramId');
+                $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', route: 'api/C4Diagrams', key: 'C4DiagramId', done: reload });
+                withSelectedBatch.tagChoices($scope.selectDirectorTags = {});
+            }
+            $scope.hardDeleteDiagrams = hardDeleteBatch($scope.multiCheck, { modalId: 'ConfirmModalHardDeleteDiagrams', send: function (diagrams) {
+                return webApiService.post('api/C4Diagrams/HardDelete/Batch', { Ids: diagrams.map(function (diagram) { return diagram.C4DiagramId; }) }, $scope.apiCalls);
+            }, done: function (result) {
+                var refusals = (result.items[0] || {}).Refusals || [];
+                return $scope.tableParams.reload().then(function () {
+                    if (!refusals.length) return;
+                    $scope.apiCalls.state = enumState.Error;
+                    $scope.apiCalls.message = 'Not deleted: ' + refusals.map(function (r) { return (r.Name || r.Id) + ' (' + r.Reason + ')'; }).join(', ');
+                });
+            } });
 
             // The edit-properties modal edits the diagram on this scope; its Save and the archived diagram's
             // Permanently Delete come back here.

@@ -1,8 +1,10 @@
 // Component Types (/Repository/ComponentTypes): the C4 component types from api/C4ComponentTypes in an ng-table,
 // filtered by text and deleted ones, sorted by category or sort order; each row links to its type's page, and New Type,
-// a row's Edit, Delete, Restore and Hard Delete change the types through that route.
+// a row's Edit, Delete, Restore and Hard Delete change the types through that route, as the With Selected menu's
+// Delete, Restore and Permanently Delete do the checked ones (multiCheck, batch: POST .../Delete|Restore/Batch,
+// hardDelete), a built-in type kept out.
 // componentTypes (shared with a type's page and the C4 import): a type's icon, the edit form and the confirms' actions.
-gallerelApp.factory('componentTypes', ['$q', '$compile', '$templateRequest', 'webApiService', function ($q, $compile, $templateRequest, webApiService) {
+gallerelApp.factory('componentTypes', ['$q', '$compile', '$templateRequest', 'webApiService', 'hardDeleteBatch', function ($q, $compile, $templateRequest, webApiService, hardDeleteBatch) {
     var route = 'api/C4ComponentTypes';
 
     // A type's icon as the views show it: {type: 'fa', faClass} for Font Awesome (IconSource 1), {type: 'img', url} for
@@ -81,33 +83,32 @@ gallerelApp.factory('componentTypes', ['$q', '$compile', '$templateRequest', 'we
         },
 
         // The confirms' Yes: Delete (DELETE api/C4ComponentTypes/N), Restore (POST .../N/Restore) of $scope[selected], and
-        // hardDelete.confirm(types) / run() (POST .../HardDelete/Batch, its refusals shown on the page's apiCalls), each
-        // closing its modal and calling done(what, outcome) (a promise: the page reloaded).
+        // hardDelete.confirm(types) / run() (hardDeleteBatch over the page's multiCheck, if any: the deleted types but the
+        // built-in ones, POST .../HardDelete/Batch, its refusals shown on the page's apiCalls), each closing its modal and
+        // calling done(what, outcome) (a promise: the page reloaded).
         actions: function ($scope, selected, hardDeleteModalId, done) {
-            function act(request, modalId, what) {
-                request.then(function (result) {
-                    $('#' + modalId).modal('hide');
+            function finish(what) {
+                return function (result) {
                     var outcome = result.items[0] || {};
                     return $q.when(done(what, outcome)).then(function () {
                         if (!(outcome.Refusals || []).length) return;
                         $scope.apiCalls.state = enumState.Error;
                         $scope.apiCalls.message = outcome.Refusals.map(function (r) { return (r.Name || r.Id) + ': ' + r.Reason; }).join('; ');
                     });
+                };
+            }
+            function act(request, modalId, what) {
+                request.then(function (result) {
+                    $('#' + modalId).modal('hide');
+                    return finish(what)(result);
                 });
             }
             $scope.deleteType = function () { act(webApiService.remove(route + '/' + $scope[selected].TypeId, $scope.apiCalls), 'ConfirmModalDelete', 'delete'); };
             $scope.restoreType = function () { act(webApiService.post(route + '/' + $scope[selected].TypeId + '/Restore', null, $scope.apiCalls), 'ConfirmModalRestore', 'restore'); };
-            $scope.hardDelete = {
-                targets: [],
-                confirm: function (types) {
-                    this.targets = types;
-                    $('#' + hardDeleteModalId).modal('show');
-                },
-                run: function () {
-                    var ids = this.targets.map(function (type) { return type.TypeId; });
-                    act(webApiService.post(route + '/HardDelete/Batch', { Ids: ids }, $scope.apiCalls), hardDeleteModalId, 'hardDelete');
-                }
-            };
+            $scope.hardDelete = hardDeleteBatch($scope.multiCheck || { selected: function () { return []; } }, {
+                modalId: hardDeleteModalId, isProtected: function (type) { return type.IsBuiltIn; }, done: finish('hardDelete'),
+                send: function (types) { return webApiService.post(route + '/HardDelete/Batch', { Ids: types.map(function (type) { return type.TypeId; }) }, $scope.apiCalls); }
+            });
         }
     };
 }]);
@@ -126,7 +127,7 @@ gallerelApp.directive('componentTypeIcon', ['componentTypes', function (componen
     };
 }]);
 
-gallerelApp.controller('componentTypesController', ['$scope', 'NgTableParams', 'webApiService', 'componentTypes', function ($scope, NgTableParams, webApiService, componentTypes) {
+gallerelApp.controller('componentTypesController', ['$scope', 'NgTableParams', 'webApiService', 'componentTypes', 'multiCheck', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, componentTypes, multiCheck, withSelectedBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.tableData = [];
@@ -175,5 +176,8 @@ gallerelApp.controller('componentTypesController', ['$scope', 'NgTableParams', '
         componentTypes.form($scope, type, reload);
     };
     $scope.confirmDelete = function (type) { $scope.selectedType = type; };
+    $scope.multiCheck = multiCheck($scope, function () { return $scope.tableData; }, 'TypeId');
+    $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', route: componentTypes.route, key: 'TypeId', done: reload });
+    $scope.batch.isProtected = function (type) { return type.IsBuiltIn; };
     componentTypes.actions($scope, 'selectedType', 'ConfirmModalHardDeleteComponentTypes', reload);
 }]);
