@@ -114,11 +114,11 @@ gallerelApp.factory('withSelectedBatch', ['webApiService', 'multiCheck', functio
             return send(b.restoring ? 'Restore' : 'Delete', targets.map(function (target) { return target.id; })).then(function (result) {
                 $('#' + modalId()).modal('hide');
                 var names = refused(result.items || [], targets);
+                options.done(); // first: the list's reload clears its message panel as it starts
                 if (names.length && $scope.apiCalls) {
                     $scope.apiCalls.state = enumState.Error;
                     $scope.apiCalls.message = 'Not ' + (b.restoring ? 'restored' : 'changed') + ': ' + names.join(', ');
                 }
-                options.done();
             }).finally(function () { b.running = false; });
         };
         b.tags = tags(check, options.key, send, options.done);

@@ -11,14 +11,14 @@ const checkAll = page => page.act($ => $('#multiCheckAll').trigger('click'));
 const names = (page, modal) => page.$(modal + ' li').get().map(li => li.textContent);
 const posted = calls => (method, url, data) => { calls.push([method, url, data && JSON.parse(data)]); return [200, collection([])]; };
 
-test('the End Points list documents the checked BizTalk ports and deletes the checked end points, the default one kept out', () => {
+test('the End Points list documents the checked BizTalk ports and deletes the checked end points, the default one kept out and a refused one named', () => {
     const calls = [];
     const page = open('bizTalkEndPoints', $httpBackend => {
         $httpBackend.whenGET(/^\/api\/EndPoints\?/).respond(collection([{ EndPointId: 0, Name: 'Unknown', IsDeleted: false },
             { EndPointId: 2, Name: 'ReceiveOrders', LogAgent: { LogAgentId: 1 }, EndPointType: { EndPointTypeId: 1 }, IsDeleted: false }, { EndPointId: 3, Name: 'Orders queue', EndPointType: { EndPointTypeId: 9 }, IsDeleted: false }]));
         $httpBackend.whenGET('/api/C4/BizTalk/articles/endpoints/2/context').respond({ EndPointId: 2, EndPointName: 'ReceiveOrders', LogAgentValueId: 5, BuildingBlock: 'rp:ReceiveOrders', Applications: ['Orders'], Routes: [] });
         $httpBackend.whenPOST('/api/C4/BizTalk/articles/generate').respond((method, url, data) => { calls.push([method, url, JSON.parse(data)]); return [200, { Documents: [{ Title: 'ReceiveOrders', ArticleId: 12, Outcome: 'Created' }] }]; });
-        $httpBackend.whenPOST('/api/EndPoints/Delete/Batch').respond(posted(calls));
+        $httpBackend.whenPOST('/api/EndPoints/Delete/Batch').respond((method, url, data) => { calls.push([method, url, JSON.parse(data)]); return [200, collection([{ Status: 'Ok' }, { Status: 'Refused' }])]; });
     });
     page.flush();
     checkAll(page);
@@ -33,6 +33,7 @@ test('the End Points list documents the checked BizTalk ports and deletes the ch
     assert.deepEqual(names(page, '#batchConfirmDelete'), ['ReceiveOrders', 'Orders queue']);
     page.act($ => $('#batchConfirmDelete button:contains(Yes)').trigger('click'));
     assert.deepEqual(calls[1], ['POST', '/api/EndPoints/Delete/Batch', { Ids: [2, 3] }]);
+    assert.match(page.text('body'), /Not changed: Orders queue/); // the one the Web API refused, named after the list reloaded
 });
 
 test('the Integrations list regenerates the Integration Articles of the checked integrations that have them', () => {
