@@ -15,8 +15,8 @@ using Newtonsoft.Json.Linq;
 namespace Gallerel.Classic.Tests.AzureAgent
 {
     /// <summary>
-    /// The storage listing calls Azure.Core with a ReadOnlySpan signature: run while no other test's domain is resolving
-    /// the same assemblies, or Mono may bind System.Memory twice (two full runs failed it with Method not found).
+    /// The storage listing calls Azure.Core with a ReadOnlySpan signature; the host's domain runs from binaries of its own
+    /// (ClassicDomain.Create, ownBinaries), so no other domain's bindings of System.Memory reach it.
     /// </summary>
     [CollectionDefinition(nameof(AzureHostTests), DisableParallelization = true)]
     public class AzureHostDomain
@@ -474,7 +474,7 @@ namespace Gallerel.Classic.Tests.AzureAgent
                 SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(SettingsFile, settings);
                 _runner = ClassicDomain.Create<HostRunner>(folder, SettingsFile,
-                    $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.Agent.Azure.ServiceApi\"><endpoint address=\"{_url}\" binding=\"webHttpBinding\" contract=\"Gallerel.Agent.Azure.Contracts.IAzureContract\"/></service></services></system.serviceModel>");
+                    $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.Agent.Azure.ServiceApi\"><endpoint address=\"{_url}\" binding=\"webHttpBinding\" contract=\"Gallerel.Agent.Azure.Contracts.IAzureContract\"/></service></services></system.serviceModel>", ownBinaries: true);
                 _runner.Start();
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 
 namespace Gallerel.Classic.Tests.Service
@@ -22,16 +23,27 @@ namespace Gallerel.Classic.Tests.Service
         public static string NewFolder() =>
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 
-        public static T Create<T>(string folder, string settingsFile, string serviceModel = "") where T : MarshalByRefObject
+        /// <param name="ownBinaries">The domain runs from the folder, holding links to the test binaries: Mono shares an assembly
+        /// loaded from one path, with the references it bound, across domains, and the test domain binds System.Memory to the test
+        /// host's own 4.0.1.2, so a domain that calls Azure.Core's ReadOnlySpan methods loads its assemblies from paths of its own.</param>
+        public static T Create<T>(string folder, string settingsFile, string serviceModel = "", bool ownBinaries = false) where T : MarshalByRefObject
         {
+            if (ownBinaries)
+                foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                    if (link(file, Path.Combine(folder, Path.GetFileName(file))) != 0)
+                        File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+
             var config = Path.Combine(folder, "app.config");
             File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>{serviceModel}{BindingRedirects}</configuration>");
             var domain = AppDomain.CreateDomain(folder, null, new AppDomainSetup
             {
-                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ApplicationBase = ownBinaries ? folder : AppDomain.CurrentDomain.BaseDirectory,
                 ConfigurationFile = config
             });
             return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
         }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int link(string oldPath, string newPath);
     }
 }
