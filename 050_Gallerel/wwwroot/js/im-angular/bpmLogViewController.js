@@ -3,18 +3,21 @@
 // the BPM's services), each service's events from api/Search/FlowSearch?getServicesByTransportContracts=true: their
 // number on the service's symbol, and the services' table (Parts/BPMLogViewTable, `rows`): a service's main event, its
 // events a page at a time when expanded, an event's details, the status modal of its resources (monitoring), the
-// resend and view-formatted modals, as the Log View permits (api/LogViews/{id}).
-gallerelApp.controller('bpmLogViewController', ['$scope', '$http', 'webApiService', function ($scope, $http, webApiService) {
+// resend and view-formatted modals, as the Log View permits (bpmSearch.logViewDetails, api/LogViews/{id}'s).
+gallerelApp.controller('bpmLogViewController', ['$scope', '$http', function ($scope, $http) {
     var GET_MESSAGE = 639, RESEND_MESSAGE = 640, VIEW_TRANSFORMED_BODY = 1104; // PermissionObjectTypes
     var shown;
     $scope.bpmDiagramManager = {};
     $scope.rows = [];
     $scope.expandedServices = {};
     $scope.previouslyPressed = {};
-    $scope.permissions = {};
 
     $scope.$watch('bpmSearch.bpm', function (bpm) { if (bpm && bpm.BPMId) $scope.bpmDiagramManager.draw($scope.bpm = bpm); });
     $scope.$watch('bpmSearch.shown', function (value) { if (value) show(value); });
+    $scope.$watch('bpmSearch.logViewDetails', function (logView) {
+        var permitted = function (type) { return ((logView || {}).UserPermissions || []).some(function (p) { return p.ObjectType === type && p.Permitted; }); };
+        $scope.permissions = { viewBody: permitted(GET_MESSAGE), viewTransformedBody: permitted(VIEW_TRANSFORMED_BODY), resend: permitted(RESEND_MESSAGE) };
+    });
 
     function search(params, searchJson) {
         return $http.get(webClientBaseUrl + 'api/Search/FlowSearch', { params: angular.extend({ logViewId: shown.logViewId, searchJson: searchJson, getServicesByTransportContracts: true }, params) })
@@ -27,10 +30,6 @@ gallerelApp.controller('bpmLogViewController', ['$scope', '$http', 'webApiServic
         $scope.searchJsonStr = encodeURIComponent(value.searchJson);
         $scope.expandedServices = {};
         $scope.bpmSearch.loadingResult = true;
-        webApiService.get('api/LogViews/' + value.logViewId).then(function (result) {
-            var permitted = function (type) { return ((result.items[0] || {}).UserPermissions || []).some(function (p) { return p.ObjectType === type && p.Permitted; }); };
-            $scope.permissions = { viewBody: permitted(GET_MESSAGE), viewTransformedBody: permitted(VIEW_TRANSFORMED_BODY), resend: permitted(RESEND_MESSAGE) };
-        });
         return search({ serviceIds: value.serviceIds }, value.searchJson).then(function (rows) {
             var counts = {};
             rows.forEach(function (row) {

@@ -23,7 +23,6 @@ gallerelApp.factory('multiCheck', [function () {
             counted();
         };
         check.selected = function () { return Object.keys(check.checked).map(function (id) { return check.checked[id]; }); };
-        check.clear = function () { check.checked = {}; counted(); };
 
         $scope.$watchCollection(shown, function (list) {
             var kept = {};

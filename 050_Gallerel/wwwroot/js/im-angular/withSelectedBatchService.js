@@ -6,8 +6,7 @@
 // (targets: id and name), run() sends them: options.send(action, ids, body) with action Delete, Restore or Tags, by
 // default POST <route>/<action>/Batch {Ids, ...} (069's batch routes); then options.done() (the list reloads). An id the
 // Web API did not change (a Fail, Refused or Protected status) is named in the list's message panel ($scope.apiCalls).
-// tags: the Manage Tags modal's manager (Modals/_ManageTagsModal) over the checked rows; withSelectedBatch.tags(check,
-// key, send, done) gives one to a list that names its own (the Articles' manageTags). withSelectedBatch.attach puts a
+// tags: the Manage Tags modal's manager (Modals/_ManageTagsModal) over the checked rows. withSelectedBatch.attach puts a
 // list's multiCheck and batch on its scope.
 gallerelApp.factory('withSelectedBatch', ['webApiService', 'multiCheck', function (webApiService, multiCheck) {
     function name(row) { return row.Name || row.Title || ''; }
@@ -124,7 +123,6 @@ gallerelApp.factory('withSelectedBatch', ['webApiService', 'multiCheck', functio
         b.tags = tags(check, options.key, send, options.done);
         return b;
     }
-    batch.tags = tags;
     // A list's With Selected menu over its ng-table's rows (tableParams) of api/<Types> (route), their id field key: the
     // scope's multiCheck, batch and the Manage Tags pickers' choices (selectDirectorTags, selectDirectorArticleTags).
     batch.attach = function ($scope, route, key) {
@@ -134,7 +132,6 @@ gallerelApp.factory('withSelectedBatch', ['webApiService', 'multiCheck', functio
         batch.tagChoices($scope.selectDirectorArticleTags = $scope.selectDirectorArticleTags || {});
         return $scope.batch;
     };
-    batch.refused = refused;
     // The choices of the Manage Tags modal's pickers (its SelectDirector) where the page's director has none: the tags
     // whose name has what was typed.
     batch.tagChoices = function (director) {

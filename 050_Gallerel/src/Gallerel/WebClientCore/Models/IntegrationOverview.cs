@@ -14,7 +14,7 @@ namespace Gallerel.WebClientCore.Models
         public const string HeaderName = "Overview";
     }
 
-    public enum TitleSize { H1 = 1, H2 = 2, H3 = 3, H4 = 4 }
+    public enum TitleSize { H2 = 2 }
 
     /// <summary>The icon folder of the reports card's logo (img/icons/{PlatformType}).</summary>
     public static class Core
@@ -64,21 +64,8 @@ namespace Gallerel.WebClientCore.Models
 
     public static class Environments
     {
-        /// <summary>
-        /// The environment's colour: the one the settings give, else by its name (production red, test and acceptance
-        /// amber, development green), else grey.
-        /// </summary>
-        public static string MapFromSystemToColor(IntegrationSystemConfiguration configuration)
-        {
-            var machine = configuration?.Machine;
-            if (!string.IsNullOrWhiteSpace(machine?.EnvironmentColor))
-                return machine.EnvironmentColor;
-            var name = (machine?.Environment ?? "").ToLowerInvariant();
-            if (name.StartsWith("prod")) return "#dc3545";
-            if (name.StartsWith("test") || name.StartsWith("acc") || name.StartsWith("qa") || name.StartsWith("stag")) return "#ffc107";
-            if (name.StartsWith("dev")) return "#28a745";
-            return "#6c757d";
-        }
+        /// <summary>The environment's colour, as the settings give it.</summary>
+        public static string MapFromSystemToColor(IntegrationSystemConfiguration configuration) => configuration?.Machine?.EnvironmentColor;
     }
 
     public static class IntegrationOverviewExtensions

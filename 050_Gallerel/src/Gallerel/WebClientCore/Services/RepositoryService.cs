@@ -148,9 +148,9 @@ public class RepositoryService
     /// <summary>
     /// Prepares the Article editor. Each supplied resource, category or application id adds exactly
     /// one fetched entity to its list and is echoed on ViewBag. A new Article can then be seeded
-    /// from a Template or tied to a reusable Content Part. Subject macro values are computed only
+    /// from a Template or tied to a Document Profile. Subject macro values are computed only
     /// for an existing Article, and the blank or seeded Article is serialized for the view. The
-    /// Template step runs before the Content Part step, so a Template that sets a document profile
+    /// Template step runs before the Document Profile step, so a Template that sets a document profile
     /// wins over profileId.
     /// </summary>
     public async Task<RepositoryItemViewModel> EditArticle(int? id, int? resourceId, int? categoryId, int? applicationId, ArticleDocumentType documentType, dynamic ViewBag, int? templateId = null, int? profileId = null)

@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Gallerel.Libraries.Model.Config.Interfaces;
-using Gallerel.Libraries.Model.Config.Types;
+using Gallerel.WebClientCore.Extensions;
 
 namespace Gallerel.WebClientCore.ViewComponents
 {
@@ -13,15 +13,7 @@ namespace Gallerel.WebClientCore.ViewComponents
         public IViewComponentResult Invoke(IRepositoryItem resource)
         {
             var type = resource.GetConfigItemType();
-            ViewBag.Icon = type switch
-            {
-                ConfigItemTypes.Service => "fa-gear",
-                ConfigItemTypes.Contract => "fa-handshake",
-                ConfigItemTypes.MessageType => "fa-file",
-                ConfigItemTypes.EndPoint => "fa-sign-in-alt",
-                ConfigItemTypes.System => "fa-cube",
-                _ => "fa-cube"
-            };
+            ViewBag.Icon = HtmlExtensions.GetIcon(resource.GetItemType());
             ViewBag.Href = Url.Content($"~/Repository/{type}/{resource.GetItemId()}");
             return View(resource);
         }

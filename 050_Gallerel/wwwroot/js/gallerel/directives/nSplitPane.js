@@ -2,8 +2,8 @@
 // element's `n-split-sized` children (one, or several with `panes: [{ ratioKey, defaultRatio, minRatio, maxRatio }]`)
 // each take their ratio of it, side by side (or, horizontal, above each other), and its `n-split-rest` child the rest;
 // a bar after each sized pane drags its ratio (kept within minRatio..maxRatio and leaving minRest to the rest). Ratios
-// and orientation are kept in localStorage under their keys. n-split-api="x" puts its API on the scope (x.toggleOrientation(),
-// isHorizontal(), ratio(i), setRatio(i, r)); n-split-collapsed="expr" (true) lets the sized panes take their own size
+// and orientation are kept in localStorage under their keys. n-split-api="x" puts its API on the scope
+// (x.toggleOrientation()); n-split-collapsed="expr" (true) lets the sized panes take their own size
 // without bars; n-split-resize="f(isFinal)" is called while a bar is dragged (isFinal false) and after each change,
 // n-split-resize-start / n-split-resize-stop when a drag starts and stops.
 gallerelApp.directive('nSplitPane', ['$parse', '$window', function ($parse, $window) {
@@ -74,17 +74,9 @@ gallerelApp.directive('nSplitPane', ['$parse', '$window', function ($parse, $win
             }
 
             var api = {
-                isHorizontal: function () { return horizontal; },
                 toggleOrientation: function () {
                     horizontal = !horizontal;
                     keep(options.horizontalKey, horizontal);
-                    layout();
-                    call('nSplitResize', { isFinal: true });
-                },
-                ratio: function (i) { return panes[i || 0].ratio; },
-                setRatio: function (i, ratio) {
-                    panes[i].ratio = clamp(i, ratio);
-                    keep(panes[i].ratioKey, panes[i].ratio);
                     layout();
                     call('nSplitResize', { isFinal: true });
                 }

@@ -3,10 +3,10 @@
 // (activeDirectoryGroupModel). A changed name is checked to be free (api/ActiveDirectoryGroups/[N/]IsNameAvailable)
 // before Save (once something changed and the name is DOMAIN\Group) puts it to api/ActiveDirectoryGroups/{id}, or
 // posts a new one to api/ActiveDirectoryGroups.
-gallerelApp.controller('activeDirectoryGroupController', ['$scope', '$window', 'webApiService', function ($scope, $window, webApiService) {
+gallerelApp.controller('activeDirectoryGroupController', ['$scope', '$window', 'webApiService', 'nameInUse', function ($scope, $window, webApiService, nameInUse) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
-    var stop;
+    var stop, isInUse = nameInUse('api/ActiveDirectoryGroups', function () { return $scope.activeDirectoryGroup.ActiveDirectoryGroupId || null; });
 
     function show(group) {
         if (stop) stop();
@@ -18,11 +18,10 @@ gallerelApp.controller('activeDirectoryGroupController', ['$scope', '$window', '
             $scope.pristine = angular.equals(value, loaded);
             if (!value.DomainGroupName || value.DomainGroupName.toLowerCase() === (loaded.DomainGroupName || '').toLowerCase()) { $scope.inUse = $scope.nameCheckPending = false; return; }
             $scope.nameCheckPending = true;
-            var url = 'api/ActiveDirectoryGroups/' + (value.ActiveDirectoryGroupId ? value.ActiveDirectoryGroupId + '/' : '') + 'IsNameAvailable';
-            webApiService.get(url, { name: value.DomainGroupName }, $scope.apiCalls).then(function (result) {
-                if (value !== $scope.activeDirectoryGroup) return;
-                $scope.inUse = result.items[0] === false;
-            }).finally(function () { $scope.nameCheckPending = false; });
+            var name = value.DomainGroupName;
+            isInUse(name).then(function (inUse) {
+                if (value === $scope.activeDirectoryGroup && name === value.DomainGroupName) $scope.inUse = inUse;
+            }).finally(function () { if (name === value.DomainGroupName) $scope.nameCheckPending = false; });
         }, true);
     }
 

@@ -5,4 +5,5 @@
 // (duplicateSelectedLogView) opens the duplicate modal on the view, POST api/LogViews/N/Duplicate.
 gallerelApp.controller('adminLogViewsController', ['$scope', 'repositoryManagers', function ($scope, repositoryManagers) {
     repositoryManagers.list($scope, 'api/LogViews');
+    $scope.batch.isProtected = function (logView) { return logView.LogViewId === 0; }; // the Admin Log View
 }]);

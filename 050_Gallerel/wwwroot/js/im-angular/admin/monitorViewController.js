@@ -28,11 +28,7 @@ gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webA
     monitorViewResources($scope, webApiService, NgTableParams);
 
     // The role modal registers itself here, opens on the monitor view's roles and hands back the ones confirmed.
-    $scope.rolesManager = {
-        setModal: function (modal) { this.modal = modal; },
-        open: function () { this.modal.open($scope.monitorView.Roles); },
-        confirm: function (roles) { $scope.monitorView.Roles = roles; }
-    };
+    $scope.rolesManager = new ListManager($scope, 'monitorView.Roles');
     $scope.integrationsManager = new ListManager($scope, 'monitorView.Integrations');
     $scope.alarmPluginsManager = new ListManager($scope, 'monitorView.Alarms');
     // The customized columns are resource columns (DisplayFieldViewType HealthMonitoring).

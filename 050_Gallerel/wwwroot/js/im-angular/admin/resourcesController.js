@@ -4,8 +4,8 @@
 // (hardDelete.confirm) too, through POST api/Resources/HardDelete/Batch; a row's expand button shows its log text. The
 // With Selected menu's Delete, Restore, Manage Tags and Permanently Delete of the checked resources (multiCheck, batch:
 // api/Resources/Delete|Restore|Tags/Batch; hardDelete).
-gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webApiService', 'multiCheck', 'withSelectedBatch', 'hardDeleteBatch',
-    function ($scope, NgTableParams, webApiService, multiCheck, withSelectedBatch, hardDeleteBatch) {
+gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webApiService', 'withSelectedBatch', 'hardDeleteBatch',
+    function ($scope, NgTableParams, webApiService, withSelectedBatch, hardDeleteBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.tableData = [];
@@ -60,13 +60,10 @@ gallerelApp.controller('resourcesController', ['$scope', 'NgTableParams', 'webAp
         });
     };
 
-    function reload() { $scope.tableParams.reload(); }
-    $scope.multiCheck = multiCheck($scope, function () { return $scope.tableData; }, 'ResourceId');
-    $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', route: 'api/Resources', key: 'ResourceId', done: reload });
-    $scope.hardDelete = hardDeleteBatch($scope.multiCheck, { modalId: 'ConfirmModalHardDeleteResources', done: reload, send: function (resources) {
+    withSelectedBatch.attach($scope, 'api/Resources', 'ResourceId');
+    $scope.hardDelete = hardDeleteBatch($scope.multiCheck, { modalId: 'ConfirmModalHardDeleteResources', done: function () { $scope.tableParams.reload(); }, send: function (resources) {
         return webApiService.post('api/Resources/HardDelete/Batch', { Ids: resources.map(function (resource) { return resource.ResourceId; }) }, $scope.apiCalls);
     } });
-    withSelectedBatch.tagChoices($scope.selectDirectorTags = {});
 
     $scope.restoreResource = function () {
         webApiService.put('api/Resources/' + $scope.selectedResource.ResourceId + '/Restore', null, $scope.apiCalls).then(function () {

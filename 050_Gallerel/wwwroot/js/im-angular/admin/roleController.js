@@ -1,8 +1,8 @@
 // Role (/Admin/Role/{id}): one role's name and description, loaded from api/Roles/{id}, or a new role from the page's
 // blank model (roleModel); with sign-in other than Windows, the policies that grant it (api/Policies/GetByRoleId).
-// Save (once the Name is given) puts the role to api/Roles/{id}, or posts a new one to api/Roles; Delete and Restore
-// once their confirm modal is answered (and its form's checks pass: the Name at most 256 characters and no other
-// role's, api/Roles/{id}/IsNameAvailable). The shipped Administrator role (RoleId 0) is read-only. The permission tabs
+// Save (once the Name is given and its form's checks pass: the Name at most 256 characters and no other role's,
+// api/Roles/{id}/IsNameAvailable) puts the role to api/Roles/{id}, or posts a new one to api/Roles; Delete and Restore
+// once their confirm modal is answered. The shipped Administrator role (RoleId 0) is read-only. The permission tabs
 // show the role's permissions (nPermissions; the C4 sets named from api/C4DiagramSets); the Log and Monitor tabs' Edit
 // picks the views the role holds (the Log View and Monitor View modals: role.MessageViewIds, stored by Save).
 gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 'nPermissions', 'viewsModals', 'nameInUse', function ($scope, $window, webApiService, nPermissions, viewsModals, nameInUse) {

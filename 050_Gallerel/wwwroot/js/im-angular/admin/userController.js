@@ -30,16 +30,12 @@ gallerelApp.controller('userController', ['$scope', '$window', 'webApiService', 
     };
 
     // The role modal registers itself here, opens on the user's roles and hands back the ones confirmed.
-    $scope.rolesManager = {
-        setModal: function (modal) { this.modal = modal; },
-        open: function () { this.modal.open($scope.user.Roles); },
-        confirm: function (roles) { $scope.user.Roles = roles; }
-    };
+    $scope.rolesManager = new ListManager($scope, 'user.Roles');
 
     $scope.save = function () {
         $scope.pristine = false;
         $scope.saved = false;
-        if ($scope.UserForm && $scope.UserForm.$invalid) return;
+        if ($scope.UserForm && ($scope.UserForm.$invalid || $scope.UserForm.$pending)) return;
         var saved = $scope.addUser ? webApiService.post('api/Users', $scope.user, $scope.apiCalls)
             : webApiService.put('api/Users/' + $scope.user.UserId, $scope.user, $scope.apiCalls);
         saved.then(function (result) {

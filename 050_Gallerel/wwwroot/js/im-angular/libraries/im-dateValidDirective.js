@@ -1,18 +1,16 @@
 // im-date-valid="'range'": the input holds "From - To", two local times (YYYY-MM-DD HH:mm:ss, as the pages' date range
-// pickers write them) with From not after To; im-date-valid (no value) one such time. imDateValid on its ngModel
-// otherwise; an empty value is valid (no range).
+// pickers write them) with From not after To; imDateValid on its ngModel otherwise. An empty value is valid (no range).
 gallerelApp.directive('imDateValid', function () {
     var format = 'YYYY-MM-DD HH:mm:ss';
     return {
         require: 'ngModel',
         link: function (scope, element, attrs, ngModel) {
-            var range = scope.$eval(attrs.imDateValid) === 'range';
             ngModel.$validators.imDateValid = function (value) {
                 if (value == null || value === '') return true;
-                var parts = range ? String(value).split(' - ') : [String(value)];
-                if (parts.length !== (range ? 2 : 1)) return false;
+                var parts = String(value).split(' - ');
+                if (parts.length !== 2) return false;
                 var dates = parts.map(function (part) { return moment(part.trim(), format, true); });
-                return dates.every(function (date) { return date.isValid(); }) && (!range || !dates[0].isAfter(dates[1]));
+                return dates.every(function (date) { return date.isValid(); }) && !dates[0].isAfter(dates[1]);
             };
         }
     };

@@ -52,7 +52,7 @@ ListManager.prototype.confirm = function (items) { this.scope.$eval(this.list + 
 // hands them to manager.confirm.
 function pickerModalController(route, idName) {
     return ['$scope', '$filter', 'NgTableParams', 'webApiService', function ($scope, $filter, NgTableParams, webApiService) {
-        var manager, modalId, opened, selected = [];
+        var manager, opened, selected = [];
         var all = { filters: { filter: '', includeDeleted: false }, masterCheckbox: false, pagination: { length: 0 }, count: 0, showCount: 0 };
         var chosen = { filters: { filter: '' }, masterCheckbox: false, pagination: { length: 0 }, count: 0 };
         $scope.tableControl = { table: { all: all, selected: chosen } };
@@ -105,26 +105,23 @@ function pickerModalController(route, idName) {
         $scope.tableControl.checkboxSelectedMasterChange = function () { selected.slice().forEach(function (item) { choose(item, false); }); };
 
         $scope.init = function (id, jsManager) {
-            modalId = id;
             manager = jsManager;
-            $scope.modal = {
-                isMaximized: false,
-                open: function (items) {
-                    opened = true;
-                    selected = (items || []).slice();
-                    all.masterCheckbox = false;
-                    all.ngTable.reload();
-                    chosen.ngTable.reload();
-                    $('#' + modalId).modal('show');
-                },
-                close: function () { $('#' + modalId).modal('hide'); }
+            $scope.modal = new ModalHandle();
+            $scope.modal.setId(id);
+            $scope.modal.open = function (items) {
+                opened = true;
+                selected = (items || []).slice();
+                all.masterCheckbox = false;
+                all.ngTable.reload();
+                chosen.ngTable.reload();
+                ModalHandle.prototype.open.call($scope.modal);
             };
             return $scope.modal;
         };
 
         $scope.confirm = function () {
             manager.confirm(selected.slice());
-            $('#' + modalId).modal('hide');
+            $scope.modal.close();
         };
     }];
 }
@@ -137,25 +134,22 @@ function pickerModalController(route, idName) {
 // unless a row lacks its `required` field (then `invalid` says so, until the rows change, and nothing is handed back).
 function listEditorModalController(blank, required, choices) {
     return ['$scope', 'webApiService', function ($scope, webApiService) {
-        var manager, modalId;
+        var manager;
         $scope.rows = [];
         $scope.choices = {};
         $scope.apiCalls = webApiService.connection();
 
         $scope.init = function (id, jsManager) {
-            modalId = id;
             manager = jsManager;
-            $scope.modal = {
-                isMaximized: false,
-                open: function (items) {
-                    $scope.rows = angular.copy(items || []);
-                    $scope.invalid = false;
-                    angular.forEach(choices, function (source, list) {
-                        webApiService.get(source[0], { numberOfItems: 1000, page: 1 }, $scope.apiCalls).then(function (result) { $scope.choices[list] = result.items; });
-                    });
-                    $('#' + modalId).modal('show');
-                },
-                close: function () { $('#' + modalId).modal('hide'); }
+            $scope.modal = new ModalHandle();
+            $scope.modal.setId(id);
+            $scope.modal.open = function (items) {
+                $scope.rows = angular.copy(items || []);
+                $scope.invalid = false;
+                angular.forEach(choices, function (source, list) {
+                    webApiService.get(source[0], { numberOfItems: 1000, page: 1 }, $scope.apiCalls).then(function (result) { $scope.choices[list] = result.items; });
+                });
+                ModalHandle.prototype.open.call($scope.modal);
             };
             return $scope.modal;
         };
@@ -174,7 +168,7 @@ function listEditorModalController(blank, required, choices) {
             $scope.invalid = $scope.rows.some(function (row) { return row[required] == null || row[required] === ''; });
             if ($scope.invalid) return;
             manager.confirm($scope.rows);
-            $('#' + modalId).modal('hide');
+            $scope.modal.close();
         };
     }];
 }

@@ -2,15 +2,9 @@
 // "viewRawMessageManager"). A result row's View message body and the message page's View raw message call
 // openViewRawMessage({eventId, messageId, logViewId, logDatabaseId, size, bodyId}); the modal shows that body in the raw
 // message editor, read-only.
-gallerelApp.factory('viewRawMessageManager', [function () {
-    var manager = {
-        setModal: function (modal) { manager.modal = modal; },
-        open: function (data) { if (manager.modal) manager.modal.open(data); }
-    };
-    return manager;
-}]);
+gallerelApp.factory('viewRawMessageManager', [function () { return new ModalManager(); }]);
 
 gallerelApp.run(['$rootScope', 'viewRawMessageManager', function ($rootScope, viewRawMessageManager) {
     $rootScope.viewRawMessageManager = viewRawMessageManager;
-    $rootScope.openViewRawMessage = viewRawMessageManager.open;
+    $rootScope.openViewRawMessage = function (data) { if (viewRawMessageManager.modal) viewRawMessageManager.open(data); };
 }]);

@@ -71,14 +71,14 @@ gallerelApp.controller('articleCompareModalController', ['$scope', '$element', '
     $scope.init = function (modalId, manager) {
         $scope.manager = manager;
         $scope.modal.setId(modalId);
-        // otherId: the right side another document (a list's two checked ones), else the same one now.
+        // otherId: the right side another document (a list's two checked ones; both sides then their current text), else the same one now.
         $scope.modal.open = function (articleId, revision, otherId) {
             compare.left = {};
             compare.right = {};
             compare.ready = false;
             ModalHandle.prototype.open.call($scope.modal);
             loadSide(compare.right, otherId || articleId);
-            return loadSide(compare.left, articleId, revision ? revision.ArticleRevisionId : 'newest');
+            return loadSide(compare.left, articleId, revision ? revision.ArticleRevisionId : otherId ? null : 'newest');
         };
         return $scope.modal;
     };

@@ -51,7 +51,7 @@ gallerelApp.controller('iconPickerModalController', ['$scope', '$attrs', '$q', '
             return cat.icons.map(function (icon) {
                 var reference = 'icons/mermaid/' + cat.slug + '/' + icon.name + '.svg';
                 return { iconSource: 'mermaid', iconReference: reference, IconSource: 4, IconReference: reference, displayName: icon.name, category: cat.label,
-                    imageUrl: 'data:image/svg+xml;base64,' + btoa(icon.svg) };
+                    imageUrl: $scope.getStagedPreviewDataUri(icon.svg) };
             });
         }
     };

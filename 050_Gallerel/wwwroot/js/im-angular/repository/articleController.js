@@ -23,11 +23,10 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.pristine = true;
         var stop, kinds = ['Article', 'Snippet', 'Template', 'DocumentProfile'];
 
-        function modalManager() { return { setModal: function (modal) { this.modal = modal; }, open: function () { this.modal.open(); } }; }
         $scope.applicationsManager = new ListManager($scope, 'article.Applications');
         $scope.categoriesManager = new ListManager($scope, 'article.Categories');
         $scope.resourcesManager = new ListManager($scope, 'article.Resources');
-        $scope.bizTalkRefreshOptionsManager = modalManager();
+        $scope.bizTalkRefreshOptionsManager = new ModalManager();
         $scope.customMetaDataManager = new CustomMetaDataManager('api/Articles', 0x80); // CustomMetaDataRepositoryTypes.Articles
         ['articleLinkPickerManager', 'snippetPickerManager', 'templatePickerManager', 'iconPickerManager', 'imagePickerManager', 'compareManager'].forEach(function (name) { $scope[name] = new ModalManager(); });
         $scope.profileCompositeWorkspaceModal = new ModalHandle();

@@ -1,6 +1,6 @@
 // A BPM's diagram (Parts/BPMDiagram), drawn with Syncfusion EJ2's diagram (the global `ej`, baseScripts' ej2.min.js):
-// init takes the page's manager, whether it is editable, the BPM (its id, read from api/BPMs/{id}, or the name of the
-// scope's model that holds it; neither: the page hands it to manager.draw), its height and whether monitoring is on.
+// init takes the page's manager, whether it is editable, the BPM's id (unused: the page hands the BPM to manager.draw),
+// its height and whether monitoring is on.
 // The manager gets draw(bpm), read() (the BPM's Width, Height, Lanes, Phases and Connectors as the diagram holds them),
 // showEventCounts({serviceId: count}), status(serviceId) and openStatus(serviceId), and is told of each change
 // (manager.changed). The BPM is one swimlane: its
@@ -30,12 +30,6 @@ gallerelApp.controller('bpmDiagramController', ['$scope', '$element', '$q', '$ti
         $scope.diagramContainerStyle = angular.extend({ flex: '1 1 0' }, $scope.diagramStyle); // the row's width beside the palette
         state.manager = manager || {};
         angular.extend(state.manager, { draw: draw, read: read, showEventCounts: showEventCounts, status: function (id) { return state.statuses[id]; }, openStatus: openStatus });
-        if (typeof bpmId === 'number') {
-            $scope.bpmId = bpmId;
-            webApiService.get('api/BPMs/' + bpmId, null, $scope.apiCalls).then(function (result) { draw(result.items[0]); });
-        } else if (typeof bpmId === 'string') {
-            $scope.$watch(bpmId, function (bpm) { if (bpm) draw(bpm); });
-        }
     };
     $scope.$on('$destroy', destroy);
 
@@ -331,7 +325,7 @@ gallerelApp.controller('bpmDiagramController', ['$scope', '$element', '$q', '$ti
 
     function openStatus(serviceId) {
         return webApiService.get('api/Resources/GetByServiceIdsOrContractIds', { serviceIds: serviceId }, $scope.apiCalls).then(function (result) {
-            $scope.resourceStatusModalManager.open(state.names.service[serviceId] || '', 'Service', result.items[0] || []);
+            $scope.resourceStatusModalManager.open(state.names.service[serviceId] || '', 'Service', result.items);
         });
     }
     $element.on('click', '.bpm-status-badge', function () { openStatus(+this.getAttribute('data-service-id')); });

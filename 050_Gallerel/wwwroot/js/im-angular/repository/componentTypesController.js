@@ -127,7 +127,7 @@ gallerelApp.directive('componentTypeIcon', ['componentTypes', function (componen
     };
 }]);
 
-gallerelApp.controller('componentTypesController', ['$scope', 'NgTableParams', 'webApiService', 'componentTypes', 'multiCheck', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, componentTypes, multiCheck, withSelectedBatch) {
+gallerelApp.controller('componentTypesController', ['$scope', 'NgTableParams', 'webApiService', 'componentTypes', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, componentTypes, withSelectedBatch) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.tableData = [];
@@ -176,8 +176,6 @@ gallerelApp.controller('componentTypesController', ['$scope', 'NgTableParams', '
         componentTypes.form($scope, type, reload);
     };
     $scope.confirmDelete = function (type) { $scope.selectedType = type; };
-    $scope.multiCheck = multiCheck($scope, function () { return $scope.tableData; }, 'TypeId');
-    $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', route: componentTypes.route, key: 'TypeId', done: reload });
-    $scope.batch.isProtected = function (type) { return type.IsBuiltIn; };
+    withSelectedBatch.attach($scope, componentTypes.route, 'TypeId').isProtected = function (type) { return type.IsBuiltIn; };
     componentTypes.actions($scope, 'selectedType', 'ConfirmModalHardDeleteComponentTypes', reload);
 }]);

@@ -14,9 +14,8 @@ gallerelApp.controller('documentationCardController', ['$scope', 'webApiService'
         });
     }
 
-    $scope.init = function (entityType, ngEntityId, canLink) {
+    $scope.init = function (entityType, ngEntityId) {
         $scope.entityType = entityType;
-        $scope.canLink = canLink;
         $scope.$watch(ngEntityId, function (id) {
             $scope.entityId = id;
             $scope.links = [];

@@ -6,10 +6,10 @@
 gallerelApp.factory('MapifyModalService', [function () {
     var service = {
         isAvailable: function () { return !!window.gallerelMapifyBridge; },
-        open: function (mapType, id, description, webSite) {
+        open: function (mapType, id) {
             var name = typeof mapType === 'number' ? Object.keys(MapTypeEnum).filter(function (key) { return MapTypeEnum[key] === mapType; })[0] : mapType;
             if (!service.isAvailable() || !name || !(id > 0)) return;
-            return window.gallerelMapifyBridge.invokeMethodAsync('OpenFromJs', name, +id, description || null, webSite || null, 1, 100);
+            return window.gallerelMapifyBridge.invokeMethodAsync('OpenFromJs', name, +id, null, null, 1, 100);
         }
     };
     return service;
