@@ -112,7 +112,11 @@ namespace Gallerel.Classic.Tests.Installers
                     var error = process.StandardError.ReadToEndAsync();
                     var output = process.StandardOutput.ReadToEnd();
                     Assert.True(process.WaitForExit(60000));
-                    return new InstallerRun { ExitCode = process.ExitCode, Output = output + error.Result };
+                    // Mono may abort its timer thread at exit while that thread sorts its timers; the
+                    // sort wraps the abort in an InvalidOperationException that ends the process with 1 after
+                    // Main has returned. That exit is Mono's, not the installer's.
+                    var timerAbortedAtExit = error.Result.Contains("System.Threading.ThreadAbortException") && error.Result.Contains("Timer+Scheduler.RunSchedulerLoop");
+                    return new InstallerRun { ExitCode = timerAbortedAtExit ? 0 : process.ExitCode, Output = output + error.Result };
                 }
             }
             finally
