@@ -29,9 +29,7 @@ namespace Gallerel.Classic.Tests.Service
         public static T Create<T>(string folder, string settingsFile, string serviceModel = "", bool ownBinaries = false) where T : MarshalByRefObject
         {
             if (ownBinaries)
-                foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
-                    if (link(file, Path.Combine(folder, Path.GetFileName(file))) != 0)
-                        File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+                LinkTestBinaries(folder);
 
             var config = Path.Combine(folder, "app.config");
             File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>{serviceModel}{BindingRedirects}</configuration>");
@@ -41,6 +39,17 @@ namespace Gallerel.Classic.Tests.Service
                 ConfigurationFile = config
             });
             return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
+        }
+
+        /// <summary>The test binaries in the folder, as hard links where the file system allows, else copies; but the file named except.</summary>
+        public static void LinkTestBinaries(string folder, string except = null)
+        {
+            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                var target = Path.Combine(folder, Path.GetFileName(file));
+                if (target != except && link(file, target) != 0)
+                    File.Copy(file, target);
+            }
         }
 
         [DllImport("libc", SetLastError = true)]

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.MonitoringAgent.DataPower.Connectors;
@@ -221,12 +220,7 @@ namespace Gallerel.Classic.Tests.DataPower
             }));
 
             var config = Path.Combine(folder, "Gallerel.MonitoringAgent.DataPowerHost.exe.config");
-            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
-            {
-                var target = Path.Combine(folder, Path.GetFileName(file));
-                if (target != config && link(file, target) != 0)
-                    File.Copy(file, target);
-            }
+            ClassicDomain.LinkTestBinaries(folder, config);
             File.WriteAllText(config, $"<configuration><appSettings><add key=\"SettingsFile\" value=\"{settingsFile}\"/></appSettings>" +
                 $"<system.serviceModel><behaviors><serviceBehaviors><behavior/></serviceBehaviors></behaviors><services><service name=\"Gallerel.MonitoringAgent.DataPower.ServiceApi\"><endpoint address=\"{url}\" binding=\"webHttpBinding\" contract=\"Gallerel.MonitoringAgent.DataPower.Contracts.IDataPowerContract\"/></service></services></system.serviceModel>{ClassicDomain.BindingRedirects}</configuration>");
 
@@ -243,9 +237,6 @@ namespace Gallerel.Classic.Tests.DataPower
             }
             return (runner, url, settingsFile);
         }
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int link(string oldPath, string newPath);
 
         private static int FreeUdpPort()
         {
