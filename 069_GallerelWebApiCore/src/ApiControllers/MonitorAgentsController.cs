@@ -10,6 +10,7 @@ namespace Gallerel.WebApiCore.ApiControllers
     using Gallerel.Libraries.Core;
     using Gallerel.Libraries.Model.Api.v1_0;
     using Gallerel.Libraries.Model.Config;
+    using Gallerel.Libraries.Model.Config.Types;
     using Gallerel.Libraries.Model.Core;
     using Gallerel.Libraries.Model.Log;
     using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
@@ -21,6 +22,7 @@ namespace Gallerel.WebApiCore.ApiControllers
     using Gallerel.WebAPICore.Helpers;
     using Gallerel.WebAPICore.Models;
     using Gallerel.WebAPICore.Services;
+    using Gallerel.WebApiCore.ApiControllers.Dtos;
 
     using Newtonsoft.Json;
 
@@ -53,6 +55,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         private readonly Libraries.Core.AutoHealingManager _autoHealingManager;
         private readonly CustomMetaDataService _customMetaDataService;
         private readonly Libraries.Core.AuditManager _auditManager;
+        private readonly TagManager _tagManager;
 
         /// <summary>
         /// Number of seconds a cached IsAlive probe result is reused before the next caller re-probes.
@@ -79,7 +82,8 @@ namespace Gallerel.WebApiCore.ApiControllers
             Libraries.Core.SystemParameterManager systemParameterManager,
             Libraries.Core.AutoHealingManager autoHealingManager,
             CustomMetaDataService customMetaDataService,
-            Libraries.Core.AuditManager auditManager)
+            Libraries.Core.AuditManager auditManager,
+            TagManager tagManager)
         {
             this._logger = logger;
             this._cache = cache;
@@ -91,6 +95,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             this._autoHealingManager = autoHealingManager;
             this._customMetaDataService = customMetaDataService;
             this._auditManager = auditManager;
+            this._tagManager = tagManager;
         }
 
         /// <summary>
@@ -512,6 +517,20 @@ namespace Gallerel.WebApiCore.ApiControllers
                 this._logger.LogError(ex, "Uri: '{MonitorAgentsController_GetIsAlive_RequestUri}', {MonitorAgentsController_GetIsAlive_ErrorMessage}", this.HttpContext.GetRequestUriString(), apiCollection.GetErrorMessageForLog());
                 return StatusCode(500, apiCollection);
             }
+        }
+
+        /// <summary>
+        /// Batch-apply include/exclude tags on many Monitoring Agents in one request. One entity failing never aborts the others.
+        /// </summary>
+        [ProducesResponseType(200, Type = typeof(ApiCollection))]
+        [ProducesResponseType(400, Type = typeof(Error))]
+        [ProducesResponseType(401, Type = typeof(Error))]
+        [Route("Tags/Batch")]
+        [HttpPost]
+        [Authorize(Policy = "Administrator")]
+        public Task<ActionResult<ApiCollection>> TagsBatch([FromBody] BulkTagChangeRequestDto request)
+        {
+            return this.RunTagChangeBatchAsync(request, "Monitoring Agent", _logger, TagChangeActions.ForItemType(_tagManager, ConfigItemTypes.MonitorAgent));
         }
 
         /// <summary>

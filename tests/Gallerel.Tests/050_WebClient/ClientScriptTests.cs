@@ -197,6 +197,14 @@ public class ClientScriptTests
         foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
             Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
         await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
+        // Issue 111 (items 2-4): a role's page from a host whose Web API turns the Windows AD groups on, with the main host's answers
+        // (Mapify on: its C4 Diagram Sets Edit); the Services and Monitoring Agents lists are rendered above.
+        using (var adRoleHost = new WebClientHost())
+        {
+            foreach (var (path, answer) in host.Answers) adRoleHost.Answers[path] = answer;
+            adRoleHost.Answers["/api/systemParameters/UseActiveDirectoryGroups"] = (200, WebClientHost.Item("true"));
+            await File.WriteAllTextAsync(Path.Combine(pages, "adGroupsRole.html"), await adRoleHost.CreateClient().GetStringAsync("/Admin/Role/2"));
+        }
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -13,7 +13,15 @@ gallerelApp.config(['$httpProvider', '$qProvider', function ($httpProvider, $qPr
 // and the log's date formats.
 gallerelApp.run(['$rootScope', '$templateCache', 'nCommon', function ($rootScope, $templateCache, nCommon) {
     $rootScope.nCommon = nCommon;
-    $rootScope.StatusCodeHelper = StatusCodeHelper;
+    $rootScope.StatusCodeHelper = $rootScope.statusCodeHelper = StatusCodeHelper;
+    // the enumerations' names and icons (integrationManagerEnums.js, helpers/).
+    $rootScope.directionHelper = DirectionHelper;
+    $rootScope.ConfigItemTypeHelper = ConfigItemTypeHelper;
+    $rootScope.eventDirectionHelper = EventDirectionHelper;
+    $rootScope.processingStateHelper = ProcessingStateHelper;
+    $rootScope.stylesheetTemplateTypeHelper = StylesheetTemplateTypeHelper;
+    $rootScope.UserNotificationIconHelper = UserNotificationIconHelper;
+    $rootScope.displayFieldTypeHelper = DisplayFieldTypeHelper;
     $rootScope.CustomMetaDataRepositoryTypeHelper = CustomMetaDataRepositoryTypeHelper;
     $rootScope.CustomMetaDataHelper = CustomMetaDataHelper;
     $rootScope.enumState = enumState;

@@ -1,8 +1,9 @@
 // Monitor Views (/Monitor): the monitor views the user may open with their state, from localapi/MonitorViews
-// (optionally only those in a state or of an integration), in an ng-table filtered by name and tags.
+// (optionally only those in a state or of an integration), in an ng-table filtered by name, tags and the integration
+// chosen (selectDirectors).
 // The With Selected menu's Delete, Restore and Manage Tags of the checked views (withSelectedBatch:
 // POST api/MonitorViews/Delete|Restore|Tags/Batch).
-gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'nCommon', 'withSelectedBatch', function ($scope, NgTableParams, webApiService, nCommon, withSelectedBatch) {
+gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'webApiService', 'nCommon', 'withSelectedBatch', 'selectDirectors', function ($scope, NgTableParams, webApiService, nCommon, withSelectedBatch, selectDirectors) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', tags: [] };
     $scope.tableData = [];
@@ -20,6 +21,7 @@ gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'we
                 if (statusCode != null) query.statusCode = statusCode;
                 if (integrationId != null) query.integrationId = integrationId;
                 if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
+                angular.extend(query, selectDirectors.query($scope.filters));
                 return webApiService.get('localapi/MonitorViews', query, $scope.apiCalls).then(function (result) {
                     var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                     params.total(total);
@@ -35,7 +37,7 @@ gallerelApp.controller('monitorViewsController', ['$scope', 'NgTableParams', 'we
         });
     };
 
-    $scope.$watch('filters.filter', function (value, old) { if (value !== old && $scope.tableParams) $scope.tableParams.reload(); });
+    $scope.$watchGroup(['filters.filter', 'filters.integration'], function (value, old) { if (value !== old && $scope.tableParams) $scope.tableParams.reload(); });
 
     $scope.selectDirectorTags = {
         open: function (tags) {

@@ -371,6 +371,7 @@ namespace Gallerel.WebClientCore.Bundles
                 $"/js/im-angular/helpers/Select2Helper.js",
                 $"/js/im-angular/helpers/TagsHelper.js",
                 $"/js/im-angular/helpers/SplitPaneHelper.js",
+                $"/js/im-angular/helpers/SelectDirectors.js",
 
                 // Managers
                 $"/js/im-angular/managers/ModalManager.js",

@@ -3,9 +3,9 @@
 // pages' pickers are ui-select's (its script is in the user bundle).
 gallerelApp.requires.push('ui.select');
 
-gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', 'DuplicateManager', 'withSelectedBatch', 'hardDeleteBatch', function (NgTableParams, webApiService, $window, DuplicateManager, withSelectedBatch, hardDeleteBatch) {
+gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$window', 'DuplicateManager', 'withSelectedBatch', 'hardDeleteBatch', 'selectDirectors', function (NgTableParams, webApiService, $window, DuplicateManager, withSelectedBatch, hardDeleteBatch, selectDirectors) {
     return {
-        // The list: the items of the page, filtered by text, tags and deleted ones and sorted as its n-sort badges sort it
+        // The list: the items of the page, filtered by text, tags, deleted ones and its filters' choices (selectDirectors) and sorted as its n-sort badges sort it
         // (orderBy Field or -Field), as servicesController lists (params: the
         // route's other query values, or a function that gives them as the list loads).
         list: function ($scope, route, params) {
@@ -16,7 +16,7 @@ gallerelApp.factory('repositoryManagers', ['NgTableParams', 'webApiService', '$w
             $scope.numberOfItems = 0;
             $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
                 getData: function (params) {
-                    var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, angular.isFunction(extra) ? extra() : extra);
+                    var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, selectDirectors.query($scope.filters), angular.isFunction(extra) ? extra() : extra);
                     if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
                     var sorting = params.orderBy()[0];
                     if (sorting) query.orderBy = sorting.replace(/^\+/, '');

@@ -1,7 +1,7 @@
-// Categories (/Admin/Categories): the categories from api/Categories in an ng-table filtered by name, deleted
-// ones on request; Delete and Restore act on the category set by setSelectedCategory
-// once their confirm modal is answered.
-gallerelApp.controller('categoriesController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// Categories (/Admin/Categories): the categories from api/Categories in an ng-table filtered by name and Monitoring
+// Agent (selectDirectors), deleted ones on request; Delete and Restore act on the category set by
+// setSelectedCategory once their confirm modal is answered.
+gallerelApp.controller('categoriesController', ['$scope', 'NgTableParams', 'webApiService', 'selectDirectors', function ($scope, NgTableParams, webApiService, selectDirectors) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.tableData = [];
@@ -10,7 +10,7 @@ gallerelApp.controller('categoriesController', ['$scope', 'NgTableParams', 'webA
 
     $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
         getData: function (params) {
-            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, selectDirectors.query($scope.filters));
             return webApiService.get('api/Categories', query, $scope.apiCalls).then(function (result) {
                 var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                 params.total(total);
@@ -24,7 +24,7 @@ gallerelApp.controller('categoriesController', ['$scope', 'NgTableParams', 'webA
         }
     });
 
-    $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
+    $scope.$watchGroup(['filters.filter', 'filters.includeDeleted', 'filters.monitorAgent'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
 
     $scope.setSelectedCategory = function (category) { $scope.selectedCategory = category; };
 

@@ -1,8 +1,7 @@
 // Monitoring Agents (/Admin/MonitorAgents): the agents from api/MonitorAgents in an ng-table filtered by name, deleted
 // ones on request; each listed agent's online state from api/MonitorAgents/IsAlive/Batch ('error' when the check fails).
 // A row's Delete and Restore: repositoryManagers.rowActions. The With Selected menu's Delete and Restore: 069 has no batch
-// routes for the agents, so each checked one is deleted or restored; nor has it a route for their tags, so Manage Tags'
-// saves fail.
+// routes for the agents, so each checked one is deleted or restored; Manage Tags' saves go to api/MonitorAgents/Tags/Batch.
 gallerelApp.controller('monitorAgentsController', ['$scope', '$q', 'NgTableParams', 'webApiService', 'repositoryManagers', 'withSelectedBatch',
     function ($scope, $q, NgTableParams, webApiService, repositoryManagers, withSelectedBatch) {
     $scope.apiCalls = webApiService.connection();
@@ -42,8 +41,8 @@ gallerelApp.controller('monitorAgentsController', ['$scope', '$q', 'NgTableParam
     $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
 
     repositoryManagers.rowActions($scope, 'api/MonitorAgents');
-    $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', key: 'MonitorAgentId', done: function () { $scope.tableParams.reload(); }, send: function (action, ids) {
-        if (action === 'Tags') return $q.reject('The Web API keeps no tags of Monitoring Agents.');
+    $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', key: 'MonitorAgentId', done: function () { $scope.tableParams.reload(); }, send: function (action, ids, body) {
+        if (action === 'Tags') return webApiService.post('api/MonitorAgents/Tags/Batch', angular.extend({ Ids: ids }, body), $scope.apiCalls);
         return $q.all(ids.map(function (id) {
             var route = 'api/MonitorAgents/' + id;
             return (action === 'Delete' ? webApiService.remove(route, $scope.apiCalls) : webApiService.put(route + '/Restore', null, $scope.apiCalls)).then(function () { return 'Done'; }, function () { return 'Fail'; });

@@ -4,12 +4,15 @@
 // api/Roles/{id}/IsNameAvailable) puts the role to api/Roles/{id}, or posts a new one to api/Roles; Delete and Restore
 // once their confirm modal is answered. The shipped Administrator role (RoleId 0) is read-only. The permission tabs
 // show the role's permissions (nPermissions; the C4 sets named from api/C4DiagramSets); the Log and Monitor tabs' Edit
-// picks the views the role holds (the Log View and Monitor View modals: role.MessageViewIds, stored by Save).
+// picks the views the role holds (the Log View and Monitor View modals: role.MessageViewIds, stored by Save), the C4
+// tab's Edit its C4 Diagram Sets (role.C4DiagramSetIds, stored by Save).
 gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 'nPermissions', 'viewsModals', 'nameInUse', function ($scope, $window, webApiService, nPermissions, viewsModals, nameInUse) {
     $scope.apiCalls = webApiService.connection();
     $scope.nInUse = nameInUse('api/Roles', function () { return ($scope.role || {}).RoleId; });
     // With Windows sign-in, the Users card's Edit: the user picker puts the chosen users on the role, which Save sends.
     $scope.usersManager = new ListManager($scope, 'role.Users');
+    // and with the Windows AD groups on, the Windows AD Groups card's: the group picker.
+    $scope.activeDirectoryGroupsManager = new ListManager($scope, 'role.ActiveDirectoryGroups');
     $scope.pristine = true;
     $scope.policies = [];
     var permissions = nPermissions.tabs($scope, function () { return ($scope.role || {}).Permissions; });
@@ -40,6 +43,9 @@ gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 
     }
     $scope.openEditLogViews = function () { editViews('EditLogViews', 110, 210); };
     $scope.openEditMonitorViews = function () { editViews('EditMonitorViews', 210, 110); };
+    $scope.openEditC4DiagramSets = function () {
+        viewsModals.open('EditC4DiagramSets', $scope.role.C4DiagramSetIds || viewIds(560), function (ids) { $scope.role.C4DiagramSetIds = ids; });
+    };
 
     $scope.init = function (id, isWindowsAuth) {
         $scope.isWindowsAuth = isWindowsAuth;
@@ -67,6 +73,7 @@ gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 
             chosen = {};
             if ($scope.tableControlLog) $scope.logLoad();
             if ($scope.tableControlMonitor) $scope.monitorLoad();
+            if ($scope.tableControlC4) $scope.c4Load();
             $scope.addRole = false;
             $scope.roleAvailable = true;
             $scope.pristine = true;

@@ -1,7 +1,7 @@
-// Services (/Repository/Services): the services from api/Services in an ng-table, filtered by text, tags and
-// deleted ones; each row links to the service's item page.
+// Services (/Repository/Services): the services from api/Services in an ng-table, filtered by text, tags, deleted
+// ones and the system, direction and component type chosen (selectDirectors); each row links to the service's item page.
 // A row's Delete and Restore: repositoryManagers.rowActions.
-gallerelApp.controller('servicesController', ['$scope', 'NgTableParams', 'webApiService', 'repositoryManagers', function ($scope, NgTableParams, webApiService, repositoryManagers) {
+gallerelApp.controller('servicesController', ['$scope', 'NgTableParams', 'webApiService', 'repositoryManagers', 'selectDirectors', function ($scope, NgTableParams, webApiService, repositoryManagers, selectDirectors) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', tags: [], includeDeleted: false };
     $scope.tableData = [];
@@ -9,7 +9,7 @@ gallerelApp.controller('servicesController', ['$scope', 'NgTableParams', 'webApi
 
     $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
         getData: function (params) {
-            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, selectDirectors.query($scope.filters));
             if ($scope.filters.tags.length) query.tagIds = $scope.filters.tags.join(',');
             return webApiService.get('api/Services', query, $scope.apiCalls).then(function (result) {
                 var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;

@@ -1,0 +1,38 @@
+// A list's filters by one kind of item (Parts/Filters/<Kind>, drawn by Parts/Filters/_SelectDirector, ui-select's picker
+// on every page): each names its choices on the scope, selectDirector<Kinds> ({ values: [{ Value, Name }], load(): an
+// enumeration's, or the items of a Web API route, loaded once as the picker first opens), and keeps the one chosen in
+// the list's filters under the kind's name (filters.system ...), whose watch reloads the list.
+// selectDirectors.query(filters) gives the list's query those choices, by the parameters of 069's list routes.
+if (gallerelApp.requires.indexOf('ui.select') < 0) gallerelApp.requires.push('ui.select');
+gallerelApp.factory('selectDirectors', ['webApiService', function (webApiService) {
+    function fixed(names) {
+        return { values: Object.keys(names).map(function (value) { return { Value: +value, Name: [].concat(names[value])[0] }; }), load: angular.noop };
+    }
+    function route(path, idName) {
+        var director = { values: [], load: function () {
+            if (director.loading) return;
+            director.loading = webApiService.get(path, { numberOfItems: 1000, page: 1 }).then(function (result) {
+                director.values = result.items.map(function (item) { return { Value: item[idName], Name: item.Name }; });
+            });
+        } };
+        return director;
+    }
+    var params = { system: 'systemId', service: 'serviceId', integration: 'integrationId', componentType: 'componentTypeId', direction: 'direction',
+        statusCode: 'statusCode', endPointType: 'type', logAgent: 'logAgent', monitorAgent: 'monitorAgentIds', logAgentValueId: 'logAgentValueId' };
+    return {
+        directors: {
+            selectDirectorSystems: route('api/Systems', 'SystemId'), selectDirectorServices: route('api/Services', 'ServiceId'),
+            selectDirectorIntegrations: route('api/Integrations', 'IntegrationId'), selectDirectorComponentTypes: route('api/C4ComponentTypes', 'C4ComponentTypeId'),
+            selectDirectorEndPointTypes: route('api/EndPoints/EndPointTypes', 'EndPointTypeId'), selectDirectorLogAgents: route('api/LogAgents', 'LogAgentId'),
+            selectDirectorMonitorAgents: route('api/MonitorAgents', 'MonitorAgentId'),
+            selectDirectorDirections: fixed(DirectionHelper.directions), selectDirectorStatusCodes: fixed(StatusCodeHelper.names)
+        },
+        query: function (filters) {
+            var query = {};
+            angular.forEach(params, function (param, key) { if (filters[key] != null && filters[key] !== '') query[param] = filters[key]; });
+            return query;
+        }
+    };
+}]);
+
+gallerelApp.run(['$rootScope', 'selectDirectors', function ($rootScope, selectDirectors) { angular.extend($rootScope, selectDirectors.directors); }]);
