@@ -26,7 +26,7 @@ namespace Gallerel.Libraries.Model.Config
         ProcedureArticle = Document,
         BuildingBlock = 6,
         BizTalkIntegration = 7,
-        All = 8,
+        All = Article, // the general listing, the Articles list (type 0: "the general article list", Views_Admin_Articles.cs)
         BizTalkError = 9,
         Menu = 10,
         Text = 11,

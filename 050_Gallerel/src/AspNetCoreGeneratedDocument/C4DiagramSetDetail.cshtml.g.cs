@@ -489,7 +489,6 @@ using Gallerel.WebClientCore.Helpers;
                 ");
 #nullable restore
 #line 108 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\Admin\C4DiagramSetDetail.cshtml"
-           Write(await Html.PartialAsync("Parts/_TagBadges", new TagBadgesPart { NgModel = "diagramSet.Tags" }));
 
 #line default
 #line hidden
@@ -710,7 +709,6 @@ Write(await Html.PartialAsync("Admin/Repository/_BizTalkC4WizardModal"));
 #nullable disable
 #nullable restore
 #line 228 "D:\Work\Gallerel\Gallerel.Web\WebClientCore\Views\Admin\C4DiagramSetDetail.cshtml"
-Write(await Html.PartialAsync("Modals/Repository/BizTalkRoutePickerModal"));
 
 #line default
 #line hidden

@@ -220,6 +220,13 @@ namespace AspNetCoreGeneratedDocument
                 "                    {{diagramSet.WebSite}} <sup><i class=\"far fa-external-link\"></i></sup>\r\n" +
                 "                </a>\r\n" +
                 "            </div>\r\n" +
+                "            <div ng-if=\"diagramSet.Tags.length > 0\" class=\"small mt-1\" data-testid=\"set-detail-tags\">\r\n" +
+                "                <span title=\"Tags\"><i class=\"far fa-fw fa-hashtag\"></i></span>\r\n" +
+                "                ");
+            Write(await Html.PartialAsync("Parts/_TagBadges", new TagBadgesPart { NgModel = "diagramSet.Tags" }));
+            WriteLiteral(
+                "\r\n" +
+                "            </div>\r\n" +
                 "            <div class=\"extra-buttons-container\">\r\n" +
                 "                ");
             // The badge part receives the names of scope functions as strings, not values. The
@@ -376,6 +383,8 @@ namespace AspNetCoreGeneratedDocument
             {
                 IHtmlContent wizardModal = await Html.PartialAsync("Admin/Repository/_BizTalkC4WizardModal");
                 Write(wizardModal);
+                // The wizard's Articles step picks their routes in the route picker (bizTalkRoutePickerService).
+                Write(await Html.PartialAsync("Modals/Repository/BizTalkRoutePickerModal"));
             }
 
             if (canModifyC4)

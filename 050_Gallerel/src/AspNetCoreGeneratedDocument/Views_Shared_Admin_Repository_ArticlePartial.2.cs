@@ -432,6 +432,67 @@ Write(await Html.PartialAsync("Modals/ResourceModal", new StandardEditModal { Mo
 #line default
 #line hidden
 #nullable disable
+    // The repository item dialogs are written only for Articles. The Article side column further
+    // down is written under the same condition and uses the same JSManager names, so keep the two
+    // conditions in step. ArtifactRenaming is turned off on each of these dialogs.
+    if (articleDocumentType == 0)
+    {
+   Write(await Html.PartialAsync("Modals/SystemModal", new StandardArtifactRenamingEditModal()
+   {
+       ModalId = "EditModalSystems",
+       Icon = "<i class=\"far fa-fw fa-cube\"></i>",
+       Title = "Assign Systems to the " + articleDisplayName + " '{{article.Title}}'",
+       JSManager = "systemsManager",
+       ArtifactRenaming = false
+   }));
+   Write(await Html.PartialAsync("Modals/ServiceModal", new StandardArtifactRenamingEditModal()
+   {
+       ModalId = "EditModalServices",
+       Icon = "<i class=\"far fa-fw fa-gear\"></i>",
+       Title = "Assign Services to the " + articleDisplayName + " '{{article.Title}}'",
+       JSManager = "servicesManager",
+       ArtifactRenaming = false
+   }));
+   Write(await Html.PartialAsync("Modals/IntegrationModal", new StandardArtifactRenamingEditModal()
+   {
+       ModalId = "EditModalIntegrations",
+       Icon = "<i class=\"far fa-fw fa-puzzle-piece\"></i>",
+       Title = "Assign Integrations to the " + articleDisplayName + " '{{article.Title}}'",
+       JSManager = "integrationsManager",
+       ArtifactRenaming = false
+   }));
+   Write(await Html.PartialAsync("Modals/ContractModal", new StandardArtifactRenamingEditModal()
+   {
+       ModalId = "EditModalContracts",
+       Icon = "<i class=\"far fa-fw fa-handshake\"></i>",
+       Title = "Assign Contracts to the " + articleDisplayName + " '{{article.Title}}'",
+       JSManager = "contractsManager",
+       ArtifactRenaming = false
+   }));
+   Write(await Html.PartialAsync("Modals/MessageTypeModal", new StandardArtifactRenamingEditModal()
+   {
+       ModalId = "EditModalMessageTypes",
+       Icon = "<i class=\"far fa-fw fa-file\"></i>",
+       Title = "Assign Message Types to the " + articleDisplayName + " '{{article.Title}}'",
+       JSManager = "messageTypesManager",
+       ArtifactRenaming = false
+   }));
+   Write(await Html.PartialAsync("Modals/EndPointModal", new StandardArtifactRenamingEditModal()
+   {
+       ModalId = "EditModalEndPoints",
+       Icon = "<i class=\"far fa-fw fa-right-to-bracket\"></i>",
+       Title = "Assign End Points to the " + articleDisplayName + " '{{article.Title}}'",
+       JSManager = "endPointsManager",
+       ArtifactRenaming = false
+   }));
+   Write(await Html.PartialAsync("Modals/DomainModal", new StandardEditModal()
+   {
+       ModalId = "EditModalDomains",
+       Icon = "<i class=\"far fa-fw fa-user\"></i>",
+       Title = "Assign Domains to the " + articleDisplayName + " '{{article.Title}}'",
+       JSManager = "domainsManager"
+   }));
+    }
             WriteLiteral("\r\n\t\r\n    ");
 #nullable restore
 #line 160 "/sources/Gallerel/Gallerel.WebClientCore/Views/Shared/Admin/Repository/ArticlePartial.cshtml"
@@ -1311,6 +1372,69 @@ WriteAttributeValue("", 16643, templateArticleId.Value, 16643, 24, false);
 #line default
 #line hidden
 #nullable disable
+            WriteLiteral("                ");
+           Write(await Html.PartialAsync("Cards/SystemsCard", new RepositoryEditCard()
+           {
+               Title = "Systems",
+               NgShow = "true",
+               JSManager = "systemsManager",
+               NgModel = "article.Systems",
+               PermittedCreateOrModify = Model.PermittedCreateOrModify
+           }));
+            WriteLiteral("\r\n                ");
+           Write(await Html.PartialAsync("Cards/ServicesCard", new RepositoryHasSystemEditCard()
+           {
+               Title = "Services",
+               NgShow = "true",
+               JSManager = "servicesManager",
+               NgModel = "article.Services",
+               PermittedCreateOrModify = Model.PermittedCreateOrModify
+           }));
+            WriteLiteral("\r\n                ");
+           Write(await Html.PartialAsync("Cards/IntegrationsCard", new RepositoryEditCard()
+           {
+               Title = "Integrations",
+               NgShow = "true",
+               JSManager = "integrationsManager",
+               NgModel = "article.Integrations",
+               PermittedCreateOrModify = Model.PermittedCreateOrModify
+           }));
+            WriteLiteral("\r\n                ");
+           Write(await Html.PartialAsync("Cards/ContractsCard", new RepositoryHasSystemEditCard()
+           {
+               Title = "Contracts",
+               NgShow = "true",
+               JSManager = "contractsManager",
+               NgModel = "article.Contracts",
+               PermittedCreateOrModify = Model.PermittedCreateOrModify
+           }));
+            WriteLiteral("\r\n                ");
+           Write(await Html.PartialAsync("Cards/MessageTypesCard", new RepositoryEditCard()
+           {
+               Title = "Message Types",
+               NgShow = "true",
+               JSManager = "messageTypesManager",
+               NgModel = "article.MessageTypes",
+               PermittedCreateOrModify = Model.PermittedCreateOrModify
+           }));
+            WriteLiteral("\r\n                ");
+           Write(await Html.PartialAsync("Cards/EndPointsCard", new RepositoryEditCard()
+           {
+               Title = "End Points",
+               NgShow = "true",
+               JSManager = "endPointsManager",
+               NgModel = "article.EndPoints",
+               PermittedCreateOrModify = Model.PermittedCreateOrModify
+           }));
+            WriteLiteral("\r\n                ");
+           Write(await Html.PartialAsync("Cards/DomainsCard", new RepositoryEditCard()
+           {
+               Title = "Domains",
+               NgShow = "true",
+               JSManager = "domainsManager",
+               NgModel = "article.Domains",
+               PermittedCreateOrModify = Model.PermittedCreateOrModify
+           }));
             WriteLiteral("\r\n\r\n");
 #nullable restore
 #line 551 "/sources/Gallerel/Gallerel.WebClientCore/Views/Shared/Admin/Repository/ArticlePartial.cshtml"

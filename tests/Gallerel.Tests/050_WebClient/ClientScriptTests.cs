@@ -197,6 +197,9 @@ public class ClientScriptTests
         foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
             Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
         await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
+        // Issue 108 (items 2, 3, 6): an Article's edit page with its linked-item cards and the Roles list (its row actions), for the user with every right.
+        foreach (var (name, url) in new[] { ("articleLinkedItems", "/Repository/ItemEdit?item=Article&id=4"), ("roles", "/Admin/Roles") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

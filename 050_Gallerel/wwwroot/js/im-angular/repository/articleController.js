@@ -2,7 +2,8 @@
 // content type, loaded from api/Articles/{id}, or a new one from the page's blank model (the documentsUrl of the
 // form's data-article-context). Save (once something changed and the Title is given) puts it to api/Articles/{id}, or
 // posts a new one to api/Articles; Save and close then goes back to the list. The related-item cards list the
-// article's applications, categories and resources, and their Edit picks them in their modals (applicationsManager ...:
+// article's applications, categories and resources (an Article's also its systems, services, integrations, contracts,
+// message types, end points and domains), and their Edit picks them in their modals (applicationsManager ...:
 // the chosen ones are put on the article, which Save sends); the Refresh from BizTalk options modal gets its manager. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
 // A BizTalk-generated one's Refresh from BizTalk regenerates it (bizTalkArticleRefreshService) and loads it again, or
 // shows why the Web API refused to (its message panel).
@@ -26,6 +27,9 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.applicationsManager = new ListManager($scope, 'article.Applications');
         $scope.categoriesManager = new ListManager($scope, 'article.Categories');
         $scope.resourcesManager = new ListManager($scope, 'article.Resources');
+        ['Systems', 'Services', 'Integrations', 'Contracts', 'MessageTypes', 'EndPoints', 'Domains'].forEach(function (list) {
+            $scope[list.charAt(0).toLowerCase() + list.slice(1) + 'Manager'] = new ListManager($scope, 'article.' + list);
+        });
         $scope.bizTalkRefreshOptionsManager = new ModalManager();
         $scope.customMetaDataManager = new CustomMetaDataManager('api/Articles', 0x80); // CustomMetaDataRepositoryTypes.Articles
         ['articleLinkPickerManager', 'snippetPickerManager', 'templatePickerManager', 'iconPickerManager', 'imagePickerManager', 'compareManager'].forEach(function (name) { $scope[name] = new ModalManager(); });

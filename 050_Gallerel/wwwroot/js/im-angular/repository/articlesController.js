@@ -8,11 +8,17 @@
 // profileId). The With Selected menu's Delete, Restore, Manage Tags (manageTags) and Permanently Delete (hardDelete) of
 // the checked documents go to api/Articles/Bulk/Delete, Restore, Tags and HardDelete, a shipped one kept out; the
 // documents a refused hard delete names (their live users) show above the list (hardDeleteBlockers). Its Purge
-// revisions, Compare (2) and Export act on the checked documents too.
+// revisions, Compare (2) and Export act on the checked documents too. Regenerate from BizTalk (the menu's, of the checked
+// BizTalk-generated documents, once confirmed; a row's Refresh from BizTalk) POSTs them to api/C4/BizTalk/articles/refresh
+// (bizTalkArticleRefreshService), the page inert while it runs (bizTalkRegenerating), and names the refused ones; a
+// generated Integration Article's Edit selection opens the route picker on its routes (bizTalkRoutePickerService) and
+// saves those ticked (PUT api/C4/BizTalk/articles/N/selection), which regenerates it. Apply Document Profile opens its modal
+// (articleBulkDocumentProfileModalController) on the checked documents, a shipped one kept out.
 gallerelApp.controller('articlesController', ['$scope', '$element', '$window', '$http', 'repositoryManagers', 'webApiService', 'DuplicateManager', 'withSelectedBatch', 'hardDeleteBatch',
-    function ($scope, $element, $window, $http, repositoryManagers, webApiService, DuplicateManager, withSelectedBatch, hardDeleteBatch) {
+    'bizTalkArticleRefreshService', 'bizTalkRoutePickerService',
+    function ($scope, $element, $window, $http, repositoryManagers, webApiService, DuplicateManager, withSelectedBatch, hardDeleteBatch, refreshes, pickers) {
         $scope.articleContext = angular.fromJson($element.attr('data-article-context') || '{}');
-        repositoryManagers.list($scope, 'api/Articles', { documentType: $scope.articleContext.articleDocumentType || 0 });
+        repositoryManagers.list($scope, 'api/Articles', { documentType: $scope.articleContext.documentType || 0 });
         $scope.isShipped = function (article) { return !!article.IsShipped; };
         function bulk(action, ids, body) { return webApiService.post('api/Articles/Bulk/' + action, angular.extend({ Ids: ids }, body), $scope.apiCalls); }
         $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', key: 'ArticleId', send: bulk, done: reload });
@@ -106,4 +112,41 @@ gallerelApp.controller('articlesController', ['$scope', '$element', '$window', '
         }
         $scope.openCreateFromTemplatePicker = function () { createFrom($scope.createFromTemplatePickerManager, 2, 'templateId'); };
         $scope.openCreateFromProfilePicker = function () { createFrom($scope.createFromProfilePickerManager, 3, 'profileId'); };
+
+        function ids(articles) { return articles.map(function (article) { return article.ArticleId; }); }
+        function failed(message) {
+            $scope.apiCalls.state = enumState.Error;
+            $scope.apiCalls.message = message;
+        }
+        function regenerate(run) {
+            $scope.bizTalkRegenerating = true;
+            return run().then(function (result) {
+                var refused = refreshes.refused(result);
+                reload(); // first: the list's reload clears its message panel as it starts
+                if (refused) failed('Not refreshed: ' + refused);
+            }, failed).finally(function () { $scope.bizTalkRegenerating = false; });
+        }
+        $scope.isRegenerable = function (article) { return article.GenerationSource === 'BizTalk'; };
+        $scope.countRegenerable = function () { return $scope.multiCheck.selected().filter($scope.isRegenerable).length; };
+        $scope.confirmBulk = function (modalId) { $('#' + modalId).modal('show'); };
+        $scope.runBulkRegenerate = function () {
+            $('#ConfirmModalBulkRegenerate').modal('hide');
+            var checked = ids($scope.multiCheck.selected().filter($scope.isRegenerable));
+            regenerate(function () { return refreshes.refresh(checked, null, null, $scope.apiCalls); });
+        };
+        $scope.refreshFromBizTalk = function (article) { regenerate(function () { return refreshes.refresh([article.ArticleId], null, null, $scope.apiCalls); }); };
+        // A generated Integration Article: its GenerationKey is gen:biztalk:<application>:integration:<key>.
+        $scope.canEditBizTalkSelection = function (article) { return $scope.isRegenerable(article) && /^gen:biztalk:.*:integration:/.test(article.GenerationKey || ''); };
+        $scope.editBizTalkSelection = function (article) {
+            pickers.selection(article.ArticleId).then(function (selection) {
+                return pickers.open({ logAgentValueId: selection.LogAgentValueId, target: selection });
+            }).then(function (definition) {
+                regenerate(function () { return pickers.updateSelection(definition.ArticleId, { RouteIds: definition.RouteIds, IntegrationKeyPattern: definition.IntegrationKeyPattern }); });
+            }, function (message) { if (message !== 'cancelled') failed(message); });
+        };
+
+        $scope.bulkDocumentProfileManager = new ModalManager();
+        $scope.openBulkDocumentProfile = function () {
+            $scope.bulkDocumentProfileManager.open(ids($scope.multiCheck.selected().filter(function (article) { return !article.IsDeleted && !$scope.isShipped(article); })), reload);
+        };
     }]);
