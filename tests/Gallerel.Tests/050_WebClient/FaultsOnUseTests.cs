@@ -39,6 +39,30 @@ public class FaultsOnUseTests
         Assert.Contains("Create From Template", html);
     }
 
+    // Issue 112 item 1: the BPM page's Add BPM (/Repository/BPM/add, as HtmlExtensions.GetUrl builds a list's add address)
+    // opens the new BPM's form, not BPM 0.
+    [Fact]
+    public async Task RepositoryAddAddress_OpensTheNewItemsForm()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/Settings/ActiveParts"] = (200, WebClientHost.Items("""{"Key":"Repository","Value":1}""", """{"Key":"BPM","Value":1}"""));
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":490,"Permitted":true},{"ObjectType":500,"Permitted":true}]}"""));
+        var response = await host.CreateClient().GetAsync("/Repository/BPM/add");
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("ng-controller=\"bpmController\"", html);
+        Assert.DoesNotContain(host.Calls, call => call.StartsWith("GET /api/BPMs/0"));
+    }
+
+    // Issue 112 item 8: the layout loads jQuery before the page's body, whose own scripts use it as they run.
+    [Fact]
+    public async Task Layout_LoadsJQueryBeforeTheBody()
+    {
+        using var host = new WebClientHost();
+        var html = await host.CreateClient().GetStringAsync("/");
+        Assert.InRange(html.IndexOf("/weboptimizer/js/jquery.js"), 0, html.IndexOf("<main>"));
+    }
+
     // The user's monitor and log views (the /Monitor and /Log pages' lists) with their tags.
     [Theory]
     [InlineData("/localapi/MonitorViews", "/api/MonitorViews", """{"MonitorViewId":1,"Name":"Queues","Tags":[{"TagId":4,"Name":"orders"}]}""")]

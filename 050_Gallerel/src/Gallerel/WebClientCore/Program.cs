@@ -67,6 +67,9 @@ app.MapDefaultEndpoints();
 app.MapControllerRoute("c4DiagramSet", "{controller}/C4DiagramSets/{id:int}", new { action = "C4DiagramSetDetail" }, new { controller = "Repository|Admin" });
 // So does a component type's (its name in the Component Types list).
 app.MapControllerRoute("componentType", "Repository/ComponentTypes/{id:int}", new { controller = "Repository", action = "ComponentTypeDetail" });
+// A repository list's Add (/Repository/{item}/add, HtmlExtensions.GetUrl) opens the item's new form, before the default
+// route takes "add" for an id.
+app.MapControllerRoute("repositoryAdd", "Repository/{item}/add", new { controller = "Repository", action = "ItemEdit" });
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
 // The addresses the pages link to beside the default route: a repository list row's edit icon, and a C4 diagram in a set.
 app.MapControllerRoute("repositoryEdit", "Repository/{item}/{id}/Edit", new { controller = "Repository", action = "Edit" });
