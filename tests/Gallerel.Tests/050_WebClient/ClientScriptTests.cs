@@ -197,6 +197,11 @@ public class ClientScriptTests
         foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
             Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
         await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
+        // Issue 112 (items 3 and 4): the BPM search form with the search's modals, its Log View letting the user view bodies
+        // raw (653, prepended above), and a new article on Document Profile 31 (With Document Profile...).
+        host.Answers["/api/Articles/31"] = (200, WebClientHost.Item("""{"ArticleId":31,"Title":"Integration profile","DocumentType":3}"""));
+        foreach (var (name, url) in new[] { ("faultsBpmSearchForm", "/Log/FlowSearchForm/1?bpmId=2"), ("faultsNewProfileArticle", "/Repository/ItemEdit?item=Article&profileId=31") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -59,13 +59,13 @@ gallerelApp.controller('bpmLogViewController', ['$scope', '$http', function ($sc
         return list;
     };
 
-    // A service's events, a page at a time (its first page is the search's).
+    // A service's events, a page at a time.
     $scope.expandService = function (row, $event) {
         if ($event && $($event.target).closest('.dropdown, button, a').length) return;
         var id = row.Service.ServiceId;
         if ($scope.expandedServices[id]) { delete $scope.expandedServices[id]; return; }
         $scope.expandedServices[id] = { page: 1, itemsPerPage: 25, TotalNumberOfEvents: row.TotalNumberOfEvents };
-        paging(row);
+        load(row);
     };
     $scope.paginate = function (row, page) {
         var expanded = $scope.expandedServices[row.Service.ServiceId];

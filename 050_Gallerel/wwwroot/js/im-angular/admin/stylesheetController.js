@@ -71,15 +71,16 @@ gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'w
 
     // The edit modal (EditStylesheetModal): the template and a sample message in its two tabs, the sample as the
     // template renders it (Admin/StylesheetPreviewXslt or Liquid) in Preview, or its Invalid Input notice. Confirm puts the edited template into the
-    // stylesheet (and with close shuts the modal); Undo goes back to the stylesheet's template.
-    var modal = '#EditStylesheetModal';
+    // stylesheet (and with close shuts the modal); Undo goes back to the stylesheet's template. A preview is asked a
+    // keystroke; only the answer to the latest is shown.
+    var modal = '#EditStylesheetModal', previews = 0;
     $scope.settingsPristine = true;
     function preview() {
-        var liquid = $scope.stylesheet.TemplateType === 1;
+        var liquid = $scope.stylesheet.TemplateType === 1, asked = ++previews;
         $http.post(webClientBaseUrl + 'Admin/StylesheetPreview' + (liquid ? 'Liquid' : 'Xslt'), [$('#previewStylesheet').val(), $('#previewInputData').val()],
             { params: { renderAsHTML: !!$scope.stylesheet.RenderAsHTML, contentIsJson: !!$scope.stylesheet.ContentIsJson } })
-            .then(function (response) { $('#previewOutputModal').html(response.data); $('#previewOutputXSLTErrorModal, #previewOutputLiquidErrorModal').addClass('d-none'); },
-                function () { $('#previewOutputModal').empty(); $(liquid ? '#previewOutputLiquidErrorModal' : '#previewOutputXSLTErrorModal').removeClass('d-none'); });
+            .then(function (response) { if (asked !== previews) return; $('#previewOutputModal').html(response.data); $('#previewOutputXSLTErrorModal, #previewOutputLiquidErrorModal').addClass('d-none'); },
+                function () { if (asked !== previews) return; $('#previewOutputModal').empty(); $(liquid ? '#previewOutputLiquidErrorModal' : '#previewOutputXSLTErrorModal').removeClass('d-none'); });
     }
     $(document).on('show.bs.modal', modal, function () { $scope.$applyAsync($scope.fnStylesheetUndoChangesModal); })
         .on('input', modal + ' textarea', function () { $scope.$applyAsync(function () { $scope.settingsPristine = false; }); preview(); });

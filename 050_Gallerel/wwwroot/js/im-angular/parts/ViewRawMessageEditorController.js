@@ -40,6 +40,7 @@ gallerelApp.controller('viewRawMessageEditorController', ['$scope', '$element', 
             original = response.data == null ? '' : String(response.data);
             editorOf().setValue(original);
             $scope.manager.loaded = true;
+            $timeout(function () { editor.refresh(); });
         }, function (response) {
             $scope.messageLoading.apiState = states.Error;
             $scope.messageLoading.message = 'The message body could not be read (' + response.status + ')';
@@ -68,7 +69,7 @@ gallerelApp.controller('viewRawMessageEditorController', ['$scope', '$element', 
 
     $scope.changeEncoding = function () { load(); };
     $scope.reloadWithOriginalSettings = function () { $scope.encoding.type = null; load(); };
-    // CodeMirror measures its text once the modal it is in has been shown.
+    // CodeMirror measures its text once the modal it is in has been shown, and once its pane shows the body (load).
     $element.closest('.modal').on('shown.bs.modal', function () { if (editor) editor.refresh(); });
     $scope.$watch('editorSettings.lineWrapping', function (value) { if (editor) editor.setOption('lineWrapping', value); });
 }]);

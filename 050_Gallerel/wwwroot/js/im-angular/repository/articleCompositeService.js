@@ -24,13 +24,14 @@ gallerelApp.factory('articleCompositeService', ['webApiService', function (webAp
             $scope.getProfileTitle = function (profile) { return profile ? profile.title : 'No profile (free-form Article)'; };
             $scope.hasDanglingContentParts = function () { return $scope.danglingResolver.items.length > 0; };
 
-            // The sections of the article under its profile, or under the one just chosen (preview).
+            // The sections of the article under its profile, or under the one just chosen (preview); a new article's are
+            // its profile's parts (api/Articles/P/Parts), without text.
             function load(profileId) {
                 var id = $scope.article.ArticleId, query = profileId ? { preview: true, documentProfileId: profileId } : null;
-                if (!id) return;
                 $scope.compositeEditor.loading = true;
-                webApiService.get('api/Articles/' + id + '/Composite', query, apiCalls).then(function (result) {
-                    var composite = result.items[0];
+                (id ? webApiService.get('api/Articles/' + id + '/Composite', query, apiCalls).then(function (result) { return result.items[0]; })
+                    : webApiService.get('api/Articles/' + (profileId || $scope.article.DocumentProfileId) + '/Parts', null, apiCalls).then(function (result) { return { Parts: result.items, DanglingParts: [] }; })
+                ).then(function (composite) {
                     $scope.compositeEditor.parts = composite.Parts.map(function (part) {
                         return { partId: part.DocumentProfilePartId, kind: part.Kind, name: part.Name, content: part.Content, readOnlyContent: part.Content, generatedBody: part.Content,
                             contentType: part.ContentType, isMasterContentPart: part.IsMasterContentPart, isRequired: part.IsRequired, snippetArticleId: part.SnippetArticleId };
@@ -43,7 +44,7 @@ gallerelApp.factory('articleCompositeService', ['webApiService', function (webAp
             $scope.loadComposite = function () {
                 change = null;
                 $scope.documentProfile.selectedProfileId = $scope.article.DocumentProfileId || null;
-                if ($scope.isProfileBasedArticle()) load();
+                if ($scope.isProfileBasedArticle()) { $scope.onDocumentProfileSelectToggled(true); load(); }
             };
             $scope.onCompositePartContentChanged = function () { $scope.pristine = false; };
 

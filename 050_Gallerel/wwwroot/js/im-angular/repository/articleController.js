@@ -46,10 +46,8 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
             if (!$scope.history || $scope.history.articleId !== article.ArticleId) {
                 $scope.history = articleHistoryService.create(article.ArticleId, function () { $scope.init(article.ArticleId); }, $scope.compareManager);
             }
-            if (article.ArticleId) {
-                $scope.loadComposite();
-                if ($scope.articleContext.documentType === 3) loadDesigner(article.ArticleId);
-            }
+            $scope.loadComposite();
+            if (article.ArticleId && $scope.articleContext.documentType === 3) loadDesigner(article.ArticleId);
         }
 
         $scope.init = function (id) {

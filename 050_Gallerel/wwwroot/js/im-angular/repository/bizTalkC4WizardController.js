@@ -301,6 +301,11 @@ gallerelApp.controller('bizTalkC4WizardController', ['$scope', '$element', '$htt
     }
     $scope.selectDirectorScopeSystems = lister('api/Systems');
     $scope.selectDirectorIntegrations = lister('api/Integrations');
+    // The System pickers share one list: a picker that opens loads it again, unfiltered by another's search. A System
+    // chosen for an application or a party clears its create flag (cleared again, the plan is unresolved or unbound).
+    $scope.reloadSystemsOnOpen = function (isOpen, $select) { if (isOpen) $scope.selectDirectorScopeSystems.load($select); };
+    $scope.onGroundingSystemSelected = function (plan) { plan.CreateIfMissing = false; };
+    $scope.onExternalPartySystemSelected = function (plan) { plan.CreateSystem = false; };
     // External parties: one plan a party (its suggested System bound, else unbound, a System of its name offered to be
     // created), in groups by GroupKey that start collapsed; loaded again when the environment or the applications changed.
     function loadExternalParties() {
