@@ -53,6 +53,8 @@ const files = {
     'lib/microsoft-signalr/signalr.min.js': '@microsoft/signalr/dist/browser/signalr.min.js',
     // repositoryScripts
     'lib/jszip/jszip.min.js': 'jszip/dist/jszip.min.js',
+    // JsPlumbtoolkit: the Toolkit's stand-in (no registry serves the Toolkit), from stubs/jsplumbtoolkit
+    'js/jsPlumb/jsplumbtoolkit.min.js': '../../stubs/jsplumbtoolkit/jsplumbtoolkit.min.js',
     // CodeMirrorJsFiles
     'lib/codemirror/codemirror.min.js': cm + 'lib/codemirror.js',
     'js/codemirror/addon/cm-show-invisibles/show-invisibles.min.js': 'cm-show-invisibles/lib/show-invisibles.js',
