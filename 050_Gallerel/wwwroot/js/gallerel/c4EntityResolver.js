@@ -21,7 +21,7 @@ gallerelApp.factory('c4EntityResolver', ['webApiService', function (webApiServic
         $scope.c4SystemTypeOptions = options(c4Types).slice(1, 4);
         $scope.c4ContainerTypeOptions = options(containerTypes);
         $scope.c4PositionHintOptions = options(positionHints);
-        $scope.c4BoundaryTypeOptions = options(boundaryTypes).map(function (opt) { return angular.extend(opt, { Icon: 'far fa-fw fa-vector-square' }); });
+        $scope.c4BoundaryTypeOptions = options(boundaryTypes).map(function (opt) { return angular.extend(opt, { Icon: 'fas fa-fw fa-vector-square' }); });
         // The Container and Default Boundary Type pickers (ui-selects, each a scope of its own) bind these names: accessors,
         // so that a pick reaches this scope.
         ['importResolveSelectedContainerType', 'importResolveSelectedBoundaryType'].forEach(function (name) {

@@ -11,7 +11,7 @@ gallerelApp.controller('iconPickerModalController', ['$scope', '$attrs', '$q', '
     if (manager && !$scope[manager]) $scope.$parent[manager] = new ModalManager();
     $scope.apiCalls = webApiService.connection();
     $scope.modal = { isMaximized: false };
-    $scope.categoryGroups = [{ type: 'custom', groupName: 'Custom', icon: 'far fa-upload', expanded: true, categories: [] },
+    $scope.categoryGroups = [{ type: 'custom', groupName: 'Custom', icon: 'fas fa-upload', expanded: true, categories: [] },
         { type: 'fontawesome', groupName: 'Font Awesome', icon: 'fab fa-font-awesome', categories: [] }, { type: 'mermaid', groupName: 'Mermaid', icon: 'fas fa-diagram-project', categories: [] }];
     $scope.filteredIcons = [];
     $scope.stagedIcons = [];
