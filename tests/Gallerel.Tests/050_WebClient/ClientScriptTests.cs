@@ -208,6 +208,11 @@ public class ClientScriptTests
         // Issue 108 (items 2, 3, 6): an Article's edit page with its linked-item cards and the Roles list (its row actions), for the user with every right.
         foreach (var (name, url) in new[] { ("articleLinkedItems", "/Repository/ItemEdit?item=Article&id=4"), ("roles", "/Admin/Roles") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // Issue 112 (items 3 and 4): the BPM search form with the search's modals, its Log View letting the user view bodies
+        // raw (653, prepended above), and a new article on Document Profile 31 (With Document Profile...).
+        host.Answers["/api/Articles/31"] = (200, WebClientHost.Item("""{"ArticleId":31,"Title":"Integration profile","DocumentType":3}"""));
+        foreach (var (name, url) in new[] { ("faultsBpmSearchForm", "/Log/FlowSearchForm/1?bpmId=2"), ("faultsNewProfileArticle", "/Repository/ItemEdit?item=Article&profileId=31") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
