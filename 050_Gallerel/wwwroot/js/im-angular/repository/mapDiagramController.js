@@ -3,10 +3,11 @@
 // api/Maps/SearchMapRelations: the toolbar's settings, the item and relation types picked in its Items and Relations menus
 // (api/Maps/GetMapStructure) and the filter clauses on the mapify fields (api/Maps/GetMapifyFields), written back to the
 // manager's map for its Save. A page at a time (Load more appends the next). Drawn as plain elements: a node per item on
-// a circle, an SVG line per relation with its label; a node's right-click menu filters on it, views it and edits its
-// custom metadata. Zoom, fit, find, fullscreen, PNG/JPG download and print work on the drawing.
+// a circle, an SVG line per relation with its label; a node's right-click menu filters on it, views it, edits its
+// custom metadata and, on a saved map, shows it in Mapify mode (below). Zoom, fit, find, fullscreen, PNG/JPG download
+// and print work on the drawing.
 gallerelApp.controller('mapDiagramController', ['$scope', '$element', '$window', '$document', '$injector', 'webApiService', function ($scope, $element, $window, $document, $injector, webApiService) {
-    var pageSize = 100, manager, permissions = {}, at = {}, view = { zoom: 1, x: 0, y: 0, size: 0 }, menuEdgesChanged = false;
+    var pageSize = 100, manager, permissions = {}, at = {}, view = { zoom: 1, x: 0, y: 0, size: 0 }, menuEdgesChanged = false, structureLoaded, createUrl;
     $scope.apiCalls = webApiService.connection();
     $scope.loaded = false;
     $scope.sums = { total: 0 };
@@ -32,9 +33,11 @@ gallerelApp.controller('mapDiagramController', ['$scope', '$element', '$window',
         loadMore: function () { var finder = $scope.nodeFinderSelect; finder.limit += 50; finder.load({ search: finder.search }); }
     };
 
-    $scope.init = function (mapManager, editable, contractsEnabled, mapTypes) {
+    $scope.init = function (mapManager, editable, contractsEnabled, mapTypes, mapifyMode, mapifyEntityType, mapifyEntityId, canCreateMaps, createMapUrl) {
         manager = mapManager;
         $scope.editable = editable;
+        $scope.canCreateMaps = canCreateMaps;
+        createUrl = createMapUrl;
         (mapTypes || []).forEach(function (t) { permissions[t.mapType] = t; });
         $element.find('.map-diagram-surface').on('contextmenu', '.map-node', function (event) {
             event.preventDefault();
@@ -44,8 +47,15 @@ gallerelApp.controller('mapDiagramController', ['$scope', '$element', '$window',
         $scope.$on('$destroy', function () { $document.off('click', closeMenuOnClick); });
         if (!manager) return;
         if (!editable) { if (manager.mapId != null) search(); return; }
-        // The item and relation types and the mapify fields, then the manager's map once its page has loaded it.
-        webApiService.get('api/Maps/GetMapStructure', null, $scope.apiCalls).then(function (result) {
+        // The manager's map once the types and fields are loaded and its page has loaded it.
+        structure().then(function () {
+            $scope.$watch(function () { return manager.map; }, function (map) { if (map) { apply(map); search(); } });
+        });
+    };
+
+    // The item and relation types and the mapify fields (the editable map's menus and filter clauses, Mapify mode's search).
+    function structure() {
+        return structureLoaded = structureLoaded || webApiService.get('api/Maps/GetMapStructure', null, $scope.apiCalls).then(function (result) {
             var structure = result.items[0] || {}, types = {};
             (structure.AllRelations || []).forEach(function (r) { types[r.Item1] = types[r.Item2] = true; });
             (structure.DefaultMapTypes || []).forEach(function (t) { types[t] = true; });
@@ -58,9 +68,8 @@ gallerelApp.controller('mapDiagramController', ['$scope', '$element', '$window',
             return webApiService.get('api/Maps/GetMapifyFields', null, $scope.apiCalls);
         }).then(function (result) {
             fieldDirector.values = result.items;
-            $scope.$watch(function () { return manager.map; }, function (map) { if (map) { apply(map); search(); } });
         });
-    };
+    }
 
     function entry(type) { return { 'enum': type, name: MapHelper.getName(type), plural: MapHelper.getPlural(type), 'class': 'dropdown-item item-link' }; }
 
@@ -91,7 +100,7 @@ gallerelApp.controller('mapDiagramController', ['$scope', '$element', '$window',
     // A search the user asked for (write) goes to the manager's map too.
     function search(append, write) {
         var p = $scope.pagination, page = append ? p.page + 1 : 1, request;
-        if ($scope.editable) {
+        if ($scope.editable || $scope.mapifyMode) {
             var search = parameters();
             if (write && manager.map) angular.extend(manager.map, search);
             request = webApiService.post('api/Maps/SearchMapRelations', angular.extend({ NumberOfItems: pageSize, Page: page }, search), $scope.apiCalls);
@@ -170,10 +179,12 @@ gallerelApp.controller('mapDiagramController', ['$scope', '$element', '$window',
     $scope.toggleSetting = function (name) {
         $scope.settings[name] = !$scope.settings[name];
         if (name === 'labels' || name === 'sizeByRelations') draw();
+        else if ($scope.mapifyMode) search();
     };
     $scope.searchDepthChanged = function () {
         var depth = $scope.settings.searchDepth;
         if (depth != null && depth < 1) $scope.settings.searchDepth = 1;
+        if ($scope.mapifyMode && $scope.settings.searchDepth) search();
     };
     $scope.normalizeSearchDepthSetting = function () {
         $scope.settings.searchDepth = Math.max(1, Math.round($scope.settings.searchDepth) || 1);
@@ -276,6 +287,42 @@ gallerelApp.controller('mapDiagramController', ['$scope', '$element', '$window',
     $scope.filterExact = function (node) { $scope.filterGroupHelper.load([]); $scope.filterAdd(node); };
     $scope.excludeType = function () { filterOn('Type', '<>', String($scope.currentItem.type)); };
     $scope.excludeName = function () { filterOn('Name', '<>', $scope.currentItem.name); };
+
+    // Mapify mode (a saved map's node menu: Mapify): one item and what relates to it, over every item and relation type
+    // (ExactMatch on the item, Include Related, with the Mapify toolbar's Include Deleted, depth and back-traversal); a
+    // node's Mapify moves to it, Back, Forward and the history's entries walk the items visited; create a map opens the
+    // create map page with these settings.
+    $scope.mapifyHistory = [];
+    $scope.mapifyHistoryIndex = -1;
+    $scope.canEnterMapifyFromSavedMap = function () { return !$scope.editable && !$scope.mapifyMode && !!$scope.currentItem; };
+    $scope.enterMapifyFromSavedMap = function (node) {
+        structure().then(function () {
+            $scope.mapifyMode = true;
+            $scope.settings.includeRelated = true;
+            $scope.enumOrdered.forEach(function (e) { $scope.filters.nodes[e.enum] = $scope.hasNodeFilterPermission(e); });
+            $scope.filters.edgesOrdered.forEach(function (e) { $scope.filters.edges[e.key] = true; });
+            $scope.update();
+            $scope.mapifyNavigate(node);
+        });
+    };
+    $scope.mapifyNavigate = function (node) {
+        $scope.mapifyHistory.splice($scope.mapifyHistoryIndex + 1);
+        $scope.mapifyHistory.push({ id: node.id, type: node.type, name: node.name });
+        $scope.mapifyJumpTo($scope.mapifyHistory.length - 1);
+    };
+    $scope.mapifyJumpTo = function (index) {
+        var item = $scope.mapifyCurrent = $scope.mapifyHistory[$scope.mapifyHistoryIndex = index];
+        $scope.filterGroupHelper.load([]);
+        $scope.filterGroupHelper.add('ExactMatch', '=', '[' + item.id + ',' + item.type + ']');
+        search();
+    };
+    $scope.mapifyBack = function () { $scope.mapifyJumpTo($scope.mapifyHistoryIndex - 1); };
+    $scope.mapifyForward = function () { $scope.mapifyJumpTo($scope.mapifyHistoryIndex + 1); };
+    $scope.mapifyEntryIcon = function (item) { return MapHelper.getIcon(item.type); };
+    $scope.mapifyEntryTypeName = function (item) { return MapHelper.getName(item.type); };
+    $scope.openCreateMapFromMapify = function () {
+        $window.open(createUrl + '&settings=' + encodeURIComponent(angular.toJson(parameters())), '_blank');
+    };
 
     // View: the item's Full Details (the entity view); Edit Custom Metadata: the diagram's DynamicEditModal.
     $scope.canViewItem = function (node) {
