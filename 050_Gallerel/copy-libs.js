@@ -31,6 +31,8 @@ const files = {
     'js/fontawesome/all.min.js': '@fortawesome/fontawesome-free/js/all.min.js',
     // ScriptMermaidJs
     'lib/mermaid/mermaid.min.js': 'mermaid/dist/mermaid.min.js',
+    // Mermaid's logo on its buttons and menu entries (api/icons/mermaid/mermaid/mermaid.live.logo.svg, which Program maps here)
+    'lib/icons/mermaid/mermaid/mermaid.live.logo.svg': 'simple-icons/icons/mermaid.svg',
     // userScripts
     'lib/angular.js/angular.min.js': 'angular/angular.min.js',
     'lib/angular-sanitize/angular-sanitize.min.js': 'angular-sanitize/angular-sanitize.min.js',
@@ -127,4 +129,8 @@ const mermaidIcons = [...architecture.matchAll(/(\w+): \{\s*body: wrapIcon\(\s*'
 fs.mkdirSync(path.join(wwwroot, 'lib/icons'), { recursive: true });
 fs.writeFileSync(path.join(wwwroot, 'lib/icons/fontawesome.json'), JSON.stringify({ categories: faCategories, icons: faIcons }));
 fs.writeFileSync(path.join(wwwroot, 'lib/icons/mermaid.json'), JSON.stringify({ categories: [{ slug: 'architecture', label: 'Architecture', icons: mermaidIcons }] }));
+// Each Mermaid icon also as its file, lib/icons/mermaid/architecture/<name>.svg: the address a picked icon's reference
+// names (icons/mermaid/architecture/<name>.svg), which Program maps api/icons/mermaid/... and icons/resolve to.
+fs.mkdirSync(path.join(wwwroot, 'lib/icons/mermaid/architecture'), { recursive: true });
+for (const icon of mermaidIcons) fs.writeFileSync(path.join(wwwroot, 'lib/icons/mermaid/architecture', icon.name + '.svg'), icon.svg);
 console.log(`copy-libs: ${Object.keys(files).length + 5} files under wwwroot`);

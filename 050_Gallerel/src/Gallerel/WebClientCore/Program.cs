@@ -54,7 +54,16 @@ app.UseExceptionHandler();
 // Blazor's list of its script initializers, its import of the Mapify modal's module and the modal's icon address are
 // relative to the page: on a nested page (/Repository/Contracts) they are asked for beside it, and are answered from the
 // site's root (the hub's address is set where the layout starts Blazor).
-app.UseRewriter(new RewriteOptions().AddRewrite(@"^.+?/(_blazor/initializers|js/gallerel/mapifyModal\.js|api/icons/resolve)$", "$1", skipRemainingRules: true));
+// Mermaid's icons (a picked icon's image, a diagram's node icons, Mermaid's logo) are the files copy-libs.js writes under
+// lib/icons/mermaid: api/icons/mermaid/<set>/<name>.svg, and icons/resolve of a Mermaid reference (icons/mermaid/...).
+app.UseRewriter(new RewriteOptions().AddRewrite(@"^.+?/(_blazor/initializers|js/gallerel/mapifyModal\.js|api/icons/resolve)$", "$1", skipRemainingRules: false)
+    .AddRewrite(@"^api/icons/mermaid/(.+)$", "lib/icons/mermaid/$1", skipRemainingRules: true)
+    .Add(context =>
+    {
+        var request = context.HttpContext.Request;
+        if (request.Path == "/api/icons/resolve" && string.Equals(request.Query["source"], "mermaid", StringComparison.OrdinalIgnoreCase))
+            request.Path = "/lib/" + request.Query["reference"];
+    }));
 app.UseWebOptimizer();
 app.UseStaticFiles();
 app.UseRouting();
