@@ -197,6 +197,11 @@ public class ClientScriptTests
         foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
             Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
         await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
+        // Issue 109 (items 4 and 5): a monitor page that renders the Mapify and Mermaid buttons (a resource's article) and has
+        // neither modal, and the new map's page (a map's Mapify view creates a map there).
+        host.Answers["/api/Articles/ListByResource"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}"""));
+        foreach (var (name, url) in new[] { ("resourceDetails", "/Monitor/ResourceDetails/5"), ("mapNew", "/Repository/Edit?item=Map") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
