@@ -213,6 +213,11 @@ public class ClientScriptTests
         host.Answers["/api/Articles/31"] = (200, WebClientHost.Item("""{"ArticleId":31,"Title":"Integration profile","DocumentType":3}"""));
         foreach (var (name, url) in new[] { ("faultsBpmSearchForm", "/Log/FlowSearchForm/1?bpmId=2"), ("faultsNewProfileArticle", "/Repository/ItemEdit?item=Article&profileId=31") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // Issue 109 (items 4 and 5): a monitor page that renders the Mapify and Mermaid buttons (a resource's article) and has
+        // neither modal, and the new map's page (a map's Mapify view creates a map there).
+        host.Answers["/api/Articles/ListByResource"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}"""));
+        foreach (var (name, url) in new[] { ("resourceDetails", "/Monitor/ResourceDetails/5"), ("mapNew", "/Repository/Edit?item=Map") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
