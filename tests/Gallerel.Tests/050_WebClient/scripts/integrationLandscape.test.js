@@ -1,17 +1,6 @@
 const test = require('node:test');
 const assert = require('node:assert');
-const fs = require('fs');
-const path = require('path');
-const { open, collection, rendered } = require('./page');
-
-// A landscape page with the page's own bundle (the jsPlumb Toolkit's stand-in) and the landscape templates as served.
-function landscape(name, answer) {
-    return open(name, $httpBackend => {
-        for (const type of ['System', 'Service', 'Contract'])
-            $httpBackend.whenGET('/Repository/IntegrationLandscapeTemplate?type=' + type.toLowerCase()).respond(rendered('landscape' + type));
-        answer($httpBackend);
-    }, window => window.eval(fs.readFileSync(path.join(process.env.GALLEREL_PAGES, 'jsplumbtoolkit.js'), 'utf8')));
-}
+const { collection, landscape } = require('./page');
 
 const positions = saved => JSON.parse(saved.Positions).map(p => [p.type, p.id, p.x, p.y]);
 const drag = (page, element, dx, dy) => page.act($ => {

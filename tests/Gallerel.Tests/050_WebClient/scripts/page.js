@@ -65,4 +65,13 @@ const answered = name => JSON.parse(fs.readFileSync(path.join(pages, name), 'utf
 // and as it came.
 answered.text = name => fs.readFileSync(path.join(pages, name), 'utf8');
 
-module.exports = { open, collection, rendered, answered };
+// A landscape page with the page's own bundle (the jsPlumb Toolkit's stand-in) and the landscape templates as served.
+function landscape(name, answer) {
+    return open(name, $httpBackend => {
+        for (const type of ['System', 'Service', 'Contract', 'Relation'])
+            $httpBackend.whenGET('/Repository/IntegrationLandscapeTemplate?type=' + type.toLowerCase()).respond(rendered('landscape' + type));
+        answer($httpBackend);
+    }, window => window.eval(fs.readFileSync(path.join(pages, 'jsplumbtoolkit.js'), 'utf8')));
+}
+
+module.exports = { open, collection, rendered, answered, landscape };

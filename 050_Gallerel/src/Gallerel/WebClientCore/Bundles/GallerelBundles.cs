@@ -557,6 +557,7 @@ namespace Gallerel.WebClientCore.Bundles
             $"js/im-angular/modals/editDomainModalController.js",
             $"js/im-angular/modals/editBPMModalController.js",
             $"js/im-angular/modals/editContractModalController.js",
+            $"js/im-angular/modals/editRepositoryItemModalController.js",
             $"js/im-angular/modals/resourceModalController.js",
 
             $"js/gallerel/modals/categoryModalController.js",
