@@ -218,6 +218,8 @@ public class ClientScriptTests
         host.Answers["/api/Articles/ListByResource"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}"""));
         foreach (var (name, url) in new[] { ("resourceDetails", "/Monitor/ResourceDetails/5"), ("mapNew", "/Repository/Edit?item=Map") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // Issue 109 (items 1-3): the landscape's relation template as served (integration 7's landscape is issue 102's page).
+        await File.WriteAllTextAsync(Path.Combine(pages, "landscapeRelation.html"), await client.GetStringAsync("/Repository/IntegrationLandscapeTemplate?type=relation"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
