@@ -197,6 +197,9 @@ public class ClientScriptTests
         foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
             Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
         await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
+        // Issue 110 (items 1 and 2): the message page of an event that came with a comment (its Comments tab).
+        host.Answers["/api/Search/FlowEvent"] = (200, host.Answers["/api/Search/FlowEvent"].Json.Replace("\"Comments\":[]", "\"Comments\":[" + """{"Text":"Looks fine","CreatedBy":"ann","Created":"2026-12-18T10:30:00+00:00"}""" + "]"));
+        await File.WriteAllTextAsync(Path.Combine(pages, "commentViewDetails.html"), await client.GetStringAsync("/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

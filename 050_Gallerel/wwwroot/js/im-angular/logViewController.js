@@ -1,6 +1,6 @@
 // Log View search (/Log/LogView/{id}): the search form's filters (ng-init from the server) go as searchJson to
 // /Log/FlowSearch, whose result (events or groups) is shown below the form and bound to this scope: paging and the
-// buttons of the result call back here (the checked rows' bulk delete too).
+// buttons of the result call back here (the checked rows' bulk delete and comment too).
 gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$element', 'webApiService', function ($scope, $http, $compile, $element, webApiService) {
     $scope.searchParameters = { filterGroups: [] };
     $scope.postGroupSearchParameters = { filterGroups: [] };
@@ -91,14 +91,20 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
         return $scope.search();
     };
 
-    // Bulk delete of the result rows checked (tableControl, or a group's tableControlGroupBy): asks first with their
-    // count (ConfirmModalBulkDelete), and its Yes, bulkDelete(true), removes them (api/Message/Remove) and searches again.
-    $scope.bulkDelete = function (confirmed) {
+    // The result rows checked (tableControl, or a group's tableControlGroupBy).
+    function checkedRows() {
         var rows = [], controls = [$scope.tableControl];
         angular.forEach($scope.tableControlGroupBy, function (control) { controls.push(control); });
         angular.forEach(controls, function (control) {
             angular.forEach(control && control.items, function (item) { if (item && item.checked) rows.push({ EventId: item.data.eventId, LogDatabaseId: item.data.logDatabaseId }); });
         });
+        return rows;
+    }
+
+    // Bulk delete of the result rows checked (the result toolbar's Delete): asks first with their count
+    // (ConfirmModalBulkDelete), and its Yes, bulkDelete(true), removes them (api/Message/Remove) and searches again.
+    $scope.bulkDelete = function (confirmed) {
+        var rows = checkedRows();
         $scope.amountToBulkDelete = rows.length;
         if (!confirmed) return $('#ConfirmModalBulkDelete').modal('show');
         if (!rows.length) return;
@@ -107,6 +113,28 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
             $('#ConfirmModalBulkDelete').modal('hide');
             return $scope.search();
         });
+    };
+
+    // The result toolbar's Comment: one text for the rows checked (BulkCommentModal), posted by log database to
+    // api/Comments/BulkInsert, then the search again.
+    $scope.bulkCommentModalManager = {
+        call: webApiService.connection(),
+        open: function () {
+            this.rows = checkedRows();
+            this.text = '';
+            $('#BulkCommentModal').modal('show');
+        },
+        save: function () {
+            var databases = {};
+            angular.forEach(this.rows, function (row) {
+                (databases[row.LogDatabaseId] = databases[row.LogDatabaseId] || { LogDatabaseId: row.LogDatabaseId, EventIds: [] }).EventIds.push(row.EventId);
+            });
+            var logViewId = $element.find('input[name=logViewId]').val();
+            return webApiService.post('api/Comments/BulkInsert?logViewId=' + logViewId, { DatabaseEventIds: Object.values(databases), Text: this.text }, this.call).then(function () {
+                $('#BulkCommentModal').modal('hide');
+                return $scope.search();
+            });
+        }
     };
 
     $scope.scrollTo = function (id) {
