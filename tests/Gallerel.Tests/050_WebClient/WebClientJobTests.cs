@@ -71,7 +71,8 @@ public class WebClientJobTests
     public async Task MessageView_ShowsTheEventTheWebApiReturned()
     {
         using var host = new WebClientHost();
-        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders"}"""));
+        // The log view as the Web API sends it, with its display fields (the event's Additional Field Values tab reads them).
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","AvailableDisplayFields":[]}"""));
         host.Answers["/api/Search/FlowEvent"] = (200, WebClientHost.Item("""{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFields":[],"Comments":[],"Integrations":[],"Services":[]}"""));
         var html = await host.CreateClient().GetStringAsync("/Log/FlowEvent?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1");
         Assert.Contains("Order 4711 received", html);
