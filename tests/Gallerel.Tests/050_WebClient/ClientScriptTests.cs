@@ -220,6 +220,9 @@ public class ClientScriptTests
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         // Issue 109 (items 1-3): the landscape's relation template as served (integration 7's landscape is issue 102's page).
         await File.WriteAllTextAsync(Path.Combine(pages, "landscapeRelation.html"), await client.GetStringAsync("/Repository/IntegrationLandscapeTemplate?type=relation"));
+        // Issue 110 (items 1 and 2): the message page of an event that came with a comment (its Comments tab).
+        host.Answers["/api/Search/FlowEvent"] = (200, host.Answers["/api/Search/FlowEvent"].Json.Replace("\"Comments\":[]", "\"Comments\":[" + """{"Text":"Looks fine","CreatedBy":"ann","Created":"2026-12-18T10:30:00+00:00"}""" + "]"));
+        await File.WriteAllTextAsync(Path.Combine(pages, "commentViewDetails.html"), await client.GetStringAsync("/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
