@@ -35,8 +35,8 @@ test("the landscape's menus: Remove puts the integration without the item, Delet
     assert.deepEqual([page.put['/api/Contracts/81'].Service, page.$('.landscape-relations path[data-from]').length], [null, 0]);
 
     page.act($ => $('.landscape-add').eq(0).find('[ng-click="addRepositoryItem(systemGroup, \'service\', 0)"]').click());
-    page.act($ => $('.ui-select-container .ui-select-match > span').click());
-    page.act($ => $('input.ui-select-search').val('Order returns').trigger('input'));
+    page.act($ => $('.landscape-canvas .ui-select-container .ui-select-match > span').click());
+    page.act($ => $('.landscape-canvas input.ui-select-search').val('Order returns').trigger('input'));
     await wait();
     page.act(() => {});
     assert.match(page.text('.ui-select-no-choice'), /Order returns as a new Service .* System Webshop/);
