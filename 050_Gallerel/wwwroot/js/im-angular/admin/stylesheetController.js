@@ -69,10 +69,11 @@ gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'w
         });
     };
 
-    // The edit modal (EditStylesheetModal): the template and a sample message in its two tabs, the sample as the
+    // The edit modal (EditStylesheetModal), which the template's split editor opens (its splitEditorManager): the template and a sample message in its two tabs, the sample as the
     // template renders it (Admin/StylesheetPreviewXslt or Liquid) in Preview, or its Invalid Input notice. Confirm puts the edited template into the
     // stylesheet (and with close shuts the modal); Undo goes back to the stylesheet's template.
     var modal = '#EditStylesheetModal';
+    $scope.splitEditorManager = { open: function () { $(modal).modal('show'); } };
     $scope.settingsPristine = true;
     function preview() {
         var liquid = $scope.stylesheet.TemplateType === 1;

@@ -21,3 +21,13 @@ gallerelApp.factory('CustomMetaDataManager', ['webApiService', function (webApiS
     };
     return CustomMetaDataManager;
 }]);
+
+// The custom metadata preview (Log/CustomMetaDatas) of an item the server wrote (a repository item's panel): init(id,
+// type) reads the item from its route (api/Integrations/N ..., by its CustomMetaDataRepositoryTypes bit), whose
+// CustomMetaDatas the preview lists.
+gallerelApp.controller('customMetaDatasPreviewController', ['$scope', 'webApiService', function ($scope, webApiService) {
+    var routes = { 1: 'Integrations', 2: 'Services', 4: 'MessageTypes', 8: 'EndPoints', 16: 'Systems', 32: 'Contracts', 64: 'Resources', 128: 'Articles', 256: 'BPMs' };
+    $scope.init = function (id, type) {
+        webApiService.get('api/' + routes[type] + '/' + id).then(function (result) { $scope.item = result.items[0]; });
+    };
+}]);

@@ -4,8 +4,9 @@
 // (the composite workspace: api/Articles/N/Composite, or its preview under the newly chosen profile), the sections
 // left without a place under it (danglingResolver: Delete asks first, modalIds.danglingDelete, or Move into a Content
 // part; each takes effect on save), and save(articleId), which puts the sections' text, the profile change and those
-// resolutions to api/Articles/N/Composite.
-gallerelApp.factory('articleCompositeService', ['webApiService', function (webApiService) {
+// resolutions to api/Articles/N/Composite. A Markdown section's inserts put what the page's pickers pick at its cursor
+// (splitEditorInserts).
+gallerelApp.factory('articleCompositeService', ['webApiService', 'splitEditorInserts', function (webApiService, splitEditorInserts) {
     return {
         attach: function ($scope, modalIds) {
             var apiCalls = webApiService.connection(), change = null;
@@ -46,6 +47,15 @@ gallerelApp.factory('articleCompositeService', ['webApiService', function (webAp
                 if ($scope.isProfileBasedArticle()) load();
             };
             $scope.onCompositePartContentChanged = function () { $scope.pristine = false; };
+            ['Image', 'File', 'ArticleLink', 'Snippet', 'Icon'].forEach(function (kind) {
+                $scope['insertCompositePart' + kind] = function (block, $event) {
+                    var at = $($event.currentTarget).closest('.btn-toolbar').siblings('textarea')[0].selectionStart;
+                    splitEditorInserts($scope, kind, false, function (text) {
+                        block.content = (block.content || '').slice(0, at) + text + (block.content || '').slice(at);
+                        $scope.pristine = false;
+                    });
+                };
+            });
 
             $scope.onDocumentProfileChanged = function () {
                 $scope.documentProfileChangeConfirm = { message: 'Change the Document Profile of "' + $scope.article.Title + '"? Its sections follow the new profile when it is saved.' };

@@ -13,7 +13,9 @@
 // are articleCompositeService's. A Document Profile's structure (its parts: snippets, content and generated sections)
 // is loaded from and, on Save, put to api/Articles/N/Parts; a Snippet part's preview shows the snippet's page in the
 // blank modal. Create From Template opens a new article on the Template picked, whose variables left open Apply
-// Variables fills in. The pickers of the page's editors get their managers.
+// Variables fills in. The pickers of the page's editors get their managers; the content's split editor opens its modal
+// (splitEditorManager). A Snippet part's New Snippet posts a Snippet of the name typed in (NewSnippetModal) to
+// api/Articles and selects it in the part.
 gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService',
     'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService', 'articleTemplateVariablesService', 'nameInUse',
     function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService, articleNamingService, DuplicateManager, articleHistoryService,
@@ -29,6 +31,7 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.bizTalkRefreshOptionsManager = new ModalManager();
         $scope.customMetaDataManager = new CustomMetaDataManager('api/Articles', 0x80); // CustomMetaDataRepositoryTypes.Articles
         ['articleLinkPickerManager', 'snippetPickerManager', 'templatePickerManager', 'iconPickerManager', 'imagePickerManager', 'compareManager'].forEach(function (name) { $scope[name] = new ModalManager(); });
+        $scope.splitEditorManager = new SplitEditorManager($scope, 'article.Title');
         $scope.profileCompositeWorkspaceModal = new ModalHandle();
         $scope.profileCompositeWorkspaceModal.setId('ProfileCompositeWorkspaceModal');
         $scope.openCompositeWorkspaceFullscreen = function () { $scope.profileCompositeWorkspaceModal.open(); };
@@ -163,6 +166,18 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
             $scope.pristine = false;
         };
         $scope.getSnippetEditHref = function (part) { return part.snippetArticleId ? webClientBaseUrl + 'Repository/ItemEdit?item=Snippet&id=' + part.snippetArticleId : null; };
+        var newSnippet = $scope.newSnippetManager = new ModalHandle();
+        newSnippet.apiCalls = webApiService.connection();
+        $scope.createSnippetForPart = function (part) { angular.extend(newSnippet, { part: part, name: '' }).open(); };
+        newSnippet.create = function () {
+            webApiService.post('api/Articles', { Title: newSnippet.name, Slug: articleNamingService.slug(newSnippet.name), DocumentType: 1, ContentType: 1 }, newSnippet.apiCalls).then(function (result) {
+                var snippet = result.items[0];
+                designer.snippetOptions.push({ id: snippet.ArticleId, name: snippet.Title });
+                newSnippet.part.snippetArticleId = snippet.ArticleId;
+                $scope.pristine = false;
+                newSnippet.close();
+            });
+        };
         $scope.snippetPartPreviewManager = {};
         $scope.openDocumentProfileSnippetPreview = function (part) {
             $scope.snippetPartPreviewManager.url = webClientBaseUrl + 'Repository/Article/' + part.snippetArticleId;
