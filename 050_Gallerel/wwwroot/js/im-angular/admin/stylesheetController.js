@@ -69,11 +69,12 @@ gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'w
         });
     };
 
-    // The edit modal (EditStylesheetModal): the template and a sample message in its two tabs, the sample as the
+    // The edit modal (EditStylesheetModal), which the template's split editor opens (its splitEditorManager): the template and a sample message in its two tabs, the sample as the
     // template renders it (Admin/StylesheetPreviewXslt or Liquid) in Preview, or its Invalid Input notice. Confirm puts the edited template into the
     // stylesheet (and with close shuts the modal); Undo goes back to the stylesheet's template. A preview is asked a
     // keystroke; only the answer to the latest is shown.
     var modal = '#EditStylesheetModal', previews = 0;
+    $scope.splitEditorManager = { open: function () { $(modal).modal('show'); } };
     $scope.settingsPristine = true;
     function preview() {
         var liquid = $scope.stylesheet.TemplateType === 1, asked = ++previews;
