@@ -36,6 +36,7 @@ test('a profile-based article\'s Markdown section gets a snippet from its Insert
         $httpBackend.whenGET('/api/Articles/CustomMetaDatas').respond(collection([]));
         $httpBackend.whenGET('/api/Articles/4/Composite').respond(collection([{ Parts: [{ DocumentProfilePartId: 1, Kind: 0, Name: 'Intro', Content: 'Orders. ', ContentType: 1 }], DanglingParts: [] }]));
         $httpBackend.whenGET(/^\/api\/Articles\?documentType=1/).respond(collection([{ ArticleId: 7, Title: 'Footer', Slug: 'footer' }]));
+        $httpBackend.whenGET(/^\/api\/Articles\?documentType=3/).respond(collection([{ ArticleId: 2, Title: 'Integration profile' }]));
         $httpBackend.whenPUT(/^\/api\/Articles\/4/).respond(recorder(calls));
     });
     page.flush();
