@@ -1,7 +1,8 @@
 // Monitor View (/Monitor/MonitorView/{id}): its resources with their state (live tab), from
 // localapi/MonitorViews/{id}/Resources, and its monitoring agents, which can be asked to sync now; selected
-// resources can be excluded from the view, and a resource's remote actions run (nAgent.js).
-gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService', 'RemoteActionManager', 'distributedNotifications', function ($scope, $q, webApiService, RemoteActionManager, distributedNotifications) {
+// resources can be excluded from the view, and a resource's remote actions run (nAgent.js). Its History, Resource
+// History and Repository Model tabs load when opened.
+gallerelApp.controller('monitorViewController', ['$scope', '$q', '$http', '$compile', '$element', 'webApiService', 'RemoteActionManager', 'distributedNotifications', function ($scope, $q, $http, $compile, $element, webApiService, RemoteActionManager, distributedNotifications) {
     $scope.apiCalls = webApiService.connection();
     $scope.apiCallsNotifications = webApiService.connection();
     $scope.resources = [];
@@ -20,6 +21,38 @@ gallerelApp.controller('monitorViewController', ['$scope', '$q', 'webApiService'
     // The Distributed Notifications tab (shown to an administrator when the view has alarm plugins).
     $scope.showDistributedNotificationsTable = function () {
         $scope.distributedNotifications = distributedNotifications({ MonitorViewIds: [$scope.monitorViewId] });
+    };
+
+    // The Monitor View History tab: the view's state changes of the last 24 hours, newest first
+    // (api/MonitorViews/{id}/StatusHistory: one history, or none when the view did not change).
+    $scope.showMonitorViewHistoryTable = function () {
+        var history = $scope.monitorViewHistory = { apiCalls: webApiService.connection() };
+        return webApiService.get('api/MonitorViews/' + $scope.monitorViewId + '/StatusHistory', null, history.apiCalls).then(function (result) {
+            history.items = result.items.length ? result.items[0].List.slice().reverse() : [];
+        });
+    };
+
+    // The Resource History tab: the state changes of the view's resources in the last 90 days, newest first
+    // (api/MonitorEvents/StatusHistory: one list a resource).
+    $scope.showResourceHistoryTable = function () {
+        var history = $scope.resourceHistory = { apiCalls: webApiService.connection() };
+        return webApiService.get('api/MonitorEvents/StatusHistory', { monitorViewId: $scope.monitorViewId }, history.apiCalls).then(function (result) {
+            history.items = [].concat.apply([], result.items.map(function (span) {
+                return span.List.map(function (monitorEvent) { monitorEvent.Resource = span.Resource; return monitorEvent; });
+            })).sort(function (a, b) { return moment(b.LogDateTime) - moment(a.LogDateTime); });
+        });
+    };
+
+    // The Repository Model tab: the view's integration picked (the first at first) as Repository/FullIntegrationInformation
+    // renders it, compiled in this scope.
+    $scope.showRepositoryModel = function (integrationId) {
+        var model = $scope.repositoryModel = { integrationId: integrationId };
+        return $http.get(webClientBaseUrl + 'Repository/FullIntegrationInformation', { params: { integrationId: integrationId } }).then(function (response) {
+            var host = angular.element($element[0].querySelector('.repository-model-host')).html(response.data);
+            $compile(host.contents())($scope);
+        }, function (response) {
+            model.message = 'The integration could not be read (' + response.status + ')';
+        });
     };
 
     $scope.loadResources = function () {
