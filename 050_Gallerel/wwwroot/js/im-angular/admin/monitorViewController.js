@@ -3,10 +3,10 @@
 // integrations and alarm plugins, loaded from api/MonitorViews/{id}, or a new one from the page's blank model
 // (monitorViewModel: the default roles, the application's or monitor agent's name). The roles are picked in the role
 // modal through `rolesManager`, the integrations and alarm plugins in theirs through `integrationsManager` and
-// `alarmPluginsManager` (the cards' Edit); the display field modal registers with `customizedColumns`. Save (once the
-// Name and a role are given) puts it to api/MonitorViews/{id}, or posts a new one to api/MonitorViews; Delete and Restore
-// once their confirm modal is answered. Its Resources tab: monitorViewResources (below). The customized columns panel
-// is not written.
+// `alarmPluginsManager` (the cards' Edit), its customized columns in the display field modal through `customizedColumns`
+// (the Customize columns tab's panel). Save (once the Name and a role are given) puts it to api/MonitorViews/{id}, or
+// posts a new one to api/MonitorViews; Delete and Restore once their confirm modal is answered. Its Resources tab:
+// monitorViewResources (below).
 gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webApiService', 'NgTableParams', function ($scope, $window, webApiService, NgTableParams) {
     $scope.apiCalls = webApiService.connection();
     $scope.pristine = true;
@@ -31,8 +31,22 @@ gallerelApp.controller('adminMonitorViewController', ['$scope', '$window', 'webA
     $scope.rolesManager = new ListManager($scope, 'monitorView.Roles');
     $scope.integrationsManager = new ListManager($scope, 'monitorView.Integrations');
     $scope.alarmPluginsManager = new ListManager($scope, 'monitorView.Alarms');
-    // The customized columns are resource columns (DisplayFieldViewType HealthMonitoring).
-    $scope.customizedColumns = { setModal: function (modal) { this.modal = modal; }, items: { selected: [] }, viewType: 128 };
+    // The customized columns are resource columns (DisplayFieldViewType HealthMonitoring). The panel's Edit opens the
+    // display field modal on a copy of the view's columns; its Confirm, or a column's Remove, puts the columns chosen, in
+    // their order, in monitorView.CustomizedColumns, which Save sends.
+    $scope.customizedColumns = new ModalManager();
+    $scope.customizedColumns.items = { selected: [] };
+    $scope.customizedColumns.viewType = 128;
+    $scope.customizedColumns.open = function () {
+        this.items.selected = ($scope.monitorView.CustomizedColumns || []).slice();
+        return this.modal.open();
+    };
+    $scope.customizedColumns.removeItemFromSelected = function (displayField) {
+        this.items.selected = $scope.monitorView.CustomizedColumns.filter(function (field) { return field !== displayField; });
+    };
+    $scope.customizedColumns.save = function () {
+        $scope.monitorView.CustomizedColumns = this.items.selected.map(function (field, i) { field.Order = i; return field; });
+    };
 
     $scope.save = function () {
         $scope.pristine = false;
