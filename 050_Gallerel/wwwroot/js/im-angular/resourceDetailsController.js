@@ -1,12 +1,19 @@
 // Resource details (/Monitor/ResourceDetails/{id}): the resource is rendered by the server; its first article's
-// content is loaded from Monitor/Article.
-gallerelApp.controller('resourceDetailsController', ['$scope', '$http', function ($scope, $http) {
+// content is loaded from Monitor/Article, and another linked article's when its row is clicked (loadArticle).
+// An administrator's "Generate with AI" (when the chat is on) opens the assistant drawer and sends it the request.
+gallerelApp.controller('resourceDetailsController', ['$scope', '$http', 'assistantService', function ($scope, $http, assistantService) {
     $scope.pristine = true;
     $scope.articleAvailable = false;
     $scope.init = function (articleId, resourceId, monitorViewId) {
-        $scope.articleId = articleId;
         $scope.resourceId = resourceId;
+        $scope.monitorViewId = monitorViewId;
         if (articleId == null) return;
+        return $scope.loadArticle(articleId, resourceId, monitorViewId);
+    };
+    $scope.loadArticle = function (articleId, resourceId, monitorViewId) {
+        $scope.articleId = articleId;
+        $scope.articleContent = null;
+        $scope.articleError = null;
         $scope.articleLoading = true;
         return $http.get(webClientBaseUrl + 'Monitor/Article', { params: { articleId: articleId, resourceId: resourceId, monitorViewId: monitorViewId || 0 } }).then(function (response) {
             $scope.articleContent = response.data;
@@ -16,5 +23,10 @@ gallerelApp.controller('resourceDetailsController', ['$scope', '$http', function
         }).finally(function () {
             $scope.articleLoading = false;
         });
+    };
+    $scope.generateWithAi = function () {
+        assistantService.isOpen = true;
+        return assistantService.send('Write an Article for the Resource with id ' + $scope.resourceId + ': what it monitors, what its states mean ' +
+            'and what to do when it is not OK, and create it in the Repository.');
     };
 }]);
