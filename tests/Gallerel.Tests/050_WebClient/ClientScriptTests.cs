@@ -197,6 +197,17 @@ public class ClientScriptTests
         foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
             Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
         await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
+
+        // Issue 110 (items 3-5): a monitor view whose user may see its history (UpdateAllRows, 700) and its integrations (703),
+        // here integration 1; the articles page of resource 5 in that view, two articles linked, for the administrator with the chat on.
+        var monitorViewAnswer = host.Answers["/api/MonitorViews/1/"];
+        host.Answers["/api/MonitorViews/1/"] = (200, monitorViewAnswer.Json.Replace("\"CustomizedColumns\":[]", "\"CustomizedColumns\":[],\"Integrations\":[{\"IntegrationId\":1,\"Name\":\"Order flow\"}]"));
+        Prepend("/api/MonitorViews/1/", "UserPermissions", """{"ObjectType":700,"Permitted":true},{"ObjectType":703,"Permitted":true}""");
+        host.Answers["/api/Articles/ListByResource"] = (200, WebClientHost.Items("""{"ArticleId":4,"Title":"Order flow","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}""",
+            """{"ArticleId":6,"Title":"Queue runbook","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}"""));
+        foreach (var (name, url) in new[] { ("monitorViewTabs", "/Monitor/MonitorView/1"), ("resourceDetails", "/Monitor/ResourceDetails/5?monitorViewId=1") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        host.Answers["/api/MonitorViews/1/"] = monitorViewAnswer;
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
