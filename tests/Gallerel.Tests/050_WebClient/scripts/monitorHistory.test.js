@@ -18,6 +18,7 @@ test('the monitor views\' timeline and a monitor view\'s History, Resource Histo
     list.act($ => $('.monitor-timeline a[data-toggle=collapse]').triggerHandler('click'));
     assert.deepEqual(rows(list, '#MonitorViewTimeline .vis-label'), ['Queues']);
     assert.deepEqual(rows(list, '#MonitorViewTimeline .vis-item'), ['OK', 'Error']);
+    list.window.close(); // vis-timeline's resize timer would keep the test running
 
     const view = open('monitorViewTabs', $httpBackend => {
         $httpBackend.whenGET('/api/MonitorViews/1/StatusHistory').respond(collection([{ MonitorView: { MonitorViewId: 1 }, List: [{ DateTime: '2026-12-18T09:00:00', StatusCode: 0 }, { DateTime: '2026-12-18T10:00:00', StatusCode: 2 }] }]));
