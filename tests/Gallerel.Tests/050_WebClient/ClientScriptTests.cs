@@ -213,16 +213,24 @@ public class ClientScriptTests
         host.Answers["/api/Articles/31"] = (200, WebClientHost.Item("""{"ArticleId":31,"Title":"Integration profile","DocumentType":3}"""));
         foreach (var (name, url) in new[] { ("faultsBpmSearchForm", "/Log/FlowSearchForm/1?bpmId=2"), ("faultsNewProfileArticle", "/Repository/ItemEdit?item=Article&profileId=31") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // Issue 109 (items 4 and 5): a monitor page that renders the Mapify and Mermaid buttons (a resource's article) and has
-        // neither modal, and the new map's page (a map's Mapify view creates a map there).
-        host.Answers["/api/Articles/ListByResource"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}"""));
-        foreach (var (name, url) in new[] { ("resourceDetails", "/Monitor/ResourceDetails/5"), ("mapNew", "/Repository/Edit?item=Map") })
-            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        // Issue 109 (item 5): the new map's page (a map's Mapify view creates a map there); item 4's monitor page, which renders the
+        // Mapify and Mermaid buttons (a resource's article) and has neither modal, is issue 110's resourceDetails below.
+        await File.WriteAllTextAsync(Path.Combine(pages, "mapNew.html"), await client.GetStringAsync("/Repository/Edit?item=Map"));
         // Issue 109 (items 1-3): the landscape's relation template as served (integration 7's landscape is issue 102's page).
         await File.WriteAllTextAsync(Path.Combine(pages, "landscapeRelation.html"), await client.GetStringAsync("/Repository/IntegrationLandscapeTemplate?type=relation"));
         // Issue 110 (items 1 and 2): the message page of an event that came with a comment (its Comments tab).
         host.Answers["/api/Search/FlowEvent"] = (200, host.Answers["/api/Search/FlowEvent"].Json.Replace("\"Comments\":[]", "\"Comments\":[" + """{"Text":"Looks fine","CreatedBy":"ann","Created":"2026-12-18T10:30:00+00:00"}""" + "]"));
         await File.WriteAllTextAsync(Path.Combine(pages, "commentViewDetails.html"), await client.GetStringAsync("/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"));
+        // Issue 110 (items 3-5): a monitor view whose user may see its history (UpdateAllRows, 700) and its integrations (703),
+        // here integration 1; the articles page of resource 5 in that view, two articles linked, for the administrator with the chat on.
+        var monitorViewAnswer = host.Answers["/api/MonitorViews/1/"];
+        host.Answers["/api/MonitorViews/1/"] = (200, monitorViewAnswer.Json.Replace("\"CustomizedColumns\":[]", "\"CustomizedColumns\":[],\"Integrations\":[{\"IntegrationId\":1,\"Name\":\"Order flow\"}]"));
+        Prepend("/api/MonitorViews/1/", "UserPermissions", """{"ObjectType":700,"Permitted":true},{"ObjectType":703,"Permitted":true}""");
+        host.Answers["/api/Articles/ListByResource"] = (200, WebClientHost.Items("""{"ArticleId":4,"Title":"Order flow","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}""",
+            """{"ArticleId":6,"Title":"Queue runbook","IsRelatedByResource":true,"IsRelatedByCategory":false,"IsRelatedByApplication":false}"""));
+        foreach (var (name, url) in new[] { ("monitorViewTabs", "/Monitor/MonitorView/1"), ("resourceDetails", "/Monitor/ResourceDetails/5?monitorViewId=1") })
+            await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
+        host.Answers["/api/MonitorViews/1/"] = monitorViewAnswer;
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");
