@@ -16,17 +16,19 @@ namespace Gallerel.Libraries.Model.Config
 
         /// <summary>A documentation profile that composes templates and snippets.</summary>
         DocumentProfile = 3, Knowledge = 4, Document = 5,
+        // The aliases stand in this order so that a value's name (ToString, as the MCP server's search shows it) stays
+        // Article, Snippet, Template, DocumentProfile and Document: .NET picks among equal values by their sorted places.
         HtmlSnippet = Snippet,
         Partial = Snippet,
-        Standard = Article,
         Profile = DocumentProfile,
         KbArticle = Article,
         Manual = Document,
+        All = Article, // the general listing, the Articles list (type 0: "the general article list", Views_Admin_Articles.cs)
         ExampleArticle = Knowledge,
+        Standard = Article,
         ProcedureArticle = Document,
         BuildingBlock = 6,
         BizTalkIntegration = 7,
-        All = Article, // the general listing, the Articles list (type 0: "the general article list", Views_Admin_Articles.cs)
         BizTalkError = 9,
         Menu = 10,
         Text = 11,
