@@ -2,7 +2,7 @@
 // snippetPickerManager, imagePickerManager, iconPickerManager) pick, as a document holds it, handed to insert: an article
 // link ({nda}/slug), a snippet ({nds}/slug), an image ({ndi}/name), a file ({ndf}/name) or an icon
 // ({ndx}/source/reference), as Markdown or, html, as HTML. kind: ArticleLink, Snippet, Image, File or Icon.
-gallerelApp.factory('splitEditorInserts', [function () {
+gallerelApp.factory('splitEditorInserts', ['sharedAssets', function (sharedAssets) {
     var sources = { fontawesome: 'fa', mermaid: 'mermaid', custom: 'custom' };
     return function (scope, kind, html, insert) {
         function link(text, href) { return html ? '<a href="' + href + '">' + text + '</a>' : '[' + text + '](' + href + ')'; }
@@ -11,10 +11,10 @@ gallerelApp.factory('splitEditorInserts', [function () {
             Snippet: function () { scope.snippetPickerManager.open({ documentType: 1, select: function (snippet) { insert('{nds}/' + snippet.Slug); } }); },
             Image: function () {
                 scope.imagePickerManager.open({
-                    select: function (image, choice) { insert(html ? '<img src="{ndi}/' + image.Name + '" alt="' + choice.altText + '" />' : '![' + choice.altText + ']({ndi}/' + image.Name + ')'); }
+                    select: function (image, choice) { var reference = sharedAssets.reference('image', image.Name); insert(html ? '<img src="' + reference + '" alt="' + choice.altText + '" />' : '![' + choice.altText + '](' + reference + ')'); }
                 });
             },
-            File: function () { scope.imagePickerManager.open({ mode: 'file', select: function (file, choice) { insert(link(choice.displayText, '{ndf}/' + file.Name)); } }); },
+            File: function () { scope.imagePickerManager.open({ mode: 'file', select: function (file, choice) { insert(link(choice.displayText, sharedAssets.reference('file', file.Name))); } }); },
             Icon: function () {
                 scope.iconPickerManager.open(null, function (icon) {
                     var reference = icon.iconSource === 'fontawesome' ? icon.iconReference.replace(/ /g, '/') : icon.iconReference.replace(/^icons\/mermaid\/|\.svg$/g, '');
