@@ -1,7 +1,8 @@
 // Resource details (/Monitor/ResourceDetails/{id}): the resource is rendered by the server; its first article's
-// content is loaded from Monitor/Article, and another linked article's when its row is clicked (loadArticle).
+// content is loaded from Monitor/Article, and another linked article's when its row is clicked (loadArticle); its
+// custom metadata card shows that article's (api/Articles/N), or is hidden when it has none.
 // An administrator's "Generate with AI" (when the chat is on) opens the assistant drawer and sends it the request.
-gallerelApp.controller('resourceDetailsController', ['$scope', '$http', 'assistantService', function ($scope, $http, assistantService) {
+gallerelApp.controller('resourceDetailsController', ['$scope', '$http', 'assistantService', 'webApiService', function ($scope, $http, assistantService, webApiService) {
     $scope.pristine = true;
     $scope.articleAvailable = false;
     $scope.init = function (articleId, resourceId, monitorViewId) {
@@ -15,6 +16,10 @@ gallerelApp.controller('resourceDetailsController', ['$scope', '$http', 'assista
         $scope.articleContent = null;
         $scope.articleError = null;
         $scope.articleLoading = true;
+        webApiService.get('api/Articles/' + articleId, { resourceId: resourceId, monitorViewId: monitorViewId }).then(function (result) {
+            $scope.article = result.items[0];
+            $scope.noCustomMetaDataFound = !($scope.article.CustomMetaDatas || []).length;
+        });
         return $http.get(webClientBaseUrl + 'Monitor/Article', { params: { articleId: articleId, resourceId: resourceId, monitorViewId: monitorViewId || 0 } }).then(function (response) {
             $scope.articleContent = response.data;
             $scope.articleAvailable = true;

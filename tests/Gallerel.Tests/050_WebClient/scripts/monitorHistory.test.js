@@ -66,6 +66,7 @@ test('a resource\'s linked article is shown when its row is clicked', () => {
     const page = open('resourceDetails', $httpBackend => {
         $httpBackend.whenGET('/Monitor/Article?articleId=4&monitorViewId=1&resourceId=5').respond('<h2>Order flow</h2>');
         $httpBackend.whenGET('/Monitor/Article?articleId=6&monitorViewId=1&resourceId=5').respond('<h2>Queue runbook</h2><p>Restart the queue.</p>');
+        $httpBackend.whenGET(/^\/api\/Articles\/[46]\?/).respond(collection([{ CustomMetaDatas: [] }])); // the custom metadata card's
     });
     page.flush();
     assert.equal(page.text('#articleText h2'), 'Order flow');
@@ -78,6 +79,7 @@ test('Generate with AI opens the assistant drawer and sends it the request for t
     const sent = [];
     const page = open('resourceDetails', $httpBackend => {
         $httpBackend.whenGET(/^\/Monitor\/Article\?/).respond('<h2>Order flow</h2>');
+        $httpBackend.whenGET(/^\/api\/Articles\/4\?/).respond(collection([{ CustomMetaDatas: [] }]));
     }, window => {
         window.signalR = { HubConnectionBuilder: function () {
             this.withUrl = () => this;

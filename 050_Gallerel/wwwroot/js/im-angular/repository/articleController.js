@@ -6,9 +6,10 @@
 // message types, end points and domains), and their Edit picks them in their modals (applicationsManager ...:
 // the chosen ones are put on the article, which Save sends); the Refresh from BizTalk options modal gets its manager. The custom metadata card edits the article's CustomMetaDatas, which Save sends.
 // A BizTalk-generated one's Refresh from BizTalk regenerates it (bizTalkArticleRefreshService) and loads it again, or
-// shows why the Web API refused to (its message panel).
+// shows why the Web API refused to (its message panel); a generated Integration Article's Edit selection does so on the
+// routes picked (bizTalkRoutePickerService).
 // A new article's slug follows its title (articleNamingService); a slug that breaks its pattern or that another article
-// has (api/Articles/{id}/IsSlugAvailable) is refused; Clone asks the copy's name and opens the copy
+// has (api/Articles/{id}/IsSlugAvailable) is refused; Clone (and Copy as Template) asks the copy's name and opens the copy
 // (DuplicateManager); the Delete and Restore confirms delete (api/Articles/N) or restore (.../Restore) it; the History
 // card and the revision modal are the article's history (articleHistoryService); its Document Profile and sections
 // are articleCompositeService's. A Document Profile's structure (its parts: snippets, content and generated sections)
@@ -18,9 +19,9 @@
 // (splitEditorManager). A Snippet part's New Snippet posts a Snippet of the name typed in (NewSnippetModal) to
 // api/Articles and selects it in the part.
 gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'webApiService', 'CustomMetaDataManager', 'bizTalkArticleRefreshService',
-    'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService', 'articleTemplateVariablesService', 'nameInUse',
+    'articleNamingService', 'DuplicateManager', 'articleHistoryService', 'articleCompositeService', 'articleTemplateVariablesService', 'nameInUse', 'bizTalkRoutePickerService',
     function ($scope, $element, $window, webApiService, CustomMetaDataManager, bizTalkArticleRefreshService, articleNamingService, DuplicateManager, articleHistoryService,
-        articleCompositeService, articleTemplateVariablesService, nameInUse) {
+        articleCompositeService, articleTemplateVariablesService, nameInUse, pickers) {
         $scope.apiCalls = webApiService.connection();
         $scope.bizTalkCalls = webApiService.connection();
         $scope.pristine = true;
@@ -75,12 +76,23 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         };
 
         $scope.isBizTalkGenerated = function () { return !!($scope.article && $scope.article.GenerationSource === 'BizTalk'); };
+        function refreshed(result) {
+            var refused = bizTalkArticleRefreshService.refused(result);
+            if (refused) $scope.bizTalkCalls.message = 'Not refreshed: ' + refused;
+            else $scope.init($scope.article.ArticleId);
+        }
         $scope.refreshFromBizTalk = function () {
-            bizTalkArticleRefreshService.refresh([$scope.article.ArticleId], null, null, $scope.bizTalkCalls).then(function (result) {
-                var refused = bizTalkArticleRefreshService.refused(result);
-                if (refused) $scope.bizTalkCalls.message = 'Not refreshed: ' + refused;
-                else $scope.init($scope.article.ArticleId);
-            });
+            bizTalkArticleRefreshService.refresh([$scope.article.ArticleId], null, null, $scope.bizTalkCalls).then(refreshed);
+        };
+        // A generated Integration Article (GenerationKey gen:biztalk:<application>:integration:<key>, as the Articles list
+        // tells): Edit selection opens the route picker on its routes and saves those ticked, which regenerates it.
+        $scope.isBizTalkIntegrationArticle = function () { return $scope.isBizTalkGenerated() && /^gen:biztalk:.*:integration:/.test($scope.article.GenerationKey || ''); };
+        $scope.editBizTalkSelection = function () {
+            pickers.selection($scope.article.ArticleId).then(function (selection) {
+                return pickers.open({ logAgentValueId: selection.LogAgentValueId, target: selection });
+            }).then(function (definition) {
+                return pickers.updateSelection(definition.ArticleId, { RouteIds: definition.RouteIds, IntegrationKeyPattern: definition.IntegrationKeyPattern }).then(refreshed);
+            }).catch(function (message) { if (message !== 'cancelled') $scope.bizTalkCalls.message = message; });
         };
 
         $scope.isShipped = function () { return !!($scope.article && $scope.article.IsShipped); };
@@ -118,6 +130,7 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
         $scope.duplicateManager = new DuplicateManager('api/Articles', openCopy);
         $scope.copyAsTemplateManager = new DuplicateManager('api/Articles', openCopy, { targetDocumentType: 2 });
         $scope.openCloneModal = function () { $scope.duplicateManager.open($scope.article.ArticleId); };
+        $scope.openCopyAsTemplateModal = function () { $scope.copyAsTemplateManager.open($scope.article.ArticleId); };
 
         // A new article from a Template (Repository/ItemEdit?item=Article&templateId=N), whose {{ variables }} the server
         // could not fill in are typed in and applied to its content.
@@ -140,9 +153,7 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
                     return { id: p.DocumentProfilePartId, kind: p.Kind, name: p.Name, snippetArticleId: p.SnippetArticleId, sectionKey: p.SectionKey, isMasterContentPart: p.IsMasterContentPart, isRequired: p.IsRequired };
                 });
             });
-            webApiService.get('api/Articles', { documentType: 1, numberOfItems: 1000, page: 1 }).then(function (result) {
-                designer.snippetOptions = result.items.map(function (s) { return { id: s.ArticleId, name: s.Title }; });
-            });
+            $scope.onDesignerSnippetSelectToggled(true);
             webApiService.get('api/Articles/GeneratedSections').then(function (result) {
                 designer.generatedSections = result.items.map(function (s) { return { key: s.Key, title: s.Title, description: s.Description, profileKind: s.ProfileKind }; });
             });
@@ -167,6 +178,14 @@ gallerelApp.controller('articleController', ['$scope', '$element', '$window', 'w
             designer.parts.forEach(function (p) { p.isMasterContentPart = p === part; });
             $scope.pristine = false;
         };
+        // A Snippet part's picker: the Snippets, loaded again as it opens, each shown by its name.
+        $scope.onDesignerSnippetSelectToggled = function (isOpen) {
+            if (!isOpen) return;
+            webApiService.get('api/Articles', { documentType: 1, numberOfItems: 1000, page: 1 }).then(function (result) {
+                designer.snippetOptions = result.items.map(function (s) { return { id: s.ArticleId, name: s.Title }; });
+            });
+        };
+        $scope.getSnippetOptionName = function (option) { return option && option.name; };
         $scope.getSnippetEditHref = function (part) { return part.snippetArticleId ? webClientBaseUrl + 'Repository/ItemEdit?item=Snippet&id=' + part.snippetArticleId : null; };
         var newSnippet = $scope.newSnippetManager = new ModalHandle();
         newSnippet.apiCalls = webApiService.connection();
