@@ -207,6 +207,10 @@ Write(await Html.PartialAsync("Admin/Repository/Parts/_C4Breadcrumb", new Galler
             // Mermaid and Print stay disabled until mermaidSource is non-empty, because an empty
             // source gives nothing to render.
             WriteLiteral("\r\n                <button class=\"btn btn-sm btn-primary n-mermaid-button\" ng-click=\"openMermaidView()\" ng-disabled=\"!mermaidSource\" title=\"Open in Mermaid modal with zoom, download and more\">\r\n                    <img src=\"/api/icons/mermaid/mermaid/mermaid.live.logo.svg\" alt=\"Mermaid\" width=\"14\" height=\"14\" class=\"n-mermaid-icon\" /> Mermaid\r\n                </button>\r\n                ");
+
+    // Shown only when isDynamicDiagram(diagram) is true. It opens the same Mermaid modal with
+    // diagramType 'sequence', passing this diagram's C4DiagramId.
+    WriteLiteral("\r\n                <button type=\"button\" class=\"btn btn-sm btn-primary n-mermaid-button\" ng-if=\"isDynamicDiagram(diagram)\" ng-click=\"openMermaidModal(MapTypeEnum.C4Diagram, diagram.C4DiagramId, { diagramType: \'sequence\' })\" title=\"Show the numbered steps as a Mermaid sequence diagram\" aria-label=\"Show the steps as a sequence\" data-testid=\"c4-open-sequence-btn\">\r\n                    <img src=\"/api/icons/mermaid/mermaid/mermaid.live.logo.svg\" alt=\"Mermaid\" class=\"n-mermaid-fw\" /> Sequence\r\n                </button>\r\n                ");
             
             #line 38 "D:\Gallerel\WebClientCore\Views\Shared\Admin\Repository\C4DiagramViewPartial.cshtml"
            Write(await Html.PartialAsync("Admin/Repository/_C4ExportDropdown", new Gallerel.WebClientCore.Models.Parts.C4ExportDropdownPart()));

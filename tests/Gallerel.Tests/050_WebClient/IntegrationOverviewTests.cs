@@ -33,4 +33,18 @@ public class IntegrationOverviewTests
         Assert.Equal(["Service/3 Order intake", "Contract/7 Order contract", "MessageType/4 Order", "EndPoint/6 Orders out", "EndPoint/5 Orders queue", "System/2 ERP"], pills);
         Assert.DoesNotContain("id=\"reportsLink\"", html);
     }
+
+    // Issue 118 (item 4): the full integration's page, whose partial prints it when asked with ?print.
+    [Fact]
+    public async Task ViewIntegration_RendersTheFullIntegration()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":310,"Permitted":true}]}"""));
+        host.Answers["/api/integrations/1/"] = (200, WebClientHost.Item("""{"IntegrationId":1,"Name":"Order flow","Services":[]}"""));
+        var response = await host.CreateClient().GetAsync("/Repository/ViewIntegration/1?print");
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("<h2>Order flow</h2>", html);
+        Assert.Contains("window.location.href.indexOf(\"ViewIntegration\")", html);
+    }
 }

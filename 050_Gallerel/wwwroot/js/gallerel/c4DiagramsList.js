@@ -11,7 +11,7 @@
 // (archives: an archived diagram, DiagramState 3, counts as deleted) and Permanently Delete of the checked diagrams
 // (multiCheck, batch: POST api/C4Diagrams/Tags|Delete/Batch; hardDeleteDiagrams: the archived ones, POST
 // api/C4Diagrams/HardDelete/Batch, its refusals shown on the page's apiCalls).
-gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', 'c4DiagramSetSelectorService', 'multiCheck', 'withSelectedBatch', 'hardDeleteBatch', function ($window, webApiService, c4DiagramHelpers, CustomMetaDataManager, c4DiagramSetSelectorService, multiCheck, withSelectedBatch, hardDeleteBatch) {
+gallerelApp.factory('c4DiagramsList', ['$window', '$http', 'webApiService', 'c4DiagramHelpers', 'CustomMetaDataManager', 'c4DiagramSetSelectorService', 'multiCheck', 'withSelectedBatch', 'hardDeleteBatch', function ($window, $http, webApiService, c4DiagramHelpers, CustomMetaDataManager, c4DiagramSetSelectorService, multiCheck, withSelectedBatch, hardDeleteBatch) {
     var levels = c4DiagramHelpers.levelOptions, states = c4DiagramHelpers.stateOptions, modes = c4DiagramHelpers.modeOptions;
     var layerName = { 2: 'Container', 3: 'Component' }, levelIcons = ['fa-globe', 'fa-sitemap', 'fa-cubes', 'fa-cube', 'fa-route', 'fa-server'];
     return {
@@ -113,6 +113,10 @@ gallerelApp.factory('c4DiagramsList', ['$window', 'webApiService', 'c4DiagramHel
             $scope.onDeclineOpenCreatedDiagramDesigner = function () { $('#ConfirmModalOpenCreatedC4DiagramDesigner').modal('hide'); };
 
             $scope.openDesigner = function (diagram) { $window.location.href = c4DiagramHelpers.routes.diagramDesign(diagram.C4DiagramSetId, diagram.C4DiagramId); };
+            // A row's Show Diagram in Mermaid: the diagram's own markup (api/C4Diagrams/{id}/mermaid) in the Mermaid modal.
+            $scope.openMermaid = function (diagram) {
+                return $http.get(webClientBaseUrl + 'api/C4Diagrams/' + diagram.C4DiagramId + '/mermaid', { responseType: 'text' }).then(function (response) { $scope.openMermaidSource(response.data, diagram.Name); });
+            };
             $scope.cloneDiagramAsDraft = function (diagram) {
                 return webApiService.post('api/C4Diagrams/' + diagram.C4DiagramId + '/Clone?diagramState=2', {}, $scope.apiCalls).then(reload);
             };

@@ -9,7 +9,6 @@ gallerelApp.controller('c4diagramDetailController', ['$scope', '$element', '$con
     c4RelatedDiagramsToolbox.attach($scope);
     c4StepsToolbox.attach($scope);
 
-    $scope.isDynamicDiagram = function (diagram) { return !!diagram && diagram.DiagramType === 4; };
     $scope.$watch('diagram', function (diagram) {
         if (!diagram) return;
         $scope.loadRelatedDiagrams();

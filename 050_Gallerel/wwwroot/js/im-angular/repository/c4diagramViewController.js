@@ -13,6 +13,7 @@ gallerelApp.controller('c4diagramViewController', ['$scope', '$element', '$http'
     $scope.getDiagramStateName = c4DiagramHelpers.stateName;
     $scope.getDiagramStateBadgeClass = c4DiagramHelpers.stateBadgeClass;
     $scope.isLoading = true;
+    $scope.isDynamicDiagram = function (diagram) { return !!diagram && diagram.DiagramType === 4; };
 
     $scope.init = function (diagramId) {
         $scope.diagramId = diagramId;

@@ -2,7 +2,8 @@
 // (api/Mapify/Relations: the nodes and edges within the traversal depth and relation limit) as the diagram type chosen
 // (MermaidDiagramTypes, below: flowchart, ER, mindmap, C4, architecture, class; the dependency, impact and domain views), whose
 // direction, edge labels, depth and limit the toolbar changes; a type the graph gives nothing to show is disabled with its
-// reason. Markup given as it is (a C4 diagram's) is drawn alone.
+// reason. Markup given as it is (a C4 diagram's) is drawn alone, and so is a Dynamic C4 diagram's numbered steps
+// (options.diagramType 'sequence': api/C4Diagrams/{id}/Sequence) as a sequence diagram.
 // Mermaid draws the markup into the modal; zoom, print, copy of the markup and download as SVG, PNG or JPG.
 gallerelApp.controller('mermaidModalController', ['$scope', '$q', '$timeout', 'webApiService', 'MermaidModalService', function ($scope, $q, $timeout, webApiService, MermaidModalService) {
     var directions = ['TD', 'LR', 'BT', 'RL'], drawn = 0, element, types = MermaidDiagramTypes;
@@ -27,11 +28,22 @@ gallerelApp.controller('mermaidModalController', ['$scope', '$q', '$timeout', 'w
         MermaidModalService.modal = { openItem: openItem, openSource: openSource };
     };
 
-    function openItem(mapType, id) {
+    function openItem(mapType, id, options) {
+        if (options && options.diagramType === 'sequence') return openSequence(id);
         var name = Object.keys(MapTypeEnum).filter(function (key) { return MapTypeEnum[key] === mapType; })[0];
         angular.extend(m, { entityType: name, entityId: id, isSourceOnlyMode: false, modalTitle: name + ' ' + id, titleIconClass: 'far fa-fw fa-diagram-project', entityDescription: null, entityWebSite: null });
         $scope.modal.open();
         $scope.refresh();
+    }
+
+    function openSequence(id) {
+        return webApiService.get('api/C4Diagrams/' + id + '/Sequence', null, $scope.apiCalls).then(function (result) {
+            var sequence = result.items[0] || {}, lines = ['sequenceDiagram'], text = function (value) { return String(value || '').replace(/[;#]/g, ' '); };
+            (sequence.Participants || []).forEach(function (p) { lines.push('    participant ' + p.Id + ' as ' + text(p.Name)); });
+            (sequence.Steps || []).forEach(function (step) { lines.push('    ' + step.FromId + '->>' + step.ToId + ': ' + step.Number + '. ' + text(step.Label)); });
+            openSource(lines.join('\n'), 'Sequence');
+            m.errorMessage = sequence.Unavailable || null;
+        });
     }
 
     function openSource(source, title) {
