@@ -233,6 +233,18 @@ public class WebClientJobTests
         Assert.Contains("1 event found", await client.GetStringAsync("/Log/FlowSearch?logViewId=1&searchJson=" + Uri.EscapeDataString(searchJson)));
     }
 
+    // Issue 117 (item 3): the result's Export to CSV address answers the search's events as a CSV file.
+    [Fact]
+    public async Task LogSearch_ExportsTheResultAsCsv()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","UserPermissions":[{"ObjectType":100,"Permitted":true},{"ObjectType":110,"Permitted":true}],"CustomizedColumns":[],"AvailableDisplayFields":[],"GroupByFields":[]}"""));
+        host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":1,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFieldValues":[]}}]}}""");
+        var response = await host.CreateClient().GetAsync("/Log/FlowSearch?logViewId=1&csv=-1&csvDelimeter=,&searchJson=" + Uri.EscapeDataString("""{"Page":1,"NumberOfItems":50}"""));
+        Assert.EndsWith(".csv", response.Content.Headers.ContentDisposition?.FileName);
+        Assert.Contains("Order 4711 received", await response.Content.ReadAsStringAsync());
+    }
+
     [Fact]
     public async Task ResourceHistory_ShowsTheResourceTheWebApiReturned()
     {

@@ -1,6 +1,6 @@
 // Log View search (/Log/LogView/{id}): the search form's filters (ng-init from the server) go as searchJson to
 // /Log/FlowSearch, whose result (events or groups) is shown below the form and bound to this scope: paging and the
-// buttons of the result call back here (the checked rows' bulk delete and comment too).
+// buttons of the result call back here (the checked rows' bulk delete and comment, the result's export to CSV too).
 gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$element', 'webApiService', function ($scope, $http, $compile, $element, webApiService) {
     $scope.searchParameters = { filterGroups: [] };
     $scope.postGroupSearchParameters = { filterGroups: [] };
@@ -134,6 +134,20 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
                 $('#BulkCommentModal').modal('hide');
                 return $scope.search();
             });
+        }
+    };
+
+    // The result toolbar's Export to CSV (PrintSettingsModal, which a BPM's search does not render): the search from the
+    // page shown up to the page given (-1: every page), split by the delimiter given, downloaded from Log/FlowSearch's csv.
+    $scope.printSettingsManager = {
+        exportable: $element.find('#PrintSettingsModal').length > 0,
+        pages: -1,
+        delimiter: ';',
+        open: function () { $('#PrintSettingsModal').modal('show'); },
+        close: function () { $('#PrintSettingsModal').modal('hide'); },
+        url: function () {
+            var logViewId = $element.find('input[name=logViewId]').val();
+            return webClientBaseUrl + 'Log/FlowSearch?' + $.param({ logViewId: logViewId, searchJson: $scope.searchJson(), csv: this.pages, csvDelimeter: this.delimiter });
         }
     };
 
