@@ -7,7 +7,7 @@ gallerelApp.controller('timeIntervalController', ['$scope', '$window', 'webApiSe
     $scope.apiCalls = webApiService.connection();
     $scope.timeUnits = $window.timeUnits || [];
     $scope.pristine = true;
-    var stop, configurationId;
+    var stop, configurationId, requests = 0;
 
     function show(timeInterval) {
         if (stop) stop();
@@ -17,14 +17,14 @@ gallerelApp.controller('timeIntervalController', ['$scope', '$window', 'webApiSe
         var loaded = angular.copy(timeInterval);
         stop = $scope.$watch('timeInterval', function (value) {
             $scope.pristine = angular.equals(value, loaded);
-            if (value.Quantity === loaded.Quantity && value.Unit === loaded.Unit) { $scope.inUse = $scope.nameCheckPending = false; return; }
+            if (value.Quantity === loaded.Quantity && value.Unit === loaded.Unit) { requests++; $scope.inUse = $scope.nameCheckPending = false; return; }
             if (value.Quantity == null || value.Unit == null) return;
             $scope.nameCheckPending = true;
-            var url = 'api/TimeIntervals/' + (value.TimeIntervalId ? value.TimeIntervalId + '/' : '') + 'IsAvailable';
+            // Only the answer to the latest check counts (one is sent a keystroke).
+            var asked = ++requests, url = 'api/TimeIntervals/' + (value.TimeIntervalId ? value.TimeIntervalId + '/' : '') + 'IsAvailable';
             webApiService.get(url, { quantity: value.Quantity, unit: value.Unit }, $scope.apiCalls).then(function (result) {
-                if (value !== $scope.timeInterval) return;
-                $scope.inUse = result.items[0] === false;
-            }).finally(function () { $scope.nameCheckPending = false; });
+                if (asked === requests) $scope.inUse = result.items[0] === false;
+            }).finally(function () { if (asked === requests) $scope.nameCheckPending = false; });
         }, true);
     }
 

@@ -48,10 +48,10 @@ ListManager.prototype.confirm = function (items) { this.scope.$eval(this.list + 
 // ApplicationModal, AlarmPluginModal; IntegrationModal, ServiceModal, ContractModal, CustomFieldModal, CategoryModal)
 // that picks items of a route for the page's manager. `init(modalId, manager)` gives the manager the modal, which opens
 // on the items chosen so far (manager.open() passes them: modal.open(items)); All lists the route's items (filtered,
-// sorted, deleted ones on request) with the chosen ones checked (by idName), Selected lists the chosen ones, and Confirm
-// hands them to manager.confirm.
+// sorted, deleted ones on request, by the modal's other filters as selectDirectors.query sends them) with the chosen
+// ones checked (by idName), Selected lists the chosen ones, and Confirm hands them to manager.confirm.
 function pickerModalController(route, idName) {
-    return ['$scope', '$filter', 'NgTableParams', 'webApiService', function ($scope, $filter, NgTableParams, webApiService) {
+    return ['$scope', '$filter', 'NgTableParams', 'webApiService', 'selectDirectors', function ($scope, $filter, NgTableParams, webApiService, selectDirectors) {
         var manager, opened, selected = [];
         var all = { filters: { filter: '', includeDeleted: false }, masterCheckbox: false, pagination: { length: 0 }, count: 0, showCount: 0 };
         var chosen = { filters: { filter: '' }, masterCheckbox: false, pagination: { length: 0 }, count: 0 };
@@ -63,7 +63,7 @@ function pickerModalController(route, idName) {
         all.ngTable = new NgTableParams({ page: 1, count: 10 }, {
             getData: function (params) {
                 if (!opened) return [];
-                var query = { numberOfItems: params.count(), page: params.page(), filter: all.filters.filter, includeDeleted: all.filters.includeDeleted };
+                var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: all.filters.filter, includeDeleted: all.filters.includeDeleted }, selectDirectors.query(all.filters));
                 var sorting = params.orderBy()[0];
                 if (sorting) query.orderBy = sorting.replace(/^\+/, '');
                 return webApiService.get(route, query).then(function (result) {
@@ -89,7 +89,7 @@ function pickerModalController(route, idName) {
             }
         });
 
-        $scope.$watchGroup(['tableControl.table.all.filters.filter', 'tableControl.table.all.filters.includeDeleted'], function (value, old) { if (value !== old) all.ngTable.reload(); });
+        $scope.$watch('tableControl.table.all.filters', function (value, old) { if (value !== old) all.ngTable.reload(); }, true);
         $scope.$watch('tableControl.table.selected.filters.filter', function (value, old) { if (value !== old) chosen.ngTable.reload(); });
 
         function choose(item, on) {

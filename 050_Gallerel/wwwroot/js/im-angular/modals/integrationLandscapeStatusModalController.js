@@ -1,10 +1,12 @@
 // The status modal of a landscape's or BPM diagram's item (Modals/Repository/LandscapeStatusModal, "Resources for the '{name}' {what}"):
 // its manager hands itself to init(modalId, manager, isAdministrator) and gets the modal back, whose open(name, what,
-// resources) lists the resources in an ng-table that the headers sort; a row's Action menu loads the resource's remote
-// actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer (or a metric's) in the Remote Action
-// modal. The integration landscape's item status opens it (integrationLandscapeTabController), and the BPM diagram
-// from a service's status badge (bpmDiagramController).
-gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', 'NgTableParams', 'RemoteActionManager', function ($scope, NgTableParams, RemoteActionManager) {
+// resources) lists the resources in an ng-table that the headers sort and its filters narrow (the text, and each other
+// one by the resource's item of that kind: filters.monitorAgent by MonitorAgent.MonitorAgentId); a row's Action menu
+// loads the resource's remote actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer (or a
+// metric's) in the Remote Action modal. The integration landscape's item status opens it
+// (integrationLandscapeTabController), and the BPM diagram from a service's status badge (bpmDiagramController).
+gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '$filter', 'NgTableParams', 'RemoteActionManager', function ($scope, $filter, NgTableParams, RemoteActionManager) {
+    var held = [];
     $scope.modal = new ModalHandle();
     $scope.filters = { filter: '' };
     $scope.rs = {};
@@ -19,12 +21,23 @@ gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '
                 $scope.name = name;
                 $scope.what = what;
                 $scope.numberOfResources = (resources || []).length;
-                $scope.tableParams.settings({ dataset: resources || [] });
+                held = resources || [];
+                show();
                 $scope.modal.open();
             },
             close: function () { $scope.modal.close(); }
         };
     };
+
+    function show() {
+        $scope.tableParams.settings({ dataset: $filter('filter')(held, $scope.filters.filter).filter(function (resource) {
+            return Object.keys($scope.filters).every(function (key) {
+                var kind = key.charAt(0).toUpperCase() + key.slice(1), value = $scope.filters[key];
+                return key === 'filter' || value == null || (resource[kind] || {})[kind + 'Id'] === value;
+            });
+        }) });
+    }
+    $scope.$watch('filters', function (value, old) { if (value !== old) show(); }, true);
 
     $scope.sortBy = function (field) { $scope.tableParams.sorting(field, $scope.tableParams.isSortBy(field, 'asc') ? 'desc' : 'asc'); };
     $scope.sortByClass = function (field) { return { 'sort-asc': $scope.tableParams.isSortBy(field, 'asc'), 'sort-desc': $scope.tableParams.isSortBy(field, 'desc') }; };

@@ -21,7 +21,8 @@ gallerelApp.factory('viewsModals', function () {
     return modals;
 });
 
-function viewsModalController(route, idName) {
+// viewsModalController(route, idName, extra): `extra` is sent with the list's own parameters.
+function viewsModalController(route, idName, extra) {
     return ['$scope', 'webApiService', 'viewsModals', function ($scope, webApiService, viewsModals) {
         var modalId, confirmed, loaded = {};
         $scope.filters = { filter: '', includeDeleted: false };
@@ -29,7 +30,7 @@ function viewsModalController(route, idName) {
         $scope.chosen = [];
 
         $scope.load = function () {
-            var query = { numberOfItems: 1000, page: 1, filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            var query = angular.extend({ numberOfItems: 1000, page: 1, filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, extra);
             return webApiService.get(route, query, $scope.apiCalls).then(function (result) {
                 result.items.forEach(function (view) { view.checked = $scope.chosen.indexOf(view[idName]) >= 0; loaded[view[idName]] = view; });
                 $scope.views = result.items;

@@ -1,11 +1,11 @@
 // The pickers of a BPM's designer (Parts/BPMDiagram, editable): Modals/Repository/SelectServiceModal and, with the
 // same form, SelectBPMModal (selectBPMModalController). The manager hands itself to init(modalId, manager) and gets
 // the modal back, whose open({ occupied, use, cancel }) lists the items of api/Services (api/BPMs) by name, deleted ones
-// on request, those already in the BPM (occupied) marked; a row's Use, or the footer's Use for the checked row, hands
+// on request, by direction and system (selectDirectors.query), those already in the BPM (occupied) marked; a row's Use, or the footer's Use for the checked row, hands
 // the item to use; the service modal's Add Service tab posts a new service (api/Services), which is then used. Closed
 // without a Use, it calls cancel.
 function selectRepositoryItemModal(route, idKey) {
-    return ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+    return ['$scope', 'NgTableParams', 'webApiService', 'selectDirectors', function ($scope, NgTableParams, webApiService, selectDirectors) {
         var manager, modalId, options = {}, used;
         var all = { filters: { filter: '', includeDeleted: false }, pagination: { length: 0 }, count: 0, showCount: 0 };
         $scope.tableControl = { table: { all: all } };
@@ -16,7 +16,7 @@ function selectRepositoryItemModal(route, idKey) {
         all.ngTable = new NgTableParams({ page: 1, count: 10 }, {
             getData: function (params) {
                 if (!options.use) return [];
-                var query = { numberOfItems: params.count(), page: params.page(), filter: all.filters.filter, includeDeleted: all.filters.includeDeleted };
+                var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: all.filters.filter, includeDeleted: all.filters.includeDeleted }, selectDirectors.query(all.filters));
                 return webApiService.get(route, query).then(function (result) {
                     var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                     params.total(total);
@@ -30,7 +30,7 @@ function selectRepositoryItemModal(route, idKey) {
                 });
             }
         });
-        $scope.$watchGroup(['tableControl.table.all.filters.filter', 'tableControl.table.all.filters.includeDeleted'], function (value, old) { if (value !== old) all.ngTable.reload(); });
+        $scope.$watch('tableControl.table.all.filters', function (value, old) { if (value !== old) all.ngTable.reload(); }, true);
 
         $scope.tableControl.checkboxChange = function (item) {
             $scope.tableData.forEach(function (other) { if (other !== item) other.checked = false; });
