@@ -12,6 +12,7 @@ test('an integration landscape draws its systems, their services and contracts a
     const saved = [];
     const page = landscape('integrationLandscape', $httpBackend => {
         $httpBackend.whenGET('/api/Resources/StatusByServiceIds?ids=71,72,73').respond(collection([{ 71: 0, 72: 2 }]));
+        $httpBackend.whenGET(/\/api\/(Services|Contracts)\/RelatedInOtherIntegrations/).respond(collection([false]));
         $httpBackend.whenGET('/api/Services/72').respond(collection([{ ServiceId: 72, Resources: [{ ResourceId: 5, Name: 'ERP inbound queue', MonitorAgent: { Name: 'MSMQ agent' } }] }]));
         $httpBackend.whenPUT('/api/Integrations/7/IntegrationLandscape').respond((m, u, data) => { saved.push(JSON.parse(data)); return [200, collection([{}])]; });
     });

@@ -8,6 +8,7 @@ function open(answer) {
     const put = {};
     const page = landscape('integrationLandscape', $httpBackend => {
         $httpBackend.whenGET(/\/api\/Resources\/StatusByServiceIds/).respond(collection([{}]));
+        $httpBackend.whenGET(/\/api\/(Services|Contracts)\/RelatedInOtherIntegrations/).respond(collection([false]));
         $httpBackend.whenGET('/api/Integrations/7').respond(() => [200, collection([JSON.parse(JSON.stringify(integration))])]);
         $httpBackend.whenPUT(/\/api\/\w+\/\d+$/).respond((m, url, data) => { put[url] = JSON.parse(data); return [200, collection([put[url]])]; });
         answer($httpBackend);

@@ -8,7 +8,8 @@
 // The templates' menus: Remove takes a service or contract (a system: its items) out of the integration (PUT
 // api/Integrations/N) and off the landscape; Add System and a system's add menu put a new system, service or contract on
 // it, whose picker (api/Systems, api/Services, api/Contracts of the system and direction) chooses one or creates it
-// (POST), an item joining the integration; a relation's Delete relation takes the outbound relation off its service
+// (POST), an item joining the integration with its relations drawn; a relation's Delete relation, offered when no other
+// integration holds it (api/Services|Contracts/RelatedInOtherIntegrations), takes the outbound relation off its service
 // (PUT api/Services/N), or the service off its contract (PUT api/Contracts/N). Quick Edit of the integration, a system, a
 // service or a contract: the edit modals (editRepositoryItemModalController), the node redrawn with what was saved. Add
 // C4 Diagrams: a set picked or created (c4DiagramSetSelectorService) and the flags POSTed to
@@ -33,7 +34,7 @@ gallerelApp.controller('integrationLandscapeTabController', ['$scope', '$element
             off();
             angular.extend($scope, toolkit.layout(preinit.inData.jsPlumbJson || {}));
             $scope.empty = !$scope.repositoryItems.length;
-            $scope.relations.forEach(function (r) { r.isRemovable = true; });
+            $scope.relations.forEach(askRemovable);
             checkSystems();
             // $target: the search's filter and ui-select's comparisons pass over $ names (a system and its items refer to each other).
             $scope.$search.values = $scope.systemGroups.map(function (g) { return { id: g.systemId, name: g.name, $target: g }; })
@@ -89,6 +90,16 @@ gallerelApp.controller('integrationLandscapeTabController', ['$scope', '$element
             without($scope.repositoryItems, item);
             if (item.group) without(item.group.items, item);
             $scope.relations = $scope.relations.filter(function (r) { return r.source !== item && r.target !== item; });
+        }
+
+        // Delete relation is offered only for a relation no other integration holds (api/Services or
+        // api/Contracts/RelatedInOtherIntegrations answers true or false).
+        function askRemovable(relation) {
+            var contract = relation.source.kind === 'contract', params = { integrationId: $scope.preinit.inData.integrationId };
+            if (contract) angular.extend(params, { contractId: relation.source.contractId, serviceId: relation.target.serviceId });
+            else angular.extend(params, { serviceIdA: relation.source.serviceId, serviceIdB: relation.target.serviceId });
+            webApiService.get((contract ? 'api/Contracts' : 'api/Services') + '/RelatedInOtherIntegrations', params, $scope.apiCalls)
+                .then(function (result) { relation.isRemovable = !result.items[0]; });
         }
 
         // The integration as 069 holds it, changed and put back.
@@ -171,7 +182,8 @@ gallerelApp.controller('integrationLandscapeTabController', ['$scope', '$element
         };
         $scope.isSystemUsed = function (system) { return $scope.systemGroups.some(function (g) { return g.systemId === system.SystemId; }); };
 
-        // A chosen system names its group; a chosen service or contract joins the integration and takes the node.
+        // A chosen system names its group; a chosen service or contract joins the integration and takes the node, and its
+        // relations with the items on the landscape are drawn (a service's outbound and inbound ones, a contract's service).
         $scope.saveSystem = function (group) {
             angular.extend(group, { systemId: group.system.SystemId, name: group.system.Name, id: 'systemId_' + group.system.SystemId });
             checkSystems();
@@ -184,6 +196,16 @@ gallerelApp.controller('integrationLandscapeTabController', ['$scope', '$element
             }).then(function () {
                 item[item.kind + 'Id'] = chosen[Kind + 'Id'];
                 angular.extend(item, { id: item.kind + 'Id_' + chosen[Kind + 'Id'], name: chosen.Name, direction: chosen.Direction });
+                var on = function (kind, id) { return $scope.repositoryItems.filter(function (i) { return i !== item && i[kind + 'Id'] === id; })[0]; };
+                var relate = function (source, target) {
+                    if (!source || !target) return;
+                    var relation = { source: source, target: target, type: source.kind === 'contract' ? 'contractServices' : [0, 10].indexOf(source.direction) >= 0 ? 'internal' : source.direction === 1 ? 'external-one-way' : 'external-two-way' };
+                    $scope.relations.push(relation);
+                    askRemovable(relation);
+                };
+                if (chosen.Service) relate(item, on('service', chosen.Service.ServiceId));
+                (chosen.ServiceRelationsOutbound || []).forEach(function (s) { relate(item, on('service', s.ServiceId)); });
+                (chosen.ServiceRelationsInbound || []).forEach(function (s) { relate(on('service', s.ServiceId), item); });
             });
         }
         $scope.saveService = function (item) { return saveItem(item, item.service, 'Service'); };
@@ -232,7 +254,8 @@ gallerelApp.controller('integrationLandscapeTabController', ['$scope', '$element
             }).then(function () { without($scope.relations, relation); });
         };
 
-        // Quick Edit: the item's edit modal on it; what was saved redraws its node.
+        // Quick Edit: the item's edit modal on it; what was saved redraws its node (a service's relations with services it
+        // no longer holds taken off).
         function editManager(redraw) { var manager = new ModalManager(); manager.saved = redraw; return manager; }
         $scope.editIntegrationManager = editManager(function (integration) { $scope.preinit.inData.name = integration.Name; });
         $scope.editIntegrationManager.editIntegration = function (integration) { $scope.editIntegrationManager.open(integration.IntegrationId); };
@@ -244,7 +267,13 @@ gallerelApp.controller('integrationLandscapeTabController', ['$scope', '$element
                 $scope.repositoryItems.forEach(function (i) {
                     if (i[kind + 'Id'] !== saved[Kind + 'Id']) return;
                     i.name = saved.Name;
-                    if (kind === 'service') i.direction = saved.Direction;
+                    if (kind !== 'service') return;
+                    i.direction = saved.Direction;
+                    var held = (saved.ServiceRelationsInbound || []).concat(saved.ServiceRelationsOutbound || []).map(function (s) { return s.ServiceId; });
+                    $scope.relations = $scope.relations.filter(function (r) {
+                        var other = r.source === i ? r.target : r.target === i ? r.source : null;
+                        return !other || other.kind !== 'service' || held.indexOf(other.serviceId) >= 0;
+                    });
                 });
             };
         };
