@@ -24,6 +24,8 @@ gallerelApp.run(['$rootScope', '$templateCache', 'nCommon', function ($rootScope
     $rootScope.displayFieldTypeHelper = DisplayFieldTypeHelper;
     $rootScope.CustomMetaDataRepositoryTypeHelper = CustomMetaDataRepositoryTypeHelper;
     $rootScope.CustomMetaDataHelper = CustomMetaDataHelper;
+    // IconHelper.getIcon: an icon of those classes (HTML for ng-bind-html).
+    $rootScope.IconHelper = { getIcon: function (classes) { return '<i class="' + classes + '"></i>'; } };
     $rootScope.enumState = enumState;
     // A DateTimeOffset from the Web API in local time (nCommon's), with its own UTC offset, in UTC; an event date is
     // 'No Events' where none was counted.

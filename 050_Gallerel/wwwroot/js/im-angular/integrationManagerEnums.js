@@ -117,13 +117,13 @@ var MapHelper = {
 };
 
 // A name and an icon (HTML for ng-bind-html) by number: the helpers below, which the views read by their lowercase names
-// (gallerelApp.js). icons[value] is a Font Awesome icon, or [icon, colour class].
+// (gallerelApp.js). icons[value] is a Font Awesome icon (its style and name), or [icon, colour class].
 function EnumHelper(names, icons) {
     var helper = {
         getName: function (value) { return names[value] == null ? '' : names[value]; },
         getIcon: function (value) {
-            var icon = [].concat(icons[value] || 'fa-circle-question');
-            return '<i class="far fa-fw ' + icon.join(' ') + '" title="' + helper.getName(value) + '"></i>';
+            var icon = [].concat(icons[value] || 'far fa-circle-question');
+            return '<i class="fa-fw ' + icon.join(' ') + '" title="' + helper.getName(value) + '"></i>';
         }
     };
     return helper;
@@ -136,10 +136,10 @@ var EventDirectionHelper = EnumHelper(
         5: 'Incoming Request', 6: 'Outgoing Request', 9: 'Incoming Response', 10: 'Outgoing Response', 17: 'External Incoming Interface', 18: 'External Outgoing Interface',
         21: 'External Request Incoming', 22: 'External Request Outgoing', 25: 'External Response Incoming', 26: 'External Response Outgoing',
         33: 'Internal Incoming Process', 34: 'Internal Outgoing Process', 65: 'Incoming Process', 66: 'Outgoing Process' },
-    { 0: 'fa-question', 1: 'fa-arrow-right-to-bracket', 2: 'fa-arrow-right-from-bracket', 4: 'fa-reply fa-flip-horizontal', 8: 'fa-reply', 16: 'fa-globe', 32: 'fa-house', 64: 'fa-gears',
-        5: 'fa-arrow-right-to-bracket', 6: 'fa-arrow-right-from-bracket', 9: 'fa-arrow-right-to-bracket', 10: 'fa-arrow-right-from-bracket', 17: 'fa-arrow-right-to-bracket', 18: 'fa-arrow-right-from-bracket',
-        21: 'fa-arrow-right-to-bracket', 22: 'fa-arrow-right-from-bracket', 25: 'fa-arrow-right-to-bracket', 26: 'fa-arrow-right-from-bracket',
-        33: 'fa-arrow-right-to-bracket', 34: 'fa-arrow-right-from-bracket', 65: 'fa-arrow-right-to-bracket', 66: 'fa-arrow-right-from-bracket' });
+    { 0: 'fas fa-question', 1: 'fas fa-arrow-right-to-bracket', 2: 'fas fa-arrow-right-from-bracket', 4: 'fas fa-reply fa-flip-horizontal', 8: 'fas fa-reply', 16: 'fas fa-globe', 32: 'fas fa-house', 64: 'fas fa-gears',
+        5: 'fas fa-arrow-right-to-bracket', 6: 'fas fa-arrow-right-from-bracket', 9: 'fas fa-arrow-right-to-bracket', 10: 'fas fa-arrow-right-from-bracket', 17: 'fas fa-arrow-right-to-bracket', 18: 'fas fa-arrow-right-from-bracket',
+        21: 'fas fa-arrow-right-to-bracket', 22: 'fas fa-arrow-right-from-bracket', 25: 'fas fa-arrow-right-to-bracket', 26: 'fas fa-arrow-right-from-bracket',
+        33: 'fas fa-arrow-right-to-bracket', 34: 'fas fa-arrow-right-from-bracket', 65: 'fas fa-arrow-right-to-bracket', 66: 'fas fa-arrow-right-from-bracket' });
 EventDirectionHelper.bizTalkBits = ('Receive Raised,Send Raised,Receive In Pass Thru F,Send In Pass Thru F,Send Out Pass Thru M,Send Out Pass Thru,Receive Out Pass Thru F,' +
     'Send Response In Pass Thru,Receive In Pass Thru M,Receive Out Pass Thru M,Receive Out Pass Thru,Receive In Pass Thru,Original Routing,Received Request,' +
     'Received Response,Received One Way,Sent Request,Sent Response,Sent One Way,Sent One Way Fault,Received One Way Fault').split(',');
@@ -148,26 +148,26 @@ EventDirectionHelper.getBizTalkName = function (value) {
 };
 EventDirectionHelper.getBizTalkIcon = function (value) {
     var name = EventDirectionHelper.getBizTalkName(value);
-    return '<i class="far fa-fw ' + (/^Sen/.test(name) ? 'fa-arrow-right-from-bracket' : 'fa-arrow-right-to-bracket') + '" title="' + name + '"></i>';
+    return '<i class="fas fa-fw ' + (/^Sen/.test(name) ? 'fa-arrow-right-from-bracket' : 'fa-arrow-right-to-bracket') + '" title="' + name + '"></i>';
 };
 
 // ProcessingState (018's Log.ProcessingState, a log agent's or event's processing).
 var ProcessingStateHelper = EnumHelper(
     { '-1': 'Reindexing', 0: 'Unprocessed', 1: 'Processed', 2: 'Completed With Warnings', 3: 'Failed', 4: 'Counted', 5: 'Started', 6: 'Partial', 7: 'Overflowed',
         8: 'New', 9: 'Counted With Warnings', 10: 'Excluded Counted', 11: 'Paused' },
-    { '-1': ['fa-rotate', 'text-info'], 0: ['fa-hourglass', 'text-secondary'], 1: ['fa-circle-check', 'text-success'], 2: ['fa-triangle-exclamation', 'text-warning'],
-        3: ['fa-circle-xmark', 'text-danger'], 4: ['fa-calculator', 'text-success'], 5: ['fa-play', 'text-info'], 6: ['fa-circle-half-stroke', 'text-warning'],
-        7: ['fa-circle-exclamation', 'text-danger'], 8: ['fa-star', 'text-secondary'], 9: ['fa-calculator', 'text-warning'], 10: ['fa-filter-circle-xmark', 'text-secondary'], 11: ['fa-pause', 'text-secondary'] });
+    { '-1': ['fas fa-rotate', 'text-info'], 0: ['far fa-hourglass', 'text-secondary'], 1: ['far fa-circle-check', 'text-success'], 2: ['fas fa-triangle-exclamation', 'text-warning'],
+        3: ['far fa-circle-xmark', 'text-danger'], 4: ['fas fa-calculator', 'text-success'], 5: ['fas fa-play', 'text-info'], 6: ['fas fa-circle-half-stroke', 'text-warning'],
+        7: ['fas fa-circle-exclamation', 'text-danger'], 8: ['far fa-star', 'text-secondary'], 9: ['fas fa-calculator', 'text-warning'], 10: ['fas fa-filter-circle-xmark', 'text-secondary'], 11: ['fas fa-pause', 'text-secondary'] });
 
 // StylesheetTemplateType (018's Config.StylesheetTemplateType, a stylesheet's template language).
-var StylesheetTemplateTypeHelper = EnumHelper({ 0: 'XSLT', 1: 'Liquid' }, { 0: 'fa-code', 1: 'fa-droplet' });
+var StylesheetTemplateTypeHelper = EnumHelper({ 0: 'XSLT', 1: 'Liquid' }, { 0: 'fas fa-code', 1: 'fas fa-droplet' });
 
 // DisplayFieldType (018's Config.DisplayFieldType, where a display field's value comes from).
 var DisplayFieldTypeHelper = EnumHelper(
     { 1: 'Event Detail', 2: 'Repository', 3: 'Search Field', 4: 'Event Comment', 10: 'Resource Detail', 11: 'Resource Dynamic Value', 20: 'Mapify Field', 21: 'Custom Metadata',
         22: 'Map Custom Metadata', 23: 'Map Metadata', 24: 'Source', 25: 'Address', 26: 'Destination', 27: 'Raw Message Headers', 28: 'Attachment', 29: 'Message View Body Field', 30: 'Resource' },
-    { 1: 'fa-file-lines', 2: 'fa-book', 3: 'fa-magnifying-glass', 4: 'fa-comment', 10: 'fa-lightbulb', 11: 'fa-wave-pulse', 20: 'fa-chart-network', 21: 'fa-tags',
-        22: 'fa-tags', 23: 'fa-map', 24: 'fa-right-from-bracket', 25: 'fa-at', 26: 'fa-right-to-bracket', 27: 'fa-list', 28: 'fa-paperclip', 29: 'fa-envelope-open-text', 30: 'fa-lightbulb-on' });
+    { 1: 'far fa-file-lines', 2: 'fas fa-book', 3: 'fas fa-magnifying-glass', 4: 'far fa-comment', 10: 'far fa-lightbulb', 11: 'fas fa-wave-square', 20: 'fas fa-circle-nodes', 21: 'fas fa-tags',
+        22: 'fas fa-tags', 23: 'far fa-map', 24: 'fas fa-right-from-bracket', 25: 'fas fa-at', 26: 'fas fa-right-to-bracket', 27: 'fas fa-list', 28: 'fas fa-paperclip', 29: 'fas fa-envelope-open-text', 30: 'far fa-lightbulb' });
 
 // UserNotificationStatus (018's Config.UserNotificationStatus, flags): a notification's icon by its highest flag, and
 // the icon of its Deactivate (Postpone) entry.
@@ -177,5 +177,5 @@ var UserNotificationIconHelper = (function (states) {
         getDeleteIcon: function () { return '<i class="far fa-fw fa-bell-slash"></i>'; }
     };
 })(EnumHelper({ 0: 'OK', 1: 'Information', 2: 'Warning', 4: 'Error', 8: 'Critical', 16: 'Maintenance', 32: 'Inactive' },
-    { 0: ['fa-circle-check', 'text-success'], 1: ['fa-circle-info', 'text-info'], 2: ['fa-triangle-exclamation', 'text-warning'], 4: ['fa-circle-xmark', 'text-danger'],
-        8: ['fa-skull', 'text-danger'], 16: ['fa-screwdriver-wrench', 'text-secondary'], 32: ['fa-bell-slash', 'text-black-50'] }));
+    { 0: ['far fa-circle-check', 'text-success'], 1: ['fas fa-circle-info', 'text-info'], 2: ['fas fa-triangle-exclamation', 'text-warning'], 4: ['far fa-circle-xmark', 'text-danger'],
+        8: ['fas fa-skull', 'text-danger'], 16: ['fas fa-screwdriver-wrench', 'text-secondary'], 32: ['far fa-bell-slash', 'text-black-50'] }));

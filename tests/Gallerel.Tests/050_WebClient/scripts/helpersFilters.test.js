@@ -13,7 +13,7 @@ test('the Services list shows each service\'s direction, its icon titled with it
     const page = open('services', services([], [{ ServiceId: 1, Name: 'Order intake', Direction: 1 }, { ServiceId: 2, Name: 'Order inbox', Direction: 0 }]));
     page.flush();
     const icons = page.$('tr[ng-repeat^="service in $data"] td.table-col-direction i').get();
-    assert.deepEqual(icons.map(i => [i.title, i.className]), [['Send', 'far fa-fw fa-arrow-right-from-bracket'], ['Receive', 'far fa-fw fa-arrow-right-to-bracket']]);
+    assert.deepEqual(icons.map(i => [i.title, i.className]), [['Send', 'fas fa-fw fa-arrow-right-from-bracket'], ['Receive', 'fas fa-fw fa-arrow-right-to-bracket']]);
 });
 
 test('the Services list\'s System filter lists the systems as it opens and sends the one chosen, none once it is cleared', async () => {

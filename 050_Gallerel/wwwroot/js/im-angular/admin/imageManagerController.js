@@ -20,7 +20,6 @@ gallerelApp.controller('imageManagerController', ['$scope', '$q', 'NgTableParams
     $scope.uploadAssetPickerManager = new ModalManager();
     $scope.formatFileSize = sharedAssets.fileSize;
     $scope.getFileTypeIcon = function (contentType, fileName) { return 'far ' + sharedAssets.fileIcon(contentType, fileName); };
-    $scope.IconHelper = { getIcon: sharedAssets.icon };
 
     $scope.initAssetKind = function (kind) {
         $scope.assetKind = kind;

@@ -11,6 +11,6 @@ var DirectionHelper = {
     },
     get: function (value) { return DirectionHelper.directions[value] || DirectionHelper.directions[-1]; },
     getName: function (value) { return DirectionHelper.get(value)[0]; },
-    getIcon: function (value) { var d = DirectionHelper.get(value); return '<i class="far fa-fw ' + d[1] + '" title="' + d[0] + '"></i>'; },
+    getIcon: function (value) { var d = DirectionHelper.get(value); return '<i class="fas fa-fw ' + d[1] + '" title="' + d[0] + '"></i>'; },
     getSpanIcon: function (value) { return '<span title="' + DirectionHelper.getName(value) + '">' + DirectionHelper.getIcon(value) + '</span>'; }
 };

@@ -43,8 +43,6 @@ gallerelApp.factory('sharedAssets', ['$http', '$q', 'webApiService', function ($
         hardDelete: function (id, conn) { return call({ method: 'DELETE', url: route + '/' + id + '/HardDelete' }, conn); },
         // An image's thumbnail, at most size pixels on its longer side.
         thumbnailUrl: function (asset, size) { return webClientBaseUrl + route + '/' + asset.SharedAssetId + '/Thumbnail' + (size ? '?size=' + size : ''); },
-        // The views' IconHelper.getIcon: an icon of those classes.
-        icon: function (classes) { return '<i class="' + classes + '"></i>'; },
         // What an article writes to show it: {ndi}/name for an image, {ndf}/name for a file.
         reference: function (kind, name) { return (kind === 'file' ? '{ndf}/' : '{ndi}/') + name; },
         // A slug: lowercase letters, numbers and hyphens.
@@ -86,7 +84,6 @@ gallerelApp.controller('imagePickerModalController', ['$scope', 'sharedAssets', 
     $scope.getFileTypeIcon = sharedAssets.fileIcon;
     $scope.getFileTypeLabel = function (type) { return type ? type.replace(/^.*\//, '').toUpperCase() : ''; };
     $scope.getImageUrl = sharedAssets.thumbnailUrl;
-    $scope.IconHelper = { getIcon: sharedAssets.icon };
 
     function setKind(kind) {
         $scope.assetKind = kind === 'file' ? 'file' : 'image';
