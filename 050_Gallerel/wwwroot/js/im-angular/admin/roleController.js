@@ -3,9 +3,9 @@
 // Save (once the Name is given and its form's checks pass: the Name at most 256 characters and no other role's,
 // api/Roles/{id}/IsNameAvailable) puts the role to api/Roles/{id}, or posts a new one to api/Roles; Delete and Restore
 // once their confirm modal is answered. The shipped Administrator role (RoleId 0) is read-only. The permission tabs
-// show the role's permissions (nPermissions; the C4 sets named from api/C4DiagramSets); the Log and Monitor tabs' Edit
-// picks the views the role holds (the Log View and Monitor View modals: role.MessageViewIds, stored by Save), the C4
-// tab's Edit its C4 Diagram Sets (role.C4DiagramSetIds, stored by Save).
+// show the role's permissions (nPermissions; the C4 sets named from api/C4DiagramSets) and the permits chosen in them,
+// stored by Save; the Log and Monitor tabs' Edit picks the views the role holds (the Log View and Monitor View modals:
+// role.MessageViewIds, stored by Save), the C4 tab's Edit its C4 Diagram Sets (role.C4DiagramSetIds, stored by Save).
 gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 'nPermissions', 'viewsModals', 'nameInUse', function ($scope, $window, webApiService, nPermissions, viewsModals, nameInUse) {
     $scope.apiCalls = webApiService.connection();
     $scope.nInUse = nameInUse('api/Roles', function () { return ($scope.role || {}).RoleId; });
@@ -15,7 +15,7 @@ gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 
     $scope.activeDirectoryGroupsManager = new ListManager($scope, 'role.ActiveDirectoryGroups');
     $scope.pristine = true;
     $scope.policies = [];
-    var permissions = nPermissions.tabs($scope, function () { return ($scope.role || {}).Permissions; });
+    var permissions = nPermissions.tabs($scope, function () { return ($scope.role || {}).Permissions; }, function () { return $scope.role; });
 
     $scope.c4Load = function () {
         var granted = permissions().filter(function (p) { return p.ObjectType === 560 && p.ObjectId != null; });
@@ -66,6 +66,7 @@ gallerelApp.controller('roleController', ['$scope', '$window', 'webApiService', 
     $scope.save = function () {
         $scope.pristine = false;
         if (!$scope.role || !$scope.role.Name || $scope.role.RoleId === 0 || ($scope.RoleForm && ($scope.RoleForm.$invalid || $scope.RoleForm.$pending))) return;
+        permissions();
         var saved = $scope.addRole ? webApiService.post('api/Roles', $scope.role, $scope.apiCalls)
             : webApiService.put('api/Roles/' + $scope.role.RoleId, $scope.role, $scope.apiCalls);
         saved.then(function (result) {

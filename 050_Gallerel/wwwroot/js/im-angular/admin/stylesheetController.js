@@ -25,8 +25,13 @@ gallerelApp.controller('stylesheetController', ['$scope', '$window', '$http', 'w
         };
     });
 
+    // Its Type picker (Parts/Select2/StylesheetTemplateType) keeps the choice in
+    // selectDirectorStylesheetTemplateTypes.value: the stylesheet's TemplateType, which Save sends.
+    $scope.$watch('selectDirectorStylesheetTemplateTypes.value.direction', function (type) { if ($scope.stylesheet) $scope.stylesheet.TemplateType = type; });
+
     function show(stylesheet) {
         $scope.stylesheet = stylesheet;
+        $scope.selectDirectorStylesheetTemplateTypes.value = { direction: stylesheet.TemplateType };
         cards(stylesheet);
         $scope.pristine = true;
         var loaded = angular.copy(stylesheet);

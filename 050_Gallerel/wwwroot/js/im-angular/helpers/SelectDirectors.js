@@ -4,7 +4,7 @@
 // the list's filters under the kind's name (filters.system ...), whose watch reloads the list.
 // selectDirectors.query(filters) gives the list's query those choices, by the parameters of 069's list routes.
 if (gallerelApp.requires.indexOf('ui.select') < 0) gallerelApp.requires.push('ui.select');
-gallerelApp.factory('selectDirectors', ['webApiService', function (webApiService) {
+gallerelApp.factory('selectDirectors', ['webApiService', 'nPermissions', function (webApiService, nPermissions) {
     function fixed(names) {
         return { values: Object.keys(names).map(function (value) { return { Value: +value, Name: [].concat(names[value])[0] }; }), load: angular.noop };
     }
@@ -21,6 +21,11 @@ gallerelApp.factory('selectDirectors', ['webApiService', function (webApiService
         statusCode: 'statusCode', endPointType: 'type', logAgent: 'logAgent', monitorAgent: 'monitorAgentIds', logAgentValueId: 'logAgentValueId' };
     return {
         directors: {
+            // A stylesheet's template type (Parts/Select2/StylesheetTemplateType); a permit's choices (Parts/Select2/Permit,
+            // nPermissions' permits): a main permit's (Log's, Monitor's, a view's) Allow or Deny, the others' also Not set.
+            selectDirectorStylesheetTemplateTypes: fixed([0, 1].map(StylesheetTemplateTypeHelper.getName)),
+            selectDirectorMainPermits: { values: [{ Permitted: true }, { Permitted: false }].map(nPermissions.permit), load: angular.noop },
+            selectDirectorPermits: { values: [{ Permitted: true }, { Permitted: false }, null].map(nPermissions.permit), load: angular.noop },
             selectDirectorSystems: route('api/Systems', 'SystemId'), selectDirectorServices: route('api/Services', 'ServiceId'),
             selectDirectorIntegrations: route('api/Integrations', 'IntegrationId'), selectDirectorComponentTypes: route('api/C4ComponentTypes', 'C4ComponentTypeId'),
             selectDirectorEndPointTypes: route('api/EndPoints/EndPointTypes', 'EndPointTypeId'), selectDirectorLogAgents: route('api/LogAgents', 'LogAgentId'),
