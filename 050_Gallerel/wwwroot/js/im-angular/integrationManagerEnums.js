@@ -120,6 +120,7 @@ var MapHelper = {
 // (gallerelApp.js). icons[value] is a Font Awesome icon, or [icon, colour class].
 function EnumHelper(names, icons) {
     var helper = {
+        names: names,
         getName: function (value) { return names[value] == null ? '' : names[value]; },
         getIcon: function (value) {
             var icon = [].concat(icons[value] || 'fa-circle-question');

@@ -1,7 +1,8 @@
-// Alarm Plugins (/Admin/AlarmPlugins): the alarm plugins from api/Alarms in an ng-table filtered by name, deleted ones
-// on request, with the monitor views each one serves (api/Alarms/GetMonitorViewsByAlarmIds); Delete, Delete
-// Permanently and Restore act on the plugin set by setSelectedAlarmPlugin once their confirm modal is answered.
-gallerelApp.controller('alarmPluginsController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// Alarm Plugins (/Admin/AlarmPlugins): the alarm plugins from api/Alarms in an ng-table filtered by name and the monitor
+// view chosen (selectDirectors), deleted ones on request, with the monitor views each one serves
+// (api/Alarms/GetMonitorViewsByAlarmIds); Delete, Delete Permanently and Restore act on the plugin set by
+// setSelectedAlarmPlugin once their confirm modal is answered.
+gallerelApp.controller('alarmPluginsController', ['$scope', 'NgTableParams', 'webApiService', 'selectDirectors', function ($scope, NgTableParams, webApiService, selectDirectors) {
     $scope.apiCalls = webApiService.connection();
     $scope.filters = { filter: '', includeDeleted: false };
     $scope.tableData = [];
@@ -11,7 +12,7 @@ gallerelApp.controller('alarmPluginsController', ['$scope', 'NgTableParams', 'we
 
     $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
         getData: function (params) {
-            var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted };
+            var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted }, selectDirectors.query($scope.filters));
             return webApiService.get('api/Alarms', query, $scope.apiCalls).then(function (result) {
                 var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                 params.total(total);
@@ -29,7 +30,7 @@ gallerelApp.controller('alarmPluginsController', ['$scope', 'NgTableParams', 'we
         }
     });
 
-    $scope.$watchGroup(['filters.filter', 'filters.includeDeleted'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
+    $scope.$watchGroup(['filters.filter', 'filters.includeDeleted', 'filters.monitorView'], function (value, old) { if (value !== old) $scope.tableParams.reload(); });
 
     $scope.setSelectedAlarmPlugin = function (alarmPlugin) { $scope.selectedAlarmPlugin = alarmPlugin; };
 

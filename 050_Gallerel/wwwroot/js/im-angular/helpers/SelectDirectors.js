@@ -18,14 +18,22 @@ gallerelApp.factory('selectDirectors', ['webApiService', function (webApiService
         return director;
     }
     var params = { system: 'systemId', service: 'serviceId', integration: 'integrationId', componentType: 'componentTypeId', direction: 'direction',
-        statusCode: 'statusCode', endPointType: 'type', logAgent: 'logAgent', monitorAgent: 'monitorAgentIds', logAgentValueId: 'logAgentValueId' };
+        statusCode: 'statusCode', endPointType: 'type', logAgent: 'logAgent', monitorAgent: 'monitorAgentIds', logAgentValueId: 'logAgentValueId',
+        customFieldType: 'customFieldTypeId', monitorView: 'monitorViewId', searchFieldDataType: 'searchFieldDataTypeId', customMetaDataType: 'dataType',
+        repositoryType: 'repositoryTypes', category: 'categoryId', application: 'applicationId' };
     return {
         directors: {
             selectDirectorSystems: route('api/Systems', 'SystemId'), selectDirectorServices: route('api/Services', 'ServiceId'),
             selectDirectorIntegrations: route('api/Integrations', 'IntegrationId'), selectDirectorComponentTypes: route('api/C4ComponentTypes', 'C4ComponentTypeId'),
             selectDirectorEndPointTypes: route('api/EndPoints/EndPointTypes', 'EndPointTypeId'), selectDirectorLogAgents: route('api/LogAgents', 'LogAgentId'),
             selectDirectorMonitorAgents: route('api/MonitorAgents', 'MonitorAgentId'),
-            selectDirectorDirections: fixed(DirectionHelper.directions), selectDirectorStatusCodes: fixed(StatusCodeHelper.names)
+            selectDirectorDirections: fixed(DirectionHelper.directions), selectDirectorStatusCodes: fixed(StatusCodeHelper.names),
+            selectDirectorCustomFieldTypes: route('api/CustomFieldTypes', 'CustomFieldTypeId'), selectDirectorMonitorViews: route('api/MonitorViews', 'MonitorViewId'),
+            selectDirectorSearchFieldDataTypes: route('api/SearchFieldDataTypes', 'SearchFieldDataTypeId'),
+            selectDirectorCategories: route('api/Categories', 'CategoryId'), selectDirectorApplications: route('api/Applications', 'ApplicationId'),
+            selectDirectorCustomMetaDataTypes: fixed({ 0: 'Text Field', 1: 'Text Area', 2: 'Link', 3: 'Select', 4: 'Multi Select', 5: 'Check Box', 6: 'Table', 7: 'Attachment',
+                8: 'Date Time', 9: 'Date', 10: 'Markdown', 11: 'Mermaid Diagram', 12: 'Number', 14: 'Image', 15: 'Shared File', 16: 'Item Link' }),
+            selectDirectorCustomMetaDataRepositoryTypes: fixed(CustomMetaDataRepositoryTypeHelper.types), selectDirectorDisplayFieldTypes: fixed(DisplayFieldTypeHelper.names)
         },
         query: function (filters) {
             var query = {};

@@ -1,11 +1,12 @@
 // The display fields modal (Modals/DisplayFieldsModal, on the monitor view's page): its manager hands itself to
 // init(modalId, manager) and gets the modal back to open and close; the manager's items.selected are the fields chosen,
-// in their order. All lists the display fields of the manager's view type (api/DisplayFields, filtered, deleted ones on
+// in their order. All lists the display fields of the manager's view type (api/DisplayFields, filtered, by the display
+// field type chosen, the manager's selectDirectorDisplayFieldTypes, kept in filters.direction, deleted ones on
 // request), the chosen ones checked: checking one adds it at the end, unchecking takes it out; Selected lists the chosen
 // ones with their artifact renaming, a row's checkbox takes it out. With an empty selection, its "default" button takes
 // the default fields of the view type (api/DisplayFields/Default) and its "All" button shows the All tab. Confirm hands
 // the selection to manager.save(). (The drag to reorder, ui-sortable, is not among the app's modules.)
-gallerelApp.controller('displayFieldModalController', ['$scope', '$filter', 'NgTableParams', 'webApiService', function ($scope, $filter, NgTableParams, webApiService) {
+gallerelApp.controller('displayFieldModalController', ['$scope', '$filter', 'NgTableParams', 'webApiService', 'selectDirectors', function ($scope, $filter, NgTableParams, webApiService, selectDirectors) {
     var opened;
     var all = { filters: { filter: '', includeDeleted: false }, masterCheckbox: false, pagination: { length: 0 }, count: 0, showCount: 0 };
     var chosen = { filters: { filter: '' }, masterCheckbox: false, pagination: { length: 0 }, count: 0 };
@@ -19,7 +20,7 @@ gallerelApp.controller('displayFieldModalController', ['$scope', '$filter', 'NgT
     all.ngTable = new NgTableParams({ page: 1, count: 10 }, {
         getData: function (params) {
             if (!opened) return [];
-            var query = { viewType: $scope.manager.viewType, numberOfItems: params.count(), page: params.page(), filter: all.filters.filter, includeDeleted: all.filters.includeDeleted };
+            var query = { viewType: $scope.manager.viewType, numberOfItems: params.count(), page: params.page(), filter: all.filters.filter, includeDeleted: all.filters.includeDeleted, displayFieldType: all.filters.direction };
             return webApiService.get('api/DisplayFields', query).then(function (result) {
                 var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                 params.total(total);
@@ -45,7 +46,7 @@ gallerelApp.controller('displayFieldModalController', ['$scope', '$filter', 'NgT
         }
     });
 
-    $scope.$watchGroup(['tableControl.table.all.filters.filter', 'tableControl.table.all.filters.includeDeleted'], function (value, old) { if (value !== old) all.ngTable.reload(); });
+    $scope.$watchGroup(['tableControl.table.all.filters.filter', 'tableControl.table.all.filters.includeDeleted', 'tableControl.table.all.filters.direction'], function (value, old) { if (value !== old) all.ngTable.reload(); });
     $scope.$watch('tableControl.table.selected.filters.filter', function (value, old) { if (value !== old) chosen.ngTable.reload(); });
 
     function choose(item, on) {
@@ -62,6 +63,7 @@ gallerelApp.controller('displayFieldModalController', ['$scope', '$filter', 'NgT
 
     $scope.init = function (modalId, manager) {
         $scope.manager = manager;
+        manager.selectDirectorDisplayFieldTypes = selectDirectors.directors.selectDirectorDisplayFieldTypes;
         $scope.modal = new ModalHandle();
         $scope.modal.setId(modalId);
         $scope.modal.open = function () {

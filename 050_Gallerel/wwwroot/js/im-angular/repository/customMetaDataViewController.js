@@ -1,7 +1,8 @@
 // A custom metadata's page (/Repository/CustomMetaData/N): the custom metadata from api/CustomMetaDatas/{id} (its values,
 // or for a table its first value's rows) and its relations, the repository items that use it, from
-// api/CustomMetaDatas/Uses in an ng-table, filtered by name, deleted items and the values picked (inverted on request).
-gallerelApp.controller('customMetaDataViewController', ['$scope', 'NgTableParams', 'webApiService', function ($scope, NgTableParams, webApiService) {
+// api/CustomMetaDatas/Uses in an ng-table, filtered by name, deleted items, the repository type chosen (selectDirectors) and
+// the values picked (inverted on request).
+gallerelApp.controller('customMetaDataViewController', ['$scope', 'NgTableParams', 'webApiService', 'selectDirectors', function ($scope, NgTableParams, webApiService, selectDirectors) {
     $scope.apiCalls = webApiService.connection();
     $scope.OPTIONS = { INVERT: 1, EXISTS: 2 };
     $scope.filters = { filter: '', includeDeleted: false };
@@ -32,7 +33,7 @@ gallerelApp.controller('customMetaDataViewController', ['$scope', 'NgTableParams
             $scope.filters.customMetaDatas = [{ CustomMetaData: $scope.customMetaData, Values: [], Options: 0 }];
             $scope.tableParams = new NgTableParams({ page: 1, count: 25 }, {
                 getData: function (params) {
-                    var query = { numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted, customMetaDataFiltersJson: JSON.stringify(customMetaDataFilters()) };
+                    var query = angular.extend({ numberOfItems: params.count(), page: params.page(), filter: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted, customMetaDataFiltersJson: JSON.stringify(customMetaDataFilters()) }, selectDirectors.query($scope.filters));
                     var sorting = params.orderBy()[0];
                     if (sorting) query.orderBy = sorting.substring(1) + (sorting.charAt(0) === '-' ? ' desc' : '');
                     return webApiService.get('api/CustomMetaDatas/Uses', query, $scope.apiCalls).then(function (result) {
