@@ -24,17 +24,20 @@ namespace Gallerel.Libraries.Model.Config
         KbArticle = Article,
         Manual = Document,
         All = Article, // the general listing, the Articles list (type 0: "the general article list", Views_Admin_Articles.cs)
+        // 068's GeneratedDocumentManager writes Articles and Snippets only: a generated Building Block is a Snippet, an
+        // Integration article (BizTalkIntegration, last for the names) an Article. The view's Menu listing is the
+        // Document Profiles list (ArticlesPartial: a row adds an Article with ?profileId).
+        BuildingBlock = Snippet,
+        Menu = DocumentProfile,
         ExampleArticle = Knowledge,
         Standard = Article,
         ProcedureArticle = Document,
-        BuildingBlock = 6,
-        BizTalkIntegration = 7,
         BizTalkError = 9,
-        Menu = 10,
         Text = 11,
         Repository = 12,
         DynamicArticle = 13,
         ContentPart = 14,
-        ArticleTemplate = Template
+        ArticleTemplate = Template,
+        BizTalkIntegration = Article
     }
 }

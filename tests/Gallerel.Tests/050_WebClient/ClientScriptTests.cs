@@ -231,6 +231,8 @@ public class ClientScriptTests
         foreach (var (name, url) in new[] { ("monitorViewTabs", "/Monitor/MonitorView/1"), ("resourceDetails", "/Monitor/ResourceDetails/5?monitorViewId=1") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         host.Answers["/api/MonitorViews/1/"] = monitorViewAnswer;
+        // Issue 116 (item 6): the Document Profiles list (a row's Add Article using this Profile).
+        await File.WriteAllTextAsync(Path.Combine(pages, "documentProfiles.html"), await client.GetStringAsync("/Repository/DocumentProfiles"));
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -18,7 +18,9 @@ gallerelApp.controller('articlesController', ['$scope', '$element', '$window', '
     'bizTalkArticleRefreshService', 'bizTalkRoutePickerService',
     function ($scope, $element, $window, $http, repositoryManagers, webApiService, DuplicateManager, withSelectedBatch, hardDeleteBatch, refreshes, pickers) {
         $scope.articleContext = angular.fromJson($element.attr('data-article-context') || '{}');
-        repositoryManagers.list($scope, 'api/Articles', { documentType: $scope.articleContext.documentType || 0 });
+        // A generation run's or source's documents where the address names one (the BizTalk wizard's run links).
+        function fromAddress(name) { var value = new RegExp('[?&]' + name + '=([^&]*)').exec($window.location.search); return value ? decodeURIComponent(value[1]) : undefined; }
+        repositoryManagers.list($scope, 'api/Articles', { documentType: $scope.articleContext.documentType || 0, generationRun: fromAddress('generationRun'), generationSource: fromAddress('generationSource') });
         $scope.isShipped = function (article) { return !!article.IsShipped; };
         function bulk(action, ids, body) { return webApiService.post('api/Articles/Bulk/' + action, angular.extend({ Ids: ids }, body), $scope.apiCalls); }
         $scope.batch = withSelectedBatch($scope, $scope.multiCheck, { name: 'batch', key: 'ArticleId', send: bulk, done: reload });
