@@ -231,6 +231,12 @@ public class ClientScriptTests
         foreach (var (name, url) in new[] { ("monitorViewTabs", "/Monitor/MonitorView/1"), ("resourceDetails", "/Monitor/ResourceDetails/5?monitorViewId=1") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         host.Answers["/api/MonitorViews/1/"] = monitorViewAnswer;
+        // Issue 117 (items 1 and 4): a monitor view showing its own columns (ShowCustomizedColumns 1), here the Category alone,
+        // whose user may see its resources' metrics (ViewMetricsContinuously, 702).
+        host.Answers["/api/MonitorViews/1/"] = (200, monitorViewAnswer.Json.Replace("\"CustomizedColumns\":[]", "\"ShowCustomizedColumns\":1,\"CustomizedColumns\":[" + """{"DisplayFieldType":10,"Order":0,"ResourceDetail":{"Name":"Category","DisplayName":"Category"}}""" + "]"));
+        Prepend("/api/MonitorViews/1/", "UserPermissions", """{"ObjectType":702,"Permitted":true}""");
+        await File.WriteAllTextAsync(Path.Combine(pages, "monitorViewColumns.html"), await client.GetStringAsync("/Monitor/MonitorView/1"));
+        host.Answers["/api/MonitorViews/1/"] = monitorViewAnswer;
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Gallerel.sln"))) root = Path.GetDirectoryName(root)!;
         var tests = Directory.GetFiles(Path.Combine(root, "tests/Gallerel.Tests/050_WebClient/scripts"), "*.test.js");

@@ -4,7 +4,9 @@
 // request), the chosen ones checked: checking one adds it at the end, unchecking takes it out; Selected lists the chosen
 // ones with their artifact renaming, a row's checkbox takes it out. With an empty selection, its "default" button takes
 // the default fields of the view type (api/DisplayFields/Default) and its "All" button shows the All tab. Confirm hands
-// the selection to manager.save(). (The drag to reorder, ui-sortable, is not among the app's modules.)
+// the selection to manager.save(). Selected's rows are dragged into their order (ui-sortable: orderStop renumbers them).
+gallerelApp.requires.push('ui.sortable');
+
 gallerelApp.controller('displayFieldModalController', ['$scope', '$filter', 'NgTableParams', 'webApiService', function ($scope, $filter, NgTableParams, webApiService) {
     var opened;
     var all = { filters: { filter: '', includeDeleted: false }, masterCheckbox: false, pagination: { length: 0 }, count: 0, showCount: 0 };
@@ -83,6 +85,13 @@ gallerelApp.controller('displayFieldModalController', ['$scope', '$filter', 'NgT
     $scope.tab = function ($event, pane) {
         $event.preventDefault();
         $('a[href="' + pane + '"]').tab('show');
+    };
+    // A drag in Selected has moved the field in manager.items.selected (ui-sortable); its rows follow.
+    $scope.orderStop = function () {
+        $scope.$apply(function () {
+            selected().forEach(function (field, i) { field.Order = i; });
+            chosen.ngTable.reload();
+        });
     };
     $scope.confirm = function () {
         $scope.manager.save();
