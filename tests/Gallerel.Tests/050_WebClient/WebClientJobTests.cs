@@ -238,11 +238,11 @@ public class WebClientJobTests
     public async Task LogSearch_ExportsTheResultAsCsv()
     {
         using var host = new WebClientHost();
-        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","UserPermissions":[{"ObjectType":100,"Permitted":true},{"ObjectType":110,"Permitted":true}],"CustomizedColumns":[],"AvailableDisplayFields":[],"GroupByFields":[]}"""));
+        host.Answers["/api/logViews/1"] = (200, WebClientHost.Item("""{"LogViewId":1,"Name":"Orders","UserPermissions":[{"ObjectType":100,"Permitted":true},{"ObjectType":110,"Permitted":true}],"ShowCustomizedColumns":1,"CustomizedColumns":[{"DisplayFieldType":1,"Order":0,"EventDetail":{"Name":"LogText","DisplayName":"Log Text"}}],"AvailableDisplayFields":[],"GroupByFields":[]}"""));
         host.Answers["/api/Search/FlowSearch"] = (200, """{"Collection":{"Version":"1.0","Href":"","Pagination":{"TotalNumberOfItemsAvailable":1,"NumberOfItems":50,"Page":1},"Items":[{"Data":{"EventId":"00000000-0000-0000-0000-000000000001","LogDatabaseId":1,"LogDateTime":"2026-12-18T10:00:00+00:00","LogText":"Order 4711 received","SearchFieldValues":[]}}]}}""");
         var response = await host.CreateClient().GetAsync("/Log/FlowSearch?logViewId=1&csv=-1&csvDelimeter=,&searchJson=" + Uri.EscapeDataString("""{"Page":1,"NumberOfItems":50}"""));
         Assert.EndsWith(".csv", response.Content.Headers.ContentDisposition?.FileName);
-        Assert.Contains("Order 4711 received", await response.Content.ReadAsStringAsync());
+        Assert.Equal("Log Text\r\nOrder 4711 received\r\n", await response.Content.ReadAsStringAsync());
     }
 
     [Fact]
