@@ -154,6 +154,10 @@ Write(await Html.PartialAsync("Admin/Repository/Parts/_C4Breadcrumb", new C4Brea
 #line hidden
 #nullable disable
 
+    // Shown only when isDynamicDiagram(diagram) is true. It opens the same Mermaid modal with
+    // diagramType 'sequence', passing this diagram's C4DiagramId.
+    WriteLiteral("\r\n                <button type=\"button\" class=\"btn btn-sm btn-primary n-mermaid-button\" ng-if=\"isDynamicDiagram(diagram)\" ng-click=\"openMermaidModal(MapTypeEnum.C4Diagram, diagram.C4DiagramId, { diagramType: \'sequence\' })\" title=\"Show the numbered steps as a Mermaid sequence diagram\" aria-label=\"Show the steps as a sequence\" data-testid=\"c4-open-sequence-btn\">\r\n                    <img src=\"/api/icons/mermaid/mermaid/mermaid.live.logo.svg\" alt=\"Mermaid\" class=\"n-mermaid-fw\" /> Sequence\r\n                </button>\r\n                ");
+
 #nullable restore
 #line 38 "C:\projects\gallerel\Gallerel.WebClientCore\Views\Shared\Admin\Repository\C4DiagramViewPartial.cshtml"
             Write(await Html.PartialAsync("Admin/Repository/_C4ExportDropdown", new C4ExportDropdownPart()));

@@ -2,11 +2,11 @@
 // EditSystemModal, _EditRepositoryItemModal over EditRepositoryItemModal, Text the item's type): `init(modalId, manager,
 // text)` gives the page's manager the modal, which opens on the item of api/<Text>s/N in the item's own form (a
 // service's with the systems to choose from); Save PUTs it there once its form is valid, closes and hands what was saved
-// to manager.saved. A service's Direction or System changed asks first, as on the service page (ConfirmModalChangeDirection,
-// ConfirmModalChangeSystem): Yes keeps the change and drops the relations with other services it loses, No puts the old
-// value back.
-gallerelApp.controller('editRepositoryItemModalController', ['$scope', 'webApiService', function ($scope, webApiService) {
-    var manager, name, Text, kept = {};
+// to manager.saved. A service's Direction or System changed asks first, as on the service page (serviceChangeConfirms:
+// ConfirmModalChangeDirection, ConfirmModalChangeSystem): Yes keeps the change and drops the relations with other
+// services it loses, No puts the old value back.
+gallerelApp.controller('editRepositoryItemModalController', ['$scope', 'webApiService', 'serviceChangeConfirms', function ($scope, webApiService, serviceChangeConfirms) {
+    var manager, name, Text;
     $scope.apiCalls = webApiService.connection();
 
     $scope.init = function (id, jsManager, text) {
@@ -20,33 +20,13 @@ gallerelApp.controller('editRepositoryItemModalController', ['$scope', 'webApiSe
             if (Text === 'Service') webApiService.get('api/Systems', { numberOfItems: 1000, page: 1 }).then(function (result) { $scope.systems = result.items; });
             webApiService.get('api/' + Text + 's/' + itemId, null, $scope.apiCalls).then(function (result) {
                 $scope[name] = result.items[0];
-                kept = { Direction: result.items[0].Direction, System: result.items[0].System };
                 ModalHandle.prototype.open.call($scope.modal);
             });
         };
         return $scope.modal;
     };
 
-    $scope.onDirectionChanged = function () { if ($scope.service.Direction != kept.Direction) $('#ConfirmModalChangeDirection').modal('show'); };
-    $scope.onSystemChanged = function () { if (($scope.service.System || {}).SystemId !== (kept.System || {}).SystemId) $('#ConfirmModalChangeSystem').modal('show'); };
-    function related(keep) {
-        ['ServiceRelationsInbound', 'ServiceRelationsOutbound'].forEach(function (list) {
-            $scope.service[list] = ($scope.service[list] || []).filter(keep);
-        });
-    }
-    $scope.changeDirectionOfService = function () {
-        related(function () { return false; });
-        kept.Direction = $scope.service.Direction;
-        $('#ConfirmModalChangeDirection').modal('hide');
-    };
-    $scope.resetDirectionOfService = function () { $scope.service.Direction = kept.Direction; };
-    $scope.changeSystemOfService = function () {
-        var old = (kept.System || {}).SystemId;
-        related(function (other) { return !other.System || other.System.SystemId !== old; });
-        kept.System = $scope.service.System;
-        $('#ConfirmModalChangeSystem').modal('hide');
-    };
-    $scope.resetSystemOfService = function () { $scope.service.System = kept.System; };
+    serviceChangeConfirms($scope);
 
     $scope.save = function () {
         $scope.pristine = false;

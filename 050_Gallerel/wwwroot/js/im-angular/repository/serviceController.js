@@ -3,7 +3,7 @@
 // are filled in; its Delete, Restore and Duplicate (repositoryManagers.item). A saved service's Direction or System
 // changed in its form asks first (ConfirmModalChangeDirection, ConfirmModalChangeSystem): Yes keeps the change and
 // drops the relations with other services it loses, No puts the old value back.
-gallerelApp.controller('serviceController', ['$scope', 'webApiService', 'repositoryManagers', function ($scope, webApiService, repositoryManagers) {
+gallerelApp.controller('serviceController', ['$scope', 'webApiService', 'repositoryManagers', 'serviceChangeConfirms', function ($scope, webApiService, repositoryManagers, serviceChangeConfirms) {
     repositoryManagers.item($scope, 'service', 'api/Services', 'Services');
     var init = $scope.init;
     $scope.init = function (id, showBpms) {
@@ -17,31 +17,40 @@ gallerelApp.controller('serviceController', ['$scope', 'webApiService', 'reposit
     $scope.customFieldsManager = new ListManager($scope, 'service.CustomFields');
     $scope.transportContractsManager = new ListManager($scope, 'service.TransportContracts');
 
-    // The systems to choose from, and the Direction and System the service was loaded (or last confirmed) with.
+    // The systems to choose from; the confirms of a changed Direction or System (below).
     webApiService.get('api/Systems', { numberOfItems: 1000, page: 1 }).then(function (result) { $scope.systems = result.items; });
-    var kept = {};
-    $scope.$watch('service', function (service) { if (service) kept = { Direction: service.Direction, System: service.System }; });
-    // Asked only when the value differs from the kept one: the selects also report a change as their options load (the
-    // Direction as null before the service is loaded).
-    $scope.onDirectionChanged = function () { if (!$scope.addService && $scope.service.Direction != kept.Direction) $('#ConfirmModalChangeDirection').modal('show'); };
-    $scope.onSystemChanged = function () { if (!$scope.addService && ($scope.service.System || {}).SystemId !== (kept.System || {}).SystemId) $('#ConfirmModalChangeSystem').modal('show'); };
+    serviceChangeConfirms($scope);
+}]);
 
-    function related(keep) {
-        ['ServiceRelationsInbound', 'ServiceRelationsOutbound'].forEach(function (list) {
-            $scope.service[list] = ($scope.service[list] || []).filter(keep);
-        });
-    }
-    $scope.changeDirectionOfService = function () {
-        related(function () { return false; });
-        kept.Direction = $scope.service.Direction;
-        $('#ConfirmModalChangeDirection').modal('hide');
+// The confirms of a service's changed Direction or System, on the service page and in a service's Quick Edit
+// (editRepositoryItemModalController): serviceChangeConfirms($scope) gives the scope their calls.
+gallerelApp.factory('serviceChangeConfirms', [function () {
+    return function ($scope) {
+        // The Direction and System the service was loaded (or last confirmed) with.
+        var kept = {};
+        $scope.$watch('service', function (service) { if (service) kept = { Direction: service.Direction, System: service.System }; });
+        // Asked only when the value differs from the kept one: the selects also report a change as their options load (the
+        // Direction as null before the service is loaded).
+        $scope.onDirectionChanged = function () { if (!$scope.addService && $scope.service.Direction != kept.Direction) $('#ConfirmModalChangeDirection').modal('show'); };
+        $scope.onSystemChanged = function () { if (!$scope.addService && ($scope.service.System || {}).SystemId !== (kept.System || {}).SystemId) $('#ConfirmModalChangeSystem').modal('show'); };
+
+        function related(keep) {
+            ['ServiceRelationsInbound', 'ServiceRelationsOutbound'].forEach(function (list) {
+                $scope.service[list] = ($scope.service[list] || []).filter(keep);
+            });
+        }
+        $scope.changeDirectionOfService = function () {
+            related(function () { return false; });
+            kept.Direction = $scope.service.Direction;
+            $('#ConfirmModalChangeDirection').modal('hide');
+        };
+        $scope.resetDirectionOfService = function () { $scope.service.Direction = kept.Direction; };
+        $scope.changeSystemOfService = function () {
+            var old = (kept.System || {}).SystemId;
+            related(function (other) { return !other.System || other.System.SystemId !== old; });
+            kept.System = $scope.service.System;
+            $('#ConfirmModalChangeSystem').modal('hide');
+        };
+        $scope.resetSystemOfService = function () { $scope.service.System = kept.System; };
     };
-    $scope.resetDirectionOfService = function () { $scope.service.Direction = kept.Direction; };
-    $scope.changeSystemOfService = function () {
-        var old = (kept.System || {}).SystemId;
-        related(function (other) { return !other.System || other.System.SystemId !== old; });
-        kept.System = $scope.service.System;
-        $('#ConfirmModalChangeSystem').modal('hide');
-    };
-    $scope.resetSystemOfService = function () { $scope.service.System = kept.System; };
 }]);
