@@ -323,8 +323,10 @@ namespace Gallerel.Classic.Tests.WindowsServer
             /// </summary>
             public void RunCoordinator()
             {
-                var threads = (IEnumerable)typeof(WorkItemController).GetField("workThreadItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(WorkItemController.Instance);
-                foreach (WorkThread thread in threads)
+                // A copy taken at this moment (List's CopyTo, no enumeration): the service's start and the
+                // coordinator add workers to the list meanwhile.
+                var threads = new List<WorkThread>((IList<WorkThread>)typeof(WorkItemController).GetField("workThreadItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(WorkItemController.Instance));
+                foreach (var thread in threads)
                 {
                     if (thread.WorkItem is WindowsServerCoordinatorWorkerItem coordinator)
                         coordinator.RunNow();
