@@ -30,9 +30,11 @@ gallerelApp.factory('serviceChangeConfirms', [function () {
         var kept = {};
         $scope.$watch('service', function (service) { if (service) kept = { Direction: service.Direction, System: service.System }; });
         // Asked only when the value differs from the kept one: the selects also report a change as their options load (the
-        // Direction as null before the service is loaded).
-        $scope.onDirectionChanged = function () { if (!$scope.addService && $scope.service.Direction != kept.Direction) $('#ConfirmModalChangeDirection').modal('show'); };
-        $scope.onSystemChanged = function () { if (!$scope.addService && ($scope.service.System || {}).SystemId !== (kept.System || {}).SystemId) $('#ConfirmModalChangeSystem').modal('show'); };
+        // Direction as null before the service is loaded). Closed without Yes (No, its ×, Esc, a click beside it), the
+        // kept value is put back.
+        function ask(id, reset) { $(id).modal('show').one('hidden.bs.modal', function () { $scope.$evalAsync(reset); }); }
+        $scope.onDirectionChanged = function () { if (!$scope.addService && $scope.service.Direction != kept.Direction) ask('#ConfirmModalChangeDirection', 'resetDirectionOfService()'); };
+        $scope.onSystemChanged = function () { if (!$scope.addService && ($scope.service.System || {}).SystemId !== (kept.System || {}).SystemId) ask('#ConfirmModalChangeSystem', 'resetSystemOfService()'); };
 
         function related(keep) {
             ['ServiceRelationsInbound', 'ServiceRelationsOutbound'].forEach(function (list) {

@@ -269,6 +269,15 @@ gallerelApp.controller('integrationLandscapeTabController', ['$scope', '$element
                     i.name = saved.Name;
                     if (kind !== 'service') return;
                     i.direction = saved.Direction;
+                    // Moved to another System: into its box (made as Add System makes one, where the landscape has none), at its foot.
+                    var systemId = (saved.System || {}).SystemId, group = $scope.systemGroups.filter(function (g) { return g.systemId === systemId; })[0];
+                    if (systemId && (i.group || {}).systemId !== systemId) {
+                        if (!group) $scope.systemGroups.push(group = { id: 'systemId_' + systemId, systemId: systemId, name: saved.System.Name, x: $scope.size().width, y: 20, w: 250, h: 55, items: [] });
+                        if (i.group) without(i.group.items, i);
+                        angular.extend(i, { group: group, x: group.x + 15, y: group.y + group.h });
+                        group.items.push(i);
+                        toolkit.fit(group, i);
+                    }
                     var held = (saved.ServiceRelationsInbound || []).concat(saved.ServiceRelationsOutbound || []).map(function (s) { return s.ServiceId; });
                     $scope.relations = $scope.relations.filter(function (r) {
                         var other = r.source === i ? r.target : r.target === i ? r.source : null;
