@@ -1,8 +1,8 @@
 // Monitor View (/Monitor/MonitorView/{id}): its resources with their state (live tab), from
 // localapi/MonitorViews/{id}/Resources, and its monitoring agents, which can be asked to sync now; selected
-// resources can be excluded from the view, a resource's remote actions run and its metrics listed (nAgent.js). Its
-// History, Resource History and Repository Model tabs load when opened.
-gallerelApp.controller('monitorViewController', ['$scope', '$q', '$http', '$compile', '$element', 'webApiService', 'RemoteActionManager', 'MetricsManager', 'distributedNotifications', function ($scope, $q, $http, $compile, $element, webApiService, RemoteActionManager, MetricsManager, distributedNotifications) {
+// resources can be excluded from the view, a resource's remote actions run (nAgent.js) and its metrics listed
+// (ResourceMetricsManager.js). Its History, Resource History and Repository Model tabs load when opened.
+gallerelApp.controller('monitorViewController', ['$scope', '$q', '$http', '$compile', '$element', 'webApiService', 'RemoteActionManager', 'ResourceMetricsManager', 'distributedNotifications', function ($scope, $q, $http, $compile, $element, webApiService, RemoteActionManager, ResourceMetricsManager, distributedNotifications) {
     $scope.apiCalls = webApiService.connection();
     $scope.apiCallsNotifications = webApiService.connection();
     $scope.resources = [];
@@ -16,7 +16,7 @@ gallerelApp.controller('monitorViewController', ['$scope', '$q', '$http', '$comp
         // A resource's remote actions, where the page holds their modal (the user may run them in this view).
         if ($('.modal[data-manager="remoteActionManager"]').length) $scope.remoteActionManager = RemoteActionManager(monitorViewId);
         // Its metrics, where the page holds their modal (the user may see them in this view).
-        if ($('.modal[data-manager="metricsManager"]').length) $scope.metricsManager = MetricsManager(monitorViewId);
+        if ($('.modal[data-manager="metricsManager"]').length) $scope.metricsManager = ResourceMetricsManager(monitorViewId);
         return $scope.loadResources();
     };
 

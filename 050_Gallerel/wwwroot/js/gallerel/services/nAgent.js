@@ -43,23 +43,6 @@ gallerelApp.factory('RemoteActionManager', ['$http', '$sce', 'agentTemplateRende
     };
 }]);
 
-// MetricsManager: a resource's metrics (the ResourceMetricsModal, JSManager "metricsManager"): those its monitoring
-// agent offers for it (api/Resources/{id}/Metrics), listed in the modal.
-gallerelApp.factory('MetricsManager', ['webApiService', function (webApiService) {
-    return function (monitorViewId) {
-        var manager = {
-            apiCalls: webApiService.connection(),
-            open: function (resource) {
-                manager.resource = resource;
-                manager.metrics = [];
-                $('.modal[data-manager="metricsManager"]').modal('show');
-                return webApiService.get('api/Resources/' + resource.ResourceId + '/Metrics', { monitorViewId: monitorViewId }, manager.apiCalls).then(function (result) { manager.metrics = result.items; });
-            }
-        };
-        return manager;
-    };
-}]);
-
 // A form in an action's answer runs the action it names, with its fields (a checked box is true).
 $(document).on('submit', '.modal[data-manager] form[data-action]', function (e) {
     e.preventDefault();

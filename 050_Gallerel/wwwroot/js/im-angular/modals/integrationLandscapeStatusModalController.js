@@ -2,15 +2,18 @@
 // its manager hands itself to init(modalId, manager, isAdministrator) and gets the modal back, whose open(name, what,
 // resources) lists the resources in an ng-table that the headers sort and its filters narrow (the text, and each other
 // one by the resource's item of that kind: filters.monitorAgent by MonitorAgent.MonitorAgentId); a row's Action menu
-// loads the resource's remote actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer (or a
-// metric's) in the Remote Action modal. The integration landscape's item status opens it
-// (integrationLandscapeTabController), and the BPM diagram from a service's status badge (bpmDiagramController).
-gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '$filter', 'NgTableParams', 'RemoteActionManager', function ($scope, $filter, NgTableParams, RemoteActionManager) {
+// loads the resource's remote actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer in the
+// Remote Action modal, and its metrics in the first monitor view it is in (api/Resources/{id}/MonitorViewsWithPermissions,
+// ResourceMetricsManager: api/Resources/{id}/Metrics), a metric's answer in the Metrics modal. The integration
+// landscape's item status opens it (integrationLandscapeTabController), and the BPM diagram from a service's status
+// badge (bpmDiagramController).
+gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '$q', '$filter', 'NgTableParams', 'webApiService', 'RemoteActionManager', 'ResourceMetricsManager', function ($scope, $q, $filter, NgTableParams, webApiService, RemoteActionManager, ResourceMetricsManager) {
     var held = [];
     $scope.modal = new ModalHandle();
     $scope.filters = { filter: '' };
     $scope.rs = {};
-    $scope.remoteActionManager = $scope.metricsManager = RemoteActionManager();
+    $scope.remoteActionManager = RemoteActionManager();
+    $scope.metricsManager = ResourceMetricsManager();
     $scope.tableParams = new NgTableParams({ count: 25 }, { dataset: [] });
 
     $scope.init = function (modalId, manager, isAdministrator) {
@@ -43,10 +46,14 @@ gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '
     $scope.sortByClass = function (field) { return { 'sort-asc': $scope.tableParams.isSortBy(field, 'asc'), 'sort-desc': $scope.tableParams.isSortBy(field, 'desc') }; };
 
     $scope.loadActions = function (resource) {
-        var manager = $scope.remoteActionManager;
-        $scope.rs[resource.ResourceId] = { loading: 1 };
-        return manager.loadActions(resource).then(function () {
-            $scope.rs[resource.ResourceId] = angular.extend({ loading: 2, permissionActions: true }, manager.actions[resource.ResourceId]);
+        var manager = $scope.remoteActionManager, id = resource.ResourceId, views = {};
+        $scope.rs[id] = { loading: 1 };
+        var metrics = webApiService.get('api/Resources/' + id + '/MonitorViewsWithPermissions').then(function (result) {
+            views = { permissionMetrics: result.items[0].PermissionMetrics };
+            return $scope.metricsManager.loadMetrics(resource, (result.items[0].MonitorViews[0] || {}).MonitorViewId);
+        }, angular.noop);
+        return $q.all([manager.loadActions(resource), metrics]).then(function () {
+            $scope.rs[id] = angular.extend({ loading: 2, permissionActions: true }, views, manager.actions[id], $scope.metricsManager.states[id]);
         });
     };
 }]);
