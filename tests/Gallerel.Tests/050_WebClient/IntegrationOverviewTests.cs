@@ -29,7 +29,7 @@ public class IntegrationOverviewTests
         var html = await response.Content.ReadAsStringAsync();
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("Order flow <small class=\"text-black-50\">(Test, Test)</small>", html);
-        var pills = System.Text.RegularExpressions.Regex.Matches(html, "href=\"/Repository/(\\w+/\\d+)\" title=\"\\w+\"><i class=\"far fa-fw [\\w-]+\"></i> ([^<]+)</a>").Select(m => m.Groups[1].Value + " " + m.Groups[2].Value);
+        var pills = System.Text.RegularExpressions.Regex.Matches(html, "href=\"/Repository/(\\w+/\\d+)\" title=\"\\w+\"><i class=\"fas fa-fw [\\w-]+\"></i> ([^<]+)</a>").Select(m => m.Groups[1].Value + " " + m.Groups[2].Value);
         Assert.Equal(["Service/3 Order intake", "Contract/7 Order contract", "MessageType/4 Order", "EndPoint/6 Orders out", "EndPoint/5 Orders queue", "System/2 ERP"], pills);
         Assert.DoesNotContain("id=\"reportsLink\"", html);
     }

@@ -25,7 +25,7 @@ gallerelApp.factory('c4DiagramHelpers', ['$rootScope', function ($rootScope) {
         // The level, state and mode pickers of the create-diagram modal and the import.
         levelOptions: levels.map(function (name, level) { return { Value: level, Name: name + ' (L' + level + ')' }; }),
         stateOptions: [1, 2].map(function (state) { return { Value: state, Name: states[state][0] }; }),
-        modeOptions: [{ Value: 0, Name: 'Free Draw', Icon: 'far fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'far fa-layer-group' }],
+        modeOptions: [{ Value: 0, Name: 'Free Draw', Icon: 'fas fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'fas fa-layer-group' }],
         draw: function (element, source, conn) {
             drawn = drawn.then(function () {
                 return mermaid.run({ nodes: element.removeAttr('data-processed').text(source).get() });

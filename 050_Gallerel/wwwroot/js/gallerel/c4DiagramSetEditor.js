@@ -3,7 +3,7 @@
 // set (once it has a Name) to api/C4DiagramSets/{id}, or posts a new one to api/C4DiagramSets, then hands the saved set
 // to `saved`. A set's page edits its set (startEditSet); the Diagram Sets list adds one (openCreateSetModal).
 gallerelApp.factory('c4DiagramSetEditor', ['webApiService', function (webApiService) {
-    var modes = [{ Value: 0, Name: 'Free Draw', Icon: 'far fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'far fa-layer-group' }];
+    var modes = [{ Value: 0, Name: 'Free Draw', Icon: 'fas fa-pen-nib' }, { Value: 1, Name: 'Layered', Icon: 'fas fa-layer-group' }];
     return {
         attach: function ($scope, saved) {
             var original;

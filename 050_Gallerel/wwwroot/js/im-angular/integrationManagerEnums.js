@@ -34,29 +34,29 @@ var StatusCodeHelper = {
 // ng-bind-html), for the custom metadata pages and editor.
 var CustomMetaDataRepositoryTypeHelper = {
     types: {
-        0x1: ['Integration', 'Integrations', 'fa-puzzle-piece'], 0x2: ['Service', 'Services', 'fa-gear'], 0x4: ['Message Type', 'Message Types', 'fa-file'],
-        0x8: ['End Point', 'End Points', 'fa-sign-in-alt'], 0x10: ['System', 'Systems', 'fa-cube'], 0x20: ['Contract', 'Contracts', 'fa-handshake'],
-        0x40: ['Resource', 'Resources', 'fa-lightbulb-on'], 0x80: ['Article', 'Articles', 'fa-newspaper'], 0x100: ['BPM', 'BPMs', 'fa-arrow-progress'],
-        0x200: ['Domain', 'Domains', 'fa-users-between-lines'], 0x400: ['Map', 'Maps', 'fa-chart-network'], 0x800: ['C4 Diagram', 'C4 Diagrams', 'fa-chart-diagram'],
-        0x1000: ['Mapify', 'Mapify', 'fa-chart-network'], 0x2000: ['User', 'Users', 'fa-user'], 0x4000: ['C4 Diagram Set', 'C4 Diagram Sets', 'fa-diagram-nested'],
-        0x8000: ['Environment', 'Environments', 'fa-globe']
+        0x1: ['Integration', 'Integrations', 'fas fa-puzzle-piece'], 0x2: ['Service', 'Services', 'fas fa-gear'], 0x4: ['Message Type', 'Message Types', 'far fa-file'],
+        0x8: ['End Point', 'End Points', 'fas fa-sign-in-alt'], 0x10: ['System', 'Systems', 'fas fa-cube'], 0x20: ['Contract', 'Contracts', 'far fa-handshake'],
+        0x40: ['Resource', 'Resources', 'far fa-lightbulb'], 0x80: ['Article', 'Articles', 'far fa-newspaper'], 0x100: ['BPM', 'BPMs', 'fas fa-bars-progress'],
+        0x200: ['Domain', 'Domains', 'fas fa-users-between-lines'], 0x400: ['Map', 'Maps', 'fas fa-circle-nodes'], 0x800: ['C4 Diagram', 'C4 Diagrams', 'fas fa-chart-diagram'],
+        0x1000: ['Mapify', 'Mapify', 'fas fa-circle-nodes'], 0x2000: ['User', 'Users', 'far fa-user'], 0x4000: ['C4 Diagram Set', 'C4 Diagram Sets', 'fas fa-sitemap'],
+        0x8000: ['Environment', 'Environments', 'fas fa-globe']
     },
     getName: function (type) { return (CustomMetaDataRepositoryTypeHelper.types[type] || [''])[0]; },
     getNamePlural: function (type) { return (CustomMetaDataRepositoryTypeHelper.types[type] || ['', ''])[1]; },
     getIcon: function (type) {
         var t = CustomMetaDataRepositoryTypeHelper.types[type];
-        return t ? '<i class="far fa-fw ' + t[2] + '" title="' + t[0] + '"></i>' : '';
+        return t ? '<i class="fa-fw ' + t[2] + '" title="' + t[0] + '"></i>' : '';
     }
 };
 
 // CustomMetaDataType: the icon of a custom metadata's data type (HTML for ng-bind-html).
 var CustomMetaDataHelper = {
     icons: {
-        0: 'fa-font', 1: 'fa-align-left', 2: 'fa-link', 3: 'fa-square-caret-down', 4: 'fa-list-check', 5: 'fa-square-check', 6: 'fa-table',
-        7: 'fa-paperclip', 8: 'fa-clock', 9: 'fa-calendar', 10: 'fa-file-lines', 11: 'fa-diagram-project', 12: 'fa-hashtag', 14: 'fa-image',
-        15: 'fa-file', 16: 'fa-up-right-from-square'
+        0: 'fas fa-font', 1: 'fas fa-align-left', 2: 'fas fa-link', 3: 'far fa-square-caret-down', 4: 'fas fa-list-check', 5: 'far fa-square-check', 6: 'fas fa-table',
+        7: 'fas fa-paperclip', 8: 'far fa-clock', 9: 'far fa-calendar', 10: 'far fa-file-lines', 11: 'fas fa-diagram-project', 12: 'fas fa-hashtag', 14: 'far fa-image',
+        15: 'far fa-file', 16: 'fas fa-up-right-from-square'
     },
-    getIcon: function (dataType) { return '<i class="far fa-fw ' + (CustomMetaDataHelper.icons[dataType] || 'fa-tag') + '"></i>'; }
+    getIcon: function (dataType) { return '<i class="fa-fw ' + (CustomMetaDataHelper.icons[dataType] || 'fas fa-tag') + '"></i>'; }
 };
 
 // MapType: the kinds of item on a map (MapObject.Type) as the Web API numbers them, by the enumeration's names
@@ -109,11 +109,11 @@ var MapHelper = {
         Object.keys(MapTypeEnum).forEach(function (name) { names[MapTypeEnum[name]] = name.replace(/([a-z])([A-Z])/g, '$1 $2'); });
         return names;
     })(),
-    icons: { 1: 'fa-puzzle-piece', 2: 'fa-cube', 3: 'fa-gear', 4: 'fa-handshake', 6: 'fa-file', 7: 'fa-sign-in-alt', 8: 'fa-arrow-progress', 9: 'fa-users-between-lines',
-        11: 'fa-newspaper', 14: 'fa-diagram-nested', 15: 'fa-chart-diagram', 100: 'fa-lightbulb-on', 335: 'fa-user', 416: 'fa-chart-network' },
+    icons: { 1: 'fas fa-puzzle-piece', 2: 'fas fa-cube', 3: 'fas fa-gear', 4: 'far fa-handshake', 6: 'far fa-file', 7: 'fas fa-sign-in-alt', 8: 'fas fa-bars-progress', 9: 'fas fa-users-between-lines',
+        11: 'far fa-newspaper', 14: 'fas fa-sitemap', 15: 'fas fa-chart-diagram', 100: 'far fa-lightbulb', 335: 'far fa-user', 416: 'fas fa-circle-nodes' },
     getName: function (type) { return MapHelper.names[type] || ''; },
     getPlural: function (type) { var name = MapHelper.getName(type); return /s$/.test(name) ? name : name.replace(/y$/, 'ie') + 's'; },
-    getIcon: function (type) { return '<i class="far fa-fw ' + (MapHelper.icons[type] || 'fa-circle') + '" title="' + MapHelper.getName(type) + '"></i>'; }
+    getIcon: function (type) { return '<i class="fa-fw ' + (MapHelper.icons[type] || 'far fa-circle') + '" title="' + MapHelper.getName(type) + '"></i>'; }
 };
 
 // A name and an icon (HTML for ng-bind-html) by number: the helpers below, which the views read by their lowercase names

@@ -48,3 +48,44 @@ test('a component type\'s Font Awesome icon is shown on its page (IconHelper on 
     type.flush();
     assert.equal(type.$('[data-testid="componenttype-detail-name"] [ng-bind-html] i').attr('class'), 'far fa-envelope');
 });
+
+// Issue 122 (item 3): the permits', custom metadata's, map's, Full Details', Mermaid modal's and live tab's icons drawn from Font Awesome Free.
+test('a role\'s permit pickers, the custom metadata, map and Full Details types, the Mermaid modal\'s types and the live tab\'s menu draw their icons', async () => {
+    const role = open('role', $httpBackend => {
+        $httpBackend.whenGET('/api/Roles/2').respond(collection([{ RoleId: 2, Name: 'Operators', Permissions: [{ ObjectType: 200, Permitted: true },
+            { ObjectType: 210, ObjectId: 3, Permitted: true, Object: { Name: 'Queues' }, Permissions: [] }] }]));
+        $httpBackend.whenGET(/^\/api\/Policies\/GetByRoleId/).respond(collection([]));
+    });
+    role.flush();
+    role.act($ => $('a[ng-click="monitorLoad()"]').trigger('click'));
+    role.act($ => $('.ui-select-container[ng-model="item.p2101.value"] .ui-select-toggle').first().trigger('click'));
+    const permits = await drawn(role, '.ui-select-container[ng-model="item.p2101.value"]');
+    assert.deepEqual(permits, ['fas minus', 'fas check', 'fas ban', 'fas minus']);
+
+    const contracts = open('allRightsContracts', $httpBackend => {
+        $httpBackend.whenGET(/^\/api\/Contracts\?/).respond(collection([{ ContractId: 1, Name: 'Order contract', TransportContract: { TransportContractId: 3, Name: 'Orders over FILE' } }]));
+        $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([]));
+        $httpBackend.whenGET(/^\/api\/Mapify\/Relations\?/).respond(collection([{ Nodes: [{ Id: 'TransportContract_3', Label: 'Orders over FILE', Type: 'TransportContract' }], Edges: [] }]));
+    }, window => { window.mermaid = { render: () => Promise.resolve({ svg: '<svg></svg>' }) }; });
+    contracts.flush();
+    contracts.act($ => $('a[ng-click^="openMermaidModal(MapTypeEnum.TransportContract"]').trigger('click'));
+    // each custom metadata repository type's and data type's icon, each map type's and each Full Details type's
+    const scope = contracts.injector.get('$rootScope'), span = html => '<span class="helper">' + html + '</span>';
+    contracts.$('body').append(Object.keys(contracts.window.CustomMetaDataRepositoryTypeHelper.types).map(t => span(scope.CustomMetaDataRepositoryTypeHelper.getIcon(t))).join('')
+        + Array.from({ length: 18 }, (x, i) => span(scope.CustomMetaDataHelper.getIcon(i))).join('')
+        + Object.keys(contracts.window.MapHelper.icons).concat(0).map(t => span(contracts.window.MapHelper.getIcon(t))).join('')
+        + contracts.injector.get('EntityViewRegistry').types.map(t => span(t.iconHtml)).join(''));
+    const icons = await drawn(contracts, '#MermaidModal .modal-title, #MermaidModal .mermaid-diagram-type-toggle, #MermaidModal [data-diagram-type], .helper');
+    assert.equal(contracts.$('.helper svg').length, 16 + 18 + 15 + 10);
+    assert.equal(contracts.$('#MermaidModal [data-diagram-type] svg').length, contracts.window.MermaidDiagramTypes.list.length);
+    assert.deepEqual(icons.filter(i => /^missing/.test(i)), []);
+
+    const live = open('monitorViewColumns', $httpBackend => {
+        $httpBackend.whenGET('/localapi/MonitorViews/1/Resources?filter=&numberOfItems=1000&page=1').respond(collection([
+            { ResourceId: 5, Name: 'ERP inbound queue', StatusCode: 2, MonitorAgent: { Name: 'MSMQ agent', IsSupportingMetrics: true }, Category: { Name: 'Queue' } }]));
+        $httpBackend.whenGET('/api/Resources/5/Actions?monitorViewId=1').respond(collection([{ Name: 'purge', DisplayName: 'Purge queue' }]));
+    });
+    live.flush();
+    live.act($ => $('#MonitorViewLiveTab tbody tr button:contains(Action)').trigger('click'));
+    assert.deepEqual(await drawn(live, '#MonitorViewLiveTab tbody tr .dropdown-menu'), ['fas code-commit', 'fas bolt-lightning', 'fas triangle-exclamation', 'fas chart-line']);
+});

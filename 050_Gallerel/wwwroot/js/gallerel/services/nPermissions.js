@@ -74,7 +74,7 @@ gallerelApp.factory('nPermissions', ['$filter', 'NgTableParams', function ($filt
 
     return {
         permit: permit,
-        getIcon: function (value) { return '<i class="far fa-fw ' + icons[String(value == null ? null : value)] + '"></i>'; },
+        getIcon: function (value) { return '<i class="fas fa-fw ' + icons[String(value == null ? null : value)] + '"></i>'; },
         getPermitIcon: function (permit) { return this.getIcon(permit && permit.value); },
         // The tabs' loads on the page's scope: each (re)reads the permissions that permissions() gives, first storing
         // the permits chosen into owner()'s, where given (the role's page).

@@ -11,7 +11,7 @@ gallerelApp.controller('imageManagerController', ['$scope', '$q', 'NgTableParams
     $scope.tableData = $scope.images = [];
     $scope.totalImages = 0;
     $scope.filters = { search: '', tags: [], includeDeleted: false };
-    $scope.viewModes = [{ key: 'grid', label: 'Grid', icon: 'far fa-grid-2' }, { key: 'compact', label: 'Compact', icon: 'far fa-grip' }, { key: 'list', label: 'List', icon: 'far fa-list' }];
+    $scope.viewModes = [{ key: 'grid', label: 'Grid', icon: 'fas fa-table-cells-large' }, { key: 'compact', label: 'Compact', icon: 'fas fa-grip' }, { key: 'list', label: 'List', icon: 'fas fa-list' }];
     $scope.viewMode = 'grid';
     $scope.imageViewModal = new ModalHandle();
     $scope.imageViewModal.setId('viewImageModal');

@@ -20,7 +20,7 @@ gallerelApp.controller('adminSearchFieldController', ['$scope', '$window', 'webA
     };
 
     $scope.checkIfCompleted = function (expression) {
-        return expression.MessageTypes && expression.MessageTypes.length ? '' : '<span class="badge badge-warning"><i class="far fa-triangle-exclamation"></i> This expression has no Message Types</span>';
+        return expression.MessageTypes && expression.MessageTypes.length ? '' : '<span class="badge badge-warning"><i class="fas fa-triangle-exclamation"></i> This expression has no Message Types</span>';
     };
 
     $scope.save = function () {

@@ -35,7 +35,7 @@ gallerelApp.controller('adminSearchFieldsController', ['$scope', 'NgTableParams'
 
     $scope.checkIfCompleted = function (searchField) {
         var expressions = searchField.SearchFieldExpressions;
-        return expressions && !expressions.length ? '<i class="far fa-fw fa-triangle-exclamation text-warning" title="This Search Field has no expressions and gets no values"></i>' : '';
+        return expressions && !expressions.length ? '<i class="fas fa-fw fa-triangle-exclamation text-warning" title="This Search Field has no expressions and gets no values"></i>' : '';
     };
 
     $scope.setSelectedSearchField = function (searchField) { $scope.selectedSearchField = searchField; };

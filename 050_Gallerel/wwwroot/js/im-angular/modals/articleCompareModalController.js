@@ -96,8 +96,8 @@ gallerelApp.controller('articleCompareModalController', ['$scope', '$element', '
     $scope.toggleInvisibles = function () { compare.showInvisibles = !compare.showInvisibles; };
 
     // A side's Change: another document of a kind, chosen in the picker.
-    var kinds = [{ documentType: 0, name: 'Article', icon: 'far fa-fw fa-newspaper' }, { documentType: 1, name: 'Snippet', icon: 'far fa-fw fa-puzzle-piece' },
-        { documentType: 2, name: 'Template', icon: 'far fa-fw fa-book-blank' }, { documentType: 3, name: 'Document Profile', icon: 'far fa-fw fa-book-sparkles' }];
+    var kinds = [{ documentType: 0, name: 'Article', icon: 'far fa-fw fa-newspaper' }, { documentType: 1, name: 'Snippet', icon: 'fas fa-fw fa-puzzle-piece' },
+        { documentType: 2, name: 'Template', icon: 'fas fa-fw fa-book' }, { documentType: 3, name: 'Document Profile', icon: 'far fa-fw fa-id-card' }];
     $scope.kindsFor = function () { return kinds; };
     $scope.changeDocument = function (side, documentType) {
         $scope.picker.open({ documentType: documentType, select: function (article) { loadSide(side, article.ArticleId); } });

@@ -172,7 +172,7 @@ gallerelApp.controller('bizTalkRoutePickerModalController', ['$scope', '$q', 'bi
         var added = $scope.selected.filter(function (route) { return $scope.original.indexOf(route.Id) < 0; }).length;
         return added + ' added, ' + $scope.removed.length + ' removed, ' + ($scope.selected.length - added) + ' kept';
     };
-    $scope.subscriberIcon = function (kind) { return kind === 'Orchestration' ? 'far fa-fw fa-diagram-project' : 'far fa-fw fa-paper-plane'; };
+    $scope.subscriberIcon = function (kind) { return kind === 'Orchestration' ? 'fas fa-fw fa-diagram-project' : 'far fa-fw fa-paper-plane'; };
     $scope.statusClass = function (status) { return /^(Started|Enlisted|Enabled)/i.test(status || '') ? 'badge-success' : 'badge-secondary'; };
     $scope.filterChips = function (text) { return text ? text.split(' AND ') : []; };
     $scope.portChip = function (text) { return (text || '').split(' where ')[0]; };

@@ -3,7 +3,7 @@
 // from: each occurrence's key, place and text before and after (the matches marked), each document's keys, kind and
 // address; apply(request) POSTs the chosen occurrences (request.Selections) and gives the outcome per document.
 gallerelApp.factory('contentReplaceService', ['$http', '$q', function ($http, $q) {
-    var kinds = [['Article', 'far fa-fw fa-file-lines'], ['Snippet', 'far fa-fw fa-puzzle-piece'], ['Template', 'far fa-fw fa-book-blank']];
+    var kinds = [['Article', 'far fa-fw fa-file-lines'], ['Snippet', 'fas fa-fw fa-puzzle-piece'], ['Template', 'fas fa-fw fa-book']];
 
     function call(path, request) {
         return $http.post(webClientBaseUrl + 'api/ContentSearch/Replace' + path, request).then(function (response) { return response.data; }, function (response) {

@@ -9,7 +9,7 @@ gallerelApp.controller('customMetaDataDefinitionController', ['$scope', function
         .concat([{ Id: 14, Name: 'Image' }, { Id: 15, Name: 'Shared File' }, { Id: 16, Name: 'Item Link' }]);
     $scope.repoTypeOptions = Object.keys(CustomMetaDataRepositoryTypeHelper.types).map(function (bit) {
         var type = CustomMetaDataRepositoryTypeHelper.types[bit];
-        return { value: Number(bit), plural: type[1], icon: 'far ' + type[2], controllerName: type[1].replace(/ /g, '') };
+        return { value: Number(bit), plural: type[1], icon: type[2], controllerName: type[1].replace(/ /g, '') };
     });
     $scope.def = { repoTypes: [], required: {}, optionValues: [], tableData: { Columns: [] } };
     var TABLE_LAYOUT = 'Default table layout';

@@ -6,10 +6,10 @@
 // Snippet, Template or Document Profile picked (api/Articles/N/Impact, to the depth given).
 gallerelApp.controller('documentationHealthController', ['$scope', '$q', 'NgTableParams', 'webApiService', 'multiCheck', function ($scope, $q, NgTableParams, webApiService, multiCheck) {
     var kinds = ['Article', 'Snippet', 'Template', 'DocumentProfile'];
-    var icons = ['far fa-fw fa-file-lines', 'far fa-fw fa-puzzle-piece', 'far fa-fw fa-book-blank', 'far fa-fw fa-id-card'];
+    var icons = ['far fa-fw fa-file-lines', 'fas fa-fw fa-puzzle-piece', 'fas fa-fw fa-book', 'far fa-fw fa-id-card'];
     // DocumentationHealthRule's values.
     $scope.rules = ['Broken reference', 'Dangling content part', 'Empty required part', 'Stale', 'Orphan snippet', 'Untagged', 'Never used template',
-        'Soft-deleted', 'Orphan link', 'Drifted generated part', 'Sensitive data at source'].map(function (label, i) { return { value: i + 1, label: label, icon: 'far fa-fw fa-stethoscope' }; });
+        'Soft-deleted', 'Orphan link', 'Drifted generated part', 'Sensitive data at source'].map(function (label, i) { return { value: i + 1, label: label, icon: 'fas fa-fw fa-stethoscope' }; });
     $scope.documentTypes = kinds.map(function (kind, i) { return { value: i, label: kind, icon: icons[i] }; });
     $scope.ruleLabel = function (rule) { return ($scope.rules[rule - 1] || {}).label; };
     $scope.ruleIcon = function (rule) { return ($scope.rules[rule - 1] || {}).icon; };

@@ -3,13 +3,13 @@
 // one). ofItem tells a list row's type by its id property.
 gallerelApp.factory('EntityViewRegistry', [function () {
     var types = [
-        ['Contract', 'Contracts', 'fa-handshake', 'Repository/Contract'], ['TransportContract', 'TransportContracts', 'fa-handshake'],
-        ['Service', 'Services', 'fa-gear', 'Repository/Service'], ['EndPoint', 'EndPoints', 'fa-sign-in-alt', 'Repository/EndPoint'],
-        ['Integration', 'Integrations', 'fa-puzzle-piece', 'Repository/Integration'], ['System', 'Systems', 'fa-cube', 'Repository/System'],
-        ['MessageType', 'MessageTypes', 'fa-file', 'Repository/MessageType'], ['BPM', 'BPMs', 'fa-arrow-progress', 'Repository/BPM'],
-        ['Domain', 'Domains', 'fa-users-between-lines', 'Repository/Domain'], ['Resource', 'Resources', 'fa-lightbulb-on', 'Admin/Resource']
+        ['Contract', 'Contracts', 'far fa-handshake', 'Repository/Contract'], ['TransportContract', 'TransportContracts', 'far fa-handshake'],
+        ['Service', 'Services', 'fas fa-gear', 'Repository/Service'], ['EndPoint', 'EndPoints', 'fas fa-sign-in-alt', 'Repository/EndPoint'],
+        ['Integration', 'Integrations', 'fas fa-puzzle-piece', 'Repository/Integration'], ['System', 'Systems', 'fas fa-cube', 'Repository/System'],
+        ['MessageType', 'MessageTypes', 'far fa-file', 'Repository/MessageType'], ['BPM', 'BPMs', 'fas fa-bars-progress', 'Repository/BPM'],
+        ['Domain', 'Domains', 'fas fa-users-between-lines', 'Repository/Domain'], ['Resource', 'Resources', 'far fa-lightbulb', 'Admin/Resource']
     ].map(function (t) {
-        return { mapType: MapTypeEnum[t[0]], name: t[0], list: t[1], route: 'api/' + t[1], idKey: t[0] + 'Id', iconHtml: '<i class="far fa-fw ' + t[2] + '"></i>', page: t[3] };
+        return { mapType: MapTypeEnum[t[0]], name: t[0], list: t[1], route: 'api/' + t[1], idKey: t[0] + 'Id', iconHtml: '<i class="fa-fw ' + t[2] + '"></i>', page: t[3] };
     });
     return {
         types: types,

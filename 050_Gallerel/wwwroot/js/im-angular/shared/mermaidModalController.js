@@ -31,7 +31,7 @@ gallerelApp.controller('mermaidModalController', ['$scope', '$q', '$timeout', 'w
     function openItem(mapType, id, options) {
         if (options && options.diagramType === 'sequence') return openSequence(id);
         var name = Object.keys(MapTypeEnum).filter(function (key) { return MapTypeEnum[key] === mapType; })[0];
-        angular.extend(m, { entityType: name, entityId: id, isSourceOnlyMode: false, modalTitle: name + ' ' + id, titleIconClass: 'far fa-fw fa-diagram-project', entityDescription: null, entityWebSite: null });
+        angular.extend(m, { entityType: name, entityId: id, isSourceOnlyMode: false, modalTitle: name + ' ' + id, titleIconClass: 'fas fa-fw fa-diagram-project', entityDescription: null, entityWebSite: null });
         $scope.modal.open();
         $scope.refresh();
     }
@@ -47,7 +47,7 @@ gallerelApp.controller('mermaidModalController', ['$scope', '$q', '$timeout', 'w
     }
 
     function openSource(source, title) {
-        angular.extend(m, { isSourceOnlyMode: true, source: source, modalTitle: title, titleIconClass: 'far fa-fw fa-chart-diagram', errorMessage: null, isRelationLimitReached: false, entityDescription: null, entityWebSite: null });
+        angular.extend(m, { isSourceOnlyMode: true, source: source, modalTitle: title, titleIconClass: 'fas fa-fw fa-chart-diagram', errorMessage: null, isRelationLimitReached: false, entityDescription: null, entityWebSite: null });
         $scope.modal.open();
         draw();
     }
@@ -139,21 +139,21 @@ gallerelApp.controller('mermaidModalController', ['$scope', '$q', '$timeout', 'w
 // and what a graph gives each to show (fitness: {key: {enabled, reason}}).
 var MermaidDiagramTypes = (function () {
     var list = [
-        { key: 'flowchart', label: 'Flowchart', icon: 'far fa-fw fa-diagram-project', direction: true, build: flowchart,
+        { key: 'flowchart', label: 'Flowchart', icon: 'fas fa-fw fa-diagram-project', direction: true, build: flowchart,
             tooltip: 'Flowchart — the default all-purpose diagram. Renders entities as nodes and relations as directed edges. Supports all topologies including cycles, and allows direction rotation (TB, LR, RL, BT) to find the clearest layout for your data.' },
-        { key: 'erDiagram', label: 'Entity-Relationship', icon: 'far fa-fw fa-table-cells', build: er,
+        { key: 'erDiagram', label: 'Entity-Relationship', icon: 'fas fa-fw fa-table-cells', build: er,
             tooltip: 'Entity-Relationship Diagram — models entities as ER tables with their attributes shown as rows. Ideal when you want to inspect the properties of each CMDB entity and understand cardinality between them, similar to a database schema view.' },
-        { key: 'mindmap', label: 'Mindmap', icon: 'far fa-fw fa-brain', build: mindmap,
+        { key: 'mindmap', label: 'Mindmap', icon: 'fas fa-fw fa-brain', build: mindmap,
             tooltip: 'Mindmap — a radial tree centered on the focal entity. Perfect for exploring hierarchical relationships or quickly seeing how one entity fans out to its neighbours. Requires an acyclic (tree-like) topology.' },
-        { key: 'c4', label: 'C4 Context', icon: 'far fa-fw fa-chart-diagram', build: c4,
+        { key: 'c4', label: 'C4 Context', icon: 'fas fa-fw fa-chart-diagram', build: c4,
             tooltip: 'C4 Context Diagram — arranges entities as C4 system boxes grouped inside a boundary. Useful for understanding system-level relationships when your CMDB contains software systems, services, or architectural components.' },
-        { key: 'architecture', label: 'Architecture (beta)', icon: 'far fa-fw fa-city', build: architecture,
+        { key: 'architecture', label: 'Architecture (beta)', icon: 'fas fa-fw fa-city', build: architecture,
             tooltip: 'Architecture (beta) — a spatial layout that places entities in distinct horizontal layers based on their type. Best for small, strictly layered topologies without cycles. Disabled automatically when the data contains cycles or too many nodes.' },
-        { key: 'classDiagram', label: 'Class Diagram', icon: 'far fa-fw fa-sitemap', build: classDiagram,
+        { key: 'classDiagram', label: 'Class Diagram', icon: 'fas fa-fw fa-sitemap', build: classDiagram,
             tooltip: 'Class Diagram — presents each entity as a UML class box with its attributes listed as members and relations shown as UML associations. Great for a structured, compact view when you want to see entity details and connections side by side.' },
-        { key: 'dependency', label: 'Dependency View', icon: 'far fa-fw fa-link', direction: true, build: dependency,
+        { key: 'dependency', label: 'Dependency View', icon: 'fas fa-fw fa-link', direction: true, build: dependency,
             tooltip: 'Dependency View — traces all dependency chains from the focal entity. Performs a bi-directional breadth-first search to reveal both upstream providers and downstream consumers, filtering out unrelated nodes. Use this to answer: what does this entity depend on, and what depends on it?' },
-        { key: 'impact', label: 'Impact View', icon: 'far fa-fw fa-bolt', direction: true, build: impact,
+        { key: 'impact', label: 'Impact View', icon: 'fas fa-fw fa-bolt', direction: true, build: impact,
             tooltip: 'Impact View — highlights the downstream blast radius from the focal entity. Follows outgoing relations to show every entity that would be affected if the focal entity fails or changes. The focal entity is shown in red, directly impacted entities in orange, and unrelated entities are muted.' },
         { key: 'domainView', label: 'Domain View', icon: 'far fa-fw fa-object-group', build: domain,
             tooltip: 'Domain View — groups entities by their CMDB type into separate C4 boundaries, showing only cross-type relations. Useful for understanding how different domains (e.g. servers, applications, databases) interact with each other at a high level. Requires at least two distinct entity types.' }
