@@ -138,7 +138,8 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
     };
 
     // The result toolbar's Export to CSV (PrintSettingsModal, which a BPM's search does not render): the search from the
-    // page shown up to the page given (-1: every page), split by the delimiter given, downloaded from Log/FlowSearch's csv.
+    // page shown up to the page given (-1: every page), split by the delimiter given, downloaded from Log/FlowSearch's csv;
+    // no link for a page number the search does not export (other than -1 or 1 and up).
     $scope.printSettingsManager = {
         exportable: $element.find('#PrintSettingsModal').length > 0,
         pages: -1,
@@ -146,6 +147,7 @@ gallerelApp.controller('logViewController', ['$scope', '$http', '$compile', '$el
         open: function () { $('#PrintSettingsModal').modal('show'); },
         close: function () { $('#PrintSettingsModal').modal('hide'); },
         url: function () {
+            if (!(this.pages === -1 || this.pages >= 1)) return '';
             var logViewId = $element.find('input[name=logViewId]').val();
             return webClientBaseUrl + 'Log/FlowSearch?' + $.param({ logViewId: logViewId, searchJson: $scope.searchJson(), csv: this.pages, csvDelimeter: this.delimiter });
         }

@@ -70,9 +70,10 @@ gallerelApp.controller('monitorViewController', ['$scope', '$q', '$http', '$comp
         });
     };
 
-    // Sync now (api/MonitorAgents/{id}/Sync): one monitoring agent, or each of the view's, then the resources again.
-    $scope.syncMonitorAgents = function (monitorAgent) {
-        var agents = monitorAgent ? $q.when([monitorAgent]) : $scope.loadMonitorAgentInMonitorView().then(function () { return $scope.monitorAgentsInMonitorView; });
+    // Sync now (api/MonitorAgents/{id}/Sync): one monitoring agent (the Sync menu's, by its id), or each of the view's
+    // (Sync All), then the resources again.
+    $scope.syncMonitorAgents = $scope.syncMonitorAgent = function (monitorAgentId) {
+        var agents = monitorAgentId ? $q.when([{ MonitorAgentId: monitorAgentId }]) : $scope.loadMonitorAgentInMonitorView().then(function () { return $scope.monitorAgentsInMonitorView; });
         return agents.then(function (list) {
             return $q.all(list.map(function (agent) { return webApiService.post('api/MonitorAgents/' + agent.MonitorAgentId + '/Sync', null, $scope.apiCalls); }));
         }).then($scope.loadResources);

@@ -36,4 +36,16 @@ gallerelApp.controller('messageTypeStatisticsController', ['$scope', 'NgTablePar
         });
         $scope.$watch('filters', function (value, old) { if (value !== old && !$scope.statistics.noId) $scope.tableParams.reload(); }, true);
     };
+
+    // The Information's Reset of Max Body Size and Max Recent Body Size: the message type saved with the reset flag set
+    // (PUT api/MessageTypes/{id}), then shown as 069 answers it, with the sizes it now holds.
+    function reset(flag) {
+        var messageType = angular.extend({}, $scope.messageType);
+        messageType[flag] = true;
+        return webApiService.put('api/MessageTypes/' + messageType.MessageTypeId, messageType, $scope.apiCalls).then(function (result) {
+            angular.extend($scope.messageType, result.items[0]);
+        });
+    }
+    $scope.resetMaxSeenSize = function () { return reset('ResetMaxSeenSize'); };
+    $scope.resetMaxSeenRecentSize = function () { return reset('ResetMaxSeenRecentSize'); };
 }]);
