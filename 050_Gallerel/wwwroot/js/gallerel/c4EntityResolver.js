@@ -16,7 +16,7 @@ gallerelApp.factory('c4EntityResolver', ['webApiService', function (webApiServic
     var boundaryTypes = ['None', 'Boundary', 'System Boundary', 'Enterprise Boundary', 'Container Boundary', 'Deployment Node']; // C4BoundaryType (C4DiagramHelper's names)
     var options = function (names) { return names.map(function (name, i) { return { Name: name, Value: i }; }); };
 
-    return { attach: function ($scope) {
+    return { c4Types: c4Types, attach: function ($scope) {
         $scope.importResolveModal = new ModalHandle();
         $scope.c4SystemTypeOptions = options(c4Types).slice(1, 4);
         $scope.c4ContainerTypeOptions = options(containerTypes);

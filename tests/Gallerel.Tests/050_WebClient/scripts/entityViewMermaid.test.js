@@ -26,7 +26,7 @@ test('a contract row\'s Mermaid draws its transport contract\'s relations as a f
     const asked = [], markups = [];
     const page = open('allRightsContracts', $httpBackend => {
         $httpBackend.whenGET(/^\/api\/Contracts\?/).respond(collection([{ ContractId: 1, Name: 'Order contract', TransportContract: { TransportContractId: 3, Name: 'Orders over FILE' } }]));
-        $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([]));
+        $httpBackend.whenGET('/api/C4ComponentTypes?numberOfItems=-1&page=-1').respond(collection([]));
         $httpBackend.whenGET(/^\/api\/Mapify\/Relations\?/).respond((method, url) => { asked.push(url); return [200, collection([relations])]; });
     }, drawing(markups));
     page.flush();

@@ -7,7 +7,7 @@ const { open, collection } = require('./page');
 
 const contracts = $httpBackend => {
     $httpBackend.whenGET(/^\/api\/Contracts\?/).respond(collection([{ ContractId: 1, Name: 'Order contract', TransportContract: { TransportContractId: 3, Name: 'Orders over FILE' } }]));
-    $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([]));
+    $httpBackend.whenGET('/api/C4ComponentTypes?numberOfItems=-1&page=-1').respond(collection([]));
 };
 
 test('a contract row\'s and a set page\'s Mapify open the Blazor modal on the item through the bridge its module registers', () => {

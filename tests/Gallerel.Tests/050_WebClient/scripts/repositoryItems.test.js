@@ -14,7 +14,7 @@ function listAndEdit(list, route, key, item) {
     const page = open(list, $httpBackend => {
         noBizTalk($httpBackend);
         $httpBackend.whenGET(new RegExp('^/api/' + route + '\\?')).respond(collection([item]));
-        $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([])); // the Contracts list's component type categories
+        $httpBackend.whenGET('/api/C4ComponentTypes?numberOfItems=-1&page=-1').respond(collection([])); // the Contracts list's component type categories
     });
     page.flush();
     const rows = page.$(`tr[ng-repeat^="${key} in $data"]`);

@@ -12,7 +12,7 @@ test('a repository list\'s Duplicate posts the copy\'s name, its Hard Delete rev
         const page = open('allRights' + route, $httpBackend => {
             $httpBackend.whenGET(new RegExp(`^/api/${route}\\?`)).respond(collection([{ [Name + 'Id']: 4, Name: 'Orders', IsDeleted: false }, { [Name + 'Id']: 5, Name: 'Invoices', IsDeleted: true }]));
             $httpBackend.whenGET(/^\/api\/Resources\/\d+\/MonitorViews/).respond(collection([]));
-            $httpBackend.whenGET(/^\/api\/(C4ComponentTypes$|Articles\/Links\/Counts\?)/).respond(collection([])); // the Contracts' type filter, the Integrations' articles
+            $httpBackend.whenGET(/^\/api\/(C4ComponentTypes\?numberOfItems=-1&page=-1$|Articles\/Links\/Counts\?)/).respond(collection([])); // the Contracts' type filter, the Integrations' articles
             $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/articles\/systems\/with-application\?/).respond([]); // the Systems' articles
             $httpBackend.whenPOST(/\/HardDelete\/Impact$/).respond((method, url, data) => { calls.push(method + ' ' + url + ' ' + data); return [200, collection([{ Items: [], Entities: [], Effects: [{ Effect: 'Removed', What: 'TagLinks', Count: 2 }], Views: [], Bpms: [] }])]; });
             $httpBackend.whenPOST(/./).respond(recorder(calls));

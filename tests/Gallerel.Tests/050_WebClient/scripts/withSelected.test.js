@@ -112,7 +112,7 @@ test('the Contracts list offers nothing while nothing is checked, restores the c
     const calls = [];
     const page = open('allRightsContracts', $httpBackend => {
         $httpBackend.whenGET(/^\/api\/Contracts\?/).respond(collection([{ ContractId: 4, Name: 'Orders', IsDeleted: false }, { ContractId: 5, Name: 'Invoices', IsDeleted: true }]));
-        $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([]));
+        $httpBackend.whenGET('/api/C4ComponentTypes?numberOfItems=-1&page=-1').respond(collection([]));
         $httpBackend.whenPOST('/api/Contracts/Restore/Batch').respond(posted(calls));
         $httpBackend.whenPOST('/api/Contracts/HardDelete/Impact').respond((method, url, data) => { calls.push([method, url, JSON.parse(data)]); return [200, collection([{ Items: [], Entities: [], Effects: [], Views: [], Bpms: [] }])]; });
     });

@@ -1,5 +1,5 @@
 // Component Types (/Repository/ComponentTypes): the C4 component types from api/C4ComponentTypes in an ng-table,
-// filtered by text and deleted ones, sorted by category or sort order; each row links to its type's page, and New Type,
+// filtered by text, category and deleted ones, sorted by category or sort order; each row links to its type's page, and New Type,
 // a row's Edit, Delete, Restore and Hard Delete change the types through that route, as the With Selected menu's
 // Delete, Restore and Permanently Delete do the checked ones (multiCheck, batch: POST .../Delete|Restore/Batch,
 // hardDelete), a built-in type kept out.
@@ -134,12 +134,13 @@ gallerelApp.controller('componentTypesController', ['$scope', 'NgTableParams', '
     $scope.numberOfItems = 0;
     $scope.pagination = { length: 0 };
     $scope.ctIconPickerManager = new ModalManager();
+    componentTypes.categories().then(function (values) { $scope.selectDirectorCategories = { values: values }; });
 
     $scope.tableParams = new NgTableParams({ page: 1, count: 25, sorting: { Category: 'asc' } }, {
         getData: function (params) {
             var sorting = params.sorting(), field = Object.keys(sorting)[0] || 'Category', direction = (sorting[field] || 'asc').toUpperCase();
             var orderBy = field === 'Category' ? 'Category ' + direction + ', SortOrder ASC, Name ASC' : 'SortOrder ' + direction + ', Name ASC';
-            var query = { numberOfItems: params.count(), page: params.page() - 1, search: $scope.filters.filter, includeDeleted: $scope.filters.includeDeleted, orderBy: orderBy };
+            var query = { numberOfItems: params.count(), page: params.page() - 1, search: $scope.filters.filter, category: componentTypes.categoryName($scope.filters.category), includeDeleted: $scope.filters.includeDeleted, orderBy: orderBy };
             return webApiService.get(componentTypes.route, query, $scope.apiCalls).then(function (result) {
                 var total = result.pagination.TotalNumberOfItemsAvailable || result.items.length;
                 params.total(total);

@@ -1,11 +1,10 @@
 // Contracts (/Repository/Contracts): the contracts from api/Contracts in an ng-table (repositoryManagers.list), filtered by
 // text, tags and deleted ones; each row links to its item page. With Mapify the view loads the component types'
-// categories (api/C4ComponentTypes) for its component type filter.
-gallerelApp.controller('contractsController', ['$scope', 'repositoryManagers', 'webApiService', function ($scope, repositoryManagers, webApiService) {
-    repositoryManagers.list($scope, 'api/Contracts');
+// categories (componentTypes.categories()) for its Category filter, whose choice the list sends as componentTypeCategory
+// (not as selectDirectors' categoryId).
+gallerelApp.controller('contractsController', ['$scope', 'repositoryManagers', 'componentTypes', function ($scope, repositoryManagers, componentTypes) {
+    repositoryManagers.list($scope, 'api/Contracts', function () { return { categoryId: null, componentTypeCategory: componentTypes.categoryName($scope.filters.category) }; });
     $scope.loadComponentTypeCategoryFilter = function () {
-        webApiService.get('api/C4ComponentTypes').then(function (result) {
-            $scope.componentTypeCategories = result.items.map(function (type) { return type.Category; }).filter(function (category, i, all) { return category && all.indexOf(category) === i; });
-        });
+        componentTypes.categories().then(function (values) { $scope.selectDirectorCategories = { values: values }; });
     };
 }]);
