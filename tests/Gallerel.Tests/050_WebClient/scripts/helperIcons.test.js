@@ -64,7 +64,7 @@ test('a role\'s permit pickers, the custom metadata, map and Full Details types,
 
     const contracts = open('allRightsContracts', $httpBackend => {
         $httpBackend.whenGET(/^\/api\/Contracts\?/).respond(collection([{ ContractId: 1, Name: 'Order contract', TransportContract: { TransportContractId: 3, Name: 'Orders over FILE' } }]));
-        $httpBackend.whenGET('/api/C4ComponentTypes').respond(collection([]));
+        $httpBackend.whenGET('/api/C4ComponentTypes?numberOfItems=-1&page=-1').respond(collection([]));
         $httpBackend.whenGET(/^\/api\/Mapify\/Relations\?/).respond(collection([{ Nodes: [{ Id: 'TransportContract_3', Label: 'Orders over FILE', Type: 'TransportContract' }], Edges: [] }]));
     }, window => { window.mermaid = { render: () => Promise.resolve({ svg: '<svg></svg>' }) }; });
     contracts.flush();
