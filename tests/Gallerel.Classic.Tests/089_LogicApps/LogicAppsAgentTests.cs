@@ -276,6 +276,8 @@ namespace Gallerel.Classic.Tests.AgentLogicApps
                 workItem.RunNow();
                 Assert.True(workItem.CompletedRun.WaitOne(60000));
                 workItem.workItemController.RemoveWorkItem(workItem);
+                // Its thread ends after the stop and signals the controller's events; the next run adds to them.
+                Assert.True(workItem.workItemController.StopEvent.Wait(60000));
             }
         }
     }

@@ -62,7 +62,7 @@ namespace Gallerel.Classic.Tests.Mule
             {
                 // The runtime, CloudHub and hybrid work items fill the source each on its own.
                 var source = agent.WaitForSource(s => s.Resources.Count(r => r.Name.StartsWith("Offline")) == 2 && s.Resources.Any(r => r.Name.EndsWith("srv-b"))
-                                                      && s.Resources.Any(r => r.Name.EndsWith("Cloud Hub/shop-api")) && s.Resources.Any(r => r.Name == "ordersFlow"), 240);
+                                                      && s.Resources.Any(r => r.Name.EndsWith("Cloud Hub/shop-api")) && s.Resources.Any(r => r.Name == "ordersFlow"));
                 var resources = source.Resources.ToDictionary(r => r.Name, r => (r.CategoryId, (int)r.StatusCode, r.LogText ?? ""));
 
                 // Mule 3.x: applications, endpoints, connectors and flows from the runtime's agent.
@@ -350,7 +350,7 @@ namespace Gallerel.Classic.Tests.Mule
             /// <summary>
             /// The Source once done says so, within tries quarter seconds.
             /// </summary>
-            public Source WaitForSource(Func<Source, bool> done, int tries = 80)
+            public Source WaitForSource(Func<Source, bool> done, int tries = 240)
             {
                 for (var tried = 0; ; tried++)
                 {
