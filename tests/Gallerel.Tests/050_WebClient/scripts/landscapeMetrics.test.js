@@ -25,7 +25,7 @@ test('a landscape status modal row\'s Action menu lists the resource\'s metrics,
     const metric = page.$('#landscapeStatusModal tbody tr a:contains(Message count)');
     assert.ok(metric.length === 1 && !metric.closest('.ng-hide').length);
     page.act(() => metric.trigger('click'));
-    assert.deepEqual(executed, [{ Name: 'Metrics_Get_Message_Count', Method: 'GET', Query: 'resourceName=ERP%20inbound%20queue&categoryName=Queue&applicationName=' }]);
+    assert.deepEqual(executed, [{ Name: 'Metrics_Get_Message_Count', Method: 'GET', Query: 'resourceName=ERP%20inbound%20queue&categoryName=Queue&applicationName=', Body: null }]);
     const modal = page.$('.modal[data-manager="metricsManager"]');
     assert.ok(modal.hasClass('show'));
     assert.match(page.text(modal.find('.modal-title')), /Metrics for 'ERP inbound queue'/);

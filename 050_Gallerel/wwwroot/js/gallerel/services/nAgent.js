@@ -12,7 +12,8 @@ gallerelApp.factory('RemoteActionManager', ['$http', '$sce', 'agentTemplateRende
         };
     }
 
-    return function (monitorViewId) {
+    // jsManager: the modal that shows the answer (the Metrics modal's manager runs its metrics through this one).
+    return function (monitorViewId, jsManager) {
         var manager = {
             actions: {},
             loadActions: function (resource) {
@@ -22,16 +23,16 @@ gallerelApp.factory('RemoteActionManager', ['$http', '$sce', 'agentTemplateRende
                     state.ActionsStatus = 1;
                 }, function () { state.ActionsStatus = 2; });
             },
-            executeAction: function (resource, action, data) {
+            executeAction: function (resource, action, data, viewId) {
                 var call = target(resource, data);
                 manager.resource = resource;
                 manager.title = action.DisplayName || action.Name;
                 manager.html = null;
                 manager.message = null;
                 manager.loading = true;
-                $('.modal[data-manager="remoteActionManager"]').modal('show');
+                $('.modal[data-manager="' + (jsManager || 'remoteActionManager') + '"]').modal('show');
                 var body = { Name: action.Name, Method: action.Method || 'GET', Query: call.query, Body: action.Method === 'POST' ? call.body : null };
-                return $http.post(webClientBaseUrl + 'api/Resources/' + resource.ResourceId + '/ExecuteAction?monitorViewId=' + monitorViewId, body).then(function (response) {
+                return $http.post(webClientBaseUrl + 'api/Resources/' + resource.ResourceId + '/ExecuteAction?monitorViewId=' + (viewId || monitorViewId), body).then(function (response) {
                     manager.html = $sce.trustAsHtml(agentTemplateRenderer.render(response.data.Collection));
                 }, function (response) {
                     var error = response.data && response.data.Collection && response.data.Collection.Error;

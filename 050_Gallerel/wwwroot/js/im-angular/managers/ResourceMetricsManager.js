@@ -2,11 +2,12 @@
 // monitoring agent offers for it in a monitor view (api/Resources/{id}/Metrics?monitorViewId=). The monitor view's live
 // tab lists them in the modal (open); the landscape status modal loads a row's for its menu (loadMetrics: MetricsStatus
 // 0 loading, 1 loaded, 2 failed) and runs the one chosen through the Web API (executeAction:
-// api/Resources/{id}/ExecuteAction, in the monitor view they were loaded in), its answer shown in the modal through
-// the agent's template.
-gallerelApp.factory('ResourceMetricsManager', ['$http', '$sce', 'webApiService', 'agentTemplateRenderer', function ($http, $sce, webApiService, agentTemplateRenderer) {
+// api/Resources/{id}/ExecuteAction, in the monitor view they were loaded in), its answer shown in the modal as
+// RemoteActionManager, whose run it is, shows an action's.
+gallerelApp.factory('ResourceMetricsManager', ['webApiService', 'RemoteActionManager', function (webApiService, RemoteActionManager) {
     return function (monitorViewId) {
-        var manager = {
+        var manager = RemoteActionManager(monitorViewId, 'metricsManager'), run = manager.executeAction;
+        return angular.extend(manager, {
             apiCalls: webApiService.connection(),
             states: {},
             open: function (resource) {
@@ -23,23 +24,10 @@ gallerelApp.factory('ResourceMetricsManager', ['$http', '$sce', 'webApiService',
                     state.MetricsStatus = 1;
                 }, function () { state.MetricsStatus = 2; });
             },
-            executeAction: function (resource, action) {
-                var names = { resourceName: resource.Name, categoryName: resource.Category ? resource.Category.Name : '', applicationName: resource.Application ? resource.Application.Name : '' };
-                manager.resource = resource;
+            executeAction: function (resource, action, data) {
                 manager.metrics = [];
-                manager.html = null;
-                manager.message = null;
-                manager.loading = true;
-                $('.modal[data-manager="metricsManager"]').modal('show');
-                var body = { Name: action.Name, Method: action.Method || 'GET', Query: $.param(names) };
-                return $http.post(webClientBaseUrl + 'api/Resources/' + resource.ResourceId + '/ExecuteAction?monitorViewId=' + manager.states[resource.ResourceId].mvId, body).then(function (response) {
-                    manager.html = $sce.trustAsHtml(agentTemplateRenderer.render(response.data.Collection));
-                }, function (response) {
-                    var error = response.data && response.data.Collection && response.data.Collection.Error;
-                    manager.message = error && error.Message ? error.Message : 'The metric failed (' + response.status + ')';
-                }).finally(function () { manager.loading = false; });
+                return run(resource, action, data, (manager.states[resource.ResourceId] || {}).mvId);
             }
-        };
-        return manager;
+        });
     };
 }]);
