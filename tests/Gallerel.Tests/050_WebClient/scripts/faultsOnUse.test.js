@@ -2,15 +2,7 @@
 // a button always disabled, a type never picked, answers to earlier keystrokes).
 const test = require('node:test');
 const assert = require('node:assert');
-const { open, collection, answered } = require('./page');
-
-// The styles bundle on the page, and whether element a is drawn over element b where both lie: jsdom lays nothing out, so
-// as the browser decides it for two elements of the page's root stacking context, by their position, z-index and order.
-const styled = page => page.window.document.head.insertAdjacentHTML('beforeend', '<style>' + answered.text('gallerelstyle.css') + '</style>');
-function over(page, a, b) {
-    const z = e => { const s = page.window.getComputedStyle(e); return s.position === 'static' ? -Infinity : (parseInt(s.zIndex, 10) || 0); };
-    return z(a) > z(b) || (z(a) === z(b) && !!(b.compareDocumentPosition(a) & page.window.Node.DOCUMENT_POSITION_FOLLOWING));
-}
+const { open, collection, answered, styled, over } = require('./page');
 
 test('a service\'s edit page opens without asking to change its Direction or System, and saves a new Name', () => {
     const puts = [];

@@ -65,6 +65,14 @@ const answered = name => JSON.parse(fs.readFileSync(path.join(pages, name), 'utf
 // and as it came.
 answered.text = name => fs.readFileSync(path.join(pages, name), 'utf8');
 
+// The styles bundle on the page, and whether element a is drawn over element b where both lie: jsdom lays nothing out, so
+// as the browser decides it for two elements of the page's root stacking context, by their position, z-index and order.
+const styled = page => page.window.document.head.insertAdjacentHTML('beforeend', '<style>' + answered.text('gallerelstyle.css') + '</style>');
+function over(page, a, b) {
+    const z = e => { const s = page.window.getComputedStyle(e); return s.position === 'static' ? -Infinity : (parseInt(s.zIndex, 10) || 0); };
+    return z(a) > z(b) || (z(a) === z(b) && !!(b.compareDocumentPosition(a) & page.window.Node.DOCUMENT_POSITION_FOLLOWING));
+}
+
 // A landscape page with the page's own bundle (the jsPlumb Toolkit's stand-in) and the landscape templates as served.
 function landscape(name, answer) {
     return open(name, $httpBackend => {
@@ -74,4 +82,4 @@ function landscape(name, answer) {
     }, window => window.eval(fs.readFileSync(path.join(pages, 'jsplumbtoolkit.js'), 'utf8')));
 }
 
-module.exports = { open, collection, rendered, answered, landscape };
+module.exports = { open, collection, rendered, answered, landscape, styled, over };

@@ -23,6 +23,11 @@ gallerelApp.factory('RemoteActionManager', ['$http', '$sce', 'agentTemplateRende
                     state.ActionsStatus = 1;
                 }, function () { state.ActionsStatus = 2; });
             },
+            // Its own modal: the one whose scope holds this manager (a page may also hold other status modals' copies).
+            showModal: function () {
+                var name = jsManager || 'remoteActionManager';
+                $('.modal[data-manager="' + name + '"]').filter(function () { return angular.element(this).scope()[name] === manager; }).modal('show');
+            },
             executeAction: function (resource, action, data, viewId) {
                 var call = target(resource, data);
                 manager.resource = resource;
@@ -30,7 +35,7 @@ gallerelApp.factory('RemoteActionManager', ['$http', '$sce', 'agentTemplateRende
                 manager.html = null;
                 manager.message = null;
                 manager.loading = true;
-                $('.modal[data-manager="' + (jsManager || 'remoteActionManager') + '"]').modal('show');
+                manager.showModal();
                 var body = { Name: action.Name, Method: action.Method || 'GET', Query: call.query, Body: action.Method === 'POST' ? call.body : null };
                 return $http.post(webClientBaseUrl + 'api/Resources/' + resource.ResourceId + '/ExecuteAction?monitorViewId=' + (viewId || monitorViewId), body).then(function (response) {
                     manager.html = $sce.trustAsHtml(agentTemplateRenderer.render(response.data.Collection));

@@ -14,7 +14,7 @@ gallerelApp.factory('ResourceMetricsManager', ['webApiService', 'RemoteActionMan
                 manager.resource = resource;
                 manager.metrics = [];
                 manager.html = null;
-                $('.modal[data-manager="metricsManager"]').modal('show');
+                manager.showModal();
                 return webApiService.get('api/Resources/' + resource.ResourceId + '/Metrics', { monitorViewId: monitorViewId }, manager.apiCalls).then(function (result) { manager.metrics = result.items; });
             },
             loadMetrics: function (resource, mvId) {

@@ -13,6 +13,9 @@ gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '
     $scope.filters = { filter: '' };
     $scope.rs = {};
     $scope.remoteActionManager = RemoteActionManager();
+    // A row's action runs in the monitor view its metrics were loaded in (069's ExecuteAction takes one).
+    var runAction = $scope.remoteActionManager.executeAction;
+    $scope.remoteActionManager.executeAction = function (resource, action, data) { return runAction(resource, action, data, ($scope.rs[resource.ResourceId] || {}).mvId); };
     $scope.metricsManager = ResourceMetricsManager();
     $scope.tableParams = new NgTableParams({ count: 25 }, { dataset: [] });
 

@@ -1,0 +1,44 @@
+const test = require('node:test');
+const assert = require('node:assert');
+const { collection, landscape, styled, over } = require('./page');
+
+// Issue 127, on integration 7's landscape: service 72's status modal, resource 5 in monitor view 3 with one action and one metric.
+function open() {
+    const posted = [];
+    const page = landscape('integrationLandscape', $httpBackend => {
+        $httpBackend.whenGET('/api/Resources/StatusByServiceIds?ids=71,72,73').respond(collection([{ 71: 0, 72: 2 }]));
+        $httpBackend.whenGET(/\/api\/(Services|Contracts)\/RelatedInOtherIntegrations/).respond(collection([false]));
+        $httpBackend.whenGET('/api/Services/72').respond(collection([{ ServiceId: 72, Resources: [
+            { ResourceId: 5, Name: 'ERP inbound queue', MonitorAgent: { MonitorAgentId: 4, Name: 'MSMQ agent', IsSupportingMetrics: true }, Category: { Name: 'Queue' } }] }]));
+        $httpBackend.whenGET('/api/Resources/5/Actions').respond(collection([{ Name: 'Purge', DisplayName: 'Purge queue', Method: 'POST' }]));
+        $httpBackend.whenGET('/api/Resources/5/MonitorViewsWithPermissions').respond(collection([{ MonitorViews: [{ MonitorViewId: 3, Name: 'Queues' }], PermissionMetrics: true }]));
+        $httpBackend.whenGET('/api/Resources/5/Metrics?monitorViewId=3').respond(collection([{ Name: 'Metrics_Get_Message_Count', DisplayName: 'Message count', Method: 'GET' }]));
+        $httpBackend.whenPOST('/api/Resources/5/ExecuteAction?monitorViewId=3').respond((method, url, data) => {
+            posted.push(JSON.parse(data).Name);
+            return [200, { Collection: { Items: [{ Data: { Count: 12 } }], Template: { data: ['{{#items}}<p class="answer">{{data.Count}} messages</p>{{/items}}'] } } }];
+        });
+    });
+    page.flush();
+    page.act($ => $('.landscape-status').eq(2).click());
+    page.act($ => $('#landscapeStatusModal tbody tr .dropdown-toggle:contains(Action)').trigger('click'));
+    page.posted = posted;
+    return page;
+}
+
+test("a status modal row's remote action runs in the monitor view its metrics were loaded in", () => {
+    const page = open();
+    page.act($ => $('#landscapeStatusModal tbody tr a:contains(Purge queue)').trigger('click'));
+    assert.deepEqual(page.posted, ['Purge']);
+    assert.equal(page.text('#landscapeStatusModal_RemoteAction .answer'), '12 messages');
+});
+
+test("a metric's answer opens the status modal's own Metrics modal over it, and closing both leaves no backdrop", () => {
+    const page = open();
+    page.act($ => $('#landscapeStatusModal tbody tr a:contains(Message count)').trigger('click'));
+    assert.deepEqual(page.$('.modal.show').map((i, e) => e.id).get(), ['landscapeStatusModal_ResourceMetrics', 'landscapeStatusModal']);
+    styled(page);
+    assert.ok(over(page, page.$('#landscapeStatusModal_ResourceMetrics')[0], page.$('#landscapeStatusModal')[0]));
+    page.act($ => $('#landscapeStatusModal_ResourceMetrics .modal-footer [data-dismiss="modal"]').trigger('click'));
+    page.act($ => $('#landscapeStatusModal [data-dismiss="modal"]').first().trigger('click'));
+    assert.deepEqual([page.$('.modal.show').length, page.$('.modal-backdrop').length], [0, 0]);
+});
