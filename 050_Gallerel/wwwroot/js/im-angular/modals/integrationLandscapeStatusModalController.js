@@ -3,7 +3,7 @@
 // resources) lists the resources in an ng-table that the headers sort and its filters narrow (the text, and each other
 // one by the resource's item of that kind: filters.monitorAgent by MonitorAgent.MonitorAgentId); a row's Action menu
 // loads the resource's remote actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer in the
-// Remote Action modal, and its metrics in the first monitor view it is in (api/Resources/{id}/MonitorViewsWithPermissions,
+// Remote Action modal, and its metrics, both in the first monitor view it is in (api/Resources/{id}/MonitorViewsWithPermissions,
 // ResourceMetricsManager: api/Resources/{id}/Metrics), a metric's answer in the Metrics modal. The integration
 // landscape's item status opens it (integrationLandscapeTabController), and the BPM diagram from a service's status
 // badge (bpmDiagramController).
