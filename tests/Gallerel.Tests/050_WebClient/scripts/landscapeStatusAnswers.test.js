@@ -11,7 +11,7 @@ function open() {
         $httpBackend.whenGET('/api/Services/72').respond(collection([{ ServiceId: 72, Resources: [
             { ResourceId: 5, Name: 'ERP inbound queue', MonitorAgent: { MonitorAgentId: 4, Name: 'MSMQ agent', IsSupportingMetrics: true }, Category: { Name: 'Queue' } }] }]));
         $httpBackend.whenGET('/api/Resources/5/Actions').respond(collection([{ Name: 'Purge', DisplayName: 'Purge queue', Method: 'POST' }]));
-        $httpBackend.whenGET('/api/Resources/5/MonitorViewsWithPermissions').respond(collection([{ MonitorViews: [{ MonitorViewId: 3, Name: 'Queues' }], PermissionMetrics: true }]));
+        $httpBackend.whenGET('/api/Resources/5/MonitorViewsWithPermissions').respond(collection([{ MonitorViews: [{ MonitorViewId: 3, Name: 'Queues' }], PermissionActions: true, PermissionMetrics: true }]));
         $httpBackend.whenGET('/api/Resources/5/Metrics?monitorViewId=3').respond(collection([{ Name: 'Metrics_Get_Message_Count', DisplayName: 'Message count', Method: 'GET' }]));
         $httpBackend.whenPOST('/api/Resources/5/ExecuteAction?monitorViewId=3').respond((method, url, data) => {
             posted.push(JSON.parse(data).Name);
@@ -41,4 +41,25 @@ test("a metric's answer opens the status modal's own Metrics modal over it, and 
     page.act($ => $('#landscapeStatusModal_ResourceMetrics .modal-footer [data-dismiss="modal"]').trigger('click'));
     page.act($ => $('#landscapeStatusModal [data-dismiss="modal"]').first().trigger('click'));
     assert.deepEqual([page.$('.modal.show').length, page.$('.modal-backdrop').length], [0, 0]);
+});
+
+// Issue 130: a row offers CONTROL CENTER and METRICS as 069's MonitorViewsWithPermissions permits them: resource 5's view
+// permits both, resource 6's metrics only, and resource 8 is in no monitor view (069 answers every permission false).
+test("a status modal row offers its remote actions only where the resource's monitor views permit them", () => {
+    const page = landscape('integrationLandscape', $httpBackend => {
+        $httpBackend.whenGET('/api/Resources/StatusByServiceIds?ids=71,72,73').respond(collection([{ 71: 0, 72: 2 }]));
+        $httpBackend.whenGET(/\/api\/(Services|Contracts)\/RelatedInOtherIntegrations/).respond(collection([false]));
+        $httpBackend.whenGET('/api/Services/72').respond(collection([{ ServiceId: 72, Resources: [5, 6, 8].map(id =>
+            ({ ResourceId: id, Name: 'Queue ' + id, MonitorAgent: { MonitorAgentId: 4, Name: 'MSMQ agent', IsSupportingMetrics: true }, Category: { Name: 'Queue' } })) }]));
+        $httpBackend.whenGET(/\/api\/Resources\/\d+\/Actions/).respond(collection([{ Name: 'Purge', DisplayName: 'Purge queue', Method: 'POST' }]));
+        $httpBackend.whenGET(/\/api\/Resources\/\d+\/Metrics/).respond(collection([{ Name: 'Metrics_Get_Message_Count', DisplayName: 'Message count', Method: 'GET' }]));
+        for (const [id, views, actions, metrics] of [[5, [{ MonitorViewId: 3 }], true, true], [6, [{ MonitorViewId: 4 }], false, true], [8, [], false, false]])
+            $httpBackend.whenGET('/api/Resources/' + id + '/MonitorViewsWithPermissions').respond(collection([{ MonitorViews: views, PermissionActions: actions, PermissionMetrics: metrics }]));
+    });
+    page.flush();
+    page.act($ => $('.landscape-status').eq(2).click());
+    page.act($ => $('#landscapeStatusModal tbody tr .dropdown-toggle:contains(Action)').trigger('click'));
+    const offered = page.$('#landscapeStatusModal tbody tr').map((i, row) => [[page.text(row).match(/Queue \d/)[0],
+        ...['Purge queue', 'Message count'].map(name => !page.$(row).find('a:contains(' + name + ')').closest('.ng-hide').length)]]).get();
+    assert.deepEqual(offered, [['Queue 5', true, true], ['Queue 6', false, true], ['Queue 8', false, false]]);
 });

@@ -4,7 +4,8 @@
 // one by the resource's item of that kind: filters.monitorAgent by MonitorAgent.MonitorAgentId); a row's Action menu
 // loads the resource's remote actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer in the
 // Remote Action modal, and its metrics, both in the first monitor view it is in (api/Resources/{id}/MonitorViewsWithPermissions,
-// ResourceMetricsManager: api/Resources/{id}/Metrics), a metric's answer in the Metrics modal. The integration
+// ResourceMetricsManager: api/Resources/{id}/Metrics), a metric's answer in the Metrics modal; the menu offers them
+// (CONTROL CENTER, METRICS) where that answer's PermissionActions and PermissionMetrics permit. The integration
 // landscape's item status opens it (integrationLandscapeTabController), and the BPM diagram from a service's status
 // badge (bpmDiagramController).
 gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '$q', '$filter', 'NgTableParams', 'webApiService', 'RemoteActionManager', 'ResourceMetricsManager', function ($scope, $q, $filter, NgTableParams, webApiService, RemoteActionManager, ResourceMetricsManager) {
@@ -52,11 +53,11 @@ gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '
         var manager = $scope.remoteActionManager, id = resource.ResourceId, views = {};
         $scope.rs[id] = { loading: 1 };
         var metrics = webApiService.get('api/Resources/' + id + '/MonitorViewsWithPermissions').then(function (result) {
-            views = { permissionMetrics: result.items[0].PermissionMetrics };
+            views = { permissionMetrics: result.items[0].PermissionMetrics, permissionActions: result.items[0].PermissionActions };
             return $scope.metricsManager.loadMetrics(resource, (result.items[0].MonitorViews[0] || {}).MonitorViewId);
         }, angular.noop);
         return $q.all([manager.loadActions(resource), metrics]).then(function () {
-            $scope.rs[id] = angular.extend({ loading: 2, permissionActions: true }, views, manager.actions[id], $scope.metricsManager.states[id]);
+            $scope.rs[id] = angular.extend({ loading: 2 }, views, manager.actions[id], $scope.metricsManager.states[id]);
         });
     };
 }]);
