@@ -1,6 +1,7 @@
 // webApiService: calls the web client's API routes (api/... passed on to the Web API, localapi/... answered by the
 // web client), which answer in Collection+JSON, and gives back the items' data, the pagination and the headers. A
-// call keeps its state and error message on a connection ({state, message}) that the view shows.
+// call keeps its state and error message on a connection ({state, message}) that the view shows, and a failed one its
+// HTTP status.
 gallerelApp.factory('webApiService', ['$http', '$q', function ($http, $q) {
     function connection() {
         return { state: enumState.Idle, message: null, enumState: enumState };
@@ -22,6 +23,7 @@ gallerelApp.factory('webApiService', ['$http', '$q', function ($http, $q) {
         }, function (response) {
             var error = response.data && response.data.Collection && response.data.Collection.Error;
             conn.state = enumState.Error;
+            conn.status = response.status;
             conn.message = error && error.Message ? error.Message : 'The call failed (' + response.status + ')';
             return $q.reject(conn.message);
         });

@@ -5,7 +5,10 @@
 // loads the resource's remote actions (RemoteActionManager: api/Resources/{id}/Actions) and runs one, its answer in the
 // Remote Action modal, and its metrics, both in the first monitor view it is in (api/Resources/{id}/MonitorViewsWithPermissions,
 // ResourceMetricsManager: api/Resources/{id}/Metrics), a metric's answer in the Metrics modal; the menu offers them
-// (CONTROL CENTER, METRICS) where that answer's PermissionActions and PermissionMetrics permit. The integration
+// (CONTROL CENTER, METRICS) where that answer's PermissionActions and PermissionMetrics permit, the resource's monitor
+// views (MONITOR VIEWS) and its history and articles in the first view (RESOURCE) where PermissionHistoricalEvents and
+// PermissionArticles do; where 069 refuses that answer (401, 403) the menu says "Permission denied", where it fails
+// otherwise that an error occurred. The integration
 // landscape's item status opens it (integrationLandscapeTabController), and the BPM diagram from a service's status
 // badge (bpmDiagramController).
 gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '$q', '$filter', 'NgTableParams', 'webApiService', 'RemoteActionManager', 'ResourceMetricsManager', function ($scope, $q, $filter, NgTableParams, webApiService, RemoteActionManager, ResourceMetricsManager) {
@@ -50,14 +53,16 @@ gallerelApp.controller('integrationLandscapeStatusModalController', ['$scope', '
     $scope.sortByClass = function (field) { return { 'sort-asc': $scope.tableParams.isSortBy(field, 'asc'), 'sort-desc': $scope.tableParams.isSortBy(field, 'desc') }; };
 
     $scope.loadActions = function (resource) {
-        var manager = $scope.remoteActionManager, id = resource.ResourceId, views = {};
+        var manager = $scope.remoteActionManager, id = resource.ResourceId, views, conn = webApiService.connection();
         $scope.rs[id] = { loading: 1 };
-        var metrics = webApiService.get('api/Resources/' + id + '/MonitorViewsWithPermissions').then(function (result) {
-            views = { permissionMetrics: result.items[0].PermissionMetrics, permissionActions: result.items[0].PermissionActions };
-            return $scope.metricsManager.loadMetrics(resource, (result.items[0].MonitorViews[0] || {}).MonitorViewId);
-        }, angular.noop);
+        var metrics = webApiService.get('api/Resources/' + id + '/MonitorViewsWithPermissions', null, conn).then(function (result) {
+            var answer = result.items[0];
+            views = { loading: 2, mvs: answer.MonitorViews, permissionMetrics: answer.PermissionMetrics, permissionActions: answer.PermissionActions,
+                permissionHistoricalEvents: answer.PermissionHistoricalEvents, permissionArticles: answer.PermissionArticles };
+            return $scope.metricsManager.loadMetrics(resource, (answer.MonitorViews[0] || {}).MonitorViewId);
+        }, function () { views = { loading: conn.status === 401 || conn.status === 403 ? 3 : 4 }; });
         return $q.all([manager.loadActions(resource), metrics]).then(function () {
-            $scope.rs[id] = angular.extend({ loading: 2 }, views, manager.actions[id], $scope.metricsManager.states[id]);
+            $scope.rs[id] = angular.extend(views, manager.actions[id], $scope.metricsManager.states[id]);
         });
     };
 }]);
