@@ -2,14 +2,26 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { collection, landscape, styled, over } = require('./page');
 
-// Issue 127, on integration 7's landscape: service 72's status modal, resource 5 in monitor view 3 with one action and one metric.
-function open() {
-    const posted = [];
+// Service 72's status modal on integration 7's landscape with the resources of the given ids (answer: their calls), each row's
+// Action menu opened.
+function statusModal(ids, answer) {
     const page = landscape('integrationLandscape', $httpBackend => {
         $httpBackend.whenGET('/api/Resources/StatusByServiceIds?ids=71,72,73').respond(collection([{ 71: 0, 72: 2 }]));
         $httpBackend.whenGET(/\/api\/(Services|Contracts)\/RelatedInOtherIntegrations/).respond(collection([false]));
-        $httpBackend.whenGET('/api/Services/72').respond(collection([{ ServiceId: 72, Resources: [
-            { ResourceId: 5, Name: 'ERP inbound queue', MonitorAgent: { MonitorAgentId: 4, Name: 'MSMQ agent', IsSupportingMetrics: true }, Category: { Name: 'Queue' } }] }]));
+        $httpBackend.whenGET('/api/Services/72').respond(collection([{ ServiceId: 72, Resources: ids.map(id =>
+            ({ ResourceId: id, Name: 'Queue ' + id, MonitorAgent: { MonitorAgentId: 4, Name: 'MSMQ agent', IsSupportingMetrics: true }, Category: { Name: 'Queue' } })) }]));
+        answer($httpBackend);
+    });
+    page.flush();
+    page.act($ => $('.landscape-status').eq(2).click());
+    page.act($ => $('#landscapeStatusModal tbody tr .dropdown-toggle:contains(Action)').trigger('click'));
+    return page;
+}
+
+// Issue 127: resource 5 in monitor view 3 with one action and one metric.
+function open() {
+    const posted = [];
+    const page = statusModal([5], $httpBackend => {
         $httpBackend.whenGET('/api/Resources/5/Actions').respond(collection([{ Name: 'Purge', DisplayName: 'Purge queue', Method: 'POST' }]));
         $httpBackend.whenGET('/api/Resources/5/MonitorViewsWithPermissions').respond(collection([{ MonitorViews: [{ MonitorViewId: 3, Name: 'Queues' }], PermissionActions: true, PermissionMetrics: true }]));
         $httpBackend.whenGET('/api/Resources/5/Metrics?monitorViewId=3').respond(collection([{ Name: 'Metrics_Get_Message_Count', DisplayName: 'Message count', Method: 'GET' }]));
@@ -18,9 +30,6 @@ function open() {
             return [200, { Collection: { Items: [{ Data: { Count: 12 } }], Template: { data: ['{{#items}}<p class="answer">{{data.Count}} messages</p>{{/items}}'] } } }];
         });
     });
-    page.flush();
-    page.act($ => $('.landscape-status').eq(2).click());
-    page.act($ => $('#landscapeStatusModal tbody tr .dropdown-toggle:contains(Action)').trigger('click'));
     page.posted = posted;
     return page;
 }
@@ -43,25 +52,10 @@ test("a metric's answer opens the status modal's own Metrics modal over it, and 
     assert.deepEqual([page.$('.modal.show').length, page.$('.modal-backdrop').length], [0, 0]);
 });
 
-// Service 72's status modal on integration 7's landscape with resources 5, 6 and 8 (answer: their calls), each row's Action menu opened.
-function threeRows(answer) {
-    const page = landscape('integrationLandscape', $httpBackend => {
-        $httpBackend.whenGET('/api/Resources/StatusByServiceIds?ids=71,72,73').respond(collection([{ 71: 0, 72: 2 }]));
-        $httpBackend.whenGET(/\/api\/(Services|Contracts)\/RelatedInOtherIntegrations/).respond(collection([false]));
-        $httpBackend.whenGET('/api/Services/72').respond(collection([{ ServiceId: 72, Resources: [5, 6, 8].map(id =>
-            ({ ResourceId: id, Name: 'Queue ' + id, MonitorAgent: { MonitorAgentId: 4, Name: 'MSMQ agent', IsSupportingMetrics: true }, Category: { Name: 'Queue' } })) }]));
-        answer($httpBackend);
-    });
-    page.flush();
-    page.act($ => $('.landscape-status').eq(2).click());
-    page.act($ => $('#landscapeStatusModal tbody tr .dropdown-toggle:contains(Action)').trigger('click'));
-    return page;
-}
-
 // Issue 130: a row offers CONTROL CENTER and METRICS as 069's MonitorViewsWithPermissions permits them: resource 5's view
 // permits both, resource 6's metrics only, and resource 8 is in no monitor view (069 answers every permission false).
 test("a status modal row offers its remote actions only where the resource's monitor views permit them", () => {
-    const page = threeRows($httpBackend => {
+    const page = statusModal([5, 6, 8], $httpBackend => {
         $httpBackend.whenGET(/\/api\/Resources\/\d+\/Actions/).respond(collection([{ Name: 'Purge', DisplayName: 'Purge queue', Method: 'POST' }]));
         $httpBackend.whenGET(/\/api\/Resources\/\d+\/Metrics/).respond(collection([{ Name: 'Metrics_Get_Message_Count', DisplayName: 'Message count', Method: 'GET' }]));
         for (const [id, views, actions, metrics] of [[5, [{ MonitorViewId: 3 }], true, true], [6, [{ MonitorViewId: 4 }], false, true], [8, [], false, false]])
@@ -75,7 +69,7 @@ test("a status modal row offers its remote actions only where the resource's mon
 // Issue 133: resource 5 is in monitor views 3 and 9, which permit its history and articles; 069 refuses resource 6's views
 // (401, its MonitorViewService's plain text) and fails on resource 8's.
 test("a status modal row lists the resource's monitor views and its history and articles, or says why it cannot", () => {
-    const page = threeRows($httpBackend => {
+    const page = statusModal([5, 6, 8], $httpBackend => {
         $httpBackend.whenGET(/\/api\/Resources\/\d+\/(Actions|Metrics)/).respond(collection([]));
         $httpBackend.whenGET('/api/Resources/5/MonitorViewsWithPermissions').respond(collection([{ MonitorViews: [{ MonitorViewId: 3, Name: 'Queues' }, { MonitorViewId: 9, Name: 'ERP' }],
             PermissionHistoricalEvents: true, PermissionArticles: true }]));
