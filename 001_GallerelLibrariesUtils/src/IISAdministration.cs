@@ -486,7 +486,7 @@ public class IISAdministration
         // system.web/identity -app "/shop" -site "Default Web Site".
         var arg = $@"{cryptOrKcrypt} system.web/identity -app ""{StripQuotes(virtualPath)}"" -site ""{StripQuotes(siteNameOrId)}""";
 
-        var initializeProcess = new System.Diagnostics.Process();
+        using var initializeProcess = new System.Diagnostics.Process();
         initializeProcess.StartInfo.FileName = GetASPNetRegIISExecutablePath();
         initializeProcess.StartInfo.Arguments = arg;
         initializeProcess.StartInfo.RedirectStandardOutput = true;
@@ -507,6 +507,8 @@ public class IISAdministration
             output += initializeProcess.StandardError.ReadLine() + System.Environment.NewLine;
         }
 
+        initializeProcess.WaitForExit();
+
         // Success is judged only by the text "Succeeded!" in the combined output, not by the exit
         // code.
         if (output.Contains("Succeeded!"))
@@ -524,9 +526,9 @@ public class IISAdministration
             var appSettings = (ConfigurationElementCollection)serverManager.GetWebConfiguration(application).GetSection("appSettings").GetCollection();
             foreach (ConfigurationElement elem in appSettings)
             {
-                // An element matches when any of its attributes has a value equal to the key,
+                // An element matches when its key attribute has a value equal to the key,
                 // compared ordinally and case-sensitively. The first match wins.
-                if (elem.Attributes.Any(at => at.Value.ToString() == key))
+                if (elem.Attributes.Any(at => at.Name == "key" && at.Value.ToString() == key))
                 {
                     var value = elem.Attributes.Where(at => at.Name == "value").FirstOrDefault().Value;
                     return value.ToString();
@@ -534,7 +536,7 @@ public class IISAdministration
             }
         }
 
-        // Returned only when no element in the collection has an attribute equal to the key.
+        // Returned only when no element in the collection has a key attribute equal to the key.
         return string.Empty;
     }
 
@@ -545,10 +547,10 @@ public class IISAdministration
             var appSettings = (ConfigurationElementCollection)serverManager.GetWebConfiguration(application).GetSection("appSettings").GetCollection();
             foreach (ConfigurationElement elem in appSettings)
             {
-                // Any attribute whose value equals the key counts as a match, compared ordinally
+                // A key attribute whose value equals the key counts as a match, compared ordinally
                 // and case-sensitively. Every matching element gets the new value, and the commit
                 // runs even when nothing matched, so a missing key is not added.
-                if (elem.Attributes.Any(at => at.Value.ToString() == key))
+                if (elem.Attributes.Any(at => at.Name == "key" && at.Value.ToString() == key))
                 {
                     elem.Attributes.Where(at => at.Name == "value").FirstOrDefault().Value = value;
                 }
@@ -767,12 +769,12 @@ public class IISAdministration
                 {
                     sb.Append(binding.EndPoint.Address);
                 }
+            }
 
-                if ((binding.Protocol == "https" && binding.EndPoint.Port != 443) || (binding.Protocol == "http" && binding.EndPoint.Port != 80) || (binding.Protocol != "https" && binding.Protocol != "http"))
-                {
-                    sb.Append(":");
-                    sb.Append(binding.EndPoint.Port);
-                }
+            if ((binding.Protocol == "https" && binding.EndPoint.Port != 443) || (binding.Protocol == "http" && binding.EndPoint.Port != 80) || (binding.Protocol != "https" && binding.Protocol != "http"))
+            {
+                sb.Append(":");
+                sb.Append(binding.EndPoint.Port);
             }
 
             sb.Append(app.Path);
@@ -819,12 +821,13 @@ public class IISAdministration
             // If no application matches, app is null.
             string appName = "/" + virtualPath + "/" + application;
             var app = parrent.Applications.Where(a => a.Path == appName).FirstOrDefault();
-            // Entries are not trimmed, so "http, net.tcp" yields " net.tcp". The protocol
-            // comparison is case-insensitive.
-            var existingProtocols = app.EnabledProtocols.Split(',').ToList();
+            // Entries are trimmed and empty ones dropped, so "http, net.tcp" yields "net.tcp". The
+            // protocol comparison is case-insensitive.
+            var existingProtocols = app.EnabledProtocols.Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToList();
 
             if (existingProtocols.Count == 0)
             {
+                existingProtocols.Add(protocol);
                 app.EnabledProtocols = protocol;
             }
             else if (!existingProtocols.Any(p => p.ToLower() == protocol.ToLower()))
@@ -852,7 +855,7 @@ public class IISAdministration
             var parrent = serverManager.Sites[parentWebSite];
             string appName = "/" + virtualPath + "/" + application;
             var app = parrent.Applications.Where(a => a.Path == appName).FirstOrDefault();
-            var existingProtocols = app.EnabledProtocols.Split(',').ToList();
+            var existingProtocols = app.EnabledProtocols.Split(',').Select(p => p.Trim()).ToList();
 
             if (existingProtocols.Count == 0)
             {
