@@ -17,14 +17,14 @@ namespace Gallerel.Libraries.Utils
 			{
 				// Any missing subkey or value makes OpenSubKey or GetValue yield null, so the
 				// chained call throws and control falls to the Wow6432Node attempt.
-				return Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Integration Software").OpenSubKey("Integration Manager").GetValue(Key).ToString();
+				return ReadValue(Key, "SOFTWARE", "Integration Software", "Integration Manager");
 			}
 			catch (Exception Ex1)
 			{
 				Trace.WriteLine($"Gallerel.Libraries.Utils.IMRegistries: GetString(string Key) Key: {Key}, Exception[0]: {Ex1}");
 				try
 				{
-					return Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Wow6432Node").OpenSubKey("Integration Software").OpenSubKey("Integration Manager").GetValue(Key).ToString();
+					return ReadValue(Key, "SOFTWARE", "Wow6432Node", "Integration Software", "Integration Manager");
 				}
 				catch (Exception Ex2)
 				{
@@ -42,7 +42,7 @@ namespace Gallerel.Libraries.Utils
 				Trace.WriteLine($"Trying to receive registry of 64 bit folder");
 				// bool.Parse accepts only "True" or "False" in any case, with surrounding
 				// whitespace allowed, so a value like "1" throws and falls through.
-				return bool.Parse(Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Integration Software").OpenSubKey("Integration Manager").GetValue(Key).ToString());
+				return bool.Parse(ReadValue(Key, "SOFTWARE", "Integration Software", "Integration Manager"));
 			}
 			catch (Exception Ex1)
 			{
@@ -51,13 +51,38 @@ namespace Gallerel.Libraries.Utils
 				try
 				{
 					Trace.WriteLine($"Trying to receive registry of 32 bit folder");
-					return bool.Parse(Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Wow6432Node").OpenSubKey("Integration Software").OpenSubKey("Integration Manager").GetValue(Key).ToString());
+					return bool.Parse(ReadValue(Key, "SOFTWARE", "Wow6432Node", "Integration Software", "Integration Manager"));
 				}
 				catch (Exception Ex2)
 				{
 					Trace.WriteLine($"Gallerel.Libraries.Utils.IMRegistries: GetBoolean(string Key) Key: {Key}, Exception[1]: {Ex2}");
 
 					return false;
+				}
+			}
+		}
+
+		private static string ReadValue(string Key, params string[] path)
+		{
+			RegistryKey current = Registry.LocalMachine;
+			try
+			{
+				foreach (string name in path)
+				{
+					RegistryKey next = current.OpenSubKey(name);
+					if (current != Registry.LocalMachine)
+					{
+						current.Dispose();
+					}
+					current = next;
+				}
+				return current.GetValue(Key).ToString();
+			}
+			finally
+			{
+				if (current != Registry.LocalMachine)
+				{
+					current?.Dispose();
 				}
 			}
 		}
