@@ -54,7 +54,7 @@ namespace Gallerel.Libraries.Utils
 
         public static void ChangeDescription(string serviceName, string description, string serverName = "")
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
                 throw new InvalidOperationException("Can't update a service that does not exist. Name: " + serviceName + " on Server: " + serverName);
 
             var arguments = $@"\\{serverName} description ""{serviceName}"" ""{description}""";
@@ -65,12 +65,12 @@ namespace Gallerel.Libraries.Utils
             {
                 FileName = "sc",
                 Arguments = arguments
-            });
+            })?.Dispose();
         }
 
         public static void UninstallService(string serviceName, string serverName = "")
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
                 throw new InvalidOperationException("Cannot uninstall a service that does not exist. Name: " + serviceName + " on Server: " + serverName);
 
             var arguments = $@"\\{serverName} delete ""{serviceName}""";
@@ -80,13 +80,13 @@ namespace Gallerel.Libraries.Utils
             {
                 FileName = "sc",
                 Arguments = arguments
-            });
+            })?.Dispose();
         }
 
 
         public static bool ChangePathForService(string serviceName, string binPath, string serverName, out string output)
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
                 throw new InvalidOperationException("Cannot change path for a service that does not exist. Name: " + serviceName + " on Server: " + serverName);
 
             var arguments = $@"\\{serverName} config ""{serviceName}"" displayname= ""{serviceName}"" binpath= ""{binPath}""";
@@ -96,7 +96,7 @@ namespace Gallerel.Libraries.Utils
 
         public static bool ChangeStartTypeForService(string serviceName, StartType startType, string serverName, out string output)
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
                 throw new InvalidOperationException("Cannot change start type for a service that does not exist. Name: " + serviceName + " on Server: " + serverName);
 
             var startTypeString = GetStartTypeString(startType);
@@ -107,7 +107,7 @@ namespace Gallerel.Libraries.Utils
 
         private static bool ExecuteServiceControlCommand(out string output, string arguments, string argumentsSafe)
         {
-            var process = new Process();
+            using var process = new Process();
             process.StartInfo.FileName = "sc";
             process.StartInfo.Arguments = arguments;
             process.StartInfo.RedirectStandardOutput = true;
@@ -192,9 +192,13 @@ namespace Gallerel.Libraries.Utils
             var objectQuery = new ObjectQuery(string.Format(queryString, EscapeWql(serviceName)));
             // Only the first match is read. A missing service and a null property both yield an
             // empty string, so callers cannot tell them apart.
-            foreach (var result in new ManagementObjectSearcher(managementObjectScope, objectQuery).Get().Cast<ManagementObject>())
+            using (var managementObjectSearcher = new ManagementObjectSearcher(managementObjectScope, objectQuery))
+            using (var results = managementObjectSearcher.Get())
             {
-                return result[property] == null ? string.Empty : result[property].ToString();
+                foreach (var result in results.Cast<ManagementObject>())
+                {
+                    return result[property] == null ? string.Empty : result[property].ToString();
+                }
             }
             return string.Empty;
         }
