@@ -35,7 +35,7 @@ public partial class SettingsProtectionServiceSourceGenerator
 			var protect =
 				$@"try
 {{
-    if(!{name}.{property.Name}.StartsWith(""PROTECTED_""))
+    if({name}.{property.Name} != null && !{name}.{property.Name}.StartsWith(""PROTECTED_""))
     {{
        {name}.{property.Name} = $""PROTECTED_{{_protector.Protect({name}.{property.Name})}}"";
     }}
@@ -50,7 +50,7 @@ catch (Exception e)
 			var unprotect =
 				$@"try
 {{
-    if({name}.{property.Name}.StartsWith(""PROTECTED_""))
+    if({name}.{property.Name} != null && {name}.{property.Name}.StartsWith(""PROTECTED_""))
     {{
        {name}.{property.Name} = _protector.Unprotect({name}.{property.Name}.Substring(""PROTECTED_"".Length));
     }}
