@@ -360,6 +360,9 @@ public class SettingsProtectionServiceSyntaxReciver : ISyntaxContextReceiver
 	public SettingsTree SettingsTree { get; set; }
 	public List<Diagnostic> Diagnostics { get; set; } = new List<Diagnostic>();
 
+	[System.ThreadStatic]
+	private static HashSet<ISymbol>? _typesInProgress;
+
 	public void OnVisitSyntaxNode(GeneratorSyntaxContext context)
 	{
 		if (context.Node is ClassDeclarationSyntax classDeclarationSyntax
@@ -394,6 +397,8 @@ public class SettingsProtectionServiceSyntaxReciver : ISyntaxContextReceiver
 		var settingsTree = new SettingsTree();
 		settingsTree.ClassSymbol = typeSymbol;
 		settingsTree.PropertySymbol = property;
+		var typesInProgress = _typesInProgress ??= new HashSet<ISymbol>(SymbolEqualityComparer.Default);
+		typesInProgress.Add(typeSymbol);
 
 		foreach (var symbol in typeSymbol.GetMembers())
 		{
@@ -417,7 +422,7 @@ public class SettingsProtectionServiceSyntaxReciver : ISyntaxContextReceiver
 						{
 							if (typeArgument is INamedTypeSymbol argumetnSymbol)
 							{
-								if (argumetnSymbol.DeclaringSyntaxReferences.Length > 0)
+								if (argumetnSymbol.DeclaringSyntaxReferences.Length > 0 && !typesInProgress.Contains(argumetnSymbol))
 								{
 									var nestedSettingsTree = CreateSettingsTree(argumetnSymbol, propertySymbol);
 									settingsTree.NestedProperties.Add(nestedSettingsTree);
@@ -429,7 +434,7 @@ public class SettingsProtectionServiceSyntaxReciver : ISyntaxContextReceiver
 					{
 						if (propertySymbol.Type is INamedTypeSymbol propertyNamedTypeSymboln)
 						{
-							if (propertyNamedTypeSymboln.DeclaringSyntaxReferences.Length > 0)
+							if (propertyNamedTypeSymboln.DeclaringSyntaxReferences.Length > 0 && !typesInProgress.Contains(propertyNamedTypeSymboln))
 							{
 								var nestedSettingsTree = CreateSettingsTree(propertyNamedTypeSymboln, propertySymbol);
 								settingsTree.NestedProperties.Add(nestedSettingsTree);
@@ -440,6 +445,7 @@ public class SettingsProtectionServiceSyntaxReciver : ISyntaxContextReceiver
 			}
 		}
 
+		typesInProgress.Remove(typeSymbol);
 		return settingsTree;
 	}
 }
