@@ -29,9 +29,8 @@ namespace Gallerel.Libraries.Models.Generic.Api.Collection_Json
 			if (typeof(T).IsGenericType)
 			{
 				var list = new List<object>();
-				// Items is not checked for null here, so a collection without items throws on this
-				// path.
-				this.Collection.Items.ForEach(x => list.Add(x.Data));
+				// A collection without items gives an empty list on this path.
+				this.Collection.Items?.ForEach(x => list.Add(x.Data));
 				pagination = this.Collection.Pagination;
 				return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(list, JSettings), JSettings);
 			}
