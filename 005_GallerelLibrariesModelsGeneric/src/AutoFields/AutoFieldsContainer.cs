@@ -25,8 +25,8 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields
         /// <param name="schema"></param>
         public void AddSchema(ISchema schema)
         {
-            // Precondition: schema must already hold a list. Nothing in this class creates it, so
-            // a null list throws here.
+            // Creates the list on first use when none has been assigned yet.
+            if (this.schema == null) this.schema = new List<ISchema>();
             this.schema.Add(schema);
         }
     }

@@ -32,8 +32,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
         /// </summary>
         public static string GetSchema()
         {
-            // The schema list must be created here, because AddSchema appends to it without
-            // creating it.
+            // The schema list is created here; AddSchema would also create it on first use.
             var c = new AutoFieldsContainer
             {
                 schema = new List<ISchema>(),
