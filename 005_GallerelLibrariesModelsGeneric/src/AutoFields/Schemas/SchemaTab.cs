@@ -17,7 +17,7 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Schemas
             this.property = property;
             this.name = name;
             fieldType = ContainerType.tab;
-            description = description;
+            description = string.Empty;
             // Starts empty so that SchemaContainers can AddRange into it right after construction.
             schema = new List<ISchema>();
         }
