@@ -29,7 +29,7 @@ namespace Gallerel.Libraries.Models.Generic.Base.SQL
 
         public static implicit operator string(ServerInstance serverInstance)
         {
-            return serverInstance._value;
+            return serverInstance?._value;
         }
 
         public override string ToString()
@@ -73,7 +73,7 @@ namespace Gallerel.Libraries.Models.Generic.Base.SQL
         public string ToStringWithoutPortConfig()
         {
             if (this.HasInstance())
-                return this.GetHostWithoutPortConfig() + INSTANCE_SPLIT + this.GetInstance();
+                return this.GetHostWithoutPortConfig() + INSTANCE_SPLIT + this.GetInstance().Split(',')[0];
 
             return this.GetHostWithoutPortConfig();
         }
@@ -96,7 +96,7 @@ namespace Gallerel.Libraries.Models.Generic.Base.SQL
         /// <returns><c>true</c> if this instance has port config; otherwise, <c>false</c>.</returns>
         public bool HasPortConfig()
         {
-            return this.GetHost().Contains(',');
+            return this._value.Contains(',');
         }
 
         /// <summary>
