@@ -29,7 +29,7 @@ namespace Gallerel.Libraries.Models.Generic.Base.Windows
 
         public static implicit operator string(DomainUser domainUser)
         {
-            return domainUser._value;
+            return domainUser?._value;
         }
 
         public override string ToString()
