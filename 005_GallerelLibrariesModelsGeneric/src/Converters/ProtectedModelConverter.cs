@@ -27,7 +27,18 @@ namespace Gallerel.Libraries.Models.Generic.Converters
         public override string ReadJson(JsonReader reader, System.Type objectType, string existingValue,
             bool hasExistingValue, JsonSerializer serializer)
         {
-            var unProtecedValue = ProtectedHelper.Unprotect((string)reader.Value);
+            if (reader.Value == null)
+                return null;
+
+            string unProtecedValue;
+            try
+            {
+                unProtecedValue = ProtectedHelper.Unprotect((string)reader.Value);
+            }
+            catch (System.FormatException)
+            {
+                unProtecedValue = (string)reader.Value;
+            }
 
             if (_replacementValues != null)
             {
