@@ -289,11 +289,11 @@ namespace Gallerel.Libraries.Models.Generic.Converters
                     }
 
 
-                    if (!_protectedModel.ProtectedValues.ContainsKey(value.ReplacementValue))
+                    if (_protectedModel != null && !_protectedModel.ProtectedValues.ContainsKey(value.ReplacementValue))
                     {
                         _protectedModel.ProtectedValues.Add(value.ReplacementValue, protectedValue);
                     }
-                    else
+                    else if (_protectedModel != null)
                     {
                         _protectedModel.ProtectedValues[value.ReplacementValue] = protectedValue;
                     }
