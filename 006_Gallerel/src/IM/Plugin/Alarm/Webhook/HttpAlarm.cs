@@ -202,6 +202,10 @@ namespace IM.Plugin.Alarm.Webhook
           var responseBody = reader.ReadToEnd();
         } catch (Exception)
         { }
+        finally
+        {
+          ex.Response.Close();
+        }
 
         // A 304 response adds neither a history entry nor an exception, so that delivery counts as
         // not failed.
@@ -333,13 +337,17 @@ namespace IM.Plugin.Alarm.Webhook
       // Only WebException is caught here; any other exception from the response propagates.
       try
       {
-        var httpWebResponse = request.GetResponse();
-        var responseStream = httpWebResponse.GetResponseStream();
+        using (var httpWebResponse = request.GetResponse())
+        {
+          var responseStream = httpWebResponse.GetResponseStream();
 
-        var responseReader = new StreamReader(responseStream);
-        var response = (HttpWebResponse)httpWebResponse;
+          using (var responseReader = new StreamReader(responseStream))
+          {
+            var response = (HttpWebResponse)httpWebResponse;
 
-        histories.Add(AlarmHistory.OK($"{tag}Webhook successfully delivered. HTTP status code: {response.StatusCode}, Endpoint: {url}", monitorViewIds));
+            histories.Add(AlarmHistory.OK($"{tag}Webhook successfully delivered. HTTP status code: {response.StatusCode}, Endpoint: {url}", monitorViewIds));
+          }
+        }
       }
       catch (WebException ex)
       {
