@@ -139,12 +139,17 @@ namespace Gallerel.Plugin.SearchField.FlatFile.SearchFieldExpressionTypes
                         //nr-nr
                         var subSplit = s.Split('-');
 
-                        var start = Convert.ToInt32(subSplit[0]);
-                        var stopp = Convert.ToInt32(subSplit[1]);
-                        // The stop value is inclusive; when stop is below start nothing is added.
-                        for (int i = start; i < stopp + 1; i++)
+                        if (int.TryParse(subSplit[0], out var start) && int.TryParse(subSplit[1], out var stopp))
                         {
-                            positions.Add(i);
+                            // The stop value is inclusive; when stop is below start nothing is added.
+                            for (int i = start; i < stopp + 1; i++)
+                            {
+                                positions.Add(i);
+                            }
+                        }
+                        else
+                        {
+                            headerNames.Add(s);
                         }
                     }
                     else

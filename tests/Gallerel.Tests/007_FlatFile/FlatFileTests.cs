@@ -18,6 +18,16 @@ public class FlatFileTests
     }
 
     [Fact]
+    public void CsvTakesHeaderNameWithHyphen()
+    {
+        var expression = """{"Delimiter":";","Fields":"Order-Id","HeaderRows":1}""";
+
+        var values = new FlatFileCsv().ExtractValuesFromEvent(expression, null, Body("Order-Id;Qty\nA1;5\nB2;7\n"));
+
+        Assert.Equal(["A1", "B2"], values.Order());
+    }
+
+    [Fact]
     public void FixedWidthTakesPositionsFromStartAndEndSkippingTheHeaderRow()
     {
         var expression = """{"ExpressionFields":[{"Pos":0,"Len":6,"SkipRow":1},{"EndPos":3,"Len":3,"SkipRow":1}]}""";
