@@ -20,6 +20,12 @@ public class FormulaTests
     }
 
     [Fact]
+    public void XPathTextStepGivesTheText()
+    {
+        Assert.Equal(["42"], Run("xpath2('/Order/Id/text()' body)", "<Order><Id>42</Id></Order>"));
+    }
+
+    [Fact]
     public void FormulaSumsJsonPathValues()
     {
         Assert.Equal(["12"], Run("sum(jsonpath('$.lines[*].qty' body))", """{"lines":[{"qty":5},{"qty":7}]}"""));

@@ -134,9 +134,10 @@ public class XPathHelper
 
 			switch (xNav.NodeType)
 			{
-				// Attribute nodes give their value. Every other node gives its inner markup, so
+				// Attribute and text nodes give their value. Every other node gives its inner markup, so
 				// elements keep child tags.
 				case XPathNodeType.Attribute:
+				case XPathNodeType.Text:
 					value = $"{xNav.Value}";
 					break;
 
