@@ -26,7 +26,7 @@ public readonly struct Location
             }
 
             Line += 1;
-            Column = position + 1 - (match.Index + matches[0].Length);
+            Column = position + 1 - (match.Index + match.Length);
         }
     }
 
