@@ -762,6 +762,7 @@ namespace Gallerel.Plugin.SearchField.Formula.FormulaParser
             int start = _currentToken.Start;
             List<ASTNode> list = new List<ASTNode>();
 
+            FormulaName name = GetName();
             ExpectKeywordIgnoreCase("field");
 
             Expect(TokenKind.PAREN_L);
@@ -774,7 +775,7 @@ namespace Gallerel.Plugin.SearchField.Formula.FormulaParser
             Expect(TokenKind.PAREN_R);
             return new FormulaFieldDefinition()
             {
-                Name = GetName(),
+                Name = name,
                 Parameters = list,
                 Location = GetLocation(start)
             };
