@@ -38,10 +38,12 @@ public static class Streams
     {
         var compressedStream = new MemoryStream();
 
-        using (var gZipStream = new GZipStream(compressedStream, CompressionMode.Compress))
+        using (var gZipStream = new GZipStream(compressedStream, CompressionMode.Compress, true))
         {
             CopyTo(uncompressedStream, gZipStream);
         }
+
+        compressedStream.Position = 0;
 
         return compressedStream;
     }
@@ -102,11 +104,11 @@ public static class Streams
 
     private static byte[] GetIVBytes(byte[] bytes)
     {
-        var newbytes = new byte[bytes.Length / 2];
+        var newbytes = new byte[16];
 
         for (var i = 0; i < 16; i++)
         {
-            newbytes[i] = bytes[i * 2];
+            newbytes[i] = bytes[(i * 2) % bytes.Length];
         }
 
         return newbytes;

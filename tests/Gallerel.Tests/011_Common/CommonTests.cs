@@ -26,4 +26,12 @@ public class CommonTests
         Assert.Equal("Server=db;<The Password>;Database=x", Strings.HidePasswordInConnectionString("Server=db;Password=s3cret;Database=x"));
         Assert.Equal("Server=db;<The Password>", Strings.HidePasswordInConnectionString("Server=db;pwd=s3cret"));
     }
+
+    [Fact]
+    public void CompressedStreamDecompressesToTheSameText()
+    {
+        var compressed = Streams.Compress(new MemoryStream(Encoding.UTF8.GetBytes("hello hello hello")));
+
+        Assert.Equal("hello hello hello", Encoding.UTF8.GetString(Streams.Decompress(compressed).ToArray()));
+    }
 }
