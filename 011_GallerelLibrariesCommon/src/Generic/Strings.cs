@@ -33,7 +33,7 @@ public sealed class Strings
     /// </summary>
     /// <param name="txt">The Url to convert to a link.</param>
     /// <returns>Returns a text with a HTML embedded</returns>
-    public string MakeHTMLLinkFromUrl(string txt)
+    public static string MakeHTMLLinkFromUrl(string txt)
     {
         if (string.IsNullOrEmpty(txt))
         {
@@ -42,16 +42,13 @@ public sealed class Strings
 
         var r = new Regex(@"http://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", RegexOptions.IgnoreCase);
         var matches = r.Matches(txt);
-        foreach (Match match in matches)
-        {
-            txt = txt.Replace(match.Value, "<a href='" + match.Value + "'>" + match.Value + "</a>");
-        }
+        txt = r.Replace(txt, match => "<a href='" + match.Value + "'>" + match.Value + "</a>");
 
-        return txt.Replace("&lt;", "<").Replace("&gt;", ">");
+        return txt;
     }
 
     public static string Dec2String(string Value) =>
-        Value.IndexOf(",", 0) > 0 ? Value.Replace(",", ".") : Value;
+        Value.IndexOf(",", 0) > -1 ? Value.Replace(",", ".") : Value;
 
     private Strings()
     {
@@ -127,7 +124,7 @@ public sealed class Strings
             ? false
             : subject.Length == 1 && subject == "-"
                 ? false
-                : Regex.IsMatch(subject, "^[-0-9]*$") || IsDecimal(subject);
+                : Regex.IsMatch(subject, "^-?[0-9]*$") || IsDecimal(subject);
 
     /// <summary>
     /// Determines whether the specified character is consists only of digits.
@@ -153,7 +150,7 @@ public sealed class Strings
             return false;
         }
 
-        return new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*").IsMatch(emailAddress);
+        return new Regex(@"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$").IsMatch(emailAddress);
     }
 
     /// <summary>
@@ -164,7 +161,7 @@ public sealed class Strings
     public static bool IsDecimal(string subject)
     {
         subject = subject.Replace(",", ".");
-        return Regex.IsMatch(subject, "^[-0-9]*.[.0-9].[0-9]*$");
+        return Regex.IsMatch(subject, @"^-?([0-9]+\.?[0-9]*|\.[0-9]+)$");
     }
 
     /// <summary>
@@ -354,7 +351,7 @@ public sealed class Strings
             regOptions = RegexOptions.None;
         }
 
-        var matches = Regex.Matches(source, search, regOptions);
+        var matches = Regex.Matches(source, Regex.Escape(search), regOptions);
 
         return matches.Count;
     }
@@ -535,18 +532,19 @@ public sealed class Strings
         if (!caseSensitive)
         {
             partName = partName.ToLower();
-            source = source.ToLower();
         }
+
+        var comparison = caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 
         // Split source string
         string[] sourceSplitted = source.Split(delimiter);
 
         for (int i = 0; i <= sourceSplitted.GetUpperBound(0); i++)
         {
-            string[] nameValue = sourceSplitted[i].Split('=');
+            string[] nameValue = sourceSplitted[i].Split(new[] { '=' }, 2);
 
             // Is on desired value?
-            if (nameValue[0].IndexOf(partName) > -1)
+            if (nameValue.Length > 1 && string.Equals(nameValue[0].Trim(), partName.Trim(), comparison))
             {
                 returnValue = nameValue[1];
                 break;
