@@ -16,12 +16,12 @@ public static class StringsComparison
 
         if (s == null || t == null)
         {
-            return 0;
+            return s?.Length ?? t?.Length ?? 0;
         }
 
         if (s.Length == 0 || t.Length == 0)
         {
-            return 0;
+            return Math.Max(s.Length, t.Length);
         }
 
         if (s == t)
