@@ -98,13 +98,17 @@ public static class TimeSpans
             formatted = time.Milliseconds > 0 ? $"{time.Milliseconds:0}" : string.Empty;
         }
 
-        formatted = $"{(time.Days > 0 ? string.Format("{0:0}{1} ", span.Days, GetDisplayFormatName(span, displayFormat, FD.Day)) : string.Empty)}{(time.Hours > 0 ? string.Format("{0:0}{1} ", span.Hours, GetDisplayFormatName(span, displayFormat, FD.Hour)) : string.Empty)}{(time.Minutes > 0 ? string.Format("{0:0}{1} ", span.Minutes, GetDisplayFormatName(span, displayFormat, FD.Minute)) : string.Empty)}{(time.Seconds > 0 ? string.Format("{0:0}{1} ", span.Seconds, GetDisplayFormatName(span, displayFormat, FD.Second)) : string.Empty)}{(formatted != string.Empty ? string.Format("{0}{1} ", formatted, GetDisplayFormatName(span, displayFormat, FD.Millisecond)) : string.Empty)}";
+        formatted = $"{(time.Days > 0 ? string.Format("{0:0}{1} ", time.Days, GetDisplayFormatName(time, displayFormat, FD.Day)) : string.Empty)}{(time.Hours > 0 ? string.Format("{0:0}{1} ", time.Hours, GetDisplayFormatName(time, displayFormat, FD.Hour)) : string.Empty)}{(time.Minutes > 0 ? string.Format("{0:0}{1} ", time.Minutes, GetDisplayFormatName(time, displayFormat, FD.Minute)) : string.Empty)}{(time.Seconds > 0 ? string.Format("{0:0}{1} ", time.Seconds, GetDisplayFormatName(time, displayFormat, FD.Second)) : string.Empty)}{(formatted != string.Empty ? string.Format("{0}{1} ", formatted, GetDisplayFormatName(time, displayFormat, FD.Millisecond)) : string.Empty)}";
         formatted = CleanEnd(formatted);
 
         if (string.IsNullOrEmpty(formatted))
         {
             formatted = "0" + GetDisplayFormatName(TimeSpan.Zero, displayFormat, FD.Second);
             formatted = CleanEnd(formatted);
+        }
+        else if (span < TimeSpan.Zero)
+        {
+            formatted = "-" + formatted;
         }
 
         return formatted;
