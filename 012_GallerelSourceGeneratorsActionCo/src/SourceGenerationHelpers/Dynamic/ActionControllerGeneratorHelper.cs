@@ -303,16 +303,16 @@ namespace Gallerel.SourceGenerators.ActionControllerBase.SourceGenerationHelpers
                     var actionDescription = actionMetaData?.ActionDescription ?? $"{categoryName} {action}";
                     var actionName = actionMetaData?.ActionName ?? action;
                     var actionDisplayName = actionMetaData?.ActionDisplayName ?? actionName;
-                    var method = action.Replace(" ", "");
+                    var method = action.Replace(" ", string.Empty).Replace("-", string.Empty);
 
             var actionCode = 
             $$"""
             actions.Add(new Action()
             {
-                ActionId = Guid.Parse("{{Guid.NewGuid()}}"),
-                DisplayName = "{{actionDisplayName}}",
+                ActionId = Guid.Parse("{{CreateDeterministicGuid($"{categoryName}_{action}")}}"),
+                DisplayName = "{{EscapeStringLiteral(actionDisplayName)}}",
                 Name = "{{method}}",
-                Description = "{{actionDescription}}",
+                Description = "{{EscapeStringLiteral(actionDescription)}}",
                 Method = "GET",
                 Fields = defaultFields
             });
@@ -395,6 +395,19 @@ namespace Gallerel.SourceGenerators.ActionControllerBase.SourceGenerationHelpers
             """;
 
             return result;
+        }
+
+        private static Guid CreateDeterministicGuid(string value)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(value)));
+            }
+        }
+
+        private static string EscapeStringLiteral(string value)
+        {
+            return value.Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
     }
 }
