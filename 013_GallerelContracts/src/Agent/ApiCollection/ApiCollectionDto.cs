@@ -31,8 +31,8 @@ namespace Gallerel.Contracts.Agent.ApiCollection
             if (typeof(T).IsGenericType)
             {
                 List<object> objects = new List<object>();
-                // Items is not checked for null on this branch.
-                Collection.Items.ForEach(x => objects.Add(x.Data));
+                // A null Items list gives an empty result on this branch.
+                Collection.Items?.ForEach(x => objects.Add(x.Data));
                 pagination = Collection.Pagination;
                 // Round-tripping through JSON turns the loosely typed Data values into T.
                 return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(objects))!;
