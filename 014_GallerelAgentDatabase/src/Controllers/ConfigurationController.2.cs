@@ -485,7 +485,7 @@ public class ConfigurationController : ControllerBase
 					// Validate SSIS configuration
 					if (connection.SSIS != null && connection.SSIS.Enabled)
 					{
-						foreach (SSISProject ssisProject in connection.SSIS.SSISProjects)
+						foreach (SSISProject ssisProject in connection.SSIS.SSISProjects ?? Enumerable.Empty<SSISProject>())
 						{
 							// SSISDT-001: Validate ClearDateTime format
 							if (!string.IsNullOrWhiteSpace(ssisProject.ClearDateTime))
@@ -986,7 +986,7 @@ public class ConfigurationController : ControllerBase
 	/// </summary>
 	private void GenerateGuids(SettingsRoot agentSettings)
 	{
-		foreach (SqlServerSettings connection in agentSettings.Settings.Monitoring.Connections)
+		foreach (SqlServerSettings connection in agentSettings.Settings.Monitoring.Connections ?? Enumerable.Empty<SqlServerSettings>())
 		{
 			if (connection.ConfigurationId == Guid.Empty)
 			{
@@ -994,7 +994,7 @@ public class ConfigurationController : ControllerBase
 			}
 		}
 
-		foreach (AzureSqlDatabaseSettings azureSqlDatabase in agentSettings.Settings.Monitoring.AzureSqlDatabases)
+		foreach (AzureSqlDatabaseSettings azureSqlDatabase in agentSettings.Settings.Monitoring.AzureSqlDatabases ?? Enumerable.Empty<AzureSqlDatabaseSettings>())
 		{
 			if (azureSqlDatabase.ConfigurationId == Guid.Empty)
 			{
@@ -1002,7 +1002,7 @@ public class ConfigurationController : ControllerBase
 			}
 		}
 
-		foreach (PostgreSqlSettings postgreSqlDatabase in agentSettings.Settings.Monitoring.PostgreSqlDatabases)
+		foreach (PostgreSqlSettings postgreSqlDatabase in agentSettings.Settings.Monitoring.PostgreSqlDatabases ?? Enumerable.Empty<PostgreSqlSettings>())
 		{
 			if (postgreSqlDatabase.ConfigurationId == Guid.Empty)
 			{
