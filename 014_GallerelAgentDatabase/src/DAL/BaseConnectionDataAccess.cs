@@ -166,10 +166,10 @@ public class BaseConnectionDataAccess : CommandsAndStatements
                                 var sb = new StringBuilder();
                                 var sum = 0;
                                 var tabels = new List<object>();
-                                // HasRows is false for a result set without rows, so the loop
-                                // stops at the first empty result set and any later sets are not
+                                // FieldCount is set for every result set, including one without
+                                // rows, so empty result sets are kept and later sets are still
                                 // read.
-                                while (reader.HasRows)
+                                while (reader.FieldCount > 0)
                                 {
                                     // Columns
                                     var tabelHead = new List<TableValue>();
@@ -225,7 +225,7 @@ public class BaseConnectionDataAccess : CommandsAndStatements
                                     // Consumers see the anonymous Columns/Rows shape once it is
                                     // serialized, so renaming these members changes the output.
                                     tabels.Add(new {Columns = tabelHead, Rows = tabelValues});
-                                    reader.NextResult();
+                                    if (!reader.NextResult()) break;
                                 }
 
                                 var result = new ActionScriptResultViewModel
@@ -252,7 +252,7 @@ public class BaseConnectionDataAccess : CommandsAndStatements
                     var sb = new StringBuilder();
                     var sum = 0;
                     var tabels = new List<object>();
-                    while (reader.HasRows)
+                    while (reader.FieldCount > 0)
                     {
                         // Columns
                         var tabelHead = new List<TableValue>();
@@ -300,7 +300,7 @@ public class BaseConnectionDataAccess : CommandsAndStatements
                         }
 
                         tabels.Add(new {Columns = tabelHead, Rows = tabelValues});
-                        reader.NextResult();
+                        if (!reader.NextResult()) break;
                     }
 
                     var result = new ActionScriptResultViewModel
