@@ -131,6 +131,10 @@ public class AzureSqlMonitorDataCollector : IDataCollector<MonitorUnionType, Set
                     if (processableTime < _globalIntervalTimeSpan)
                     {
                         _logger.LogTrace("AzureSqlMonitorDataCollector: Skipping '{ConnectionName}' - interval not elapsed (last processed {LastProcessed})", connection.Name, lastProcessedTime);
+                        foreach (var trackedKey in _lastSeenResources.Keys.Where(k => k.ApplicationName == connection.Name))
+                        {
+                            seenThisCycle.Add(trackedKey);
+                        }
                         continue;
                     }
                 }
