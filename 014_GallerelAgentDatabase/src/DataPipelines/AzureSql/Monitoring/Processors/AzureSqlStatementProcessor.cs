@@ -239,7 +239,7 @@ public class AzureSqlStatementProcessor : IMonitorProcessor<MonitorUnionType, So
 
     /// <summary>
     /// Deletion finds the entry with the same key formula used by AddOrUpdate, so a null
-    /// application name is treated as empty on both sides.
+    /// application name is treated as "Unknown", as in ProcessStatements.
     /// </summary>
     private void HandleDeletion(AzureSqlFullStateData message)
     {
@@ -261,7 +261,7 @@ public class AzureSqlStatementProcessor : IMonitorProcessor<MonitorUnionType, So
             _logger.LogDebug("AzureSqlStatementProcessor: Searching for resource to delete. ResourceName: '{ResourceName}', Application: '{ApplicationName}', CategoryId: {CategoryId}",
                 message.ResourceName, message.ApplicationName ?? "Unknown", CategoryTypeService.AzureSqlStatements.CategoryId);
 
-            var key = GetResourceKey(message.ResourceName, message.ApplicationName ?? string.Empty, CategoryTypeService.AzureSqlStatements.CategoryId);
+            var key = GetResourceKey(message.ResourceName, message.ApplicationName ?? "Unknown", CategoryTypeService.AzureSqlStatements.CategoryId);
             if (_resourcesDict.TryRemove(key, out var removedResource))
             {
                 // Remove from ResourceCollection
@@ -310,7 +310,7 @@ public class AzureSqlStatementProcessor : IMonitorProcessor<MonitorUnionType, So
                 return;
             }
 
-            // A null application becomes empty, matching the key built in HandleDeletion.
+            // A null application becomes empty.
             var key = GetResourceKey(resource.Name, resource.Application ?? string.Empty, resource.CategoryId);
             if (_resourcesDict.TryGetValue(key, out var existingResource))
             {
