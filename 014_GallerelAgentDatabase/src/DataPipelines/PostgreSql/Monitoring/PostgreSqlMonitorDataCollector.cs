@@ -93,12 +93,16 @@ public class PostgreSqlMonitorDataCollector : IDataCollector<MonitorUnionType, A
                     var startTs = DateTime.UtcNow;
 
                     // With a 60 s interval, a poll started at 10:00:00 means a cycle at 10:00:45
-                    // skips this connection and one at 10:01:00 polls it. Skipped connections mark
-                    // nothing as seen, so their resources count as missed this cycle.
+                    // skips this connection and one at 10:01:00 polls it. Skipped connections keep
+                    // their tracked resources out of the miss count for this cycle.
                     if (_lastProcessedTime.TryGetValue(connection.ConfigurationId, out var lastTime) &&
                         (startTs - lastTime) < _globalIntervalTimeSpan)
                     {
                         _logger.LogTrace("PostgreSqlMonitorDataCollector: Skipping '{ConnectionName}' - interval not elapsed", connection.Name);
+                        foreach (var trackedKey in _lastSeenResources.Keys.Where(k => k.ApplicationName == connection.Name))
+                        {
+                            seenThisCycle.Add(trackedKey);
+                        }
                         continue;
                     }
 
