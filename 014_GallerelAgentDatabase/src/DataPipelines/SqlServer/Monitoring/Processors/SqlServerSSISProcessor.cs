@@ -227,7 +227,7 @@ public class SqlServerSSISProcessor : IMonitorProcessor<MonitorUnionType, Source
 
         // Get failed executions for this project (filtered by ClearDateTime if applicable)
         var failedExecutions = data.SSIS.FailedExecutions
-            .Where(e => e.ObjectType == SSISObjectType.Project && e.ObjectId == project.ProjectId)
+            .Where(e => (e.ObjectType == SSISObjectType.Project || e.ObjectType == SSISObjectType.Package) && e.ObjectId == project.ProjectId)
             .Where(e => CheckClearDateTime(e, projectSettings))
             .ToList();
 
