@@ -3,7 +3,13 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 using Npgsql;
+using Gallerel.Agent.Database.DataPipelines;
+using Gallerel.Agent.Database.DataPipelines.SqlServer.Monitoring.Processors;
+using Gallerel.Agent.Database.Settings;
 using Gallerel.Agent.Database.Services;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
@@ -133,6 +139,17 @@ public class DatabaseAgentTests(DatabaseAgentHost host) : IClassFixture<Database
         await host.ResourceAsync("Sessions", ResourceStatusCodeDto.OK);
         var result = await host.ActionAsync("executeactionscript", "Sessions", CategoryTypeService.PostgreSqlStatements.Name, "Orders", "Database");
         Assert.Contains($"name\n{host.Database}\n", JsonNode.Parse(await result.Content.ReadAsStringAsync())!["Collection"]!["Items"]![0]!["Data"]!["raw"]!.GetValue<string>());
+    }
+
+    [Fact]
+    public async Task SizeCheckAddsThePagesOfAllDataFilesBeforeTheThreshold()
+    {
+        var options = new ServiceCollection().Configure<AgentSettingsModel>(s => s.Monitoring = new() { Connections = [new() { Name = "Sizes", SizeCheck = new() { WarningSizeMB = 9 } }] })
+            .BuildServiceProvider().GetRequiredService<IOptionsMonitor<AgentSettingsModel>>();
+        var processor = new SqlServerSizeCheckProcessor(options, NullLogger<SqlServerSizeCheckProcessor>.Instance);
+        // 1,000 + 300 pages are 10 MB, above the 9 MB warning.
+        await processor.ProcessAsync(new MonitorUnionType { SqlServerFullStateData = new() { ApplicationName = "Sizes", SqlServerSizeCheck = new() { Databases = [new() { Name = "Sales", Files = [new() { SizeInPages = 1000 }, new() { SizeInPages = 300 }] }] } } }, default);
+        Assert.Equal(ResourceStatusCodeDto.Warning, processor.Resources.Single(r => r.Name == "Sales").StatusCode);
     }
 
     [Fact]

@@ -217,13 +217,11 @@ public class SqlServerSizeCheckProcessor : IMonitorProcessor<MonitorUnionType, S
                     IEnumerable<DatabaseFileSize>? dataFiles = database.Files?.Where(f => f.Type == DatabaseFileType.Rows);
                     if (dataFiles?.Any() == true)
                     {
-                        // Size is summed per file after integer division, so each file rounds down
-                        // to whole MB. A file of 200 pages (1.5625 MB) adds 1 MB, and any file
-                        // under 128 pages adds 0.
+                        // Pages are summed across all files first, and the total is then rounded
+                        // down to whole MB by integer division.
                         long toMbFrom8KPages = 128; // (8 * 1,024) / 8
-                        // Two data files of 1,000 and 300 pages give 7 + 2 = 9 MB, not the 10 MB
-                        // that summing the pages first (1,300 / 128) would give.
-                        long dataSizeMb = dataFiles.Sum(f => f.SizeInPages / toMbFrom8KPages);
+                        // Two data files of 1,000 and 300 pages give 1,300 / 128 = 10 MB.
+                        long dataSizeMb = dataFiles.Sum(f => (long)f.SizeInPages) / toMbFrom8KPages;
 
                         // A threshold of zero or less turns that check off. The comparison is
                         // strict, so a size equal to the threshold raises nothing. The error check
@@ -253,9 +251,9 @@ public class SqlServerSizeCheckProcessor : IMonitorProcessor<MonitorUnionType, S
                     if (logFiles?.Any() == true)
                     {
                         long toMbFrom8KPages = 128; // (8 * 1,024) / 8
-                        // Uses the same per-file truncation as the data size, so a log made of
-                        // many small files can report less than its real total.
-                        long logSizeMb = logFiles.Sum(f => f.SizeInPages / toMbFrom8KPages);
+                        // As for the data size, pages are summed across all log files before the
+                        // total is rounded down to whole MB.
+                        long logSizeMb = logFiles.Sum(f => (long)f.SizeInPages) / toMbFrom8KPages;
 
                         if (sizeCheckSettings.TransactionLogErrorSizeMB > 0 && logSizeMb > sizeCheckSettings.TransactionLogErrorSizeMB)
                         {
