@@ -196,6 +196,7 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
             };
 
             MarkPlaceholdersAsSeen(stateData.SqlServerSizeCheck.UnavailableSpecificResources, CategoryTypeService.SqlServerSizeChecks.Name, connection.Name, seenThisCycle);
+            MarkTrackedResourcesAsSeen(CategoryTypeService.SqlServerSizeChecks.Name, connection.Name, seenThisCycle);
         }
 
         if (connection.Backup.Enabled)
@@ -209,6 +210,7 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
             };
 
             MarkPlaceholdersAsSeen(stateData.SqlServerBackup.UnavailableSpecificResources, CategoryTypeService.SqlServerBackups.Name, connection.Name, seenThisCycle);
+            MarkTrackedResourcesAsSeen(CategoryTypeService.SqlServerBackups.Name, connection.Name, seenThisCycle);
         }
 
         if (connection.Job.Enabled)
@@ -222,6 +224,7 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
             };
 
             MarkPlaceholdersAsSeen(stateData.SqlServerJob.UnavailableSpecificResources, CategoryTypeService.SqlServerJobs.Name, connection.Name, seenThisCycle);
+            MarkTrackedResourcesAsSeen(CategoryTypeService.SqlServerJobs.Name, connection.Name, seenThisCycle);
         }
 
         if (connection.SSIS.Enabled)
@@ -263,6 +266,7 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
 
         if (connection.Agent.Enabled)
         {
+            MarkTrackedResourcesAsSeen(CategoryTypeService.SqlServerAgent.Name, connection.Name, seenThisCycle);
             await writer.WriteAsync(new MonitorUnionType
             {
                 Type = SourceType.SqlServerService,
@@ -273,6 +277,7 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
 
         if (connection.Lock.Enabled)
         {
+            MarkTrackedResourcesAsSeen(CategoryTypeService.SqlServerLocks.Name, connection.Name, seenThisCycle);
             await writer.WriteAsync(new MonitorUnionType
             {
                 Type = SourceType.SqlServerLock,
@@ -283,6 +288,7 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
 
         if (connection.SqlStatements.Any(s => s.Enabled))
         {
+            MarkTrackedResourcesAsSeen(CategoryTypeService.SqlServerStatements.Name, connection.Name, seenThisCycle);
             await writer.WriteAsync(new MonitorUnionType
             {
                 Type = SourceType.SqlServerStatement,
@@ -795,6 +801,18 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
         {
             _logger.LogTrace("SqlServerMonitorDataCollector: Tracking placeholder '{ResourceName}' ({CategoryType}) for '{ConnectionName}'", placeholder.Name, categoryTypeName, connectionName);
             MarkResourceAsSeen(new ResourceKeyForDeletion(placeholder.Name, categoryTypeName, connectionName), seenThisCycle);
+        }
+    }
+
+    void MarkTrackedResourcesAsSeen(string categoryTypeName, string connectionName, ConcurrentBag<ResourceKeyForDeletion> seenThisCycle)
+    {
+        foreach (var trackedKey in _lastSeenResources.Keys)
+        {
+            if (string.Equals(trackedKey.CategoryType, categoryTypeName, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(trackedKey.ApplicationName, connectionName, StringComparison.OrdinalIgnoreCase))
+            {
+                MarkResourceAsSeen(trackedKey, seenThisCycle);
+            }
         }
     }
 
