@@ -165,7 +165,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     // Entries that already start with "PROTECTED_" are left alone. Every save runs
                     // over the whole root, so sections not touched by the current update pass
                     // through here again.
-                    if (connectionStringsSettingsModel.ConnectionStrings[item.Key].StartsWith("PROTECTED_") == false)
+                    if (connectionStringsSettingsModel.ConnectionStrings[item.Key]?.StartsWith("PROTECTED_") == false)
                     {
                         connectionStringsSettingsModel.ConnectionStrings[item.Key] = _secretManager.EncryptAsync(item.Value).GetAwaiter().GetResult();
                     }
