@@ -227,7 +227,9 @@ namespace Gallerel.Agent.Database.Services
             // status is then Unknown rather than Ok.
             if (!isConnectionAvailable || size == null)
             {
-                logText = "Could not evaluate size because connection to Azure SQL Database failed.";
+                logText = isConnectionAvailable
+                    ? "Could not evaluate size because the database size could not be read."
+                    : "Could not evaluate size because connection to Azure SQL Database failed.";
                 return ResourceStatusCodeDto.Unknown;
             }
 
@@ -422,6 +424,10 @@ namespace Gallerel.Agent.Database.Services
                     // passed as @DatabaseName to the size query.
                     var serverInfo = await GetServerInfoAsync(connection);
                     state.DatabaseSize = await GetDatabaseSizeAsync(serverInfo.Database, connection.ConnectionString);
+                    if (state.DatabaseSize == null)
+                    {
+                        state.DatabaseSizeErrorText = "Failed to evaluate Azure SQL Database Size. See more in the diagnostics";
+                    }
                 }
                 catch (Exception ex)
                 {
