@@ -128,7 +128,7 @@ public class PostgreSqlDatabaseHelperService
             // NULL leaves Result null, which the log shows as "null".
             var scalarResult = await cmd.ExecuteScalarAsync();
 
-            if (scalarResult != null)
+            if (scalarResult != null && scalarResult is not DBNull)
             {
                 result.Result = $"{scalarResult}";
             }
