@@ -325,10 +325,14 @@ public class PostgreSqlDatabaseHelperService
 
                         // Each pass consumes one result set, building header and row lists for the
                         // structured output while appending the same data tab-separated to
-                        // resultText. The loop keeps going while the current result set reports
-                        // rows after NextResult has advanced.
-                        while (reader.HasRows)
+                        // resultText. The loop keeps going while NextResult can advance to another
+                        // result set, including empty ones.
+                        do
                         {
+                            if (reader.FieldCount == 0)
+                            {
+                                continue;
+                            }
                             var headerRows = new List<TableValue>();
                             var dataRows = new List<List<TableValue>>();
 
@@ -401,9 +405,8 @@ public class PostgreSqlDatabaseHelperService
                             // Each table is stored as an anonymous object holding its headers and
                             // rows, which is why tables is a list of object.
                             tables.Add(new { headers = headerRows, rows = dataRows });
-
-                            reader.NextResult();
                         }
+                        while (reader.NextResult());
 
                         // Succeeded is always true here; any failure leaves through the exception
                         // path in ExecuteActionScript instead.

@@ -50,7 +50,8 @@ public sealed class DatabaseAgentHost
                       "MonitoringStatements": [
                         { "Enabled": true, "DisplayName": "Sessions", "CommandType": 1, "ExecuteCommand": "SELECT count(*) FROM pg_stat_activity WHERE datname = current_database()" },
                         { "Enabled": true, "DisplayName": "Backlog", "CommandType": 1, "ExecuteCommand": "DO $$ BEGIN RAISE EXCEPTION 'backlog' USING HINT = 'Backlog above 100 orders'; END $$" } ],
-                      "SqlScripts": [ { "Visible": true, "DisplayName": "Database", "CommandType": 1, "ExecuteCommand": "SELECT current_database() AS name" } ] } ] },
+                      "SqlScripts": [ { "Visible": true, "DisplayName": "Database", "CommandType": 1, "ExecuteCommand": "SELECT current_database() AS name" },
+                        { "Visible": true, "DisplayName": "Empty first", "CommandType": 1, "ExecuteCommand": "SELECT 1 AS none WHERE false; SELECT 2 AS two" } ] } ] },
                   { "ConfigurationId": "00000000-0000-0000-0000-000000000142", "Name": "Wrong password", "ConnectionString": "{{wrong}}" } ],
                 "Connections": [ { "ConfigurationId": "00000000-0000-0000-0000-000000000143", "Name": "SQL Server", "ConnectionString": "{{sqlServer}}" } ],
                 "AzureSqlDatabases": [ { "ConfigurationId": "00000000-0000-0000-0000-000000000144", "Name": "Azure SQL", "ConnectionString": "{{sqlServer}}" } ] } } }
@@ -139,6 +140,14 @@ public class DatabaseAgentTests(DatabaseAgentHost host) : IClassFixture<Database
         await host.ResourceAsync("Sessions", ResourceStatusCodeDto.OK);
         var result = await host.ActionAsync("executeactionscript", "Sessions", CategoryTypeService.PostgreSqlStatements.Name, "Orders", "Database");
         Assert.Contains($"name\n{host.Database}\n", JsonNode.Parse(await result.Content.ReadAsStringAsync())!["Collection"]!["Items"]![0]!["Data"]!["raw"]!.GetValue<string>());
+    }
+
+    [Fact]
+    public async Task ActionScriptKeepsTheResultSetsAfterAnEmptyOne()
+    {
+        await host.ResourceAsync("Sessions", ResourceStatusCodeDto.OK);
+        var result = await host.ActionAsync("executeactionscript", "Sessions", CategoryTypeService.PostgreSqlStatements.Name, "Orders", "Empty first");
+        Assert.Contains("none\n\n --O--O--O--  NEW TABLE --O--O--O--  \n\ntwo\n2\n", JsonNode.Parse(await result.Content.ReadAsStringAsync())!["Collection"]!["Items"]![0]!["Data"]!["raw"]!.GetValue<string>());
     }
 
     [Fact]
