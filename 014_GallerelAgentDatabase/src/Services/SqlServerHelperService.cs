@@ -1023,7 +1023,7 @@ SELECT @backupFolder AS [BackupFolder]";
                                 case "max degree of parallelism":
                                     details.Configuration.MaxDegreeOfParallelism = (int)reader["value_in_use"];
                                     break;
-                                case "query wait(s)":
+                                case "query wait (s)":
                                     details.Configuration.QueryWaits = (int)reader["value_in_use"];
                                     break;
                                 case "network packet size (B)":
@@ -1035,7 +1035,7 @@ SELECT @backupFolder AS [BackupFolder]";
                                 case "nested triggers":
                                     details.Configuration.AllowTriggersToFireOthers = Convert.ToBoolean(reader["value_in_use"]);
                                     break;
-                                case "blocked process threshold(s)":
+                                case "blocked process threshold (s)":
                                     details.Configuration.BlockedProcessThresholdS = (int)reader["value_in_use"];
                                     break;
                                 case "cursor threshold":
@@ -1047,7 +1047,7 @@ SELECT @backupFolder AS [BackupFolder]";
                                 case "default language":
                                     details.Configuration.DefaultLanguageId = (int)reader["value_in_use"];
                                     break;
-                                case "max text repl size(B)":
+                                case "max text repl size (B)":
                                     details.Configuration.MaxTextReplSizeB = (int)reader["value_in_use"];
                                     break;
                                 case "optimize for ad hoc workloads":
@@ -1346,7 +1346,7 @@ SELECT @backupFolder AS [BackupFolder]";
 
                     foreach (var job in failedJobsWithThresholds)
                     {
-                        job.ConsecutiveFails = numberOfConsecutiveFails.FirstOrDefault();
+                        job.ConsecutiveFails = numberOfConsecutiveFails.FirstOrDefault(f => f.JobId == job.JobId);
                     }
                 }
             }
