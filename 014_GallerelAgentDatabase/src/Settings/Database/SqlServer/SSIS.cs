@@ -51,7 +51,7 @@ public class SSIS
     /// </summary>
     internal SSISProject? GetSSISProject(string folderName, string projectName)
     {
-        return SSISProjects.FirstOrDefault(p => String.Equals(p.FolderName, folderName, StringComparison.OrdinalIgnoreCase) && String.Equals(p.ProjectName, projectName, StringComparison.OrdinalIgnoreCase));
+        return SSISProjects?.FirstOrDefault(p => p != null && String.Equals(p.FolderName, folderName, StringComparison.OrdinalIgnoreCase) && String.Equals(p.ProjectName, projectName, StringComparison.OrdinalIgnoreCase));
     }
 }
 
