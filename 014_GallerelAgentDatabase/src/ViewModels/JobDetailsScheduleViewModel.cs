@@ -148,8 +148,9 @@ namespace Gallerel.Agent.Database.ViewModels
 			else
 			{
 				// A past run time gives a negative span. Humanize ignores the sign, so an overdue
-				// run reads like a future one.
-				NextRunDateTime = (run.Value - now).Humanize();
+				// run is shown as time ago.
+				var span = run.Value - now;
+				NextRunDateTime = span < TimeSpan.Zero ? span.Duration().Humanize() + " ago" : span.Humanize();
 
 				NextRunDateTimeTitle = new DateTimeOffset(run.Value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.GetCultureInfo(cultureInfo));
 			}

@@ -7,9 +7,11 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Npgsql;
+using Gallerel.Agent.Database.DAL;
 using Gallerel.Agent.Database.DataPipelines;
 using Gallerel.Agent.Database.DataPipelines.SqlServer.Monitoring.Processors;
 using Gallerel.Agent.Database.Settings;
+using Gallerel.Agent.Database.ViewModels;
 using Gallerel.Agent.Database.Services;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
@@ -159,6 +161,13 @@ public class DatabaseAgentTests(DatabaseAgentHost host) : IClassFixture<Database
         // 1,000 + 300 pages are 10 MB, above the 9 MB warning.
         await processor.ProcessAsync(new MonitorUnionType { SqlServerFullStateData = new() { ApplicationName = "Sizes", SqlServerSizeCheck = new() { Databases = [new() { Name = "Sales", Files = [new() { SizeInPages = 1000 }, new() { SizeInPages = 300 }] }] } } }, default);
         Assert.Equal(ResourceStatusCodeDto.Warning, processor.Resources.Single(r => r.Name == "Sales").StatusCode);
+    }
+
+    [Fact]
+    public void AnOverdueNextRunIsShownAsTimeAgo()
+    {
+        var schedule = new JobDetailsScheduleViewModel(new JobScheduleDb { enabled = 1, freq_type = 4, freq_interval = 1, active_start_date = 20240101, active_end_date = 99991231, active_end_time = 235959, next_run_date = 20240101, next_run_time = 80000 }, new DateTime(2024, 1, 1, 10, 0, 0), "en-US");
+        Assert.EndsWith("ago", schedule.NextRunDateTime);
     }
 
     [Fact]
