@@ -137,8 +137,8 @@ public class JobDetailsViewModel
         Category		= jobDetails.Category;
 		// ToUniversalTime treats an Unspecified kind as local, so the stored values are taken as
 		// server local time.
-		CreatedDateTime = jobDetails.Created.ToUniversalTime();
-		ModifiedDateTime = jobDetails.Modified.ToUniversalTime();
+		CreatedDateTime = jobDetails.Created == DateTime.MinValue ? DateTime.MinValue : jobDetails.Created.ToUniversalTime();
+		ModifiedDateTime = jobDetails.Modified == DateTime.MinValue ? DateTime.MinValue : jobDetails.Modified.ToUniversalTime();
 
 		// Make sure we have a last run status.
         if (jobDetails.LastRunStatus != null)
