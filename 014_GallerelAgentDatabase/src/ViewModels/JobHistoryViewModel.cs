@@ -68,7 +68,7 @@ public class JobHistoryViewModel
 
         // The local-to-UTC conversion matches JobDetailsViewModel, so both pages show the same
         // instants.
-        RunDateTime = j.RunDateTime.ToUniversalTime();
+        RunDateTime = j.RunDateTime == DateTime.MinValue ? DateTime.MinValue : j.RunDateTime.ToUniversalTime();
 
         RunDuration = FormatDuration(j.RunDurationTime, true);
 
