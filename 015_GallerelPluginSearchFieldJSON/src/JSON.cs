@@ -63,7 +63,7 @@ namespace Gallerel.Plugin.SearchField.JSON
                 throw new ArgumentException("Message data is null!");
 
             var retVal = new HashSet<string>();
-            var arr = new HashSet<double>();
+            var arr = new List<double>();
 
             // Rewind first because the caller may already have read the body. The StreamReader
             // below owns the stream, so disposing it closes bodyStream when this call returns.
