@@ -42,9 +42,9 @@ namespace Gallerel.Plugin.SearchField.JSON.SearchFieldExpressionTypes
 
             HashSet<string> returnValues = new HashSet<string>();
 
-            // Because this is a set, repeated numbers count once in the dataset functions: 2, 2, 4
-            // averages to 3.
-            HashSet<double> listToCalcFrom = new HashSet<double>();
+            // Every matched number counts in the dataset functions, repeats included: 2, 2, 4
+            // averages to 2.67.
+            List<double> listToCalcFrom = new List<double>();
             // Rewinds in case the stream was read before, so the stream must be seekable.
             bodyStream.Position = 0;
             string friendlyFunctionName = "";

@@ -15,4 +15,12 @@ public class JsonTests
         Assert.Equal(["A1", "B2"], Run("$.items[*].id").Order());
         Assert.Equal(["2"], Run("$.items[*].id.length()"));
     }
+
+    [Fact]
+    public void AverageCountsRepeatedValues()
+    {
+        var body = new MemoryStream(Encoding.UTF8.GetBytes("""{"qty":[2,2,5]}"""));
+
+        Assert.Equal(["3"], new JSON().ExtractValuesFromEvent("$.qty[*].avg()", null, body));
+    }
 }
