@@ -972,7 +972,7 @@ public abstract class DataAccess
         Func<SqlMapper.GridReader, List<T>>? customInitialReader = null)
     {
         using var conn = CreateConnection();
-        var gridReader = conn.QueryMultiple(procedureName, p, null, DefaultCommandTimeoutSeconds, CommandType.StoredProcedure);
+        using var gridReader = conn.QueryMultiple(procedureName, p, null, DefaultCommandTimeoutSeconds, CommandType.StoredProcedure);
         // A custom initial reader must consume exactly the parent set, so the grid ends up at the
         // first child set.
         var objects = customInitialReader != null ? customInitialReader(gridReader) : gridReader.Read<T>().ToList();
