@@ -93,9 +93,9 @@ public class Articles(string connectionString, string currentUser) : DataAccess(
             }, "TagId").ToList();
         }
 
-        // Every resource here must have a distinct ResourceId; a null id or a repeated id makes
-        // ToDictionary throw.
-        Dictionary<int, Resource> resourcesDictionary = resources.ToDictionary(r => r.ResourceId!.Value, r => r);
+        // Resources without an id are skipped; the rest must have a distinct ResourceId, as a
+        // repeated id makes ToDictionary throw.
+        Dictionary<int, Resource> resourcesDictionary = resources.Where(r => r.ResourceId.HasValue).ToDictionary(r => r.ResourceId!.Value, r => r);
         // The split list puts each column into its own callback argument, so one row gives an
         // article id, a resource id and the three relation flags. Rows whose article or resource
         // is not in the dictionaries are skipped.
@@ -302,6 +302,7 @@ public class Articles(string connectionString, string currentUser) : DataAccess(
         customMetaDatasDal.WithoutTransaction_InsertOrUpdateCustomMetaDatasForIRepositoryItem(article, null, correlationId);
 
         scope.Complete();
+        scope.Dispose();
 
         // Re-reads the article so the caller gets the stored row with its tags and metadata, not
         // the object it passed in.
@@ -371,6 +372,7 @@ public class Articles(string connectionString, string currentUser) : DataAccess(
         SyncRepositoryEntityLinks(article, correlationId);
 
         scope.Complete();
+        scope.Dispose();
 
         return SelectById(article.ArticleId!.Value);
     }
