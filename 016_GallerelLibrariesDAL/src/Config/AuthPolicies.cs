@@ -418,7 +418,7 @@ namespace Gallerel.Libraries.DAL.Config
             // The procedure returns five result sets, and they must be read in the order it writes
             // them: claims, policies, roles, claim-policy links, policy-role links. Reading them
             // in another order would map the rows to the wrong types.
-            var multi = cnn.QueryMultiple(sql, parameters, commandType: CommandType.StoredProcedure);
+            using var multi = cnn.QueryMultiple(sql, parameters, commandType: CommandType.StoredProcedure);
 
             // Each Read is buffered, so the lists stay usable after the connection is disposed at
             // the end of the method.
