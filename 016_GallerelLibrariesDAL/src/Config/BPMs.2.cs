@@ -165,6 +165,7 @@ namespace Gallerel.Libraries.DAL.Config
                             "cnfg_BPMs_Insert").Single();
 
                 WithoutTransaction_MergeLogViews(bpmJustInserted.BPMId.Value, bpm.LogViews, correlationId);
+                bpm.BPMId = bpmJustInserted.BPMId;
                 customMetaDatas.WithoutTransaction_InsertOrUpdateCustomMetaDatasForIRepositoryItem(bpm, null, correlationId);
 
                 transactionScope.Complete();
