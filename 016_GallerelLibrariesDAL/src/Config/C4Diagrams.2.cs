@@ -604,6 +604,7 @@ namespace Gallerel.Libraries.DAL.Config
         public virtual async Task ReplaceTagsInC4DiagramAsync(int c4DiagramId, IEnumerable<int> tagIds, Guid correlationId)
         {
             var cid = correlationId;
+            using var transaction = new TransactionScope(TransactionScopeOption.Required, TransactionScopeAsyncFlowOption.Enabled);
             // Replacing means deleting every link first and then inserting each id. An empty
             // tagIds leaves the diagram with no tags.
             await DeleteAllTagsInC4DiagramAsync(c4DiagramId, cid);
@@ -612,6 +613,7 @@ namespace Gallerel.Libraries.DAL.Config
                 // Each id is inserted separately, once per occurrence in tagIds.
                 await InsertTagInC4DiagramAsync(tagId, c4DiagramId, cid);
             }
+            transaction.Complete();
         }
 
         /// <summary>Role-aware variant of <see cref="SelectAllAsync"/>.</summary>
