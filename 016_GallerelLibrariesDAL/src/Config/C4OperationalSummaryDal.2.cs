@@ -115,7 +115,7 @@ public class C4OperationalSummaryDal : DataAccess
             // Direction instead of falling back to -1.
             var resourceSummariesResult = await connection.QueryAsync<ResourceSummaryRow>(@"SELECT
                     svc.ServiceId AS EntityId,
-                    COUNT(DISTINCT ris.ResourceId) AS ResourceCount,
+                    COUNT(DISTINCT r.ResourceId) AS ResourceCount,
                     MAX(CASE WHEN r.StatusCode IS NOT NULL THEN r.StatusCode ELSE -1 END) AS HighestStatusCode,
                     svc.Direction
                   FROM dbo.Services svc
