@@ -306,6 +306,8 @@ namespace Gallerel.Libraries.DAL.Config
 			p.Add("@isActive", contract.IsActive);
 			p.Add("@isDeleted", contract.IsDeleted);
 
+			Contract obj;
+
 			using (var scope = new TransactionScope(TransactionScopeOption.Required))
 			{
 				// The old state is read inside the scope so that the diffs compare against the
@@ -330,7 +332,7 @@ namespace Gallerel.Libraries.DAL.Config
 				customFields.WithoutTransaction_DeleteCustomFieldsForIRepositoryItem(contract, oldCustomFields, correlationId);
 				customMetaDatas.WithoutTransaction_DeleteCustomMetaDatasForIRepositoryItem(contract, oldCustomMetaDatas, correlationId);
 				DeleteResourcesInContract(contract, oldResources, correlationId);
-				var obj = QueryMultiSelect(
+				obj = QueryMultiSelect(
 					p: p,
 					procedureName: "cnfg_Contracts_Update",
 					dataToFetch: GetDataToFetch(),
@@ -347,12 +349,11 @@ namespace Gallerel.Libraries.DAL.Config
 				}
 
 				scope.Complete();
-
-				// Returning inside the using block after Complete still commits when the scope is
-				// disposed. The object returned comes from the update procedure's result, not from
-				// a fresh reload.
-				return obj;
 			}
+
+			// The reload runs after the scope completes, so it reads the committed contract with
+			// all of its links.
+			return SelectById(obj.ContractId.Value);
 		}
 
 		/// <summary>
