@@ -96,6 +96,7 @@ namespace Gallerel.Libraries.DAL.Config
             p.Add("@includeDeleted", includeDeleted);
             p.Add("@filter", filter);
             p.Add("@basicModel", basicModel);
+            p.Add("@matchNameOnly", matchNameOnly);
 
             using (DbConnection conn = this.CreateConnection())
             {
@@ -417,15 +418,15 @@ namespace Gallerel.Libraries.DAL.Config
                 p.Add("@isActive", customValue.IsActive);
                 p.Add("@isDeleted", customValue.IsDeleted);
 
-                // Any exception from the update, including Single() finding zero rows, falls
-                // through to an insert. The insert gets a fresh parameter set because the update
+                // Only Single() not finding exactly one row falls through to an insert; database
+                // errors propagate. The insert gets a fresh parameter set because the update
                 // parameters include @customValueId, @isActive and @isDeleted, which the insert is
                 // not given.
                 try
                 {
                     customValue = Query(p, "cnfg_CustomValues_Update").Single();
                 }
-                catch (Exception)
+                catch (InvalidOperationException)
                 {
                     // If NOT Found, then INSERT instead. 
                     p = new DynamicParameters();

@@ -90,6 +90,15 @@ public class DalTests
         Assert.ThrowsAny<SqlException>(() => tags.Delete(new Tag { TagId = 7 }, Guid.Empty));
     }
 
+    [Fact]
+    public void CustomValuesByMetaDataSendTheMatchNameOnlyFlag()
+    {
+        var db = new Capture();
+        new CapturedCustomValues(db).SelectByCustomMetaDataId(5, 10, 1, false, "ord", false, matchNameOnly: true);
+
+        Assert.Equal(true, Assert.Single(db.Commands).Values["@matchNameOnly"]);
+    }
+
     private sealed class ServiceRows(Capture db) : DynamicDataAccess<Service>(ClosedPort, "tester", ConfigItemTypes.Service)
     {
         protected override DbConnection CreateConnection() => db;
@@ -101,6 +110,11 @@ public class DalTests
     }
 
     private sealed class CapturedArticles(Capture db) : Articles(ClosedPort, "tester")
+    {
+        protected override DbConnection CreateConnection() => db;
+    }
+
+    private sealed class CapturedCustomValues(Capture db) : CustomValues(ClosedPort, "tester")
     {
         protected override DbConnection CreateConnection() => db;
     }
