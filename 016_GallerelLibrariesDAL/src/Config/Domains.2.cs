@@ -154,6 +154,7 @@ public class Domains(string connectionString, string currentUser) : DataAccess(c
             // Single throws if the procedure returns no row or more than one. That leaves the
             // scope uncompleted, so nothing is kept.
             insertedDomain = QueryLight<Domain>(parameters, "cnfg_Domains_Insert").Single();
+            domain.DomainId = insertedDomain.DomainId;
 
 
             // WithoutTransaction. We are already in a transaction, no need to create a new one.
