@@ -370,7 +370,7 @@ namespace Gallerel.Libraries.DAL.Config
                 if (oldFilter == null || !dataComparer.Equals(filter, oldFilter))
                 {
                     dynamicParameters.Add("@filterId", filter.FilterId.Value);
-                    return Query_Filter(dynamicParameters, "cnfg_Filters_Update").Single();
+                    return NormalizeFilter(Query_Filter(dynamicParameters, "cnfg_Filters_Update").Single());
                 }
 
                 // An unchanged filter is returned as is, without a database call.
@@ -378,7 +378,7 @@ namespace Gallerel.Libraries.DAL.Config
             }
 
             // A filter without an id is inserted, and the returned row carries the new FilterId.
-            return Query_Filter(dynamicParameters, "cnfg_Filters_Insert").Single();
+            return NormalizeFilter(Query_Filter(dynamicParameters, "cnfg_Filters_Insert").Single());
         }
 
         private DynamicParameters CreateDefaultFilterParameters(Filter filter, Guid correlationId)
