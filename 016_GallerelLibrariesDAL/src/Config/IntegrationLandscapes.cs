@@ -43,8 +43,8 @@ namespace Gallerel.Libraries.DAL.Config
         {
             var p = new DynamicParameters();
             p.Add("@integrationId", integrationLandscapeId);
-            p.Add("@displayMode", (int)displayMode);
-            return Query(p, "cnfg_IntegrationLandscapes_SelectByIntegrationId").SingleOrDefault();
+            return Query(p, "cnfg_IntegrationLandscapes_SelectByIntegrationId")
+                .SingleOrDefault(il => (int)il.DisplayMode == (int)displayMode);
         }
 
         /// <summary>
