@@ -741,7 +741,10 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
                                 if (tc != null)
                                 {
                                     tc.MessageTypes ??= [];
-                                    tc.MessageTypes.Add(mt);
+                                    if (!tc.MessageTypes.Any(m => ReferenceEquals(m, mt)))
+                                    {
+                                        tc.MessageTypes.Add(mt);
+                                    }
                                 }
                             }//end of if 
                         }//end of foreach
@@ -773,7 +776,10 @@ public class Integrations(string connectionString, string currentUser) : DataAcc
                                 if (tc != null)
                                 {
                                     tc.EndPoints ??= [];
-                                    tc.EndPoints.Add(ep);
+                                    if (!tc.EndPoints.Any(x => ReferenceEquals(x, ep)))
+                                    {
+                                        tc.EndPoints.Add(ep);
+                                    }
                                 }
                             }
                         }
