@@ -472,10 +472,12 @@ public class LogDatabases : DataAccess
                 List<KeyValuePair<string, string>> info = [];
 
                 info.Add(new KeyValuePair<string, string>("Failed to retrieve properties for Log Database.", exception.ToString()));
+
+                return info;
             }
         }
 
-        // When the fill failed or returned nothing, the result is an empty list, not null.
+        // When the fill returned nothing, the result is an empty list, not null.
         if (global::Gallerel.Libraries.Common.Data.DataSet.HasData(ds))
         {
             return ExtractLogDatabaseInformationFromReportDatabase(ds);
