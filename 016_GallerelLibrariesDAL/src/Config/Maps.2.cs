@@ -360,9 +360,13 @@ namespace Gallerel.Libraries.DAL.Config
                     .FirstOrDefault();
             }
 
-            // Unlike SelectById, the full model here does not populate FilterGroups.
-            return QueryMultiSelect(parameters, "cnfg_Maps_SelectByName", GetDataToFetch(), item => item.MapId!.Value, null)
+            // Like SelectById, the full model here populates FilterGroups.
+            var result = QueryMultiSelect(parameters, "cnfg_Maps_SelectByName", GetDataToFetch(withCustomMetaData: true), item => item.MapId!.Value, null)
                     .FirstOrDefault();
+
+            PopulateFilterGroups(result);
+
+            return result;
         }
 
         /// <summary>
