@@ -166,9 +166,11 @@ namespace Gallerel.Libraries.DAL.Config
                      currentRole.Users = new System.Collections.ObjectModel.Collection<User>();
                      current.Roles.Add(r);
                  }
+                 else if (r != null)
+                     currentRole = current.Roles.First(c => c.RoleId == r.RoleId);
 
                  // Add User
-                 if (u != null && currentRole.Users.All(u2 => u2.UserId != u.UserId))
+                 if (u != null && currentRole != null && currentRole.Users.All(u2 => u2.UserId != u.UserId))
                      currentRole.Users.Add(u);
 
                  // Add Tag

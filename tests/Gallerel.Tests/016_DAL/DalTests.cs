@@ -99,6 +99,24 @@ public class DalTests
         Assert.Equal(true, Assert.Single(db.Commands).Values["@matchNameOnly"]);
     }
 
+    [Fact]
+    public void MonitorViewUsersStayWithTheirRole()
+    {
+        var db = new Capture();
+        foreach (var column in new[] { "MonitorViewId", "AlarmId", "RoleId", "UserId", "ArticleTagId" })
+        {
+            db.Rows.Columns.Add(column, typeof(int));
+        }
+        db.Rows.Rows.Add(1, 1, 10, 100, DBNull.Value);
+        db.Rows.Rows.Add(1, 1, 20, 200, DBNull.Value);
+        db.Rows.Rows.Add(1, 2, 10, 101, DBNull.Value);
+
+        var view = Assert.Single(new CapturedMonitorViews(db).SelectAll(false));
+
+        Assert.Equal([100, 101], view.Roles.Single(r => r.RoleId == 10).Users.Select(u => u.UserId!.Value));
+        Assert.Equal([200], view.Roles.Single(r => r.RoleId == 20).Users.Select(u => u.UserId!.Value));
+    }
+
     private sealed class ServiceRows(Capture db) : DynamicDataAccess<Service>(ClosedPort, "tester", ConfigItemTypes.Service)
     {
         protected override DbConnection CreateConnection() => db;
@@ -119,10 +137,17 @@ public class DalTests
         protected override DbConnection CreateConnection() => db;
     }
 
-    /// <summary>An open connection that keeps every command it is given and returns no rows.</summary>
+    private sealed class CapturedMonitorViews(Capture db) : MonitorViews(ClosedPort, "tester")
+    {
+        protected override DbConnection CreateConnection() => db;
+    }
+
+    /// <summary>An open connection that keeps every command it is given and returns the rows of Rows
+    /// (none unless a test adds them).</summary>
     private sealed class Capture : DbConnection
     {
         public List<Command> Commands { get; } = [];
+        public DataTable Rows { get; } = new();
 
         public override string ConnectionString { get; set; } = "";
         public override string Database => "";
@@ -136,13 +161,13 @@ public class DalTests
 
         protected override DbCommand CreateDbCommand()
         {
-            var command = new Command();
+            var command = new Command(Rows);
             Commands.Add(command);
             return command;
         }
 
         /// <summary>Keeps its parameter values as they were when it ran.</summary>
-        public sealed class Command : DbCommand
+        public sealed class Command(DataTable rows) : DbCommand
         {
             private readonly SqlCommand _parameters = new();
 
@@ -161,7 +186,7 @@ public class DalTests
             public override object? ExecuteScalar() => Ran(0);
             public override void Prepare() { }
             protected override DbParameter CreateDbParameter() => _parameters.CreateParameter();
-            protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => Ran(new DataTable().CreateDataReader());
+            protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => Ran(rows.CreateDataReader());
 
             private T Ran<T>(T result)
             {
