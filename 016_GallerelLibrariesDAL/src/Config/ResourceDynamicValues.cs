@@ -81,7 +81,7 @@ public class ResourceDynamicValues(string connectionString, string currentUser) 
 
                     if (c is not null)
                     {
-                        if (currentCategory is null || currentCategory.CategoryId != c.CategoryId)
+                        if (current is not null && !current.Categories.Any(x => x.CategoryId == c.CategoryId))
                         {
                             currentCategory = c;
                             current?.Categories.Add(currentCategory);
@@ -90,7 +90,7 @@ public class ResourceDynamicValues(string connectionString, string currentUser) 
 
                     if (a is not null)
                     {
-                        if (currentApplication is null || currentApplication.ApplicationId != a.ApplicationId)
+                        if (current is not null && !current.Applications.Any(x => x.ApplicationId == a.ApplicationId))
                         {
                             currentApplication = a;
                             current?.Applications.Add(currentApplication);
