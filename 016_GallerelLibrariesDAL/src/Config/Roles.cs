@@ -200,9 +200,11 @@ public class Roles : DataAccess
         }
 
 
-        // all was read before the inserts, so the returned list holds only the input items that
-        // matched an existing one. Items created in the loop above are not in it.
-        return list.Where(u => all.Any(au => comparer.Equals(u, au))).ToList();
+        // all was read before the inserts, so the returned list holds only the stored items that
+        // matched an input item. Items created in the loop above are not in it.
+        return list.Where(u => all.Any(au => comparer.Equals(u, au)))
+            .Select(u => all.First(au => comparer.Equals(u, au)))
+            .ToList();
     }
 
     /// <summary>
