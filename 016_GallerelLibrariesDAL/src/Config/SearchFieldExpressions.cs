@@ -54,7 +54,7 @@ public class SearchFieldExpressions : DataAccess
 
         // The new id is copied back so the merge call can target the inserted row.
         searchFieldExpression.SearchFieldExpressionId = result.SearchFieldExpressionId;
-        InsertOrDeleteMessageTypesInSearchFieldExpression(searchFieldExpression, correlationId);
+        InsertOrDeleteMessageTypesInSearchFieldExpression(result, correlationId);
 
         // Load all Message Types and the complete set of data...
         return SelectById(result.SearchFieldExpressionId.Value);
@@ -172,6 +172,10 @@ public class SearchFieldExpressions : DataAccess
                     searchFieldExpressions.Add(sfe);
 
                     current = sfe;
+                }
+                else
+                {
+                    current = searchFieldExpressions.First(t => t.SearchFieldExpressionId == sfe.SearchFieldExpressionId);
                 }
 
                 // A null message type means an expression with no message types, which keeps an
