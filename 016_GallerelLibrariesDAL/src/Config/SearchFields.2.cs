@@ -350,7 +350,7 @@ public class SearchFields(string connectionString, string currentUser) : DataAcc
 
 			UpdatedSearchField.SearchFieldExpressions = searchField.SearchFieldExpressions;
 			// Deletes run before insert/update so that children dropped from the incoming lists
-			// are removed first. If the incoming expressions are null, Except will throw here.
+			// are removed first. Null incoming expressions are treated as an empty list.
 			DeleteSearchFieldExpressionsInSearchField(UpdatedSearchField, oldSearchFieldExpressions, correlationId);
 			InsertOrUpdateSearchFieldExpressionsInSearchField(UpdatedSearchField, oldSearchFieldExpressions, correlationId);
 
@@ -372,6 +372,9 @@ public class SearchFields(string connectionString, string currentUser) : DataAcc
 	/// </summary>
 	private void DeleteSearchFieldExpressionsInSearchField(SearchField searchField, List<SearchFieldExpression> oldSearchFieldExpressions, Guid correlationId)
 	{
+		// Null incoming expressions are treated as an empty list, so every old expression gets deleted.
+		searchField.SearchFieldExpressions ??= [];
+
 		var deleteList = oldSearchFieldExpressions.Except(searchField.SearchFieldExpressions, new SearchFieldExpressionComparer())
 			.ToList();
 
