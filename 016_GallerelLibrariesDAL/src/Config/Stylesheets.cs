@@ -291,7 +291,9 @@ namespace Gallerel.Libraries.DAL.Config
 				scope.Complete();
 			}
 			
-			return @object;
+			// The stylesheet is read again after commit so the returned object includes the synced
+			// links.
+			return @object == null ? null : SelectById(@object.StylesheetId.Value);
 		}
 
 		protected void UpdateStylesheetsInMessageTypes(Stylesheet stylesheet, Guid correlationId)
