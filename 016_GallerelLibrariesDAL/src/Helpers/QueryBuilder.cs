@@ -394,7 +394,8 @@ namespace Gallerel.Libraries.DAL.Helpers
                 SelectIncludeJoin(select, shortName, join);
                 var where = CreateWhere(type, shortName, queryWhere, join);
                 sql.AppendLine($" FROM {GetTable(type, shortName)}");
-                foreach (var j in join.Distinct())
+                var innerAliases = join.Where(j => !j.StartsWith("LEFT JOIN")).Select(JoinAlias).ToList();
+                foreach (var j in join.Distinct().Where(j => !j.StartsWith("LEFT JOIN") || !innerAliases.Contains(JoinAlias(j))))
                 {
                     sql.AppendLine(j);
                 }
@@ -406,6 +407,12 @@ namespace Gallerel.Libraries.DAL.Helpers
 
         private string PagedResult(ConfigItemTypes type, OrderedPagedResult limitResult, string shortName) =>
             $"[PagedResult] AS (SELECT [{shortName}].*, ROW_NUMBER() OVER(ORDER BY {GetOrderByClause(limitResult, shortName, type)}) AS [RowNumber]";
+
+        private static string JoinAlias(string join)
+        {
+            var beforeOn = join.Substring(0, join.IndexOf(" ON ", StringComparison.Ordinal));
+            return beforeOn.Substring(beforeOn.LastIndexOf(' ') + 1).Trim('[', ']');
+        }
 
         /// <summary>
         /// Method adding joined tables to selectClause.
@@ -634,7 +641,8 @@ namespace Gallerel.Libraries.DAL.Helpers
                 {
                     if (innerGroup.Key == ConfigItemTypes.Contract)
                     {
-                        CreateItemIdWhere(shortName, where, innerGroup, "ContractId");
+                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.System, innerGroup.Key, shortName));
+                        CreateItemIdWhere(GetShortName(ConfigItemTypes.Contract), where, innerGroup, "ContractId");
                     }
                     else
                     {
@@ -694,7 +702,8 @@ namespace Gallerel.Libraries.DAL.Helpers
                 {
                     if (innerGroup.Key == ConfigItemTypes.Contract)
                     {
-                        CreateItemIdWhere(shortName, where, innerGroup, "ContractId");
+                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.Service, innerGroup.Key, shortName));
+                        CreateItemIdWhere(GetShortName(ConfigItemTypes.Contract), where, innerGroup, "ContractId");
                     }
                     else
                     {
@@ -707,7 +716,7 @@ namespace Gallerel.Libraries.DAL.Helpers
                 foreach (var innerGroup in group.Cast<IntItemPropertyWhere>().ToList()
                              .GroupBy(g => new { g.Type, g.PropertyName }))
                 {
-                    if (innerGroup.Key.Type == ConfigItemTypes.System)
+                    if (innerGroup.Key.Type == ConfigItemTypes.Service)
                     {
                         CreateItemIntWhere(shortName, where, innerGroup.AsEnumerable(), innerGroup.Key.PropertyName);
                     }
@@ -732,11 +741,13 @@ namespace Gallerel.Libraries.DAL.Helpers
                     }
                     else if (innerGroup.Key == ConfigItemTypes.System)
                     {
-                        CreateItemWhere(shortName, where, innerGroup, "SystemId");
+                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.Contract, innerGroup.Key, shortName));
+                        CreateItemWhere(GetShortName(ConfigItemTypes.System), where, innerGroup, "SystemId");
                     }
                     else if (innerGroup.Key == ConfigItemTypes.Service)
                     {
-                        CreateItemWhere(shortName, where, innerGroup, "ServiceId");
+                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.Contract, innerGroup.Key, shortName));
+                        CreateItemWhere(GetShortName(ConfigItemTypes.Service), where, innerGroup, "ServiceId");
                     }
                     else
                     {
@@ -1084,7 +1095,8 @@ namespace Gallerel.Libraries.DAL.Helpers
         {
             ParametersCount++;
             var nameParameterKey = $"@value{ParametersCount}";
-            Parameters.Add(nameParameterKey, "%" + value + "%", DbType.String);
+            var escaped = value.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
+            Parameters.Add(nameParameterKey, "%" + escaped + "%", DbType.String);
             return string.Format(format, "LIKE " + nameParameterKey + " ESCAPE '\\'");
         }
 

@@ -62,6 +62,24 @@ public class DalTests
     }
 
     [Fact]
+    public void QueryBuilderFiltersServicesByTheirOwnIntProperty()
+    {
+        var db = new Capture();
+        new ServiceRows(db).Select([new IntItemPropertyWhere { Type = ConfigItemTypes.Service, PropertyName = "Direction", Value = 2 }], new OrderedPagedResult(10, 1, "Name"));
+
+        Assert.Contains("S.[Direction] = 2", Assert.Single(db.Commands).CommandText);
+    }
+
+    [Fact]
+    public void QueryBuilderMatchesWildcardCharactersInNamesLiterally()
+    {
+        var db = new Capture();
+        new ServiceRows(db).Select([new ItemWhere(ConfigItemTypes.Service, "50%_a")], new OrderedPagedResult(10, 1, "Name"));
+
+        Assert.Equal("%50\\%\\_a%", Assert.Single(db.Commands).Values["@value1"]);
+    }
+
+    [Fact]
     public void ReadAndWriteCallTheirProcedures()
     {
         var db = new Capture();
