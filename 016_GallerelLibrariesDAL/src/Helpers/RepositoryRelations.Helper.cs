@@ -206,7 +206,7 @@ WHERE @filter IS NULL
 
 		private static string BuildSearchMapItemsParameterNormalizationSql()
 		{
-			// @filter is trimmed ('' -> NULL), @filterPattern = '%' + @filter + '%'; @page/@numberOfItems are normalized to the OFFSET/FETCH
+			// @filter is trimmed ('' -> NULL), @filterPattern = '%' + @filter + '%' with [, % and _ escaped; @page/@numberOfItems are normalized to the OFFSET/FETCH
 			// values (@numberOfItems <= 0 or NULL = all items: fetch is the int.MaxValue "all" sentinel, NOT 0).
 			return @"DECLARE @filterPattern NVARCHAR(4000);
 DECLARE @fetch INT;
@@ -217,7 +217,7 @@ SET @filter = NULLIF(LTRIM(RTRIM(@filter)), N'');
 
 IF (@filter IS NOT NULL)
 BEGIN
-    SET @filterPattern = '%' + @filter + '%';
+    SET @filterPattern = N'%' + REPLACE(REPLACE(REPLACE(@filter, N'[', N'[[]'), N'%', N'[%]'), N'_', N'[_]') + N'%';
 END;
 
 IF (@numberOfItems IS NULL OR @numberOfItems <= 0)
@@ -359,7 +359,8 @@ END";
 		{
 			// Only validated integers are interpolated into the VALUES list; no user text reaches
 			// this SQL. The list is non-empty because the caller returns early on zero items.
-			var values = string.Join(",\n    ", mapItems.Select(item => $"({item.ordinal}, {item.id}, {(int)item.mapType})"));
+			// Rows are split into INSERT statements of at most 1000 rows each, the server's VALUES row limit.
+			var values = string.Join($";\n\nINSERT INTO {RequestedMapItemsTableName} ([Ordinal], [Id], [Type])\nVALUES\n    ", mapItems.Chunk(1000).Select(chunk => string.Join(",\n    ", chunk.Select(item => $"({item.ordinal}, {item.id}, {(int)item.mapType})"))));
 
 			return @$"DROP TABLE IF EXISTS {RequestedMapItemsTableName};
 DROP TABLE IF EXISTS {ResolvedMapItemsTableName};
