@@ -1658,7 +1658,7 @@ public partial class RepositoryRelationsHelper :
         };
 
 #region Contracts
-        // Contract routes are added only when UseContracts is true. When it is false, no key has
+        // Contract routes are added only when useContracts is true. When it is false, no key has
         // Contract as its Source, and the one key that targets Contract, (C4DiagramNode,
         // Contract), is also missing. A lookup for any of these pairs then finds nothing.
         // Dictionary.Add throws ArgumentException if the key already exists. None of the pairs
@@ -1667,7 +1667,7 @@ public partial class RepositoryRelationsHelper :
         // Contract entries follow the same hop rules as the rest. Contract to TransportContract
         // has a single target hop with no id argument. Contract to Service and Contract to System
         // pass the target's own column from ColumnNames as the id, not the Contract column.
-        if (UseContracts)
+        if (useContracts)
         {
             // Contract -> ArticleLinks -> Article
             directRelation.Add(
@@ -1806,7 +1806,7 @@ public partial class RepositoryRelationsHelper :
         }
 #endregion Contracts
         // The returned table holds only the routes listed above, plus the Contract routes when
-        // UseContracts is true. Pairs that are not listed are never inferred here, neither by
+        // useContracts is true. Pairs that are not listed are never inferred here, neither by
         // reversing a key nor by chaining two entries together.
         return directRelation;
     }
