@@ -5,7 +5,7 @@
  * Build...Sql helper, with an alias and a join column; or it is a typed step that may name a
  * foreign-key column. In every path except the article-to-article link, the last step is the
  * target type. Fixed relations are stored first through the indexer, contract relations follow
- * only when UseContracts is true, and one tag relation is added for each entry in
+ * only when the useContracts argument is true, and one tag relation is added for each entry in
  * TaggableItemTypes. Column names and aliases are read from ColumnNames and Aliases while the
  * table is built.
  */
@@ -20,7 +20,7 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
 {
     /// <summary>
     /// Builds a fresh dictionary on each call, so each caller gets its own instance. The contract
-    /// block and the tag loop at the end read UseContracts and TaggableItemTypes as they stand when
+    /// block and the tag loop at the end read the useContracts argument and TaggableItemTypes as they stand when
     /// the call runs.
     /// </summary>
     private Dictionary<(MapType, MapType), DBRelationList> CreateDBRelationStructure(bool useContracts)
@@ -809,11 +809,11 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
                 new DBRelation(MapType.Timeintervaldefinition),
             });
 
-        // Contract relations are added only when UseContracts is true. Otherwise no key has
+        // Contract relations are added only when useContracts is true. Otherwise no key has
         // Contract as its source, and the C4Diagram-to-Contract key is also missing. These entries
         // use Add rather than the indexer, so a key already present throws ArgumentException
         // instead of being overwritten; none of these pairs is set above.
-        if (UseContracts == true)
+        if (useContracts == true)
         {
             // The contract's article path follows the same BuildArticleLinkSourceSql shape as the
             // other owners, under alias COLA.
@@ -910,9 +910,9 @@ public partial class RepositoryRelationsHelper : FlowSearchHelper
         // check below.
         foreach (var (type, tag) in TaggableItemTypes)
         {
-            // Contract gets a tag path only when UseContracts is true, matching the contract block
+            // Contract gets a tag path only when useContracts is true, matching the contract block
             // above. Every other listed type always gets one.
-            if (type != MapType.Contract || UseContracts == true)
+            if (type != MapType.Contract || useContracts == true)
             {
                 // Add throws ArgumentException if TaggableItemTypes lists the same type twice. The
                 // alias is the type's Aliases entry with TG appended, so if Aliases[type] were
