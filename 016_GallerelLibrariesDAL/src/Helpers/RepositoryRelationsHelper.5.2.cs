@@ -569,7 +569,7 @@ ORDER BY PagedNode.[VisibleDepth] ASC, PagedNode.[Name] ASC";
                 var informationLastHeardFrom = nodeType switch
                 {
                     MapType.Resource => $"CAST({primaryAlias}.[LastHeardFrom] as [datetime2])",
-                    MapType.ResourceDetail => $"CAST({resourceDetailAlias}.[Uri] as [nvarchar](max))",
+                    MapType.ResourceDetail => "NULL",
                     _ => "NULL"
                 };
                 var nodeVisibleDepthJoinSql = $"INNER JOIN {EligibleNodesTableName} EligibleNode WITH (NOLOCK) ON EligibleNode.[Type] = PagedNode.[Type] AND EligibleNode.[Id] = PagedNode.[Id]";
@@ -793,7 +793,7 @@ ORDER BY Relation.[Type], Relation.[Id], Relation.[OtherType], Relation.[OtherId
                 EnsureSupportedFilterTypes(filterGroups);
             }
 
-            numberOfSelectQueries = selectedTypes.Count;
+            numberOfSelectQueries = selectedTypes.Contains(MapType.MapifyField) ? 1 : selectedTypes.Count;
             // A null relation list is treated as an empty one, meaning no relations are selected.
             var selectedRelations = parameters.SelectedRelations ?? [];
             return BuildPagedSearchQuery(parameters, selectedTypes, selectedRelations, filterGroups, hasFilterGroups);
