@@ -257,7 +257,7 @@ SET @filter = NULLIF(LTRIM(RTRIM(@filter)), N'');
 
 IF (@filter IS NOT NULL)
 BEGIN
-    SET @filterPattern = '%' + @filter + '%';
+    SET @filterPattern = N'%' + REPLACE(REPLACE(REPLACE(@filter, N'[', N'[[]'), N'%', N'[%]'), N'_', N'[_]') + N'%';
 END;
 
 IF (@numberOfItems IS NULL OR @numberOfItems <= 0)
@@ -413,7 +413,9 @@ END";
 		/// </summary>
 		private static string BuildRequestedMapItemsWorkingTablesSql(List<(int Ordinal, int Id, MapType Type)> mapItems)
 		{
-			var values = string.Join(",\n    ", mapItems.Select(item => $"({item.Ordinal}, {item.Id}, {(int)item.Type})"));
+			var values = string.Join(
+				$";\n\nINSERT INTO {RequestedMapItemsTableName} ([Ordinal], [Id], [Type])\nVALUES\n    ",
+				mapItems.Chunk(1000).Select(chunk => string.Join(",\n    ", chunk.Select(item => $"({item.Ordinal}, {item.Id}, {(int)item.Type})"))));
 
 			return $@"DROP TABLE IF EXISTS {RequestedMapItemsTableName};
 DROP TABLE IF EXISTS {ResolvedMapItemsTableName};
