@@ -118,6 +118,11 @@ namespace Gallerel.Libraries.DAL.Log
 
         public List<NotificationSearchResultDistributedNotification> NotificationSearch(SearchParameters searchParameters)
         {
+            if (searchParameters.LogDatabases == null || searchParameters.LogDatabases.Count == 0)
+            {
+                return [];
+            }
+
             var helper = new NotificationSearchHelper(connectionString, currentUser);
 
             var p = DefaultLogDateTimeParameters(searchParameters);
@@ -129,7 +134,7 @@ namespace Gallerel.Libraries.DAL.Log
             var counter = 0;
             var query = string.Empty;
 
-            // LogDatabases is not checked for null or empty here, unlike in
+            // LogDatabases is checked for null or empty at the start, as in
             // NotificationSearchCount.
             foreach (var logDatabase in searchParameters.LogDatabases)
             {

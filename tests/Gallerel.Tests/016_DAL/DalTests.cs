@@ -80,6 +80,14 @@ public class DalTests
     }
 
     [Fact]
+    public void NotificationSearchWithoutLogDatabasesFindsNothing()
+    {
+        var notifications = new DistributedNotifications(ClosedPort, "tester");
+
+        Assert.Empty(notifications.NotificationSearch(new() { LogDatabases = [], Page = 1, NumberOfItems = 10 }));
+    }
+
+    [Fact]
     public void ReadAndWriteCallTheirProcedures()
     {
         var db = new Capture();
