@@ -213,7 +213,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
             foreach (FilterGroup fg in filterGroups)
             {
                 bool hasFilters = fg.Filters != null && fg.Filters.Count > 0;
-                bool hasFilterGroups = fg.FilterGroups != null && fg.FilterGroups.Count > 0;
+                bool hasFilterGroups = fg.FilterGroups != null && fg.FilterGroups.Any(GroupHasContent);
                 // The first group with content gets no leading operator. Each later group supplies
                 // its own operator id.
                 if (hasFilters || hasFilterGroups)
@@ -268,6 +268,15 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
         /// </summary>
         protected internal virtual string CreateSQLFromFilter(Filter filter, LogDatabase logDatabase, List<string> parameters)
             => throw new NotSupportedException($"{this.GetType().Name} does not filter on {filter.FilterType}.");
+
+        /// <summary>
+        /// True when the group holds a filter, directly or in any nested subgroup.
+        /// </summary>
+        private static bool GroupHasContent(FilterGroup fg)
+        {
+            return (fg.Filters != null && fg.Filters.Count > 0)
+                   || (fg.FilterGroups != null && fg.FilterGroups.Any(GroupHasContent));
+        }
 
         protected internal string Parameterize(Filter f, MathematicalOperator op, List<string> parameters)
         {
