@@ -5,6 +5,7 @@ using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Log.Search;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -584,7 +585,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
             // ProcessingUser is the Events.CreatedBy column, renamed only when an alias is
             // requested.
             if (name == "ProcessingUser")
-                return (fullName ? "[E]." : System.String.Empty) + (fullNameAs ? "[CreatedBy] AS [ProcessingUser]" : "[ProcessingUser]");
+                return (fullName ? "[E]." : System.String.Empty) + (fullNameAs ? "[CreatedBy] AS [ProcessingUser]" : (fullName ? "[CreatedBy]" : "[ProcessingUser]"));
             // MessageTypeName comes from the [MTN] join, which JoinMessageTypeName adds only when
             // the search references it.
             if (name == "MessageTypeName")
@@ -678,13 +679,13 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
             {
                 // Decimal is parsed as float, so the substitute can lose precision compared with
                 // the NUMERIC(18,2) comparison.
-                if (float.TryParse(value, out float iv))
-                    v = (iv + move).ToString();
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float iv))
+                    v = (iv + move).ToString(CultureInfo.InvariantCulture);
             }
             else if (knownSearchFieldDataTypes == KnownSearchFieldDataTypes.Double)
             {
-                if (double.TryParse(value, out double iv))
-                    v = (iv + move).ToString();
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double iv))
+                    v = (iv + move).ToString(CultureInfo.InvariantCulture);
             }
             else if (knownSearchFieldDataTypes == KnownSearchFieldDataTypes.DateTimeOffset)
             {
