@@ -939,7 +939,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                     }
                 case Model.Config.KnownSearchFieldDataTypes.RealNumberWith2Decimals:
                     {
-                        if (float.TryParse(value, out var tryvalue_float))
+                        if (double.TryParse(value, out var tryvalue_float))
                         {
                             nullReplaceValue = SqlNumberText(tryvalue_float + valuePlusOne);
                         }
@@ -1152,6 +1152,8 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                 previousName = $"[PostGroupFilter{postGroupFilters.Count + 1}]";
                 postGroupFilters.Add($",{previousName} AS(\r\n    SELECT\r\n        SR.[GroupNumber_Inner]\r\n    {from}\r\n    {conditions}\r\n)");
             }
+            if (postGroupFilters.Count == 0)
+                return string.Empty;
             // The last filter is the one the outer query joins on
             postGroupFilters[^1] = postGroupFilters[^1].Replace(previousName, "[PostGroupFilter_Inner]");
             return string.Join("\r\n", postGroupFilters);
