@@ -67,13 +67,13 @@ WHERE [c].[object_id] = OBJECT_ID(@table) AND [c].[name] = N'Name';", parameters
     }
 
     internal IReadOnlyList<object?[]> TransportContractId(IReadOnlyCollection<int>? transportContractIds, int maxRows) =>
-        Numbers("SELECT TOP (@take) [TC].[TransportContractId] AS [A], 0 AS [B] FROM [TransportContracts] AS [TC] WITH (NOLOCK) WHERE [TC].[TransportContractId] IN (SELECT [Id] FROM @ids)", transportContractIds, maxRows, 1);
+        Numbers("SELECT TOP (@take) [TC].[TransportContractId] AS [A], 0 AS [B] FROM [TransportContracts] AS [TC] WITH (NOLOCK)" + (transportContractIds is not null && transportContractIds.Count > 0 ? " WHERE [TC].[TransportContractId] IN (SELECT [Id] FROM @ids)" : string.Empty), transportContractIds, maxRows, 1);
 
     internal IReadOnlyList<object?[]> TransportContractIdAndEndPointId(IReadOnlyCollection<int>? transportContractIds, int maxRows) =>
-        Numbers("SELECT TOP (@take) [EPITC].[TransportContractId] AS [A], [EPITC].[EndPointId] AS [B] FROM [EndPointsInTransportContracts] AS [EPITC] WITH (NOLOCK) WHERE [EPITC].[TransportContractId] IN (SELECT [Id] FROM @ids)", transportContractIds, maxRows, 2);
+        Numbers("SELECT TOP (@take) [EPITC].[TransportContractId] AS [A], [EPITC].[EndPointId] AS [B] FROM [EndPointsInTransportContracts] AS [EPITC] WITH (NOLOCK)" + (transportContractIds is not null && transportContractIds.Count > 0 ? " WHERE [EPITC].[TransportContractId] IN (SELECT [Id] FROM @ids)" : string.Empty), transportContractIds, maxRows, 2);
 
     internal IReadOnlyList<object?[]> TransportContractIdAndMessageTypeId(IReadOnlyCollection<int>? transportContractIds, int maxRows) =>
-        Numbers("SELECT TOP (@take) [MTITC].[TransportContractId] AS [A], [MTITC].[MessageTypeId] AS [B] FROM [MessageTypesInTransportContracts] AS [MTITC] WITH (NOLOCK) WHERE [MTITC].[TransportContractId] IN (SELECT [Id] FROM @ids)", transportContractIds, maxRows, 2);
+        Numbers("SELECT TOP (@take) [MTITC].[TransportContractId] AS [A], [MTITC].[MessageTypeId] AS [B] FROM [MessageTypesInTransportContracts] AS [MTITC] WITH (NOLOCK)" + (transportContractIds is not null && transportContractIds.Count > 0 ? " WHERE [MTITC].[TransportContractId] IN (SELECT [Id] FROM @ids)" : string.Empty), transportContractIds, maxRows, 2);
 
     // The service-keyed picklist steps share one JOIN on [Services] with its soft-delete predicate,
     // and project the parent transport contract alongside the resource id.
