@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 
 using Gallerel.Libraries.DAL.Config;
 using Gallerel.Libraries.Model.Config;
@@ -60,10 +61,15 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                             retVal += " ";
                         }
 
-                        var startDate = DateTimeOffset.Parse(splittedValueArray[0]);
+                        if (splittedValueArray.Length < 2)
+                        {
+                            throw new Exception($"Bad BETWEEN value. Id: {filter.ResourceDetailId}");
+                        }
+
+                        var startDate = DateTimeOffset.Parse(splittedValueArray[0], CultureInfo.InvariantCulture);
 
                         // Example: BETWEEN {0} AND {1} ({FIELD} IS NOT NULL OR [ME].[HandleAfterDateTime] >= {2})
-                        retVal += String.Format(mathematicalOperatorDBEntity.Operator.Replace("FIELD", "2"), $"'{MakeStringSafeForTSql(splittedValueArray[0])}'", $"'{MakeStringSafeForTSql(splittedValueArray[1])}'", $"ISNULL({FormatEventField(resourceDetail)}, '{MakeStringSafeForTSql(startDate.AddDays(-1).ToString())}')");
+                        retVal += String.Format(mathematicalOperatorDBEntity.Operator.Replace("FIELD", "2"), $"'{MakeStringSafeForTSql(splittedValueArray[0])}'", $"'{MakeStringSafeForTSql(splittedValueArray[1])}'", $"ISNULL({FormatEventField(resourceDetail)}, '{MakeStringSafeForTSql(startDate.AddDays(-1).ToString("o", CultureInfo.InvariantCulture))}')");
                     }
                     // Check if operator are using {FIELD} modifier.
                     else if (mathematicalOperatorDBEntity.Operator.IndexOf("{FIELD}") > -1)
