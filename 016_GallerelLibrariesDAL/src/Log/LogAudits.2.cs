@@ -184,12 +184,21 @@ namespace Gallerel.Libraries.DAL.Log
                               $"Level='{level}', Operation='{auditLogText}', Exception='{ex.Message}', correlationId='{correlationId}'";
 
                 // Writing with this source needs it registered or rights to create it; if
-                // WriteEntry throws here, that exception replaces the wrapped one below.
-                EventLog log = new EventLog("Application")
+                // WriteEntry throws here, that exception is ignored so the wrapped one below is kept.
+                try
                 {
-                    Source = "Gallerel - Log Audit"
-                };
-                log.WriteEntry(message, EventLogEntryType.Error);
+                    using (EventLog log = new EventLog("Application")
+                    {
+                        Source = "Gallerel - Log Audit"
+                    })
+                    {
+                        log.WriteEntry(message, EventLogEntryType.Error);
+                    }
+                }
+                catch
+                {
+                    // Event Log errors must not replace the original exception
+                }
 
                 // Callers always get a plain Exception whose message repeats the audit text, level
                 // and correlation id, with the database error as the inner exception.
@@ -249,12 +258,14 @@ namespace Gallerel.Libraries.DAL.Log
                 // Check if the Event Log source exists
                 if (!EventLog.SourceExists("Gallerel - Log Audit"))
                 {
-                    // Use Application log with a generic source if Gallerel source doesn't exist
-                    using (EventLog log = new EventLog("Application"))
+                    // Use Application log with the Gallerel source, which WriteEntry registers if rights allow
+                    using (EventLog log = new EventLog("Application")
                     {
-                        // Without a registered source, WriteEntry on a log with no Source set
-                        // throws, and the surrounding catch swallows it, so this entry may never
-                        // be written.
+                        Source = "Gallerel - Log Audit"
+                    })
+                    {
+                        // If the source cannot be registered, WriteEntry throws and the surrounding
+                        // catch swallows it, so this entry may not be written.
                         var message = FormatEventLogMessage(auditLog, exception, "Event source not registered");
                         log.WriteEntry(message, EventLogEntryType.Error);
                     }
