@@ -203,7 +203,7 @@ GROUP BY [SR].[LogDatabaseId], {groupBy} {"OPTION (RECOMPILE)"}";
             // newest row first, and Newest and Oldest order rows by time. The branches tag rows -1
             // (worst), -2 (oldest), -3 (newest), or with their RowNumber.
             string sql = $@";WITH [SearchResult] AS (
-    SELECT DISTINCT [SR].[EventId], [SR].[LogDatabaseId], SR.[LogDateTime], SR.[SequenceNo]{messageType}, [SR].[AgentSourceId], SR.[LogStatusId], SR.[EndPointId], SR.[MessageTypeId]
+    SELECT DISTINCT [SR].[EventId], [SR].[LogDatabaseId], SR.[LogDateTime], SR.[SequenceNo], [SR].[AgentSourceId], SR.[LogStatusId], SR.[EndPointId], SR.[MessageTypeId]
     FROM ({String.Join("\r\nUNION\r\n", unionParts)}) AS [SR]
 )
 ,[SearchResult_Outer2] AS (
@@ -213,7 +213,7 @@ GROUP BY [SR].[LogDatabaseId], {groupBy} {"OPTION (RECOMPILE)"}";
         ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] {sortOrderString}, [SequenceNo] DESC) AS [RowNumber],
         ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY ISNULL([LogStatusCodeType],(CASE WHEN [LogStatusId]<0 THEN 4 WHEN [LogStatusId]>0 THEN 1 ELSE 0 END)) DESC, [LogDateTime] DESC, [SequenceNo] DESC) AS [RowNumber_StatusCode],
         ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] DESC, [SequenceNo] DESC) AS [RowNumber_Newest],
-        ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] ASC, [SequenceNo] DESC) AS [RowNumber_Oldest],
+        ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] ASC, [SequenceNo] ASC) AS [RowNumber_Oldest],
         [LogDateTime], [SequenceNo]{messageType}
     FROM [SearchResult] E
     LEFT JOIN {(usedb ? "@nnSvLogAgentSources LGS" : "[LogAgentSources] LGS WITH (NOLOCK)")} ON (LGS.[LogAgentValueId]=[E].[AgentSourceId])
@@ -229,9 +229,9 @@ UNION ALL
 UNION ALL
 {GetFlowSearch(selectDefinitions, "-3", "0", quickGroupBy, "[RowNumber_Newest]=1")}{(oneService ? $"\r\nUNION ALL\r\n{GetFlowSearch(selectDefinitions, "[RowNumber]", "0", quickGroupBy, "[RowNumber] <= @end")}" : string.Empty)} {"OPTION (RECOMPILE)"}";
             
-            // An empty table gives a count of 0. Otherwise the count is read from the first row.
-            // In quick mode only the -1 branch carries a non-zero NumberOfRows, because the -2 and
-            // -3 rows carry 0.
+            // An empty table gives a count of 0. Otherwise the count is read from a -1 row, or
+            // from the first row when there is none. In quick mode only the -1 branch carries a
+            // non-zero NumberOfRows, because the -2 and -3 rows carry 0.
             DataTable result = GetDataTableWithParameters(sql, p);
             if (result.Rows.Count == 0)
             {
@@ -239,7 +239,8 @@ UNION ALL
                 return result;
             }
 
-            numberOfRows = Convert.ToInt32(result.Rows[0]["NumberOfRows"], CultureInfo.InvariantCulture);
+            DataRow countRow = result.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToInt64(r["RowNumber"], CultureInfo.InvariantCulture) == -1) ?? result.Rows[0];
+            numberOfRows = Convert.ToInt32(countRow["NumberOfRows"], CultureInfo.InvariantCulture);
             CorrectDistributed(result, share);
 
             return result;
