@@ -8,9 +8,9 @@ public class BrandingDetails
     public string Name { get; set; }
 
     /// <summary>
-    /// Get-only, so it is not set through a property setter.
+    /// Settable like the other properties, so it can be assigned and deserialized.
     /// </summary>
-    public string Version { get; }
+    public string Version { get; set; }
     public string DisplayName { get; set; }
 
     public byte[] Icon { get; set; }
