@@ -189,17 +189,13 @@ public class ActiveDirectoryGroup_DataComparer : IEqualityComparer<ActiveDirecto
     }
 
     /// <summary>
-    /// Builds the hash from joined strings, so it depends on role order.
+    /// Builds the hash from the name and description only, so it does not depend on roles or domain.
     /// </summary>
     public int GetHashCode(ActiveDirectoryGroup obj)
     {
         // Create hashcode for the arguments
 
-        var objectToCompare = obj.DomainGroupName + obj.Description;
-
-        if (obj.Roles != null)
-            foreach (var role in obj.Roles)
-                objectToCompare += role.Name;
+        var objectToCompare = obj.Name + obj.Description;
 
         var hashCode = objectToCompare.GetHashCode();
         return hashCode;
