@@ -70,18 +70,20 @@ public class ActiveDirectoryGroup_DataComparer : IEqualityComparer<ActiveDirecto
 
     public int GetHashCode(ActiveDirectoryGroup obj)
     {
-        // The hash text joins DomainGroupName, Description and every role name in collection
-        // order; a null obj throws.
-        var hashContent = $"{obj.DomainGroupName}{obj.Description}";
+        // The hash text joins Name and Description, and the distinct role hashes are combined
+        // without regard to order; a null obj throws.
+        var hashContent = $"{obj.Name}{obj.Description}";
+        var roleHash = 0;
 
         if (obj.Roles != null)
         {
-            foreach (var role in obj.Roles)
+            var roleComparer = new Role_NameComparer();
+            foreach (var role in obj.Roles.Distinct(roleComparer))
             {
-                hashContent += role.Name;
+                roleHash ^= roleComparer.GetHashCode(role);
             }
         }
 
-        return hashContent.GetHashCode();
+        return hashContent.GetHashCode() ^ roleHash;
     }
 }
