@@ -41,7 +41,7 @@ public class ApplicationNameMonitorAgentComparer : IEqualityComparer<Application
         if (x == null || y == null) return false;
 
         // Check MonitorAgentId
-        if (x.MonitorAgent.MonitorAgentId != y.MonitorAgent.MonitorAgentId) return false;
+        if (x.MonitorAgent?.MonitorAgentId != y.MonitorAgent?.MonitorAgentId) return false;
 
         // Check Name
         if (string.Compare(x.Name, y.Name, true) != 0) return false;
