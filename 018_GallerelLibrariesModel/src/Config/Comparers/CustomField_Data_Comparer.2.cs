@@ -68,12 +68,14 @@ namespace Gallerel.Libraries.Model.Config.Comparers
 
                 var customValueComparer = new CustomValue_Data_Comparer(true);
 
-                // The values are folded into the hash in order, while Equals ignores order. As a
-                // result, equal fields may hash differently.
-                foreach (var customValue in obj.CustomValues)
+                // The distinct values are combined without regard to order, matching the set
+                // comparison in Equals.
+                var valuesHash = 0;
+                foreach (var customValue in obj.CustomValues.Distinct(customValueComparer))
                 {
-                    hash = (hash * 16777619) ^ customValueComparer.GetHashCode(customValue);
+                    valuesHash ^= customValueComparer.GetHashCode(customValue);
                 }
+                hash = (hash * 16777619) ^ valuesHash;
 
                 return hash;
             }
