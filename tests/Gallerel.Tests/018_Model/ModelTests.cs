@@ -33,4 +33,21 @@ public class ModelTests
         Assert.Equal(["servicebus.sovcloud-api.fr"], ServiceBusRelayHostSuffixes.Parse("[\" ServiceBus.Sovcloud-API.fr \", \"servicebus.sovcloud-api.fr\"]"));
         Assert.Throws<ArgumentException>(() => ServiceBusRelayHostSuffixes.Parse("[\"example.com\"]"));
     }
+
+    [Fact]
+    public void OldLandscapePositionsKeepTheirWidthAndHeight()
+    {
+        var landscape = new IntegrationLandscape { Positions = """[{"id":7,"type":16,"x":10,"y":20,"width":300,"height":200}]""" };
+
+        Assert.True(landscape.TryGetPositions(out var positions));
+        Assert.Equal((7, 300, 200), (positions[0].Id, positions[0].Width, positions[0].Height));
+    }
+
+    [Fact]
+    public void PluginFieldWithoutGuidEqualsItsUnchangedCopy()
+    {
+        CustomField Field() => new() { Name = "Owner", ValueType = new CustomFieldType { CustomFieldTypeId = 100 }, CustomValues = [] };
+
+        Assert.True(new CustomField_Data_Comparer().Equals(Field(), Field()));
+    }
 }

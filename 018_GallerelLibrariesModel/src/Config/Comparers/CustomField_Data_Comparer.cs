@@ -44,11 +44,10 @@ public class CustomField_Data_Comparer : Standard_Data_Comparer, IEqualityCompar
             return false;
 
         // Type ids above 99 take the plugin branch. The ids are already equal here, so both sides
-        // enter it together. A missing GUID on either side makes the fields unequal, even when
-        // both GUIDs are missing.
+        // enter it together. A GUID missing on only one side makes the fields unequal.
         if (x.ValueType.CustomFieldTypeId > 99 || y.ValueType.CustomFieldTypeId > 99)
         {
-            if (x.ValueType.PluginGUID == null || y.ValueType.PluginGUID == null)
+            if ((x.ValueType.PluginGUID == null) != (y.ValueType.PluginGUID == null))
                 return false;
 
             if (x.ValueType.PluginGUID != y.ValueType.PluginGUID)
@@ -96,10 +95,12 @@ public class CustomField_Data_Comparer : Standard_Data_Comparer, IEqualityCompar
             var comparer = new CustomValue_Data_Comparer(true);
 
             // Each child's hash is folded in using the same comparer settings as Equals.
-            foreach (var item in obj.CustomValues)
+            int childHash = 0;
+            foreach (var item in obj.CustomValues.Distinct(comparer))
             {
-                thisHash = unchecked((thisHash * 16777619) ^ comparer.GetHashCode(item));
+                childHash = unchecked(childHash + comparer.GetHashCode(item));
             }
+            thisHash = unchecked((thisHash * 16777619) ^ childHash);
 
             return thisHash;
         }
