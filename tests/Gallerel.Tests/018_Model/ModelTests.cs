@@ -50,4 +50,18 @@ public class ModelTests
 
         Assert.True(new CustomField_Data_Comparer().Equals(Field(), Field()));
     }
+
+    [Fact]
+    public void PermissionComparedWithNullIsUnequal()
+    {
+        Assert.False(new Permission_Data_Comparer().Equals(new Permission { RoleId = 1 }, null));
+    }
+
+    [Fact]
+    public void FieldsWithTheSameValuesInAnotherOrderAreOneDistinctField()
+    {
+        CustomField Field(params string[] values) => new() { Name = "Colour", CustomValues = values.Select(v => new CustomValue { Value = v }).ToList() };
+
+        Assert.Single(new[] { Field("Red", "Blue"), Field("Blue", "Red") }.Distinct(new CustomField_InItem_Comparer()));
+    }
 }
