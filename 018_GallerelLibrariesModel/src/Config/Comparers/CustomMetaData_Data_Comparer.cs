@@ -84,9 +84,9 @@ public class CustomMetaData_Data_Comparer : Standard_Data_Comparer, IEqualityCom
             var comparer = new CustomValue_Data_Comparer(false);
 
             // Each child's hash comes from the same comparer settings as in Equals.
-            foreach (var item in obj.CustomValues)
+            foreach (var itemHash in obj.CustomValues.Select(item => comparer.GetHashCode(item)).Distinct())
             {
-                thisHash = unchecked((thisHash * 16777619) ^ comparer.GetHashCode(item));
+                thisHash = unchecked(thisHash + itemHash);
             }
 
             return thisHash;
