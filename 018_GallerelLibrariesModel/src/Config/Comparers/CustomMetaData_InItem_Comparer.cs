@@ -65,9 +65,9 @@ public class CustomMetaData_InItem_Comparer : Standard_UniqueName_Comparer, IEqu
 
             var comparer = new CustomValue_SelectedValue_Comparer();
 
-            foreach (var item in obj.CustomValues)
+            foreach (var item in obj.CustomValues.Distinct(comparer))
             {
-                thisHash = unchecked((thisHash * 16777619) ^ comparer.GetHashCode(item));
+                thisHash = unchecked(thisHash + comparer.GetHashCode(item));
             }
 
             return thisHash;
