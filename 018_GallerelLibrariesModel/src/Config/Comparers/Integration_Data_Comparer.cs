@@ -47,13 +47,17 @@ public class Integration_Data_Comparer : Repository_Data_Comparer, IEqualityComp
 
             var comparer = new Standard_UniqueName_Comparer();
 
-            // Services and contracts are folded in enumeration order, so two integrations that
-            // Equals treats as equal but list them in another order can get different hash codes.
-            foreach (var service in obj.Services)
-                hashCode = hashCode * 16777619 ^ comparer.GetHashCode(service!);
+            // Services and contracts are folded as sets, ignoring order and repeated entries,
+            // so integrations that Equals treats as equal get the same hash code.
+            var servicesHash = 0;
+            foreach (var service in obj.Services.Distinct(comparer))
+                servicesHash ^= comparer.GetHashCode(service!);
+            hashCode = hashCode * 16777619 ^ servicesHash;
 
-            foreach (var contract in obj.Contracts)
-                hashCode = hashCode * 16777619 ^ comparer.GetHashCode(contract!);
+            var contractsHash = 0;
+            foreach (var contract in obj.Contracts.Distinct(comparer))
+                contractsHash ^= comparer.GetHashCode(contract!);
+            hashCode = hashCode * 16777619 ^ contractsHash;
 
             return hashCode;
         }
