@@ -45,9 +45,11 @@ public class LogAgent_Data_Comparer : Standard_Data_Comparer, IEqualityComparer<
 
             var comparer = new LogStatusCode_Data_Comparer();
 
-            // Status codes are hashed in list order, while Equals ignores order.
-            foreach (var entry in obj.LogStatusCodes)
-                hashCode = hashCode * 16777619 ^ comparer.GetHashCode(entry!);
+            // Status codes are hashed as a set, as Equals ignores order and duplicates.
+            var statusCodesHash = 0;
+            foreach (var entry in obj.LogStatusCodes.Distinct(comparer))
+                statusCodesHash ^= comparer.GetHashCode(entry!);
+            hashCode = hashCode * 16777619 ^ statusCodesHash;
 
             return hashCode;
         }
