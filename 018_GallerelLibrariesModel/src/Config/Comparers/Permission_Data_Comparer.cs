@@ -11,9 +11,12 @@ public class Permission_Data_Comparer : IEqualityComparer<Permission>
 /// <inheritdoc/>
     public bool Equals(Permission? x, Permission? y)
     {
-        // Only the both-null case is handled before the fields are read.
+        // Null arguments are handled before the fields are read.
         if (x is null && y is null)
             return true;
+
+        if (x is null || y is null)
+            return false;
 
         if (x.ParentPermissionId != y.ParentPermissionId)
             return false;
