@@ -62,10 +62,13 @@ public class Repository_Data_Comparer : Standard_Data_Comparer, IEqualityCompare
 
             if (obj.CustomFields is not null)
             {
-                // Custom fields are hashed with their default hash, not the in-item comparer used
-                // in Equals.
-                foreach (var tag in obj.CustomFields)
-                    hashCode = hashCode * 16777619 ^ tag.GetHashCode();
+                // Custom fields are hashed with the in-item comparer used in Equals, with duplicates
+                // and order ignored.
+                var comparerCustomFields = new CustomField_InItem_Comparer();
+                var fieldsHash = 0;
+                foreach (var tag in obj.CustomFields.Distinct(comparerCustomFields))
+                    fieldsHash ^= comparerCustomFields.GetHashCode(tag);
+                hashCode = hashCode * 16777619 ^ fieldsHash;
             }
 
             return hashCode;
