@@ -18,6 +18,9 @@ public class Service_Data_Comparer : Repository_Data_Comparer, IEqualityComparer
         if (base.Equals(x, y) == false)
             return false;
 
+        if (x is null || y is null)
+            return ReferenceEquals(x, y);
+
         // Related items are matched by unique name only, while transport contracts are compared on
         // full content.
         var uniqueNameComparer = new Standard_UniqueName_Comparer();
@@ -63,17 +66,23 @@ public class Service_Data_Comparer : Repository_Data_Comparer, IEqualityComparer
             // services still get equal hashes.
             var transportContractComparer = new StandardNoneIsDeleted_UniqueName_Comparer();
 
-            foreach (var transportContract in obj.TransportContracts)
-                hashCode = hashCode * 16777619 ^ transportContractComparer.GetHashCode(transportContract!);
+            var transportContractsHash = 0;
+            foreach (var transportContract in obj.TransportContracts.Distinct(transportContractComparer))
+                transportContractsHash += transportContractComparer.GetHashCode(transportContract!);
+            hashCode = hashCode * 16777619 ^ transportContractsHash;
             
             var serviceComparer = new Standard_UniqueName_Comparer();
 
-            // Relations are hashed in enumeration order, while Equals ignores order.
-            foreach (var serviceRelationsInbound in obj.ServiceRelationsInbound)
-                hashCode = hashCode * 16777619 ^ serviceComparer.GetHashCode(serviceRelationsInbound!);
+            // Relations are hashed regardless of order and duplicates, as Equals ignores both.
+            var inboundHash = 0;
+            foreach (var serviceRelationsInbound in obj.ServiceRelationsInbound.Distinct(serviceComparer))
+                inboundHash += serviceComparer.GetHashCode(serviceRelationsInbound!);
+            hashCode = hashCode * 16777619 ^ inboundHash;
 
-            foreach (var serviceRelationsOutbound in obj.ServiceRelationsOutbound)
-                hashCode = hashCode * 16777619 ^ serviceComparer.GetHashCode(serviceRelationsOutbound!);
+            var outboundHash = 0;
+            foreach (var serviceRelationsOutbound in obj.ServiceRelationsOutbound.Distinct(serviceComparer))
+                outboundHash += serviceComparer.GetHashCode(serviceRelationsOutbound!);
+            hashCode = hashCode * 16777619 ^ outboundHash;
 
             return hashCode;
         }
