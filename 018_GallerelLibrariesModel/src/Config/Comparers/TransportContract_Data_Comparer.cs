@@ -20,6 +20,9 @@ public class TransportContract_Data_Comparer : StandardNoneIsDeleted_Data_Compar
         if (base.Equals(x, y) == false)
             return false;
 
+        if (x is null || y is null)
+            return x is null && y is null;
+
         var uniqueNameComparer = new Standard_UniqueName_Comparer();
 
         // Message types are matched by unique name and endpoints with their own comparer, and both
@@ -50,14 +53,14 @@ public class TransportContract_Data_Comparer : StandardNoneIsDeleted_Data_Compar
             
             var comparer = new Standard_UniqueName_Comparer();
 
-            // Entries are hashed in list order.
-            foreach (var entry in obj.MessageTypes)
-                hashCode = hashCode * 16777619 ^ comparer.GetHashCode(entry!);
+            // Entries are hashed independently of list order and repetition.
+            foreach (var entry in obj.MessageTypes.Distinct(comparer))
+                hashCode += comparer.GetHashCode(entry!);
 
             var endpointComparer = new EndPoint_Unique_Comparer();
 
-            foreach (var entry in obj.EndPoints)
-                hashCode = hashCode * 16777619 ^ endpointComparer.GetHashCode(entry!);
+            foreach (var entry in obj.EndPoints.Distinct(endpointComparer))
+                hashCode += endpointComparer.GetHashCode(entry!);
 
             return hashCode;
         }
