@@ -83,10 +83,11 @@ namespace Gallerel.Libraries.Model.Config
             // New version (Gallerel 2.3)
             try
             {
-                // This uses the current keys id/type/x/y/h/w. Null Positions makes
+                // This uses the current keys id/type/x/y/h/w; an unknown key, such as the old
+                // "width" or "height", makes it throw. Null Positions makes
                 // DeserializeObject throw, and the old-format path below fails too, so the method
                 // returns false.
-                integrationLandscapePositions = JsonConvert.DeserializeObject<List<IntegrationLandscapePosition>>(this.Positions);
+                integrationLandscapePositions = JsonConvert.DeserializeObject<List<IntegrationLandscapePosition>>(this.Positions, new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Error });
                 // The text "null" deserializes to a null list but still returns true.
                 return true;
             }
@@ -219,19 +220,13 @@ namespace Gallerel.Libraries.Model.Config
                                         integrationLandscapePosition.Properties = [];
 
                                         // Array elements that are not objects are skipped.
-                                        foreach (JObject jObject in jProperty.Children<JObject>())
+                                        foreach (JObject jObject in (jProperty.Value.Type == JTokenType.Array ? jProperty.Value : jProperty).Children<JObject>())
                                         {
                                             if (jObject.HasValues)
                                             {
-                                                // Only the first key of each object is kept, and any
-                                                // further keys are dropped.
-                                                JToken firstChild = jObject.First;
-
-                                                // Object that contains properties
-                                                if (firstChild.Type == JTokenType.Property)
+                                                // Every key of each object is kept.
+                                                foreach (JProperty childProperty in jObject.Properties())
                                                 {
-                                                    JProperty childProperty = (JProperty)firstChild;
-
                                                     // Dictionary.Add throws on a duplicate key, and the
                                                     // whole old-format parse then fails.
                                                     integrationLandscapePosition.Properties.Add(childProperty.Name, (string)childProperty.Value);
