@@ -87,11 +87,10 @@ namespace Gallerel.Libraries.Model.Config
             // older-format reader below rather than reaching the caller.
             try
             {
-                // Newtonsoft.Json ignores unknown keys by default, so older data whose values all
-                // convert succeeds here and its "width" and "height" keys are dropped; only data
-                // that fails to convert, such as "120px" in x or an array under "properties",
-                // reaches the fallback.
-                integrationLandscapePositions = JsonConvert.DeserializeObject<List<IntegrationLandscapePosition>>(this.Positions);
+                // Unknown keys make the typed read throw, so older data with "width" or "height"
+                // keys, or with values that fail to convert, such as "120px" in x or an array
+                // under "properties", reaches the fallback.
+                integrationLandscapePositions = JsonConvert.DeserializeObject<List<IntegrationLandscapePosition>>(this.Positions, new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Error });
 
                 return true;
             }
@@ -224,13 +223,13 @@ namespace Gallerel.Libraries.Model.Config
                                                 // if no entry is added.
                                                 integrationLandscapePosition.Properties = new Dictionary<string, string>();
 
-                                                // jProperty.First is the property's own value token;
-                                                // when that token is an object, its first property
-                                                // becomes a dictionary entry with the value cast to
-                                                // string.
-                                                JToken propsToken = jProperty.First;
+                                                // The walk starts at the property's own value token,
+                                                // or at its first element when that value is an
+                                                // array; every property of each object met becomes a
+                                                // dictionary entry with the value cast to string.
+                                                JToken propsToken = jProperty.Value.Type == JTokenType.Array ? jProperty.Value.First : jProperty.Value;
 
-                                                do
+                                                while (propsToken != null)
                                                 {
                                                     if (propsToken.Type == JTokenType.Object)
                                                     {
@@ -238,12 +237,8 @@ namespace Gallerel.Libraries.Model.Config
 
                                                         if (obj.HasValues)
                                                         {
-                                                            JToken propertyToken = obj.First;
-
-                                                            if (propertyToken.Type == JTokenType.Property)
+                                                            foreach (JProperty prop in obj.Properties())
                                                             {
-                                                                JProperty prop = (JProperty)propertyToken;
-
                                                                 integrationLandscapePosition.Properties.Add(prop.Name, (string)prop.Value);
                                                             }
                                                         }
@@ -251,7 +246,7 @@ namespace Gallerel.Libraries.Model.Config
 
                                                     propsToken = propsToken.Next;
 
-                                                } while (propsToken != null);
+                                                }
                                             }
                                         }
                                     }

@@ -1,3 +1,5 @@
+using Gallerel.Libraries.Model.Config;
+using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Config.SystemParameters;
 
