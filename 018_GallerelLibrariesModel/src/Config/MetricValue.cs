@@ -45,7 +45,7 @@ namespace Gallerel.Libraries.Model.Config
         /// <returns></returns>
         public decimal GetDecimalValue(Metric metric)
         {
-            // A metric of type Unknown passes this check, so the bytes are read as a decimal
+            // A metric of type Undefined passes this check, so the bytes are read as a decimal
             // whatever they were written as.
             ThrowExceptionOnInvalidConversion(metric.MetricDataType, MetricDataTypes.Decimal);
 
@@ -242,9 +242,9 @@ namespace Gallerel.Libraries.Model.Config
         {
 
 
-            // Unknown is the one type that allows any conversion; every other pair must match
+            // Undefined is the one type that allows any conversion; every other pair must match
             // exactly.
-            if (from != MetricDataTypes.Unknown)
+            if (from != MetricDataTypes.Undefined)
             {
                 if (from != to)
                     throw new NotSupportedException($"Metric Data Type are note equal {from.ToString()} <> {to.ToString()}");
