@@ -206,6 +206,7 @@ public static class MapTypePermissions
             MapType.System => [PermissionObjectTypes.Repository_Systems],
             MapType.Service => [PermissionObjectTypes.Repository_Services],
             MapType.Contract => [PermissionObjectTypes.Repository_Contracts],
+            MapType.TransportContract => [PermissionObjectTypes.Repository_Contracts],
             MapType.MessageType => [PermissionObjectTypes.Repository_MessageTypes],
             MapType.EndPoint => [PermissionObjectTypes.Repository_EndPoints],
             MapType.BPM => [PermissionObjectTypes.Repository_BPMs],
