@@ -279,16 +279,16 @@ namespace Gallerel.Libraries.Model.Config
             if (Object.ReferenceEquals(x, null) || Object.ReferenceEquals(y, null))
                 return false;
 
-            // Ordinal-style culture comparison; Name is compared without null coalescing, and two
+            // Ordinal comparison; Name is compared without null coalescing, and two
             // null names compare equal.
-            if (String.Compare(x.Name, y.Name) != 0)
+            if (String.CompareOrdinal(x.Name, y.Name) != 0)
                 return false;
 
             // Null and empty text count as the same for Description and LogText.
-            if (String.Compare(x.Description ?? "", y.Description ?? "") != 0)
+            if (String.CompareOrdinal(x.Description ?? "", y.Description ?? "") != 0)
                 return false;
 
-            if (String.Compare(x.LogText ?? "", y.LogText ?? "") != 0)
+            if (String.CompareOrdinal(x.LogText ?? "", y.LogText ?? "") != 0)
                 return false;
 
             // PreviousStatusCode and the expected-state fields are left out of the comparison.
