@@ -28,11 +28,11 @@ public class ResourceDataComparer : IEqualityComparer<Resource>
 
         // Compare properties...
 
-        if (String.Compare(x.Name, y.Name) != 0) return false;
+        if (String.CompareOrdinal(x.Name, y.Name) != 0) return false;
         // Null and empty are treated as equal for Description and LogText, but not for Name, where
         // null only equals null.
-        if (String.Compare(x.Description ?? "", y.Description ?? "") != 0) return false;
-        if (String.Compare(x.LogText ?? "", y.LogText ?? "") != 0) return false;
+        if (String.CompareOrdinal(x.Description ?? "", y.Description ?? "") != 0) return false;
+        if (String.CompareOrdinal(x.LogText ?? "", y.LogText ?? "") != 0) return false;
         if (x.StatusCode != y.StatusCode) return false;
         if (x.ErrorCode != y.ErrorCode) return false;
 
