@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -24,7 +25,7 @@ namespace Gallerel.Libraries.Model.Config
 
         public int GetHashCode(Role obj)
         {
-            return obj.Name.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
         }
     }
 
@@ -104,7 +105,7 @@ namespace Gallerel.Libraries.Model.Config
                 }
             }
 
-            return hashedString.GetHashCode();
+            return hashedString.ToString().GetHashCode();
         }
     }
 }
