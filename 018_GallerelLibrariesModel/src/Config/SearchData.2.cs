@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Gallerel.Libraries.Model.Log;
 
@@ -419,7 +420,7 @@ namespace Gallerel.Libraries.Model.Config
                             }
                             else if (string.Compare(item.SearchField.SearchFieldDataType.Name, "Real number with 2 decimals") == 0)
                             {
-                                whereClause += $" CONVERT(NUMERIC(18,2), {UdfvValueNullReplace(item)}){item.Operator}{item.SearchValue}";
+                                whereClause += $" CONVERT(NUMERIC(18,2), {UdfvValueNullReplace(item)}){item.Operator}{double.Parse(item.SearchValue).ToString("R", CultureInfo.InvariantCulture)}";
                             }
                             else
                             {
@@ -509,7 +510,7 @@ namespace Gallerel.Libraries.Model.Config
                 if (float.TryParse(item.SearchValue, out float tempSearchValueNumber))
                 {
                     var result = (tempSearchValueNumber + stringExpressionModifier);
-                    defaultValue = result.ToString();
+                    defaultValue = result.ToString(CultureInfo.InvariantCulture);
                 }
             }
 
