@@ -2,6 +2,7 @@ using Gallerel.Libraries.Model.Log;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Linq;
 
 namespace Gallerel.Libraries.Model.Config
@@ -432,7 +433,7 @@ namespace Gallerel.Libraries.Model.Config
 				float floatTest;
 				if (float.TryParse(item.SearchValue, out floatTest))
 				{
-					replacer = (floatTest + addorsub).ToString();
+					replacer = (floatTest + addorsub).ToString(CultureInfo.InvariantCulture);
 				}
 			}
 

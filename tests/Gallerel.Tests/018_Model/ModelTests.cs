@@ -1,3 +1,4 @@
+using System.Globalization;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Model.Config.Permissions;
@@ -65,5 +66,23 @@ public class ModelTests
         CustomField Field(params string[] values) => new() { Name = "Colour", CustomValues = values.Select(v => new CustomValue { Value = v }).ToList() };
 
         Assert.Single(new[] { Field("Red", "Blue"), Field("Blue", "Red") }.Distinct(new CustomField_InItem_Comparer()));
+    }
+
+    [Fact]
+    public void RealNumberSearchDefaultIsWrittenWithADotUnderACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var field = new SearchField { SearchFieldId = 5, SearchFieldDataType = new SearchFieldDataType { Name = "Real number with 2 decimals" } };
+            var search = new SearchData { SearchFields = [new SearchFieldConfiguration(field, false) { Operator = ">", SearchValue = "1,5" }] };
+
+            Assert.Contains("ISNULL(UDFV5.[Value], 0.5)", search.FilterWherePart);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
