@@ -72,9 +72,9 @@ namespace Gallerel.Libraries.Model.Config.SystemParameters
         {
             get
             {
-                // SecureWebhook is true whenever an Authentication object exists, even if its
-                // Enabled is false.
-                return this.Authentication != null;
+                // SecureWebhook is true only when an Authentication object exists and its
+                // Enabled is true.
+                return this.Authentication != null && this.Authentication.Enabled;
             }
         }
     }
