@@ -52,7 +52,8 @@ namespace Gallerel.Libraries.Model.Config {
       /// starting from April.
       /// </summary>
       public TimeSpan ToTimeSpan() {
-         return Add(DateTime.Now.ToUniversalTime()) - DateTime.Now.ToUniversalTime();
+         DateTime now = DateTime.Now.ToUniversalTime();
+         return Add(now) - now;
       }
    }
 }
