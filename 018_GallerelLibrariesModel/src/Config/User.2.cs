@@ -128,9 +128,8 @@ namespace Gallerel.Libraries.Model.Config
                 if (this.Domain == null)
                     return this.Name;
 
-                //No cache. Determine.
-                if (!this.userNameIsNetBIOS.HasValue)
-                    DetermineDomainType();
+                //Determine from the current domain.
+                DetermineDomainType();
 
                 //No backslash. "Samaccountname"@Domain.
                 if (this.userNameIsNetBIOS == false)
@@ -288,17 +287,19 @@ namespace Gallerel.Libraries.Model.Config
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append($"{obj.DomainUserName}{obj.Description ?? String.Empty}{obj.MailAddress ?? String.Empty}");
+            sb.Append($"{obj.Name}{obj.Description ?? String.Empty}{obj.MailAddress ?? String.Empty}");
 
+            int rolesHash = 0;
             if (obj.Roles != null && obj.Roles.Count > 0)
             {
-                foreach (var item in obj.Roles)
+                Role_NameComparer roleNameComparer = new Role_NameComparer();
+                foreach (var item in obj.Roles.Distinct(roleNameComparer))
                 {
-                    sb.Append(item.Name);
+                    rolesHash ^= roleNameComparer.GetHashCode(item);
                 }
             }
 
-            return sb.ToString().GetHashCode();
+            return sb.ToString().GetHashCode() ^ rolesHash;
         }
     }
 
