@@ -89,18 +89,17 @@ namespace Gallerel.Libraries.Model.Config {
       }
 
       /// <summary>
-      /// Hashes DomainUserName, Description, MailAddress and the role names, concatenated in
-      /// collection order.
+      /// Hashes Name, Description, MailAddress and the distinct role hashes from Role_NameComparer,
+      /// combined independently of collection order.
       /// </summary>
       public int GetHashCode(User obj) {
          var stringBuilder = new global::System.Text.StringBuilder();
 
-         stringBuilder.Append($"{obj.DomainUserName}{obj.Description ?? string.Empty}{obj.MailAddress ?? string.Empty}");
+         stringBuilder.Append($"{obj.Name}{obj.Description ?? string.Empty}{obj.MailAddress ?? string.Empty}");
 
          if (obj.Roles != null && obj.Roles.Count > 0) {
-            foreach (Role role in obj.Roles) {
-               stringBuilder.Append(role.Name);
-            }
+            var comparerRoleById = new Role_NameComparer();
+            stringBuilder.Append(obj.Roles.Select(role => comparerRoleById.GetHashCode(role)).Distinct().Aggregate(0, (hash, next) => hash ^ next));
          }
 
          return stringBuilder.ToString().GetHashCode();

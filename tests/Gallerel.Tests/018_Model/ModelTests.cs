@@ -85,4 +85,13 @@ public class ModelTests
             CultureInfo.CurrentCulture = culture;
         }
     }
+
+    [Fact]
+    public void UsersWithTheSameDataInAnotherDomainAndRoleOrderAreOne()
+    {
+        var ann = new User { Domain = "CORP", Name = "ann", Roles = [new Role { Name = "Operators" }, new Role { Name = "Admins" }] };
+        var annElsewhere = new User { Domain = "corp.example", Name = "ann", Roles = [new Role { Name = "Admins" }, new Role { Name = "Operators" }] };
+
+        Assert.Single(new[] { ann, annElsewhere }.Distinct(new User_DataComparer()));
+    }
 }
