@@ -19,6 +19,6 @@ public class SearchFieldValueComparer : IEqualityComparer<SearchFieldValue>
 
 	public int GetHashCode(SearchFieldValue obj)
 	{
-		return obj.Value.GetHashCode();
+		return obj.Value?.GetHashCode() ?? 0;
 	}
 }

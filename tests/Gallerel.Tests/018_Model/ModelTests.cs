@@ -3,6 +3,7 @@ using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
 using Gallerel.Libraries.Model.Config.Permissions;
 using Gallerel.Libraries.Model.Config.SystemParameters;
+using Gallerel.Libraries.Model.Log;
 
 namespace Gallerel.Tests.Model;
 
@@ -93,5 +94,11 @@ public class ModelTests
         var annElsewhere = new User { Domain = "corp.example", Name = "ann", Roles = [new Role { Name = "Admins" }, new Role { Name = "Operators" }] };
 
         Assert.Single(new[] { ann, annElsewhere }.Distinct(new User_DataComparer()));
+    }
+
+    [Fact]
+    public void SearchFieldValuesWithoutValueAreOne()
+    {
+        Assert.Single(new[] { new SearchFieldValue(), new SearchFieldValue() }.Distinct(new SearchFieldValueComparer()));
     }
 }
