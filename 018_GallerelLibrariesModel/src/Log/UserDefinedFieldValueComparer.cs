@@ -19,6 +19,6 @@ public class UserDefinedFieldValueComparer : IEqualityComparer<UserDefinedFieldV
 
 	public int GetHashCode(UserDefinedFieldValue obj)
 	{
-		return obj.Value.GetHashCode();
+		return obj.Value?.GetHashCode() ?? 0;
 	}
 }
