@@ -66,7 +66,7 @@ namespace Gallerel.Libraries.Model.Parcels
             if (typeof(T).IsGenericType)
             {
                 List<Object> result = new List<Object>();
-                Items.ForEach(x => { result.Add(x); });
+                Items?.ForEach(x => { result.Add(x); });
                 return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(result));
             }
             else
