@@ -23,14 +23,14 @@ namespace Gallerel.Libraries.Model.Validation
             var displayName = validationContext.DisplayName;
 
             // The context may carry a display name instead of the property name, so it is mapped
-            // back through DisplayAttribute, falling back to DisplayName itself.
+            // back through DisplayAttribute, falling back to MemberName, then DisplayName itself.
             var propertyName = instance.GetType().GetProperties()
                 .Where(p => p.GetCustomAttributes(false).OfType<DisplayAttribute>()
                     .Any(a => a.Name == displayName))
                 .Select(p => p.Name).FirstOrDefault();
 
             if (propertyName == null)
-                propertyName = displayName;
+                propertyName = validationContext.MemberName ?? displayName;
 
             var property = instance.GetType().GetProperty(propertyName);
 
@@ -49,7 +49,7 @@ namespace Gallerel.Libraries.Model.Validation
                             // Only null counts as missing; an empty string passes.
                             if (property.GetValue(instance, null) == null)
                             {
-                                return new ValidationResult("'" + Method + "' is required.");
+                                return new ValidationResult("'" + displayName + "' is required.");
                             }
                             else
                             {

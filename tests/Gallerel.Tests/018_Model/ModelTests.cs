@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Comparers;
@@ -100,5 +101,16 @@ public class ModelTests
     public void SearchFieldValuesWithoutValueAreOne()
     {
         Assert.Single(new[] { new SearchFieldValue(), new SearchFieldValue() }.Distinct(new SearchFieldValueComparer()));
+    }
+
+    [Fact]
+    public void RequiredIfNamesTheMissingProperty()
+    {
+        var value = new CustomValue { FileChanged = true };
+        var results = new List<ValidationResult>();
+
+        Validator.TryValidateObject(value, new ValidationContext(value), results, true);
+
+        Assert.Contains(results, r => r.ErrorMessage == "'FileBase64' is required.");
     }
 }
