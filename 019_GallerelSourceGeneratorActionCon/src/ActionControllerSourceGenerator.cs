@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace Gallerel.SourceGenerator.ActionControllerBase.ActionController;
@@ -224,10 +225,11 @@ public class ActionControllerSourceGenerator : ISourceGenerator
             foreach (var actionName in actionNames)
             {
                 var actionNameTrimmed = actionName.Replace(" ", ""); ;
+                var actionId = CreateDeterministicGuid($"{category}_{actionName}");
                 var actions = $$$"""
                     actions.Add(new Action()
                     {
-                        ActionId = Guid.Parse("{{{Guid.NewGuid()}}}"),
+                        ActionId = Guid.Parse("{{{actionId}}}"),
                         DisplayName = "{{{actionName}}}",
                         Name = "{{{actionNameTrimmed}}}",
                         Description = "{{{category}}} {{{actionName}}}",
@@ -317,6 +319,13 @@ public class ActionControllerSourceGenerator : ISourceGenerator
         t = t.Replace("//IFDEBUG", "#if DEBUG").Replace("//ENDIF", "#endif");
 
         context.AddSource($"ActionsControllerGenerated.g.cs", SourceText.From(t.ToString(), Encoding.UTF8));
+    }
+
+    private static Guid CreateDeterministicGuid(string name)
+    {
+        using var md5 = MD5.Create();
+        var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(name));
+        return new Guid(hash);
     }
 
     private static readonly string _additionalParameterAttributeSource = """
