@@ -23,20 +23,29 @@ public class AdditionalParametersSyntaxReciver : ISyntaxContextReceiver
                 {
                     if (classSymbol.GetAttributes().Any(a => a.AttributeClass?.ToDisplayString() == "Gallerel.Agent.Core.AdditionalParametersAttribute"))
                     {
-                        // Only the first attribute of the first list is read, so the marker
-                        // attribute must come first on the class.
-                        var atr = classDeclarationSyntax.AttributeLists.First().Attributes.First();
+                        // Only the marker attribute written on this declaration is read; other
+                        // partial parts are visited on their own.
+                        var atr = classDeclarationSyntax.AttributeLists.SelectMany(l => l.Attributes)
+                            .FirstOrDefault(a => context.SemanticModel.GetSymbolInfo(a).Symbol?.ContainingType?.ToDisplayString() == "Gallerel.Agent.Core.AdditionalParametersAttribute");
                         if (atr != null)
                         {
-                            var argument = atr.ArgumentList?.Arguments.First();
+                            var argument = atr.ArgumentList?.Arguments.FirstOrDefault();
+                            if (argument == null)
+                            {
+                                return;
+                            }
                             // The first argument is read as source text, quotes stripped, then
                             // split on underscores; "Disk_Clean Up" gives category "Disk" and
                             // action "Clean Up".
                             var q = argument.NormalizeWhitespace().ToFullString().Trim('\"').Split('_');
                             var category = q.First();
-                            // A template name without an underscore throws here, since
-                            // Skip(1).First() finds no element.
-                            var action = q.Skip(1).First();
+                            // A template name without an underscore has no action and the
+                            // class is skipped.
+                            var action = q.Skip(1).FirstOrDefault();
+                            if (action == null)
+                            {
+                                return;
+                            }
 
                             var className = classSymbol.Name;
                             // Execute turns each distinct namespace into a using directive in the
