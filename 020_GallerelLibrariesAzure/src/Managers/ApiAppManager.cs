@@ -19,8 +19,10 @@ public class ApiAppManager : _BaseResourceManager
     /// <param name="subscriptionName">Name of the subscription.</param>
     public ApiAppManager(IAzureApiConnection azureConnectionManager, string subscriptionId, string resourceGroup, string subscriptionName) : base(azureConnectionManager, subscriptionId, resourceGroup, subscriptionName)
     {
-
+        _apiAppResourceGroup = resourceGroup;
     }
+
+    private readonly string _apiAppResourceGroup;
 
     /// <summary>
     /// Gets the API apps.
@@ -28,9 +30,8 @@ public class ApiAppManager : _BaseResourceManager
     /// <returns>List&lt;ApiApp&gt;.</returns>
     public List<ApiApp> GetApiApps()
     {
-        // This lists every resource in the subscription with API version 2020-06-01. It does not
-        // filter by resource group or type, and the resource group passed to the constructor plays
-        // no part in this path.
-        return this.GetList<ApiApp>($"subscriptions/{_subscriptionId}/resources", ApiVersion.V_2020_06_01);
+        // This lists the Microsoft.Web/sites resources in the configured resource group with API
+        // version 2020-06-01.
+        return this.GetList<ApiApp>($"subscriptions/{_subscriptionId}/resourceGroups/{_apiAppResourceGroup}/providers/Microsoft.Web/sites", ApiVersion.V_2020_06_01);
     }
 }
