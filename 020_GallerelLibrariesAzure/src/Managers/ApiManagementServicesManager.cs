@@ -147,9 +147,9 @@ public class ApiManagementServicesManager : _BaseResourceManager
         // No extra headers are sent. The empty dictionary is passed in place of null.
         var response = _azureApiConnection.Managment.HttpPut(urlTemplate, null, header, body, ApiVersion.V_2022_08_01);
 
-        // Only 200 OK is treated as success. Any other status, including other 2xx codes, falls
+        // 200 OK (updated) and 201 Created (new) are treated as success. Any other status falls
         // through to the exception below.
-        if (response.StatusCode == HttpStatusCode.OK)
+        if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created)
         {
             return JsonConvert.DeserializeObject<LoggerContract>(response.Body);
         }
@@ -289,9 +289,18 @@ public class ApiManagementServicesManager : _BaseResourceManager
     {
         // urlTemplate is sent as given, so it must already be a complete management path. It is
         // not prefixed with the subscription.
+        var url = new Url(urlTemplate);
+        if (queryParameters != null)
+        {
+            foreach (var p in queryParameters)
+            {
+                url.QueryParams.Add(p.Name, p.Value);
+            }
+        }
+
         var request = new Libraries.Api.Requests.ApiRequest()
         {
-            Uri = urlTemplate,
+            Uri = url.ToString(),
             Body = body,
             Headers = headers,
             Method = method

@@ -1,6 +1,9 @@
 using System.Net;
 
+using Flurl;
+
 using Gallerel.Libraries.Api.Exceptions;
+using Gallerel.Libraries.Api.Requests;
 using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Managers;
 
@@ -55,4 +58,16 @@ public class AzureManagerTests
         Assert.Equal("orders", Manager(server).GetQueue("ns1", "orders").Name);
         Assert.Equal(2, tokens);
     }
+
+    [Fact]
+    public void InvokedApiCarriesItsQueryParameters()
+    {
+        using var server = new LoopbackServer(_ => (200, "{}"));
+        var manager = new ApiManagementServicesManager(new AzureApiConnection("tenant1", "client1", "secret1") { ManagementEndpoint = server.BaseUrl, AuthorityHost = server.BaseUrl }, "sub1");
+
+        manager.InvokeApi(server.BaseUrl + "orders", null, ApiRequestMethod.GET, [], new QueryParamCollection { { "status", "open" } });
+
+        Assert.Equal("/orders?status=open", server.Requests[0].Url);
+    }
+
 }
