@@ -381,7 +381,7 @@ public class AppRegistrationManager
                             });
 
                             // Check if the application has been granted the permission, scope.Value is the name of the permission
-                            granted = grantsResult.Value.Any(a => a.Scope.Contains(scope.Value));
+                            granted = grantsResult.Value.Any(a => a.ResourceId == resourceServicePrincipal.Id && a.Scope.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(scope.Value));
                         } catch (Exception ex)
                         {
                             // This can fail if the user is not able to query the other app
