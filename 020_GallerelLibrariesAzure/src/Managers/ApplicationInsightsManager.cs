@@ -135,11 +135,16 @@ public class ApplicationInsightsManager : _BaseResourceManager
             requestPayload,
             ApiVersion.V_2024_04_01);
 
-        // Only 401 is turned into an exception; other failure codes fall through and their body is
-        // deserialized as if it were a result.
+        // 401 is turned into an access exception; other failure codes raise a general exception
+        // instead of having their body deserialized as a result.
         if (response.StatusCode == HttpStatusCode.Unauthorized)
         {
             throw new UnauthorizedAccessException($"Client is not allowed to perform the query. Please review access rights in the Azure Portal. HTTP Status Code='{response.StatusCode}'");
+        }
+
+        if ((int)response.StatusCode < 200 || (int)response.StatusCode > 299)
+        {
+            throw new InvalidOperationException($"Query failed. HTTP Status Code='{response.StatusCode}', Body='{response.Body}'");
         }
 
         // Returns null when the body is empty or null-valued JSON, and throws when the body is not
