@@ -80,7 +80,7 @@ public class ContainerAppManager : _BaseResourceManager
     /// <returns></returns>
     public bool Start(string resourceGroupName, string containerAppName)
     {
-        // Returns true only when the start call answers 200 OK.
+        // Returns true when the start call answers 200 OK or 202 Accepted.
         return StartStop(resourceGroupName, containerAppName, true);
     }
 
@@ -92,7 +92,7 @@ public class ContainerAppManager : _BaseResourceManager
     /// <returns></returns>
     public bool Stop(string resourceGroupName, string containerAppName)
     {
-        // Returns true only when the stop call answers 200 OK.
+        // Returns true when the stop call answers 200 OK or 202 Accepted.
         return StartStop(resourceGroupName, containerAppName, false);
     }
 
@@ -112,8 +112,7 @@ public class ContainerAppManager : _BaseResourceManager
             $"subscriptions/{_subscriptionId}/resourceGroups/{resourceGroupName}/providers/Microsoft.App/containerApps/{containerAppName}/{action}",
             ApiVersion.V_2024_03_01);
 
-        // Any status other than 200, including 202 Accepted, is reported as false even if the
-        // operation was queued.
-        return response.StatusCode == HttpStatusCode.OK;
+        // 200 OK and 202 Accepted are both reported as true; any other status is reported as false.
+        return response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Accepted;
     }
 }
