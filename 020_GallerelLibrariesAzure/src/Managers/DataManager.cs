@@ -66,7 +66,12 @@ public static class DataManager
                 {
                     try
                     {
-                        body = httpWebResponse.GetResponseStream();
+                        using (var errorStream = httpWebResponse.GetResponseStream())
+                        {
+                            var errorBody = new MemoryStream();
+                            errorStream.CopyTo(errorBody);
+                            body = errorBody;
+                        }
                     }
 
                     // We allow empty responses/body
@@ -77,6 +82,7 @@ public static class DataManager
                 {
                     response.Headers = GetResponseHeaders(httpWebResponse.Headers);
                     response.StatusCode = httpWebResponse.StatusCode;
+                    httpWebResponse.Dispose();
                 }
             }
             finally
@@ -87,8 +93,8 @@ public static class DataManager
             }
         }
 
-        // On the error path, body is a network stream, and reading Length or setting Position can
-        // throw when the stream does not support seeking.
+        // On both paths, body is a memory stream, so reading Length and setting Position are
+        // supported.
         if (body != null && body.Length > 0)
         {
             Encoding encoding = Encoding.UTF8;
