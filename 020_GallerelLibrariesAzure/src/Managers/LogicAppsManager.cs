@@ -406,7 +406,7 @@ namespace Gallerel.Libraries.Azure.Managers
 			var content = new Content
 			{
 				subscriptions = new List<string> { _subscriptionId},
-				query = "where resourceGroup in~ ('Fail','Gallerel-Demo') and type =~ 'Microsoft.Logic/workflows' | project resourceGroup,id,name,properties.createdTime,properties.changedTime,properties.state,properties.version,properties.accessEndpoint,properties.provisioningState|sort by resourceGroup asc",
+				query = $"where resourceGroup in~ ('{_resourceGroupName}') and type =~ 'Microsoft.Logic/workflows' | project resourceGroup,id,name,properties.createdTime,properties.changedTime,properties.state,properties.version,properties.accessEndpoint,properties.provisioningState|sort by resourceGroup asc",
 				options = new Options
 				{
 					top = 10000,
