@@ -75,8 +75,9 @@
               string partUrl = $"/{resourceUri}/providers/Microsoft.Insights/diagnosticSettings/{name}";
 
               var result = _azureApiConnection.Managment.HttpDelete(partUrl, GlobalModel.ApiVersion.V_2021_05_01_preview);
-              // A delete answered with 204 also throws, so callers only ever get OK back.
-              ThrowExceptionIf(result);
+              // A delete answered with 204 is accepted as well, so callers get OK or NoContent back.
+              if (result.Exception != null || result.StatusCode != HttpStatusCode.NoContent)
+                  ThrowExceptionIf(result);
 
               return result.StatusCode;
           }
