@@ -154,6 +154,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 }
 
                 var response = await client.DownloadAsync();
+                using var downloadInfo = response.Value;
                 // The download is copied from where the target stream's position stands, and the
                 // stream is not rewound.
                 await response.Value.Content.CopyToAsync(stream);
@@ -176,7 +177,7 @@ namespace Gallerel.Libraries.Azure.Managers
         {
             try
             {
-                var file = GetShareFileDownloadInfo(shareName, filePath);
+                using var file = GetShareFileDownloadInfo(shareName, filePath);
                 file.Content.CopyTo(stream);
             }
             catch (Exception ex)
