@@ -27,6 +27,8 @@ namespace Gallerel.Libraries.Azure.Managers
 
         private PublishingProfile _publishingProfile;
 
+        private string _publishingProfileSiteName;
+
         public WebSitesManager(IAzureApiConnection azureApiConnection, string subscriptionId)
             : base(azureApiConnection, subscriptionId)
         {
@@ -111,11 +113,11 @@ namespace Gallerel.Libraries.Azure.Managers
 
         public bool DeleteFunctionKey(string siteName, string functionName, string  keyName)
         {
-            // Only 200 counts as deleted; any other status returns false.
+            // 200 and 204 count as deleted; any other status returns false.
             var response = this._azureApiConnection.Managment.HttpDelete($"subscriptions/{this._subscriptionId}/resourceGroups/{this._resourceGroupName}/providers/Microsoft.Web/sites/{siteName}/functions/{functionName}/keys/{keyName}"
                     , ApiVersion.V_2024_04_01);
 
-            if (response.StatusCode == HttpStatusCode.OK)
+            if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent)
                 return true;
             else return false;
         }
@@ -339,16 +341,17 @@ namespace Gallerel.Libraries.Azure.Managers
 
         /// <summary>
         /// The profile is memoised on the instance and in the shared cache for 3600 seconds. Once
-        /// the field is set, later calls return it for any siteName.
+        /// the field is set, later calls for the same siteName return it.
         /// </summary>
         private PublishingProfile TryGetPublishingProfile(string siteName)
         {
-            if (_publishingProfile == null)
+            if (_publishingProfile == null || _publishingProfileSiteName != siteName)
             {
                 var cacheKey = "PublishingProfile" + _subscriptionId + _resourceGroupName + siteName;
 
                 var cacheManager = new Cache();
                 _publishingProfile = (PublishingProfile)cacheManager.Get(cacheKey);
+                _publishingProfileSiteName = siteName;
 
                 if (_publishingProfile == null)
                 {
@@ -716,7 +719,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 foreach (var functionsPeriod in periods)
                 {
                     var queryPart =
-                        GetQueryPart(functionAppWebSiteName, letCounter, functionsPeriod, $"datetime('{functionsPeriod.LastClearDateTimeUTC}')");
+                        GetQueryPart(functionAppWebSiteName, letCounter, functionsPeriod, $"datetime('{functionsPeriod.LastClearDateTimeUTC.Value.ToString("s", System.Globalization.CultureInfo.InvariantCulture)}')");
 
                     queryLetParts.Add(queryPart);
                     letItemNames.Add($"l{letCounter}");
