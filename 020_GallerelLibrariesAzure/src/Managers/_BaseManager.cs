@@ -240,8 +240,8 @@
             return this.GetExplicitType<T>(partUrl, null, apiVersion);
           }
           /// <summary>
-          /// Unlike Get, this makes no second attempt: after a token renewal it returns default(T),
-          /// and the caller has to call again.
+          /// After a token renewal the request is made again through Get, which applies the same
+          /// one-retry rule.
           /// </summary>
           internal T GetExplicitType<T>(string partUrl, Flurl.QueryParamCollection queryParameters, ApiVersion apiVersion)
           {
@@ -272,7 +272,7 @@
               return JsonConvert.DeserializeObject<T>(result.Body);
             }
 
-            return default(T);
+            return this.Get<T>(partUrl, queryParameters, apiVersion);
           }
 
           /// <summary>

@@ -70,4 +70,16 @@ public class AzureManagerTests
         Assert.Equal("/orders?status=open", server.Requests[0].Url);
     }
 
+    [Fact]
+    public void ExpiredTokenIsRenewedAndTheNetworkStatusReadAgain()
+    {
+        var tokens = 0;
+        using var server = new LoopbackServer(request => request.HttpMethod == "POST" ? Token("t" + ++tokens)
+            : request.Headers["Authorization"] == "Bearer t1" ? (401, """{"error":{"code":"ExpiredAuthenticationToken"}}""")
+            : (200, """[{"location":"West Europe"}]"""));
+        var manager = new ApiManagementServicesManager(new AzureApiConnection("tenant1", "client1", "secret1") { ManagementEndpoint = server.BaseUrl, AuthorityHost = server.BaseUrl }, "sub1");
+
+        Assert.Equal("West Europe", Assert.Single(manager.GetApiManagementServiceNetworkStatus("rg1", "apim1")).Location);
+    }
+
 }
