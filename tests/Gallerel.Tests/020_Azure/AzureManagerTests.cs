@@ -1,11 +1,13 @@
 using System.Net;
 
 using Flurl;
+using Newtonsoft.Json;
 
 using Gallerel.Libraries.Api.Exceptions;
 using Gallerel.Libraries.Api.Requests;
 using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Managers;
+using Gallerel.Libraries.Azure.Models.ApiManagementServices;
 
 namespace Gallerel.Tests.Azure;
 
@@ -80,6 +82,14 @@ public class AzureManagerTests
         var manager = new ApiManagementServicesManager(new AzureApiConnection("tenant1", "client1", "secret1") { ManagementEndpoint = server.BaseUrl, AuthorityHost = server.BaseUrl }, "sub1");
 
         Assert.Equal("West Europe", Assert.Single(manager.GetApiManagementServiceNetworkStatus("rg1", "apim1")).Location);
+    }
+
+    [Fact]
+    public void ApiWithNestedVersionSetIsRead()
+    {
+        var api = JsonConvert.DeserializeObject<API>("""{"name":"orders","Properties":{"apiVersionSet":{"id":"vs1","name":"Orders"},"apiVersionSetId":"vs1"}}""");
+
+        Assert.Equal("vs1", api!.Properties.ApiVersionSetId);
     }
 
 }

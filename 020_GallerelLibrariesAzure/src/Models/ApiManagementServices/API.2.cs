@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Gallerel.Libraries.Azure.Models.ApiManagementServices
 {
@@ -21,10 +23,33 @@ namespace Gallerel.Libraries.Azure.Models.ApiManagementServices
 		public string ApiVersionDescription { get; set; }
 
 		/// <summary>
-		/// Kept as a raw string; a JSON object at this key will fail to deserialize.
+		/// Kept as a raw string; a JSON object at this key is kept as its JSON text.
 		/// </summary>
 		[JsonProperty("apiVersionSet")]
+		[JsonConverter(typeof(RawJsonStringConverter))]
 		public string ApiVersionSet { get; set; }
+
+		private class RawJsonStringConverter : JsonConverter
+		{
+			public override bool CanConvert(Type objectType)
+			{
+				return objectType == typeof(string);
+			}
+
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+			{
+				if (reader.TokenType == JsonToken.Null)
+					return null;
+				if (reader.TokenType == JsonToken.String)
+					return (string)reader.Value;
+				return JToken.Load(reader).ToString(Formatting.None);
+			}
+
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+			{
+				writer.WriteValue((string)value);
+			}
+		}
 
 		[JsonProperty("apiVersionSetId")]
 		public string ApiVersionSetId { get; set; }
