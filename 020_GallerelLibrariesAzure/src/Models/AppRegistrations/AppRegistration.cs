@@ -134,7 +134,7 @@ namespace Gallerel.Libraries.Azure.Models.AppRegistrations
                     InitializationCompleted = a.BackingStore.InitializationCompleted,
                     ReturnOnlyChangedValues = a.BackingStore.ReturnOnlyChangedValues
                 },
-                KnownClientApplications = new List<object> { a.Api.KnownClientApplications },
+                KnownClientApplications = a.Api.KnownClientApplications?.Cast<object>().ToList() ?? new List<object>(),
                 OdataType = a.Api.OdataType,
                 RequestedAccessTokenVersion = a.Api.RequestedAccessTokenVersion
             };
@@ -252,10 +252,11 @@ namespace Gallerel.Libraries.Azure.Models.AppRegistrations
             // place, each holding only ResourceAppId.
             if (assignedPermissions != null && assignedPermissions.Count > 0)
             {
-                // This replaces the list built from RequiredResourceAccess; ResourceAppId is not
-                // copied from the input, so entries produced here always have ResourceAppId null.
+                // This replaces the list built from RequiredResourceAccess; ResourceAppId is
+                // copied from the input along with the permission details.
                 AssignedPermissions = assignedPermissions.Select(ap => new Models.AppRegistrations.AssignedPermission
                 {
+                    ResourceAppId = ap.ResourceAppId,
                     PermissionDescription = ap.PermissionDescription,
                     PermissionDisplayName = ap.PermissionDisplayName,
                     PermissionName = ap.PermissionName,
