@@ -8,6 +8,7 @@ using Gallerel.Libraries.Api.Requests;
 using Gallerel.Libraries.Azure.Connections;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.ApiManagementServices;
+using Gallerel.Libraries.Azure.Models.LogicApps.ResourceLogs;
 
 namespace Gallerel.Tests.Azure;
 
@@ -92,4 +93,11 @@ public class AzureManagerTests
         Assert.Equal("vs1", api!.Properties.ApiVersionSetId);
     }
 
+    [Fact]
+    public void FunctionLogWithSingleQuotedJsonIsParsed()
+    {
+        var log = new FunctionAppLog { Properties = new FunctionAppLogProperties { OriginalMessage = "Workflow action ends. flowName='wf1', properties='{'status':'Succeeded'}', actionType='Compose'" } };
+
+        Assert.Equal("Succeeded", log.FunctionAppLogMessageProperties.Properties.Status);
+    }
 }

@@ -30,7 +30,7 @@ public class FunctionAppLog : ResourceLogBase, IEquatable<FunctionAppLog>
 
         // Replace single quotes with double quotes in JSON
         originalMessage = Regex.Replace(originalMessage, "(='{)(.+?)(}',|$)", s =>
-            s.Groups[1].Value + s.Groups[2].Value.Replace("'", "\\\"") + s.Groups[3].Value);
+            s.Groups[1].Value + s.Groups[2].Value.Replace("'", "\"") + s.Groups[3].Value);
 
         // Catch all key=value pairs
         var matches = Regex.Matches(originalMessage, @"(?<key>\w+)='(?<value>.*?)'(,|$)", RegexOptions.IgnoreCase);
@@ -101,7 +101,7 @@ public class FunctionAppLog : ResourceLogBase, IEquatable<FunctionAppLog>
         // The lookup is static and built once, by the first instance constructed.
         if (PropertiesByJsonName == null)
         {
-            PropertiesByJsonName = new Dictionary<string, PropertyInfo>();
+            var propertiesByJsonName = new Dictionary<string, PropertyInfo>();
 
             var properties = typeof (FunctionAppLogMessageProperties).GetProperties()
                 .Where(v => v.CustomAttributes.Any(cv => cv.AttributeType.Name == "JsonPropertyAttribute"));
@@ -114,8 +114,10 @@ public class FunctionAppLog : ResourceLogBase, IEquatable<FunctionAppLog>
                     property.CustomAttributes.First(cv => cv.AttributeType.Name == "JsonPropertyAttribute")
                         .ConstructorArguments[0].Value;
 
-                PropertiesByJsonName.Add(customJsonPropertyName, property);
+                propertiesByJsonName.Add(customJsonPropertyName, property);
             }
+
+            PropertiesByJsonName = propertiesByJsonName;
         }
     }
 
