@@ -48,7 +48,7 @@ public class WorkflowRuntimeComparer : IEqualityComparer<WorkflowRuntimeLog>
     /// <returns>The hash code.</returns>
     public int GetHashCode(WorkflowRuntimeLog obj)
     {
-        // A null obj throws here. Hashing is delegated to WorkflowRuntimeLog.GetHashCode.
-        return obj.GetHashCode();
+        // A null obj throws here. Hashing uses the same five fields compared in Equals.
+        return System.HashCode.Combine(obj.Time, obj.Level, obj.WorkflowId, obj.OperationName, obj.ResourceId);
     }
 }  
