@@ -20,9 +20,9 @@ public class ImageReference
     public string SKU { get; set; }
 
     /// <summary>
-    /// The mapped key includes a trailing space, so Version binds only to a JSON key spelled
-    /// exactly that way.
+    /// The mapped key is the standard lower-case version key, so Version binds to a JSON key
+    /// spelled exactly that way.
     /// </summary>
-    [JsonProperty("version ")]
+    [JsonProperty("version")]
     public string Version { get; set; }
 }
