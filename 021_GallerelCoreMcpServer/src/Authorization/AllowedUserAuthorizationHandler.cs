@@ -74,9 +74,12 @@ public sealed class AllowedUserAuthorizationHandler : AuthorizationHandler<Allow
             var allowedUsername = allowed.StartsWith(@".\", StringComparison.Ordinal) ? allowed[2..] : allowed;
             // Keeps only the text after the first backslash, e.g. "MACHINE\USER" → "USER", which
             // then equals ".\USER" stripped to "USER"; a bare entry "USER" therefore matches that
-            // user name under any prefix, while "DOMAIN\USER" entries only match through the
-            // direct comparison above.
+            // user name only under the local machine prefix, while "DOMAIN\USER" entries only match
+            // through the direct comparison above.
             var identityUsername = identityName.Contains('\\') ? identityName[(identityName.IndexOf('\\') + 1)..] : identityName;
+            var identityDomain = identityName.Contains('\\') ? identityName[..identityName.IndexOf('\\')] : null;
+            if (identityDomain is not null && !string.Equals(identityDomain, Environment.MachineName, StringComparison.OrdinalIgnoreCase))
+                continue;
 
             if (string.Equals(identityUsername, allowedUsername, StringComparison.OrdinalIgnoreCase))
                 return true;

@@ -1,8 +1,18 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Reflection;
+using System.Security.Claims;
 using System.Security.Cryptography;
 using ModelContextProtocol.Client;
 using ModelContextProtocol.Protocol;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Gallerel.Core.McpServer.Authorization;
+using Gallerel.Core.McpServer.Features.Articles.Application;
+using Gallerel.Core.McpServer.Features.BizTalk.Application;
+using Gallerel.Core.McpServer.Features.DocumentProfiles.Application;
+using Gallerel.Libraries.Model.Config;
 
 namespace Gallerel.Tests.McpServer;
 
@@ -109,5 +119,24 @@ public class McpServerTests
         var response = await PostAsync(Host.Token("mcp:logviews.read"), call);
         Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
         Assert.Contains("insufficient_scope", response.Headers.WwwAuthenticate.ToString());
+    }
+
+    [Fact]
+    public async Task A_bare_allowed_user_does_not_admit_the_same_name_of_another_domain()
+    {
+        var handler = new AllowedUserAuthorizationHandler(
+            Options.Create(new Gallerel.Core.McpServer.Models.Options.AuthenticationOptions { AllowedUsers = ["bob"] }),
+            NullLogger<AllowedUserAuthorizationHandler>.Instance);
+        var requirement = new AllowedUserRequirement();
+        AuthorizationHandlerContext Context(string name) =>
+            new([requirement], new ClaimsPrincipal(new ClaimsIdentity([new System.Security.Claims.Claim(ClaimTypes.Name, name)], "Negotiate")), null);
+
+        var local = Context(Environment.MachineName + "\\bob");
+        var foreign = Context("OTHERDOMAIN\\bob");
+        await handler.HandleAsync(local);
+        await handler.HandleAsync(foreign);
+
+        Assert.True(local.HasSucceeded);
+        Assert.False(foreign.HasSucceeded);
     }
 }
