@@ -68,9 +68,10 @@ internal sealed class ApplicationService(
 
         // A null IsDeleted counts as not deleted, for both the application and its resources. The
         // query projects into an anonymous type so the record can be built after the query runs.
-        // With duplicate names, the first matching row wins.
+        // With duplicate names, the lowest id wins.
         var result = await db.Applications
             .Where(a => (a.IsDeleted == null || !a.IsDeleted.Value) && a.Name == name)
+            .OrderBy(a => a.ApplicationId)
             .Select(a => new
             {
                 a.ApplicationId,
