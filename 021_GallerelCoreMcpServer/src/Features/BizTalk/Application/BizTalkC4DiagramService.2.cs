@@ -827,6 +827,8 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
             ("ReceivePort", "SendPort") => 3,
             ("Orchestration", "SendPortGroup") => 3,
             ("Orchestration", "SendPort") => 3,
+            ("DtaService", "SendPortGroup") => 3,
+            ("DtaService", "SendPort") => 3,
             ("Orchestration", "Application") => 90,
             ("DtaService", "Application") => 90,
             ("SendPortGroup", "SendPort") => 4,
