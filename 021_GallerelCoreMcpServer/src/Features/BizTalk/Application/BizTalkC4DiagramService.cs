@@ -252,7 +252,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
 
                 AppendComponentNode(group, "                ", "ContainerQueue");
 
-                foreach (var port in members)
+                foreach (var port in members.Where(port => !renderedNodeIds.Contains(port.Id)))
                 {
                     AppendComponentNode(port, "                ", "Container");
                 }
@@ -427,7 +427,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
                 sb.AppendLine($"                Component({port.Id}, \"{EscapeMermaid(port.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(port))}\", \"{EscapeMermaid(BuildNodeDescription(port))}\")");
                 renderedNodeIds.Add(port.Id);
 
-                foreach (var location in locations)
+                foreach (var location in locations.Where(location => !renderedNodeIds.Contains(location.Id)))
                 {
                     AppendReceiveLocation(sb, location, pipelineUsageByOwner, inboundMessageTypesByLocation, nodeById, renderedNodeIds, "                ");
                 }
@@ -510,7 +510,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
                 sb.AppendLine($"                Component({group.Id}, \"{EscapeMermaid(group.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(group))}\", \"{EscapeMermaid(BuildNodeDescription(group))}\")");
                 renderedNodeIds.Add(group.Id);
 
-                foreach (var port in members)
+                foreach (var port in members.Where(port => !renderedNodeIds.Contains(port.Id)))
                 {
                     AppendSendPort(sb, port, pipelineUsageByOwner, outboundMessageTypesByPort, nodeById, renderedNodeIds, "                ");
                 }
