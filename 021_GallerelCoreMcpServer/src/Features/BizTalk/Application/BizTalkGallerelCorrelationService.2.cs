@@ -85,6 +85,7 @@ public sealed class BizTalkGallerelCorrelationService : IBizTalkGallerelCorrelat
     {
         var messageTypes = await _db.MessageTypes
             .Include(mt => mt.LogPoints)
+                .ThenInclude(lp => lp.EndPoint)
             .Include(mt => mt.EndPoints)
             .Where(mt => mt.EndPoints.Any(e => e.LogAgentSourceId == logAgentSourceId) ||
                          mt.LogPoints.Any(lp => lp.EndPoint.LogAgentSourceId == logAgentSourceId))
