@@ -96,6 +96,7 @@ namespace Gallerel.Core.McpServer.Features.BizTalk.Application
             var messageTypes = await _db.MessageTypes
                 .AsNoTracking()
                 .Include(mt => mt.LogPoints)
+                    .ThenInclude(lp => lp.EndPoint)
                 .Include(mt => mt.EndPoints)
                 .Where(mt =>
                     mt.EndPoints.Any(e => e.LogAgentSourceId == logAgentSourceId) ||
