@@ -452,7 +452,7 @@ public sealed class BizTalkManagementQueryService : IBizTalkManagementQueryServi
                     ApplicationName: reader.GetString(reader.GetOrdinal("ApplicationName"))));
             }
         }
-        catch (SqlException ex) when (ex.Number is 208 or 4121)
+        catch (SqlException ex) when (ex.Number is 208 or 207)
         {
             _logger.LogDebug(
                 "ListSendPortOutboundMapsAsync: table or column not found in BizTalk management database (SQL error {SqlErrorNumber}). Send port outbound MessageType edges will be skipped.",
