@@ -856,9 +856,8 @@ public sealed class BizTalkTopologyBuilder : IBizTalkTopologyBuilder
             var topMessages = BuildTopMessageSummary(messageUsage, maxItems: 3);
             foreach (var node in nodes.Where(node => node.NodeType is "ReceiveLocation" or "SendPort" or "ExternalEndpoint"))
             {
-                // This only overwrites an existing key, and nothing shown sets
-                // "ObservedMessageTypes", so node properties are never extended here.
-                if (node.Properties?.ContainsKey("ObservedMessageTypes") == true)
+                // Records the application-wide top message types on each endpoint-like node.
+                if (node.Properties is not null)
                     node.Properties["ObservedMessageTypes"] = topMessages;
             }
         }
