@@ -252,7 +252,15 @@ public sealed class BizTalkTrackingQueryService : IBizTalkTrackingQueryService
     {
         var connectionString = _connectionFactory.CreateDtaConnectionString(environment);
         var connection       = new SqlConnection(connectionString);
-        await connection.OpenAsync(ct);
+        try
+        {
+            await connection.OpenAsync(ct);
+        }
+        catch
+        {
+            await connection.DisposeAsync();
+            throw;
+        }
         return connection;
     }
 }
