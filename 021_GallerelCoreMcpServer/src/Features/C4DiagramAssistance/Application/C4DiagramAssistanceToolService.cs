@@ -303,7 +303,7 @@ public sealed partial class C4DiagramAssistanceToolService : IC4DiagramAssistanc
         var steps = await this.assistanceService.ResolveDynamicDiagramStepsAsync(diagram);
 
         var nodes = diagram.Nodes.Select(n => new C4DiagramNodeSummaryDto(
-            n.C4DiagramNodeId, n.DisplayName, n.Description, (int)n.C4ElementKind, (int)n.RepositoryEntityType, n.RepositoryEntityId, n.DisplayName)).ToList();
+            n.C4DiagramNodeId, n.DisplayName, n.Description, (int)n.C4ElementKind, (int)n.RepositoryEntityType, n.RepositoryEntityId, n.EntityName)).ToList();
 
         var boundaries = diagram.Boundaries.Select(b => new C4DiagramBoundarySummaryDto(
             b.C4DiagramBoundaryId, b.DisplayName, b.BoundaryType)).ToList();
