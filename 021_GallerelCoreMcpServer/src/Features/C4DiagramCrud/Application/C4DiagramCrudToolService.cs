@@ -393,6 +393,11 @@ public sealed class C4DiagramCrudToolService : IC4DiagramCrudToolService
 
             return $"Failed to clone C4 diagram {request.DiagramId}: {ex.Message}";
         }
+        catch (OperationCanceledException) when (clonedDiagramId > 0)
+        {
+            await diagramService.DeleteAsync(clonedDiagramId, correlationId);
+            throw;
+        }
     }
 
     /// <summary>
