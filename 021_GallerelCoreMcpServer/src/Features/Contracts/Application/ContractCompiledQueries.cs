@@ -24,14 +24,15 @@ internal static class ContractCompiledQueries
                         .Select(s => new ContractDto(s.ContractId, s.Name, s.Description, s.IsActive, s.Created)));
 
     /// <summary>
-    /// The term is wrapped in % on both sides, so any name containing it matches; an empty term
-    /// matches every active contract. Results are ordered by Name for paging.
+    /// Any name containing the term matches; an empty term
+    /// matches every active contract. Results are ordered by Name, then ContractId, for paging.
     /// </summary>
     public static readonly Func<AppDbContext, string, int, int, IEnumerable<ContractDto>> SearchByName =
             EF.CompileQuery(
                     (AppDbContext ctx, string term, int skip, int take) => Base(ctx.Contracts)
-                        .Where(s => EF.Functions.Like(s.Name, "%" + term + "%"))
+                        .Where(s => s.Name.Contains(term))
                         .OrderBy(s => s.Name)
+                        .ThenBy(s => s.ContractId)
                         .Skip(skip)
                         .Take(take)
                         .Select(s => new ContractDto(s.ContractId, s.Name, s.Description, s.IsActive, s.Created)));
