@@ -139,4 +139,40 @@ public class McpServerTests
         Assert.True(local.HasSucceeded);
         Assert.False(foreign.HasSucceeded);
     }
+
+    [Fact]
+    public async Task An_article_from_a_profile_and_template_keeps_the_main_body_given_as_a_content_part()
+    {
+        var store = DispatchProxy.Create<IDocumentProfileStore, Fake>();
+        Article? written = null;
+        ((Fake)(object)store).Answer = (name, args) => name switch
+        {
+            "GetBySlug" => (string)args[0]! == "profile"
+                ? new Article { ArticleId = 1, Slug = "profile", DocumentType = ArticleDocumentType.Profile }
+                : new Article { ArticleId = 2, Slug = "template", DocumentType = ArticleDocumentType.Template, Content = "Template text" },
+            "IsTitleAvailable" => true,
+            "ResolveNewSlug" => "orders",
+            "GetParts" => new List<DocumentProfilePart> { new() { DocumentProfilePartId = 10, Name = "Main Body", Kind = DocumentProfilePartKind.Content, IsMasterContentPart = true } },
+            "CreateArticleFromProfile" => written = new Article { ArticleId = 5, Content = ((Article)args[0]!).Content },
+            _ => null,
+        };
+        var validator = DispatchProxy.Create<IArticleReferenceValidator, Fake>();
+        ((Fake)(object)validator).Answer = (_, _) => Task.CompletedTask;
+
+        await new DocumentProfileToolService(store, validator).CreateArticleFromProfileAsync(new CreateArticleFromProfileRequestDto(
+            "Orders", "profile", ContentParts: [new ContentPartInput("Main Body", "My text")], TemplateSlug: "template"));
+
+        Assert.Equal("My text", written?.Content);
+    }
+
+    public class Fake : DispatchProxy
+    {
+        public Func<string, object?[], object?> Answer = (_, _) => null;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            var answer = Answer(method!.Name, args ?? []);
+            return answer is null && method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : answer;
+        }
+    }
 }

@@ -296,16 +296,6 @@ public sealed class DocumentProfileToolService : IDocumentProfileToolService
             return templateError;
         }
 
-        // A supplied main body takes precedence over the Template's own text.
-        var mainBody = request.MainBody;
-        if (template is not null && mainBody is null)
-        {
-            // The template body is resolved only when no main body is supplied. A supplied body is
-            // taken as written and is not scanned for unfilled variables.
-            mainBody = ArticleTemplateVariables.Resolve(template.Content, request.Variables);
-            unfilledVariables.UnionWith(ArticleTemplateVariables.FindUnresolved(mainBody));
-        }
-
         // Content parts are matched against the profile's stored parts, not the template's.
         var contentPartError = MapContentParts(
             request.ContentParts,
@@ -315,6 +305,16 @@ public sealed class DocumentProfileToolService : IDocumentProfileToolService
         if (contentPartError is not null)
         {
             return contentPartError;
+        }
+
+        // A supplied main body takes precedence over the Template's own text.
+        var mainBody = request.MainBody ?? mainBodyPart;
+        if (template is not null && mainBody is null)
+        {
+            // The template body is resolved only when no main body is supplied. A supplied body is
+            // taken as written and is not scanned for unfilled variables.
+            mainBody = ArticleTemplateVariables.Resolve(template.Content, request.Variables);
+            unfilledVariables.UnionWith(ArticleTemplateVariables.FindUnresolved(mainBody));
         }
 
         // This runs after the caller's sections are mapped so that supplied sections are kept and
