@@ -668,7 +668,7 @@ namespace Gallerel.Libraries.Common.Windows.IIS
             // Only the system.web/identity section is encrypted or decrypted, which is the section
             // that SetAuthentication edits. -pe encrypts it and -pd decrypts it.
             string psi = $@"{param} system.web/identity -app ""{EscapeArgument(virtualPath)}"" -site ""{EscapeArgument(siteNameOrId)}""";  // The arguments
-            Process proc = new Process();
+            using Process proc = new Process();
             proc.StartInfo.FileName = GetASPNetRegIISExecutablePath();
             proc.StartInfo.Arguments = psi;
             proc.StartInfo.RedirectStandardOutput = true;
@@ -691,6 +691,7 @@ namespace Gallerel.Libraries.Common.Windows.IIS
             {
                 output += proc.StandardError.ReadLine() + Environment.NewLine;
             }
+            proc.WaitForExit();
 
             // Success is judged only by the "Succeeded!" marker in the combined output, and the
             // exit code is never read. Any other text, including an empty output, counts as
@@ -736,10 +737,9 @@ namespace Gallerel.Libraries.Common.Windows.IIS
 
                 foreach (Microsoft.Web.Administration.ConfigurationElement element in settingCollection)
                 {
-                    // A setting matches when any of its attributes equals the key, not only "key",
-                    // so a setting whose value equals the key also matches. The first match wins,
-                    // and empty is returned when nothing matches.
-                    if (element.Attributes.Any(at => at.Value.ToString() == key))
+                    // A setting matches when its "key" attribute equals the key. The first match
+                    // wins, and empty is returned when nothing matches.
+                    if (element.Attributes.Any(at => at.Name == "key" && at.Value.ToString() == key))
                     {
                         return
                             element
@@ -767,7 +767,7 @@ namespace Gallerel.Libraries.Common.Windows.IIS
                 {
                     // Every matching entry is updated. If the key does not exist, nothing is
                     // added, but the commit still runs.
-                    if (element.Attributes.Any(at => at.Value.ToString() == key))
+                    if (element.Attributes.Any(at => at.Name == "key" && at.Value.ToString() == key))
                     {
                         element
                             .Attributes
@@ -1002,8 +1002,6 @@ namespace Gallerel.Libraries.Common.Windows.IIS
                 urlBuilder.Append(binding.Protocol);
                 urlBuilder.Append("://");
 
-                // When the binding has a host header, only the host name is used and no port is
-                // appended, even if the port is not the default.
                 if (!string.IsNullOrWhiteSpace(binding.Host))
                 {
                     urlBuilder.Append(binding.Host);
@@ -1022,11 +1020,11 @@ namespace Gallerel.Libraries.Common.Windows.IIS
                     {
                         urlBuilder.Append(binding.EndPoint.Address);
                     }
-                    if ((binding.Protocol == "https" && binding.EndPoint.Port != 443) || (binding.Protocol == "http" && binding.EndPoint.Port != 80) || (binding.Protocol != "https" && binding.Protocol != "http"))
-                    {
-                        urlBuilder.Append(":");
-                        urlBuilder.Append(binding.EndPoint.Port);
-                    }
+                }
+                if ((binding.Protocol == "https" && binding.EndPoint.Port != 443) || (binding.Protocol == "http" && binding.EndPoint.Port != 80) || (binding.Protocol != "https" && binding.Protocol != "http"))
+                {
+                    urlBuilder.Append(":");
+                    urlBuilder.Append(binding.EndPoint.Port);
                 }
 
                 urlBuilder.Append(app.Path);
@@ -1110,12 +1108,12 @@ namespace Gallerel.Libraries.Common.Windows.IIS
 
                 var app = site.Applications.FirstOrDefault(a => a.Path == appName);
 
-                var enableProtocols = app.EnabledProtocols.Split(',').ToList();
-                // Split always returns at least one element, so this branch never runs. An empty
-                // EnabledProtocols becomes a list holding one empty string, and the protocol is
-                // appended after it as ",https".
+                // Entries are trimmed and empty ones dropped, so an empty EnabledProtocols gives
+                // an empty list and the protocol is set alone.
+                var enableProtocols = app.EnabledProtocols.Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToList();
                 if (enableProtocols.Count == 0)
                 {
+                    enableProtocols.Add(protocol);
                     app.EnabledProtocols = protocol;
                 } 
                 else if (!enableProtocols.Any(p => p.ToLower() == protocol.ToLower()))
@@ -1151,7 +1149,7 @@ namespace Gallerel.Libraries.Common.Windows.IIS
 
                 var app = site.Applications.FirstOrDefault(a => a.Path == appName);
 
-                var enableProtocols = app.EnabledProtocols.Split(',').ToList();
+                var enableProtocols = app.EnabledProtocols.Split(',').Select(p => p.Trim()).ToList();
                 if (enableProtocols.Count == 0)
                 {
                     app.EnabledProtocols = protocol;
