@@ -160,13 +160,13 @@ namespace Gallerel.Libraries.DAL.Config
                 // Set MessageViews
                 WithoutTransaction_MergeLogViews(result.BPMId.Value, bpm.LogViews, correlationId);
 
+                // The new id is copied onto the incoming model so that the metadata and tag steps,
+                // which read it from bpm, target the inserted row.
+                bpm.BPMId = result.BPMId;
+
                 // Handle CustomMetaDatas
                 _customMetaDatas.WithoutTransaction_InsertOrUpdateCustomMetaDatasForIRepositoryItem(bpm, null,
                     correlationId);
-
-                // The new id is copied onto the incoming model so that the tag step, which reads
-                // it from bpm, targets the inserted row.
-                bpm.BPMId = result.BPMId;
 
                 WithoutTransaction_SetTagsForItem(bpm, correlationId);
                 scope.Complete();
