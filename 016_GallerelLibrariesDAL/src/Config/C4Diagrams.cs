@@ -996,15 +996,17 @@ namespace Gallerel.Libraries.DAL.Config
         /// </summary>
         public virtual async Task ReplaceTagsInC4DiagramAsync(int c4DiagramId, IEnumerable<int> tagIds, Guid correlationId)
         {
+            using var transaction = new TransactionScope(TransactionScopeOption.Required, TransactionScopeAsyncFlowOption.Enabled);
             // The delete must run first, so ids that are already bound are inserted fresh rather
             // than colliding with old bindings.
             await this.DeleteAllTagsInC4DiagramAsync(c4DiagramId, correlationId);
-            // Inserts run one at a time with no TransactionScope opened here, so if one throws,
-            // the earlier delete and inserts are not undone by this method.
+            // Inserts run one at a time inside the TransactionScope, so if one throws, the earlier
+            // delete and inserts are rolled back.
             foreach (var tagId in tagIds)
             {
                 await this.InsertTagInC4DiagramAsync(tagId, c4DiagramId, correlationId);
             }
+            transaction.Complete();
         }
 
         /// <summary>
