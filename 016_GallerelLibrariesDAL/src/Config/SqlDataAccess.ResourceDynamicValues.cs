@@ -88,17 +88,16 @@ namespace Gallerel.Libraries.DAL.Config
                                 current.Resources.Add(currentResource);
                             }
 
-                            // Same rule as for resources: only consecutive duplicate category ids
-                            // are dropped.
-                            if (c is not null && (currentCategory is null || currentCategory.CategoryId != c.CategoryId))
+                            // A category already in the list is skipped, wherever it came before.
+                            if (c is not null && !current.Categories.Any(x => x.CategoryId == c.CategoryId))
                             {
                                 currentCategory = c;
                                 current.Categories.Add(currentCategory);
                             }
 
-                            // Same rule as for resources: only consecutive duplicate application
-                            // ids are dropped.
-                            if (a is not null && (currentApplication is null || currentApplication.ApplicationId != a.ApplicationId))
+                            // An application already in the list is skipped, wherever it came
+                            // before.
+                            if (a is not null && !current.Applications.Any(x => x.ApplicationId == a.ApplicationId))
                             {
                                 currentApplication = a;
                                 current.Applications.Add(currentApplication);
