@@ -101,7 +101,7 @@ public partial class BaseLogDatabaseHelper
         foreach (var filterGroup in filterGroups)
         {
             bool hasFilters = (filterGroup.Filters != null && filterGroup.Filters.Count > 0);
-            bool hasFilterGroups = (filterGroup.FilterGroups != null && filterGroup.FilterGroups.Count > 0);
+            bool hasFilterGroups = (filterGroup.FilterGroups != null && filterGroup.FilterGroups.Any(GroupHasContent));
             // Groups with no filters and no subgroups add nothing and do not count as the first
             // group.
             bool hasConditions = hasFilters || hasFilterGroups;
@@ -175,6 +175,15 @@ public partial class BaseLogDatabaseHelper
             }
         }
 
+    }
+
+    /// <summary>
+    /// True when the group holds a filter, directly or in any nested subgroup.
+    /// </summary>
+    private static bool GroupHasContent(FilterGroup fg)
+    {
+        return (fg.Filters != null && fg.Filters.Count > 0)
+               || (fg.FilterGroups != null && fg.FilterGroups.Any(GroupHasContent));
     }
 
     protected internal string Parameterize(Filter f, MathematicalOperator op, List<string> parameters)
