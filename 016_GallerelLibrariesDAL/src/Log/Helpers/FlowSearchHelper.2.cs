@@ -677,9 +677,9 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
             }
             else if (knownSearchFieldDataTypes == KnownSearchFieldDataTypes.Decimal)
             {
-                // Decimal is parsed as float, so the substitute can lose precision compared with
-                // the NUMERIC(18,2) comparison.
-                if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float iv))
+                // Decimal is parsed as double, so the substitute keeps the precision of the
+                // NUMERIC(18,2) comparison.
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double iv))
                     v = (iv + move).ToString(CultureInfo.InvariantCulture);
             }
             else if (knownSearchFieldDataTypes == KnownSearchFieldDataTypes.Double)
@@ -878,9 +878,11 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
             }
 
             // The last series is closed and renamed [PostGroupFilter_Inner], the name that
-            // StandardGroupedPostGroupFilter reads. If no series was produced, sql is empty and
-            // sql[^1] throws.
+            // StandardGroupedPostGroupFilter reads. If no series was produced, an empty string
+            // is returned.
             AddSeries();
+            if (sql.Count == 0)
+                return string.Empty;
             sql[^1] = sql[^1].Replace(previousGroupName, "[PostGroupFilter_Inner]");
 
             return string.Join("\r\n", sql);
