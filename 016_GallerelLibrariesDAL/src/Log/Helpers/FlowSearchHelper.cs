@@ -939,7 +939,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                     }
                 case Model.Config.KnownSearchFieldDataTypes.RealNumberWith2Decimals:
                     {
-                        if (double.TryParse(value, out var tryvalue_float))
+                        if (double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var tryvalue_float))
                         {
                             nullReplaceValue = SqlNumberText(tryvalue_float + valuePlusOne);
                         }
@@ -947,7 +947,7 @@ namespace Gallerel.Libraries.DAL.Log.Helpers
                     }
                 case Model.Config.KnownSearchFieldDataTypes.Double:
                     {
-                        if (double.TryParse(value, out var tryvalue_double))
+                        if (double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var tryvalue_double))
                         {
                             nullReplaceValue = SqlNumberText(tryvalue_double + valuePlusOne);
                         }
