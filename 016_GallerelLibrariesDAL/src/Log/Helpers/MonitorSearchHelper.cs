@@ -42,8 +42,8 @@ internal class MonitorSearchHelper : BaseLogDatabaseHelper
 
                 // Use "ISNULL(field, 'value')" in the SQL WHERE clause for correct comparisons of time.
                 // Subtract 1 day to make the under part inclusive in the comparison.
-                DateTimeOffset under = DateTimeOffset.Parse(arrayBetweenValues[0]);
-                filterString += string.Format(mathematicalOperator.Operator.Replace("FIELD", "2"), "'" + MakeStringSafeForTSql(arrayBetweenValues[0]) + "'", "'" + MakeStringSafeForTSql(arrayBetweenValues[1]) + "'", $"ISNULL({FormatEventField(resourceDetail)}, '{MakeStringSafeForTSql(under.AddDays(-1).ToString())}')");
+                DateTimeOffset under = DateTimeOffset.Parse(arrayBetweenValues[0], System.Globalization.CultureInfo.InvariantCulture);
+                filterString += string.Format(mathematicalOperator.Operator.Replace("FIELD", "2"), "'" + MakeStringSafeForTSql(arrayBetweenValues[0]) + "'", "'" + MakeStringSafeForTSql(arrayBetweenValues[1]) + "'", $"ISNULL({FormatEventField(resourceDetail)}, '{MakeStringSafeForTSql(under.AddDays(-1).ToString("o", System.Globalization.CultureInfo.InvariantCulture))}')");
             }
             else if (mathematicalOperator.Operator.IndexOf("{FIELD}") > -1)
             {
