@@ -533,7 +533,7 @@ public partial class LogSearch : DataAccess
         ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] {sortOrderString}, [SequenceNo] DESC) AS [RowNumber],
         ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY ISNULL([LogStatusCodeType],(CASE WHEN [LogStatusId]<0 THEN 4 WHEN [LogStatusId]>0 THEN 1 ELSE 0 END)) DESC, [LogDateTime] DESC, [SequenceNo] DESC) AS [RowNumber_StatusCode],
         ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] DESC, [SequenceNo] DESC) AS [RowNumber_Newest],
-        ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] ASC, [SequenceNo] DESC) AS [RowNumber_Oldest],
+        ROW_NUMBER() OVER(PARTITION BY S.[ServiceId] ORDER BY [LogDateTime] ASC, [SequenceNo] ASC) AS [RowNumber_Oldest],
         [LogDateTime], [SequenceNo]
         {messageTypeField}
     FROM [SearchResult_Outer] E
