@@ -24,10 +24,7 @@ namespace Gallerel.Libraries.Model.Config.Comparers
             // Only compare Plugin GUID when Custom Fields is of type plugin.
             if (x.ValueType.CustomFieldTypeId > 99 || y.ValueType.CustomFieldTypeId > 99)
             {
-                if (x.ValueType.PluginGUID == null)
-                    return false;
-
-                if (y.ValueType.PluginGUID == null)
+                if ((x.ValueType.PluginGUID == null) != (y.ValueType.PluginGUID == null))
                     return false;
 
                 if (x.ValueType.PluginGUID != y.ValueType.PluginGUID)
