@@ -34,10 +34,14 @@ namespace Gallerel.Libraries.Model.Config.Comparers
 
                 var customValueComparer = new CustomValue_SelectedValue_Comparer();
 
-                foreach (var customValue in obj.CustomValues)
+                // The distinct values are combined without regard to order, matching the set
+                // comparison in Equals.
+                var valuesHash = 0;
+                foreach (var customValue in obj.CustomValues.Distinct(customValueComparer))
                 {
-                    hash = (hash * 16777619) ^ customValueComparer.GetHashCode(customValue);
+                    valuesHash ^= customValueComparer.GetHashCode(customValue);
                 }
+                hash = (hash * 16777619) ^ valuesHash;
 
                 return hash;
             }
