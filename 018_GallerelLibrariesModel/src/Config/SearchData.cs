@@ -352,7 +352,7 @@ namespace Gallerel.Libraries.Model.Config
 						}
 						else if (string.Compare(item.SearchField.SearchFieldDataType.Name, "Real number with 2 decimals") == 0)
 						{
-							searchString += $" CONVERT(NUMERIC(18,2), {UdfvValueNullReplace(item)}){item.Operator}{item.SearchValue}";
+							searchString += $" CONVERT(NUMERIC(18,2), {UdfvValueNullReplace(item)}){item.Operator}{double.Parse(item.SearchValue).ToString("R", CultureInfo.InvariantCulture)}";
 						}
 						else
 						{
