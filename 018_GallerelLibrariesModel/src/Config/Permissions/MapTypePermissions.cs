@@ -390,6 +390,7 @@ public static class MapTypePermissions
             MapType.System => new[] { PermissionObjectTypes.Repository_Systems },
             MapType.Service => new[] { PermissionObjectTypes.Repository_Services },
             MapType.Contract => new[] { PermissionObjectTypes.Repository_Contracts },
+            MapType.TransportContract => new[] { PermissionObjectTypes.Repository_Contracts },
             MapType.MessageType => new[] { PermissionObjectTypes.Repository_MessageTypes },
             MapType.EndPoint => new[] { PermissionObjectTypes.Repository_EndPoints },
             MapType.BPM => new[] { PermissionObjectTypes.Repository_BPMs },
