@@ -132,9 +132,8 @@ namespace Gallerel.Libraries.Model.Config.SystemParameters
         {
             get
             {
-                // True whenever any Authentication object is present, even one whose Enabled flag
-                // is false.
-                return this.Authentication != null;
+                // True only when an Authentication object is present and its Enabled flag is true.
+                return this.Authentication != null && this.Authentication.Enabled;
             }
         }
 
