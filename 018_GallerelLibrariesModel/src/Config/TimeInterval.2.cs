@@ -122,9 +122,9 @@ public class TimeInterval
 	public TimeSpan ToTimeSpan()
 	{
 		// For months and years the span depends on today's date: 1 month from Jan 31 is 28 or 29
-		// days, from Mar 1 it is 31. The clock is read twice, so the result can differ from the
-		// exact interval by the time elapsed between the reads.
-		return Add(DateTime.Now.ToUniversalTime()) - DateTime.Now.ToUniversalTime();
+		// days, from Mar 1 it is 31. The clock is read once, so the span is the exact interval.
+		DateTime now = DateTime.Now.ToUniversalTime();
+		return Add(now) - now;
 	}
 }
 
