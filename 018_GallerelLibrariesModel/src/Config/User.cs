@@ -34,8 +34,8 @@ namespace Gallerel.Libraries.Model.Config {
       public string MailAddress { get; set; }
 
       /// <summary>
-      /// Caches the IsDomainNetBIOS result. Once computed, only the DomainUserName setter refreshes
-      /// it.
+      /// Holds the IsDomainNetBIOS result; the DomainUserName getter and setter refresh it from the
+      /// current Domain.
       /// </summary>
       private bool? userNameIsNetBIOS = null;
 
@@ -89,9 +89,7 @@ namespace Gallerel.Libraries.Model.Config {
                return Name;
             }
 
-            if (userNameIsNetBIOS == null) {
-               DetermineDomainType();
-            }
+            DetermineDomainType();
 
             return userNameIsNetBIOS.Value ? (this.Domain + "\\" + Name) : (Name + "@" + this.Domain);
          }
