@@ -109,12 +109,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         }
 
         /// <summary>
-        /// Unknown is let through for any target type, so a metric without a declared type can be
+        /// Undefined is let through for any target type, so a metric without a declared type can be
         /// read or written as anything.
         /// </summary>
         private static void ThrowExceptionOnInvalidConversion(MetricDataTypes @from, MetricDataTypes to)
         {
-            if (from != MetricDataTypes.Unknown && from != to)
+            if (from != MetricDataTypes.Undefined && from != to)
             {
                 throw new NotSupportedException(string.Format("Metric Data Type are not equal {0} <> {1}", from, to));
             }
