@@ -165,6 +165,20 @@ public class McpServerTests
         Assert.Equal("My text", written?.Content);
     }
 
+    [Fact]
+    public void A_send_port_in_two_groups_is_declared_once_in_the_container_diagram()
+    {
+        TopologyNode Node(string id, string type) => new(id, type, id, "FILE", "", new Dictionary<string, string>());
+        var graph = new BizTalkTopologyGraph("Orders", "", false,
+            [Node("spg_a", "SendPortGroup"), Node("spg_b", "SendPortGroup"), Node("sp_out", "SendPort")],
+            [new TopologyEdge("spg_a", "sp_out", "contains-send-port", "", ""), new TopologyEdge("spg_b", "sp_out", "contains-send-port", "", "")],
+            new TopologyScopeInfo("Orders", [], false, 3, 2, ""));
+
+        var mermaid = new BizTalkC4DiagramService().GenerateContainerDiagram(graph).MermaidDsl;
+
+        Assert.Single(mermaid.Split('\n'), line => line.TrimStart().StartsWith("Container(sp_out,"));
+    }
+
     public class Fake : DispatchProxy
     {
         public Func<string, object?[], object?> Answer = (_, _) => null;

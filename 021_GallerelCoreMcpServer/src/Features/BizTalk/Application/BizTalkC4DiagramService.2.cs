@@ -148,7 +148,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
                 sb.AppendLine($"                Container({receivePort.Id}, \"{EscapeMermaid(receivePort.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(receivePort))}\", \"{EscapeMermaid(BuildNodeDescription(receivePort))}\")");
                 renderedNodeIds.Add(receivePort.Id);
 
-                foreach (var receiveLocation in scopedLocations)
+                foreach (var receiveLocation in scopedLocations.Where(location => !renderedNodeIds.Contains(location.Id)))
                 {
                     sb.AppendLine($"                Container({receiveLocation.Id}, \"{EscapeMermaid(receiveLocation.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(receiveLocation))}\", \"{EscapeMermaid(BuildNodeDescription(receiveLocation))}\")");
                     renderedNodeIds.Add(receiveLocation.Id);
@@ -206,7 +206,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
                 sb.AppendLine($"                Container({group.Id}, \"{EscapeMermaid(group.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(group))}\", \"{EscapeMermaid(BuildNodeDescription(group))}\")");
                 renderedNodeIds.Add(group.Id);
 
-                foreach (var sendPort in scopedMembers)
+                foreach (var sendPort in scopedMembers.Where(port => !renderedNodeIds.Contains(port.Id)))
                 {
                     sb.AppendLine($"                Container({sendPort.Id}, \"{EscapeMermaid(sendPort.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(sendPort))}\", \"{EscapeMermaid(BuildNodeDescription(sendPort))}\")");
                     renderedNodeIds.Add(sendPort.Id);
@@ -217,7 +217,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
             }
 
             // Send ports not claimed by any group are drawn loose in the egress boundary. A port
-            // in several groups is drawn under each group that lists it but is recorded only once.
+            // in several groups is drawn only under the first group that lists it.
             foreach (var loneSendPort in sendPorts.Where(port => !renderedNodeIds.Contains(port.Id)))
             {
                 sb.AppendLine($"            Container({loneSendPort.Id}, \"{EscapeMermaid(loneSendPort.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(loneSendPort))}\", \"{EscapeMermaid(BuildNodeDescription(loneSendPort))}\")");
@@ -324,7 +324,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
                 sb.AppendLine($"                Component({receivePort.Id}, \"{EscapeMermaid(receivePort.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(receivePort))}\", \"{EscapeMermaid(BuildNodeDescription(receivePort))}\")");
                 renderedNodeIds.Add(receivePort.Id);
 
-                foreach (var receiveLocation in scopedLocations)
+                foreach (var receiveLocation in scopedLocations.Where(location => !renderedNodeIds.Contains(location.Id)))
                     AppendReceiveLocation(sb, receiveLocation, pipelineUsage, inboundMessageTypesByLocation, nodesById, renderedNodeIds, "                ");
 
                 sb.AppendLine("            }");
@@ -395,7 +395,7 @@ public sealed class BizTalkC4DiagramService : IBizTalkC4DiagramService
                 sb.AppendLine($"                Component({group.Id}, \"{EscapeMermaid(group.Label)}\", \"{EscapeMermaid(BuildNodeSubtitle(group))}\", \"{EscapeMermaid(BuildNodeDescription(group))}\")");
                 renderedNodeIds.Add(group.Id);
 
-                foreach (var sendPort in scopedMembers)
+                foreach (var sendPort in scopedMembers.Where(port => !renderedNodeIds.Contains(port.Id)))
                     AppendSendPort(sb, sendPort, pipelineUsage, outboundMessageTypesByPort, nodesById, renderedNodeIds, "                ");
 
                 sb.AppendLine("            }");
