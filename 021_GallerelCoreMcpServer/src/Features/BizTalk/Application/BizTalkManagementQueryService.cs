@@ -52,7 +52,7 @@ public sealed class BizTalkManagementQueryService : IBizTalkManagementQueryServi
                     WHERE asm_m.nApplicationID = a.nID)                                                AS MapCount,
                 (SELECT COUNT(*) FROM bt_DocumentSpec           d
                     INNER JOIN bts_assembly asm_d ON d.assemblyid = asm_d.nID
-                    WHERE asm_d.nApplicationID = a.nID)                                                AS SchemaCount,
+                    WHERE asm_d.nApplicationID = a.nID AND d.is_property_schema = 0)                   AS SchemaCount,
                 (SELECT COUNT(*) FROM bts_pipeline              p
                     INNER JOIN bts_assembly asm_p ON p.nAssemblyID = asm_p.nID
                     WHERE asm_p.nApplicationID = a.nID)                                                AS PipelineCount,
@@ -103,7 +103,7 @@ public sealed class BizTalkManagementQueryService : IBizTalkManagementQueryServi
                     WHERE asm_m.nApplicationID = a.nID)                                                AS MapCount,
                 (SELECT COUNT(*) FROM bt_DocumentSpec           d
                     INNER JOIN bts_assembly asm_d ON d.assemblyid = asm_d.nID
-                    WHERE asm_d.nApplicationID = a.nID)                                                AS SchemaCount,
+                    WHERE asm_d.nApplicationID = a.nID AND d.is_property_schema = 0)                   AS SchemaCount,
                 (SELECT COUNT(*) FROM bts_pipeline              p
                     INNER JOIN bts_assembly asm_p ON p.nAssemblyID = asm_p.nID
                     WHERE asm_p.nApplicationID = a.nID)                                                AS PipelineCount,
@@ -149,7 +149,7 @@ public sealed class BizTalkManagementQueryService : IBizTalkManagementQueryServi
                 (SELECT COUNT(*) FROM bts_sendportgroup spg WHERE spg.nApplicationID = a.nID)                                                    AS SendPortGroupCount,
                 (SELECT COUNT(*) FROM bts_orchestration o INNER JOIN bts_assembly asm ON o.nAssemblyID = asm.nID WHERE asm.nApplicationID = a.nID)   AS OrchestrationCount,
                 (SELECT COUNT(*) FROM bt_MapSpec m INNER JOIN bts_assembly asm ON m.assemblyid = asm.nID WHERE asm.nApplicationID = a.nID)          AS MapCount,
-                (SELECT COUNT(*) FROM bt_DocumentSpec d INNER JOIN bts_assembly asm ON d.assemblyid = asm.nID WHERE asm.nApplicationID = a.nID)     AS SchemaCount,
+                (SELECT COUNT(*) FROM bt_DocumentSpec d INNER JOIN bts_assembly asm ON d.assemblyid = asm.nID WHERE asm.nApplicationID = a.nID AND d.is_property_schema = 0)     AS SchemaCount,
                 (SELECT COUNT(*) FROM bts_pipeline p INNER JOIN bts_assembly asm ON p.nAssemblyID = asm.nID WHERE asm.nApplicationID = a.nID)       AS PipelineCount,
                 (SELECT COUNT(*) FROM bts_assembly asm WHERE asm.nApplicationID = a.nID)                                                         AS AssemblyCount,
                 (SELECT COUNT(*) FROM bts_application_reference r WHERE r.nApplicationID = a.nID)                                                AS ReferencedApplicationCount
@@ -611,7 +611,7 @@ public sealed class BizTalkManagementQueryService : IBizTalkManagementQueryServi
                 INNER JOIN bts_assembly asm ON m.assemblyid = asm.nID
                 INNER JOIN bts_application a ON asm.nApplicationID = a.nID
                 WHERE asm.nApplicationID IN ({0})
-                ORDER BY m.indoc_docspec_name
+                ORDER BY m.indoc_docspec_name, m.nID
                 OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
                 """,
             appIds: appIds,
