@@ -327,7 +327,6 @@ public sealed class C4DiagramAssistanceToolService : IC4DiagramAssistanceToolSer
 
         var suggestions = await _assistanceService.GetSuggestionsAsync(diagramId);
 
-        // DisplayName is passed twice, once in the name position and once in the last position.
         var nodes = diagram.Nodes.Select(n => new C4DiagramNodeSummaryDto(
             n.C4DiagramNodeId,
             n.DisplayName,
@@ -335,7 +334,7 @@ public sealed class C4DiagramAssistanceToolService : IC4DiagramAssistanceToolSer
             (int)n.C4ElementKind,
             (int)n.RepositoryEntityType,
             n.RepositoryEntityId,
-            n.DisplayName)).ToList();
+            n.EntityName)).ToList();
 
         var boundaries = diagram.Boundaries.Select(b => new C4DiagramBoundarySummaryDto(
             b.C4DiagramBoundaryId,
