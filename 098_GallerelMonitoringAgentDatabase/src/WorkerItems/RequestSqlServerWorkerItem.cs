@@ -199,7 +199,7 @@ namespace Gallerel.MonitoringAgent.Database.WorkerItems
                         var consecutiveFails = dataAccess.GetNumberOfConsecutiveFails(jobStatesWithAllowedFailingJob);
                         foreach (var jobStateWithAllowedFailingJob in jobStatesWithAllowedFailingJob)
                         {
-                            jobStateWithAllowedFailingJob.ConsecutiveFails = consecutiveFails.FirstOrDefault();
+                            jobStateWithAllowedFailingJob.ConsecutiveFails = consecutiveFails.FirstOrDefault(f => f.JobId == jobStateWithAllowedFailingJob.JobId);
                         }
                     }
                 }
