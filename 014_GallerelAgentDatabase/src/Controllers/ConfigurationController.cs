@@ -555,7 +555,7 @@ public class ConfigurationController(
                         // For each project the ClearDateTime and its packages are checked first.
                         // The folder/project duplicate check over the whole list follows after the
                         // loop.
-                        foreach (var project in connection.SSIS.SSISProjects)
+                        foreach (var project in connection.SSIS.SSISProjects ?? [])
                         {
                             // Validate project-level clear date time
                             if (!string.IsNullOrWhiteSpace(project.ClearDateTime))
@@ -1107,12 +1107,11 @@ public class ConfigurationController(
     /// <summary>
     /// Gives every SQL Server, Azure SQL and PostgreSQL entry that lacks an identifier a fresh
     /// random Guid. Entries that already have one keep it, so saving the same configuration twice
-    /// leaves the identifiers unchanged. All three lists must be non-null here. A null list throws,
-    /// and SaveConfiguration answers 500.
+    /// leaves the identifiers unchanged. A null list, which validation allows, is skipped.
     /// </summary>
     private void GenerateGuids(SettingsRoot agentSettings)
     {
-        foreach (var connection in agentSettings.Settings.Monitoring.Connections)
+        foreach (var connection in agentSettings.Settings.Monitoring.Connections ?? [])
         {
             // Guid.Empty is the marker for an entry that has no identifier yet. Any other value,
             // even one typed in by hand, is kept as is.
@@ -1122,7 +1121,7 @@ public class ConfigurationController(
             }
         }
 
-        foreach (var connection in agentSettings.Settings.Monitoring.AzureSqlDatabases)
+        foreach (var connection in agentSettings.Settings.Monitoring.AzureSqlDatabases ?? [])
         {
             if (connection.ConfigurationId == Guid.Empty)
             {
@@ -1130,7 +1129,7 @@ public class ConfigurationController(
             }
         }
 
-        foreach (var connection in agentSettings.Settings.Monitoring.PostgreSqlDatabases)
+        foreach (var connection in agentSettings.Settings.Monitoring.PostgreSqlDatabases ?? [])
         {
             if (connection.ConfigurationId == Guid.Empty)
             {
