@@ -108,6 +108,12 @@ public class SqlServerMonitorDataCollector : IDataCollector<MonitorUnionType, Se
                 if (this._lastProcessedTime.TryGetValue(connection.ConfigurationId, out var lastProcessed) && (startTs - lastProcessed) < this._globalIntervalTimeSpan)
                 {
                     this._logger.LogTrace("SqlServerMonitorDataCollector: Skipping '{ConnectionName}' - interval not elapsed (last processed {LastProcessed})", connection.Name, lastProcessed);
+                    // Resources of a skipped connection (SSIS ones carry "connection/folder/project")
+                    // are not counted as missed this cycle.
+                    foreach (var trackedKey in this._lastSeenResources.Keys.Where(k => string.Equals(k.ApplicationName, connection.Name, StringComparison.OrdinalIgnoreCase) || k.ApplicationName.StartsWith(connection.Name + "/", StringComparison.OrdinalIgnoreCase)))
+                    {
+                        seenThisCycle.Add(trackedKey);
+                    }
                     continue;
                 }
                 else
