@@ -295,8 +295,8 @@ public class AzureSqlMonitorDataCollector : IDataCollector<MonitorUnionType, Set
         }
 
         // An unavailable database still sends messages for size checks and statements, using the
-        // same state object without their readings. Those resources are not marked as seen, so a
-        // database that stays unreachable long enough gets deletion notices for them.
+        // same state object without their readings. Their tracked resources are kept out of the
+        // miss count, so an outage alone sends no deletion notices for them.
         if (!state.IsConnectionAvailable)
         {
             _logger.LogWarning("AzureSqlMonitorDataCollector: Azure SQL Database connection unavailable for '{ConnectionName}' - {LogText}",
@@ -308,6 +308,11 @@ public class AzureSqlMonitorDataCollector : IDataCollector<MonitorUnionType, Set
                 _globalIntervalTimeSpan,
                 writer,
                 stoppingToken);
+
+            foreach (var trackedKey in _lastSeenResources.Keys.Where(k => k.ApplicationName == connection.Name))
+            {
+                seenThisCycle.Add(trackedKey);
+            }
 
             return;
         }
