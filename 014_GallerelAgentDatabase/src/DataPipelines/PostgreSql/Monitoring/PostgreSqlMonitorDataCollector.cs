@@ -218,7 +218,7 @@ public class PostgreSqlMonitorDataCollector : IDataCollector<MonitorUnionType, A
         }, stoppingToken);
 
         // The server resource is marked seen even when the connection is unavailable. Statement
-        // resources are not marked in that case, so they begin counting misses.
+        // resources are then kept out of the miss count, so an outage alone deletes nothing.
         MarkResourceAsSeen(new ResourceKeyForDeletion(connection.Name, CategoryTypeService.PostgreSqlServer.Name, connection.Name), seenThisCycle);
 
         if (!state.IsConnectionAvailable)
@@ -229,6 +229,10 @@ public class PostgreSqlMonitorDataCollector : IDataCollector<MonitorUnionType, A
             // Tells the statement processor about the outage using the same state, which has no
             // statement data.
             await SendUnavailableMessagesToProcessorsAsync(connection, fullStateData.PostgreSqlFullStateData, _globalIntervalTimeSpan, writer, stoppingToken);
+            foreach (var trackedKey in _lastSeenResources.Keys.Where(k => k.ApplicationName == connection.Name))
+            {
+                seenThisCycle.Add(trackedKey);
+            }
             return;
         }
 
