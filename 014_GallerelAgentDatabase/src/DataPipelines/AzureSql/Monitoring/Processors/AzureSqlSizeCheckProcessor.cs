@@ -164,8 +164,8 @@ public class AzureSqlSizeCheckProcessor : IMonitorProcessor<MonitorUnionType, So
 
             _logger.LogDebug("AzureSqlSizeCheckProcessor: Searching for resource to delete. ResourceName: '{ResourceName}', Application: '{ApplicationName}', CategoryId: {CategoryId}", message.ResourceName, message.ApplicationName ?? "Unknown", CategoryTypeService.AzureSqlSizeChecks.CategoryId);
 
-            // A null application becomes an empty string, matching how AddOrUpdate builds keys.
-            var resourceKey = GetResourceKey(message.ResourceName, message.ApplicationName ?? string.Empty, CategoryTypeService.AzureSqlSizeChecks.CategoryId);
+            // A null application becomes "Unknown", as in the resource built by ProcessSizeCheck.
+            var resourceKey = GetResourceKey(message.ResourceName, message.ApplicationName ?? "Unknown", CategoryTypeService.AzureSqlSizeChecks.CategoryId);
 
             if (this._resourcesDict.TryRemove(resourceKey, out var removedResource))
             {
