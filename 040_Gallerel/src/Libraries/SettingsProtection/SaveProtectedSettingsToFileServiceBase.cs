@@ -90,9 +90,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
                 // by the SettingsRoot being saved.
                 foreach (var item in connectionStringsSettingsModel.ConnectionStrings)
                 {
-                    // A null value throws here. The catch logs it, so entries already handled stay
-                    // encrypted and the rest are left as they were.
-                    if (!connectionStringsSettingsModel.ConnectionStrings[item.Key].StartsWith("PROTECTED_"))
+                    // A null value is left as it is.
+                    if (connectionStringsSettingsModel.ConnectionStrings[item.Key]?.StartsWith("PROTECTED_") == false)
                     {
                         connectionStringsSettingsModel.ConnectionStrings[item.Key] = _secretManager.EncryptAsync(item.Value).GetAwaiter().GetResult();
                     }

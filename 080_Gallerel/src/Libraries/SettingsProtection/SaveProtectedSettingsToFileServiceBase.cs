@@ -87,9 +87,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
             {
                 foreach (var item in connectionStringsSettingsModel.ConnectionStrings)
                 {
-                    // A null value throws here, and the catch below then stops the loop, leaving
-                    // the remaining entries unencrypted.
-                    if (!connectionStringsSettingsModel.ConnectionStrings[item.Key].StartsWith("PROTECTED_"))
+                    // A null value is left as it is.
+                    if (connectionStringsSettingsModel.ConnectionStrings[item.Key]?.StartsWith("PROTECTED_") == false)
                     {
                         // Assigning to an existing key while enumerating can make the enumerator
                         // throw; it is caught below and the rest stay unencrypted.
