@@ -267,10 +267,10 @@ public class PostgreSqlDatabaseHelperService
                                 StringBuilder result = new StringBuilder();
                                 int I = 0;
                                 List<object> tables = [];
-                                // HasRows is re-read after every NextResult, so a result set with
-                                // no rows ends the loop and any later result sets are not read,
-                                // even if those later sets hold rows.
-                                while (reader.HasRows)
+                                // FieldCount is set for every result set, including one without
+                                // rows, so empty result sets are kept and later sets are still
+                                // read.
+                                while (reader.FieldCount > 0)
                                 {
                                     var resultTable = new List<TableValue>();
                                     var resultRows = new List<List<TableValue>>();
@@ -334,9 +334,8 @@ public class PostgreSqlDatabaseHelperService
                                     // by whatever serializes Tables.
                                     tables.Add(new { resultTable, resultRows });
 
-                                    // The bool from NextResult is ignored; once no result set
-                                    // remains, HasRows is false and the outer loop exits.
-                                    reader.NextResult();
+                                    // Once no result set remains, the outer loop exits.
+                                    if (!reader.NextResult()) break;
                                 }
 
                                 var returnValue = new ActionScriptResultViewModel() { Tables = tables, Succeeded = true, Raw = result.ToString(), Sum = I };
