@@ -184,9 +184,9 @@ namespace Gallerel.MonitoringAgent.Database.DAL
                     //Model for individual tables.. We can return multiple tables so we put in a collection.. and then wrap in a model that is serialized to JSON for consuming in WebUI
                     List<object> models = new List<object>();
 
-                    // The loop ends at the first result set without rows, so later result sets
-                    // after an empty one are not read.
-                    while (reader.HasRows)
+                    // FieldCount is set for every result set, including one without rows, so
+                    // empty result sets are kept and later sets are still read.
+                    while (reader.FieldCount > 0)
                     {
                         //Model for columns
                         List<TableValue> columns = new List<TableValue>();
@@ -256,9 +256,8 @@ namespace Gallerel.MonitoringAgent.Database.DAL
 
                         models.Add(model);
 
-                        // Advances to the next result set; when none are left, HasRows turns false
-                        // and the loop ends.
-                        reader.NextResult();
+                        // Advances to the next result set; when none are left, the loop ends.
+                        if (!reader.NextResult()) break;
                     };
                     
                     return new ActionScriptResultViewModel() { 
