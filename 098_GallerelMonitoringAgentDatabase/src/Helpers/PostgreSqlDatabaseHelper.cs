@@ -206,10 +206,9 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
               StringBuilder consoleOutput = new StringBuilder();
               int totalRows = 0;
               var tables = new List<object>();
-              // The loop ends at the first result set that has no rows, so an empty set also hides
-              // any sets after it. The return value of NextResult is not checked; the loop relies
-              // on HasRows instead.
-              while (reader.HasRows)
+              // FieldCount is set for every result set, including one without rows, so empty
+              // sets are kept and later sets are still read until NextResult finds no more.
+              while (reader.FieldCount > 0)
               {
                 List<TableValue> tableValuesHeader = new List<TableValue>();
                 List<List<TableValue>> resultList = new List<List<TableValue>>();
@@ -273,7 +272,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
                 tables.Add(new { Header = tableValuesHeader, Rows = resultList });
 
-                reader.NextResult();
+                if (!reader.NextResult()) break;
               }
 
               // Sum counts data rows across all tables, not counting header rows.
