@@ -113,10 +113,9 @@ public class SqlDatabaseState
         // since Sum over no files would return 0.
         if (Files.Where(f => f.Type == DatabaseFileType.Rows).Count() > 0)
         {
-          // Pages are 8 KB, so 128 pages make 1 MB. Integer division runs per file before summing,
-          // so partial megabytes are dropped per file: files of 1280 and 200 pages give 10 + 1 =
-          // 11 MB, not 11.56.
-          int size = Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => f.SizeInPages / 128);
+          // Pages are 8 KB, so 128 pages make 1 MB. Pages are summed over all files before the
+          // integer division: files of 1280 and 200 pages give 1480 / 128 = 11 MB.
+          long size = Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => (long)f.SizeInPages) / 128;
           return $"{size} MB";
         }
       }
@@ -133,7 +132,7 @@ public class SqlDatabaseState
       {
         if (Files.Where(f => f.Type == DatabaseFileType.Rows).Count() > 0)
         {
-          int size = Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => f.SizeInPages / 128);
+          long size = Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => (long)f.SizeInPages) / 128;
           // Bytes are derived from the whole-MB sum, so they are a multiple of 1 MB: 11 MB gives
           // 11534336. Multiplying by the double literals keeps the product out of int range.
           double sizeInBytes = size * 1024d * 1024d;
@@ -153,8 +152,8 @@ public class SqlDatabaseState
       {
         if (Files.Where(f => f.Type == DatabaseFileType.Log).Count() > 0)
         {
-          // Same per-file truncation as UsedSpace, applied only to log files.
-          int size = Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => f.SizeInPages / 128);
+          // Same summing as UsedSpace, applied only to log files.
+          long size = Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => (long)f.SizeInPages) / 128;
           return $"{size} MB";
         }
       }
@@ -171,7 +170,7 @@ public class SqlDatabaseState
       {
         if (Files.Where(f => f.Type == DatabaseFileType.Log).Count() > 0)
         {
-          int size = Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => f.SizeInPages / 128);
+          long size = Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => (long)f.SizeInPages) / 128;
           double sizeInBytes = size * 1024d * 1024d;
           return $"{sizeInBytes}";
         }
