@@ -135,7 +135,7 @@ namespace Gallerel.Agent.Database.ViewModels
 			// Time is built for every frequency type, including startup and idle.
 			Time = GetTimeDescription(j.freq_subday_type, j.freq_subday_interval, j.ActiveStartDateTime, cultureInfo);
 
-			CreatedDateTime = j.date_created.ToUniversalTime();
+			CreatedDateTime = j.date_created == DateTime.MinValue ? DateTime.MinValue : j.date_created.ToUniversalTime();
 		}
 
 		private void NextRunIn(DateTime? run, DateTime now, string cultureInfo)
