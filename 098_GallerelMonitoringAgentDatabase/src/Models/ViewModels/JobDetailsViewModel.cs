@@ -60,8 +60,8 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
 
             // Created and modified are converted to UTC so that the "Z" suffix written by Created
             // and Modified is correct.
-            this.CreatedDateTime = jobDetails.Created.ToUniversalTime();
-            this.ModifiedDateTime = jobDetails.Modified.ToUniversalTime();
+            this.CreatedDateTime = jobDetails.Created == DateTime.MinValue ? DateTime.MinValue : jobDetails.Created.ToUniversalTime();
+            this.ModifiedDateTime = jobDetails.Modified == DateTime.MinValue ? DateTime.MinValue : jobDetails.Modified.ToUniversalTime();
 
             // All last-run fields are set only when a last run status exists; otherwise they stay
             // null. LastRunTime and LastRunDuration are read with .Value, so a status without both
