@@ -155,7 +155,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
             this.RunStatus = j.RunStatus.Humanize();
             this.RunStatusIcon = SqlJobHelper.GetRunStatusIcon(j.RunStatus);
             this.RunStatusTitle = SqlJobHelper.GetStepRunStatusTitle(j.RunStatus);
-            this.RunDateTime = j.RunDateTime.ToUniversalTime();
+            this.RunDateTime = j.RunDateTime == DateTime.MinValue ? DateTime.MinValue : j.RunDateTime.ToUniversalTime();
             // The short duration is floored to one unit before it is formatted, and the title
             // keeps one decimal of precision in two words.
             this.RunDuration = j.RunDurationTime.Floor(1).ToReadableString(0, TimeSpans.DisplayFormat.Days);
