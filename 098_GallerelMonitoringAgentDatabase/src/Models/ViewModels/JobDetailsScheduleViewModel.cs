@@ -156,7 +156,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
             }
 
             // The creation date is converted to UTC here, so Created can put a "Z" after it.
-            this.CreatedDateTime = schedule.date_created.ToUniversalTime();
+            this.CreatedDateTime = schedule.date_created == DateTime.MinValue ? DateTime.MinValue : schedule.date_created.ToUniversalTime();
         }
 
         private void NextRunIn(DateTime run, DateTime now, string cultureInfo)
@@ -171,7 +171,8 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
             }
 
             // A date in the past reads as "ago". A date in the future reads as "from now".
-            this.NextRunDateTime = (run - now).Humanize();
+            var span = run - now;
+            this.NextRunDateTime = span < TimeSpan.Zero ? span.Duration().Humanize() + " ago" : span.Humanize();
             this.NextRunDateTimeTitle = new DateTimeOffset(run).ToFormattedDateTime(cultureInfo);
         }
 
