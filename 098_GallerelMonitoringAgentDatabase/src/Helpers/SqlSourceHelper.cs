@@ -264,7 +264,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
                 var resource = NewResource(database.Name, DatabaseCategoryId.SQLSERVER_SIZECHECKS, application);
                 SizeBase sizeCheck = connection.SizeCheck.SpecificSizeChecks?.FirstOrDefault(s => Strings.Compare(s.DatabaseName, database.Name)) ?? (SizeBase)connection.SizeCheck;
 
-                long dataSizeMB = database.Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => f.SizeInPages / 128L);
+                long dataSizeMB = database.Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => (long)f.SizeInPages) / 128L;
                 if (sizeCheck.ErrorSizeMB > 0 && dataSizeMB > sizeCheck.ErrorSizeMB)
                 {
                     resource.RaiseStatusCode(ResourceStatusCode.Error, $"Size Error: The database exceeds the Error threshold of {sizeCheck.ErrorSizeMB} MB");
@@ -274,7 +274,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
                     resource.RaiseStatusCode(ResourceStatusCode.Warning, $"Size Warning: The database exceeds the Warning threshold of {sizeCheck.WarningSizeMB} MB");
                 }
 
-                long logSizeMB = database.Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => f.SizeInPages / 128L);
+                long logSizeMB = database.Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => (long)f.SizeInPages) / 128L;
                 if (sizeCheck.TransactionLogErrorSizeMB > 0 && logSizeMB > sizeCheck.TransactionLogErrorSizeMB)
                 {
                     resource.StatusCode = ResourceStatusCode.Error;
