@@ -35,10 +35,9 @@ namespace Gallerel.MonitoringAgent.Database.Models.SQLServer
                 {
                     if (this.Files.Count(f => f.Type == DatabaseFileType.Rows) > 0)
                     {
-                        // A page is 8 KB, so 128 pages make 1 MB. Each file is truncated on its
-                        // own before the sum, so every file drops its partial megabyte. Example:
-                        // 300 pages give 2 MB.
-                        int rows = this.Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => (f.SizeInPages / 128));
+                        // A page is 8 KB, so 128 pages make 1 MB. Pages are summed over all files
+                        // before the division. Example: 300 pages give 2 MB.
+                        long rows = this.Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => (long)f.SizeInPages) / 128;
 
                         return String.Format("{0} MB", rows);
                     }
@@ -56,10 +55,10 @@ namespace Gallerel.MonitoringAgent.Database.Models.SQLServer
                 {
                     if (this.Files.Count(f => f.Type == DatabaseFileType.Rows) > 0)
                     {
-                        int rows = this.Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => (f.SizeInPages / 128));
+                        long rows = this.Files.Where(f => f.Type == DatabaseFileType.Rows).Sum(f => (long)f.SizeInPages) / 128;
 
                         // Whole megabytes times 1048576, written as a byte count with no unit. The
-                        // truncation in the sum makes this a multiple of 1 MB.
+                        // division of the summed pages makes this a multiple of 1 MB.
                         return String.Format("{0}",  rows * 1024d * 1024d);
                     }
                 }
@@ -78,7 +77,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.SQLServer
                     {
                         // Uses the same page-to-MB rule as UsedSpace, but counts only the log
                         // files.
-                        int rows = this.Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => (f.SizeInPages / 128));
+                        long rows = this.Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => (long)f.SizeInPages) / 128;
 
                         return String.Format("{0} MB", rows);
                     }
@@ -96,7 +95,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.SQLServer
                 {
                     if (this.Files.Count(f => f.Type == DatabaseFileType.Log) > 0)
                     {
-                        int rows = this.Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => (f.SizeInPages / 128));
+                        long rows = this.Files.Where(f => f.Type == DatabaseFileType.Log).Sum(f => (long)f.SizeInPages) / 128;
 
                         // Byte count for the log files, built the same way as UsedSpaceTitle.
                         return String.Format("{0}", rows * 1024d * 1024d);
