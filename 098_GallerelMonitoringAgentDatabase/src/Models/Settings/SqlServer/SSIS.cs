@@ -61,13 +61,13 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.SqlServer
         }
 
         /// <summary>
-        /// Throws if SSISProjects is null; returns null when no project matches both folder and
-        /// project name.
+        /// Returns null when SSISProjects is null or no project matches both folder and project
+        /// name.
         /// </summary>
         internal SSISProject GetSSISProject(string folderName, string projectName)
         {
-            return SSISProjects
-                .FirstOrDefault(p => Strings.Compare(p.FolderName, folderName) && Strings.Compare(p.ProjectName, projectName));
+            return SSISProjects?
+                .FirstOrDefault(p => p != null && Strings.Compare(p.FolderName, folderName) && Strings.Compare(p.ProjectName, projectName));
         }
     }
 }
