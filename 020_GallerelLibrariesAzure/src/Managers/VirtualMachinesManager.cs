@@ -55,9 +55,8 @@ namespace Gallerel.Libraries.Azure.Managers
         /// <returns></returns>
         public bool Restart(string vmName)
         {
-            // True only for a 200 OK reply; an accepted-but-pending reply such as 202 yields false
-            // even though the restart may still go ahead.
-            return _azureApiConnection.Managment.HttpPost($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}/restart", ApiVersion.V_2022_08_01).StatusCode == HttpStatusCode.OK;
+            // True for a 200 OK reply or an accepted-but-pending 202 reply.
+            return _azureApiConnection.Managment.HttpPost($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}/restart", ApiVersion.V_2022_08_01).StatusCode is HttpStatusCode.OK or HttpStatusCode.Accepted;
         }
 
         /// <summary>
@@ -66,9 +65,8 @@ namespace Gallerel.Libraries.Azure.Managers
         /// <param name="vmName">Name of the vm.</param>
         public bool Start(string vmName)
         {
-            // Same status rule as Restart: anything other than 200 OK, including an asynchronous
-            // accept, returns false.
-            return _azureApiConnection.Managment.HttpPost($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}/start", ApiVersion.V_2022_08_01).StatusCode == HttpStatusCode.OK;
+            // Same status rule as Restart: 200 OK or an asynchronous 202 accept returns true.
+            return _azureApiConnection.Managment.HttpPost($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}/start", ApiVersion.V_2022_08_01).StatusCode is HttpStatusCode.OK or HttpStatusCode.Accepted;
         }
 
         /// <summary>
@@ -79,8 +77,8 @@ namespace Gallerel.Libraries.Azure.Managers
         public bool PowerOff(string vmName)
         {
             // Power off stops the guest but keeps the machine allocated; as with the other
-            // actions, only a 200 OK counts as success.
-            return _azureApiConnection.Managment.HttpPost($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}/powerOff", ApiVersion.V_2022_08_01).StatusCode == HttpStatusCode.OK;
+            // actions, 200 OK or 202 Accepted counts as success.
+            return _azureApiConnection.Managment.HttpPost($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Compute/virtualMachines/{vmName}/powerOff", ApiVersion.V_2022_08_01).StatusCode is HttpStatusCode.OK or HttpStatusCode.Accepted;
         }
     }
 }
