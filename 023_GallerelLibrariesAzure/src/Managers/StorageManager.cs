@@ -165,7 +165,8 @@ namespace Gallerel.Libraries.Azure.Managers
 
                 // The content is copied from the stream's current position, and that position is
                 // not reset afterwards.
-                await (await fileClient.DownloadAsync()).Value.Content.CopyToAsync(stream);
+                using var download = (await fileClient.DownloadAsync()).Value;
+                await download.Content.CopyToAsync(stream);
             }
             catch (Exception ex)
             {
@@ -190,7 +191,8 @@ namespace Gallerel.Libraries.Azure.Managers
             try
             {
                 // The download response stream is copied synchronously into the caller's stream.
-                GetShareFileDownloadInfo(shareName, filePath).Content.CopyTo(stream);
+                using var file = GetShareFileDownloadInfo(shareName, filePath);
+                file.Content.CopyTo(stream);
             }
             catch (Exception ex)
             {
