@@ -34,6 +34,8 @@ public class WebSitesManager : _BaseResourceManager
     /// </summary>
     private PublishingProfile _publishingProfile;
 
+    private string _publishingProfileSiteName;
+
     /// <summary>
     /// Initializes a new instance of <see cref="WebSitesManager"/> class.
     /// </summary>
@@ -150,8 +152,8 @@ public class WebSitesManager : _BaseResourceManager
     /// <returns>True if successful other HTTP error</returns>
     public bool DeleteFunctionKey(string siteName, string functionName, string keyName)
     {
-        // Only 200 OK counts as success. Any other status returns false instead of throwing.
-        if (_azureApiConnection.Managment.HttpDelete($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Web/sites/{siteName}/functions/{functionName}/keys/{keyName}").StatusCode == HttpStatusCode.OK)
+        // 200 OK and 204 No Content count as success. Any other status returns false instead of throwing.
+        if (_azureApiConnection.Managment.HttpDelete($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Web/sites/{siteName}/functions/{functionName}/keys/{keyName}").StatusCode is HttpStatusCode.OK or HttpStatusCode.NoContent)
         {
             return true;
         }
@@ -437,9 +439,9 @@ public class WebSitesManager : _BaseResourceManager
     /// <exception cref="Exception">Throws when problem getting Publishing Profile</exception>
     private PublishingProfile TryGetPublishingProfile(string siteName)
     {
-        // Once the field is set, it is returned for every later call on this instance, whatever
-        // siteName is passed.
-        if (_publishingProfile == null)
+        // Once the field is set, it is returned for later calls on this instance for the same
+        // siteName.
+        if (_publishingProfile == null || _publishingProfileSiteName != siteName)
         {
             // 1. Cache lookup
             var cache = new Api.Extensions.Cache();
@@ -448,6 +450,7 @@ public class WebSitesManager : _BaseResourceManager
             var key = "PublishingProfile" + this._subscriptionId + this._resourceGroupName + siteName;
 
             _publishingProfile = (PublishingProfile)cache.Get(key);
+            _publishingProfileSiteName = siteName;
 
             if (_publishingProfile == null)
             {
@@ -803,9 +806,9 @@ public class WebSitesManager : _BaseResourceManager
             // Common union lookbehind minutes - ALL since last magic cron job clear history date
             foreach (var period in withLastClearDateTimeUTC)
             {
-                // The date is written into the Kusto datetime() literal through its default
-                // ToString, so the text depends on the current culture's date format.
-                var queryPart = GetQueryPart(functionAppWebSiteName, index, period, $"datetime('{period.LastClearDateTimeUTC}')");
+                // The date is written into the Kusto datetime() literal in the invariant sortable
+                // format.
+                var queryPart = GetQueryPart(functionAppWebSiteName, index, period, $"datetime('{period.LastClearDateTimeUTC.Value.ToString("s", System.Globalization.CultureInfo.InvariantCulture)}')");
 
                 queryParts.Add(queryPart);
                 unions.Add($"l{index}");
