@@ -37,8 +37,8 @@ public class ApiCollectionDto
         {
             List<object> itemList = [];
 
-            // Throws if Items is null on this generic path, unlike the single-item path below.
-            Collection.Items.ForEach(x => itemList.Add(x.Data));
+            // A null Items list gives an empty list on this generic path.
+            Collection.Items?.ForEach(x => itemList.Add(x.Data));
             pagination = Collection.Pagination;
             // Data arrives as untyped objects, often JsonElement, so a serialize and deserialize
             // round trip converts it to T.
