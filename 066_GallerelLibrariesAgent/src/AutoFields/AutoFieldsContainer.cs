@@ -3,8 +3,8 @@ using Gallerel.Libraries.Agent.AutoFields.Schemas.Interfaces;
 namespace Gallerel.Libraries.Agent.AutoFields;
 
 /// <summary>
-/// Holds the values and schema that are passed to the page together. AddSchema assumes schema has
-/// already been assigned.
+/// Holds the values and schema that are passed to the page together. AddSchema creates the schema
+/// list when none has been assigned.
 /// </summary>
 public class AutoFieldsContainer
 {
@@ -14,8 +14,8 @@ public class AutoFieldsContainer
 
 	public void AddSchema(ISchema schema)
 	{
-		// Throws NullReferenceException if schema was never set, because nothing here initialises
-		// the list.
+		// Creates the list on first use when none has been assigned yet.
+		if (this.schema == null) this.schema = new List<ISchema>();
 		this.schema.Add(schema);
 	}
 }
