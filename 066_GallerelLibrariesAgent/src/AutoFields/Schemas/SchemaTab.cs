@@ -15,8 +15,7 @@ public class SchemaTab : Schema, ISchemaContainer
 		this.property = property;
 		this.name = name;
 		this.fieldType = ContainerType.tab;
-		// This assigns the property to itself, so description stays null unless set later.
-		this.description = this.description;
+		this.description = "";
 		this.schema = new List<ISchema>();
 	}
 

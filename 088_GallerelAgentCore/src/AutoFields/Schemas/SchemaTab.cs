@@ -19,7 +19,7 @@ namespace Gallerel.Agent.Core.AutoFields.Schemas
             this.name = name;
             // Container kind is fixed to tab; the setter is private.
             fieldType = ContainerType.tab;
-            description = description;
+            description = string.Empty;
             // Starts empty so children can be added without a null check.
             schema = new List<ISchema>();
         }
