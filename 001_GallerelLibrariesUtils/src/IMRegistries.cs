@@ -16,15 +16,17 @@ namespace Gallerel.Libraries.Utils
 			try
 			{
 				// Any missing subkey or value makes OpenSubKey or GetValue yield null, so the
-				// chained call throws and control falls to the Wow6432Node attempt.
-				return ReadValue(Key, "SOFTWARE", "Integration Software", "Integration Manager");
+				// read throws and control falls to the Wow6432Node attempt.
+				using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Integration Software\Integration Manager");
+				return registryKey.GetValue(Key).ToString();
 			}
 			catch (Exception Ex1)
 			{
 				Trace.WriteLine($"Gallerel.Libraries.Utils.IMRegistries: GetString(string Key) Key: {Key}, Exception[0]: {Ex1}");
 				try
 				{
-					return ReadValue(Key, "SOFTWARE", "Wow6432Node", "Integration Software", "Integration Manager");
+					using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Integration Software\Integration Manager");
+					return registryKey.GetValue(Key).ToString();
 				}
 				catch (Exception Ex2)
 				{
@@ -42,7 +44,8 @@ namespace Gallerel.Libraries.Utils
 				Trace.WriteLine($"Trying to receive registry of 64 bit folder");
 				// bool.Parse accepts only "True" or "False" in any case, with surrounding
 				// whitespace allowed, so a value like "1" throws and falls through.
-				return bool.Parse(ReadValue(Key, "SOFTWARE", "Integration Software", "Integration Manager"));
+				using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Integration Software\Integration Manager");
+				return bool.Parse(registryKey.GetValue(Key).ToString());
 			}
 			catch (Exception Ex1)
 			{
@@ -51,38 +54,14 @@ namespace Gallerel.Libraries.Utils
 				try
 				{
 					Trace.WriteLine($"Trying to receive registry of 32 bit folder");
-					return bool.Parse(ReadValue(Key, "SOFTWARE", "Wow6432Node", "Integration Software", "Integration Manager"));
+					using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Integration Software\Integration Manager");
+					return bool.Parse(registryKey.GetValue(Key).ToString());
 				}
 				catch (Exception Ex2)
 				{
 					Trace.WriteLine($"Gallerel.Libraries.Utils.IMRegistries: GetBoolean(string Key) Key: {Key}, Exception[1]: {Ex2}");
 
 					return false;
-				}
-			}
-		}
-
-		private static string ReadValue(string Key, params string[] path)
-		{
-			RegistryKey current = Registry.LocalMachine;
-			try
-			{
-				foreach (string name in path)
-				{
-					RegistryKey next = current.OpenSubKey(name);
-					if (current != Registry.LocalMachine)
-					{
-						current.Dispose();
-					}
-					current = next;
-				}
-				return current.GetValue(Key).ToString();
-			}
-			finally
-			{
-				if (current != Registry.LocalMachine)
-				{
-					current?.Dispose();
 				}
 			}
 		}

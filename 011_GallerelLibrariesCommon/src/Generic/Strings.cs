@@ -41,7 +41,6 @@ public sealed class Strings
         }
 
         var r = new Regex(@"http://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", RegexOptions.IgnoreCase);
-        var matches = r.Matches(txt);
         txt = r.Replace(txt, match => "<a href='" + match.Value + "'>" + match.Value + "</a>");
 
         return txt;

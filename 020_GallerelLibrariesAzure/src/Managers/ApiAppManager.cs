@@ -19,10 +19,8 @@ public class ApiAppManager : _BaseResourceManager
     /// <param name="subscriptionName">Name of the subscription.</param>
     public ApiAppManager(IAzureApiConnection azureConnectionManager, string subscriptionId, string resourceGroup, string subscriptionName) : base(azureConnectionManager, subscriptionId, resourceGroup, subscriptionName)
     {
-        _apiAppResourceGroup = resourceGroup;
-    }
 
-    private readonly string _apiAppResourceGroup;
+    }
 
     /// <summary>
     /// Gets the API apps.
@@ -32,6 +30,6 @@ public class ApiAppManager : _BaseResourceManager
     {
         // This lists the Microsoft.Web/sites resources in the configured resource group with API
         // version 2020-06-01.
-        return this.GetList<ApiApp>($"subscriptions/{_subscriptionId}/resourceGroups/{_apiAppResourceGroup}/providers/Microsoft.Web/sites", ApiVersion.V_2020_06_01);
+        return this.GetList<ApiApp>($"subscriptions/{_subscriptionId}/resourceGroups/{_resourceGroupName}/providers/Microsoft.Web/sites", ApiVersion.V_2020_06_01);
     }
 }
