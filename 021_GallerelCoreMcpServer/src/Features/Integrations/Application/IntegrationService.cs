@@ -217,7 +217,8 @@ internal sealed class IntegrationService : IIntegrationService
                         si.Service.IsActive))
                     .ToList(),
                 Systems = i.ServicesInIntegrations
-                    .Where(si => si.Service.System != null && si.Service.System.IsActive && !si.Service.System.IsDeleted)
+                    .Where(si => si.Service.IsActive && !si.Service.IsDeleted
+                        && si.Service.System != null && si.Service.System.IsActive && !si.Service.System.IsDeleted)
                     .Select(si => new IntegrationSystemSummaryDto(
                         si.Service.System!.SystemId,
                         si.Service.System.Name,
