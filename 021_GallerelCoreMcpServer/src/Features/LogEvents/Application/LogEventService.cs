@@ -257,8 +257,8 @@ internal sealed partial class LogEventService : ILogEventService
         var page = ordered.Skip(skip).Take(take).ToList();
         var endPointIds = page.Select(static r => r.EndPointId).OfType<int>().Distinct().ToList();
         var messageTypeIds = page.Select(static r => r.MessageTypeId).OfType<int>().Distinct().ToList();
-        var endPointNames = await db.EndPoints.Where(x => endPointIds.Contains(x.EndPointId)).ToDictionaryAsync(static x => x.EndPointId, static x => x.Name, budget);
-        var messageTypeNames = await db.MessageTypes.Where(x => messageTypeIds.Contains(x.MessageTypeId)).ToDictionaryAsync(static x => x.MessageTypeId, static x => x.Name, budget);
+        var endPointNames = await db.EndPoints.Where(x => endPointIds.Contains(x.EndPointId)).ToDictionaryAsync(static x => x.EndPointId, static x => x.Name, ct);
+        var messageTypeNames = await db.MessageTypes.Where(x => messageTypeIds.Contains(x.MessageTypeId)).ToDictionaryAsync(static x => x.MessageTypeId, static x => x.Name, ct);
 
         var events = page
             .Select(r =>
