@@ -40,6 +40,7 @@ namespace Gallerel.Core.McpServer.Features.MessageTypes.Application
             (AppDbContext ctx, string term, int skip, int take) => Base(ctx.MessageTypes)
                 .Where(m => EF.Functions.Like(m.Name, "%" + term + "%"))
                 .OrderBy(m => m.Name)
+                .ThenBy(m => m.MessageTypeId)
                 .Skip(skip)
                 .Take(take)
                 .Select(m => new MessageTypeDto(
