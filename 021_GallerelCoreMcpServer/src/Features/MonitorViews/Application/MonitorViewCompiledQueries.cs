@@ -41,6 +41,7 @@ internal static class MonitorViewCompiledQueries
             Base(ctx.MessageViews)
                 .Where(mv => EF.Functions.Like(mv.Name, "%" + term + "%"))
                 .OrderBy(mv => mv.Name)
+                .ThenBy(mv => mv.MessageViewId)
                 .Skip(skip)
                 .Take(take)
                 .Select(mv => new MonitorViewDto(mv.MessageViewId, mv.Name, mv.MessageViewType, mv.Created)));
