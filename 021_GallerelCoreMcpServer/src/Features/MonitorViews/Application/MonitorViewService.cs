@@ -123,6 +123,7 @@ internal sealed class MonitorViewService : IMonitorViewService
 
         // Step 2: Apply paging at application level (after distinct)
         monitorViews = monitorViews
+            .OrderBy(mv => mv.MessageViewId)
             .Skip(s)
             .Take(t)
             .ToList();
@@ -245,7 +246,7 @@ internal sealed class MonitorViewService : IMonitorViewService
         ct.ThrowIfCancellationRequested();
 
         // A resource matches when its included MatchValue equals the requested name or the name of
-        // the view linked to the resource.
+        // this view when it is the view linked to the resource.
         var resourceRows = await (
             from r in ctx.ResourceSet
             from ms in r.MatchSettings
@@ -256,7 +257,7 @@ internal sealed class MonitorViewService : IMonitorViewService
                 && ms.Include == true
                 && (
                     ms.MatchValue == name
-                    || ms.MatchValue == lmv!.Name
+                    || (ms.MatchValue == lmv!.Name && lmv.Id == viewId)
                 )
             orderby r.Id
             select new
@@ -310,6 +311,7 @@ internal sealed class MonitorViewService : IMonitorViewService
             {
                 ResourceId = (int?)(client != null ? client.Id : null),
                 ResourceName = client != null ? client.Name : "(Unknown)",
+                ClientInformationId = (int?)(cim != null ? cim.Id : null),
                 IntegrationId = (int?)integration!.Id,
                 IntegrationName = integration != null ? integration.Name : "(Unknown)",
                 MetadataName = metadataType != null ? metadataType.Name : "(Unknown)",
@@ -319,11 +321,12 @@ internal sealed class MonitorViewService : IMonitorViewService
         // Applications are grouped by resource ID and name; rows whose Information entry is
         // missing merge into a single "(Unknown)" application.
         var applications = appRows
-            .GroupBy(r => new { r.ResourceId, r.ResourceName })
+            .GroupBy(r => new { r.ResourceId, r.ResourceName, r.ClientInformationId })
             .Select(g => new MonitorViewExplainResult.ApplicationInfo(
                 g.Key.ResourceId,
                 g.Key.ResourceName,
-                g.Select(r => new MonitorViewExplainResult.AppliedIntegration(r.IntegrationId, r.IntegrationName, r.MetadataName, r.MetadataValue)).ToList()))
+                g.Select(r => new MonitorViewExplainResult.AppliedIntegration(r.IntegrationId, r.IntegrationName, r.MetadataName, r.MetadataValue)).ToList(),
+                g.Key.ClientInformationId))
             .ToList();
 
         // Step 4 — Categories and sources per application.
@@ -347,7 +350,7 @@ internal sealed class MonitorViewService : IMonitorViewService
             .GroupBy(r => r.ClientId)
             .ToDictionary(g => g.Key, g => g.Select(r => new MonitorViewExplainResult.CategoryInfo(r.CategoryName, r.RuleName)).ToList());
 
-        var resourceIdsForSources = applications.Where(a => a.ResourceId.HasValue).Select(a => a.ResourceId!.Value).ToList();
+        var resourceIdsForSources = applications.Where(a => a.ClientInformationId.HasValue).Select(a => a.ClientInformationId!.Value).ToList();
 
         ct.ThrowIfCancellationRequested();
 
@@ -373,7 +376,7 @@ internal sealed class MonitorViewService : IMonitorViewService
             // Applications with no categories or sources get null, not an empty list, so consumers
             // must handle null collections.
             var cats = a.ClientInformationId != null && categoriesByApp.TryGetValue(a.ClientInformationId.Value, out var c) ? c : null!;
-            var srcs = a.ResourceId != null && sourcesByApp.TryGetValue(a.ResourceId.Value, out var s) ? s : null!;
+            var srcs = a.ClientInformationId != null && sourcesByApp.TryGetValue(a.ClientInformationId.Value, out var s) ? s : null!;
             return a with { Categories = cats, Sources = srcs };
         }).ToList();
 
