@@ -377,6 +377,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 if (wResponse != null)
                 {
                     apiResponse.StatusCode = wResponse.StatusCode;
+                    wResponse.Close();
                 }
             }
 
