@@ -78,10 +78,14 @@ namespace Gallerel.Libraries.Azure.Managers
             taskExists.Wait();
             if (taskExists.Result)
             {
-                // Only the first segment is read: a null token starts the listing and no
-                // continuation token is followed, so items beyond one segment are not returned.
-                Task<FileResultSegment> taskListFilesAndDirectories = directory.ListFilesAndDirectoriesSegmentedAsync(null);
+                // A null token starts the listing; each segment's continuation token is
+                // followed until none is returned, so items in every segment are listed.
+                FileContinuationToken token = null;
+                do
+                {
+                Task<FileResultSegment> taskListFilesAndDirectories = directory.ListFilesAndDirectoriesSegmentedAsync(token);
                 taskListFilesAndDirectories.Wait();
+                token = taskListFilesAndDirectories.Result.ContinuationToken;
 
                 foreach (IListFileItem item in taskListFilesAndDirectories.Result.Results)
                 {
@@ -150,6 +154,7 @@ namespace Gallerel.Libraries.Azure.Managers
                         }
                     }
                 }
+                } while (token != null);
             }
 
             return resultFiles;
