@@ -34,9 +34,9 @@ namespace Gallerel.Libraries.Azure.Models.LogicApps
                 logicAppRun.startTime = this.properties.startTime;
                 logicAppRun.endTime = this.properties.endTime;
                 logicAppRun.status = this.properties.status;
-				// Unlike the action mapper there is no null check here: a run without a
-				// correlation block throws.
-				logicAppRun.correlationId = this.properties.correlation.clientTrackingId;
+				// As in the action mapper, a run without a
+				// correlation block leaves the correlation id null.
+				logicAppRun.correlationId = this.properties.correlation?.clientTrackingId;
 				
 				if (this.properties.error != null)
 				{
@@ -56,8 +56,8 @@ namespace Gallerel.Libraries.Azure.Models.LogicApps
                     operation.status = this.properties.trigger.status;
                     operation.startTime = this.properties.trigger.startTime;
                     operation.endTime = this.properties.trigger.endTime;
-                    // Also unguarded: a trigger without correlation throws.
-                    operation.trackingId = this.properties.trigger.correlation.clientTrackingId;
+                    // A trigger without correlation leaves the tracking id null.
+                    operation.trackingId = this.properties.trigger.correlation?.clientTrackingId;
 
                     if (this.properties.trigger.inputsLink != null)
                     {
