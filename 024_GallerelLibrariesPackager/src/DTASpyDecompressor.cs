@@ -27,15 +27,15 @@ public sealed class DTASpyDecompressor
 
     public StreamReader DecompressMessageStreamReader(byte[] bytes)
     {
-        return new StreamReader(DecompressMessageStream(bytes));
+        return new StreamReader(DecompressMessageStream(bytes) ?? new MemoryStream());
     }
 
     public Stream DecompressMessageStream(byte[] bytes)
     {
         if (bytes == null || bytes.Length == 0)
         {
-            // Callers get null here, and DecompressMessageStreamReader then passes that null to
-            // StreamReader.
+            // Callers get null here, and DecompressMessageStreamReader then substitutes an empty
+            // stream for StreamReader.
             return null;
         }
         return new BizTalkMessagePartStream(new MemoryStream(bytes), StreamMode.Decode);
@@ -81,7 +81,7 @@ public sealed class DTASpyDecompressor
             sqlBinary = new SqlBinary(sqlBinary.Value.AsSpan(4).ToArray());
         }
 
-        var gzipStream = new GZipStream(new MemoryStream((byte[])sqlBinary), CompressionMode.Decompress);
+        using var gzipStream = new GZipStream(new MemoryStream((byte[])sqlBinary), CompressionMode.Decompress);
         using var memoryStream = new MemoryStream();
         gzipStream.CopyTo(memoryStream);
         memoryStream.Position = 0;
