@@ -157,7 +157,8 @@ namespace Gallerel.Libraries.Common.Windows.Services
             using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(managementScope, objectQuery);
             // Only the first match is used. Service names are unique within Win32_Service, so at
             // most one row is expected.
-            ManagementObject service = managementObjectSearcher.Get().Cast<ManagementObject>().FirstOrDefault();
+            using ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
+            ManagementObject service = managementObjectCollection.Cast<ManagementObject>().FirstOrDefault();
 
             if (service != null)
             {
@@ -439,11 +440,10 @@ namespace Gallerel.Libraries.Common.Windows.Services
                 methodParams[WMI_PROPERTY_START_MODE] = "Disabled";
             }
 
-            // The ReturnValue from ChangeStartMode is not inspected. True means only that the call
-            // did not throw.
-            service.InvokeMethod("ChangeStartMode", methodParams, null);
+            // True means the call did not throw and ChangeStartMode returned zero.
+            ManagementBaseObject outParams = service.InvokeMethod("ChangeStartMode", methodParams, null);
 
-            return true;
+            return outParams != null && Convert.ToUInt32(outParams["ReturnValue"]) == 0;
         }
         #endregion
 
@@ -484,11 +484,11 @@ namespace Gallerel.Libraries.Common.Windows.Services
 
             // SECURITY: After pattern check, escape any remaining single quotes to prevent injection
             // Replace single quotes with escaped quotes to prevent WMI query injection
-            sanitized = sanitized.Replace("'", "''");
+            sanitized = sanitized.Replace("\\", "\\\\").Replace("'", "\\'");
 
             // SECURITY: Enforce strict length limits
             const int MAX_WMI_VALUE_LENGTH = 255;
-            // The length is checked after quote doubling, so a 200-character value with 60 quotes
+            // The length is checked after quote escaping, so a 200-character value with 60 quotes
             // becomes 260 characters and is rejected.
             if (sanitized.Length > MAX_WMI_VALUE_LENGTH)
             {
