@@ -560,13 +560,17 @@ namespace Gallerel.Libraries.Common.Windows.Services
                                 wmiMethodParameters[WMI_PROPERTY_START_MODE] = "Disabled";
                             }
 
-                            wmiService.InvokeMethod("ChangeStartMode", wmiMethodParameters, null);
+                            using (var wmiResult = wmiService.InvokeMethod("ChangeStartMode", wmiMethodParameters, null))
+                            {
+                                if (wmiResult != null && Convert.ToUInt32(wmiResult["ReturnValue"]) != 0)
+                                    return false;
+                            }
                         }
                     }
                 }
             }
             // True means a matching service was found and ChangeStartMode was invoked without
-            // throwing.
+            // throwing and reported success.
             return true;
         }
 
@@ -609,7 +613,7 @@ namespace Gallerel.Libraries.Common.Windows.Services
                 @"'.*'.*\/\*",         // SQL block comment
 
                 // Shell injection
-                @"[;&|`$()]",          // Shell metacharacters
+                @"[;&|`()]",           // Shell metacharacters
 
                 // Control characters and escapes
                 @"[\x00-\x1F\x7F-\x9F]" // Control characters
@@ -621,7 +625,7 @@ namespace Gallerel.Libraries.Common.Windows.Services
                 // Every pattern is tested case-insensitively against the trimmed value, and the
                 // first match throws SecurityException. Example: MyService;x is refused because
                 // the semicolon is in the metacharacter class, as is any name containing
-                // parentheses, a dollar sign or a control character such as a tab.
+                // parentheses or a control character such as a tab.
                 throw new System.Security.SecurityException($"Potentially dangerous WMI value detected and blocked: '{value}'. " +
                     "This may indicate a WMI injection attack attempt.");
             }
