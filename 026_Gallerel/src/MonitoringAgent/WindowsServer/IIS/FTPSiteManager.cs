@@ -67,12 +67,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.IIS
 				{
 					Site site = serverManager.Sites[ftpSiteName];
 
-					// An unknown site name is not an error here: nothing is executed and the
-					// method still returns true.
+					// An unknown site name is reported as failure: nothing is executed and the
+					// method returns false.
 					if (site != null)
 					{
-						// An action other than start, stop or restart is likewise ignored and
-						// reported as success.
+						// An action other than start, stop or restart is likewise not executed and
+						// reported as failure.
 						if (Strings.Compare(action, "start"))
 						{
 							site.GetChildElement("ftpServer").Methods["Start"].CreateInstance().Execute();
@@ -89,6 +89,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer.IIS
 							System.Threading.Thread.Sleep(3000);
 							site.GetChildElement("ftpServer").Methods["Start"].CreateInstance().Execute();
 						}
+						else
+						{
+							return false;
+						}
+					}
+					else
+					{
+						return false;
 					}
 
 					return true;
