@@ -102,7 +102,7 @@ public class ConfigurationController(ILogger<ConfigurationController> logger, IR
          // The body is bound as a single JSON string whose content is the settings JSON, so the
          // client sends the settings document encoded as a string literal. On false, agentSettings
          // is null and deserializationErrors holds the 400 body.
-         var isDeserializationOk = ValidateDeserialization(settings!, out SettingsRoot? agentSettings, out ApiCollectionDto? deserializationErrors);
+         var isDeserializationOk = ValidateDeserialization(settings ?? string.Empty, out SettingsRoot? agentSettings, out ApiCollectionDto? deserializationErrors);
          if (!isDeserializationOk)
          {
             return this.BadRequest(deserializationErrors);
