@@ -12,7 +12,7 @@ namespace Gallerel.Agent.PickupService.Core.HttpTypedClient
     /// Polls, acknowledges and dead-letters Anypoint MQ messages for every enabled source in the
     /// settings.
     /// </summary>
-    public class AnypointMqHttpClient : IAnypointMqHttpClient
+    public class AnypointMqHttpClient : IAnypointMqHttpClient, IDisposable
     {
         private readonly HttpClient _client;
         private readonly ILogger<AnypointMqHttpClient> _logger;
