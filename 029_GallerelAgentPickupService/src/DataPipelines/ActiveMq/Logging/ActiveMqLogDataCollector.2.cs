@@ -82,7 +82,8 @@ public class ActiveMqLogDataCollector : IDataCollector<LogUnionType, AgentSettin
         {
             // Per-configuration hashes let Reload rebuild only the entries whose connection fields
             // changed.
-            _configHashes[config.ConfigurationId] = ComputeConfigurationHash(config);
+            if (_clients.ContainsKey(config.ConfigurationId))
+                _configHashes[config.ConfigurationId] = ComputeConfigurationHash(config);
         }
 
         // Start the background idle watcher.
