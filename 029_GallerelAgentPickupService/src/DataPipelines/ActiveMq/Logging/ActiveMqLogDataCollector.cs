@@ -131,7 +131,10 @@ public class ActiveMqLogDataCollector : IDataCollector<LogUnionType, AgentSettin
         {
             // Seeds the per-configuration hashes that Reload compares against to decide whether a
             // client must be rebuilt.
-            _configHashes[cfg.ConfigurationId] = ComputeConfigurationHash(cfg);
+            if (_clients.ContainsKey(cfg.ConfigurationId))
+            {
+                _configHashes[cfg.ConfigurationId] = ComputeConfigurationHash(cfg);
+            }
         }
 
         // Initialize overall collector hash
@@ -365,9 +368,12 @@ public class ActiveMqLogDataCollector : IDataCollector<LogUnionType, AgentSettin
                 // An id with no stored hash, such as a newly added or previously stopped one,
                 // falls through to here and gets a new client.
                 InitializeClients([cfg]);
-                // Recorded whether or not InitializeClients stored a client, since its failures
-                // are logged rather than thrown.
-                _configHashes[cfg.ConfigurationId] = newCfgHash;
+                // Recorded only when InitializeClients stored a client, since its failures are
+                // logged rather than thrown and a later Reload must retry them.
+                if (_clients.ContainsKey(cfg.ConfigurationId))
+                {
+                    _configHashes[cfg.ConfigurationId] = newCfgHash;
+                }
 
                 // If a writer exists (pipeline active), attach the async listener for this new/updated config
                 if (_writer is not null && _clients.TryGetValue(cfg.ConfigurationId, out var tup))
