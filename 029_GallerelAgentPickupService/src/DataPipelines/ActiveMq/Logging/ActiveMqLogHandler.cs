@@ -32,13 +32,16 @@ public class ActiveMqLogHandler : IErrorHandler, ILogAcknowledgementHandler
             _logger.LogDebug("ActiveMQ configuration changed, updating configs");
 
             // Clear and rebuild config dictionary
-            _configs.Clear();
-
-            foreach (var mq in updatedConfig.Logging.ActiveMQs)
+            lock (_configs)
             {
-                // A later entry with a duplicate ConfigurationId overwrites the earlier one here,
-                // whereas ToDictionary in the constructor would throw on the same duplicate.
-                _configs[mq.ConfigurationId] = mq;
+                _configs.Clear();
+
+                foreach (var mq in updatedConfig.Logging.ActiveMQs)
+                {
+                    // A later entry with a duplicate ConfigurationId overwrites the earlier one here,
+                    // whereas ToDictionary in the constructor would throw on the same duplicate.
+                    _configs[mq.ConfigurationId] = mq;
+                }
             }
 
             _logger.LogDebug("ActiveMQ configurations updated, now have {Count} configurations", _configs.Count);
@@ -92,12 +95,17 @@ public class ActiveMqLogHandler : IErrorHandler, ILogAcknowledgementHandler
                 msg.ActiveMqMessageType?.Raw.NMSMessageId,
                 error);
 
-            // Without a matching config the message is neither dead-lettered nor acknowledged, so
-            // it stays unconfirmed on the broker.
-            if (!_configs.TryGetValue(msg.SourceConfigId, out var cfg))
+            // Without a matching config the message is still dead-lettered and acknowledged, since
+            // the dead-letter producer comes from the message itself.
+            bool configFound;
+            lock (_configs)
+            {
+                configFound = _configs.TryGetValue(msg.SourceConfigId, out _);
+            }
+
+            if (!configFound)
             {
                 _logger.LogError("Config not found for {Id}", msg.SourceConfigId);
-                return;
             }
 
             // The dead-letter failure is held rather than thrown so that the acknowledgement below
