@@ -78,11 +78,11 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
                     ActiveListener = null;
                 }
 
-                Consumer.Close();
-                ConsumerSession.Close();
-                DlqProducer.Close();
-                DlqSession.Close();
-                Connection.Close();
+                try { Consumer.Close(); } catch { /* empty */ }
+                try { ConsumerSession.Close(); } catch { /* empty */ }
+                try { DlqProducer.Close(); } catch { /* empty */ }
+                try { DlqSession.Close(); } catch { /* empty */ }
+                try { Connection.Close(); } catch { /* empty */ }
             }
             catch { /* empty */ }
         }
@@ -119,7 +119,7 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
         InitializeClients(_enabledAmqpConfigs);
         
         // Cache configuration hashes
-        foreach (var cfg in _enabledAmqpConfigs)
+        foreach (var cfg in _enabledAmqpConfigs.Where(c => _clients.ContainsKey(c.ConfigurationId)))
         {
             _configHashes[cfg.ConfigurationId] = ComputeConfigurationHash(cfg);
         }
@@ -182,28 +182,36 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
 
         // Consumer connection & session
         var connection = factory.CreateConnection(cfg.Username, cfg.Password);
-        // Starting before the consumer exists lets delivery begin as soon as a listener is
-        // attached.
-        connection.Start();
-
-        var consumerSession = connection.CreateSession(AcknowledgementMode.ClientAcknowledge);
-        var queue = consumerSession.GetQueue(cfg.Queue);
-        var consumer = consumerSession.CreateConsumer(queue);
-
-        // DLQ session
-        var dlqSession = connection.CreateSession(AcknowledgementMode.AutoAcknowledge);
-        var dlqQueue = dlqSession.GetQueue(cfg.DeadLetterQueue);
-        var dlqProducer = dlqSession.CreateProducer(dlqQueue);
-
-        // Store client state
-        _clients[cfg.ConfigurationId] = new AmqpClientState
+        try
         {
-            Connection = connection,
-            ConsumerSession = consumerSession,
-            Consumer = consumer,
-            DlqSession = dlqSession,
-            DlqProducer = dlqProducer
-        };
+            // Starting before the consumer exists lets delivery begin as soon as a listener is
+            // attached.
+            connection.Start();
+
+            var consumerSession = connection.CreateSession(AcknowledgementMode.ClientAcknowledge);
+            var queue = consumerSession.GetQueue(cfg.Queue);
+            var consumer = consumerSession.CreateConsumer(queue);
+
+            // DLQ session
+            var dlqSession = connection.CreateSession(AcknowledgementMode.AutoAcknowledge);
+            var dlqQueue = dlqSession.GetQueue(cfg.DeadLetterQueue);
+            var dlqProducer = dlqSession.CreateProducer(dlqQueue);
+
+            // Store client state
+            _clients[cfg.ConfigurationId] = new AmqpClientState
+            {
+                Connection = connection,
+                ConsumerSession = consumerSession,
+                Consumer = consumer,
+                DlqSession = dlqSession,
+                DlqProducer = dlqProducer
+            };
+        }
+        catch
+        {
+            try { connection.Close(); } catch { /* empty */ }
+            throw;
+        }
     }
 
     private void AttachListeners()
@@ -451,7 +459,14 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
             return;
         }
 
-        await _reloadLock.WaitAsync(stoppingToken);
+        try
+        {
+            await _reloadLock.WaitAsync(stoppingToken);
+        }
+        catch (OperationCanceledException)
+        {
+            return;
+        }
         try
         {
             _logger.LogInformation("AMQP settings changed; reconciling clients");
@@ -461,8 +476,8 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
             _prevHash = newHash;
 
             // Determine healthy subset through API calls.
-            var healthy = enabled.GetHealthyConfigurationAsync(_logApiService, _logger, SourceName, stoppingToken)
-                .ConfigureAwait(false).GetAwaiter().GetResult();
+            var healthy = await enabled.GetHealthyConfigurationAsync(_logApiService, _logger, SourceName, stoppingToken)
+                .ConfigureAwait(false);
 
             // Only healthy configurations stay active; enabled ones rejected by the API check are
             // stopped by the removal pass below.
@@ -498,7 +513,8 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
                 }
                 
                 InitializeClients([cfg]); // (re)create with new settings
-                _configHashes[cfg.ConfigurationId] = currentHash;
+                if (_clients.ContainsKey(cfg.ConfigurationId))
+                    _configHashes[cfg.ConfigurationId] = currentHash;
                 
                 // A client added before GetDataAsync gets no listener here; the first GetDataAsync
                 // attaches listeners for all of _configs.
@@ -507,6 +523,10 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
                     AttachListener(cfg, newState);
                 }
             }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "AMQP reload failed");
         }
         finally
         {
