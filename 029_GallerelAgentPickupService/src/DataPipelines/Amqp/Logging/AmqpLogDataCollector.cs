@@ -102,8 +102,8 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
                     Consumer.Listener -= ActiveListener; // remove callback first
                     ActiveListener = null;
                 }
-                Consumer.Close();
-                ConsumerSession.Close();
+                try { Consumer.Close(); } catch { /* swallow any cleanup errors */ }
+                try { ConsumerSession.Close(); } catch { /* swallow any cleanup errors */ }
                 Connection.Close();
             }
             catch { /* swallow any cleanup errors */ }
@@ -253,22 +253,30 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
         var nmsConnectionFactory = AmqpDeadLetter.CreateFactory(cfg.ConnectionString);
         var connection = nmsConnectionFactory.CreateConnection(cfg.Username, cfg.Password);
 
-        // Start connection BEFORE creating session
-        connection.Start();
-
-        // With IndividualAcknowledge each message stays unsettled until Acknowledge is called on
-        // it. In this class only DeadLetterAsync does that; the text path passes the message on as
-        // RawMessage without acknowledging it.
-        var consumerSession = connection.CreateSession(NMS.AcknowledgementMode.IndividualAcknowledge);
-        var queue = consumerSession.GetQueue(cfg.Queue);
-        var consumer = consumerSession.CreateConsumer(queue);
-
-        _clients[cfg.ConfigurationId] = new AmqpClientState
+        try
         {
-            Connection = connection,
-            ConsumerSession = consumerSession,
-            Consumer = consumer
-        };
+            // Start connection BEFORE creating session
+            connection.Start();
+
+            // With IndividualAcknowledge each message stays unsettled until Acknowledge is called on
+            // it. In this class only DeadLetterAsync does that; the text path passes the message on as
+            // RawMessage without acknowledging it.
+            var consumerSession = connection.CreateSession(NMS.AcknowledgementMode.IndividualAcknowledge);
+            var queue = consumerSession.GetQueue(cfg.Queue);
+            var consumer = consumerSession.CreateConsumer(queue);
+
+            _clients[cfg.ConfigurationId] = new AmqpClientState
+            {
+                Connection = connection,
+                ConsumerSession = consumerSession,
+                Consumer = consumer
+            };
+        }
+        catch
+        {
+            try { connection.Close(); } catch { /* swallow any cleanup errors */ }
+            throw;
+        }
     }
 
     /// <summary>
@@ -657,7 +665,7 @@ public class AmqpLogDataCollector : IDataCollector<LogUnionType, AgentSettingsMo
                 var newCfgHash = ComputeConfigurationHash(cfg);
                 if (_configHashes.TryGetValue(cfg.ConfigurationId, out var oldHash))
                 {
-                    if (oldHash == newCfgHash)
+                    if (oldHash == newCfgHash && _clients.ContainsKey(cfg.ConfigurationId))
                     {
                         continue; // No change for this queue/broker
                     }
