@@ -34,11 +34,14 @@ public class AmqpMqLogHandler : IErrorHandler, ILogAcknowledgementHandler
 
             // The map is cleared and refilled in place, so a message whose config was removed by a
             // change is no longer found by HandleErrorAsync.
-            _configs.Clear();
-
-            foreach (AMQPConfiguration config in updatedConfig.Logging.Amqps)
+            lock (_configs)
             {
-                _configs[config.ConfigurationId] = config;
+                _configs.Clear();
+
+                foreach (AMQPConfiguration config in updatedConfig.Logging.Amqps)
+                {
+                    _configs[config.ConfigurationId] = config;
+                }
             }
         });
     }
@@ -63,7 +66,13 @@ public class AmqpMqLogHandler : IErrorHandler, ILogAcknowledgementHandler
     {
         _logger.LogDebug("Handling error for message {MessageId} from config {ConfigId}: {Error}", message.AmqpMessageType?.RawMessage.NMSMessageId, message.SourceConfigId, error);
 
-        if (!_configs.TryGetValue(message.SourceConfigId, out AMQPConfiguration? cfg))
+        AMQPConfiguration? cfg;
+        lock (_configs)
+        {
+            _configs.TryGetValue(message.SourceConfigId, out cfg);
+        }
+
+        if (cfg is null)
         {
             _logger.LogError("Config not found for {Id}", message.SourceConfigId);
             // Without a config there is no dead-letter queue to use, so the message is neither
