@@ -134,7 +134,7 @@ public class AnypointMqHttpClient : IAnypointMqHttpClient
             : "https://mq-{0}.anypoint.mulesoft.com/api/v1/";
 
         var baseUri = new Uri(string.Format(baseAddress, regionId), UriKind.Absolute);
-        var requestUri = new Uri(baseUri, $"/queues/{queue}/messages/consumers");
+        var requestUri = new Uri(baseUri, $"queues/{queue}/messages/consumers");
 
         using var req = new HttpRequestMessage(HttpMethod.Post, requestUri);
         req.Headers.Add("x-organization-id", organizationId);
@@ -168,7 +168,7 @@ public class AnypointMqHttpClient : IAnypointMqHttpClient
             : "https://mq-{0}.anypoint.mulesoft.com/api/v1/";
 
         var baseUri = new Uri(string.Format(baseAddress, regionId), UriKind.Absolute);
-        var requestUri = new Uri(baseUri, "/messages/ack");
+        var requestUri = new Uri(baseUri, "messages/ack");
 
         using var req = new HttpRequestMessage(HttpMethod.Post, requestUri);
         req.Headers.Add("x-organization-id", organizationId);
@@ -197,7 +197,7 @@ public class AnypointMqHttpClient : IAnypointMqHttpClient
             : "https://mq-{0}.anypoint.mulesoft.com/api/v1/";
 
         var baseUri = new Uri(string.Format(baseAddress, regionId), UriKind.Absolute);
-        var requestUri = new Uri(baseUri, $"/queues/{queue}/messages");
+        var requestUri = new Uri(baseUri, $"queues/{queue}/messages");
 
         using var req = new HttpRequestMessage(HttpMethod.Post, requestUri);
         req.Headers.Add("x-organization-id", organizationId);
