@@ -1,4 +1,6 @@
-// Stand-in for Azure.Storage.Blobs.Batch (not served): BlobBatchClient deletes the blobs one request each through Azure.Storage.Blobs instead of one batch request.
+// Stand-in for Azure.Storage.Blobs.Batch (not served): BlobBatchClient submits a BlobBatch by deleting its blobs one request each through Azure.Storage.Blobs instead of one batch request.
+using System.Diagnostics.CodeAnalysis;
+using Azure.Core;
 using Azure.Storage.Blobs.Models;
 
 namespace Azure.Storage.Blobs.Specialized
@@ -9,29 +11,91 @@ namespace Azure.Storage.Blobs.Specialized
 
         public BlobBatchClient(BlobServiceClient serviceClient) => _serviceClient = serviceClient;
 
+        public virtual BlobBatch CreateBatch() => new();
+
         /// <summary>
-        /// Deletes each blob and returns one response per URI, in order; a blob the service refuses
-        /// (for example 404, already gone) gives that refusal's response instead of an exception.
+        /// Deletes each blob of the batch, in order, and fills in the response its DeleteBlob gave;
+        /// a blob the service refuses (for example 404, already gone) gets that refusal's response,
+        /// which is thrown only with throwOnAnyFailure (as an AggregateException).
         /// </summary>
-        public virtual async Task<Response[]> DeleteBlobsAsync(IEnumerable<Uri> blobUris, DeleteSnapshotsOption snapshotsOption = default, CancellationToken cancellationToken = default)
+        public virtual async Task<Response> SubmitBatchAsync(BlobBatch batch, bool throwOnAnyFailure = false, CancellationToken cancellationToken = default)
         {
-            var responses = new List<Response>();
-            foreach (var uri in blobUris)
+            var failures = new List<Exception>();
+            foreach (var (uri, snapshotsOption, response) in batch.Deletes)
             {
                 var blob = new BlobUriBuilder(uri);
                 var client = _serviceClient.GetBlobContainerClient(blob.BlobContainerName).GetBlobClient(blob.BlobName);
                 try
                 {
-                    responses.Add(await client.DeleteAsync(snapshotsOption, cancellationToken: cancellationToken).ConfigureAwait(false));
+                    response.Live = await client.DeleteAsync(snapshotsOption, cancellationToken: cancellationToken).ConfigureAwait(false);
                 }
                 catch (RequestFailedException ex) when (ex.GetRawResponse() is { } refused)
                 {
-                    responses.Add(refused);
+                    response.Live = refused;
+                    failures.Add(ex);
                 }
             }
 
-            return responses.ToArray();
+            if (throwOnAnyFailure && failures.Count > 0)
+            {
+                throw new AggregateException(failures);
+            }
+
+            return new DelayedResponse { BatchStatus = 202 };
         }
+    }
+
+    /// <summary>The deletes of one batch, each with the response handed out for it.</summary>
+    public class BlobBatch : IDisposable
+    {
+        internal List<(Uri Uri, DeleteSnapshotsOption SnapshotsOption, DelayedResponse Response)> Deletes { get; } = [];
+
+        public virtual Response DeleteBlob(Uri blobUri, DeleteSnapshotsOption snapshotsOption = default)
+        {
+            var response = new DelayedResponse();
+            Deletes.Add((blobUri, snapshotsOption, response));
+            return response;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>A sub-response that answers once its batch was submitted, or the batch's own answer.</summary>
+    internal sealed class DelayedResponse : Response
+    {
+        public Response? Live { get; set; }
+
+        public int BatchStatus { get; init; }
+
+        private Response Sent => Live ?? throw new InvalidOperationException("The batch has not been submitted yet.");
+
+        public override int Status => Live is null && BatchStatus != 0 ? BatchStatus : Sent.Status;
+
+        public override string ReasonPhrase => Live?.ReasonPhrase ?? string.Empty;
+
+        public override Stream? ContentStream { get => Live?.ContentStream; set => Sent.ContentStream = value; }
+
+        public override string ClientRequestId { get => Live?.ClientRequestId ?? string.Empty; set => Sent.ClientRequestId = value; }
+
+        public override void Dispose() => Live?.Dispose();
+
+        protected override bool TryGetHeader(string name, [NotNullWhen(true)] out string? value)
+        {
+            value = null;
+            return Live is not null && Live.Headers.TryGetValue(name, out value);
+        }
+
+        protected override bool TryGetHeaderValues(string name, [NotNullWhen(true)] out IEnumerable<string>? values)
+        {
+            values = null;
+            return Live is not null && Live.Headers.TryGetValues(name, out values);
+        }
+
+        protected override bool ContainsHeader(string name) => Live is not null && Live.Headers.Contains(name);
+
+        protected override IEnumerable<HttpHeader> EnumerateHeaders() => Live is null ? [] : Live.Headers;
     }
 
     public static class BlobBatchExtensions

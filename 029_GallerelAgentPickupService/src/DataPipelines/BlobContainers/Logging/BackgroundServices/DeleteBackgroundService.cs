@@ -104,8 +104,12 @@ public class DeleteBackgroundService : BackgroundService
                 {
                     // DeleteSnapshotsOption.IncludeSnapshots is needed; without it a blob that has
                     // snapshots cannot be deleted.
-                    Response[] responses = await client
-                        .DeleteBlobsAsync(uris, Azure.Storage.Blobs.Models.DeleteSnapshotsOption.IncludeSnapshots, ct)
+                    using BlobBatch blobBatch = client.CreateBatch();
+                    Response[] responses = uris
+                        .Select(u => blobBatch.DeleteBlob(u, Azure.Storage.Blobs.Models.DeleteSnapshotsOption.IncludeSnapshots))
+                        .ToArray();
+                    await client
+                        .SubmitBatchAsync(blobBatch, throwOnAnyFailure: false, ct)
                         .ConfigureAwait(false);
                 
                     _logger.LogDebug("DeleteBlobsAsync completed, processing {ResponseCount} responses", responses.Length);
