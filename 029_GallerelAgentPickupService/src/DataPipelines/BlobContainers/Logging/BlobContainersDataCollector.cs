@@ -80,24 +80,24 @@ public class BlobContainersDataCollector : IDataCollector<LogUnionType, AgentSet
         _logger.LogDebug("GetDataAsync called for BlobContainers with {ConfigCount} configurations",
             _enabledBlobConfigs.Count);
 
-        // The healthy result replaces the field, so the next call starts from this list, not from
-        // settings; only Reload reads settings again.
-        _enabledBlobConfigs = await _enabledBlobConfigs.GetHealthyConfigurationAsync(_logApiService, _logger, SourceName, stoppingToken);
+        // The healthy result is kept for this call only, so the next call checks every enabled
+        // source again; only Reload reads settings again.
+        var healthyConfigs = await _enabledBlobConfigs.GetHealthyConfigurationAsync(_logApiService, _logger, SourceName, stoppingToken);
 
         // This check also keeps MaxDegreeOfParallelism above zero, which ParallelOptions requires.
-        if (_enabledBlobConfigs.Count == 0)
+        if (healthyConfigs.Count == 0)
         {
             _logger.LogDebug("No {SourceName} sources configured or Enabled. Skipping.", SourceName);
             return false;
         }
 
         _logger.LogDebug("Found {HealthyCount} healthy BlobContainer configurations",
-            _enabledBlobConfigs.Count);
+            healthyConfigs.Count);
 
         // At most 4 containers are scanned at once; with 2 sources the limit is 2.
         var options = new ParallelOptions
         {
-            MaxDegreeOfParallelism = Math.Min(4, _enabledBlobConfigs.Count),
+            MaxDegreeOfParallelism = Math.Min(4, healthyConfigs.Count),
             CancellationToken = stoppingToken
         };
 
@@ -106,7 +106,7 @@ public class BlobContainersDataCollector : IDataCollector<LogUnionType, AgentSet
         int anyEmitted = 0;
         try
         {
-            await Parallel.ForEachAsync(_enabledBlobConfigs, options, async (cfg, ct) =>
+            await Parallel.ForEachAsync(healthyConfigs, options, async (cfg, ct) =>
             {
                 var emittedEvents = await ProcessContainerAsync(cfg, writer, ct);
                 // Containers run concurrently, so the flag is set atomically and only ever moves
@@ -150,11 +150,20 @@ public class BlobContainersDataCollector : IDataCollector<LogUnionType, AgentSet
             return;
         }
 
-        await _reloadLock.WaitAsync(stoppingToken);
+        try
+        {
+            await _reloadLock.WaitAsync(stoppingToken);
+        }
+        catch (OperationCanceledException)
+        {
+            _logger.LogDebug("Reload of BlobContainers cancelled");
+            return;
+        }
+        var previousHash = _prevHash;
         try
         {
             // The hash is stored before the health check, so repeating the same settings does not
-            // trigger another reload.
+            // trigger another reload unless this one fails.
             _prevHash = newHash;
 
             _logger.LogInformation("Configuration hash changed - reloading blob container configs");
@@ -196,6 +205,11 @@ public class BlobContainersDataCollector : IDataCollector<LogUnionType, AgentSet
 
             _logger.LogInformation("Reload complete. Now tracking {ContainerCount} container clients, {BatchCount} batch clients",
                 _containerClients.Count, _batchClients.Count);
+        }
+        catch (Exception ex)
+        {
+            _prevHash = previousHash;
+            _logger.LogError(ex, "Error reloading blob container configs");
         }
         finally
         {
@@ -352,12 +366,24 @@ public class BlobContainersDataCollector : IDataCollector<LogUnionType, AgentSet
 
                         // On a bounded channel this waits for room, so a slow consumer throttles
                         // the scan.
-                        await writer.WriteAsync(evt, ct);
+                        try
+                        {
+                            await writer.WriteAsync(evt, ct);
+                        }
+                        catch
+                        {
+                            _queuedBlobs.TryRemove(uniqueKey, out _);
+                            throw;
+                        }
                         wroteAny = true;
                         blobsQueued++;
 
                         _logger.LogDebug("Enqueued blob {BlobName} from {Container} (Size: {Size} bytes, EventNumber: {EventNumber})",
                             blobItem.Name, configuration.ContainerName, blobSize, eventNumber);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        throw;
                     }
                     catch (Exception exItem)
                     {
