@@ -20,7 +20,7 @@ public class BlobContainersDataHandler : IErrorHandler, ILogAcknowledgementHandl
     private readonly ILogger<BlobContainersDataHandler> _logger;
     private readonly IBlobAdminService _adminService;
     private readonly ChannelWriter<DeleteMessage> _deleteWriter;
-    private readonly Dictionary<Guid, BlobStorageConfiguration> _configs;
+    private volatile Dictionary<Guid, BlobStorageConfiguration> _configs;
 
     /// <summary>
     /// Creates the handler and keeps its configurations in sync with settings changes.
@@ -49,13 +49,14 @@ public class BlobContainersDataHandler : IErrorHandler, ILogAcknowledgementHandl
         optionsMonitor.OnChange(updatedConfig =>
         {
             _logger.LogDebug("Configuration change detected, updating {ConfigCount} BlobContainer configs", updatedConfig.Logging.BlobContainers.Count);
-            // Clearing first drops configurations removed from settings; without it their ids
+            // Building a fresh set drops configurations removed from settings; without it their ids
             // would keep resolving to stale entries.
-            _configs.Clear();
+            var configs = new Dictionary<Guid, BlobStorageConfiguration>();
             foreach (var blobConfig in updatedConfig.Logging.BlobContainers)
             {
-                _configs[blobConfig.ConfigurationId] = blobConfig;
+                configs[blobConfig.ConfigurationId] = blobConfig;
             }
+            _configs = configs;
         });
     }
 
@@ -115,7 +116,7 @@ public class BlobContainersDataHandler : IErrorHandler, ILogAcknowledgementHandl
         }
 
         // Every path below invokes OnProcessingComplete exactly once: after a successful move,
-        // when the configuration is missing, and when the move throws.
+        // when the configuration is missing, and when the move fails or throws.
         try
         {
             _logger.LogDebug("HandleErrorAsync: Error processing {Blob}: {Error}", message.BlobStorageMessageType.StorageBlob.FullName, error);
@@ -128,7 +129,12 @@ public class BlobContainersDataHandler : IErrorHandler, ILogAcknowledgementHandl
                     message.SourceConfigId, message.BlobStorageMessageType.StorageBlob.FullName, config.BackoutContainerName);
 
                 // Use the clients from the BlobStorageMessageType (contains both InProcess and BackoutContainer clients)
-                await _adminService.MoveBlobAsync(message.BlobStorageMessageType.BackoutBlobContainerClient, message.BlobStorageMessageType.InProcessBlobClient, config, token);
+                if (!await _adminService.MoveBlobAsync(message.BlobStorageMessageType.BackoutBlobContainerClient, message.BlobStorageMessageType.InProcessBlobClient, config, token))
+                {
+                    _logger.LogError("Failed to move blob {Blob} to backout (will retry on next scan). Original error: {Error}", message.BlobStorageMessageType.StorageBlob.FullName, error);
+                    message.OnProcessingComplete?.Invoke();
+                    return;
+                }
                 // Tracking is released only after MoveBlobAsync returns, so the blob stays tracked
                 // while it is being moved.
                 _logger.LogInformation("Moved blob {BlobName} to backout container (Original error: {Error})", message.BlobStorageMessageType.StorageBlob.FullName, error);
