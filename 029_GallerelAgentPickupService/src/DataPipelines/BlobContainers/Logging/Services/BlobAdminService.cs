@@ -110,10 +110,10 @@ public class BlobAdminService : IBlobAdminService
 
             // Move the file to Backout Blob Container
             _logger.LogDebug("Starting copy operation from {SourceUri} to backout container", sourceBlob.Uri);
-            // StartCopyFromUriAsync only starts the copy and does not wait for it to finish. The
-            // source is deleted right after, so the move assumes the copy reads the source before
-            // it disappears.
-            await targetBlob.StartCopyFromUriAsync(sourceBlob.Uri, cancellationToken: stoppingToken);
+            // StartCopyFromUriAsync only starts the copy, so the move waits for the copy to finish
+            // before the source is deleted.
+            CopyFromUriOperation copyOperation = await targetBlob.StartCopyFromUriAsync(sourceBlob.Uri, cancellationToken: stoppingToken);
+            await copyOperation.WaitForCompletionAsync(stoppingToken);
 
             // Delete Source Blob
             _logger.LogDebug("Deleting source blob {BlobName} after copy", sourceBlob.Name);
