@@ -558,6 +558,7 @@ namespace Gallerel.Agent.PickupService.DataPipelines.EventHubs.Logging
                 catch (Exception ex)
                 {
                     _logger.LogWarning(ex, "Error stopping processor {Id}", configId);
+                    _processors.TryAdd(configId, processor);
                 }
             }
         }
@@ -586,9 +587,9 @@ namespace Gallerel.Agent.PickupService.DataPipelines.EventHubs.Logging
             _logger.LogDebug("Disposing EventHubsDataCollector");
             // Canceling the root source also cancels every linked token, so any processor start
             // still in progress is abandoned.
-            _rootCts.CancelAsync();
+            _rootCts.Cancel();
 
-            StopAllProcessorsAsync().ConfigureAwait(false);
+            StopAllProcessorsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
 
             _rootCts.Dispose();
         }
