@@ -200,7 +200,7 @@ namespace Gallerel.Agent.PickupService.DataPipelines.FileSource.Logging
                                     }
                                 });
                         }
-                        catch (Exception ex)
+                        catch (Exception ex) when (ex is not OperationCanceledException)
                         {
                             _logger.LogError(ex, "Error in file source configuration {Config}", cfg.ConfigurationId);
                         }
