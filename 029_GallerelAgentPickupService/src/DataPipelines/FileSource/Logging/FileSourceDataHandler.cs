@@ -1,3 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
@@ -45,10 +47,13 @@ public class FileSourceDataHandler : IErrorHandler, ILogAcknowledgementHandler
             _logger.LogDebug("Configuration change detected, updating {ConfigCount} FileSource configs", updatedConfig.Logging.Files.Count);
             // Clearing before refilling means a config removed from settings is dropped, so errors
             // or acks for its files then take the config-not-found paths.
-            _configs.Clear();
-            foreach (var config in updatedConfig.Logging.Files)
+            lock (_configs)
             {
-                _configs[config.ConfigurationId] = config;
+                _configs.Clear();
+                foreach (var config in updatedConfig.Logging.Files)
+                {
+                    _configs[config.ConfigurationId] = config;
+                }
             }
         });
     }
@@ -80,7 +85,7 @@ public class FileSourceDataHandler : IErrorHandler, ILogAcknowledgementHandler
             }
 
             // Gets the FileConfig from the dictionary.
-            if (!_configs.TryGetValue(message.SourceConfigId, out var messageConfiguration))
+            if (!TryGetConfig(message.SourceConfigId, out var messageConfiguration))
             {
                 _logger.LogError("Config not found for {Id}", message.SourceConfigId);
                 return;
@@ -154,7 +159,7 @@ public class FileSourceDataHandler : IErrorHandler, ILogAcknowledgementHandler
 
             // Reached only after the delete threw; the backout folder needs the config, and
             // without it the file can only be quarantined where it is.
-            if (!_configs.TryGetValue(message.SourceConfigId, out var messageConfiguration))
+            if (!TryGetConfig(message.SourceConfigId, out var messageConfiguration))
             {
                 _logger.LogError("Config not found for acknowledged file {FilePath} (ConfigId: {ConfigId}). Attempting in-place quarantine.",
                     fullPath, message.SourceConfigId);
@@ -186,6 +191,14 @@ public class FileSourceDataHandler : IErrorHandler, ILogAcknowledgementHandler
             {
                 message.OnProcessingComplete?.Invoke();
             }
+        }
+    }
+
+    private bool TryGetConfig(Guid configId, [MaybeNullWhen(false)] out FileConfig config)
+    {
+        lock (_configs)
+        {
+            return _configs.TryGetValue(configId, out config);
         }
     }
 
