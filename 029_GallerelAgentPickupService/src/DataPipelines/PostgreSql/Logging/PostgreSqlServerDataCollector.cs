@@ -282,11 +282,16 @@ public class PostgreSqlServerDataCollector : IDataCollector<LogUnionType, AgentS
                 var created = rdr.GetDateTime(1);
                 var logEventJson = rdr.GetString(2);
 
-                // A row with empty or blank JSON is skipped before the watermark check, so it does
-                // not move the watermark.
+                // A row with empty or blank JSON is not written, but it still moves the watermark.
                 if (string.IsNullOrWhiteSpace(logEventJson))
                 {
                     this._logger.LogWarning("Empty JSON for row {Id}, skipping", id);
+                    if (created > maxCreated || (created == maxCreated && id > maxId))
+                    {
+                        maxCreated = created;
+                        maxId = id;
+                    }
+
                     continue;
                 }
 
