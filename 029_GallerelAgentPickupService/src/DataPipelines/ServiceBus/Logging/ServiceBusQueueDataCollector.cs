@@ -248,6 +248,7 @@ public class ServiceBusQueueDataCollector : IDataCollector<LogUnionType, AgentSe
         // GetProcessor has already logged the failure, and it returns nulls in that case.
         if (processor is null || client is null)
         {
+            linkedCts.Dispose();
             return false;
         }
 
@@ -349,9 +350,10 @@ public class ServiceBusQueueDataCollector : IDataCollector<LogUnionType, AgentSe
 
     private (ServiceBusProcessor Processor, ServiceBusSender BackoutSender, ServiceBusClient Client) GetProcessor(ServiceBusQueueConfiguration cfg)
     {
+        ServiceBusClient? client = null;
         try
         {
-            var client = ServiceBusClientHelper.CreateServiceBusClient(cfg, _logger)
+            client = ServiceBusClientHelper.CreateServiceBusClient(cfg, _logger)
                 ?? throw new InvalidOperationException("Failed to create ServiceBusClient - returned null");
 
             ServiceBusSender? backoutSender = null;
@@ -374,6 +376,7 @@ public class ServiceBusQueueDataCollector : IDataCollector<LogUnionType, AgentSe
         catch (Exception ex)
         {
             _logger.LogError(ex, "Creating processor failed for ServiceBusQueue configuration '{ConfigName}', queue: '{Queue}'. Processor will not be started.", cfg.DisplayName, cfg.Queue);
+            client?.DisposeAsync().AsTask().GetAwaiter().GetResult();
             // The caller treats a null processor or client as "not started".
             return (null, null, null);
         }
@@ -429,11 +432,21 @@ public class ServiceBusQueueDataCollector : IDataCollector<LogUnionType, AgentSe
     public void Dispose()
     {
         _logger.LogDebug("Disposing ServiceBusQueueDataCollector, disposing {ProcessorCount} processors", _processors.Count);
-        _rootCts.CancelAsync();
+        _rootCts.Cancel();
+        var stops = new List<System.Threading.Tasks.Task>();
         // The keys are copied because StopProcessorAsync removes entries while this loop runs.
         foreach (var id in _processors.Keys.ToList())
         {
-            StopProcessorAsync(id).ConfigureAwait(false);
+            stops.Add(StopProcessorAsync(id));
+        }
+
+        try
+        {
+            System.Threading.Tasks.Task.WhenAll(stops).GetAwaiter().GetResult();
+        }
+        catch (Exception ex)
+        {
+            _logger.LogWarning(ex, "Error stopping ServiceBusQueue processors during dispose");
         }
 
         _rootCts.Dispose();
