@@ -292,9 +292,17 @@ public class SqlServerDataCollector : IDataCollector<LogUnionType, AgentSettings
                 var created = rdr.GetDateTimeOffset(1);
                 var json = rdr.GetString(2);
 
+                // Update max (lexicographic compare on (Created,Id))
+                if (created > maxCreated ||
+                    (created == maxCreated && id > maxId))
+                {
+                    maxCreated = created;
+                    maxId = id;
+                }
+
                 // Rows with blank JSON are skipped without being written. Because the max update
-                // comes later in the loop, a skipped row also does not move the watermark. If such
-                // rows are returned again, they are read again.
+                // comes first in the loop, a skipped row still moves the watermark, so it is not
+                // read again.
                 if (string.IsNullOrWhiteSpace(json))
                 {
                     _logger.LogWarning("Empty JSON for row {Id}, skipping", id);
@@ -323,23 +331,15 @@ public class SqlServerDataCollector : IDataCollector<LogUnionType, AgentSettings
                 await writer.WriteAsync(union, stoppingToken);
                 wroteAny = true;
                 rowCount++;
-
-                // Update max (lexicographic compare on (Created,Id))
-                if (created > maxCreated ||
-                    (created == maxCreated && id > maxId))
-                {
-                    maxCreated = created;
-                    maxId = id;
-                }
             }
 
             _logger.LogDebug("Read {RowCount} rows from SqlServer config {ConfigId}",
                 rowCount, cfg.ConfigurationId);
 
             // Advance watermark if we saw any rows
-            if (maxCreated != lastCreated || maxId != lastId)
+            if ((maxCreated != lastCreated || maxId != lastId) &&
+                _watermarks.TryUpdate(cfg.ConfigurationId, (maxCreated, maxId), (lastCreated, lastId)))
             {
-                _watermarks[cfg.ConfigurationId] = (maxCreated, maxId);
                 _logger.LogDebug("Updated watermark for config {ConfigId}: maxCreated={MaxCreated}, maxId={MaxId}",
                     cfg.ConfigurationId, maxCreated, maxId);
             }
