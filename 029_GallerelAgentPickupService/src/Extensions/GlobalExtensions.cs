@@ -198,14 +198,17 @@ public static class GlobalExtensions
                     sourceName,
                     config.ConfigurationId);
 
-                // The config is added before the connection string check, so a blank string is
-                // logged as an error but the config is still kept.
-                validConfigs.Add(config);
-
+                // The connection string is checked before the config is added, so a blank string is
+                // logged as an error and the config is dropped.
                 if (string.IsNullOrWhiteSpace(config.ConfigurationDatabaseConnectionString))
+                {
                     logger.LogError(
                         "{SourceName} configuration {ConfigId} has an empty ConnectionString",
                         sourceName, config.ConfigurationId);
+                    continue;
+                }
+
+                validConfigs.Add(config);
 
                 continue;
             }
