@@ -128,6 +128,10 @@ public static class GlobalExtensions
                 for (var i = match.Groups.Count - 1; i > 0; i--)
                 {
                     var grp = match.Groups[i];
+                    if (!grp.Success)
+                    {
+                        continue;
+                    }
 
                     mvalue = mvalue.Remove(grp.Index - match.Index, grp.Length);
                     mvalue = mvalue.Insert(grp.Index - match.Index, "{" + grp.Name + "}");
@@ -184,6 +188,7 @@ public static class GlobalExtensions
 
         foreach (var config in configs)
         {
+            ct.ThrowIfCancellationRequested();
             // Configurations that use the configuration database are kept without calling LogAPI.
             if (config.UseConfigurationDatabase)
             {
