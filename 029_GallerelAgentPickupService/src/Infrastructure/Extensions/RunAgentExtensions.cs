@@ -475,11 +475,14 @@ public static class RunAgentExtensions {
             return;
         }
 
+        var index = 0;
+
         foreach (var jToken in mqToken) {
             var logApi = (string)jToken["LogAPI"];
+            var configIndex = 0;
 
             foreach (var jConfig in mqConfigurations) {
-                if (jConfig != null) {
+                if (configIndex++ == index && jConfig != null) {
                     jConfig.LogAPI = new LogApi {
                         LogApiBaseUrl = logApi
                     };
@@ -491,6 +494,8 @@ public static class RunAgentExtensions {
                     jConfig.LogAPI.ClientSecret = string.Empty;
                 }
             }
+
+            index++;
         }
     }
 
