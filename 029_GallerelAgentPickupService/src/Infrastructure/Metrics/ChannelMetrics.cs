@@ -141,9 +141,12 @@ public static class ChannelMetrics
     /// </summary>
     private static void CleanupOldTimestamps(ConcurrentQueue<DateTimeOffset> timestamps, DateTimeOffset now)
     {
-        while (timestamps.TryPeek(out var oldest) && now - oldest > _metricWindow)
+        lock (timestamps)
         {
-            timestamps.TryDequeue(out _);
+            while (timestamps.TryPeek(out var oldest) && now - oldest > _metricWindow)
+            {
+                timestamps.TryDequeue(out _);
+            }
         }
     }
 }
