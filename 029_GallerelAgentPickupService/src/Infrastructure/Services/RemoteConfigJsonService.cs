@@ -267,7 +267,7 @@ public class RemoteConfigJsonService : Gallerel.Agent.Core.Abstractions.IRemoteC
         // current source (for example "Replace Rules (3)").
         innerTabs.AddSchemaInContainer(
             "replaceRules",
-            $"<i class=\\\"fas fa-exchange-alt\\\"></i><i class=\"fas fa-exchange-alt\"></i> Replace Rules ({{{{$AutoField.this.{prop}[$index].ReplaceRules.length }}}})",
+            $"<i class=\"fas fa-exchange-alt\"></i> Replace Rules ({{{{$AutoField.this.{prop}[$index].ReplaceRules.length }}}})",
             [
                 new SchemaRepeatWithTestId(
                     "ReplaceRules",
