@@ -107,7 +107,7 @@ public class LogProcessingService : AgentBackgroundService<SettingsModel>
 				tail.Add(item);
 			}
 			if (tail.Count > 0)
-				await FlushBatch(tail, cancellationToken).ConfigureAwait(false);
+				await FlushBatch(tail, CancellationToken.None).ConfigureAwait(false);
 		}
 	}
 
