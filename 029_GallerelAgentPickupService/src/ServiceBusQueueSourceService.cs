@@ -62,9 +62,12 @@ public class ServiceBusQueueSourceService(
 
         // 1) Stop all running processors that are no longer present
         //    (we stop by SourceConfigId; config identity)
-        var toStop = _processors.Keys.Except(enabled.Select(c => c.SourceConfigId)).ToList();
-        // An id that is still present keeps its running processor even if its queue or connection
-        // string changed, because step 3 skips known ids.
+        var toStop = _processors.Keys.Except(enabled
+            .Where(c => _configs.Any(o => o.SourceConfigId == c.SourceConfigId
+                && o.Queue == c.Queue && o.ConnectionString == c.ConnectionString))
+            .Select(c => c.SourceConfigId)).ToList();
+        // An id whose queue or connection string changed is stopped here too, so step 3 starts it
+        // again with the new settings.
         foreach (var id in toStop)
         {
             await StopProcessorAsync(id).ConfigureAwait(false);
