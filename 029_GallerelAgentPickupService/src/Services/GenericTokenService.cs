@@ -131,9 +131,13 @@ public class GenericTokenService
             throw new InvalidOperationException("Access token is null or empty");
         }
 
-        // A missing expires_in falls back to 600 seconds. GetInt32 throws if the value is not a
-        // JSON number, for example a quoted string.
-        var expiresInSeconds = (jsonResponse.TryGetProperty("expires_in", out var expiresElement) ? expiresElement.GetInt32() : (int?)null) ?? 600;
+        // A missing expires_in falls back to 600 seconds. A quoted numeric string is accepted as
+        // well; a string that does not parse also falls back to 600 seconds.
+        var expiresInSeconds = (jsonResponse.TryGetProperty("expires_in", out var expiresElement)
+            ? (expiresElement.ValueKind == System.Text.Json.JsonValueKind.String
+                ? (int.TryParse(expiresElement.GetString(), out var parsedExpires) ? parsedExpires : (int?)null)
+                : expiresElement.GetInt32())
+            : (int?)null) ?? 600;
         var originalExpiration = TimeSpan.FromSeconds(expiresInSeconds);
 
         // Calculate TTL for cache entry (original - buffer)
