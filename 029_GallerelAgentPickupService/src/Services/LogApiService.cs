@@ -60,7 +60,7 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
                     logger.LogDebug("Cache miss for LogAPI alive check, calling API: {IsAliveUrl}", isAliveUrl);
                     var httpClient = httpClientFactory.CreateClient();
 
-                    var response = await httpClient.GetAsync(isAliveUrl, ct);
+                    using var response = await httpClient.GetAsync(isAliveUrl, ct);
 
                     var responseContent = await response.Content.ReadAsStringAsync(ct);
 
@@ -154,7 +154,7 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
 
             // The body is serialized with System.Text.Json defaults, which may differ from the
             // case-insensitive options used to read the response.
-            var response = await httpClient.PostAsJsonAsync(url, logEvents, ct);
+            using var response = await httpClient.PostAsJsonAsync(url, logEvents, ct);
 
             logger.LogDebug("Log Events count posted to the Gallerel LogApi: {eventsCount}", logEvents.Count);
 
