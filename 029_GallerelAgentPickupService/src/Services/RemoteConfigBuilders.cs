@@ -238,7 +238,7 @@ public class RemoteConfigBuilders
                 "Maximum rows per query.",
                 new AttributeRequired { Required = true },
                 new MessageRequired { Required = "MaxRowsLimit is required" },
-                TestIdPrefix + "input-msmqs-deadletterqueue")
+                TestIdPrefix + "input-postgresqls-maxrowslimit")
         ];
     }
 
