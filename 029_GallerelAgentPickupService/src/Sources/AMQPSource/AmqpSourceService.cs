@@ -60,11 +60,11 @@ public sealed class AmqpSourceService : ISourceService, IDisposable
                     ActiveListener = null;
                 }
 
-                Consumer.Close();
-                ConsumerSession.Close();
-                DlqProducer.Close();
-                DlqSession.Close();
-                Connection.Close();
+                TryClose(() => Consumer.Close());
+                TryClose(() => ConsumerSession.Close());
+                TryClose(() => DlqProducer.Close());
+                TryClose(() => DlqSession.Close());
+                TryClose(() => Connection.Close());
             }
             catch { /* best‑effort cleanup */ }
         }
@@ -112,9 +112,8 @@ public sealed class AmqpSourceService : ISourceService, IDisposable
         {
             _logger.LogInformation("AMQP settings changed, re‑building {Count} clients",
                                    enabled.Count);
-            // The hash is recorded before the rebuild runs, so if the rebuild throws, a later push
-            // of the same settings is skipped.
-            _prevHash = newHash;
+            // The hash is recorded only after the rebuild completes, so if the rebuild throws, a
+            // later push of the same settings tries again.
 
             // 1. Dispose existing clients & listeners
             DisposeAllClients();
@@ -130,6 +129,7 @@ public sealed class AmqpSourceService : ISourceService, IDisposable
 
             // 3. Re‑create clients
             InitializeClients(_configs);
+            _prevHash = newHash;
 
             // 4. If source is already running, attach listeners immediately
             if (_writer != null)
@@ -189,30 +189,38 @@ public sealed class AmqpSourceService : ISourceService, IDisposable
     {
         var factory = new NmsConnectionFactory(cfg.ConnectionString);
         var connection = factory.CreateConnection(cfg.Username, cfg.Password);
-        // Delivery begins only once a listener is set, so starting the connection before any
-        // consumer exists drops nothing.
-        connection.Start();
-
-        // ─────────────── Consumer session / queue (INDIVIDUAL_ACK) ───────────────
-        var consumerSession = connection.CreateSession(AcknowledgementMode.IndividualAcknowledge);
-        var queue = consumerSession.GetQueue(cfg.Queue);
-        var consumer = consumerSession.CreateConsumer(queue);
-
-        // ─────────────── Dedicated DLQ session (AUTO_ACK) ───────────────
-        var dlqSession = connection.CreateSession(AcknowledgementMode.AutoAcknowledge);
-        var dlqQueue = dlqSession.GetQueue(cfg.DeadLetterQueue);
-        var dlqProducer = dlqSession.CreateProducer(dlqQueue);
-
-        // A later entry with the same SourceConfigId replaces the earlier one without disposing
-        // it.
-        _clients[cfg.SourceConfigId] = new AmqpClientState
+        try
         {
-            Connection = connection,
-            ConsumerSession = consumerSession,
-            Consumer = consumer,
-            DlqSession = dlqSession,
-            DlqProducer = dlqProducer
-        };
+            // Delivery begins only once a listener is set, so starting the connection before any
+            // consumer exists drops nothing.
+            connection.Start();
+
+            // ─────────────── Consumer session / queue (INDIVIDUAL_ACK) ───────────────
+            var consumerSession = connection.CreateSession(AcknowledgementMode.IndividualAcknowledge);
+            var queue = consumerSession.GetQueue(cfg.Queue);
+            var consumer = consumerSession.CreateConsumer(queue);
+
+            // ─────────────── Dedicated DLQ session (AUTO_ACK) ───────────────
+            var dlqSession = connection.CreateSession(AcknowledgementMode.AutoAcknowledge);
+            var dlqQueue = dlqSession.GetQueue(cfg.DeadLetterQueue);
+            var dlqProducer = dlqSession.CreateProducer(dlqQueue);
+
+            // A later entry with the same SourceConfigId replaces the earlier one without disposing
+            // it.
+            _clients[cfg.SourceConfigId] = new AmqpClientState
+            {
+                Connection = connection,
+                ConsumerSession = consumerSession,
+                Consumer = consumer,
+                DlqSession = dlqSession,
+                DlqProducer = dlqProducer
+            };
+        }
+        catch
+        {
+            TryClose(() => connection.Close());
+            throw;
+        }
     }
 
     /// <summary>
@@ -334,7 +342,8 @@ public sealed class AmqpSourceService : ISourceService, IDisposable
             {
                 // The DLQ send and ack are attempted once; if either fails, the message stays
                 // unacknowledged and is only logged.
-                await SendToDlqAsync(state.DlqProducer, message.NMSMessageId ?? "unknown", ct);
+                await SendToDlqAsync(state.DlqProducer,
+                    (message as ITextMessage)?.Text ?? message.NMSMessageId ?? "unknown", ct);
                 await message.AcknowledgeAsync();
             }
             catch (Exception dlqEx)
@@ -394,6 +403,12 @@ public sealed class AmqpSourceService : ISourceService, IDisposable
         {
             _logger.LogError(ex, "Idle watcher encountered an error");
         }
+    }
+
+    private static void TryClose(Action close)
+    {
+        try { close(); }
+        catch { /* best‑effort cleanup */ }
     }
 
     private void DisposeAllClients()
