@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -18,6 +19,7 @@ namespace Gallerel.Agent.PickupService.Sources.AMQPSource.Handlers;
 public class AmqpHandler : IErrorHandler, ILogAcknowledgementHandler
 {
     private readonly Dictionary<Guid, AMQPSourceConfiguration> _configs;
+    private readonly object _configsLock = new();
     private readonly ILogger<AmqpHandler> _logger;
     private readonly AmqpHelper _amqpHelper;
 
@@ -38,14 +40,17 @@ public class AmqpHandler : IErrorHandler, ILogAcknowledgementHandler
         _logger = logger;
         _amqpHelper = amqpHelper;
 
-        // The change callback clears and refills this plain Dictionary while HandleErrorAsync may
-        // be reading it on another thread.
+        // The change callback clears and refills this plain Dictionary under the same lock that
+        // HandleErrorAsync takes when reading it.
         optionsMonitor.OnChange(updatedConfig =>
         {
-            _configs.Clear();
-            foreach (var pathCfg in updatedConfig.AMQPs)
+            lock (_configsLock)
             {
-                _configs[pathCfg.SourceConfigId] = pathCfg;
+                _configs.Clear();
+                foreach (var pathCfg in updatedConfig.AMQPs)
+                {
+                    _configs[pathCfg.SourceConfigId] = pathCfg;
+                }
             }
         });
     }
@@ -74,7 +79,7 @@ public class AmqpHandler : IErrorHandler, ILogAcknowledgementHandler
     {
         // An unknown ID returns before the finally block, so the message is neither dead-lettered
         // nor acknowledged.
-        if (!_configs.TryGetValue(message.SourceConfigId, out AMQPSourceConfiguration? config))
+        if (!TryGetConfig(message.SourceConfigId, out AMQPSourceConfiguration? config))
         {
             _logger.LogError("Config not found for {Id}", message.SourceConfigId);
             return;
@@ -93,6 +98,14 @@ public class AmqpHandler : IErrorHandler, ILogAcknowledgementHandler
             // The ack runs even when the DLQ send failed, so the source message is removed from
             // its queue either way; an exception thrown here is not caught.
             await _amqpHelper.AckMessageAsync(message.AmqpMessageType.RawMessage);
+        }
+    }
+
+    private bool TryGetConfig(Guid id, [NotNullWhen(true)] out AMQPSourceConfiguration? config)
+    {
+        lock (_configsLock)
+        {
+            return _configs.TryGetValue(id, out config);
         }
     }
 }
