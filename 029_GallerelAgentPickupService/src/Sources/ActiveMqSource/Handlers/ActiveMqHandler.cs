@@ -26,15 +26,18 @@ public class ActiveMqHandler : IErrorHandler, ILogAcknowledgementHandler
         // Subscribe to configuration changes
         optionsMonitor.OnChange(updatedConfig =>
         {
-            // The clear and refill are not atomic, so a lookup that runs during a reload can
-            // briefly miss a configuration that still exists.
-            _configs.Clear(); // Clear the old configurations
-
-            foreach (var activeMqSourceConfiguration in updatedConfig.ActiveMQs)
+            // The clear and refill run under a lock shared with lookups, so a lookup never sees
+            // a partially reloaded set of configurations.
+            lock (_configs)
             {
-                // Uses the indexer rather than Add, so a duplicate id in a reloaded configuration
-                // overwrites the earlier entry instead of throwing.
-                _configs[activeMqSourceConfiguration.SourceConfigId] = activeMqSourceConfiguration;
+                _configs.Clear(); // Clear the old configurations
+
+                foreach (var activeMqSourceConfiguration in updatedConfig.ActiveMQs)
+                {
+                    // Uses the indexer rather than Add, so a duplicate id in a reloaded configuration
+                    // overwrites the earlier entry instead of throwing.
+                    _configs[activeMqSourceConfiguration.SourceConfigId] = activeMqSourceConfiguration;
+                }
             }
         });
     }
@@ -87,7 +90,12 @@ public class ActiveMqHandler : IErrorHandler, ILogAcknowledgementHandler
         // The configuration is only checked for existence; the dead-letter producer comes from the
         // message itself. When no configuration is found, the method returns without sending or
         // acknowledging anything.
-        if (!_configs.TryGetValue(msg.SourceConfigId, out _))
+        bool found;
+        lock (_configs)
+        {
+            found = _configs.TryGetValue(msg.SourceConfigId, out _);
+        }
+        if (!found)
         {
             _logger.LogError("Config not found for {Id}", msg.SourceConfigId);
             return;
