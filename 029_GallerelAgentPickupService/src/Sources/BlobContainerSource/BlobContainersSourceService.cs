@@ -120,21 +120,20 @@ public class BlobContainersSourceService : ISourceService, IDisposable
         ChannelWriter<UnionType> writer,
         CancellationToken stoppingToken)
     {
-        // The field is replaced with this call's result, so later scans start from whatever it
-        // returned.
-        _enabledBlobConfigs = await _enabledBlobConfigs.GetHealthyConfigurationAsync(
+        // Only this scan uses the result; the field keeps every enabled config for later scans.
+        var healthyConfigs = await _enabledBlobConfigs.GetHealthyConfigurationAsync(
             _logApiService, _logger, SourceName, stoppingToken);
 
         // This check must come before the parallelism setting, because a MaxDegreeOfParallelism of
         // 0 throws.
-        if (_enabledBlobConfigs.Count == 0)
+        if (healthyConfigs.Count == 0)
         {
             return false;
         }
 
         // One task per source config; bounded so we don't hammer the storage account with N×M concurrent
         // requests.
-        var parallelism = Math.Min(4, _enabledBlobConfigs.Count);
+        var parallelism = Math.Min(4, healthyConfigs.Count);
         var parallelOptions = new ParallelOptions
         {
             MaxDegreeOfParallelism = parallelism,
@@ -149,7 +148,7 @@ public class BlobContainersSourceService : ISourceService, IDisposable
 
         try
         {
-            await Parallel.ForEachAsync(_enabledBlobConfigs, parallelOptions, async (cfg, ct) =>
+            await Parallel.ForEachAsync(healthyConfigs, parallelOptions, async (cfg, ct) =>
             {
                 var emitted = await ProcessOnePageAsync(cfg, writer, continuation, ct);
                 if (emitted)
@@ -161,6 +160,14 @@ public class BlobContainersSourceService : ISourceService, IDisposable
             foreach (var kv in continuation)
             {
                 _continuationTokens[kv.Key] = kv.Value;
+            }
+
+            foreach (var key in _continuationTokens.Keys)
+            {
+                if (!continuation.ContainsKey(key))
+                {
+                    _continuationTokens.TryRemove(key, out _);
+                }
             }
 
             return Volatile.Read(ref anyEmitted) == 1;
