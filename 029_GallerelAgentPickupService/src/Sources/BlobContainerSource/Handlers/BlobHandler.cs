@@ -42,12 +42,15 @@ public class BlobHandler : IErrorHandler, ILogAcknowledgementHandler
 
         optionsMonitor.OnChange(updatedConfig =>
         {
-            // Cleared and refilled in place from the change callback, which can run while
-            // HandleErrorAsync reads the dictionary.
-            _configs.Clear();
-            foreach (var blobConfig in updatedConfig.BlobContainers)
+            // Cleared and refilled in place from the change callback, under the same lock
+            // HandleErrorAsync takes to read the dictionary.
+            lock (_configs)
             {
-                _configs[blobConfig.SourceConfigId] = blobConfig;
+                _configs.Clear();
+                foreach (var blobConfig in updatedConfig.BlobContainers)
+                {
+                    _configs[blobConfig.SourceConfigId] = blobConfig;
+                }
             }
         });
     }
@@ -71,8 +74,12 @@ public class BlobHandler : IErrorHandler, ILogAcknowledgementHandler
                 error);
 
             // A blob whose source config no longer exists after a reload stays where it is.
-            if (!_configs.TryGetValue(message.SourceConfigId, out var config))
-                return;
+            AzureBlobStorageSourceConfiguration config;
+            lock (_configs)
+            {
+                if (!_configs.TryGetValue(message.SourceConfigId, out config))
+                    return;
+            }
 
             // Move to 'error' container, e.g. StorageBlobType.BackoutBlobContainerClient
             await _helper.MoveBlobAsync(message.StorageBlobType.BackoutBlobContainerClient, message.StorageBlobType.InProcessBlobClient, config, token);
