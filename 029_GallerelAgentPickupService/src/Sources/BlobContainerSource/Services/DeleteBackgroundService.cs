@@ -81,10 +81,11 @@ public class DeleteBackgroundService(
                 try
                 {
                     // Submit the batch. Each URI in 'uris' is matched 1:1 with 'responses'.
-                    var responses = await client.DeleteBlobsAsync(
-                        uris,
-                        Azure.Storage.Blobs.Models.DeleteSnapshotsOption.IncludeSnapshots,
-                        ct)
+                    var blobBatch = client.CreateBatch();
+                    var responses = uris
+                        .Select(u => blobBatch.DeleteBlob(u, Azure.Storage.Blobs.Models.DeleteSnapshotsOption.IncludeSnapshots))
+                        .ToArray();
+                    await client.SubmitBatchAsync(blobBatch, throwOnAnyFailure: false, ct)
                         .ConfigureAwait(false);
 
 
