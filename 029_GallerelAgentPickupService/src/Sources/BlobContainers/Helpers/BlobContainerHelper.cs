@@ -96,9 +96,10 @@ public class BlobContainerHelper(ILogger<BlobContainerHelper> logger)
             
             // Server-side copy - most efficient method
             var destinationBlob = backoutBlobContainerClient.GetBlobClient(sourceBlob.Name);
-            // StartCopyFromUriAsync only starts the copy and does not wait for it to finish. The
-            // source is deleted on the next line regardless.
-            await destinationBlob.StartCopyFromUriAsync(sourceBlob.Uri, cancellationToken: stoppingToken);
+            // StartCopyFromUriAsync only starts the copy, so wait for it to finish before the
+            // source is deleted.
+            var copyOperation = await destinationBlob.StartCopyFromUriAsync(sourceBlob.Uri, cancellationToken: stoppingToken);
+            await copyOperation.WaitForCompletionAsync(stoppingToken);
 
             // Delete from source
             await sourceBlob.DeleteIfExistsAsync(cancellationToken: stoppingToken);
