@@ -42,6 +42,10 @@ public class EventhubHandler : IErrorHandler, ILogAcknowledgementHandler
         /// Starts at creation, so a partition's first 10-minute window runs from its first ack.
         /// </summary>
         public DateTimeOffset LastCheckpoint = DateTimeOffset.UtcNow;
+        /// <summary>
+        /// Set while one caller is writing a checkpoint for this partition.
+        /// </summary>
+        public int Checkpointing = 0;
     }
 
     /// <summary>
@@ -93,14 +97,14 @@ public class EventhubHandler : IErrorHandler, ILogAcknowledgementHandler
         var cnt = Interlocked.Increment(ref state.MsgCount);
         var now = DateTimeOffset.UtcNow;
 
-        // Track checkpoint with timer
-        EventHubProcessingMetrics.IncrementCheckpointsSent();
-        using var checkpointTimer = EventHubProcessingMetrics.StartCheckpointTimer();
-
-        if (cnt >= CheckpointEveryMsgs || now - state.LastCheckpoint >= CheckpointEveryTime)
+        if ((cnt >= CheckpointEveryMsgs || now - state.LastCheckpoint >= CheckpointEveryTime)
+            && Interlocked.CompareExchange(ref state.Checkpointing, 1, 0) == 0)
         {
             try
             {
+                // Track checkpoint with timer
+                EventHubProcessingMetrics.IncrementCheckpointsSent();
+                using var checkpointTimer = EventHubProcessingMetrics.StartCheckpointTimer();
                 await _helper.CheckpointAsync(message.SourceConfigId, message.EventHubMessageType.PartitionId, token);
                 _logger.LogDebug(
                 "Checkpointed EventHub partition {Partition} at seq {Seq}",
@@ -108,13 +112,17 @@ public class EventhubHandler : IErrorHandler, ILogAcknowledgementHandler
                 // Time and count are reset only after a successful checkpoint. After a failure the
                 // count stays at or above 500, so the next ack tries again at once.
                 state.LastCheckpoint = now;
-                Interlocked.Exchange(ref state.MsgCount, 0);
+                Interlocked.Add(ref state.MsgCount, -cnt);
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex,
                 "Failed checkpoint for EH {Source}/{Partition} at seq {Seq}",
                 message.SourceConfigId, md.PartitionId, md.SequenceNumber);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref state.Checkpointing, 0);
             }
         }
     }
