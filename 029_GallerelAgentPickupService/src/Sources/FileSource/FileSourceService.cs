@@ -267,7 +267,7 @@ public class FileSourceService : ISourceService, IDisposable
             }
             finally
             {
-                fileChannel.Writer.Complete();
+                fileChannel.Writer.TryComplete();
             }
         }, ct);
 
@@ -369,8 +369,10 @@ public class FileSourceService : ISourceService, IDisposable
                     }
                     catch (ChannelClosedException)
                     {
-                        // A closed output channel ends only this worker. Any files left for it
-                        // stay in their input or in-process folder for a later pass.
+                        // A closed output channel ends this worker and closes the file channel so
+                        // the producer stops waiting. Any files left stay in their input or
+                        // in-process folder for a later pass.
+                        fileChannel.Writer.TryComplete();
                         return; // channel completed, exit quietly
                     }
                     catch (Exception ex)
