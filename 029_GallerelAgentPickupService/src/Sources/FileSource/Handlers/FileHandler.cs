@@ -42,10 +42,13 @@ public class FileHandler : IErrorHandler, ILogAcknowledgementHandler
                {
                    // Clearing first means folders removed from settings no longer resolve to a
                    // config.
-                   _configs.Clear();
-                   foreach (var fileConfig in updatedConfig.Folders)
+                   lock (_configs)
                    {
-                       _configs[fileConfig.SourceConfigId] = fileConfig;
+                       _configs.Clear();
+                       foreach (var fileConfig in updatedConfig.Folders)
+                       {
+                           _configs[fileConfig.SourceConfigId] = fileConfig;
+                       }
                    }
                });
     }
@@ -62,7 +65,13 @@ public class FileHandler : IErrorHandler, ILogAcknowledgementHandler
         }
 
         // With no matching config the method returns, so the file is neither moved nor deleted.
-        if (!_configs.TryGetValue(message.SourceConfigId, out var config))
+        bool found;
+        FileSourceConfig? config;
+        lock (_configs)
+        {
+            found = _configs.TryGetValue(message.SourceConfigId, out config);
+        }
+        if (!found)
         {
             _logger.LogError("Config not found for {Id}", message.SourceConfigId);
             return;
@@ -80,7 +89,7 @@ public class FileHandler : IErrorHandler, ILogAcknowledgementHandler
     /// </summary>
     public Task HandleAckAsync(UnionType message, CancellationToken token)
     {
-        var filePath = message.FileInfoType.InProcessFileFullPath;
+        var filePath = message.FileInfoType?.InProcessFileFullPath;
         // A blank path leaves the file untouched and does not count it as acknowledged.
         if (string.IsNullOrWhiteSpace(filePath))
         {
