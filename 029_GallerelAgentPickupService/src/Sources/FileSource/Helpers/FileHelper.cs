@@ -181,7 +181,7 @@ public class FileHelper
         }
         if (!forBackup)
         {
-            return $"{fileName}.({cnt})";
+            return $"{fileName}.({cnt}).{Constants.PostfixForBackoutFile}";
         }
 
         return fileName + AppendCount(cnt) + "." + Constants.PostfixForBackoutFile;
@@ -209,6 +209,15 @@ public class FileHelper
             if (excludedFolders.Contains(directoryName))
             {
                 return false;
+            }
+
+            var rootPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(fileSourceConfig.Folder));
+            for (var dir = file.Directory; dir != null && !string.Equals(Path.TrimEndingDirectorySeparator(dir.FullName), rootPath, StringComparison.OrdinalIgnoreCase); dir = dir.Parent)
+            {
+                if (excludedFolders.Contains(dir.Name))
+                {
+                    return false;
+                }
             }
         }
 
