@@ -112,11 +112,17 @@ public class PostgreSQLSourceService : ISourceService, IAsyncDisposable
         // Add new data sources
         foreach (var cfg in enabled)
         {
-            // Only ids without a pool get a new one. An id that already has a pool keeps its
-            // current data source.
+            // Ids without a pool get a new one. An id that already has a pool keeps its current
+            // data source unless its connection string changed, in which case the pool is rebuilt.
             if (!_dataSources.ContainsKey(cfg.SourceConfigId))
             {
                 _dataSources[cfg.SourceConfigId] = new NpgsqlDataSourceBuilder(cfg.ConnectionString).Build();
+            }
+            else if (_enabledPostgreSqlConfiguration.Any(c => c.SourceConfigId == cfg.SourceConfigId && c.ConnectionString != cfg.ConnectionString))
+            {
+                var previous = _dataSources[cfg.SourceConfigId];
+                _dataSources[cfg.SourceConfigId] = new NpgsqlDataSourceBuilder(cfg.ConnectionString).Build();
+                await previous.DisposeAsync();
             }
         }
 
