@@ -114,9 +114,6 @@ namespace Gallerel.Agent.PickupService.Sources.SqlServerSource.Services
                             foreach (var key in ids)
                             {
                                 table.Rows.Add(key);
-                                // Counted when the row is added to the table, before the DELETE
-                                // runs, and again on every retry.
-                                SqlProcessingMetrics.IncrementRowsAcknowledged();
                             }
 
                             // 3) Execute the SET-based DELETE, passing the table as a TVP
@@ -131,6 +128,10 @@ namespace Gallerel.Agent.PickupService.Sources.SqlServerSource.Services
 
                             // ExecuteNonQueryAsync returns the total affected row count
                             var affected = await cmd.ExecuteNonQueryAsync(ct);
+
+                            // Counted only once the DELETE has completed.
+                            foreach (var _ in ids)
+                                SqlProcessingMetrics.IncrementRowsAcknowledged();
 
                         }, token).AsTask().ConfigureAwait(false);
                     }
