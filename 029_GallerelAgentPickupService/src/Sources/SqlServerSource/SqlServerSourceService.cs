@@ -159,8 +159,13 @@ namespace Gallerel.Agent.PickupService.Sources.SqlServerSource
                     if (string.IsNullOrWhiteSpace(raw))
                     {
                         _logger.LogWarning("Empty JSON for row {Id}, skipping", id);
-                        // Blank rows are skipped without enqueueing, but the watermark is left
-                        // untouched by them, so they are read again next pass.
+                        // Blank rows are skipped without enqueueing, but the watermark still
+                        // moves past them, so they are not read again next pass.
+                        if (created > maxCreated || (created == maxCreated && id > maxId))
+                        {
+                            maxCreated = created;
+                            maxId = id;
+                        }
                         continue;
                     }
 
