@@ -62,7 +62,7 @@ public class SqlHandler : IErrorHandler, ILogAcknowledgementHandler
             // that failed.
             await SourceHelper.Pipeline.ExecuteAsync(async (cancellationToken) =>
             {
-                await using var conn = new SqlConnection(message.PostgreSQLMessageType.ConnectionString);
+                await using var conn = new SqlConnection(message.SqlServerType.ConnectionString);
                 await conn.OpenAsync(cancellationToken);
                 await using var cmd = new SqlCommand(Constants.Sql.UpdateLogEvent, conn);
                 // Parameters keep the error text, which may contain quotes, out of the SQL string.
