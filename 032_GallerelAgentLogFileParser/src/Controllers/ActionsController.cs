@@ -213,7 +213,7 @@ namespace Gallerel.Agent.LogFileParser.Controllers
 
             // The value is written with seven fractional digits and a literal "Z", for example
             // "2024-01-02T03:04:05.1234567Z".
-            fileConfiguration.ClearDateTime = now.ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
+            fileConfiguration.ClearDateTime = now.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
 
             // The setting is changed in the options snapshot first and then persisted. A save
             // failure propagates out of the action, since this method has no catch.
@@ -262,14 +262,14 @@ namespace Gallerel.Agent.LogFileParser.Controllers
                 // Use the helper to list the log files
                 var logFiles = _lfpServiceHelper.GetLogFiles(fileConfiguration, applicationName, categoryName, resourceName, 25, page, (categoryName == CategoryTypeService.ContentFile.Name) ? ((LogFile)fileConfiguration).IsDateMatch : true);
 
-                logFiles.ApplicationName = applicationName;
-                logFiles.CategoryType = categoryName;
-
                 if (logFiles == null)
                 {
                     var errorsd = $"Failed to perform action 'Show log file(s)' for Resource '{resourceName}'.\r\n{"ShowLogFilesViewModel is null"}\r\n";
                     return BadRequest(new { error = "400", error_group = "Exception", error_details = errorsd });
                 }
+
+                logFiles.ApplicationName = applicationName;
+                logFiles.CategoryType = categoryName;
 
                 result.Collection = new Gallerel.Libraries.Agent.Dtos.ApiCollection.CollectionDto
                 {
