@@ -464,6 +464,7 @@ public class ConfigurationController : ControllerBase
                 // Validate applications
                 if (lf.ApplicationId != 0 && !applications.Any(a => a.ApplicationId == lf.ApplicationId)) {
                     errors.Add(new ErrorDto {
+                        Code = "LF-009",
                         Title = "Missing application",
                         Message = $"The LogFile with Name: '{lf.Name}' has an Application ID set to '{lf.ApplicationId}' but there is no Application with this ID."
                     });
@@ -615,13 +616,13 @@ public class ConfigurationController : ControllerBase
     /// are treated alike.
     /// </summary>
     private static void GenerateGuids(SettingsRoot agentSettings) {
-        foreach (var item in agentSettings.Settings.Monitoring.LogFiles) {
+        foreach (var item in agentSettings.Settings.Monitoring.LogFiles ?? new List<LogFile>()) {
             if (item.ConfigurationId == Guid.Empty) {
                 item.ConfigurationId = Guid.NewGuid();
             }
         }
 
-        foreach (var item in agentSettings.Settings.Monitoring.LogFileEvents) {
+        foreach (var item in agentSettings.Settings.Monitoring.LogFileEvents ?? new List<LogFileEvent>()) {
             if (item.ConfigurationId == Guid.Empty) {
                 item.ConfigurationId = Guid.NewGuid();
             }
