@@ -944,7 +944,7 @@ public class ConfigurationController : ControllerBase
     private static void GenerateGuids(SettingsRoot agentSettings)
     {
         // Check LogFiles
-        foreach (var logFile in agentSettings.Settings.Monitoring.LogFiles)
+        foreach (var logFile in agentSettings.Settings.Monitoring.LogFiles ?? [])
         {
             // Only an id equal to Guid.Empty is replaced; any other id is kept unchanged.
             if (logFile.ConfigurationId == Guid.Empty)
@@ -954,7 +954,7 @@ public class ConfigurationController : ControllerBase
         }
 
         // Check LogFileEvents
-        foreach (var logFileEvent in agentSettings.Settings.Monitoring.LogFileEvents)
+        foreach (var logFileEvent in agentSettings.Settings.Monitoring.LogFileEvents ?? [])
         {
             // Same rule for LogFileEvents; every new id comes from Guid.NewGuid, so it is random
             // and not derived from the entry.
