@@ -158,7 +158,7 @@ public class AiDiagnosticsMonitoringDataCollector(
                 if (configErrors.Any())
                 {
                     _logger.LogWarning("AI Diagnostics is not properly configured: {Errors}. Sleeping 60s.", string.Join(", ", configErrors));
-                    return false;
+                    return dataWritten > 0;
                 }
 
                 // Does the reading, analysis and channel writes. Its result only tells whether
@@ -484,7 +484,12 @@ public class AiDiagnosticsMonitoringDataCollector(
 
             // The reader is created after the seek, so decoding starts at the saved byte offset.
             fs.Seek(previousPosition, SeekOrigin.Begin);
-            using var reader = new StreamReader(fs, Encoding.UTF8, detectEncodingFromByteOrderMarks: false);
+            var buffer = new byte[fi.Length - previousPosition];
+            await fs.ReadExactlyAsync(buffer, cancellationToken);
+            // Only bytes up to the last newline are decoded; a line still being written is left
+            // for a later pass.
+            var completeLength = Array.LastIndexOf(buffer, (byte)'\n') + 1;
+            using var reader = new StreamReader(new MemoryStream(buffer, 0, completeLength), Encoding.UTF8, detectEncodingFromByteOrderMarks: false);
 
             while (!reader.EndOfStream)
             {
@@ -537,9 +542,9 @@ public class AiDiagnosticsMonitoringDataCollector(
             }
 
             // Save new offset
-            var newPosition = fs.Position;
-            // The new offset is the stream position after reading to the end, stored under the
-            // file name.
+            var newPosition = previousPosition + completeLength;
+            // The new offset is the end of the last complete line read, stored under the file
+            // name.
             _fileOffsets[fi.Name] = newPosition;
 
             // Persisted after every successful read, so a restart resumes from here.
