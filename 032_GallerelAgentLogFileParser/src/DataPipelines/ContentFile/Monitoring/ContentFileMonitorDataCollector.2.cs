@@ -124,11 +124,14 @@ public class ContentFileMonitorDataCollector : IDataCollector<MonitorUnionType, 
                     return;
                 }
 
-                // A log file whose application is not configured throws here. The outer catch then
-                // ends this cycle, so later files in the list are not collected until the next
-                // cycle.
-                var associatedApplication = _monitoringConfig.Applications.FirstOrDefault(x => x.ApplicationId == logFile.ApplicationId) ??
-                    throw new NullReferenceException($"Associated application not found with applicationId {logFile.ApplicationId}");
+                // A log file whose application is not configured is logged and skipped here, so
+                // later files in the list are still collected in this cycle.
+                var associatedApplication = _monitoringConfig.Applications.FirstOrDefault(x => x.ApplicationId == logFile.ApplicationId);
+                if (associatedApplication == null)
+                {
+                    _logger.LogWarning("Associated application not found with applicationId {ApplicationId}", logFile.ApplicationId);
+                    continue;
+                }
 
                 var startTs = DateTime.UtcNow;
 
@@ -139,6 +142,13 @@ public class ContentFileMonitorDataCollector : IDataCollector<MonitorUnionType, 
                 if (_lastProcessedTime.TryGetValue(logFile.ConfigurationId, out var lastTime) &&
                     startTs - lastTime < TimeSpan.FromSeconds(_globalInterval))
                 {
+                    _serviceHelper.MarkResourceAsSeen(
+                        new ResourceKeyForDeletion(
+                            logFile.Name,
+                            CategoryTypeService.ContentFile.Name,
+                            associatedApplication.Name),
+                        seenThisCycle,
+                        _lastSeenResources);
                     continue;
                 }
 
