@@ -134,10 +134,13 @@ public class ContentFileMonitorDataCollector : IDataCollector<MonitorUnionType, 
 
                     var associatedApplication = _monitoringConfig.Applications.FirstOrDefault(x => x.ApplicationId == logFile.ApplicationId);
 
-                    // Throwing here ends the whole loop, so the remaining log files are not
-                    // collected this cycle and their keys are not marked as seen.
+                    // A log file without its application is logged and skipped, so the remaining
+                    // log files are still collected this cycle and their keys marked as seen.
                     if (associatedApplication == null)
-                        throw new NullReferenceException($"Associated application not found with applicationId {logFile.ApplicationId}");
+                    {
+                        _logger.LogError("Associated application not found with applicationId {ApplicationId} for ContentFile '{Name}'", logFile.ApplicationId, logFile.Name);
+                        continue;
+                    }
 
                     // Serves both as the throttle timestamp stored after a successful write and as
                     // the start of the creation-time measurement.
