@@ -125,12 +125,13 @@ public class LogFileEventMonitorDataCollector : IDataCollector<MonitorUnionType,
                 // Find the associated application
                 var associatedApplication = _monitoringConfig.Applications.FirstOrDefault(x => x.ApplicationId == logFileEvent.ApplicationId);
 
-                // A LogFileEvent with no matching application throws here. The catch below ends
-                // the whole loop, so every LogFileEvent after it in this cycle is skipped as well;
-                // and because it was never marked as seen, it moves toward deletion.
+                // A LogFileEvent with no matching application is logged and skipped here, and the
+                // LogFileEvents after it in this cycle are still processed; because it was never
+                // marked as seen, it moves toward deletion.
                 if (associatedApplication is null)
                 {
-                    throw new NullReferenceException($"Associated application not found with applicationId {logFileEvent.ApplicationId}");
+                    _logger.LogError("Associated application not found with applicationId {ApplicationId}", logFileEvent.ApplicationId);
+                    continue;
                 }
 
                 // Check if it's time to process this LogFileEvent based on its interval
