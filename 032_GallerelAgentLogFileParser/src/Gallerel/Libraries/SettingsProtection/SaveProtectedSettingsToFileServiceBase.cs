@@ -132,7 +132,7 @@ namespace Gallerel.Libraries.SettingsProtection
             AllowedHostsSettingsModel allowedHostsSettingsModel)
         {
             // Serialize encrypts before it returns. PersistAsync therefore receives protected
-            // values, except where protection failed and was logged.
+            // values; a protection failure is logged and rethrown, so nothing is persisted.
             string settingsJson = this.Serialize(
                 environmentSettingsModel,
                 versionSettingsModel,
@@ -231,9 +231,9 @@ namespace Gallerel.Libraries.SettingsProtection
             {
                 // A key that already starts with PROTECTED_ is taken as encrypted and left
                 // unchanged, so saving the same settings twice does not encrypt it again. A null
-                // key makes the comparison null rather than false, so it also takes the else
-                // branch and stays null.
-                if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+                // model or key makes the comparison null rather than false, so it also takes the
+                // else branch and stays null.
+                if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
                 {
                     // Protect is synchronous, so the encryption task is waited on here. An
                     // exception from it comes out through GetResult and is handled by the catch
@@ -249,10 +249,10 @@ namespace Gallerel.Libraries.SettingsProtection
             }
             catch (Exception ex)
             {
-                // A failure is logged and not rethrown. The model is returned as it stood, so the
-                // save still goes ahead with the key unencrypted. A null model also ends up here,
-                // and null is returned.
+                // A failure is logged and rethrown, so the save does not go ahead with the key
+                // unencrypted.
                 this._logger.LogError(ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+                throw;
             }
 
             return aiDiagnosticsSettingsModel;
@@ -281,15 +281,15 @@ namespace Gallerel.Libraries.SettingsProtection
             {
                 // A null dictionary stays null in the output. An empty one passes through with
                 // nothing encrypted.
-                if (connectionStringsSettingsModel.ConnectionStrings is not null)
+                if (connectionStringsSettingsModel?.ConnectionStrings is not null)
                 {
                     foreach (KeyValuePair<string, string> keyValuePair in connectionStringsSettingsModel
                                  .ConnectionStrings)
                     {
                         // Entries already starting with PROTECTED_ are written unchanged. A null
-                        // value throws here, and that ends the loop.
-                        if (!connectionStringsSettingsModel.ConnectionStrings[keyValuePair.Key]
-                                .StartsWith("PROTECTED_"))
+                        // value makes the comparison null rather than false and stays null.
+                        if (connectionStringsSettingsModel.ConnectionStrings[keyValuePair.Key]
+                                ?.StartsWith("PROTECTED_") == false)
                         {
                             // Only the value of an existing key is replaced; no keys are added or
                             // removed. The wait on the encryption task works as in the AI
@@ -301,9 +301,10 @@ namespace Gallerel.Libraries.SettingsProtection
             }
             catch (Exception ex)
             {
-                // Any exception stops the loop partway. Entries encrypted before it keep their new
-                // values, and the rest are saved as they were.
+                // Any exception stops the loop partway and is rethrown, so nothing is saved.
+                // Entries encrypted before it keep their new values.
                 this._logger.LogError(ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+                throw;
             }
 
             return connectionStringsSettingsModel;
