@@ -142,10 +142,10 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
         return logFileBase.IncludeFileByTime switch
         {
             IncludeFileByTime.CreatedTimeSpan => files.Where(f => f.CreationTime >= DateTime.Now.Subtract(timeSpan)).ToList(),
-            IncludeFileByTime.CreatedClearTimeSpan => files.Where(f => f.CreationTime >= clearDateTime).ToList(),
+            IncludeFileByTime.CreatedClearTimeSpan => files.Where(f => clearDateTime == DateTime.MinValue || f.CreationTimeUtc >= clearDateTime.Subtract(timeSpan)).ToList(),
             IncludeFileByTime.ModifiedTimeSpan => files.Where(f => f.LastWriteTime >= DateTime.Now.Subtract(timeSpan)).ToList(),
-            IncludeFileByTime.Created => files.Where(f => f.CreationTime >= clearDateTime).ToList(),
-            IncludeFileByTime.Modified => files.Where(f => f.LastWriteTime >= clearDateTime).ToList(),
+            IncludeFileByTime.Created => files.Where(f => f.CreationTimeUtc >= clearDateTime).ToList(),
+            IncludeFileByTime.Modified => files.Where(f => f.LastWriteTimeUtc >= clearDateTime).ToList(),
             IncludeFileByTime.LastCreated => files.OrderByDescending(f => f.CreationTime).Take(1).ToList(),
             IncludeFileByTime.LastModified => files.OrderByDescending(f => f.LastWriteTime).Take(1).ToList(),
             _ => files
@@ -455,7 +455,7 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
                         string value;
                         if (!string.IsNullOrWhiteSpace(lfe.StartMatch.MatchValueGroups))
                         {
-                            value = GetValueFromGroups(lfe.StartMatch, valvalue);
+                            value = GetValueFromGroups(lfe.StartMatch, valvalue) ?? valvalue.Value;
                         }
                         else
                         {
@@ -531,7 +531,7 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
                 }
                 else if (Regex.IsMatch(line, lfe.EndMatch.LineContains))
                 {
-                    row ??= new LogFileEventsDetailsRowViewModel();
+                    row = new LogFileEventsDetailsRowViewModel();
 
                     var endmatch = Regex.Match(line, lfe.EndMatch.MatchDate);
                     DateTimeOffset dt = DateTimeOffset.MinValue;
@@ -879,7 +879,10 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
         var now = DateTime.UtcNow;
         var fileTimeSpan = TimeSpan.FromDays(1);
 
-        TimeSpan.TryParse(lfe.IncludeFileTimeSpan, out fileTimeSpan);
+        if (TimeSpan.TryParse(lfe.IncludeFileTimeSpan, out var parsedTimeSpan))
+        {
+            fileTimeSpan = parsedTimeSpan;
+        }
 
         logger.LogDebug("Getting log files for resource '{ResourceName}'. Folder: '{Folder}', Filter: '{Filter}', ClearDateTime: {ClearDateTime}, IncludeChildFolders: {IncludeChildFolders}",
             lfe.Name, lfe.Folder, lfe.Filter, clearDateTimeUtc == DateTime.MinValue ? "Not set" : clearDateTimeUtc.ToString("o"), lfe.IncludeChildFolder);
@@ -951,7 +954,7 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
 
         foreach (var item in logfiles.OrderByDescending(f => f.LastWriteTimeUtc))
         {
-            if (string.IsNullOrWhiteSpace(logfileConfiguration.Filter) || Regex.IsMatch(item.Name, logfileConfiguration.Filter, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace))
+            if (IsFileNameMatch(item.Name, logfileConfiguration.Filter))
             {
                 viewModel.Files.Add(new ShowLogFilesRowViewModel
                 {
@@ -984,7 +987,13 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
             Format = FileFormat.ZIP
         };
 
-        if (!identifier.Contains(logfile.Folder))
+        var rootPath = Path.GetFullPath(logfile.Folder);
+        if (!Path.EndsInDirectorySeparator(rootPath))
+        {
+            rootPath += Path.DirectorySeparatorChar;
+        }
+
+        if (!identifier.Contains(logfile.Folder) || !Path.GetFullPath(identifier).StartsWith(rootPath, StringComparison.Ordinal))
         {
             throw new FileNotFoundException("WRONG PATH!");
         }
@@ -1025,7 +1034,7 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
 
         foreach (var fi in new DirectoryInfo(lfe.Folder).GetFiles())
         {
-            if (Regex.IsMatch(fi.Name, lfe.Filter, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace))
+            if (IsFileNameMatch(fi.Name, lfe.Filter))
             {
                 fi.Refresh();
 
@@ -1070,7 +1079,7 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
                         fileList.Add(fi);
                     }
                 }
-                else if (lfe.IncludeFileByTime == IncludeFileByTime.EvaluateAll || lfe.IncludeFileByTime == IncludeFileByTime.LastCreated || lfe.IncludeFileByTime == IncludeFileByTime.LastModified)
+                else if (lfe.IncludeFileByTime == null || lfe.IncludeFileByTime == IncludeFileByTime.EvaluateAll || lfe.IncludeFileByTime == IncludeFileByTime.LastCreated || lfe.IncludeFileByTime == IncludeFileByTime.LastModified)
                 {
                     fileList.Add(fi);
                 }
@@ -1097,6 +1106,23 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
         }
 
         return fileList;
+    }
+
+    private static bool IsFileNameMatch(string name, string? filter)
+    {
+        if (string.IsNullOrWhiteSpace(filter))
+        {
+            return true;
+        }
+
+        try
+        {
+            return Regex.IsMatch(name, filter, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
+        }
+        catch (ArgumentException)
+        {
+            return System.IO.Enumeration.FileSystemName.MatchesSimpleExpression(filter, name);
+        }
     }
 
     private object CreatePaginationObject(long totalItems, int currentPage, int itemsPerPage)
@@ -1169,9 +1195,11 @@ public class LfpServiceHelper(ILogger<LfpServiceHelper> logger) // NOSONAR
                             continue;
                         }
                     }
-                    else
+                    else if (!DateTimeOffset.TryParse(dateTimeMatch.Value, out dateTime))
                     {
-                        dateTime = DateTimeOffset.Parse(dateTimeMatch.Value);
+                        SetLogFileEventsDetailsRowViewModel(row, logFile, line, lineCount, $"Found no match date to use for the match evaluation. Line: {lineCount} in file: '{logFile.Name}'", contains, "Found no match date to use for the match evaluation");
+                        logFileEventsRowViewModels.Add(row);
+                        continue;
                     }
 
                     DateTimeOffset originDateTimeUsedForMatch = DateTimeOffset.MinValue;
