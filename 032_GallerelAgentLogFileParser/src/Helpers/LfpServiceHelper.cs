@@ -84,7 +84,8 @@ public class LfpServiceHelper
         var clearDateTimeUtc = GetClearDateTime(logFileBase);
         var now = DateTime.UtcNow;
         var fileTimeSpan = TimeSpan.FromDays(1);
-        _ = TimeSpan.TryParse(logFileBase.IncludeFileTimeSpan, out fileTimeSpan);
+        if (TimeSpan.TryParse(logFileBase.IncludeFileTimeSpan, out var parsedFileTimeSpan))
+            fileTimeSpan = parsedFileTimeSpan;
 
         _logger.LogDebug(
             "Getting log files for resource '{ResourceName}'. Folder: '{Folder}', Filter: '{Filter}', ClearDateTime: {ClearDateTime}, IncludeChildFolders: {IncludeChildFolders}",
@@ -422,8 +423,7 @@ public class LfpServiceHelper
         // details after the pending entry has been removed.
         var starts = new Dictionary<string, Models.ViewModels.LogFileParser.ValueDateLocationEventDetails>();
         var startsNotOverwritten = new Dictionary<string, Models.ViewModels.LogFileParser.ValueDateLocationEventDetails>();
-        // A row begun on a start line is carried to later lines; an end line reuses it when it has
-        // not been reset to null.
+        // The row being built for the current start or end line.
         Models.ViewModels.LogFileParser.LogFileEventsDetailsRowViewModel? currentRow = null;
 
         if (fileInfoListToSearch is not null) viewModel.NumberOfUniqueFiles = fileInfoListToSearch.Count;
@@ -501,7 +501,7 @@ public class LfpServiceHelper
                         // The value from the start line is the key that pairs it with an end line
                         // carrying the same extracted value.
                         if (!string.IsNullOrWhiteSpace(lfe.StartMatch.MatchValueGroups))
-                            valueFromMatch = GetValueFromGroups(lfe.StartMatch, matchValue)!;
+                            valueFromMatch = GetValueFromGroups(lfe.StartMatch, matchValue) ?? string.Empty;
                         else
                             valueFromMatch = matchValue.Value;
 
@@ -515,7 +515,7 @@ public class LfpServiceHelper
                         {
                             currentRow.StatusCode = Gallerel.Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Error;
                             currentRow.ErrorDescription = "No 'End Match' value found";
-                            currentRow.ErrorText = $"Start match value: '{valueFromMatch}' on line: {countline} in file: '{fi.Name}' has no ending match";
+                            currentRow.ErrorText = $"Start match value: '{valueFromMatch}' on line: {starts[valueFromMatch].LineNumber} in file: '{starts[valueFromMatch].Filename}' has no ending match";
                             currentRow.StartMatchLineNumber = starts[valueFromMatch].LineNumber.ToString();
                             currentRow.StartMatchFilename = starts[valueFromMatch].Filename;
                             currentRow.StartMatchFullFilePath = starts[valueFromMatch].Details!.StartMatchFullFilePath;
@@ -583,9 +583,9 @@ public class LfpServiceHelper
                 }
                 else if (Regex.IsMatch(line, lfe.EndMatch.LineContains))
                 {
-                    // An end line reuses the row begun by the last start line if it was not reset,
-                    // otherwise it starts a new row.
-                    currentRow ??= new Models.ViewModels.LogFileParser.LogFileEventsDetailsRowViewModel();
+                    // An end line always starts a new row, so rows already added for earlier lines
+                    // are left as they are.
+                    currentRow = new Models.ViewModels.LogFileParser.LogFileEventsDetailsRowViewModel();
 
                     var matchDate = Regex.Match(line, lfe.EndMatch.MatchDate);
                     var matchDateTimeValue = DateTimeOffset.MinValue;
@@ -606,8 +606,8 @@ public class LfpServiceHelper
                             currentRow.EndMatchLineNumber = countline;
                             currentRow.EndMatchLine = line;
                             currentRow.EndMatchFullFilePath = fi.FullName;
-                            currentRow.CreationDateTime = fi.CreationTime;
-                            currentRow.ModifiedDateTime = fi.LastWriteTime;
+                            currentRow.CreationDateTime = fi.CreationTimeUtc;
+                            currentRow.ModifiedDateTime = fi.LastWriteTimeUtc;
 
                             viewModel.Events.Add(currentRow);
 
@@ -686,8 +686,8 @@ public class LfpServiceHelper
                                     // start date.
                                     currentRow.Duration = (matchDateTimeValue.Subtract(valueDateLocationEventDetails.DateTime)).Floor().ToReadableString(1, TimeSpans.DisplayFormat.HoursMinutesSeconds);
                                     currentRow.DurationFull = (matchDateTimeValue.Subtract(valueDateLocationEventDetails.DateTime)).ToReadableString(1);
-                                    currentRow.CreationDateTime = fi.CreationTime;
-                                    currentRow.ModifiedDateTime = fi.LastWriteTime;
+                                    currentRow.CreationDateTime = fi.CreationTimeUtc;
+                                    currentRow.ModifiedDateTime = fi.LastWriteTimeUtc;
                                     viewModel.Events.Add(currentRow);
                                     starts.Remove(valueFromMatch);
                                 }
@@ -725,8 +725,8 @@ public class LfpServiceHelper
                                 currentRow.EndMatchFullFilePath = fi.FullName;
                                 currentRow.Duration = (matchDateTimeValue.Subtract(starts[valueFromMatch].DateTime)).Floor().ToReadableString(1, TimeSpans.DisplayFormat.HoursMinutesSeconds);
                                 currentRow.DurationFull = (matchDateTimeValue.Subtract(starts[valueFromMatch].DateTime)).ToReadableString(1);
-                                currentRow.ModifiedDateTime = fi.LastWriteTime;
-                                currentRow.CreationDateTime = fi.CreationTime;
+                                currentRow.ModifiedDateTime = fi.LastWriteTimeUtc;
+                                currentRow.CreationDateTime = fi.CreationTimeUtc;
 
                                 // The over-time is measured beyond the threshold that fired; in
                                 // the 10:00:00 to 10:12:00 example with a ten-minute error span it
@@ -759,8 +759,8 @@ public class LfpServiceHelper
                                 currentRow.EndMatchFullFilePath = fi.FullName;
                                 currentRow.Duration = (matchDateTimeValue.Subtract(starts[valueFromMatch].DateTime)).Floor().ToReadableString(1, TimeSpans.DisplayFormat.HoursMinutesSeconds);
                                 currentRow.DurationFull = (matchDateTimeValue.Subtract(starts[valueFromMatch].DateTime)).ToReadableString(1);
-                                currentRow.CreationDateTime = fi.CreationTime;
-                                currentRow.ModifiedDateTime = fi.LastWriteTime;
+                                currentRow.CreationDateTime = fi.CreationTimeUtc;
+                                currentRow.ModifiedDateTime = fi.LastWriteTimeUtc;
 
                                 var overTime = (matchDateTimeValue - starts[valueFromMatch].DateTime).Subtract(TimeSpan.Parse(lfe.WarningTimeSpan));
 
@@ -1329,6 +1329,7 @@ public class LfpServiceHelper
                         // Without date groups the whole date-match text is parsed with the current
                         // culture; text that does not parse raises FormatException.
                         matchFileDateTimeValue = DateTimeOffset.Parse(matchDate.Value);
+                        currentRow.DateTime = matchFileDateTimeValue;
                     }
 
                     DateTimeOffset defaultDateTimeOffset = DateTimeOffset.MinValue;
