@@ -189,9 +189,8 @@ public static class UpdateSettingsSchema
         // Read the legacy settings file
         string oldSettingsContent = await File.ReadAllTextAsync(legacySettingsFilePath);
         SettingsModel14 oldSettingsModel = JsonSerializer.Deserialize<SettingsModel14>(oldSettingsContent) ?? throw new ArgumentNullException(nameof(oldSettingsModel), "Deserialization of old settings returned null.");
-        // When the legacy file's version is not 1.4, nothing is copied and the version stays
-        // 2.0.0. Changed is still true, so the file is re-saved. On the next start this branch
-        // runs again.
+        // When the legacy file's version is not 1.4, nothing is copied, but the version still
+        // advances to 2.0.1 so this branch is not retried on every start.
         if (oldSettingsModel.Version == LegacyVersion && settingsRoot.Version == SchemaVersion200)
         {
             settingsRoot.Environment = oldSettingsModel.Environment ?? string.Empty;
@@ -251,6 +250,7 @@ public static class UpdateSettingsSchema
             legacyMigrationSucceeded = true;
         }
 
+        settingsRoot.Version = SchemaVersion201;
         return new LegacyMigrationResult(Changed: true, LegacyFileConsumed: legacyMigrationSucceeded);
     }
 
