@@ -8,6 +8,7 @@ namespace Gallerel.Agent.LogicAppsHost
     {
         private static readonly ManualResetEvent TerminationRequestedEvent;
         private static readonly ManualResetEvent TerminationCompletedEvent;
+        private static HandlerRoutine ConsoleCtrlHandler;
 
         public enum CtrlTypes
         {
@@ -72,7 +73,8 @@ namespace Gallerel.Agent.LogicAppsHost
                     {
                         // Registered before starting so that console close, logoff or shutdown can
                         // request termination while the service runs.
-                        SetConsoleCtrlHandler(new HandlerRoutine(ConsoleCtrlCheck), true);
+                        ConsoleCtrlHandler = new HandlerRoutine(ConsoleCtrlCheck);
+                        SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
                         System.Console.Write("Starting the service... ");
                         service = new LogicAppsHost();
