@@ -27,6 +27,7 @@ namespace Gallerel.Service.UpdateServiceHost
 
         private static readonly ManualResetEvent TerminationRequestedEvent = new ManualResetEvent(false);
         private static readonly ManualResetEvent TerminationCompletedEvent = new ManualResetEvent(false);
+        private static readonly HandlerRoutine ConsoleCtrlHandler = ConsoleCtrlCheck;
         
         [DllImport("Kernel32", EntryPoint = "SetConsoleCtrlHandler")]
         public static extern bool SetConsoleCtrlHandler(HandlerRoutine Handler, bool Add);
@@ -56,7 +57,7 @@ namespace Gallerel.Service.UpdateServiceHost
 
             // Registered before startup, so a Ctrl+C during Init is routed to ConsoleCtrlCheck
             // instead of killing the process outright.
-            SetConsoleCtrlHandler(ConsoleCtrlCheck, true);
+            SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
             try
             {
