@@ -188,7 +188,8 @@ public static class AgentHelper
         {
             // Only the top level is searched; a field in a nested object is not found.
             using var document = System.Text.Json.JsonDocument.Parse(jsonData);
-            if (document.RootElement.TryGetProperty(fieldName, out var fieldValue))
+            if (document.RootElement.ValueKind == System.Text.Json.JsonValueKind.Object &&
+                document.RootElement.TryGetProperty(fieldName, out var fieldValue))
             {
                 // Non-string values come back as their JSON text, so an object field yields its
                 // raw JSON, which lets the result be parsed again.
