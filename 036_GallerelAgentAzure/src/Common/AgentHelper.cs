@@ -234,7 +234,7 @@ public static class AgentHelper
             // The using declaration disposes the document on return. ToString below produces a new
             // string first, so the returned value outlives the document.
             using var doc = JsonDocument.Parse(jsonData);
-            if (doc.RootElement.TryGetProperty(fieldName, out var value))
+            if (doc.RootElement.ValueKind == JsonValueKind.Object && doc.RootElement.TryGetProperty(fieldName, out var value))
             {
                 // For a JSON string this returns the unescaped text. For an object or an array it
                 // returns the raw JSON text, which UnwrapNestedData then parses again.
