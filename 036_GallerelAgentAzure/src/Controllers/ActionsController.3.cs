@@ -462,11 +462,10 @@ namespace Gallerel.Agent.Azure.Controllers
                 string subscriptionId = subscriptionSettings?.SubscriptionId ?? string.Empty;
 
                 // ServiceName may be overridden from the UI data payload
-                string dataPayload = ParseDataField(data.Data, "ServiceName");
-                // The data field is read under the key "ServiceName" and then read again for
-                // "ServiceName", so a non-blank override only comes through when that field holds
-                // JSON with a nested "ServiceName"; any other shape leaves the service name taken
-                // from ApplicationName.
+                string dataPayload = ParseDataField(data.Data, "data");
+                // The inner "data" field is read and then searched for "ServiceName", so a
+                // non-blank override only comes through when that field holds JSON with a
+                // "ServiceName"; any other shape leaves the service name taken from ApplicationName.
                 string fallbackName = ParseDataField(dataPayload, "ServiceName");
                 // A blank override falls back to the third ApplicationName part, which is itself
                 // empty when there are fewer than three parts.
