@@ -120,17 +120,24 @@ namespace Gallerel.Agent.Azure
                 System.Threading.Thread.Sleep(500);
 
 
-                // Standard output is read to its end before standard error, so a child that fills
-                // the error pipe first can block both sides.
+                // Standard error is read on a separate task while standard output is read here, so
+                // neither pipe can fill and block the child.
+                System.Threading.Tasks.Task<string> errorTask = System.Threading.Tasks.Task.Run(() =>
+                {
+                    string errors = string.Empty;
+                    while (!process.StandardError.EndOfStream)
+                    {
+                        errors = errors + (process.StandardError.ReadLine() + Environment.NewLine);
+                    }
+                    return errors;
+                });
+
                 while (!process.StandardOutput.EndOfStream)
                 {
                     output = output + (process.StandardOutput.ReadLine() + Environment.NewLine);
                 }
 
-                while (!process.StandardError.EndOfStream)
-                {
-                    output = output + (process.StandardError.ReadLine() + Environment.NewLine);
-                }
+                output = output + errorTask.Result;
 
                 // Waiting after both streams close ensures the exit code is available.
                 process.WaitForExit();
