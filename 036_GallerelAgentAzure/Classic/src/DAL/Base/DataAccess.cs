@@ -109,7 +109,15 @@ namespace Gallerel.Agent.Azure.DAL.Base
                     sqlCommand.Parameters.Add(sqlParameter);
 
                 sqlCommand.Connection = sqlConnection;
-                return sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
+                try
+                {
+                    return sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
+                }
+                catch
+                {
+                    sqlConnection.Dispose();
+                    throw;
+                }
             }
         }
 
