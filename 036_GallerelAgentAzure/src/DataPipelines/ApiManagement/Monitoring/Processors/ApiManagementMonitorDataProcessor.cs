@@ -439,11 +439,12 @@ public class ApiManagementMonitorDataProcessor(
     }
 
     /// <summary>
-    /// Replacement matches on name and application only, not category, so two resource kinds with
-    /// the same name and application replace each other.
+    /// Replacement matches on name, application and category, as deletion does, so two resource kinds
+    /// with the same name and application keep separate entries.
     /// </summary>
     private void AddOrUpdate(Resource resource)
     {
-        Resources.AddOrReplace(resource, r => r.Name == resource.Name && r.Application == resource.Application);
+        Resources.AddOrReplace(resource, r => r.Name == resource.Name && r.Application == resource.Application &&
+            r.CategoryId == resource.CategoryId);
     }
 }
