@@ -113,8 +113,8 @@ namespace Gallerel.Agent.Azure.DataPipelines.AppRegistration.Monitoring.Processo
             {
                 Name = BuildResourceName(appReg.DisplayName, appReg.ApplicationId),
                 CategoryId = categoryId,
-                Application = appReg.SubscriptionDisplayName,
-                ApplicationDescription = appReg.SubscriptionDisplayName,
+                Application = appReg.SubscriptionDisplayName ?? "Unknown",
+                ApplicationDescription = appReg.SubscriptionDisplayName ?? "Unknown",
                 StatusCode = ResourceStatusCodeDto.Warning,
                 LogText = "This App Registration has no client secrets, no federations, no API scopes, no Certificates or no configured API permissions",
                 ErrorCode = 0
