@@ -289,7 +289,8 @@ public class AzureAppServicesMonitorDataCollector(ILogger<AzureAppServicesMonito
                                 // This WebJob was found — remove it from the pending list.
                                 pendingSpecificWebJobs.RemoveAll(wj =>
                                     string.Equals(wj.Name, webJobMonitoringData.WebJobName, StringComparison.Ordinal)
-                                    && string.Equals(wj.WebSite, appServiceName, StringComparison.OrdinalIgnoreCase));
+                                    && !string.IsNullOrWhiteSpace(wj.WebSite)
+                                    && appServiceName.Contains(wj.WebSite, StringComparison.OrdinalIgnoreCase));
 
                                 // Write data to channel
                                 await WriteTriggeredWebJobDataAsync(writer, webJobMonitoringData, seenThisCycle, stoppingToken);
