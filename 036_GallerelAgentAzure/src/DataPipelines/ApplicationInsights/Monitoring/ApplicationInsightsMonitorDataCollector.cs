@@ -220,6 +220,13 @@ public class ApplicationInsightsMonitorDataCollector : IDataCollector<MonitorUni
             catch (Exception ex)
             {
                 this._logger.LogError(ex, "Error auto-discovering Application Insights for subscription '{SubscriptionId}'", subscription.SubscriptionId);
+
+                // Keep this subscription's tracked resources from counting as missing when discovery failed.
+                var subscriptionPrefix = $"ApplicationInsights{KeySeparator}{subscription.DisplayName}{KeySeparator}";
+                foreach (var trackedKey in this._lastSeenResources.Keys.Where(k => k.StartsWith(subscriptionPrefix, StringComparison.Ordinal)))
+                {
+                    seenThisCycle.Add(trackedKey);
+                }
             }
         }
     }
