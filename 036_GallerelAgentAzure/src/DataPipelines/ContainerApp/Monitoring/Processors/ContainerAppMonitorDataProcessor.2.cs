@@ -247,11 +247,11 @@ namespace Gallerel.Agent.Azure.DataPipelines.ContainerApp.Monitoring.Processors
         /// </summary>
         private void AddOrUpdate(Resource resource)
         {
-            // Items are matched by name and application only, with a case-sensitive comparison, so
-            // an app and an environment with the same name in the same group replace each other.
+            // Items are matched by name, application and category, with a case-sensitive comparison,
+            // so an app and an environment with the same name in the same group are kept apart.
             this.Resources.AddOrReplace(
                 resource,
-                r => r.Name == resource.Name && r.Application == resource.Application);
+                r => r.Name == resource.Name && r.Application == resource.Application && r.CategoryId == resource.CategoryId);
         }
 
         /// <summary>
@@ -267,8 +267,8 @@ namespace Gallerel.Agent.Azure.DataPipelines.ContainerApp.Monitoring.Processors
             // as "/rg1"; this matches how the resources were keyed when they were added.
             var application = subscriptionDisplayName + "/" + resourceGroup;
 
-            // Unlike AddOrUpdate, removal also filters on category and compares the application
-            // case-insensitively, but still compares the name case-sensitively.
+            // Unlike AddOrUpdate, removal compares the application case-insensitively, but still
+            // compares the name case-sensitively.
             var removed = this.Resources.RemoveAll(
                 r => r.Name == name
                      && r.CategoryId == categoryId
