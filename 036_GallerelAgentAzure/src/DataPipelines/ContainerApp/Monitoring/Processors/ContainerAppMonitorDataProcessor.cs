@@ -299,10 +299,12 @@ public class ContainerAppMonitorDataProcessor(
       // Removing a parent Environment must also retire its child Container App Resources.
       var application = $"{environment.SubscriptionDisplayName}/{environment.ResourceGroup}";
       // Matches every category 29 entry whose Application equals the environment's Application
-      // text, ignoring case. ToList collects the matches first, so Resources is not changed while
+      // text, ignoring case, but only when no other category 30 entry remains under that same
+      // Application. ToList collects the matches first, so Resources is not changed while
       // the query is still reading it.
       var orphanedChildren = Resources
-        .Where(r => r.CategoryId == 29 && string.Equals(r.Application, application, StringComparison.OrdinalIgnoreCase))
+        .Where(r => r.CategoryId == 29 && string.Equals(r.Application, application, StringComparison.OrdinalIgnoreCase)
+          && !Resources.Any(e => e.CategoryId == 30 && string.Equals(e.Application, application, StringComparison.OrdinalIgnoreCase)))
         .ToList();
 
       foreach (var orphan in orphanedChildren)
