@@ -160,9 +160,9 @@ public class DataFactoryPipelineMonitorDataProcessor(
       else if (data.EnableRunDurationTolerance && data.AllowedThresholdExceedCount > 0)
       {
         // Duration tolerance check — count runs above the error threshold, or else above the warning threshold.
-        var exceedingCount = data.Runs.Count(r => r.Duration is not null && r.Duration.Value.TotalMilliseconds > data.DurationError);
+        var exceedingCount = data.DurationError > -1 ? data.Runs.Count(r => r.Duration is not null && r.Duration.Value.TotalMilliseconds > data.DurationError) : 0;
         // If any run is over the error limit, only those runs are counted; otherwise runs over the
-        // warning limit are counted. A limit of -1 makes every finished run count.
+        // warning limit are counted. A warning limit of -1 makes every finished run count.
         if (exceedingCount == 0)
         {
           exceedingCount = data.Runs.Count(r => r.Duration is not null && r.Duration.Value.TotalMilliseconds > data.DurationWarning);
@@ -215,9 +215,9 @@ public class DataFactoryPipelineMonitorDataProcessor(
   private static void EvaluateInProgressRuns(PipelineEvaluationData data, ref Resource resource, int thresholdMs, bool isError)
   {
     // Runs are sorted by start ascending, so this picks the earliest-started unfinished run. Runs
-    // without a start time sort first and make the check below fail.
+    // without a start time are skipped.
     var latestInProgressRun = data.Runs
-        .Where(r => r.Duration is null && r.RunEnd is null)
+        .Where(r => r.Duration is null && r.RunEnd is null && r.RunStart.HasValue)
         .OrderBy(r => r.RunStart)
         .FirstOrDefault();
 
