@@ -724,7 +724,7 @@ public class AzureSqlManagedInstanceMonitorDataCollector : IDataCollector<Monito
       CancellationToken stoppingToken)
   {
     // Only enabled entries with a name are checked.
-    foreach (var specificInstance in configuration.SpecificInstances!.Where(s => s.Enabled && !string.IsNullOrWhiteSpace(s.Name)))
+    foreach (var specificInstance in (configuration.SpecificInstances ?? Enumerable.Empty<SpecificSqlManagedInstanceSettings>()).Where(s => s.Enabled && !string.IsNullOrWhiteSpace(s.Name)))
     {
       var specificName = specificInstance.Name!.Trim();
       // Lowercased to match the lowercased groups recorded in foundInstances.
