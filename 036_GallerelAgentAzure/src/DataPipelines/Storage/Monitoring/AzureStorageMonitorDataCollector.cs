@@ -438,6 +438,7 @@ public class AzureStorageMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
                                         "Queue '{QueueName}' excluded by filter in storage account '{StorageAccountName}'",
                                         queueItem.Name,
                                         storageConfig.Name);
+                                    foundSpecificQueues.Add(queueItem.Name);
                                     continue;
                                 }
 
