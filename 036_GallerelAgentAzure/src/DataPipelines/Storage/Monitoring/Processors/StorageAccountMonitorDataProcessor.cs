@@ -74,6 +74,13 @@ public class StorageAccountMonitorDataProcessor : IMonitorProcessor<MonitorUnion
                 }
 
                 var resource = EvaluateStorageAccount(account);
+                if (!string.IsNullOrEmpty(account.DisplayName) && resource.Name != account.DisplayName)
+                {
+                    _ = Resources.RemoveAll(r =>
+                        r.Name == account.DisplayName &&
+                        r.Application == resource.Application &&
+                        r.StatusCode == ResourceStatusCodeDto.WARNING);
+                }
                 AddOrUpdate(resource);
             }
         }
@@ -103,7 +110,7 @@ public class StorageAccountMonitorDataProcessor : IMonitorProcessor<MonitorUnion
             CategoryId = categoryId,
             Application = $"{data.SubscriptionDisplayName}/{data.ResourceGroupName}",
             ApplicationDescription = $"{data.SubscriptionDisplayName}/{data.ResourceGroupName}",
-            StatusCode = ResourceStatusCodeDto.Unknown,
+            StatusCode = ResourceStatusCodeDto.Ok,
             LogText = string.Empty,
             ErrorCode = 0
         };
