@@ -228,11 +228,11 @@ public class SubscriptionMonitorDataProcessor : IMonitorProcessor<MonitorUnionTy
     #region Helper Methods
 
     /// <summary>
-    /// Adds a resource to the collection or updates it if a resource with the same Name and Application already exists.
+    /// Adds a resource to the collection or updates it if a resource with the same Name, Application and CategoryId already exists.
     /// </summary>
     /// <param name="resource">The resource to add or update.</param>
     private void AddOrUpdate(Resource resource) =>
-        Resources.AddOrReplace(resource, r => r.Name == resource.Name && r.Application == resource.Application);
+        Resources.AddOrReplace(resource, r => r.Name == resource.Name && r.Application == resource.Application && r.CategoryId == resource.CategoryId);
 
     /// <summary>
     /// Removes a resource from the collection by Name, Application, and CategoryId if it exists.
