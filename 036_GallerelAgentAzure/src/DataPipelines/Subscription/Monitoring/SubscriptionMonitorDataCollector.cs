@@ -238,6 +238,16 @@ public class SubscriptionMonitorDataCollector : Gallerel.Libraries.Agent.Abstrac
                 // a rename in Azure produces a new key and the old key ages toward deletion.
                 await WriteSubscriptionDataAsync(writer, subscriptionData, seenThisCycle, stoppingToken);
 
+                // A key left by an earlier error result under the same name is replaced by the
+                // entry written above, so it is no longer tracked. Under another name it still
+                // ages toward deletion, which removes that stale entry.
+                var successKey = $"Subscription{KeySeparator}{subscriptionData.SubscriptionId}{KeySeparator}{subscriptionData.TenantId}{KeySeparator}{subscriptionData.SettingsDisplayName}{KeySeparator}{subscriptionData.SubscriptionName}";
+                var errorPathKey = $"Subscription{KeySeparator}{subscription.SubscriptionId}{KeySeparator}{subscription.TenantId}{KeySeparator}{subscription.DisplayName}{KeySeparator}{subscription.DisplayName}";
+                if (errorPathKey != successKey && subscriptionData.SubscriptionName == subscription.DisplayName)
+                {
+                    _lastSeenResources.TryRemove(errorPathKey, out _);
+                }
+
                 // Only logged after the channel write has returned.
                 _logger.LogDebug("Collected subscription data for '{SubscriptionName}' ({SubscriptionId}): State={State}",
                     subscriptionData.SubscriptionName, subscriptionData.SubscriptionId, subscriptionData.State);
