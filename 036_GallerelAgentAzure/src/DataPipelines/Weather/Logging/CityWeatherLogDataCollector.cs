@@ -55,7 +55,7 @@ public class CityWeatherLogDataCollector : IDataCollector<LogUnionType, AgentSet
             var now = DateTime.UtcNow;
 
             // Bounded parallel processing — limits concurrency and respects cancellation
-            await Parallel.ForEachAsync(_loggingConfig.Cities, async (city, stoppingToken) =>
+            await Parallel.ForEachAsync(_loggingConfig.Cities, stoppingToken, async (city, stoppingToken) =>
             {
                 if (stoppingToken.IsCancellationRequested)
                 {
