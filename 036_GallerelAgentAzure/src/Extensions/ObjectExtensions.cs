@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Gallerel.Agent.Azure.Extensions;
 
@@ -59,7 +60,8 @@ public static class ObjectExtensions
         var json = JsonSerializer.Serialize(dictionary);
         return JsonSerializer.Deserialize<T>(json, new JsonSerializerOptions
         {
-            PropertyNameCaseInsensitive = true
+            PropertyNameCaseInsensitive = true,
+            NumberHandling = JsonNumberHandling.AllowReadingFromString
         });
     }
 
