@@ -87,18 +87,18 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
 
         try {
             // A value that already starts with "PROTECTED_" is not encrypted again, so saving the
-            // same model twice keeps one layer of encryption. A null ApiKey makes the comparison
+            // same model twice keeps one layer of encryption. A null model or ApiKey makes the comparison
             // null rather than false, so it is skipped and stays null.
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false) {
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false) {
                 aiDiagnosticsSettingsModel.ApiKey = _secretManager.EncryptAsync(aiDiagnosticsSettingsModel.ApiKey).GetAwaiter().GetResult();
                 _logger.LogTrace("Protected aiDiagnosticsSettingsModel.ApiKey");
             } else {
                 _logger.LogTrace("Skipping protection of aiDiagnosticsSettingsModel.ApiKey as it is already protected.");
             }
         } catch (Exception ex) {
-            // A failure is logged and not rethrown. ApiKey then keeps the value it had before the
-            // call, and the save goes on.
+            // A failure is logged and rethrown, so the save stops before anything is written.
             _logger.LogError(ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
 
         return aiDiagnosticsSettingsModel;
@@ -150,8 +150,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
             foreach (var subscription in agentSettingsModel.Monitoring.Subscriptions) {
                 _logger.LogTrace("Protecting subscriptions.ClientSecret");
 
-                // Each subscription has its own try, so one failed secret is logged and the others
-                // are still processed.
+                // Each subscription has its own try, so a failed secret is logged and then the
+                // error is passed on, which stops the save.
                 try {
                     // A null ClientSecret compares as null rather than false, so it is left as it
                     // is.
@@ -163,6 +163,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     }
                 } catch (Exception ex) {
                     _logger.LogError(ex, "Failed to protect subscriptions.ClientSecret");
+                    throw;
                 }
             }
         }
