@@ -641,7 +641,7 @@ namespace Gallerel.Agent.Azure.Helpers
                GetGlobalOrSpecificThresholdSetting(subscription.DataFactories, resourceGroupName, dfName, pipeline.Name);
 
             // VALIDATION: Ensure pipeline has activities - pipelines without activities are non-operational
-            if (pipeline.Properties.Activities is null || pipeline.Properties.Activities.Length == 0)
+            if (pipeline.Properties?.Activities is null || pipeline.Properties.Activities.Length == 0)
             {
                 status = ResourceStatusCode.Error;
                 logText = "Incomplete/not operational; The " + pipeline.Name + " pipeline should have at least one Activity";
@@ -669,7 +669,7 @@ namespace Gallerel.Agent.Azure.Helpers
                 else if (thresholdSettings.MinExecutionCountError > -1 && runs.PipelineRun.Count() < thresholdSettings.MinExecutionCountError)
                 {
                     // Too few runs - pipeline might be stalled or not triggering correctly
-                    if (clearDateTimeUTC.HasValue &&
+                    if (!clearDateTimeUTC.HasValue ||
                         (DateTime.UtcNow.AddMinutes(-(int)lookbackTimeSpan) > clearDateTimeUTC.GetValueOrDefault()))
                     {
                         status = ResourceStatusCode.Error;
@@ -679,7 +679,7 @@ namespace Gallerel.Agent.Azure.Helpers
                 else if (thresholdSettings.MinExecutionCountWarning > -1 && runs.PipelineRun.Count() < thresholdSettings.MinExecutionCountWarning)
                 {
                     // Lower than expected runs - warn about possible monitoring gaps
-                    if (clearDateTimeUTC.HasValue &&
+                    if (!clearDateTimeUTC.HasValue ||
                         (DateTime.UtcNow.AddMinutes(-(int)lookbackTimeSpan) > clearDateTimeUTC.GetValueOrDefault()))
                     {
                         status = ResourceStatusCode.Warning;
