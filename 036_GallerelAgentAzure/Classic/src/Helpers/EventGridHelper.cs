@@ -34,7 +34,7 @@ namespace Gallerel.Agent.Azure.Helpers
             // Get correct Event Grid subscribers for "this" Event Grid Topic on "this" subscription
             var eventGridSubscribersForEventGridTopic =
                 eventSubscriptions.Where(e => Strings.Compare(e.Properties.Topic, eventGridTopic.Id, true) &&
-                                              e.Id.ToLower().Contains(subscription.SubscriptionId) &&
+                                              e.Id.ToLower().Contains(subscription.SubscriptionId.ToLower()) &&
                                               Strings.Compare(e.ResourceGroupName, eventGridTopic.ResourceGroupName, true)).ToList();
 
             // Topic status is computed before the subscriber check so a provisioning Error keeps
