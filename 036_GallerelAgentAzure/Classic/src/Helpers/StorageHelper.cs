@@ -83,14 +83,15 @@ namespace Gallerel.Agent.Azure.Helpers
                         source.Resources.Add(GetStorageBlob(resourceSetting, applicationId));
                     }
 
-                    source.Resources.AddRange(GetStorageQueues(setting, applicationId));
+                    var queueResources = GetStorageQueues(setting, applicationId);
+                    source.Resources.AddRange(queueResources);
 
                     // Runs after the queue scan so any specific queue that produced no category 6
                     // resource by name, compared case-insensitively, is still reported, as
                     // unavailable.
                     foreach (var specificSetting in setting.Queue.SpecificQueues)
                     {
-                        if (!source.Resources.Any(r => r.CategoryId == 6 && Strings.Compare(r.Name, specificSetting.Name, true)))
+                        if (!queueResources.Any(r => r.CategoryId == 6 && Strings.Compare(r.Name, specificSetting.Name, true)))
                         {
                             source.Resources.Add(new Resource
                             {
@@ -283,10 +284,9 @@ namespace Gallerel.Agent.Azure.Helpers
                 // overrides both limits and description.
                 TimeLimit limit = storage.Queue;
 
-                // Matching here is case-sensitive while the missing-queue check in
-                // CreateStorageResources ignores case, so a queue differing only in case is
-                // treated by its general limits and is not flagged as missing.
-                var specificSettings = storage.Queue.SpecificQueues.Where(x => x.Name == queue.Name).FirstOrDefault();
+                // Matching here ignores case, as does the missing-queue check in
+                // CreateStorageResources.
+                var specificSettings = storage.Queue.SpecificQueues.Where(x => Strings.Compare(x.Name, queue.Name, true)).FirstOrDefault();
 
                 var description = storage.Queue.Description;
 
