@@ -64,12 +64,19 @@ namespace Gallerel.Agent.Azure.Managers
             {
                 var fileList = new List<StorageFile>();
 
-                // Only the first segment is requested with a null continuation token, so a
-                // directory holding more entries than one segment returns is listed only in part.
-                var fileListingTask = directory.ListFilesAndDirectoriesSegmentedAsync(null);
-                fileListingTask.Wait();
+                // Segments are requested until no continuation token remains, so every entry of
+                // the directory is listed.
+                var fileItems = new List<IListFileItem>();
+                FileContinuationToken continuationToken = null;
+                do
+                {
+                    var fileListingTask = directory.ListFilesAndDirectoriesSegmentedAsync(continuationToken);
+                    fileListingTask.Wait();
+                    fileItems.AddRange(fileListingTask.Result.Results);
+                    continuationToken = fileListingTask.Result.ContinuationToken;
+                } while (continuationToken != null);
 
-                foreach (var file in fileListingTask.Result.Results)
+                foreach (var file in fileItems)
                 {
                     // Exact type comparison, so subclasses of CloudFile or CloudFileDirectory are
                     // skipped.
@@ -91,7 +98,8 @@ namespace Gallerel.Agent.Azure.Managers
                                 {
                                     Name = fi.Name,
                                     Uri = fi.Uri,
-                                    LastModifiedDate = fi.Properties.LastModified
+                                    LastModifiedDate = fi.Properties.LastModified,
+                                    Length = fi.Properties.Length
                                 };
 
                                 fileList.Add(files);
@@ -194,7 +202,7 @@ namespace Gallerel.Agent.Azure.Managers
             totalNumberOfItems = 0;
 
             // Uses the synchronous Exists and listing calls, which follow continuation tokens,
-            // unlike the segmented call above.
+            // as the segmented loop above does.
             if (directory.Exists())
             {
                 var fileList = new List<StorageFile>();
@@ -232,8 +240,8 @@ namespace Gallerel.Agent.Azure.Managers
                             continue;
                         }
 
-                        // Subfolders are read through GetDirectoryFiles, which lists only the
-                        // first segment of each; the out value it sets is overwritten below.
+                        // Subfolders are read through GetDirectoryFiles; the out value it sets is
+                        // overwritten below.
                         fileList.AddRange(GetDirectoryFiles((CloudFileDirectory) file, filter, excludeChildFolders,
                             out totalNumberOfItems, minSize, maxSize,
                             includeChildFolders,
