@@ -60,9 +60,9 @@ public class KeyVaultCertificateModel
     /// </summary>
     public bool HasAutoRenewal => AutoRenew == true && (RenewalDaysBeforeExpiry.HasValue || RenewalLifetimePercentage.HasValue);
     /// <summary>
-    /// Levels containing "Purgeable" count as recoverable too.
+    /// Levels containing "Recoverable" count as recoverable, including "Recoverable+Purgeable"; plain "Purgeable" does not.
     /// </summary>
-    public bool IsRecoverable => !string.IsNullOrWhiteSpace(RecoveryLevel) && (RecoveryLevel.Contains("Recoverable", StringComparison.OrdinalIgnoreCase) || RecoveryLevel.Contains("Purgeable", StringComparison.OrdinalIgnoreCase));
+    public bool IsRecoverable => !string.IsNullOrWhiteSpace(RecoveryLevel) && RecoveryLevel.Contains("Recoverable", StringComparison.OrdinalIgnoreCase);
 
     public List<string> SubjectAlternativeNames { get; set; } = new();
     public bool HasSubjectAlternativeNames => SubjectAlternativeNames.Count > 0;
