@@ -59,9 +59,9 @@ namespace Gallerel.Agent.Azure.Models
 		/// <returns></returns>
 		public int GetHashCode(StorageAccountConfiguration obj)
 		{
-			// Throws if obj is null. The concatenation means "a"+"bc" and "ab"+"c" hash alike;
-			// that only costs a collision, not a wrong match.
-			return (obj.Name + obj.ConnectionString).GetHashCode();
+			// Throws if obj is null. Only the connection string is hashed, since Name is compared
+			// ignoring case; names differing only in case then only cost a collision.
+			return (obj.ConnectionString ?? string.Empty).GetHashCode();
 		}
 	}
 }
