@@ -94,11 +94,6 @@ namespace Gallerel.Agent.Azure.Models.ViewModels
         /// </summary>
         private static string StringfyTemplateParameters(List<ParameterContract> templateParameters)
         {
-            if (templateParameters.Count > 0)
-            {
-                templateParameters.First().DefaultValue = "\"'<&>\r\n\""; // Test inescape string.
-            }
-
             var jsonSerializerSettings = new JsonSerializerSettings();
             jsonSerializerSettings.StringEscapeHandling = StringEscapeHandling.EscapeHtml;
 
