@@ -230,8 +230,8 @@ public class AppRegistrationActionService : IAppRegistrationActionService
             return Task.FromResult(AppRegistrationEditResult.Failed(applicationId, "Certificate error limit must be non-negative", null));
         }
 
-        // The certificate ordering is checked only when both values are supplied. Supplying just
-        // one can leave the stored pair with error above warning.
+        // The certificate ordering is checked here when both values are supplied. A single value
+        // is checked against the stored one once the subscription is found.
         if (certificateWarningLimit.HasValue && certificateErrorLimit.HasValue &&
             certificateErrorLimit.Value > certificateWarningLimit.Value)
         {
@@ -268,6 +268,15 @@ public class AppRegistrationActionService : IAppRegistrationActionService
             if (subscription == null)
             {
                 return Task.FromResult(AppRegistrationEditResult.Failed(applicationId, $"No subscription found for {didSearchBy}", null));
+            }
+
+            var effectiveCertificateWarningLimit = certificateWarningLimit ?? subscription.AppRegistration?.CertificateThresholds?.WarningLimit ?? 14;
+            var effectiveCertificateErrorLimit = certificateErrorLimit ?? subscription.AppRegistration?.CertificateThresholds?.ErrorLimit ?? 7;
+
+            if ((certificateWarningLimit.HasValue || certificateErrorLimit.HasValue) &&
+                effectiveCertificateErrorLimit > effectiveCertificateWarningLimit)
+            {
+                return Task.FromResult(AppRegistrationEditResult.Failed(applicationId, "Certificate error limit must not exceed certificate warning limit", null));
             }
 
             subscription.AppRegistration ??= new Settings.AppRegistration.AppRegistrationConfiguration();
@@ -467,8 +476,8 @@ public class AppRegistrationActionService : IAppRegistrationActionService
         // Determine special states
         var isAPIPermissionsIsMissing = (appReg.AssignedPermissions ?? []).Any(p => p.APIPermissionIsMissing == true);
         var subscriptionSettingsClientId = subscription.ClientId ?? string.Empty;
-        // This is true when some owner lacks a display name, not when owners exist.
-        var hasOwners = (owners ?? []).Any(o => string.IsNullOrEmpty(o.DisplayName));
+        // This is true when at least one owner exists.
+        var hasOwners = (owners ?? []).Any();
 
         // Build app roles
         var appRoles = (appReg.AppRoles ?? [])
@@ -756,8 +765,8 @@ public class AppRegistrationActionService : IAppRegistrationActionService
                 EndDateTimeLocal = pwd.EndDateTime?.LocalDateTime.ToString("u"),
                 EndDateTimeLocalText = pwd.EndDateTime?.LocalDateTime.ToString("g"),
                 KeyId = pwd.KeyId?.ToString(),
-                StartDateTimeLocal = pwd.StartDateTime?.ToString("u"),
-                StartDateTimeLocalText = pwd.StartDateTime?.ToString("g"),
+                StartDateTimeLocal = pwd.StartDateTime?.LocalDateTime.ToString("u"),
+                StartDateTimeLocalText = pwd.StartDateTime?.LocalDateTime.ToString("g"),
                 Thumbprint = GenerateThumbprint(pwd.Key),
                 Status = statusMessage,
                 Settings = $"\r\nWarning: {subscriptionSettingsAppRegistrationCertificateThresholdsWarningLimit}\r\nError: {subscriptionSettingsAppRegistrationCertificateThresholdsErrorLimit}",
