@@ -883,7 +883,7 @@ public class AppRegistrationActionService : IAppRegistrationActionService
             viewModels.Add(new
             {
                 Description = keyCredential.DisplayName,
-                Expires = keyCredential.EndDateTime?.LocalDateTime.ToString("u"),
+                Expires = keyCredential.EndDateTime?.ToString("u"),
                 ExpiresUTC = keyCredential.EndDateTime?.LocalDateTime.ToString("g"),
                 CertificateID = keyCredential.KeyId?.ToString(),
                 StartDate = keyCredential.StartDateTime?.ToString("u"),
