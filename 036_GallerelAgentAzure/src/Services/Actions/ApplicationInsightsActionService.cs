@@ -177,7 +177,7 @@ public class ApplicationInsightsActionService : IApplicationInsightsActionServic
         string instrumentationKey = string.Empty;
         string location = string.Empty;
         Dictionary<string, string> azureTags = [];
-        var hasConfig = true;
+        var hasConfig = false;
 
         try
         {
@@ -210,7 +210,7 @@ public class ApplicationInsightsActionService : IApplicationInsightsActionServic
             if (specificApplicationInsights != null)
             {
                 description = specificApplicationInsights.Description;
-                hasConfig = false;
+                hasConfig = true;
             }
         }
         catch (Exception ex)
