@@ -101,9 +101,9 @@ public class CertificateActionService : ICertificateActionService
             var (subscription, resourceGroupName) = ResolveCertificateApplication(applicationName);
 
             var certConfig = subscription?.Certificates;
-            // The flag is true whenever a Certificates section exists, even though the name says
-            // disabled. The edit model sets the same flag to a constant false.
-            bool certificatesDisabled = certConfig != null;
+            // The flag is true only when no Certificates section exists. The edit model sets the
+            // same flag to a constant false.
+            bool certificatesDisabled = certConfig == null;
             // With no Certificates section, the limits default to 14 warning days and 7 error
             // days. This keeps error ≤ warning, the same rule EditThresholdsAsync enforces.
             int warningLimit = certConfig?.WarningLimit ?? 14;
