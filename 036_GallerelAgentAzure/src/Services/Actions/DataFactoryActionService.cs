@@ -652,10 +652,11 @@ public class DataFactoryActionService : IDataFactoryActionService
 
             // Find the Data Factory config and specific pipeline config for thresholds
             var dfConfig = FindDataFactoryConfig(foundSubscription);
-            // The specific entry is matched by pipeline name only, case-insensitively. The first
-            // entry with that name wins whatever its DataFactoryName.
+            // The specific entry is matched by pipeline name and Data Factory name,
+            // case-insensitively.
             var specificPipeline = dfConfig?.SpecificPipelines
-                .FirstOrDefault(sp => string.Equals(sp.Name, resourceName, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(sp => string.Equals(sp.Name, resourceName, StringComparison.OrdinalIgnoreCase) &&
+                    string.Equals(sp.DataFactoryName, dataFactoryName, StringComparison.OrdinalIgnoreCase));
             var (durationWarning, durationError, minExecutionCountWarning, minExecutionCountError) = GetPipelineThresholds(dfConfig, specificPipeline);
 
             // Resolve the Data Factory resource group from the application name
@@ -900,7 +901,8 @@ public class DataFactoryActionService : IDataFactoryActionService
             // Find the Data Factory config and specific pipeline config for thresholds
             var dfConfig = FindDataFactoryConfig(foundSubscription);
             var specificPipeline = dfConfig?.SpecificPipelines
-                .FirstOrDefault(sp => string.Equals(sp.Name, resourceName, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(sp => string.Equals(sp.Name, resourceName, StringComparison.OrdinalIgnoreCase) &&
+                    string.Equals(sp.DataFactoryName, dataFactoryName, StringComparison.OrdinalIgnoreCase));
             var (durationWarning, durationError, minExecutionCountWarning, minExecutionCountError) = GetPipelineThresholds(dfConfig, specificPipeline);
 
             // Resolve the Data Factory resource group from the application name
@@ -1065,7 +1067,8 @@ public class DataFactoryActionService : IDataFactoryActionService
             // Find the Data Factory config on the subscription
             var dfConfig = FindDataFactoryConfig(subscription);
             var specificPipeline = dfConfig?.SpecificPipelines
-                .FirstOrDefault(sp => string.Equals(sp.Name, resourceName, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(sp => string.Equals(sp.Name, resourceName, StringComparison.OrdinalIgnoreCase) &&
+                    string.Equals(sp.DataFactoryName, dataFactoryName, StringComparison.OrdinalIgnoreCase));
 
             // Pipeline-level threshold values
             var (durationWarning, durationError, minExecutionCountWarning, minExecutionCountError) = GetPipelineThresholds(dfConfig, specificPipeline);
