@@ -455,7 +455,7 @@ public class EventGridActionService : IEventGridActionService
                         {
                             name = matched.Name ?? string.Empty,
                             endpointType = matched.Properties.Destination?.EndpointType ?? string.Empty,
-                            endpointUrl = matched.Properties.Destination?.EndpointType ?? string.Empty,
+                            endpointUrl = matched.Properties.Destination?.Properties?.ResourceId ?? string.Empty,
                             status = matched.Properties.ProvisioningState ?? string.Empty,
                             filterPrefix = subjectPrefix,
                             filterSuffix = subjectSuffix,
