@@ -426,6 +426,7 @@ public class EventHubActionService(
                     var eventHubs = eventHubManager.GetEventHubs(resourceName);
                     if (eventHubs is not null) {
                         eventHubsCount = eventHubs.Count;
+                        eventHubsActiveCount = eventHubs.Count(eh => string.Equals(eh.Properties?.Status, "Active", StringComparison.OrdinalIgnoreCase));
                         eventHubDescriptions.AddRange(eventHubs.Select(eh => (object)new {
                             Name = eh.Name ?? string.Empty,
                             Status = eh.Properties?.Status ?? string.Empty,
@@ -455,7 +456,7 @@ public class EventHubActionService(
                 AzureResourceGroup = resourceGroup,
                 AzureResourceLocation = location,
                 SkuName = pricingTier,
-                PricingTier = skuCapacity,
+                PricingTier = pricingTier,
                 SkuCapacity = skuCapacity,
                 IsAutoInflateEnabled = isAutoInflateEnabled,
                 MaximumThroughputUnits = maximumThroughputUnits,
