@@ -1161,8 +1161,6 @@ public class StorageActionService : IStorageActionService
                     // call; if any call in this block throws, the messages collected so far and
                     // the count remain.
                     var peekedMessages = storageManager.PeekQueueMessagesWithPagination(resourceName, out totalMessages, pageSize, page);
-                    cachedQueue = storageManager.GetQueue(resourceName);
-                    cachedStorageAccount = storageManager.GetStorageAccount(resolved.actualAccountName, storageAccountName);
 
                     // Map messages to UI view model with status evaluation
                     var now = DateTimeOffset.UtcNow;
@@ -1196,6 +1194,9 @@ public class StorageActionService : IStorageActionService
                             peekId = Uri.EscapeDataString(message.Id ?? string.Empty)
                         });
                     }
+
+                    cachedQueue = storageManager.GetQueue(resourceName);
+                    cachedStorageAccount = storageManager.GetStorageAccount(resolved.actualAccountName, storageAccountName);
                 }
                 catch (Exception ex)
                 {
@@ -1263,6 +1264,7 @@ public class StorageActionService : IStorageActionService
 
             List<Gallerel.Libraries.Azure.Models.Storage.StorageBlob> blobs = [];
             int totalBlobCount = 0;
+            long totalSize = 0;
             Gallerel.Libraries.Azure.Models.Storage.StorageAccount? cachedStorageAccount = null;
             Gallerel.Libraries.Azure.Models.Storage.BlobContainerInfo? cachedContainerInfo = null;
             if (subscription != null && storageConfig != null)
@@ -1276,8 +1278,9 @@ public class StorageActionService : IStorageActionService
                     // only the blobs that pass, newest first.
                     blobs = [.. ApplyBlobFilters(blobs, blobContainer).OrderByDescending(blob => blob.LastModifiedDate)];
                     totalBlobCount = blobs.Count;
-                    // Only the newest 25 blobs are kept; the total size computed below covers just
-                    // those, not the full count.
+                    totalSize = blobs.Sum(b => b.Length);
+                    // Only the newest 25 blobs are kept for display; the total size above covers
+                    // all filtered blobs.
                     blobs = [.. blobs.Take(25)];
                 }
                 catch (Exception ex)
@@ -1303,8 +1306,6 @@ public class StorageActionService : IStorageActionService
                     _logger.LogWarning(ex, "Failed to get container info for '{ContainerName}'", resourceName);
                 }
             }
-
-            long totalSize = blobs.Sum(b => b.Length);
 
             int warningCountThreshold = blobContainer?.CountWarningLimit ?? 0;
             int errorCountThreshold = blobContainer?.CountErrorLimit ?? 0;
@@ -1347,7 +1348,7 @@ public class StorageActionService : IStorageActionService
                 {
                     name = b.Name,
                     fullName = b.FullName,
-                    deepLink = Uri.EscapeDataString(blobPath + "," + b.FullName),
+                    deepLink = Uri.EscapeDataString((blobContainer?.Name ?? resourceName) + "," + b.FullName),
                     url = b.Uri?.AbsolutePath ?? string.Empty,
                     encodedUrl = Uri.EscapeDataString(b.Uri?.AbsolutePath ?? string.Empty),
                     size = FormatSizeDisplay(b.Length),
