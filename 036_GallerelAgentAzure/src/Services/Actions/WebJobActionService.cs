@@ -617,12 +617,12 @@ public class WebJobActionService : IWebJobActionService
             var siteName = resolved.SiteName;
 
             var triggeredSettings = subscription?.WebJobsTriggered;
-            // This lookup matches when the saved WebSite contains siteName, case-insensitively,
-            // and it does not compare the resource group. SaveSpecificAsync matches site and
-            // resource group by full equality instead.
+            // This lookup matches job name, site and resource group by full equality,
+            // case-insensitively, as SaveSpecificAsync does.
             var savedSpecific = triggeredSettings?.SpecificWebJobs.FirstOrDefault(s =>
                 string.Equals(s.Name, webJobName, StringComparison.OrdinalIgnoreCase) &&
-                (s.WebSite?.Contains(siteName, StringComparison.OrdinalIgnoreCase) ?? false));
+                string.Equals(s.WebSite, siteName, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(s.ResourceGroupName, resolved.ResourceGroupName, StringComparison.OrdinalIgnoreCase));
 
             var isNewSettings = savedSpecific == null;
             // Specific values override the subscription-wide ones. The ?? chain falls through only
@@ -773,12 +773,12 @@ public class WebJobActionService : IWebJobActionService
                         friendlyName = GetWebJobName(webJob.Properties.Name ?? webJobName);
 
                         // Fetch console output if available
-                        if (!string.IsNullOrEmpty(webJob.Properties.Url))
+                        if (!string.IsNullOrEmpty(webJob.Properties.Log_Url))
                         {
                             // Nested so that a console failure keeps the job details already read.
                             try
                             {
-                                rawConsoleOutputText = manager.GetContinuousWebJobConsoleText(siteName, webJob.Properties.Url) ?? string.Empty;
+                                rawConsoleOutputText = manager.GetContinuousWebJobConsoleText(siteName, webJob.Properties.Log_Url) ?? string.Empty;
                                 consoleOutputText = rawConsoleOutputText;
                             }
                             catch (Exception ex)
