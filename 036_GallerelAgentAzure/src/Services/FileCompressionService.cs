@@ -469,7 +469,11 @@ public class FileCompressionService : IFileCompressionService {
 				if (string.IsNullOrEmpty(entry.Name))
 					continue;
 
-				var destinationPath = Path.Combine(destinationDirectory, entry.FullName);
+				var destinationPath = Path.GetFullPath(Path.Combine(destinationDirectory, entry.FullName));
+				if (!IsWithinDirectory(destinationDirectory, destinationPath)) {
+					_logger.LogDebug("Skipping entry outside destination: {EntryName}", entry.FullName);
+					continue;
+				}
 				var destinationDir = Path.GetDirectoryName(destinationPath);
 
 				if (!string.IsNullOrEmpty(destinationDir) && !Directory.Exists(destinationDir))
@@ -524,7 +528,11 @@ public class FileCompressionService : IFileCompressionService {
 				if (string.IsNullOrEmpty(entry.Name))
 					continue;
 
-				var destinationPath = Path.Combine(destinationDirectory, entry.FullName);
+				var destinationPath = Path.GetFullPath(Path.Combine(destinationDirectory, entry.FullName));
+				if (!IsWithinDirectory(destinationDirectory, destinationPath)) {
+					_logger.LogDebug("Skipping entry outside destination: {EntryName}", entry.FullName);
+					continue;
+				}
 				var destinationDir = Path.GetDirectoryName(destinationPath);
 
 				if (!string.IsNullOrEmpty(destinationDir) && !Directory.Exists(destinationDir))
@@ -695,7 +703,7 @@ public class FileCompressionService : IFileCompressionService {
 			using var archive = ZipFile.Open(archivePath, ZipArchiveMode.Create);
 
 			var files = Directory.GetFiles(sourceDirectory, searchPattern, SearchOption.AllDirectories);
-			var basePath = includeBaseDirectory ? Path.GetDirectoryName(sourceDirectory)! : sourceDirectory;
+			var basePath = includeBaseDirectory ? Path.GetDirectoryName(Path.GetFullPath(sourceDirectory))! : sourceDirectory;
 
 			foreach (var filePath in files) {
 				var relativePath = GetRelativePath(basePath!, filePath);
@@ -837,15 +845,23 @@ public class FileCompressionService : IFileCompressionService {
 			RegexOptions.IgnoreCase | RegexOptions.Singleline);
 	}
 
+	private static bool IsWithinDirectory(string directory, string path) {
+		var root = Path.GetFullPath(directory);
+		if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+			root += Path.DirectorySeparatorChar;
+		return path.StartsWith(root, StringComparison.Ordinal);
+	}
+
 	private static string GetRelativePath(string basePath, string targetPath) {
+		basePath = Path.GetFullPath(basePath);
 		if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 			basePath += Path.DirectorySeparatorChar;
 
 		var baseUri = new Uri(basePath);
-		var targetUri = new Uri(targetPath);
+		var targetUri = new Uri(Path.GetFullPath(targetPath));
 		var relativeUri = baseUri.MakeRelativeUri(targetUri);
 
 		return Uri.UnescapeDataString(relativeUri.ToString())
-			.Replace('/', Path.DirectorySeparatorChar);
+			.Replace(Path.DirectorySeparatorChar, '/');
 	}
 }
