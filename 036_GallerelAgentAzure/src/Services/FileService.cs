@@ -177,9 +177,9 @@ public class FileService : IFileService
             }
 
             // Patterns can overlap, for example "*.json" and "app.*" both matching "app.json". The
-            // set keeps each path once, comparing case-insensitively so paths differing only in
-            // letter case collapse too.
-            var allFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            // set keeps each path once, comparing ordinally so distinct files whose names differ
+            // only in letter case are both kept.
+            var allFiles = new HashSet<string>(StringComparer.Ordinal);
 
             foreach (var pattern in patterns)
             {
