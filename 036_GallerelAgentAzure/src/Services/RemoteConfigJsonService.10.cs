@@ -46,7 +46,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
         var container = new SchemaContainersWithTestId(container: ContainerType.Accordion, testId: "Gallerel.Agent.Azure-storage-excludechildfolders-accordion")
             .AddSchemaInContainer(
                 key: "accordion-excludechildfolder",
-                value: @"<span><i class=""far fa-fw fa-folder-minus"" title=""Exclude child folder""></i></span> Folder: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$parent.$index].Storages[$parent.$index].BlobContainers[$parent.$index].ExcludeChildFolders[$index].Name}}",
+                value: @"<span><i class=""far fa-fw fa-folder-minus"" title=""Exclude child folder""></i></span> Folder: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$parent.$parent.$index].Storages[$parent.$parent.$index].BlobContainers[$parent.$index].ExcludeChildFolders[$index].Name}}",
                 schemas:
                 [
                     new SchemaInputAttrMsgsWithTestId(key: "Name", type: FieldType.Text, placeholder: "Name", help: "Name of the folder to exclude", attribute: new AttributeRequired() { Required = true }, message: new MessageRequired(), testId: "Gallerel.Agent.Azure-storage-excludechildfolder-name"),
