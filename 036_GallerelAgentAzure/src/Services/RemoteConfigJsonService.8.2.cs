@@ -50,7 +50,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             // a row cannot be saved without a folder.
             blobContainerExcludeChildFolders.AddSchemaInContainer(
                 "accordion-excludechildfolder",
-                @"<span><i class=""far fa-fw fa-folder-minus"" title=""Exclude child folder""></i></span> Folder: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$parent.$index].Storages[$parent.$index].BlobContainers[$parent.$index].ExcludeChildFolders[$index].Name}}",
+                @"<span><i class=""far fa-fw fa-folder-minus"" title=""Exclude child folder""></i></span> Folder: {{$AutoField.this.Settings.Monitoring.Subscriptions[$parent.$parent.$parent.$index].Storages[$parent.$parent.$index].BlobContainers[$parent.$index].ExcludeChildFolders[$index].Name}}",
                 [
                     new SchemaInputAttrMsgsWithTestId(
                         "Name",
