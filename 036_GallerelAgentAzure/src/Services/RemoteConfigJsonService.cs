@@ -73,9 +73,9 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     /// </summary>
     private List<ISchema> GetGlobalSettings()
     {
-        // The TestId prefix resolves to "Gallerel.Agent.Azure-tabs-root", formed by joining the
+        // The TestId prefix resolves to "Gallerel.Agent.Azure-settings-tabs", formed by joining the
         // constant with the suffix.
-        var globalTabs = new SchemaContainersWithTestId(type: ContainerType.tab, testIdPrefix: $"{TestIdPrefix}tabs-root");
+        var globalTabs = new SchemaContainersWithTestId(type: ContainerType.tab, testIdPrefix: $"{TestIdPrefix}settings-tabs");
         globalTabs.AddSchemaInContainer(fieldName: "tabBasic", label: "<i class=\"far fa-cog\"></i> Basic", GetGeneralFileds());
         globalTabs.AddSchemaInContainer(fieldName: "tabSecretManagement", label: "<i class=\"far fa-shield-alt\"></i> Secret Management", GetSectetManagementFields());
 
