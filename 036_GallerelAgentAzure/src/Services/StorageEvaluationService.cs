@@ -267,10 +267,9 @@ public class StorageEvaluationService : IStorageEvaluationService
 
         if (countTriggered)
         {
-            // The threshold shown matches the overall status, not the count's own status. If age
-            // caused Error while the count only reached Warning, the message shows the count
-            // against the error threshold even though it may be below it.
-            var threshold = status == Gallerel.Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Error ? countError : countWarning;
+            // The threshold shown is the highest one the count itself reached, independent of the
+            // overall status.
+            var threshold = count >= countError ? countError : countWarning;
             reasons.Add($"{count} {countLabel} >= {threshold} threshold");
         }
 
@@ -278,7 +277,7 @@ public class StorageEvaluationService : IStorageEvaluationService
         // age never produces an age message.
         if (ageTriggered && oldestItemAge.HasValue)
         {
-            var ageThreshold = status == Gallerel.Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Error ? ageError : ageWarning;
+            var ageThreshold = ageError.HasValue && oldestItemAge.Value >= ageError.Value ? ageError : ageWarning;
             if (ageThreshold.HasValue)
             {
                 reasons.Add($"{ageLabel} {FormatTimeSpan(oldestItemAge.Value)} >= {FormatTimeSpan(ageThreshold.Value)} threshold");
