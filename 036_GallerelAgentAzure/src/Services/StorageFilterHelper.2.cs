@@ -32,11 +32,12 @@ public static class StorageFilterHelper
 
                 foreach (var folder in settings.ExcludeChildFolders)
                 {
-                    // For an excluded folder, the text at the first case-sensitive match position
-                    // is compared case-insensitively with the folder name. When there is no match
+                    // For an excluded folder, the text at the first case-sensitive match of the
+                    // folder name as a whole folder segment of the path is compared
+                    // case-insensitively with the folder name. When there is no match
                     // the whole FullName is compared, which excludes the blob only if it equals
                     // the folder name.
-                    int length = blob.FullName.IndexOf(folder.Name);
+                    int length = ("/" + blob.FullName).IndexOf("/" + folder.Name.TrimEnd('/') + "/");
 
                     var check = length < 0 ? blob.FullName : blob.FullName.Substring(length, folder.Name.Length);
 
