@@ -380,7 +380,7 @@ public class WebSitesManager : _BaseResourceManager
         // This throws when no MSDeploy profile exists, before any request is made.
         TryGetPublishingProfile(siteName);
 
-        var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
+        using var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
 
         // output_Url is requested as given, with the profile's Basic credentials. .Result blocks
         // the calling thread.
@@ -406,14 +406,23 @@ public class WebSitesManager : _BaseResourceManager
         // The scm host name is built from siteName plus the fixed azurewebsites.net suffix.
         var url = $"https://{siteName}.scm.azurewebsites.net/api/triggeredwebjobs/{jobName}/history";
 
-        var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
+        using var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
 
-        // The status code is not checked here. A failing response body goes straight to the
-        // deserializer, and a null history makes the Runs access throw NullReferenceException.
+        // A failing status throws, and an empty history body gives an empty list.
         var response = httpClient.GetAsync(url).Result;
+
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new Exception($"There is a problem fetching the web job history, Status Code: {response.StatusCode}, Reason: '{response.ReasonPhrase}'");
+        }
 
         var json = response.Content.ReadAsStringAsync().Result;
         var history = JsonConvert.DeserializeObject<WebJobsHistory>(json);
+
+        if (history == null)
+        {
+            return new List<WebJobTriggeredJobRun>();
+        }
 
         return history.Runs;
     }
@@ -495,7 +504,7 @@ public class WebSitesManager : _BaseResourceManager
             postUrl += "?arguments=" + arguments;
         }
 
-        var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
+        using var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
         // The run endpoint is called with an empty body.
         var content = new StringContent(string.Empty);
 
@@ -559,7 +568,7 @@ public class WebSitesManager : _BaseResourceManager
         TryGetPublishingProfile(siteName);
 
         // 2. Call Azure to get Log file
-        var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
+        using var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
 
         var response = httpClient.GetAsync(logUrl).Result;
 
@@ -610,7 +619,8 @@ public class WebSitesManager : _BaseResourceManager
     private static Newtonsoft.Json.Linq.JObject GetWebjobState(string url, string username, string password)
     {
         // The body must be a JSON object. Any other JSON token makes the as-cast return null.
-        var json = CreateHttpClient(username, password).GetStringAsync(url).Result;
+        using var httpClient = CreateHttpClient(username, password);
+        var json = httpClient.GetStringAsync(url).Result;
         return JsonConvert.DeserializeObject(json) as Newtonsoft.Json.Linq.JObject;
     }
 
@@ -624,7 +634,7 @@ public class WebSitesManager : _BaseResourceManager
     {
         TryGetPublishingProfile(siteName);
 
-        var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
+        using var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
         var content = new StringContent(string.Empty);
 
         var res = httpClient.PostAsync(url, content).Result;
