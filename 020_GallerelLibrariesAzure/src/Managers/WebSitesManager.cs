@@ -328,7 +328,7 @@ namespace Gallerel.Libraries.Azure.Managers
             if (!response.IsSuccessStatusCode)
                 throw new Exception($"There is a problem fetching the WebJob run history. Status Code: {response.StatusCode}, Reason: '{response.ReasonPhrase}'");
 
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<WebJobsHistory>(response.Content.ReadAsStringAsync().Result).Runs;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<WebJobsHistory>(response.Content.ReadAsStringAsync().Result)?.Runs ?? new List<WebJobTriggeredJobRun>();
         }
 
         public List<WebJobTriggeredJobRun> GetTriggeredWebJobHistory(string siteName, string webJobName)
@@ -453,7 +453,7 @@ namespace Gallerel.Libraries.Azure.Managers
         /// </summary>
         private System.Net.Http.HttpResponseMessage GetScmAsync(string siteName, string url)
         {
-            var httpClient = CreateBearerHttpClient(_azureApiConnection.GetAccessToken(Models.AzureApiType.Managment));
+            using var httpClient = CreateBearerHttpClient(_azureApiConnection.GetAccessToken(Models.AzureApiType.Managment));
             var response = httpClient.GetAsync(url).Result;
 
             if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden)
@@ -461,7 +461,7 @@ namespace Gallerel.Libraries.Azure.Managers
                 // TryGetPublishingProfile either sets _publishingProfile or throws, so the field
                 // is non-null on the next line.
                 TryGetPublishingProfile(siteName);
-                var scmHttpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
+                using var scmHttpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
 
                 return scmHttpClient.GetAsync(url).Result;
             }
@@ -511,7 +511,7 @@ namespace Gallerel.Libraries.Azure.Managers
 
         private Newtonsoft.Json.Linq.JObject GetWebjobState(string url, string username, string password)
         {
-            var httpClient = CreateHttpClient(username, password);
+            using var httpClient = CreateHttpClient(username, password);
             var result = httpClient.GetStringAsync(url).Result;
 
             return Newtonsoft.Json.JsonConvert.DeserializeObject(result) as Newtonsoft.Json.Linq.JObject;
@@ -539,7 +539,7 @@ namespace Gallerel.Libraries.Azure.Managers
         private bool PostWebJob(string siteName, string url)
         {
             TryGetPublishingProfile(siteName);
-            var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
+            using var httpClient = CreateHttpClient(_publishingProfile.UserName, _publishingProfile.UserPWD);
             var response = httpClient.PostAsync(url, new StringContent(string.Empty)).Result;
 
             return response.StatusCode == HttpStatusCode.OK
