@@ -611,7 +611,7 @@ namespace Gallerel.Libraries.Common.Windows.IIS
 
                     // Re-encryption happens only after config.Save has written the file, because
                     // aspnet_regiis works on the file on disk. Without a custom user the section
-                    // is left decrypted.
+                    // is re-encrypted the same way after saving.
                     if (cryptateWebConfig)
                     {
                         if (!EncryptWebConfig(site, virtualPath, out output))
@@ -623,6 +623,14 @@ namespace Gallerel.Libraries.Common.Windows.IIS
                 else
                 {
                     config.Save();
+
+                    if (cryptateWebConfig)
+                    {
+                        if (!EncryptWebConfig(site, virtualPath, out output))
+                        {
+                            throw new Exception($@"Failed to encrypt the web.config errror: '{output}'");
+                        }
+                    }
                 }
             }
         }
@@ -675,7 +683,10 @@ namespace Gallerel.Libraries.Common.Windows.IIS
             proc.StartInfo.RedirectStandardError = true;
             proc.StartInfo.CreateNoWindow = true;
             proc.StartInfo.UseShellExecute = false;
+            var error = new StringBuilder();
+            proc.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
             proc.Start();
+            proc.BeginErrorReadLine();
 
             // The output starts with the full command line, so a caller that receives the failure
             // text can see exactly what was run.
@@ -685,13 +696,10 @@ namespace Gallerel.Libraries.Common.Windows.IIS
                 output += proc.StandardOutput.ReadLine() + Environment.NewLine;
             }
 
-            // Standard output is read to its end before standard error is read. If the tool fills
-            // the error pipe first while output is still open, both processes can block.
-            while (!proc.StandardError.EndOfStream)
-            {
-                output += proc.StandardError.ReadLine() + Environment.NewLine;
-            }
+            // Standard error is collected in the background while standard output is read, and
+            // is appended after the tool has exited.
             proc.WaitForExit();
+            output += error.ToString();
 
             // Success is judged only by the "Succeeded!" marker in the combined output, and the
             // exit code is never read. Any other text, including an empty output, counts as
