@@ -493,21 +493,20 @@ public class IISAdministration
         initializeProcess.StartInfo.RedirectStandardError = true;
         initializeProcess.StartInfo.CreateNoWindow = true;
         initializeProcess.StartInfo.UseShellExecute = false;
+        var error = new StringBuilder();
+        initializeProcess.ErrorDataReceived += (sender, e) => { if (e.Data != null) error.AppendLine(e.Data); };
         initializeProcess.Start();
+        initializeProcess.BeginErrorReadLine();
 
         output = "\"" + GetASPNetRegIISExecutablePath() + "\"" + " " + arg + System.Environment.NewLine;
-        // Standard output is read to its end before standard error.
+        // Standard error is collected in the background while standard output is read.
         while (!initializeProcess.StandardOutput.EndOfStream)
         {
             output += initializeProcess.StandardOutput.ReadLine() + System.Environment.NewLine;
         }
 
-        while (!initializeProcess.StandardError.EndOfStream)
-        {
-            output += initializeProcess.StandardError.ReadLine() + System.Environment.NewLine;
-        }
-
         initializeProcess.WaitForExit();
+        output += error.ToString();
 
         // Success is judged only by the text "Succeeded!" in the combined output, not by the exit
         // code.
