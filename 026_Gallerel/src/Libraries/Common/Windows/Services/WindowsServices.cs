@@ -177,7 +177,7 @@ namespace Gallerel.Libraries.Common.Windows.Services
                 throw new ArgumentException($"Invalid or dangerous service name detected: '{serviceName}' - operation blocked for security");
             }
 
-            // The name is joined into the WQL text only after its single quotes have been doubled,
+            // The name is joined into the WQL text only after its single quotes have been escaped,
             // and it is matched against Name, not DisplayName. Example: MyService gives Select *
             // from Win32_Service WHERE name = 'MyService'.
             var wmiQuery = "Select * from Win32_Service WHERE name = '" + sanitizedServiceName + "'";
@@ -631,13 +631,13 @@ namespace Gallerel.Libraries.Common.Windows.Services
             }
 
             // Escape single quotes safely for WMI
-            sanitized = sanitized.Replace("'", "''");
+            sanitized = sanitized.Replace("\\", "\\\\").Replace("'", "\\'");
 
             // Limit length to prevent buffer overflow and other attacks
             if (sanitized.Length > 255)
             {
-                // The 255 limit is checked after quotes are doubled, so each single quote counts
-                // twice. Example: a'b passes and becomes a''b, while a 200-character name
+                // The 255 limit is checked after quotes are escaped, so each single quote counts
+                // twice. Example: a'b passes and becomes a\'b, while a 200-character name
                 // containing 60 quotes grows to 260 characters and is refused.
                 throw new ArgumentException($"WMI value exceeds maximum length of 255 characters: '{value}' (length: {sanitized.Length}). " +
                     "This may indicate an attack attempt.");
