@@ -470,14 +470,14 @@ namespace Gallerel.Libraries.Common.Windows.Services
                 @"'.*'.*OR", @"'.*'.*AND", @"'.*'.*UNION", @"'.*'.*SELECT",
                 @"'.*'.*INSERT", @"'.*'.*UPDATE", @"'.*'.*DELETE", @"'.*'.*DROP",
                 @"'.*'.*EXEC", @"'.*'.*;", @"'.*'.*--", @"'.*'.*\/\*",
-                @"[;&|`$()]", @"[\x00-\x1F\x7F-\x9F]"
+                @"[;&|`()]", @"[\x00-\x1F\x7F-\x9F]"
             };
 
             // If any dangerous pattern is detected, reject the input completely
             if (dangerousPatterns.Any(pattern =>
                 System.Text.RegularExpressions.Regex.IsMatch(sanitized, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase)))
             {
-                // For example, "a'b'OR" matches the first pattern. Any of ; & | ` $ ( ) or a
+                // For example, "a'b'OR" matches the first pattern. Any of ; & | ` ( ) or a
                 // control character is also rejected, even without quotes.
                 throw new System.Security.SecurityException($"Potentially dangerous WMI value detected and blocked: '{value}'. This may indicate a WMI injection attack attempt.");
             }
