@@ -8,6 +8,7 @@ namespace Gallerel.MonitoringAgent.SQLHost
     {
         static readonly ManualResetEvent TerminationRequestedEvent = new ManualResetEvent(false);
         static readonly ManualResetEvent TerminationCompletedEvent = new ManualResetEvent(false);
+        static readonly HandlerRoutine ConsoleCtrlHandler = ConsoleCtrlCheck;
 
         [System.Runtime.InteropServices.DllImport("Kernel32")]
         public static extern bool SetConsoleCtrlHandler(HandlerRoutine Handler, bool Add);
@@ -62,7 +63,7 @@ namespace Gallerel.MonitoringAgent.SQLHost
 
                     // The handler must be registered before Init so Ctrl+C during startup still
                     // signals termination instead of killing the process.
-                    SetConsoleCtrlHandler(ConsoleCtrlCheck, true);
+                    SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
                     Console.Write("Starting the service... ");
 
