@@ -143,6 +143,7 @@ namespace Gallerel.Service.CloudLoggerServiceHost {
         /// process is not torn down while the engine is still stopping.
         /// </summary>
         private static readonly ManualResetEvent TerminationCompletedEvent = new ManualResetEvent(false);
+        private static readonly HandlerRoutine ConsoleCtrlHandler = ConsoleCtrlCheck;
 
         [DllImport("Kernel32")]
         public static extern bool SetConsoleCtrlHandler(HandlerRoutine Handler, bool Add);
@@ -214,7 +215,7 @@ namespace Gallerel.Service.CloudLoggerServiceHost {
                 Console.WriteLine(@"In console mode");
 
                 // Registers a handler for CTRL+C, CTRL+BREAK, CLOSE, LOGOFF and SHUTDOWN so the service can be stopped properly.
-                SetConsoleCtrlHandler(ConsoleCtrlCheck, true);
+                SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
                 Console.Write(@"Starting the service... ");
                 serviceHost = new CloudLoggerServiceHost();
