@@ -20,6 +20,7 @@ namespace Gallerel.MonitoringAgent.LogicAppsHost
         //
         private static readonly ManualResetEvent TerminationCompletedEvent =
             new ManualResetEvent(false);
+        private static readonly HandlerRoutine ConsoleCtrlHandler = ConsoleCtrlCheck;
 
 
         [DllImport("Kernel32")]
@@ -86,7 +87,7 @@ namespace Gallerel.MonitoringAgent.LogicAppsHost
                     {
                         // Registered before the agent starts so a Ctrl+C during startup still
                         // signals termination.
-                        SetConsoleCtrlHandler(ConsoleCtrlCheck, true);
+                        SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
                         Console.Write("Starting the service... ");
                         serviceToRun = new LogicAppsHost();
                         serviceToRun.Init(); //Calling the InIT method.
