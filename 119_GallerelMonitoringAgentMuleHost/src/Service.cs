@@ -14,6 +14,7 @@ namespace Gallerel.MonitoringAgent.MuleHost {
         /// </summary>
         private static readonly ManualResetEvent TerminationRequestedEvent = new ManualResetEvent(false);
         private static readonly ManualResetEvent TerminationCompletedEvent = new ManualResetEvent(false);
+        private static readonly HandlerRoutine ConsoleCtrlHandler = ConsoleCtrlCheck;
 
         /// <summary>
         /// Values follow the Windows console control codes; 3 and 4 are not defined, hence the jump
@@ -92,7 +93,7 @@ namespace Gallerel.MonitoringAgent.MuleHost {
                     else {
                         // Registered before Init, so a termination request during start-up stays
                         // signalled and is acted on once start-up finishes.
-                        SetConsoleCtrlHandler(ConsoleCtrlCheck, true);
+                        SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
                         Console.Write("Starting the service... ");
 
