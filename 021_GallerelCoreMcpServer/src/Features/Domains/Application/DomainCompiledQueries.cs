@@ -41,6 +41,7 @@ internal static class DomainCompiledQueries
             Base(ctx.Domains)
                 .Where(d => EF.Functions.Like(d.Name, "%" + term + "%"))
                 .OrderBy(d => d.Name)
+                .ThenBy(d => d.DomainId)
                 .Skip(skip)
                 .Take(take)
                 .Select(d => new DomainDto(
