@@ -37,6 +37,7 @@ internal static class LogViewCompiledQueries
             Base(ctx.MessageViews)
                 .Where(mv => EF.Functions.Like(mv.Name, "%" + term + "%"))
                 .OrderBy(mv => mv.Name)
+                .ThenBy(mv => mv.MessageViewId)
                 .Skip(skip)
                 .Take(take)
                 .Select(mv => new LogViewDto(
