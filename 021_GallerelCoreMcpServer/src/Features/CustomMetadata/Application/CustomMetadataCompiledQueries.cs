@@ -30,6 +30,7 @@ internal static class CustomMetadataCompiledQueries
             Base(ctx.CustomMetaDatas)
                 .Where(c => EF.Functions.Like(c.Name, "%" + term + "%"))
                 .OrderBy(c => c.Name)
+                .ThenBy(c => c.CustomMetaDataId)
                 .Skip(skip)
                 .Take(take)
                 .Select(c => new CustomMetaDataDto(
