@@ -33,6 +33,7 @@ internal static class BpmCompiledQueries
             Base(ctx.BPMs)
                 .Where(b => EF.Functions.Like(b.Name, "%" + term + "%"))
                 .OrderBy(b => b.Name)
+                .ThenBy(b => b.BPMId)
                 .Skip(skip)
                 .Take(take)
                 .Select(b => new BpmDto(b.BPMId, b.Name, b.Description, b.IsActive, b.Created)));
