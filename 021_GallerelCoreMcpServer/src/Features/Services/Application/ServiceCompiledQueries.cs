@@ -46,6 +46,7 @@ internal static class ServiceCompiledQueries
             Base(ctx.Services)
                 .Where(s => EF.Functions.Like(s.Name, "%" + term + "%"))
                 .OrderBy(s => s.Name)
+                .ThenBy(s => s.ServiceId)
                 .Skip(skip)
                 .Take(take)
                 .Select(s =>
