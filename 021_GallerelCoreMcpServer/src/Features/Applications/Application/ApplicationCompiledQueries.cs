@@ -32,6 +32,7 @@ namespace Gallerel.Core.McpServer.Features.Applications.Application
                 Base(ctx.Applications)
                     .Where(e => EF.Functions.Like(e.Name, "%" + term + "%"))
                     .OrderBy(e => e.Name)
+                    .ThenBy(e => e.ApplicationId)
                     .Skip(skip)
                     .Take(take)
                     .Select(e => new ApplicationDto(
