@@ -30,6 +30,7 @@ internal static class SystemCompiledQueries {
             Base(ctx.Systems)
                 .Where(s => EF.Functions.Like(s.Name, "%" + term + "%"))
                 .OrderBy(s => s.Name)
+                .ThenBy(s => s.SystemId)
                 .Skip(skip)
                 .Take(take)
                 .Select(s => new SystemDto(s.SystemId, s.Name, s.Description, s.IsActive, s.Created, s.WebSite)));
