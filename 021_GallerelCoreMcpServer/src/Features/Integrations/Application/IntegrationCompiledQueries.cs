@@ -33,6 +33,7 @@ internal static class IntegrationCompiledQueries
             Base(ctx.Integrations)
                 .Where(i => EF.Functions.Like(i.Name, "%" + term + "%"))
                 .OrderBy(i => i.Name)
+                .ThenBy(i => i.IntegrationId)
                 .Skip(skip)
                 .Take(take)
                 .Select(i => new IntegrationDto(
