@@ -86,6 +86,7 @@ internal static class CustomFieldCompiledQueries
         Base(ctx.CustomFields)
           .Where(c => EF.Functions.Like(c.Name, "%" + term + "%"))
           .OrderBy(c => c.Name)
+          .ThenBy(c => c.CustomFieldId)
           .Skip(skip)
           .Take(take)
           .Select(c => new CustomFieldDto(
