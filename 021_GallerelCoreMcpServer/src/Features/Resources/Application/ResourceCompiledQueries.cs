@@ -21,6 +21,7 @@ internal static class ResourceCompiledQueries
             Base(ctx.Resources)
                 .Where(r => EF.Functions.Like(r.Name, "%" + term + "%"))
                 .OrderBy(r => r.Name)
+                .ThenBy(r => r.ResourceId)
                 .Skip(skip)
                 .Take(take)
                 .Select(r => new ResourceDto(r.ResourceId, r.Name, r.Description, r.StatusCode, r.Created)));
