@@ -42,6 +42,7 @@ internal static class EndPointCompiledQueries
                 Base(ctx.EndPoints)
                     .Where(e => EF.Functions.Like(e.Name, "%" + term + "%"))
                     .OrderBy(e => e.Name)
+                    .ThenBy(e => e.EndPointId)
                     .Skip(skip)
                     .Take(take)
                     .Select(e => new EndPointDto(
