@@ -54,6 +54,7 @@ internal static class CategoryCompiledQueries
             Base(ctx.Categories!)
                 .Where(e => EF.Functions.Like(e.Name!, "%" + term + "%"))
                 .OrderBy(e => e.Name)
+                .ThenBy(e => e.CategoryId)
                 .Skip(skip)
                 .Take(take)
                 .Select(e => new CategoryDto(
