@@ -23,6 +23,8 @@ public class DtaSpyTests
     {
         Assert.Equal(string.Empty, new DTASpyDecompressor().DecompressMessage([]));
         Assert.Null(new DTASpyDecompressor().DecompressMessageStream([]));
+        using var reader = new DTASpyDecompressor().DecompressMessageStreamReader([]);
+        Assert.Equal(string.Empty, reader.ReadToEnd());
     }
 
     [Fact]
