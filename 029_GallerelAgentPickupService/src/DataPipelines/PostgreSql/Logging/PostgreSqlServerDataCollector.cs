@@ -335,9 +335,9 @@ public class PostgreSqlServerDataCollector : IDataCollector<LogUnionType, AgentS
             // The watermark is saved only when the whole reader finishes. If an error or
             // cancellation happens partway through, rows already queued stay in the channel, and
             // they are read again on the next poll.
-            if (maxCreated != lastCreated || maxId != lastId)
+            if ((maxCreated != lastCreated || maxId != lastId) &&
+                _watermarks.TryUpdate(cfg.ConfigurationId, (maxCreated, maxId), (lastCreated, lastId)))
             {
-                _watermarks[cfg.ConfigurationId] = (maxCreated, maxId);
                 this._logger.LogDebug(
                     "Updated watermark for config {ConfigId}: maxCreated={MaxCreated}, maxId={MaxId}",
                     cfg.ConfigurationId, maxCreated, maxId);
