@@ -211,7 +211,8 @@ public class ActiveMqLogDataCollector : IDataCollector<LogUnionType, AgentSettin
 
                 // Initialize only this configuration's client
                 InitializeClients(new[] { cfg });
-                _configHashes[cfg.ConfigurationId] = newHash2;
+                if (_clients.ContainsKey(cfg.ConfigurationId))
+                    _configHashes[cfg.ConfigurationId] = newHash2;
 
                 // Attach listener if we already have a writer
                 if (_writer != null && _clients.TryGetValue(cfg.ConfigurationId, out var tup))
