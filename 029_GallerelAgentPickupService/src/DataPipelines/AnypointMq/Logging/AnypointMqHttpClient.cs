@@ -19,7 +19,7 @@ using Gallerel.Agent.PickupService.DataPipelines.AnypointMq.Logging.Models;
 
 using Microsoft.Extensions.Options;
 
-public class AnypointMqHttpClient : IAnypointMqHttpClient
+public class AnypointMqHttpClient : IAnypointMqHttpClient, IDisposable
 {
     private readonly HttpClient _client;
     private readonly ILogger<AnypointMqHttpClient> _logger;
