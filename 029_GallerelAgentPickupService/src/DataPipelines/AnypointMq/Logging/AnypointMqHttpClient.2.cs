@@ -7,7 +7,7 @@ using System.Net.Http.Json;
 
 namespace Gallerel.Agent.PickupService.DataPipelines.AnypointMq.Logging
 {
-    public class AnypointMqHttpClient : IAnypointMqHttpClient
+    public class AnypointMqHttpClient : IAnypointMqHttpClient, IDisposable
     {
         private readonly HttpClient _client;
         private readonly ILogger<AnypointMqHttpClient> _logger;
