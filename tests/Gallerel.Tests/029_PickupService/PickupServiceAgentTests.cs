@@ -188,6 +188,21 @@ public class PickupServiceAgentTests(PickupServiceAgentHost host) : IClassFixtur
     }
 
     [Fact]
+    public void PostgreSqlSource_ReadsTheRowAfterAFullBatchOfBlankRows()
+    {
+        // 500 is the default MaxRowsLimit: one poll returns only blank rows.
+        host.Scalar($"""INSERT INTO public."LogEvents" ("LogEvent") SELECT '' FROM generate_series(1, 500); INSERT INTO public."LogEvents" ("LogEvent") VALUES ('{PickupServiceAgentHost.LogEvent("pg-after-blank")}')""");
+        try
+        {
+            host.WaitForEvent("pg-after-blank");
+        }
+        finally
+        {
+            host.Scalar("""DELETE FROM public."LogEvents" WHERE "LogEvent" = '' """);
+        }
+    }
+
+    [Fact]
     public void ActiveMqSource_SendsTheMessagesEventAndAcknowledgesIt()
     {
         var factory = new Apache.NMS.ActiveMQ.ConnectionFactory(new Uri(host.Broker.Replace("activemq:", string.Empty)));
