@@ -162,8 +162,8 @@ public class DataFactoryPipelineMonitorDataProcessor(
         // Duration tolerance check — count runs above the error threshold, or else above the warning threshold.
         var exceedingCount = data.DurationError > -1 ? data.Runs.Count(r => r.Duration is not null && r.Duration.Value.TotalMilliseconds > data.DurationError) : 0;
         // If any run is over the error limit, only those runs are counted; otherwise runs over the
-        // warning limit are counted. A warning limit of -1 makes every finished run count.
-        if (exceedingCount == 0)
+        // warning limit are counted. A limit of -1 is off and counts no run.
+        if (exceedingCount == 0 && data.DurationWarning > -1)
         {
           exceedingCount = data.Runs.Count(r => r.Duration is not null && r.Duration.Value.TotalMilliseconds > data.DurationWarning);
         }
