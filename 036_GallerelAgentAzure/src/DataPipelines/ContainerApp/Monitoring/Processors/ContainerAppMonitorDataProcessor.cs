@@ -327,7 +327,7 @@ public class ContainerAppMonitorDataProcessor(
     // name alone would make a Container App that lives in a different Subscription or
     // Resource Group - where a resource of the same name already exists - update that
     // other resource instead of registering a new one.
-    this.Resources.AddOrReplace(resource, r => r.Name == resource.Name && r.Application == resource.Application);
+    this.Resources.AddOrReplace(resource, r => r.Name == resource.Name && r.Application == resource.Application && r.CategoryId == resource.CategoryId);
   }
 
   private void RemoveResource(string name, string subscriptionDisplayName, string resourceGroup, int categoryId)
