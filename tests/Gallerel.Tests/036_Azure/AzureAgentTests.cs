@@ -11,9 +11,15 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
+using Gallerel.Agent.Azure.DataPipelines;
+using Gallerel.Agent.Azure.DataPipelines.DataFactory.Monitoring.Models;
+using Gallerel.Agent.Azure.DataPipelines.DataFactory.Monitoring.Processors;
+using Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.Processors;
 using Gallerel.Agent.Azure.Services;
 using Gallerel.Agent.Azure.Settings;
+using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
 namespace Gallerel.Tests.AzureAgent;
 
@@ -259,5 +265,45 @@ public class AzureAgentTests(AzureAgentHost host) : IClassFixture<AzureAgentHost
         Assert.False(answer.GetProperty("IsSuccess").GetBoolean());
         Assert.True(answer.GetProperty("isSuccess").GetBoolean());
         Assert.Equal("Monitored resource groups saved for subscription 'Test'", answer.GetProperty("Message").GetString());
+    }
+}
+
+/// <summary>The processors' evaluation of collected data, without Azure.</summary>
+public class AzureAgentProcessorTests
+{
+    [Fact]
+    public async Task A_storage_account_that_recovers_from_a_storage_exception_is_listed_once_as_Ok()
+    {
+        var processor = new StorageAccountMonitorDataProcessor(null!, NullLogger<StorageAccountMonitorDataProcessor>.Instance);
+        MonitorUnionType Message(Exception? error) => new()
+        {
+            Type = SourceType.MonitoringStorageAccount,
+            StorageMonitoringType = new() { StorageAccounts = [new() { DisplayName = "Orders", AccountName = "storders036", ResourceGroupName = "rg-036", SubscriptionDisplayName = "Test", Enabled = true, StorageException = error }] }
+        };
+
+        await processor.ProcessAsync(Message(new InvalidOperationException("busy")), default);
+        await processor.ProcessAsync(Message(null), default);
+
+        var account = Assert.Single(processor.Resources);
+        Assert.Equal("storders036", account.Name);
+        Assert.Equal(ResourceStatusCodeDto.Ok, account.StatusCode);
+    }
+
+    [Theory]
+    [InlineData(-1, 60000)]
+    [InlineData(60000, -1)]
+    public void Duration_tolerance_with_one_limit_off_leaves_a_pipeline_of_short_runs_Ok(int durationError, int durationWarning)
+    {
+        var processor = new DataFactoryPipelineMonitorDataProcessor(null!, NullLogger<DataFactoryPipelineMonitorDataProcessor>.Instance);
+        var start = DateTimeOffset.UtcNow.AddMinutes(-5);
+        var run = new PipelineRunData { PipelineName = "pipe-036", DataFactoryName = "df-036", ResourceGroup = "rg-036", Status = "Succeeded", RunStart = start, RunEnd = start.AddMilliseconds(100), Duration = TimeSpan.FromMilliseconds(100) };
+
+        var pipeline = processor.EvaluatePipeline(new PipelineEvaluationData
+        {
+            PipelineName = "pipe-036", DataFactoryName = "df-036", ResourceGroup = "rg-036", PipelineRunsMonitoringIsEnabled = true, Runs = [run],
+            DurationError = durationError, DurationWarning = durationWarning, EnableRunDurationTolerance = true, AllowedThresholdExceedCount = 2, InterimStatusCode = "Warning"
+        });
+
+        Assert.Equal(ResourceStatusCodeDto.Ok, pipeline.StatusCode);
     }
 }
