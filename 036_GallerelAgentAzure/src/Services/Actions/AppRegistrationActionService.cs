@@ -308,8 +308,8 @@ public class AppRegistrationActionService : IAppRegistrationActionService
             return Task.FromResult(AppRegistrationEditResult.Failed(applicationId, "Certificate error limit must be non-negative", null));
         }
 
-        // The certificate pair is compared only when both values are supplied in this call; a
-        // single value is not checked against the stored other limit.
+        // The certificate pair is compared here when both values are supplied in this call; a
+        // single value is checked against the stored other limit once the tenant is found.
         if (certificateWarningLimit.HasValue && certificateErrorLimit.HasValue && certificateErrorLimit > certificateWarningLimit)
         {
             return Task.FromResult(AppRegistrationEditResult.Failed(applicationId, "Certificate error limit must not exceed certificate warning limit", null));
@@ -343,6 +343,13 @@ public class AppRegistrationActionService : IAppRegistrationActionService
             if (tenant is null)
             {
                 return Task.FromResult(AppRegistrationEditResult.Failed(applicationId, $"No tenant found for {locatorDescription}", null));
+            }
+
+            var effectiveCertificateWarningLimit = certificateWarningLimit ?? tenant.AppRegistration?.CertificateThresholds?.WarningLimit ?? 14;
+            var effectiveCertificateErrorLimit = certificateErrorLimit ?? tenant.AppRegistration?.CertificateThresholds?.ErrorLimit ?? 7;
+            if ((certificateWarningLimit.HasValue || certificateErrorLimit.HasValue) && effectiveCertificateErrorLimit > effectiveCertificateWarningLimit)
+            {
+                return Task.FromResult(AppRegistrationEditResult.Failed(applicationId, "Certificate error limit must not exceed certificate warning limit", null));
             }
 
             // Missing AppRegistration or CertificateThresholds sections are created so the
