@@ -49,7 +49,7 @@ namespace Gallerel.Agent.Azure.Services
 						// index 5. The substring "archive" then equals the name, so the blob is
 						// skipped. When the name is not found, the whole FullName is compared
 						// instead, which matches only if it equals the folder name ignoring case.
-						int index = blob.FullName.IndexOf(excludedFolder.Name);
+						int index = ("/" + blob.FullName).IndexOf("/" + excludedFolder.Name.TrimEnd('/') + "/");
 						string filePath = index < 0
 							? blob.FullName
 							: blob.FullName.Substring(index, excludedFolder.Name.Length);
