@@ -2370,11 +2370,11 @@ public class StorageActionService : IStorageActionService
                 {
                     // IndexOf here uses the current culture and is case-sensitive, while the
                     // comparison on the next lines ignores case.
-                    int start = blob.FullName.IndexOf(exclFolder.Name);
+                    int start = ("/" + blob.FullName).IndexOf("/" + exclFolder.Name.TrimEnd('/') + "/");
                     // When the name is not found the whole full name is compared, so a blob is
                     // then excluded only if its full path equals the folder name (ignoring case).
-                    // When found, the matched slice is compared, so the check is a substring match
-                    // anywhere in the path, not only a folder prefix.
+                    // When found, the matched slice is compared, so the check matches a whole
+                    // folder segment anywhere in the path, not only a folder prefix.
                     string sub = start < 0 ? blob.FullName : blob.FullName.Substring(start, exclFolder.Name.Length);
                     if (string.Equals(exclFolder.Name, sub, StringComparison.CurrentCultureIgnoreCase))
                     {
