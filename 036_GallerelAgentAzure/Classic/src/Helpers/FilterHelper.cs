@@ -36,7 +36,7 @@ namespace Gallerel.Agent.Azure.Helpers
                     {
                         // FullName "Base-path/folder/subfolder/filename.ext"
                         // childFolder "folder/subfolder/"
-                        var index = blob.FullName.IndexOf(childFolder.Name);
+                        var index = ("/" + blob.FullName).IndexOf("/" + childFolder.Name.TrimEnd('/') + "/");
                         // Takes the text at the first occurrence so the case-insensitive-or-not
                         // comparison via Strings.Compare decides the match; e.g. FullName
                         // "base/folder/sub/a.txt" with "folder/sub/" gives index 5 and slice
