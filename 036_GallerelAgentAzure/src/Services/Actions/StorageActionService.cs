@@ -1617,7 +1617,7 @@ public class StorageActionService : IStorageActionService
                 return new
                 {
                     name = file.Name,
-                    deepLink = Uri.EscapeDataString(filePath + "," + file.Path),
+                    deepLink = Uri.EscapeDataString((fileShareSettings?.Name ?? resourceName) + "," + file.Path),
                     url = file.Uri?.AbsolutePath ?? string.Empty,
                     encodedUrl = Uri.EscapeDataString(file.Uri?.AbsolutePath ?? string.Empty),
                     path = file.Path,
