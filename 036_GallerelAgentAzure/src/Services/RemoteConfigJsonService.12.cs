@@ -51,7 +51,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
     /// </summary>
     List<ISchema> GetGlobalSettings()
     {
-        var containerTabsInTab = new SchemaContainersWithTestId(ContainerType.Tabs, $"{TestIdPrefix}tabs-root");
+        var containerTabsInTab = new SchemaContainersWithTestId(ContainerType.Tabs, $"{TestIdPrefix}settings-tabs");
 
         containerTabsInTab.AddSchemaInContainer("tabBasic", $"<i class=\"far fa-cog\"></i> Basic", GetGeneralFileds());
         containerTabsInTab.AddSchemaInContainer("tabSecretManagement", $"<i class=\"far fa-shield-alt\"></i> Secret Management", GetSectetManagementFields());
