@@ -17,9 +17,12 @@ using Gallerel.Agent.Azure.DataPipelines;
 using Gallerel.Agent.Azure.DataPipelines.DataFactory.Monitoring.Models;
 using Gallerel.Agent.Azure.DataPipelines.DataFactory.Monitoring.Processors;
 using Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.Processors;
+using Gallerel.Agent.Azure.DataPipelines.Storage.Monitoring.Models;
 using Gallerel.Agent.Azure.Services;
+using Gallerel.Agent.Azure.Services.Actions;
 using Gallerel.Agent.Azure.Settings;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
+using Gallerel.Agent.Azure.Settings.Storage;
 
 namespace Gallerel.Tests.AzureAgent;
 
@@ -265,6 +268,33 @@ public class AzureAgentTests(AzureAgentHost host) : IClassFixture<AzureAgentHost
         Assert.False(answer.GetProperty("IsSuccess").GetBoolean());
         Assert.True(answer.GetProperty("isSuccess").GetBoolean());
         Assert.Equal("Monitored resource groups saved for subscription 'Test'", answer.GetProperty("Message").GetString());
+    }
+
+    [Fact]
+    public async Task Editing_only_the_certificate_error_limit_above_the_stored_warning_limit_is_refused()
+    {
+        await host.ResourcesAsync("Test");
+        using var scope = host.Services.CreateScope();
+
+        var result = await scope.ServiceProvider.GetRequiredService<IAppRegistrationActionService>()
+            .EditThresholdsAsync("app-036", AzureAgentHost.TenantId, 30, 10, subscriptionDisplayName: "Test", certificateErrorLimit: 20);
+
+        Assert.False(result.Success);
+        Assert.Equal("Certificate error limit must not exceed certificate warning limit", result.Message);
+    }
+
+    [Fact]
+    public void An_excluded_child_folder_drops_only_the_blobs_inside_that_folder()
+    {
+        var settings = new BlobContainerSettings { IncludeChildFolders = true, FilterEnabled = false, ExcludeChildFolders = [new ExcludeChildFolder { Name = "archive" }] };
+        List<StorageBlobInfo> blobs =
+        [
+            new() { Name = "a.csv", FullName = "in/archive/a.csv", Size = 10 },
+            new() { Name = "archive-2026.csv", FullName = "in/archive-2026.csv", Size = 10 },
+            new() { Name = "b.csv", FullName = "in/archived/b.csv", Size = 10 }
+        ];
+
+        Assert.Equal(["in/archive-2026.csv", "in/archived/b.csv"], StorageFilterHelper.FilterBlobsList(blobs, settings).Select(b => b.FullName));
     }
 }
 
