@@ -256,6 +256,8 @@ namespace Gallerel.LogAgent.PickupService.Helpers
                     for (int i = match.Groups.Count - 1; i > 0; i--)
                     {
                         var group = match.Groups[i];
+                        if (!group.Success)
+                            continue;
                         v = v.Remove(group.Index - match.Index, group.Length);
                         v = v.Insert(group.Index - match.Index, "{" + @group.Name + "}");
                     }
