@@ -489,13 +489,15 @@ namespace Gallerel.LogAgent.PickupService
         /// </summary>
         private static void ProcessLogApis(JToken mqToken, IEnumerable<IBaseConfiguration> mqConfigurations)
         {
+            int index = 0;
             foreach (JToken queueFromFile in mqToken)
             {
                 string logApiBaseUrl = (string)queueFromFile["LogAPI"];
+                int configIndex = 0;
 
                 foreach (IBaseConfiguration queue in mqConfigurations)
                 {
-                    if (queue != null)
+                    if (configIndex++ == index && queue != null)
                     {
                         queue.LogAPI = new GallerelLogApi() {
                             LogApiBaseUrl = logApiBaseUrl, 
@@ -507,6 +509,8 @@ namespace Gallerel.LogAgent.PickupService
                         };
                     }
                 }
+
+                index++;
             }
         }
 
