@@ -103,7 +103,9 @@ public class GenericTokenService
 
         // Get expires_in if available, otherwise use default
         var expiresIn = doc.TryGetProperty("expires_in", out var expElement)
-            ? expElement.GetInt32()
+            ? (expElement.ValueKind == JsonValueKind.String
+                ? (int.TryParse(expElement.GetString(), out var parsedExpires) ? parsedExpires : 600)
+                : expElement.GetInt32())
             : 600; // Default to 10 minutes
 
         // Compute remaining lifetime with buffer
