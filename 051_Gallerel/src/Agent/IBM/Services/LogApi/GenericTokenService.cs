@@ -162,7 +162,9 @@ namespace Gallerel.Agent.IBM.Services.LogApi
 
                 // Extract expires_in (in seconds) from response
                 var expiresIn = json.TryGetProperty("expires_in", out var expiresElement)
-                    ? expiresElement.GetInt32()
+                    ? (expiresElement.ValueKind == JsonValueKind.String
+                        ? (int.TryParse(expiresElement.GetString(), out var parsedExpires) ? parsedExpires : 600)
+                        : expiresElement.GetInt32())
                     : 600; // Default to 10 minutes if not specified
 
                 // Calculate cache expiration: token lifetime minus buffer
