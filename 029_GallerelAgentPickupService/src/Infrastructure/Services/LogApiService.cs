@@ -54,7 +54,7 @@ namespace Gallerel.Agent.PickupService.Infrastructure.Services
                 {
                     // This client is not disposed, unlike the one in SendBatchAsync.
                     var httpClient = _httpClientFactory.CreateClient();
-                    var response   = await httpClient.GetAsync(isAliveUrl, ct);
+                    using var response   = await httpClient.GetAsync(isAliveUrl, ct);
                     var content    = await response.Content.ReadAsStringAsync(ct);
 
                     // A 2xx status alone is not enough; the body has to match "true" as well.
@@ -134,7 +134,7 @@ namespace Gallerel.Agent.PickupService.Infrastructure.Services
                 }
 
                 var logApiEndpoint = $"{logApiBaseurl}/api/LogEvent/batch";
-                var response = await httpClient.PostAsJsonAsync(logApiEndpoint, logEvents, ct);
+                using var response = await httpClient.PostAsJsonAsync(logApiEndpoint, logEvents, ct);
 
                 _logger.LogDebug("Log Events count posted to the Gallerel LogApi: {eventsCount}", logEvents.Count);
 
