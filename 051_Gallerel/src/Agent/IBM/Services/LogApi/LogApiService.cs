@@ -113,7 +113,7 @@ public class LogApiService : ILogApiService
                     // This is the default client, not the named one used for posting, and the
                     // configured batch timeout is not applied to it.
                     var httpClient = _httpClientFactory.CreateClient();
-                    var response = await httpClient.GetAsync(isAliveUrl, ct);
+                    using var response = await httpClient.GetAsync(isAliveUrl, ct);
 
                     var content = await response.Content.ReadAsStringAsync(ct);
 
@@ -222,7 +222,7 @@ public class LogApiService : ILogApiService
             // PostAsJsonAsync serializes with the web JSON defaults (camelCase names). When
             // HttpClient.Timeout expires, it throws TaskCanceledException with an inner
             // TimeoutException, which the first catch handles.
-            HttpResponseMessage response = await httpClient.PostAsJsonAsync(url, logEvents, ct);
+            using HttpResponseMessage response = await httpClient.PostAsJsonAsync(url, logEvents, ct);
             _logger.LogDebug("Log Events count posted to the Gallerel LogApi: {EventsCount}", logEvents.Count);
 
             // A non-success response carries no receipts; every event of the batch is reported as failed.
