@@ -81,7 +81,7 @@ namespace Gallerel.Agent.IBM.Services.LogApi
                         this._logger.LogDebug("Cache miss for LogAPI alive check, calling API: {IsAliveUrl}", isAliveUrl);
                         
                         var httpClient = this._httpClientFactory.CreateClient();
-                        var response = await httpClient.GetAsync(isAliveUrl, ct);
+                        using var response = await httpClient.GetAsync(isAliveUrl, ct);
                         // The body is read even on a non-success status so the error log can show
                         // what the service returned.
                         var content = await response.Content.ReadAsStringAsync(ct);
@@ -180,7 +180,7 @@ namespace Gallerel.Agent.IBM.Services.LogApi
                 // PostAsJsonAsync serializes with web defaults (camelCase names), while the size
                 // estimate below uses the plain serializer defaults, so the reported size can
                 // differ slightly from the bytes actually sent.
-                var response = await httpClient.PostAsJsonAsync(url, logEvents, ct);
+                using var response = await httpClient.PostAsJsonAsync(url, logEvents, ct);
 
                 this._logger.LogDebug("Log Events count posted to the Gallerel LogApi: {EventsCount}", logEvents.Count);
 
