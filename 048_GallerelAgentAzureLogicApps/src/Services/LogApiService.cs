@@ -48,7 +48,7 @@ public class LogApiService
             }
 
             var client = _httpClientFactory.CreateClient();
-            var response = await client.GetAsync(isAliveUrl);
+            using var response = await client.GetAsync(isAliveUrl);
             string content = await response.Content.ReadAsStringAsync();
 
             if (response.IsSuccessStatusCode)
