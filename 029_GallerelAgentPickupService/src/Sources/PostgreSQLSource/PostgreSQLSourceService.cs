@@ -206,10 +206,15 @@ public class PostgreSQLSourceService : ISourceService, IAsyncDisposable
                 var created = rdr.GetDateTime(1);
                 var json = rdr.GetString(2);
 
-                // Skipped rows do not move the watermark.
+                // Skipped rows still move the watermark, so they are not read again next pass.
                 if (string.IsNullOrWhiteSpace(json))
                 {
                     _logger.LogWarning("Empty JSON for row {Id}, skipping", id);
+                    if (created > maxCreated || (created == maxCreated && id > maxId))
+                    {
+                        maxCreated = created;
+                        maxId = id;
+                    }
                     continue;
                 }
 
