@@ -302,11 +302,20 @@ public class FileHelper
 
         if (fileSourceConfig.IncludeChildFolders)
         {
-            // Only the file's immediate parent folder name is compared, and only when child
-            // folders are searched.
+            // Every folder name from the file's parent up to the configured folder is compared,
+            // and only when child folders are searched.
             if (excludedFolders.Contains(file.Directory?.Name ?? string.Empty))
             {
                 return false;
+            }
+
+            var rootPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(fileSourceConfig.Folder));
+            for (var dir = file.Directory; dir != null && !string.Equals(Path.TrimEndingDirectorySeparator(dir.FullName), rootPath, StringComparison.OrdinalIgnoreCase); dir = dir.Parent)
+            {
+                if (excludedFolders.Contains(dir.Name))
+                {
+                    return false;
+                }
             }
         }
 
