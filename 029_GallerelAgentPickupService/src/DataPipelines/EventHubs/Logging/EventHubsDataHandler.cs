@@ -57,6 +57,10 @@ public class EventHubsDataHandler : IErrorHandler, ILogAcknowledgementHandler
         /// for this pair.
         /// </summary>
         public DateTimeOffset LastCheckpoint = DateTimeOffset.UtcNow;
+        /// <summary>
+        /// Set while one caller is writing a checkpoint for this partition.
+        /// </summary>
+        public int Checkpointing = 0;
     }
     #endregion
 
@@ -133,8 +137,9 @@ public class EventHubsDataHandler : IErrorHandler, ILogAcknowledgementHandler
 
         // Time is only checked when an event arrives. An idle partition is not checkpointed until
         // its next event, however long ago the last checkpoint was.
-        if (newCount >= CheckpointEveryMsgs ||
+        if ((newCount >= CheckpointEveryMsgs ||
             (now - partitionState.LastCheckpoint) >= CheckpointEveryTime)
+            && Interlocked.CompareExchange(ref partitionState.Checkpointing, 1, 0) == 0)
         {
             _logger.LogDebug("Checkpoint threshold reached for partition {PartitionId} (count: {Count}/{Threshold}, time: {TimeSince}/{TimeThreshold})",
                 eh.PartitionId, newCount, CheckpointEveryMsgs, now - partitionState.LastCheckpoint, CheckpointEveryTime);
@@ -154,13 +159,17 @@ public class EventHubsDataHandler : IErrorHandler, ILogAcknowledgementHandler
                 // Counters reset only after a successful checkpoint. On failure both thresholds
                 // stay exceeded, so the next ack retries.
                 partitionState.LastCheckpoint = now;
-                Interlocked.Exchange(ref partitionState.MsgCount, 0);
+                Interlocked.Add(ref partitionState.MsgCount, -newCount);
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex,
                     "Failed checkpoint for EH {Source}/{Partition} at seq {Seq}",
                     message.SourceConfigId, eh.PartitionId, eh.SequenceNumber);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref partitionState.Checkpointing, 0);
             }
         }
     }
