@@ -191,6 +191,7 @@ public static class GlobalExtensions
 
         foreach (var config in configs)
         {
+            ct.ThrowIfCancellationRequested();
             if (config.UseConfigurationDatabase)
             {
                 logger.LogDebug(
