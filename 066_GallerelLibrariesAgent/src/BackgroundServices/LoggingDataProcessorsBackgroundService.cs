@@ -72,7 +72,7 @@ public class LoggingDataProcessorsBackgroundService<UNIONTYPE, SOURCETYPE>(
             // final flush: process any messages written after stop request but before workers drained
             while (_channel.TryPeek(out var item) && item != null)
             {
-                await ProcessBatch(cancellationToken);
+                await ProcessBatch(CancellationToken.None);
             }
         }
     }
