@@ -56,9 +56,8 @@ public class ServiceBusQueueSourceService(
         // starts a processor.
         var newHash = SettingsHasher.ComputeHash(enabled);
         if (newHash == _prevHash) return;
-        // The hash is stored before stopping or starting, so if a later step throws, the same
-        // settings are not retried until they change again.
-        _prevHash = newHash;
+        // The hash is stored only after the swap below, so if the health check throws, a later
+        // push of the same settings tries again.
 
         // 1) Stop all running processors that are no longer present
         //    (we stop by SourceConfigId; config identity)
@@ -75,6 +74,7 @@ public class ServiceBusQueueSourceService(
 
         // 2) Swap in-memory configs
         _configs = await enabled.GetHealthyConfigurationAsync(_logApiService, _logger, SourceName, stoppingToken);
+        _prevHash = newHash;
 
         // 3) If we've already "started", start processors for new configs
         if (_writer == null) return;
