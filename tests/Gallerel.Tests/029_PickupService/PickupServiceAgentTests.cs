@@ -17,7 +17,7 @@ namespace Gallerel.Tests.PickupService;
 /// <summary>
 /// Answers as the Log API on 127.0.0.1: IsAlive says true, and a posted batch gets one receipt per event,
 /// Ok, or Error (status 1) for an event whose LogText is "refuse". Every event posted is kept, with the camel-case
-/// names the agent posts.
+/// names the agent posts. Its /token answers a client-credentials request with the lifetime as a quoted number.
 /// </summary>
 public sealed class FakeLogApi : IAsyncDisposable
 {
@@ -33,6 +33,7 @@ public sealed class FakeLogApi : IAsyncDisposable
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         _app = builder.Build();
         _app.MapGet("/api/IsAlive", () => Results.Text("true"));
+        _app.MapPost("/token", () => Results.Text("""{"access_token":"t029","token_type":"Bearer","expires_in":"3600"}""", "application/json"));
         _app.MapPost("/api/LogEvent/batch", async (HttpRequest request) =>
         {
             var batch = (await JsonNode.ParseAsync(request.Body))!.AsArray();
@@ -62,6 +63,8 @@ public sealed class PickupServiceAgentHost : IDisposable
 {
     public string Root { get; } = Directory.CreateTempSubdirectory("agent029").FullName;
     public string Folder => Path.Combine(Root, "in");
+    public string ProtectedFolder => Path.Combine(Root, "in-protected");
+    public string NestedFolder => Path.Combine(Root, "in-nested");
     public string Backout => Path.Combine(Root, "backout");
     public string Queue { get; } = "i33.t" + Guid.NewGuid().ToString("N")[..8];
     public string Broker { get; } = Environment.GetEnvironmentVariable("GALLEREL_ACTIVEMQ") ?? "activemq:tcp://127.0.0.1:61616";
@@ -73,6 +76,9 @@ public sealed class PickupServiceAgentHost : IDisposable
     public PickupServiceAgentHost()
     {
         Directory.CreateDirectory(Folder);
+        Directory.CreateDirectory(ProtectedFolder);
+        Directory.CreateDirectory(Path.Combine(NestedFolder, "skip", "deep"));
+        Directory.CreateDirectory(Path.Combine(NestedFolder, "sub"));
         Directory.CreateDirectory(Backout);
         using (var server = new NpgsqlConnection(PostgresServer))
         {
@@ -88,6 +94,7 @@ public sealed class PickupServiceAgentHost : IDisposable
         }
 
         var logApi = new JsonObject { ["LogApiBaseUrl"] = LogApi.Url };
+        var protectedLogApi = new JsonObject { ["LogApiBaseUrl"] = LogApi.Url, ["LogApiIsProtected"] = true, ["IdpTokenEndpoint"] = LogApi.Url + "/token", ["ClientId"] = "agent029", ["ClientSecret"] = "secret029" };
         var settings = new JsonObject
         {
             ["Environment"] = "Test", ["Version"] = "9.0.0",
@@ -97,7 +104,9 @@ public sealed class PickupServiceAgentHost : IDisposable
                 ["Logging"] = new JsonObject
                 {
                     ["IntervalInSeconds"] = 1,
-                    ["Files"] = new JsonArray(new JsonObject { ["ConfigurationId"] = "29000000-0000-0000-0000-0000000000f1", ["Enabled"] = true, ["LogAPI"] = logApi.DeepClone(), ["Folder"] = Folder, ["BackoutFolder"] = Backout, ["Filter"] = "*.json" }),
+                    ["Files"] = new JsonArray(new JsonObject { ["ConfigurationId"] = "29000000-0000-0000-0000-0000000000f1", ["Enabled"] = true, ["LogAPI"] = logApi.DeepClone(), ["Folder"] = Folder, ["BackoutFolder"] = Backout, ["Filter"] = "*.json" },
+                        new JsonObject { ["ConfigurationId"] = "29000000-0000-0000-0000-0000000000f4", ["Enabled"] = true, ["LogAPI"] = protectedLogApi, ["Folder"] = ProtectedFolder, ["BackoutFolder"] = Backout, ["Filter"] = "*.json" },
+                        new JsonObject { ["ConfigurationId"] = "29000000-0000-0000-0000-0000000000f5", ["Enabled"] = true, ["LogAPI"] = logApi.DeepClone(), ["Folder"] = NestedFolder, ["BackoutFolder"] = Backout, ["Filter"] = "*.json", ["IncludeChildFolders"] = true, ["ExcludeChildFolders"] = new JsonArray(new JsonObject { ["Name"] = "skip" }) }),
                     ["PostgreSqlServers"] = new JsonArray(new JsonObject { ["ConfigurationId"] = "29000000-0000-0000-0000-0000000000f2", ["Enabled"] = true, ["LogAPI"] = logApi.DeepClone(), ["ConnectionString"] = Postgres }),
                     ["ActiveMQs"] = new JsonArray(new JsonObject { ["ConfigurationId"] = "29000000-0000-0000-0000-0000000000f3", ["Enabled"] = true, ["LogAPI"] = logApi.DeepClone(), ["ConnectionString"] = Broker, ["Queue"] = Queue, ["DeadLetterQueue"] = Queue + ".dlq", ["ActiveConsumers"] = 1 }),
                 }
@@ -161,6 +170,32 @@ public class PickupServiceAgentTests(PickupServiceAgentHost host) : IClassFixtur
         Assert.Equal("INT029: Pickup", (string?)sent["endPointName"]);
         PickupServiceAgentHost.Poll(() => !File.Exists(file), "the acknowledged file is still in the folder");
         Assert.Empty(Directory.GetFiles(host.Backout, "*order-29*"));
+    }
+
+    [Fact]
+    public void FileSource_SendsToAProtectedLogApi_WhoseTokenLifetimeIsAQuotedNumber()
+    {
+        var file = Path.Combine(host.ProtectedFolder, "token-29.json");
+        File.WriteAllText(file, PickupServiceAgentHost.LogEvent("file-protected"));
+
+        host.WaitForEvent("file-protected");
+
+        PickupServiceAgentHost.Poll(() => !File.Exists(file), "the acknowledged file is still in the folder");
+    }
+
+    [Fact]
+    public void FileSource_LeavesAFileNestedBelowAnExcludedChildFolder()
+    {
+        var excluded = Path.Combine(host.NestedFolder, "skip", "deep", "nested-29x.json");
+        File.WriteAllText(excluded, PickupServiceAgentHost.LogEvent("nested-excluded"));
+        var included = Path.Combine(host.NestedFolder, "sub", "nested-29i.json");
+        File.WriteAllText(included, PickupServiceAgentHost.LogEvent("nested-included"));
+
+        host.WaitForEvent("nested-included");
+        PickupServiceAgentHost.Poll(() => !File.Exists(included), "the acknowledged file is still in the folder");
+
+        Assert.DoesNotContain(host.LogApi.Events, e => (string?)e["logText"] == "nested-excluded");
+        Assert.True(File.Exists(excluded));
     }
 
     [Fact]
