@@ -123,20 +123,21 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     public ConnectionStringsSettingsModel Protect(ConnectionStringsSettingsModel connectionStringsSettingsModel) {
         // Each value is replaced in the same dictionary instance that
         // SettingsRoot.ConnectionStrings refers to. A single try covers the whole loop, so the
-        // first failure stops the remaining entries.
+        // first failure stops the remaining entries and is passed on, which stops the save.
         try {
             // A null dictionary is left as null, and nothing is encrypted.
             if (connectionStringsSettingsModel.ConnectionStrings != null) {
                 foreach (var key in connectionStringsSettingsModel.ConnectionStrings) {
                     // The "PROTECTED_" prefix marks values that are already encrypted, which keeps
                     // repeated saves from encrypting them twice.
-                    if (!connectionStringsSettingsModel.ConnectionStrings[key.Key].StartsWith("PROTECTED_")) {
+                    if (connectionStringsSettingsModel.ConnectionStrings[key.Key]?.StartsWith("PROTECTED_") == false) {
                         connectionStringsSettingsModel.ConnectionStrings[key.Key] = _secretManager.EncryptAsync(key.Value).GetAwaiter().GetResult();
                     }
                 }
             }
         } catch (Exception ex) {
             _logger.LogError(ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+            throw;
         }
 
         return connectionStringsSettingsModel;
