@@ -415,11 +415,11 @@ namespace Gallerel.Agent.Azure.WorkerItems
 								}
 
 								Task<List<EventSubscription>>[] taskForEventSubscriptions = new Task<List<EventSubscription>>[
-									eventGridTopics.Where(t => t.Id.ToLower().Contains(subscriptionSettings.SubscriptionId)).Count()];
+									eventGridTopics.Where(t => t.Id.ToLower().Contains(subscriptionSettings.SubscriptionId.ToLower())).Count()];
 
 								count = 0;
 
-								foreach (EventGridTopic topic in eventGridTopics.Where(t => t.Id.ToLower().Contains(subscriptionSettings.SubscriptionId)))
+								foreach (EventGridTopic topic in eventGridTopics.Where(t => t.Id.ToLower().Contains(subscriptionSettings.SubscriptionId.ToLower())))
 								{
 									taskForEventSubscriptions[count] = GetAllEventSubscriptionsAsTask(subscriptionSettings.AzureAPIConnection, subscriptionSettings.SubscriptionId, topic);
 									count++;
