@@ -133,15 +133,15 @@ internal static class AzureStorageHelper
                 foreach (var blobContainer in storage.BlobContainers.Where(blobContainer => blobContainer.Enabled).ToList())
                     source.Resources.Add(CreateStorageBlobResourceWithEvaluation(blobContainer, applicationId));
 
-                source.Resources.AddRange(CreateStorageQueuesResourcesWithEvalution(storage, applicationId));
+                var queueResources = CreateStorageQueuesResourcesWithEvalution(storage, applicationId);
+                source.Resources.AddRange(queueResources);
 
                 // Any specifically configured queue that produced no category-6 resource is
-                // reported as missing. The search covers the whole source, not just this account,
-                // so a queue with the same name under another account hides the gap.
+                // reported as missing. Only this account's queues are searched.
                 foreach (var specificSetting in storage.Queue.SpecificQueues.ToList())
                 {
                     // lets see if it exists
-                    if (!source.Resources.Any(r =>
+                    if (!queueResources.Any(r =>
                             r.CategoryId == 6 && Strings.Compare(r.Name, specificSetting.Name,
                                 true)))
                         source.Resources.Add(new Resource
@@ -739,8 +739,8 @@ internal static class AzureStorageHelper
     }
 
     /// <summary>
-    /// Creates one resource per queue. A specific queue setting, matched by exact case-sensitive
-    /// name, replaces the account-level limits and description. An empty queue is always OK.
+    /// Creates one resource per queue. A specific queue setting, matched by name ignoring case,
+    /// replaces the account-level limits and description. An empty queue is always OK.
     /// </summary>
     private static List<Resource> CreateStorageQueuesResourcesWithEvalution(
         StorageAccountConfiguration storage,
@@ -763,7 +763,7 @@ internal static class AzureStorageHelper
                 string description = storage.Queue.Description;
 
                 var specificSetting = storage.Queue.SpecificQueues
-                    .Where(x => x.Name == queue.Name)
+                    .Where(x => Strings.Compare(x.Name, queue.Name, true))
                     .FirstOrDefault();
 
                 if (specificSetting != null)
