@@ -42,10 +42,10 @@ namespace Gallerel.Agent.Azure.Models.Settings.Comparers
 			{
 				unchecked // Overflow is fine, just wrap
 				{
-					int hash = obj.DisplayName == null ? 0 : obj.DisplayName.GetHashCode();
+					int hash = obj.DisplayName == null ? 0 : System.StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.DisplayName);
 					// Multiplying before the XOR makes swapping the two field values give a
 					// different hash.
-					hash = (hash * 16777619) ^ (obj.DatabaseSubscriptionId == null ? 0 : obj.DatabaseSubscriptionId.GetHashCode());
+					hash = (hash * 16777619) ^ (obj.DatabaseSubscriptionId == null ? 0 : System.StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.DatabaseSubscriptionId));
 
 					return hash;
 				}
