@@ -303,19 +303,27 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM
                 process.Start();
                 Thread.Sleep(500);
 
-                // All of standard output is read before standard error, so the two streams are
-                // never interleaved in the result.
+                // Standard error is read on a separate task while standard output is read here, so
+                // neither pipe can fill and block the child; standard output still comes first in
+                // the result.
+                System.Threading.Tasks.Task<string> errorTask = System.Threading.Tasks.Task.Run(() =>
+                {
+                    string errors = string.Empty;
+                    while (!process.StandardError.EndOfStream)
+                    {
+                        string line = process.StandardError.ReadLine();
+                        errors += line + Environment.NewLine;
+                    }
+                    return errors;
+                });
+
                 while (!process.StandardOutput.EndOfStream)
                 {
                     string line = process.StandardOutput.ReadLine();
                     cmdOutput += line + Environment.NewLine;
                 }
 
-                while (!process.StandardError.EndOfStream)
-                {
-                    string line = process.StandardError.ReadLine();
-                    cmdOutput += line + Environment.NewLine;
-                }
+                cmdOutput += errorTask.Result;
 
                 // This has no timeout, so the caller blocks until the installer exits.
                 process.WaitForExit();
