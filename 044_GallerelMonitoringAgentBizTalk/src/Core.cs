@@ -368,19 +368,27 @@ namespace Gallerel.MonitoringAgent.BizTalk
                 process.EnableRaisingEvents = true;
                 process.Start();
 
-                // Standard output is read to its end before standard error is read, and
-                // WaitForExit runs only after both streams are closed. The returned text starts
+                // Standard error is read on a separate task while standard output is read here, so
+                // neither pipe can fill and block the child; standard output still comes first,
+                // and WaitForExit runs only after both streams are closed. The returned text starts
                 // with the command line and ends with the exit code.
                 Thread.Sleep(500);
+                System.Threading.Tasks.Task<string> errorTask = System.Threading.Tasks.Task.Run(() =>
+                {
+                    var errors = new StringBuilder();
+                    while (!process.StandardError.EndOfStream)
+                    {
+                        errors.AppendLine(process.StandardError.ReadLine());
+                    }
+                    return errors.ToString();
+                });
+
                 while (!process.StandardOutput.EndOfStream)
                 {
                     sb.AppendLine(process.StandardOutput.ReadLine());
                 }
 
-                while (!process.StandardError.EndOfStream)
-                {
-                    sb.AppendLine(process.StandardError.ReadLine());
-                }
+                sb.Append(errorTask.Result);
 
                 process.WaitForExit();
 
