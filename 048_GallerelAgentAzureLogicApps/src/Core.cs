@@ -684,17 +684,24 @@ namespace Gallerel.Agent.AzureLogicApps
 
                
                 Thread.Sleep(500);
-                // All of stdout is read before stderr. A child that fills the stderr pipe buffer
-                // while stdout is still open can block both processes.
+                // Stderr is read on a separate task while stdout is read here, so neither pipe can
+                // fill and block the child; stdout still comes first in the result.
+                System.Threading.Tasks.Task<string> errorTask = System.Threading.Tasks.Task.Run(() =>
+                {
+                    string errors = string.Empty;
+                    while (!p.StandardError.EndOfStream)
+                    {
+                        errors = errors + p.StandardError.ReadLine() + Environment.NewLine;
+                    }
+                    return errors;
+                });
+
                 while (!p.StandardOutput.EndOfStream)
                 {
                     result = result + p.StandardOutput.ReadLine() + Environment.NewLine;
                 }
 
-                while (!p.StandardError.EndOfStream)
-                {
-                    result = result + p.StandardError.ReadLine() + Environment.NewLine;
-                }
+                result = result + errorTask.Result;
 
                 p.WaitForExit();
                 if (p.HasExited)
