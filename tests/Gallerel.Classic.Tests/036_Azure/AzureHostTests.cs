@@ -271,6 +271,26 @@ namespace Gallerel.Classic.Tests.AzureAgent
         }
 
         [Fact]
+        public void APipelineWithFewerRunsThanTheGlobalMinimumAndNoClearTimeIsAnError()
+        {
+            var factory = $"{Group}/providers/Microsoft.DataFactory/factories/df-036";
+            var pipelines = "{\"value\":[{\"id\":\"" + factory + "/pipelines/copy\",\"name\":\"copy\",\"properties\":{\"activities\":[{\"name\":\"wait\",\"type\":\"Wait\"}]}}]}";
+            _azure.Answer("GET", $"{Group}/providers//Microsoft.DataFactory/factories/df-036/pipelines", pipelines);
+            _azure.Answer("GET", $"{factory}/pipelines", pipelines);
+            _azure.Answer("POST", $"{Group}/providers//Microsoft.DataFactory/factories/df-036/queryPipelineRuns", "{\"value\":[]}");
+            _azure.Answer("POST", $"{factory}/queryPipelineRuns", "{\"value\":[]}");
+
+            using (var agent = new Agent(Settings().Replace("\"ResourceGroups\":", "\"DataFactories\":{\"MinExecutionCountError\":1},\"ResourceGroups\":")))
+            {
+                agent.RunNow(nameof(AzureResourceMonitorWorkItem));
+                var pipeline = JObject.Parse(agent.Call("Source", Key).Body)["Resources"].Single(r => (string)r["Name"] == "copy" && (int)r["CategoryId"] == 24);
+
+                Assert.Equal(2, (int)pipeline["StatusCode"]);
+                Assert.Equal("There are too few runs within the monitoring lookback period", (string)pipeline["LogText"]);
+            }
+        }
+
+        [Fact]
         public void EventHubsTakeMessagesAndApplicationInsightsRunTheirSavedQueries()
         {
             _azure.Answer("GET", $"{Group}/providers/Microsoft.EventHub/namespaces/ns-036/eventhubs/orders", "{\"id\":\"" + Group + "/providers/Microsoft.EventHub/namespaces/ns-036/eventhubs/orders\",\"name\":\"orders\",\"properties\":{\"partitionCount\":4,\"status\":\"Active\"}}");
