@@ -212,18 +212,26 @@ namespace Gallerel.MonitoringAgent.DataPower
                 // output pipe cannot block the wait.
                 System.Threading.Thread.Sleep(500);
 
+                // Standard error is read on a separate task while standard output is read here, so
+                // neither pipe can fill and block the child.
+                System.Threading.Tasks.Task<string> errorTask = System.Threading.Tasks.Task.Run(() =>
+                {
+                    var errors = string.Empty;
+                    while (!proc.StandardError.EndOfStream)
+                    {
+                        var line = proc.StandardError.ReadLine();
+                        errors += line + Environment.NewLine;
+                    }
+                    return errors;
+                });
+
                 while (!proc.StandardOutput.EndOfStream)
                 {
                     var line = proc.StandardOutput.ReadLine();
                     output += line + Environment.NewLine;
                 }
-                // Standard error is read only after standard output closes, so all error text
-                // comes after the normal output.
-                while (!proc.StandardError.EndOfStream)
-                {
-                    var line = proc.StandardError.ReadLine();
-                    output += line + Environment.NewLine;
-                }
+                // All error text still comes after the normal output.
+                output += errorTask.Result;
 
                 proc.WaitForExit();
                 if (proc.HasExited)
