@@ -143,10 +143,13 @@ namespace Gallerel.Agent.LogFileParser.DataPipelines.LogFileEvent.Monitoring
 					// Setup all Parameters here for easier/more readable/traceable code below
 					var associatedApplication = _monitoringConfig.Applications.FirstOrDefault(x => x.ApplicationId == logFileEvent.ApplicationId);
 
-					// A watch whose ApplicationId matches no configured application throws; the
-					// outer catch logs it and the remaining watches wait for the next cycle.
+					// A watch whose ApplicationId matches no configured application is logged and
+					// skipped, so the remaining watches are still collected this cycle.
 					if (associatedApplication == null)
-						throw new NullReferenceException($"Associated application not found with applicationId {logFileEvent.ApplicationId}");
+					{
+						this._logger.LogError("Associated application not found with applicationId {ApplicationId} for LogFileEvent '{Name}'", logFileEvent.ApplicationId, logFileEvent.Name);
+						continue;
+					}
 
 					var startTs = DateTime.UtcNow;
 
