@@ -679,10 +679,10 @@ public class ConfigurationController : ControllerBase
                 if (lf.ApplicationId != 0 && !apps.Any(a => a.ApplicationId == lf.ApplicationId))
                 {
                     // Unlike LogFileEvents, a LogFile may leave ApplicationId at 0; only a
-                    // non-zero id that matches no Application is reported, and this error is added
-                    // without a Code.
+                    // non-zero id that matches no Application is reported.
                     errors.Add(new ErrorDto()
                     {
+                        Code = "LF-011",
                         Title = "Missing application",
                         Message = $"The LogFile with Name: '{lf.Name}' has an Application ID set to '{lf.ApplicationId}' but there is no Application with this ID."
                     });
