@@ -633,7 +633,7 @@ public class LfpServiceHelper
                         string valueFromMatch;
 
                         if (!string.IsNullOrWhiteSpace(lfe.EndMatch.MatchValueGroups))
-                            valueFromMatch = GetValueFromGroups(lfe.EndMatch, matchValue)!;
+                            valueFromMatch = GetValueFromGroups(lfe.EndMatch, matchValue) ?? string.Empty;
                         else
                             valueFromMatch = matchValue.Value;
 
