@@ -17,16 +17,17 @@ public sealed class LfpHost
     public LfpHost()
     {
         // Each resource watches its own folder, so the tests do not disturb one another.
-        string[] events = ["Orders", "Pickup", "Failing", "Tunable"];
-        string[] contents = ["Present", "Absent", "Dated", "Clearable"];
+        // "Orphan" comes first in both lists and names application 2, which is not configured.
+        string[] events = ["Orphan", "Orders", "Pickup", "Failing", "Tunable"];
+        string[] contents = ["Orphan", "Present", "Absent", "Dated", "Clearable"];
         var eventSettings = events.Select((name, i) => $$"""
-            { "ConfigurationId": "00000000-0000-0000-0000-00000000001{{i}}", "ApplicationId": 1, "Name": "{{name}}", "Folder": "{{Folder(name)}}", "Filter": "\\.log$",
+            { "ConfigurationId": "00000000-0000-0000-0000-00000000001{{i}}", "ApplicationId": {{(name == "Orphan" ? 2 : 1)}}, "Name": "{{name}}", "Folder": "{{Folder(name)}}", "Filter": "\\.log$",
               "WarningTimeSpan": "00:00:05", "ErrorTimeSpan": "00:00:30",
               "StartMatch": { "LineContains": "START", "MatchDate": "^\\S+", "MatchValue": "order=(\\w+)", "MatchValueGroups": "1" },
               "EndMatch": { "LineContains": "END", "MatchDate": "^\\S+", "MatchValue": "order=(\\w+)", "MatchValueGroups": "1", "ErrorIfOnLine": "FAILED" } }
             """);
         var contentSettings = contents.Select((name, i) => $$"""
-            { "ConfigurationId": "00000000-0000-0000-0000-00000000002{{i}}", "ApplicationId": 1, "Name": "{{name}}", "Folder": "{{Folder(name)}}", "Filter": "\\.log$",
+            { "ConfigurationId": "00000000-0000-0000-0000-00000000002{{i}}", "ApplicationId": {{(name == "Orphan" ? 2 : 1)}}, "Name": "{{name}}", "Folder": "{{Folder(name)}}", "Filter": "\\.log$",
               "IsDateMatch": true, {{(name == "Dated" ? $"\"ClearDateTime\": \"{At(-3600)}\"," : "")}}
               "Match": { "LineContains": "ERROR", "MatchDate": "^\\S+" } }
             """);

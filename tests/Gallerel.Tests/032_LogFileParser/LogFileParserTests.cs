@@ -36,6 +36,34 @@ public class LogFileParserTests(LfpHost host) : IClassFixture<LfpHost>
     }
 
     [Fact]
+    public async Task A_resource_whose_application_is_missing_is_skipped_and_the_later_ones_are_collected()
+    {
+        Assert.Equal(1, (await host.ResourceAsync("Orders", 1)).GetProperty("StatusCode").GetInt32());
+        Assert.Equal(0, (await host.ResourceAsync("Absent", 0)).GetProperty("StatusCode").GetInt32());
+
+        using var source = JsonDocument.Parse(await host.Http.GetStringAsync("source"));
+        Assert.DoesNotContain(source.RootElement.GetProperty("Resources").EnumerateArray(), r => r.GetProperty("Name").GetString() == "Orphan");
+    }
+
+    [Fact]
+    public void The_error_report_of_interleaved_events_keeps_each_row_and_takes_a_start_without_value()
+    {
+        host.Write("Report", "a.log", $"{LfpHost.At(-100)} START order=A1", $"{LfpHost.At(-100)} START order=B2", $"{LfpHost.At(-90)} START order=A1", $"{LfpHost.At(-80)} END order=B2", $"{LfpHost.At(-70)} START");
+        var lfe = new LogFileEvent
+        {
+            Name = "Report", Folder = host.Folder("Report"), Filter = "\\.log$", WarningTimeSpan = "00:00:05", ErrorTimeSpan = "00:00:30",
+            StartMatch = new RegexMatch { LineContains = "START", MatchDate = "^\\S+", MatchValue = "order=(\\w+)", MatchValueGroups = "1" },
+            EndMatch = new RegexMatch { LineContains = "END", MatchDate = "^\\S+", MatchValue = "order=(\\w+)", MatchValueGroups = "1" }
+        };
+
+        var report = new LfpServiceHelper(NullLogger<LfpServiceHelper>.Instance).GetDetails_LogFileEvent(lfe, "Local", "Log File Events", 10, 1);
+
+        // The second A1 start reports the first one, and the late B2 end gets a row of its own.
+        Assert.Contains(report.Events, e => e.ErrorText == "Start match value: 'A1' on line: 1 in file: 'a.log' has no ending match");
+        Assert.Contains("Warning threshold", Assert.Single(report.Events, e => e.Value == "B2").ErrorDescription);
+    }
+
+    [Fact]
     public async Task An_end_line_with_the_error_value_gives_error()
     {
         var failing = await host.ResourceAsync("Failing", 2);
@@ -98,6 +126,12 @@ public class LogFileParserTests(LfpHost host) : IClassFixture<LfpHost>
         response.EnsureSuccessStatusCode();
         Assert.Equal(0, (await host.ResourceAsync("Clearable", 0)).GetProperty("StatusCode").GetInt32());
         Assert.Contains("\"ClearDateTime\"", File.ReadAllText(Path.Combine(host.Root, "appsettings.json")));
+
+        // The action reads the date from the third character on; a date with an offset is saved as the same instant in UTC.
+        (await host.Http.PostAsJsonAsync("clearerrors", new { ResourceName = "Clearable", CategoryName = "Content File", ApplicationName = "Local", Data = "  2026-01-02T05:04:05+02:00" })).EnsureSuccessStatusCode();
+        using var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(host.Root, "appsettings.json")));
+        var clearable = settings.RootElement.GetProperty("Settings").GetProperty("Monitoring").GetProperty("LogFiles").EnumerateArray().Single(e => e.GetProperty("Name").GetString() == "Clearable");
+        Assert.Equal("2026-01-02T03:04:05.0000000Z", clearable.GetProperty("ClearDateTime").GetString());
     }
 
     [Fact]
