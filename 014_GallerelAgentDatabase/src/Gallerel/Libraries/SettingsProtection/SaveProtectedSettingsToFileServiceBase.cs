@@ -89,9 +89,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
 
         try
         {
-            // A null key gives null rather than false here, so it is left as it is and takes the
-            // skip branch. Only a non-null key without the "PROTECTED_" prefix gets encrypted.
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+            // A null model or key gives null rather than false here, so it is left as it is and
+            // takes the skip branch. Only a non-null key without the "PROTECTED_" prefix gets encrypted.
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
             {
                 // Protect is synchronous, so the encryption call is blocked on. GetResult rethrows
                 // the original exception rather than an AggregateException, and the catch below
@@ -106,9 +106,10 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         }
         catch (Exception ex)
         {
-            // A failure is logged, not thrown. The key keeps its original value, and the model is
-            // still returned and serialized with the rest of the root.
+            // A failure is logged and rethrown, so the save does not go ahead with the key
+            // unencrypted.
             _logger.LogError(ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
 
         return aiDiagnosticsSettingsModel;
@@ -154,8 +155,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     /// <returns>The protected <see cref="ConnectionStringsSettingsModel"/> with encrypted secrets.</returns>
     public ConnectionStringsSettingsModel Protect(ConnectionStringsSettingsModel connectionStringsSettingsModel)
     {
-        // One try covers the whole loop, so a failure on any entry leaves that entry and all later
-        // ones as they were. The model is still returned either way.
+        // One try covers the whole loop, so a failure on any entry stops it and is rethrown, and
+        // nothing is saved.
         try
         {
             if (connectionStringsSettingsModel.ConnectionStrings != null)
@@ -175,6 +176,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         catch (Exception ex)
         {
             _logger.LogError(ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+            throw;
         }
 
         return connectionStringsSettingsModel;
