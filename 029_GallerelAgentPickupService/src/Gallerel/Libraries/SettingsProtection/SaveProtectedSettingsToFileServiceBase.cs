@@ -69,16 +69,14 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     {
         // Encrypt API key
         _logger.LogTrace("Protecting aiDiagnosticsSettingsModel.ApiKey");
-        // The try also covers the first access to the model. A null aiDiagnosticsSettingsModel
-        // therefore throws in here, is logged as a failed ApiKey protection, and is returned as
-        // null.
+        // A null aiDiagnosticsSettingsModel is skipped like a null key and returned as null.
         try
         {
             // The lifted "!" turns a null ApiKey into null, and "?? false" makes that false, so a
             // null key is skipped. A key starting with "PROTECTED_" is skipped too. Any other
             // value is encrypted, an empty string included. For example, null and "PROTECTED_x"
             // are left alone, while "abc" and "" go to EncryptAsync.
-            if (!aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") ?? false)
+            if (!aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") ?? false)
             {
                 // Protect is synchronous, so the encryption task is waited on here. GetResult
                 // rethrows the task's own exception rather than an AggregateException, and that
@@ -95,10 +93,10 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         }
         catch (Exception ex)
         {
-            // After a failure ApiKey keeps its previous value and is serialized as it is. The
-            // model is still returned.
+            // A failure is logged and rethrown, so the save does not go ahead with the key
+            // unencrypted.
             _logger.LogError(ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
-            // Be a bit tolerant.
+            throw;
         }
         // This is the instance that came in, now holding the encrypted key, so the caller's object
         // has changed as well.
