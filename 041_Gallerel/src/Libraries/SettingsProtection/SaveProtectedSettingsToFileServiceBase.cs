@@ -117,10 +117,8 @@ namespace Gallerel.Libraries.SettingsProtection
                 {
                     foreach (var connectionString in connectionStringsSettingsModel.ConnectionStrings)
                     {
-                        // A null value throws here. The catch below then stops the loop, so this
-                        // entry and all later ones keep their current values, while earlier ones
-                        // stay encrypted.
-                        if (!connectionStringsSettingsModel.ConnectionStrings[connectionString.Key].StartsWith("PROTECTED_"))
+                        // A null value makes the comparison null rather than false and stays null.
+                        if (connectionStringsSettingsModel.ConnectionStrings[connectionString.Key]?.StartsWith("PROTECTED_") == false)
                         {
                             // This writes into the same collection the caller passed in. After a
                             // save, the caller's SettingsRoot.ConnectionStrings holds the
@@ -134,6 +132,7 @@ namespace Gallerel.Libraries.SettingsProtection
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+                throw;
             }
 
             return connectionStringsSettingsModel;
