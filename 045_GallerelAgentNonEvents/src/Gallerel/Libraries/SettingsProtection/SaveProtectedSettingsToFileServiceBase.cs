@@ -78,10 +78,10 @@ namespace Gallerel.Libraries.SettingsProtection
 
             try
             {
-                // A null ApiKey makes the comparison null rather than false, so it falls to the
+                // A null model or ApiKey makes the comparison null rather than false, so it falls to the
                 // else branch and is logged as already protected; null is never passed to
                 // EncryptAsync.
-                if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+                if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
                 {
                     // The "PROTECTED_" prefix check keeps a value from being encrypted twice, so
                     // Protect can run on every save without re-wrapping a stored secret. This
@@ -99,10 +99,10 @@ namespace Gallerel.Libraries.SettingsProtection
             }
             catch (Exception e)
             {
-                // A failed encryption is logged and swallowed, so the key keeps whatever value it
-                // had and the save continues. A plaintext key can therefore reach the persisted
-                // JSON when encryption fails.
+                // A failed encryption is logged and rethrown, so the save does not go ahead with
+                // the key unencrypted.
                 _logger.LogError(e, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+                throw;
             }
 
             return aiDiagnosticsSettingsModel;
@@ -164,10 +164,9 @@ namespace Gallerel.Libraries.SettingsProtection
                     foreach (KeyValuePair<string, string> connectionString in connectionStringsSettingsModel.ConnectionStrings)
                     {
                         // Assigning through the indexer to an existing key replaces a value
-                        // without adding or removing entries. Unlike the other fields, there is no
-                        // null check on the value here, so a null connection string throws and
-                        // lands in the catch below.
-                        if (!connectionStringsSettingsModel.ConnectionStrings[connectionString.Key].StartsWith("PROTECTED_"))
+                        // without adding or removing entries. A null connection string is left
+                        // as it is.
+                        if (connectionStringsSettingsModel.ConnectionStrings[connectionString.Key]?.StartsWith("PROTECTED_") == false)
                             connectionStringsSettingsModel.ConnectionStrings[connectionString.Key] = _secretManager.EncryptAsync(connectionString.Value).GetAwaiter().GetResult();
                     }
                 }
@@ -175,9 +174,9 @@ namespace Gallerel.Libraries.SettingsProtection
             catch (Exception e)
             {
                 // One try surrounds the whole loop, so a single failure stops protection of every
-                // remaining connection string while those already encrypted stay encrypted. The
-                // rest are written as they are.
+                // remaining connection string and is rethrown, so nothing is saved.
                 _logger.LogError(e, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+                throw;
             }
 
             return connectionStringsSettingsModel;
