@@ -72,11 +72,11 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         try
         {
             // Encrypt ApiKey
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
             {
                 // EncryptAsync is blocked on synchronously because the Protect overloads are
-                // synchronous. Any exception is caught below and only logged, so the plaintext
-                // value stays in the model and is still written to the file.
+                // synchronous. Any exception is logged below and rethrown, so the plaintext value
+                // is not written to the file.
                 aiDiagnosticsSettingsModel.ApiKey = _secretManager.EncryptAsync(aiDiagnosticsSettingsModel.ApiKey).GetAwaiter().GetResult();
                 _logger.LogTrace("Protected aiDiagnosticsSettingsModel.ApiKey");
             }
@@ -88,6 +88,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         catch (Exception ex)
         {
             _logger.LogError(ex,"Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
         
         return aiDiagnosticsSettingsModel;
