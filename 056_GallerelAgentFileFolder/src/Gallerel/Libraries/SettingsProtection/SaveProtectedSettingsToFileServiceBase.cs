@@ -51,11 +51,11 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
 
         try
         {
-            // With a null key the left side is null, and null == false is false. So a null key is
+            // With a null model or key the left side is null, and null == false is false. So a null key is
             // not encrypted and lands in the skip branch with the already-protected message.
             // Values starting with PROTECTED_ count as already encrypted and are written
             // unchanged.
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
             {
                 // Protect is synchronous, so EncryptAsync is waited on here and blocks the calling
                 // thread. GetAwaiter().GetResult() rethrows the original exception rather than an
@@ -72,9 +72,10 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
         }
         catch (Exception ex)
         {
-            // The failure is logged and swallowed. ApiKey keeps the value it had, and the save
-            // still goes on and writes that value.
+            // The failure is logged and rethrown, so the save does not go ahead with the key
+            // unencrypted.
             _logger.LogError(ex, $"Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
 
         return aiDiagnosticsSettingsModel;
@@ -112,10 +113,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
             if (connectionStringsSettingsModel.ConnectionStrings is not null)
                 foreach ((string key, string _) in connectionStringsSettingsModel.ConnectionStrings)
                 {
-                    // The try wraps the whole loop, so one exception ends it and every entry not
-                    // yet reached keeps its value. A null value throws at StartsWith and does
-                    // this. The other sections catch per value instead.
-                    if (!connectionStringsSettingsModel.ConnectionStrings[key].StartsWith("PROTECTED_"))
+                    // The try wraps the whole loop, so one exception ends it and is rethrown, and
+                    // nothing is saved. A null value is left as it is.
+                    if (connectionStringsSettingsModel.ConnectionStrings[key]?.StartsWith("PROTECTED_") == false)
                         connectionStringsSettingsModel.ConnectionStrings[key] =
                             _secretManager.EncryptAsync(connectionStringsSettingsModel.ConnectionStrings[key]).GetAwaiter()
                                 .GetResult();
@@ -124,6 +124,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
         catch (Exception ex)
         {
             _logger.LogError(ex, $"Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+            throw;
         }
 
         return connectionStringsSettingsModel;
