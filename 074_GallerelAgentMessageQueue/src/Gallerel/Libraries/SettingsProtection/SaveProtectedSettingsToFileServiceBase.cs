@@ -47,11 +47,11 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         this._logger.LogTrace("Protecting aiDiagnosticsSettingsModel.ApiKey");
         try
         {
-            // A null key gives null here, not false, so it takes the skip branch and stays null.
+            // A null model or key gives null here, not false, so it takes the skip branch and stays null.
             // The prefix test is case-sensitive: "PROTECTED_abc" is left as is, but
             // "protected_abc" or "abc" gets encrypted. This means saving settings that were loaded
             // back does not encrypt them twice.
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
             {
                 // Blocks on the async encryptor because Protect is synchronous. The model is
                 // changed in place and the same instance is returned.
@@ -65,8 +65,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         }
         catch (Exception ex)
         {
-            // On failure the key keeps its previous value, and Serialize still writes it out.
+            // A failure is logged and rethrown, so Serialize does not write the key unencrypted.
             this._logger.LogError(ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
 
         return aiDiagnosticsSettingsModel;
@@ -90,7 +91,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
             {
                 foreach (KeyValuePair<string, string> connectionString in connectionStringsSettingsModel.ConnectionStrings)
                 {
-                    if (!connectionStringsSettingsModel.ConnectionStrings[connectionString.Key].StartsWith("PROTECTED_"))
+                    if (connectionStringsSettingsModel.ConnectionStrings[connectionString.Key]?.StartsWith("PROTECTED_") == false)
                     {
                         // Writes back under the same key, so the number of entries never changes.
                         connectionStringsSettingsModel.ConnectionStrings[connectionString.Key] = this._secretManager.EncryptAsync(connectionString.Value).GetAwaiter().GetResult();
@@ -101,6 +102,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         catch (Exception ex)
         {
             this._logger.LogError(ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+            throw;
         }
 
         return connectionStringsSettingsModel;
