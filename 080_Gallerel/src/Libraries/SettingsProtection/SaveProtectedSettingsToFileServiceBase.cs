@@ -49,9 +49,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
 
         try
         {
-            // The comparison is false only for a non-null key without the prefix, so null and
-            // protected keys both go to the else branch.
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+            // The comparison is false only for a non-null key without the prefix, so a null model
+            // or key and protected keys all go to the else branch.
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
             {
                 aiDiagnosticsSettingsModel.ApiKey = _secretManager.EncryptAsync(aiDiagnosticsSettingsModel.ApiKey).GetAwaiter().GetResult();
                 _logger.LogTrace("Protected aiDiagnosticsSettingsModel.ApiKey");
@@ -63,9 +63,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         }
         catch (Exception ex)
         {
-            // A failed encryption is logged and swallowed, so the key keeps its plain value and is
-            // still saved.
+            // A failed encryption is logged and rethrown, so the key is not saved in plain text.
             _logger.LogError(ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
 
         return aiDiagnosticsSettingsModel;
@@ -90,8 +90,6 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     // A null value is left as it is.
                     if (connectionStringsSettingsModel.ConnectionStrings[item.Key]?.StartsWith("PROTECTED_") == false)
                     {
-                        // Assigning to an existing key while enumerating can make the enumerator
-                        // throw; it is caught below and the rest stay unencrypted.
                         connectionStringsSettingsModel.ConnectionStrings[item.Key] = _secretManager.EncryptAsync(item.Value).GetAwaiter().GetResult();
                     }
                 }
@@ -99,8 +97,10 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         }
         catch (Exception ex)
         {
-            // Whichever entries were already encrypted when the error occurred stay encrypted.
+            // The error is rethrown, so nothing is saved; entries already encrypted keep their
+            // new values.
             _logger.LogError(ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+            throw;
         }
 
         return connectionStringsSettingsModel;
