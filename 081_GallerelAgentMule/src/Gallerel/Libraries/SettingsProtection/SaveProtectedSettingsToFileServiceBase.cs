@@ -79,11 +79,11 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
 
         try
         {
-            // A null ApiKey makes the null-conditional yield null rather than false, so it skips
+            // A null model or ApiKey makes the null-conditional yield null rather than false, so it skips
             // encryption and is logged as already protected. A value starting with "PROTECTED_"
             // counts as already encrypted, which keeps repeated saves from encrypting it a second
             // time.
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
             {
                 // Protect is synchronous, so the async encryption is blocked on here. The
                 // ciphertext replaces the key on the caller's own instance.
@@ -98,9 +98,10 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
         }
         catch (Exception ex)
         {
-            // The error is swallowed, so the section is still serialized with whatever ApiKey it
-            // holds at this point, which may be the unencrypted value.
+            // The error is logged and rethrown, so the section is not serialized with an
+            // unencrypted ApiKey.
             _logger.LogError(ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
 
         return aiDiagnosticsSettingsModel;
@@ -144,8 +145,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
     /// <returns>The same <see cref="ConnectionStringsSettingsModel"/> instance containing the protected connection strings.</returns>
     public ConnectionStringsSettingsModel Protect(ConnectionStringsSettingsModel connectionStringsSettingsModel)
     {
-        // One try wraps the whole loop, so an exception on any entry stops the entries after it
-        // from being processed. Entries handled before the failure stay encrypted.
+        // One try wraps the whole loop, so an exception on any entry stops it and is rethrown, and
+        // nothing is saved. Entries handled before the failure stay encrypted.
         try
         {
             // A null dictionary is left as it is. An empty one simply writes nothing.
@@ -154,8 +155,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
                 foreach (var key in connectionStringsSettingsModel.ConnectionStrings)
                 {
                     // Entries already carrying the "PROTECTED_" prefix are kept as they are, so
-                    // saving the same settings again never encrypts them twice.
-                    if (!connectionStringsSettingsModel.ConnectionStrings[key.Key].StartsWith("PROTECTED_"))
+                    // saving the same settings again never encrypts them twice. A null value is
+                    // left as it is.
+                    if (connectionStringsSettingsModel.ConnectionStrings[key.Key]?.StartsWith("PROTECTED_") == false)
                         connectionStringsSettingsModel.ConnectionStrings[key.Key] = _secretManager.EncryptAsync(key.Value).GetAwaiter().GetResult();
                 }
             }
@@ -163,6 +165,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
         catch (Exception ex)
         {
             _logger.LogError(ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+            throw;
         }
 
         return connectionStringsSettingsModel;
