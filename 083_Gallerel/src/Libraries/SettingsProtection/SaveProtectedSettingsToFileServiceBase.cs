@@ -50,9 +50,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         try
         {
             // A value that already starts with "PROTECTED_" counts as encrypted and is skipped, so
-            // saving the same settings again does not encrypt twice. A null key also goes to the
-            // skip branch, because null compared with false is not equal.
-            if (aiDiagnosticsSettingsModel.ApiKey?.StartsWith("PROTECTED_") == false)
+            // saving the same settings again does not encrypt twice. A null model or key also goes
+            // to the skip branch, because null compared with false is not equal.
+            if (aiDiagnosticsSettingsModel?.ApiKey?.StartsWith("PROTECTED_") == false)
             {
                 // Protect is synchronous, so the encryption task is waited on in place. The result
                 // is written back into the given model, so the caller's instance holds the
@@ -67,9 +67,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         }
         catch (Exception ex)
         {
-            // Failures are logged and swallowed. The key keeps its current value and saving goes
-            // on.
+            // Failures are logged and rethrown, so the key is not saved unencrypted.
             LoggerExtensions.LogError(_logger, ex, "Failed to protect aiDiagnosticsSettingsModel.ApiKey");
+            throw;
         }
         return aiDiagnosticsSettingsModel;
     }
@@ -98,9 +98,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
             {
                 foreach (var connectionString in connectionStringsSettingsModel.ConnectionStrings)
                 {
-                    // A null value throws here. The catch then ends the whole loop, so later
-                    // entries keep their current values.
-                    if (!connectionStringsSettingsModel.ConnectionStrings[connectionString.Key].StartsWith("PROTECTED_"))
+                    // A null value is left as it is.
+                    if (connectionStringsSettingsModel.ConnectionStrings[connectionString.Key]?.StartsWith("PROTECTED_") == false)
                     {
                         // When this is called from SaveAsync(SettingsRoot), the dictionary is the
                         // same instance held by the settings root, so the root changes too.
@@ -112,6 +111,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         catch (Exception ex)
         {
             LoggerExtensions.LogError(_logger, ex, "Failed to protect connectionStringsSettingsModel.ConnectionStrings");
+            throw;
         }
 
         return connectionStringsSettingsModel;
