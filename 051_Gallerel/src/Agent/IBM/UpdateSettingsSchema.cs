@@ -129,6 +129,10 @@ public static class UpdateSettingsSchema
 
         var hasAdvanced = settingsRoot.Version == SchemaVersion201;
 
+        // A legacy file at another version copies nothing, but the version still advances so this
+        // branch is not retried on every start.
+        settingsRoot.Version = SchemaVersion201;
+
         return new LegacyMigrationResult(Changed: true, LegacyFileConsumed: hasAdvanced);
     }
     
