@@ -117,9 +117,10 @@ public static class UpdateSettingsSchema
 
         oldSettingsModel.ConvertToNewSchema(settingsRoot);
 
-        // If the old file has another version, conversion leaves the root at 1.0.0. The file is
-        // then kept and not deleted.
+        // If the old file has another version, conversion copies nothing and the file is kept and
+        // not deleted; the version still advances so this branch is not retried on every start.
         var consumedLegacy = isLegacyVersion && settingsRoot.Version == SchemaVersion101;
+        settingsRoot.Version = SchemaVersion101;
 
         return new LegacyMigrationResult(
             Changed: true,
