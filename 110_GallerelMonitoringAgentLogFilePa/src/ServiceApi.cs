@@ -522,13 +522,13 @@ namespace Gallerel.MonitoringAgent.LogFileParser
                 {
                     var configurationEntry =
                         CheckLogFileHelper.GetLogFileFromSettingsModel(settingsModel, resourceName, applicationId);
-                    configurationEntry.ClearDateTime = dateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
+                    configurationEntry.ClearDateTime = dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
                 }
                 else
                 {
                     var configurationEntry =
                         CheckLogFileHelper.GetLogFileEventFromSettingsModel(settingsModel, resourceName, applicationId);
-                    configurationEntry.ClearDateTime = dateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
+                    configurationEntry.ClearDateTime = dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
                 }
 
                 WriteToSettingsFileJson(settingsModel);
