@@ -402,7 +402,12 @@ public class AiDiagnosticsMonitoringDataCollector(
             // offset.
             fs.Seek(startOffset, SeekOrigin.Begin);
 
-            using var sr = new StreamReader(fs, System.Text.Encoding.UTF8, detectEncodingFromByteOrderMarks: false);
+            var buffer = new byte[fi.Length - startOffset];
+            await fs.ReadExactlyAsync(buffer, cancellationToken);
+            // Only bytes up to the last newline are decoded; a line still being written is left
+            // for a later pass.
+            var completeLength = Array.LastIndexOf(buffer, (byte)'\n') + 1;
+            using var sr = new StreamReader(new MemoryStream(buffer, 0, completeLength), System.Text.Encoding.UTF8, detectEncodingFromByteOrderMarks: false);
 
             while (!sr.EndOfStream)
             {
@@ -454,7 +459,7 @@ public class AiDiagnosticsMonitoringDataCollector(
                 }
             }
 
-            var newOffset = fs.Position;
+            var newOffset = startOffset + completeLength;
 
             _fileOffsets[fi.Name] = newOffset;
 
