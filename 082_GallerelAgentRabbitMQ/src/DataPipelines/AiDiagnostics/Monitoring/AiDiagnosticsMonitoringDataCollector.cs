@@ -86,8 +86,13 @@ public class AiDiagnosticsMonitoringDataCollector(
             using var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
             var offset = readAllLogFiles ? 0 : _fileOffsets.GetValueOrDefault(Path.GetFileName(file));
             // A file shorter than the saved offset has been rolled over and is read again.
-            stream.Seek(offset <= stream.Length ? offset : 0, SeekOrigin.Begin);
-            using var reader = new StreamReader(stream, Encoding.UTF8);
+            var start = stream.Seek(offset <= stream.Length ? offset : 0, SeekOrigin.Begin);
+            // Only bytes up to the last newline are read; a line still being written is left for
+            // the next read.
+            var buffer = new byte[stream.Length - start];
+            stream.ReadExactly(buffer);
+            var completeLength = Array.LastIndexOf(buffer, (byte)'\n') + 1;
+            using var reader = new StreamReader(new MemoryStream(buffer, 0, completeLength), Encoding.UTF8);
             while (reader.ReadLine() is string line)
             {
                 if (line.Contains("\"Level\":\"Warning\"") || line.Contains("\"Level\":\"Error\"") || line.Contains("\"Level\":\"Fatal\""))
@@ -96,7 +101,7 @@ public class AiDiagnosticsMonitoringDataCollector(
                 }
             }
 
-            _fileOffsets[Path.GetFileName(file)] = stream.Length;
+            _fileOffsets[Path.GetFileName(file)] = start + completeLength;
         }
 
         return entries;
