@@ -18,7 +18,7 @@ namespace Azure.Storage.Blobs.Specialized
         /// a blob the service refuses (for example 404, already gone) gets that refusal's response,
         /// which is thrown only with throwOnAnyFailure (as an AggregateException).
         /// </summary>
-        public virtual async Task<Response> SubmitBatchAsync(BlobBatch batch, bool throwOnAnyFailure = false, CancellationToken cancellationToken = default)
+        public virtual async Task SubmitBatchAsync(BlobBatch batch, bool throwOnAnyFailure = false, CancellationToken cancellationToken = default)
         {
             var failures = new List<Exception>();
             foreach (var (uri, snapshotsOption, response) in batch.Deletes)
@@ -40,8 +40,6 @@ namespace Azure.Storage.Blobs.Specialized
             {
                 throw new AggregateException(failures);
             }
-
-            return new DelayedResponse { BatchStatus = 202 };
         }
     }
 
@@ -62,16 +60,14 @@ namespace Azure.Storage.Blobs.Specialized
         }
     }
 
-    /// <summary>A sub-response that answers once its batch was submitted, or the batch's own answer.</summary>
+    /// <summary>A sub-response that answers once its batch was submitted.</summary>
     internal sealed class DelayedResponse : Response
     {
         public Response? Live { get; set; }
 
-        public int BatchStatus { get; init; }
-
         private Response Sent => Live ?? throw new InvalidOperationException("The batch has not been submitted yet.");
 
-        public override int Status => Live is null && BatchStatus != 0 ? BatchStatus : Sent.Status;
+        public override int Status => Sent.Status;
 
         public override string ReasonPhrase => Live?.ReasonPhrase ?? string.Empty;
 
