@@ -71,7 +71,7 @@ namespace Gallerel.Agent.Azure.Services
 			{
 				string subscriptionIdCachedName = GetCachedSubscriptionNameByKey(
 					BuildSubscriptionNameSubscriptionIdKey(subscriptionId),
-					settingsDisplayName ?? string.Empty);
+					string.Empty);
 
 				if (!string.IsNullOrWhiteSpace(subscriptionIdCachedName) &&
 					!string.Equals(subscriptionIdCachedName, settingsDisplayName, StringComparison.Ordinal))
