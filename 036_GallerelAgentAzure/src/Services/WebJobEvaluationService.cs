@@ -299,9 +299,10 @@ public class WebJobEvaluationService : IWebJobEvaluationService
         
         if (durationTriggered && lastRunDuration.HasValue)
         {
-            // The threshold shown follows the overall status, so when age alone caused Error, a
-            // duration that only reached Warning is still shown against the error threshold.
-            var threshold = status == Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Error 
+            // The error threshold is shown only when the duration itself reached it; otherwise the
+            // warning threshold is shown.
+            var threshold = status == Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Error
+                && maxDurationError.HasValue && lastRunDuration.Value >= maxDurationError.Value
                 ? maxDurationError 
                 : maxDurationWarning;
             if (threshold.HasValue)
