@@ -67,7 +67,7 @@ namespace Gallerel.Agent.Azure.Settings.DataFactory
 		/// <summary>
 		/// Gets or sets the maximum duration warning threshold in milliseconds.
 		/// </summary>
-		public int DurationWarning { get; set; } = 500;
+		public int DurationWarning { get; set; } = 5000;
 
 		/// <summary>
 		/// Gets or sets the maximum duration error threshold in milliseconds.
