@@ -194,6 +194,28 @@ namespace Gallerel.Agent.Azure
             }
         }
 
+        /// <summary>
+        /// Puts back what was last collected for a subscription whose run failed, in place of what the run got before failing.
+        /// </summary>
+        internal void KeepApiManagementServices(string subscriptionId, List<ApiManagementService> services, List<ApiCertificate> certificates, List<LoggerContract> loggers,
+            List<API> apis, List<NetworkStatusContractByLocation> networkStatuses)
+        {
+            bool Of(string id) => id != null && id.Contains(subscriptionId);
+            lock (_lock)
+            {
+                services.RemoveAll(s => Of(s.Id));
+                services.AddRange(_apiManagementServices.Where(s => Of(s.Id)));
+                certificates.RemoveAll(c => Of(c.Id));
+                certificates.AddRange(_apiCertificates.Where(c => Of(c.Id)));
+                loggers.RemoveAll(l => Of(l.Id));
+                loggers.AddRange(_apiLoggers.Where(l => Of(l.Id)));
+                apis.RemoveAll(a => Of(a.Id));
+                apis.AddRange(_apis.Where(a => Of(a.Id)));
+                networkStatuses.RemoveAll(n => n.SubscriptionId == subscriptionId);
+                networkStatuses.AddRange(_apiNetworkStatuses.Where(n => n.SubscriptionId == subscriptionId));
+            }
+        }
+
         internal void UpdateFunctionHistoryMetrics(List<FunctionHistoryMetric> metrics)
         {
             lock (_lock)

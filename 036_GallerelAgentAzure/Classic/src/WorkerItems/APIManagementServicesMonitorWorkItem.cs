@@ -113,6 +113,8 @@ namespace Gallerel.Agent.Azure.WorkerItems
                         }
                         catch (Exception ex)
                         {
+                            // The subscription's earlier data is kept until a later run succeeds.
+                            _sourceManager.KeepApiManagementServices(sub.SubscriptionId, apiManagementServices, apiCertificates, apiLoggers, apis, networkStatuses);
                             LogError($"Failed to Get API Management Service for Subscription: {sub.DisplayName}({sub.SubscriptionId})", ex);
                             LogDebug($"Continue getting ApiManagementServices for other subscriptions after {sub.DisplayName}({sub.SubscriptionId}) failure");
                         }
@@ -124,8 +126,7 @@ namespace Gallerel.Agent.Azure.WorkerItems
             }
 
             // This runs even after a fatal error, so the source is always replaced with whatever
-            // was gathered; a subscription that failed contributes nothing and its earlier data is
-            // overwritten.
+            // was gathered; a subscription that failed contributes its earlier data.
             _sourceManager.UpdateApiManagementServices(apiManagementServices, apiCertificates, apiLoggers, apis, networkStatuses);
             LogDebug("APIManagementServicesMonitorWorkItem updated source.");
         }
