@@ -236,6 +236,8 @@ namespace Gallerel.Agent.Azure.WorkerItems
 						var productionWebSites =
 							_sourceManager.TryGetWebsites(subscriptionSettings, wsmForListing);
 
+						var webJobsOfSubscription = new List<WebJob>();
+
 						// Exists is set in this loop, and the Event Grid and Event Hub sections
 						// below select groups on it. Those sections must therefore stay after this
 						// loop.
@@ -313,11 +315,17 @@ namespace Gallerel.Agent.Azure.WorkerItems
 
 											var webJobsForSubscription = new List<WebJob>();
 											// If any task faulted, GetResult rethrows that
-											// exception. Control then passes to this resource
-											// group's catch, and no web jobs from this group are
-											// added.
+											// exception. It is caught here, so faulted tasks are
+											// flagged below and the other web jobs are kept.
 											var waiter = Task.WhenAll(tasks).GetAwaiter();
-											waiter.GetResult();
+											try
+											{
+												waiter.GetResult();
+											}
+											catch (Exception ex)
+											{
+												LogError("Could not get the Web Jobs of every Web Site in Resource Group = '" + resourceGroup.Name + "', SubscriptionId = '" + subscriptionSettings.SubscriptionId + "'", ex);
+											}
 
 											foreach (var task in tasks)
 											{
@@ -335,16 +343,16 @@ namespace Gallerel.Agent.Azure.WorkerItems
 
 											webJobsForSubscription.ForEach(wj => wj.Id.Contains(subscriptionSettings.SubscriptionId));
 
-											// This is assigned per resource group, so after the
-											// loop it holds the web jobs of the last group
-											// processed. The global webJobs list keeps all of
-											// them.
-											subscriptionSettings.InternalWebJobs = webJobsForSubscription;
+											// This is assigned per resource group and holds the
+											// web jobs of every group processed so far. The global
+											// webJobs list keeps all of them.
+											webJobsOfSubscription.AddRange(webJobsForSubscription);
+											subscriptionSettings.InternalWebJobs = webJobsOfSubscription.ToList();
 											webJobs.AddRange(webJobsForSubscription);
 										}
-										functionApps = webSitesinCurrentResourceGroup?.Where(ws => ws.Kind.Contains("functionapp")).ToList();
+										functionApps = webSitesinCurrentResourceGroup?.Where(ws => ws.Kind != null && ws.Kind.Contains("functionapp")).ToList();
 
-										if (subscriptionSettings.Functions.Enabled && functionApps != null && functionApps.Count > 0)
+										if (subscriptionSettings.Functions != null && subscriptionSettings.Functions.Enabled && functionApps != null && functionApps.Count > 0)
 										{
 											// Function lookups run in parallel, one task per
 											// function app. A failing app yields an empty list
@@ -585,10 +593,14 @@ namespace Gallerel.Agent.Azure.WorkerItems
 			catch (ODataError ex)
 			{
 				// Only the insufficient-privileges message changes state. Any other ODataError is
-				// dropped without logging.
+				// logged.
 				if (ex.Message.ToLower().Contains("Insufficient privileges to complete the operation.".ToLower()))
 				{
 					subscription.AppRegistration.InsufficientPrivileges = true;
+				}
+				else
+				{
+					LogError($"Failed to get App Registrations for Subscription: {subscription.DisplayName}({subscription.SubscriptionId}).", ex);
 				}
 			}
 			catch (ApiResponseException ex)
@@ -836,8 +848,8 @@ namespace Gallerel.Agent.Azure.WorkerItems
 							});
 						}, DateTimeOffset.Now.AddMinutes(5));
 
-					// A site in QuotaExceeded throws, which faults this task. WhenAll in Run then
-					// rethrows, and the group's web jobs are skipped until the state changes.
+					// A site in QuotaExceeded throws, which faults this task. Run then flags the
+					// fault, and this site's web jobs are skipped until the state changes.
 					if (status.Properties.State != "QuotaExceeded")
 					{
 						result = _cache.GetOrAdd(
