@@ -89,8 +89,8 @@ namespace Gallerel.Agent.Azure.WorkerItems
                         
                         var storageManager = new StorageManager(subscription.AzureAPIConnection, subscription.SubscriptionId, storage.ConnectionString);
                         
-                        // GetAllStorageAccounts catches its own exceptions and returns null, so
-                        // the retry policy never sees an error from it and never retries.
+                        // GetAllStorageAccounts retries API errors itself and returns null once
+                        // the retries are used up or another error occurs.
                         var storageAccounts = _cache.GetOrAdd(cacheName, () => _policy.Execute(() => GetAllStorageAccounts(storageManager)), DateTimeOffset.UtcNow.AddMinutes(3));
                         
                         if (storageAccounts == null)
@@ -121,6 +121,9 @@ namespace Gallerel.Agent.Azure.WorkerItems
                         // resource group is known.
                         if (!string.IsNullOrWhiteSpace(storage.ResourceGroupName))
                         {
+                            storage.FileException = null;
+                            storage.BlobException = null;
+
                             foreach (var fileShare in storage.FileShares.Where(x => x.Enabled))
                             {
                                 // The tasks run in parallel and write their results and errors
@@ -172,9 +175,8 @@ namespace Gallerel.Agent.Azure.WorkerItems
             {
                 try
                 {
-                    // All shares of one storage share a single FileException, so with several
-                    // shares the last task to finish decides what it holds.
-                    storage.FileException = null;
+                    // All shares of one storage share a single FileException, which is cleared
+                    // in Run before the tasks start.
 
                     var requestOptions = new AzureAgentFileShareOptions
                     {
@@ -222,7 +224,6 @@ namespace Gallerel.Agent.Azure.WorkerItems
             {
                 try
                 {
-                    storage.BlobException = null;
                     // Every blob container task writes the same storage.BlobException, so results
                     // from parallel containers overwrite one another.
                     var blobs = _policy.Execute(() => storageManager.ListBlobs(blobContainerSettings.Name, blobContainerSettings.VirtualPath));
@@ -259,9 +260,9 @@ namespace Gallerel.Agent.Azure.WorkerItems
                 {
                     storage.QueueException = null;
                     List<string> excludeFilter = storage.Queue.ExcludeFilters.Where(e => e.Enabled).Select(x => x.Filter).ToList();
-                    List<string> notEnabledSpecificQueues = storage.Queue.SpecificQueues.Where(sp => sp.Enabled == false).Select(x => x.Name).ToList();
-                    // Disabled specific queue names are treated as regex patterns, the same as the
-                    // exclude filters, so a name such as "orders" also hides "orders-archive".
+                    List<string> notEnabledSpecificQueues = storage.Queue.SpecificQueues.Where(sp => sp.Enabled == false).Select(x => "^" + Regex.Escape(x.Name) + "$").ToList();
+                    // Disabled specific queue names are added as exact-match patterns next to the
+                    // exclude filters, so only the queue with that name is hidden.
                     excludeFilter.AddRange(notEnabledSpecificQueues);
 
                     if (notEnabledSpecificQueues.Count > 0)
@@ -272,9 +273,9 @@ namespace Gallerel.Agent.Azure.WorkerItems
                     var queues = _policy.Execute(() => storageManager.GetQueues(false));
                     
 
-                    // When the call returns an empty list, Queues keeps its value from the
+                    // When the call returns null, Queues keeps its value from the
                     // previous run.
-                    if (queues != null && queues.Count > 0)
+                    if (queues != null)
                     {
                         queues = queues.Where(queue => excludeFilter != null && !excludeFilter.Any(x => Regex.IsMatch(queue.Name, x))).ToList();
                         storage.Queue.Queues = queues;
@@ -303,7 +304,7 @@ namespace Gallerel.Agent.Azure.WorkerItems
             // failure.
             try
             {
-                return storageManager.GetAllStorageAccounts();
+                return _policy.Execute(() => storageManager.GetAllStorageAccounts());
             }
             catch (ApiResponseException ex)
             {
