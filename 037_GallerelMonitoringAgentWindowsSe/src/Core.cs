@@ -485,10 +485,15 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                     foreach (JToken option in options)
                     {
                         string source = (string)option["Source"];
-                        settingsModel.Groups[serverCount].EventLogOptions[eventLogOptions].Sources = new List<EventLogSource>
+                        if (serverCount < settingsModel.Groups.Count
+                            && settingsModel.Groups[serverCount].EventLogOptions != null
+                            && eventLogOptions < settingsModel.Groups[serverCount].EventLogOptions.Count)
                         {
-                            new EventLogSource { Name = source }
-                        };
+                            settingsModel.Groups[serverCount].EventLogOptions[eventLogOptions].Sources = new List<EventLogSource>
+                            {
+                                new EventLogSource { Name = source }
+                            };
+                        }
 
                         eventLogOptions++;
                     }
@@ -1006,15 +1011,15 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                 {
                     GroupConfiguration group2 = JsonConvert.DeserializeObject<GroupConfiguration>(ws.ToString());
 
-                    if (group2 == null)
+                    if (group2 == null || !Strings.Compare(group2.Name, group.Name))
                     {
                         continue;
                     }
 
                     foreach (WindowsServerEntry server in group.Servers)
                     {
-                        // Clear settings from every raw group entry are applied to every server of
-                        // this group. Entries are matched by event-log name only.
+                        // Clear settings from the raw group entry with the same name are applied to
+                        // every server of this group. Entries are matched by event-log name.
                         UpdateEventLogClearSettingsFromOldConfig(ws, group, server);
                     }
                 }
