@@ -378,7 +378,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // SingleOrDefault throws InvalidOperationException when two specific entries share the
             // same issuer and subject.
             var specificCertificateMatch
-                = windowsServer.CertificateUsage?.SpecificCertificate
+                = windowsServer.CertificateUsage?.SpecificCertificate?
                     .SingleOrDefault(sp => sp.IssuedBy.Compare(issuedBy, true) && sp.IssuedTo.Compare(issuedTo, true));
 
             if (specificCertificateMatch != null)
