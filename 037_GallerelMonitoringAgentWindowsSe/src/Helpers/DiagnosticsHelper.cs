@@ -183,7 +183,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 // ServerAccount.ConnectionOptionsFor builds for null. Any failure inside the
                 // analysis becomes Unknown rather than an exception.
                 var compatibilityLevel = AnalyzeWindowsVersionCompatibility(serverAddress, null);
-                // Unknown has the largest enum value, so it passes every minLevel check and fails
+                // Unknown has the largest enum value, so it fails every minLevel check and passes
                 // every maxLevel check; see ShouldIncludeStrategy for a traced example.
                 strategies = GetMonitoringStrategiesForCompatibilityLevel(monitoringType, compatibilityLevel);
 
@@ -215,7 +215,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 }
 
                 // Ping test
-                var ping = new Ping();
+                using var ping = new Ping();
                 // Uses a 5000 ms ICMP timeout. Any status other than Success counts as
                 // unreachable, and so does any exception from Send, such as a name that does not
                 // resolve.
@@ -1194,7 +1194,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
         /// <summary>
         /// Each entry is a technique name with optional bounds: minLevel excludes levels
-        /// numerically below it, maxLevel excludes levels numerically above it, and null means no
+        /// numerically above it, maxLevel excludes levels numerically below it, and null means no
         /// bound. The map is rebuilt on every call.
         /// </summary>
         private static Dictionary<MonitoringType, List<(string tech, CompatibilityLevel? minLevel, CompatibilityLevel? maxLevel)>> BuildMonitoringStrategyMap()
@@ -1281,18 +1281,18 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
         /// <summary>
         /// Compares enum values numerically, from Excellent 0 to Unknown 4. Trace for CPU:
-        /// Excellent keeps LoadPercentage and PerfRawData, since 0 is below Good's 1. Good and
-        /// Limited keep all three. Poor and Unknown keep PerfFormattedData and PerfRawData, since 3
-        /// and 4 exceed Limited's 2.
+        /// Excellent and Good keep PerfFormattedData and PerfRawData, since 0 and 1 do not exceed
+        /// Good's 1. Limited, Poor and Unknown keep LoadPercentage and PerfRawData, since 2 to 4
+        /// are not below Limited's 2.
         /// </summary>
         private static bool ShouldIncludeStrategy((string strategy, CompatibilityLevel? minLevel, CompatibilityLevel? maxLevel) strategy, CompatibilityLevel compatibilityLevel)
         {
             // Check minimum compatibility requirement (strategy is disabled on machines below this level)
-            if (strategy.minLevel.HasValue && compatibilityLevel < strategy.minLevel.Value)
+            if (strategy.minLevel.HasValue && compatibilityLevel > strategy.minLevel.Value)
                 return false;
 
             // Check maximum compatibility requirement (strategy is preferred on machines at or below this level)
-            if (strategy.maxLevel.HasValue && compatibilityLevel > strategy.maxLevel.Value)
+            if (strategy.maxLevel.HasValue && compatibilityLevel < strategy.maxLevel.Value)
                 return false;
 
             // A strategy with neither bound passes at every level.
