@@ -139,7 +139,7 @@ internal sealed class DiagnosticsLogHelper : HelperBase
             Settings = new DiagnosticsSettings
             {
                 ClearDateTime = clearDateTime?.DateTime.ToString("o", CultureInfo.InvariantCulture),
-                ClearDateTimeUTC = clearDateTime?.DateTime.ToString()
+                ClearDateTimeUTC = clearDateTime?.UtcDateTime.ToString("o", CultureInfo.InvariantCulture)
             },
             Filters = new DiagnosticsFilters
             {
@@ -1488,12 +1488,13 @@ internal sealed class DiagnosticsLogHelper : HelperBase
                     }
 
                     // Filter by Clear timestamp
-                    if (ignoreOlderThanUtc.HasValue && entry is not null && entry.Timestamp.HasValue)
+                    if (ignoreOlderThanUtc.HasValue && entry is not null)
                     {
                         // Uses <=, so an entry stamped exactly at the clear time is ignored here,
                         // whereas the view's TryIncludeEntry keeps it (it drops only entries
-                        // strictly before).
-                        if (entry.Timestamp.Value <= ignoreOlderThanUtc.Value)
+                        // strictly before). Entries without a timestamp cannot be placed after
+                        // the clear time and are ignored once a clear time is set.
+                        if (!entry.Timestamp.HasValue || entry.Timestamp.Value <= ignoreOlderThanUtc.Value)
                         {
                             continue;
                         }
