@@ -47,8 +47,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             }
 
             // Only the drive letter is upper-cased here; the rest of the path keeps its case, so
-            // "c:\Data" becomes "C:\Data" and will not match "C:\DATA" under the ordinal
-            // comparison.
+            // "c:\Data" becomes "C:\Data"; key matching ignores case, so it still matches
+            // "C:\DATA".
             if (normalized.Length >= 2 && normalized[1] == ':')
             {
                 var drive = char.ToUpperInvariant(normalized[0]);
@@ -72,7 +72,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         /// </summary>
         private static bool DiskKeyEquals(string left, string right)
         {
-            return string.Equals(NormalizeDiskKey(left), NormalizeDiskKey(right), StringComparison.Ordinal);
+            return string.Equals(NormalizeDiskKey(left), NormalizeDiskKey(right), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // in case or separators are ignored after the first.
             var specificConfig = group.FreeDiskSpecifics?.FirstOrDefault(f => DiskKeyEquals(f.Name, diskUsage.Name));
             return (specificConfig != null && specificConfig.EvaluationType != FreeEvaluationType.None) ||
-                   (group.FreeDisk.EvaluationType != FreeEvaluationType.None);
+                   (group.FreeDisk != null && group.FreeDisk.EvaluationType != FreeEvaluationType.None);
         }
 
         private static Resource BuildDiskResource(GroupConfiguration group, WindowsServerEntry windowsServer, DiskUsage diskUsage)
@@ -219,7 +219,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             var specificFreeDiskSettings = group.FreeDiskSpecifics ?? Enumerable.Empty<SpecificFreeLimit>();
 
             // Early exit: skip if the general setting is disabled AND no specific disks are configured
-            if (group.FreeDisk.EvaluationType == FreeEvaluationType.None &&
+            if ((group.FreeDisk == null || group.FreeDisk.EvaluationType == FreeEvaluationType.None) &&
                 !specificFreeDiskSettings.Any(e => e.EvaluationType != FreeEvaluationType.None))
             {
                 return;
@@ -229,7 +229,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             // disk.
             var existingResourceKeys = result.Select(r => NormalizeDiskKey(ExtractDiskNameFromResource(r.Name)))
                 .Where(key => !string.IsNullOrEmpty(key))
-                .ToHashSet();
+                .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
             var missingSpecificDisks = specificFreeDiskSettings
                 .Where(e => e.EvaluationType != FreeEvaluationType.None)
