@@ -63,11 +63,12 @@ internal class EventLogHelper : HelperBase
 	private static List<EventLogData> GetEventLogs(string address, List<EventLogOptions> eventLogOptions)
 	{
 		// The culture is switched so that FormatDescription returns text. The previous culture is
-		// restored only on the normal return path, so an exception leaves the thread on the
-		// switched culture.
+		// restored on every exit path, including an exception.
 		CultureInfo previousCulture = StartFormatDescriptionBugFix();
 
 		List<EventLogData> eventLogDatas = new();
+		try
+		{
 
 		// The grouping by LogName only orders the work, bringing options for the same log
 		// together. Each option still opens its own session and reader.
@@ -81,7 +82,11 @@ internal class EventLogHelper : HelperBase
 			}
 		}
 
-		Thread.CurrentThread.CurrentCulture = previousCulture;
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = previousCulture;
+		}
 		return eventLogDatas;
 	}
 
@@ -424,6 +429,8 @@ internal class EventLogHelper : HelperBase
 	internal static dynamic ActionList(GroupConfiguration group, WindowsServerEntry windowsServer, EventLogOptions eventLogOption, int page, int numberOfItems, string filterLogText, string serverName, string providerName, string eventId, string dateTimeFrom, string dateTimeTo, bool levelInformation, bool levelWarning, bool levelError, bool levelCritical, bool includeInformationInMonitoring, bool includeWarningInMonitoring)
 	{
 		CultureInfo previousCulture = StartFormatDescriptionBugFix();
+		try
+		{
 
 		if (serverName == null)
 		{
@@ -529,8 +536,12 @@ internal class EventLogHelper : HelperBase
 			}
 		};
 
-		Thread.CurrentThread.CurrentCulture = previousCulture;
 		return result;
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = previousCulture;
+		}
 	}
 
 	private static (DateTime? parsedFromDateTime, DateTime? parsedToDateTime) ParseFilterDateTimes(
