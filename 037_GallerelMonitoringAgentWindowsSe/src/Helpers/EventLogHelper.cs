@@ -568,6 +568,8 @@ internal class EventLogHelper : HelperBase
     {
         // Fix for format description bug
         var currentCulture = StartFormatDescriptionBugFix();
+        try
+        {
         // Only a null serverName is replaced with this server's Name; an empty string is kept as
         // given.
         serverName ??= windowsServer.Name;
@@ -679,10 +681,13 @@ internal class EventLogHelper : HelperBase
             }
         };
 
-        // Return back to previous culture
-        Thread.CurrentThread.CurrentCulture = currentCulture;
-
         return viewModel;
+        }
+        finally
+        {
+            // Return back to previous culture
+            Thread.CurrentThread.CurrentCulture = currentCulture;
+        }
     }
 
     /// <summary>
