@@ -97,9 +97,9 @@ public abstract class HelperBase
             out string timeoutMessage,
             out int elapsedTime);
 
-        // Wait rethrows a faulted task's exception as an AggregateException, so a fault completing
-        // within the timeout never reaches the check below.
-        if (!task.Wait(timeout))
+        // WaitAny does not rethrow a faulted task's exception, so a fault completing within the
+        // timeout reaches the check below.
+        if (Task.WaitAny(new Task[] { task }, timeout) == -1)
         {
             Logger.Error($"Timeout Error. Cannot retrieve {taskType} for server: {serverName}. {timeoutMessage}, elapsed time in 'ms' is {elapsedTime}");
             return false;
