@@ -57,7 +57,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     return;
                 }
 
-                if (iisTask.Exception == null)
+                if (iisTask.Exception == null && iisTask.Result.Exception == null)
                 {
                     appPools = iisTask.Result.ApplicationPools;
                     WebSites = iisTask.Result.WebSites;
@@ -65,7 +65,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 }
                 else
                 {
-                    throw iisTask.Exception; // This will force the next catch-block.
+                    throw iisTask.Exception ?? iisTask.Result.Exception; // This will force the next catch-block.
                 }
             }
             catch (Exception ex)
@@ -111,16 +111,32 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     );
 
 
-                performance.BytesSentPerSec = webServices.Result.FirstOrDefault().BytesSentPerSec;
-                performance.BytesReceivedPerSec = webServices.Result.FirstOrDefault().BytesReceivedPerSec;
-                performance.CurrentConnections = webServices.Result.FirstOrDefault().CurrentConnections;
-                performance.ErrorsTotalPerSec = aspApplications.Result.FirstOrDefault().ErrorsTotalPerSec;
-                performance.ErrorsUnhandledDuringExecution = aspApplications.Result.FirstOrDefault().ErrorsUnhandledDuringExecution;
-                performance.RequestsInApplicationQueue = aspApplications.Result.FirstOrDefault().RequestsInApplicationQueue;
-                performance.RequestsPerSec = aspApplications.Result.FirstOrDefault().RequestsPerSec;
-                performance.PercentTimeInGC = cLRMemory.Result.FirstOrDefault().PercentTimeInGC;
-                performance.NumberOfExcepsThrown = cLRExceptions.Result.FirstOrDefault().NumberOfExcepsThrown;
-                performance.NumberOfExcepsThrownPerSec = cLRExceptions.Result.FirstOrDefault().NumberOfExcepsThrownPerSec;
+                var webService = webServices.Result.FirstOrDefault();
+                if (webService != null)
+                {
+                    performance.BytesSentPerSec = webService.BytesSentPerSec;
+                    performance.BytesReceivedPerSec = webService.BytesReceivedPerSec;
+                    performance.CurrentConnections = webService.CurrentConnections;
+                }
+                var aspApplication = aspApplications.Result.FirstOrDefault();
+                if (aspApplication != null)
+                {
+                    performance.ErrorsTotalPerSec = aspApplication.ErrorsTotalPerSec;
+                    performance.ErrorsUnhandledDuringExecution = aspApplication.ErrorsUnhandledDuringExecution;
+                    performance.RequestsInApplicationQueue = aspApplication.RequestsInApplicationQueue;
+                    performance.RequestsPerSec = aspApplication.RequestsPerSec;
+                }
+                var clrMemoryItem = cLRMemory.Result.FirstOrDefault();
+                if (clrMemoryItem != null)
+                {
+                    performance.PercentTimeInGC = clrMemoryItem.PercentTimeInGC;
+                }
+                var clrExceptionsItem = cLRExceptions.Result.FirstOrDefault();
+                if (clrExceptionsItem != null)
+                {
+                    performance.NumberOfExcepsThrown = clrExceptionsItem.NumberOfExcepsThrown;
+                    performance.NumberOfExcepsThrownPerSec = clrExceptionsItem.NumberOfExcepsThrownPerSec;
+                }
             }
             catch (Exception ex)
             {
@@ -842,8 +858,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 {
                     try
                     {
-                        totalSize += fileInfo.Length; // Calculate total size in bytes
+                        var fileLength = fileInfo.Length;
                         File.Delete(fileInfo.FullName);
+                        totalSize += fileLength; // Calculate total size in bytes
                         filesDeleted++; // Number of files deleted
                     }
                     catch (UnauthorizedAccessException)
