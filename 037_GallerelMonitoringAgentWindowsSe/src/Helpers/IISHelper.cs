@@ -719,7 +719,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             try
             {
                 // PROD_FIX-WMI-SANITIZE-1: Sanitize siteName for WMI query to prevent injection attacks
-                // SanitizeWmiQueryValue validates for dangerous patterns and escapes single quotes by doubling them
+                // SanitizeWmiQueryValue validates for dangerous patterns and escapes backslashes and single quotes with a backslash
                 string sanitizedSiteName = SanitizeWmiQueryValue(siteName);
 
                 // The scope connects immediately, so a wrong address or denied access throws here;
@@ -2559,7 +2559,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             try
             {
                 // Stop receives -Confirm:$false so the cmdlet runs without a confirmation prompt.
-                string stateAction = (methodName == "Stop") ? " -Confirm:$false" : string.Empty;
+                string stateAction = string.Equals(methodName, "Stop", StringComparison.OrdinalIgnoreCase) ? " -Confirm:$false" : string.Empty;
 
                 // Escape single quotes for the PowerShell single-quoted string literal.
                 string escapedSiteName = ftpSiteName?.Replace("'", "''");
@@ -3079,6 +3079,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             catch (Exception ex) when (account == null)
             {
                 _log.Error($"Error reading IIS Logs on Server: '{windowsServer.Address}'", ex);
+                throw;
             }
 
             return (totalCount, totalSize);
@@ -3184,11 +3185,11 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                             totalSize += file.Length;
                             totalCount++;
                         }
-                        catch (UnauthorizedAccessException) when (account == null)
+                        catch (UnauthorizedAccessException)
                         {
                             _log.WarnFormat("Skipping locked file: {0}", file.FullName);
                         }
-                        catch (Exception ex) when (account == null)
+                        catch (Exception ex)
                         {
                             _log.Error($"Cannot delete file", ex);
                         }
@@ -3267,9 +3268,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 throw new ArgumentException($"Value exceeds maximum length of 255 characters: {sanitized.Length}", nameof(value));
             }
 
-            // Properly escape single quotes using WMI syntax (doubling them)
-            // Example: "Team's Pool" becomes "Team''s Pool"
-            sanitized = sanitized.Replace("'", "''");
+            // Escape backslashes and single quotes using WQL syntax (backslash escape)
+            // Example: "Team's Pool" becomes "Team\'s Pool"
+            sanitized = sanitized.Replace("\\", "\\\\").Replace("'", "\\'");
 
             // The trimmed value is returned, so leading and trailing spaces in a name never reach
             // the query.
