@@ -695,19 +695,35 @@ public static class IisHelper
                                             Task.Run(() => { return NETCLRMemory; }),
                                             Task.Run(() => { return ASPNETApplications; }) } );
 
-            iISUsage.BytesSentPerSec  = W3SVC_WebService.Result.FirstOrDefault().BytesSentPerSec;
-            iISUsage.BytesReceivedPerSec = W3SVC_WebService.Result.FirstOrDefault().BytesReceivedPerSec;
-            iISUsage.CurrentConnections = W3SVC_WebService.Result.FirstOrDefault().CurrentConnections;
+            var w3svcRow = W3SVC_WebService.Result?.FirstOrDefault();
+            if (w3svcRow != null)
+            {
+                iISUsage.BytesSentPerSec  = w3svcRow.BytesSentPerSec;
+                iISUsage.BytesReceivedPerSec = w3svcRow.BytesReceivedPerSec;
+                iISUsage.CurrentConnections = w3svcRow.CurrentConnections;
+            }
 
-            iISUsage.ErrorsTotalPerSec  = ASPNETApplications.Result.FirstOrDefault().ErrorsTotalPerSec;
-            iISUsage.ErrorsUnhandledDuringExecution = ASPNETApplications.Result.FirstOrDefault().ErrorsUnhandledDuringExecution;
-            iISUsage.RequestsInApplicationQueue = ASPNETApplications.Result.FirstOrDefault().RequestsInApplicationQueue;
-            iISUsage.RequestsPerSec = ASPNETApplications.Result.FirstOrDefault().RequestsPerSec;
+            var aspNetRow = ASPNETApplications.Result?.FirstOrDefault();
+            if (aspNetRow != null)
+            {
+                iISUsage.ErrorsTotalPerSec  = aspNetRow.ErrorsTotalPerSec;
+                iISUsage.ErrorsUnhandledDuringExecution = aspNetRow.ErrorsUnhandledDuringExecution;
+                iISUsage.RequestsInApplicationQueue = aspNetRow.RequestsInApplicationQueue;
+                iISUsage.RequestsPerSec = aspNetRow.RequestsPerSec;
+            }
 
-            iISUsage.PercentTimeInGC = NETCLRMemory.Result.FirstOrDefault().PercentTimeInGC;
+            var memoryRow = NETCLRMemory.Result?.FirstOrDefault();
+            if (memoryRow != null)
+            {
+                iISUsage.PercentTimeInGC = memoryRow.PercentTimeInGC;
+            }
 
-            iISUsage.NumberOfExcepsThrown = NETCLRExceptions.Result.FirstOrDefault().NumberOfExcepsThrown;
-            iISUsage.NumberOfExcepsThrownPerSec = NETCLRExceptions.Result.FirstOrDefault().NumberOfExcepsThrownPerSec;
+            var exceptionsRow = NETCLRExceptions.Result?.FirstOrDefault();
+            if (exceptionsRow != null)
+            {
+                iISUsage.NumberOfExcepsThrown = exceptionsRow.NumberOfExcepsThrown;
+                iISUsage.NumberOfExcepsThrownPerSec = exceptionsRow.NumberOfExcepsThrownPerSec;
+            }
         }
         catch (Exception ex)
         {
@@ -1331,7 +1347,7 @@ public static class IisHelper
         try
         {
             searcher = new(CreateManagementScope(windowsServer.Address, @"root\WebAdministration"), query);
-            ManagementObjectCollection collection = searcher.Get();
+            using ManagementObjectCollection collection = searcher.Get();
             foreach (ManagementObject m in collection.Cast<ManagementObject>())
             {
                 try
