@@ -184,7 +184,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             // With evaluation type None, no history check runs, so the resource keeps the status
             // it had when it was created.
-            if (group.NetworkUsageLimit.EvaluationType == FreeEvaluationType.None)
+            if (group.NetworkUsageLimit?.EvaluationType == FreeEvaluationType.None)
             {
                 return;
             }
@@ -298,14 +298,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             var statusCode = ResourceStatusCode.OK;
 
             // Error is checked before Warning, so a value above both limits reports Error only.
-            if (minDownload / Megabit > settings.ErrorLimit || minUpload / Megabit > settings.ErrorLimit)
+            if (minDownload * 8 / Megabit > settings.ErrorLimit || minUpload * 8 / Megabit > settings.ErrorLimit)
             {
-                logText = string.Format("Error the network usage has been above the threshold of {0} for more than {1} seconds", Doubles.ConvertBitsToString(settings.ErrorLimit, 1), settings.Duration);
+                logText = string.Format("Error the network usage has been above the threshold of {0} for more than {1} seconds", Doubles.ConvertBitsToString(settings.ErrorLimit * Megabit, 1), settings.Duration);
                 statusCode = ResourceStatusCode.Error;
             }
-            else if (minDownload / Megabit > settings.WarningLimit || minUpload / Megabit > settings.WarningLimit)
+            else if (minDownload * 8 / Megabit > settings.WarningLimit || minUpload * 8 / Megabit > settings.WarningLimit)
             {
-                logText = string.Format("Warning the network usage has been above the threshold of {0} for more than {1} seconds", Doubles.ConvertBitsToString(settings.WarningLimit, 1), settings.Duration);
+                logText = string.Format("Warning the network usage has been above the threshold of {0} for more than {1} seconds", Doubles.ConvertBitsToString(settings.WarningLimit * Megabit, 1), settings.Duration);
                 statusCode = ResourceStatusCode.Warning;
             }
 
@@ -322,8 +322,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
             // Both rates are compared with the same link speed taken from the newest sample in the
             // window.
-            double minDownloadPercent = GetNetworkProcent(minDownload, speed);
-            double minUploadPercent = GetNetworkProcent(minUpload, speed);
+            double minDownloadPercent = GetNetworkProcent(minDownload * 8, speed);
+            double minUploadPercent = GetNetworkProcent(minUpload * 8, speed);
 
             // Either direction above the quota is enough. Error is checked first, so it takes
             // priority over Warning.
@@ -791,8 +791,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             var hasNetworkData = network != null && !network.HasException;
             var operationalStatus = hasNetworkData ? OperationalStatusNames[network.OperationalStatus] : "Not available";
             var speed = hasNetworkData ? Doubles.ConvertBitsToString(network.Speed, 1) : "Not available";
-            var uploadSpeed = hasNetworkData && !double.IsNaN(network.UploadSpeed) ? Doubles.ConvertBitsToString(network.UploadSpeed, 1) : "N/A";
-            var downloadSpeed = hasNetworkData && !double.IsNaN(network.DownloadSpeed) ? Doubles.ConvertBitsToString(network.DownloadSpeed, 1) : "N/A";
+            var uploadSpeed = hasNetworkData && !double.IsNaN(network.UploadSpeed) ? Doubles.ConvertBitsToString(network.UploadSpeed * 8, 1) : "N/A";
+            var downloadSpeed = hasNetworkData && !double.IsNaN(network.DownloadSpeed) ? Doubles.ConvertBitsToString(network.DownloadSpeed * 8, 1) : "N/A";
 
             return new
             {
@@ -826,8 +826,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 if (item is NetworkUsageStatistic networkStat)
                 {
                     var logDateTime = networkStat.LogDateTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                    var uploadSpeedDisplay = double.IsNaN(networkStat.UploadSpeed) || networkStat.UploadSpeed < 0 ? "N/A" : Doubles.ConvertBitsToString(networkStat.UploadSpeed, 1);
-                    var downloadSpeedDisplay = double.IsNaN(networkStat.DownloadSpeed) || networkStat.DownloadSpeed < 0 ? "N/A" : Doubles.ConvertBitsToString(networkStat.DownloadSpeed, 1);
+                    var uploadSpeedDisplay = double.IsNaN(networkStat.UploadSpeed) || networkStat.UploadSpeed < 0 ? "N/A" : Doubles.ConvertBitsToString(networkStat.UploadSpeed * 8, 1);
+                    var downloadSpeedDisplay = double.IsNaN(networkStat.DownloadSpeed) || networkStat.DownloadSpeed < 0 ? "N/A" : Doubles.ConvertBitsToString(networkStat.DownloadSpeed * 8, 1);
                     // A link speed of zero or less is shown as N/A.
                     var speedDisplay = networkStat.Speed > 0 ? Doubles.ConvertBitsToString(networkStat.Speed, 1) : "N/A";
 
@@ -881,17 +881,17 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
             return new
             {
-                UploadSpeedAvg = Doubles.ConvertBitsToString(uploadAvg, 1),
-                UploadSpeedMax = Doubles.ConvertBitsToString(uploadMax, 1),
-                UploadSpeedMin = Doubles.ConvertBitsToString(uploadMin, 1),
-                DownloadSpeedAvg = Doubles.ConvertBitsToString(downloadAvg, 1),
-                DownloadSpeedMax = Doubles.ConvertBitsToString(downloadMax, 1),
-                DownloadSpeedMin = Doubles.ConvertBitsToString(downloadMin, 1),
+                UploadSpeedAvg = Doubles.ConvertBitsToString(uploadAvg * 8, 1),
+                UploadSpeedMax = Doubles.ConvertBitsToString(uploadMax * 8, 1),
+                UploadSpeedMin = Doubles.ConvertBitsToString(uploadMin * 8, 1),
+                DownloadSpeedAvg = Doubles.ConvertBitsToString(downloadAvg * 8, 1),
+                DownloadSpeedMax = Doubles.ConvertBitsToString(downloadMax * 8, 1),
+                DownloadSpeedMin = Doubles.ConvertBitsToString(downloadMin * 8, 1),
                 SampleCount = validStats.Count,
                 HasHistory = validStats.Count > 1 && window > TimeSpan.Zero,
                 HistoryWindow = FormatSampleWindow(window, validStats.Count),
-                FirstMeasurement = latest.LogDateTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
-                LatestMeasurement = oldest.LogDateTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)
+                FirstMeasurement = oldest.LogDateTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
+                LatestMeasurement = latest.LogDateTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)
             };
         }
 
@@ -1150,14 +1150,19 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             try
             {
-                // A timeout or fault on these secondary tasks is only logged. Processing goes on,
-                // and a faulted task throws again later when its Result is read.
+                // A timeout on these secondary tasks stops processing, because reading its Result
+                // would block. A fault is only logged, and a faulted task throws again later when
+                // its Result is read.
                 if (!task.Wait(timeout))
                 {
                     var msg = $"Timeout waiting for {taskName} task for server: {serverName}";
                     log.Error(msg);
-                    // Continue execution - some data might still be useful
+                    throw new TimeoutException(msg);
                 }
+            }
+            catch (TimeoutException)
+            {
+                throw;
             }
             catch (AggregateException ex) when (ex.InnerException is System.Management.ManagementException mgEx)
             {
@@ -1424,12 +1429,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     if (context.PreviousNetworkUsage != null && context.PreviousNetworkUsage.Count > 0)
                     {
                         // Have previous data - use it for accurate speed calculations
-                        networkUsageResults = GetNetworkUsageWithPreviousState(wmiHelper, context);
+                        networkUsageResults = ProcessNetworkUsageWithPreviousStateInternal(context);
                     }
                     else
                     {
                         // No previous data - use baseline method (will show 0 speeds)
-                        networkUsageResults = GetNetworkUsage(wmiHelper, context);
+                        networkUsageResults = ProcessNetworkUsageInternal(context);
                     }
 
                     // Check if we got valid results (not an error response)
@@ -1455,8 +1460,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     // If this is the last retry attempt, log and return failure response
                     if (retryAttempt == maxRetries - 1)
                     {
-                        // Only failures that escape the nested call arrive here; most failures
-                        // come back as an error response instead.
+                        // Failures of the query on this attempt arrive here.
                         log.Error($"Cannot retrieve network usage for server: {context.GroupConfig.Name} after {maxRetries} attempts.", retryEx);
                         // Return error response after all retries failed
                         return OnNetworkTaskFailsCreateResponse(retryEx);
