@@ -286,7 +286,8 @@ internal class PingHelper : HelperBase
 
         using (var watcher = new ManagementObjectSearcher(scope, selectQuery))
         {
-            foreach (ManagementObject blockResult in watcher.Get())
+            using var results = watcher.Get();
+            foreach (ManagementObject blockResult in results)
             {
                 var server = ProcessPingResult(blockResult);
                 result.Add(server);
