@@ -198,8 +198,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             {
                 Name = "C:\\",
                 EvaluationType = FreeEvaluationType.Percent,
-                WarningLimit = 10,
-                ErrorLimit = 5
+                WarningQuota = 10,
+                ErrorQuota = 5
             };
         }
 
