@@ -662,7 +662,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             try
             {
-                var validatedAddress = ValidateServerAddress(serverAddress);
+                var validatedAddress = string.Equals(serverAddress?.Trim(), "::1", StringComparison.Ordinal) ? "::1" : ValidateServerAddress(serverAddress);
 
                 // For local server, use safe local access
                 if (validatedAddress.Equals("localhost", StringComparison.OrdinalIgnoreCase) ||
@@ -700,7 +700,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             try
             {
-                var validatedAddress = ValidateServerAddress(serverAddress);
+                var validatedAddress = string.Equals(serverAddress?.Trim(), "::1", StringComparison.Ordinal) ? "::1" : ValidateServerAddress(serverAddress);
 
                 // For local server, use safe local access
                 if (validatedAddress.Equals("localhost", StringComparison.OrdinalIgnoreCase) ||
@@ -738,7 +738,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         {
             try
             {
-                var validatedAddress = ValidateServerAddress(serverAddress);
+                var validatedAddress = string.Equals(serverAddress?.Trim(), "::1", StringComparison.Ordinal) ? "::1" : ValidateServerAddress(serverAddress);
 
                 // For local server, use safe local CurrentUser access
                 if (validatedAddress.Equals("localhost", StringComparison.OrdinalIgnoreCase) ||
@@ -1075,18 +1075,21 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                                 friendlyMessage2 += " - This is typically caused by IIS not being installed on the remote server. Solution: Remove IIS/WebHosting certificate monitoring from this server's group configuration.";
                             }
                             _log.Error(friendlyMessage2, cryptoEx);
+                            throw;
                         }
                         catch (Exception ex)
                         {
                             _log.Error($"Unexpected error opening remote certificate store {remotePath}: {ex.Message}", ex);
+                            throw;
                         }
                     }
                 });
 
-                // A timeout returns false but leaves the store undisposed. Each caller disposes it
-                // on a false result.
+                // A timeout returns false, and the store is disposed again once the background
+                // open ends. Each caller disposes it on a false result.
                 if (!task.Wait(timeoutMs))
                 {
+                    task.ContinueWith(t => SafeDisposeStore(store));
                     _log.Error($"Timeout opening remote certificate store {remotePath} after {timeoutMs}ms - This may indicate network issues or the server is unreachable. Verify network connectivity and firewall settings.");
                     return false;
                 }
