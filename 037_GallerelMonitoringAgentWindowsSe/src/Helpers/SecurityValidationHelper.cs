@@ -689,12 +689,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     }
                 });
 
-                // On timeout the store is disposed and null returned. The task is not cancelled
-                // and may still finish later on its thread.
+                // On timeout null is returned and the store is disposed once the task ends. The
+                // task is not cancelled and may still finish later on its thread.
                 if (!openTask.Wait(timeoutMs))
                 {
                     LogWarn($"Timeout opening certificate store '{storeNameDisplay}' at {storeLocation} after {timeoutMs}ms");
-                    SafeDisposeStore(store);
+                    openTask.ContinueWith(_ => SafeDisposeStore(store));
                     return null!;
                 }
 
@@ -962,7 +962,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     ? "CA"
                     : storeName.ToString();
 
-                var remotePath = $"\\\\{serverAddress}\\\\{storeNameString}";
+                var remotePath = $"\\\\{serverAddress}\\{storeNameString}";
                 LogDebugIfEnabled("Attempting to open remote certificate store at " + remotePath);
 
                 // Construction and opening are separate steps. A construction failure needs no
@@ -1003,7 +1003,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     ? "CA"
                     : storeName.ToString();
 
-                var remotePath = $"\\\\{serverAddress}\\\\{storeNameString}";
+                var remotePath = $"\\\\{serverAddress}\\{storeNameString}";
                 LogDebugIfEnabled("Attempting to open remote CurrentUser certificate store at " + remotePath);
 
                 _log.InfoFormat("Opening remote CurrentUser store: Server='{0}', Store='{1}', Path='{2}'",
