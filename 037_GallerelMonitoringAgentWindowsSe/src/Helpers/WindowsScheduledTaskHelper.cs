@@ -129,7 +129,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 // The connection and the whole folder walk must finish within 30 seconds. On
                 // timeout a single placeholder entry is returned, and this method does not cancel
                 // the background work.
-                if (!connectionTask.Wait(TimeSpan.FromSeconds(30)))
+                if (!((IAsyncResult)connectionTask).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)))
                 {
                     log4net.LogManager.GetLogger(LoggerName).Error(
                         $"TaskService connection to '{server.Address}' timed out after 30 seconds. " +
@@ -145,10 +145,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     return result;
                 }
 
-                // Exceptions thrown inside the worker reach this line wrapped in an
-                // AggregateException, so they land in the general catch below rather than the
-                // UnauthorizedAccessException or COMException handlers.
-                result = connectionTask.Result;
+                // Exceptions thrown inside the worker are rethrown here unwrapped, so they reach
+                // the UnauthorizedAccessException or COMException handlers below.
+                result = connectionTask.GetAwaiter().GetResult();
                 LogDebug($"Retrieved {result.Count} scheduled tasks from server: '{server.Address}' after filtering");
 			}
 			catch (UnauthorizedAccessException authEx)
@@ -1324,7 +1323,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 			{
 				// The metadata is opened only as a probe against the local machine. Any failure,
 				// such as an unknown provider, leaves "N/A".
-				using (var providerMetadata = new ProviderMetadata(eventInstance.ProviderName, new EventLogSession(), CultureInfo.InvariantCulture))
+				using (var localSession = new EventLogSession())
+				using (var providerMetadata = new ProviderMetadata(eventInstance.ProviderName, localSession, CultureInfo.InvariantCulture))
 				{
 					// Falls back to the numeric task id when there is no display name.
 					category = eventInstance.TaskDisplayName ?? $"Task ID: {eventInstance.Task}";
