@@ -244,13 +244,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             GetWin32_OperatingSystem(windowsServer, options, out ManagementScope scope, out ObjectQuery query);
 
             using (var win32Os = new ManagementObjectSearcher(scope, query))
+            using (var collection = win32Os.Get())
             {
-                foreach (var item in win32Os.Get().Cast<ManagementObject>())
+                foreach (var item in collection.Cast<ManagementObject>())
                 {
-                    // The using disposes item once the loop body ends, but the queued task still
-                    // calls InvokeMethod on it after the delay. The reboot therefore runs on an
-                    // object that has already been disposed.
-                    using (item)
+                    // The queued task calls InvokeMethod on item after the delay, so item is
+                    // disposed inside that task once the reboot call has run.
                     {
                         // NDC context is thread-local, so it is captured here and pushed again
                         // inside the task, letting log lines written on the pool thread keep the
@@ -263,6 +262,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                         Task.Run(async () =>
                         {
                             using (NDC.Push(ndcContext))
+                            using (item)
                             {
                                 // Each queued reboot waits RestartDuration seconds, converted to
                                 // milliseconds, before calling WMI Reboot. Example: a
