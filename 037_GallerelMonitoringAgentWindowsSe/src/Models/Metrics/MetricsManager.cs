@@ -34,8 +34,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Metrics
         // Configuration
         public int DefaultWindowMinutes { get; set; } = 15;
         /// <summary>
-        /// Upper bound used by DecimateIfNeeded; the output can still run slightly over it (see
-        /// there).
+        /// Upper bound used by DecimateIfNeeded; the output does not run over it (see there).
         /// </summary>
         public int MaxPointsPerDataset { get; set; } = 600; // For downsampling
         public int PollingIntervalSeconds { get; set; } = 10;
@@ -352,7 +351,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Metrics
                 return points;
 
             // Simple decimation - take every Nth point
-            var decimationFactor = points.Count / MaxPointsPerDataset;
+            var decimationFactor = (points.Count + MaxPointsPerDataset - 1) / MaxPointsPerDataset;
             var result = new List<TimeSeriesPoint>(MaxPointsPerDataset);
 
             // Each output point is the mean of one chunk and takes its timestamp and tags from the
