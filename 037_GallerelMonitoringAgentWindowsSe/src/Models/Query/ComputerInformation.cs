@@ -31,11 +31,11 @@ public class ComputerInformation : WMIInstance
     public DateTime LastBootUpTime { get; set; }
 
     /// <summary>
-    /// "u" gives a fixed sortable text; the other property uses the current culture. Neither
-    /// converts the time zone.
+    /// "u" gives a fixed sortable text; the other property uses the current culture. Only
+    /// this one converts the time zone, to UTC.
     /// </summary>
     [WMIIgnore]
-    public string LastBootUpTimeFormatted => LastBootUpTime.ToString("u");
+    public string LastBootUpTimeFormatted => LastBootUpTime.ToUniversalTime().ToString("u");
 
     [WMIIgnore]
     public string LastBootUpTimeFormattedUTC => LastBootUpTime.ToString();
