@@ -345,7 +345,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
 						{
 							// Check for duplicate event log configuration names within this group
 							hasErrors = group.EventLogOptions
-								.Where(e => !string.IsNullOrEmpty(e.Name.ToLower()))
+								.Where(e => !string.IsNullOrEmpty(e.Name))
 								.GroupBy(x => x.Name.ToLower())
 								.Any(g => g.Count() > 1);
 
@@ -398,7 +398,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
 									}
 
 									// Check if the address from the clear setting exists in the group's server addresses
-									var addressExists = group.Servers.Any(s => Strings.Compare(s.Address, eventLogClearSetting.Address));
+									var addressExists = group.Servers != null && group.Servers.Any(s => Strings.Compare(s.Address, eventLogClearSetting.Address));
 
 									if (!addressExists)
 									{
@@ -646,7 +646,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
 					// Display names are compared lower-cased. Any repeat adds a single error for
 					// the group.
 					var otherDisplayNames = group.CertificateUsage.OtherUsers
-					.Where(t => !string.IsNullOrEmpty(t.DisplayName.ToLower()))
+					.Where(t => !string.IsNullOrEmpty(t.DisplayName))
 					.GroupBy(x => x.DisplayName.ToLower())
 					.Any(g => g.Count() > 1);
 
@@ -663,13 +663,13 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
 					// This lower-cased list serves both the cross-check against the current user
 					// and the backslash scan.
 					var otherDisplayNameList = group.CertificateUsage.OtherUsers
-						.Where(t => !string.IsNullOrEmpty(t.DisplayName.ToLower()))
+						.Where(t => !string.IsNullOrEmpty(t.DisplayName))
 						.Select(c => c.DisplayName.ToLower())
 						.ToList();
 
 					// The current user's name is compared to the other users' names ignoring case,
 					// so "Admin" and "admin" collide.
-					if (otherDisplayNameList.Contains(group.CertificateUsage.CurrentUserDisplayName.ToLower()))
+					if (!string.IsNullOrEmpty(group.CertificateUsage.CurrentUserDisplayName) && otherDisplayNameList.Contains(group.CertificateUsage.CurrentUserDisplayName.ToLower()))
 					{
 						errors.Add(new Error
 						{
