@@ -419,7 +419,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
                         // skipped, so clear settings are only examined once all event log names in
                         // the group are distinct.
                         bool hasDuplicateName = group.EventLogOptions
-                            .Where(e => !string.IsNullOrEmpty(e.Name.ToLower()))
+                            .Where(e => !string.IsNullOrEmpty(e.Name))
                             .GroupBy(x => x.Name.ToLower())
                             .Any(g => g.Count() > 1);
 
@@ -482,7 +482,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
                                             }
 
                                             // Validate that Address matches one of the configured Server Addresses (EVT-004)
-                                            if (!group.Servers.Any(s => Strings.Compare(s.Address, clearSetting.Address)))
+                                            if (group.Servers == null || !group.Servers.Any(s => Strings.Compare(s.Address, clearSetting.Address)))
                                             {
                                                 // The address passes when Strings.Compare reports a
                                                 // match with the Address of any server in this same
@@ -767,7 +767,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
                     // backslash check below. The current-user display name is compared against
                     // them even when the current-user store option is off.
                     List<string> otherUserNames = group.CertificateUsage.OtherUsers.Where(t => !string.IsNullOrEmpty(t.DisplayName.ToLower())).Select(c => c.DisplayName.ToLower()).ToList();
-                    if (otherUserNames.Contains(group.CertificateUsage.CurrentUserDisplayName.ToLower()))
+                    if (otherUserNames.Contains(group.CertificateUsage.CurrentUserDisplayName?.ToLower()))
                     {
                         errors.Add(new Error
                         {
