@@ -91,9 +91,14 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase, IActionsWindows
 
     private ApiCollection Memory_EditThreshold(string resourceName, string categoryName, string applicationName)
     {
-        // Unlike Memory_Details, there is no null check here. An unknown application name makes
-        // the dereference of server or groupConfiguration below throw.
+        // Like Memory_Details, an unknown application name returns an error response. Edit has
+        // already decoded the route arguments.
         var (groupConfiguration, server) = GetGroupAndServerFromApplicationName(applicationName);
+
+        if (groupConfiguration == null || server == null)
+        {
+            return CreateSafeErrorResponse($"The Application: '{applicationName}' does not match any known Windows Server in the current configuration.", null, resourceName);
+        }
 
         return CreateThresholdEditResponse(new
         {
@@ -210,7 +215,12 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase, IActionsWindows
             // Get GroupConfiguration
             var groupConfig = GetGroupAndServerFromApplicationNameFromModel(applicationName, settings).GroupSetting;
 
-            // When no group matches, nothing is saved, but the response still reports success.
+            // When no group matches, nothing is saved and an error response is returned.
+            if (groupConfig == null)
+            {
+                return CreateSafeErrorResponse($"Can not find a Windows Server Group Monitoring configuration entry matching the Application name: '{applicationName}'", null, resourceName);
+            }
+
             if (groupConfig != null)
             {
                 // Get current Memory Thresholds from JSOn
