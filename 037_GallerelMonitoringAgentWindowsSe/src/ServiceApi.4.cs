@@ -606,10 +606,10 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase, IActionsWindows
             // First, Get the Applicaion, and Resource in question
             var (_, script) = FindPowerShellScript(GetGroupAndServerFromApplicationName(applicationName).Item1, resourceName);
 
-            if (script != null)
+            if (script != null && script.UserActions.Count > 0)
             {
-                // An empty UserActions list throws here, before the try below, so that exception
-                // is not handled in this method.
+                // The list is known to be non-empty here, so indexing the first or last action is
+                // safe.
                 var scriptToExecute = isFirst ? script.UserActions[0] : script.UserActions[script.UserActions.Count - 1];
 
                 try
@@ -630,7 +630,7 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase, IActionsWindows
                 }
             }
 
-            // Reached when no script matches the resource name.
+            // Reached when no script matches the resource name, or the script has no user actions.
             return CreateSafeErrorResponse("There are no User Scripts available to Execute. This is a configuration error, please contact the System Administrator", null, resourceName);
         }
         return CreateSafeErrorResponse("The category '" + categoryName + "' is not valid for this action.", null, resourceName);
