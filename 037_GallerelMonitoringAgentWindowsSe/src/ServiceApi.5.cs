@@ -305,7 +305,7 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase,
                     // With no specific entry for this task, the group-wide warning and error spans
                     // are shown as the starting thresholds, and isNew marks the entry as not yet
                     // in the settings.
-                    var wstSpecific = group.WindowsScheduledTaskSpecifics.FirstOrDefault(l => Strings.Compare(l.Name, resourceName, true));
+                    var wstSpecific = group.WindowsScheduledTaskSpecifics?.FirstOrDefault(l => Strings.Compare(l.Name, resourceName, true));
 
                     if (wstSpecific is null)
                     {
