@@ -122,10 +122,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer
         private static bool SaveOrUpdateSpecific(GroupConfiguration group, string resourceName,
             Models.Settings.WindowsScheduledTaskSpecific obj)
         {
-            // The lookup here uses ordinal equality on the name, while RemoveSpecific matches with
-            // Strings.Compare(..., true). A name that differs only by case can therefore be added
-            // as a second entry and still be found by removal.
-            var specific = group.WindowsScheduledTaskSpecifics.FirstOrDefault(l => l.Name == resourceName);
+            // The lookup here matches the name with Strings.Compare(..., true), like RemoveSpecific,
+            // so a name that differs only by case updates the existing entry.
+            var specific = group.WindowsScheduledTaskSpecifics.FirstOrDefault(l => Strings.Compare(l.Name, resourceName, true));
 
             if (specific == null)
             {
@@ -413,12 +412,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                 return ExecuteIISAction(resourceName, categoryName, applicationName, "Start");
             }
 
-            return ExecuteWindowsServiceAction(resourceName, categoryName, applicationName, (name, server) =>
-            {
-                Item item;
-                bool success = WindowsServicesHelper.ActionTryStart(name, server, out item);
-                return success ? item : null;
-            }, "start");
+            return ExecuteWindowsServiceAction(resourceName, categoryName, applicationName, WindowsServicesHelper.ActionTryStart, "start");
         }
 
         /// <summary>
@@ -438,12 +432,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                 return ExecuteIISAction(resourceName, categoryName, applicationName, "Stop");
             }
 
-            return ExecuteWindowsServiceAction(resourceName, categoryName, applicationName, (name, server) =>
-            {
-                Item item;
-                bool success = WindowsServicesHelper.ActionTryStop(name, server, out item);
-                return success ? item : null;
-            }, "stop");
+            return ExecuteWindowsServiceAction(resourceName, categoryName, applicationName, WindowsServicesHelper.ActionTryStop, "stop");
         }
 
         /// <summary>
@@ -463,13 +452,10 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                 return ExecuteIISAction(resourceName, categoryName, applicationName, "Recycle");
             }
 
-            return ExecuteWindowsServiceAction(resourceName, categoryName, applicationName, (name, server) =>
-            {
-                Item item;
-                bool success = WindowsServicesHelper.ActionTryRestart(name, server, out item);
-                return success ? item : null;
-            }, "restart");
+            return ExecuteWindowsServiceAction(resourceName, categoryName, applicationName, WindowsServicesHelper.ActionTryRestart, "restart");
         }
+
+        private delegate bool WindowsServiceAction(string resourceName, WindowsServerEntry windowsServer, out Item item);
 
         /// <summary>
         /// Executes a Windows Service action (start, stop, or restart) on a specific server.
@@ -481,7 +467,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer
         /// <param name="actionName">The name of the action for logging and template detection.</param>
         /// <returns>An API collection indicating the result of the operation.</returns>
         private ApiCollection ExecuteWindowsServiceAction(string resourceName, string categoryName, string applicationName,
-            Func<string, WindowsServerEntry, Item> actionFunc, string actionName)
+            WindowsServiceAction actionFunc, string actionName)
         {
             try
             {
@@ -506,22 +492,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                     return CreateSafeErrorResponse($"Cannot {actionName} service '{resourceName}'. Server '{applicationName}' not found in configuration.", null, resourceName);
                 }
 
-                var item = actionFunc(resourceName, windowsServer);
-                if (item != null)
+                // The action runs once; on failure its own item carries the reason.
+                if (actionFunc(resourceName, windowsServer, out var item))
                 {
                     collection.Items.Add(item);
                     collection.Template = GetTemplate("Execute");
                 }
                 else
                 {
-                    // Get error message by calling the action again to get the exception message
-                    if (actionName == "start")
-                        WindowsServicesHelper.ActionTryStart(resourceName, windowsServer, out item);
-                    else if (actionName == "stop")
-                        WindowsServicesHelper.ActionTryStop(resourceName, windowsServer, out item);
-                    else if (actionName == "restart")
-                        WindowsServicesHelper.ActionTryRestart(resourceName, windowsServer, out item);
-
                     collection.Items.Add(item);
                     collection.Template = GetTemplate("Exception");
                 }
