@@ -411,15 +411,14 @@ namespace Gallerel.MonitoringAgent.WindowsServer {
             int numberOfItems) {
             // Pages are 1-based, so page 1 maps to items 0..24 with 25 items per page. Example: 60
             // certificates, page 3 gives from = 50 and to = min(75, 60) = 60, so 10 items. A page
-            // past the end makes from exceed to, so the list capacity is negative and the
-            // constructor throws ArgumentOutOfRangeException.
+            // past the end makes from exceed to, which yields an empty page.
             var total = expiredCertificates.Count;
             // Overflow is possible for very large page numbers because the multiplication is
             // unchecked int arithmetic.
             var from = numberOfItems * (page - 1);
             var to = Math.Min((from + numberOfItems), total);
 
-            var certificatesForPage = new List<Certificate>(to - from);
+            var certificatesForPage = new List<Certificate>(Math.Max(0, to - from));
             for (var i = from; i < to; i++) {
                 certificatesForPage.Add(expiredCertificates[i]);
             }
