@@ -296,9 +296,17 @@ namespace Gallerel.MonitoringAgent.WindowsServer
             // The body is expected to hold "action" and "applicationPoolName" fields. If a field
             // is missing, the cast yields null, and a null action falls through to the
             // invalid-action response.
-            dynamic action = JsonConvert.DeserializeObject(data);
-            var action1 = (string) action.action;
-            resourceName = (string) action.applicationPoolName;
+            string action1;
+            try
+            {
+                dynamic action = JsonConvert.DeserializeObject(data);
+                action1 = (string) action.action;
+                resourceName = (string) action.applicationPoolName;
+            }
+            catch (Exception e)
+            {
+                return CreateSafeErrorResponse("Cannot read the modal action request.", e, resourceName);
+            }
             categoryName = "IIS - Application Pool";
 
             // The incoming action is matched case-insensitively, but the canonical spelling is
