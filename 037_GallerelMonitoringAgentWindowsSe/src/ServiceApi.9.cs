@@ -515,7 +515,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer
         /// <returns>API collection</returns>
         private ApiCollection BuildPingChart(string resourceName, GroupConfiguration group, List<string> timeRanges)
         {
-            PingOptions pingOptions = group.PingOptions.FirstOrDefault(p => p.Name == resourceName);
+            PingOptions pingOptions = group?.PingOptions.FirstOrDefault(p => p.Name == resourceName);
+            if (pingOptions == null)
+                return Response_InternalServerError("400", "Bad Resource", "The Resource '" + resourceName + "'. Did not match any of the configured Ping options");
 
             Collection collectionExceptionMessage = new()
             {
@@ -550,6 +552,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer
         public ApiCollection Graph(string graphActionJson)
         {
             EnsureMetricsInitialized();
+
+            if (!IsAuthenticated())
+                return Response_Unauthorized();
 
             Libraries.Models.Generic.Metrics.Control.GraphAction graphAction = JsonConvert.DeserializeObject<Libraries.Models.Generic.Metrics.Control.GraphAction>(graphActionJson);
 
