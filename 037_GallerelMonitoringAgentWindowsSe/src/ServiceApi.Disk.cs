@@ -455,8 +455,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer
                 SampleCount = samples.Count,
                 HasSampleWindow = samples.Count > 1 && timeSpan > TimeSpan.Zero,
                 SampleWindowDisplay = FormatSampleWindow(timeSpan, samples.Count),
-                WindowStart = first.LogDateTime.ToLocalTime().ToString(SampleTimestampFormat, CultureInfo.InvariantCulture),
-                WindowEnd = last.LogDateTime.ToLocalTime().ToString(SampleTimestampFormat, CultureInfo.InvariantCulture)
+                WindowStart = last.LogDateTime.ToLocalTime().ToString(SampleTimestampFormat, CultureInfo.InvariantCulture),
+                WindowEnd = first.LogDateTime.ToLocalTime().ToString(SampleTimestampFormat, CultureInfo.InvariantCulture)
             };
         }
 
