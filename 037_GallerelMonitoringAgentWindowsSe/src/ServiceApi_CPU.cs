@@ -23,9 +23,16 @@ namespace Gallerel.MonitoringAgent.WindowsServer
 		/// </summary>
 		private ApiCollection CPU_EditThreshold(string resourceName, string applicationName)
 		{
-			// Unlike CPU_Details, there is no null check, so an unknown application fails here
-			// with a null reference.
+			// As in CPU_Details, an unknown application returns an error response.
 			var (group, windowsServer) = GetGroupAndServerFromApplicationName(applicationName);
+
+			if (group == null || windowsServer == null)
+			{
+				return CreateSafeErrorResponse(
+					$"The Application: '{applicationName}' does not match any known Windows Server in the current configuration.",
+					null,
+					resourceName);
+			}
 
 			return CreateThresholdEditResponse(
 				new
