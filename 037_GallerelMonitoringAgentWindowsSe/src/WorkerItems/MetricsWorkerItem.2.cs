@@ -134,11 +134,11 @@ public class MetricsWorkerItem : WorkItem
     private void SaveMetricsToFile()
     {
         var metrics = new MetricsModel();
-        // The query is enumerated directly here, unlike ProcessMetricsForAllServers, which copies
-        // it with ToList first.
-        foreach (var windowsServer in from s in _sourceManager._activeWindowsServers
+        // Like ProcessMetricsForAllServers, the query is copied with ToList before it is
+        // enumerated.
+        foreach (var windowsServer in (from s in _sourceManager._activeWindowsServers
                                       where s.Enabled
-                                      select s)
+                                      select s).ToList())
         {
             var metricsInFile = CreateMetricsInFile(windowsServer);
             metrics.Metrics.Add(metricsInFile);
@@ -204,15 +204,15 @@ public class MetricsWorkerItem : WorkItem
 
     protected override void Run()
     {
+        // Skips a run that starts while another is still in progress, so metrics are not
+        // pushed twice for the same tick.
+        if (_isRunning)
+        {
+            return;
+        }
+
         try
         {
-            // Skips a run that starts while another is still in progress, so metrics are not
-            // pushed twice for the same tick.
-            if (_isRunning)
-            {
-                return;
-            }
-
             _isRunning = true;
             var stopWatch = new Stopwatch();
             stopWatch.Start();
