@@ -139,17 +139,22 @@ public class WindowsServerCoordinatorWorkerItem : WorkItem
         {
             foreach (var windowsServer in newWindowsServers)
             {
+                var group = FindGroupByServerName(windowsServer.Name);
+                if (group == null)
+                {
+                    Log($"Windows Server '{windowsServer.Name}' belongs to no group; no worker is started.");
+                    continue;
+                }
+
                 _sourceManager._activeWindowsServers.Add(windowsServer);
                 // Single throws if a server with the same name and address is already active. The
                 // remaining new servers are then not added and the new list is not cleared.
                 var newWindowsServer = _sourceManager._activeWindowsServers.Single(s => nameAddressComparer.Equals(s, windowsServer));
 
-                var group = FindGroupByServerName(windowsServer.Name);
                 // Set before the worker starts.
                 newWindowsServer.IsUpdating = true;
                 IServiceSettings servSettings = _settings;
-                // group is dereferenced here, so a server that belongs to no group throws at this
-                // point.
+                // group is dereferenced here; a server that belongs to no group was skipped above.
                 var workItem = new WindowsServerWorkerItem(ref group, ref newWindowsServer, TimeHelper.SecondsToMilliseconds(group.PollingInterval), CurrentUser, ref servSettings);
 
                 _windowsServerWorkerItems.Add(newWindowsServer, workItem);
