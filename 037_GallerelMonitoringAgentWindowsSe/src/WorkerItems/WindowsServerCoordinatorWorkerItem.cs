@@ -77,12 +77,15 @@ public class WindowsServerCoordinatorWorkerItem : WorkItem
 
     protected override void Run()
     {
-        try
+        lock (_windowsServerWorkerItems)
         {
             if (_isRunning) return;
 
             _isRunning = true;
+        }
 
+        try
+        {
             // 检查是否有服务器列表更新（添加/删除）
             UpdateWindowsServerWorkerItems();
         }
