@@ -221,6 +221,11 @@ public class FileCertificateStore : ICertificateStore
             throw;
         }
 
+        foreach (var c in certs.Where(c => !ReferenceEquals(c, match)))
+        {
+            c.Dispose();
+        }
+
         if (match == null)
         {
             throw new NoCertificateFoundException(
@@ -269,6 +274,11 @@ public class FileCertificateStore : ICertificateStore
             throw;
         }
 
+        foreach (var c in certs.Where(c => !ReferenceEquals(c, match)))
+        {
+            c.Dispose();
+        }
+
         if (match == null)
         {
             // Not found is reported as an argument error here, unlike the encryption lookup, which
@@ -288,9 +298,9 @@ public class FileCertificateStore : ICertificateStore
         {
             var cert = await GetEncryptionCertificateAsync().ConfigureAwait(false);
             var options = GetOptions();
-            // NotAfter is converted to local time by X509Certificate2, while UtcNow is UTC, so the
-            // day count can be off by the local offset.
-            var daysToExpiration = (cert.NotAfter - DateTime.UtcNow).TotalDays;
+            // NotAfter is converted to local time by X509Certificate2, so it is brought back to UTC
+            // before comparing with UtcNow.
+            var daysToExpiration = (cert.NotAfter.ToUniversalTime() - DateTime.UtcNow).TotalDays;
             // With a threshold of 30 and 29.5 days left, rotation is reported as needed; the
             // comparison is strict, so exactly 30 days is not.
             var rotationNeeded = daysToExpiration < options.ExpirationThresholdDays;
@@ -344,8 +354,8 @@ public class FileCertificateStore : ICertificateStore
     }
 
     /// <summary>
-    /// Every loadable file is returned undisposed; callers keep the matches they return and the
-    /// rest are left to finalization.
+    /// Every loadable file is returned undisposed; callers keep the matches they return and
+    /// dispose the rest.
     /// </summary>
     private static IEnumerable<X509Certificate2> EnumerateCertificates(string directory, string password)
     {
@@ -370,7 +380,7 @@ public class FileCertificateStore : ICertificateStore
             {
                 var cert = X509CertificateLoader.LoadPkcs12(File.ReadAllBytes(file),
                                                             password,
-                                                            X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                                                            X509KeyStorageFlags.Exportable);
 
                 list.Add(cert);
             }
