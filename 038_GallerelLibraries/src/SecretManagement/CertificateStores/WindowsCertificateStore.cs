@@ -162,6 +162,8 @@ namespace Gallerel.Libraries.SecretManagement.CertificateStores
                     throw;
                 }
                 
+                var storeLocation = this.GetStoreLocation();
+
                 X509Certificate2 certificateToStore;
                 try
                 {
@@ -172,7 +174,8 @@ namespace Gallerel.Libraries.SecretManagement.CertificateStores
                     certificateToStore = X509CertificateLoader.LoadPkcs12(
                         certData,
                         password: null,
-                        keyStorageFlags: X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                        keyStorageFlags: X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet
+                            | (storeLocation == StoreLocation.LocalMachine ? X509KeyStorageFlags.MachineKeySet : X509KeyStorageFlags.DefaultKeySet));
                 }
                 catch (ArgumentNullException ex)
                 {
@@ -201,7 +204,6 @@ namespace Gallerel.Libraries.SecretManagement.CertificateStores
                     throw;
                 }
                 
-                var storeLocation = this.GetStoreLocation();
                 var storeName = this.GetStoreName();
                 
                 using var store = this.CreateX509Store(storeLocation, storeName);
@@ -287,6 +289,8 @@ namespace Gallerel.Libraries.SecretManagement.CertificateStores
                 throw;
             }
 
+            DisposeAllExcept(certificates, certificate);
+
             // Unlike the subject lookup, a missing thumbprint is reported as ArgumentException,
             // not NoCertificateFoundException. Callers catching one will not see the other.
             if (certificate is null)
@@ -347,6 +351,8 @@ namespace Gallerel.Libraries.SecretManagement.CertificateStores
                 throw;
             }
 
+            DisposeAllExcept(certificates, certificate);
+
             // This method never returns null even though its return type allows it. A missing
             // certificate always surfaces as NoCertificateFoundException, which
             // IsCertificateRotationNeededAsync depends on.
@@ -381,7 +387,7 @@ namespace Gallerel.Libraries.SecretManagement.CertificateStores
             
             // An expired certificate gives a negative day count and always needs rotation. For
             // example, with 10.5 days left and a threshold of 30, rotation is needed.
-            double daysToExpiration = (encryptionCertificate!.NotAfter - System.DateTime.UtcNow).TotalDays;
+            double daysToExpiration = (encryptionCertificate!.NotAfter.ToUniversalTime() - System.DateTime.UtcNow).TotalDays;
 
             var certStoreOptions = this._optionsMonitor.CurrentValue.CertificateProvider.WindowsCertificateStore;
             
@@ -487,6 +493,17 @@ namespace Gallerel.Libraries.SecretManagement.CertificateStores
             return certificates;
         }
  
+        private static void DisposeAllExcept(IEnumerable<X509Certificate2> certificates, X509Certificate2? keep)
+        {
+            foreach (var c in certificates)
+            {
+                if (!ReferenceEquals(c, keep))
+                {
+                    c.Dispose();
+                }
+            }
+        }
+
         private StoreLocation GetStoreLocation()
         {
             var certificateStorageOptions = _optionsMonitor.CurrentValue.CertificateProvider.WindowsCertificateStore;
