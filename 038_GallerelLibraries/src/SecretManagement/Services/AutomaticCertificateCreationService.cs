@@ -66,12 +66,15 @@ public sealed class AutomaticCertificateCreationService
             return;
         }
 
-        bool needToCreateNewCertificate;
+        bool needToCreateNewCertificate = true;
         try
         {
             // Errors here are also logged and swallowed; only the missing-certificate case with
             // auto-generation off ever throws.
-            needToCreateNewCertificate = await certificateStore.IsCertificateRotationNeededAsync().ConfigureAwait(false);
+            if (certificateExists)
+            {
+                needToCreateNewCertificate = await certificateStore.IsCertificateRotationNeededAsync().ConfigureAwait(false);
+            }
         }
         catch (Exception ex)
         {
