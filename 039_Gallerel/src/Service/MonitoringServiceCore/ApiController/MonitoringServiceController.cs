@@ -210,12 +210,12 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                         Name = "SyncMonitorAgent",
                         DisplayName = "Sync Monitoring Agent",
                         Description = "Synchronize the monitoring state with the Monitoring Agent and reset the interval timer.",
-                        Method = "GET",
+                        Method = "POST",
                         Fields = new List<Libraries.Models.Generic.Mustache.Fields.Field>(2)
                         {
                             new Libraries.Models.Generic.Mustache.Fields.Field()
                             {
-                                Name = "sourceId",
+                                Name = "monitorAgentId",
                                 FieldType = Libraries.Models.Generic.Mustache.Fields.FieldType.Int,
                                 Description = "The id of the Monitoring Agent in this action",
                             },
@@ -366,7 +366,7 @@ namespace Gallerel.Service.MonitoringServiceCore.ApiController
                     {
                         new Item()
                         {
-                            Data = true
+                            Data = maintInfo.IsInMaintenance
                         }
                     }
                 });
