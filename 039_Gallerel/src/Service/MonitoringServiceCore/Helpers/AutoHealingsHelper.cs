@@ -116,7 +116,7 @@ public class AutoHealingsHelper
                         if (serviceIsAlive == false)
                             continue;
 
-                        var actions = await apiConnectionMonitoring.Actions(resource.Category.Name);
+                        var actions = await apiConnectionMonitoring.Actions(resource.Category?.Name);
 
                         // SingleOrDefault throws if the agent returns more than one action with
                         // the same id. The catch below turns that into an audit entry for this
