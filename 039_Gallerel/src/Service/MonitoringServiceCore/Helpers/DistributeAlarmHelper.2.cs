@@ -72,7 +72,7 @@ public class DistributeAlarmHelper
     {
         var alarmDistribution = SendAlarm_Internal(alarmPlugin, alarm, alarmObject, lStylesheet, correlationId, cancellationToken);
 
-        if (alarmDistribution.Exception is not null)
+        if (alarmDistribution?.Exception is not null)
         {
             if (notificationQueueId is not null)
             {
@@ -262,6 +262,7 @@ public class DistributeAlarmHelper
     {
         var alarmPluginType = alarmPlugin.GetType();
         var alarmPluginBaseType = typeof(AlarmPlugin);
+        var alarmPluginSpecificOptionsType = typeof(AlarmPluginSpecificOptions);
         var alarmPluginDistributionType = typeof(AlarmPluginDistribution);
 
         AlarmDistribution alarmDistribution = null;
@@ -270,6 +271,10 @@ public class DistributeAlarmHelper
         if (alarmPluginType.BaseType == alarmPluginBaseType) // Alarm Plugin (Email)
         {
             (alarmPlugin as IAlarmPlugin).ExecuteAlarm(alarmObject, lightStylesheet, alarm.Settings, cancellationToken);
+        }
+        else if (alarmPluginType.BaseType == alarmPluginSpecificOptionsType) // Alarm Plugin (EventLog and Email Options)
+        {
+            (alarmPlugin as IAlarmPluginSpecificOptions).ExecuteAlarm(alarmObject, lightStylesheet, alarm.Settings, alarm.SpecificOptions, cancellationToken);
         }
         else if (alarmPluginType.BaseType == alarmPluginDistributionType) // Alarm Plugin Distribution (Webhook)
         {
