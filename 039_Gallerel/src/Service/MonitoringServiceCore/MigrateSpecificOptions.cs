@@ -183,7 +183,9 @@ namespace Gallerel.Service.MonitoringServiceCore
 			catch (Exception ex)
 			{
 				// Errors are logged and swallowed, so the batch loops go on with the next alarm.
-				_logger.LogError(ex, "An error occurred while migrating one Alarm Specific Option to a new instance. MonitorViewId: {monitorViewId}, AlarmId: {alarmId}, CorrelationId: {correlationId}", monitorViewId, alarm.AlarmId!.Value, correlationId);
+				migrated = false;
+
+				_logger.LogError(ex, "An error occurred while migrating one Alarm Specific Option to a new instance. MonitorViewId: {monitorViewId}, AlarmId: {alarmId}, CorrelationId: {correlationId}", monitorViewId, alarm.AlarmId, correlationId);
 			}
 
 			return migrated;
@@ -220,6 +222,12 @@ namespace Gallerel.Service.MonitoringServiceCore
 			// at the first empty page.
 			var pageNumber = 0;
 
+			// With onlyNotMigrated, marked items leave the filter, so the same page is read again
+			// until it holds nothing that was not already processed.
+			var advance = true;
+
+			var processed = new HashSet<string>();
+
 			// Holds the current batch
 			var batch = new List<(int monitorViewId, Alarm alarm)>(); 
 
@@ -227,9 +235,16 @@ namespace Gallerel.Service.MonitoringServiceCore
 
 			do
 			{
-				pageNumber++;
+				if (advance)
+				{
+					pageNumber++;
+				}
 
 				batch = _alarmManager.GetAllSpecificOptions(pageSize, pageNumber, null, onlyNotMigrated);
+
+				var fresh = batch.Where(kv => processed.Add($"{kv.monitorViewId}:{kv.alarm.AlarmId}")).ToList();
+
+				advance = !onlyNotMigrated || fresh.Count == 0;
 
 				// The views for a whole page are fetched in one call and keyed by id.
 				if (batch.Count > 0)
@@ -237,7 +252,7 @@ namespace Gallerel.Service.MonitoringServiceCore
 					// Preprocess MonitorViews in batch
 					var monitorViews = _monitorViewManager.GetAllLightByIds(batch.Select(kv => kv.monitorViewId).ToList()).ToDictionary(mv => mv.MonitorViewId!.Value);
 
-					foreach (var (monitorViewId, alarm) in batch)
+					foreach (var (monitorViewId, alarm) in fresh)
 					{
 						var defaultPlugin = defaultPlugins.FirstOrDefault(p => p.Assembly.PluginGUID == alarm.Assembly.PluginGUID);
 
