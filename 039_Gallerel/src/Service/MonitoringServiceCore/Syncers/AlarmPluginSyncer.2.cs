@@ -397,7 +397,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
                             ||
                             !Strings.Compare(stylesheet.Description, ap.Stylesheet.Description, true)
                             ||
-                            !Strings.Compare(stylesheet.Template, ap.Stylesheet.Liquid, true)
+                            !Strings.Compare(stylesheet.Template, ap.Stylesheet.Liquid, false)
                             )
                         {
                             stylesheet.Description = ap.Stylesheet.Description;
