@@ -448,7 +448,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 				{
 					// Same rule as the XSLT branch but without the HTML flag, compared against the
 					// plugin's Liquid text.
-					if (existing.IsDeleted || existing.IsSystem == false || Libraries.Common.Generic.Strings.Compare(existing.Description, ap.Stylesheet.Description, true) == false || Libraries.Common.Generic.Strings.Compare(existing.Template, ap.Stylesheet.Liquid, true) == false)
+					if (existing.IsDeleted || existing.IsSystem == false || Libraries.Common.Generic.Strings.Compare(existing.Description, ap.Stylesheet.Description, true) == false || Libraries.Common.Generic.Strings.Compare(existing.Template, ap.Stylesheet.Liquid, false) == false)
 					{
 						existing.Description = ap.Stylesheet.Description;
 						existing.Template = ap.Stylesheet.Liquid;
