@@ -54,9 +54,9 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 		public void AddMonitorView(MonitorView mv, MonitorStatusCode mvOld)
 		{
 			MonitorViews.Add(mv);
-			// The indexer overwrites an earlier old status for the same view, while the list gains
+			// An earlier old status for the same view is kept, while the list gains
 			// a second entry. The replay copes with this through Distinct.
-			MonitorViewStatusOld[mv.MonitorViewId.Value] = mvOld;
+			MonitorViewStatusOld.TryAdd(mv.MonitorViewId.Value, mvOld);
 		}
 
 		public void MarkMonitorViewAlerted(int monitorViewId)
