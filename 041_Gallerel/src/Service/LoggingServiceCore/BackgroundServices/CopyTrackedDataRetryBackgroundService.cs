@@ -153,6 +153,8 @@ public class CopyTrackedDataRetryBackgroundService :
                             // the run past 300 seconds. A batch with zero inserted rows ends the
                             // loop at once.
                             while (
+                                // Stop as soon as the host is shutting down, ...
+                                !stoppingToken.IsCancellationRequested &&
                                 // Keep copying, up to MaxSecondsPerRun, ...
                                 stopWatch.Elapsed.TotalSeconds <= MaxSecondsPerRun &&
                                 // ... as long as there is data to copy from the BizTalk database.
