@@ -304,7 +304,7 @@ public class CopyTrackedEventsAndDataBackgroundService : AgentBackgroundService<
                         catch (Exception ie)
                         {
                             message = "Failure! Can not copy events from BizTalk to Gallerel";
-                            _logger.LogError(ex, $"{logAuditHelper.CorrelationId} {message}");
+                            _logger.LogError(ie, $"{logAuditHelper.CorrelationId} {message}");
 
                             message = $"{message}, Exception: {ie}";
                             auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Error, LogAuditLevel.Fatal));
@@ -317,6 +317,8 @@ public class CopyTrackedEventsAndDataBackgroundService : AgentBackgroundService<
 
                         message = $"{message}, Exception: {ex}";
                         auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Error, LogAuditLevel.Fatal));
+
+                        break; // Stop processing
                     }
                 }
 
