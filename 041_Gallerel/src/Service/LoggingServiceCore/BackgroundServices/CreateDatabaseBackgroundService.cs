@@ -610,7 +610,7 @@ public class CreateDatabaseBackgroundService(
                             {
                                 var message = $"Failed to grant the role: {role}, to user: {user} access for the database {logTable.Database}";
 
-                                _auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Success, LogAuditLevel.Error));
+                                _auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Failure, LogAuditLevel.Error));
 
                                 _logger.LogError(exception, message);
                             }
