@@ -261,6 +261,7 @@ namespace Gallerel.Service.LoggingServiceCore.BackgroundServices
                     var stats = new MessageProcessingStatistic();
                     var firstEvent = DateTimeOffset.MaxValue;
                     var lastEvent = DateTimeOffset.MinValue;
+                    var eventTimesLock = new object();
 
                     // Keep each run on a single thread while the batch is huge, since several
                     // threads holding a huge batch at once is the out of memory worry.
@@ -485,14 +486,17 @@ namespace Gallerel.Service.LoggingServiceCore.BackgroundServices
                             var messageToProcess = item.Value.EventToProcess;
 
                             // Get first and last event time for logging purposes, to be able to see how old the events are that we are processing
-                            if (messageToProcess.LogDateTime > lastEvent)
+                            lock (eventTimesLock)
                             {
-                                lastEvent = messageToProcess.LogDateTime;
-                            }
+                                if (messageToProcess.LogDateTime > lastEvent)
+                                {
+                                    lastEvent = messageToProcess.LogDateTime;
+                                }
 
-                            if (messageToProcess.LogDateTime < firstEvent)
-                            {
-                                firstEvent = messageToProcess.LogDateTime;
+                                if (messageToProcess.LogDateTime < firstEvent)
+                                {
+                                    firstEvent = messageToProcess.LogDateTime;
+                                }
                             }
 
                             // TryGetValue gives the default state when the event has no entry.
@@ -636,6 +640,7 @@ namespace Gallerel.Service.LoggingServiceCore.BackgroundServices
                 var stats = new MessageProcessingStatistic();
                 var firstEvent = DateTimeOffset.MaxValue;
                 var lastEvent = DateTimeOffset.MinValue;
+                var eventTimesLock = new object();
 
                 try
                 {
@@ -644,14 +649,17 @@ namespace Gallerel.Service.LoggingServiceCore.BackgroundServices
                         MaxDegreeOfParallelism = _maxNumberOfThreads
                     }, eventToBeCounted =>
                     {
-                        if (eventToBeCounted.Value.LogDateTime > lastEvent)
+                        lock (eventTimesLock)
                         {
-                            lastEvent = eventToBeCounted.Value.LogDateTime;
-                        }
+                            if (eventToBeCounted.Value.LogDateTime > lastEvent)
+                            {
+                                lastEvent = eventToBeCounted.Value.LogDateTime;
+                            }
 
-                        if (eventToBeCounted.Value.LogDateTime < firstEvent)
-                        {
-                            firstEvent = eventToBeCounted.Value.LogDateTime;
+                            if (eventToBeCounted.Value.LogDateTime < firstEvent)
+                            {
+                                firstEvent = eventToBeCounted.Value.LogDateTime;
+                            }
                         }
 
                         // Each event gets its own helper, but all of them share the caches and the
