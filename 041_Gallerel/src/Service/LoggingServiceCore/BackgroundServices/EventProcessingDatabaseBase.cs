@@ -397,6 +397,7 @@ public abstract class EventProcessingDatabaseBase : AgentBackgroundService<Loggi
                     // They stay unchanged when every event is faulty.
                     var firstEvent = DateTimeOffset.MaxValue;
                     var lastEvent = DateTimeOffset.MinValue;
+                    var eventTimesLock = new object();
 
                     // Calculate the number of threads to use for the message processing.
                     // Only one thread is used if the total size of the messages is greater than 512MB to avoid memory pressure.
@@ -667,13 +668,16 @@ public abstract class EventProcessingDatabaseBase : AgentBackgroundService<Loggi
                             var messageToProcess = item.Value.EventToProcess;
 
                             // Get first and last event time for statistics.
-                            if (messageToProcess.LogDateTime > lastEvent)
+                            lock (eventTimesLock)
                             {
-                                lastEvent = messageToProcess.LogDateTime;
-                            }
-                            if (messageToProcess.LogDateTime < firstEvent)
-                            {
-                                firstEvent = messageToProcess.LogDateTime;
+                                if (messageToProcess.LogDateTime > lastEvent)
+                                {
+                                    lastEvent = messageToProcess.LogDateTime;
+                                }
+                                if (messageToProcess.LogDateTime < firstEvent)
+                                {
+                                    firstEvent = messageToProcess.LogDateTime;
+                                }
                             }
 
                             // A recorded state such as UnableToProcessContextProperties replaces
@@ -871,6 +875,7 @@ public abstract class EventProcessingDatabaseBase : AgentBackgroundService<Loggi
             var stats = new MessageProcessingStatistic();
             var firstEvent = DateTimeOffset.MaxValue;
             var lastEvent = DateTimeOffset.MinValue;
+            var eventTimesLock = new object();
 
             try
             {
@@ -878,13 +883,16 @@ public abstract class EventProcessingDatabaseBase : AgentBackgroundService<Loggi
                 Parallel.ForEach(messagesToCount, new ParallelOptions { MaxDegreeOfParallelism = _maxNumberOfThreads }, (eventToBeCounted) =>
                 {
                     // Get first and last event time for statistics.
-                    if (eventToBeCounted.Value.LogDateTime > lastEvent)
+                    lock (eventTimesLock)
                     {
-                        lastEvent = eventToBeCounted.Value.LogDateTime;
-                    }
-                    if (eventToBeCounted.Value.LogDateTime < firstEvent)
-                    {
-                        firstEvent = eventToBeCounted.Value.LogDateTime;
+                        if (eventToBeCounted.Value.LogDateTime > lastEvent)
+                        {
+                            lastEvent = eventToBeCounted.Value.LogDateTime;
+                        }
+                        if (eventToBeCounted.Value.LogDateTime < firstEvent)
+                        {
+                            firstEvent = eventToBeCounted.Value.LogDateTime;
+                        }
                     }
 
                     // A helper per event, given the same shared dictionaries as in event
