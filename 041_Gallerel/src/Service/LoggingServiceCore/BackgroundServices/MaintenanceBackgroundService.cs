@@ -777,7 +777,7 @@ public class MaintenanceBackgroundService(
                             if (savedSize > 0)
                             {
                                 logOperation = $"Shrink of {logDatabase.DatabaseOnServerToString()} saved {savedSize} MB";
-                                auditManager.Save(logAuditHelper.CreateLog(logOperation, LogAuditStatus.Start, LogAuditLevel.Information));
+                                auditManager.Save(logAuditHelper.CreateLog(logOperation, LogAuditStatus.Success, LogAuditLevel.Information));
                                 _logger.LogInformation(logOperation);
                             }
                         }
