@@ -269,14 +269,14 @@ namespace Gallerel.Service.LoggingServiceCore.BizTalk.Helpers
 								string definition = parameter.Value;
 
 								// Replace Parameters.... position...
-								definition = definition.Replace("MessageReferenceNumber", "0")
+								definition = definition.Replace("MessageTypeSubFunctionIdentification", "7")
+									.Replace("MessageReferenceNumber", "0")
 									.Replace("MessageType", "1")
 									.Replace("MessageVersionNumber", "2")
 									.Replace("MessageReleaseNumber", "3")
 									.Replace("ControllingAgencyCoded", "4")
 									.Replace("AssociationAssignedCode", "5")
-									.Replace("CodeListDirectoryVersionNumber", "6")
-									.Replace("MessageTypeSubFunctionIdentification", "7");
+									.Replace("CodeListDirectoryVersionNumber", "6");
 
 								string mappedString = string.Format(definition, results["MessageReferenceNumber"], results["MessageType"], results["MessageVersionNumber"], results["MessageReleaseNumber"]
 									, results["ControllingAgencyCoded"], results["AssociationAssignedCode"], results["CodeListDirectoryVersionNumber"], results["MessageTypeSubFunctionIdentification"]);
