@@ -458,6 +458,7 @@ namespace Gallerel.Service.LoggingServiceCore.Controllers
                                 // CopyTo leaves bodyStream at its end, so it is rewound again
                                 // after the copy.
                                 bodyStream.Position = 0;
+                                resolveStream.Position = 0;
 
                                 resolvedExpressionsPlugin = expressionResolver.ResolveExpressions(contextProperties, resolveStream, inputSelection, resolveExpressions.ContextKeySelected, contextValueInputSelection);
                             }
