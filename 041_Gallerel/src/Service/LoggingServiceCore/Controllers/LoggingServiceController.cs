@@ -436,10 +436,10 @@ public class LoggingServiceController : ControllerBase
                 else
                 {
                     // Get the plugin that matches the search field expression type id
-                    ProcessingPlugin processingPlugin = processingPlugins.Where(p => p.SearchFieldExpressionType.SearchFieldExpressionTypeId == resolveExpressions.SearchFieldExpressionTypeId).FirstOrDefault();
+                    ProcessingPlugin processingPlugin = processingPlugins.FirstOrDefault(p => p.Loaded && p.SearchFieldExpressionType.SearchFieldExpressionTypeId == resolveExpressions.SearchFieldExpressionTypeId);
 
-                    // Here the plugin is picked by type id alone, as the first match in the
-                    // injected list.
+                    // Here the plugin is picked among loaded plugins by type id, as the first
+                    // match in the injected list.
                     if (processingPlugin == null)
                     {
                         _logger.LogError("The search plugin for the {SearchFieldExpressionTypeId} was not found in the Plugins folder for Gallerel Logging Service. ", resolveExpressions.SearchFieldExpressionTypeId);
