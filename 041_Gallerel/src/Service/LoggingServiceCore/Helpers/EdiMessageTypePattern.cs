@@ -60,7 +60,7 @@ public static class EdiMessageTypePattern
             if (match.Groups[2].Success)
             {
                 if (!int.TryParse(match.Groups[2].Value, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out align)
-                    || Math.Abs(align) > MaxAlignment)
+                    || align > MaxAlignment || align < -MaxAlignment)
                 {
                     return match.Value; // Garbage or out-of-range alignment - keep as written.
                 }
