@@ -1246,13 +1246,13 @@ public partial class EventProcessingHelper {
                     // "{MessageType}_{MessageVersionNumber}" becomes "{1}_{2}", which
                     // string.Format fills from the UNH values.
                     parseString = parseString.Replace("MessageReferenceNumber", "0")
+                        .Replace("MessageTypeSubFunctionIdentification", "7")
                         .Replace("MessageType", "1")
                         .Replace("MessageVersionNumber", "2")
                         .Replace("MessageReleaseNumber", "3")
                         .Replace("ControllingAgencyCoded", "4")
                         .Replace("AssociationAssignedCode", "5")
-                        .Replace("CodeListDirectoryVersionNumber", "6")
-                        .Replace("MessageTypeSubFunctionIdentification", "7");
+                        .Replace("CodeListDirectoryVersionNumber", "6");
 
                     // Any UNH key missing from the parsed header throws KeyNotFoundException. That
                     // is caught below, and no EDIFACT name is returned.
@@ -1538,7 +1538,7 @@ public partial class EventProcessingHelper {
             OriginalMessageTypeName = GetValueOrDefault(fieldValues, nameof(EventToProcess.OriginalMessageTypeName), string.Empty),
             LocalInterchangeId = GetValueOrDefault(fieldValues, nameof(EventToProcess.LocalInterchangeId), Guid.Empty),
             ApplicationInterchangeId = GetValueOrDefault(fieldValues, nameof(EventToProcess.ApplicationInterchangeId), string.Empty),
-            TotalSize = GetValueOrDefault(fieldValues, nameof(EventToProcess.TotalSize), 0),
+            TotalSize = GetValueOrDefault(fieldValues, nameof(EventToProcess.TotalSize), 0L),
             EndPointDirection = GetValueOrDefault(fieldValues, nameof(EventToProcess.EndPointDirection), Direction.Unknown),
             EventDirection = GetValueOrDefault(fieldValues, nameof(EventToProcess.EventDirection), EventDirection.Unknown),
             EndPointId = null,  // <== Will find one at runtime.
@@ -1585,7 +1585,7 @@ public partial class EventProcessingHelper {
             foreach (var searchFieldExpression in pluginCollectionIdsForUdf) {
                 
                 // Find plugin based on SearchFieldExpressionTypeId
-                var thePlugin = processingPlugins.FirstOrDefault(p => p.Loaded && p.SearchFieldExpressionType.SearchFieldExpressionTypeId.Value == searchFieldExpression.SearchFieldExpressionType.SearchFieldExpressionTypeId);
+                var thePlugin = processingPlugins.FirstOrDefault(p => p.Loaded && p.SearchFieldExpressionType?.SearchFieldExpressionTypeId != null && p.SearchFieldExpressionType.SearchFieldExpressionTypeId.Value == searchFieldExpression.SearchFieldExpressionType.SearchFieldExpressionTypeId);
 
                 if (thePlugin != null) {
 
@@ -1697,7 +1697,7 @@ public partial class EventProcessingHelper {
                         // Value can't be extracted. Warning. Info if flag is set or required is not set
                         if (!searchFieldExpression.IsGlobal && !searchFieldExpression.SuppressWarnings)
                         {
-                            defaultContextPropertyValues.ProcessingState = ProcessingState.CountedxWithWarnings;
+                            defaultContextPropertyValues.ProcessingState = SetCompletedWithWarnings(defaultContextPropertyValues);
 
                             // Not needed when unit tests are executed
                             if (!_isTest)
