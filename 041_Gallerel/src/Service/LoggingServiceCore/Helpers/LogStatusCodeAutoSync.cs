@@ -12,10 +12,10 @@ public static class LogStatusCodeAutoSync
 
 		if (task.IsFaulted)
 		{
-			Exception taskException = task.Exception!;
+			Exception taskException = task.Exception!.GetBaseException();
 			// A transient database fault yields None with no warning; any other fault fails and
 			// warns.
-			if (taskException is DbException && IsTransient(taskException))
+			if (taskException is DbException dbException && dbException.IsTransient)
 				return new(LogStatusCodeAutoSyncAction.None, false);
 
 			return new(LogStatusCodeAutoSyncAction.Failed, true);
