@@ -54,8 +54,10 @@ public class LoggingService(ILogger<LoggingService> logger) : BackgroundService
 	{
 		// Cancel the running loop before swapping sources, otherwise it would keep the old token
 		// and run alongside the new one.
-		_cts.Cancel();
+		var previousCts = _cts;
+		previousCts.Cancel();
 		_cts = new CancellationTokenSource();
+		previousCts.Dispose();
 		ExecuteAsync(cancellationToken);
 	}
 }
