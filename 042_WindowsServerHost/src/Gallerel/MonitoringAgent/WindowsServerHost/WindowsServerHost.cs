@@ -62,7 +62,10 @@ namespace Gallerel.MonitoringAgent.WindowsServerHost
                     _relayCts = new System.Threading.CancellationTokenSource();
                     // Opening runs in the background, so Init does not wait for the listener to
                     // come online.
-                    _ = System.Threading.Tasks.Task.Run(() => _relayProxy.OpenAsync(_relayCts.Token));
+                    _ = System.Threading.Tasks.Task.Run(() => _relayProxy.OpenAsync(_relayCts.Token))
+                        .ContinueWith(t => new Log4NetLogger(ref _settings, null)
+                                .LogError("Cannot open the Azure Relay listener", t.Exception),
+                            System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
             catch (ConfigurationErrorsException ex)
