@@ -540,6 +540,10 @@ namespace Gallerel.Libraries.AspNetCore.Api
                     using var requestContent = new StringContent(data, System.Text.Encoding.UTF8, "application/json");
                     response = await apiConnectionHttpClient.PutAsync(new Uri(requestUri), requestContent);
                 }
+                else if (method.Compare("DELETE"))
+                {
+                    response = await apiConnectionHttpClient.DeleteAsync(new Uri(requestUri));
+                }
                 else
                 {
                     throw new Exception($"Method '{method}' is not implemented!");
