@@ -24,9 +24,9 @@ public class XsltExtensionHelper
 
     public XmlDocument jsonToXmlDocument(string tableJson)
     {
-        // Wraps the input under a single "Table" property so the converter has one root property
-        // to name the root element. A null conversion result becomes an empty document.
-        return JsonConvert.DeserializeXmlNode("{\"Table\":" + tableJson + "}") ?? new XmlDocument();
+        // Wraps the input under a single "Table" property so each array element becomes a "Table"
+        // element under one "NewDataSet" root element. A null conversion result becomes an empty document.
+        return JsonConvert.DeserializeXmlNode("{\"Table\":" + tableJson + "}", "NewDataSet") ?? new XmlDocument();
     }
 
     /// <summary>
