@@ -69,7 +69,7 @@ public static class StylesheetMessageTransformationHelper
             {
                 // Non-XML content is wrapped in a single root element so the XSLT reader can load
                 // it as a document, for example "a,b" becomes "<string>a,b</string>".
-                content = "<string>" + content + "</string>";
+                content = "<string>" + System.Security.SecurityElement.Escape(content) + "</string>";
             }
 
             content = TransformMessageXslt(stylesheet.Template, content, scriptsEnabled);
@@ -114,7 +114,7 @@ public static class StylesheetMessageTransformationHelper
         if (!stylesheetScriptsEnabled)
         {
             // Exclude all script tag sections from Liquid Template
-            Regex rx = new("<script.*</script>", RegexOptions.Singleline);
+            Regex rx = new("<script.*?</script>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
             string template_old;
             // Repeats until nothing changes, so a script tag put together from pieces left behind
