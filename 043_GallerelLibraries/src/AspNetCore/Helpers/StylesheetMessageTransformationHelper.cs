@@ -151,12 +151,12 @@ namespace Gallerel.Libraries.AspNetCore.Helpers
             string original;
             // When scripts are disabled, the loop removes everything from a <script opening to a
             // </script> closing until the template stops changing. Singleline lets a match span
-            // newlines, and the greedy .* removes from the first opening to the last closing in
-            // one pass.
+            // newlines, IgnoreCase matches the tags in any letter case, and the lazy .*? ends each
+            // match at the nearest closing tag.
             if (!stylesheetScriptsEnabled)
             {            // Remove script tags
 
-                var regex = new Regex("<script.*</script>", RegexOptions.Singleline);
+                var regex = new Regex("<script.*?</script>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 do
                 {
                     original = template;
