@@ -1,7 +1,7 @@
 /*
  * Schema transformer that recursively walks a schema's properties and records each schema id in a
- * set held by the instance. A schema whose id was already recorded, including in earlier calls on
- * the same instance, has its properties cleared. A property whose schema id equals its parent's id
+ * set held by the instance while that schema is being walked. A schema whose id is already being
+ * walked higher up has its properties cleared. A property whose schema id equals its parent's id
  * is removed.
  */
 using System;
@@ -21,9 +21,9 @@ public class CircularReferenceSchemaTransformer : IOpenApiSchemaTransformer
 
     public async Task TransformAsync(OpenApiSchema schema, OpenApiSchemaTransformerContext context, CancellationToken cancellationToken)
     {
-        // Falls back to the context's type name, then to a fresh GUID, so the set always receives
+        // Falls back to a fresh GUID, so the set always receives
         // a non-empty key.
-        var schemaId = schema?.Id ?? context?.GetType().Name;
+        var schemaId = schema?.Id;
 
         if (string.IsNullOrEmpty(schemaId))
         {
@@ -51,8 +51,13 @@ public class CircularReferenceSchemaTransformer : IOpenApiSchemaTransformer
                     continue;
                 }
 
-                await TransformAsync((OpenApiSchema)propertySchema, context, cancellationToken);
+                if (propertySchema is OpenApiSchema childSchema)
+                {
+                    await TransformAsync(childSchema, context, cancellationToken);
+                }
             }
         }
+
+        _visitedSchemas.Remove(schemaId);
     }
 }
