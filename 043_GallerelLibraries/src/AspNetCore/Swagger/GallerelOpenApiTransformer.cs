@@ -101,18 +101,20 @@ public class GallerelOpenApiTransformer : IOpenApiDocumentTransformer
 
         // Build the base server URL
         var baseServerUrl = $"{request.Scheme}://{request.Host}{request.PathBase}";
+        var scheme = request.Scheme;
 
         // Respect forwarded headers if configured
         if (_forwardedHeadersOptions.Value.ForwardedHeaders.HasFlag(ForwardedHeaders.XForwardedProto) &&
             request.Headers.TryGetValue("X-Forwarded-Proto", out var forwardedProto))
         {
             baseServerUrl = $"{forwardedProto}://{request.Host}{request.PathBase}";
+            scheme = forwardedProto.ToString();
         }
 
         if (_forwardedHeadersOptions.Value.ForwardedHeaders.HasFlag(ForwardedHeaders.XForwardedHost) &&
             request.Headers.TryGetValue("X-Forwarded-Host", out var forwardedHost))
         {
-            baseServerUrl = $"{request.Scheme}://{forwardedHost}{request.PathBase}";
+            baseServerUrl = $"{scheme}://{forwardedHost}{request.PathBase}";
         }
 
         // Overwrites any servers already in the document, leaving exactly one.
