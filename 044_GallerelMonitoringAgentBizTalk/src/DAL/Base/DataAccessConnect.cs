@@ -49,7 +49,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Base
         {
             try
             {
-                this.GetSqlConnection();
+                using (this.GetSqlConnection())
+                {
+                }
                 this.CanConnect = true;
             }
             catch (Exception ex)
