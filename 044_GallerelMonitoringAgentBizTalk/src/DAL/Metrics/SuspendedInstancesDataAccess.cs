@@ -99,7 +99,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<int>
-					(new CommandDefinition("SuspendedInstances_CountAllActive", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_CountAllActive", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -134,7 +134,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<int>
-					(new CommandDefinition("SuspendedInstances_CountAll", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_CountAll", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -165,7 +165,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<int>
-					(new CommandDefinition("SuspendedInstances_CountAll", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_CountAll", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -196,7 +196,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<int>
-					(new CommandDefinition("SuspendedInstances_CountAll", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_CountAll", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -259,7 +259,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<int>
-					(new CommandDefinition("SuspendedInstances_CountHistory", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_CountHistory", parameters, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -313,7 +313,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<GroupCountByApplication>
-					(new CommandDefinition("SuspendedInstances_GroupCountAllActiveByApplication", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_GroupCountAllActiveByApplication", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -347,7 +347,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 
 				// Execute query.
 				var result = await connection.QueryAsync<Guid>
-					(new CommandDefinition("SuspendedInstances_SelectAll_SuspendedInstanceId", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_SelectAll_SuspendedInstanceId", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -378,7 +378,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<SuspendedInstanceResumeTryCount>
-					(new CommandDefinition("SuspendedInstances_SelectResumeTryCount", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_SelectResumeTryCount", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -408,7 +408,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<SuspendedInstanceMgmtInfo>
-					(new CommandDefinition("SuspendedInstances_SelectIsSuppressedByGuids", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_SelectIsSuppressedByGuids", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -487,7 +487,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 
 				// Execute query.
 				var result = await connection.QueryAsync<SuspendedInstance>
-					(new CommandDefinition("SuspendedInstances_SelectAll", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_SelectAll", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -526,7 +526,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			p.Add("@startDate", startDate);
 			p.Add("@endDate", endDate);
 
-			return await QueryAsync("SuspendedInstances_SelectByApplicationAndCreationTimeAndEndTime", p, commandTimeoutSeconds)
+			return await QueryAsync("SuspendedInstances_SelectByApplicationAndCreationTimeAndEndTime", p, commandTimeoutSeconds, cancellationToken)
 							.ConfigureAwait(false);
 		}
 
@@ -537,7 +537,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 			p.Add("@startDate", startDate);
 			p.Add("@endDate", endDate);
 
-			return await QueryAsync("SuspendedInstances_SelectByCreationTimeAndEndTime", p, commandTimeoutSeconds)
+			return await QueryAsync("SuspendedInstances_SelectByCreationTimeAndEndTime", p, commandTimeoutSeconds, cancellationToken)
 							.ConfigureAwait(false);
 		}
 
@@ -600,7 +600,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 
 				// Execute query.
 				var result = await connection.QueryAsync<SuspendedInstance>
-					(new CommandDefinition("SuspendedInstances_SelectHistory", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition("SuspendedInstances_SelectHistory", p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
@@ -639,13 +639,13 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
 		/// This is the asynchronous form of Query. A null timeout uses Dapper's default command
 		/// timeout.
 		/// </summary>
-		private async Task<List<SuspendedInstance>> QueryAsync(string storedProcedure, DynamicParameters p, int? commandTimeoutSeconds = null)
+		private async Task<List<SuspendedInstance>> QueryAsync(string storedProcedure, DynamicParameters p, int? commandTimeoutSeconds = null, CancellationToken cancellationToken = default)
 		{
 			using (var connection = GetSqlConnection())
 			{
 				// Execute query.
 				var result = await connection.QueryAsync<SuspendedInstance>
-					(new CommandDefinition(storedProcedure, p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure))
+					(new CommandDefinition(storedProcedure, p, commandTimeout: commandTimeoutSeconds, commandType: CommandType.StoredProcedure, cancellationToken: cancellationToken))
 							.ConfigureAwait(continueOnCapturedContext: false);
 
 				// Return result;
