@@ -35,9 +35,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
         /// <returns>A List of TimeZone</returns>
         public async Task<List<Gallerel.Libraries.Models.Generic.Metrics.Storage.TimeZone>> SelectAllAsync(int? commandTimeoutSeconds = null, CancellationToken cancellationToken = default)
         {
-            // The cancellationToken parameter is not passed on to the query, so cancelling it does
-            // not stop a running command.
-            return await QuerySqlAsync("SELECT * FROM [TimeZones]", null, commandTimeoutSeconds).ConfigureAwait(false);
+            // The cancellationToken parameter is passed on to the query, so cancelling it stops a
+            // running command.
+            return await QuerySqlAsync("SELECT * FROM [TimeZones]", null, commandTimeoutSeconds, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>Select a single record specified by primary key(s) from the TimeZones table.</summary>
@@ -59,7 +59,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
         {
             var p = new DynamicParameters();
             p.Add("timeZoneId", timeZoneId);
-            return (await QuerySqlAsync("SELECT * FROM [TimeZones] WHERE [TimeZoneId] = @timeZoneId", p, commandTimeoutSeconds).ConfigureAwait(false)).Single();
+            return (await QuerySqlAsync("SELECT * FROM [TimeZones] WHERE [TimeZoneId] = @timeZoneId", p, commandTimeoutSeconds, cancellationToken).ConfigureAwait(false)).Single();
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
         /// <summary>
         /// A null commandTimeoutSeconds leaves the timeout to Dapper and the provider default.
         /// </summary>
-        private async Task<List<Gallerel.Libraries.Models.Generic.Metrics.Storage.TimeZone>> QuerySqlAsync(string sql, DynamicParameters p = null, int? commandTimeoutSeconds = null)
+        private async Task<List<Gallerel.Libraries.Models.Generic.Metrics.Storage.TimeZone>> QuerySqlAsync(string sql, DynamicParameters p = null, int? commandTimeoutSeconds = null, CancellationToken cancellationToken = default)
         {
             using (SqlConnection connection = GetSqlConnection())
             {
@@ -96,7 +96,8 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.Metrics
                         sql,
                         p,
                         commandTimeout: commandTimeoutSeconds,
-                        commandType: System.Data.CommandType.Text)
+                        commandType: System.Data.CommandType.Text,
+                        cancellationToken: cancellationToken)
                     ).ConfigureAwait(false)).ToList();
             }
         }
