@@ -71,13 +71,14 @@ namespace Gallerel.MonitoringAgent.BizTalk.DAL.TableTypes
                     {
                         dataRow["TimeZoneId"] = DBNull.Value;
                     }
-                    // The reverse works in place on the array held by the MetricValue, so the
-                    // caller's value is left in the flipped order after the call.
+                    // The reverse works on a copy of the array held by the MetricValue, so the
+                    // caller's value keeps its original order after the call.
                     var bytes = metricValue.Value;
                     if (BitConverter.IsLittleEndian)
                     {
                         // Values are stored big-endian; on little-endian hosts the bytes are
                         // flipped here and flipped back in ReadValue.
+                        bytes = bytes.ToArray();
                         Array.Reverse(bytes);
                     }
                     dataRow["Value"] = bytes;
