@@ -85,13 +85,17 @@ namespace Gallerel.MonitorAgent.BizTalk.WorkerItems
 							// resumes them even if Cleanup throws.
 							suspendedInstanceEventsDataAccess.Cleanup();
 						}
-						catch
+						catch (Exception ex)
 						{
+							LogError("There is a problem to Cleanup the database", ex);
 						}
 						finally
 						{
 							// Resume all background work
 							workItemController.ResumeAllExcept(this);
+
+							// Schedule the next run in tomorrow's time window
+							UpdateInterval(TimeSpan.FromHours(24).Add(startSchedulingTime).Subtract(now).TotalMilliseconds);
 						}
 				}
 			}
