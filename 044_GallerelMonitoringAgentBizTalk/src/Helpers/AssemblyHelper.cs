@@ -570,7 +570,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     if (!fileversionsMatch)
                     {
                         // Find locations with higher version
-                        var maxVersion = versionList.Max(x => x.Version);
+                        var maxVersion = versionList.OrderByDescending(x => System.Version.TryParse(x.Version, out var v) ? v : new System.Version()).First().Version;
                         // Every location holding the highest version string is flagged IsNewer,
                         // including when several servers share it.
                         var higherVersions = assembly.LocationList.Where(x => x.Version == maxVersion);
@@ -860,7 +860,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 return;
             }
 
-            var path = server.BTPipelineComponentsPath;
+            var path = string.IsNullOrEmpty(server.BTPipelineComponentsPath) ? server.BTPipelineComponentsPath : Path.Combine(@"\\" + server.Name + @"\", server.BTPipelineComponentsPath.Replace(":", "$"));
             var files = GetPipelineComponentFilesList(path);
 
             // A server whose folder is missing or empty adds no location.
@@ -910,6 +910,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             return new AssemblyLocations()
             {
                 Server = server,
+                ServerName = server.Name,
                 Path = fullpath,
                 Version = file.LastWriteTimeUtc.ToString(),
                 VersionType = "Last Modified UTC",
@@ -956,7 +957,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 return;
             }
 
-            var path = server.BTInstPath;
+            var path = string.IsNullOrEmpty(server.BTInstPath) ? server.BTInstPath : Path.Combine(@"\\" + server.Name + @"\", server.BTInstPath.Replace(":", "$"));
             var files = GetInstallationFolderFiles(path);
 
             if (files.Count == 0)
