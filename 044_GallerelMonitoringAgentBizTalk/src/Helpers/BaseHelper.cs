@@ -51,9 +51,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             // moment is respected.
             var offset = tz.GetUtcOffset(utcOut);
             var hours = offset.Hours;
-            // Only whole hours are kept; minutes of the offset are dropped, so a +05:30 zone is
-            // written as "+05:00". An offset of -0:30 has Hours of 0 and is written as "+00:00".
-            utcOffset = (hours >= 0 ? "+" : "-") + Math.Abs(hours).ToString("00") + ":00";
+            // Hours and minutes of the offset are both kept, so a +05:30 zone is written as
+            // "+05:30" and an offset of -0:30 as "-00:30".
+            utcOffset = (offset < TimeSpan.Zero ? "-" : "+") + Math.Abs(hours).ToString("00") + ":" + Math.Abs(offset.Minutes).ToString("00");
         }
 
         protected static string BuildEndpointsHrefQuery(string resourceName)
