@@ -20,7 +20,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             BizTalkServiceHost eventLog = hosts.Single(h => h.Host.Compare(rl.ReceiveHandler.Host.Name));
             // Reads the Application log on the server of the matched host, which may be a remote
             // machine.
-            EventLog appLog = new EventLog("Application", eventLog.Server);
+            using EventLog appLog = new EventLog("Application", eventLog.Server);
             var entries = from EventLogEntry e in appLog.Entries
                           where e.Source.Compare("BizTalk Server")
                           select e;
