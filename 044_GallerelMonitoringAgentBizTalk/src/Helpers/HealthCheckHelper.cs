@@ -2602,7 +2602,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 byServer[normalized] = new SqlConnectionStringBuilder
                 {
                     ConnectionString = _settings.ConnectionString,
-                    DataSource = normalized,
+                    DataSource = serverName!.Trim(),
                     InitialCatalog = "master"
                 };
             }
@@ -2712,7 +2712,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                         {
                             while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
                             {
-                                // ServerName is the normalized instance name, not the name SQL
+                                // ServerName is the configured instance name, not the name SQL
                                 // Server reports. The column types are fixed by the embedded msdb
                                 // query, with the enabled flag as a byte.
                                 collected.Add(new SqlAgentJobInfo
