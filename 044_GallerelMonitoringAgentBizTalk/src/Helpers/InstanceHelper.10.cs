@@ -127,9 +127,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 				}
 			}
 
-			// A marker row is appended once the limit is reached; 18 is the header's column count
-			// and must change whenever a column is added or removed.
-			if (rowCount >= CsvExportMaxRows)
+			// A marker row is appended when the list holds more instances than the limit; 18 is the
+			// header's column count and must change whenever a column is added or removed.
+			if (viewModel.SuspendedInstances.Count > CsvExportMaxRows)
 			{
 				WriteTruncationRow(csv, 18); // 18 columns in suspended history export
 			}
