@@ -38,7 +38,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             { "SUSPENDED_INSTANCES_NOT_RESUMABLE", "Monitor the count of Suspended not resumable instances grouped by BizTalk Application name. A large number of suspended not resumable instances may bloat your messagebox and decrease performance." },
 
             // Dehydrated orchestration instances.
-            { "DEHYDRATED_ORCHESTRATION_INSTANCES", "Monitor the count of Suspended resumable instances grouped by BizTalk Application name. A large number of suspended instances may bloat your messagebox and decrease performance." },
+            { "DEHYDRATED_ORCHESTRATION_INSTANCES", "Monitor the count of dehydrated orchestration instances grouped by BizTalk Application name. A large number of dehydrated instances may bloat your messagebox and decrease performance." },
 
             // Active instances.
             { "ACTIVE_INSTANCES", "Monitor the count of active instances grouped by BizTalk Application name. The service instance is currently in memory." },
