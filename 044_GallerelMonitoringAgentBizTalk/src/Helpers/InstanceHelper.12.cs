@@ -99,12 +99,8 @@ public partial class InstanceHelper : BaseHelper
         {
             if (instance.Messages == null)
             {
-                // Throws whenever any instance in the list has null Messages, even though the
-                // message text blames the id format; the id was already parsed as a Guid by the
-                // caller.
-                throw new ArgumentException(
-                    $"The Activity Identity '{activityIdentity}' must be a valid Guid. Please enter a valid Guid and retry the sync operation.",
-                    nameof(activityIdentity));
+                // Instances without a message collection cannot match and are skipped.
+                continue;
             }
 
             List<BizTalkMessage> messages = instance.Messages.Cast<BizTalkMessage>().ToList();
@@ -212,10 +208,10 @@ public partial class InstanceHelper : BaseHelper
 
     private static void AdjustPageIfNeeded(ref int page, int numberOfItems, int totalNumberOfItemsAvailable)
     {
-        // Resets to the first page when the page start lies beyond the total; for 20 items per
+        // Resets to the first page when the page start lies at or beyond the total; for 20 items per
         // page and 45 available, page 4 starts at 60 and becomes page 1, while page 3 (start 40)
         // is kept.
-        if ((page - 1) * numberOfItems > totalNumberOfItemsAvailable)
+        if ((page - 1) * numberOfItems >= totalNumberOfItemsAvailable)
             page = 1;
     }
 
