@@ -137,6 +137,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             {
                 return serviceInstancesList.Where(msi =>
                     msi.InstanceStatus == BizTalk.InstanceStatus.Dehydrated &&
+                    msi.Class == BizTalk.ServiceClass.Orchestration &&
                     msi.ServiceTypeID == serviceTypeId &&
                     msi.Application == appFilter);
             }
@@ -540,7 +541,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
         {
             // Example: a 300-byte stream gives a 300-character buffer, and a 5000-byte stream
             // gives 1024. A length of -1 also falls back to 1024.
-            return (streamLength <= 1024) && (streamLength != -1) 
+            return (streamLength <= 1024) && (streamLength > 0) 
                 ? Convert.ToInt32(streamLength) 
                 : 1024;
         }
@@ -597,6 +598,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 BizTalk.InstanceStatus.Suspended => "Suspended (resumable)",
                 BizTalk.InstanceStatus.SuspendedNotResumable => "Suspended (not resumable)",
                 BizTalk.InstanceStatus.ReadyToRun => "Ready To Run",
+                BizTalk.InstanceStatus.Active => "Active",
                 BizTalk.InstanceStatus.Dehydrated => "Dehydrated",
                 (BizTalk.InstanceStatus)128 => "Terminated",
                 (BizTalk.InstanceStatus)256 => "Scheduled",
