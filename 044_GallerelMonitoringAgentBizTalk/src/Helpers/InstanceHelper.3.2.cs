@@ -50,7 +50,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             {
                 // A per-service threshold must match both the port name and the port type.
                 // Otherwise the application-level threshold passed in is used.
-                var specificSuspendedInstancesThreshold = suspendedInstancesThresholdBySerivces.FirstOrDefault(si => si.PortName == service.Name && this.ComparerPortType(si.PortType, service.Type));
+                CountAndTimeSpanThreshold specificSuspendedInstancesThreshold = suspendedInstancesThresholdBySerivces.FirstOrDefault(si => si.PortName == service.Name && this.ComparerPortType(si.PortType, service.Type));
 
                 if (specificSuspendedInstancesThreshold == null)
                 {
