@@ -266,8 +266,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             {
                 try
                 {
-                    // An exception part-way through leaves the earlier instances added and
-                    // inserted and the later ones untouched.
+                    // Every current ID is added first, so an exception part-way through leaves
+                    // the earlier instances inserted and the later ones not inserted.
+                    foundSuspendedInstances.UnionWith(suspendedInstances.Select(i => i.ID));
+
                     foreach (var instance in suspendedInstances)
                     {
                         // Every current instance is added, new or already saved, because Clear
