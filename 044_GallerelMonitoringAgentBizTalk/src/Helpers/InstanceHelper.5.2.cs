@@ -141,9 +141,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
           break;
       }
 
-      // This is also true when the list holds exactly CsvExportMaxRows items, so a full list that
-      // was not actually cut still gets the marker row.
-      if (rowCount >= CsvExportMaxRows)
+      // This is true only when the list holds more than CsvExportMaxRows items, so the marker row
+      // appears only when rows were actually left out.
+      if (overview.Count > CsvExportMaxRows)
       {
         // Must match the header columns: Name, Application, Description and the two "Last
         // modified" columns give 5, and audit adds "Last operation" and "Last modified by" for 7.
