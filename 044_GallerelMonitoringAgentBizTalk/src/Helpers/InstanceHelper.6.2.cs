@@ -67,7 +67,7 @@ public partial class InstanceHelper : BaseHelper
 
         // The application name goes into the file name exactly as it is, and a null name leaves
         // just the prefix and extension.
-        return GetCsvFile(sw.ToString(), "SuspendedInstancesHistory-" + viewModel.ApplicationName + ".csv");
+        return GetCsvFile(sw.ToString(), "SuspendedInstancesHistory-" + viewModel?.ApplicationName + ".csv");
     }
 
     /// <summary>
@@ -126,7 +126,7 @@ public partial class InstanceHelper : BaseHelper
         // marked only when instances were left out.
         if (viewModel.SuspendedInstances.Count > rowCount)
         {
-            WriteTruncationRow(csv, 14);
+            WriteTruncationRow(csv, 13);
         }
     }
 }
