@@ -122,7 +122,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 WriteBizTalkOverviewRow(csv, item);
 
                 // Check CSV row limit to prevent memory exhaustion
-                if (++rowCount >= CsvExportMaxRows) {
+                if (++rowCount >= CsvExportMaxRows && rowCount < overview.Count) {
                     // Add truncation marker as final row
                     var toalColumnsCountInCsv = _settings.AuditIsEnabled ? 7 : 5;
                     // The count of 7 or 5 matches the header width with or without the two audit
