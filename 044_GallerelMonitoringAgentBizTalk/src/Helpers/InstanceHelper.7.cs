@@ -61,7 +61,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             return GetCsvFile(
                 stringWriter.ToString(),
-                "SuspendedInstancesHistory-" + viewModel.ApplicationName + ".csv");
+                "SuspendedInstancesHistory-" + viewModel?.ApplicationName + ".csv");
         }
 
         private static void WriteCsvHeaderForSuspendedInstances(
@@ -110,8 +110,8 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     break;
             }
 
-            // Add truncation notice if we hit the limit
-            if (rowCount >= CsvExportMaxRows)
+            // Add truncation notice if rows were left out
+            if (viewModel.SuspendedInstances.Count > CsvExportMaxRows)
             {
                 // Runs after the loop, so the notice is always the last row.
                 WriteTruncationRow(csv, 14);
