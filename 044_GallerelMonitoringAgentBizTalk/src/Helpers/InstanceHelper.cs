@@ -96,7 +96,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 				if (s.CreationTime.ToUniversalTime() > dateTimeTo) continue;
 				// The match is a case-insensitive substring test; for example, the filter
 				// "Timeout" keeps an instance whose error reads "Connection TIMEOUT expired".
-				if (errorFilter != null && !s.ErrorDescription.ToLower().Contains(errorFilter)) continue;
+				if (errorFilter != null && (s.ErrorDescription == null || !s.ErrorDescription.ToLower().Contains(errorFilter))) continue;
 
 				filteredList.Add(s);
 			}
@@ -147,9 +147,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 			{
 				if (currentInstance.Messages == null)
 				{
-					throw new ArgumentException(
-						$"The Activity Identity \'{activityIdentity}\' must be a valid Guid. Please enter a valid Guid and retry the sync operation.",
-						nameof(activityIdentity));
+					continue;
 				}
 
 				// The messages are copied to a list before they are scanned; the search returns on
