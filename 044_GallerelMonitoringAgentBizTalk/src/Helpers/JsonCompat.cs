@@ -1,5 +1,5 @@
 /*
- * Serializes any object to JSON text through a JObject, passing an empty converter array so that
+ * Serializes any object to JSON text through a JToken, passing an empty converter array so that
  * only the requested formatting applies.
  */
 using Newtonsoft.Json;
@@ -13,7 +13,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
         internal static string ToJson(object value, Formatting formatting)
         {
-            return JObject.FromObject(value).ToString(formatting, NoConverters);
+            return JToken.FromObject(value).ToString(formatting, NoConverters);
         }
     }
 }
