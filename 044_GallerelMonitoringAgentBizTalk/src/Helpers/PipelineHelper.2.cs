@@ -207,9 +207,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                         if (btsPipeline.Tracking.HasFlag(PipelineTrackingTypes.BeforePipelineExecution)
                             || btsPipeline.Tracking.HasFlag(PipelineTrackingTypes.BeforeSendPortSend))
                         {
-                            // Keeps only bits inside BeforeAndAfter; whether that clears anything
-                            // depends on that enum's value.
-                            btsPipeline.Tracking = btsPipeline.Tracking & PipelineTrackingTypes.BeforeAndAfter;
+                            // Clears the before flags and keeps all other bits.
+                            btsPipeline.Tracking = btsPipeline.Tracking & ~(PipelineTrackingTypes.BeforePipelineExecution |
+                                                                            PipelineTrackingTypes.BeforeSendPortSend);
 
                             btsCatalog.SaveChanges();
 
