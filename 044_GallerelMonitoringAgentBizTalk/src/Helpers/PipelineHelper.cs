@@ -180,7 +180,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     // Masking with the two event flags keeps whichever of them are set and drops
                     // everything else. For example, ServiceStartEnd with InboundMessageBody
                     // becomes ServiceStartEnd alone.
-                    if (pipeline.Tracking.HasFlag(PipelineTrackingTypes.ServiceStartEnd) || pipeline.Tracking.HasFlag(PipelineTrackingTypes.MessageSendReceive))
+                    if (pipeline.Tracking.HasFlag(PipelineTrackingTypes.InboundMessageBody) || pipeline.Tracking.HasFlag(PipelineTrackingTypes.OutboundMessageBody))
                     {
                         // Clear Message body tracking
                         pipeline.Tracking = pipeline.Tracking & (PipelineTrackingTypes.ServiceStartEnd | PipelineTrackingTypes.MessageSendReceive);
