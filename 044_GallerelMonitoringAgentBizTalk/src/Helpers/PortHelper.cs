@@ -386,7 +386,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             detailedInformation.Add(new PropertyObject { Name = "EncryptionCert.ShortName)", Value = encryptionCert.ShortName });
             detailedInformation.Add(new PropertyObject { Name = "EncryptionCert.LongName)", Value = encryptionCert.LongName });
             detailedInformation.Add(new PropertyObject { Name = "EncryptionCert.ThumbPrint)", Value = encryptionCert.ThumbPrint });
-            detailedInformation.Add(new PropertyObject { Name = "EncryptionCert.ThumbPrint)", Value = Enum.GetName(typeof(CertUsageType), encryptionCert.UsageType) });
+            detailedInformation.Add(new PropertyObject { Name = "EncryptionCert.UsageType)", Value = Enum.GetName(typeof(CertUsageType), encryptionCert.UsageType) });
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             ProcessSecondaryTransport(sp.SecondaryTransport, detailedInformation);
 
-            detailedInformation.Add(new PropertyObject { Name = "Send pipeline data", Value = Enum.GetName(typeof(PortStatus), sp.Status) });
+            detailedInformation.Add(new PropertyObject { Name = "Status", Value = Enum.GetName(typeof(PortStatus), sp.Status) });
             detailedInformation.Add(new PropertyObject { Name = "Stop sending on failure", Value = sp.StopSendingOnFailure.ToString() });
         }
 
