@@ -221,7 +221,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             {
                 new SchemaCheckbox("Tracking.OneWaySendPorts.Enabled", "Enable tracking for matching one-way Send ports", "When checked, the agent automatically set the tracking for matching one-way Send ports according to the specification"),
                 new SchemaInput("Tracking.OneWaySendPorts.Description", FieldType.text, "Description", "User-friendly description for this tracking configuration"),
-                new SchemaRepeat("Tracking.OneWaySendPorts.Settings", "Tracking configurations", "List of Tracking configurations",RepeatTrackingOneWaySchema("RegEx expression", "OneWaySend"), new OneWayReceivePortTrackingsSetting(){Enabled = true, Filters = new List<BizTalkFilter>(), AfterReceivePipeline = true, BeforeReceivePipeline = true, TrackPropertiesAfterReceivePipeline = true, TrackPropertiesBeforeReceivePipeline = true})
+                new SchemaRepeat("Tracking.OneWaySendPorts.Settings", "Tracking configurations", "List of Tracking configurations",RepeatTrackingOneWaySchema("RegEx expression", "OneWaySend"), new OneWaySendPortTrackingsSetting(){Enabled = true, Filters = new List<BizTalkFilter>(), AfterSendPipeline = true, BeforeSendPipeline = true, TrackPropertiesAfterSendPipeline = true, TrackPropertiesBeforeSendPipeline = true})
             };
         }
 
