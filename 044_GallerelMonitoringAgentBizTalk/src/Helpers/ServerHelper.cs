@@ -54,8 +54,11 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 {
                     try
                     {
-                        regKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, server.Name).OpenSubKey(@"SOFTWARE\Microsoft\Biztalk Server\3.0")
-                            ;
+                        using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, server.Name))
+                        {
+                            regKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Biztalk Server\3.0")
+                                ;
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -81,6 +84,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     // Path.Combine below then throws, so the outer catch marks the server as
                     // failed.
                     string btInstLocation = (string)regKey.GetValue("InstallPath");
+                    regKey.Dispose();
                     LogDebug($"CreateServer() - BizTalk installation path '{btInstLocation}' for server '{serverName}' from registry");
 
                     // The install path is stored only when one of these health checks needs it, so
@@ -126,7 +130,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                         {
                             // This lambda never sets Status. A failure here shows up only as
                             // regKey staying null.
-                            regKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, server.Name).OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                            using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, server.Name))
+                            {
+                                regKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -143,6 +150,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     if (regKey != null)
                     {
                         string winDir = (string)regKey.GetValue("PathName");
+                        regKey.Dispose();
 
                         LogDebug($"CreateServer() - Windows installation path for '{serverName}': '{winDir}'");
                         server.WinDir = winDir;
@@ -535,9 +543,8 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 var parsed = ParseNumericInstallDate(numeric);
                 if (parsed.HasValue)
                 {
-                    // Any positive value from the numeric parser wins, so "20240115" read as text
-                    // is turned into a file time near year 1601 and the yyyyMMdd branch below is
-                    // never reached for it.
+                    // Any value from the numeric parser wins. A yyyyMMdd text such as "20240115"
+                    // gives no numeric value and goes on to the branch below.
                     return parsed;
                 }
             }
@@ -592,10 +599,10 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                 return null;
             }
 
-            // The numeric value is tried as a Windows file time first. Any positive value below
-            // the DateTime.MaxValue file time passes this test, so the Unix branches below are
-            // reached only when FromFileTimeUtc throws.
-            if (numericValue > DateTime.MinValue.ToFileTimeUtc() && numericValue < DateTime.MaxValue.ToFileTimeUtc())
+            // The numeric value is tried as a Windows file time first. Only values from the Unix
+            // epoch as a file time up to the DateTime.MaxValue file time pass this test, so
+            // smaller values go on to the Unix branches below.
+            if (numericValue >= DateTimeOffset.FromUnixTimeSeconds(0).UtcDateTime.ToFileTimeUtc() && numericValue < DateTime.MaxValue.ToFileTimeUtc())
             {
                 try
                 {
