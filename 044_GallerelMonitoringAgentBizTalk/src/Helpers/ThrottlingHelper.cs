@@ -137,9 +137,9 @@ internal class ThrottlingHelper: BaseHelper
                 {
                     var statistic = (ThrottlingStatistic)history[i];
                     allThrottlingStatistics.Add(statistic);
-                    // Keeps samples older than the cutoff; if none are older, every sample is
+                    // Keeps samples at or after the cutoff; if none are that recent, every sample is
                     // counted instead.
-                    if (statistic.LogDateTime < logWatchMinutes)
+                    if (statistic.LogDateTime >= logWatchMinutes)
                         filteredStatistics.Add(statistic);
                 }
             }
