@@ -294,7 +294,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Models.Metrics
         /// </summary>
         public static DateTime GetEach15Min(DateTime now)
         {
-            return now.AddMinutes(-((now.Minute - 8) % 15));
+            return now.AddMinutes(-((((now.Minute - 8) % 15) + 15) % 15));
         }
 
         /// <summary>
