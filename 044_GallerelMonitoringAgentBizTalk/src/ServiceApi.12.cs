@@ -499,7 +499,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
                                 TotalDisabledReceiveLocations = disabledReceiveLocations,
                                 TotalDisabledSendPorts = disabledSendPorts,
                                 HostsStopped = hostsStopped,
-                                DisabledClassTotalHosts = disabledReceiveLocations > 0 ? "danger" : string.Empty,
+                                DisabledClassTotalHosts = hostsStopped > 0 ? "danger" : string.Empty,
                                 TotalDisabledSendPortGroups = disabledSendPortGroups,
                                 TotalDisabledOrchestrations = disabledOrchestrations,
                                 TotalSuspendedInstances = suspendedInstancesCount,
