@@ -686,9 +686,9 @@ namespace Gallerel.MonitoringAgent.BizTalk
                         );
                     }
 
-                    // This action lists only resourceName and categoryName as fields, unlike the
-                    // resumable block's Terminate all, which also lists applicationName and
-                    // userIdentity. A client can only send the fields an action declares.
+                    // This action lists the same fields as the resumable block's Terminate all,
+                    // including applicationName and userIdentity. A client can only send the fields
+                    // an action declares.
                     oActions.Add(new Action()
                         {
                             ActionId = Guid.Parse("fd6d00cd-927f-1234-be10-8c74d7571901"),
@@ -698,7 +698,10 @@ namespace Gallerel.MonitoringAgent.BizTalk
                             Method = "POST",
                             Fields =
                             [
-                                resourceName, categoryName
+                                resourceName,
+                                categoryName,
+                                applicationName,
+                                userIdentity
                             ]
                         }
                     );
