@@ -205,6 +205,9 @@ namespace Gallerel.MonitoringAgent.BizTalk
         /// <remarks>Response format - <see cref="DynamicValueResponse"/>.</remarks>
         public ApiCollection LoadDynamicValues(string dynamicValueActionJson)
         {
+            if (!IsAuthenticated())
+                return Response_Unauthorized();
+
             var dynamicValues = JsonConvert.DeserializeObject<DynamicValueAction>(dynamicValueActionJson);
 
             // HTTP/400 - Bad request not handled explicitly.
