@@ -1007,11 +1007,11 @@ public class ActionsController : ActionsControllerGenerated
             var view = settings.Monitoring.NonEventViews.FirstOrDefault(v => v.Name == resourceName)
                        ?? throw new InvalidOperationException($"Failed to find the 'Full Interval' configuration '{resourceName}'.");
 
-            // The payload's TimeSpan is stored as posted (still URL-encoded), while it was checked
-            // above in decoded form.
+            // The payload's TimeSpan is stored in decoded form, the same form that was checked
+            // above.
             view.Description = payload.Description;
             view.TimeConfiguration ??= new NonEventTimeConfiguration();
-            view.TimeConfiguration.TimeSpan = payload.TimeSpan;
+            view.TimeConfiguration.TimeSpan = UrlEncodedToString(payload.TimeSpan);
             view.TimeConfiguration.Warning ??= new MinMax();
             view.TimeConfiguration.Warning.Min = payload.WarningMin;
             view.TimeConfiguration.Warning.Max = payload.WarningMax;
