@@ -903,7 +903,7 @@ public class ActionsController : Gallerel.SourceGenerators.ActionControllerBase.
 
       view.Description = threshold.Description;
       view.TimeConfiguration ??= new NonEventTimeConfiguration();
-      view.TimeConfiguration.TimeSpan = threshold.TimeSpan;
+      view.TimeConfiguration.TimeSpan = UrlEncodedToString(threshold.TimeSpan);
       view.TimeConfiguration.Warning ??= new MinMax();
       view.TimeConfiguration.Warning.Min = threshold.WarningMin;
       view.TimeConfiguration.Warning.Max = threshold.WarningMax;
