@@ -390,6 +390,7 @@ public abstract class MonitorViewCollectorBase<TView, TResult> : IDataCollector<
             // durations against the same instant.
             var clock = CycleClock.FromTimeProvider(_timeProvider);
             OnCycleStarting(clock);
+            var configSnapshot = _monitoringConfigSnapshot;
             var config = _monitoringConfig;
             // Disabled views never enter the lifecycle cycle, so they are neither collected nor
             // marked as seen.
@@ -401,7 +402,7 @@ public abstract class MonitorViewCollectorBase<TView, TResult> : IDataCollector<
             cycle = _resourceLifecycleTracker.NewCycle(views, view => view.ConfigurationId);
             // Re-taken every cycle from the configuration this cycle actually uses, so Reload
             // compares against what is running.
-            _monitoringConfigSnapshot = ConfigurationSnapshot.Of(config);
+            Interlocked.CompareExchange(ref _monitoringConfigSnapshot, ConfigurationSnapshot.Of(config), configSnapshot);
 
             // An empty view list still counts as success. The finally block then sends the
             // first-cycle sentinels, or on later cycles hands this empty cycle to the
@@ -725,7 +726,7 @@ public abstract class MonitorViewCollectorBase<TView, TResult> : IDataCollector<
         // Evaluated false, which is what HasEvaluatedState reports to the derived collectors.
         _lastEmissionByConfiguration[result.ConfigurationId] = new ConfigurationEmission(
             key,
-            result.Outcome is not (CollectorOutcome.StartupTriggerSuppressed or CollectorOutcome.EvaluationError)
+            result.Outcome is not (CollectorOutcome.StartupTriggerSuppressed or CollectorOutcome.InvalidSettingsSuppressed or CollectorOutcome.EvaluationError)
                 && !IsConfigurationVerdict(result));
     }
 
