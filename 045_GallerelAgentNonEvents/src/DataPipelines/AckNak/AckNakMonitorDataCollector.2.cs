@@ -184,9 +184,9 @@ public sealed class AckNakMonitorDataCollector(
 
         // Groups the cache vouches for are projected from the overview numbers
         // without the per-group round trip; everything else keeps its query.
-        List<LazyGroupQuery> queries = lazyQueries
-            .Where(query => !_groupHealth.IsHealthy(name, AckNakHelper.GetGroupByValues(query.Values), query.NumberOfEvents, query.LastLogDateTime))
-            .ToList();
+        ILookup<bool, LazyGroupQuery> cached = lazyQueries
+            .ToLookup(query => _groupHealth.IsHealthy(name, AckNakHelper.GetGroupByValues(query.Values), query.NumberOfEvents, query.LastLogDateTime));
+        List<LazyGroupQuery> queries = cached[false].ToList();
 
         // The first query group that is already past the Error threshold decides
         // the evaluation, before a response is even fetched for it. Its health
@@ -214,7 +214,15 @@ public sealed class AckNakMonitorDataCollector(
         // over the Error threshold still decides the view.
         queries = SkipGroupsOnIgnoreDates(view, queries, clock);
 
-        List<AckNakCorrelationGroup> groups = [];
+        List<AckNakCorrelationGroup> groups = cached[true]
+            .Select(query => new AckNakCorrelationGroup
+            {
+                Values = query.Values,
+                EventCount = query.NumberOfEvents,
+                FirstLogDateTime = query.FirstLogDateTime,
+                LastLogDateTime = query.LastLogDateTime
+            })
+            .ToList();
         List<int> eventCounts = [];
         int recorded = 0;
 
