@@ -101,11 +101,10 @@ public sealed class AgentHeartbeatDataCollector : Gallerel.Libraries.Agent.Abstr
     {
         System.ArgumentNullException.ThrowIfNull(settings);
 
-        // Unlike the constructor, reload applies no defaults; a null Monitoring section throws
-        // here, after the first two fields are already updated.
+        // As in the constructor, a missing Monitoring section falls back to the minimum interval.
         _enabled = settings.LongRunningQueryWarningEnabled;
         _thresholdSeconds = settings.LongRunningQueryDurationWarning;
-        _globalIntervalInSeconds = settings.Monitoring.IntervalInSeconds;
+        _globalIntervalInSeconds = settings.Monitoring?.IntervalInSeconds ?? MinimumIntervalSeconds;
 
         _logger.LogInformation("Agent heartbeat collector settings reloaded");
     }
