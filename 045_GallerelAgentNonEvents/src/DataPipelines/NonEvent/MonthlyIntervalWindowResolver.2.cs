@@ -69,5 +69,5 @@ public static class MonthlyIntervalWindowResolver
 	/// gives 29. A positive day is clamped, so 31 gives 30.
 	/// </summary>
 	private static int ResolveMonthlyDay(int day, int daysInMonth) =>
-			day <= 0 ? daysInMonth + (1 + day) : Math.Min(day, daysInMonth);
+			day <= 0 ? Math.Max(1, daysInMonth + (1 + day)) : Math.Min(day, daysInMonth);
 }
