@@ -291,10 +291,10 @@ public static class PartialIntervalWindowResolver
     private static List<DateTime> DayOfWeekDateTimes(DateTime start, DateTime end, DayOfWeek selectedDay)
     {
         var days = new List<DateTime>();
-        // Rounding up includes a partial trailing day. For example, a range of 2.5 days checks
-        // three candidates: end, end-1 and end-2. An empty or reversed range gives zero or fewer
-        // iterations and so no days.
-        var daysInRange = (int)Math.Ceiling((end - start).TotalDays);
+        // Counting calendar dates includes partial leading and trailing days. For example, a range
+        // from Monday 23:00 to Wednesday 01:00 checks three candidates: end, end-1 and end-2. An
+        // empty or reversed range gives zero iterations and so no days.
+        var daysInRange = end > start ? (end.Date - start.Date).Days + 1 : 0;
 
         for (var dayCounter = 0; dayCounter < daysInRange; dayCounter++)
         {
