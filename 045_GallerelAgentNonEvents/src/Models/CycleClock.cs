@@ -136,7 +136,7 @@ namespace Gallerel.Agent.NonEvents.Models
         {
             get
             {
-                DateTime nextMidnightLocal = Local.Date.AddDays(1);
+                DateTime nextMidnightLocal = DateTime.SpecifyKind(Local.Date.AddDays(1), DateTimeKind.Unspecified);
                 // In a zone that falls back from 01:00 to midnight, the larger offset picks the
                 // first midnight: with +2/+1 that is 22:00 UTC rather than 23:00 UTC.
                 DateTimeOffset nextMidnight = Zone.IsAmbiguousTime(nextMidnightLocal)
