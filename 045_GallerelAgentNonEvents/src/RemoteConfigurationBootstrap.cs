@@ -80,9 +80,10 @@ public static class RemoteConfigurationBootstrap {
         // One client serves both the GET probe and the PUT. The handler factory is called once
         // here, and its handler is disposed with the client. A request that exceeds the 10-second
         // timeout surfaces as a `TaskCanceledException`, which the retry loop catches.
-        using var httpClient = httpMessageHandlerFactory is null
+        var httpMessageHandler = httpMessageHandlerFactory?.Invoke();
+        using var httpClient = httpMessageHandler is null
             ? new HttpClient { Timeout = TimeSpan.FromSeconds(10) }
-            : new HttpClient(httpMessageHandlerFactory(), disposeHandler: true) { Timeout = TimeSpan.FromSeconds(10) };
+            : new HttpClient(httpMessageHandler, disposeHandler: true) { Timeout = TimeSpan.FromSeconds(10) };
 
         // The token client and token service exist only when credentials were read. Without
         // credentials, every request goes out with no `Authorization` header.
