@@ -207,6 +207,13 @@ public static class AckNakDiagnosticsBuilder
                 : "Endpoint matching is off for this configuration, so this list is not compared.";
         }
 
+        if (string.IsNullOrWhiteSpace(expectedEvent.EndPointId))
+        {
+            voided = true;
+
+            return "This step has no Endpoint Id list, so the endpoint filter is voided and the step matches on Message Type alone.";
+        }
+
         // A list that does not parse voids the filter rather than matching nothing, so the step
         // falls back to Message Type alone.
         if (AckNakHelper.TryParseEndpointIds(expectedEvent.EndPointId, out var endpointIds))
