@@ -237,7 +237,7 @@ public static class AckNakSegmentsPreviewScenarios
         {
             Id = 3,
             Name = "3 · Second Delsvar acknowledged far too late — Error",
-            Summary = "The 09:15 Kvittens is 70 min past Delsvar #2's 10 min error deadline, but the Delsvar segment is evaluated first and takes it anyway — as a very late acknowledgement. That leaves the Slutsvar with nothing to close on, so both segments fail.",
+            Summary = "The 09:15 Kvittens is 60 min past Delsvar #2's 10 min error deadline, but the Delsvar segment is evaluated first and takes it anyway — as a very late acknowledgement. That leaves the Slutsvar with nothing to close on, so both segments fail.",
             EvaluatedAt = "11:00:00"
         };
 
