@@ -950,7 +950,7 @@ internal static class AckNakSegmentsReportBuilder
 
     /// <summary>Formats an instant in the cycle's local time, to whole seconds; empty when <c>null</c>.</summary>
     private static string FormatLocalTime(DateTimeOffset? instant, CycleClock clock) => instant is { } value
-        ? clock.LocalOf(value).ToString("yyyy-MM-dd HH:mm:ss")
+        ? clock.LocalOf(value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
         : string.Empty;
 
     /// <summary>Formats an instant with its own UTC offset, for machine-readable attributes; empty when <c>null</c>.</summary>
