@@ -87,6 +87,8 @@ public static class AckNakSegmentsVisualizer
                     Order = expected.Order,
                     IdentificationType = expected.IdentificationType,
                     MessageTypes = expected.MessageTypes,
+                    SearchFieldName = expected.SearchFieldName,
+                    ValueSought = expected.ValueSought,
                     EndPointId = view.EndPointMatching ? expected.EndPointId : null,
                     WarningTimeSpan = expected.WarningTimeSpan,
                     ErrorTimeSpan = expected.ErrorTimeSpan,
