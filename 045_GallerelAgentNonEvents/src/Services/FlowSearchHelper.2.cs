@@ -52,8 +52,8 @@ public static class FlowSearchHelper
 
       // First create a Uri object from the baseView.URI //
       var uri = CreateUri(baseView);
-      // ParseQueryString decodes the values, so every value appended to sb below is decoded; only
-      // searchJson is encoded again.
+      // ParseQueryString decodes the values, so every value is encoded again when it is appended to
+      // sb below.
       NameValueCollection queryParameters = System.Web.HttpUtility.ParseQueryString(uri.Query);
 
       var sb = new StringBuilder("?");
@@ -168,10 +168,10 @@ public static class FlowSearchHelper
          case "logviewid":
             // The view's LogViewId is set from the URI as a side effect of rebuilding it.
             baseView.LogViewId = value; // Update the LogViewId //
-            sb.Append(key).Append('=').Append(value);
+            sb.Append(key).Append('=').Append(System.Net.WebUtility.UrlEncode(value));
             break;
          default:
-            sb.Append(key).Append('=').Append(value);
+            sb.Append(key).Append('=').Append(System.Net.WebUtility.UrlEncode(value));
             break;
       }
    }
