@@ -243,15 +243,15 @@ public static class FlowSearchHelper
                 baseView.LogViewId = value;
                 sb.Append(key)
                     .Append("=")
-                    .Append(value);
+                    .Append(WebUtility.UrlEncode(value));
                 break;
 
             default:
-                // ParseQueryString has already URL-decoded this value, and it is appended without
-                // encoding it again.
+                // ParseQueryString has already URL-decoded this value, so it is encoded again
+                // before it is appended.
                 sb.Append(key)
                     .Append("=")
-                    .Append(value);
+                    .Append(WebUtility.UrlEncode(value));
                 break;
         }
     }
