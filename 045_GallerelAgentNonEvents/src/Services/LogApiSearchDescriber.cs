@@ -181,7 +181,7 @@ public static class LogApiSearchDescriber
         viewModel.PostGroupFilters = DescribePostGroupFilterGroups(root["PostGroupFilterGroups"], names);
 
         viewModel.GroupBy = string.Join(" | ", Items(root["GroupBy"], type: JTokenType.Integer)
-            .Select(groupBy => names.FieldName(groupBy)));
+            .Select(groupBy => names.FieldName(new JObject(new JProperty("Id", groupBy)))));
 
         // Data sources are listed with or without a Log View; only how their ids are named and the
         // hint below depend on it.
