@@ -532,11 +532,15 @@ public class NonEventDiagnosticsService(IOptionsSnapshot<AgentSettingsModel> set
                 // sliding-window row is added.
                 var (intervalType, slidingWindow, intervalText, scheduleText) = NonEventsViewModelService.DeterminePartialIntervalTypeInfo(interval);
 
-                // Asserts that the view has a time configuration, here and again in the planner
-                // call, unlike the Full Interval branch, which checks it.
+                // A Partial Interval without time configuration is rejected, as in the Full
+                // Interval branch, since its span and its planner input come from there.
+                var timeConfiguration = view.TimeConfiguration ??
+                                        throw new NonEventsConfigurationException(
+                                            $"The '{categoryName}' configuration '{resourceName}' has no time configuration.");
+
                 List<NonEventDiagnosticsSetting> settings =
                 [
-                    Setting("Search time span", view.TimeConfiguration!.TimeSpan),
+                    Setting("Search time span", timeConfiguration.TimeSpan),
                     Setting("Interval type", intervalType),
                     Setting(NonEventsViewModelService.IsMultipleDaysType(interval.Type) ? "Weekdays" : "Interval", scheduleText),
                     Setting("Start / End time (agent host time)", $"{interval.Start?.Time} - {interval.End?.Time}")
@@ -548,7 +552,7 @@ public class NonEventDiagnosticsService(IOptionsSnapshot<AgentSettingsModel> set
                 // Clear Time is added last, so it follows the optional sliding-window row.
                 settings.Add(Setting("Clear Time", $"{interval.ClearDate?.ToString("u", CultureInfo.InvariantCulture) ?? "not set"}"));
 
-                var plan = NonEventWindowPlanner.PlanPartial(view.TimeConfiguration!, interval, clock, false);
+                var plan = NonEventWindowPlanner.PlanPartial(timeConfiguration, interval, clock, false);
 
                 // The partial interval's own thresholds and clear time apply, not the view's.
                 return new(NonEventDiagnosticsFamily.PartialInterval, view, interval, plan, interval.Warning, interval.Error,
