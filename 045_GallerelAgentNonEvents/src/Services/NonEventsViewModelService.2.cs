@@ -82,6 +82,14 @@ public class NonEventsViewModelService : INonEventsViewModelService
         "No correlation group in this window matches the filter. Clear it, or tick 'Also show groups with no expected events', "
         + "to see more of what the Log View holds — this empty result is the filter's doing, not proof that nothing was logged.";
 
+    /// <summary>
+    /// Shown when a lazy search is filtered afterwards by a filter box the server cannot express,
+    /// once the page was cut.
+    /// </summary>
+    private const string DiagnosticsBoxFilterPaginationNotice =
+        "The endpoint id box is matched after the page is cut: " +
+        "the page links below count the groups the search selected, not the listed ones — a page can therefore hold fewer rows than the page size.";
+
     private const string DiagnosticsNoChainGroupsMessage =
         "No correlation group in this window holds an event under any Message Type the configuration names. "
         + "Tick 'Also show groups with no expected events' to list every group the Log View holds — "
@@ -211,8 +219,8 @@ public class NonEventsViewModelService : INonEventsViewModelService
             IgnoreDates = GetIgnoreDates(timeConfiguration.IgnoreDates),
             SearchTimeSpan = new SearchTimeSpanViewModel
             {
-                FromDateTime = fromOffset.DateTime.ToUniversalTime(),
-                ToDateTime = toOffset.DateTime.ToUniversalTime()
+                FromDateTime = fromOffset.UtcDateTime,
+                ToDateTime = toOffset.UtcDateTime
             },
             LogViewIdHrefQuery = BuildLogViewHrefQuery(searchJson),
             LogViewIdHref = BuildLogViewHref(view.LogViewId)
@@ -266,7 +274,7 @@ public class NonEventsViewModelService : INonEventsViewModelService
             IgnoreDates = GetIgnoreDates(timeConfiguration.IgnoreDates),
             Settings = new FullIntervalEditSettings
             {
-                SearchTimeSpan = new SearchTimeSpanViewModel { FromDateTime = fromOffset.DateTime, ToDateTime = toOffset.DateTime },
+                SearchTimeSpan = new SearchTimeSpanViewModel { FromDateTime = fromOffset.UtcDateTime, ToDateTime = toOffset.UtcDateTime },
                 Name = view.Name ?? string.Empty,
                 Description = view.Description ?? string.Empty,
                 AuthenticationMethod = GetAuthenticationMethodName(view.AuthenticationType),
@@ -771,7 +779,7 @@ public class NonEventsViewModelService : INonEventsViewModelService
             var chainCutPage = filter.SelectsChainGroups && !pushChain;
 
             // A non-lazy search filters every selection after the cut; a lazy search cuts after
-            // the sent selection, so only a chain selection run here alone needs the lazy notice.
+            // the sent selection, so a selection that was not sent needs a lazy notice.
             if (!lazy && (boxesCutPage || chainCutPage))
             {
                 viewModel.FilterPaginationNotice = DiagnosticsFilterPaginationNotice;
@@ -779,6 +787,10 @@ public class NonEventsViewModelService : INonEventsViewModelService
             else if (lazy && chainCutPage && !boxesCutPage)
             {
                 viewModel.FilterPaginationNotice = DiagnosticsChainFilterPaginationNotice;
+            }
+            else if (lazy && boxesCutPage)
+            {
+                viewModel.FilterPaginationNotice = DiagnosticsBoxFilterPaginationNotice;
             }
 
             // An empty result the filter made is said so; an empty, unfiltered page needs no sentence.
@@ -1147,7 +1159,7 @@ public class NonEventsViewModelService : INonEventsViewModelService
                 ? new List<AckNakReportGroup>()
                 : lazy
                     ? await FetchLazyGroupsAsync(view, search, valuelessGroupLabel, cancellationToken).ConfigureAwait(false)
-                    : ToReportGroups(search.Groups);
+                    : ToReportGroups(search.Groups, valuelessGroupLabel);
 
             return (groups, messageTypeUrlFormat, groupByFields, searchJson, utcNow, fromDate, toDate);
         }
@@ -1177,10 +1189,10 @@ public class NonEventsViewModelService : INonEventsViewModelService
         return message;
     }
 
-    private static List<AckNakReportGroup> ToReportGroups(List<FlowSearchResultGroupBy>? groups) =>
+    private static List<AckNakReportGroup> ToReportGroups(List<FlowSearchResultGroupBy>? groups, string valuelessGroupLabel) =>
         (groups ?? [])
         .Select(group => new AckNakReportGroup(
-            string.Join(" | ", group.Values ?? []),
+            (group.Values ?? []).Any() ? string.Join(" | ", group.Values ?? []) : valuelessGroupLabel,
             (group.Events ?? []).Cast<FlowSearchResultEvent>().ToList()))
         .ToList();
 
