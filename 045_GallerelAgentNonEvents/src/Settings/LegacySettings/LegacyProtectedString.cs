@@ -77,12 +77,14 @@ public sealed class LegacyProtectedStringConverter : JsonConverter<LegacyProtect
 							// value under either key counts as no value.
 							if (encrypted is null)
 							{
-								// A key whose value is an object or array is not skipped, so its
-								// inner tokens are walked by the loop above.
+								// A key whose value is an object or array is skipped below, so its
+								// inner tokens are not walked by the loop above.
 								encrypted = reader.TokenType == JsonTokenType.String
 									? reader.GetString()
 									: null;
 							}
+
+							reader.Skip();
 						}
 						else
 						{
