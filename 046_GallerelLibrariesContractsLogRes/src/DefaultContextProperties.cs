@@ -43,7 +43,7 @@ public struct DefaultContextProperties
                             // StringComparer.Ordinal makes lookups exact:
                             // "ExtendedProperties/1.0#logtext" is not found, while the exact
                             // LogText value is.
-                            keysCaseSensitive = new HashSet<string>(StringComparer.Ordinal);
+                            HashSet<string> keys = new HashSet<string>(StringComparer.Ordinal);
 
                             // Static|Public selects only public static fields, so the private
                             // cache fields, the lock and the two properties are left out.
@@ -53,8 +53,10 @@ public struct DefaultContextProperties
                             {
                                 // HashSet.Add ignores a value already present, so two fields
                                 // holding the same key give one entry.
-                                keysCaseSensitive.Add(key);
+                                keys.Add(key);
                             }
+
+                            keysCaseSensitive = keys;
                         }
                     }
                 }
@@ -85,14 +87,16 @@ public struct DefaultContextProperties
                             // OrdinalIgnoreCase lets "extendedproperties/1.0#LOGTEXT" match the
                             // LogText key; this comparer is the only difference from
                             // KeysCaseSensitive.
-                            keysCaseInsensitive = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                            HashSet<string> keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                             foreach (string key in typeof(DefaultContextProperties).GetFields(BindingFlags.Static | BindingFlags.Public).Select(field => field.GetValue(null)).Cast<string>())
                             {
                                 // Keys that differ only in letter case collapse to one entry here
                                 // but stay separate in the case-sensitive set.
-                                keysCaseInsensitive.Add(key);
+                                keys.Add(key);
                             }
+
+                            keysCaseInsensitive = keys;
                         }
                     }
                 }
@@ -265,11 +269,11 @@ public struct DefaultContextProperties
     /// <summary>
     /// The keys case sensitive
     /// </summary>
-    private static HashSet<string> keysCaseSensitive = null;
+    private static volatile HashSet<string> keysCaseSensitive = null;
     /// <summary>
     /// The keys case insensitive
     /// </summary>
-    private static HashSet<string> keysCaseInsensitive = null;
+    private static volatile HashSet<string> keysCaseInsensitive = null;
     /// <summary>
     /// The keys lock
     /// </summary>
