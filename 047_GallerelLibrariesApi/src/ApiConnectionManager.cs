@@ -172,8 +172,17 @@ namespace Gallerel.Libraries.Api
         {
             var response = this.GetRequest(requestUri, query);
 
-            // No check on Body here: a failed request with an empty error body reaches the
-            // deserialiser as null.
+            // A failed request with an empty error body leaves Body null.
+            if(response.Body == null)
+            {
+                if(!allowNull)
+                {
+                    throw new NullReferenceException("Response Body is null");
+                }
+
+                return default(T);
+            }
+
             var apiCollection = JsonConvert.DeserializeObject<ApiCollection>(response.Body);
 
             if(apiCollection.Collection.Error != null && !allowNull)
@@ -597,15 +606,18 @@ namespace Gallerel.Libraries.Api
                         {
                             var encoding = Encoding.GetEncoding("UTF-8");
 
-                            var reader = new StreamReader(exceptionResponse.GetResponseStream(), encoding);
-
-                            apiResponse.Body = reader.ReadToEnd();
-
-                            reader.Close();
+                            using(var reader = new StreamReader(exceptionResponse.GetResponseStream(), encoding))
+                            {
+                                apiResponse.Body = reader.ReadToEnd();
+                            }
                         }
                     }
                     catch(Exception)
                     {
+                    }
+                    finally
+                    {
+                        exceptionResponse.Close();
                     }
                 }
             }
