@@ -29,6 +29,7 @@ namespace Gallerel.Libraries.Api.Extensions
 
             string fEtagBase64String = string.Empty;
 
+            using (sha1)
             using (var memoryStream = new MemoryStream())
             {
                 // The memory stream is never used; the hash is read from sha1.Hash after
@@ -88,6 +89,7 @@ namespace Gallerel.Libraries.Api.Extensions
 
             string fEtagBase64String = string.Empty;
 
+            using (sha1)
             using (var memoryStream = new MemoryStream())
             {
                 sha1.ComputeHash(objJsonBytes);
