@@ -27,9 +27,11 @@ namespace Gallerel.Libraries.Api.Helpers
             // token must use the same encoding.
             string stringToSign = Url.Encode(resourceUri) + "\n" + expiry;
 
-            var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(key));
-
-            string signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(stringToSign)));
+            string signature;
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(key)))
+            {
+                signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(stringToSign)));
+            }
 
             var cultureInfo = CultureInfo.InvariantCulture;
 
