@@ -427,9 +427,10 @@ public class LogicAppsActions : ActionStrategyBase
             // All three must match (short name, resource group and site) for the workflow to be
             // reported as using a specific configuration. Otherwise the "Global" text set above
             // stays.
-            var specific = subscriptionSettings.Workflows.SpecificWorkflowSettings.FirstOrDefault(wf => wf.ShortName == dbWorkflow.ShortName
-                                                                              && wf.ResourceGroupName == dbResourceGroup.Name
-                                                                              && wf.WebSite == dbWorkflow.WebSiteName);
+            var specific = subscriptionSettings.Workflows.SpecificWorkflowSettings.FirstOrDefault(wf => wf.ShortName.EqualsTo(dbWorkflow.ShortName)
+                                                                              && wf.ResourceGroupName.EqualsTo(dbResourceGroup.Name)
+                                                                              && (wf.WebSite.EqualsTo(dbWorkflow.WebSiteName)
+                                                                                  || (string.IsNullOrEmpty(wf.WebSite) && string.IsNullOrEmpty(dbWorkflow.WebSiteName))));
 
             if (specific != null)
             {
@@ -742,7 +743,7 @@ public class LogicAppsActions : ActionStrategyBase
             // is changed. Parsing uses the current culture.
             if (!string.IsNullOrWhiteSpace(functionThresholds.ClearDateTimeUTC) && !DateTime.TryParse(functionThresholds.ClearDateTimeUTC, out clearDateTime))
             {
-                return Response_InternalServerError("400", "Bad input", $"ClearDateTimeUTC is not a valid DateTime. ClearDateTimeUTC='{functionThresholds.ClearDateTimeUTC}'", uri);
+                return Response_BadRequest("400", "Bad input", $"ClearDateTimeUTC is not a valid DateTime. ClearDateTimeUTC='{functionThresholds.ClearDateTimeUTC}'", uri);
             }
 
             // The subscription settings are matched on the Azure id of the stored subscription,
@@ -935,8 +936,8 @@ public class LogicAppsActions : ActionStrategyBase
                                       uri);
             }
             
-            var dateTimeNow = DateTime.Now;
-            // When no "from" is given, the default is three months back from server local time.
+            var dateTimeNow = DateTime.UtcNow;
+            // When no "from" is given, the default is three months back from the current UTC time.
             // For example, run on 15 May gives 15 February.
             var filterDateTimeFrom = !string.IsNullOrEmpty(dateTimeFrom) ? TryParseUtcDateTimeToSearch(dateTimeFrom, true) : dateTimeNow.AddMonths(-3);
             // When no "to" is given, the default is now plus one day minus 10 ticks (1
