@@ -231,10 +231,8 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 
                 string? description = null;
 
-                // This lookup matches on resourceName with a case-sensitive equality, unlike
-                // Details, which matches resourceGroupName ignoring case; a name differing only in
-                // case leaves description null and UseGlobalLogging false here.
-                var resourceGroupSettings = subscriptionSettings.ResourceGroups.FirstOrDefault(rg => rg.Name == resourceName);
+                // Like Details, this lookup matches resourceGroupName ignoring case.
+                var resourceGroupSettings = subscriptionSettings.ResourceGroups.FirstOrDefault(rg => rg.Name.Compare(resourceGroupName, true));
 
                 if (resourceGroupSettings is not null)
                 {
@@ -291,7 +289,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
                         ExecutionCount = wf.FirstOrDefault(w => w.StatusCode == 7 /* Success*/)?.ExecutionCount == null ? 0 : wf.FirstOrDefault(w => w.StatusCode == 7 /* Success*/)!.ExecutionCount,
                         MaxInvocationCount = wf.Max(w => w.MaxInvocationCount),
                         TotalInvocationCount = wf.Sum(w => w.TotalInvocationCount),
-                        FailedExecutionCount = wf.FirstOrDefault(w => w.StatusCode != 7 /* Success*/)?.ExecutionCount == null ? 0 : wf.FirstOrDefault(w => w.StatusCode != 7 /* Success*/)!.ExecutionCount,
+                        FailedExecutionCount = wf.Where(w => w.StatusCode != 7 /* Success*/).Sum(w => w.ExecutionCount),
                         MaxDurationMilliseconds = wf.Max(w => w.MaxDuration),
                         MinDurationMilliseconds = wf.Min(w => w.MinDuration),
                         AvgDuration = $"{executionCount}".TryToReadableString(),
@@ -383,10 +381,9 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 
                 var dbWorkflows = await _workflowsDataAccess.SelectByResourceGroupIdAsync(dbResourceGroup.ResourceGroupId);
 
-                // Comparing counts is only a shortcut: workflowsWithStatistics holds one row per
-                // status, so counts can differ even when every workflow has statistics, and the
-                // All check then finds nothing to add.
-                if (dbWorkflows is not null && workflowsWithStatistics.Count != dbWorkflows.Count)
+                // workflowsWithStatistics holds one row per status, so the All check below decides
+                // which workflows have no statistics.
+                if (dbWorkflows is not null)
                 {
                     // Add Workflows that have no statistics
                     var notIncludedWorkflows = dbWorkflows.Where(w => workflowsWithStatistics.All(fs => fs.ShortName != w.ShortName));
@@ -519,7 +516,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 
                 if (dbResourceGroup is null)
                 {
-                    return Response_BadRequest("404", "Not Found (DB-RG)", "The provided information does not match any of the Resource Groups for the Azure subscription specified", uri);
+                    return Response_NotFound("404", "Not Found (DB-RG)", "The provided information does not match any of the Resource Groups for the Azure subscription specified", uri);
                 }
 
                 // Only the Active flag is cleared; any other InternalStatus flags such as
