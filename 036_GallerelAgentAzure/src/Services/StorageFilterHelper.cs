@@ -77,9 +77,16 @@ namespace Gallerel.Agent.Azure.Services
 				{
 					// This match is case-sensitive and succeeds on a match anywhere in Name unless
 					// the pattern is anchored.
-					if (!Regex.Match(blob.Name, settings.Filter).Success)
+					try
 					{
-						continue;
+						if (!Regex.Match(blob.Name, settings.Filter).Success)
+						{
+							continue;
+						}
+					}
+					catch (ArgumentException)
+					{
+						// An invalid pattern does not filter the blob out
 					}
 				}
 
