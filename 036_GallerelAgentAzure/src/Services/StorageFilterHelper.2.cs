@@ -55,8 +55,17 @@ public static class StorageFilterHelper
             if (!settings.IncludeChildFolders && IsNestedChild(blob, settings.VirtualPath)) continue;
 
             // Filter pattern
-            if (settings.FilterEnabled && !string.IsNullOrEmpty(settings.Filter) &&
-                !System.Text.RegularExpressions.Regex.Match(blob.Name, settings.Filter).Success) continue;
+            if (settings.FilterEnabled && !string.IsNullOrEmpty(settings.Filter))
+            {
+                try
+                {
+                    if (!System.Text.RegularExpressions.Regex.Match(blob.Name, settings.Filter).Success) continue;
+                }
+                catch (ArgumentException)
+                {
+                    // Invalid regex pattern, skip pattern filtering
+                }
+            }
 
             // Filter size
             if (settings.FilterSizeEnabled &&
