@@ -55,7 +55,7 @@ public class SubscriptionDisplayNameCache : ISubscriptionDisplayNameCache
         if (!string.IsNullOrWhiteSpace(subscriptionId))
         {
             // On a miss, this stores the settings name (or an empty string) under the id key.
-            var subscriptionIdValue = GetCachedSubscriptionNameByKey(BuildSubscriptionNameSubscriptionIdKey(subscriptionId), settingsDisplayName ?? string.Empty);
+            var subscriptionIdValue = GetCachedSubscriptionNameByKey(BuildSubscriptionNameSubscriptionIdKey(subscriptionId), string.Empty);
 
             if (!string.IsNullOrWhiteSpace(subscriptionIdValue) && subscriptionIdValue != settingsDisplayName)
             {
