@@ -20,6 +20,7 @@ namespace Gallerel.Libraries.Utils
             var sha = new SHA1CryptoServiceProvider();
             string checksum = string.Empty;
 
+            using (sha)
             using (MemoryStream stream = new MemoryStream())
             {
                 sha.ComputeHash(bytes);
@@ -62,6 +63,7 @@ namespace Gallerel.Libraries.Utils
             var sha = new SHA1CryptoServiceProvider();
             string checksum = string.Empty;
 
+            using (sha)
             using (MemoryStream stream = new MemoryStream())
             {
                 dc.WriteObject(stream, item);
