@@ -600,7 +600,8 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
                 };
 
                 // Check if a SpecificWorkflowSetting exists for this workflow
-                var specificWorkflowSetting = subscriptionSettings.Workflows.SpecificWorkflowSettings.FirstOrDefault(wf => wf.ShortName == dbWorkflow.ShortName && wf.ResourceGroupName == dbResourceGroup.Name && wf.WebSite == dbWorkflow.WebSiteName);
+                var specificWorkflowSetting = subscriptionSettings.Workflows.SpecificWorkflowSettings.FirstOrDefault(wf => wf.ShortName.EqualsTo(dbWorkflow.ShortName) && wf.ResourceGroupName.EqualsTo(dbResourceGroup.Name)
+                    && (wf.WebSite.EqualsTo(dbWorkflow.WebSiteName) || (string.IsNullOrEmpty(wf.WebSite) && string.IsNullOrEmpty(dbWorkflow.WebSiteName))));
 
                 if (specificWorkflowSetting is not null)
                 {
