@@ -296,6 +296,25 @@ public class AzureAgentTests(AzureAgentHost host) : IClassFixture<AzureAgentHost
 
         Assert.Equal(["in/archive-2026.csv", "in/archived/b.csv"], StorageFilterHelper.FilterBlobsList(blobs, settings).Select(b => b.FullName));
     }
+
+    [Fact]
+    public void A_settings_name_looked_up_first_is_not_given_to_another_settings_name_of_the_subscription()
+    {
+        var cache = host.Services.GetRequiredService<ISubscriptionDisplayNameCache>();
+        var subscriptionId = Guid.NewGuid().ToString();
+
+        Assert.Equal("Prod", cache.GetCachedSubscriptionName("Prod", subscriptionId));
+        Assert.Equal("Production", cache.GetCachedSubscriptionName("Production", subscriptionId));
+    }
+
+    [Fact]
+    public void A_blob_filter_that_is_no_valid_pattern_filters_no_blob_out_as_the_file_filter_does()
+    {
+        var settings = new BlobContainerSettings { IncludeChildFolders = true, FilterEnabled = true, Filter = "*.csv" };
+        List<StorageBlobInfo> blobs = [new() { Name = "a.csv", FullName = "in/a.csv", Size = 10 }];
+
+        Assert.Equal(["in/a.csv"], StorageFilterHelper.FilterBlobsList(blobs, settings).Select(b => b.FullName));
+    }
 }
 
 /// <summary>The processors' evaluation of collected data, without Azure.</summary>
