@@ -77,6 +77,8 @@ internal class EventLogHelper : HelperBase
         var currentCulture = StartFormatDescriptionBugFix();
 
         var eventLogs = new List<EventLogData>();
+        try
+        {
 
         // GroupBy keeps the order in which each LogName key is first seen, so options sharing a
         // log are processed back to back; it does not drop or merge options with equal names.
@@ -93,8 +95,12 @@ internal class EventLogHelper : HelperBase
             }
         }
 
-        // Return back to previous culture
-        Thread.CurrentThread.CurrentCulture = currentCulture;
+        }
+        finally
+        {
+            // Return back to previous culture
+            Thread.CurrentThread.CurrentCulture = currentCulture;
+        }
 
         return eventLogs;
     }
