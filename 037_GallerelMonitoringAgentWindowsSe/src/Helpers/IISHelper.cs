@@ -295,21 +295,21 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                 Task.WhenAll(new List<Task>() { Task.Run(() => webServices), Task.Run(() => cLRExceptions), Task.Run(() => cLRMemory), Task.Run(() => aspApplications) });
 
                 // Reading Result blocks until that query completes. If a query returns no rows,
-                // FirstOrDefault yields null, the property access throws and the catch below
-                // reports the whole call as failed rather than returning zeros.
-                wmi.BytesSentPerSec = webServices.Result.FirstOrDefault().BytesSentPerSec;
-                wmi.BytesReceivedPerSec = webServices.Result.FirstOrDefault().BytesReceivedPerSec;
-                wmi.CurrentConnections = webServices.Result.FirstOrDefault().CurrentConnections;
+                // FirstOrDefault yields null and that query's counters stay 0; the others are
+                // still read.
+                wmi.BytesSentPerSec = webServices.Result.FirstOrDefault()?.BytesSentPerSec ?? 0;
+                wmi.BytesReceivedPerSec = webServices.Result.FirstOrDefault()?.BytesReceivedPerSec ?? 0;
+                wmi.CurrentConnections = webServices.Result.FirstOrDefault()?.CurrentConnections ?? 0;
 
-                wmi.ErrorsTotalPerSec = aspApplications.Result.FirstOrDefault().ErrorsTotalPerSec;
-                wmi.ErrorsUnhandledDuringExecution = aspApplications.Result.FirstOrDefault().ErrorsUnhandledDuringExecution;
-                wmi.RequestsInApplicationQueue = aspApplications.Result.FirstOrDefault().RequestsInApplicationQueue;
-                wmi.RequestsPerSec = aspApplications.Result.FirstOrDefault().RequestsPerSec;
+                wmi.ErrorsTotalPerSec = aspApplications.Result.FirstOrDefault()?.ErrorsTotalPerSec ?? 0;
+                wmi.ErrorsUnhandledDuringExecution = aspApplications.Result.FirstOrDefault()?.ErrorsUnhandledDuringExecution ?? 0;
+                wmi.RequestsInApplicationQueue = aspApplications.Result.FirstOrDefault()?.RequestsInApplicationQueue ?? 0;
+                wmi.RequestsPerSec = aspApplications.Result.FirstOrDefault()?.RequestsPerSec ?? 0;
 
-                wmi.PercentTimeInGC = cLRMemory.Result.FirstOrDefault().PercentTimeInGC;
+                wmi.PercentTimeInGC = cLRMemory.Result.FirstOrDefault()?.PercentTimeInGC ?? 0;
 
-                wmi.NumberOfExcepsThrown = cLRExceptions.Result.FirstOrDefault().NumberOfExcepsThrown;
-                wmi.NumberOfExcepsThrownPerSec = cLRExceptions.Result.FirstOrDefault().NumberOfExcepsThrownPerSec;
+                wmi.NumberOfExcepsThrown = cLRExceptions.Result.FirstOrDefault()?.NumberOfExcepsThrown ?? 0;
+                wmi.NumberOfExcepsThrownPerSec = cLRExceptions.Result.FirstOrDefault()?.NumberOfExcepsThrownPerSec ?? 0;
             }
             catch (Exception ex)
             {
