@@ -755,7 +755,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             try
             {
                 // Validate server address
-    var validatedAddress = ValidateServerAddress(serverAddress, nameof(serverAddress));
+    var validatedAddress = string.Equals(serverAddress?.Trim(), "::1", StringComparison.Ordinal) ? "::1" : ValidateServerAddress(serverAddress, nameof(serverAddress));
 
                 // Check for localhost/local server
     var hostname = validatedAddress.Trim();
@@ -792,7 +792,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             try
             {
                 // Validate server address
-    var validatedAddress = ValidateServerAddress(serverAddress, nameof(serverAddress));
+    var validatedAddress = string.Equals(serverAddress?.Trim(), "::1", StringComparison.Ordinal) ? "::1" : ValidateServerAddress(serverAddress, nameof(serverAddress));
 
                 // Check for localhost/local server
     var hostname = validatedAddress.Trim();
@@ -831,7 +831,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
             try
             {
                 // Validate server address
-    var validatedAddress = ValidateServerAddress(serverAddress, nameof(serverAddress));
+    var validatedAddress = string.Equals(serverAddress?.Trim(), "::1", StringComparison.Ordinal) ? "::1" : ValidateServerAddress(serverAddress, nameof(serverAddress));
 
                 // Check for localhost/local server
     var hostname = validatedAddress.Trim();
