@@ -749,7 +749,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
                     // Display names are compared by lower-casing. The finding is reported under
                     // WIN-004, the same code used for duplicate script names within a collection.
                     bool hasDuplicateDisplayNameOtherUsers = group.CertificateUsage.OtherUsers
-                        .Where(t => !string.IsNullOrEmpty(t.DisplayName.ToLower()))
+                        .Where(t => !string.IsNullOrEmpty(t.DisplayName))
                         .GroupBy(x => x.DisplayName.ToLower())
                         .Any(g => g.Count() > 1);
 
@@ -766,7 +766,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models
                     // These lower-cased names feed both the current-user clash check and the
                     // backslash check below. The current-user display name is compared against
                     // them even when the current-user store option is off.
-                    List<string> otherUserNames = group.CertificateUsage.OtherUsers.Where(t => !string.IsNullOrEmpty(t.DisplayName.ToLower())).Select(c => c.DisplayName.ToLower()).ToList();
+                    List<string> otherUserNames = group.CertificateUsage.OtherUsers.Where(t => !string.IsNullOrEmpty(t.DisplayName)).Select(c => c.DisplayName.ToLower()).ToList();
                     if (otherUserNames.Contains(group.CertificateUsage.CurrentUserDisplayName?.ToLower()))
                     {
                         errors.Add(new Error
