@@ -139,7 +139,7 @@ public class MetricsWorkerItem : WorkItem
 
         // A failure for one server is logged and that server is left out, so one bad entry does
         // not stop the file from being written for the rest.
-        foreach (var windowsServer in _sourceManager._activeWindowsServers.Where(s => s.Enabled))
+        foreach (var windowsServer in _sourceManager._activeWindowsServers.Where(s => s.Enabled).ToList())
         {
             try
             {
@@ -218,12 +218,12 @@ public class MetricsWorkerItem : WorkItem
     protected override void Run()
     {
         var sw = Stopwatch.StartNew();
+        // Skips this tick while the flag is set, before the try, so the finally block does not
+        // clear the flag of the run still in progress.
+        if (_isRunning) return;
+
         try
         {
-            // Skips this tick while the flag is set; the finally block clears it on every exit
-            // from the try.
-            if (_isRunning) return;
-            
             _isRunning = true;
             
             // Pushes an operation tag and the enabled-server count onto log4net's nested
