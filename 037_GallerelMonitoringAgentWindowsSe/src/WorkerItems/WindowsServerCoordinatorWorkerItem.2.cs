@@ -73,15 +73,15 @@ public class WindowsServerCoordinatorWorkerItem : WorkItem
 
     protected override void Run()
     {
+        // Skips a run that overlaps one still in progress, so the same server list is not
+        // applied twice.
+        if (_isRunning)
+        {
+            return;
+        }
+
         try
         {
-            // Skips a run that overlaps one still in progress, so the same server list is not
-            // applied twice.
-            if (_isRunning)
-            {
-                return;
-            }
-
             _isRunning = true;
             UpdateWindowsServerWorkerItems();
         }
