@@ -176,6 +176,30 @@ namespace Gallerel.Classic.Tests.WindowsServer
         }
 
         [Fact]
+        public void ACertificatePagePastTheLastIsShownEmpty()
+        {
+            using (var agent = new Agent(Group(currentUserCertificates: true)))
+            {
+                agent.Source();
+
+                var data = JObject.Parse(agent.Call("Details?resourceName=localhost%5Cagent&categoryName=X509%20Certificate%20-%20Store&applicationName=localhost%5Cagent&page=9", Key).Body)["Collection"]["Items"][0]["Data"];
+                Assert.Empty(data["ViewModel"]["ExpiredCertificates"]);
+            }
+        }
+
+        [Fact]
+        public void AMemorySaveForAnUnknownServerIsReportedAsAnError()
+        {
+            using (var agent = new Agent(Group()))
+            {
+                var save = new JObject { ["resourceName"] = "Memory", ["categoryName"] = "Memory", ["applicationName"] = "nowhere", ["data"] = "{\"EvaluationType\":2,\"WarningQuota\":20,\"ErrorQuota\":10}" };
+                var data = JObject.Parse(agent.Call("SaveMemory", Key, "POST", save.ToString()).Body)["Collection"]["Items"][0]["Data"];
+
+                Assert.Equal("Error", (string)data["Title"]);
+            }
+        }
+
+        [Fact]
         public void WindowsChecksAreFollowedToTheirWindowsCallAndReportItsFailure()
         {
             using (var agent = new Agent(Group(windowsChecks: true)))
