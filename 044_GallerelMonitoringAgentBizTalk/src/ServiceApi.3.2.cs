@@ -683,6 +683,11 @@ public partial class ServiceApi : ServiceApiBase, IBizTalkContract
     /// <returns>ApiCollection.</returns>
     public ApiCollection Graph(string graphActionJson)
     {
+        if (!IsAuthenticated())
+        {
+            return Response_Unauthorized();
+        }
+
         GraphAction graphAction = JsonConvert.DeserializeObject<GraphAction>(graphActionJson);
 
         GraphLineResponse response = new()

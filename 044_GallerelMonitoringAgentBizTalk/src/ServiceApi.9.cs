@@ -599,6 +599,9 @@ namespace Gallerel.MonitoringAgent.BizTalk
         /// <returns>Json.</returns>
         public ApiCollection Graph(string graphActionJson)
         {
+            if (!IsAuthenticated())
+                return Response_Unauthorized();
+
             var action = JsonConvert.DeserializeObject<GraphAction>(graphActionJson);
             var response = new GraphLineResponse { Options = GetTimeScale(action) };
 
