@@ -1184,11 +1184,12 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     }
                 });
 
-                // On timeout this returns false while the task may still be running. Disposing the
-                // store is left to the caller.
+                // On timeout this returns false while the task may still be running. The caller
+                // disposes the store, and it is disposed again once the task ends.
                 if (!openTask.Wait(timeoutMs))
                 {
                     _log.Error($"Timeout opening remote certificate store {remotePath} after {timeoutMs}ms - This may indicate network issues or the server is unreachable. Verify network connectivity and firewall settings.");
+                    openTask.ContinueWith(_ => SafeDisposeStore(store));
     return false;
                 }
 
