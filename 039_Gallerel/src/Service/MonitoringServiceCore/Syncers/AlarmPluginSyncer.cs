@@ -432,7 +432,7 @@ namespace Gallerel.Service.MonitoringServiceCore.Syncers
 					// Rewritten when the entry is deleted, is not a system stylesheet, is not set
 					// to render as HTML, or has a description or template that differs from the
 					// plugin's. Otherwise the existing entry is returned without a write.
-					if (existing.IsDeleted || existing.IsSystem == false || existing.RenderAsHTML == false || Libraries.Common.Generic.Strings.Compare(existing.Description, ap.Stylesheet.Description, true) == false || Libraries.Common.Generic.Strings.Compare(existing.Template, ap.Stylesheet.XSLT) == false)
+					if (existing.IsDeleted || existing.IsSystem == false || existing.RenderAsHTML == false || Libraries.Common.Generic.Strings.Compare(existing.Description, ap.Stylesheet.Description, true) == false || Libraries.Common.Generic.Strings.Compare(existing.Template, ap.Stylesheet.XSLT, false) == false)
 					{
 						existing.Description = ap.Stylesheet.Description;
 						existing.Template = ap.Stylesheet.XSLT;
