@@ -70,9 +70,9 @@ public class ResourceInMonitorViews
   public void AddMonitorView(Gallerel.Libraries.Model.Config.MonitorView mv, Gallerel.Libraries.Model.Config.MonitorStatusCode mvOld)
   {
     this.MonitorViews.Add(mv);
-    // Indexer assignment overwrites an earlier old status for the same view, while the list above
-    // gains a duplicate entry on repeat calls.
-    this.MonitorViewStatusOld[mv.MonitorViewId.Value] = mvOld;
+    // An earlier old status for the same view is kept, while the list above gains a duplicate
+    // entry on repeat calls.
+    this.MonitorViewStatusOld.TryAdd(mv.MonitorViewId.Value, mvOld);
   }
   public void MarkMonitorViewAlerted(int monitorViewId) => this.MonitorViewsAlreadyAlerted.Add(monitorViewId);
   /// <summary>
