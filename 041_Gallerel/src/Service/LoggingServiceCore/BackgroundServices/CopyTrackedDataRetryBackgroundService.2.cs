@@ -96,7 +96,7 @@ public class CopyTrackedDataRetryBackgroundService : AgentBackgroundService<Logg
                         message = $"Found {dtaCopyTrackedData.InsertedRows} late rows of tracked data to copy from BizTalk in the retry run";
                         _logger.LogInformation($"{logAuditHelper.CorrelationId} {message}");
                     }
-                    while (stopwatch.Elapsed.TotalSeconds <= MaxSecondsPerRun && dtaCopyTrackedData.InsertedRows > 0);
+                    while (!stoppingToken.IsCancellationRequested && stopwatch.Elapsed.TotalSeconds <= MaxSecondsPerRun && dtaCopyTrackedData.InsertedRows > 0);
 
                     // Only the time cap can end the loop with rows left over. An empty batch ends
                     // it without an audit entry.
