@@ -427,10 +427,9 @@ public class CopyTrackedEventsAndDataBackgroundService :
                     }
                     else
                     {
-                        // Unlike the data loop, there is no break here. The loop test is evaluated
-                        // with the previous successful result, so after a full batch the same call
-                        // is tried again until the budget runs out.
+                        // As in the data loop, any other error is audited and ends the events loop.
                         ServiceFailureAuditText.Report(_logger, auditManager, logAuditHelper, "Copy of tracked events from BizTalk", ServiceFailureAuditText.BizTalkLogAgent(logAgent), ex, ServiceFailureAuditText.BizTalkDtaHint(ex));
+                        break;
                     }
                 }
             }
