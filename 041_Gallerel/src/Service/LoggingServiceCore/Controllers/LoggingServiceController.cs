@@ -502,6 +502,7 @@ public class LoggingServiceController : ControllerBase
 
                             // Reset buffer index
                             bodyStream.Position = 0;
+                            bodyStream2.Position = 0;
 
                             // The plugin proposes candidate expressions from the context, the body
                             // copy, the selected key and the two selections. A null set means no
