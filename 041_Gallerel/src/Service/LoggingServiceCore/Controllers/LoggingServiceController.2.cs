@@ -402,7 +402,7 @@ namespace Gallerel.Service.LoggingServiceCore.Controllers
                     }
                     else
                     {
-                        var plugin = processingPlugins.Where(p => p.SearchFieldExpressionType.SearchFieldExpressionTypeId == resolveExpressions.SearchFieldExpressionTypeId).FirstOrDefault();
+                        var plugin = processingPlugins.FirstOrDefault(p => p.Loaded && p.SearchFieldExpressionType.SearchFieldExpressionTypeId == resolveExpressions.SearchFieldExpressionTypeId);
 
                         if (plugin == null)
                         {
