@@ -54,10 +54,10 @@ namespace Gallerel.Libraries.SettingsProtection
             _logger.LogTrace("Protecting authenticationSettingsModel.ClientSecret");
             try
             {
-                // A null ClientSecret makes the ?. expression null, not false, so it takes the
-                // else branch and is kept as null. Only values without the PROTECTED_ prefix are
-                // encrypted.
-                if (authenticationSettingsModel.ClientSecret?.StartsWith("PROTECTED_") == false)
+                // A null model or ClientSecret makes the ?. expression null, not false, so it
+                // takes the else branch and is kept as null. Only values without the PROTECTED_
+                // prefix are encrypted.
+                if (authenticationSettingsModel?.ClientSecret?.StartsWith("PROTECTED_") == false)
                 {
                     // Protect is synchronous, so the async encryption is blocked on here.
                     // GetResult rethrows the original exception, not an AggregateException, and
@@ -72,9 +72,9 @@ namespace Gallerel.Libraries.SettingsProtection
             }
             catch (Exception ex)
             {
-                // The failure is only logged. The secret keeps its current value and serialization
-                // continues, so the save still goes ahead.
+                // The failure is logged and rethrown, so serialization stops and nothing is saved.
                 _logger.LogError(ex, "Failed to protect authenticationSettingsModel.ClientSecret");
+                throw;
             }
 
             return authenticationSettingsModel;
@@ -111,8 +111,8 @@ namespace Gallerel.Libraries.SettingsProtection
         {
             try
             {
-                // A null collection is skipped. A null model throws here, is caught below, and
-                // null is returned.
+                // A null collection is skipped. A null model throws here, is logged below and
+                // rethrown.
                 if (connectionStringsSettingsModel.ConnectionStrings is not null)
                 {
                     foreach (var connectionString in connectionStringsSettingsModel.ConnectionStrings)
@@ -328,9 +328,8 @@ namespace Gallerel.Libraries.SettingsProtection
         {
             // Persist ProtectedSettings (PROTECTED_ format)
             var json = Serialize(loggingServiceSettingsModel, secretManagementModel, authenticationSettingsModel, connectionStringsSettingsModel, servicesSettingsModel, loggingSettingsModel, allowedHostsSettingsModel);
-            // This runs only after Serialize returns. An exception thrown during serialization
-            // means nothing is written, but protection failures are caught and do not stop the
-            // write.
+            // This runs only after Serialize returns. An exception thrown during serialization,
+            // including a protection failure, means nothing is written.
             await PersistAsync(json);
         }
 
