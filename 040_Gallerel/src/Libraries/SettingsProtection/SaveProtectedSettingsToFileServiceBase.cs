@@ -41,12 +41,12 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
         _logger.LogTrace("Protecting authenticationSettingsModel.ClientSecret");
 
         // Values starting with PROTECTED_ count as already encrypted and are left alone, so saving
-        // the same settings again does not encrypt them twice. A null secret makes the test null
-        // rather than false, so it is not encrypted and takes the else branch.
+        // the same settings again does not encrypt them twice. A null model or secret makes the
+        // test null rather than false, so it is not encrypted and takes the else branch.
         try
         {
             // Encrypt clientSecret if it is not already protected.
-            if (authenticationSettingsModel.ClientSecret?.StartsWith("PROTECTED_") == false)
+            if (authenticationSettingsModel?.ClientSecret?.StartsWith("PROTECTED_") == false)
             {
                 // The model is changed in place, so the caller's instance holds the encrypted
                 // value afterwards.
@@ -61,9 +61,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
         }
         catch (Exception ex)
         {
-            // Not rethrown: the model is returned and the save goes on with the secret as it
-            // stood.
+            // Rethrown, so the save stops and nothing is written.
             _logger.LogError(ex, $"Failed to protect {nameof(authenticationSettingsModel)}.{nameof(authenticationSettingsModel.ClientSecret)}");
+            throw;
         }
 
         return authenticationSettingsModel;
@@ -101,6 +101,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
         catch (Exception ex)
         {
             _logger.LogError(ex, $"Failed to protect {nameof(connectionStringsSettingsModel)}.{nameof(connectionStringsSettingsModel.ConnectionStrings)}");
+            throw;
         }
 
         return connectionStringsSettingsModel;
