@@ -78,6 +78,16 @@ public class MonitoringServiceTests(MonitoringServiceHost host) : IClassFixture<
         Assert.Equal(HttpStatusCode.InternalServerError, (await host.Http.PostAsync("MigrateSpecificOptions/3", null)).StatusCode);
     }
 
+    [Fact]
+    public async Task Turning_maintenance_mode_off_answers_that_it_is_off()
+    {
+        Assert.Equal(HttpStatusCode.OK, (await host.Http.PutAsync("MaintenanceMode?isMaintenance=true", null)).StatusCode);
+
+        var off = await host.Http.PutAsync("MaintenanceMode?isMaintenance=false", null);
+
+        Assert.False(JsonDocument.Parse(await off.Content.ReadAsStringAsync()).RootElement.GetProperty("collection").GetProperty("items")[0].GetProperty("data").GetBoolean());
+    }
+
     [Theory]
     [InlineData("""{ "status": 2 }""", "Parameter alarm must be set as an Alarm object")]
     [InlineData("""{ "alarm": { "name": "Webhook" }, "status": 2 }""", "with an AlarmId")]
