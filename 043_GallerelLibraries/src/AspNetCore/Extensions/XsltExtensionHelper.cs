@@ -19,13 +19,13 @@ public class XsltExtensionHelper
     }
 
     /// <summary>
-    /// Convert JSON string into XML Document. The specified element 'Table' acts as the root element in the returned XML document.
+    /// Convert JSON string into XML Document. Each element of a JSON array becomes a 'Table' element under one 'NewDataSet' root element.
     /// </summary>
     public XmlDocument jsonToXmlDocument(string tableJson)
     {
         // Wraps the JSON under a "Table" key so it has a single root; for example [1,2] becomes
         // {"Table":[1,2]}.
-        XmlDocument? xmlDoc = JsonConvert.DeserializeXmlNode(string.Format("{{\"Table\":{0}}}", tableJson));
+        XmlDocument? xmlDoc = JsonConvert.DeserializeXmlNode(string.Format("{{\"Table\":{0}}}", tableJson), "NewDataSet");
         return xmlDoc ?? new XmlDocument();
     }
 
