@@ -15,9 +15,9 @@ namespace Gallerel.Libraries.Plugins.Core.Alarms
 
         public XmlDocument jsonToXmlDocument(string tableJson)
         {
-            // Wrapping under one "Table" property gives the XML a single root element, as
+            // Each array element becomes a "Table" element under one "NewDataSet" root element, as
             // DeserializeXmlNode requires.
-            return JsonConvert.DeserializeXmlNode("{\"Table\":" + tableJson + "}");
+            return JsonConvert.DeserializeXmlNode("{\"Table\":" + tableJson + "}", "NewDataSet");
         }
     }
 }
