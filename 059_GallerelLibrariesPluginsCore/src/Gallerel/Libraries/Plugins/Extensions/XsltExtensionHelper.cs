@@ -14,11 +14,11 @@ public class XsltExtensionHelper
     }
 
     /// <summary>
-    /// Wrapping under a Table root gives the XML a single root element.
+    /// Each array element becomes a Table element under one NewDataSet root element.
     /// </summary>
     public XmlDocument jsonToXmlDocument(string tableJson)
     {
-        return JsonConvert.DeserializeXmlNode("{\"Table\":" + tableJson + "}");
+        return JsonConvert.DeserializeXmlNode("{\"Table\":" + tableJson + "}", "NewDataSet");
     }
 
     /// <summary>
