@@ -99,7 +99,7 @@ namespace Gallerel.Libraries.AspNetCore.Helpers
 
             // The message needs to be enquoted to be a valid xml document
             if (isProbably.GetValueOrDefault() != IsProbably.XML)
-                content = "<string>" + content + "</string>";
+                content = "<string>" + System.Security.SecurityElement.Escape(content) + "</string>";
 
             // Non-XML content has been wrapped above, e.g. hello becomes <string>hello</string>,
             // so the transform always sees a single root element.
