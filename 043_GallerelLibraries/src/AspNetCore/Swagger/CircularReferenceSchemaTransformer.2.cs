@@ -11,8 +11,8 @@ namespace Gallerel.Libraries.AspNetCore.Swagger;
 public class CircularReferenceSchemaTransformer : IOpenApiSchemaTransformer
 {
     /// <summary>
-    /// One instance keeps this set across calls, so a schema id seen once has its properties
-    /// cleared on every later visit.
+    /// Holds the ids of the schemas being walked, so a schema met again inside itself has its
+    /// properties cleared.
     /// </summary>
     private readonly HashSet<string> _visitedSchemas = new();
 
@@ -25,7 +25,7 @@ public class CircularReferenceSchemaTransformer : IOpenApiSchemaTransformer
     public async Task TransformAsync(OpenApiSchema schema, OpenApiSchemaTransformerContext context, CancellationToken cancellationToken)
     {
         // Remove properties that create self-references
-        var schemaId = schema?.Id ?? context?.GetType().Name;
+        var schemaId = schema?.Id;
 
         if (string.IsNullOrEmpty(schemaId))
         {
@@ -64,9 +64,14 @@ public class CircularReferenceSchemaTransformer : IOpenApiSchemaTransformer
                 {
                     // Recursion shares the visited set, so each nested schema is processed once
                     // before any repeat is cleared.
-                    await TransformAsync((OpenApiSchema)propertyValue, context, cancellationToken);
+                    if (propertyValue is OpenApiSchema childSchema)
+                    {
+                        await TransformAsync(childSchema, context, cancellationToken);
+                    }
                 }
             }
         }
+
+        _visitedSchemas.Remove(schemaId);
     }
 }
