@@ -332,8 +332,8 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
             var queryParams = HttpUtility.ParseQueryString(uri.Query);
 
             var queryString = new StringBuilder("?");
-            // Rebuilds the query one key at a time. Values other than searchJson are appended as
-            // decoded by ParseQueryString and are not re-encoded.
+            // Rebuilds the query one key at a time. Values, decoded by ParseQueryString, are
+            // encoded again when appended.
             foreach (string key in queryParams.AllKeys)
             {
                 // The builder starts as "?", so length 1 means no parameter has been written yet.
@@ -370,10 +370,10 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
                 // build its URLs.
                 case "logviewid":
                     baseView.LogViewId = value;
-                    sb.Append(key).Append("=").Append(value);
+                    sb.Append(key).Append("=").Append(WebUtility.UrlEncode(value));
                     break;
                 default:
-                    sb.Append(key).Append("=").Append(value);
+                    sb.Append(key).Append("=").Append(WebUtility.UrlEncode(value));
                     break;
             }
         }
