@@ -1296,7 +1296,7 @@ public partial class NonEventsViewModelService : INonEventsViewModelService
             else
             {
                 // Inline groups arrive in order, so Take keeps exactly the checked ones.
-                groups = ToReportGroups((search.Groups ?? []).Take(reportPage.CheckedGroups).ToList());
+                groups = ToReportGroups((search.Groups ?? []).Take(reportPage.CheckedGroups).ToList(), valuelessGroupLabel);
             }
 
             return (groups, messageTypeUrlFormat, groupByFields, searchJson, now, from, to, reportPage);
@@ -1617,13 +1617,13 @@ public partial class NonEventsViewModelService : INonEventsViewModelService
     }
 
     /// <summary>
-    /// Values are joined with ' | '; an inline group without values gets an empty heading, unlike
-    /// the lazy path, which uses the report's label.
+    /// Values are joined with ' | '; an inline group without values gets the report's label, as
+    /// on the lazy path.
     /// </summary>
-    private static List<AckNakReportGroup> ToReportGroups(List<FlowSearchResultGroupBy>? groups)
+    private static List<AckNakReportGroup> ToReportGroups(List<FlowSearchResultGroupBy>? groups, string valuelessGroupLabel)
         => (groups ?? [])
             .Select(group => new AckNakReportGroup(
-                string.Join(" | ", group.Values ?? []),
+                group.Values is { Count: > 0 } ? string.Join(" | ", group.Values) : valuelessGroupLabel,
                 (group.Events ?? []).Cast<FlowSearchResultEvent>().ToList()))
             .ToList();
 
