@@ -144,3 +144,17 @@ public class RemoteConfigurationBootstrapTests
         Assert.Contains(seen, s => s.StartsWith("POST /token Basic ") && s.Contains("grant_type=client_credentials"));
     }
 }
+
+public class PartialIntervalWindowResolverTests
+{
+    [Fact]
+    public void The_date_of_the_last_clear_is_a_start_day_when_less_time_than_the_dates_spanned_has_passed()
+    {
+        var interval = new Gallerel.Agent.NonEvents.Models.Settings.PartialInterval { Start = new Gallerel.Agent.NonEvents.Models.DayTime { DayOfWeek = DayOfWeek.Monday, Time = "08:00:00" } };
+
+        // Cleared on Monday at 23:00, now Wednesday at 01:00: 26 hours, three dates.
+        var days = Gallerel.Agent.NonEvents.DataPipelines.NonEvent.PartialIntervalWindowResolver.GetStartDays(interval, new DateTime(2024, 1, 1, 23, 0, 0), new DateTime(2024, 1, 3, 1, 0, 0), new DateTime(2024, 1, 3, 1, 0, 0));
+
+        Assert.Equal([new DateTime(2024, 1, 1)], days);
+    }
+}
