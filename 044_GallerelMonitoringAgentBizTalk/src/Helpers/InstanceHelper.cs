@@ -294,9 +294,9 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 		/// <param name="totalNumberOfItemsAvailable">The total number of items available.</param>
 		private static void AdjustPageIfNeeded(ref int page, int numberOfItems, int totalNumberOfItemsAvailable)
 		{
-			// A page is reset when its zero-based start offset exceeds the total; for example,
+			// A page is reset when its zero-based start offset reaches the total; for example,
 			// page 5 with 10 per page starts at 40, which exceeds 20 items, so the page becomes 1.
-			if ((page - 1) * numberOfItems > totalNumberOfItemsAvailable)
+			if ((page - 1) * numberOfItems >= totalNumberOfItemsAvailable)
 			{
 				// Move to first page if out of bounds as that is where any issues will surface
 				page = 1;
