@@ -325,16 +325,16 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     continue;
                 }
 
-                WriteSuspendedInfoRow(csv, app, subitem, item);
-                written++;
-
                 // The limit counts written rows only; skipped rows do not count. Because the check
-                // follows the write, reaching CsvExportMaxRows stops the export exactly at that
-                // many data rows, and the caller then appends one truncation row after them.
+                // precedes the write, the export stops at CsvExportMaxRows data rows, and the caller
+                // appends one truncation row only when a further row was left out.
                 if (written >= CsvExportMaxRows)
                 {
                     return true;
                 }
+
+                WriteSuspendedInfoRow(csv, app, subitem, item);
+                written++;
             }
             
             return false;

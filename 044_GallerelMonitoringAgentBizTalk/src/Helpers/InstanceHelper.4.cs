@@ -509,12 +509,13 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
                     continue;
                 }
 
-                WriteSuspendedInfoRow(csv, app, suspendedInfo, item);
-
-                if (++written >= CsvExportMaxRows)
+                if (written >= CsvExportMaxRows)
                 {
                     return true;
                 }
+
+                WriteSuspendedInfoRow(csv, app, suspendedInfo, item);
+                written++;
             }
 
             return false;
