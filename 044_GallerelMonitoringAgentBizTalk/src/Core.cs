@@ -591,6 +591,7 @@ namespace Gallerel.MonitoringAgent.BizTalk
             if (Strings.Compare(settingsModel.Version, "1.3"))
             {
                 settingsModel.Version = "1.4";
+                settingsModel.PipelineWarnForMissingTracking = true;
             }
 
             if (Strings.Compare(settingsModel.Version, "1.3"))
