@@ -168,6 +168,15 @@ namespace Gallerel.Classic.Tests.BizTalk
             Assert.StartsWith("\"'=HYPERLINK(", lines[2]);
         }
 
+        [Fact]
+        public void AnOldSettingsFileIsUpgradedWithTheWarningForMissingPipelineTracking()
+        {
+            using (var agent = new Agent())
+            {
+                Assert.True((bool)agent.Settings()["PipelineWarnForMissingTracking"]);
+            }
+        }
+
         private static ExtendedServiceSettings Settings() => new ExtendedServiceSettings(false, null)
         {
             ConnectionString = Database,
