@@ -92,7 +92,7 @@ public class ValueMetrics
     /// <summary>
     /// Moves back to the nearest minute 8 past a quarter hour, for example 10:31 gives 10:23.
     /// </summary>
-    public static DateTime GetEach15Min(DateTime now) => now.AddMinutes(-((now.Minute - 8) % 15));
+    public static DateTime GetEach15Min(DateTime now) => now.AddMinutes(-((((now.Minute - 8) % 15) + 15) % 15));
 
     /// <summary>
     /// Drops the minutes and moves odd hours forward, so 09:40 and 10:40 both give 10:00.
