@@ -381,7 +381,7 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Models.Metrics
 		{
 			// -8 because of delay that data is collected and logged. 
 
-			return now.AddMinutes(-((now.Minute - 8) % 15));
+			return now.AddMinutes(-((((now.Minute - 8) % 15) + 15) % 15));
 		}
 
 		/// <summary>
