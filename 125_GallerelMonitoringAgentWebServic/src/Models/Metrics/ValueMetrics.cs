@@ -158,12 +158,11 @@ namespace Gallerel.MonitoringAgent.WebServices.Models.Metrics
 
         /// <summary>
         /// Moves back to the nearest minute that is 8 past a quarter hour, for example 10:31
-        /// becomes 10:23. When the minute is below 8, the C# remainder is negative, so the result
-        /// lands later, for example 10:05 becomes 10:08.
+        /// becomes 10:23 and 10:05 becomes 09:53.
         /// </summary>
         public static DateTime GetEach15Min(DateTime now)
         {
-            return now.AddMinutes(-((now.Minute - 8) % 15));
+            return now.AddMinutes(-((((now.Minute - 8) % 15) + 15) % 15));
         }
 
         /// <summary>
