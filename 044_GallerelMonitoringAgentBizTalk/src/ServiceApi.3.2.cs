@@ -236,6 +236,11 @@ public partial class ServiceApi : ServiceApiBase, IBizTalkContract
     /// <returns>ApiCollection.</returns>
     public ApiCollection LoadDynamicValues(string dynamicValueActionJson)
     {
+        if (!IsAuthenticated())
+        {
+            return Response_Unauthorized();
+        }
+
         DynamicValueAction dynamicValueActionData = JsonConvert.DeserializeObject<DynamicValueAction>(dynamicValueActionJson);
 
         if (!_settings.UseMonitorAgentDatabase)
