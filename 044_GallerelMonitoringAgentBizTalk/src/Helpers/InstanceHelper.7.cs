@@ -114,7 +114,7 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
             if (viewModel.SuspendedInstances.Count > CsvExportMaxRows)
             {
                 // Runs after the loop, so the notice is always the last row.
-                WriteTruncationRow(csv, 14);
+                WriteTruncationRow(csv, 13);
             }
         }
     }
