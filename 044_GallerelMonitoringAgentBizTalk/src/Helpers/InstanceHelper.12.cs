@@ -64,7 +64,7 @@ public partial class InstanceHelper : BaseHelper
                 continue;
 
             // Case-insensitive substring match against the error description.
-            if (lowerFilter != null && !instance.ErrorDescription.ToLower().Contains(lowerFilter))
+            if (lowerFilter != null && (instance.ErrorDescription == null || !instance.ErrorDescription.ToLower().Contains(lowerFilter)))
                 continue;
 
             result.Add(instance);
