@@ -8,10 +8,12 @@ using System.Reflection;
 using System.Text;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.Libraries.Models.Generic.Queues;
 using Gallerel.Libraries.Service.Contracts;
 using Gallerel.MonitoringAgent.BizTalk;
 using Gallerel.MonitoringAgent.BizTalk.Helpers;
 using Gallerel.MonitoringAgent.BizTalk.Models;
+using Gallerel.MonitoringAgent.BizTalk.Models.Data.Interfaces;
 using Gallerel.MonitoringAgent.BizTalk.Models.Settings;
 using Gallerel.MonitoringAgent.BizTalk.Models.Settings.Base;
 using Gallerel.MonitoringAgent.BizTalkHost;
@@ -175,6 +177,33 @@ namespace Gallerel.Classic.Tests.BizTalk
             {
                 Assert.True((bool)agent.Settings()["PipelineWarnForMissingTracking"]);
             }
+        }
+
+        [Fact]
+        public void AnErrorFilterPassesOverSuspendedInstancesWithoutAnErrorDescription()
+        {
+            var instances = Instances(2, InstanceStatus.Suspended, 5);
+            instances[0].ErrorDescription = "Connection TIMEOUT expired";
+
+            var filtered = (IEnumerable<MessageBoxServiceInstance>)Invoke(Helper(), "FilterByDateAndError", instances, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow, "timeout");
+
+            Assert.Equal(new[] { instances[0].ID }, filtered.Select(i => i.ID));
+        }
+
+        [Fact]
+        public void ThrottlingIsRatedOnTheSamplesOfTheWatchWindow()
+        {
+            var settings = Settings();
+            settings.HealthCheckConfiguration.ThrottlingLimit = new CountThreshold { WarningThreshold = 2 };
+            var history = new FixedSizedQueue<IStatistic>(10);
+            foreach (var (minutesAgo, state) in new[] { (30, 0), (29, 0), (1, 4), (0, 4) })
+                history.Enqueue(new ThrottlingStatistic { LogDateTime = DateTime.UtcNow.AddMinutes(-minutesAgo), MessageDeliveryThrottlingState = state });
+
+            IServiceSettings serviceSettings = settings;
+            var helper = Activator.CreateInstance(typeof(InstanceHelper).Assembly.GetType("Gallerel.MonitoringAgent.BizTalk.Helpers.ThrottlingHelper"), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { serviceSettings, true }, null);
+            var resources = (List<Resource>)Invoke(helper, "UpdateThrottlingResource", new Dictionary<string, FixedSizedQueue<IStatistic>> { ["BizTalkServerApplication"] = history });
+
+            Assert.Equal(ResourceStatusCode.Warning, resources.Single().StatusCode);
         }
 
         private static ExtendedServiceSettings Settings() => new ExtendedServiceSettings(false, null)
