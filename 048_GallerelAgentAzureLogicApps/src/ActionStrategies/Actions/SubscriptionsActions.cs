@@ -58,9 +58,13 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 
 				var azureResourceGroups = await _azureApiService.GetResourceGroupsFromAzure(subscriptionSettings);
 
-				// Unlike Statistics, a subscription missing from the database is not checked here;
-				// SubscriptionId on a null result throws and surfaces as a 500.
+				// As in Statistics, a subscription missing from the database is answered as not found.
 				var subscription = await _subscriptionsDataAccess.SelectByUniqueKeyAsync(subscriptionSettings.GetAzureId);
+
+				if (subscription is null)
+				{
+					return Response_NotFound("404", "Not Found (DB-SUB)", @$"The provided information does not match any of the Azure subscriptions specified", uri);
+				}
 
 				var resourceGroups = await _resourceGroupsDataAccess.SelectBySubscriptionIdAsync(subscription.SubscriptionId);
 
@@ -98,9 +102,8 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 		{
 			try
 			{
-				// Exact, case-sensitive match on Name, whereas Details matches case-insensitively;
-				// a name accepted by Details can return 404 here.
-				var subscriptionSettings = _settings.Subscriptions.FirstOrDefault(s => s.Name == applicationName);
+				// Case-insensitive match on Name, as in Details.
+				var subscriptionSettings = _settings.Subscriptions.FirstOrDefault(s => s.Name.Compare(applicationName, true));
 
 				if (subscriptionSettings is null)
 				{
@@ -152,10 +155,11 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 
 					foreach (var workflow in resourceGroup.GroupBy(a => a.ShortName))
 					{
-						// Averages the per-row averages without weighting by execution count, e.g.
-						// rows averaging 100 ms over 1 run and 300 ms over 9 runs give 200 ms, not
-						// 280 ms. The cast truncates the fraction.
-						var avgDurationMilliseconds = (int)workflow.Select(w => w.AvgDuration).Average(); // Max Avg per Workflow = all executions and run avg values
+						// Averages the per-row averages weighted by execution count, e.g. rows
+						// averaging 100 ms over 1 run and 300 ms over 9 runs give 280 ms. The cast
+						// truncates the fraction.
+						var totalExecutions = workflow.Sum(w => (double)w.ExecutionCount);
+						var avgDurationMilliseconds = totalExecutions > 0 ? (int)(workflow.Sum(w => (double)w.AvgDuration * (double)w.ExecutionCount) / totalExecutions) : (int)workflow.Select(w => w.AvgDuration).Average(); // Max Avg per Workflow = all executions and run avg values
 
 						var wvm = new WorkflowStatisticsRowViewModel();
 
@@ -167,11 +171,10 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 						wvm.MaxInvocationCount = workflow.Max(w => w.MaxInvocationCount); // Max Value of Invocations per run
 						wvm.TotalInvocationCount = workflow.Sum(w => w.TotalInvocationCount); // Total Invocations all runs
 						// Rows are split by run status: StatusCode 7 counts as successful
-						// executions, any other code as failed. Only the first matching row is
-						// read, so if several non-7 status rows exist for one workflow, only one
-						// of their counts lands in FailedExecutionCount.
+						// executions, any other code as failed. The counts of all non-7 status
+						// rows are summed into FailedExecutionCount.
 						wvm.ExecutionCount = workflow.FirstOrDefault(w => w.StatusCode == 7) is null ? 0 : workflow.FirstOrDefault(w => w.StatusCode == 7).ExecutionCount;
-						wvm.FailedExecutionCount = workflow.FirstOrDefault(w => w.StatusCode != 7) is null ? 0 : workflow.FirstOrDefault(w => w.StatusCode != 7).ExecutionCount;
+						wvm.FailedExecutionCount = workflow.Where(w => w.StatusCode != 7).Sum(w => w.ExecutionCount);
 
 						wvm.MaxDurationMilliseconds = workflow.Max(w => w.MaxDuration);
 						wvm.MinDurationMilliseconds = workflow.Min(w => w.MinDuration);
