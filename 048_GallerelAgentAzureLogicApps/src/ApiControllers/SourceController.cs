@@ -510,7 +510,7 @@ public class SourceController : ControllerBase
 
                         // The counter moves past every website id handed out in this group, so
                         // later groups and subscriptions get fresh ids.
-                        applicationId = lastApplicationId;
+                        applicationId = uniqueWebsites.Count > 0 ? uniqueWebsites.Values.Max() : applicationId;
                     }
                     catch (Exception resourceGroupException)
                     {
@@ -787,9 +787,9 @@ public class SourceController : ControllerBase
     private (int? lookBehindPeriodInMinutes, Guid SubscriptionId, Guid ResourceGroupId, string workflowName, DateTime? lastClearDateTimeUTC)
         GetMetricsParameters(SubscriptionSettings subscriptionSettings, Guid subscriptionId, Guid resourceGroupId, string resourceGroupName, DbWorkflow dbWorkflow)
     {
-        // This lookup matches the setting's ShortName against the workflow's Name, ignoring case.
+        // This lookup matches the setting's ShortName against the workflow's ShortName, ignoring case.
         var specificWorkflowSetting = subscriptionSettings.Workflows.SpecificWorkflowSettings.FirstOrDefault(sf =>
-            sf.ResourceGroupName.Compare(resourceGroupName, true) && sf.ShortName.Compare(dbWorkflow.Name, true));
+            sf.ResourceGroupName.Compare(resourceGroupName, true) && sf.ShortName.Compare(dbWorkflow.ShortName, true));
 
         if (specificWorkflowSetting == null)
         {
