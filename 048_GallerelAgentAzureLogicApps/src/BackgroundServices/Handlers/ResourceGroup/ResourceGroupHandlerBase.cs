@@ -72,7 +72,7 @@ public abstract class ResourceGroupHandlerBase(
         IEnumerable<string> consumptionWorkflowFullyQualifiedName =
             consumptionDbWorkflowInResourceGroup.Select(w => w.AzureId)
                 .Concat(consumptionWorkflowsFromAzure.Select(w => w.Id))
-                .Distinct();
+                .Distinct(StringComparer.CurrentCultureIgnoreCase);
 
         // Each workflow gets its own try, so one failure is logged and the rest of the resource
         // group is still synced.
