@@ -67,6 +67,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
     /// </summary>
     private int _unprocessedMessagesInChannel = 0;
     private bool _running = false;
+    private readonly object _logSettingsLock = new();
 
     protected override Task BeforeStart(SettingsModel settingsModel, CancellationToken stoppingToken)
     {
@@ -136,11 +137,17 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
 
                         // Chooses the subscription, failed-run or resource-group settings and sets
                         // LogIsEnabled on the chosen object.
-                        var logSettingsToUse = GetLogSettingsToUse(subscriptionSettings, dbWorkflowRun.Workflow.ResourceGroup.Name, dbWorkflowRun.Status);
+                        LogSettingsBase logSettingsToUse;
+                        bool logIsEnabled;
+                        lock (_logSettingsLock)
+                        {
+                            logSettingsToUse = GetLogSettingsToUse(subscriptionSettings, dbWorkflowRun.Workflow.ResourceGroup.Name, dbWorkflowRun.Status);
+                            logIsEnabled = logSettingsToUse.LogIsEnabled;
+                        }
                         var logWorkflowRun = false;
 
                         // Evaluate and set if we need to Call Api
-                        if (logSettingsToUse.LogIsEnabled)
+                        if (logIsEnabled)
                         {
                             // The three checks are tried in order and all set the same flag, so
                             // only the first match is reported. The action and tracked-property
@@ -386,7 +393,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                             sb.AppendLine($"LogOutputBody '{logSettingsToUse.TriggerSetting.LogTriggerOutputBody}',");
                             sb.AppendLine($"LogInputProperties '{logSettingsToUse.TriggerSetting.LogTriggerStart}',");
                             sb.AppendLine($"LogOutputProperties '{logSettingsToUse.TriggerSetting.LogTriggerEnd}' to include it");
-                            if (!logSettingsToUse.LogIsEnabled)
+                            if (!logIsEnabled)
                             {
                                 sb.AppendLine("Global or Specific logging is disabled");
                             }
@@ -773,6 +780,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
             // matchOnAnySpecificLogCheckbox is computed before the default filter is added, so
             // when there are no settings only noFilterFound opens the action loop.
             bool noFilterFound = logSettingsToUse.ActionsSettings.Count == 0;
+            var actionsSettingsToUse = logSettingsToUse.ActionsSettings.ToList();
             var matchOnAnySpecificLogCheckbox = logSettingsToUse.ActionsSettings.Any(s =>
                 (s.LogInputBody || s.LogOutputBody) ||
                 s.LogTrackedProperties);
@@ -780,7 +788,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
             if (noFilterFound)
             {
                 // Create a default filter to log all actions
-                logSettingsToUse.ActionsSettings.Add(new ActionFilterSetting
+                actionsSettingsToUse.Add(new ActionFilterSetting
                 {
                     Enabled = true,
                     LogInputBody = true,
@@ -810,7 +818,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                         var actionTrackedProperties =
                             GetTrackedPropertiesForActionFromDbWorkflowRun(recordForTheCurrentRun, action.Key);
                         var workflowRunAction = action.Value;
-                        var actionFilterSettings = logSettingsToUse.ActionsSettings;
+                        var actionFilterSettings = actionsSettingsToUse;
                         var enabledActionFilterSettings = actionFilterSettings.Where(a => a.Enabled).ToList();
 
                         // Default to true, if no filter then log all.
@@ -820,7 +828,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                         var trackedPropertyNames = new List<string>();
                         // Tracked property names come from the first stored record of this action
                         // that has any. They feed the tracked-property filters below.
-                        if (actionTrackedProperties != null)
+                        if (actionTrackedProperties != null && actionTrackedProperties.Count > 0)
                             trackedPropertyNames = actionTrackedProperties.Keys.Select(i => i).ToList();
                         else
                         {
@@ -919,16 +927,18 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                                 // MaxActionsLogEvents are not checked.
                                 if (!logSettingsToUse.Repetitions1stLevel)
                                 {
-                                    if (repCounter >= logSettingsToUse.MaxRepetitionsLogEvents && repetionCounterReached == false)
+                                    if (repCounter >= logSettingsToUse.MaxRepetitionsLogEvents)
                                     {
+                                        if (!repetionCounterReached)
+                                            _logger.LogDebug("MaxRepetitionsLogEvents reached. Skipping the rest of the repetitions. RepCounter is: {repCounter}, MaxRepetitionsLogEvents is: {MaxRepetitionsLogEvents}", repCounter, logSettingsToUse.MaxRepetitionsLogEvents);
                                         repetionCounterReached = true;
-                                        _logger.LogDebug("MaxRepetitionsLogEvents reached. Skipping the rest of the repetitions. RepCounter is: {repCounter}, MaxRepetitionsLogEvents is: {MaxRepetitionsLogEvents}", repCounter, logSettingsToUse.MaxRepetitionsLogEvents);
                                         continue;
                                     }
-                                    else if (actionCounter >= logSettingsToUse.MaxActionsLogEvents && actionCounterReached == false)
+                                    else if (actionCounter >= logSettingsToUse.MaxActionsLogEvents)
                                     {
+                                        if (!actionCounterReached)
+                                            _logger.LogDebug("MaxActionsLogEvents reached. Skipping the rest of the actions. ActionCounter is: {actionCounter}, MaxActionsLogEvents is: {MaxActionsLogEvents}", actionCounter, logSettingsToUse.MaxActionsLogEvents);
                                         actionCounterReached = true;
-                                        _logger.LogDebug("MaxActionsLogEvents reached. Skipping the rest of the actions. ActionCounter is: {actionCounter}, MaxActionsLogEvents is: {MaxActionsLogEvents}", actionCounter, logSettingsToUse.MaxActionsLogEvents);
                                         continue;
                                     }
                                 }
@@ -962,10 +972,11 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
                         }
                         else
                         {
-                            if (actionCounter >= logSettingsToUse.MaxActionsLogEvents && actionCounterReached == false)
+                            if (actionCounter >= logSettingsToUse.MaxActionsLogEvents)
                             {
+                                if (!actionCounterReached)
+                                    _logger.LogDebug("MaxActionsLogEvents reached. Skipping the rest of the actions. ActionCounter is: {actionCounter}, MaxActionsLogEvents is: {MaxActionsLogEvents}", actionCounter, logSettingsToUse.MaxActionsLogEvents);
                                 actionCounterReached = true;
-                                _logger.LogDebug("MaxActionsLogEvents reached. Skipping the rest of the actions. ActionCounter is: {actionCounter}, MaxActionsLogEvents is: {MaxActionsLogEvents}", actionCounter, logSettingsToUse.MaxActionsLogEvents);
                                 continue;
                             }
 
@@ -2112,14 +2123,15 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
         // When the resource group has an entry, LogIsEnabled becomes EnableLogging && the
         // subscription's Enabled, whether or not its settings override. Example: subscription
         // enabled, group EnableLogging false and no override: the subscription settings are used
-        // but logging is off. With an override, a failed run always takes the group's FailedRun.
+        // but logging is off. With an override, a failed run takes the group's FailedRun when it
+        // is configured.
         if (resourceGroupSettings is not  null) //Local Settings
         {
             if (resourceGroupSettings?.UseResourceGroupSettings ?? false) // Override Parent Settings
             {
                 // Only when override
                 logToUse = resourceGroupSettings;
-                if (status.Compare("Failed"))
+                if (status.Compare("Failed") && resourceGroupSettings.FailedRun != null)
                 {
                     logToUse = resourceGroupSettings.FailedRun;
                 }
