@@ -221,16 +221,27 @@ public class ToWorkflowRunsBackgroundService(
                                 }
                                 catch (SqlException e)
                                 {
-                                    // On a unique index clash the insert is not retried. The same
-                                    // object is written through UpdateAsync with the computed
-                                    // azureId, and the run is finished.
+                                    // On a unique index clash the insert is not retried. The stored
+                                    // run is read back, merged with this group and written through
+                                    // UpdateAsync with the computed azureId, and the run is finished.
                                     if (e.Number == 2601) // Cannot insert duplicate key row in object 'dbo.DbWorkflowRun' with unique index 'IX_DbWorkflowRun_AzureId'
                                     {
                                         try
                                         {
-                                            _logger.LogInformation("Fixed Broken AzureId. Old Value: {workflowRunInDb.AzureId} New Value {azureId}", workflowRunInDb.AzureId, azureId);
-                                            workflowRunInDb.AzureId = azureId; // Fix Broken value
-                                            await _workflowRunsDataAccess.UpdateAsync(workflowRunInDb);
+                                            var existingRunInDb = await _workflowRunsDataAccess.GetWorkflowRunByFullyQualifiedByAzureNameAndWokflowIdAsync(
+                                                workflow.WorkflowId,
+                                                firstRun.Properties.Resource.RunId
+                                                );
+                                            if (existingRunInDb is null)
+                                            {
+                                                _logger.LogError("We could not find the stored workflow run after a duplicate key. RunId: {firstRunRunId}", firstRun?.Properties?.Resource?.RunId);
+                                                return;
+                                            }
+
+                                            _logger.LogInformation("Fixed Broken AzureId. Old Value: {workflowRunInDb.AzureId} New Value {azureId}", existingRunInDb.AzureId, azureId);
+                                            existingRunInDb = UpdateDbWorkflowRun(groupedRun, existingRunInDb);
+                                            existingRunInDb.AzureId = azureId; // Fix Broken value
+                                            await _workflowRunsDataAccess.UpdateAsync(existingRunInDb);
                                         }
                                         catch (Exception ex)
                                         {
