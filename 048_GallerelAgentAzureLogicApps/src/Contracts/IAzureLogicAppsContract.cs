@@ -32,7 +32,7 @@ namespace Gallerel.Agent.AzureLogicApps.Contracts
         /// </summary>
         [OperationContract]
         [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json,
-            ResponseFormat = WebMessageFormat.Json)]
+            ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         ApiCollection Save(string resourceName, string categoryName, string applicationName, string data);
 
         /// <summary>
