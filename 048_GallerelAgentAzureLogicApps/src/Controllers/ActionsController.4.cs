@@ -275,6 +275,7 @@ public partial class ActionsController : ActionsControllerGenerated
                         }
                     }
 
+                    ArgumentNullException.ThrowIfNull(appSettings, $"App settings for site '{webSiteName}' could not be read");
                     // Post AppSettings to Azure
                     partUrl = $"subscriptions/{settings.GetAzureId}/resourceGroups/{resourceGroupName}/providers/Microsoft.Web/sites/{webSiteName}/config/appsettings?api-version=2022-03-01";
                     // The same headers dictionary is reused, so only commandName changes between
@@ -314,6 +315,7 @@ public partial class ActionsController : ActionsControllerGenerated
                     }
                 });
                 collection.Template = GetTemplates(new List<string>() { "Exception" });
+                _logger.LogError(e, "Error occurred when try to Disable Logic App '{resourceName}'", postRequest.ResourceName);
             }
 
             ApiCollectionDto apiCollection = new()
@@ -463,6 +465,7 @@ public partial class ActionsController : ActionsControllerGenerated
                         }
                     }
 
+                    ArgumentNullException.ThrowIfNull(appSettings, $"App settings for site '{webSiteName}' could not be read");
                     // Post AppSettings to Azure
                     headers["commandName"] = "Microsoft_Azure_EMA.setAppSettings";
                     partUrl = $"subscriptions/{settings.GetAzureId}/resourceGroups/{resourceGroupName}/providers/Microsoft.Web/sites/{webSiteName}/config/appsettings?api-version=2022-03-01";
@@ -501,6 +504,7 @@ public partial class ActionsController : ActionsControllerGenerated
                     }
                 });
                 collection.Template = GetTemplates(new List<string>() { "Exception" });
+                _logger.LogError(e, "Error occurred when try to Enable Logic App '{resourceName}'", postRequest.ResourceName);
             }
 
             ApiCollectionDto apiCollection = new()
