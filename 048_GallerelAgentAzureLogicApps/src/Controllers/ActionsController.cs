@@ -251,6 +251,7 @@ public partial class ActionsController : ActionsControllerGenerated
                     var partUrl = $"subscriptions/{subscriptionSettings.GetAzureId}/resourceGroups/{resourceGroupName}/providers/Microsoft.Web/sites/{webSiteName}/config/appsettings/list?api-version=2022-03-01";
                     var appSettings = await _azureApiService.PostAsync<AppSettingsDTO>(partUrl, $"{subscriptionSettings.TenantId}_{subscriptionSettings.ClientId}_{subscriptionSettings.ClientSecret}", headers);
 
+                    ArgumentNullException.ThrowIfNull(appSettings, "appSettings cannot be null");
                     if(appSettings != null)
                     {
                         // For example, a ResourceName of orders gives the key
@@ -295,8 +296,9 @@ public partial class ActionsController : ActionsControllerGenerated
             }
             catch (Exception e)
             {
-                // The exception is neither logged nor shown. The item only points to the portal,
+                // The exception is logged but not shown. The item only points to the portal,
                 // and the response still carries status 200.
+                _logger!.LogError(e, "Error occurred when try to Disable Logic App '{resourceName}'", postRequest.ResourceName);
                 collection.Items.Add(new ItemDto {
                     Data = new ErrorDto { Title = "Error", Message = $"Unknown error, please check the Azure Portal for additional information. Can not disable the Logic App: '{postRequest.ResourceName}'"}
                 });
@@ -417,6 +419,7 @@ public partial class ActionsController : ActionsControllerGenerated
                     var partUrl = $"subscriptions/{subscriptionSettings.GetAzureId}/resourceGroups/{resourceGroupName}/providers/Microsoft.Web/sites/{webSiteName}/config/appsettings/list?api-version=2022-03-01";
                     var appSettings = await _azureApiService.PostAsync<AppSettingsDTO>(partUrl, $"{subscriptionSettings.TenantId}_{subscriptionSettings.ClientId}_{subscriptionSettings.ClientSecret}", headers);
 
+                    ArgumentNullException.ThrowIfNull(appSettings, "appSettings cannot be null");
                     if(appSettings != null)
                     {
                         // The key follows the same Workflows.{name}.FlowState pattern as in
@@ -456,8 +459,9 @@ public partial class ActionsController : ActionsControllerGenerated
             }
             catch (Exception e)
             {
-                // As in DisableLogicApp, the failure is not logged and the response stays at
+                // As in DisableLogicApp, the failure is logged and the response stays at
                 // status 200 with an error item.
+                _logger!.LogError(e, "Error occurred when try to Enable Logic App '{resourceName}'", postRequest.ResourceName);
                 collection.Items.Add(new ItemDto {
                     Data = new ErrorDto { Title = "Error", Message = $"Unknown error, please check the Azure Portal for additional information. Can not enable the Logic App: '{postRequest.ResourceName}'" }
                 });
