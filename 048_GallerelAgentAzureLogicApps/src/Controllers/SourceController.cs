@@ -364,7 +364,6 @@ public class SourceController : ControllerBase
                                 var period = periods.FirstOrDefault(p =>
                                     SubscriptionId == p.SubscriptionId &&
                                     ResourceGroupId == p.ResourceGroupId &&
-                                    p.Names.Contains(WorkflowName) &&
                                     LookBehindPeriodInMinutes == p.LookBehindPeriodInMinutes &&
                                     LastClearDateTimeUTC == p.LastClearDateTimeUTC);
 
@@ -381,7 +380,7 @@ public class SourceController : ControllerBase
                                             Names = new List<string> { WorkflowName }
                                         });
                                 }
-                                else
+                                else if (!period.Names.Contains(WorkflowName))
                                 {
                                     period.Names.Add(WorkflowName);
                                 }
