@@ -299,7 +299,7 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
         }
         catch (Exception)
         {
-            return new List<WorkflowRunsStatisticsTableType>();
+            throw;
         }
     }
 
