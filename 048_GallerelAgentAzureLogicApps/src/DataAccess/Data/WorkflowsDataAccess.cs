@@ -305,8 +305,8 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
     /// </summary>
     public async Task<List<WorkflowRunsStatisticsTableType>> SelectStatisticsAsync(List<WorkflowRunsStatisticsQueryParamsTableType> periods)
     {
-        // Any exception, whether from building the table or from the query, yields an empty list,
-        // so callers see a failure the same way as no data.
+        // Any exception, whether from building the table or from the query, is logged and passed
+        // on to the caller, so a failure is not mistaken for no data.
         try
         {
             // Convert periods to DataTable
@@ -342,9 +342,10 @@ public class WorkflowsDataAccess : IWorkflowsDataAccess
             return result.ToList();
 
         }
-        catch (Exception)
+        catch (Exception exception)
         {
-            return new List<WorkflowRunsStatisticsTableType>();
+            _logger.LogError(exception, "Selecting workflow statistics failed");
+            throw;
         }
     }
 
