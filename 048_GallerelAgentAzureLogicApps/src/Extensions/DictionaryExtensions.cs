@@ -29,7 +29,8 @@ public static class DictionaryExtensions
         foreach (IDictionary<K, V> src in
             new List<IDictionary<K, V>> { me }.Concat(others)) {
                 foreach (KeyValuePair<K, V> p in src)
-                    newMap[p.Key] = p.Value;
+                    if (!newMap.ContainsKey(p.Key))
+                        newMap[p.Key] = p.Value;
             }
         return newMap;
     }
