@@ -69,8 +69,8 @@ namespace Gallerel.Agent.AzureLogicApps.Extensions.JSON_Serialization_Deserializ
                 AttributeProviderFactory = static () => typeof(global::Gallerel.Contracts.Agent.ApiCollection.CollectionDto).GetProperty("Href", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance, binder: null, typeof(global::System.Uri), global::System.Type.EmptyTypes, modifiers: null),
             };
             properties[1] = global::System.Text.Json.Serialization.Metadata.JsonMetadataServices.CreatePropertyInfo<global::System.Uri?>(options, info1);
-            properties[1].IsGetNullable = false;
-            properties[1].IsSetNullable = false;
+            properties[1].IsGetNullable = true;
+            properties[1].IsSetNullable = true;
             var info2 = new global::System.Text.Json.Serialization.Metadata.JsonPropertyInfoValues<global::System.Collections.Generic.List<global::Gallerel.Contracts.Agent.ApiCollection.ItemDto>?>
             {
                 IsProperty = true,
