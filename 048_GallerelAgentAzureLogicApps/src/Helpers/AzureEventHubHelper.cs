@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 using Gallerel.Agent.AzureLogicApps.Models.Settings;
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -23,6 +24,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
     internal class AzureEventHubHelper : Log4NetHelper
     {
         private DateTime _lastCheckpointDateTime;
+        private readonly ConcurrentDictionary<string, DateTime> _lastCheckpointByPartition = new ConcurrentDictionary<string, DateTime>();
         private EventProcessorClient processor;
         private Models.ExtendedServiceSettings _settings;
         private readonly DbSubscription _dbSubscription;
@@ -112,6 +114,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
                 // registered first.
                 processor.ProcessEventAsync += this.ProcessEventHandler;
                 processor.ProcessErrorAsync += this.ProcessErrorHandler;
+                processor.PartitionInitializingAsync += this.InitializeEventHandler;
 
 
                 var startProcessingTask = processor.StartProcessingAsync();
@@ -349,14 +352,14 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
                     // event.
                     if (isMessagePassed)
                     {
-                        // One timestamp is shared by all partitions, so a checkpoint written for
-                        // one partition postpones checkpoints on every other partition for ten
-                        // minutes. Events handled since the last checkpoint are read again after a
+                        // Each partition keeps its own timestamp, so a checkpoint written for
+                        // one partition does not postpone checkpoints on other partitions.
+                        // Events handled since the last checkpoint are read again after a
                         // restart.
-                        if (DateTime.Now.AddMinutes(-10) > _lastCheckpointDateTime)
+                        if (DateTime.Now.AddMinutes(-10) > _lastCheckpointByPartition.GetOrAdd(processPartition, _lastCheckpointDateTime))
                         {
                             await eventArgs.UpdateCheckpointAsync(eventArgs.CancellationToken);
-                            _lastCheckpointDateTime = DateTime.Now;
+                            _lastCheckpointByPartition[processPartition] = DateTime.Now;
                             this.Log4NetDebug($"Update Checkpoint after logging operation. {eventArgs.Data.SequenceNumber}");
 
                         }
@@ -444,6 +447,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
         {
             this.processor.ProcessEventAsync -= this.ProcessEventHandler;
             this.processor.ProcessErrorAsync -= this.ProcessErrorHandler;
+            this.processor.PartitionInitializingAsync -= this.InitializeEventHandler;
 
         }
     }
