@@ -34,9 +34,11 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 		{
 			_stop = true;
 
-			if (this.threadSyncHelper != null)
+			// The sync loop sets the field to null after each batch, so it is read once.
+			var helper = this.threadSyncHelper;
+			if (helper != null)
 			{
-				this.threadSyncHelper.Stop();
+				helper.Stop();
 			}
 		}
 
@@ -69,6 +71,7 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 			// Performance
 			Stopwatch swTotal = new Stopwatch();
 			swTotal.Start();
+			int doneRunCount = 0, doneEventCount = 0, doneErrorCount = 0;
 			
 			try
 			{
@@ -120,8 +123,8 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 
 							// Setup
 							ThreadPool threadPool = new ThreadPool();
-							// A new helper per batch holds only that batch's runs, so the summary
-							// counts at the end reflect the last batch handled.
+							// A new helper per batch holds only that batch's runs; counts of finished
+							// batches are added up for the summary at the end.
 							this.threadSyncHelper = new ThreadSyncHelper(subscription, azureApiConnection, workflowRuns);
 
 							// Thread count scales with batch size: 50 or more runs use 10 threads,
@@ -182,12 +185,16 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 							if (this._stop)
 							{
 								// forced stop
-								SummariesSyncEvents("Exit since service is stopping", subscription, swTotal, this.threadSyncHelper.DebugRunCount, this.threadSyncHelper.DebugEventCount, this.threadSyncHelper.DebugErrorCount);
+								SummariesSyncEvents("Exit since service is stopping", subscription, swTotal, doneRunCount + this.threadSyncHelper.DebugRunCount, doneEventCount + this.threadSyncHelper.DebugEventCount, doneErrorCount + this.threadSyncHelper.DebugErrorCount);
 								return;
 							}
 
 							// Same clean-up
 							this.threadSyncHelper.Stop();
+							doneRunCount += this.threadSyncHelper.DebugRunCount;
+							doneEventCount += this.threadSyncHelper.DebugEventCount;
+							doneErrorCount += this.threadSyncHelper.DebugErrorCount;
+							this.threadSyncHelper = null;
 						} while (batch.Count == 500);
 					}
 					else
@@ -205,17 +212,17 @@ namespace Gallerel.Agent.AzureLogicApps.Helpers
 				_log.Error("SyncEvents failed", ex);
 			}
 
-			int summaryRunCount = 0;
-			int summaryEventCount = 0;
-			int summaryErrorCount = 0;
+			int summaryRunCount = doneRunCount;
+			int summaryEventCount = doneEventCount;
+			int summaryErrorCount = doneErrorCount;
 
 			if (this.threadSyncHelper != null)
 			{
 				// Lets summarize data
 
-				summaryRunCount = this.threadSyncHelper.DebugRunCount;
-				summaryEventCount = this.threadSyncHelper.DebugEventCount;
-				summaryErrorCount = this.threadSyncHelper.DebugErrorCount;
+				summaryRunCount += this.threadSyncHelper.DebugRunCount;
+				summaryEventCount += this.threadSyncHelper.DebugEventCount;
+				summaryErrorCount += this.threadSyncHelper.DebugErrorCount;
 			}
 
 			SummariesSyncEvents("Finished", subscription, swTotal, summaryRunCount, summaryEventCount, summaryErrorCount);
