@@ -474,10 +474,11 @@ public class ThreadSyncWorker : ValidationHelper
         sw.Start();
 
         var i = 1;
+        var failed = false;
         foreach (var logEvent in logEvents)
         {
-            // EventNumber is 1-based in list order. In the catch below i is already one past the
-            // current number, so a failure on event 3 of 5 stores 4 and "Index[4/5]".
+            // EventNumber is 1-based in list order. The catch below stores the current number, so
+            // a failure on event 3 of 5 stores 3 and "Index[3/5]".
             logEvent.EventNumber = i++;
 
             try
@@ -488,18 +489,20 @@ public class ThreadSyncWorker : ValidationHelper
             catch(Exception ex) 
             {
                 _log.Error("StartSyncEvents: Error during transfer / logging of event to the LogAPI", ex);
+                failed = true;
 
                 var logStatus = GetErrorCount(dbWorkflowRun);
-                workflowRunsDataAccess.UpdateIsLogged(dbWorkflowRun.WorkflowRunId, false, i, LoggingStatus.Error | LoggingStatus.Gallerel | logStatus, $"Error during transfer / logging of event to the LogAPI. Index[{i}/{logEvents.Count}]");
+                workflowRunsDataAccess.UpdateIsLogged(dbWorkflowRun.WorkflowRunId, false, (int)logEvent.EventNumber, LoggingStatus.Error | LoggingStatus.Gallerel | logStatus, $"Error during transfer / logging of event to the LogAPI. Index[{logEvent.EventNumber}/{logEvents.Count}]");
             }
         }
 
         _log.Info($"ClientTrackingId: '{dbWorkflowRun.ClientTrackingId}'. Time spend in LogEventsForRun {sw.Elapsed.TotalMilliseconds} (ms). #Log Events: {logEvents.Count}");
 
-        // This runs after the loop whether or not any post failed, so it is written after any
-        // error update made for a failed event. The run then ends as logged, with LoggingStatus.OK
+        // This runs after the loop only when no post failed, so an error update made for a failed
+        // event is kept. The run then ends as logged, with LoggingStatus.OK
         // and the full event count.
-        workflowRunsDataAccess.UpdateIsLogged(dbWorkflowRun.WorkflowRunId, true, logEvents.Count, LoggingStatus.OK, null);
+        if (!failed)
+            workflowRunsDataAccess.UpdateIsLogged(dbWorkflowRun.WorkflowRunId, true, logEvents.Count, LoggingStatus.OK, null);
     }
 
     /// <summary>
@@ -1107,8 +1110,8 @@ public class ThreadSyncWorker : ValidationHelper
         Guid? tId = null;
 
         // An ActionTrackingId that is not a GUID, or is null, gives a null id rather than an
-        // error. Correlation itself must be set.
-        if (Guid.TryParse(action.Value.Correlation.ActionTrackingId, out Guid tIdOut))
+        // error. A missing Correlation also gives a null id.
+        if (Guid.TryParse(action.Value.Correlation?.ActionTrackingId, out Guid tIdOut))
             tId = tIdOut;
 
         return tId;
@@ -1118,7 +1121,7 @@ public class ThreadSyncWorker : ValidationHelper
     {
         Guid? tId = null;
 
-        if (Guid.TryParse(repetition.Properties.Correlation.ActionTrackingId, out Guid tIdOut))
+        if (Guid.TryParse(repetition.Properties.Correlation?.ActionTrackingId, out Guid tIdOut))
             tId = tIdOut;
 
         return tId;
@@ -1169,8 +1172,8 @@ public class ThreadSyncWorker : ValidationHelper
 
     private void CheckResultAndLogError(ApiResponse result, bool throwExceptionOnError)
     {
-        // Only a 200 response with a non-OK receipt can throw. Any other HTTP status is logged and
-        // returns normally, so LogEventsForRun still counts that event as sent.
+        // A 200 response with a non-OK receipt, or any other HTTP status, is logged and throws
+        // when throwExceptionOnError is set.
         if (result.StatusCode == HttpStatusCode.OK)
         {
             var response = JsonConvert.DeserializeObject<LogReceipt>(result.Body);
@@ -1186,6 +1189,9 @@ public class ThreadSyncWorker : ValidationHelper
         else
         {
             _log.Error($"Can not log the Log Event to the LogAPI. HTTP Error: {result.StatusCode}", result.Exception);
+
+            if (throwExceptionOnError)
+                throw new Exception($"The LogAPI returned HTTP status {result.StatusCode}, review the diagnostics file for additional information", result.Exception);
         }
     }
 
@@ -1244,11 +1250,14 @@ public class ThreadSyncWorker : ValidationHelper
         }
 
         // After a success counter is 666, so an empty or whitespace body also reaches this log,
-        // because GetBytes turns it into null. In every case reaching here the method returns null
-        // and the event is sent without a body.
+        // because GetBytes turns it into null. When every attempt was throttled the method throws;
+        // after a success it returns null and the event is sent without a body.
         if (counter >= 10 && body == null)
         {
             _log.Fatal($"Workflow '{dbWorkflowRun.Workflow.Name}', Run Id: '{dbWorkflowRun.AzureName}', Failed after {counter} to get the body from link: '{contentLink.Uri}'");
+
+            if (counter != 666)
+                throw new Exception($"There is a fatal problem to fetch the body for Workflow '{dbWorkflowRun.Workflow.Name}', Run Id: '{dbWorkflowRun.AzureName}'");
         }
 
         return body;
