@@ -99,9 +99,11 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                     try
                     {
                         var encode = Encoding.GetEncoding("UTF-8");
-                        var readStream = new StreamReader(webResponse.GetResponseStream(), encode);
-                        result.Body = readStream.ReadToEnd();
-                        readStream.Close();
+                        using (var readStream = new StreamReader(webResponse.GetResponseStream(), encode))
+                        {
+                            result.Body = readStream.ReadToEnd();
+                            readStream.Close();
+                        }
                     }
                     catch { }
                 }
@@ -110,6 +112,7 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                 if (webResponse != null)
                 {
                     result.StatusCode = webResponse.StatusCode;
+                    webResponse.Close();
                 }
             }
 
