@@ -105,17 +105,18 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
         {
             // The identity is captured on the calling thread because the pool thread would
             // otherwise run under its own identity. The using block reverts the impersonation.
-            var impersonatedUser = WindowsIdentity.GetCurrent();
-
-            var task = await Task<ResourcesApplications>.Factory.StartNew(() =>
+            using (var impersonatedUser = WindowsIdentity.GetCurrent())
             {
-                using (impersonatedUser.Impersonate())
+                var task = await Task<ResourcesApplications>.Factory.StartNew(() =>
                 {
-                    return ProcessAsync(tSettings);
-                }
-            });
+                    using (impersonatedUser.Impersonate())
+                    {
+                        return ProcessAsync(tSettings);
+                    }
+                });
 
-            return task;
+                return task;
+            }
         }
 
         private List<T> GetAllEnabled()
@@ -149,7 +150,7 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                 // Computed before new entries are added, so fresh keys are never removed in this
                 // pass.
                 var disableOrDeleteTSettings = _currentTSettings
-                    .Where(s => !tSettings.Contains(s.Value, _comparer) || !s.Value.Enabled).ToList();
+                    .Where(s => !tSettings.Where(t => t.Enabled).Contains(s.Value, _comparer) || !s.Value.Enabled).ToList();
 
                 foreach (var service in tSettings.Where(s => s.Enabled))
                 {
@@ -170,6 +171,7 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                         // A matched setting keeps its old key, so its worker is updated rather
                         // than restarted.
                         updatedTSettings.Add(lastSettings.Key, service);
+                        _currentTSettings[lastSettings.Key] = service;
                     }
                 }
 
