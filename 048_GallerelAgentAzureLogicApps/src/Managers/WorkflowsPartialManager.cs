@@ -390,8 +390,7 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                 // lookback.
                 if (sw.ClearDateTimeUTC.HasValue &&
                     sw.ClearDateTimeUTC != DateTime.MinValue &&
-                    (sw.ClearDateTimeUTC.Value.AddMinutes(lookbackMinutes) >= DateTime.UtcNow ||
-                    (sw.UseGlobalThresholds && (sw.LookbackTimeSpan == subscriptionSettings.Workflows.LookbackTimeSpan))))
+                    sw.ClearDateTimeUTC.Value.AddMinutes(lookbackMinutes) >= DateTime.UtcNow)
                     //Exclude since we are CLEARED...
                 {
                     periods.Add(new WorkflowRunsStatisticsQueryParamsTableType
@@ -507,9 +506,6 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
             // group are reported.
             foreach (var dbWorkflow in dbWorkflows.Where(w => w.ResourceGroup.ResourceGroupId == dbResourceGroup.ResourceGroupId && w.InternalStatus.HasFlag(InternalStatus.ActiveInConfig)))
             {
-                //Create Workflow specific Application
-                var applicationId = GetApplicationId(dbSubscription, dbResourceGroup, result, dbWorkflow.WebSiteName);
-
                 var name = dbWorkflow.GetName();
 
                 // An excluded workflow gets neither a workflow resource nor a failed-runs
@@ -518,6 +514,9 @@ namespace Gallerel.Agent.AzureLogicApps.Managers
                 {
                     continue;
                 }
+
+                //Create Workflow specific Application
+                var applicationId = GetApplicationId(dbSubscription, dbResourceGroup, result, dbWorkflow.WebSiteName);
 
                 var resource = CreateWorkflowResource(name, stats, subscription, applicationId, dbSubscription, dbResourceGroup, dbWorkflow);
                 result.Resources.Add(resource);
