@@ -1,5 +1,5 @@
 /*
- * Gives Api value-style equality although it holds no data: the typed Equals always returns true
+ * Gives Api value-style equality although it holds no data: the typed Equals returns true for any non-null Api
  * and every instance hashes to the same constant.
  */
 namespace Gallerel.Agent.AzureLogicApps.Models.Dtos.EventHub;
@@ -17,7 +17,7 @@ public class Api : IEquatable<Api>
 
     public bool Equals(Api other)
     {
-        var returnValue = true;
+        var returnValue = other is not null;
         return returnValue;
     }
 
