@@ -61,7 +61,16 @@ public class EventHubResource : IEquatable<EventHubResource?>
     public override int GetHashCode()
     {
         // The hash includes all eight fields that Equals checks.
-        return HashCode.Combine(this.SubscriptionId, this.ResourceGroupName, this.WorkflowId, this.WorkflowName, this.RunId, this.Location, this.ActionName, this.TriggerName);
+        var hash = new HashCode();
+        hash.Add(this.SubscriptionId);
+        hash.Add(this.ResourceGroupName, StringComparer.OrdinalIgnoreCase);
+        hash.Add(this.WorkflowId, StringComparer.OrdinalIgnoreCase);
+        hash.Add(this.WorkflowName, StringComparer.OrdinalIgnoreCase);
+        hash.Add(this.RunId, StringComparer.OrdinalIgnoreCase);
+        hash.Add(this.Location, StringComparer.OrdinalIgnoreCase);
+        hash.Add(this.ActionName, StringComparer.OrdinalIgnoreCase);
+        hash.Add(this.TriggerName, StringComparer.OrdinalIgnoreCase);
+        return hash.ToHashCode();
     }
 
     public static bool operator ==(EventHubResource left, EventHubResource right)
