@@ -84,11 +84,17 @@ public class EventHubResource : IEquatable<EventHubResource>
     /// <inheritdoc/>
     public override int GetHashCode()
     {
-        // Combines all eight fields with the default string hash. Eight is the largest count
+        // Combines all eight fields; SubscriptionId uses the default string hash and the other
+        // seven a case-insensitive hash, matching Equals. Eight is the largest count
         // HashCode.Combine accepts, so a ninth field would need a HashCode instance with Add, as
         // WorkflowRuntimeLogProperties uses.
-        var returnValue = HashCode.Combine(SubscriptionId, ResourceGroupName, WorkflowId, WorkflowName, RunId, Location, ActionName, TriggerName);
+        var returnValue = HashCode.Combine(SubscriptionId, IgnoreCaseHash(ResourceGroupName), IgnoreCaseHash(WorkflowId), IgnoreCaseHash(WorkflowName), IgnoreCaseHash(RunId), IgnoreCaseHash(Location), IgnoreCaseHash(ActionName), IgnoreCaseHash(TriggerName));
         return returnValue;
+    }
+
+    private static int IgnoreCaseHash(string value)
+    {
+        return value is null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(value);
     }
 
     /// <inheritdoc/>
