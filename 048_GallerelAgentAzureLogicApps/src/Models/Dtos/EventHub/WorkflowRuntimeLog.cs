@@ -88,8 +88,13 @@ public class WorkflowRuntimeLog : IEquatable<WorkflowRuntimeLog>
     {
         // Eight values fill HashCode.Combine to its limit. Properties contributes through
         // WorkflowRuntimeLogProperties.GetHashCode, and a null Properties hashes without throwing.
-        var returnValue = HashCode.Combine(this.Time, this.WorkflowId, this.ResourceId, this.Category, this.Level, this.OperationName, this.Properties, this.Location);
+        var returnValue = HashCode.Combine(this.Time, HashText(this.WorkflowId), HashText(this.ResourceId), HashText(this.Category), HashText(this.Level), HashText(this.OperationName), this.Properties, HashText(this.Location));
         return returnValue;
+    }
+
+    private static int HashText(string value)
+    {
+        return StringComparer.OrdinalIgnoreCase.GetHashCode(value ?? "");
     }
 
     /// <inheritdoc/>
