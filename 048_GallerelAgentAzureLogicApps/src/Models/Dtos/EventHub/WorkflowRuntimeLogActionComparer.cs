@@ -34,7 +34,8 @@ public class WorkflowRuntimeLogActionComparer : IEqualityComparer<WorkflowRuntim
 
     public int GetHashCode(WorkflowRuntimeLog obj)
     {
-        var returnValue = obj.Properties?.Resource?.ActionName?.GetHashCode() ?? 0;
+        var actionName = obj.Properties?.Resource?.ActionName;
+        var returnValue = actionName == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(actionName);
         return returnValue;
     }
 }
