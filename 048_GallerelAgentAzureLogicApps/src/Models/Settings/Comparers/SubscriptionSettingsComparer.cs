@@ -135,18 +135,22 @@ namespace Gallerel.Agent.AzureLogicApps.Models.Settings.Comparers
             hash = (hash * 16777619) ^ obj.Log.FailedRun.GetHashCode();
 
             var rgComparer = new ResourceGroupSettingsComparer();
-            // Items are folded in list order, so the same groups in a different order can hash
-            // differently while Equals still returns true.
+            // Item hashes are summed before folding, so the same groups in any order hash alike,
+            // matching the unordered comparison in Equals.
+            int rgHash = 0;
             foreach (var rg in obj.ResourceGroups)
             {
-                hash = (hash * 16777619) ^ rgComparer.GetHashCode(rg);
+                rgHash += rgComparer.GetHashCode(rg);
             }
+            hash = (hash * 16777619) ^ rgHash;
 
             var ehComparer = new EventHubSettingsComparer();
+            int ehHash = 0;
             foreach (var rg in obj.EventHubs)
             {
-                hash = (hash * 16777619) ^ ehComparer.GetHashCode(rg);
+                ehHash += ehComparer.GetHashCode(rg);
             }
+            hash = (hash * 16777619) ^ ehHash;
 
             return hash;
         }
