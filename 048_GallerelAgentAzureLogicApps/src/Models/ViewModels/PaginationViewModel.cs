@@ -56,7 +56,7 @@ public class PaginationViewModel : Pagination
             else
             {
                 // Last item is different
-                int lastItem = (int)TotalNumberOfItemsAvailable % NumberOfItems;
+                int lastItem = NumberOfItems == 0 ? 0 : (int)TotalNumberOfItemsAvailable % NumberOfItems;
 
                 if (lastItem == 0)
                 {
