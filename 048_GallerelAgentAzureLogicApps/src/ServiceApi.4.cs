@@ -87,10 +87,9 @@ namespace Gallerel.Agent.AzureLogicApps
                     // Loop the Monitored Resource Groups included in the input:
                     foreach (var monitoredResourceGroup in monitoredResourceGroups.ResourceGroups)
                     {
-                        // Unlike the subscription lookup, this name match passes no ignore-case
-                        // flag, so a name that differs only in letter case can be added as a
-                        // second entry instead of updating the existing one.
-                        var resourceGroup = subscription.ResourceGroups.FirstOrDefault(r => r.Name.Compare(monitoredResourceGroup.Name));
+                        // Like the subscription lookup, this name match ignores letter case, so a
+                        // name that differs only in case updates the existing entry.
+                        var resourceGroup = subscription.ResourceGroups.FirstOrDefault(r => r.Name.Compare(monitoredResourceGroup.Name, true));
                         if (resourceGroup == null)
                         {
                             resourceGroup = new ResourceGroupSettings { Name = monitoredResourceGroup.Name };
@@ -104,10 +103,10 @@ namespace Gallerel.Agent.AzureLogicApps
                     return SaveAndReturnStatusOK(settingFile);
                 }
 
-                return Response_InternalServerError("400", "Not found", "Failed to match the Subscription from the Application Name: '" + applicationName + "'");
+                return Response_BadRequest("400", "Not found", "Failed to match the Subscription from the Application Name: '" + applicationName + "'");
             }
 
-            return Response_InternalServerError("400", "Bad Configuration", "At least one Resource group must be included in the Monitoring");
+            return Response_BadRequest("400", "Bad Configuration", "At least one Resource group must be included in the Monitoring");
         }
 
         /// <summary>
