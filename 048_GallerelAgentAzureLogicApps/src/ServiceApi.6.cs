@@ -198,7 +198,7 @@ namespace Gallerel.Agent.AzureLogicApps
                     // parse rejects the whole save before the settings file is touched.
                     if (!DateTime.TryParse(viewModel.ClearDateTimeUTC, out clearDateTimeUTC))
                     {
-                        return Response_InternalServerError("400", "Bad input", $"ClearDateTimeUTC is not a valid DateTime. ClearDateTimeUTC='{viewModel.ClearDateTimeUTC}'");
+                        return Response_BadRequest("400", "Bad input", $"ClearDateTimeUTC is not a valid DateTime. ClearDateTimeUTC='{viewModel.ClearDateTimeUTC}'");
                     }
                 }
 
