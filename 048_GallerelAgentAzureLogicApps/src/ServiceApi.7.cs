@@ -71,10 +71,10 @@ namespace Gallerel.Agent.AzureLogicApps
             var tmpWorkflowRunsDateTimeTo = DateTime.MinValue;
 
             // From time to search
-            tmpWorkflowRunsDateTimeFrom = string.IsNullOrEmpty(dateTimeFrom) ? DateTime.Now.AddMonths(-3) : TryParseUTCDateTimeToSearch(dateTimeFrom, true);
+            tmpWorkflowRunsDateTimeFrom = string.IsNullOrEmpty(dateTimeFrom) ? DateTime.UtcNow.AddMonths(-3) : TryParseUTCDateTimeToSearch(dateTimeFrom, true);
 
             // To time to search
-            tmpWorkflowRunsDateTimeTo = string.IsNullOrEmpty(dateTimeTo) ? DateTime.Now : TryParseUTCDateTimeToSearch(dateTimeTo, false);
+            tmpWorkflowRunsDateTimeTo = string.IsNullOrEmpty(dateTimeTo) ? DateTime.UtcNow : TryParseUTCDateTimeToSearch(dateTimeTo, false);
 
             // Workflow statuses to search
             tmpWorkflowRunsStatusCodeIds = TryParseStatusCodeIds(statusCodeIds);
