@@ -39,18 +39,21 @@ public class InMemoryCacheService : ICacheService, ICache
 
             // Only keys this instance recorded since the last clear are removed; any other entries
             // stay until they expire.
-            foreach (var cacheKey in _cacheKeys)
+            lock (_lock)
             {
-                _distributedCache.Remove(cacheKey);
-            }
+                foreach (var cacheKey in _cacheKeys)
+                {
+                    _distributedCache.Remove(cacheKey);
+                }
 
-            _cacheKeys.Clear();
+                _cacheKeys.Clear();
+            }
         }));
     }
 
     public async Task<T> GetAsync<T>(string key)
     {
-        var cacheKey = $"{typeof(T).Namespace}_{typeof(T).Name}_{key}";
+        var cacheKey = $"{typeof(T).Namespace}_{TypeKeyName(typeof(T))}_{key}";
 
         var cachedResult = await _distributedCache.GetStringAsync(cacheKey);
 
@@ -67,7 +70,7 @@ public class InMemoryCacheService : ICacheService, ICache
 
     public async Task SetAsync<T>(string key, T item, int minutesToCache)
     {
-        var cacheKey = $"{typeof(T).Namespace}_{typeof(T).Name}_{key}";
+        var cacheKey = $"{typeof(T).Namespace}_{TypeKeyName(typeof(T))}_{key}";
         // The key is recorded before the write, even when the item is null or the write fails, so
         // a later settings change also tries to remove it.
         lock (_lock)
@@ -112,7 +115,7 @@ public class InMemoryCacheService : ICacheService, ICache
 
     public Task RemoveAsync<T>(string key)
     {
-        var cacheKey = $"{typeof(T).Namespace}_{typeof(T).Name}_{key}";
+        var cacheKey = $"{typeof(T).Namespace}_{TypeKeyName(typeof(T))}_{key}";
 
         try
         {
@@ -128,6 +131,12 @@ public class InMemoryCacheService : ICacheService, ICache
         }
 
         return Task.CompletedTask;
+    }
+
+    private static string TypeKeyName(Type type)
+    {
+        var name = type.ToString();
+        return name.Contains('`') ? name : type.Name;
     }
 
     private T DeserializeFromString<T>(string cachedResult)
