@@ -216,6 +216,12 @@ public sealed class LoggingExcludeFilterMatcher
 			// Never cache a cancelled match, the work may continue with a fresh token later.
 			_results.TryRemove(new KeyValuePair<Guid, Lazy<LoggingExcludeMatchResult>>(workflowId, memoized));
 
+			// The shared evaluation may have run with another caller's token; retry with ours.
+			if (!cancellationToken.IsCancellationRequested)
+				{
+				return Match(subscriptionAzureId, workflowId, azureName, name, resourceGroupName, cancellationToken);
+				}
+
 			throw;
 			}
 		}
