@@ -2,11 +2,12 @@
  * Hands out bearer tokens for Azure management and resource APIs, one confidential client
  * application per configured subscription, built from its tenant, client id and secret. The
  * applications sit in a concurrent dictionary keyed by those three values joined with underscores.
- * All of them are rebuilt at once when the settings change or when a requested key is missing.
+ * All of them are refreshed at once when the settings change or when a requested key is missing.
  * Callers must pass the key in exactly that joined form.
  */
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -59,7 +60,7 @@ public class TokenService : ITokenService
             return result.AccessToken;
         }
 
-        throw new ArgumentException($"No token found for key: {key}");
+        throw new ArgumentException("No token found for the given key.");
     }
 
     public Task<string> GetTokenForAzureApi(string key)
@@ -72,9 +73,9 @@ public class TokenService : ITokenService
     {
         _logger.LogInformation("Generating all tokens");
 
-        // Clearing first drops the applications of subscriptions that were removed from the
-        // settings.
-        _tokens.Clear();
+        // Applications of subscriptions that were removed from the settings are dropped after
+        // the current ones are in place.
+        var currentKeys = new HashSet<string>();
 
         foreach (var subscription in _settings.Subscriptions)
         {
@@ -88,8 +89,18 @@ public class TokenService : ITokenService
             var key = $"{subscription.TenantId}_{subscription.ClientId}_{subscription.ClientSecret}";
 
             // Two subscriptions with the same tenant, client id and secret collapse into one
-            // entry, and the later one replaces the earlier.
-            _tokens.AddOrUpdate(key, app, (key, oldpp) => app);
+            // entry, and an existing application for that key is kept unless the authority
+            // changed.
+            currentKeys.Add(key);
+            _tokens.AddOrUpdate(key, app, (key, oldApp) => oldApp.Authority == app.Authority ? oldApp : app);
+        }
+
+        foreach (var existingKey in _tokens.Keys)
+        {
+            if (!currentKeys.Contains(existingKey))
+            {
+                _tokens.TryRemove(existingKey, out _);
+            }
         }
     }
 }
