@@ -308,10 +308,10 @@ public partial class JsonContext : JsonSerializerContext {
 
         writer.WriteStartArray();
         for (var i = 0; i < value.Count; i++) {
-            // Elements go through JsonSerializer with the Default context's Log metadata, so they
-            // use Default's options rather than this instance's Options. The Metric list instead
+            // Elements go through JsonSerializer with this context's Log metadata, so they use
+            // this instance's Options. The Metric list instead
             // calls MetricSerializeHandler directly. A null element is written as a JSON null.
-            JsonSerializer.Serialize(writer, value[i], JsonContext.Default.Log);
+            JsonSerializer.Serialize(writer, value[i], this.Log);
         }
 
         writer.WriteEndArray();
