@@ -210,7 +210,7 @@ public partial class JsonContext : JsonSerializerContext, System.Text.Json.Seria
         writer.WritePropertyName(PropName_Extensions);
         // Extensions go through the context's own SourceExtensions metadata instead of a
         // handwritten writer, so any converter registered for that type applies here as well.
-        System.Text.Json.JsonSerializer.Serialize(writer, value.Extensions, Gallerel.Agent.AzureLogicApps.SourceGenerator.JSON_Serialization_Deserialization.JsonContext.Default.SourceExtensions);
+        System.Text.Json.JsonSerializer.Serialize(writer, value.Extensions, this.SourceExtensions);
         // IsSupportingMetrics is written on output but has no setter in its metadata, so a value
         // in incoming JSON is ignored on read.
         writer.WriteBoolean(PropName_IsSupportingMetrics, value.IsSupportingMetrics);
