@@ -34,9 +34,9 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
                     // resume below is never reached.
                     workItemController.PauseAllExcept(this, TimeSpan.FromMinutes(5));
 
-                    // Runs with status 12, and status 1 runs not marked deleted, are kept by this
+                    // Runs with status 12 or 7, and status 1 runs not marked deleted, are kept by this
                     // pass; everything else older than DaysToKeepWorkflowRuns is removed.
-                    workflowRunsDataAccess.Cleanup(_settings.DaysToKeepWorkflowRuns, "(([StatusCode] <> 12 AND[StatusCode] <> 1) OR([StatusCode] = 1 AND[IsDeleted] = 1))");
+                    workflowRunsDataAccess.Cleanup(_settings.DaysToKeepWorkflowRuns, "(([StatusCode] <> 12 AND[StatusCode] <> 1 AND[StatusCode] <> 7) OR([StatusCode] = 1 AND[IsDeleted] = 1))");
                     // Status 7 runs get their own retention period, so they can be kept for a
                     // shorter or longer time than other runs.
                     workflowRunsDataAccess.Cleanup(_settings.DaysToKeepSuccessfulWorkflowRuns, "[StatusCode] = 7");
