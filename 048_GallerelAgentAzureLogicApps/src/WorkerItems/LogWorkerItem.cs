@@ -92,7 +92,6 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
                 {
                     // A failure for one subscription is logged and the loop moves on to the next
                     // one.
-                    doneBefore = false;
                     _log.Fatal(@"Could not sync events for subscription with Name = " + subscription.Name + ", SubscriptionId = " + subscription.AzureId, e);
                 }
                 finally
