@@ -138,10 +138,10 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
                 // Sync Resource Groups NO LONGER IN CONFIGURATION
                 this.SyncRGsNoLongerInConfig(this._subscriptionSettings);
 
-                // The returned task is not awaited; GetAwaiter() only fetches an awaiter, so Run
-                // continues and reports success while resource groups may still be processing, and
-                // exceptions thrown by ProcessResourceGroupAsync are not observed here.
-                this.ProcessResourceGroupsAsync(resourceGroupsToProcess, apiConnection).GetAwaiter();
+                // The returned task is waited on here, so Run reports success only after all
+                // resource groups have been processed, and exceptions thrown by
+                // ProcessResourceGroupAsync reach the catch below.
+                this.ProcessResourceGroupsAsync(resourceGroupsToProcess, apiConnection).GetAwaiter().GetResult();
 
                 this._subscriptionSettings.Error = null;
                 this._subscriptionSettings.IsUpdated = true;
@@ -492,18 +492,20 @@ namespace Gallerel.Agent.AzureLogicApps.WorkerItems
             // The identity is captured on the worker thread before StartNew, because the
             // thread-pool thread running the lambda may run under a different Windows identity;
             // impersonating it keeps database and network access under the same account as Run.
-            var impersonatedUser = WindowsIdentity.GetCurrent();
-            await Task.Factory.StartNew(() =>
+            using (var impersonatedUser = WindowsIdentity.GetCurrent())
             {
-                using (impersonatedUser.Impersonate())
+                await Task.Factory.StartNew(() =>
                 {
-                    // Consumption workflows are handled before Standard ones within one resource
-                    // group; if the Consumption pass throws, the Standard pass for that group is
-                    // skipped, because the exception leaves the using block.
-                    this.ProcessLogicAppsForResourceGroup(query, azureApiConnection);
-                    this.ProcessLogicAppsStandardForResourceGroup(query, azureApiConnection);
-                }
-            });
+                    using (impersonatedUser.Impersonate())
+                    {
+                        // Consumption workflows are handled before Standard ones within one resource
+                        // group; if the Consumption pass throws, the Standard pass for that group is
+                        // skipped, because the exception leaves the using block.
+                        this.ProcessLogicAppsForResourceGroup(query, azureApiConnection);
+                        this.ProcessLogicAppsStandardForResourceGroup(query, azureApiConnection);
+                    }
+                });
+            }
         }
 
         private void ProcessLogicAppsForResourceGroup(ResourceGroupQuery query, IAzureApiConnection azureApiConnection)
