@@ -44,7 +44,7 @@ namespace Gallerel.SourceGenerators.SettingsProtection.SourceGenerationHelpers.D
                     arguments.Append("settings." + settingsTree.SectionName);
                 }
 
-                if (i < settingsTrees.Length - 1)
+                if (settingsTrees.Skip(i + 1).Any(t => t != null))
                 {
                     arguments.Append(", ");
                 }
