@@ -202,7 +202,7 @@ Write(await Html.PartialAsync("Parts/IsDeletedPart", new IsDeletedPart
                                         </div>
                                     </div>
                                     <div class=""form-group"" ng-show=""isDefaultAlarmPlugin"">
-                                        <label for=""Description"">Version</label>
+                                        <label for=""Version"">Version</label>
                                         <input type=""text"" id=""Version"" name=""Version"" ng-model=""alarmPlugin.Assembly.Version"" class=""form-control"" disabled />
                                         <div class=""small text-black-50"">Version of the Alarm Plugin</div>
                                     </div>
