@@ -114,7 +114,7 @@ WriteAttributeValue("", 234, Model.JSManager, 234, 18, false);
             EndWriteAttribute();
             // ng-class picks exactly one of the two classes from modal.isMaximized, so the dialog
             // is never both full-screen and not.
-            WriteLiteral(" ng-class=\"{ 'modal-fullscreen': modal.isMaximized, 'modal-no-fullscreen': !modal.isMaximized }\" tabindex=\"-1\" application=\"dialog\"");
+            WriteLiteral(" ng-class=\"{ 'modal-fullscreen': modal.isMaximized, 'modal-no-fullscreen': !modal.isMaximized }\" tabindex=\"-1\" role=\"dialog\"");
             BeginWriteAttribute("aria-labelledby", " aria-labelledby=\"", 387, "\"", 419, 1);
 #nullable restore
 #line 3 "Views/Shared/Modals/ApplicationModal.cshtml"
