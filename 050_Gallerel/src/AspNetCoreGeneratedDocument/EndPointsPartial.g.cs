@@ -221,7 +221,7 @@ Write(Html.IsPermitted(PermissionObjectTypes.DefinitionEditEndPoint, _scopedSett
     AriaLabelledBy = "confirmModal",
     Title = "Confirm intent to Restore",
     Icon = "<i class=\"far fa-fw fa-trash-can-arrow-up\"></i>",
-    Text = "Are you sure you want to Restore the Endpoint?<br/><br/><span ng-bind-html=\"directionHelper.getSpanIcon(selectedEndPoint.DirectionId)\"></span> {{selectedEndPoint.Name}}<br/> <span class=\"text-black-50\"  title=\"URI\"><i class=\"far fa-fw fa-link-simple\"></i></span> {{selectedEndPoint.URI}}<br/> <span class=\"text-black-50\" title=\"Endpoint Type\"><i class=\"far fa-fw fa-plug\"></i></span> {{selectedEndPoint.EndPointType.Name}} <br/> <span class=\"text-black-50\" title=\"Log Agent\"><i class=\"far fa-fw fa-archive\"></i></span> {{selectedEndPoint.EndPointType.Name}}",
+    Text = "Are you sure you want to Restore the Endpoint?<br/><br/><span ng-bind-html=\"directionHelper.getSpanIcon(selectedEndPoint.DirectionId)\"></span> {{selectedEndPoint.Name}}<br/> <span class=\"text-black-50\"  title=\"URI\"><i class=\"far fa-fw fa-link-simple\"></i></span> {{selectedEndPoint.URI}}<br/> <span class=\"text-black-50\" title=\"Endpoint Type\"><i class=\"far fa-fw fa-plug\"></i></span> {{selectedEndPoint.EndPointType.Name}} <br/> <span class=\"text-black-50\" title=\"Log Agent\"><i class=\"far fa-fw fa-archive\"></i></span> {{selectedEndPoint.LogAgent.Name}}",
     YesClick = "restoreEndPoint()"
 }) : null);
 
