@@ -230,7 +230,7 @@ WriteAttributeValue("", 3795, string.Format("{0}_{1}_TC", Model.LogDatabaseId, M
 #line 64 "/home/vsts_gallerel/Gallerel.WebClientCore/Views/Shared/Log/FlowEvent/FlowEventRepositoryTab.cshtml"
                                     if (tc.Service != null)
                                     {
-                                        tc.Service = Model.Services.FirstOrDefault(s => s.ServiceId == tc.Service.ServiceId);
+                                        tc.Service = Model.Services?.FirstOrDefault(s => s.ServiceId == tc.Service.ServiceId);
 
                                         if (tc.Service != null)
                                         {
@@ -573,7 +573,7 @@ WriteAttributeValue("", 9467, string.Format("{0}_{1}_SYS_{2}", Model.LogDatabase
 #line 130 "/home/vsts_gallerel/Gallerel.WebClientCore/Views/Shared/Log/FlowEvent/FlowEventRepositoryTab.cshtml"
                                         if (tc.Contract != null)
                                         {
-                                            var contract = Model.Contracts.FirstOrDefault(c => c.ContractId == tc.Contract.ContractId);
+                                            var contract = Model.Contracts?.FirstOrDefault(c => c.ContractId == tc.Contract.ContractId);
 
                                             if (contract != null)
                                                 tc.Contract = contract;
