@@ -417,7 +417,7 @@ WriteAttributeValue("", 1978, reportsLink, 1978, 10, false);
         #pragma warning disable 1998
         private async Task WriteResourceListCleanup()
         {
-            WriteLiteral("delete window.resourceList;");
+            WriteLiteral("window.resourceList = window.resourceList || [];");
         }
         #pragma warning restore 1998
     }
