@@ -205,12 +205,12 @@ using Gallerel.WebClientCore.Models.Parts.Tables
             WriteLiteral("\r\n\t\t\t\t\t    ");
             Write(await Html.PartialAsync("Parts/Tables/TableTh", new TableThPart()
             {
-                Sortable = "Description", Text = "Description", Title = "Description", Class = "text-left sortable d-none d-sm-table-cell align-top" 
+                Sortable = "Description", Text = "Description", Title = "Description", Class = "text-left sortable d-none d-lg-table-cell align-top" 
             }));
             WriteLiteral("\r\n\t\t\t\t\t    ");
             Write(await Html.PartialAsync("Parts/Tables/TableTh", new TableThPart()
             {
-                Sortable = "LogText", Text = "Log Text", Title = "Log Text"
+                Sortable = "LogText", Text = "Log Text", Title = "Log Text", Class = "text-left sortable d-none d-lg-table-cell align-top"
             }));
             WriteLiteral("\r\n\t\t\t\t\t    ");
             Write(await Html.PartialAsync("Parts/Tables/TableTh", new TableThPart()
