@@ -561,7 +561,7 @@ WriteAttributeValue("", 13281, Url.Action("Resource", "Admin"), 13281, 32, false
             WriteLiteral(@"                                                        <div class=""flex flex-row extra-buttons-container""
                                                              ng-class=""{'extra-buttons-container-show':tableControl.table.all.ngTable.isSortBy('Created') || tableControl.table.all.ngTable.isSortBy('Changed')}"">
                                                             <span class=""badge badge-secondary"" title=""Created: {{nCommon.fromOffsetToLocalFormatted(item.Created)}}""><i class=""far fa-calendar-plus""></i> {{nCommon.formatDurationHumanized(item.Created)}}</span>
-                                                            <span class=""badge badge-secondary"" title=""Changed: {{nCommon.fromOffsetToLocalFormatted(resource.Changed)}}""><i class=""far fa-calendar-pen""></i> {{nCommon.formatDurationHumanized(item.Changed)}}</span>
+                                                            <span class=""badge badge-secondary"" title=""Changed: {{nCommon.fromOffsetToLocalFormatted(item.Changed)}}""><i class=""far fa-calendar-pen""></i> {{nCommon.formatDurationHumanized(item.Changed)}}</span>
                                                         </div>
                                                     </td>
                                                     <td>");
@@ -865,7 +865,7 @@ WriteAttributeValue("", 28987, Url.Action("Resource", "Admin"), 28987, 32, false
             WriteLiteral(@"                                                        <div class=""flex flex-row extra-buttons-container""
                                                              ng-class=""{'extra-buttons-container-show':tableControl.table.selected.ngTable.isSortBy('Created') || tableControl.table.selected.ngTable.isSortBy('Changed')}"">
                                                             <span class=""badge badge-secondary"" title=""Created: {{nCommon.fromOffsetToLocalFormatted(item.Created)}}""><i class=""far fa-calendar-plus""></i> {{nCommon.formatDurationHumanized(item.Created)}}</span>
-                                                            <span class=""badge badge-secondary"" title=""Changed: {{nCommon.fromOffsetToLocalFormatted(resource.Changed)}}""><i class=""far fa-calendar-pen""></i> {{nCommon.formatDurationHumanized(item.Changed)}}</span>
+                                                            <span class=""badge badge-secondary"" title=""Changed: {{nCommon.fromOffsetToLocalFormatted(item.Changed)}}""><i class=""far fa-calendar-pen""></i> {{nCommon.formatDurationHumanized(item.Changed)}}</span>
                                                         </div>
                                                     </td>
 
