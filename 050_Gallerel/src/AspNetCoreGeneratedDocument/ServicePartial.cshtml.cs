@@ -58,12 +58,12 @@ namespace AspNetCoreGeneratedDocument
     // value makes the General tab active.
     if (ViewBag.ShowTabRelations == true)
     {
-        show = "active";
+        showTabGeneral = "active";
     }
     else
     {
-        // When relations were requested, this stays empty, and then neither the General link nor
-        // the General pane carries "active".
+        // General is the only tab on this page, so its link and pane carry "active" in both
+        // branches.
         showTabGeneral = "active";
     }
 
@@ -303,8 +303,8 @@ Write(await Html.PartialAsync("Panels/ApiMessagePanel", new Gallerel.WebClientCo
             WriteAttributeValue(" ", 8412, "nav-link", 8413, 9, true);
 #nullable restore
 #line 73 "Views/Shared/Admin/Repository/ServicePartial.cshtml"
-// A non-literal piece, so the class value is encoded. It adds "active" only when the General tab
-// was chosen.
+// A non-literal piece, so the class value is encoded. It adds "active", as General is the only
+// tab.
 WriteAttributeValue(" ", 8421, showTabGeneral, 8422, 15, false);
 
 #line default
