@@ -287,8 +287,8 @@ Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFiltersTablePart", ne
             WriteLiteral("\r\n\t\t\t\t\t\r\n");
 #nullable restore
 #line (97,6)-(99,6) 1 "..\..\Views\Shared\Admin\Repository\ContractsPartial.cshtml"
-// The header action cell depends on the ApiContracts permission only.
-if (Html.IsPermitted(PermissionObjectTypes.ApiContracts, _scopedSettings.Settings)) {
+// The header action cell depends on the WebApiUser permission, like the body action cell.
+if (Html.IsPermitted(PermissionObjectTypes.WebApiUser, _scopedSettings.Settings)) {
 
 #line default
 #line hidden
