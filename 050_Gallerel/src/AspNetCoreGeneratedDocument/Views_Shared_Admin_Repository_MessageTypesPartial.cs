@@ -259,9 +259,9 @@ namespace AspNetCoreGeneratedDocument
             Write(await Html.PartialAsync("Parts/Filters/CustomMetaDataFiltersTablePart",  new Gallerel.WebClientCore.Models.Parts.Filters.CustomMetaDataFilterPart{ IsHeader = true }));
             WriteLiteral("\r\n");
 
-            // The header for the action column holds the with-selected batch menu and requires
-            // EnterpriseMessageTypeManage.
-            if (Html.IsPermitted(PermissionObjectTypes.EnterpriseMessageTypeManage, _scopedSettings.Settings))
+            // The header for the action column goes out with either manage permission, like the row
+            // action cell; its with-selected batch menu requires EnterpriseMessageTypeManage.
+            if (Html.IsPermitted(PermissionObjectTypes.MessageTypeManage, _scopedSettings.Settings) || Html.IsPermitted(PermissionObjectTypes.EnterpriseMessageTypeManage, _scopedSettings.Settings))
             {
                 WriteLiteral("\t\t\t\t\t\t<th>\r\n");
 
@@ -299,6 +299,7 @@ namespace AspNetCoreGeneratedDocument
                 WriteLiteral("                            ");
                 // The header partial renders the collected actions. Their NgClick strings run in
                 // the Angular scope against multiCheck.selected() when clicked.
+                if (Html.IsPermitted(PermissionObjectTypes.EnterpriseMessageTypeManage, _scopedSettings.Settings))
                 Write(await Html.PartialAsync("Parts/Tables/_WithSelectedHeader", new Gallerel.WebClientCore.Models.Parts.Tables.WithSelectedPart { Actions = actions }));
                 WriteLiteral("\r\n\t\t\t\t\t\t</th>\r\n");
             }
@@ -348,8 +349,8 @@ namespace AspNetCoreGeneratedDocument
             WriteLiteral("\r\n\r\n");
 
             // The action cell, holding the optional article badge, the Action dropdown and the row
-            // selection checkbox, requires MessageTypeManage.
-            if (Html.IsPermitted(PermissionObjectTypes.MessageTypeManage, _scopedSettings.Settings))
+            // selection checkbox, requires either manage permission, like the header action column.
+            if (Html.IsPermitted(PermissionObjectTypes.MessageTypeManage, _scopedSettings.Settings) || Html.IsPermitted(PermissionObjectTypes.EnterpriseMessageTypeManage, _scopedSettings.Settings))
             {
                 WriteLiteral("                        <td class=\"table-col-action text-right align-middle\">\r\n");
                 if (Html.IsPermitted(PermissionObjectTypes.ArticleView, _scopedSettings.Settings))
@@ -418,7 +419,8 @@ namespace AspNetCoreGeneratedDocument
                 }
                 WriteLiteral("                                </div>\r\n                                ");
                 // The per-row checkbox is identified by MessageTypeId. The with-selected actions
-                // in the header operate on the rows checked here.
+                // in the header operate on the rows checked here, so it shares their permission.
+                if (Html.IsPermitted(PermissionObjectTypes.EnterpriseMessageTypeManage, _scopedSettings.Settings))
                 Write(await Html.PartialAsync("Parts/Tables/_WithSelectedRowCheckbox", new Gallerel.WebClientCore.Models.Parts.Tables.WithSelectedRowPart { Row="messageType", RowId="messageType.MessageTypeId" }));
                 WriteLiteral("\r\n                            </div>\r\n                        </td>\r\n");
             }

@@ -9,7 +9,7 @@ const noBizTalk = $httpBackend => {
     $httpBackend.whenGET(/^\/api\/Articles\/Links(\/Counts)?\?/).respond(collection([]));
     $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/articles\/systems\/with-application\?/).respond([]);
 };
-function listAndEdit(list, route, key, item) {
+function listAndEdit(list, route, key, item, views = 1) {
     const id = item[key.charAt(0).toUpperCase() + key.slice(1) + 'Id'];
     const page = open(list, $httpBackend => {
         noBizTalk($httpBackend);
@@ -21,7 +21,7 @@ function listAndEdit(list, route, key, item) {
     assert.equal(rows.length, 1);
     assert.match(rows.text(), new RegExp(item.Name));
     const view = rows.find(`a[href="/Repository/${route.replace(/s$/, '')}/${id}"]`);
-    assert.equal(view.length, 1);
+    assert.equal(view.length, views);
     assert.match(rendered(key), new RegExp('>' + item.Name + '<'));
 
     const puts = [];
@@ -48,7 +48,7 @@ test('Integrations list, open and save an integration', () => listAndEdit('integ
 test('Systems list, open and save a system', () => listAndEdit('systems', 'Systems', 'system', { SystemId: 1, Name: 'ERP', Description: 'Books orders' }));
 test('End Points list, open and save an end point', () => listAndEdit('endPoints', 'EndPoints', 'endPoint', { EndPointId: 1, Name: 'Orders queue', Description: 'Takes orders' }));
 test('Contracts list, open and save a contract', () => listAndEdit('contracts', 'Contracts', 'contract', { ContractId: 1, Name: 'Order contract', Description: 'Orders' }));
-test('Message Types list, open and save a message type', () => listAndEdit('messageTypes', 'MessageTypes', 'messageType', { MessageTypeId: 1, Name: 'Order', Description: 'An order' }));
+test('Message Types list, open and save a message type', () => listAndEdit('messageTypes', 'MessageTypes', 'messageType', { MessageTypeId: 1, Name: 'Order', Description: 'An order' }, 2)); // its name and its Action menu's View
 test('Domains list, open and save a domain', () => listAndEdit('domains', 'Domains', 'domain', { DomainId: 1, Name: 'Sales', Description: 'Selling' }));
 test('Custom Fields list, open and save a custom field', () => listAndEdit('customFields', 'CustomFields', 'customField', { CustomFieldId: 1, Name: 'Owner', Description: 'Who owns it' }));
 test('Custom Metadata list, open and save custom metadata', () => listAndEdit('customMetaDatas', 'CustomMetaDatas', 'customMetaData', { CustomMetaDataId: 1, Name: 'Cost centre', Description: 'Where it is booked' }));
