@@ -357,13 +357,14 @@ Write(await Html.PartialAsync("Panels/ApiMessageTablePanel", new ApiMessagePanel
 #line hidden
             WriteLiteral("\r\n\t\t\t\t\t\r\n");
 #line 141 ".\\Views\\Shared\\Admin\\Repository\\SystemsPartial.cshtml"
-                    if (Html.IsPermitted(PermissionObjectTypes.CanEditLockedObjects, _scopedSettings.Settings))
+                    if (Html.IsPermitted(PermissionObjectTypes.CanGenerateArticles, _scopedSettings.Settings) || Html.IsPermitted(PermissionObjectTypes.CanEditLockedObjects, _scopedSettings.Settings))
 					{
 
 #line default
 #line hidden
             WriteLiteral("\t\t\t\t\t\t<th class=\"text-right\">\r\n                            ");
 #line 143 ".\\Views\\Shared\\Admin\\Repository\\SystemsPartial.cshtml"
+                       if (Html.IsPermitted(PermissionObjectTypes.CanEditLockedObjects, _scopedSettings.Settings))
                        Write(await Html.PartialAsync("Parts/Tables/_WithSelectedHeader",
                                 new WithSelectedPart
                                 {
@@ -457,7 +458,7 @@ if (hasMapify)
 #line hidden
             WriteLiteral("\r\n");
 #line 192 ".\\Views\\Shared\\Admin\\Repository\\SystemsPartial.cshtml"
-                    if (Html.IsPermitted(PermissionObjectTypes.CanGenerateArticles, _scopedSettings.Settings))
+                    if (Html.IsPermitted(PermissionObjectTypes.CanGenerateArticles, _scopedSettings.Settings) || Html.IsPermitted(PermissionObjectTypes.CanEditLockedObjects, _scopedSettings.Settings))
 					{
 
 #line default

@@ -45,7 +45,7 @@ function listAndEdit(list, route, key, item, views = 1) {
 }
 
 test('Integrations list, open and save an integration', () => listAndEdit('integrations', 'Integrations', 'integration', { IntegrationId: 1, Name: 'Order flow', Description: 'Orders in' }));
-test('Systems list, open and save a system', () => listAndEdit('systems', 'Systems', 'system', { SystemId: 1, Name: 'ERP', Description: 'Books orders' }));
+test('Systems list, open and save a system', () => listAndEdit('systems', 'Systems', 'system', { SystemId: 1, Name: 'ERP', Description: 'Books orders' }, 2)); // its name and its Action menu's View
 test('End Points list, open and save an end point', () => listAndEdit('endPoints', 'EndPoints', 'endPoint', { EndPointId: 1, Name: 'Orders queue', Description: 'Takes orders' }));
 test('Contracts list, open and save a contract', () => listAndEdit('contracts', 'Contracts', 'contract', { ContractId: 1, Name: 'Order contract', Description: 'Orders' }));
 test('Message Types list, open and save a message type', () => listAndEdit('messageTypes', 'MessageTypes', 'messageType', { MessageTypeId: 1, Name: 'Order', Description: 'An order' }, 2)); // its name and its Action menu's View
