@@ -587,14 +587,14 @@ Write(await Html.PartialAsync("Parts/IsDeletedPart", new Gallerel.WebClientCore.
                     if (_activePartsSettings.Helper.IsEnabled(GallerelFeatures.Repository))
                     {
             WriteLiteral(@"                        <div id=""permissions-repository-tab"" class=""tab-pane"">
-                            <div class=""card mb-3"" id=""accordionGlobalMonitorViews"">
+                            <div class=""card mb-3"" id=""accordionGlobalRepository"">
                                 <div class=""card-header"">
-                                    <a data-toggle=""collapse"" data-parent=""#accordionGlobalMonitorViews"" href=""#globalMonitorViews"">
+                                    <a data-toggle=""collapse"" data-parent=""#accordionGlobalRepository"" href=""#globalRepository"">
                                         <i class=""fas fa-fw fa-globe""></i> Global permissions
                                         <div class=""accordion-icon""><i class=""accordion-close fas fa-fw fa-chevron-right""></i><i class=""accordion-open fas fa-fw fa-chevron-down""></i></div>
                                     </a>
                                 </div>
-                                <div class=""collapse show"" id=""globalMonitorViews"" style=""height:auto;"">
+                                <div class=""collapse show"" id=""globalRepository"" style=""height:auto;"">
                                     <div class=""table-responsive"">
                                         <table class=""table table-sm table-hover border-bottom m-0"">
                                             <thead>
