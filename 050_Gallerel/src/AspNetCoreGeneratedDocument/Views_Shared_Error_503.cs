@@ -158,7 +158,7 @@ Url.Content("~/"), 572, 18, false);
             
             #line 38 "C:\ContinuousIntegration\DailyRelease\7.11.2.36\Source\WebClientCore\Gallerel.WebClientCore\Views\Shared\Error\503.cshtml"
                  // The model's message is shown if it has one, otherwise this fixed fallback text.
-                 Write(Model.GetMessageOrDefault("The page you are looking for could not be found."));
+                 Write(Model.GetMessageOrDefault("The service is temporarily unavailable. Please try again later."));
 
             
             #line default
