@@ -228,7 +228,7 @@ Write(Html.Raw(ngHide));
             WriteLiteral(" ng-click=\"editor.fieldClear(cmd)\" data-testid=\"cmd-clear-btn-{{cmd.CustomMetaDataId}}\"><i class=\"far fa-fw fa-eraser\"></i></a>\r\n");
 #nullable restore
 #line (132,17)-(135,24) 1 "C:\Repos\Gallerel\Gallerel.WebClientCore\Views\Shared\Repository\CustomMetaDatas\_EditorDynamic.cshtml"
-            if (canModifyDefinitions)
+            if (canCreateOrModify)
             {
 
 #line default
