@@ -2706,7 +2706,7 @@ WriteAttributeValue(" ", 49761, Html.IfTrueAddClass(isToolsActive, "show"), 4976
 #line hidden
 #nullable disable
                     EndWriteAttribute();
-                    WriteLiteral(" href=\"#\" id=\"adminToolsSidebarDropdown\" role=\"button\" aria-haspopup=\"true\"");
+                    WriteLiteral(" href=\"#\" id=\"adminToolsSidebarDropdown\" role=\"button\" data-toggle=\"dropdown\" aria-haspopup=\"true\"");
                     BeginWriteAttribute("aria-expanded", " aria-expanded=\"", 49889, "\"", 49952, 1);
 #nullable restore
 #line 528 "/Views/Shared/_Sidebar.cshtml"
