@@ -182,13 +182,15 @@ internal class NAgent
         {
             // An error status still comes back with a response, so its ETag, status and body are
             // read the same way as for a success.
+            if (ex.Response == null)
+                throw;
             response = (System.Net.HttpWebResponse)ex.Response;
             eTag = response.Headers.Get("ETag");
             statusCode = response.StatusCode;
         }
 
-        // When the length is zero or unknown, the method returns null and the body is not read.
-        if (response!.ContentLength > 0)
+        // When the length is zero, the method returns null and the body is not read.
+        if (response!.ContentLength != 0)
         {
             try
             {
@@ -201,6 +203,8 @@ internal class NAgent
             }
             catch (Exception)
             {
+                response.Close();
+                throw;
 
             }
         }
