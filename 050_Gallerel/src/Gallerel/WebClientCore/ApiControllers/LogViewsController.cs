@@ -223,12 +223,12 @@ namespace Gallerel.WebClientCore.ApiControllers
     public async Task<ActionResult<ApiCollection>> EndPointTypesInEndPoints
     (
       int id,
-      int numberOfItems,
-      int page,
+      int numberOfItems = -1,
+      int page = -1,
       string filter = "")
     {
-      // numberOfItems and page have no defaults here, so model binding leaves them 0 when absent;
-      // QueryParams then sends numberOfItems=0&page=0, since only -1 is omitted.
+      // numberOfItems and page default to -1, so when absent QueryParams omits them and the
+      // service applies its own defaults.
       var queryString = QueryParams(numberOfItems, page, filter);
 
       var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints/EndPointTypes{queryString}", forwardXHeadersTo: Response);
@@ -258,11 +258,11 @@ namespace Gallerel.WebClientCore.ApiControllers
     public async Task<ActionResult<ApiCollection>> LogAgentsInEndPoints
     (
       int id,
-      int numberOfItems,
-      int page,
+      int numberOfItems = -1,
+      int page = -1,
       string filter = "")
     {
-      // Same binding as EndPointTypesInEndPoints: missing paging values go out as 0.
+      // Same binding as EndPointTypesInEndPoints: missing paging values are omitted.
       var queryString = QueryParams(numberOfItems, page, filter);
 
       var result = await _getDataService.GetDataInApiCollection($"api/LogViews/{id}/EndPoints/LogAgents{queryString}", forwardXHeadersTo: Response);
