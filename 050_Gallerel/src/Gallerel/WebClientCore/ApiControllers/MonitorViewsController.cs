@@ -426,6 +426,7 @@ public class MonitorViewsController : ControllerBase
         requestUri = requestUri.addToUriIfNotNullOrEmpty(@"toDate", toDate);
         requestUri = requestUri.addToUriIfNotNullOrEmpty(@"page", page);
         requestUri = requestUri.addToUriIfNotNullOrEmpty(@"numberOfItems", numberOfItems);
+        requestUri = requestUri.addToUriIfNotNullOrEmpty(@"orderBy", orderBy);
 
         var data = await _getDataService.GetDataInApiCollection(requestUri, null, Response);
 
