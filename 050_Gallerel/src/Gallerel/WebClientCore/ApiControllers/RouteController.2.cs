@@ -561,6 +561,11 @@ namespace Gallerel.WebClientCore.ApiControllers
                 return (string.Empty, statusCode,
                     outHeaders);
             }
+            finally
+            {
+                response?.RequestMessage?.Dispose();
+                response?.Dispose();
+            }
         }
 
         private ApiCollection CreateApiCollection(Error error, List<Error> particulars = null)
@@ -617,14 +622,13 @@ namespace Gallerel.WebClientCore.ApiControllers
 
             // The upstream status and body are passed through. This path has no timeout handling
             // and copies no X- headers.
-            var response = await client.PostAsync(requestTarget, content);
+            using var response = await client.PostAsync(requestTarget, content);
             var responseBody = await response.Content.ReadAsStringAsync();
             return AsRawJsonResult(responseBody, response.StatusCode);
         }
 
         /// <summary>
-        /// Reads the whole request body as UTF-8. Any read failure yields an empty string, not an
-        /// error.
+        /// Reads the whole request body as UTF-8. Any read failure is passed on to the caller.
         /// </summary>
         private async Task<string> TryGetBody()
         {
@@ -639,7 +643,8 @@ namespace Gallerel.WebClientCore.ApiControllers
             }
             catch (Exception)
             {
-                // We do a nothing here this is just for PUT, POST and DELETE
+                // Read failures are passed on for PUT, POST and DELETE
+                throw;
             }
 
             return data;
