@@ -588,8 +588,8 @@ public class RouteController : ControllerBase
                 };
             }
 
-            // Uses the same uppercase-X rule as the icon path. Each non-blank value is collected
-            // in outHeaders for the action method to copy onto the response.
+            // Uses the same uppercase-X rule as the icon path. The last non-blank value of each
+            // header is kept in outHeaders for the action method to copy onto the response.
             foreach (var (key, values) in response.Headers)
             {
                 if (key[0] != 'X')
@@ -601,7 +601,7 @@ public class RouteController : ControllerBase
                 {
                     if (!string.IsNullOrWhiteSpace(value))
                     {
-                        outHeaders.Add(key, value);
+                        outHeaders[key] = value;
                     }
                 }
             }
