@@ -448,7 +448,7 @@ namespace Gallerel.WebClientCore.Components
                 _previewLoading = false;
                 StateHasChanged();
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
             {
                 // Preview was cancelled by leaving preview or closing the modal
                 return;
@@ -496,10 +496,10 @@ namespace Gallerel.WebClientCore.Components
 
         private static string GetStateIcon(C4DiagramState state) => state switch
         {
-            C4DiagramState.Active => "far fa--check-circle",
-            C4DiagramState.Draft => "far fa--pencil-alt",
-            C4DiagramState.Archived => "far fa--archive",
-            _ => "far fa--question-circle"
+            C4DiagramState.Active => "far fa-check-circle",
+            C4DiagramState.Draft => "far fa-pencil-alt",
+            C4DiagramState.Archived => "far fa-archive",
+            _ => "far fa-question-circle"
         };
 
         private static string GetStateLabel(C4DiagramState state) => state switch
