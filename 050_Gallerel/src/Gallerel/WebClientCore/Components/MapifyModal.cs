@@ -901,6 +901,8 @@ public class MapifyModal : ComponentBase, IAsyncDisposable
 
     private async Task CloseAsync()
     {
+        _refreshDebounceCts?.Cancel();
+
         if (_jsModule is not null)
         {
             // The graph is torn down in JS before the modal is hidden, while the svg element still
@@ -1085,8 +1087,12 @@ public class MapifyModal : ComponentBase, IAsyncDisposable
             builder.OpenElement(6, "div");
             builder.AddMarkupContent(7, "<i class=\"far fa-fw fa-globe\"></i>\r\n");
             builder.OpenElement(8, "a");
-            // The web site value is written as the href exactly as given.
-            builder.AddAttribute(9, "href", _entityWebSite);
+            // The web site value is written as the href only when it is an absolute http or https address.
+            if (Uri.TryCreate(_entityWebSite, UriKind.Absolute, out var webSiteUri)
+                && (webSiteUri.Scheme == Uri.UriSchemeHttp || webSiteUri.Scheme == Uri.UriSchemeHttps))
+            {
+                builder.AddAttribute(9, "href", webSiteUri.AbsoluteUri);
+            }
             builder.AddAttribute(10, "target", "_blank");
             builder.AddContent(11, _entityWebSite);
             builder.AddContent(12, " ");
