@@ -542,7 +542,7 @@ namespace Gallerel.WebClientCore.Components
             _relationLimit = relationLimit > 0 ? relationLimit : 100;
             _isVisible = true;
             _isFullScreen = false;
-            _showAllRelations = false;
+            _showAllRelations = _depth > 1;
             _copyFeedback = false;
             // NOTE: do NOT reset _diagramType here — preserve the last user-selected type
             // so the modal opens with the same diagram type the user had active before.
@@ -1247,6 +1247,10 @@ namespace Gallerel.WebClientCore.Components
             builder.CloseRegion();
         }
 
+        private static bool IsWebLinkAllowed(string url) =>
+            Uri.TryCreate(url?.Trim(), UriKind.Absolute, out var uri)
+            && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
+
         private void RenderEntityInfo(RenderTreeBuilder builder, int sequence)
         {
             builder.OpenRegion(sequence);
@@ -1273,7 +1277,7 @@ namespace Gallerel.WebClientCore.Components
                     builder.OpenElement(6, "div");
                     builder.AddMarkupContent(7, "<i class=\"far fa-fw fa-globe\"></i> ");
                     builder.OpenElement(8, "a");
-                    builder.AddAttribute(9, "href", _entityWebSite);
+                    builder.AddAttribute(9, "href", IsWebLinkAllowed(_entityWebSite) ? _entityWebSite : null);
                     builder.AddAttribute(10, "target", "_blank");
                     builder.AddContent(11, _entityWebSite);
                     builder.AddContent(12, " ");
