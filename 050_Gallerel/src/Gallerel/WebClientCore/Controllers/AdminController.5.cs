@@ -184,14 +184,14 @@ namespace Gallerel.WebClientCore.Controllers
             ViewBag.Id = id;
             // The setting is cached under its API path as the key for 15 minutes and shared across
             // requests. A change to the parameter can therefore take up to that long to show.
-            ViewBag.AllowResubmit = _cache.GetOrAdd("api/systemParameters/AllowResubmit", async () =>
+            ViewBag.AllowResubmit = await _cache.GetOrAddAsync("api/systemParameters/AllowResubmit", async () =>
             {
                 var responseAllowResubmitData = await _getDataService.GetDataInApiCollection("api/systemParameters/AllowResubmit");
 
                 return responseAllowResubmitData.ToBolean();
             }, TimeSpan.FromMinutes(15));
             // This entry is cached separately under its own key, also for 15 minutes.
-            ViewBag.AllowRepair = _cache.GetOrAdd("api/systemParameters/AllowRepair", async () =>
+            ViewBag.AllowRepair = await _cache.GetOrAddAsync("api/systemParameters/AllowRepair", async () =>
             {
                 var responseAllowResubmitData = await _getDataService.GetDataInApiCollection("api/systemParameters/AllowRepair");
 
