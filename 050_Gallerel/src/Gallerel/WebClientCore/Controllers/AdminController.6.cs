@@ -85,15 +85,14 @@ namespace Gallerel.WebClientCore.Controllers
         {
             ViewBag.Id = id;
 
-            // Seeds the add form as JSON. EndDate is the start of the year that contains the end
-            // of today, so it lands on or before today rather than a year ahead; StartDate is
-            // today and the notice starts INACTIVE.
+            // Seeds the add form as JSON. EndDate is the end of the current year, so it lands
+            // on or after today; StartDate is today and the notice starts INACTIVE.
             ViewBag.UserNotificationModel = JsonConvert.SerializeObject(new UserNotification()
             {
                 Title = "",
                 Content = "",
                 StartDate = DateTime.Today,
-                EndDate = DateTimes.StartOf(DateTimes.EndOf(DateTime.Today, DateTimes.Unit.Day), DateTimes.Unit.Year),
+                EndDate = DateTimes.EndOf(DateTime.Today, DateTimes.Unit.Year),
                 Status = UserNotificationStatus.INACTIVE,
                 IsPromoted = false,
                 IsGlobal = false,
