@@ -218,7 +218,7 @@ namespace Gallerel.WebClientCore.Controllers
 					// The RFC 5987 filename* form wins over the plain filename and is
 					// percent-decoded; the plain form only has its quotes stripped. With neither
 					// one, the file name stays empty.
-					filename = Uri.UnescapeDataString(contentDispositionHeaderValue.FileNameStar);
+					filename = contentDispositionHeaderValue.FileNameStar;
 				}
 				else if (!string.IsNullOrEmpty(contentDispositionHeaderValue.FileName))
 				{
