@@ -133,7 +133,7 @@ namespace Gallerel.WebClientCore.Controllers
                     break;
                 case 500:
                     viewModel.Title = "Internal Server Error";
-                    viewModel.Message = message ?? "An unexpected error occurred.";
+                    viewModel.Message = string.IsNullOrWhiteSpace(message) ? "An unexpected error occurred." : message;
                     break;
 
                 default:
@@ -146,7 +146,7 @@ namespace Gallerel.WebClientCore.Controllers
             Response.StatusCode = statusCode > 0 ? statusCode : 400;
             // This header value turns off the legacy browser XSS filter for the error page.
             Response.Headers.Append("X-XSS-Protection", "0");
-            Response.StatusCode = 200;
+            Response.StatusCode = statusCode > 0 ? statusCode : 400;
 
             // useLayout defaults to true when omitted, so NoLayout is set only when it is
             // explicitly false.
