@@ -33,7 +33,8 @@ namespace Gallerel.WebClientCore.Controllers {
                     // The edit link is only added for administrators; other users see just the
                     // message.
                     if (IsAdministrator) {
-                        ViewBag.HtmlMessage = $"<br /><a href=\"~/Admin/LogView/{id}\" class=\"btn btn-default\"><i class=\"fa fa-pen-to-square\"></i> Edit Log View</a>";
+                        var editLogViewUrl = Url.Content($"~/Admin/LogView/{id}");
+                        ViewBag.HtmlMessage = $"<br /><a href=\"{editLogViewUrl}\" class=\"btn btn-default\"><i class=\"fa fa-pen-to-square\"></i> Edit Log View</a>";
                     }
 
                     ViewBag.ApiUrl = "";
