@@ -71,9 +71,15 @@ namespace Gallerel.WebClientCore.Controllers
             else if (filter.EventDetailId != null)
             {
                 displayFieldType = DisplayFieldType.EventDetail;
-                // Unlike the search-field branch, a missing field here is not reported with a
-                // custom message. The next line fails on a null field.
+                // A missing field returns "null" in silent mode and is otherwise reported with a
+                // custom message.
                 DisplayField field = fields.SingleOrDefault(f => f.DisplayFieldType == DisplayFieldType.EventDetail && f.EventDetail.EventDetailId == filter.EventDetailId.Value);
+                if (field == null)
+                {
+                    if (failSilently) return "null";
+                    var exceptionMessage = $"Missing or Deleted Event Detail id '{filter.EventDetailId.Value}', please check with a Gallerel administrator to update the configuration of the Log View '{logView.Name}' with id {logView.LogViewId}";
+                    throw new SearchFieldException(exceptionMessage) { DisplayFieldType = DisplayFieldType.EventDetail };
+                }
                 mathematicalOperator = field.EventDetail.MathematicalOperators.SingleOrDefault(mo => mo.MathematicalOperatorId == filter.MathematicalOperatorId);
                 postGroupMathematicalOperator = field.EventDetail.MathematicalOperators.SingleOrDefault(mo => mo.MathematicalOperatorId == filter.PostGroupOperatorId);
 
@@ -212,7 +218,8 @@ namespace Gallerel.WebClientCore.Controllers
 
         /// <summary>
         /// PageSize starts at 5000 and MaxNumberOfItemsToDownload at -1, which means no cap. A
-        /// print value that is not a number, or is -1, keeps both defaults.
+        /// print value that is not a number, or is -1, keeps both defaults, except that on a later
+        /// page the displayed page size is kept so the fetch starts at the current page.
         /// </summary>
         private LogController.PrintInfo GetInfoForPrint(string searchJsonString,  string printString, int logViewId, long? groupNumber = null, string groupByValuesJson = null)
         {
@@ -246,6 +253,10 @@ namespace Gallerel.WebClientCore.Controllers
                         info.PageSize = info.FlowSearchJson.NumberOfItems;
                     }
                 }
+            }
+            if (info.MaxNumberOfItemsToDownload == -1 && info.FlowSearchJson.Page != 1)
+            {
+                info.PageSize = info.FlowSearchJson.NumberOfItems;
             }
             // The caller's page size is replaced by the fetch size, so each later request in the
             // print loop asks for PageSize items and the loop's end test compares against that
