@@ -50,6 +50,7 @@ namespace Gallerel.WebClientCore.Controllers
                 // MaxValue and MinValue are sentinels meaning "no group with more than one event
                 // yet". They become "N/A" below.
                 TimeSpan elapsesTime = TimeSpan.Zero;
+                long spanCount = 0L;
                 TimeSpan elapsesTimeMin = TimeSpan.MaxValue;
                 TimeSpan elapsesTimeMax = TimeSpan.MinValue;
 
@@ -68,6 +69,7 @@ namespace Gallerel.WebClientCore.Controllers
                             TimeSpan timeDiff = GetTimeDiffrence(group);
 
                             elapsesTime = elapsesTime.Add(timeDiff);
+                            spanCount++;
 
                             if (timeDiff < elapsesTimeMin)
                             {
@@ -99,6 +101,7 @@ namespace Gallerel.WebClientCore.Controllers
                             TimeSpan timeDiff = lazyGroup.LastLogDateTime - lazyGroup.FirstLogDateTime;
 
                             elapsesTime = elapsesTime.Add(timeDiff);
+                            spanCount++;
 
                             if (timeDiff < elapsesTimeMin)
                             {
@@ -113,15 +116,14 @@ namespace Gallerel.WebClientCore.Controllers
                     }
                 }
 
-                // Avg divides the summed group spans by the number of events, not by the number of
-                // groups. For example, spans of 10 s and 20 s with EventsCount 6 give 30 s / 6 = 5
-                // s.
+                // Avg divides the summed group spans by the number of groups that have a span. For
+                // example, spans of 10 s and 20 s give 30 s / 2 = 15 s.
                 model.Statistics.Add(new FlowSearchStatisticViewModel
                 {
                     Name = "Elapsed Time on this page",
                     Min = elapsesTimeMin != TimeSpan.MaxValue ? Libraries.Common.Generic.TimeSpans.ToReadableString(elapsesTimeMin) : "N/A",
                     Max = elapsesTimeMax != TimeSpan.MinValue ? Libraries.Common.Generic.TimeSpans.ToReadableString(elapsesTimeMax) : "N/A",
-                    Avg = model.EventsCount != 0 ? Libraries.Common.Generic.TimeSpans.ToReadableString(TimeSpan.FromMilliseconds(elapsesTime.TotalMilliseconds / model.EventsCount)) : "N/A",
+                    Avg = spanCount != 0 ? Libraries.Common.Generic.TimeSpans.ToReadableString(TimeSpan.FromMilliseconds(elapsesTime.TotalMilliseconds / spanCount)) : "N/A",
                 });
 
                 // Avg divides in double, so a zero model.Count yields Infinity or NaN instead of
