@@ -240,7 +240,7 @@ namespace Gallerel.WebClientCore.Controllers
                 }
 
                 json.Append($"{{'DestinationType':{(int)MessageDestinationType.ActiveMq}, ActiveMq: {{" +
-                 $"ConnectionString: '{JsonSafe(defaultMessageDestination.ActiveMq.ConnectionString)}', Destination: '{JsonSafe(defaultMessageDestination.ActiveMq.Destination)}', DestinationType: {(int)defaultMessageDestination.ActiveMq.DestinationType}, CorrelationId: '{JsonSafe(defaultMessageDestination.ActiveMq.CorrelationId)}', EnabledBasicAuthentication: {defaultMessageDestination.ActiveMq.EnabledBasicAuthentication.ToString().ToLower()}, Username: '{defaultMessageDestination.ActiveMq.Username ?? ""}', Password: '{defaultMessageDestination.ActiveMq.Password ?? ""}', 'Encoding': 'utf-8', Body:'', Context:[{contextJson}] }}}}");
+                 $"ConnectionString: '{JsonSafe(defaultMessageDestination.ActiveMq.ConnectionString)}', Destination: '{JsonSafe(defaultMessageDestination.ActiveMq.Destination)}', DestinationType: {(int)defaultMessageDestination.ActiveMq.DestinationType}, CorrelationId: '{JsonSafe(defaultMessageDestination.ActiveMq.CorrelationId)}', EnabledBasicAuthentication: {defaultMessageDestination.ActiveMq.EnabledBasicAuthentication.ToString().ToLower()}, Username: '{JsonSafe(defaultMessageDestination.ActiveMq.Username ?? "")}', Password: '{JsonSafe(defaultMessageDestination.ActiveMq.Password ?? "")}', 'Encoding': 'utf-8', Body:'', Context:[{contextJson}] }}}}");
             }
             else
             {
