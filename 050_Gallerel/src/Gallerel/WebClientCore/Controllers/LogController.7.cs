@@ -174,7 +174,7 @@ public partial class LogController : Controller
         else if (!searchData.IsPartOfGroup)
         {
             // No Group by or a Lazy Group By request
-            if (searchData.GroupBy != null || (logView.LockGroupByFields && logView.GroupByFields != null && logView.GroupByFields.Count > 0))
+            if ((searchData.GroupBy != null && searchData.GroupBy.Count > 0) || (logView.LockGroupByFields && logView.GroupByFields != null && logView.GroupByFields.Count > 0))
             {
                 // The outer condition also passes when the log view locks its fields, so this
                 // branch handles that case; otherwise searchData.GroupBy is known not to be null.
