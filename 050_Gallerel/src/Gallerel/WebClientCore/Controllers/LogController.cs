@@ -167,7 +167,7 @@ namespace Gallerel.WebClientCore.Controllers
 
                 // A null list, or one without this id, means the log view is not linked to the
                 // BPM. The caller then gets Unauthorized before any log view data is loaded.
-                var permittedLogViews = bpmLogViewsCollection.ToObject<System.Collections.Generic.List<Gallerel.Libraries.Model.Config.LogView>>();
+                var permittedLogViews = bpmLogViewsCollection?.ToObject<System.Collections.Generic.List<Gallerel.Libraries.Model.Config.LogView>>();
 
                 if (permittedLogViews == null || !permittedLogViews.Any(lv => lv.LogViewId == id))
                 {
