@@ -826,7 +826,7 @@ public class MessageController : Controller
 
         // The flag is cached for 15 minutes under its API path. A change to the system parameter
         // can take up to that long to affect stylesheet scripts.
-        return await _cache.GetOrAdd(key, async () =>
+        return await _cache.GetOrAddAsync(key, async () =>
         {
             var localModel = await _getDataService.GetDataInApiCollection(key, _jsonSerializerSettings);
             return localModel.ToBolean();
