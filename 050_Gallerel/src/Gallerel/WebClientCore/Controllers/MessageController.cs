@@ -391,7 +391,7 @@ namespace Gallerel.WebClientCore.Controllers {
 
                 UntrustedContentHeaders.ApplyToFile(Response, fileContentType);
 
-                return File(messageBodyStream, fileContentType);
+                return File(messageBodyStream.ToArray(), fileContentType);
               }
             }
           } catch(System.Net.Http.HttpRequestException ex) {
