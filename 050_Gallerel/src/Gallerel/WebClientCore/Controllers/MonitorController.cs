@@ -452,8 +452,13 @@ namespace Gallerel.WebClientCore.Controllers
                 ViewBag.MonitorViewId = "null";
             }
 
-            var viewCollection = await _getDataService.GetDataInApiCollection($"api/MonitorViews/{monitorViewId}", _jsonSerializerSettings);
-            var view = viewCollection.ToObject<MonitorView>();
+            MonitorView? view = null;
+
+            if (monitorViewId.HasValue)
+            {
+                var viewCollection = await _getDataService.GetDataInApiCollection($"api/MonitorViews/{monitorViewId}", _jsonSerializerSettings);
+                view = viewCollection.ToObject<MonitorView>();
+            }
 
             return View(new Models.ResourceDetailViewModel { Resource = resource, MonitorView = view });
         }
