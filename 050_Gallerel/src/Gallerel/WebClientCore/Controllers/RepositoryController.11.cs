@@ -136,7 +136,7 @@ namespace Gallerel.WebClientCore.Controllers
         {
             // The message is HTML and is rendered as markup by the 403 view; it echoes the request
             // method and URI so the user can quote them to an administrator.
-            return $"<i class=\"fas fa-fw fa-do-not-enter text-danger\"></i> You have no access to this page. The requested Architecture Diagram Set is not available for your current role assignments; please get in touch with an Administrator for further assistance. <div class=\"mt-4 alert alert-secondary\"><samp>{httpContext.Request.Method} {httpContext.GetRequestUriString()}</samp><div class=\"text-alert-version\">{HtmlExtensions.AssemblyVersion()}</div></div>";
+            return $"<i class=\"fas fa-fw fa-do-not-enter text-danger\"></i> You have no access to this page. The requested Architecture Diagram Set is not available for your current role assignments; please get in touch with an Administrator for further assistance. <div class=\"mt-4 alert alert-secondary\"><samp>{WebUtility.HtmlEncode(httpContext.Request.Method)} {WebUtility.HtmlEncode(httpContext.GetRequestUriString())}</samp><div class=\"text-alert-version\">{HtmlExtensions.AssemblyVersion()}</div></div>";
         }
 
         private bool CanAccessDynamicLogView()
@@ -235,9 +235,9 @@ namespace Gallerel.WebClientCore.Controllers
             var (response, errorView) = await GetOrError(async () =>
             {
                 var apiCollection = await this._getDataService.GetDataInApiCollection($"api/integrations/{id}/?extractCustomValues=true", this._jSettings);
-                // Unlike DefaultGetter, this dereferences the collection directly, so a null
-                // collection is not turned into a 404 here.
-                return apiCollection.ToObject<Integration>();
+                // As in DefaultGetter, a null collection yields null, which GetOrError treats as
+                // not found.
+                return apiCollection?.ToObject<Integration>();
             });
 
             if (response is null)
@@ -263,7 +263,7 @@ namespace Gallerel.WebClientCore.Controllers
             var (response, errorView) = await GetOrError(async () =>
             {
                 var apiCollection = await this._getDataService.GetDataInApiCollection($"api/integrations/{id}/?extractCustomValues=true", this._jSettings);
-                return apiCollection.ToObject<Integration>();
+                return apiCollection?.ToObject<Integration>();
             });
 
             if (response is null)
