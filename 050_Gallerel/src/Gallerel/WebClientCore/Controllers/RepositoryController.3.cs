@@ -313,7 +313,7 @@ namespace Gallerel.WebClientCore.Controllers
           args = apiCalls.Aggregate((current, next) => current + ", " + next);
         }
 
-        _logger.LogError(args, error);
+        _logger.LogError(error, "{ApiCalls}", args);
         // The extension picks the error view and model from the HTTP failure and passes the
         // recorded calls on to it.
         var (viewName, errorViewModel) = error.CreatePartialViewErrorFromWebException(false, apiCalls);
