@@ -355,7 +355,7 @@ namespace Gallerel.WebClientCore.Controllers
         {
             return int.TryParse(token, out _)
                 ? BuildPath(pathBase, $"/api/SharedAssets/{token}/File")
-                : BuildPath(pathBase, $"/api/SharedAssets/name/{token}/File");
+                : BuildPath(pathBase, $"/api/SharedAssets/name/{Uri.EscapeDataString(token)}/File");
         }
 
         private static string BuildPath(string pathBase, string relativePath)
