@@ -374,7 +374,7 @@ namespace Gallerel.WebClientCore.Controllers
             var (integration, errorResult) = await GetOrError(async () =>
             {
                 var collection = await _getDataService.GetDataInApiCollection($"api/integrations/{id}/?extractCustomValues=true", _jSettings);
-                return collection.ToObject<Integration>();
+                return collection?.ToObject<Integration>();
             });
 
             if (integration is null)
@@ -396,7 +396,7 @@ namespace Gallerel.WebClientCore.Controllers
             var (integration, errorResult) = await GetOrError(async () =>
             {
                 var collection = await _getDataService.GetDataInApiCollection($"api/integrations/{id}/?extractCustomValues=true", _jSettings);
-                return collection.ToObject<Integration>();
+                return collection?.ToObject<Integration>();
             });
 
             if (integration is null)
