@@ -49,7 +49,8 @@ public static class ExceptionExtensions
                 return ("Error/401", model);
 
             case HttpStatusCode.NotFound:
-                // The title is never set at this point, so the 404 model title stays unset.
+                // The title is set here so the 404 model title is filled like the other statuses.
+                apiError.Title = "Not found";
                 if (!string.IsNullOrEmpty(apiError.Title))
                 {
                     model.Title = apiError.Title;
