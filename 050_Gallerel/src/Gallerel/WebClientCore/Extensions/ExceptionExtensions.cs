@@ -74,6 +74,7 @@ namespace Gallerel.WebClientCore.Extensions
 					error.Code = "403";
 					return ("Error/403", errorViewModel);
 				case HttpStatusCode.NotFound:
+					error.Title = "Not found";
 					if (!string.IsNullOrEmpty(error.Title))
 					{
 						errorViewModel.Title = error.Title;
