@@ -79,7 +79,7 @@ namespace Gallerel.WebClientCore.Extensions
 
             if (uniqueValuesCount > 0)
             {
-                html = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Size\" data-content=\"Value exists for {uniqueValuesCount} of {flowSearchEvents.Count()}<br />Min: {min.SizeToTGMK(true).Replace("\"", "&quot;")}<br />Max: {max.SizeToTGMK(true).Replace("\"", "&quot;")}<br />Average: {((int)total / uniqueValuesCount).SizeToTGMK(true).Replace("\"", "&quot;")}<br />Total: {((int)total).SizeToTGMK(true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{((int)total / uniqueValuesCount).SizeToTGMK(false)}</span>";
+                html = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Size\" data-content=\"Value exists for {uniqueValuesCount} of {flowSearchEvents.Count()}<br />Min: {min.SizeToTGMK(true).Replace("\"", "&quot;")}<br />Max: {max.SizeToTGMK(true).Replace("\"", "&quot;")}<br />Average: {(total / uniqueValuesCount).SizeToTGMK(true).Replace("\"", "&quot;")}<br />Total: {total.SizeToTGMK(true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{(total / uniqueValuesCount).SizeToTGMK(false)}</span>";
             }
             else
             {
@@ -115,7 +115,7 @@ namespace Gallerel.WebClientCore.Extensions
 
             if (uniqueValuesCount > 0)
             {
-                html = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Processing Time\" data-content=\"Value exists for {uniqueValuesCount} of {flowSearchEvents.Count()}<br />Min: {min.MsToSec(true).Replace("\"", "&quot;")}<br />Max: {max.MsToSec(true).Replace("\"", "&quot;")}<br />Average: {((int)total / uniqueValuesCount).MsToSec(true).Replace("\"", "&quot;")}<br />Total: {((int)total).MsToSec(true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{((int)total / uniqueValuesCount).MsToSec(false)}</span>";
+                html = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Processing Time\" data-content=\"Value exists for {uniqueValuesCount} of {flowSearchEvents.Count()}<br />Min: {min.MsToSec(true).Replace("\"", "&quot;")}<br />Max: {max.MsToSec(true).Replace("\"", "&quot;")}<br />Average: {((int)(total / uniqueValuesCount)).MsToSec(true).Replace("\"", "&quot;")}<br />Total: {((int)total).MsToSec(true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{((int)(total / uniqueValuesCount)).MsToSec(false)}</span>";
             }
             else
             {
