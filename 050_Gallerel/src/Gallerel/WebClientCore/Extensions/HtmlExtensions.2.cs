@@ -1026,7 +1026,7 @@ namespace Gallerel.WebClientCore.Extensions
             if (assetFileName.Contains("?"))
                 assetFileName = assetFileName.Substring(0, assetFileName.IndexOf('?'));
 
-            var assetType = assetFileName.Substring(assetFileName.IndexOf('.'));
+            var assetType = assetFileName.Substring(assetFileName.LastIndexOf('.'));
 
             switch (assetType)
             {
@@ -1163,7 +1163,7 @@ namespace Gallerel.WebClientCore.Extensions
                 resolved = ResolveNdxTokens(resolved, pathBase);
                 resolved = MarkdownConverter.ResolveDocumentMacros(resolved, macroContext);
                 // Neutralize script tags
-                resolved = resolved.Replace("<script", "&lt;script").Replace("</script>", "&lt;/script&gt;").Replace("</script", "&lt;/script");
+                resolved = resolved.Replace("<script", "&lt;script", StringComparison.OrdinalIgnoreCase).Replace("</script>", "&lt;/script&gt;", StringComparison.OrdinalIgnoreCase).Replace("</script", "&lt;/script", StringComparison.OrdinalIgnoreCase);
                 return new HtmlString(resolved);
             }
             if (article.Content != null && article.ContentType == Libraries.Model.Config.ArticleContentType.Md)
@@ -1914,7 +1914,7 @@ namespace Gallerel.WebClientCore.Extensions
                 return "C4 Diagrams";
             }
 
-            return (System.Enum.GetName(typeof(RepositoryTypes), repositoryType) + "s");
+            return (System.Enum.GetName(typeof(RepositoryTypes), repositoryType));
         }
 
         public static string GetVariableName(this IHtmlHelper helper, RepositoryTypes repositoryType)
