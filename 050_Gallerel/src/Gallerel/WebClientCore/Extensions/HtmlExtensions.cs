@@ -1070,9 +1070,9 @@ public static class HtmlExtensions
 
         string nEditIcon = null;
 
-        // The edit right is derived as permission times ten plus ten, so a permission value of 12
-        // checks 130. Administrators skip the check.
-        if (helper.IsAdministrator() || helper.IsPermitted((PermissionObjectTypes)((int)permission * 10 + 10), settings))
+        // The edit right is derived as permission times ten plus one hundred and one, so a
+        // permission value of 12 checks 221. Administrators skip the check.
+        if (helper.IsAdministrator() || helper.IsPermitted((PermissionObjectTypes)((int)permission * 10 + 101), settings))
         {
             // Edit links stay in the Admin area when browsing there and otherwise go to
             // Repository, whatever other controller hosts the list. The route value must exist,
