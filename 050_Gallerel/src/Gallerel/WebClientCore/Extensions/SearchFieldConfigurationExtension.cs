@@ -1,3 +1,5 @@
+using System.Globalization;
+
 using Microsoft.AspNetCore.Html;
 
 using Gallerel.Libraries.Model.Config;
@@ -33,7 +35,7 @@ namespace Gallerel.WebClientCore.Extensions
             {
                 // Only parseability is checked. The text is not rounded to two decimals, so
                 // "3.14159" stays "3.14159".
-                value = float.TryParse(searchFieldConfiguration.SearchValue, out _) ? searchFieldConfiguration.SearchValue : null;
+                value = float.TryParse(searchFieldConfiguration.SearchValue, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? searchFieldConfiguration.SearchValue : null;
             }
             else
             {
@@ -77,7 +79,7 @@ namespace Gallerel.WebClientCore.Extensions
                 .Replace("\u2028", " ")
                 .Replace("\u2029", " ")
                 .Replace("'", "\\'")
-                .Replace("\"", "&quot;") + "'");
+                .Replace("\"", "\\u0022") + "'");
         }
 
         /// <summary>

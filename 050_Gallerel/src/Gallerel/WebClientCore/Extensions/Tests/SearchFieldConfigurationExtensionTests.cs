@@ -297,7 +297,7 @@ namespace Gallerel.WebClientCore.Extensions.Tests
         }
 
         /// <summary>
-        /// The single quote becomes \' and the double quote becomes &amp;quot;.
+        /// The single quote becomes \' and the double quote becomes \u0022.
         /// </summary>
         [TestMethod()]
         public void ArtifactRenamingOrNameToJsonFriendly_WithSpecialCharacters_EscapesProperly()
@@ -316,7 +316,7 @@ namespace Gallerel.WebClientCore.Extensions.Tests
             var actual = config.ArtifactRenamingOrNameToJsonFriendly();
 
             // Assert
-            Assert.AreEqual("'Field\\'s&quot;Name'", actual.ToString());
+            Assert.AreEqual("'Field\\'s\\u0022Name'", actual.ToString());
         }
 
         #endregion
