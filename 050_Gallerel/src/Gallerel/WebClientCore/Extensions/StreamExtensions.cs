@@ -113,7 +113,7 @@ namespace Gallerel.WebClientCore.Extensions
 			//
 			// This is most likely not needed, some Streams don't support seek.
 			//
-			var position = input.Position;
+			var position = input.CanSeek ? input.Position : 0;
 
 			try
 			{
@@ -138,7 +138,7 @@ namespace Gallerel.WebClientCore.Extensions
 							// WriteNode with false does not copy default attributes from a DTD,
 							// which DtdProcessing.Ignore skips anyway.
 							xtw.WriteNode(doc, false);
-						} while (doc.Read());
+						} while (!doc.EOF);
 
 						// output is set here on success
 						output = sw.ToString();
