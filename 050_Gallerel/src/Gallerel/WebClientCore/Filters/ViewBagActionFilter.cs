@@ -85,7 +85,7 @@ public class ViewBagActionFilter : ActionFilterAttribute
             controller.ViewBag.EnableDiagramAiAssistance = enableDiagramAiAssistance;
             controller.ViewBag.EnableAiForBizTalk = enableAiForBizTalk;
         }
-        else if (settings == null)
+        if (settings == null)
         {
             settings = new Libraries.Model.Api.v5.Settings
             {
