@@ -100,6 +100,13 @@ namespace Gallerel.WebClientCore.Infrastructure
 
                 var url = $"/Error?you=false&webClient=true&webApi=false&statusCode={statusCode}&messageEncoded={encodedMessage}&exceptionEncoded={encodedException}&useLayout=false";
 
+                if (httpContext.Request.Path.StartsWithSegments("/Error"))
+                {
+                    httpContext.Response.StatusCode = statusCode;
+                    await httpContext.Response.WriteAsJsonAsync(response, cancellationToken);
+                    return true;
+                }
+
                 httpContext.Response.Redirect(url);
             }
 
