@@ -164,6 +164,6 @@ public sealed class GlobalExceptionHandler(ILogger<GlobalExceptionHandler> logge
     private static string FirstError(HttpRequest request)
     {
         var messageEncoded = request.Query["messageEncoded"].ToString();
-        return string.IsNullOrWhiteSpace(messageEncoded) ? request.Query["message"].ToString() : Url.Decode(messageEncoded, false);
+        return string.IsNullOrWhiteSpace(messageEncoded) ? request.Query["message"].ToString() : messageEncoded;
     }
 }
