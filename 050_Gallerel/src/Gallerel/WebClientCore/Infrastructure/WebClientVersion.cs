@@ -123,10 +123,10 @@ public static class WebClientVersion
     public static string FromAttributes() => Gallerel.Libraries.AspNetCore.Helpers.Version.Of(typeof(WebClientVersion).Assembly);
 
     /// <summary>
-    /// The version info of the assembly's file, turned to text.
+    /// The product version of the assembly's file, which carries any preview label.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private static string FileVersionText() => FileVersionInfo.GetVersionInfo(typeof(WebClientVersion).Assembly.Location).ToString();
+    private static string FileVersionText() => FileVersionInfo.GetVersionInfo(typeof(WebClientVersion).Assembly.Location).ProductVersion;
 
     /// <summary>
     /// Logging is wrapped in its own try, so a failure to create or use the logger cannot escape
