@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.AspNetCore.Html;
 
 namespace Gallerel.WebClientCore.Models.Error;
@@ -143,11 +144,11 @@ public class ErrorViewModel
                 // "Error:" is 6 characters, and the prefix is replaced by a bold label. Example:
                 // "Error: timeout" gives "<strong>Error:</strong> timeout". The prefix check is
                 // case-sensitive.
-                return new HtmlString(Message.Remove(0, 6).Insert(0, "<strong>Error:</strong>"));
+                return new HtmlString("<strong>Error:</strong>" + WebUtility.HtmlEncode(Message.Remove(0, 6)));
             }
 
-            // Message is emitted as raw HTML, so whoever sets it decides the markup.
-            return new HtmlString(Message);
+            // Message is HTML-encoded before it is emitted.
+            return new HtmlString(WebUtility.HtmlEncode(Message));
         }
 
         // Whitespace-only messages also fall back to the default.
