@@ -125,9 +125,8 @@ namespace Gallerel.WebClientCore.Models
 
                 if (!groups.ContainsKey(messageTypeId))
                 {
-                    // This reads MessageType even for the -1 key, so a result without a message
-                    // type throws here.
-                    groups.Add(messageTypeId, new TimelineGroup() { Id = groupCounter++, Content = WebUtility.HtmlEncode(searchResult.MessageType.ArtifactRenamingOrNameAsString()) });
+                    // The group label uses the name computed above, including "Unknown" for the -1 key.
+                    groups.Add(messageTypeId, new TimelineGroup() { Id = groupCounter++, Content = WebUtility.HtmlEncode(messageTypeNameString) });
                 }
 
                 // Add 1 message for a specific group/queue
