@@ -321,6 +321,7 @@ namespace Gallerel.WebClientCore.Models
         /// <returns></returns>
         public HtmlString HasErrorOrWarning()
         {
+            HtmlString warning = null;
             foreach (var item in this.Group.Events)
             {
                 if (item.LogStatusCode?.LogStatusCodeType == LogStatusCodeType.Error)
@@ -333,11 +334,11 @@ namespace Gallerel.WebClientCore.Models
                 {
                     var value = item.LogStatusCode.LogStatusCodeType;
 
-                    return new HtmlString($"{value}");
+                    warning = new HtmlString($"{value}");
                 }
             }
 
-            return new HtmlString("information");
+            return warning ?? new HtmlString("information");
         }
 
         /// <summary>
@@ -787,6 +788,11 @@ namespace Gallerel.WebClientCore.Models
 
                 foreach (var item in this.GroupByField)
                 {
+                    if (Group.Values == null || i >= Group.Values.Count)
+                    {
+                        break;
+                    }
+
                     if (i > 0)
                     {
                         groupByValues += " | ";
@@ -868,7 +874,7 @@ namespace Gallerel.WebClientCore.Models
                         }
                         else
                         {
-                            groupByValues += item.ArtifactRenaming;
+                            groupByValues += System.Web.HttpUtility.HtmlEncode(item.ArtifactRenaming);
                         }
 
                         if (asText)
