@@ -162,7 +162,7 @@ namespace Gallerel.WebClientCore.Models
                         // Standard HTML encoding for non-enum fields
                         if (!isEnumHandled)
                         {
-                            values += HttpUtility.HtmlEncode(Group.Values[i]);
+                            values += HttpUtility.HtmlEncode(Group.Values[i]).NonBindable();
                         }
                     }
                     return new HtmlString(values);
