@@ -178,7 +178,7 @@ namespace Gallerel.WebClientCore.Models
 
                 if (!timelineGroups.ContainsKey(messageTypeId))
                 {
-                    timelineGroups.Add(messageTypeId, new TimelineGroup { Id = groupId++, Content = searchResult.MessageType.ArtifactRenamingOrNameAsString() });
+                    timelineGroups.Add(messageTypeId, new TimelineGroup { Id = groupId++, Content = searchResult.MessageType?.ArtifactRenamingOrNameAsString() ?? searchResult.MessageTypeName });
                 }
 
                 // The first event of a type creates its item. Item ids step by 2 (1, 3, 5…), which
