@@ -22,12 +22,15 @@ namespace Gallerel.WebClientCore.Models.Parts.Filters
         {
             // Once the counter is past 10000 it restarts, so the numbers run from 1 to 10001 and
             // then begin again at 1.
-            if (Counter > 10000)
+            long current, next;
+            do
             {
-                Counter = 0;
+                current = Interlocked.Read(ref Counter);
+                next = current > 10000 ? 1 : current + 1;
             }
+            while (Interlocked.CompareExchange(ref Counter, next, current) != current);
 
-            return Interlocked.Increment(ref Counter);
+            return next;
         }
     }
 
