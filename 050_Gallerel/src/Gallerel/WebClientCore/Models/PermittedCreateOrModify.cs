@@ -263,9 +263,9 @@ public class PermittedCreateOrModify
     {
         get
         {
-            // Reads both raw fields and ignores the flags. Create "isNew" and modify "canEdit"
-            // give ng-show="isNew || canEdit" even when one flag is false.
-            return new HtmlString($"ng-show=\"{ngShowCreate} || {ngShowModify}\"");
+            // Reads both masked getters. Create "isNew" and modify "canEdit" give
+            // ng-show="isNew || canEdit" only when both flags are true; a false flag contributes "false".
+            return new HtmlString($"ng-show=\"{this.NgShowCreate} || {this.NgShowModify}\"");
         }
     }
 
