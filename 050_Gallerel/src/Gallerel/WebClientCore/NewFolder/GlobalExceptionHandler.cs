@@ -59,7 +59,7 @@ namespace Gallerel.WebClientCore.NewFolder
             };
 
             // If the request is for an API (e.g., it has a specific header), we can return a JSON response.
-            if (httpContext.Response.Headers.ContainsKey("X-ApiCollection-Response"))
+            if (httpContext.Request.Headers.ContainsKey("X-ApiCollection-Response"))
             {
                 httpContext.Response.ContentType = "text/javascript";
                 httpContext.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
