@@ -139,7 +139,8 @@ namespace Gallerel.WebClientCore.Processes
                 return "<a href=\"" + href + "\" target=\"_blank\" rel=\"noopener\"";
             });
 
-            html = html.Replace("<script", "&lt;script").Replace("</script>", "&lt;/script&gt;").Replace("</script", "&lt;/script");
+            html = Regex.Replace(html, "<(/?)script", "&lt;$1script", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "(?<=<[a-zA-Z][^>]*[\\s/\"'])on(?=[a-zA-Z]+\\s*=)", "data-on", RegexOptions.IgnoreCase);
 
             return html;
         }
