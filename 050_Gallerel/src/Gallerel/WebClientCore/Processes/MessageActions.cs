@@ -59,6 +59,12 @@ namespace Gallerel.WebClientCore.Processes
                 else
                 {
                     entryName = "[Message Body Not Found] " + CreateFileName(message);
+
+                    // Remove invalid znip chars.
+                    foreach (var invalidCharacter in invalidCharacters)
+                    {
+                        entryName = entryName.Replace(invalidCharacter, '_');
+                    }
                 }
 
                 memStreamx.Position = 0;
