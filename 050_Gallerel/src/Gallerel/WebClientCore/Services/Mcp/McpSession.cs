@@ -140,7 +140,14 @@ public sealed class McpSession : IAsyncDisposable
 
         // Assigned only after the handshake succeeds, so a failed or cancelled connect leaves the
         // session unconnected and ready to be tried again.
-        _client = await McpClient.CreateAsync(transport, cancellationToken: ct, loggerFactory: _loggerFactory);
+        var client = await McpClient.CreateAsync(transport, cancellationToken: ct, loggerFactory: _loggerFactory);
+        if (Interlocked.CompareExchange(ref _client, client, null) is not null
+            || (_disposed && ReferenceEquals(Interlocked.CompareExchange(ref _client, null, client), client)))
+        {
+            await client.DisposeAsync();
+        }
+
+        ObjectDisposedException.ThrowIf(_disposed, this);
         _logger.LogInformation("Connected to MCP server successfully");
     }
 
