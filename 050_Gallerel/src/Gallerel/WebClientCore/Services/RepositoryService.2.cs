@@ -710,8 +710,17 @@ namespace Gallerel.WebClientCore.Services
         {
             // LazyCache runs the retriever only when no value is stored under the key. Later calls
             // within the duration get the stored value without calling the API.
-            T cachedData = await _cache.GetOrAdd(key, () => dataRetriever(), cacheDuration);
-            return cachedData;
+            try
+            {
+                T cachedData = await _cache.GetOrAdd(key, () => dataRetriever(), cacheDuration);
+                return cachedData;
+            }
+            catch
+            {
+                // A failed read is not kept, so the next call retries the API.
+                _cache.Remove(key);
+                throw;
+            }
         }
 
         /// <summary>
