@@ -49,7 +49,7 @@ public class HealthChecksTagHelper(IAppCache appCache, IOptions<ApplicationData>
             {
                 // The tooltip shows the description of the first unhealthy entry only; the badge
                 // shows the total count.
-                html = $@"<div class=""d-flex flex-row flex-nowrap align-items-center"" title=""{healthChecksResult?.Entries.FirstOrDefault(e => e.Value.Status == HealthStatusResult.Unhealthy.ToString()).Value.Description}"">
+                html = $@"<div class=""d-flex flex-row flex-nowrap align-items-center"" title=""{System.Net.WebUtility.HtmlEncode(healthChecksResult?.Entries.FirstOrDefault(e => e.Value.Status == HealthStatusResult.Unhealthy.ToString()).Value.Description)}"">
                             <span class=""align-middle badge rounded-pill bg-danger""><i class=""fas fa-triangle-exclamation""></i></span>
                             <span class=""align-middle d-flex justify-content-center"">&nbsp;{overallErrors} Error(s)</span>
                         </div>";
