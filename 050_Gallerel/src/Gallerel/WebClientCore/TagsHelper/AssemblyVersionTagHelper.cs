@@ -41,12 +41,12 @@ public class AssemblyVersionTagHelper : TagHelper
         // '+' is kept whole.
         version = version.Split('+').First();
 
-        var html = "<div title=\\\"Version\\\">" + version + "</div>";
+        var html = "<div title=\"Version\">" + version + "</div>";
         // The "Powered by" note appears only when branding is licensed and both Logo and Name are
         // configured; otherwise just the version shows.
         if (await _brandingService.IsBrandingEnabled() && _options.Logo != null && _options.Name != null)
         {
-            html = "<div>Powered by <a href=\"https://product.example/\" target=\"_blank\" title=\"Visit the home of nodes at product.example\">GALLEREL</a> <div title=\\\"Version\\\">" + version + "</div></div>";
+            html = "<div>Powered by <a href=\"https://product.example/\" target=\"_blank\" title=\"Visit the home of nodes at product.example\">GALLEREL</a> <div title=\"Version\">" + version + "</div></div>";
         }
 
         output.TagName = null;  // Keep just the content, remove the tag.
