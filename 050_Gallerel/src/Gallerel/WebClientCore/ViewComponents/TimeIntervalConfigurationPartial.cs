@@ -24,8 +24,8 @@ namespace Gallerel.WebClientCore.ViewComponents
             ViewBag.TimeIntervalConfigurationModel = JsonConvert.SerializeObject(new TimeIntervalConfig() { Name = "", Description = "", AllowDetailedTimeSearch=false });
             ViewBag.Id = id;
 
-            // Renders the time interval view, not a view named after this component.
-            return View("~/Views/shared/Admin/TimeIntervals/TimeIntervalPartial.cshtml");
+            // Renders the time interval configuration view named after this component.
+            return View("~/Views/shared/Admin/TimeIntervals/TimeIntervalConfigurationPartial.cshtml");
         }
 
         #endregion
