@@ -51,14 +51,14 @@ public static class ChannelWriterExtensions
             _aIDiagnosticsResult.IsManuallyCleared = false;
         }
 
-        // The data point carries the incoming statusCode, not the stored one, so a clean scan over
-        // a held error still reports Success here.
+        // The data point carries the stored status, so a clean scan over a held error still
+        // reports that error here.
         var monitorDataPoint = new MonitorUnionType
         {
             Type = SourceType.AIDiagnostics,
             AIDiagnosticsType = new AIDiagnosticsUnionType
             {
-                StatusCode = statusCode,
+                StatusCode = _aIDiagnosticsResult.StatusCode,
                 IntervalInSeconds = internalInseconds
             },
             ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds)
