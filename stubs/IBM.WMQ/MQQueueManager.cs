@@ -57,6 +57,8 @@ namespace IBM.WMQ
 
         public void Commit() => throw NotConnected();
 
+        public void Backout() => throw NotConnected();
+
         internal static MQException NotConnected() => new MQException(MQC.MQCC_FAILED, MQC.MQRC_HCONN_ERROR);
     }
 

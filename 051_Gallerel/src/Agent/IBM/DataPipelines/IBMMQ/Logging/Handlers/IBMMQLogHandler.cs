@@ -124,19 +124,20 @@ public class IBMMQLogHandler : IErrorHandler, ILogAcknowledgementHandler
     {
       _logger.LogCritical(
         "CRITICAL: Bad message queue not configured for log source '{LogSource}'. " +
-        "Message {MessageId} cannot be processed and will remain locked until timeout. " +
+        "Message {MessageId} cannot be processed and will be backed out to the source queue. " +
         "Configure BadMessages.QueueName in the log source settings.",
         logSourceName, messageId);
 
-      // Don't commit and don't back out - let MQ handle timeout and return it
+      // Don't commit - back out so the message returns to the source queue
       // This is better than silent data loss
+      BackoutUncommitted(ibmMqType, messageId);
       return Task.CompletedTask;
     }
 
     // Try to move message to bad message queue
     try
     {
-      // Any failure here is caught and logged, and the get is not committed, so the message is
+      // Any failure here is caught, logged and backed out, so the message is
       // never removed without a copy on the error queue.
       MoveToBadMessageQueue(
         ibmMqType,
@@ -150,16 +151,18 @@ public class IBMMQLogHandler : IErrorHandler, ILogAcknowledgementHandler
       // CRITICAL: MQ error moving to bad message queue
       _logger.LogCritical(mqex,
         "CRITICAL: MQ error ({ReasonCode}) moving message {MessageId} to bad message queue '{BadQueue}'. " +
-        "Message will remain locked until MQ transaction timeout, then return to source queue.",
+        "Message will be backed out to the source queue.",
         mqex.ReasonCode, messageId, badMessageQueueName);
+      BackoutUncommitted(ibmMqType, messageId);
     }
     catch (Exception ex)
     {
       // CRITICAL: Unexpected error
       _logger.LogCritical(ex,
         "CRITICAL: Failed to move message {MessageId} to bad message queue '{BadQueue}'. " +
-        "Message will remain locked until MQ transaction timeout, then return to source queue.",
+        "Message will be backed out to the source queue.",
         messageId, badMessageQueueName);
+      BackoutUncommitted(ibmMqType, messageId);
     }
 
     return Task.CompletedTask;
@@ -179,8 +182,8 @@ public class IBMMQLogHandler : IErrorHandler, ILogAcknowledgementHandler
     if (originalMessage == null)
     {
       _logger.LogWarning("Cannot move message {MessageId} to bad queue - original MQMessage is null. Using backout instead.", messageId);
-      // Throwing here skips the commit, so HandleErrorAsync's catch logs it and the message
-      // remains uncommitted.
+      // Throwing here skips the commit, so HandleErrorAsync's catch logs it and backs the
+      // message out.
       throw new InvalidOperationException("Original MQMessage is null");
     }
 
@@ -245,6 +248,18 @@ public class IBMMQLogHandler : IErrorHandler, ILogAcknowledgementHandler
       {
         _logger.LogDebug(ex, "Error closing bad message queue '{BadQueue}'", badMessageQueueName);
       }
+    }
+  }
+
+  private void BackoutUncommitted(IBMMQLoggingUnionType ibmMqType, string messageId)
+  {
+    try
+    {
+      ibmMqType.QueueManager.Backout();
+    }
+    catch (Exception ex)
+    {
+      _logger.LogError(ex, "Failed to back out message {MessageId}", messageId);
     }
   }
 
