@@ -122,14 +122,14 @@ public partial class IBMMQLogBatchProcessor : IBatchProcessor<LogUnionType, Sour
                     return;
                 }
 
-                // Any exception escaping ProcessGroupAsync, such as from SendBatchAsync, sends
+                // Any exception escaping ProcessGroupAsync, other than cancellation, sends
                 // every message of the group to error handling, whatever step it had reached.
                 try
                 {
                     // Process this source's messages with its own configuration
                     await ProcessGroupAsync(messages, configuration, ct).ConfigureAwait(false);
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
                 {
                     _logger.LogError(ex, "Processing error for SourceConfigId {SourceConfigId}", sourceConfigurationId);
                     await HandleProcessingError(ex, messages, ct).ConfigureAwait(false);
@@ -247,19 +247,28 @@ public partial class IBMMQLogBatchProcessor : IBatchProcessor<LogUnionType, Sour
 
         // Determine the destination: either the configuration database or the LogAPI HTTP endpoint.
         List<LogReceiptDto> receipts;
-        if (configuration.UseConfigurationDatabase)
+        try
         {
-            receipts = await _logDatabaseService.SendBatchAsync(
-                [.. listOfGallerelEventsToSend.Select(x => x.LogEventDto)],
-                configuration.ConfigurationDatabaseConnectionString,
-                cancellationToken);
+            if (configuration.UseConfigurationDatabase)
+            {
+                receipts = await _logDatabaseService.SendBatchAsync(
+                    [.. listOfGallerelEventsToSend.Select(x => x.LogEventDto)],
+                    configuration.ConfigurationDatabaseConnectionString,
+                    cancellationToken);
+            }
+            else
+            {
+                receipts = await _logApiService.SendBatchAsync(
+                    [.. listOfGallerelEventsToSend.Select(x => x.LogEventDto)],
+                    configuration.LogAPI,
+                    cancellationToken);
+            }
         }
-        else
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
-            receipts = await _logApiService.SendBatchAsync(
-                [.. listOfGallerelEventsToSend.Select(x => x.LogEventDto)],
-                configuration.LogAPI,
-                cancellationToken);
+            _logger.LogError(ex, "Failed to send batch for log source '{LogSource}'", logSourceName);
+            await HandleProcessingError(ex, listOfGallerelEventsToSend.Select(x => x.OriginalMessage).ToList(), cancellationToken).ConfigureAwait(false);
+            return;
         }
 
         // Create a map for quick lookup from EventNumber to the original LogUnionType
