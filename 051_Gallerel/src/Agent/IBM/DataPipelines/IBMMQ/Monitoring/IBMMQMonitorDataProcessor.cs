@@ -557,16 +557,16 @@ public class IBMMQMonitorDataProcessor : IMonitorProcessor<MonitorUnionType, Sou
     /// Determines the channel status based on IBM MQ CHSTATUS field.
     /// Channels in STOPPED, PAUSED, or RETRYING states are error conditions.
     /// </summary>
-    /// <param name="channelStatus">The CHSTATUS code from IBM MQ (STATUS_STOPPED=6, STATUS_PAUSED=13, STATUS_RETRYING=5).</param>
+    /// <param name="channelStatus">The CHSTATUS code from IBM MQ (STATUS_STOPPED=6, STATUS_PAUSED=8, STATUS_RETRYING=5).</param>
     /// <returns>A tuple containing the resource status (Ok/Error) and an optional error message.</returns>
     private (ResourceStatusCodeDto Status, string? Message) DetermineChannelStatus(int channelStatus)
     {
         // IBM MQ Channel Status codes that indicate error conditions
-        // STATUS_STOPPED = 6, STATUS_PAUSED = 13, STATUS_RETRYING = 5
+        // STATUS_STOPPED = 6, STATUS_PAUSED = 8, STATUS_RETRYING = 5
         return channelStatus switch
         {
             6 => (ResourceStatusCodeDto.Error, "Stopped"),
-            13 => (ResourceStatusCodeDto.Error, "Paused"),
+            8 => (ResourceStatusCodeDto.Error, "Paused"),
             5 => (ResourceStatusCodeDto.Error, "Retrying"),
             _ => (ResourceStatusCodeDto.Ok, null)
         };
