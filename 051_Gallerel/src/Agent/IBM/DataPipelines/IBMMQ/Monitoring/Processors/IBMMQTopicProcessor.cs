@@ -127,7 +127,7 @@ public class IBMMQTopicProcessor : IMonitorProcessor<MonitorUnionType, SourceTyp
         try
         {
             var (topicStatus, topicLogText) = DetermineTopicStatus(ibmMQData.Data);
-            if (topicStatus != ResourceStatusCodeDto.OK)
+            if (topicStatus != ResourceStatusCodeDto.OK && statusCode != ResourceStatusCodeDto.ERROR)
             {
                 statusCode = topicStatus;
                 logText = topicLogText ?? string.Empty;
