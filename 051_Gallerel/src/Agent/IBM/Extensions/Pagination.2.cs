@@ -103,8 +103,8 @@ public class PaginationViewModel : Pagination
                 return 0;
             }
 
-            // Every page before the last is full.
-            if (this.Page < this.NumberOfPages)
+            // Every page before the last is full, and a zero page size shows nothing.
+            if (this.Page < this.NumberOfPages || this.NumberOfItems == 0)
             {
                 return this.NumberOfItems;
             }
