@@ -87,8 +87,8 @@ public class ListMessagesRowViewModel
                 else
                 {
                     // At the first other character, the rest is appended as dashed hex starting
-                    // from index i, and the loop ends. Bytes 41 42 00 FF give "AB00-FF".
-                    safeMessageId += BitConverter.ToString(MessageId.Skip(i).ToArray());
+                    // from the byte that character i was decoded from, and the loop ends. Bytes 41 42 00 FF give "AB00-FF".
+                    safeMessageId += BitConverter.ToString(MessageId.Skip(System.Text.Encoding.UTF8.GetByteCount(messageId.Substring(0, i))).ToArray());
                     break;
                 }
             }
