@@ -162,9 +162,9 @@ namespace Gallerel.Agent.IBM.Services.Algorithms
 			int minPrefixLength,
 			int maxGroups)
 		{
-			// A node becomes a wildcard only when its parent was too big to be one, so each group
-			// is emitted at the shallowest level that fits.
-			var parentTooLarge = parent == null || parent.Count > targetGroupSize;
+			// A node becomes a wildcard only when its parent was too big or too short to be one, so
+			// each group is emitted at the shallowest level that fits.
+			var parentTooLarge = parent == null || parent.Count > targetGroupSize || depth - 1 < minPrefixLength;
 			// Example: with a target of 400 and a minimum of 3, a depth-3 prefix "APP" holding 350
 			// names, under a root of 5000, becomes "APP*".
 			if (node.Count <= targetGroupSize && depth >= minPrefixLength && parentTooLarge)
