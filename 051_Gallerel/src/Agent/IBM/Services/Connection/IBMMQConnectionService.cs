@@ -307,9 +307,11 @@ public class MQConnectionPool : IDisposable
         if (mqEx.CompCode == MQC.MQCC_FAILED && poisonCodes.Contains(mqEx.ReasonCode))
         {
             var key = QmConnectionKey.FromConfig(config) with { ConnectionScope = connectionScope };
-            // Removes whatever Lazy is under the key, which may be a newer connection than the one
-            // that raised the error.
-            if (_connections.TryRemove(key, out var removedLazy))
+            // Removes the Lazy under the key only while it does not hold a live connection, so a
+            // connected replacement pooled by another caller is kept.
+            if (_connections.TryGetValue(key, out var removedLazy)
+                && !(removedLazy.IsValueCreated && removedLazy.Value.IsConnected)
+                && _connections.TryRemove(new(key, removedLazy)))
             {
                 // Checking IsValueCreated avoids opening a connection just to close it.
                 if (removedLazy.IsValueCreated)
