@@ -33,6 +33,8 @@ namespace IBM.WMQ
         public const int MQCHT_REQUESTER = MQC.MQCHT_REQUESTER;
         public const int MQCHT_CLNTCONN = MQC.MQCHT_CLNTCONN;
         public const int MQCHT_CLUSRCVR = MQC.MQCHT_CLUSRCVR;
+        public const int MQCHT_SENDER = MQC.MQCHT_SENDER;
+        public const int MQCHT_CLUSSDR = MQC.MQCHT_CLUSSDR;
     }
 
     public static class CMQCFC

@@ -127,5 +127,7 @@ namespace IBM.WMQ
         public const int MQCHT_RECEIVER = 3;
         public const int MQCHT_REQUESTER = 4;
         public const int MQCHT_CLUSRCVR = 8;
+        public const int MQCHT_SENDER = 1;
+        public const int MQCHT_CLUSSDR = 9;
     }
 }

@@ -112,14 +112,14 @@ public class IBMMQChannelDiscoveryService
                         }
                         catch { continue; }
 
-                        // Connection name only for RECEIVER/REQUESTER/CLUSTER/CLNTCONN
+                        // Connection name only for SENDER/REQUESTER/CLUSTER/CLNTCONN
                         string? connectionName = null;
                         try
                         {
                             // For other channel types, any connection name in the definition is
                             // not read.
-                            if (chlType is CMQC.MQCHT_RECEIVER or CMQC.MQCHT_REQUESTER
-                                or CMQC.MQCHT_CLUSRCVR or CMQC.MQCHT_CLNTCONN)
+                            if (chlType is CMQC.MQCHT_SENDER or CMQC.MQCHT_REQUESTER
+                                or CMQC.MQCHT_CLUSSDR or CMQC.MQCHT_CLUSRCVR or CMQC.MQCHT_CLNTCONN)
                             {
                                 connectionName = response.GetStringParameterValue(CMQC.MQCACH_CONNECTION_NAME)?.Trim();
                             }
