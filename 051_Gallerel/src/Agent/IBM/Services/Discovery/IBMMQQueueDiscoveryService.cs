@@ -183,7 +183,7 @@ public class IBMMQQueueDiscoveryService
                 LogDiscoveryError(config, mqEx);
                 return [];
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 _logger.LogError(ex, "Queue discovery failed for {Manager}", config.Manager);
                 return [];
