@@ -716,7 +716,7 @@ _logger.LogInformation(
                 // Use channel-specific PCF command — all channels (wildcard)
                 var channelMsgs = DiscoveryHelpers.PCFMessageFetcher(
                     qm,
-                    1, // MQCMD_INQUIRE_CHANNEL
+                    CMQCFC.MQCMD_INQUIRE_CHANNEL,
                     CMQC.MQCA_CHANNEL_NAME,
                     "*",
                     CMQC.MQIACH_CHANNEL_ATTRS,
