@@ -230,10 +230,9 @@ public partial class IBMMQConnectionService : IDisposable
                 new ByteArrayComparer());
 
             // Create mapping from ID to hex string for efficient lookup
-            var idToHexMap = messageIdHexStrings.ToDictionary(
-                hex => HexStringToByteArray(hex),
-                hex => hex,
-                new ByteArrayComparer());
+            var idToHexMap = messageIdHexStrings
+                .GroupBy(hex => HexStringToByteArray(hex), new ByteArrayComparer())
+                .ToDictionary(g => g.Key, g => g.First(), new ByteArrayComparer());
 
             // Use MQGMO_BROWSE_FIRST for first message, then MQGMO_BROWSE_NEXT for subsequent messages
             var mqGetOpts = new MQGetMessageOptions
@@ -311,8 +310,7 @@ public partial class IBMMQConnectionService : IDisposable
         catch (Exception ex)
         {
             // Any failure ends the browse and the entries collected so far are returned instead of
-            // an exception. This includes cancellation, a bad hex string and two inputs that
-            // decode to the same ID, since ToDictionary throws on duplicate keys.
+            // an exception. This includes cancellation and a bad hex string.
             _logger.LogError(ex, "Error during sequential browse of queue '{QueueName}'", queueName);
         }
         finally
@@ -700,6 +698,11 @@ public partial class IBMMQConnectionService : IDisposable
         {
             state.result.Add(state.sb.ToString());
             return;
+        }
+
+        if (node.Terminal && node.Children.Count > 0)
+        {
+            state.result.Add(state.sb.ToString());
         }
 
         // Children are visited in key order, so the same trie always yields the same patterns in
