@@ -97,9 +97,9 @@ namespace Gallerel.Agent.IBM.Services
 
                 foreach (var qType in queueTypes)
                 {
-                    // A cancellation thrown here, or anywhere in discovery, is caught by the
-                    // generic handler at the bottom, so the caller receives an empty list rather
-                    // than an OperationCanceledException.
+                    // A cancellation thrown here, or anywhere in discovery outside the status
+                    // sweep, reaches the caller as an OperationCanceledException rather than an
+                    // empty list.
                     ct.ThrowIfCancellationRequested();
 
                     var typeStart = DateTime.UtcNow;
@@ -615,6 +615,10 @@ namespace Gallerel.Agent.IBM.Services
                 _logger.LogError("║ IMPACT: Returning empty queue list - monitoring continues");
                 _logger.LogError("╚═════════════════════════════════════════════════════");
                 return new List<QueueInfo>();
+            }
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
+            {
+                throw;
             }
             catch (Exception ex)
             {
