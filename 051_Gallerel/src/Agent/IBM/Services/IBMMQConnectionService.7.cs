@@ -182,7 +182,7 @@ public partial class IBMMQConnectionService : IDisposable
                                 _logger.LogCritical("║     Display current:");
                                 _logger.LogCritical("║       DISPLAY CHANNEL({Channel}) MAXINSTC", config.Channel);
                                 _logger.LogCritical("║     Increase limit:");
-                                _logger.LogCritical("║       ALTER CHANNEL({Channel}) CHLTYPE(SVRCONN) MAXINSTC({IBMMQConstants.UnlimitedMaxInstc})", config.Channel);
+                                _logger.LogCritical("║       ALTER CHANNEL({Channel}) CHLTYPE(SVRCONN) MAXINSTC({IBMMQConstants.UnlimitedMaxInstc})", config.Channel, IBMMQConstants.UnlimitedMaxInstc);
                                 _logger.LogCritical("║");
                                 _logger.LogCritical("║   OPTION 2: Reduce worker count");
                                 _logger.LogCritical("║     Edit appsettings.json:");
@@ -378,7 +378,7 @@ public partial class IBMMQConnectionService : IDisposable
                         _logger.LogCritical("║");
                         _logger.LogCritical("║ FIX:");
                         _logger.LogCritical("║   DISPLAY CHANNEL({Channel}) MAXINSTC", config.Channel);
-                        _logger.LogCritical("║   ALTER CHANNEL({Channel}) CHLTYPE(SVRCONN) MAXINSTC({IBMMQConstants.UnlimitedMaxInstc})", config.Channel);
+                        _logger.LogCritical("║   ALTER CHANNEL({Channel}) CHLTYPE(SVRCONN) MAXINSTC({IBMMQConstants.UnlimitedMaxInstc})", config.Channel, IBMMQConstants.UnlimitedMaxInstc);
                         _logger.LogCritical("╚═════════════════════════════════════════════════════");
                         // The rethrow faults WhenAll below, so the discovery summary is never
                         // reached.
