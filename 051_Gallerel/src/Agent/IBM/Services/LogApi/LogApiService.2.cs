@@ -255,9 +255,11 @@ namespace Gallerel.Agent.IBM.Services.LogApi
             catch (Exception ex)
             {
                 this._logger.LogError(ex, "Error during post to the Gallerel LogAPI");
-                // Cancellation, timeouts and deserialization errors all end here and return an
-                // empty list instead of per-event receipts.
-                return [];
+                // Timeouts and deserialization errors end here and return one Failed receipt per
+                // event; after caller cancellation an empty list marks no event as failed.
+                return ct.IsCancellationRequested
+                    ? []
+                    : ToFailedReceipts(logEvents, "Error during post to the LogAPI");
             }
         }
 
