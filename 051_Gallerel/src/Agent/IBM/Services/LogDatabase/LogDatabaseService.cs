@@ -110,7 +110,7 @@ public class LogDatabaseService : Gallerel.Agent.IBM.Abstractions.ILogDatabaseSe
             EndPointUri = dto.EndPointUri ?? string.Empty,
             EndPointDirection = (Gallerel.Libraries.Contracts.LogRestApi.LogEventEndPointDirection)dto.EndPointDirection,
             EndPointTypeId = (Gallerel.Libraries.Contracts.LogRestApi.LogEventEndPointType)dto.EndPointTypeId,
-            LogDateTime = (System.DateTimeOffset)dto.LogDateTime.DateTime,
+            LogDateTime = (System.DateTimeOffset)dto.LogDateTime,
             LogStatus = dto.LogStatus,
             LogText = dto.LogText,
             SequenceNo = dto.SequenceNo,
