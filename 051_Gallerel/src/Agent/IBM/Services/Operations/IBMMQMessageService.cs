@@ -367,9 +367,10 @@ public class IBMMQMessageService
             
             // Create map for faster lookup and preserving original hex strings
             var idToHexMap = messageIdHexStrings
+                .GroupBy(hex => HexStringToByteArray(hex), new ByteArrayComparer())
                 .ToDictionary(
-                    hex => HexStringToByteArray(hex), 
-                    hex => hex, 
+                    g => g.Key, 
+                    g => g.First(), 
                     new ByteArrayComparer());
 
             // Sequential browse approach (IBM MQ standard pattern)
