@@ -114,7 +114,13 @@ public class ConfigurationController : ControllerBase {
         var certificateCreated = false;
         
         // Deserialize to ensure settings are valid
-        var settingsRoot = JsonSerializer.Deserialize<SettingsRoot>(settings);
+        SettingsRoot? settingsRoot;
+        try {
+            settingsRoot = JsonSerializer.Deserialize<SettingsRoot>(settings);
+        }
+        catch (JsonException) {
+            settingsRoot = null;
+        }
 
         // Custom validation
         var errors = new List<ErrorDto>();
