@@ -105,6 +105,11 @@ namespace Gallerel.Agent.AzureLogicAppsHost
             // Read from settings
             var settings = ServiceApiBase.ReadFromSettingsFileJson<Gallerel.Agent.AzureLogicApps.Models.SettingsModel>();
 
+            if (settings == null)
+            {
+                throw new Exception("There is a problem to read the configuration file (Settings.json). This condition is fatal and also prevents the service from starting. Please review the access rights and review the content of the configuration file.");
+            }
+
             // Override Environment
             settings.Environment = environment;
 
