@@ -236,11 +236,11 @@ internal sealed class GallerelAgentRegistrar
             _logger.LogInformation("Immediate MonitoringService sync for SourceId {SourceId} returned {StatusCode}.",
                 sourceId, (int)response.StatusCode);
         }
-        catch (Exception exception) when (exception is not OperationCanceledException)
+        catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             // Logged at Information level, because the periodic rescan named in the message still
-            // registers the agent later. OperationCanceledException and its subclasses skip this
-            // handler through the filter and reach the caller.
+            // registers the agent later. Cancellation of the caller's token skips this
+            // handler through the filter and reaches the caller.
             _logger.LogInformation(exception, "Immediate MonitoringService sync for SourceId {SourceId} failed; the 30 s rescan will pick it up.", sourceId);
         }
     }
