@@ -1005,6 +1005,8 @@ namespace Gallerel.Agent.FileFolder.Controllers
         ArgumentNullException.ThrowIfNull(data, nameof(data));
         ArgumentNullException.ThrowIfNull(data.Data);
 
+        (string resourceName, string categoryName, string applicationName) = ValidateArgsAndConnection(data.ResourceName, data.CategoryName, data.ApplicationName);
+
         // Get the edited data
         var editedSettings = JsonSerializer.Deserialize<SaveConfigurationDto>(data.Data.ToString()!, _jsonOptionsCaseInsensitive);
         if (editedSettings == null)
@@ -1012,7 +1014,7 @@ namespace Gallerel.Agent.FileFolder.Controllers
             return new ExecutedActionResultViewModel() { StatusOk = false, Message = "Failed to deserialize configuration data." };
         }
 
-        ExecutedActionResultViewModel result = await _nfsActionsService.SaveThresholdsAsync(data.ResourceName, data.CategoryName, data.ApplicationName, editedSettings);
+        ExecutedActionResultViewModel result = await _nfsActionsService.SaveThresholdsAsync(resourceName, categoryName, applicationName, editedSettings);
 
         return result;
     }
