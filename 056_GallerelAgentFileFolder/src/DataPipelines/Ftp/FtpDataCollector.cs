@@ -263,6 +263,7 @@ public sealed class FtpDataCollector : IDataCollector<MonitorUnionType, AgentSet
         // Connect once for the whole group.
         bool connected = false;
         IFtpClient? client = null;
+        var writtenIds = new HashSet<Guid>();
         try
         {
             // One client connects using the first due location's settings. The other locations in
@@ -281,9 +282,8 @@ public sealed class FtpDataCollector : IDataCollector<MonitorUnionType, AgentSet
                 var interval = ResourceLifetimeHelper.GetEffectiveInterval(globalIntervalInSeconds, location.IntervalInSeconds);
                 _logger.LogDebug("Collector: Fetching '{LocationName}'...", location.Name);
 
-                // The count is incremented before collecting, so a failed location still counts as
-                // processed.
-                processedCount++;
+                // The count is incremented once the result is written, so a failed location still
+                // counts as processed.
                 var ftpData = await CollectLocationAsync(client, location, collectionTime, stoppingToken);
 
                 // Failed collections add nothing to the file total; their Files list is empty.
@@ -297,6 +297,8 @@ public sealed class FtpDataCollector : IDataCollector<MonitorUnionType, AgentSet
                 // The throttle timestamp is recorded only after the result was written to the
                 // channel.
                 _lastProcessedTime[location.ConfigurationId] = collectionTime - LastProcessedGrace;
+                writtenIds.Add(location.ConfigurationId);
+                processedCount++;
             }
         }
         catch (Exception ex)
@@ -305,6 +307,8 @@ public sealed class FtpDataCollector : IDataCollector<MonitorUnionType, AgentSet
             _logger.LogError(ex, "Failed to connect/process FTP group {Host}:{Port}", group.Key.Host, group.Key.Port);
             foreach (var location in dueLocations)
             {
+                if (writtenIds.Contains(location.ConfigurationId))
+                    continue;
                 processedCount++;
                 // A group-level failure gets a zero duration and isConnectionError set. This
                 // separates it from per-folder failures, which report a measured duration and
@@ -611,7 +615,7 @@ public sealed class FtpDataCollector : IDataCollector<MonitorUnionType, AgentSet
             ErrorMessage = location.ErrorMessage,
             Files = new List<FtpFileItem>(),
             CollectionTime = collectionTime,
-            CollectionDuration = collectionTime - startTime,
+            CollectionDuration = _timeProvider.GetUtcNow().UtcDateTime - startTime,
             Host = location.Host,
             Port = location.Port,
             CollectionFailed = false,
