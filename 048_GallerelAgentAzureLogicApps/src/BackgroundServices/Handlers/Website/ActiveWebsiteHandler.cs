@@ -60,10 +60,10 @@ public class ActiveWebsiteHandler(
                 var update =
 
                     !(dbWebsiteInResourceGroup.InternalStatus == InternalStatus.Active &&
-                      dbWebsiteInResourceGroup.Enabled == azureWebsiteInResourceGroup.Properties.Enabled &&
+                      dbWebsiteInResourceGroup.Enabled == (azureWebsiteInResourceGroup.Properties?.Enabled ?? false) &&
                       dbWebsiteInResourceGroup.Name.Compare(azureWebsiteInResourceGroup.Name, true) &&
                       dbWebsiteInResourceGroup.AzureName.Compare(azureWebsiteInResourceGroup.Name, true) &&
-                      dbWebsiteInResourceGroup.State.Compare(azureWebsiteInResourceGroup.Properties.State, true))
+                      dbWebsiteInResourceGroup.State.Compare(azureWebsiteInResourceGroup.Properties?.State ?? "Unknown", true))
 
                     || !dbWebsiteInResourceGroup.Location.Compare(azureWebsiteInResourceGroup.Location, true);
 
