@@ -1612,7 +1612,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
     /// </summary>
     private Guid? TryParseActionTrackingId(WorkflowRunActionRepetitionDTO repetition)
     {
-        if (Guid.TryParse(repetition.Properties.Correlation.ActionTrackingId,
+        if (Guid.TryParse(repetition.Properties.Correlation?.ActionTrackingId,
 
             out var outguid))
         {
@@ -1624,7 +1624,7 @@ public class LoggingBackgroundService(ILogger<LoggingBackgroundService> logger,
 
     private Guid? TryParsActionTrackingId(KeyValuePair<string, WorkflowRunActionPropertiesDTO> action)
     {
-        if (Guid.TryParse(action.Value.Correlation.ActionTrackingId,
+        if (Guid.TryParse(action.Value.Correlation?.ActionTrackingId,
 
             out var outguid))
         {
