@@ -321,13 +321,11 @@ public class SourceController : ControllerBase
                                     continue;
                                 }
 
-                                // An entry is reused only when subscription, group, lookback
-                                // period and clear time all match and the workflow's name is
-                                // already in its Names.
+                                // An entry is reused when subscription, group, lookback period
+                                // and clear time all match; the workflow's name is added once.
                                 var existingParam = workflowParams.FirstOrDefault(p =>
                                     subscriptionId == p.SubscriptionId &&
                                     resourceGroupId == p.ResourceGroupId &&
-                                    p.Names.Contains(workflowName) &&
                                     lookBehindPeriodInMinutes == p.LookBehindPeriodInMinutes && 
                                     lastClearDateTimeUTC == p.LastClearDateTimeUTC);
 
@@ -344,7 +342,7 @@ public class SourceController : ControllerBase
                                         Names = new List<string> { workflowName }
                                     });
                                 }
-                                else
+                                else if (!existingParam.Names.Contains(workflowName))
                                 {
                                     existingParam.Names.Add(workflowName);
                                 }
