@@ -878,7 +878,7 @@ public class SourceController : ControllerBase
         // Find the specific workflow setting corresponding to the DbWorkflow
         SpecificWorkflowSetting specificWorkflowSetting = subscriptionSettings.Workflows.SpecificWorkflowSettings.FirstOrDefault(sf =>
             sf.ResourceGroupName.Compare(resourceGroupName, true) &&
-            sf.ShortName.Compare( dbWorkflow.Name,true));
+            sf.ShortName.Compare( dbWorkflow.ShortName,true));
         if (specificWorkflowSetting == null)
         {
             // No specific setting exists, so the subscription lookback is used with no clear date.
