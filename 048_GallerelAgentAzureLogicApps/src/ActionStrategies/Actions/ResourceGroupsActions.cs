@@ -266,11 +266,11 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 
                 foreach (var wf in workflowsWithStatistics.GroupBy(a => a.ShortName))
                 {
-                    // The average is taken over the per-status AvgDuration values, so each status
-                    // row counts once whatever its run count; for rows averaging 1000 and 3000 ms
-                    // the result is 2000 even if one status had far more runs. The cast truncates
-                    // toward zero, so 1999.9 becomes 1999.
-                    int executionCount = (int)wf.Select(w => w.AvgDuration).Average();
+                    // The per-status AvgDuration values are weighted by their run counts; for rows
+                    // averaging 1000 ms over 1 run and 3000 ms over 3 runs the result is 2500. The
+                    // cast truncates toward zero, so 1999.9 becomes 1999.
+                    var totalExecutions = wf.Sum(w => (double)w.ExecutionCount);
+                    int executionCount = totalExecutions > 0 ? (int)(wf.Sum(w => w.AvgDuration * w.ExecutionCount) / totalExecutions) : (int)wf.Select(w => w.AvgDuration).Average();
 
                     // The shared WebSiteName is overwritten on every group, so after the loop it
                     // holds the website of the last workflow processed.
