@@ -151,10 +151,12 @@ namespace Gallerel.Agent.AzureLogicApps
                 {
                     foreach (var wf in groupedByWorkflow)
                     {
-                        // The average is truncated to whole milliseconds by the int cast. For
-                        // example, 1500, 2000 and 2501 ms average to 2000.33, which becomes 2000.
+                        // The per-status averages are weighted by their run counts and truncated
+                        // to whole milliseconds by the int cast. For example, 1500, 2000 and
+                        // 2501 ms over one run each average to 2000.33, which becomes 2000.
                         // A group is never empty, so Average cannot throw here.
-                        var avg = (int)wf.Select(s => s.AvgDuration).Average();
+                        var totalExecutions = wf.Sum(s => (double)s.ExecutionCount);
+                        var avg = totalExecutions > 0 ? (int)(wf.Sum(s => s.AvgDuration * s.ExecutionCount) / totalExecutions) : (int)wf.Select(s => s.AvgDuration).Average();
 
 
                         // This is overwritten on every pass, so the view model keeps the
@@ -181,7 +183,7 @@ namespace Gallerel.Agent.AzureLogicApps
                                 MaxInvocationCount = wf.Max(x => x.MaxInvocationCount),
                                 TotalInvocationCount = wf.Sum(x => x.TotalInvocationCount),
 
-                                FailedExecutionCount = wf.FirstOrDefault(x => x.StatusCode != (int)Models.Database.WorkflowRunStatus.Succeeded)?.ExecutionCount ?? 0,
+                                FailedExecutionCount = wf.Where(x => x.StatusCode != (int)Models.Database.WorkflowRunStatus.Succeeded).Sum(x => x.ExecutionCount),
 
                                 MaxDurationMilliseconds = wf.Max(x => x.MaxDuration),
                                 MinDurationMilliseconds = wf.Min(x => x.MinDuration),
