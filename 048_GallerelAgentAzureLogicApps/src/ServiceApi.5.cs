@@ -79,10 +79,12 @@ namespace Gallerel.Agent.AzureLogicApps
                         foreach (var workflow in rg.GroupBy(a => a.ShortName))
                         {
                             // Statistics hold one row per workflow and status, so this averages
-                            // the per-row averages without weighting by run count and truncates
-                            // toward zero: rows of 100 and 251 ms give 175.5, stored as 175.
-                            // Average cannot throw here because a GroupBy group is never empty.
-                            var averageDuration = (int)workflow.Select(w => w.AvgDuration).Average();
+                            // the per-row averages weighted by run count and truncates toward
+                            // zero: rows of 100 ms over 1 run and 251 ms over 1 run give 175.5,
+                            // stored as 175. Average cannot throw here because a GroupBy group is
+                            // never empty.
+                            var totalExecutions = workflow.Sum(w => (double)w.ExecutionCount);
+                            var averageDuration = totalExecutions > 0 ? (int)(workflow.Sum(w => w.AvgDuration * w.ExecutionCount) / totalExecutions) : (int)workflow.Select(w => w.AvgDuration).Average();
 
                             group.Workflows.Add(new WorkflowStatisticsRowViewModel
                             {
@@ -91,7 +93,7 @@ namespace Gallerel.Agent.AzureLogicApps
                                 MaxInvocationCount = workflow.Max(w => w.MaxInvocationCount),
                                 TotalInvocationCount = workflow.Sum(w => w.TotalInvocationCount),
                                 ExecutionCount = workflow.FirstOrDefault(w => w.StatusCode == (int)Models.Database.WorkflowRunStatus.Succeeded)?.ExecutionCount ?? 0,
-                                FailedExecutionCount = workflow.FirstOrDefault(w => w.StatusCode != (int)Models.Database.WorkflowRunStatus.Succeeded)?.ExecutionCount ?? 0,
+                                FailedExecutionCount = workflow.Where(w => w.StatusCode != (int)Models.Database.WorkflowRunStatus.Succeeded).Sum(w => w.ExecutionCount),
                                 MaxDurationMilliseconds = workflow.Max(w => w.MaxDuration),
                                 MinDurationMilliseconds = workflow.Min(w => w.MinDuration),
                                 AvgDuration = TryToReadableString($"{averageDuration}"),
