@@ -310,13 +310,22 @@ public class ToWorkflowRunsBackgroundService : Core.AgentBackgroundService<Setti
 
                                                                 try
                                                                 {
-                                                                    // On a duplicate key the same record object is
-                                                                    // written with UpdateAsync instead of being
-                                                                    // inserted; if that also fails, the group is logged
-                                                                    // as critical and left as it is.
-                                                                    _logger.LogInformation("Fixed Broken AzureId. Old Value: {workflowRunInDb.AzureId} New Value {azureId}", workflowRunInDb.AzureId, azureId);
-                                                                    workflowRunInDb.AzureId = azureId;
-                                                                    await _workflowRunsDataAccess.UpdateAsync(workflowRunInDb);
+                                                                    // On a duplicate key the stored run is read back,
+                                                                    // merged with this group and written with UpdateAsync;
+                                                                    // if that also fails, the group is logged as critical
+                                                                    // and left as it is.
+                                                                    var existingRunInDb = await _workflowRunsDataAccess.GetWorkflowRunByFullyQualifiedByAzureNameAndWokflowIdAsync(workflow.WorkflowId, firstRun.Properties.Resource.RunId);
+                                                                    if (existingRunInDb == null)
+                                                                    {
+                                                                        _logger.LogError("We could not find the stored workflow run after a duplicate key. RunId: {firstRunRunId}", firstRun?.Properties?.Resource?.RunId);
+                                                                    }
+                                                                    else
+                                                                    {
+                                                                        _logger.LogInformation("Fixed Broken AzureId. Old Value: {workflowRunInDb.AzureId} New Value {azureId}", existingRunInDb.AzureId, azureId);
+                                                                        existingRunInDb = UpdateDbWorkflowRun(groupedRun, existingRunInDb);
+                                                                        existingRunInDb.AzureId = azureId;
+                                                                        await _workflowRunsDataAccess.UpdateAsync(existingRunInDb);
+                                                                    }
                                                                 }
                                                                 catch (Exception e)
                                                                 {
