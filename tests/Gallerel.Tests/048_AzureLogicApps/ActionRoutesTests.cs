@@ -13,15 +13,18 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Gallerel.Agent.AzureLogicApps.DAL.Data.Abstraction;
+using Gallerel.Agent.AzureLogicApps.Extensions;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
 
 namespace Gallerel.Tests.AzureLogicApps;
 
-// Stands in for the agent database (SQL Server, which can't be had here) behind the workflow and
-// run data access: the workflow wf-orders with one failed run of the manual trigger; every call is recorded.
+// Stands in for the agent database (SQL Server, which can't be had here) behind the subscription, workflow and
+// run data access: the workflow wf-orders with one failed run of the manual trigger and its statistics rows; every
+// call is recorded.
 public class AgentDatabase : DispatchProxy
 {
     public static readonly Guid FailedRunId = Guid.NewGuid();
+    public static readonly Guid SubscriptionRowId = Guid.NewGuid();
     public const string FailedRunName = "08584737551867954143243946780CU57";
     public static ConcurrentQueue<string> Calls { get; } = new();
 
@@ -33,6 +36,10 @@ public class AgentDatabase : DispatchProxy
             "SelectByNameAsync" when Equals(args[2], "wf-orders") => new DbWorkflow { Name = "wf-orders", AzureName = "wf-orders", AzureId = LogicAppsActionsHost.WorkflowId, Location = "westeurope", Kind = "Stateful" },
             "SelectByIdsAsync" => ((List<Guid>)args[0]!).Where(id => id == FailedRunId).Select(id => new DbWorkflowRun { WorkflowRunId = id, AzureName = FailedRunName, Status = "Failed" }).ToList(),
             "UpdateIsResubmittedAsync" => ((List<Guid>)args[0]!).Count,
+            "SelectByUniqueKeyAsync" when Equals(args[0], Guid.Parse(LogicAppsActionsHost.SubscriptionId)) => new DbSubscription { SubscriptionId = SubscriptionRowId, AzureId = Guid.Parse(LogicAppsActionsHost.SubscriptionId) },
+            // wf-orders: 1 succeeded run of 1000 ms, 9 failed runs and 2 cancelled runs of 5000 ms on average.
+            "SelectStatisticsAsync" when Equals(args[0], SubscriptionRowId) => new[] { (7, 1, 1000), (8, 9, 5000), (4, 2, 5000) }.Select(row => new DbWorkflowStatistic
+                { ResourceGroupName = "rg-logicapps", Name = "wf-orders", AzureId = LogicAppsActionsHost.WorkflowId, StatusCode = row.Item1, ExecutionCount = row.Item2, AvgDuration = row.Item3, MaxDuration = row.Item3, MinDuration = row.Item3 }).ToList(),
             _ => null
         };
         return method.ReturnType == typeof(Task) ? Task.CompletedTask
@@ -121,6 +128,7 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
             {
                 _ when path.EndsWith("/providers/Microsoft.Logic/workflows") => new { value = new[] { new { id = WorkflowId, name = "wf-orders", location = "westeurope" } } },
                 _ when path.EndsWith("/providers/Microsoft.Web/sites") => new { value = Array.Empty<object>() },
+                _ when path == $"/subscriptions/{SubscriptionId}" => new { id = path, subscriptionId = SubscriptionId, tenantId = "tenant", displayName = "Test subscription", state = "Enabled", subscriptionPolicies = new { quotaId = "quota" } },
                 _ when path == WorkflowId + "/providers/Microsoft.Insights/diagnosticSettings" => new { value = new[] { new { id = WorkflowId + "/providers/microsoft.insights/diagnosticSettings/to-hub", name = "to-hub",
                     properties = new { eventHubName = "hub-logicapps", logs = new[] { new { category = "WorkflowRuntime", enabled = true } } } } } },
                 _ when path == $"{WorkflowId}/runs/{AgentDatabase.FailedRunName}" => new { id = path, name = AgentDatabase.FailedRunName, properties = new { status = "Failed" } },
@@ -140,6 +148,7 @@ public sealed class LogicAppsActionsHost : WebApplicationFactory<Gallerel.Agent.
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
         builder.ConfigureTestServices(services =>
         {
+            services.AddScoped(_ => DispatchProxy.Create<ISubscriptionsDataAccess, AgentDatabase>());
             services.AddScoped(_ => DispatchProxy.Create<IWorkflowsDataAccess, AgentDatabase>());
             services.AddScoped(_ => DispatchProxy.Create<IWorkflowRunsDataAccess, AgentDatabase>());
             foreach (var service in services.Where(s => s.ImplementationType?.IsAssignableTo(typeof(Gallerel.Agent.Core.AgentBackgroundService<Gallerel.Agent.AzureLogicApps.Models.Settings.SettingsModel>)) == true).ToList())
@@ -221,6 +230,19 @@ public class ActionRoutesTests(LogicAppsActionsHost host) : IClassFixture<LogicA
         Assert.Equal("Bad Configuration", error.GetProperty("Title").GetString());
         Assert.Equal("At least one Resource group must be included in the Monitoring", error.GetProperty("Message").GetString());
         Assert.Equal(before, File.ReadAllText(Path.Combine(host.Root, "Settings.json")));
+    }
+
+    // Named in another letter case, as Details takes it: the failed runs of every non-success status are summed and the
+    // average duration is weighted by each status's runs ((1000 + 9 * 5000 + 2 * 5000) / 12 ms).
+    [Fact]
+    public async Task Subscription_statistics_sum_the_failed_runs_and_weight_the_average_duration_by_runs()
+    {
+        var response = await host.Agent().GetAsync("statistics?resourceName=Test%20subscription&categoryName=Azure%20Subscription&applicationName=test%20subscription");
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var workflow = (await Collection(response)).GetProperty("Items")[0].GetProperty("Data").GetProperty("resourceGroups")[0].GetProperty("workflows")[0];
+        Assert.Equal(11, workflow.GetProperty("failedExecutionCount").GetDouble());
+        Assert.Equal("4666".TryToReadableString(), workflow.GetProperty("avgDuration").GetString());
     }
 
     [Fact]
