@@ -223,7 +223,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 return Response_InternalServerError("400", "Not found", $"Failed to match the Resource Group from the Resource Name: '{resourceName}'");
             }
 
-            return Response_InternalServerError("400", "Not found", $"Failed to match the Subscription from the Application Name: '{applicationName}'");
+            return Response_BadRequest("400", "Not found", $"Failed to match the Subscription from the Application Name: '{applicationName}'");
         }
 
         /// <summary>
