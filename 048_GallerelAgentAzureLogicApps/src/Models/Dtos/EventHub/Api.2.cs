@@ -12,8 +12,8 @@ public class Api : IEquatable<Api?>
 
     public bool Equals(Api? other)
     {
-        // Every Api instance compares equal to every other one.
-        return true;
+        // Every Api instance compares equal to every other one, and to nothing else.
+        return other is not null;
     }
 
     public override int GetHashCode()
