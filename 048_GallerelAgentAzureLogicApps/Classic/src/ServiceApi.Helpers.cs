@@ -38,7 +38,7 @@ namespace Gallerel.Agent.AzureLogicApps
             }
 
             _log.Warn($"Could not read the date and time '{value}' to search runs {(isFrom ? "from" : "to")}; the default is used");
-            return isFrom ? DateTime.Now.AddMonths(-3) : DateTime.Now;
+            return isFrom ? DateTime.UtcNow.AddMonths(-3) : DateTime.UtcNow;
         }
 
         /// <summary>
