@@ -56,7 +56,7 @@ namespace Gallerel.Agent.AzureLogicApps.DAL
     {
         public static readonly ClassicMemoryCache Instance = new ClassicMemoryCache();
 
-        private static string Key<T>(string key) => $"{typeof(T).Namespace}_{typeof(T).Name}_{key}";
+        private static string Key<T>(string key) => $"{typeof(T).Namespace}_{(typeof(T).IsGenericType ? typeof(T).ToString() : typeof(T).Name)}_{key}";
 
         public Task<T> GetAsync<T>(string cacheKey)
         {
