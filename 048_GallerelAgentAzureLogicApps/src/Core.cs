@@ -563,6 +563,7 @@ namespace Gallerel.Agent.AzureLogicApps
                                 if (eventHub == null)
                                 {
                                     logger.Fatal(message);
+                                    continue;
                                 }
                                 else if (string.IsNullOrWhiteSpace((string)eventHub.EventHubConnectionString))
                                 {
@@ -578,8 +579,8 @@ namespace Gallerel.Agent.AzureLogicApps
                                     logger.Warn($"There is a configuration problem. The name of the EventHub is missing. Subscription: '{subscriptionSettings.Name}'");
                                 }
 
-                                // This is built after the null check above, so a null eventHub
-                                // throws a NullReferenceException here.
+                                // This is built after the null check above, which skips a null
+                                // eventHub.
                                 message =
                                     $"There is a configuration problem. The StorageConnectionString for Storage: '{eventHub.StorageConnectionString}' is either missing or invalid due to new credentials set on the Service. EventHub '{eventHub.EventHubName}' is missing." + $"Subscription: '{subscriptionSettings.Name}'";
 
