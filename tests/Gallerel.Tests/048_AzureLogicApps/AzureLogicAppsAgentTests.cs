@@ -7,6 +7,7 @@ using Azure.Messaging.EventHubs;
 using Azure.Messaging.EventHubs.Processor;
 using Gallerel.Agent.AzureLogicApps.BackgroundServices;
 using Gallerel.Agent.AzureLogicApps.Models.Database;
+using Gallerel.Agent.AzureLogicApps.Models.Dtos.EventHub;
 using Gallerel.Agent.AzureLogicApps.Services.Caching;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -217,5 +218,17 @@ public partial class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixtur
         var log = await host.WaitForLogAsync("WorkflowRunRecordsDataAccess.Cleanup()");
         Assert.Contains("Error during cleanup of the workflow runs in the agent database. Workflow runs days to keep: 30, successful: 7", log);
         Assert.Contains("DataAccess.Data.WorkflowRunsDataAccess.CleanupAsync(Int32 daysToKeepWorkflowRuns, Boolean statusCodeEquals7)", log);
+    }
+
+    [Fact]
+    public void Runs_merge_keeps_one_copy_of_an_event_whose_names_differ_only_in_letter_case()
+    {
+        // The runs service merges a run's stored and new events with Distinct, which ignores case as Equals does.
+        WorkflowRuntimeLog Event(string resourceId, string resourceGroup) => new()
+        {
+            Time = new DateTime(2026, 1, 1), WorkflowId = "wf", ResourceId = resourceId, Category = "WorkflowRuntime",
+            Properties = new WorkflowRuntimeLogProperties { Resource = new EventHubResource { SubscriptionId = LogicAppsHost.SubscriptionId, ResourceGroupName = resourceGroup, WorkflowName = "orders" } },
+        };
+        Assert.Single(new[] { Event("/subscriptions/x/resourcegroups/rg-orders", "rg-orders"), Event("/SUBSCRIPTIONS/X/RESOURCEGROUPS/RG-ORDERS", "RG-ORDERS") }.Distinct());
     }
 }
