@@ -1875,9 +1875,8 @@ public static class HtmlExtensions
     }
 
     /// <summary>
-    /// Strips the query string, then takes everything from the first dot, so "site.min.css?v=x"
-    /// gives ".min.css" and "style". Because the first dot is used, a name such as "app.bundle.js"
-    /// gives ".bundle.js" and reaches the throwing default.
+    /// Strips the query string, then takes everything from the last dot, so "site.min.css?v=x"
+    /// gives ".css" and "style", and "app.bundle.js" gives ".js" and "script".
     /// </summary>
     private static string GetAssetPreloadType(string assetFileName)
     {
@@ -1886,7 +1885,7 @@ public static class HtmlExtensions
             assetFileName = assetFileName.Substring(0, assetFileName.IndexOf('?'));
         }
 
-        var type = assetFileName.Substring(assetFileName.IndexOf('.'));
+        var type = assetFileName.Substring(assetFileName.LastIndexOf('.'));
         switch (type)
         {
             case ".min.css":
