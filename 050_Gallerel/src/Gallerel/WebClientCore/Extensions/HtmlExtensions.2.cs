@@ -1446,7 +1446,7 @@ namespace Gallerel.WebClientCore.Extensions
             };
 
             string editButtonHtml = null;
-            if (helper.IsAdministrator() || helper.IsPermitted((PermissionObjectTypes)((int)permission * 10 + 10), settings))
+            if (helper.IsAdministrator() || helper.IsPermitted((PermissionObjectTypes)((int)permission * 10 + 101), settings))
             {
                 // Produce the "correct edit url" depending on view...
                 var controller = helper.ViewContext.RouteData.Values["Controller"].ToString();
