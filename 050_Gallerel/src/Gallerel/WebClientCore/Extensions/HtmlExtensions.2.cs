@@ -1696,7 +1696,7 @@ namespace Gallerel.WebClientCore.Extensions
         public static string AssemblyIsPreview()
         {
             // To be able to use it on script tag.
-            if (System.Diagnostics.FileVersionInfo.GetVersionInfo(GetExecutingAssembly()).ToString().ToLower().Contains("preview") == false)
+            if ((System.Diagnostics.FileVersionInfo.GetVersionInfo(GetExecutingAssembly()).ProductVersion ?? "").ToLower().Contains("preview") == false)
                 return "false";
             else
                 return "true";
