@@ -912,6 +912,11 @@ namespace Gallerel.WebClientCore.Models
 
                 foreach (var item in this.GroupByField)
                 {
+                    if (Group.Values == null || i >= Group.Values.Count)
+                    {
+                        break;
+                    }
+
                     if (i > 0)
                     {
                         groupByValues += " | ";
