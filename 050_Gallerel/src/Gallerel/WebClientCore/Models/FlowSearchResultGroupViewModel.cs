@@ -812,7 +812,7 @@ namespace Gallerel.WebClientCore.Models
                                 }
                                 else
                                 {
-                                    groupByValues += item.ArtifactRenaming;
+                                    groupByValues += System.Web.HttpUtility.HtmlEncode(item.ArtifactRenaming);
                                 }
 
                                 if (asText)
@@ -838,7 +838,7 @@ namespace Gallerel.WebClientCore.Models
                                 }
                                 else
                                 {
-                                    groupByValues += item.ArtifactRenaming;
+                                    groupByValues += System.Web.HttpUtility.HtmlEncode(item.ArtifactRenaming);
                                 }
 
                                 if (asText)
