@@ -829,8 +829,17 @@ public class RepositoryService
         // The cached item is the Task returned by the retriever, so callers within the lifetime
         // await the same result instead of calling the API again. The expiry is an absolute time
         // computed from DateTimeOffset.Now when this call is made.
-        var cachedValue = await _cache.GetOrAdd(key, () => dataRetriever(), DateTimeOffset.Now.Add(cacheDuration));
-        return cachedValue;
+        try
+        {
+            var cachedValue = await _cache.GetOrAdd(key, () => dataRetriever(), DateTimeOffset.Now.Add(cacheDuration));
+            return cachedValue;
+        }
+        catch
+        {
+            // A failed read is not kept, so the next call retries the API.
+            _cache.Remove(key);
+            throw;
+        }
     }
 
     /// <summary>
