@@ -75,4 +75,16 @@ public class FaultsOnUseTests
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("\"Tags\":[{\"TagId\":4,\"Name\":\"orders\"}]", await response.Content.ReadAsStringAsync());
     }
+
+    // Issue 142: the timeline of a search result with an event of no message type (the -1 group) is built, under the
+    // event's message type name.
+    [Fact]
+    public void Timeline_OfAnEventWithoutMessageType_IsBuilt()
+    {
+        var model = new Gallerel.WebClientCore.Models.FlowSearchResultViewModel
+        {
+            SearchResult = [new() { LogDateTime = DateTimeOffset.Now, MessageTypeName = "Orders" }]
+        };
+        Assert.Contains("Orders", model.TimelineGroups.ToString());
+    }
 }
