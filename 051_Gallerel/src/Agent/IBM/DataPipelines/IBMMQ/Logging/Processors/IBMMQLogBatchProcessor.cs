@@ -150,13 +150,14 @@ public partial class IBMMQLogBatchProcessor : IBatchProcessor<LogUnionType, Sour
                     return;
                 }
 
-                // Any exception that escapes ProcessGroupAsync, including one thrown after the
-                // send, routes the whole group to the error handler while other groups carry on.
+                // Any exception other than cancellation that escapes ProcessGroupAsync, such as one
+                // thrown after the send, routes the whole group to the error handler while other
+                // groups carry on.
                 try
                 {
                     await ProcessGroupAsync(messages, configuration, ct).ConfigureAwait(false);
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
                 {
                     _logger.LogError(ex, "Processing error for SourceConfigId {SourceConfigId}", sourceConfigurationId);
                     await HandleProcessingError(ex, messages, ct).ConfigureAwait(false);
@@ -287,19 +288,28 @@ public partial class IBMMQLogBatchProcessor : IBatchProcessor<LogUnionType, Sour
 
         // UseConfigurationDatabase picks the target. Both services receive the same event list and
         // return receipts that carry the events' EventNumber values.
-        if (configuration.UseConfigurationDatabase)
+        try
         {
-            receipts = await _logDatabaseService.SendBatchAsync(
-                listOfGallerelEventsToSend.Select(x => x.EventDto).ToList(),
-                configuration.ConfigurationDatabaseConnectionString,
-                cancellationToken);
+            if (configuration.UseConfigurationDatabase)
+            {
+                receipts = await _logDatabaseService.SendBatchAsync(
+                    listOfGallerelEventsToSend.Select(x => x.EventDto).ToList(),
+                    configuration.ConfigurationDatabaseConnectionString,
+                    cancellationToken);
+            }
+            else
+            {
+                receipts = await _logApiService.SendBatchAsync(
+                    listOfGallerelEventsToSend.Select(x => x.EventDto).ToList(),
+                    configuration.LogAPI,
+                    cancellationToken);
+            }
         }
-        else
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
-            receipts = await _logApiService.SendBatchAsync(
-                listOfGallerelEventsToSend.Select(x => x.EventDto).ToList(),
-                configuration.LogAPI,
-                cancellationToken);
+            _logger.LogError(ex, "Failed to send batch for log source '{LogSource}'", logSourceName);
+            await HandleProcessingError(ex, listOfGallerelEventsToSend.Select(x => x.OriginalMessage).ToList(), cancellationToken).ConfigureAwait(false);
+            return;
         }
 
         // EventNumber must be unique within the group, because a duplicate makes ToDictionary
