@@ -205,13 +205,13 @@ public class IBMMQChannelProcessor : IMonitorProcessor<MonitorUnionType, SourceT
             case 6: // Channel stopped
                 return (ResourceStatusCodeDto.Error, "Stopped");
 
-            case 13: // Channel paused
+            case 8: // Channel paused
                 return (ResourceStatusCodeDto.Error, "Paused");
 
             case 5: // Channel retrying for connection
                 return (ResourceStatusCodeDto.Error, "Retrying");
 
-            case 8: // Channel stopping
+            case 4: // Channel stopping
                 return (ResourceStatusCodeDto.Warning, "Stopping");
 
             // All other statuses are treated as normal operational states
