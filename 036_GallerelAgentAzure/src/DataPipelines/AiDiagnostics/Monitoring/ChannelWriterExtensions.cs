@@ -42,7 +42,7 @@ public static class ChannelWriterExtensions
             Type = SourceType.AIDiagnostics,
             AIDiagnosticsType = new AIDiagnosticsUnionType
             {
-                StatusCode = statusCode,
+                StatusCode = _aIDiagnosticsResult.StatusCode,
                 IntervalInSeconds = internalInseconds
             },
             ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds)
