@@ -70,15 +70,14 @@ namespace Gallerel.Agent.NonEvents.DataPipelines.AiDiagnostics.Monitoring
                 _aIDiagnosticsResult.IsManuallyCleared = false;
             }
 
-            // The message carries the statusCode argument, not the result's status. After a held
-            // Warning it therefore still reports Ok, and the interval is sent both as seconds and
-            // as a TimeSpan.
+            // The message carries the result's status, so after a held Warning it still reports
+            // Warning, and the interval is sent both as seconds and as a TimeSpan.
             var item = new MonitorUnionType
             {
                 Type = SourceType.AIDiagnostics,
                 AIDiagnosticsType = new AIDiagnosticsUnionType
                 {
-                    StatusCode = statusCode,
+                    StatusCode = _aIDiagnosticsResult.StatusCode,
                     IntervalInSeconds = internalInseconds
                 },
                 ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds)
