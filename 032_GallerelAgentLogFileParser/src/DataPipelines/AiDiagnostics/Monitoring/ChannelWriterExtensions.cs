@@ -71,14 +71,14 @@ public static class ChannelWriterExtensions
             Type = SourceType.AIDiagnostics,
             AIDiagnosticsType = new AIDiagnosticsUnionType
             {
-                StatusCode = statusCode,
+                StatusCode = _aIDiagnosticsResult.StatusCode,
                 IntervalInSeconds = internalInseconds
             },
             ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds)
         };
 
-        // The emitted status is always the new statusCode, not the cached one. An OK scan during a
-        // persistent error is still sent as OK, even though the cache keeps Error or Warning.
+        // The emitted status is the cached one, so an OK scan during a persistent error is sent
+        // as the Error or Warning the cache keeps.
         await writer.WriteAsync(resourceMonitor).ConfigureAwait(false);
     }
 }
