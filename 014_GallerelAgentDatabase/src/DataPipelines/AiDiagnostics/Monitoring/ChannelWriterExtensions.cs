@@ -53,7 +53,7 @@ public static class ChannelWriterExtensions
             Type = SourceType.AIDiagnostics,
             AIDiagnosticsType = new AIDiagnosticsUnionType
             {
-                StatusCode = statusCode, IntervalInSeconds = internalInseconds
+                StatusCode = _aIDiagnosticsResult.StatusCode, IntervalInSeconds = internalInseconds
             },
             ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds)
         };
