@@ -60,7 +60,7 @@ public static class ChannelWriterExtensions
         MonitorUnionType monitorUnionType = new()
         {
             Type = SourceType.AIDiagnostics,
-            AIDiagnosticsType = new AIDiagnosticsUnionType() { StatusCode = statusCode, IntervalInSeconds = internalInseconds },
+            AIDiagnosticsType = new AIDiagnosticsUnionType() { StatusCode = _aIDiagnosticsResult.StatusCode, IntervalInSeconds = internalInseconds },
             ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds),
         };
 
