@@ -35,13 +35,13 @@ public static class ChannelWriterExtensions
             _aIDiagnosticsResult.IsManuallyCleared = false;
         }
 
-        // The item always carries the incoming status, even when the stored result kept its error.
+        // The item carries the stored status, so a stored result that kept its error reports it.
         var item = new MonitorUnionType()
         {
             Type = SourceType.AIDiagnostics,
             AIDiagnosticsType = new AIDiagnosticsUnionType()
             {
-                StatusCode = statusCode,
+                StatusCode = _aIDiagnosticsResult.StatusCode,
                 IntervalInSeconds = internalInseconds // Cannot modify the "value" of a property of the DTO compatible with the old IPG architecture.
             },
             ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds) // New Heartbeat approach for refresh. Must have actual value.
