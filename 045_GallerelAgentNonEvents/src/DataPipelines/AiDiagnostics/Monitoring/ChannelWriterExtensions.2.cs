@@ -44,14 +44,14 @@ public static class ChannelWriterExtensions
             result.LastScanResult = "No new errors detected";
         }
 
-        // The published status is always the incoming scan status, even when the stored result
-        // kept the earlier error.
+        // The published status is the stored one, so a stored result that kept the earlier error
+        // reports it.
         var unionType = new MonitorUnionType
         {
             Type = SourceType.AIDiagnostics,
             AIDiagnosticsType = new()
             {
-                StatusCode = statusCode,
+                StatusCode = result.StatusCode,
                 IntervalInSeconds = internalInseconds
             },
             ResourceUpdateInterval = TimeSpan.FromSeconds(internalInseconds)
