@@ -676,10 +676,10 @@ public partial class IBMMQConnectionService : IDisposable
         TrieNode? parent,
         ref (int minPrefixLength, int targetGroupSize, TrieNode root, int maxGroups, List<string> result, System.Text.StringBuilder sb) state)
     {
-        // The root has no parent, so it always passes this test. If the parent already fits within
-        // targetGroupSize and was skipped only for being shallower than minPrefixLength, no
-        // wildcard is emitted below it. The walk then goes down to the exact names.
-        bool isNodeLowEnough = parent is null || parent.Count > state.targetGroupSize;
+        // The root has no parent, so it always passes this test. A parent that fits within
+        // targetGroupSize but was shallower than minPrefixLength passes it too, so a wildcard is
+        // emitted at the first level deep enough.
+        bool isNodeLowEnough = parent is null || parent.Count > state.targetGroupSize || depth - 1 < state.minPrefixLength;
         bool hasMinDepth = depth >= state.minPrefixLength;
         bool isNodeGoodSize = node.Count <= state.targetGroupSize;
 
