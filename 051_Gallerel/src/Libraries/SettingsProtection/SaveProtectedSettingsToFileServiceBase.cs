@@ -162,7 +162,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 _logger.LogTrace("Protecting queueManagers.Password");
 
                 // Each password has its own try, so a failure on one queue manager is logged and
-                // the loop goes on to the next one.
+                // then thrown again, which stops the save.
                 try
                 {
                     // Encrypt Password
@@ -179,6 +179,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Failed to protect queueManagers.Password");
+                    throw;
                 }
             }
         }
@@ -208,12 +209,13 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Failed to protect logSources.Password");
+                    throw;
                 }
 
                 _logger.LogTrace("Protecting logSources.ConfigurationDatabaseConnectionString");
 
-                // This has a separate try from the Password above, so a failed password encryption
-                // does not stop the connection string from being encrypted.
+                // This has a separate try from the Password above, so its failure is logged under
+                // its own name.
                 try
                 {
                     // Encrypt
@@ -230,6 +232,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Failed to protect logSources.ConfigurationDatabaseConnectionString");
+                    throw;
                 }
                 
                 // Optional LogAPI
@@ -254,6 +257,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect logSources.LogAPI.ClientSecret");
+                        throw;
                     }
                 }
             }
@@ -530,7 +534,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
 
     /// <summary>
     /// Runs Protect on every section before building the root, so the JSON never holds a secret
-    /// that still lacks the "PROTECTED_" prefix, except where encryption failed. The Protect calls
+    /// that still lacks the "PROTECTED_" prefix; a failed encryption throws. The Protect calls
     /// change the input models in place.
     /// </summary>
     public string Serialize(
