@@ -142,7 +142,7 @@ public class IBMMQQueueProcessor : IMonitorProcessor<MonitorUnionType, SourceTyp
                         ibmMQData.RawQueueData,
                         ibmMQData.AllQueueNames ?? new List<string>(),
                         ibmMQData.AllTopicNames ?? new List<string>());
-                    if (aliasStatus != ResourceStatusCodeDto.OK)
+                    if (aliasStatus != ResourceStatusCodeDto.OK && statusCode != ResourceStatusCodeDto.ERROR)
                     {
                         statusCode = aliasStatus;
                         logText = aliasLogText ?? string.Empty;
