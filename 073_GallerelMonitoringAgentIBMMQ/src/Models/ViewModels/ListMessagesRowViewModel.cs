@@ -151,7 +151,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Models.ViewModels
                             result += littleHelper[i];
                         else
                         {
-                            result += BitConverter.ToString(this.MessageId.Skip(i).ToArray());
+                            result += BitConverter.ToString(this.MessageId.Skip(System.Text.Encoding.UTF8.GetByteCount(littleHelper.Substring(0, i))).ToArray());
                             // Stops after the first non-text character, because the hex suffix
                             // already covers every remaining byte.
                             break;
