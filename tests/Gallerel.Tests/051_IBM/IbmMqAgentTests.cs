@@ -5,6 +5,7 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading.Channels;
 using IBM.WMQ;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -14,10 +15,13 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Gallerel.Agent.IBM.DataPipelines;
+using Gallerel.Agent.IBM.DataPipelines.AiDiagnostics.Monitoring;
+using Gallerel.Agent.IBM.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Agent.IBM.DataPipelines.IBMMQ.Logging.Models;
 using Gallerel.Agent.IBM.DataPipelines.IBMMQ.Logging.Processors;
 using Gallerel.Agent.IBM.Services.Operations;
 using Gallerel.Libraries.Agent.Abstractions;
+using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
 namespace Gallerel.Tests.IbmMqAgent;
 
@@ -286,6 +290,22 @@ public class IbmMqAgentTests(IbmMqAgentHost host) : IClassFixture<IbmMqAgentHost
 
         Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
         Assert.Equal("Failed to establish connection to 'QM51' after 3 attempts", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task A_clean_scan_over_a_held_AI_error_still_reports_the_error()
+    {
+        var channel = Channel.CreateUnbounded<MonitorUnionType>();
+
+        await channel.Writer.WriteDataToTheChannelAsync(new AIDiagnosticsResult { StatusCode = ResourceStatusCodeDto.Error }, 300, "No errors", ResourceStatusCodeDto.Success, DateTime.UtcNow);
+
+        Assert.Equal(ResourceStatusCodeDto.Error, (await channel.Reader.ReadAsync()).AIDiagnosticsType.StatusCode);
+    }
+
+    [Fact]
+    public void A_page_size_of_zero_shows_no_items()
+    {
+        Assert.Equal(0, new Gallerel.Agent.IBM.Extensions.PaginationViewModel(5, 1, 0).ShowingNumberOfItems);
     }
 
     [Theory]
