@@ -806,12 +806,9 @@ public class SourceController : ControllerBase
             specificWorkflowSetting.ClearDateTimeUTC != DateTime.MinValue)
         {
             // The clear time is used while now is within one lookback after it. Example: cleared
-            // at 09:00 with 30 minutes, used until 09:30. It is also always used when global
-            // thresholds apply and both lookbacks are equal.
+            // at 09:00 with 30 minutes, used until 09:30.
             if (specificWorkflowSetting.ClearDateTimeUTC!.Value.AddMinutes(lookbackPeriodInMinutes) >=
-                DateTime.UtcNow ||
-                specificWorkflowSetting.UseGlobalThresholds &&
-                specificWorkflowSetting.LookbackTimeSpan == subscriptionSettings.Workflows.LookbackTimeSpan)
+                DateTime.UtcNow)
             {
                 return (null, subscriptionId, resourceGroupId, dbWorkflow.Name,
                     specificWorkflowSetting.ClearDateTimeUTC);

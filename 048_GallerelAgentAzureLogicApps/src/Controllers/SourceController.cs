@@ -896,12 +896,11 @@ public class SourceController : ControllerBase
         int lookBehindPeriodInMinutes = specificWorkflowSetting.UseGlobalThresholds ? (int)subscriptionSettings.Workflows.LookbackTimeSpan : (int)specificWorkflowSetting.LookbackTimeSpan;
 
         // Determine wether the monitoring window has already been passed to Get Fresh data - If so we need to ignore the LastClearDateTimeUTC from the query filter.
-        if (specificWorkflowSetting.ClearDateTimeUTC == null || specificWorkflowSetting.ClearDateTimeUTC == DateTime.MinValue || specificWorkflowSetting.ClearDateTimeUTC.Value.AddMinutes(lookBehindPeriodInMinutes) < DateTime.UtcNow && (!specificWorkflowSetting.UseGlobalThresholds || !(specificWorkflowSetting.LookbackTimeSpan == subscriptionSettings.Workflows.LookbackTimeSpan)))
+        if (specificWorkflowSetting.ClearDateTimeUTC == null || specificWorkflowSetting.ClearDateTimeUTC == DateTime.MinValue || specificWorkflowSetting.ClearDateTimeUTC.Value.AddMinutes(lookBehindPeriodInMinutes) < DateTime.UtcNow)
         {
-            // In the condition above, && binds tighter than ||. Fresh data is used when the clear
-            // date is null or MinValue, or when the window has passed and the setting is not
-            // global or its lookback differs. Example: cleared at 10:00 with a 30-minute lookback,
-            // the window passes at 10:30.
+            // Fresh data is used when the clear date is null or MinValue, or when the window has
+            // passed. Example: cleared at 10:00 with a 30-minute lookback, the window passes at
+            // 10:30.
             return
                 (
                     LookBehindPeriodInMinutes: lookBehindPeriodInMinutes,
