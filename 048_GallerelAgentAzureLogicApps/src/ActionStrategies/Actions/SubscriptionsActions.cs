@@ -258,7 +258,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 				// switch off every group at once.
 				if (!(resourcegroups?.ResourceGroups?.Count > 0))
 				{
-					return Response_InternalServerError("400", "Bad Configuration", @$"At least one Resource group must be included in the Monitoring", uri);
+					return Response_BadRequest("400", "Bad Configuration", @$"At least one Resource group must be included in the Monitoring", uri);
 				}
 
 				// The subscription is chosen by the SubscriptionId in the posted body, not by
@@ -267,7 +267,7 @@ namespace Gallerel.Agent.AzureLogicApps.ActionStrategies.Actions
 
 				if (subscriptionSettings is null)
 				{
-					return Response_InternalServerError("404", "Not found", @$"Failed to match the Subscription from the Application Name: '{applicationName}'", uri);
+					return Response_NotFound("404", "Not found", @$"Failed to match the Subscription from the Application Name: '{applicationName}'", uri);
 				}
 
 				// Every configured group is disabled first, so any group left out of the posted
