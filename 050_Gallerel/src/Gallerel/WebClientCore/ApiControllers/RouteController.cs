@@ -371,7 +371,7 @@ public class RouteController : ControllerBase
     [HttpPut]
     public async Task<IActionResult> Put(string apiController, string? segments)
     {
-        // The body is read as text; a failed read gives an empty string, which is still forwarded.
+        // The body is read as text; a failed read is passed on rather than forwarded as empty.
         var body = await TryGetBody();
 
         var (data, statusCode, headers) = await PutApiData(body);
@@ -690,6 +690,11 @@ public class RouteController : ControllerBase
             // status and headers, with an empty body.
             return (string.Empty, statusCode, outHeaders);
         }
+        finally
+        {
+            response?.RequestMessage?.Dispose();
+            response?.Dispose();
+        }
     }
 
     /// <summary>
@@ -837,7 +842,7 @@ public class RouteController : ControllerBase
 
         // Uses the client's configured pipeline. The reply is always handled as text through
         // AsRawJsonResult, keeping the upstream status.
-        var response = await httpClient.PostAsync(requestUri, content);
+        using var response = await httpClient.PostAsync(requestUri, content);
         var body = await response.Content.ReadAsStringAsync();
 
         return AsRawJsonResult(body, response.StatusCode);
@@ -852,13 +857,14 @@ public class RouteController : ControllerBase
         try
         {
             // The body stream is read once from its current position; any failure while reading
-            // yields an empty string rather than an error.
+            // is passed on to the caller.
             var reader = new StreamReader(HttpContext.Request.Body, encoding);
             data = await reader.ReadToEndAsync();
         }
         catch (Exception)
         {
-            // Ignore exception and return empty string.
+            // Read failures are passed on for PUT, POST, DELETE and PATCH.
+            throw;
         }
 
         // Callers get an empty string rather than null, so the StringContent built for PUT, POST
