@@ -61,15 +61,15 @@ namespace Gallerel.WebClientCore.Controllers {
 
         /// <summary>
         /// Uses the same numeric-or-name split as BuildNdaResolvedUrl, but for shared asset files.
-        /// The name form puts the token into the path as given, so "logo.png" under base "/"
-        /// becomes "/api/SharedAssets/name/logo.png/File".
+        /// The name form puts the token into the path escaped, so "logo big.png" under base "/"
+        /// becomes "/api/SharedAssets/name/logo%20big.png/File".
         /// </summary>
         private static string BuildSharedAssetResolvedUrl(string token, string pathBase) {
             if (int.TryParse(token, out _)) {
                 return BuildPath(pathBase, $"/api/SharedAssets/{token}/File");
             }
 
-            return BuildPath(pathBase, $"/api/SharedAssets/name/{token}/File");
+            return BuildPath(pathBase, $"/api/SharedAssets/name/{Uri.EscapeDataString(token)}/File");
         }
 
         /// <summary>
