@@ -136,7 +136,7 @@ namespace Gallerel.WebClientCore.Controllers
               ErrorFromUser = true,
               ErrorFromWebClient = false,
 
-              Message = $"<i class=\"fas fa-fw fa-do-not-enter text-danger\"></i> You have no access to this page. Permit error: {reason}; please get in touch with an Administrator for further assistance. <div class=\"mt-4 alert alert-secondary\"><samp>{HttpContext.Request.Method} {HttpContext.GetRequestUriString()}</samp><div class=\"text-alert-version\">{HtmlExtensions.AssemblyVersion()}</div></div>",
+              Message = $"<i class=\"fas fa-fw fa-do-not-enter text-danger\"></i> You have no access to this page. Permit error: {reason}; please get in touch with an Administrator for further assistance. <div class=\"mt-4 alert alert-secondary\"><samp>{System.Net.WebUtility.HtmlEncode(HttpContext.Request.Method)} {System.Net.WebUtility.HtmlEncode(HttpContext.GetRequestUriString())}</samp><div class=\"text-alert-version\">{HtmlExtensions.AssemblyVersion()}</div></div>",
               Title = "Forbidden",
               StatusCode = 403,
               ApiUrls = new() { "abc" } // dont use getAssemblyInformationalText, this controller is already slow.
