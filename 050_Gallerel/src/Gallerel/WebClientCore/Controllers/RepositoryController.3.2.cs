@@ -327,7 +327,7 @@ namespace Gallerel.WebClientCore.Controllers
                         // extractCustomValues=true is passed so the integration comes back with
                         // its custom values included.
                         var apiCollection = await _getDataService.GetDataInApiCollection($"api/integrations/{integrationId}/?extractCustomValues=true", _jSettings);
-                        return apiCollection.ToObject<Integration>();
+                        return apiCollection?.ToObject<Integration>();
                     });
                 var integration = Integration;
                 // A null integration means GetOrError captured the lookup failure; its error is
