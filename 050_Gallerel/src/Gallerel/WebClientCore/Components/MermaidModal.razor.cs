@@ -1113,6 +1113,8 @@ namespace Gallerel.WebClientCore.Components
 
         private async Task CloseAsync()
         {
+            _refreshDebounceCts?.Cancel();
+
             if (_jsModule is not null)
             {
                 // The JS side tears down the rendered diagram for this container before the
