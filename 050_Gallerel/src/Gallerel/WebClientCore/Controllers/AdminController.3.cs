@@ -91,7 +91,7 @@ public partial class AdminController : Controller
 
                     // The flag is cached for 15 minutes under its API key, so a change to the
                     // system parameter may take up to that long to affect previews.
-                    var stylesheetScriptsEnabledValue = await _cache.GetOrAdd(key, async () =>
+                    var stylesheetScriptsEnabledValue = await _cache.GetOrAddAsync(key, async () =>
                     {
                         var items = await _getDataService.GetDataInApiCollection(key);
 
