@@ -67,7 +67,7 @@ namespace Gallerel.WebClientCore.Controllers
 
                         // The flag is cached for 15 minutes, so a changed StylesheetScriptsEnabled
                         // setting can take up to that long to affect previews.
-                        var allowScripts = await _cache.GetOrAdd(key, async () =>
+                        var allowScripts = await _cache.GetOrAddAsync(key, async () =>
                         {
                             ApiCollection systemParametersApiCollection = null;
 
