@@ -263,7 +263,9 @@ public class WebClientJobTests
     {
         using var host = new WebClientHost();
         host.Answers["/api/Resources/99"] = (status, WebClientHost.Error(status, "Refused"));
-        Assert.Contains(shown, await host.CreateClient().GetStringAsync("/Monitor/ResourceHistoryDetails/99"));
+        var response = await host.CreateClient().GetAsync("/Monitor/ResourceHistoryDetails/99");
+        Assert.Equal((HttpStatusCode)status, response.StatusCode);
+        Assert.Contains(shown, await response.Content.ReadAsStringAsync());
     }
 
     [Fact]
