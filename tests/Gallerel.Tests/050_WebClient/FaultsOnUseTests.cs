@@ -87,4 +87,14 @@ public class FaultsOnUseTests
         };
         Assert.Contains("Orders", model.TimelineGroups.ToString());
     }
+
+    // Issue 142: a log view's end point types asked for without paging leave the paging to the Web API.
+    [Fact]
+    public async Task LogViewEndPointTypes_WithoutPaging_AskTheWebApisDefaults()
+    {
+        using var host = new WebClientHost();
+        var response = await host.CreateClient().GetAsync("/localapi/LogViews/1/EndPoints/EndPointTypes");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("GET /api/LogViews/1/EndPoints/EndPointTypes", host.Calls);
+    }
 }
