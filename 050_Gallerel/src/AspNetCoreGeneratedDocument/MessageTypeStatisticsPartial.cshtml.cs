@@ -383,7 +383,7 @@ WriteAttributeValue("", 11798, Model.ChartId, 11798, 14, false);
                 <table ng-table=""tableParams"" class=""table table-hover table-sm table-sm-header-light m-0"" template-pagination=""custom-ng-table/pager.html"">
                     <tbody class=""ng-hide"" ng-show=""$data.length>0"">
                         <tr ng-repeat=""logPoint in $data"">
-                            <td data-title=""''"" ng-if=""filters.includeDeleted"" sortable=""'IsDeleted'"" class=""table-col-deleted"">
+                            <td data-title=""''"" ng-if=""filters.includeDeleted"" sortable=""'EndPoint.IsDeleted'"" class=""table-col-deleted"">
                                 <span class=""badge badge-danger"" ng-show=""logPoint.EndPoint.IsDeleted"" title=""This End Point is deleted""><i class=""fal fa-fw fa-trash-can""></i> Deleted</span>
                                 <span class=""badge badge-success"" ng-show=""!logPoint.EndPoint.IsDeleted"" title=""This End Point is available""><i class=""far fa-fw fa-check""></i> Available</span>
                             </td>
