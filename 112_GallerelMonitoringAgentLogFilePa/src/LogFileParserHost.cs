@@ -80,6 +80,10 @@ namespace Gallerel.MonitoringAgent.LogFileParserHost
 		public static void SetEnvironment(string environment)
 		{
 			var settingsFile = ServiceApi.ReadFromSettingsFileJson<SettingsModel>();
+			if (settingsFile == null)
+			{
+				throw new Exception($"There is a problem to read the configuration file (Settings.json). This condition is fatal and also prevents the service from starting. Please review the access rights and review the content of the configuration file.");
+			}
 			settingsFile.Environment = environment;
 			ServiceApi.WriteToSettingsFileJson(settingsFile);
 		}
