@@ -144,6 +144,11 @@ public class BizTalkHost : SimpleServiceBase
     {
         // Writes the file as read, without the version upgrade that Init applies.
         var settings = ServiceApiBase.ReadFromSettingsFileJson<SettingsModel>();
+        if (settings == null)
+        {
+            throw new InvalidOperationException("There is a problem to read the configuration file (Settings.json). This condition is fatal and also prevents the service from starting. Please review the access rights and review the content of the configuration file.");
+        }
+
         settings.Environment = environment;
         ServiceApiBase.WriteToSettingsFileJson(settings);
     }
