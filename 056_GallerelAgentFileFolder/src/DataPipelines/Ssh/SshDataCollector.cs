@@ -781,7 +781,7 @@ public sealed class SshDataCollector : IDataCollector<MonitorUnionType, AgentSet
         };
     }
 
-    private static SshUnionType CreateScheduledNotActiveResult(
+    private SshUnionType CreateScheduledNotActiveResult(
         SshLocationConfiguration location,
         DateTime collectionTime,
         DateTime startTime)
@@ -804,7 +804,7 @@ public sealed class SshDataCollector : IDataCollector<MonitorUnionType, AgentSet
             ErrorMessage = location.ErrorMessage,
             Files = [],
             CollectionTime = collectionTime,
-            CollectionDuration = collectionTime - startTime,
+            CollectionDuration = _timeProvider.GetUtcNow().UtcDateTime - startTime,
             CollectionFailed = false,
             ErrorText = null,
             IsScheduledButNotActive = true,
