@@ -557,7 +557,7 @@ public sealed class SmbWindowsDataCollector : IDataCollector<MonitorUnionType, A
         };
     }
 
-    private static SmbWindowsUnionType CreateScheduledNotActiveResult(
+    private SmbWindowsUnionType CreateScheduledNotActiveResult(
         SmbFolderConfiguration folder,
         DateTimeOffset collectionTime,
         DateTimeOffset startTime)
@@ -587,7 +587,7 @@ public sealed class SmbWindowsDataCollector : IDataCollector<MonitorUnionType, A
 
             Files = [],
             CollectionTime = collectionTime,
-            CollectionDuration = collectionTime - startTime,
+            CollectionDuration = _timeProvider.GetUtcNow() - startTime,
             CollectionFailed = false,
             ErrorText = null,
             IsScheduledButNotActive = true,
