@@ -455,9 +455,9 @@ Write(await Html.PartialAsync("Panels/ApiMessageTablePanel", new ApiMessagePanel
             WriteLiteral("\r\n\t\t\t\t\t\r\n");
 #nullable restore
 #line (80,6)-(90,8) "/Views/Shared/Repository/ContractsPartial.cshtml"
- // The batch-action header appears only with ContractFull, the same check that gates each row's
- // selection checkbox.
- if (Html.IsPermitted(PermissionObjectTypes.ContractFull, _scopedSettings.Settings))
+ // The action header appears with ContractPart, like each row's action cell; its batch actions
+ // only with ContractFull, the same check that gates each row's selection checkbox.
+ if (Html.IsPermitted(PermissionObjectTypes.ContractPart, _scopedSettings.Settings))
 					{
 
 #line default
@@ -469,6 +469,7 @@ Write(await Html.PartialAsync("Panels/ApiMessageTablePanel", new ApiMessagePanel
                        // Tag management comes first because Concat keeps order, followed by Delete
                        // and Restore. The hard-delete handler name is passed only for
                        // administrators; other users get null.
+                       if (Html.IsPermitted(PermissionObjectTypes.ContractFull, _scopedSettings.Settings))
                        Write(await Html.PartialAsync("Parts/Tables/_WithSelectedHeader", 
                                 new WithSelectedPart
                                 {
@@ -872,7 +873,7 @@ Url.Action("", "Repository")
 #nullable restore
 #line (182,33)-(182,115) "/Views/Shared/Repository/ContractsPartial.cshtml"
                              // The selection checkbox feeds the batch actions in the header, so it
-                             // uses the same ContractFull check as that header cell.
+                             // uses the same ContractFull check as those actions.
                              if (Html.IsPermitted(PermissionObjectTypes.ContractFull, _scopedSettings.Settings))
 							{
 
