@@ -138,6 +138,17 @@ public class FileFolderAgentTests(FileFolderAgentHost host) : IClassFixture<File
     }
 
     [Fact]
+    public async Task Nfs_thresholds_are_saved_under_a_url_encoded_name()
+    {
+        await host.ResourcesAsync();
+        var save = await host.Http.PostAsJsonAsync("Save", new { ResourceName = "NFS%20export", ApplicationName = "Transfers", CategoryName = "NFS",
+            Data = """{"ErrorTimeSpan":"04:00:00","WarningTimeSpan":"02:00:00"}""" });
+        save.EnsureSuccessStatusCode();
+        using var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(host.Root, "appsettings.json")));
+        Assert.Equal("04:00:00", settings.RootElement.GetProperty("Settings").GetProperty("Monitoring").GetProperty("NfsLocations")[0].GetProperty("ErrorTimeSpan").GetString());
+    }
+
+    [Fact]
     public async Task Configuration_is_read_saved_protected_and_used_and_a_bad_value_is_refused()
     {
         await host.ResourcesAsync();
