@@ -400,14 +400,15 @@ public sealed class NfsDataCollector : IDataCollector<MonitorUnionType, AgentSet
 
         foreach (var d in sortedDevices)
         {
-            if (location.Folder.StartsWith(d, StringComparison.OrdinalIgnoreCase))
+            if (location.Folder.StartsWith(d, StringComparison.OrdinalIgnoreCase) &&
+                (location.Folder.Length == d.Length || d.EndsWith('/') || location.Folder[d.Length] == '/'))
             {
                 device = d;
                 break;
             }
         }
 
-        // No export is a prefix of the folder, so nothing is mounted and an error result is
+        // No export is a path prefix of the folder, so nothing is mounted and an error result is
         // returned.
         if (device == null)
         {
