@@ -214,7 +214,7 @@ public sealed class SmbWindowsDataProcessor(
     /// </summary>
     private void EvaluateStatus(Resource resource, SmbWindowsUnionType data)
     {
-        var fileCount = data.Files.Count;
+        var fileCount = data.Files?.Count ?? 0;
         var collectionTime = data.CollectionTime;
         // Ages are measured against the collection time rather than the current clock, so a
         // late-processed message rates the folder as it was when collected.
@@ -233,7 +233,7 @@ public sealed class SmbWindowsDataProcessor(
         List<string> oldFileNames = new();
         List<string> oldWarningFileNames = new();
 
-        foreach (var file in data.Files)
+        foreach (var file in data.Files ?? Enumerable.Empty<SmbWindowsFileInfo>())
         {
             var evalTime = GetEvaluationTime(file, data.TimeEvaluationType);
 
