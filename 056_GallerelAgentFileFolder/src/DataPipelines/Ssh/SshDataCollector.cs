@@ -398,10 +398,8 @@ public sealed class SshDataCollector : IDataCollector<MonitorUnionType, AgentSet
             _logger.LogDebug("SSH Collector: Location '{LocationName}' is outside its schedule window.", location.Name);
 
             await writer.WriteAsync(monitorUnionType, stoppingToken).ConfigureAwait(false);
-            // Stamping here means the throttle also applies once the window opens. With a 300 s
-            // interval, a heartbeat at 12:00 leaves the location throttled until 12:05, even if
-            // its window opens at 12:01.
-            _lastProcessedTime[location.ConfigurationId] = collectionTime;
+            // No throttle stamp is written for a heartbeat, so a location is due as soon as its
+            // window opens.
         }
     }
 
