@@ -136,9 +136,11 @@ public class FtpActionsService : ActionsServiceBase, IActionsService
         viewModel.IsEditMode = false;
 
         // Display-friendly time spans
-        if (TimeSpan.TryParse(folderConfig.ErrorTimeSpan, out var errorSpan))
+        var hasErrorSpan = TimeSpan.TryParse(folderConfig.ErrorTimeSpan, out var errorSpan);
+        if (hasErrorSpan)
             viewModel.ErrorTimeSpan = errorSpan.ToReadableString();
-        if (TimeSpan.TryParse(folderConfig.WarningTimeSpan, out var warningSpan))
+        var hasWarningSpan = TimeSpan.TryParse(folderConfig.WarningTimeSpan, out var warningSpan);
+        if (hasWarningSpan)
             viewModel.WarningTimeSpan = warningSpan.ToReadableString();
 
         var allFiles = new List<FileRowViewModel>();
@@ -171,11 +173,11 @@ public class FtpActionsService : ActionsServiceBase, IActionsService
                 var statusCode = ResourceStatusCodeDto.OK;
                 // Error is checked first, so a file older than both thresholds is reported as
                 // Error, never Warning.
-                if (_locationsService.IsFileOld(modifiedUtc, nowUtc.UtcDateTime - errorSpan))
+                if (hasErrorSpan && _locationsService.IsFileOld(modifiedUtc, nowUtc.UtcDateTime - errorSpan))
                 {
                     statusCode = ResourceStatusCodeDto.Error;
                 }
-                else if (_locationsService.IsFileOld(modifiedUtc, nowUtc.UtcDateTime - warningSpan))
+                else if (hasWarningSpan && _locationsService.IsFileOld(modifiedUtc, nowUtc.UtcDateTime - warningSpan))
                 {
                     statusCode = ResourceStatusCodeDto.Warning;
                 }
@@ -205,9 +207,9 @@ public class FtpActionsService : ActionsServiceBase, IActionsService
             throw;
         }
 
-        // Sorting on the fixed-width "yyyy-MM-dd HH:mm:ss" text gives chronological order, oldest
-        // first.
-        allFiles = allFiles.OrderBy(f => f.DateTime).ToList();
+        // Sorting on the fixed-width "yyyy-MM-dd HH:mm:ss" text gives reverse chronological order,
+        // newest first.
+        allFiles = allFiles.OrderByDescending(f => f.DateTime).ToList();
         var totalNumberOfItems = allFiles.Count;
         // Example: 51 files with pageSize 25 give Ceiling(2.04) = 3 pages, and page 3 holds the
         // one remaining file.
@@ -296,6 +298,8 @@ public class FtpActionsService : ActionsServiceBase, IActionsService
             };
         }
 
+        var previous = (folderConfig.Description, folderConfig.CountEvaluationEnabled, folderConfig.ErrorCount, folderConfig.WarningCount, folderConfig.ErrorTimeSpan, folderConfig.WarningTimeSpan, folderConfig.SuccessMessage, folderConfig.WarningMessage, folderConfig.ErrorMessage);
+
         // Update monitoring thresholds and rules only
         folderConfig.Description = data.Description;
         // Only description, thresholds, count evaluation and status messages are changed;
@@ -327,6 +331,7 @@ public class FtpActionsService : ActionsServiceBase, IActionsService
         {
             // A save failure is reported to the caller as an error result with the exception
             // message; it is not rethrown.
+            (folderConfig.Description, folderConfig.CountEvaluationEnabled, folderConfig.ErrorCount, folderConfig.WarningCount, folderConfig.ErrorTimeSpan, folderConfig.WarningTimeSpan, folderConfig.SuccessMessage, folderConfig.WarningMessage, folderConfig.ErrorMessage) = previous;
             _logger.LogError(ex, "Failed to save configuration for {ResourceName}", resourceName);
 
             return new()
