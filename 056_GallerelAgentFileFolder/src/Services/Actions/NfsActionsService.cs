@@ -350,7 +350,7 @@ namespace Gallerel.Agent.FileFolder.Services.Actions
                         using var stream = new MemoryStream();
                         // The group operation delegate is synchronous, so the async read is waited
                         // on here.
-                        client.ReadFileAsync(fileFullName, stream).GetAwaiter().GetResult();
+                        client.ReadFileAsync(fileFullName.Replace('/', '\\'), stream).GetAwaiter().GetResult();
                         // Rewind after the read, or CopyTo would copy nothing.
                         stream.Position = 0;
 
