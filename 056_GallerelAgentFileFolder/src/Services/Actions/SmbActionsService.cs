@@ -199,7 +199,7 @@ public class SmbActionsService : ActionsServiceBase, IActionsService
         }
 
         // Order by date and paginate
-        allFiles = allFiles.OrderBy(f => f.DateTime).ToList();
+        allFiles = allFiles.OrderByDescending(f => f.DateTime).ToList();
 
         var totalItems = allFiles.Count;
         // For example, 51 files with a pageSize of 25 give 3 pages, the last holding 1 file. A
