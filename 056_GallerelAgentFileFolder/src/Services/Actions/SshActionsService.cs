@@ -244,9 +244,9 @@ namespace Gallerel.Agent.FileFolder.Services.Actions
                 throw;
             }
 
-            // Files are sorted ascending by the formatted time, oldest first. OrderBy is stable,
-            // so files within the same second keep their listing order.
-            allFiles = allFiles.OrderBy(f => f.DateTime).ToList();
+            // Files are sorted descending by the formatted time, newest first. OrderByDescending is
+            // stable, so files within the same second keep their listing order.
+            allFiles = allFiles.OrderByDescending(f => f.DateTime).ToList();
             var totalNumberOfItemsAvailable = allFiles.Count;
             // Example: 60 files with pageSize 25 give Ceiling(2.4) = 3 pages, and page 3 skips 50
             // files and shows 10.
