@@ -611,7 +611,7 @@ public class RemoteConfigJsonService
 		tabContent.AddSchemaInContainer("tabNFSAdvanced", "<span title=\"Advanced settings\"><i class=\"far fa-fw fa-gears\"></i></span> Advanced", GetNfsAdvancedTab());
 		tabContent.AddSchemaInContainer("tabNFSThresholds", "<span title=\"Thresholds\"><i class=\"far fa-fw fa-square-sliders\"></i></span> Thresholds", GetThresholdsTab(useTimeEvaluationType: true));
 		AddSchedulingTab(tabContent, "Settings.Monitoring.NfsLocations", $"{nameof(NfsLocationConfiguration.IntervalInSeconds)}", "nfs-location");
-		tabContent.AddSchemaInContainer("tabNFSAuthentication", "<span ng-show=\"UseIdEnabled || $AutoField.this.Settings.Monitoring.NfsLocations[$index].Impersonation.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span>Authentication", GetNfsAuthenticationTab());
+		tabContent.AddSchemaInContainer("tabNFSAuthentication", "<span ng-show=\"$AutoField.this.Settings.Monitoring.NfsLocations[$index].UseIdEnabled || $AutoField.this.Settings.Monitoring.NfsLocations[$index].Impersonation.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span>Authentication", GetNfsAuthenticationTab());
 
 		SchemaContainers tabs = new SchemaContainers(ContainerType.accordion);
 
@@ -1368,7 +1368,7 @@ public class RemoteConfigJsonService
 
 	private List<ISchema> GetGlobalSettings()
 	{
-		SchemaContainersWithTestId tabStructure = new SchemaContainersWithTestId(ContainerType.Tabs, TestIdPrefix + "tabs-root");
+		SchemaContainersWithTestId tabStructure = new SchemaContainersWithTestId(ContainerType.Tabs, TestIdPrefix + "tabs-settings");
 
 		tabStructure.AddSchemaInContainer("tabBasic", "<i class=\"fas fa-cog\"></i> Basic", GetGeneralFields());
 		tabStructure.AddSchemaInContainer("tabSecretManagement", "<i class=\"fas fa-shield-alt\"></i> Secret Management", GetSecretManagementFields());
@@ -1411,7 +1411,7 @@ public class RemoteConfigJsonService
 
 		// Secret management has its own nested tab set. Only the Windows certificate store tab is
 		// added, matching the single entry in CertificateStoreList.
-		SchemaContainers tabStructure = new SchemaContainersWithTestId(ContainerType.Tabs, TestIdPrefix + "tabs-root");
+		SchemaContainers tabStructure = new SchemaContainersWithTestId(ContainerType.Tabs, TestIdPrefix + "tabs-secretmanagement");
 
 		tabStructure.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
 
