@@ -627,16 +627,16 @@ public class SettingsValidationService : ISettingsValidationService
 		var monitoring = agentSettings.Settings?.Monitoring;
 		if (monitoring == null) return;
 
-		foreach (var folder in monitoring.Folders)
+		foreach (var folder in monitoring.Folders ?? [])
 			GenerateIntervalsDisplayNames(folder.SchedulingIntervals);
 
-		foreach (var location in monitoring.FtpLocations)
+		foreach (var location in monitoring.FtpLocations ?? [])
 			GenerateIntervalsDisplayNames(location.SchedulingIntervals);
 
-		foreach (var location in monitoring.SshLocations)
+		foreach (var location in monitoring.SshLocations ?? [])
 			GenerateIntervalsDisplayNames(location.SchedulingIntervals);
 
-		foreach (var location in monitoring.NfsLocations)
+		foreach (var location in monitoring.NfsLocations ?? [])
 			GenerateIntervalsDisplayNames(location.SchedulingIntervals);
 	}
 
