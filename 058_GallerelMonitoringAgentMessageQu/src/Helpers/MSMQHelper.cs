@@ -344,6 +344,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
 
                 messageQueueTabStatus = GetHighestStatusCode(messageQueueTabStatus, viewModelRow.StatusCode);
             }
+            queueMessagesEnumerator.Close();
 
             // { EVALUATE: COUNT OF MESSAGES
             var countResult = EvaluateMessageCount(limit, totalnOfMessagesAvailableInQueue, out string countLogText, countMsg, limit.EvaluationType);
@@ -368,6 +369,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                 journalTabStatus = GetHighestStatusCode(journalTabStatus, tempCode);
                 if (journalTabStatus == ResourceStatusCode.Error) break;
             }
+            oppositeQueueMessagesEnumerator.Close();
 
             if (Strings.Compare(tab, "journal", true))
             {
@@ -545,11 +547,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
 
         public static string ActionPostMessage(Gallerel.MonitoringAgent.MessageQueue.MSMQ.Models.Actions.PostMessage msmqPostMessage)
         {
-            if (msmqPostMessage?.Label.Length >= 250)
+            if (msmqPostMessage?.Label?.Length >= 250)
                 throw new Exception($"The Subject property cannot exceed the maximum limit of 250 characters. You passed a value with {msmqPostMessage.Label.Length} characters which is not allowd. Operation has been aborted.");
 
             //format for MSMQ
-            string fullQueueName = @"FormatName:Direct=TCP:" + msmqPostMessage.Server.Trim() + @"\" + msmqPostMessage.QueueName.Trim();
+            string fullQueueName = QueuePathForPrivateQueue(msmqPostMessage.Server.Trim(), msmqPostMessage.QueueName.Trim());
 
             TransactionOptions txOpt = new TransactionOptions
             {
@@ -604,13 +606,13 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                     switch (encoding)
                     {
                         case "ISO-8859-1":
-                            message.Body = Encoding.GetEncoding("ISO-8859-1").GetString(Encoding.UTF8.GetBytes(messageBody));
+                            message.Body = Encoding.GetEncoding("ISO-8859-1").GetString(Encoding.GetEncoding("ISO-8859-1").GetBytes(messageBody));
                             break;
                         case "Windows-1252":
-                            message.Body = Encoding.GetEncoding(1252).GetString(Encoding.UTF8.GetBytes(messageBody));
+                            message.Body = Encoding.GetEncoding(1252).GetString(Encoding.GetEncoding(1252).GetBytes(messageBody));
                             break;
                         case "EBCDIC (IBM037)":
-                            message.Body = Encoding.GetEncoding("IBM037").GetString(Encoding.UTF8.GetBytes(messageBody));
+                            message.Body = Encoding.GetEncoding("IBM037").GetString(Encoding.GetEncoding("IBM037").GetBytes(messageBody));
                             break;
                         case "ASCII":
                             message.Body = Encoding.ASCII.GetString(Encoding.ASCII.GetBytes(messageBody));
@@ -619,7 +621,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                             message.Body = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(messageBody));
                             break;
                         case "UTF-16":
-                            message.Body = Encoding.Unicode.GetString(Encoding.UTF8.GetBytes(messageBody));
+                            message.Body = Encoding.Unicode.GetString(Encoding.Unicode.GetBytes(messageBody));
                             break;
                         default:
                             message.Body = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(messageBody));
@@ -786,9 +788,10 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                     break;
             }
 
-            var queue = new MessageQueue(destinationName) { MessageReadPropertyFilter = filter };
-
-            return GetQueueData(queue, uniqueName, messageId, encoding, formatterName);
+            using (var queue = new MessageQueue(destinationName) { MessageReadPropertyFilter = filter })
+            {
+                return GetQueueData(queue, uniqueName, messageId, encoding, formatterName);
+            }
         }
 
         private static Dictionary<string, byte[]> GetQueueData(MessageQueue queue, string destinationName, string messageId, string encoding, string formatterName)
@@ -815,6 +818,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                     }
                 }
             }
+            messageEnumerator.Close();
 
             return result;
         }
@@ -1087,7 +1091,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                         {
                             details.MaxJournalSizeInKBytes = long.MaxValue;
                             details.MaxSizeInKBytes = long.MaxValue;
-                            if (GetQueueEvaluationType(option, queue.QueueName) != EvaluationType.None && GetUseJournalQueue(queue))
+                            if (GetQueueEvaluationType(option, queue.QueueName) != EvaluationType.None)
                             {
                                 details.MaxJournalSizeInKBytes = queue.MaximumJournalSize;
                                 details.MaxSizeInKBytes = queue.MaximumQueueSize;
@@ -1292,7 +1296,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
             }
             else
             {
-                throw new ArgumentException("category", "categoryName '" + categoryName + "' is not implemented");
+                throw new ArgumentException("categoryName '" + categoryName + "' is not implemented", "category");
             }
         }
 
@@ -1494,7 +1498,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
 
             if (resource.CategoryId == MessageQueueCategories.MSMQJournalQueue)
             {
-                if (queue.MaxJournalSizeInKBytes < long.MaxValue)
+                if (queue.MaxJournalSizeInKBytes < maxQueueSizeValue)
                 {
                     if (queue.MaxJournalSizeInKBytes > queue.MaxSizeInKBytes)
                     {
@@ -1665,8 +1669,9 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.Helpers
                         BytesinQueue = long.Parse(mo["BytesinQueue"].ToString())
                     }).ToList();
             }
-            catch
+            catch (Exception ex)
             {
+                log.Error("Failed to read MSMQ queue usage from WMI on server '" + serverName + "'", ex);
             }
 
             return result;
