@@ -13,8 +13,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters
         : IMessageFormatter
     {
         /// <summary>
-        /// Used only when writing; Read relies on StreamReader's own encoding detection, which
-        /// defaults to UTF-8.
+        /// Used when writing and reading; Read still honours a byte order mark if one is present.
         /// </summary>
         private readonly Encoding encoding;
 
@@ -43,16 +42,17 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters
         {
             try
             {
-                // Writes the ToString() text of the object, not its serialized form, so a byte
-                // array would be written as its type name.
-                Stream messageStream = new MemoryStream(this.encoding.GetBytes(obj.ToString()));
+                // Writes a byte array as is; otherwise writes the ToString() text of the object,
+                // not its serialized form.
+                Stream messageStream = new MemoryStream(obj as byte[] ?? this.encoding.GetBytes(obj.ToString()));
                 msg.BodyStream = messageStream;
             }
             catch (Exception ex)
             {
                 // A failure here, including a null obj, leaves the body stream unchanged and is
-                // not reported to the caller.
+                // passed on to the caller.
                 ex.Message.ToString();
+                throw;
             }
         }
 
@@ -63,9 +63,9 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters
         /// <returns>The Body of the message.</returns>
         public object Read(Message msg)
         {
-            // Reads the whole body as text whatever encoding it was written with, so non-UTF-8
-            // bodies without a BOM may be misread.
-            var sr = new StreamReader(msg.BodyStream);
+            // Reads the whole body as text with the configured encoding unless a BOM indicates
+            // another one.
+            var sr = new StreamReader(msg.BodyStream, this.encoding);
             return sr.ReadToEnd();
         }
 
@@ -118,6 +118,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters
                 catch (Exception ex)
                 {
                     ex.Message.ToString();
+                    throw;
                 }
             }
 
