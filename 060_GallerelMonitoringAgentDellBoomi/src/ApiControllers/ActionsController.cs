@@ -97,11 +97,9 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
 				ActionsHelper.SplitApplicationName(applicationName, out var configurationName, out var environmentName, out var integrationPack, out var integrationPackInstance);
 
 				var boomiService = GetBoomiServiceByConfigurationName(configurationName);
-				// This looks the atom up across all services through GetAtoms, not just
-				// boomiService.Atoms. When two accounts share an atom name, the first one found
-				// wins. If no atom matches, the Status access below throws and the request is
-				// reported as an error.
-				var atom = GetAtoms().FirstOrDefault(a => a.Name == atomName);
+				// This looks the atom up within the selected service's atoms. If no atom matches,
+				// the Status access below throws and the request is reported as an error.
+				var atom = boomiService.Atoms.FirstOrDefault(a => a.Name == atomName);
 
 				if (!Strings.Compare(atom.Status, "online", true))
 				{
@@ -912,24 +910,23 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
 						{
 							viewModel.FailedExecutionsViewModel.ClearDateTime = specificProcessSettings.ClearDateTime;
 							// With a clear date enabled, only failures strictly after it are
-							// shown. The process-id-only filter here also includes failures from
-							// other atoms.
-							viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id && fer.ExecutionTime > specificProcessSettings.ClearDateTime)
+							// shown. Only failures on this atom are included.
+							viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id && Strings.Compare(fer.AtomName, atomName, true) && fer.ExecutionTime > specificProcessSettings.ClearDateTime)
 																					  .ToList();
 						}
 						else
 						{
-							viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id).ToList();
+							viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id && Strings.Compare(fer.AtomName, atomName, true)).ToList();
 						}
 					}
 					else
 					{
-						viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id).ToList();
+						viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id && Strings.Compare(fer.AtomName, atomName, true)).ToList();
 					}
 				}
 				else
 				{
-					viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id).ToList();
+					viewModel.FailedExecutionsViewModel.ExecutionRecords = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == viewModel.Process.Id && Strings.Compare(fer.AtomName, atomName, true)).ToList();
 				}
 
 				// Sorts newest first before paging, so page 1 always holds the latest failures.
@@ -1197,7 +1194,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
 						{
 							clearDateTime = specificProcessSettings.ClearDateTime;
 
-							// Unlike DetailsProcess, this filter also restricts by atom name. The
+							// Like DetailsProcess, this filter also restricts by atom name. The
 							// clear date is strict, so a failure at exactly the clear instant
 							// stays hidden.
 							executionsRecordsFailed = boomiService.FailedExecutionRecords.Where(fer => fer.ProcessId == process.Id
