@@ -97,9 +97,9 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
 
             try
             {
-                // IsValid is overwritten on every pass, so after the loop it reflects only the
-                // last account. A warning message set by an earlier account stays in place even if
-                // a later account validates.
+                // Once any account fails, IsValid stays false for the remaining passes, so after the
+                // loop it reflects every account. The warning message of a failed account stays in place.
+                bool anyAccountFailed = false;
                 foreach (var boomiObject in validationObject.Settings.Boomies)
                 {
                     BoomiService boomiService = null;
@@ -126,7 +126,8 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.ApiControllers
                             );
                     }
 
-                    validationObject.IsValid = boomiService.ValidateAccount();
+                    validationObject.IsValid = boomiService.ValidateAccount() && !anyAccountFailed;
+                    anyAccountFailed = !validationObject.IsValid;
 
                     if (!validationObject.IsValid)
                     {
