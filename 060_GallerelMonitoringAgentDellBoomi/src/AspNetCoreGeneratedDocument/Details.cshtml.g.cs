@@ -90,7 +90,7 @@ WriteAttributeValue(" ", 1293, "Details", 1294, 8, true);
 WriteAttributeValue(" ", 1301, "for", 1302, 4, true);
 #nullable restore
 #line (51,78)-(51,96) 1 "/Views/_Templates/Process/Details.cshtml"
-WriteAttributeValue(" ", 1305, Model.Process.Name, 1306, 19, false);
+WriteAttributeValue(" ", 1305, JavaScriptEncoder.Default.Encode(Model.Process.Name ?? string.Empty), 1306, 19, false);
 
 #line default
 #line hidden
