@@ -64,7 +64,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Extensions
 
                 if (lastOccurrence)
                 {
-                    charLocation = text.LastIndexOf(stopAt);
+                    charLocation = text.LastIndexOf(stopAt, StringComparison.Ordinal);
                 }
 
                 // Also true only after index 0, so a match at the very start returns the whole
