@@ -211,9 +211,9 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
             count = 0;
             daysOfWeek = schedule.DaysOfWeek;
 
-            if (!string.IsNullOrWhiteSpace(daysOfWeek) || !string.IsNullOrEmpty(daysOfWeek))
+            if (!string.IsNullOrWhiteSpace(daysOfWeek))
             {
-                var splitedDaysOfWeek = daysOfWeek.Split(',');
+                var splitedDaysOfWeek = daysOfWeek.Trim() == "*" ? new[] { "1", "2", "3", "4", "5", "6", "7" } : daysOfWeek.Split(',');
 
                 if (splitedDaysOfWeek != null && splitedDaysOfWeek.Length > 0)
                 {
@@ -271,7 +271,7 @@ namespace Gallerel.MonitoringAgent.DellBoomi.App.Helpers
             }
             else
             {
-                if (!string.IsNullOrEmpty(endHour))
+                if (!string.IsNullOrEmpty(endHour) && splitMinutesInterval.Length > 1)
                 {
                     interval = splitMinutesInterval[1];
                 }
