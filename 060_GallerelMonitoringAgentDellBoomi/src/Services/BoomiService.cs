@@ -576,10 +576,9 @@ public class BoomiService : IBoomiService
     {
         try
         {
-            // This only starts the atom request and reports whether it had already completed; it
-            // does not wait for it.
-            var response = this._boomiApiHelper.GetAtoms().GetAwaiter();
-            return response.IsCompleted;
+            // This waits for the atom request to finish and reports whether it succeeded.
+            this._boomiApiHelper.GetAtoms().GetAwaiter().GetResult();
+            return true;
 
         }
         catch
