@@ -221,10 +221,9 @@ public sealed class EmailAlarm : AlarmPluginDistribution {
 
             // No e-mail is sent and no history is written for a user with no matching views.
             if (alarmForUser.MonitorViews.Count > 0) {
-                // The full alarm, not alarmForUser, is passed as the alarm argument, so the body
-                // and history text describe all views; only the view ids in the history are per
-                // user.
-                numberOfAlarmsToSend = TryToDistribute("", alarm, stylesheet, subject, numberOfAlarmsToSend, alarmExceptions, alarmExceptionUsers, result, user, alarmForUser, emailSettings, cancellationToken);
+                // The per-user alarm is passed as the alarm argument, so the body, history text
+                // and view ids in the history describe only the user's views.
+                numberOfAlarmsToSend = TryToDistribute("", alarmForUser, stylesheet, subject, numberOfAlarmsToSend, alarmExceptions, alarmExceptionUsers, result, user, alarmForUser, emailSettings, cancellationToken);
             }
         }
 
@@ -415,6 +414,7 @@ public sealed class EmailAlarm : AlarmPluginDistribution {
                 if (transformException != null) {
                     alarmHistory.Add(AlarmHistory.Error("[Test] Failed to apply stylesheet. E-mail was still sent, but it used the default stylesheet instead.", monitorViewsIds));
                     alarmExceptions.Add(transformException);
+                    alarmExceptionUsers.Add(new LightUser() { MailAddress = mailTo });
                 }
 
                 EmailPlugin.SendEmail(emailSettings.EnableSSL,
@@ -539,10 +539,9 @@ public sealed class EmailAlarm : AlarmPluginDistribution {
             // A path that matches nothing leaves its placeholder text in the subject unchanged.
             if (dataTokenValues.Count > 0) {
                 string stringValue = dataTokenValues.Aggregate((current, next) => current + ", " + next);
-                // Dictionary.Add throws on a duplicate key, so a subject containing the same
-                // {Alarm.JsonPath:...} placeholder twice makes GetSubject throw an
-                // ArgumentException.
-                dictionaryForKeyValue.Add(match.Groups[0].Value, stringValue);
+                // A subject containing the same {Alarm.JsonPath:...} placeholder twice stores a
+                // single entry for it.
+                dictionaryForKeyValue[match.Groups[0].Value] = stringValue;
             }
         }
 
