@@ -328,7 +328,7 @@ namespace Gallerel.Plugin.Alarm.Email
                 {
                     // Any exception thrown while rendering or sending ends in the catch below and
                     // is reported as a failed send for this user.
-                    var message = ApplyStylesheet(alarm, stylesheet, out Exception transformException);
+                    var message = ApplyStylesheet(alarmForUser, stylesheet, out Exception transformException);
 
                     // Start mail send logic
                      var task = EmailPlugin.SendEmail(emailSettings.EnableSSL,
@@ -632,7 +632,7 @@ namespace Gallerel.Plugin.Alarm.Email
                 {
                     string jPathValue = selectValues.Aggregate((current, next) => current + ", " + next);
 
-                    keysAndValues.Add(match.Groups[0].Value, jPathValue);
+                    keysAndValues[match.Groups[0].Value] = jPathValue;
                 }
             }
 
