@@ -180,7 +180,7 @@ public class AnypointMqConnectionManager
 
         catch (WebException e)
         {
-            var httpWebResponse = (HttpWebResponse)e.Response;
+            using var httpWebResponse = (HttpWebResponse)e.Response;
 
             apiResponse.Exception = e;
 
