@@ -148,9 +148,12 @@ namespace Gallerel.Libraries.CloudHub.Managers
 			// query.
 			string endpoint = $"applications/{applicationName}/logs?limit={limit}";
 			var res = cloudHubConnectionManager.GetRequest(endpoint);
-			// Errors are not checked here, so a failed call passes an empty or error body to the
-			// parser.
+			// A failed call or an empty body gives an empty list.
+			if (res.Exception != null)
+				return new List<LogEvent>();
 			var converted = JsonConvert.DeserializeObject<List<LogEventApiResult>>(res.Body);
+			if (converted == null)
+				return new List<LogEvent>();
 			var logEvents = converted.Select(l => l.ConvertToLogEvent()).ToList();
 
 			return logEvents;
