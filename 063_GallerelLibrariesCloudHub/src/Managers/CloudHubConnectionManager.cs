@@ -219,6 +219,7 @@ namespace Gallerel.Libraries.CloudHub.Managers
 				if (httpWebResponse != null)
 				{
 					apiResponse.StatusCode = httpWebResponse.StatusCode;
+					httpWebResponse.Close();
 					return apiResponse;
 				}
 
@@ -254,6 +255,8 @@ namespace Gallerel.Libraries.CloudHub.Managers
 			{
 				using (WebClientExtension client = new WebClientExtension())
 				{
+					client.SetTimeOutIfHasValue(Timeout);
+					client.SetProxyIfRequired(_useProxy, _proxyUri, _proxyPort, _proxyCredential);
 					client.Encoding = System.Text.Encoding.UTF8;
 					client.Headers[HttpRequestHeader.ContentType] = "application/json";
 					var result = client.UploadString(new Uri(requestUri), "POST", data);
