@@ -4,8 +4,6 @@ using System.Net;
 using System.Text;
 using System.Diagnostics;
 
-using Flurl;
-
 using Gallerel.Libraries.Api;
 
 using Newtonsoft.Json;
@@ -201,7 +199,7 @@ public class CloudHubMqConnectionManager
                     {
                         Encoding outputEncoding = Encoding.GetEncoding("UTF-8");
 
-                        var streamReader = new StreamReader(response.GetResponseStream(), outputEncoding);
+                        using var streamReader = new StreamReader(response.GetResponseStream(), outputEncoding);
                         result.Body = streamReader.ReadToEnd();
 
                         streamReader.Close();
@@ -216,6 +214,8 @@ public class CloudHubMqConnectionManager
                 // The status is copied from the error response, so callers see the real HTTP code
                 // rather than the OK default.
                 result.StatusCode = response.StatusCode;
+
+                response.Close();
             }
         }
 
@@ -240,9 +240,7 @@ public class CloudHubMqConnectionManager
             return true;
         }
 
-        // The format string has no placeholders, so the encoded user name and password are not
-        // inserted into the URL.
-        string login_url = string.Format("https://anypoint.mulesoft.com/login", Url.Encode(_userName), Url.Encode(_password));
+        string login_url = "https://anypoint.mulesoft.com/accounts/login";
 
         try
         {
@@ -251,8 +249,8 @@ public class CloudHubMqConnectionManager
                 client.Encoding = Encoding.UTF8;
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
 
-                // UploadString here takes a literal body; the {0} and {1} are not substituted.
-                var jsonResponse = client.UploadString(login_url, "POST", "{?username={0}&password={1}}");
+                // The credentials are sent as a JSON body.
+                var jsonResponse = client.UploadString(login_url, "POST", JsonConvert.SerializeObject(new { username = _userName, password = _password }));
                 var response = JsonConvert.DeserializeObject<AccessTokenResponse>(jsonResponse);
 
                 if (response != null && !string.IsNullOrWhiteSpace(response.AccessToken))
