@@ -302,6 +302,10 @@ public class HybridConnectionManager
         {
             using (var client = new WebClientExtension())
             {
+                client.SetTimeOutIfHasValue(Timeout);
+
+                client.SetProxyIfRequired(_useProxy, _proxyUri, _proxyPort, _proxyCredential);
+
                 client.Encoding = Encoding.UTF8;
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
                 var jsonResponse = client.UploadString(requestUri, "POST", data);
