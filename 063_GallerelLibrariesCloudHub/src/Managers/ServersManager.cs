@@ -66,9 +66,19 @@ public class ServersManager : BaseManager
         // order arguments are not sent.
         var url = $"applications/{applicationName}/logs";
 
-        // There is no error check here, so a failed request yields a null or error body that is
-        // deserialized as a log list.
-        var results = JsonConvert.DeserializeObject<List<LogEventApiResult>>(cloudHubConnectionManager.GetRequest(url).Body);
+        // A failed request returns null instead of deserializing its body as a log list.
+        var apiResponse = cloudHubConnectionManager.GetRequest(url);
+        if (apiResponse.Exception != null)
+        {
+            return null;
+        }
+
+        var results = JsonConvert.DeserializeObject<List<LogEventApiResult>>(apiResponse.Body);
+        if (results == null)
+        {
+            return null;
+        }
+
         var logEvents = results.Select(l => l.ConvertToLogEvent()).ToList();
 
         return logEvents;
