@@ -14,6 +14,6 @@ public class AckNackBatchResponse : MessageToBeDeleted
     [JsonProperty("status")]
     public string? Status { get; set; }
 
-    [JsonProperty("statusMessage ")]
+    [JsonProperty("statusMessage")]
     public string? StatusMessage { get; set; }
 }
