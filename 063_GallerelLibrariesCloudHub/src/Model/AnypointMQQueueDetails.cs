@@ -21,7 +21,7 @@ public class AnypointMQQueueDetails : AnypointMQQueueWithDLQCoreDetails
     [JsonProperty("name")]
     public string? Name { get; set; }
 
-    [JsonProperty("defaultLockTtl ")]
+    [JsonProperty("defaultLockTtl")]
     public long DefaultLockTtl { get; set; }
 
     [JsonProperty("defaultDelay")]
