@@ -575,7 +575,7 @@ namespace Gallerel.Plugin.Alarm.EventLog
                     var joinedValue = acceptedValues.Aggregate((current, next) => current + ", " + next);
 
                     // Replace the text with found source
-                    output.Add(match.Groups[0].Value, joinedValue);
+                    output[match.Groups[0].Value] = joinedValue;
                 }
             }
 
@@ -648,7 +648,7 @@ namespace Gallerel.Plugin.Alarm.EventLog
                     var joinedValue = acceptedValues.Aggregate((current, next) => current + ", " + next);
 
                     // Replace the text with found source
-                    output.Add(match.Groups[0].Value, joinedValue);
+                    output[match.Groups[0].Value] = joinedValue;
                 }
             }
 
