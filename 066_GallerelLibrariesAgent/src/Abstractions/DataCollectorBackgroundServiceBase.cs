@@ -58,6 +58,10 @@ namespace Gallerel.Libraries.Agent.Abstractions
                     {
                         await DoWorkAsync(_optionsMonitor.CurrentValue, stoppingToken).ConfigureAwait(false);
                     }
+                    catch (Exception ex) when (!stoppingToken.IsCancellationRequested)
+                    {
+                        _logger.LogError(ex, "Data collection failed");
+                    }
                     finally
                     {
                         // This sits in finally so that a throw from DoWorkAsync still rebuilds the
