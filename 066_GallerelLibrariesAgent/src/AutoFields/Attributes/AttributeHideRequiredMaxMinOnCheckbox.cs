@@ -6,13 +6,12 @@ namespace Gallerel.Libraries.Agent.AutoFields.Attributes;
 public class AttributeHideRequiredMaxMinOnCheckbox : IAttribute
 {
 	/// <summary>
-	/// While the checkbox is on, the field is both hidden and required, since both expressions are
-	/// identical.
+	/// While the checkbox is on, the field is hidden; while it is off, the field is required.
 	/// </summary>
 	public AttributeHideRequiredMaxMinOnCheckbox(string checkbox, long max, long min)
 	{
 		this.NgFocus = "";
-		this.NgRequired = "$data." + checkbox;
+		this.NgRequired = "!$data." + checkbox;
 		this.NgHide = "$data." + checkbox;
 		// max and min are long, so fractional bounds cannot be given here.
 		this.Max = max;
