@@ -68,8 +68,9 @@ public class RemoveStaleResourcesBackgroundService<UNIONTYPE, SOURCETYPE> : Back
                             monitorProcessor.Resources.Remove(resourceToBeRemoved);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        _logger.LogError(ex, "Failed to remove stale resources from a monitor processor.");
                     }
                 }
             }
