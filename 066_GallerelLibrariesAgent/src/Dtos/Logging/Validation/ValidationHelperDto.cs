@@ -35,9 +35,14 @@ internal class ValidationHelperDto
         // message.
         if (entityValidateResult.HasError)
             foreach (var result in entityValidateResult.Errors)
+            {
+                if (!result.MemberNames.Any())
+                    errors.Add(new LogReceiptErrorMessageDto()
+                    { Title = string.Empty, Message = result.ErrorMessage });
                 foreach (var memberName in result.MemberNames)
                     errors.Add(new LogReceiptErrorMessageDto()
                     { Title = memberName, Message = result.ErrorMessage });
+            }
 
         return errors;
     }
