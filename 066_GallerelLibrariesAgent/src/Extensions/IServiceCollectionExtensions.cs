@@ -17,14 +17,13 @@ namespace Gallerel.Libraries.Agent.Extensions;
 public static class IServiceCollectionExtensions
 {
 	/// <summary>
-	/// Registers the concrete type and the interface separately, so each resolution gets its own
-	/// singleton instance: resolving CATEGORYTYPES and resolving ICategoryTypeService yield two
-	/// different objects.
+	/// Registers the concrete type and maps the interface onto it, so resolving CATEGORYTYPES and
+	/// resolving ICategoryTypeService yield the same singleton instance.
 	/// </summary>
 	public static IServiceCollection AddCategoryTypes<CATEGORYTYPES>(this IServiceCollection services) where CATEGORYTYPES : class, ICategoryTypeService
 	{
 		services.AddSingleton<CATEGORYTYPES>();
-		services.AddSingleton<ICategoryTypeService, CATEGORYTYPES>();
+		services.AddSingleton<ICategoryTypeService>(sp => sp.GetRequiredService<CATEGORYTYPES>());
 
 		return services;
 	}
