@@ -155,11 +155,12 @@ public sealed class RelayProxy : IAsyncDisposable
         }
 
         // The query string is appended as is, so it reaches the local service unchanged.
-        var targetUri = new Uri(_localBaseUri, path + query);
+        var targetUri = new Uri(_localBaseUri, "." + CollapseSlashes(path) + query);
 
         const int MaxRelayRetries = 3;
 
         HttpStatusCode? lastUpstreamStatusCode = null;
+        byte[]? requestBody = null;
 
         // Each attempt rebuilds the request from scratch because an HttpRequestMessage cannot be
         // sent twice.
@@ -175,14 +176,20 @@ public sealed class RelayProxy : IAsyncDisposable
 
             var stopwatch = System.Diagnostics.Stopwatch.StartNew();
             var relayStarted = DateTime.UtcNow;
+            var responseStarted = false;
 
             try
             {
                 // Buffer the incoming request body (up to MaxRequestBodySizeMb) before dispatching upstream.
                 // This makes the payload fully re-readable across retry attempts.
-                using var bufferedBody = MethodAllowsBody(method)
-                    ? await BufferRequestBodyAsync(req.InputStream, (long)_settings.MaxRequestBodySizeMb * 1024 * 1024).ConfigureAwait(false)
-                    : null;
+                if (requestBody is null && MethodAllowsBody(method))
+                {
+                    using var firstBuffer = await BufferRequestBodyAsync(req.InputStream, (long)_settings.MaxRequestBodySizeMb * 1024 * 1024).ConfigureAwait(false);
+                    requestBody = firstBuffer.ToArray();
+                }
+                using var bufferedBody = requestBody is null
+                    ? null
+                    : new MemoryStream(requestBody, writable: false);
 
                 using var request = new HttpRequestMessage(new HttpMethod(method), targetUri);
 
@@ -232,7 +239,7 @@ public sealed class RelayProxy : IAsyncDisposable
                 // When the caller uses RunByRelayDebug(correlationGuid), this value is set and propagated
                 // so the worker knows which debug session initiated the request.
                 var debugRequest = req.Headers[AgentRelayHeaders.DebugRequest];
-                if (!string.IsNullOrWhiteSpace(debugRequest))
+                if (!string.IsNullOrWhiteSpace(debugRequest) && !request.Headers.Contains(AgentRelayHeaders.DebugRequest))
                     request.Headers.TryAddWithoutValidation(AgentRelayHeaders.DebugRequest, debugRequest);
 
                 // X-RelayRequestInitTime: stamp when the proxy started dispatching to the upstream.
@@ -367,6 +374,7 @@ public sealed class RelayProxy : IAsyncDisposable
                 }
 
                 // Stream upstream content directly to the relay response. Loading into a MemoryStream caused extra copies — stream instead.
+                responseStarted = true;
                 if (response.Content is not null)
                 {
                     using var contentStream = await response.Content.ReadAsStreamAsync(cts.Token).ConfigureAwait(false);
@@ -393,7 +401,7 @@ public sealed class RelayProxy : IAsyncDisposable
                     json).ConfigureAwait(false);
                 return;
             }
-            catch (HttpRequestException hre) when (attempt < MaxRelayRetries - 1)
+            catch (HttpRequestException hre) when (attempt < MaxRelayRetries - 1 && !responseStarted)
             {
                 _logger.LogWarning(hre,
                     "Relay proxy: upstream HTTP error on attempt {Attempt}/{MaxRetries} for {Method} {Uri}; retrying",
@@ -403,6 +411,19 @@ public sealed class RelayProxy : IAsyncDisposable
             catch (Exception ex)
             {
                 _logger.LogError(ex, "RelayProxy failed forwarding request to {TargetUri}", targetUri);
+
+                if (responseStarted)
+                {
+                    try
+                    {
+                        await ctx.Response.CloseAsync().ConfigureAwait(false);
+                    }
+                    catch (Exception closeEx)
+                    {
+                        _logger.LogWarning(closeEx, "RelayProxy could not close the relay response for {TargetUri}", targetUri);
+                    }
+                    return;
+                }
 
                 await WritePlainTextResponseAsync(
                     ctx,
