@@ -469,8 +469,8 @@ public sealed class EmailAlarm : AlarmPluginDistribution
 
         foreach (Match match in regex.Matches(subject))
         {
-            // The alarm is serialised again for every placeholder; a duplicated placeholder adds
-            // the same key twice to the dictionary and throws.
+            // The alarm is serialised again for every placeholder; a duplicated placeholder
+            // overwrites its earlier entry in the dictionary.
             var alarmSerialized = JToken.Parse(JsonConvert.SerializeObject(alarm));
 
             var jsonPath = match.Groups[1].Value;
@@ -511,7 +511,7 @@ public sealed class EmailAlarm : AlarmPluginDistribution
             if (tokenResult.Count > 0)
             {
                 var result = tokenResult.Aggregate((current, next) => $"{current}, {next}");
-                valuesToBeReplaced.Add(match.Groups[0].Value, result);
+                valuesToBeReplaced[match.Groups[0].Value] = result;
             }
         }
 
@@ -593,7 +593,19 @@ public sealed class EmailAlarm : AlarmPluginDistribution
         if (string.IsNullOrWhiteSpace(settingsModel.Version))
         {
             // We can have an early version where we did not have a version number.
-            settings = EarlierNonSetVersions(settings);
+            var migratedSettings = EarlierNonSetVersions(settings);
+
+            if (migratedSettings != settings)
+            {
+                settings = migratedSettings;
+                var migrated = JToken.Parse(settings);
+                settingsModel.MailTo = migrated["MailTo"].ToObject<List<MailTo>>();
+                settingsModel.SendOnOK = (bool)migrated["SendOnOK"];
+                settingsModel.SendOnWarning = (bool)migrated["SendOnWarning"];
+                settingsModel.SendOnError = (bool)migrated["SendOnError"];
+                settingsModel.SendOnUnavailable = (bool)migrated["SendOnUnavailable"];
+                settingsModel.SendOnSourceError = (bool)migrated["SendOnSourceError"];
+            }
 
             settingsModel.Version = "1";
 
@@ -675,8 +687,7 @@ public sealed class EmailAlarm : AlarmPluginDistribution
             var changedSomething = false;
 
             // The model loaded here is only used to build the interim string. UpdateSettings keeps
-            // its own model, and that model's MailTo and send-on flags are not refreshed from this
-            // result.
+            // its own model and copies MailTo and the send-on flags from this result.
             var settingsModel = LoadEmailSettings(settings);
 
             var jsonDoc = JToken.Parse(settings);
