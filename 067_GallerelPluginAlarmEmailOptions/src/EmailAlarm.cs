@@ -554,7 +554,7 @@ namespace Gallerel.Plugin.Alarm.EmailOptions
                 {
                     string values = valuesAsJTokenList.Aggregate(static (current, next) => current + ", " + next);
 
-                    results.Add(match.Groups[0].Value, values);
+                    results[match.Groups[0].Value] = values;
                 }
             }
 
@@ -642,9 +642,12 @@ namespace Gallerel.Plugin.Alarm.EmailOptions
             // First version did not have Version!
             if (string.IsNullOrWhiteSpace(settingsModel.Version))
             {
-                // Only the returned raw string is changed here; the version 3 step below reads its
-                // credentials from this string.
-                settings = EarlierNonSetVersions(settings);
+                // The model is read again from the converted string; the version 3 step below reads
+                // its credentials from this string.
+                var convertedSettings = EarlierNonSetVersions(settings);
+                if (convertedSettings != settings)
+                    settingsModel = LoadEmailSettings(convertedSettings);
+                settings = convertedSettings;
                 settingsModel.Version = "1";
 
                 // Correct subject (as with all other non-updated plug-ins).
