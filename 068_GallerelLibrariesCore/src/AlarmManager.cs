@@ -309,6 +309,11 @@ namespace Gallerel.Libraries.Core
 				// back whole through Update.
 				var entity = GetById(alarmId, false);
 
+				if (entity == null)
+				{
+					return null;
+				}
+
 				entity.IsDeleted = false;
 
 				var updated = _alarmContext.Update(entity, GetGuid(correlationId));
