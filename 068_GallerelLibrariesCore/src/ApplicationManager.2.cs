@@ -124,12 +124,16 @@ namespace Gallerel.Libraries.Core
         }
 
         /// <summary>
-        /// An unknown id gives null and the next line throws; the restored entity goes through
+        /// An unknown id throws KeyNotFoundException; the restored entity goes through
         /// Save, so it follows the update path.
         /// </summary>
         public Application Restore(int applicationId, Guid correlationId)
         {
             var entity = GetById(applicationId);
+            if (entity == null)
+            {
+                throw new KeyNotFoundException($"Application {applicationId} was not found.");
+            }
             entity.IsDeleted = false;
             return Save(entity, GetGuid(correlationId));
         }
