@@ -148,8 +148,8 @@ namespace Gallerel.Libraries.Core
         /// <summary>
         /// Sync flattening: composes an in-memory Article with its already-fetched profile, with no
         /// data access. Parts are concatenated in sort order: text Parts verbatim, Snippet Parts as
-        /// their include token; a Section whose content holds a malformed marker is exported wrapped,
-        /// and a Section without a marker becomes its empty state.
+        /// their include token; a Section with a body is exported wrapped, and a Section with
+        /// no body, marker or not, becomes its empty state.
         /// </summary>
         /// <param name="root">The in-memory Article (a v1 row, or a v2 shell with its Part rows).</param>
         /// <param name="composite">The already-fetched profile; ignored for v1. Null yields an empty result for a v2 root.</param>
@@ -191,13 +191,13 @@ namespace Gallerel.Libraries.Core
                 else if (part.Kind == DocumentProfilePartKind.Section)
                 {
                     var sectionId = string.IsNullOrWhiteSpace(part.SectionKey) ? (part.Name ?? string.Empty) : part.SectionKey;
-                    var parsed = GeneratedPartMarker.TryParse(part.Content, out _, out var invalid);
+                    GeneratedPartMarker.TryParse(part.Content, out _, out var invalid);
 
                     if (!string.IsNullOrWhiteSpace(invalid))
                     {
                         sb.Append(GeneratedPartMarker.WrapForExport(sectionId, part.Content)).Append("\n\n");
                     }
-                    else if (!parsed)
+                    else
                     {
                         sb.Append(GeneratedPartMarker.EmptyState(part.Name, sectionId)).Append("\n\n");
                     }
