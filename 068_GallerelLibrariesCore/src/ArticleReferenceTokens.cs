@@ -80,7 +80,7 @@ public static partial class ArticleReferenceTokens
 
 	public static ArticleIconReference? ParseNdxToken(Match match)
 	{
-		return ParseNdxToken(match, 0);
+		return ParseNdxToken(match, match is null || match.Groups[3].Success ? 0 : TrailingPunctuation(match.Groups[2].Value).Length);
 	}
 
 	private static ArticleIconReference? ParseNdxToken(Match? match, int trailingLength)
