@@ -284,7 +284,7 @@ namespace Gallerel.Libraries.Core.BizTalk.Articles.Rendering
                         // entry starts at 1.
                         outgoing[route.SubscriberApplicationName] = outgoing.GetValueOrDefault(route.SubscriberApplicationName) + 1;
                     }
-                    else if (!sourceOwned && subscriberOwned)
+                    else if (!sourceOwned && subscriberOwned && !string.IsNullOrEmpty(source.ApplicationName))
                     {
                         incoming[source.ApplicationName] = incoming.GetValueOrDefault(source.ApplicationName) + 1;
                     }
