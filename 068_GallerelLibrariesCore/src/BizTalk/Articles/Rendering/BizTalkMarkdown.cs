@@ -48,8 +48,8 @@ public static class BizTalkMarkdown
     }
 
     // Backticks become apostrophes so the value cannot close the code span early. Pipes are
-    // escaped for use inside table cells.
-    return "`" + value.Replace("`", "'").Replace("|", "\\|") + "`";
+    // escaped for use inside table cells, and line breaks become spaces so a row stays on one line.
+    return "`" + value.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ").Replace("`", "'").Replace("|", "\\|") + "`";
   }
 
   /// <summary>
