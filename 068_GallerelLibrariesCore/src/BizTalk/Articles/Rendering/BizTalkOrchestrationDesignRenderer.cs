@@ -465,8 +465,8 @@ public static class BizTalkOrchestrationDesignRenderer
                 return [id];
             // The body starts from the diamond on the "repeat" edge, and every body tail other
             // than the diamond itself is drawn back to it with a dashed edge, closing the loop.
-            foreach (var tail in SequenceWithLabel(shape.Children.Where(c => !BranchTypes.Contains(c.Type)), id, "repeat", subgraph).Where(t => t != id))
-                mermaid.Edge(tail, id, null, dashed: true);
+            foreach (var parts in SequenceWithLabel(shape.Children.Where(c => !BranchTypes.Contains(c.Type)), id, "repeat", subgraph).Select(t => t.Split('|')).Where(p => p[0] != id))
+                mermaid.Edge(parts[0], id, parts.Length > 1 && parts[1].Length > 0 ? parts[1] : null, dashed: true);
 
             // The "|exit" suffix is a pending label: Connect splits it off so the next shape's
             // edge from the diamond is labelled "exit".
