@@ -153,21 +153,21 @@ public static class BizTalkOrchestrationSubscriptionParser
         // Sends that follow the set are left out here; only receives become correlated receives.
         List<XElement> receives = following.Where(IsReceive).ToList();
         List<XElement> activating = initializing.Where(s => IsReceive(s) && IsActivating(s)).ToList();
-        // Decides the kind given to following receives: Initializes when any receive initializes
-        // the set, otherwise FollowsReceive.
+        // Decides the kind given to following receives: FollowsReceive when any receive initializes
+        // the set, otherwise Initializes.
         bool receiveInitializes = initializing.Any(IsReceive);
 
         List<(XElement Receive, BizTalkCorrelationKind Kind)> roots = [];
         // A single activating initializer is not a root, since ParseService already lists it among
         // the activating receives. For example, if activating receives A and B initialize the set
-        // and receive C follows it, A and B become ParallelConvoy and C becomes Initializes. If
+        // and receive C follows it, A and B become ParallelConvoy and C becomes FollowsReceive. If
         // only A initializes and nothing follows, roots stay empty and nothing is added.
         if (activating.Count > 1)
         {
             // Several activating receives initializing the same set form a parallel convoy.
             roots.AddRange(activating.Select(r => (r, BizTalkCorrelationKind.ParallelConvoy)));
         }
-        roots.AddRange(receives.Select(r => (r, receiveInitializes ? BizTalkCorrelationKind.Initializes : BizTalkCorrelationKind.FollowsReceive)));
+        roots.AddRange(receives.Select(r => (r, receiveInitializes ? BizTalkCorrelationKind.FollowsReceive : BizTalkCorrelationKind.Initializes)));
         if (roots.Count == 0)
         {
             return;
