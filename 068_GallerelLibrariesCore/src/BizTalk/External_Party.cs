@@ -267,7 +267,7 @@ public static class BizTalkExternalPartyResolver
 
 		// The share (the first two UNC segments) or the drive becomes the group, so
 		// \\server01\logistics\In and \\server01\logistics\Out share one group.
-		var firstSegment = segments[0];
+		var firstSegment = segments.FirstOrDefault() ?? string.Empty;
 		var groupLabel = isUnc ? @"\\" + string.Join(@"\", segments.Take(2)) : "Local file system (" + firstSegment.ToUpperInvariant() + ")";
 		// The server or drive is skipped, so it never becomes the suggested or short name.
 		var folders = segments.Skip(1);
