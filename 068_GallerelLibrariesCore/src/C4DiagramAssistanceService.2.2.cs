@@ -250,7 +250,7 @@ namespace Gallerel.Libraries.Core
 
             // Rule 3: Detect missing connectors based on other diagram connectors
             HashSet<(int A, int B)> diagramConnectsKeys = new(
-                diagram.Connectors.Select(c => (REPOSITORYENTITYA: c.REPOSITORYENTITYA, REPOSITORYENTITYB: c.REPOSITORYENTITYB)));
+                diagram.Connectors.Select(c => (A: Math.Min(c.NodeIdA, c.NodeIdB), B: Math.Max(c.NodeIdA, c.NodeIdB))));
 
             // When several nodes share one entity, only the first node's id is used. Connector
             // keys on this diagram therefore depend on node order.
@@ -307,9 +307,10 @@ namespace Gallerel.Libraries.Core
                                 // Each new suggestion starts with only the diagram where the
                                 // connector was found. Later finds are merged in above.
                                 var supportingDiagrams = BuildSupportingDiagramReferences([otherDiagram]);
+                                string baseDescription = $"A connection between '{sourceLabel}' and '{targetLabel}' exists in another diagram in this set but is missing here.";
                                 string inferredDescription = BuildSupportingDiagramSentence(
                                     supportingDiagrams,
-                                    $"A connection between '{sourceLabel}' and '{targetLabel}' exists in another diagram in this set but is missing here.");
+                                    baseDescription);
 
                                 var existingRankedForKey = rankedSuggestions
                                     .FirstOrDefault(r => r.SuggestionKey == suggestionKey);
@@ -322,7 +323,7 @@ namespace Gallerel.Libraries.Core
                                     MergeSupportingDiagramReferences(existingRankedForKey.Suggestion, supportingDiagrams);
                                     existingRankedForKey.Suggestion.Description = BuildSupportingDiagramSentence(
                                         existingRankedForKey.Suggestion.SupportingDiagrams,
-                                        inferredDescription);
+                                        baseDescription);
                                     // Continuing prevents a second C4-ADD-002 entry with the same
                                     // key from being added.
                                     continue;
