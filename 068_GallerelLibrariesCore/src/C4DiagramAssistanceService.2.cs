@@ -42,8 +42,8 @@ namespace Gallerel.Libraries.Core
             // missing elements, even if the caller's set contains it.
             List<C4DiagramModel> otherDiagrams = setDiagrams.Where(d => d.C4DiagramId != diagram.C4DiagramId).ToList();
             // Keeps only candidates whose entity type has no addition rule for this diagram's type
-            // (AdditionRuleFor returns null). The same list feeds the missing-entity loop and the
-            // service and system loops below.
+            // (AdditionRuleFor returns null). The list feeds the missing-entity loop; the service
+            // and system loops below read every candidate of the other diagrams.
             List<SuggestionEntityCandidate> candidates = otherDiagrams.SelectMany(d => GetEntityCandidates(d))
                 .Where(c => AdditionRuleFor(diagram.DiagramType, c.EntityType) == null)
                 .ToList();
@@ -154,7 +154,7 @@ namespace Gallerel.Libraries.Core
 
                 // De-duplicates on entity id alone, because the type is fixed to Service. The
                 // first candidate's name is kept.
-                foreach (SuggestionEntityCandidate svc in candidates
+                foreach (SuggestionEntityCandidate svc in otherDiagrams.SelectMany(d => GetEntityCandidates(d))
                     .Where(c => c.EntityType == C4NodeEntityType.Service && !serviceNodesOnDiagram.Contains(c.EntityId))
                     .GroupBy(c => c.EntityId)
                     .Select(group => group.First())
@@ -193,7 +193,7 @@ namespace Gallerel.Libraries.Core
                 HashSet<int> systemNodesOnDiagram = new(
                     diagramEntityKeys.Where(k => k.EntityType == C4NodeEntityType.System).Select(k => k.EntityId));
 
-                foreach (SuggestionEntityCandidate sys in candidates
+                foreach (SuggestionEntityCandidate sys in otherDiagrams.SelectMany(d => GetEntityCandidates(d))
                     .Where(c => c.EntityType == C4NodeEntityType.System && !systemNodesOnDiagram.Contains(c.EntityId))
                     .GroupBy(c => c.EntityId)
                     .Select(group => group.First())
@@ -239,7 +239,7 @@ namespace Gallerel.Libraries.Core
 
             // Compares against set diagrams of the same type. When this diagram has no type, every
             // diagram in the set is compared.
-            foreach (C4DiagramModel otherDiagram in setDiagrams.Where(d => d.DiagramType == diagram.DiagramType || diagram.DiagramType == C4DiagramType.None))
+            foreach (C4DiagramModel otherDiagram in otherDiagrams.Where(d => d.DiagramType == diagram.DiagramType || diagram.DiagramType == C4DiagramType.None))
             {
                 foreach (C4DiagramConnectorModel connector in otherDiagram.Connectors)
                 {
@@ -282,7 +282,8 @@ namespace Gallerel.Libraries.Core
                     // Each occurrence starts with only the diagram it was found in. Further
                     // diagrams are merged into the existing entry below.
                     List<C4DiagramAssistanceDiagramReference> supportingDiagrams = BuildSupportingDiagramReferences(new[] { otherDiagram });
-                    string connectorDescription = BuildSupportingDiagramSentence(supportingDiagrams, $"A connection between '{sourceName}' and '{targetName}' exists in another diagram in this set but is missing here.");
+                    string connectorSentence = $"A connection between '{sourceName}' and '{targetName}' exists in another diagram in this set but is missing here.";
+                    string connectorDescription = BuildSupportingDiagramSentence(supportingDiagrams, connectorSentence);
 
                     // A later diagram reporting the same pair does not create a second entry. Its
                     // reference is merged, and the description is regenerated from the merged
@@ -292,7 +293,7 @@ namespace Gallerel.Libraries.Core
                     if (existing != null)
                     {
                         MergeSupportingDiagramReferences(existing.Suggestion, supportingDiagrams);
-                        existing.Suggestion.Description = BuildSupportingDiagramSentence(existing.Suggestion.SupportingDiagrams, connectorDescription);
+                        existing.Suggestion.Description = BuildSupportingDiagramSentence(existing.Suggestion.SupportingDiagrams, connectorSentence);
                         continue;
                     }
 
