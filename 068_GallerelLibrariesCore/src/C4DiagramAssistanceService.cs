@@ -352,11 +352,12 @@ public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
         if (localAlreadyHas)
             return null; // Skip: nothing to add.
 
-        // Build a fast lookup: (entityType, entityId) → local node in the selected diagram.
+        // Build a fast lookup: (entityType, entityId) → local node in the selected diagram; the
+        // smallest node id wins, as in the suggestion's pair.
         var entityKeyToLocalNode = diagram.Nodes
             .Where(n => n.RepositoryEntityId.HasValue)
             .GroupBy(n => (n.RepositoryEntityType, n.RepositoryEntityId!.Value))
-            .ToDictionary(g => g.Key, g => g.First());
+            .ToDictionary(g => g.Key, g => g.MinBy(n => n.C4DiagramNodeId)!);
 
         // Find a connector that serves this pair anywhere in the set.
         foreach (var sourceDiagram in setDiagrams.Where(d => d.C4DiagramId != diagram.C4DiagramId))
@@ -367,10 +368,14 @@ public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
                 var srcNode = sourceDiagram.Nodes.FirstOrDefault(n => n.C4DiagramNodeId == connector.SourceC4DiagramNodeId);
                 var tgtNode = sourceDiagram.Nodes.FirstOrDefault(n => n.C4DiagramNodeId == connector.TargetC4DiagramNodeId);
                 // Connectors with a dangling endpoint are skipped rather than copied.
-                if (srcNode is null || tgtNode is null)
+                // The suggestion's pair holds local node ids, so each sibling endpoint is mapped by
+                // its repository entity to the local node.
+                if (srcNode is null || tgtNode is null || srcNode.RepositoryEntityId is not int srcEntityId || tgtNode.RepositoryEntityId is not int tgtEntityId
+                    || !entityKeyToLocalNode.TryGetValue((srcNode.RepositoryEntityType, srcEntityId), out var localSrc)
+                    || !entityKeyToLocalNode.TryGetValue((tgtNode.RepositoryEntityType, tgtEntityId), out var localTgt))
                     continue;
 
-                var connPair = (Math.Min(srcNode.C4DiagramNodeId, tgtNode.C4DiagramNodeId), Math.Max(srcNode.C4DiagramNodeId, tgtNode.C4DiagramNodeId));
+                var connPair = (Math.Min(localSrc.C4DiagramNodeId, localTgt.C4DiagramNodeId), Math.Max(localSrc.C4DiagramNodeId, localTgt.C4DiagramNodeId));
                 if (connPair != pair)
                     continue;
 
