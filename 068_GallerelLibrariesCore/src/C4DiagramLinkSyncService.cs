@@ -159,6 +159,11 @@ public partial class C4DiagramLinkSyncService(
 
             foreach (var candidate in candidateNodeList)
             {
+                if (!diagramLookup.ContainsKey(candidate.C4DiagramId))
+                {
+                    continue;
+                }
+
                 var candidateIdentityKey = (SourceC4DiagramNodeId: (int?)sourceNode.C4DiagramNodeId, SourceC4DiagramBoundaryId: (int?)null, TargetC4DiagramId: candidate.C4DiagramId);
                 // The key is recorded as desired before the duplicate checks, so an existing link
                 // is kept by Phase 4 even when no new one is created.
@@ -178,8 +183,8 @@ public partial class C4DiagramLinkSyncService(
                     continue;
                 }
 
-                // The lookup can miss when the candidate node's diagram was removed by the
-                // resolver filter. The link is still created, with Reference as its type.
+                // Candidates in diagrams removed by the resolver filter were skipped above, so
+                // the lookup finds the target here.
                 var targetDiagram = diagramLookup.TryGetValue(candidate.C4DiagramId, out var d) ? d : null;
                 var linkType = targetDiagram is not null ? C4LinkCandidateService.SuggestLinkType(sourceDiagram, targetDiagram) : C4DiagramLinkType.Reference;
 
@@ -283,7 +288,7 @@ public partial class C4DiagramLinkSyncService(
         // or that are scoped to the same entity.
         if (hasScope)
         {
-            // Phase 3 skips any target that already has a link of any kind from this diagram,
+            // Phase 3 skips any target that already has any other link from this diagram,
             // including ones created above in this run. For example, if Phase 1 linked node 5 to
             // diagram 9, diagram 9 gets no scope link.
             var alreadyLinkedTargetIds = new HashSet<int>(existingLinks.Select(l => l.TargetC4DiagramId));
@@ -312,10 +317,10 @@ public partial class C4DiagramLinkSyncService(
                         continue;
                     }
 
-                    // Because this skip comes before the key is added to desiredAutoLinkKeys, an
-                    // existing auto link with this shape to a target that also has another link is
-                    // treated as stale in Phase 4.
-                    if (alreadyLinkedTargetIds.Contains(scopeEntityNode.C4DiagramId))
+                    // The skip does not apply when this exact link already exists, so its key is
+                    // still added to desiredAutoLinkKeys and Phase 4 keeps the link.
+                    if (alreadyLinkedTargetIds.Contains(scopeEntityNode.C4DiagramId)
+                        && !existingLinkLookup.Contains(((int?)null, scopeBoundaryId, scopeEntityNode.C4DiagramId)))
                     {
                         result.DuplicatesSkipped++;
 
@@ -382,8 +387,9 @@ public partial class C4DiagramLinkSyncService(
                     continue;
                 }
 
-                // Skip diagrams that already have a link from this diagram
-                if (alreadyLinkedTargetIds.Contains(diagId))
+                // Skip diagrams that already have another link from this diagram
+                if (alreadyLinkedTargetIds.Contains(diagId)
+                    && !existingLinkLookup.Contains(((int?)null, (int?)null, diagId)))
                 {
                     result.DuplicatesSkipped++;
 
