@@ -95,7 +95,7 @@ public static class C4DrawioGenerator
          if (model.DiagramType is not C4DiagramType.SystemContext and not C4DiagramType.Container)
          {
             var boundaryMemberMap = model.Nodes
-               .Where(n => n.C4DiagramBoundaryId.HasValue)
+               .Where(n => n.C4DiagramBoundaryId.HasValue && !C4DiagramHelper.IsActorLevel(n.C4ElementKind))
                .GroupBy(n => n.C4DiagramBoundaryId!.Value)
                .ToDictionary(g => g.Key, g => g.ToList());
 
@@ -202,8 +202,11 @@ public static class C4DrawioGenerator
          writer.WriteAttributeString("parent", parent);
       }
 
-      // Every cell written here is marked as a vertex, including the root and layer cells.
-      writer.WriteAttributeString("vertex", "1");
+      // Only styled cells are marked as vertices. The root and layer cells carry no vertex flag.
+      if (style != null)
+      {
+         writer.WriteAttributeString("vertex", "1");
+      }
       writer.WriteEndElement();
    }
 
