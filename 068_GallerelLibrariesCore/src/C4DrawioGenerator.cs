@@ -15,6 +15,7 @@ using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config;
 using Gallerel.Libraries.Model.Config.Types;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using System.Text.Json;
 using System.Xml;
@@ -55,7 +56,7 @@ public static class C4DrawioGenerator
             Encoding = Encoding.UTF8
         };
 
-        using (var writer = XmlWriter.Create(sb, settings))
+        using (var writer = XmlWriter.Create(new Utf8StringWriter(sb), settings))
         {
             writer.WriteStartDocument();
             writer.WriteStartElement("mxfile");
@@ -573,6 +574,18 @@ public static class C4DrawioGenerator
     {
         public double X { get; set; }
         public double Y { get; set; }
+    }
+
+    /// <summary>
+    /// StringWriter that reports UTF-8 so the XML declaration names utf-8.
+    /// </summary>
+    private sealed class Utf8StringWriter : StringWriter
+    {
+        public Utf8StringWriter(StringBuilder sb) : base(sb, CultureInfo.InvariantCulture)
+        {
+        }
+
+        public override Encoding Encoding => Encoding.UTF8;
     }
 
     /// <summary>
