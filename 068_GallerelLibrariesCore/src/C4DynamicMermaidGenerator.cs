@@ -127,7 +127,7 @@ public static class C4DynamicMermaidGenerator
         {
             // TryAdd keeps the first node's alias when two service nodes share a repository entity
             // id, and later ones are ignored.
-            map.TryAdd(node.RepositoryEntityId!.Value, node.Alias);
+            map.TryAdd(node.RepositoryEntityId!.Value, NodeAlias(node));
         }
 
         return map;
@@ -315,7 +315,8 @@ public static class C4DynamicMermaidGenerator
         {
             // Nodes are declared in model order, and only if a relation uses their alias; a
             // relation alias with no matching node gets no declaration.
-            if (!aliasesInRelationships.Contains(node.Alias))
+            var alias = NodeAlias(node);
+            if (!aliasesInRelationships.Contains(alias))
             {
                 continue;
             }
@@ -327,12 +328,12 @@ public static class C4DynamicMermaidGenerator
             // with a technology field.
             if (C4DiagramHelper.IsActorLevel(node.C4ElementKind))
             {
-                sb.AppendLine($"    Person({node.Alias}, \"{displayName}\", \"{description}\")");
+                sb.AppendLine($"    Person({alias}, \"{displayName}\", \"{description}\")");
             }
             else
             {
                 var technology = C4DiagramHelper.EscapeMermaid(node.Technology ?? string.Empty);
-                sb.AppendLine($"    Container({node.Alias}, \"{displayName}\", \"{technology}\", \"{description}\")");
+                sb.AppendLine($"    Container({alias}, \"{displayName}\", \"{technology}\", \"{description}\")");
             }
         }
 
