@@ -32,7 +32,7 @@ public static class C4FlowTechnologyText
         // If the protocol already ends with " / " plus the name, it is returned unchanged, so
         // composing twice does not double the suffix: ("SFTP / FTP", "FTP") and ("SFTP", "FTP")
         // both give "SFTP / FTP".
-        if (right.Length == 0 || left.EndsWith(Separator + right, StringComparison.Ordinal))
+        if (right.Length == 0 || (" " + left).EndsWith(Separator + right, StringComparison.Ordinal))
         {
             return left;
         }
