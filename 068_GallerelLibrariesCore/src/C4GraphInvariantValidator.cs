@@ -185,8 +185,8 @@ public sealed class C4GraphInvariantValidator : IC4GraphInvariantValidator
     }
 
     /// <summary>
-    /// Walks parent links from the start; revisiting any id means a cycle, reaching a root or an
-    /// unknown id means none. A cycle above the start that does not include it also returns true.
+    /// Walks parent links from the start; returning to the start means a cycle, reaching a root or an
+    /// unknown id means none. A cycle above the start that does not include it returns false.
     /// </summary>
     private static bool HasParentCycle(int startBoundaryId, IReadOnlyDictionary<int, int?> parentLookup)
     {
@@ -197,7 +197,7 @@ public sealed class C4GraphInvariantValidator : IC4GraphInvariantValidator
         {
             if (!visited.Add(current))
             {
-                return true;
+                return current == startBoundaryId;
             }
 
             // Unknown ids end the walk, which covers a start boundary whose own id is zero and so
