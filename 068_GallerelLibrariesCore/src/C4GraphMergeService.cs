@@ -127,9 +127,8 @@ public sealed class C4GraphMergeService : IC4GraphMergeService
                 });
                 if (resolution == C4MergeResolution.KeptSource)
                 {
-                    // Only the boundary id is copied, and it is the source diagram's id; it names
-                    // the intended boundary only where source and target share boundary ids.
-                    targetNode.C4DiagramBoundaryId = sourceNode.C4DiagramBoundaryId;
+                    // The source parent is resolved by alias to the boundary held in the merged diagram.
+                    targetNode.C4DiagramBoundaryId = merged.Boundaries.FirstOrDefault(b => string.Equals(b.Alias, sourceParent, StringComparison.Ordinal))?.C4DiagramBoundaryId;
                 }
             }
 
@@ -236,6 +235,8 @@ public sealed class C4GraphMergeService : IC4GraphMergeService
             }
             else
             {
+                connector.SourceC4DiagramNodeId = merged.Nodes.First(n => string.Equals(n.Alias, sourceEndpoint, StringComparison.Ordinal)).C4DiagramNodeId;
+                connector.TargetC4DiagramNodeId = merged.Nodes.First(n => string.Equals(n.Alias, targetEndpoint, StringComparison.Ordinal)).C4DiagramNodeId;
                 merged.Connectors.Add(connector);
                 report.Changes.Add(new C4MergeChange
                 {
@@ -264,6 +265,11 @@ public sealed class C4GraphMergeService : IC4GraphMergeService
         {
             if (usedOrders.Contains(step.StepOrder))
             {
+                while (usedOrders.Contains(nextOrder))
+                {
+                    nextOrder++;
+                }
+
                 var renumbered = nextOrder++;
                 report.Conflicts.Add(new C4MergeConflict
                 {
