@@ -1167,7 +1167,7 @@ public class C4ImportApplyService(
 
             // Position hint 2 puts the actor on the bottom row; otherwise it goes on the top row.
             bool bottomRow = actor.PositionHint == 2;
-            int x = ImportGridStartX + actorIndex * ImportGridStartY;
+            int x = ImportGridStartX + actorIndex * ImportGridSpacingX;
             int y = bottomRow ? 800 : 50;
 
             // Each actor kind maps to its matching element kind. Any kind not listed is stored as
