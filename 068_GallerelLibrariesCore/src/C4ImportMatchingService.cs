@@ -957,16 +957,16 @@ namespace Gallerel.Libraries.Core
         /// </summary>
         private static Service GetPreferredTypedMatch(List<Service> candidates, C4ElementKind elementKind)
         {
-            // Only container-level database and queue kinds have a preference, and message and
-            // event brokers both count for a queue. Anything else returns null, and the caller
-            // takes the first candidate.
+            // Only container-level database and queue kinds have a preference, and queues, message
+            // brokers and event brokers all count for a queue. Anything else returns null, and the
+            // caller takes the first candidate.
             return elementKind switch
             {
                 C4ElementKind.ContainerDb or C4ElementKind.ContainerDbExternal
                     => candidates.FirstOrDefault(s => s.C4ContainerType == (int)C4ContainerType.Database),
 
                 C4ElementKind.ContainerQueue or C4ElementKind.ContainerQueueExternal
-                    => candidates.FirstOrDefault(s => s.C4ContainerType == (int)C4ContainerType.MessageBroker || s.C4ContainerType == (int)C4ContainerType.EventBroker),
+                    => candidates.FirstOrDefault(s => s.C4ContainerType == (int)C4ContainerType.Queue || s.C4ContainerType == (int)C4ContainerType.MessageBroker || s.C4ContainerType == (int)C4ContainerType.EventBroker),
 
                 _ => null
             };
