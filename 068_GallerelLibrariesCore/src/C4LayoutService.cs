@@ -45,9 +45,8 @@ public class C4LayoutService : IC4LayoutService
         List<C4DiagramBoundaryModel> boundaries,
         C4DiagramType diagramType)
     {
-        // With no nodes, the method returns before boundaries are positioned or any orders are
-        // assigned.
-        if (nodes.Count == 0)
+        // With no nodes and no boundaries, there is nothing to lay out or order.
+        if (nodes.Count == 0 && boundaries.Count == 0)
         {
             return;
         }
