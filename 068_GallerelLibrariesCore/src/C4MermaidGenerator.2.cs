@@ -503,11 +503,13 @@ public static class C4MermaidGenerator
             return null;
         }
 
-        // Everything before the first "fa-" is dropped. For example, "fa:fas fa-user" becomes
-        // "fa-user", and "fa-solid fa-user" becomes "fa-solid fa-user", because the search finds
-        // the first "fa-" occurrence. A reference with no "fa-" at all gives null, so no token is
-        // emitted.
-        return iconRef[iconTokenStart..].Trim();
+        // Everything before the first "fa-" is dropped, and of the remaining whitespace-separated
+        // classes the last one starting with "fa-" is kept. For example, "fa:fas fa-user" becomes
+        // "fa-user", and "fa-solid fa-user" becomes "fa-user". A reference with no "fa-" at all
+        // gives null, so no token is emitted.
+        return iconRef[iconTokenStart..]
+            .Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries)
+            .Last(t => t.StartsWith(FaIconClassPrefix, StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>
