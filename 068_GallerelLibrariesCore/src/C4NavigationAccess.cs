@@ -76,14 +76,17 @@ public sealed class C4NavigationAccess
     {
         // The && short-circuits, so the modify delegate is never called for a set that cannot be
         // read, and false is cached for it.
-        if (!_modifyBySet.TryGetValue(c4DiagramSetId, out var canModify))
+        lock (_modifyBySet)
         {
-            // A caller needs both read and modify access to a set; the result is cached per set.
-            canModify = CanReadSet(c4DiagramSetId) && _canModifySet(c4DiagramSetId);
-            _modifyBySet[c4DiagramSetId] = canModify;
-        }
+            if (!_modifyBySet.TryGetValue(c4DiagramSetId, out var canModify))
+            {
+                // A caller needs both read and modify access to a set; the result is cached per set.
+                canModify = CanReadSet(c4DiagramSetId) && _canModifySet(c4DiagramSetId);
+                _modifyBySet[c4DiagramSetId] = canModify;
+            }
 
-        return canModify;
+            return canModify;
+        }
     }
 
     /// <summary>
