@@ -126,7 +126,7 @@ namespace Gallerel.Libraries.Core
                         included.Add(n.C4DiagramNodeId);
                     }
                 }
-                else if (childNodes.Count > 0)
+                else if (childNodes.Count > 0 || boundaries.Any(b => b.ParentC4DiagramBoundaryId == child.C4DiagramBoundaryId))
                 {
                     continuations.Add(new C4ProjectionContinuation { BoundaryId = child.C4DiagramBoundaryId, BoundaryAlias = child.Alias, HiddenChildNodeCount = childNodes.Count });
                 }
