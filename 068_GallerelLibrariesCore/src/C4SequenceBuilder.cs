@@ -129,7 +129,7 @@ public static class C4SequenceBuilder
             serviceId =>
             {
                 var service = servicesById[serviceId];
-                return new C4SequenceParticipant(ServiceParticipantId(serviceId), service.Name ?? $"Service {serviceId}", service.System?.Name, IsPerson: false);
+                return new C4SequenceParticipant(ServiceParticipantId(serviceId), service.Name ?? $"Service {serviceId}", service.System?.Name, false);
             });
 
         var steps = new List<C4SequenceStep>();
