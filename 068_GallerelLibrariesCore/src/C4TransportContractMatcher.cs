@@ -148,9 +148,9 @@ public sealed class C4TransportContractMatcher
     /// <param name="messageTypeId">The context's content type.</param>
     public bool Carries(C4EntityReference end, int messageTypeId)
     {
-        // True as soon as any scoped row has the message type; whether that row has an end point
-        // is not checked.
-        return RowsOf(end).Any(row => row.MessageTypeId == messageTypeId);
+        // True when EndPointsCarrying finds an end point, so a contract carrying the type counts
+        // only where one of its rows has an end point.
+        return EndPointsCarrying(end, messageTypeId).Count > 0;
     }
 
     /// <summary>
