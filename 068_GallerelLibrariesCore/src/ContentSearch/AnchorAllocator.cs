@@ -28,7 +28,7 @@ public sealed class AnchorAllocator
 
     /// <summary>
     /// Counts how many headings have produced each base id so far. The returned suffixed ids are
-    /// not stored here, only their base.
+    /// stored here too, so a later heading cannot be given one of them again.
     /// </summary>
     private readonly Dictionary<string, int> _seen = new(StringComparer.Ordinal);
     private readonly AnchorRule _rule;
@@ -76,9 +76,17 @@ public sealed class AnchorAllocator
             // Suffixes differ by rule. For the third "Setup" heading, found is 2 and nth is 3, so
             // Markdig returns "setup-2" and Reader returns "setup-3". The first repeat is
             // "setup-1" under Markdig and "setup-2" under Reader.
-            var nth = found + 1;
+            var nth = found;
+            string candidate;
+            do
+            {
+                nth++;
+                candidate = $"{baseId}-{(_rule == AnchorRule.Markdig ? nth - 1 : nth).ToString(CultureInfo.InvariantCulture)}";
+            }
+            while (_seen.ContainsKey(candidate));
             _seen[baseId] = nth;
-            return $"{baseId}-{(_rule == AnchorRule.Markdig ? nth - 1 : nth).ToString(CultureInfo.InvariantCulture)}";
+            _seen[candidate] = 1;
+            return candidate;
         }
 
         _seen[baseId] = 1;
