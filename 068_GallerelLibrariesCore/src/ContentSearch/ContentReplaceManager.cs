@@ -384,14 +384,16 @@ namespace Gallerel.Libraries.Core.ContentSearch
 
                 var replacements = new Dictionary<string, string>(StringComparer.Ordinal);
                 var replaced = 0;
+                var total = 0;
 
                 foreach (var field in document.Fields)
                 {
                     // The occurrences, and what they become, are recomputed from the stored text.
                     // A chosen id counts only if SelectionId combines this field's key with a
                     // current occurrence id. Ids that no longer match anything are ignored.
-                    var found = ContentReplaceEngine.Evaluate(field, parsed, query)
-                        .Occurrences
+                    var occurrences = ContentReplaceEngine.Evaluate(field, parsed, query).Occurrences;
+                    total += occurrences.Count;
+                    var found = occurrences
                         .Where(o => chosen.Contains(ContentReplaceEngine.SelectionId(field.Key, o.Id)))
                         .ToList();
 
@@ -404,6 +406,13 @@ namespace Gallerel.Libraries.Core.ContentSearch
                     // and each entry holds the field's whole rewritten text.
                     replacements[field.Key] = ContentReplaceEngine.Apply(field.Text, found);
                     replaced += found.Count;
+                }
+
+                // The same per-document limit the preview enforces, counted over all occurrences.
+                if (total > MaxOccurrencesPerDocument)
+                {
+                    result.Message = TooManyRefusal;
+                    return result;
                 }
 
                 // For example, when every chosen id belonged to text that has since been edited
