@@ -615,6 +615,7 @@ public static partial class ContentTextNormalizer
         private bool _previousIsParagraph;
         private int _previousPlainStart = -1;
         private int _previousSourceStart = -1;
+        private int _previousSourceEnd = -1;
 
         public Builder Builder { get; } = builder;
 
@@ -641,7 +642,10 @@ public static partial class ContentTextNormalizer
                     // SetextRegex guarantees a non-blank line, so [0] is safe. "Title" followed by
                     // "===" marks "Title" as level 1, from the previous line's plain start to the
                     // current builder length, with that line's source start.
-                    Builder.MarkHeading(line.TrimStart()[0] == '=' ? 1 : 2, _previousPlainStart, _previousSourceStart, _anchors);
+                    var setextPrefix = _inline.Excluded != ContentSearchElements.None || _inline.AssetTitles != null
+                        ? InlineText(_previousSourceStart, _previousSourceEnd)
+                        : null;
+                    Builder.MarkHeading(line.TrimStart()[0] == '=' ? 1 : 2, _previousPlainStart, _previousSourceStart, _anchors, setextPrefix);
                 }
                 else if (!TableDelimiterRegex().IsMatch(line))
                 {
@@ -658,6 +662,7 @@ public static partial class ContentTextNormalizer
             // and a following "---" is a thematic break instead of a setext underline.
             _previousPlainStart = lineOutputStart;
             _previousSourceStart = lineStart;
+            _previousSourceEnd = contentEnd;
             _previousIsParagraph = emittedParagraph;
         }
 
