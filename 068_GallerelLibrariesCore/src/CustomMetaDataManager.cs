@@ -254,11 +254,11 @@ namespace Gallerel.Libraries.Core
         /// <returns>CustomMetaData.</returns>
         public CustomMetaData? GetById(int customMetadataId, bool basicModel = false, bool includeDeletedCustomValues = false)
         {
-            // Both flags go straight to the context, and the result comes back without the
+            // Both flags go straight to the context, and the result is decompressed with the
             // DecompressCustomValuesFile step that the list getters apply.
             var customMetaData = _customMetadataContext.SelectById(customMetadataId, basicModel, includeDeletedCustomValues);
 
-            return customMetaData;
+            return customMetaData?.DecompressCustomValuesFile();
         }
 
         /// <summary>
