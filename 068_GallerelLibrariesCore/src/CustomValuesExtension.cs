@@ -30,7 +30,7 @@ namespace Gallerel.Libraries.Core
                 // Promote ALL new Base64 values to File
                 foreach (CustomMetaData customMetaData in item.CustomMetaDatas)
                 {
-                    if (customMetaData.DataType == CustomMetaDataType.Attachment)
+                    if (customMetaData.DataType == CustomMetaDataType.Attachment && customMetaData.CustomValues != null)
                     {
                         foreach (CustomValue customValue in customMetaData.CustomValues)
                         {
