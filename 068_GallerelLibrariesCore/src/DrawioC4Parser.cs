@@ -1341,8 +1341,8 @@ public class DrawioC4Parser : IC4DiagramFormatParser
         // within a larger boundary.
         ResolveBoundaryNesting(model);
 
-        // Second pass: assign each leaf with geometry to the boundary its geometric
-        // center falls inside (none when it falls outside all boundaries).
+        // Second pass: assign each leaf with geometry and no parent-attribute boundary to the
+        // boundary its geometric center falls inside (none when it falls outside all boundaries).
         foreach (var container in model.Containers)
         {
             // Nodes without complete geometry keep the alias taken from their parent attribute,
@@ -1356,8 +1356,10 @@ public class DrawioC4Parser : IC4DiagramFormatParser
             var centreX = container.X.Value + (container.Width.Value / 2.0);
             var centreY = container.Y.Value + (container.Height.Value / 2.0);
 
-            var resolvedBoundary = ResolveParentBoundary(centreX, centreY, model.Boundaries, model);
-            container.BoundaryAlias = resolvedBoundary?.Alias;
+            var resolvedBoundary = container.BoundaryAlias is null
+                ? ResolveParentBoundary(centreX, centreY, model.Boundaries, model)
+                : null;
+            container.BoundaryAlias = resolvedBoundary?.Alias ?? container.BoundaryAlias;
         }
 
         foreach (var actor in model.Actors)
@@ -1371,8 +1373,10 @@ public class DrawioC4Parser : IC4DiagramFormatParser
             var centreX = actor.X.Value + (actor.Width.Value / 2.0);
             var centreY = actor.Y.Value + (actor.Height.Value / 2.0);
 
-            var resolvedBoundary = ResolveParentBoundary(centreX, centreY, model.Boundaries, model);
-            actor.BoundaryAlias = resolvedBoundary?.Alias;
+            var resolvedBoundary = actor.BoundaryAlias is null
+                ? ResolveParentBoundary(centreX, centreY, model.Boundaries, model)
+                : null;
+            actor.BoundaryAlias = resolvedBoundary?.Alias ?? actor.BoundaryAlias;
         }
     }
 
@@ -1542,9 +1546,17 @@ public class DrawioC4Parser : IC4DiagramFormatParser
 
             if (centreX >= bx && centreX <= br && centreY >= by && centreY <= bb)
             {
-                overlapCount++;
-                // Keeps the first match, which is the smallest by area, while still counting every
-                // containing boundary for the ambiguity warning.
+                var enclosesBest = bestBoundary is not null
+                    && bx <= bestBoundary.X!.Value && by <= bestBoundary.Y!.Value
+                    && br >= bestBoundary.X.Value + bestBoundary.Width!.Value
+                    && bb >= bestBoundary.Y.Value + bestBoundary.Height!.Value;
+                if (!enclosesBest)
+                {
+                    overlapCount++;
+                }
+
+                // Keeps the first match, which is the smallest by area, while counting containing
+                // boundaries that do not enclose it for the ambiguity warning.
                 bestBoundary ??= boundary;
             }
         }
