@@ -243,9 +243,10 @@ namespace Gallerel.Libraries.Core
         /// </summary>
         public virtual bool ExistsUncached(int endPointId)
         {
-            // True whenever SelectById returns a row; being virtual, a subclass can change how
-            // existence is decided.
-            return endPointContext.SelectById(endPointId) != null;
+            // True whenever SelectById returns a row that is not soft-deleted; being virtual, a
+            // subclass can change how existence is decided.
+            var endPoint = endPointContext.SelectById(endPointId);
+            return endPoint != null && !endPoint.IsDeleted;
         }
 
         private bool IsChecked(int endPointId)
