@@ -102,7 +102,10 @@ public class LogPointMetricHelper : BaseManager
                     new MetricValue { MetricIntervalType = metricIntervalType, DateTime = startDateOfInterval };
                 metricValue.SetLongValue(metric, 1);
 
-                metric.MetricValues.TryAdd(metricValueKey, metricValue);
+                if (!metric.MetricValues.TryAdd(metricValueKey, metricValue))
+                {
+                    metric.MetricValues[metricValueKey].AddLongValue(metric, 1);
+                }
             }
         }
     }
