@@ -290,9 +290,13 @@ public partial class ImageAssetManager : BaseManager, IImageAssetManager
 
     private async Task CheckUniqueness(string name)
     {
-        // Uses the name as a search term and reads only the first row of page one; the exact
-        // case-insensitive match is then checked on that single row.
-        var (items, _) = await _repository.GetAll(name, null, 1, 1, includeArchived: false, AssetKind.Image);
+        // Uses the name as a search term and reads every matching row; the exact
+        // case-insensitive match is then checked across all of them.
+        var (items, total) = await _repository.GetAll(name, null, 1, 1, includeArchived: false, AssetKind.Image);
+        if (total > 1)
+        {
+            (items, _) = await _repository.GetAll(name, null, 1, total, includeArchived: false, AssetKind.Image);
+        }
         var existing = items.FirstOrDefault(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase));
 
         // Archived assets are excluded from the search, so an archived asset's name does not block
