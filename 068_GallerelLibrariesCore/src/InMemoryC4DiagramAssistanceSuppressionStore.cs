@@ -59,16 +59,20 @@ public class InMemoryC4DiagramAssistanceSuppressionStore : IC4DiagramAssistanceS
                 // The update path keeps Created and CreatedBy from the first insert. Only
                 // ChangedBy takes the caller's createdBy, together with the new reason, expiry and
                 // change time.
-                var updated = existing.suppression;
-                updated.C4DiagramId = diagramId;
-                updated.RepositoryEntityType = repositoryEntityType;
-                updated.RepositoryEntityId = repositoryEntityId;
-                updated.RuleId = ruleId;
-                updated.SuppressionType = suppressionType;
-                updated.Reason = reason;
-                updated.ChangedBy = createdBy;
-                updated.Changed = nowUtc;
-                updated.ExpiresUtc = expiresUtc;
+                var updated = new C4DiagramAssistanceSuppression
+                {
+                    C4DiagramId = diagramId,
+                    RepositoryEntityType = repositoryEntityType,
+                    RepositoryEntityId = repositoryEntityId,
+                    RuleId = ruleId,
+                    SuppressionType = suppressionType,
+                    Reason = reason,
+                    CreatedBy = existing.suppression.CreatedBy,
+                    Created = existing.suppression.Created,
+                    ChangedBy = createdBy,
+                    Changed = nowUtc,
+                    ExpiresUtc = expiresUtc
+                };
                 return (setId, updated);
             });
 
