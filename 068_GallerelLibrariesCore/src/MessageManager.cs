@@ -40,11 +40,12 @@ namespace Gallerel.Libraries.Core
             if (this.messageDataContext.SelectIsMessageFragmented(messageGUID, logDatabase))
             {
                 var multipartContentStream = new MessageDataPartStream(_connectionString, messageGUID, _currentUser, logDatabase);
-                var body = multipartContentStream.GetMessageBodyStream();
-
-                // ReadToEnd pulls every part into one string in memory, while GetMessageBodyStream
-                // hands back the same reader without buffering it.
-                return body.ReadToEnd();
+                using (var body = multipartContentStream.GetMessageBodyStream())
+                {
+                    // ReadToEnd pulls every part into one string in memory, while GetMessageBodyStream
+                    // hands back the same reader without buffering it.
+                    return body.ReadToEnd();
+                }
             }
             else
             {
@@ -151,9 +152,11 @@ namespace Gallerel.Libraries.Core
                 var systemParameter = new SystemParameterManager(_connectionString, _currentUser).GetByKey(SystemParameterKeys.ProtectedContextValues);
                 // The parameter value is a JSON array of entries with Key and DisplayValue, and it
                 // is read again on every call.
-                var protectedValues = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SystemParameterProtectedContextValuesObject>>(systemParameter.Value);
+                var protectedValues = string.IsNullOrEmpty(systemParameter?.Value)
+                    ? null
+                    : Newtonsoft.Json.JsonConvert.DeserializeObject<List<SystemParameterProtectedContextValuesObject>>(systemParameter.Value);
 
-                if (protectedValues.Count > 0)
+                if (protectedValues != null && protectedValues.Count > 0)
                 {
                     foreach (var protectedValue in protectedValues)
                     {
