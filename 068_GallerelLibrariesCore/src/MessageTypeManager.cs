@@ -147,27 +147,37 @@ namespace Gallerel.Libraries.Core
         {
             // The loader runs only when no entry exists under the id key. The entry expires five
             // minutes after it is added, however often it is read.
+            var loaded = false;
             var cachedItem = this._cache.GetOrAdd(string.Format(cacheKeyId, messageTypeId), () =>
             {
+                loaded = true;
                 return this.messageTypeContext.SelectById(messageTypeId);
             }, DateTimeOffset.Now.AddMinutes(5));
 
-            // Also caches the object under its name, so a later GetByName returns this same
-            // instance. UpdateCache does nothing when no type was found.
-            UpdateCache(cachedItem, cacheKeyName, cachedItem?.Name ?? "");
+            // When freshly loaded, also caches the object under its name, so a later GetByName
+            // returns this same instance. UpdateCache does nothing when no type was found.
+            if (loaded)
+            {
+                UpdateCache(cachedItem, cacheKeyName, cachedItem?.Name ?? "");
+            }
 
             return cachedItem;
         }
 
         public virtual MessageType GetByName(string name)
         {
+            var loaded = false;
             var cachedItem = this._cache.GetOrAdd(string.Format(cacheKeyName, name), () =>
             {
+                loaded = true;
                 return this.messageTypeContext.SelectByName(name);
             }, DateTimeOffset.Now.AddMinutes(5));
 
-            // Mirrors GetById: the object loaded by name is also cached under its id.
-            UpdateCache(cachedItem, cacheKeyId, $"{cachedItem?.MessageTypeId}");
+            // Mirrors GetById: the object freshly loaded by name is also cached under its id.
+            if (loaded)
+            {
+                UpdateCache(cachedItem, cacheKeyId, $"{cachedItem?.MessageTypeId}");
+            }
 
             return cachedItem;
         }
