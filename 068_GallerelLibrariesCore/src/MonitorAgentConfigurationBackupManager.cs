@@ -65,7 +65,7 @@ namespace Gallerel.Libraries.Core
             // Only a missing version is read from the configuration itself: the bytes are decoded
             // as UTF-8 JSON and a Version property is taken if present. Otherwise Version stays
             // null.
-            if (sourceConfigurationBackup.Version == null)
+            if (sourceConfigurationBackup.Version == null && sourceConfigurationBackup.Configuration != null)
             {
                 // Try to pick it up...
                 var configVersion = JsonConvert.DeserializeObject<ConfigVersion>(Encoding.UTF8.GetString(sourceConfigurationBackup.Configuration));
