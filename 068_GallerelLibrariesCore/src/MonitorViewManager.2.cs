@@ -224,17 +224,19 @@ public class MonitorViewManager : BaseManager
     }
 
     /// <summary>
-    /// ExcludeResource and DeleteResource do not clear the cache, so GetById may return the earlier
-    /// resource set for up to 15 seconds.
+    /// ExcludeResource and DeleteResource clear the cache after the write, so GetById returns the
+    /// current resource set.
     /// </summary>
     public void ExcludeResource(int messageViewId, ResourceExcluded resourceExcluded)
     {
         this._monitorViewsContext.ExcludeResource(messageViewId, resourceExcluded);
+        this.InvalidateCache();
     }
 
     public void DeleteResource(int messageViewId, int resourceId)
     {
         this._monitorViewsContext.DeleteResource(messageViewId, resourceId);
+        this.InvalidateCache();
     }
 
     /// <summary>
