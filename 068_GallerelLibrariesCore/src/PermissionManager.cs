@@ -44,9 +44,9 @@ public class PermissionManager : BaseManager
     /// </summary>
     public List<ModelPermission> GetByRolesAndObjectTypes(List<int> roleIds, List<PermissionObjectTypes> objectTypes)
     {
-        // Role ids and object type numbers join into one comma list in the given order, so roles 3
-        // and 7 with types 1 and 2 give 3,7,1,2, and reordered input makes a separate entry.
-        string cacheKey = $"{string.Join(",", roleIds)},{string.Join(",", objectTypes.Select(x => (int)x))}";
+        // Role ids and object type numbers each join into a comma list in the given order, split by a bar, so roles 3
+        // and 7 with types 1 and 2 give 3,7|1,2, and reordered input makes a separate entry.
+        string cacheKey = $"{string.Join(",", roleIds)}|{string.Join(",", objectTypes.Select(x => (int)x))}";
 
         // The expiry is absolute and fixed when the entry is added, so reads do not extend it.
         return _cache.GetOrAdd(CacheKeyPrefixByRoles + cacheKey,
