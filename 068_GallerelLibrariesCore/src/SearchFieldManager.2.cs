@@ -264,9 +264,10 @@ namespace Gallerel.Libraries.Core
         /// <param name="searchField">The ViewAttribute</param>
         public void Delete(SearchField searchField, Guid correlationId)
         {
-            // The cache is not invalidated here, so GetById and the cached link lists can return
-            // this field for up to 60 seconds after the delete.
+            // The cache is cleared after the delete, so GetById and the cached link lists do not
+            // return this field afterwards.
             this.searchFieldsContext.Delete(searchField, GetGuid(correlationId));
+            this.InvalidateCache();
         }
 
         /// <summary>
@@ -278,8 +279,12 @@ namespace Gallerel.Libraries.Core
         public SearchField Restore(int searchFieldId, Guid correlationId)
         {
             // Loaded with links so that the save below writes the full field back; a missing id
-            // throws, because SelectById returning null is dereferenced on the next line.
+            // returns null.
             var retVal = this.GetByIdWithSearchFieldLinks(searchFieldId);
+            if (retVal == null)
+            {
+                return null;
+            }
             retVal.IsDeleted = false;
             // Save takes the update path because the loaded field has an id, clears the cache and
             // returns a fresh read.
@@ -307,9 +312,12 @@ namespace Gallerel.Libraries.Core
         /// <returns>The search field, if found; otherwise null.</returns>
         public SearchField GetByIdWithSearchFieldLinks(int searchFieldId)
         {
-            // Not cached, but a null result throws on the next line, unlike GetById, which returns
-            // null.
+            // Not cached; a null result is returned as null, like GetById.
             var retVal = this.searchFieldsContext.SelectById(searchFieldId);
+            if (retVal == null)
+            {
+                return null;
+            }
             // The link list comes from the 60-second link cache, so it may lag recent link changes
             // unless InvalidateCache has run.
             retVal.SearchFieldLinks = this.searchFieldLinkContext.GetAllBySearchFieldId(searchFieldId);
