@@ -301,6 +301,7 @@ public class SearchFieldManager(string connectionString, string currentUser, Sea
     public void Delete(SearchField searchField, Guid correlationId)
     {
         searchFieldsContext.Delete(searchField, GetGuid(correlationId));
+        InvalidateCache();
     }
 
     /// <summary>
