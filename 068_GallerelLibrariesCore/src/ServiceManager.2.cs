@@ -272,7 +272,9 @@ namespace Gallerel.Libraries.Core
             {
                 // The custom-values file is compressed inside the retried delegate, so each retry
                 // compresses and sends the data again.
+                var previousName = this.servicesContext.SelectById(service.ServiceId.Value)?.Name;
                 retVal = policy.Execute(() => this.servicesContext.Update((Service)service.CompressNewCustomValuesFileBase64(), GetGuid(correlationId)));
+                _cache.Remove(string.Format(cacheKeyName, previousName));
             }
             else
             {
@@ -330,7 +332,7 @@ namespace Gallerel.Libraries.Core
             // Clear Cache
             _cache.Remove(string.Format(cacheKeyId, service.ServiceId));
             // Both keys are removed because a service can be cached under its id and under its
-            // name; a rename saved earlier leaves any old-name entry until it expires.
+            // name; a rename saved earlier has already removed any old-name entry.
             _cache.Remove(string.Format(cacheKeyName, service.Name));
         }
 
