@@ -198,6 +198,9 @@ public class ServiceManager : BaseManager
     {
         // Auto-create any new tags that don't have IDs yet
         EnsureTagsExist(service, GetGuid(correlationId));
+
+        // Read the stored name first so a rename can drop the entry cached under the previous name.
+        var oldName = service.ServiceId.HasValue ? servicesContext.SelectById(service.ServiceId.Value)?.Name : null;
         
         // Compress any new CustomValues file before saving
         var newService = service.ServiceId.HasValue ? 
@@ -208,6 +211,10 @@ public class ServiceManager : BaseManager
         // was written back, such as a newly assigned id.
         UpdateCache(newService, cacheKeyId, $"{newService.ServiceId}");
         UpdateCache(newService, cacheKeyName, newService.Name);
+        if (oldName is not null && oldName != newService.Name)
+        {
+            _cache.Remove(string.Format(cacheKeyName, oldName));
+        }
         // Runs after every successful write, because the integration and BPM lists may embed this
         // service.
         DropListsShowingServices();
