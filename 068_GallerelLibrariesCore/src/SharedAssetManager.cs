@@ -366,9 +366,10 @@ public partial class SharedAssetManager : BaseManager, ISharedAssetManager
     /// </summary>
     private async Task CheckUniqueness(string name)
     {
-        // Uses the name as search text and asks for page 1 of size 1, so only the first search
-        // result is compared.
-        var (existing, _) = await _repository.GetAll(name, null, 1, 1);
+        // Uses the name as search text, reads the total match count, then fetches every search
+        // result so each one is compared.
+        var (_, totalCount) = await _repository.GetAll(name, null, 1, 1);
+        var (existing, _) = await _repository.GetAll(name, null, 1, Math.Max(totalCount, 1));
         // Matching ignores case, so "Logo" conflicts with an existing "logo".
         var match = existing.FirstOrDefault(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase));
         if (match != null)
