@@ -293,6 +293,8 @@ namespace Gallerel.Libraries.Core
 			if (TryHandleDeploymentKeyword(trimmed, model, blockStack, parentBoundaryAlias: null))
 				return;
 
+			var depth = blockStack.Count;
+
 			var assignmentMatch = AssignmentRegex.Match(trimmed);
 			if (assignmentMatch.Success)
 			{
@@ -303,6 +305,11 @@ namespace Gallerel.Libraries.Core
 				TryHandleAssignment(varName, keyword, remainder, model, blockStack, parentBoundaryAlias: null,
 					lines, lineIndex, ref pendingSoftwareSystemAlias);
 			}
+
+			// A block that no handler opened still gets its own frame, so its closing brace
+			// pops only that frame.
+			if (blockStack.Count == depth && trimmed.Contains('{'))
+				blockStack.Push(new BlockFrame { State = ParserState.Model });
 		}
 
 		/// <summary>Handles content inside a <c>softwareSystem name { }</c> block (sub-element declarations).</summary>
@@ -319,6 +326,9 @@ namespace Gallerel.Libraries.Core
 			if (TryHandleRelationship(trimmed, model))
 				return;
 
+			var enclosing = blockStack.Peek();
+			var depth = blockStack.Count;
+
 			var assignmentMatch = AssignmentRegex.Match(trimmed);
 			if (assignmentMatch.Success)
 			{
@@ -329,6 +339,11 @@ namespace Gallerel.Libraries.Core
 				TryHandleAssignment(varName, keyword, remainder, model, blockStack, parentBoundaryAlias: ssAlias,
 					lines, lineIndex, ref pendingSoftwareSystemAlias);
 			}
+
+			// A block that no handler opened, such as a container or component with a body, gets
+			// a frame in the enclosing scope, so its closing brace pops only that frame.
+			if (blockStack.Count == depth && trimmed.Contains('{'))
+				blockStack.Push(new BlockFrame { State = enclosing.State, Alias = enclosing.Alias });
 		}
 
 		/// <summary>
@@ -744,7 +759,13 @@ namespace Gallerel.Libraries.Core
 		private static void TryHandleViewsContent(string trimmed, Stack<BlockFrame> blockStack, List<C4DiagramType> viewTypes)
 		{
 			var viewMatch = ViewDirectiveRegex.Match(trimmed);
-			if (!viewMatch.Success) return;
+			if (!viewMatch.Success)
+			{
+				// Other blocks in the views section, such as styles, are skipped the same way.
+				if (trimmed.Contains('{'))
+					blockStack.Push(new BlockFrame { State = ParserState.ViewDefinition });
+				return;
+			}
 
 			var viewKeyword = viewMatch.Groups[1].Value;
 			// Matching is case-insensitive, so every keyword the regex accepts maps to a type
