@@ -180,6 +180,10 @@ public class StylesheetManager : BaseManager
     {
         //Get
         var stylesheet = GetById(key);
+        if (stylesheet == null)
+        {
+            return null;
+        }
         //Update
         stylesheet.IsDeleted = false;
         // The stylesheet came from the database with its id set, so Save takes the Update path and
