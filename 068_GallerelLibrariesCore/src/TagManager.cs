@@ -394,9 +394,9 @@ public class TagManager : BaseManager
     /// <returns>False when the item already has the tag; otherwise true.</returns>
     public virtual bool AddToItem(int itemId, ConfigItemTypes itemType, int tagId, Guid correlationId)
     {
-        // HasTag also counts deleted tags and soft-deleted links, so an item whose link to this
-        // tag was soft-deleted returns false here and no new link is written.
-        if (this.HasTag(itemId, itemType, tagId))
+        // Only active links count here, so an item whose link to this tag was soft-deleted gets
+        // the link written again.
+        if (this.GetByItem(itemId, itemType).Any(tag => tag.TagId == tagId))
         {
             return false;
         }
@@ -417,8 +417,8 @@ public class TagManager : BaseManager
     /// <returns>False when the item does not have the tag; otherwise true.</returns>
     public virtual bool RemoveFromItem(int itemId, ConfigItemTypes itemType, int tagId, Guid correlationId)
     {
-        // Uses the same broad check, so a soft-deleted link still counts as present and the remove
-        // call is made for it.
+        // Uses HasTag, which counts deleted links, so a soft-deleted link still counts as present
+        // and the remove call is made for it.
         if (!this.HasTag(itemId, itemType, tagId))
         {
             return false;
