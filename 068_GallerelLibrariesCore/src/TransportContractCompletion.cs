@@ -115,7 +115,7 @@ public static class TransportContractCompletion
         }
 
         // The stored contract with the same name.
-        TransportContract? existing = contracts.FirstOrDefault(contract => contract.TransportContractId.HasValue && SameName(contract.Name, name));
+        TransportContract? existing = contracts.FirstOrDefault(contract => contract.TransportContractId.HasValue && SameName(contract.Name, name.Length > 256 ? name[..256] : name));
 
         // Only what is missing is added.
         if (existing != null)
