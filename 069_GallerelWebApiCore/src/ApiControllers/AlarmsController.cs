@@ -85,7 +85,7 @@ namespace Gallerel.WebAPICore.ApiControllers
         var totalNumberOfAlarms = _alarmManager.CountAll(includeDeleted, filter, onlyDefaults, monitorViewId);
         // The unfiltered count ignores the text filter and also the monitorViewId filter. The
         // client can compare it with the filtered total.
-        var unfilteredCount = UnfilteredCount(includeDeleted, filter, onlyDefaults, totalNumberOfAlarms);
+        var unfilteredCount = UnfilteredCount(includeDeleted, filter, onlyDefaults, monitorViewId.HasValue ? _alarmManager.CountAll(includeDeleted, null, onlyDefaults, null) : totalNumberOfAlarms);
 
         // The page is fetched only when the pagination helper accepts the total, size and page.
         // Otherwise the response carries an empty item list but still reports the real total.
