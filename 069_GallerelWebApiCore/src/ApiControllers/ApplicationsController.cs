@@ -306,7 +306,7 @@ public class ApplicationsController : ControllerBase
 
             var collection = ApiCollectionHelper.GetOkApiCollection(
                 httpContext: this.HttpContext,
-                item: ActionStatus.Failed.ToString(),
+                item: ActionStatus.Success.ToString(),
                 pagination: default,
                 headers: default);
 
