@@ -1154,6 +1154,9 @@ public class ArticlesController : ControllerBase
 	{
 		try
 		{
+			var readDenied = this.ForbidUnlessArticleReader(null, null);
+			if (readDenied != null) return readDenied;
+
 			var article = this._articleManager.GetById(id);
 
 			if (article == null || article.ParentId.HasValue || article.DocumentType != ArticleDocumentType.DocumentProfile)
