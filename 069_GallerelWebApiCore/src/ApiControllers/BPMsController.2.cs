@@ -433,6 +433,13 @@ namespace Gallerel.WebApiCore.ApiControllers
 				// name and id leaves the instance returned by the manager untouched.
 				var BPM = JsonConvert.DeserializeObject<BPM>(JsonConvert.SerializeObject(this._bpmManager.GetById(id)));
 
+				if (BPM == null)
+				{
+					var errorCollection = ApiCollectionHelper.GetApiCollection(404, $"The provided BPM id '{id}' does not match with any of the existing BPMs.");
+
+					return NotFound(errorCollection);
+				}
+
 				BPM.Name = data.Name;
 				// With the id cleared and the new name set, Save receives the copy without an id,
 				// as in Add, and not as an edit of the source.
@@ -632,6 +639,13 @@ namespace Gallerel.WebApiCore.ApiControllers
 				if (id != null)
 				{
 					var BPM = this._bpmManager.GetById(id.Value);
+
+					if (BPM == null)
+					{
+						var errorCollection = ApiCollectionHelper.GetApiCollection(404, $"The provided BPM id '{id}' does not match with any of the existing BPMs.");
+
+						return NotFound(errorCollection);
+					}
 
 					// With an id, the BPM's own current name counts as available, so an edit form
 					// can keep its name. Any other name must be unused.
