@@ -161,7 +161,9 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                     // When no filter is active, this returns the total just computed. Otherwise it
                     // runs a second count that ignores the filters.
-                    numberOfPossibleBPMsToDisplay = UnfilteredCount(
+                    numberOfPossibleBPMsToDisplay = tagIdsList != null && tagIdsList.Count > 0
+                        ? _bpmManager.CountAll(includeDeletedValue, "", null, null, null, null, null)
+                        : UnfilteredCount(
                         includeDeletedValue,
                         filter,
                         domainIdsList,
