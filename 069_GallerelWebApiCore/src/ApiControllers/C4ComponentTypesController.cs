@@ -453,6 +453,23 @@ public class C4ComponentTypesController(
                 return NotFound(notFound);
             }
 
+            // Same rule as Add: a name that is null, empty or only whitespace returns 400.
+            if (string.IsNullOrWhiteSpace(data.Name))
+            {
+                var nameRequiredCollection = ApiCollectionHelper.GetApiCollection(
+                    StatusCodes.Status400BadRequest,
+                    "Name is required");
+
+                _logger.LogWarning(
+                    "Uri: '{C4ComponentTypes_Edit_RequestUri}', Validation failed: missing Name for TypeId={C4ComponentType_TypeId}. IconSource={C4ComponentType_IconSource}, IconReference='{C4ComponentType_IconReference}'.",
+                    HttpContext.GetRequestUriString(),
+                    id,
+                    data.IconSource,
+                    data.IconReference);
+
+                return BadRequest(nameRequiredCollection);
+            }
+
             // Same rule as Add: zero or any positive sort order is accepted and negatives return
             // 400.
             if (data.SortOrder < 0)
