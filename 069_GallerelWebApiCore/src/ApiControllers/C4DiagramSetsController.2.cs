@@ -860,6 +860,7 @@ public class C4DiagramSetsController : ControllerBase
     {
         try
         {
+            var entriesAdded = 0;
             var (errorResult, diagramSet) = await GetC4DiagramSetForRequestAsync(id, includeRestricted);
 
             if (errorResult != null)
@@ -904,6 +905,7 @@ public class C4DiagramSetsController : ControllerBase
 
                         using var entryStream = entry.Open();
                         await entryStream.WriteAsync(contentBytes);
+                        entriesAdded++;
                     }
                     catch (Exception exception)
                     {
@@ -916,6 +918,21 @@ public class C4DiagramSetsController : ControllerBase
                             id);
                     }
                 }
+            }
+
+            if (entriesAdded == 0)
+            {
+                _logger.LogError(
+                    "{Format} export produced no entries for set {SetId}. All {DiagramCount} diagram(s) failed to export.",
+                    formatLabel,
+                    id,
+                    setDiagrams.Count);
+
+                var exportError = ApiCollectionHelper.GetApiCollection(
+                    500,
+                    $"All {setDiagrams.Count} diagram(s) failed {formatLabel} export.");
+
+                return StatusCode(500, exportError);
             }
 
             memoryStream.Seek(0, SeekOrigin.Begin);
@@ -1050,6 +1067,17 @@ public class C4DiagramSetsController : ControllerBase
 
             if (errorResult != null)
                 return errorResult;
+
+            foreach (var diagramId in request.DiagramIds)
+            {
+                var diagram = await _diagramRepository.GetByIdAsync(diagramId);
+
+                if (diagram == null || diagram.C4DiagramSetId != id)
+                {
+                    var notInSetError = ApiCollectionHelper.GetApiCollection(400, $"Diagram '{diagramId}' does not belong to C4 diagram set '{id}'.");
+                    return BadRequest(notInSetError);
+                }
+            }
 
             var aggregated = new C4DiagramSetSyncLinksResult();
 
