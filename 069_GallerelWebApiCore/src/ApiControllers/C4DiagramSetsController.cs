@@ -1501,16 +1501,12 @@ public class C4DiagramSetsController : ControllerBase
     }
 
     /// <summary>
-    /// Loads one page of up to 10000 diagrams across all sets, ordered by name, then keeps this
-    /// set's diagrams in memory. A null filter keeps every state. The name order carries through to
-    /// the order of ZIP entries.
+    /// Loads this set's diagrams, ordered by name, then applies the state filter in memory. A null
+    /// filter keeps every state. The name order carries through to the order of ZIP entries.
     /// </summary>
     private async Task<List<C4DiagramModel>> GetFilteredSetDiagramsAsync(int setId, HashSet<C4DiagramState> stateFilter)
     {
-        var allDiagrams = await _diagramRepository.GetAllAsync(
-            numberOfItems: 10000,
-            page: 1,
-            orderBy: "Name");
+        var allDiagrams = await _diagramRepository.GetAllAsync(orderBy: "Name", c4DiagramSetId: setId);
 
         var setDiagrams = allDiagrams
             .Where(d => d.C4DiagramSetId == setId)
