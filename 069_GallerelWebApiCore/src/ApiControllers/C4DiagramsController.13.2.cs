@@ -397,7 +397,7 @@ public partial class C4DiagramsController : ControllerBase
         Name = draft.Name,
         DiagramType = (int)draft.DiagramType,
         RedirectUrl = $"/Repository/C4DiagramSets/{draft.C4DiagramSetId}/Diagrams/{draft.C4DiagramId}/design",
-        PlaceholderCreated = false
+        PlaceholderCreated = useColdStartSeed
       };
 
       var apiCollection = ApiCollectionHelper.GetOkApiCollection(this.HttpContext, result);
