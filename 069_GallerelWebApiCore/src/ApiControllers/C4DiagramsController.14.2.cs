@@ -164,24 +164,41 @@ public partial class C4DiagramsController : ControllerBase
                 WebSite = source.WebSite
             };
 
-            // Step 1: Insert the root diagram to get a new ID.
-            var inserted = await _c4repository.InsertAsync(model, sequentialGuid);
-            // Every child row below needs this new ID as its C4DiagramId, so the root must be
-            // inserted first.
-            int clonedDiagramId = inserted.C4DiagramId;
+            int clonedDiagramId;
 
-            // Steps 2-4: Insert children within a transaction.
+            // Steps 1-4: Insert the root diagram and its children within a transaction.
             using (var tx = new System.Transactions.TransactionScope(
                 System.Transactions.TransactionScopeOption.Required,
                 System.Transactions.TransactionScopeAsyncFlowOption.Enabled))
             {
+                // Step 1: Insert the root diagram to get a new ID.
+                var inserted = await _c4repository.InsertAsync(model, sequentialGuid);
+                // Every child row below needs this new ID as its C4DiagramId, so the root must be
+                // inserted first.
+                clonedDiagramId = inserted.C4DiagramId;
+
                 // Step 2: Clone boundaries and build old-ID → new-ID mapping.
                 var boundaryIdMap = new Dictionary<int, int>();
 
                 // A boundary's parent is remapped only if that parent was already inserted earlier
-                // in this loop. Enumeration order therefore decides which parent links point into
-                // the clone.
-                foreach (var boundary in source.Boundaries)
+                // in this loop. Boundaries are therefore enumerated parents first, so parent links
+                // within the diagram point into the clone.
+                var boundariesById = source.Boundaries.ToDictionary(b => b.C4DiagramBoundaryId);
+
+                int BoundaryDepth(int? startParentId)
+                {
+                    var depth = 0;
+                    var nextParentId = startParentId;
+                    while (nextParentId.HasValue && depth < boundariesById.Count &&
+                        boundariesById.TryGetValue(nextParentId.Value, out var parentBoundary))
+                    {
+                        depth++;
+                        nextParentId = parentBoundary.ParentC4DiagramBoundaryId;
+                    }
+                    return depth;
+                }
+
+                foreach (var boundary in source.Boundaries.OrderBy(b => BoundaryDepth(b.ParentC4DiagramBoundaryId)).ToList())
                 {
                     int oldBoundaryId = boundary.C4DiagramBoundaryId;
 
