@@ -232,7 +232,21 @@ public partial class C4DiagramsController : ControllerBase
                 // Maps each source boundary ID to its new ID. Boundary parents, node boundaries
                 // and the link copy all use it to re-point their references.
                 var boundaryIdMap = new Dictionary<int, int>();
-                foreach (var boundary in source.Boundaries)
+                // Boundaries are written parents first, so each parent's new ID is in the map
+                // before any of its children is inserted.
+                var boundaryParents = source.Boundaries.ToDictionary(b => b.C4DiagramBoundaryId, b => b.ParentC4DiagramBoundaryId);
+                int BoundaryDepth(int? parentId)
+                {
+                    var depth = 0;
+                    var seen = new HashSet<int>();
+                    while (parentId.HasValue && seen.Add(parentId.Value) && boundaryParents.TryGetValue(parentId.Value, out var next))
+                    {
+                        depth++;
+                        parentId = next;
+                    }
+                    return depth;
+                }
+                foreach (var boundary in source.Boundaries.OrderBy(b => BoundaryDepth(b.ParentC4DiagramBoundaryId)))
                 {
                     var oldBoundaryId = boundary.C4DiagramBoundaryId;
                     // ParentC4DiagramBoundaryId starts as the source's value and is replaced just
@@ -268,9 +282,8 @@ public partial class C4DiagramsController : ControllerBase
                     }
 
                     var newBoundaryId = await _boundaryRepository.InsertAsync(insert, (Guid)eventId).ConfigureAwait(false);
-                    // Recorded only after the insert, so only boundaries later in
-                    // source.Boundaries can find this one as their parent. A child listed before
-                    // its parent keeps the source's parent ID.
+                    // Recorded only after the insert, so only boundaries written later can find
+                    // this one as their parent; the parents-first order guarantees children come later.
                     boundaryIdMap[oldBoundaryId] = newBoundaryId;
                 }
 
