@@ -78,9 +78,14 @@ namespace Gallerel.WebApiCore.ApiControllers
                     data.C4ComponentTypeId = null;
                 }
 
-                // A boundary id that is not in this diagram does not return 404 here; the request
-                // goes on with both rule checks and the save.
+                // A boundary id that is not in this diagram returns 404 before any rule check or
+                // save.
                 var existingBoundary = diagram.Boundaries.FirstOrDefault(b => b.C4DiagramBoundaryId == boundaryId);
+                if (existingBoundary is null)
+                {
+                    return NotFound();
+                }
+
                 if (existingBoundary is not null)
                 {
                     // The subject flag always comes from the stored boundary, so the subject rule
@@ -89,8 +94,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 }
 
                 bool typeChanged;
-                // Starts true so that, when no stored boundary is found, the general rule check
-                // still runs.
+                // Starts true so that a changed binding always runs the general rule check.
                 var domainChanged = true;
                 string boundaryError;
 
@@ -109,8 +113,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                                   || existingBinding.EntityId != patchedBinding.EntityId;
                 }
 
-                // The stored boundary cannot be null here, because a missing one sets typeChanged
-                // to true.
+                // A missing stored boundary has already returned 404 above.
                 if (!typeChanged)
                 {
                     // With the binding unchanged, the general rule check runs only if the boundary
