@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using LazyCache;
@@ -334,10 +335,18 @@ namespace Gallerel.WebApiCore.ApiControllers
 
             try
             {
-                // Only the diagram's existence is checked here. linkId goes to the repository
-                // without this code checking that the link belongs to diagram id.
+                // The diagram must exist and linkId must be one of that diagram's links before it
+                // goes to the repository.
                 var diagram = await ResolveDiagramAsync(id);
                 if (diagram == null) return DiagramNotFound(id);
+
+                var diagramLinks = await _c4repository.GetLinksForDiagramAsync(id);
+                if (!diagramLinks.Any(l => l.C4DiagramLinkId == linkId))
+                {
+                    return NotFound(ApiCollectionHelper.GetApiCollection(
+                        StatusCodes.Status404NotFound,
+                        "The link " + linkId + " was not found on C4 diagram " + id + "."));
+                }
 
                 await _c4repository.DeleteLinkAsync(linkId, correlationId);
 
