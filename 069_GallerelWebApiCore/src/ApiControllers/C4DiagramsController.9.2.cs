@@ -103,6 +103,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 {
                     SourceC4DiagramId = id,
                     SourceC4DiagramNodeId = currentLink.SourceC4DiagramNodeId,
+                    SourceC4DiagramBoundaryId = currentLink.SourceC4DiagramBoundaryId,
                     TargetC4DiagramId = data.NewTargetDiagramId,
                     LinkType = data.NewLinkType ?? currentLink.LinkType,
                     IsAutoCreated = false,
@@ -216,16 +217,17 @@ namespace Gallerel.WebApiCore.ApiControllers
                 {
                     C4DiagramModel targetDiagram = null;
 
-                    // A failure to load the target is swallowed on purpose. targetDiagram stays
-                    // null and ClassifyLink treats the link as Invalid, so links to deleted
-                    // diagrams are the ones this endpoint removes.
+                    // A failure to load the target skips the link and leaves it in place. A missing
+                    // target leaves targetDiagram null and ClassifyLink treats the link as Invalid,
+                    // so links to deleted diagrams are the ones this endpoint removes.
                     try
                     {
                         targetDiagram = await _c4repository.GetByIdAsync(link.TargetC4DiagramId);
                     }
                     catch
                     {
-                        // Target missing → classification returns Invalid
+                        // Target could not be loaded → keep the link
+                        continue;
                     }
 
                     // Only Invalid links are deleted. Any other status returned by ClassifyLink
