@@ -169,7 +169,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // node equals null, so the boundary always ends with the "does not contain"
                     // warning, yet CanGenerate stays true.
                     var candidateNodes = boundaryNodes
-                        .Where(node => MapRepositoryEntityTypeToScopeEntityType(node.RepositoryEntityType, useContractsEnabled) == requiredScopeEntityType)
+                        .Where(node => requiredScopeEntityType.HasValue && MapRepositoryEntityTypeToScopeEntityType(node.RepositoryEntityType, useContractsEnabled) == requiredScopeEntityType)
                         .GroupBy(node => node.RepositoryEntityId)
                         .Select(group => group.First())
                         .ToList();
@@ -328,7 +328,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // Actors are matched by alias, ignoring case, and by placement: the same alias
                 // inside and outside the subject boundary gives two separate nodes.
                 var fallbackActor = seedNodes.FirstOrDefault(n =>
-                    string.Equals(n.Alias, sourceNode.Alias, StringComparison.OrdinalIgnoreCase)
+                    string.Equals(n.Alias, SanitizeToken($"{sourceNode.Alias ?? sourceNode.DisplayName ?? $"node_{sourceNode.C4DiagramNodeId}"}"), StringComparison.OrdinalIgnoreCase)
                     && n.C4DiagramBoundaryId == (isInsideBoundary ? subjectBoundaryId : (int?)null));
 
                 if (fallbackActor is not null)
