@@ -276,6 +276,7 @@ public partial class C4DiagramsController
 
 			List<C4DiagramNodeModel> seededNodes;
 			List<C4DiagramConnectorModel> seedConnectors;
+			var placeholderCreated = true;
 
 			// Component seeding needs both a component subject and a node focus that still exists
 			// in the source diagram; a boundary focus or a missing node falls back to placeholder
@@ -286,6 +287,7 @@ public partial class C4DiagramsController
 				if (source != null)
 				{
 					(seededNodes, seedConnectors) = await SeedComponentDraftAsync(sourceDiagram, source, componentSubject, createdDiagramId, subjectBoundaryId, scopeEntityLabel, correlationId);
+					placeholderCreated = false;
 				}
 				else
 				{
@@ -313,7 +315,7 @@ public partial class C4DiagramsController
 				Name = createdDiagram.Name,
 				DiagramType = (int)createdDiagram.DiagramType,
 				RedirectUrl = $"/Repository/C4DiagramSets/{createdDiagram.C4DiagramSetId}/Diagrams/{createdDiagramId}/design",
-				PlaceholderCreated = false
+				PlaceholderCreated = placeholderCreated
 			};
 
 			// Reached only after all inserts succeed; an exception before this leaves the scope
