@@ -117,7 +117,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // The count is taken before the page is fetched because pagination validation
                     // depends on it.
                     numberOfCategories = _categoryManager.CountAll(filter, monitorAgentIds);
-                    unfilteredCount = UnfilteredCount(true, filter, numberOfCategories);
+                    unfilteredCount = string.IsNullOrWhiteSpace(monitorAgentIds) ? UnfilteredCount(true, filter, numberOfCategories) : _categoryManager.CountAll(null, "");
 
                     // Items are fetched only when the page/size combination passes validation.
                     // Otherwise data stays empty, but the total count is still reported in the
@@ -130,7 +130,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 else
                 {
                     numberOfCategories = _categoryManager.CountAllActive(filter, monitorAgentIds);
-                    unfilteredCount = UnfilteredCount(false, filter, numberOfCategories);
+                    unfilteredCount = string.IsNullOrWhiteSpace(monitorAgentIds) ? UnfilteredCount(false, filter, numberOfCategories) : _categoryManager.CountAllActive(null, "");
 
                     if (ValidationHelper.ValidPaginationGetAll(numberOfCategories, numberOfItems, page))
                     {
