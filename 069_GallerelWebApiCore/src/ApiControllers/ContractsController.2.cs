@@ -331,13 +331,13 @@ namespace Gallerel.WebApiCore.ApiControllers
 						i.Contracts.Any(c => c.ContractId == contractId) &&
 						i.Services.Any(s => s.ServiceId == serviceId));
 
-					// Where never yields null, so this check always passes and an empty match set
-					// reaches the count test below.
-					if (foundIntegrations != null)
+					// Where never yields null; an empty match set skips the count test below and
+					// leaves the result false.
+					if (foundIntegrations != null && foundIntegrations.Any())
 					{
-						// False only when exactly one integration links this contract and service
-						// and that integration is the caller's own; no match at all, or any other
-						// integration, gives true.
+						// False when exactly one integration links this contract and service
+						// and that integration is the caller's own; any other integration gives
+						// true.
 						if (foundIntegrations.Count() == 1 && foundIntegrations.FirstOrDefault(i => i.IntegrationId == integrationId) != null)
 						{
 							isRelatedInOtherIntegrations = false;
@@ -388,6 +388,13 @@ namespace Gallerel.WebApiCore.ApiControllers
 				var errors = ValidationHelper.ValidateItem(data);
 
 				var contract = this._contractManager.GetById(id);
+
+				if (contract == null)
+				{
+					var apiCollectionNotFound = Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found. The specified Contract with id '{id}' did not match any of the existing Contracts.", null);
+
+					return this.NotFound(apiCollectionNotFound);
+				}
 
 				// Check so that name is unique
 				bool isNameAvailable;
