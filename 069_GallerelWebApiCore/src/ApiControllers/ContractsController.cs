@@ -405,7 +405,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // service; the two links are checked separately, not as one pair record.
                     var existingIds = hasContracts.Where(i => i.Contracts.Any(c => c.ContractId == contractId) && i.Services.Any(s => s.ServiceId == serviceId));
 
-                    if (existingIds != null)
+                    if (existingIds != null && existingIds.Count() > 0)
                     {
                         // A single match that is the caller's own integration is not a clash.
                         // Example: integration 7 alone links contract 3 and service 9, so asking
@@ -475,6 +475,12 @@ namespace Gallerel.WebApiCore.ApiControllers
                 bool isNameAvaliable;
                 // The stored contract supplies the current name for the comparison below.
                 var existingContract = _contractManager.GetById(id);
+                if (existingContract == null)
+                {
+                    // Not found.
+                    ApiCollection collectionForNotFound = ApiCollectionHelper.GetApiCollection(404, $"Not Found. The specified Contract with id '{id}' did not match any of the existing Contracts.");
+                    return NotFound(collectionForNotFound);
+                }
 
                 // The compare ignores case, so keeping the contract's own name, even with new
                 // casing such as 'Billing' to 'BILLING', counts as available without asking the
