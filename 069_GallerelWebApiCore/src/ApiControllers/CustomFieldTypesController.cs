@@ -165,9 +165,9 @@ public class CustomFieldTypesController : ControllerBase
                 var pluginCurrentlyInstalled = plugins.Where(p => p.PluginGUID == customFielType.PluginGUID).FirstOrDefault();
 
                 // If no loaded plugin has a PluginGUID matching this type, FirstOrDefault gives
-                // null, so this call throws and the request ends up in the catch block as a 500
-                // rather than a 404.
-                foreach (var v in pluginCurrentlyInstalled.DefaultCustomValues(customFielType.Settings)) values.Add(new CustomValue { Value = v.Value, Description = v.Description, WebSite = v.WebSite });
+                // null, so no default values are added and the list stays empty.
+                if (pluginCurrentlyInstalled != null)
+                    foreach (var v in pluginCurrentlyInstalled.DefaultCustomValues(customFielType.Settings)) values.Add(new CustomValue { Value = v.Value, Description = v.Description, WebSite = v.WebSite });
             }
 
             // The values are not paged, so the pagination carries the full count with -1 for page
