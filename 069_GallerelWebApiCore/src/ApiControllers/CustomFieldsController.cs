@@ -163,7 +163,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 			// and is logged with the request URI.
 			try
 			{
-				// includeDeleted lets a caller read a deleted field by id; Edit, Restore and the
+				// includeDeleted lets a caller read a deleted field by id; Edit and the
 				// value endpoints look fields up with deleted items excluded.
 				var customField = _customFieldManager.GetById(id, basicModel, includeDeleted);
 
@@ -346,6 +346,13 @@ namespace Gallerel.WebApiCore.ApiControllers
 			var actioner = SequentialGuid.NewSequentialGuid();
 			// The lookup excludes deleted fields.
 			var customField = _customFieldManager.GetById(id, false, false);
+
+			if (customField == null)
+			{
+				var resultFail = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found. The provided Custom Field id '{id}' does not match with any of the existing Custom Fields");
+				return NotFound(resultFail);
+			}
+
 			_customFieldManager.Delete(customField, actioner);
 
 			// The body is the DELETED status name as text.
@@ -370,9 +377,9 @@ namespace Gallerel.WebApiCore.ApiControllers
 		{
 			try
 			{
-				// The field is looked up with deleted items excluded before being handed to
+				// The field is looked up with deleted items included before being handed to
 				// Restore.
-				var customField = _customFieldManager.GetById(id, false, false);
+				var customField = _customFieldManager.GetById(id, false, true);
 				_customFieldManager.Restore(customField, SequentialGuid.NewSequentialGuid());
 				// The body is the RESTORED status name as text.
 				var result = ApiCollectionHelper.GetOkApiCollection(HttpContext, ActionStatus.RESTORED.ToString());
