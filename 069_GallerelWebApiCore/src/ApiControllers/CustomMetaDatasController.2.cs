@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 using Gallerel;
@@ -226,7 +227,7 @@ public class CustomMetaDatasController : ControllerBase
 
                 // This block must run after GetUses. It changes the filter objects in place, and
                 // GetUses needs their original values.
-                if (repositoryTypes != CustomMetaDataRepositoryTypes.All || !string.IsNullOrEmpty(filter))
+                if (repositoryTypes != CustomMetaDataRepositoryTypes.All || !string.IsNullOrEmpty(filter) || customMetaDataFilters?.Any() == true)
                 {
                     // Every filter value is blanked, and filters without an option become Exists.
                     // The second count then asks only whether the metadata is present, not which
@@ -887,6 +888,17 @@ public class CustomMetaDatasController : ControllerBase
 				return validation;
 			}
 
+			var principal = this._permissionsService.GetCurrentUserActivePermissions(this._scopedSettings.Settings.CurrentUser);
+			var featureFlags = this.GetFeatureFlags(HttpContext.RequestServices.GetRequiredService<ProductKeyService>(), HttpContext.RequestServices.GetRequiredService<SystemParameterManager>(), HttpContext.RequestServices.GetRequiredService<IAppCache>());
+
+			if ((CustomMetaDataRepositoryTypePermissions.PermittedToEdit(principal, this._userService.CurrentUserIsAdministrator(), featureFlags.useContracts, featureFlags.bpmIsEnabled, featureFlags.mapifyIsEnabled) & repositoryType) == CustomMetaDataRepositoryTypes.None)
+			{
+				return this.Unauthorized(ApiCollectionHelper.GetApiCollection(StatusCodes.Status401Unauthorized, "Unauthorized", new List<Error>
+				{
+					new() { Title = "Unauthorized", Message = $"Missing modify permission for repository type '{repositoryType}'" }
+				}));
+			}
+
 			// A missing body is saved as an empty list, not rejected.
 			data ??= [];
 
@@ -947,6 +959,13 @@ public class CustomMetaDatasController : ControllerBase
             }
 
             var customMetaData = this._customMetaDataManager.GetById(CustomMetadataId, false, false);
+
+            if (customMetaData == null)
+            {
+                var notFound = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found. The provided Custom Metadata id '{id}' does not match with any of the existing Custom Metadata.");
+
+                return this.NotFound(notFound);
+            }
 
             // Only the three selectable types accept values. Any other type is rejected before the
             // value is stored.
