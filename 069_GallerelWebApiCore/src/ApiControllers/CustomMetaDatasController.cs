@@ -288,8 +288,9 @@ namespace Gallerel.WebApiCore.ApiControllers
                     numberOfItemsUnfiltered = numberOfItemsFilter;
 
                     // A second count is needed when the types ended up narrower than All, whether
-                    // by the request or by the permission loop, or when a name filter was given.
-                    if (repositoryTypes != CustomMetaDataRepositoryTypes.All || !string.IsNullOrEmpty(filter))
+                    // by the request or by the permission loop, or when a name filter or Custom
+                    // MetaData filters were given.
+                    if (repositoryTypes != CustomMetaDataRepositoryTypes.All || !string.IsNullOrEmpty(filter) || customMetaDataFilters?.Count > 0)
                     {
                         // This must run after the page query above because it changes the same
                         // filter objects in place. Each value is cleared, and any filter with no
@@ -774,7 +775,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // new correlation id.
                 this._customMetaDataManager.Restore(deletedCustomMetaData, correlationId);
 
-                ApiCollection apiCollection = ApiCollectionHelper.GetOkApiCollection(this.HttpContext, $"{ActionStatus.Failure}");
+                ApiCollection apiCollection = ApiCollectionHelper.GetOkApiCollection(this.HttpContext, $"{ActionStatus.Success}");
                 return this.Ok(apiCollection);
             }
             catch (Exception ex)
@@ -845,7 +846,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         {
             // For each id, the lambda loads the field and restores it with the correlation id that
             // RunBatch supplies.
-            return this.RunBatch(request, "Custom Metadata", this._logger, ActionStatus.Failure,
+            return this.RunBatch(request, "Custom Metadata", this._logger, ActionStatus.Success,
                 (id, correlationId) => this._customMetaDataManager.Restore(this._customMetaDataManager.GetById(id), correlationId),
                 null, "RestoreBatch");
         }
