@@ -368,10 +368,16 @@ namespace Gallerel.WebApiCore.ApiControllers
 				// whatever the id is.
 				var copyFrom = _displayFieldConfigurationManager.GetById(id);
 
+				if (copyFrom == null)
+				{
+					var notFoundCollection = ApiCollectionHelper.GetApiCollection(404, $"Not Found, The provided Display Field Configuration id '{id}' does not match with any of the existing Display Field Configurations.");
+
+					return NotFound(notFoundCollection);
+				}
+
 				// Deep copy via a JSON round trip, so renaming the copy and clearing its id never
-				// touches the loaded source. If the id matches nothing, copyFrom is null and the
-				// copy is null too; the Name assignment below then throws, and the request ends in
-				// the 500 branch rather than a 404.
+				// touches the loaded source. An id that matches nothing has already returned 404
+				// above.
 				var displayFieldConfiguration = JsonConvert.DeserializeObject<DisplayFieldConfiguration>(JsonConvert.SerializeObject(copyFrom));
 
 				displayFieldConfiguration.Name = itemName.Name;
