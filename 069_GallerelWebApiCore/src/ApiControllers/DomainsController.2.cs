@@ -114,7 +114,9 @@ public class DomainsController : ControllerBase
                     numberOfItemsAll = _domainManager.CountAll(finalIncludeDeleted, filter, bpmIdsList, customMetaDataFilterCollection, componentTypeCategory, componentTypeId);
                     // The unfiltered count is computed from the same inputs and returned as a
                     // response header, not in the collection body.
-                    unfilteredNumber = UnfilteredCount(finalIncludeDeleted, filter, bpmIdsList, customMetaDataFilterCollection, numberOfItemsAll);
+                    unfilteredNumber = componentTypeCategory == null && componentTypeId == null
+                        ? UnfilteredCount(finalIncludeDeleted, filter, bpmIdsList, customMetaDataFilterCollection, numberOfItemsAll)
+                        : _domainManager.CountAll(finalIncludeDeleted, "", null, null, null, null);
 
                     // The page is fetched only when the page number and size fit the total.
                     // Otherwise the response still carries the totals and pagination, with an
@@ -357,7 +359,16 @@ public class DomainsController : ControllerBase
 
             // A serialize and deserialize round trip gives a separate copy of the source domain.
             // Changes below then do not touch the object returned by GetById.
-            var duplicatedDomain = JsonConvert.DeserializeObject<Domain>(JsonConvert.SerializeObject(_domainManager.GetById(id)));
+            var sourceDomain = _domainManager.GetById(id);
+
+            if (sourceDomain is null)
+            {
+                var id404ApiCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found. The provided Domain id '{id}' does not match with any of the existing Domains.");
+
+                return NotFound(id404ApiCollection);
+            }
+
+            var duplicatedDomain = JsonConvert.DeserializeObject<Domain>(JsonConvert.SerializeObject(sourceDomain));
             duplicatedDomain.Name = data.Name;
             // The id is cleared, so the save runs for the copy and not against the source domain's
             // id.
@@ -494,11 +505,21 @@ public class DomainsController : ControllerBase
     [Authorize(Policy = "Administrator | Repository_M:Repository_Domains")]
     public ActionResult<ApiCollection> Delete(int id)
     {
-        // Delete returns the status text "Deleted" as its payload.
-        var requestId = SequentialGuid.NewSequentialGuid();
-        _domainManager.Delete(id, requestId);
-        var result = ApiCollectionHelper.GetOkApiCollection(this.HttpContext, ActionStatus.Deleted.ToString());
-        return Ok(result);
+        try
+        {
+            // Delete returns the status text "Deleted" as its payload.
+            var requestId = SequentialGuid.NewSequentialGuid();
+            _domainManager.Delete(id, requestId);
+            var result = ApiCollectionHelper.GetOkApiCollection(this.HttpContext, ActionStatus.Deleted.ToString());
+            return Ok(result);
+        }
+        catch (Exception ex)
+        {
+            var errorApiCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status500InternalServerError, "Could not delete Domain", ex);
+            _logger.LogError(ex, "Uri: '{Domains_Delete_RequestUri}', {Domains_Delete_ErrorMessage}", this.HttpContext.GetRequestUriString(), errorApiCollection.GetErrorMessageForLog());
+
+            return StatusCode(StatusCodes.Status500InternalServerError, errorApiCollection);
+        }
     }
 
     // GET: api/Domains/IsNameAvailable
@@ -538,7 +559,7 @@ public class DomainsController : ControllerBase
 
                 // The stored name is compared first, and the availability lookup runs only when
                 // the names differ.
-                result = Strings.Compare(domain.Name, name, true) || _domainManager.IsNameAvailable(name);
+                result = (domain != null && Strings.Compare(domain.Name, name, true)) || _domainManager.IsNameAvailable(name);
             }
             else
             {
