@@ -189,7 +189,9 @@ namespace Gallerel.WebApiCore.ApiControllers
                     totNrOfFilteredItems = _domainManager.CountAll(_includeDeleted, filter, bpmIdsList, customMetaDataFilters, componentTypeCategory, componentTypeId, tagIdsList);
                     // The filtered count is passed in so UnfilteredCount can reuse it when no
                     // scope filter is set and skip a second query.
-                    totalNumberOfDomains = UnfilteredCount(_includeDeleted, filter, bpmIdsList, customMetaDataFilters, totNrOfFilteredItems);
+                    totalNumberOfDomains = (!string.IsNullOrEmpty(componentTypeCategory) || componentTypeId.HasValue || (tagIdsList != null && tagIdsList.Count > 0))
+                        ? _domainManager.CountAll(_includeDeleted)
+                        : UnfilteredCount(_includeDeleted, filter, bpmIdsList, customMetaDataFilters, totNrOfFilteredItems);
 
                     // GetAll is queried only when ValidationHelper accepts the page number and
                     // size against the filtered total.
@@ -432,7 +434,13 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // Round-tripping through Newtonsoft.Json serialisation yields a separate Domain
                 // object, so renaming it and clearing its id leave the object returned by GetById
                 // untouched.
-                var item = JsonConvert.DeserializeObject<Domain>(JsonConvert.SerializeObject(_domainManager.GetById(id)));
+                var source = _domainManager.GetById(id);
+                if (source == null)
+                {
+                    var notFoundProblem = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found. The provided Domain id '{id}' does not match with any of the existing Domains.");
+                    return NotFound(notFoundProblem);
+                }
+                var item = JsonConvert.DeserializeObject<Domain>(JsonConvert.SerializeObject(source));
                 item!.Name = data.Name;
                 // Clearing DomainId makes the save create a new Domain rather than overwrite the
                 // source.
@@ -754,7 +762,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     var item = _domainManager.GetById(id.Value);
                     // The || short-circuits, so IsNameAvailable is queried only when the name
                     // differs from the one stored on that Domain.
-                    isNameAvailable = Strings.Compare(item.Name, name, true) || _domainManager.IsNameAvailable(name);
+                    isNameAvailable = (item != null && Strings.Compare(item.Name, name, true)) || _domainManager.IsNameAvailable(name);
                 }
                 else
                 {
