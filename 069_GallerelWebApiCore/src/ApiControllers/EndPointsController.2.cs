@@ -105,6 +105,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 {
                     eventSeenPermitted.ToString(),
                     includeDeleted?.ToString(),
+                    direction?.ToString(),
                     numberOfItems.ToString(),
                     page.ToString(),
                     filter,
@@ -145,6 +146,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     List<EndPoint> endPoints = new List<EndPoint>();
                     int totalNumberOfItems;
                     int unfilteredNumberOfItems;
+                    bool otherFilters = (customMetaDataFilters != null && customMetaDataFilters.Count > 0) || !string.IsNullOrEmpty(componentTypeCategory) || componentTypeId.HasValue;
 
                     // A null includeDeleted counts the same as false, so only active endpoints are
                     // counted and returned.
@@ -154,7 +156,9 @@ namespace Gallerel.WebApiCore.ApiControllers
                         // The unfiltered count ignores the text, direction, type and agent
                         // filters, but keeps the deleted or active scope. It is used for the
                         // X-Unfiltered-Number-Of-Items header.
-                        unfilteredNumberOfItems = UnfilteredCount(true, filter, direction, endPointType, logAgentSource, totalNumberOfItems);
+                        unfilteredNumberOfItems = otherFilters
+                            ? _endPointManager.CountAll(null, null, null, null, null, null, null)
+                            : UnfilteredCount(true, filter, direction, endPointType, logAgentSource, totalNumberOfItems);
                         // Items are fetched only when the page and size fit the total. Otherwise
                         // the empty list is returned together with the real total in the
                         // pagination.
@@ -166,7 +170,9 @@ namespace Gallerel.WebApiCore.ApiControllers
                     else
                     {
                         totalNumberOfItems = _endPointManager.CountAllActive(filter, direction, endPointType, logAgentSource, customMetaDataFilters, componentTypeCategory, componentTypeId);
-                        unfilteredNumberOfItems = UnfilteredCount(false, filter, direction, endPointType, logAgentSource, totalNumberOfItems);
+                        unfilteredNumberOfItems = otherFilters
+                            ? _endPointManager.CountAllActive(null, null, null, null, null, null, null)
+                            : UnfilteredCount(false, filter, direction, endPointType, logAgentSource, totalNumberOfItems);
                         if (ValidationHelper.ValidPaginationGetAll(totalNumberOfItems, numberOfItems, page))
                         {
                             endPoints = _endPointManager.GetAllActive(numberOfItems, page, filter, direction, endPointType, logAgentSource, customMetaDataFilters, orderBy, componentTypeCategory, componentTypeId).ToList();
@@ -531,11 +537,11 @@ namespace Gallerel.WebApiCore.ApiControllers
                 if (dateTimeRange == null)
                 {
                     // The fallback range uses server local time and runs from the first of the
-                    // month to the last day at midnight. For example, in February 2024 this gives
-                    // 2024-02-01 to 2024-02-29 00:00, so events on the last day after midnight
-                    // fall outside it.
+                    // month to the end of its last day. For example, in February 2024 this gives
+                    // 2024-02-01 to 2024-02-29 23:59:59.9999999, so events on the last day
+                    // fall inside it.
                     DateTime now = DateTime.Now;
-                    dateTimeRange = new DateTimeRange(new DateTime(now.Year, now.Month, 1), new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month)));
+                    dateTimeRange = new DateTimeRange(new DateTime(now.Year, now.Month, 1), new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month)).AddDays(1).AddTicks(-1));
                 }
 
                 // Metric values and log points are loaded before the parse errors from metricIds
@@ -701,8 +707,8 @@ namespace Gallerel.WebApiCore.ApiControllers
             }
 
             return includeDeletedEndPoints
-                ? _endPointTypeManager.CountAllWithEndPoints(filter)
-                : _endPointTypeManager.CountAllWithActiveEndPoints(filter);
+                ? _endPointTypeManager.CountAllWithEndPoints(string.Empty)
+                : _endPointTypeManager.CountAllWithActiveEndPoints(string.Empty);
         }
 
         /// <summary>
