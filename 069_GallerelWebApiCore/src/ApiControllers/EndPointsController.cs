@@ -188,7 +188,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // includeDeleted=false give different keys ("" versus "False") even though both
                 // read active End Points. Each page number also gets its own key: page 2 and page
                 // 3 of the same filter are cached separately.
-                var cacheKey = $"{includeDeleted}_{numberOfItems}_{page}_{filter}_{includeCustomFields}_{orderBy}_{type}_{logAgent}_{_cacheService.ToStringForCache(customMetaDataFilters)}_{componentTypeCategory}_{componentTypeId}_{tagIds}";
+                var canSeeEventTimes = Libraries.Model.Config.Permission.IsPermitted(_permissionsService.GetCurrentUserActivePermissions(_scopedSettings.Settings.CurrentUser), PermissionObjectTypes.PLUGIN);
+                var cacheKey = $"{includeDeleted}_{numberOfItems}_{page}_{filter}_{direction}_{includeCustomFields}_{orderBy}_{type}_{logAgent}_{_cacheService.ToStringForCache(customMetaDataFilters)}_{componentTypeCategory}_{componentTypeId}_{tagIds}_{canSeeEventTimes}";
                 // The factory runs only on a miss. Whatever it returns is stored until the
                 // absolute expiry ten seconds from now, and that includes the 404 error
                 // collections for an unknown type or log agent.
@@ -233,6 +234,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // Total before filtering, returned in the X-Unfiltered-Number-Of-Items entry
                     // so the client can show "n of total".
                     int unfilteredCount = 0;
+                    var hasOtherFilters = (customMetaDataFilters != null && customMetaDataFilters.Count > 0) || !string.IsNullOrEmpty(componentTypeCategory) || componentTypeId != null || (tagIdsList != null && tagIdsList.Any());
 
                     //Get Include Deleted
                     if (includeDeleted != null && (bool)includeDeleted)
@@ -243,7 +245,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                         numberOfItemsAfterFilter = _endPointManager.CountAll(filter, direction, endPointType, entityLogAgentSource, customMetaDataFilters, componentTypeCategory, componentTypeId, tagIdsList);
                         // UnfilteredCount reuses the count just taken when no filter, direction,
                         // type or agent is set; otherwise it asks the manager for a fresh total.
-                        unfilteredCount = UnfilteredCount(true, filter, direction, endPointType, entityLogAgentSource, numberOfItemsAfterFilter);
+                        unfilteredCount = hasOtherFilters ? _endPointManager.CountAll() : UnfilteredCount(true, filter, direction, endPointType, entityLogAgentSource, numberOfItemsAfterFilter);
 
                         // If ValidPaginationGetAll rejects this count, page size and page, no rows
                         // are fetched. The empty list then goes out with the real counted total.
@@ -261,7 +263,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                         // the Active count and page methods with the same arguments as the branch
                         // above.
                         numberOfItemsAfterFilter = _endPointManager.CountAllActive(filter, direction, endPointType, entityLogAgentSource, customMetaDataFilters, componentTypeCategory, componentTypeId, tagIdsList);
-                        unfilteredCount = UnfilteredCount(false, filter, direction, endPointType, entityLogAgentSource, numberOfItemsAfterFilter);
+                        unfilteredCount = hasOtherFilters ? _endPointManager.CountAllActive() : UnfilteredCount(false, filter, direction, endPointType, entityLogAgentSource, numberOfItemsAfterFilter);
 
                         if (ValidationHelper.ValidPaginationGetAll(numberOfItemsAfterFilter, numberOfItems, page))
                         {
@@ -471,6 +473,9 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 //Validate
                 var errors = ValidationHelper.ValidateItem(data);
+
+                // Verify that Custom MetaData is OK
+                ValidationHelper.ValidateRequiredCustomMetaDatas(_customMetaDataManager, data, errors);
 
                 //Validate Name, URI
                 var validateMessage = IsUniqueEndPointAvailable(data.Name, data.URI, data.DirectionId, data.EndPointType.EndPointTypeId, data.LogAgent?.LogAgentId);
