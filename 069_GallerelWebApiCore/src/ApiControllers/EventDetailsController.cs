@@ -54,9 +54,8 @@ public class EventDetailsController : ControllerBase
 
             var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, eventDetail, null, null);
 
-            // A successful lookup answers with 201 Created and the collection href as its
-            // location, not 200 as in the other lookups, even though nothing is created.
-            return Created(apiCollection.Collection.Href, apiCollection);
+            // A successful lookup answers with 200 OK, as in the other lookups.
+            return Ok(apiCollection);
         }
         catch (Exception exception)
         {
