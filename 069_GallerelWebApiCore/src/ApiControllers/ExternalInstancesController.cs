@@ -351,13 +351,22 @@ namespace Gallerel.WebApiCore.ApiControllers
         [Authorize(Policy = "Administrator")]
         public ActionResult<ApiCollection> Delete(int id, Guid? correlationId = null)
         {
-            // Delete has no try/catch, unlike the other actions, so a failure here is not turned
-            // into the Error reply or logged by this method. No existence check is made, so an
-            // unknown id still gets a Deleted reply when the manager does not throw.
-            _externalInstanceManager.Delete(new ExternalInstance() { ExternalInstanceId = id }, correlationId ?? Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
-            var apiCollection = Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetOkApiCollection(this.HttpContext, Libraries.Model.Api.v1_0.ActionStatus.Deleted.ToString());
+            try
+            {
+                // Like the other actions, a failure here is logged and turned into the Error
+                // reply. No existence check is made, so an unknown id still gets a Deleted reply
+                // when the manager does not throw.
+                _externalInstanceManager.Delete(new ExternalInstance() { ExternalInstanceId = id }, correlationId ?? Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
+                var apiCollection = Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetOkApiCollection(this.HttpContext, Libraries.Model.Api.v1_0.ActionStatus.Deleted.ToString());
 
-            return Ok(apiCollection);
+                return Ok(apiCollection);
+            }
+            catch (Exception ex)
+            {
+                var errorApiCollection = Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetApiCollection(StatusCodes.Status500InternalServerError, "Could not delete External Instance", ex);
+                _logger.LogError(ex, "Uri: '{ExternalInstances_Delete_RequestUri}', {ExternalInstances_Delete_ErrorMessage}", HttpContext.GetRequestUriString(), errorApiCollection.GetErrorMessageForLog());
+                return StatusCode(StatusCodes.Status500InternalServerError, errorApiCollection);
+            }
         }
 
         /// <summary>
