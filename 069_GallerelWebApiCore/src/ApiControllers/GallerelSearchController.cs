@@ -3,7 +3,7 @@
  * runs a ranked content search and returns one page of it. Both endpoints get the caller's kinds
  * from the permissions of their roles, the administrator flag, the product key and two cached
  * system parameters. A search validates the request into a query, then looks for a cached ranking
- * under a key made from the query, the excluded kinds and the caller's role list. On a miss it
+ * under a key made from the query, the excluded kinds, the caller's role list and the caller. On a miss it
  * builds a scope, adds the C4 diagram sets and hidden articles to it, runs the search and caches
  * the ranking for ten seconds. Paging is applied to the cached ranking on every request, so later
  * pages of the same search reuse it.
@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -146,9 +147,10 @@ public class GallerelSearchController : ControllerBase
             var user = _userService.GetCurrentUser();
             var roleIds = RoleIds(user);
             var excludedKinds = SplitKeys(request.ExcludedKinds);
-            // Callers with the same role list share the cached ranking for the same query and
-            // excluded kinds.
-            var cacheKey = CacheKey(query, excludedKinds, Other.GetRoleIdList(user));
+            // Each caller has its own cached ranking for the same query and excluded kinds,
+            // because the scope also depends on the caller's administrator flag and access.
+            var callerId = HttpContext.User.FindFirst(ClaimTypes.NameIdentifier)?.Value ?? HttpContext.User.Identity?.Name;
+            var cacheKey = CacheKey(query, excludedKinds, $"{Other.GetRoleIdList(user)}_{_userService.CurrentUserIsAdministrator()}_{callerId}");
 
             // A null from the cache means a miss; any ranking found is used as it is, without
             // rebuilding the scope.
