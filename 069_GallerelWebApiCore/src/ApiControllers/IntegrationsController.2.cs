@@ -125,7 +125,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 customMetaDataFilters = _customMetaDataService.GetCustomMetaDataFiltersFromString(customMetaDataFiltersJson);
 
-                var cacheText = new String[] { includeDeleted?.ToString(), numberOfItems.ToString(), page.ToString(), filter, includeCustomFields.ToString(), includeFiles.ToString(), orderBy?.ToString(), _cacheService.ToStringForCache(customMetaDataFilters), componentTypeCategory, componentTypeId?.ToString() };
+                var cacheText = new String[] { includeDeleted?.ToString(), numberOfItems.ToString(), page.ToString(), filter, includeCustomFields.ToString(), includeFiles.ToString(), orderBy?.ToString(), _cacheService.ToStringForCache(customMetaDataFilters), componentTypeCategory, componentTypeId?.ToString(), lightModel.ToString() };
 
                 var cacheKey = "Integrations_List_" + string.Join("_", cacheText);
 
@@ -659,7 +659,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                                         foreach (var sri in mappedService.ServiceRelationsInbound)
                                         {
                                             // Do not add an item twice...
-                                            if (hashServiceConnections.Any(ssc => ssc.Key.ServiceId == mappedService.ServiceId && ssc.Value.ServiceId == sri.ServiceId) == false)
+                                            if (hashServiceConnections.Any(ssc => ssc.Key.ServiceId == sri.ServiceId && ssc.Value.ServiceId == mappedService.ServiceId) == false)
                                             {
                                                 hashServiceConnections.Add(new KeyValuePair<Service, Service>(sri, mappedService));
                                             }
@@ -826,12 +826,19 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // Get the Integration
                 var integration = _integrationManager.GetById(id, false);
 
+                if (integration == null)
+                {
+                    var apiCollection404 = ApiCollectionHelper.GetApiCollection(404, $"Not Found, The provided Integration id '{id}' does not match with any of the existing Integrations");
+
+                    return NotFound(apiCollection404);
+                }
+
                 // If we removed services then remove
                 // What happens if App A and App B is already in the Integration and we remove App A and Add App B? 
                 // Then items could be removed...
 
                 // Remove Services
-                integration.Services = integration.Services.Except(data.RemovedServices, new Service_Id_Comparer()).Cast<Service>().ToList();
+                integration.Services = (integration.Services ?? new List<Service>()).Except(data.RemovedServices, new Service_Id_Comparer()).Cast<Service>().ToList();
 
                 // Add Services
                 integration.Services = integration.Services.Union(data.AddedServices, new Service_Id_Comparer()).Cast<Service>().ToList();
@@ -1172,6 +1179,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         /// <response code="404">Not Found</response>
         /// <response code="500">Internal Server Error</response>
         [HttpPut]
+        [Authorize(Policy = "Administrator | Repository_A:Repository_Integrations")]
         [Route("{id:int}/IntegrationLandscape")]
         [ActionName("IntegrationLandscape")]
         [ProducesResponseType(typeof(IntegrationLandscape), 200)]
