@@ -822,7 +822,7 @@ public class IntegrationsController : ControllerBase, IListCacheOwner
                                     foreach (Service sri in service.ServiceRelationsInbound)
                                     {
                                         if (!servicesRelations.Any(ssc =>
-                                                ssc.Key.ServiceId == service.ServiceId && ssc.Value.ServiceId == sri.ServiceId))
+                                                ssc.Key.ServiceId == sri.ServiceId && ssc.Value.ServiceId == service.ServiceId))
                                         {
                                             // Each pair stores the inbound service as Key and the
                                             // current service as Value. The edge loop later draws
