@@ -106,7 +106,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // Counts with the same filter, value id and tags as the page query, so the
                     // pagination total describes the filtered set.
                     totalNumberOfItems = _logAgentManager.CountAll(filter, logAgentValueId, tags);
-                    unfilteredCount = UnfilteredCount(true, filter, logAgentValueId, totalNumberOfItems);
+                    unfilteredCount = string.IsNullOrEmpty(tagIds) ? UnfilteredCount(true, filter, logAgentValueId, totalNumberOfItems) : _logAgentManager.CountAll();
 
                     // If ValidPaginationGetAll rejects this mix of total, page size and page, the
                     // page query is skipped. logAgents then stays empty and the response is a 200
@@ -120,7 +120,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 {
                     // Same steps as above, but counting and reading only active agents.
                     totalNumberOfItems = _logAgentManager.CountAllActive(filter, logAgentValueId, tags);
-                    unfilteredCount = UnfilteredCount(false, filter, logAgentValueId, totalNumberOfItems);
+                    unfilteredCount = string.IsNullOrEmpty(tagIds) ? UnfilteredCount(false, filter, logAgentValueId, totalNumberOfItems) : _logAgentManager.CountAllActive();
 
                     if (ValidationHelper.ValidPaginationGetAll(totalNumberOfItems, numberOfItems, page))
                     {
@@ -331,6 +331,13 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // Loads the stored agent so the incoming name and value id can be compared with
                 // its current ones.
                 var logAgent = _logAgentManager.GetById(id);
+
+                if (logAgent == null)
+                {
+                    var notFoundCollection = ApiCollectionHelper.GetApiCollection(404, $"Not Found. The provided log agent source id '{id}' does not match with any of the existing log agent sources.");
+                    return NotFound(notFoundCollection);
+                }
+
                 // The route id overwrites any id in the body, so the body cannot point the save at
                 // another agent.
                 data.LogAgentId = id;
@@ -907,8 +914,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // With no filter text and no value id, the filtered total is already the unfiltered
             // size and is reused without a second query. Otherwise a fresh CountAll or
             // CountAllActive runs, for example 3 matches reported against 40. Tags are not passed
-            // here, so a request narrowed only by tags reports its tag-filtered total as the
-            // unfiltered count.
+            // here; List runs a fresh unfiltered count itself when tag ids are given.
             return string.IsNullOrEmpty(filter) && logAgentValueId == null
                 ? totalNumberOfItems
                 : includeDeleted ? _logAgentManager.CountAll() : _logAgentManager.CountAllActive();
