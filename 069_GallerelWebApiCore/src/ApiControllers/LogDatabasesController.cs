@@ -850,7 +850,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 try
                 {
                     foreach (var logDatabase in logDatabases)
-                        if (logDatabase.EndDate != DateTime.MinValue)
+                        if (logDatabase.EndDate != DateTime.MinValue && logDatabase.EndDate <= DateTime.UtcNow)
                         {
                             // Archive and not active
                             logDatabase.IsReadOnly = readOnly;
