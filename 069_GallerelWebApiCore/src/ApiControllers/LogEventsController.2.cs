@@ -357,8 +357,8 @@ namespace Gallerel.WebApiCore.ApiControllers
             if (!messageId.HasValue && eventId.HasValue)
             {
                 var flow = _logSearchManager.FlowEvent(eventId.Value, logDatabase);
-                logAgentValueId = flow.AgentSourceId;
-                messageId = flow.MessageGuid;
+                logAgentValueId = flow?.AgentSourceId;
+                messageId = flow?.MessageGuid;
 
                 if (!messageId.HasValue)
                 {
@@ -398,6 +398,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 return NotFound("Not Found, " + auditInformation);
             }
 
+            using var bodyReader = body;
             var messageContext = _messageManager.GetMessageContext(messageId.Value, logDatabase);
 
             // The whole body is copied into memory because it is read several times: for its size,
