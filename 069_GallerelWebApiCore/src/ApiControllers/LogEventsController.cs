@@ -568,8 +568,8 @@ namespace Gallerel.WebApiCore.ApiControllers
 			if (!messageId.HasValue && eventId.HasValue)
 			{
 				var logEvent = _logSearchManager.FlowEvent(eventId.Value, logDatabase);
-				logAgenteValueId = logEvent.AgentSourceId;
-				messageId = logEvent.MessageGuid;
+				logAgenteValueId = logEvent?.AgentSourceId;
+				messageId = logEvent?.MessageGuid;
 				if (!messageId.HasValue)
 				{
 					var message = $"There is no message body for Log Event with id: '{eventId}'.";
@@ -621,7 +621,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 			// The whole body is buffered in memory, because encoding resolution, conversion,
 			// content-type sniffing and encryption below each need the bytes again from the start.
 			var ms = new MemoryStream();
-			body.BaseStream.CopyTo(ms);
+			using (body) body.BaseStream.CopyTo(ms);
 			{
 				var message = $"The message body with MessageId: '{messageId}' and BodyId: '{bodyId}' and size '{ms.Length}' in bytes was read from {logDatabase.DatabaseOnServerToString()}.";
 				// The Success entry is written as soon as the bytes are read and before the
