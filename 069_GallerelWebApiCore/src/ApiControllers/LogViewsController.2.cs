@@ -584,9 +584,9 @@ public class LogViewsController : ControllerBase
             return BadRequest(controlResult);
          }
 
-         // The flag is read from the request body, not from dbData. It is checked after the input
+         // The flag is read from the stored view in dbData and from the request body. It is checked after the input
          // errors, so a request with both problems gets the input errors back.
-         if (data.IsSystemProperty)
+         if (data.IsSystemProperty || dbData.IsSystemProperty)
          {
             ApiCollection adminViewNotAllowed = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.BadRequest, "Edit of Admin view is not allowed");
             return BadRequest(adminViewNotAllowed);
@@ -819,11 +819,11 @@ public class LogViewsController : ControllerBase
    {
       try
       {
-         // Both parts must hold: displayFieldId or fieldId is positive, and displayFieldType is
-         // positive. Lifted comparisons with null are false, so a missing value fails its part.
-         // Example: displayFieldId=5 alone is rejected, while displayFieldId=5 with a positive
-         // displayFieldType passes.
-         if ((displayFieldId > 0 || fieldId > 0) == false || displayFieldType > 0 == false)
+         // Either displayFieldId is positive, or fieldId and displayFieldType are both positive.
+         // Lifted comparisons with null are false, so a missing value fails its part.
+         // Example: displayFieldId=5 alone passes, while fieldId=5 without a positive
+         // displayFieldType is rejected.
+         if ((displayFieldId > 0 || (fieldId > 0 && displayFieldType > 0)) == false)
          {
             var badRequest = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.BadRequest, $"Specify either a positive displayFieldId, or a positive fieldId together with displayFieldType.");
             return BadRequest(badRequest);
@@ -1547,13 +1547,13 @@ public class LogViewsController : ControllerBase
 
          if (logView.IsSystemProperty)
          {
-            // Here includeDeleted is passed to both branches, unlike the other listings.
+            // includeDeleted only affects this branch, as in the other listings.
             xTotalCount = _integrationManager.CountAll(includeDeleted, filter);
             integrations = _integrationManager.GetAll(includeDeleted, numberOfItems, page, filter, orderBy, null, true).ToList();
          }
          else
          {
-            xTotalCount = _integrationManager.CountByMessageViewId(includeDeleted, logView.LogViewId.Value, filter);
+            xTotalCount = _integrationManager.CountByMessageViewId(false, logView.LogViewId.Value, filter);
             integrations = _integrationManager.GetAllActiveByMessageViewId(logView.LogViewId.Value, numberOfItems, page, filter, orderBy, true).ToList();
          }
 
