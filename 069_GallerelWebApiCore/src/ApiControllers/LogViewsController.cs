@@ -690,6 +690,12 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // The stored view is read only to compare its name with the incoming one.
                 var logViewOld = _logViewManager.GetById(id);
 
+                if (logViewOld == null)
+                {
+                    var apiCollectionNotFound = ApiCollectionHelper.GetApiCollection((int)HttpStatusCode.NotFound, $"Not Found. The Log View id '{id}' does not match with any of the existing Log Views.");
+                    return NotFound(apiCollectionNotFound);
+                }
+
                 // The route id always wins over any LogViewId in the body, so the save and the
                 // second name check work on the addressed view.
                 data.LogViewId = id;
