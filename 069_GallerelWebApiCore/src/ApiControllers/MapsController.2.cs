@@ -637,7 +637,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 				ApiCollection apiCollection = ApiCollectionHelper.GetOkApiCollection(
 					HttpContext,
 					mapifyFields,
-					new Pagination() { NumberOfItems = mapifyFields.Count, Page = 1, TotalNumberOfItemsAvailable = mapifyFields.Count },
+					new Pagination() { NumberOfItems = Math.Min(numberOfItems == -1 ? int.MaxValue : numberOfItems, unfilteredCount), Page = page == -1 ? 1 : page, TotalNumberOfItemsAvailable = unfilteredCount },
 					new Dictionary<string, string> { { "X-Unfiltered-Number-Of-Items", unfilteredNumberOfItems.ToString() } });
 
 				return Ok(apiCollection);
