@@ -165,9 +165,11 @@ public class MapsController : ControllerBase
 			// The count uses the text, custom meta data and tag filters. It becomes the pagination
 			// total and decides whether a page is fetched at all.
 			var numberOfItemsForEntity = this._mapManager.CountAll(effectiveIncludeDeleted, filter, customMetaDataFilters, tagFilterIds);
-			// Only a text filter triggers a second, unfiltered count. With only tag or custom meta
-			// data filters, the header repeats the filtered total.
-			var unfilteredNumberOfItemsForEntity = this.UnfilteredCount(effectiveIncludeDeleted, filter, numberOfItemsForEntity);
+			// A text, tag or custom meta data filter triggers a second, unfiltered count.
+			var hasOtherFilters = (customMetaDataFilters?.Any() ?? false) || (tagFilterIds?.Any() ?? false);
+			var unfilteredNumberOfItemsForEntity = hasOtherFilters
+				? this._mapManager.CountAll(effectiveIncludeDeleted)
+				: this.UnfilteredCount(effectiveIncludeDeleted, filter, numberOfItemsForEntity);
 
 			// Stays empty when the requested page is out of range, so the response is a 200 with
 			// no items rather than an error.
