@@ -207,6 +207,13 @@ public class MessageController : ControllerBase
 
         try
         {
+            var (statusCode, errorMessage, logView) = _logViewService.GetLogViewIfUserHaveAccess(logViewId);
+
+            if (logView == null)
+            {
+                return StatusCode(statusCode, errorMessage);
+            }
+
             var logDatabase = _logDatabasesManager.GetById(logDatabaseId);
             var context = _messageManager.GetMessageContext(messageId, logDatabase);
 
@@ -309,7 +316,7 @@ public class MessageController : ControllerBase
                 DispositionType = "attachment",
             };
             var fileBytes = memoryStream.ToArray();
-            return File(new MemoryStream(fileBytes), "application/json", fileDispositionContent.ToString());
+            return File(new MemoryStream(fileBytes), "application/zip", fileDispositionContent.ToString());
         }
         catch (Exception exception)
         {
