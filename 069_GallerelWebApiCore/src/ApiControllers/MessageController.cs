@@ -706,6 +706,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             // Make the body readable...
             MemoryStream messageBodyStream = new MemoryStream();
             messageBody.BaseStream.CopyTo(messageBodyStream);
+            messageBody.Dispose();
 
             //Get context
             flowEvent.Context = this._messageManager.GetMessageContext(flowEvent.MessageGuid.Value, logDatabase);
@@ -728,7 +729,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
             messageDestination.Comment = eventToResend.Comment;
 
-            if(messageDestination.Msmq != null)
+            if(messageDestination.Msmq != null && eventToResend.Msmq != null)
             {
               messageDestination.Msmq.Transactional = eventToResend.Msmq.Transactional;
             }
@@ -938,7 +939,7 @@ namespace Gallerel.WebApiCore.ApiControllers
           var messageBodyStream = new MemoryStream();
           try
           {
-            StreamReader messageBody = this._messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
+            using StreamReader messageBody = this._messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
 
             // Make the body readable...
             if (messageBody != null)
