@@ -315,6 +315,11 @@ namespace Gallerel.WebApiCore.ApiControllers
 			try
 			{
 				var messageType = _messageTypeManager.GetById(id);
+				if (messageType == null)
+				{
+					var notFoundApiCollection = ApiCollectionHelper.GetApiCollection(404, $"Not Found, The provided Message Type with Id '{id}' does not match with any of the existing Message Types");
+					return NotFound(notFoundApiCollection);
+				}
 				data.MessageTypeId = id;
 
 				var errors = Gallerel.WebAPICore.Helpers.ValidationHelper.ValidateItem(data);
@@ -630,6 +635,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 		[ProducesResponseType<Error>(500)]
 		[ProducesResponseType<Error>(503)]
 		[HttpPost]
+		[Authorize(Policy = "Administrator | Repository_A:Repository_MessageTypes")]
 		public async Task<ActionResult<ApiCollection>> Reindex([FromBody] List<MessageType> messageTypes)
 		{
 			try
@@ -922,6 +928,11 @@ namespace Gallerel.WebApiCore.ApiControllers
 				}
 
 				rowCount = searchFields.Count();
+
+				if (numberOfItems > 0)
+				{
+					searchFields = searchFields.Skip((Math.Max(page, 1) - 1) * numberOfItems).Take(numberOfItems);
+				}
 
 				if (includeAllSearchFieldExpressions)
 				{
