@@ -478,6 +478,12 @@ public class MessageTypesController : ControllerBase
             // changed.
             MessageType existingMessageType = _messageTypeManager.GetById(id);
 
+            if (existingMessageType == null)
+            {
+                ApiCollection notFound = ApiCollectionHelper.GetApiCollection(404, $"Not Found, The provided Message Type with Id '{id}' does not match with any of the existing Message Types");
+                return NotFound(notFound);
+            }
+
             // The route id overrides any id in the body, so the save always targets the addressed
             // Message Type.
             data.MessageTypeId = id;
