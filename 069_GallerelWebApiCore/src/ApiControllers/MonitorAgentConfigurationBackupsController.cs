@@ -142,6 +142,11 @@ namespace Gallerel.WebApiCore.ApiControllers
          try
          {
             var data = _monitorAgentConfigurationBackupManager.GetByMonitorAgentConfigurationBackupId(id);
+            if (data == null)
+            {
+               var notFound = ApiCollectionHelper.GetApiCollection(404, $"Not Found. The provided Monitoring Agent Configuration Backup id '{id}' does not match with any of the existing Monitoring Agent Configuration Backup.");
+               return NotFound(notFound);
+            }
 
             // The stored configuration is read as JSON, and only its Version is used. Any decoding
             // or parse failure ends in the 500 response.
@@ -192,6 +197,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                return BadRequest(notFound);
             }
 
+            data.MonitorAgentConfigurationBackupId = id;
             var ret = _monitorAgentConfigurationBackupManager.Save(data, SequentialGuid.NewSequentialGuid());
             // This is cleared after Save for the same reason: the bytes stay stored but are not
             // sent back.
