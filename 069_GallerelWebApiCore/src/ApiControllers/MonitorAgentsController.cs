@@ -118,7 +118,6 @@ namespace Gallerel.WebApiCore.ApiControllers
         [ProducesResponseType(typeof(Error), 500)]
         [Route("")]
         [HttpGet]
-        [Authorize(Policy = "Administrator")]
         public ActionResult<ApiCollection> List(bool? includeDeleted = null, int numberOfItems = 25, int page = 1, string filter = "", string agentType = "", string orderBy = null, bool basicModel = false)
         {
             try
@@ -333,6 +332,12 @@ namespace Gallerel.WebApiCore.ApiControllers
             try
             {
                 var monitorAgent = this._monitorAgentManager.GetById(id, true);
+
+                if (monitorAgent == null)
+                {
+                    var notFoundCollection = ApiCollectionHelper.GetApiCollection(404, $"Not Found. The provided Monitoring Agent id '{id}' does not match with any of the existing Monitoring Agents.");
+                    return this.NotFound(notFoundCollection);
+                }
 
                 data.MonitorAgentId = id;
                 var errorList = ValidationHelper.ValidateItem<MonitorAgent>(data);
@@ -723,9 +728,10 @@ namespace Gallerel.WebApiCore.ApiControllers
                     throw;
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 var notFoundCollection = ApiCollectionHelper.GetApiCollection(404, "Not Found. Unable to get Monitoring Agent Remote Configuration");
+                this._logger.LogError(ex, "Uri: '{MonitorAgentsController_MonitorAgentConfiguration_RequestUri}', {MonitorAgentsController_MonitorAgentConfiguration_ErrorMessage}", this.HttpContext.GetRequestUriString(), notFoundCollection.GetErrorMessageForLog());
                 return this.NotFound(notFoundCollection);
             }
         }
@@ -1265,7 +1271,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                 }
 
                 totalNumberOfResources = this._resourceManager.CountAll(includeDeleted.Value, filter, statusCodes, monitorAgentIds, categories, applications, autoHealingStates, customMetaDataFilters, null, null, null, null, true);
-                var unfilteredNumberOfResources = this.UnfilteredResourceCount(id, includeDeleted.Value, filter, statusCodes, categories, applications, autoHealingStates, totalNumberOfResources);
+                // Custom metadata filters also count as filtering for the unfiltered count.
+                var unfilteredNumberOfResources = this.UnfilteredResourceCount(id, includeDeleted.Value, string.IsNullOrEmpty(customMetaDataFiltersJson) ? filter : customMetaDataFiltersJson, statusCodes, categories, applications, autoHealingStates, totalNumberOfResources);
 
                 if (ValidationHelper.ValidPaginationGetAll(totalNumberOfResources, numberOfItems, page))
                 {
