@@ -1109,7 +1109,7 @@ public class MonitorViewsController : ControllerBase
         toDate ??= DateTime.UtcNow;
         for (var day = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day).AddDays(0 - Convert.ToInt32(fromDate.DayOfWeek)); day < new DateTime(toDate.Value.Year, toDate.Value.Month, toDate.Value.Day).AddDays(6 - Convert.ToInt32(toDate.Value.DayOfWeek)); day = day.AddDays(7))
         {
-            var totalEvents = _monitorEventManager.CountByMonitorView(monitorView, day.ToUniversalTime(), day.AddDays(7).EndOf(DateTimes.Unit.Day).ToUniversalTime());
+            var totalEvents = _monitorEventManager.CountByMonitorView(monitorView, day.ToUniversalTime(), day.AddDays(6).EndOf(DateTimes.Unit.Day).ToUniversalTime());
             items.Add(new Item { Data = totalEvents });
         }
 
