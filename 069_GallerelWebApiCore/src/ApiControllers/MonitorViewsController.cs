@@ -459,6 +459,12 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 MonitorView monitorView = Newtonsoft.Json.JsonConvert.DeserializeObject<MonitorView>(Newtonsoft.Json.JsonConvert.SerializeObject(_monitorViewManager.GetById(id)));
 
+                if (monitorView == null)
+                {
+                    ApiCollection notFundApiCollection = Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetApiCollection(statusCode: 404, title: $"Not Found. Duplicate Monitor View, the provided Monitor View id '{id}' does not match with any of the existing Monitor Views");
+                    return NotFound(notFundApiCollection);
+                }
+
                 UpdateMonitorViewOnGet(monitorView);
 
                 monitorView.Name = data.Name;
@@ -542,6 +548,13 @@ namespace Gallerel.WebApiCore.ApiControllers
                 Guid correlationId = SequentialGuid.NewSequentialGuid();
 
                 var monitorView = this._monitorViewManager.GetById(id);
+
+                if (monitorView == null)
+                {
+                    ApiCollection notFundApiCollection = Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetApiCollection(statusCode: 404, title: $"Not Found. Edit Monitor View, the provided Monitor View id '{id}' does not match with any of the existing Monitor Views");
+                    return NotFound(notFundApiCollection);
+                }
+
                 data.MessageViewId = id;
 
                 var errors = WebAPICore.Helpers.ValidationHelper.ValidateItem(data);
@@ -1458,7 +1471,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                      6 - Convert.ToInt32(toDate.Value.DayOfWeek));
                  day = day.AddDays(7))
             {
-                var numberOfMonitorEvents = _monitorEventManager.CountByMonitorView(monitorView, day.ToUniversalTime(), DateTimes.EndOf(day.AddDays(7)).ToUniversalTime());
+                var numberOfMonitorEvents = _monitorEventManager.CountByMonitorView(monitorView, day.ToUniversalTime(), DateTimes.EndOf(day.AddDays(6)).ToUniversalTime());
 
                 integers.Add(new Item() { Data = numberOfMonitorEvents });
             }
@@ -1772,6 +1785,11 @@ namespace Gallerel.WebApiCore.ApiControllers
             try
             {
                 List<Gallerel.Libraries.Model.Config.MonitorView> monitorViews = _monitorViewManager.GetMonitorViewsLightByAlarm(new Gallerel.Libraries.Model.Config.Alarm() { AlarmId = id });
+
+                if (!_userService.CurrentUserIsAdministrator())
+                {
+                    monitorViews = monitorViews.Where(mv => mv.MonitorViewId.HasValue && this._monitorViewService.GetMonitorViewIfUserHaveAccess(mv.MonitorViewId.Value).Item3 != null).ToList();
+                }
 
                 var apiCollection = Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetOkApiCollection(HttpContext, monitorViews, new Pagination(monitorViews.Count, 1, monitorViews.Count), null);
 
