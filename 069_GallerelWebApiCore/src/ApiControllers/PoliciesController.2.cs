@@ -497,7 +497,7 @@ public class PoliciesController : ControllerBase
                         policies[policyIndex] = editedPolicy;
                     }
                 }
-                else if (editedPolicy.Roles != null && editedPolicy.Roles.Any(r => r.RoleId == role.RoleId))
+                else if (!editedPolicy.IsDeleted && editedPolicy.Roles != null && editedPolicy.Roles.Any(r => r.RoleId == role.RoleId))
                 {
                     policies.Add(editedPolicy);
                 }
