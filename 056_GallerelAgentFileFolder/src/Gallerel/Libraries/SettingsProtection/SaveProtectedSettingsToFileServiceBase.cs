@@ -132,8 +132,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
 
     /// <summary>
     /// Covers SMB folders and FTP, SSH and NFS locations under Monitoring. A null Monitoring or a
-    /// null list is skipped. Each secret has its own try, so one failing value does not stop the
-    /// others.
+    /// null list is skipped. Each secret has its own try, and a failing value is logged and
+    /// rethrown so the save stops.
     /// </summary>
     public AgentSettingsModel Protect(AgentSettingsModel agentSettingsModel)
     {
@@ -168,6 +168,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, $"Failed to protect folders.Impersonation.Password");
+                            throw;
                         }
                     }
 
@@ -193,6 +194,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, $"Failed to protect folders.NetworkCredential.Password");
+                            throw;
                         }
                     }
                 }
@@ -206,8 +208,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
 
                     try
                     {
-                        // Each FTP location has one password. A failure is logged and the loop
-                        // goes on to the next location.
+                        // Each FTP location has one password. A failure is logged and rethrown.
                         if (ftpLocation.Password?.StartsWith("PROTECTED_") == false)
                         {
                             ftpLocation.Password =
@@ -223,6 +224,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, $"Failed to protect ftpLocations.Password");
+                        throw;
                     }
                 }
             }
@@ -253,6 +255,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, $"Failed to protect sshLocations.Password");
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting sshLocations.PassPhrase");
@@ -274,6 +277,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, $"Failed to protect sshLocations.PassPhrase");
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting sshLocations.PrivateKey");
@@ -295,6 +299,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, $"Failed to protect sshLocations.PrivateKey");
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting sshLocations.ProxyPassword");
@@ -316,6 +321,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, $"Failed to protect sshLocations.ProxyPassword");
+                        throw;
                     }
                 }
             }
@@ -345,6 +351,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, $"Failed to protect nfsLocations.Impersonation.Password");
+                            throw;
                         }
                     }
                 }
