@@ -330,9 +330,18 @@ public sealed class SmbWindowsDataCollector : IDataCollector<MonitorUnionType, A
             }
 
             // Enumerate files in current directory.
-            IEnumerable<string> files = _locationsService.IsChildFolderIncluded(folder, currentDir)
-                ? Directory.EnumerateFiles(currentDir)
-                : [];
+            IEnumerable<string> files;
+            try
+            {
+                files = _locationsService.IsChildFolderIncluded(folder, currentDir)
+                    ? Directory.EnumerateFiles(currentDir).ToList()
+                    : [];
+            }
+            catch (Exception ex) when (!string.Equals(currentDir, folderPath, StringComparison.Ordinal))
+            {
+                _logger.LogWarning(ex, "Failed to enumerate files in {Dir}", currentDir);
+                files = [];
+            }
 
             foreach (var filePath in files)
             {
