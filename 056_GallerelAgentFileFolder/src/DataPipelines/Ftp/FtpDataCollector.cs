@@ -358,7 +358,8 @@ public sealed class FtpDataCollector : IDataCollector<MonitorUnionType, AgentSet
 
             _logger.LogDebug("Collector: Location '{LocationName}' is outside its schedule window.", location.Name);
             await writer.WriteAsync(monitorUnionType, stoppingToken).ConfigureAwait(false);
-            _lastProcessedTime[location.ConfigurationId] = collectionTime - LastProcessedGrace;
+            // No throttle stamp is written for a heartbeat, so a location is due as soon as its
+            // window opens.
             processedCount++;
         }
 
