@@ -213,8 +213,8 @@ public sealed class NfsDataCollector : IDataCollector<MonitorUnionType, AgentSet
                 NfsDataCollector.CreateMonitorUnionType(nfsData, location_interval),
                 stoppingToken).ConfigureAwait(false);
 
-            // The timestamp is the cycle start, matching the throttle check in ProcessGroupAsync.
-            _lastProcessedTime[location.ConfigurationId] = collectionTime;
+            // No throttle stamp is written for a heartbeat, so a location is due as soon as its
+            // window opens.
         }
     }
 
