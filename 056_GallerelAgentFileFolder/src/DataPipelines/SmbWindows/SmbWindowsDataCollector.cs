@@ -172,7 +172,10 @@ public sealed class SmbWindowsDataCollector : IDataCollector<MonitorUnionType, A
                 await writer.WriteAsync(monitorData, cancellationToken).ConfigureAwait(false);
 
                 // Recorded slightly before collectionTime as a grace margin for the next interval check.
-                _lastProcessedTime[folderKey] = collectionTime - LastProcessedGrace;
+                // A heartbeat of a folder outside its schedule is not recorded, so the folder is due
+                // as soon as its window opens.
+                if (!result.IsScheduledButNotActive)
+                    _lastProcessedTime[folderKey] = collectionTime - LastProcessedGrace;
             });
 
             return true;
