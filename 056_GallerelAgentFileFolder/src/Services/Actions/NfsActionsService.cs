@@ -253,9 +253,9 @@ namespace Gallerel.Agent.FileFolder.Services.Actions
                 throw;
             }
 
-            // The "yyyy-MM-dd HH:mm:ss" strings sort lexically in time order, oldest first.
-            // Placeholder rows have an empty DateTime and sort to the front.
-            files = files.OrderBy(f => f.DateTime).ToList();
+            // The "yyyy-MM-dd HH:mm:ss" strings sort lexically in reverse time order, newest first.
+            // Placeholder rows have an empty DateTime and sort to the end.
+            files = files.OrderByDescending(f => f.DateTime).ToList();
 
             // Compute file counts based on files found BEFORE applying pagination
             int numberOfTotalFiles = files.Count;
