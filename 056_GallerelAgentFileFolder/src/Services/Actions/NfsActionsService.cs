@@ -146,8 +146,7 @@ namespace Gallerel.Agent.FileFolder.Services.Actions
                         // "/exports" and "/exports/data", the folder "/exports/data/in" maps to
                         // "/exports/data" and the relative path becomes "/in".
                         var exportedDevices = client.GetExportedDevices().OrderByDescending(d => d.Length).ToList();
-                        var matchedDevice = exportedDevices.FirstOrDefault(device =>
-                            location.Folder.StartsWith(device, StringComparison.OrdinalIgnoreCase));
+                        var matchedDevice = exportedDevices.FirstOrDefault(device => IsUnderDevice(location.Folder, device));
 
                         if (matchedDevice is null)
                         {
@@ -307,12 +306,10 @@ namespace Gallerel.Agent.FileFolder.Services.Actions
                         var normalizedIdentifier = identifier.Replace('\\', '/');
                         // The identifier is usually a full path as produced by CombineDevicePath.
                         // The longest matching export wins, as in the listing.
-                        var matchedDevice = exportedDevices.FirstOrDefault(device =>
-                            normalizedIdentifier.StartsWith(device.Replace('\\', '/'), StringComparison.OrdinalIgnoreCase));
+                        var matchedDevice = exportedDevices.FirstOrDefault(device => IsUnderDevice(normalizedIdentifier, device.Replace('\\', '/')));
 
                         // Fall back to matching the configured root folder (for files stored directly in the location root)
-                        matchedDevice ??= exportedDevices.FirstOrDefault(device =>
-                            location.Folder.StartsWith(device, StringComparison.OrdinalIgnoreCase));
+                        matchedDevice ??= exportedDevices.FirstOrDefault(device => IsUnderDevice(location.Folder, device));
 
                         if (matchedDevice is null)
                         {
@@ -655,6 +652,14 @@ namespace Gallerel.Agent.FileFolder.Services.Actions
 
             return true;
         }
+
+        /// <summary>
+        /// True when the export is a path prefix of the path: "/exports/in" is one of
+        /// "/exports/in/a.txt" but not of "/exports/inbox".
+        /// </summary>
+        private static bool IsUnderDevice(string path, string device) =>
+            path.StartsWith(device, StringComparison.OrdinalIgnoreCase) &&
+            (path.Length == device.Length || device.EndsWith('/') || path[device.Length] == '/');
 
         /// <summary>
         /// For example, "/exports/" + "\in\a.txt" gives "/exports/in/a.txt". An empty path returns
