@@ -438,7 +438,14 @@ public class SmbActionsService : ActionsServiceBase, IActionsService
                     continue;
                 }
 
-                files.AddRange(GetFilesRecursive(subDir.FullName, config));
+                try
+                {
+                    files.AddRange(GetFilesRecursive(subDir.FullName, config));
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogWarning(ex, "Failed to enumerate files in {Dir}", subDir.FullName);
+                }
             }
         }
         return files;
