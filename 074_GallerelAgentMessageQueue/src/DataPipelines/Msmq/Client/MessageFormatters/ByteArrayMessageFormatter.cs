@@ -67,6 +67,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.MessageFormatter
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -144,6 +145,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.MessageFormatter
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
