@@ -60,7 +60,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.MessageFormatter
 
                 // For example, the text "hé" gives 3 bytes in UTF-8 (1 for h, 2 for é) but 4 in
                 // UTF-16.
-                var bytes = this.encoding.GetBytes(text);
+                var bytes = obj as byte[] ?? this.encoding.GetBytes(text);
                 // A new MemoryStream starts at position 0, so readers see the body from its first
                 // byte; any earlier body stream on the message is replaced.
                 msg.BodyStream = new MemoryStream(bytes);
