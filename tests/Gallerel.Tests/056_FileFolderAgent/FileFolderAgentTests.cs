@@ -25,10 +25,10 @@ public sealed class FileFolderAgentHost
         // FTP: one fresh file, and one two hours old (past the 20-minute error time span).
         WriteFile($"/tmp/ff056/ftp/{Id}/fresh/new.txt", TimeSpan.Zero);
         WriteFile($"/tmp/ff056/ftp/{Id}/old/old.txt", TimeSpan.FromHours(2));
-        // SFTP: one fresh file, and three fresh files (past the warning count of 2).
+        // SFTP: one fresh file, and three fresh files a minute apart (past the warning count of 2).
         SftpFolder = $"/tmp/ff056/sftp/{Id}";
         WriteFile($"{SftpFolder}/fresh/new.txt", TimeSpan.Zero);
-        for (var i = 0; i < 3; i++) WriteFile($"{SftpFolder}/many/f{i}.txt", TimeSpan.Zero);
+        for (var i = 0; i < 3; i++) WriteFile($"{SftpFolder}/many/f{i}.txt", TimeSpan.FromMinutes(i));
 
         string Ftp(string name, string folder) => $$"""{ "Name": "{{name}}", "ApplicationId": 1, "Host": "127.0.0.1", "Port": 2121, "Username": "anonymous", "Password": "t@example.com", "Folder": "/{{Id}}/{{folder}}" }""";
         string Sftp(string name, string folder) => $$"""{ "Name": "{{name}}", "ApplicationId": 1, "Host": "127.0.0.1", "Port": 2222, "Username": "ff056sftp", "Password": "Sftp-056-pass", "Folder": "{{SftpFolder}}/{{folder}}", "CountEvaluationEnabled": true, "WarningCount": 2, "ErrorCount": 5 }""";
@@ -189,6 +189,8 @@ public class FileFolderAgentTests(FileFolderAgentHost host) : IClassFixture<File
     {
         var list = await host.GetAsync("ListFiles", "SFTP many", "SFTP (SSH)");
         Assert.Equal(3, list.GetProperty("Files").GetArrayLength());
+        // Newest first, as the view model's Sort says.
+        Assert.Equal(["f0.txt", "f1.txt", "f2.txt"], list.GetProperty("Files").EnumerateArray().Select(f => f.GetProperty("Name").GetString()));
 
         var download = await host.GetAsync("filedownload", "SFTP many", "SFTP (SSH)", $"&identifier={host.SftpFolder}/many/f1.txt");
         Assert.Equal("content of f1.txt", FileFolderAgentHost.Unzip(download));
