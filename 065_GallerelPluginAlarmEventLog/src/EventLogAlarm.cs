@@ -775,7 +775,7 @@ namespace Gallerel.Plugin.Alarm.EventLog
                     // Several matches are joined with ", ". Example: values "1" and "2" give "1,
                     // 2", which does not parse, so the id is 0.
                     var agg = result.Aggregate((current, next) => current + ", " + next);
-                    toReplace.Add(k.Groups[0].Value, agg);
+                    toReplace[k.Groups[0].Value] = agg;
                 }
             }
 
@@ -857,7 +857,7 @@ namespace Gallerel.Plugin.Alarm.EventLog
                 if (result.Count > 0)
                 {
                     var agg = result.Aggregate((current, next) => current + ", " + next);
-                    toReplace.Add(k.Groups[0].Value, agg);
+                    toReplace[k.Groups[0].Value] = agg;
                 }
             }
 
