@@ -12,7 +12,7 @@ namespace Gallerel.Agent.MessageQueue.CloudHub.Model
         [JsonProperty("status")]
         public string Status { get; set; }
 
-        [JsonProperty("statusMessage ")]
+        [JsonProperty("statusMessage")]
         public string StatusMessage { get; set; }
     }
 }
