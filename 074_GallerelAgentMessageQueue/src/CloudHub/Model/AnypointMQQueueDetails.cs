@@ -24,7 +24,7 @@ namespace Gallerel.Agent.MessageQueue.CloudHub.Model
         /// <summary>
         /// Back office property. Not used
         /// </summary>
-        [JsonProperty("defaultLockTtl ")]
+        [JsonProperty("defaultLockTtl")]
         public long DefaultLockTtl { get; set; }
 
         /// <summary>
