@@ -7,14 +7,13 @@ namespace Gallerel.Libraries.Models.Generic.AutoFields.Attributes;
 public class AttributeHideRequiredMaxMinOnCheckbox : IAttribute
 {
 	/// <summary>
-	/// Hide and required share one expression, so the field is required exactly while it is hidden
-	/// by the checkbox.
+	/// While the checkbox is on, the field is hidden; while it is off, the field is required.
 	/// </summary>
 	public AttributeHideRequiredMaxMinOnCheckbox(string checkbox, long max, long min)
 	{
 		// An empty focus expression is still written to the JSON.
 		NgFocus = "";
-		NgRequired = "$data." + checkbox;
+		NgRequired = "!$data." + checkbox;
 		NgHide = "$data." + checkbox;
 		Max = max;
 		Min = min;
