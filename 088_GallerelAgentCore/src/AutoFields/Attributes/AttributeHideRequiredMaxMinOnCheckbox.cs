@@ -4,7 +4,7 @@ using Gallerel.Agent.Core.AutoFields.Attributes.Interfaces;
 namespace Gallerel.Agent.Core.AutoFields.Attributes
 {
     /// <summary>
-    /// Hides the field and requires it on the same checkbox, and also sets numeric bounds.
+    /// Hides the field while the checkbox is on, requires it while it is off, and also sets numeric bounds.
     /// </summary>
     public class AttributeHideRequiredMaxMinOnCheckbox : IAttribute
     {
@@ -12,7 +12,7 @@ namespace Gallerel.Agent.Core.AutoFields.Attributes
         {
             // Serialized as an empty ngFocus rather than being left out.
             this.NgFocus = "";
-            this.NgRequired = "$data." + checkbox;
+            this.NgRequired = "!$data." + checkbox;
             this.NgHide = "$data." + checkbox;
 
             // Bounds are stored unchecked; min greater than max is not rejected.
