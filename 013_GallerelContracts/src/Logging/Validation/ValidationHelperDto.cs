@@ -96,7 +96,16 @@ namespace Gallerel.Contracts.Logging.Validation
                 foreach (var error in validateResult.Errors)
                 {
                     // One message is added per member name. A result that names two members gives
-                    // two entries, and a result with no member names adds nothing.
+                    // two entries, and a result with no member names adds one untitled entry.
+                    if (!error.MemberNames.Any())
+                    {
+                        errorMessages.Add(new LogReceiptErrorMessageDto
+                        {
+                            Title = string.Empty,
+                            Message = error.ErrorMessage,
+                        });
+                    }
+
                     foreach (var memberName in error.MemberNames)
                     {
                         errorMessages.Add(new LogReceiptErrorMessageDto
