@@ -52,7 +52,16 @@ public class ValidationHelper
             foreach (var error in result.Errors)
             {
                 // One message per member name: an error naming two members gives two entries with
-                // the same text, and an error naming no member gives none.
+                // the same text, and an error naming no member gives one untitled entry.
+                if (!error.MemberNames.Any())
+                {
+                    response.Add(new LogReceiptErrorMessage
+                    {
+                        Title = string.Empty,
+                        Message = error.ErrorMessage
+                    });
+                }
+
                 foreach (var item in error.MemberNames)
                 {
                     response.Add(new LogReceiptErrorMessage
