@@ -63,7 +63,12 @@ public static class ValidationHelper
       foreach (ValidationResult? error in validationResult.Errors)
       {
         // Each member name of a failed rule gets its own entry with the same message. A rule that
-        // names no member adds nothing.
+        // names no member adds one untitled entry.
+        if (!error.MemberNames.Any())
+        {
+          inputErrors.Add(new Error { Title = string.Empty, Message = error.ErrorMessage });
+        }
+
         foreach (string? memberName in error.MemberNames)
         {
           inputErrors.Add(new Error { Title = memberName, Message = error.ErrorMessage });
