@@ -5,6 +5,7 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using Gallerel.MonitoringAgent.DellBoomi.App.Helpers;
 using Gallerel.MonitoringAgent.DellBoomi.App.Services;
 
 namespace Gallerel.Tests.DellBoomi;
@@ -277,5 +278,27 @@ public class DellBoomiAgentTests(DellBoomiHost host) : IClassFixture<DellBoomiHo
         failed = await host.GetAsync("details", "Orders", "Process - Failed Execution", ProcessApplication);
         Assert.Empty(failed["executionRecords"]!.AsArray());
         Assert.Contains(host.Account["ProcessSpecific"]!.AsArray(), p => (string)p!["Name"]! == "Orders" && (bool)p["EnableClearDateTime"]!);
+    }
+
+    [Fact]
+    public void An_account_whose_platform_answers_is_valid()
+    {
+        var helper = new BoomiApiHelper("acme-1", new BoomiTokenAuthentication("monitor", "secret"), 7, new SlowPlatform());
+
+        Assert.True(new BoomiService(helper).ValidateAccount());
+    }
+
+    /// <summary>
+    /// The platform answering the atom query after a short while, as a real one does.
+    /// </summary>
+    private sealed class SlowPlatform : DelegatingHandler, IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(this, false) { BaseAddress = new Uri("http://127.0.0.1/api/rest/v1/") };
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            await Task.Delay(100, cancellationToken);
+            return new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("""{"@type":"QueryResult","numberOfResults":0,"result":[]}""") };
+        }
     }
 }
