@@ -1,3 +1,4 @@
+using Gallerel.Libraries.Plugins.Core.Alarms;
 using Gallerel.Libraries.Plugins.Core.Alarms.Models;
 using Gallerel.Plugin.Alarm.Email;
 using Gallerel.Plugin.Alarm.Email.Models;
@@ -27,6 +28,27 @@ public class EmailTests
         Assert.Contains("To: ops@example.com", mail);
         Assert.Contains("Subject: Status Report from Gallerel - [Acme | Test] - With Error - Gallerel Trial expires", mail);
         Assert.Contains("Order queue", mail);
+    }
+
+    [Fact]
+    public void EachUserIsMailedOnlyTheViewsOfThatUser()
+    {
+        using var smtp = new SmtpListener();
+        var alarm = AlarmKit.Alarm("ops@example.com");
+        alarm.MonitorViews.Add(new LightMonitorView
+        {
+            MonitorViewId = 8,
+            Name = "Billing",
+            StatusCode = new LightMonitorStatusCode { StatusCode = 2, Name = "Error" },
+            ChangedResources = [new LightResource { ResourceId = 2, Name = "Invoice queue", StatusCode = new LightMonitorStatusCode { StatusCode = 2, Name = "Error" }, LogText = "Queue depth 9" }],
+            Users = [new LightUser { UserId = 2, Name = "Billing", MailAddress = "billing@example.com" }],
+        });
+
+        new EmailAlarm(AlarmKit.Services()).ExecuteAlarm(alarm, null, Settings(smtp.Port, "test@example.com"), default);
+
+        var mail = Assert.Single(smtp.Messages, m => m.Contains("To: ops@example.com")).Replace("\n ", " ");
+        Assert.Contains("Order queue", mail);
+        Assert.DoesNotContain("Invoice queue", mail);
     }
 
     [Fact]
