@@ -2,6 +2,8 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 using Gallerel.Libraries.Agent.Abstractions;
 using Gallerel.Libraries.Agent.Dtos.ApiCollection;
 using Gallerel.Libraries.Agent.Dtos.Diagnostics;
@@ -55,5 +57,31 @@ public class AgentTests(AgentHost host) : IClassFixture<AgentHost>
         Assert.Equal(["diagnostic.log.json", "info.txt"], zip.Entries.Select(e => e.Name).Order());
         using var log = new StreamReader(zip.GetEntry("diagnostic.log.json")!.Open());
         Assert.Equal("{\"Level\":\"Error\"}", log.ReadToEnd());
+    }
+
+    [Fact]
+    public async Task Collection_goes_on_after_a_failed_run()
+    {
+        var options = new ServiceCollection().AddOptions<CollectorSettings>().Services.BuildServiceProvider().GetRequiredService<IOptionsMonitor<CollectorSettings>>();
+        var collector = new FailingOnceCollector(options);
+
+        await collector.StartAsync(default);
+        var deadline = DateTime.UtcNow.AddSeconds(5);
+        while (Volatile.Read(ref collector.Runs) < 2 && DateTime.UtcNow < deadline)
+            await Task.Delay(20);
+        await collector.StopAsync(default);
+
+        Assert.True(collector.Runs >= 2);
+    }
+
+    private sealed class FailingOnceCollector(IOptionsMonitor<CollectorSettings> options)
+        : DataCollectorBackgroundServiceBase<CollectorSettings>(NullLogger.Instance, options)
+    {
+        public int Runs;
+
+        protected override TimeSpan GetInterval(CollectorSettings settings) => TimeSpan.FromMilliseconds(20);
+
+        protected override Task DoWorkAsync(CollectorSettings settings, CancellationToken stoppingToken)
+            => Interlocked.Increment(ref Runs) == 1 ? throw new InvalidOperationException("collection failed once") : Task.CompletedTask;
     }
 }
