@@ -24,4 +24,14 @@ public class EmailOptionsTests
         Assert.Contains("To: ops@example.com", mail);
         Assert.Contains("Trial expires", mail);
     }
+
+    [Fact]
+    public void SettingsSavedBeforeVersionsSendOnEveryStateAfterTheUpdate()
+    {
+        var updated = new EmailAlarm(AlarmKit.Services()).UpdateSettings(
+            """{"Server":"127.0.0.1","Port":25,"From":"gallerel@example.com","MailTo":[{"Address":"ops@example.com"}],"Subject":"Status"}""");
+
+        var settings = JsonConvert.DeserializeObject<SettingsModel>(updated)!;
+        Assert.Equal((true, true, true, true, true), (settings.SendOnOK, settings.SendOnWarning, settings.SendOnError, settings.SendOnUnavailable, settings.SendOnSourceError));
+    }
 }
