@@ -237,14 +237,19 @@ public class ServiceManager : BaseManager
     public virtual Service GetById(int serviceId)
     {
         // Using GetOrAdd with automatic expiration
+        var loaded = false;
         var service = _cache.GetOrAdd(
                    string.Format(cacheKeyId, serviceId),
-                   () => servicesContext.SelectById(serviceId),
+                   () => { loaded = true; return servicesContext.SelectById(serviceId); },
                    DateTimeOffset.Now.AddMinutes(5));
 
-        // Seeds the name key so a later GetByName is served from cache; UpdateCache skips a null
-        // service, so the empty-name fallback only keeps a null out of string.Format.
-        UpdateCache(service, cacheKeyName, service?.Name ?? "");
+        // When freshly loaded, seeds the name key so a later GetByName is served from cache;
+        // UpdateCache skips a null service, so the empty-name fallback only keeps a null out of
+        // string.Format.
+        if (loaded)
+        {
+            UpdateCache(service, cacheKeyName, service?.Name ?? "");
+        }
 
         return service;
     }
@@ -262,14 +267,18 @@ public class ServiceManager : BaseManager
     {
         // Same read-through as GetById, keyed on the name as given, so names differing only in
         // case get separate entries.
+        var loaded = false;
         var service = _cache.GetOrAdd(
                    string.Format(cacheKeyName, name),
-                   () => servicesContext.SelectByName(name),
+                   () => { loaded = true; return servicesContext.SelectByName(name); },
                    DateTimeOffset.Now.AddMinutes(5));
 
-        // For a null result the id string is empty and UpdateCache returns without caching
-        // anything.
-        UpdateCache(service, cacheKeyId, $"{service?.ServiceId}");
+        // When freshly loaded, also caches it under its id. For a null result the id string is
+        // empty and UpdateCache returns without caching anything.
+        if (loaded)
+        {
+            UpdateCache(service, cacheKeyId, $"{service?.ServiceId}");
+        }
 
         return service;
     }
