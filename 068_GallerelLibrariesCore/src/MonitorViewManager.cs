@@ -1,8 +1,8 @@
 /*
  * Manages monitor views for the admin and the wallboard by forwarding to one MonitorViews data
  * context, and adds two behaviours of its own. GetById keeps each view in the base manager's
- * _cache for 15 seconds under a key that starts with MonitorViewManager_. Save, Delete and Restore
- * call InvalidateCache with that prefix after writing, so the next GetById goes back to the
+ * _cache for 15 seconds under a key that starts with MonitorViewManager_. Save, Delete, Restore
+ * and the resource writes call InvalidateCache with that prefix after writing, so the next GetById goes back to the
  * database. The role-based methods return an empty list or zero, without querying, when no roles
  * are given. Methods with a leading bool pass true for the plain variants and false for the Active
  * ones.
@@ -363,14 +363,22 @@ namespace Gallerel.Libraries.Core
         /// </summary>
         /// <param name="messageViewId">The message view id.</param>
         /// <param name="resourceExcluded">The arena resource.</param>
-        public void ExcludeResource(int messageViewId, ResourceExcluded resourceExcluded) => _monitorViewsContext.ExcludeResource(messageViewId, resourceExcluded);
+        public void ExcludeResource(int messageViewId, ResourceExcluded resourceExcluded)
+        {
+            _monitorViewsContext.ExcludeResource(messageViewId, resourceExcluded);
+            InvalidateCache();
+        }
 
         /// <summary>
         /// Removes the resource from a MonitorView.
         /// </summary>
         /// <param name="messageViewId">The message view id.</param>
         /// <param name="resourceId">The resource id.</param>
-        public void DeleteResource(int messageViewId, int resourceId) => _monitorViewsContext.DeleteResource(messageViewId, resourceId);
+        public void DeleteResource(int messageViewId, int resourceId)
+        {
+            _monitorViewsContext.DeleteResource(messageViewId, resourceId);
+            InvalidateCache();
+        }
 
         /// <summary>
         /// Gets the monitor views by alarm. Used by Admin.
