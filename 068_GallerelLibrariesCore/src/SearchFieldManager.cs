@@ -349,7 +349,13 @@ public class SearchFieldManager(string connectionString, string currentUser, Sea
         // The field itself is read uncached, but its links come through the link manager's
         // 60-second cache. Without an InvalidateCache call, the links can be up to a minute older
         // than the field.
+        // An unknown id gives null, like GetById.
         SearchField returnValue = searchFieldsContext.SelectById(searchFieldId)!;
+        if (returnValue == null)
+        {
+            return null;
+        }
+
         returnValue.SearchFieldLinks = this.searchFieldLinkContext.GetAllBySearchFieldId(searchFieldId);
 
         return returnValue;
