@@ -37,7 +37,7 @@ public class PermissionManager : BaseManager
     public List<Permission> GetByRolesAndObjectTypes(List<int> roleIds, List<PermissionObjectTypes> objectTypes)
     {
         // Short cache time
-        var roleIdsStringId = string.Join(",", roleIds) + "," + string.Join(",", objectTypes.Select(x => (int)x));
+        var roleIdsStringId = string.Join(",", roleIds) + "|" + string.Join(",", objectTypes.Select(x => (int)x));
         // The key follows the order of both lists, so the same roles or types given in another
         // order get a separate cache entry.
         var cacheKey = $"UserPermissions_GetByRolesAndObjectTypes_{roleIdsStringId}";
