@@ -92,7 +92,7 @@ namespace Gallerel.Libraries.Core.Helpers
                 var dictKey = new KeyValuePair<MetricIntervalTypes, DateTime>(metricIntervalType, udtUtc);
 
                 // Check then add is not atomic. If two threads add the same new bucket, TryAdd
-                // keeps one and the other's count of 1 is lost.
+                // keeps one and the other's count of 1 is added to it.
                 if (metric.MetricValues.TryGetValue(dictKey, out var metricValue))
                 {
                     metricValue.AddLongValue(metric, 1); // Add +1
@@ -110,7 +110,10 @@ namespace Gallerel.Libraries.Core.Helpers
 
                     metricValueToAdd.SetLongValue(metric, 1); // Add first
 
-                    metric.MetricValues.TryAdd(dictKey, metricValueToAdd);
+                    if (!metric.MetricValues.TryAdd(dictKey, metricValueToAdd))
+                    {
+                        metric.MetricValues[dictKey].AddLongValue(metric, 1);
+                    }
                 }
             }
         }
