@@ -48,7 +48,7 @@ namespace Gallerel.Libraries.Core
 
             // The version is read from the configuration JSON; a configuration without a Version
             // field leaves it null, which later counts as superseded.
-            if (sourceConfigurationBackup.Version == null)
+            if (sourceConfigurationBackup.Version == null && sourceConfigurationBackup.Configuration != null)
             {
                 ConfigVersion configVersion = JsonConvert.DeserializeObject<ConfigVersion>(Encoding.UTF8.GetString(sourceConfigurationBackup.Configuration));
 
