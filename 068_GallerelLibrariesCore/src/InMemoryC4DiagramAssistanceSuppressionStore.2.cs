@@ -50,20 +50,23 @@ public class InMemoryC4DiagramAssistanceSuppressionStore : IC4DiagramAssistanceS
             }),
             (_, existing) =>
             {
-                // The existing object is mutated and returned, so earlier callers' references see
-                // the new reason and expiry.
-                var s = existing.Suppression;
-                s.C4DiagramId = diagramId;
-                s.RepositoryEntityType = repositoryEntityType;
-                s.RepositoryEntityId = repositoryEntityId;
-                s.RuleId = ruleId;
-                s.SuppressionType = suppressionType;
-                s.Reason = reason;
+                // A new object replaces the stored one, so concurrent upserts never mix fields.
                 // The caller is recorded as ChangedBy on update, so CreatedBy keeps naming whoever
                 // first made the entry.
-                s.ChangedBy = createdBy;
-                s.Changed = nowUtc;
-                s.ExpiresUtc = expiresUtc;
+                var s = new C4DiagramAssistanceSuppression
+                {
+                    C4DiagramId = diagramId,
+                    RepositoryEntityType = repositoryEntityType,
+                    RepositoryEntityId = repositoryEntityId,
+                    RuleId = ruleId,
+                    SuppressionType = suppressionType,
+                    Reason = reason,
+                    CreatedBy = existing.Suppression.CreatedBy,
+                    Created = existing.Suppression.Created,
+                    ChangedBy = createdBy,
+                    Changed = nowUtc,
+                    ExpiresUtc = expiresUtc
+                };
                 return (setId, s);
             });
 
