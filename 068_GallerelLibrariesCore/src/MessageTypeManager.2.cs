@@ -128,27 +128,31 @@ namespace Gallerel.Libraries.Core
         public MessageType GetById(int messageTypeId)
         {
             // A null lookup is cached too, so a missing id is not queried again for five minutes.
+            var loaded = false;
             var result = _cache.GetOrAdd(
                 string.Format(cacheKeyId, messageTypeId),
-                () => messageTypeContext.SelectById(messageTypeId),
+                () => { loaded = true; return messageTypeContext.SelectById(messageTypeId); },
                 DateTimeOffset.Now.AddMinutes(5)
             );
 
-            // Also stores the result under its name so a later GetByName hits the cache; skipped
-            // when the result is null.
-            UpdateCache(result, cacheKeyName, result?.Name ?? string.Empty);
+            // When freshly loaded, also stores the result under its name so a later GetByName hits
+            // the cache; skipped when the result is null.
+            if (loaded)
+                UpdateCache(result, cacheKeyName, result?.Name ?? string.Empty);
             return result;
         }
 
         public MessageType GetByName(string name)
         {
+            var loaded = false;
             var result = _cache.GetOrAdd(
                 string.Format(cacheKeyName, name),
-                () => messageTypeContext.SelectByName(name),
+                () => { loaded = true; return messageTypeContext.SelectByName(name); },
                 DateTimeOffset.Now.AddMinutes(5)
                 );
 
-            UpdateCache(result, cacheKeyId, $"{result?.MessageTypeId}");
+            if (loaded)
+                UpdateCache(result, cacheKeyId, $"{result?.MessageTypeId}");
             return result;
         }
 
