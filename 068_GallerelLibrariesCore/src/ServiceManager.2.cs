@@ -298,11 +298,13 @@ namespace Gallerel.Libraries.Core
         {
             // Cached for 5 minutes, while UpdateCache stores entries for 15, so the lifetime
             // depends on which path filled the entry.
-            var retVal = _cache.GetOrAdd(string.Format(cacheKeyId, serviceId), () => servicesContext.SelectById(serviceId), DateTimeOffset.Now.AddMinutes(5));
+            var loaded = false;
+            var retVal = _cache.GetOrAdd(string.Format(cacheKeyId, serviceId), () => { loaded = true; return servicesContext.SelectById(serviceId); }, DateTimeOffset.Now.AddMinutes(5));
 
-            // Fills the name key too, so a later GetByName for the same service skips the
-            // database; a null result is not written.
-            this.UpdateCache(retVal, cacheKeyName, retVal?.Name ?? "");
+            // When freshly loaded, fills the name key too, so a later GetByName for the same
+            // service skips the database; a null result is not written.
+            if (loaded)
+                this.UpdateCache(retVal, cacheKeyName, retVal?.Name ?? "");
 
             return retVal;
         }
@@ -314,10 +316,12 @@ namespace Gallerel.Libraries.Core
         /// <returns>The service instance; otherwise null</returns>
         public Service GetByName(string name)
         {
-            var retVal = _cache.GetOrAdd(string.Format(cacheKeyName, name), () => this.servicesContext.SelectByName(name), DateTimeOffset.Now.AddMinutes(5));
+            var loaded = false;
+            var retVal = _cache.GetOrAdd(string.Format(cacheKeyName, name), () => { loaded = true; return this.servicesContext.SelectByName(name); }, DateTimeOffset.Now.AddMinutes(5));
 
-            // Mirrors GetById: a lookup by name also fills the id key.
-            this.UpdateCache(retVal, cacheKeyId, $"{retVal?.ServiceId}");
+            // Mirrors GetById: a fresh lookup by name also fills the id key.
+            if (loaded)
+                this.UpdateCache(retVal, cacheKeyId, $"{retVal?.ServiceId}");
 
             return retVal;
         }
