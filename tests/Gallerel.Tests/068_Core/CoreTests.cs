@@ -67,6 +67,24 @@ public class CoreTests
     }
 
     [Fact]
+    public void StructurizrBlocksWithBodiesKeepTheElementsAfterThem()
+    {
+        var model = new StructurizrDslParser().Parse("workspace {\n model {\n  group \"Team\" {\n   u = person \"User\"\n  }\n"
+            + "  s = softwareSystem \"Shop\" {\n   api = container \"API\" {\n    tags \"web\"\n   }\n   db = container \"DB\"\n  }\n }\n}");
+
+        Assert.Equal([("api", "s"), ("db", "s")], model.Containers.Select(c => (c.Alias, c.BoundaryAlias)));
+        Assert.Equal("u", Assert.Single(model.Actors).Alias);
+    }
+
+    [Fact]
+    public void HeadingAnchorsStayUniqueWhenASlugEqualsAnEarlierSuffixedId()
+    {
+        var anchors = new AnchorAllocator(AnchorRule.Markdig);
+
+        Assert.Equal(["setup", "setup-1", "setup-1-1"], new[] { "Setup", "Setup", "Setup 1" }.Select(h => anchors.Allocate(h)));
+    }
+
+    [Fact]
     public void LargeImagesGetAWebpThumbnailAndSmallOnesNone()
     {
         using var bitmap = new SKBitmap(800, 400);
