@@ -433,9 +433,13 @@ namespace Gallerel.WebApiCore.ApiControllers
                 }
 
                 // A JSON round trip makes a separate copy, so changing the name and id does not
-                // touch the object GetById returned. An unknown id gives null here, the next line
-                // then throws, and the catch returns a 500.
+                // touch the object GetById returned. An unknown id gives null here and a 404.
                 BPM bpm = Newtonsoft.Json.JsonConvert.DeserializeObject<BPM>(Newtonsoft.Json.JsonConvert.SerializeObject(_bpmManager.GetById(id)));
+                if (bpm == null)
+                {
+                    ApiCollection result404 = ApiCollectionHelper.GetApiCollection(404, $"The provided BPM id '{id}' does not match with any of the existing BPMs.", null);
+                    return NotFound(result404);
+                }
                 // The name was already checked for availability above. The copy keeps every other
                 // serialised field of the source.
                 bpm.Name = data.Name;
