@@ -669,9 +669,13 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // manager, while "Invoices" is decided by the manager.
                 if (id != null)
                 {
-                    // An unknown id gives null, and reading its Name then throws, which the catch
-                    // turns into a 500.
+                    // An unknown id gives null and a 404.
                     var bpm = _bpmManager.GetById(id.Value);
+                    if (bpm == null)
+                    {
+                        ApiCollection result404 = ApiCollectionHelper.GetApiCollection(404, $"The provided BPM id '{id}' does not match with any of the existing BPMs.", null);
+                        return NotFound(result404);
+                    }
 
                     isAvailable = Strings.Compare(bpm.Name, name, true) || _bpmManager.IsNameAvailable(name);
                 }
