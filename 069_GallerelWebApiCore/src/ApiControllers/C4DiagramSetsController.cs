@@ -934,6 +934,17 @@ public class C4DiagramSetsController : ControllerBase
             if (errorResult != null)
                 return errorResult;
 
+            foreach (var diagramId in request.DiagramIds)
+            {
+                var diagram = await _diagramRepository.GetByIdAsync(diagramId);
+
+                if (diagram == null || diagram.C4DiagramSetId != id)
+                {
+                    var notInSetError = ApiCollectionHelper.GetApiCollection(400, $"Diagram '{diagramId}' does not belong to C4 diagram set '{id}'.");
+                    return BadRequest(notInSetError);
+                }
+            }
+
             var aggregated = new C4DiagramSetSyncLinksResult();
 
             using (var transactionScope = new TransactionScope(
