@@ -1453,8 +1453,9 @@ public class C4DiagramSetsController : ControllerBase
                 return NotFound(ApiCollectionHelper.GetApiCollection(404, "No diagrams found in this set matching the specified filter."));
             }
 
-            // No count of written entries is kept here. If every diagram fails or is missing, the
-            // response is still 200 with a ZIP that has no entries.
+            // Written entries are counted. If every diagram fails or is missing, the response is
+            // 500 as in the rendered exports.
+            var entriesAdded = 0;
             using var memoryStream = new MemoryStream();
             using (var archive = new System.IO.Compression.ZipArchive(memoryStream, System.IO.Compression.ZipArchiveMode.Create, true))
             {
@@ -1474,6 +1475,7 @@ public class C4DiagramSetsController : ControllerBase
                         var entry = archive.CreateEntry(entryName, System.IO.Compression.CompressionLevel.Optimal);
                         using var entryStream = entry.Open();
                         await entryStream.WriteAsync(bytes);
+                        entriesAdded++;
                     }
                     catch (Exception exportEx)
                     {
@@ -1483,6 +1485,12 @@ public class C4DiagramSetsController : ControllerBase
                             formatLabel, diagram.C4DiagramId, diagram.Name, id);
                     }
                 }
+            }
+
+            if (entriesAdded == 0)
+            {
+                _logger.LogError("{Format} export produced no entries for set {SetId}. All {DiagramCount} diagram(s) failed to export.", formatLabel, id, setDiagrams.Count);
+                return StatusCode(500, ApiCollectionHelper.GetApiCollection(500, $"All {setDiagrams.Count} diagram(s) failed {formatLabel} export."));
             }
 
             memoryStream.Seek(0, SeekOrigin.Begin);
