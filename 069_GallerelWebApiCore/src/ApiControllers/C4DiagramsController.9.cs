@@ -98,7 +98,7 @@ public partial class C4DiagramsController : ControllerBase
         if (sourceNode.C4ElementKind is C4ElementKind.Actor_Internal or C4ElementKind.Actor_External)
         {
             var matchingSeedActor = seedNodes.FirstOrDefault(n =>
-                string.Equals(n.Alias, sourceNode.Alias, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(n.Alias, SanitizeToken(sourceNode.Alias ?? sourceNode.DisplayName ?? $"node_{sourceNode.C4DiagramNodeId}"), StringComparison.OrdinalIgnoreCase) &&
                 n.C4DiagramBoundaryId == (isInsideBoundary ? subjectBoundaryId : (int?)null));
 
             if (matchingSeedActor != null)
