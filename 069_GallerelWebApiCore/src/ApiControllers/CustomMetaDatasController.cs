@@ -1377,6 +1377,11 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 // Retrieve Custom MetaData, including deleted Custom Values.
                 var result = this._customMetaDataManager.GetById(customMetaDataId, false, true);
+                if (result == null)
+                {
+                    var notFoundApiCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found. The provided Custom Metadata id '{id}' does not match with any of the existing Custom Metadata.");
+                    return this.NotFound(notFoundApiCollection); // Not Found
+                }
 
                 // Custom values allowed to be added on type select, multi select, and checkbox generally
                 if (result.DataType != CustomMetaDataType.BooleanAsCheckBox &&
