@@ -303,7 +303,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // GetAll runs once here, but Where is deferred, so Count and FirstOrDefault
                     // below each run the filter over that result again.
                     var integrations = _integrationManager.GetAll().Where(i => i.Services.Any(s => s.ServiceId == serviceIdA) && i.Services.Any(s => s.ServiceId == serviceIdB));
-                    if (integrations != null)
+                    if (integrations != null && integrations.Any())
                     {
                         if (integrations.Count() == 1 &&
                             integrations.FirstOrDefault(i => i.IntegrationId == integrationId) != null)
