@@ -274,11 +274,11 @@ namespace Gallerel.WebApiCore.ApiControllers
           // Every integration is loaded and then filtered in memory, keeping those that contain
           // both A and B.
           var integrationWhereBothServicesAreUsed = _integrationManager.GetAll().Where(i => i.Services.Any(s => s.ServiceId == serviceIdA) && i.Services.Any(s => s.ServiceId == serviceIdB));
-          if (integrationWhereBothServicesAreUsed != null)
+          if (integrationWhereBothServicesAreUsed != null && integrationWhereBothServicesAreUsed.Any())
           {
             // The answer is false only when exactly one integration holds both services and that
-            // integration is the one given. If none hold both, or several do, or the single one is
-            // a different integration, the answer is true.
+            // integration is the one given. If several do, or the single one is a different
+            // integration, the answer is true; if none hold both, it stays false.
             if (integrationWhereBothServicesAreUsed.Count() == 1 && integrationWhereBothServicesAreUsed.FirstOrDefault(i => i.IntegrationId == integrationId) != null)
             {
               // Both services, related to eachother are used within the SAME current Integration.
