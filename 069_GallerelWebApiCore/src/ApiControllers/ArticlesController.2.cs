@@ -760,9 +760,7 @@ public class ArticlesController : ControllerBase
 
 			this._articleManager.Restore(new Article { ArticleId = id }, correlationId);
 
-			// The result body says Deleted even after a restore. Clients that read this string see
-			// the same value for both actions.
-			var apiResult = ApiCollectionHelper.GetOkApiCollection(HttpContext, ActionStatus.Deleted.ToString());
+			var apiResult = ApiCollectionHelper.GetOkApiCollection(HttpContext, "Restored");
 
 			return Ok(apiResult);
 		}
