@@ -139,7 +139,7 @@ public partial class ResourcesController : ControllerBase
 
             var apiCollection = ApiCollectionHelper.GetOkApiCollection(
                 HttpContext,
-                ActionStatus.FAILED.ToString()
+                ActionStatus.Restored.ToString()
             );
 
             return Ok(apiCollection);
