@@ -760,7 +760,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         // Restore copy
         _serviceManager.Restore(service, guid);
 
-        var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, ActionStatus.NOK.ToString());
+        var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, ActionStatus.Restored.ToString());
 
         return Ok(apiCollection);
       }
