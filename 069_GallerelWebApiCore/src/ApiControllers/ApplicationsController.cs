@@ -107,7 +107,7 @@ public class ApplicationsController : ControllerBase
                 numberOfApplications = _applicationManager.CountAll(filter, monitorAgentIds);
                 // This must run after the filtered count because UnfilteredCount reuses that count
                 // when the filter is empty.
-                unfilteredNumberOfApplications = this.UnfilteredCount(true, filter, numberOfApplications);
+                unfilteredNumberOfApplications = string.IsNullOrWhiteSpace(monitorAgentIds) ? this.UnfilteredCount(true, filter, numberOfApplications) : _applicationManager.CountAll(filter: null, sourceIds: string.Empty);
 
                 // If the page/numberOfItems pair is rejected, applications stays the empty list.
                 // The response is still 200, with the counts and pagination filled in.
@@ -124,7 +124,7 @@ public class ApplicationsController : ControllerBase
             else
             {
                 numberOfApplications = _applicationManager.CountAllActive(filter, monitorAgentIds);
-                unfilteredNumberOfApplications = this.UnfilteredCount(false, filter, numberOfApplications);
+                unfilteredNumberOfApplications = string.IsNullOrWhiteSpace(monitorAgentIds) ? this.UnfilteredCount(false, filter, numberOfApplications) : _applicationManager.CountAllActive(filter: null, sourceIds: string.Empty);
 
                 if (ValidationHelper.ValidPaginationGetAll(numberOfApplications, numberOfItems, page))
                 {
