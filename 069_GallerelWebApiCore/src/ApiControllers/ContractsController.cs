@@ -141,6 +141,8 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 // Parse tag IDs
                 var tagIdList = Gallerel.WebAPICore.Helpers.Other.GetIntListFromString(tagIds);
+                // Any filter besides the text filter also triggers a second, unfiltered count.
+                var hasOtherFilters = systemId.HasValue || serviceId.HasValue || customMetaDataFilters?.Count > 0 || !string.IsNullOrEmpty(componentTypeCategory) || componentTypeId.HasValue || tagIdList?.Count > 0;
 
                 // A null includeDeleted is treated like false, so by default only active contracts
                 // are counted and returned.
@@ -152,7 +154,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     totalNumberOfItems = _contractManager.CountAll(filter, systemId, serviceId, customMetaDataFilters, componentTypeCategory, componentTypeId, tagIdList);
                     // The true argument makes the unfiltered count include deleted contracts,
                     // matching this branch.
-                    unfilteredCount = UnfilteredCount(true, filter, totalNumberOfItems);
+                    unfilteredCount = hasOtherFilters ? _contractManager.CountAll() : UnfilteredCount(true, filter, totalNumberOfItems);
 
                     // Rows are fetched only when the helper accepts this page and page size
                     // against the total; otherwise results stays empty.
@@ -167,7 +169,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 {
                     // Same flow as the branch above, limited to active contracts.
                     totalNumberOfItems = _contractManager.CountAllActive(filter, systemId, serviceId, customMetaDataFilters, componentTypeCategory, componentTypeId, tagIdList);
-                    unfilteredCount = UnfilteredCount(false, filter, totalNumberOfItems);
+                    unfilteredCount = hasOtherFilters ? _contractManager.CountAllActive() : UnfilteredCount(false, filter, totalNumberOfItems);
 
                     if (ValidationHelper.ValidPaginationGetAll(totalNumberOfItems, numberOfItems, page))
                     {
