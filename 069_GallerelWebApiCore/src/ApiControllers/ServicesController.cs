@@ -156,6 +156,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // tagIds arrives as a single string and becomes a list of ints for the manager
                 // calls.
                 var tagIdList = Other.GetIntListFromString(tagIds);
+                // Custom meta data, component type and tag filters also trigger a second, unfiltered count.
+                var hasOtherFilters = customMetaDataFilters?.Count > 0 || !string.IsNullOrEmpty(componentTypeCategory) || componentTypeId.HasValue || tagIdList?.Count > 0;
 
                 // null means no direction filter; a supplied direction is wrapped in a one-element
                 // list because the manager methods take a list.
@@ -172,7 +174,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     totalNumberOfItems = _serviceManager.CountAll(filter, directions, systemId, customMetaDataFilters, matchNameOnly, componentTypeCategory, componentTypeId, tagIdList);
                     // The nullable direction, not the list, is passed so UnfilteredCount can test
                     // whether a direction was given at all.
-                    unfilteredNumberOfItems = UnfilteredCount(true, filter, direction, systemId, totalNumberOfItems);
+                    unfilteredNumberOfItems = hasOtherFilters ? _serviceManager.CountAll() : UnfilteredCount(true, filter, direction, systemId, totalNumberOfItems);
 
                     // When this check fails, services stays empty and the action still answers 200
                     // with the computed totals.
@@ -184,7 +186,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 else
                 {
                     totalNumberOfItems = _serviceManager.CountAllActive(filter, directions, systemId, customMetaDataFilters, matchNameOnly, componentTypeCategory, componentTypeId, tagIdList);
-                    unfilteredNumberOfItems = UnfilteredCount(false, filter, direction, systemId, totalNumberOfItems);
+                    unfilteredNumberOfItems = hasOtherFilters ? _serviceManager.CountAllActive() : UnfilteredCount(false, filter, direction, systemId, totalNumberOfItems);
                     
                     if (ValidationHelper.ValidPaginationGetAll(totalNumberOfItems, numberOfItems, page))
                     {
