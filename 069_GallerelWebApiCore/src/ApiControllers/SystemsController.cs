@@ -181,6 +181,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // gives OR semantics, and UnfilteredCount treats a null or empty list as "no tag
                 // filter".
                 var tagIdList = Gallerel.WebAPICore.Helpers.Other.GetIntListFromString(tagIds);
+                // Custom meta data, component type and C4 type filters also trigger a second, unfiltered count.
+                var hasOtherFilters = customMetaDataFilters?.Count > 0 || !string.IsNullOrEmpty(componentTypeCategory) || componentTypeId.HasValue || c4Type.HasValue;
 
                 // Starts empty, so that when pagination is rejected the response still returns 200
                 // with an empty list and the real total.
@@ -199,7 +201,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     totalNumberOfItems = _systemManager.CountAll(filter, customMetaDataFilters, matchNameOnly, componentTypeCategory, componentTypeId, c4Type, tagIdList);
 
                     // Calculate unfiltered count for X-Unfiltered-Number-Of-Items header
-                    unfilteredTotalNumberOfItems = UnfilteredCount(true, filter, totalNumberOfItems, tagIdList);
+                    unfilteredTotalNumberOfItems = hasOtherFilters ? _systemManager.CountAll() : UnfilteredCount(true, filter, totalNumberOfItems, tagIdList);
 
                     // The page is fetched only when ValidationHelper accepts the combination of
                     // total, page size and page. Otherwise the systems list stays empty and no
@@ -214,7 +216,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     totalNumberOfItems = _systemManager.CountAllActive(filter, customMetaDataFilters, matchNameOnly, componentTypeCategory, componentTypeId, c4Type, tagIdList);
 
                     // Calculate unfiltered count for X-Unfiltered-Number-Of-Items header
-                    unfilteredTotalNumberOfItems = UnfilteredCount(false, filter, totalNumberOfItems, tagIdList);
+                    unfilteredTotalNumberOfItems = hasOtherFilters ? _systemManager.CountAllActive() : UnfilteredCount(false, filter, totalNumberOfItems, tagIdList);
 
                     // Same guard as in the include-deleted branch, applied before the active-only
                     // page fetch.
