@@ -962,16 +962,21 @@ public class IntegrationsController : ControllerBase, IListCacheOwner
             Guid correlationId = SequentialGuid.NewSequentialGuid();
 
             // The change set is applied to this loaded integration, which is saved once the
-            // service and contract lists are merged. A missing integration throws on the next line
-            // and returns 500.
+            // service and contract lists are merged. A missing integration returns 404.
             Integration integration = _integrationManager.GetById(id, false);
 
+            if (integration == null)
+            {
+                ApiCollection notFoundApiCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found, The provided Integration id '{id}' does not match with any of the existing Integrations");
+
+                return NotFound(notFoundApiCollection);
+            }
 
             // Except and then Union compare by service id. Current {1,2,3}, removed {2} and added
             // {3,4} give {1,3,4}, with 3 kept once. Except also removes duplicate ids in the
             // current list. Because removal comes first, an id that is in both the removed and
             // added lists ends up present.
-            integration.Services = integration.Services.Except(data.RemovedServices, new Service_Id_Comparer()).Cast<Service>().ToList();
+            integration.Services = (integration.Services ?? new List<Service>()).Except(data.RemovedServices, new Service_Id_Comparer()).Cast<Service>().ToList();
 
             integration.Services = integration.Services.Union(data.AddedServices, new Service_Id_Comparer()).Cast<Service>().ToList();
 
