@@ -1574,10 +1574,16 @@ public class IntegrationsController : ControllerBase, IListCacheOwner
             }
 
             // A Newtonsoft JSON round trip makes a deep copy, so changing Name and IntegrationId
-            // does not touch the object the manager returned. An unknown source id serializes to
-            // "null" and deserializes to null, so the next call throws and the request returns
-            // 500.
+            // does not touch the object the manager returned. An unknown source id gives null and
+            // a 404.
             Integration integration = JsonConvert.DeserializeObject<Integration>(JsonConvert.SerializeObject(_integrationManager.GetById(id, false)));
+
+            if (integration == null)
+            {
+                ApiCollection notFoundApiCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"Not Found, The provided Integration id '{id}' does not match with any of the existing Integrations");
+
+                return NotFound(notFoundApiCollection);
+            }
 
 
             // The source's custom fields, meta datas and contracts are loaded while IntegrationId
