@@ -849,6 +849,11 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 // Get System to duplicate
                 var system = JsonConvert.DeserializeObject<Model.Config.System>(JsonConvert.SerializeObject(_systemManager.GetById(id)));
+                if (system == null)
+                {
+                    var apiCollectionNotFound = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"The provided System id does not match with any of the existing Systems.");
+                    return NotFound(apiCollectionNotFound);
+                }
                 // The source is deep-copied through a JSON round trip, so later changes never
                 // touch the instance the manager returned. Custom fields and metadata must be
                 // loaded here, while SystemId still holds the source id, because the next lines
