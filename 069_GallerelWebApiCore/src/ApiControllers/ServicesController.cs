@@ -704,6 +704,15 @@ namespace Gallerel.WebApiCore.ApiControllers
                 var service =
                     JsonConvert.DeserializeObject<Service>(JsonConvert.SerializeObject(_serviceManager.GetById(id)));
 
+                if (service == null)
+                {
+                    var notFoundDetails = ApiCollectionHelper.GetApiCollection(
+                        (Int32)HttpStatusCode.NotFound,
+                        $"Not Found, The provided service id '{id}' does not match with any of the existing services.", null);
+
+                    return NotFound(notFoundDetails);
+                }
+
                 // Enrichment must come before the id is cleared, because every lookup in
                 // SetCustomFieldsAndCustomMetaDatas reads ServiceId.
                 SetCustomFieldsAndCustomMetaDatas(service);
