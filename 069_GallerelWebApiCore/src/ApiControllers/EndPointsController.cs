@@ -932,14 +932,14 @@ namespace Gallerel.WebApiCore.ApiControllers
                 //Get MetricValues
                 List<LogPoint> logPoints;
 
-                // The default range runs from the first to the last day of the current month in
-                // server local time, both at midnight and not converted to UTC. In a 30-day month
-                // that is day 1 00:00 to day 30 00:00.
+                // The default range runs from the first to the end of the last day of the current
+                // month in server local time, not converted to UTC. In a 30-day month that is day 1
+                // 00:00 to day 30 23:59:59.9999999.
                 if (dateTimeRange is null)
                 {
                     var now = DateTime.Now;
 
-                    dateTimeRange = new DateTimeRange(new DateTime(now.Year, now.Month, 1), new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month)));
+                    dateTimeRange = new DateTimeRange(new DateTime(now.Year, now.Month, 1), new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month)).AddDays(1).AddTicks(-1));
                 }
 
                 // The list from GetMetrics is replaced by the one GetMetricValues returns, with
