@@ -730,11 +730,11 @@ public class MessageTypesController : ControllerBase
             string timeRange = "monthly";
 
             // The default window is the current calendar month in server local time. It starts at
-            // day 1 at 00:00 and ends on the month's last day with no time part, for example day
-            // 30 at 00:00 in a 30-day month.
+            // day 1 at 00:00 and ends at the end of the month's last day, for example day 30 at
+            // 23:59:59.9999999 in a 30-day month.
             DateTime now = DateTime.Now;
             var from_date_startOfMonth = new DateTime(now.Year, now.Month, 1);
-            var to_date_endOfMonth = new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month));
+            var to_date_endOfMonth = new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month)).AddDays(1).AddTicks(-1);
 
             Gallerel.Libraries.Models.Generic.Base.Time.DateTimeRange dateRangeTimeFilter = new Libraries.Models.Generic.Base.Time.DateTimeRange(from_date_startOfMonth, to_date_endOfMonth);
 
