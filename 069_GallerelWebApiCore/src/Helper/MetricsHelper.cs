@@ -250,9 +250,9 @@ namespace Gallerel.WebAPICore.Helper
           startTime = startTime.AddMonths(-1);
         }
 
-        // Without a given range, the default is the current month, from day 1 to the last day at
-        // 00:00. With hourly steps, that last day therefore gets only its 00:00 label.
-        dateTimeRange = new DateTimeRange(new DateTime(startTime.Year, startTime.Month, 1), new DateTime(startTime.Year, startTime.Month, DateTime.DaysInMonth(startTime.Year, startTime.Month)));
+        // Without a given range, the default is the current month, from day 1 to the end of the
+        // last day, so with hourly steps that last day gets all its labels.
+        dateTimeRange = new DateTimeRange(new DateTime(startTime.Year, startTime.Month, 1), new DateTime(startTime.Year, startTime.Month, DateTime.DaysInMonth(startTime.Year, startTime.Month)).AddDays(1).AddTicks(-1));
       }
 
       #endregion
