@@ -1379,9 +1379,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                     }
                     else
                     {
-                        // The count uses includeDeleted, while the page itself always comes from
-                        // the active per-view query.
-                        numberOfTotalItems = _messageTypeManager.CountByMessageViewId(includeDeleted, (int)logView.LogViewId!, filter);
+                        // Both the count and the page come from the active per-view queries.
+                        numberOfTotalItems = _messageTypeManager.CountByMessageViewId(false, (int)logView.LogViewId!, filter);
                         messageTypes = _messageTypeManager.GetAllActiveByMessageViewId((int)logView.LogViewId!, numberOfItems, page, filter, orderBy).ToList();
                     }
 
@@ -1492,9 +1491,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                     else
                     {
                         // The per-view queries take the raw ids instead of stubs. As with message
-                        // types, includeDeleted reaches the count while the page comes from the
-                        // active query.
-                        numberOfTotalItems = _endPointManager.CountByMessageViewId(includeDeleted, (int)logView.LogViewId!, filter, direction, endPointTypeId, logAgentId);
+                        // types, the count and the page come from the active queries.
+                        numberOfTotalItems = _endPointManager.CountByMessageViewId(false, (int)logView.LogViewId!, filter, direction, endPointTypeId, logAgentId);
                         endpoints = _endPointManager.GetAllActiveByMessageViewId((int)logView.LogViewId!, numberOfItems, page, filter, direction, endPointTypeId, logAgentId, orderBy).ToList();
                     }
 
@@ -1930,7 +1928,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                     }
                     else
                     {
-                        numberOfTotalItems = _integrationManager.CountByMessageViewId(includeDeleted, (int)logView.LogViewId!, filter);
+                        numberOfTotalItems = _integrationManager.CountByMessageViewId(false, (int)logView.LogViewId!, filter);
                         integrations = _integrationManager.GetAllActiveByMessageViewId((int)logView.LogViewId!, numberOfItems, page, filter, orderBy).ToList();
                     }
 
