@@ -386,7 +386,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             memoryStream.Position = 0;
             var loadStream = memoryStream.ToArray();
 
-            return this.File(new MemoryStream(loadStream), "application/json", "Gallerel_event_export_" + DateTimes.ToFormatedShortDate(DateTime.Now, "sv-SE") + ".zip");
+            return this.File(new MemoryStream(loadStream), "application/zip", "Gallerel_event_export_" + DateTimes.ToFormatedShortDate(DateTime.Now, "sv-SE") + ".zip");
           }
         }
       }
