@@ -833,7 +833,7 @@ namespace Gallerel.WebApiCore.ApiControllers
           return NotFound(apiCollectionNotfoundEvent);
         }
 
-        var messageBody = _messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
+        using var messageBody = _messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
 
         //Get context
         flowEvent.Context = this._messageManager.GetMessageContext(flowEvent.MessageGuid.Value, logDatabase);
@@ -1104,7 +1104,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
         if (flowEvent.MessageGuid != null)
         {
-          StreamReader body = this._messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
+          using StreamReader body = this._messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
           if(body !=  null)
           {
             unrepairedBody = ReadFully(body.BaseStream);
@@ -1245,7 +1245,7 @@ namespace Gallerel.WebApiCore.ApiControllers
           // Some agents expose the message store, but don't save any message body, check and don't call if NumberOfMessageBodies=0.
           if (flowEvent.NumberOfMessageBodies > 0)
           {
-            StreamReader messageBodyStream = this._messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
+            using StreamReader messageBodyStream = this._messageManager.GetMessageBodyStream(flowEvent.MessageGuid.Value, logDatabase);
             if (messageBodyStream != null)
             {
               messageBody = ReadFully(messageBodyStream.BaseStream);
