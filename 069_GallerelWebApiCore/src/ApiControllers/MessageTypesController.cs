@@ -1317,9 +1317,13 @@ public class MessageTypesController : ControllerBase
                 x.Description.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0);
             }
 
-            // The total is taken after filtering. page and numberOfItems reach only the Pagination
-            // metadata, while the whole filtered sequence is returned.
+            // The total is taken after filtering, and then only the requested page is kept.
             totalNumberOfItems = searchFields.Count();
+
+            if (numberOfItems > 0)
+            {
+                searchFields = searchFields.Skip((Math.Max(page, 1) - 1) * numberOfItems).Take(numberOfItems);
+            }
 
             // Each remaining field is fetched again by id and its SearchFieldExpressions are
             // copied over, which costs one extra lookup per field.
