@@ -579,7 +579,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                                 newPolicies[index] = editedPolicy; // Replace Policy, since PolicyId was not deleted.
                         }
                         //Is Role part of Edited Policy (Roles = can be null when replacing)
-                        else if (editedPolicy.Roles is not null && editedPolicy.Roles.Any(r => r.RoleId == role.RoleId))
+                        else if (!editedPolicy.IsDeleted && editedPolicy.Roles is not null && editedPolicy.Roles.Any(r => r.RoleId == role.RoleId))
                             newPolicies.Add(editedPolicy);
                     }
                     //Is Role part of New Policy (Roles = can be null when replacing)
