@@ -156,7 +156,7 @@ public static class ArticleReferenceTokens
 
   public static ArticleIconReference ParseNdxToken(Match match)
   {
-    return ParseNdxToken(match, trailingLength: 0);
+    return ParseNdxToken(match, trailingLength: match == null || match.Groups[3].Success ? 0 : TrailingPunctuation(match.Groups[2].Value).Length);
   }
 
   public static string ResolveAll(string content, string urlBase = "")
