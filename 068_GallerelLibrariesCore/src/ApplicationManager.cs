@@ -256,6 +256,10 @@ namespace Gallerel.Libraries.Core
 			// The row is loaded by id, its IsDeleted flag is cleared and it is written back
 			// through Save, which updates it because a loaded row carries an id.
 			var application = GetById(applicationId);
+			if (application == null)
+			{
+				throw new KeyNotFoundException($"Application {applicationId} was not found.");
+			}
 			application.IsDeleted = false;
 
 			return Save(application, GetGuid(correlationId));
