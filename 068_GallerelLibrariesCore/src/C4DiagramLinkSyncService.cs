@@ -312,7 +312,7 @@ public partial class C4DiagramLinkSyncService(
             {
                 foreach (var scopeEntityNode in scopeEntityNodes)
                 {
-                    if (scopeEntityNode.C4DiagramId == diagramId)
+                    if (scopeEntityNode.C4DiagramId == diagramId || !diagramLookup.ContainsKey(scopeEntityNode.C4DiagramId))
                     {
                         continue;
                     }
