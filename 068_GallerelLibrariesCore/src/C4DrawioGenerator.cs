@@ -254,7 +254,7 @@ public static class C4DrawioGenerator
         if (value != null) writer.WriteAttributeString("value", value);
         if (style != null) writer.WriteAttributeString("style", style);
         if (parent != null) writer.WriteAttributeString("parent", parent);
-        writer.WriteAttributeString("vertex", "1");
+        if (style != null) writer.WriteAttributeString("vertex", "1");
         writer.WriteEndElement();
     }
 
