@@ -872,11 +872,10 @@ public class C4ImportApplyService : IC4ImportApplyService
             var actorIconTypeId = ResolveIconTypeId(ctx, actor.Alias, actorResolution?.ComponentTypeId ?? match?.ComponentTypeId);
 
             // Default placement; reassigned before connectors are created.
-            var defaultX = ImportGridStartX + actorIndex * ImportGridStartY;
+            var defaultX = ImportGridStartX + actorIndex * ImportGridSpacingX;
             // Actor nodes get a provisional position before the layout step runs. The X step is
-            // ImportGridStartY (250), not a spacing constant, so the third actor (index 2) starts
-            // at 200 + 2 * 250 = 700. Position hint 2 places the actor at Y 800, and any other
-            // value places it at Y 50.
+            // ImportGridSpacingX (220), so the third actor (index 2) starts at 200 + 2 * 220 = 640.
+            // Position hint 2 places the actor at Y 800, and any other value places it at Y 50.
             var defaultY = actor.PositionHint == 2 ? 800 : 50;
 
             int? boundaryId = null;
