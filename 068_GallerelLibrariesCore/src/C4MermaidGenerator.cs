@@ -507,8 +507,8 @@ public static class C4MermaidGenerator
 
 	/// <summary>
 	/// Examples: "fa:fa-user" gives "fa-user", "fas fa-cloud" gives "fa-cloud", and "user" gives
-	/// null because it has no "fa-". The result starts at the first "fa-" match, so any style
-	/// prefix before it is dropped.
+	/// null because it has no "fa-". Any style prefix before the first "fa-" match is dropped, and
+	/// of the classes from there the last "fa-" one is kept, so "fa-solid fa-user" gives "fa-user".
 	/// </summary>
 	private static string? NormalizeFaIconName(string? iconRef)
 	{
@@ -530,7 +530,9 @@ public static class C4MermaidGenerator
 			return null;
 		}
 
-		return iconRef.Substring(iconNameStartIndex).Trim();
+		return iconRef.Substring(iconNameStartIndex)
+			.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries)
+			.Last(t => t.StartsWith("fa-", StringComparison.OrdinalIgnoreCase));
 	}
 
 	/// <summary>
