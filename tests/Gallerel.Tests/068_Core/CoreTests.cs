@@ -85,6 +85,30 @@ public class CoreTests
     }
 
     [Fact]
+    public void AssistanceSuggestsAServiceThatAnotherDiagramOfTheSetShows()
+    {
+        var diagram = new C4DiagramModel { C4DiagramId = 1, DiagramType = Gallerel.Libraries.Model.Config.Types.C4DiagramType.Container };
+        var other = new C4DiagramModel { C4DiagramId = 2, DiagramType = Gallerel.Libraries.Model.Config.Types.C4DiagramType.Container };
+        other.Nodes.Add(new() { C4DiagramNodeId = 5, Alias = "orders", DisplayName = "Orders", RepositoryEntityType = Gallerel.Libraries.Model.Config.Types.C4NodeEntityType.Service, RepositoryEntityId = 42 });
+
+        var suggestions = C4DiagramAssistanceService.ComputeSuggestions(diagram, [diagram, other], [], false);
+
+        Assert.Contains(suggestions, s => s.RuleId == "C4-ADD-001" && s.AffectedEntityId == 42);
+    }
+
+    [Fact]
+    public void MergedSourceRelationshipJoinsTheTargetsNodes()
+    {
+        static C4DiagramModel Diagram(int api, int db) => new() { Nodes = [new() { C4DiagramNodeId = api, Alias = "api" }, new() { C4DiagramNodeId = db, Alias = "db" }] };
+        var source = Diagram(10, 11);
+        source.Connectors.Add(new() { C4DiagramConnectorId = 1, SourceC4DiagramNodeId = 10, TargetC4DiagramNodeId = 11, Label = "Stores" });
+
+        var connector = Assert.Single(new C4GraphMergeService().Merge(source, Diagram(1, 2)).Merged.Connectors);
+
+        Assert.Equal((1, 2), (connector.SourceC4DiagramNodeId, connector.TargetC4DiagramNodeId));
+    }
+
+    [Fact]
     public void LargeImagesGetAWebpThumbnailAndSmallOnesNone()
     {
         using var bitmap = new SKBitmap(800, 400);
