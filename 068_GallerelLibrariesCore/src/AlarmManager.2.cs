@@ -114,12 +114,15 @@ namespace Gallerel.Libraries.Core
         }
 
         /// <summary>
-        /// Loads the light model and saves it back with IsDeleted cleared; an unknown id gives null
-        /// and the next line throws.
+        /// Loads the light model and saves it back with IsDeleted cleared; an unknown id gives null.
         /// </summary>
         public Alarm Restore(int alarmId, Guid correlationId)
         {
             var entity = GetById(alarmId);
+            if (entity == null)
+            {
+                return null;
+            }
             entity.IsDeleted = false;
             return _alarmContext.Update(entity, GetGuid(correlationId));
         }
