@@ -102,7 +102,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
     /// <returns></returns>
     private List<ISchema> GetGlobalSettings()
     {
-        var settingsTabs = new SchemaContainersWithTestId(ContainerType.tab, TestIdPrefix + "tabs-root");
+        var settingsTabs = new SchemaContainersWithTestId(ContainerType.tab, TestIdPrefix + "tabs-settings");
 
         // Log API monitoring
         settingsTabs.AddSchemaInContainer("tabLogApiMonitoring", LogApiMonitoringTabLabel, GetLogApiMonitoringFields());
@@ -134,7 +134,7 @@ public class RemoteConfigJsonService : IGallerelRemoteConfigJsonService
                         attr: new AttributeRequired() { Required = true },
                         msgs: new MessageRequired() { Required = "Please select a default certificate store" });
 
-        var schemaWindowsCertificateStoreFields = new SchemaContainersWithTestId(ContainerType.tab, TestIdPrefix + "tabs-root");
+        var schemaWindowsCertificateStoreFields = new SchemaContainersWithTestId(ContainerType.tab, TestIdPrefix + "tabs-secretmanagement");
 
         schemaWindowsCertificateStoreFields.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
 
