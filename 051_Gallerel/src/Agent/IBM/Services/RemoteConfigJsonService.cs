@@ -97,9 +97,8 @@ namespace Gallerel.Agent.IBM.Services
         /// </summary>
         private List<ISchema> GetGlobalSettings()
         {
-            // This is a nested tab strip inside the Settings tab. It shares the root test id with
-            // the outer tabs.
-            var tabs = new SchemaContainersWithTestId(ContainerType.Tabs, "Gallerel.Agent.IBM-tabs-root");
+            // This is a nested tab strip inside the Settings tab, with its own test id.
+            var tabs = new SchemaContainersWithTestId(ContainerType.Tabs, "Gallerel.Agent.IBM-tabs-settings");
 
             // Basic Settings Tab
             tabs.AddSchemaInContainer("tabBasic", "<i class=\"fas fa-cog\"></i> Basic", GetGeneralFileds());
@@ -145,9 +144,7 @@ namespace Gallerel.Agent.IBM.Services
                 testId: null
             );
 
-            // Each tab container built in GetSchema, GetGlobalSettings and here reuses the test id
-            // "Gallerel.Agent.IBM-tabs-root", so that id matches more than one element.
-            var windowsCertificateStoreTab = new SchemaContainersWithTestId(ContainerType.Tabs, "Gallerel.Agent.IBM-tabs-root");
+            var windowsCertificateStoreTab = new SchemaContainersWithTestId(ContainerType.Tabs, "Gallerel.Agent.IBM-tabs-secretmanagement");
             windowsCertificateStoreTab.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store",
                 GetWindowsCertificateStoreFields());
 
