@@ -73,10 +73,8 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
 
     private List<ISchema> GetGlobalSettings()
     {
-        // This nested tab container reuses the root's test id string, so the test id does not
-        // identify a single tab container on its own.
         var tabContainersRoot = new SchemaContainersWithTestId(ContainerType.tab,
-            testId: $"{TestIdPrefix}tabs-root");
+            testId: $"{TestIdPrefix}tabs-settings");
 
         tabContainersRoot.AddSchemaInContainer("tabBasic", "<i class=\"fas fa-cog\"></i> Basic",
             GetGeneralFileds());
@@ -95,7 +93,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService
     public List<ISchema> GetSectetManagementFields()
     {
         var tabContainersRoot = new SchemaContainersWithTestId(ContainerType.tab,
-            testId: $"{TestIdPrefix}tabs-root");
+            testId: $"{TestIdPrefix}tabs-secretmanagement");
 
         tabContainersRoot.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store",
             GetWindowsCertificateStoreFields());
