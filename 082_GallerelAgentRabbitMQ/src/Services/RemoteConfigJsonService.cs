@@ -170,7 +170,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService {
 
 		var rootFields = new SchemaContainersWithTestId(
 			ContainerType.Tabs,
-			"rmq-tabs-root"
+			"rmq-tabs-settings"
 		);
 
 		rootFields.AddSchemaInContainer(
@@ -212,7 +212,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService {
 
 		var windowsCertificateStore = new SchemaContainersWithTestId(
 			ContainerType.Tabs,
-			"rmq-tabs-root"
+			"rmq-tabs-secretmanagement"
 		);
 
 		windowsCertificateStore.AddSchemaInContainer(
