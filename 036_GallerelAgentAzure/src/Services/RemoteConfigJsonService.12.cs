@@ -93,7 +93,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             }
             );
 
-        var container = new SchemaContainersWithTestId(ContainerType.Tabs, $"{TestIdPrefix}tabs-root");
+        var container = new SchemaContainersWithTestId(ContainerType.Tabs, $"{TestIdPrefix}tabs-secretmanagement");
 
         container.AddSchemaInContainer("tabWindowsCertificateStore", $"<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
 
