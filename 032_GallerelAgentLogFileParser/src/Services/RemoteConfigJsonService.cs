@@ -68,7 +68,7 @@ public class RemoteConfigJsonService : Libraries.Agent.Abstractions.IRemoteConfi
     private List<ISchema> GetGlobalSettings()
     {
         // The Settings tab holds its own nested tab set, Basic and Secret Management.
-        var schemaContainersGeneral = new SchemaContainersWithTestId(Libraries.Agent.AutoFields.Types.ContainerType.Tabs, "lfp-tabs-root");
+        var schemaContainersGeneral = new SchemaContainersWithTestId(Libraries.Agent.AutoFields.Types.ContainerType.Tabs, "lfp-tabs-settings");
 
         schemaContainersGeneral.AddSchemaInContainer("tabBasic", "<i class=\"fas fa-cog\"></i> Basic", GetGeneralFileds());
         schemaContainersGeneral.AddSchemaInContainer("tabSecretManagement", "<i class=\"fas fa-shield-alt\"></i> Secret Management", GetSectetManagementFields());
@@ -103,7 +103,7 @@ public class RemoteConfigJsonService : Libraries.Agent.Abstractions.IRemoteConfi
             new Libraries.Agent.AutoFields.Messages.MessageRequired { Required = "Please select a default certificate store" });
 
         // Create tabs for encryption configuration
-        var schemaContainers = new SchemaContainersWithTestId(Libraries.Agent.AutoFields.Types.ContainerType.Tabs, "lfp-tabs-root");
+        var schemaContainers = new SchemaContainersWithTestId(Libraries.Agent.AutoFields.Types.ContainerType.Tabs, "lfp-tabs-secretmanagement");
 
         // Add the Windows Certificate Store tab (currently the only option)
         schemaContainers.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
