@@ -942,7 +942,7 @@ namespace Gallerel.Agent.WebServices.Services
 
         private List<ISchema> GetGlobalSettings()
         {
-            var containerTab = new SchemaContainersWithTestId(ContainerType.NavigationTabset, "ws-tabs-root");
+            var containerTab = new SchemaContainersWithTestId(ContainerType.NavigationTabset, "ws-tabs-settings");
 
             containerTab.AddSchemaInContainer("tabBasic", "<i class=\"fas fa-cog\"></i> Basic", GetGeneralFileds());
             containerTab.AddSchemaInContainer("tabSecretManagement", "<i class=\"fas fa-shield-alt\"></i> Secret Management", GetSectetManagementFields());
@@ -973,7 +973,7 @@ namespace Gallerel.Agent.WebServices.Services
                 attr: new AttributeRequired { Required = true },
                 msgs: new MessageRequired { Required = "Please select a default certificate store" });
 
-            var containerTab = new SchemaContainersWithTestId(ContainerType.NavigationTabset, "ws-tabs-root");
+            var containerTab = new SchemaContainersWithTestId(ContainerType.NavigationTabset, "ws-tabs-secretmanagement");
 
             containerTab.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
 
