@@ -76,7 +76,7 @@ namespace Gallerel.Agent.MessageQueue.Services
 
         private List<ISchema> GetGlobalSettings()
         {
-            var container = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}tabs-root");
+            var container = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}tabs-settings");
             container.AddSchemaInContainer("tabBasic", "<i class=\"far fa-cog\"></i> Basic", GetGeneralFileds());
             container.AddSchemaInContainer("tabSecretManagement", "<i class=\"far fa-shield-alt\"></i> Secret Management", GetSectetManagementFields());
 
@@ -98,7 +98,7 @@ namespace Gallerel.Agent.MessageQueue.Services
                 new MessageRequired { Required = "Please select a default certificate store" });
 
 
-            var certificateStoreAccordions = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}tabs-root");
+            var certificateStoreAccordions = new SchemaContainersWithTestId(ContainerType.tab, $"{TestIdPrefix}tabs-secretmanagement");
             certificateStoreAccordions.AddSchemaInContainer("tabWindowsCertificateStore", "<i class=\"fab fa-fw fa-windows\"></i> Windows Certificate Store", GetWindowsCertificateStoreFields());
 
             return new List<ISchema>(3)
