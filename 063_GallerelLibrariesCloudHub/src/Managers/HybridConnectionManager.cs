@@ -261,7 +261,7 @@ public class HybridConnectionManager
                     {
                         Encoding outputEncoding = Encoding.GetEncoding("UTF-8");
 
-                        var streamReader = new StreamReader(response.GetResponseStream(), outputEncoding);
+                        using var streamReader = new StreamReader(response.GetResponseStream(), outputEncoding);
                         result.Body = streamReader.ReadToEnd();
 
                         streamReader.Close();
@@ -274,6 +274,8 @@ public class HybridConnectionManager
                 }
 
                 result.StatusCode = response.StatusCode;
+
+                response.Close();
             }
         }
 
