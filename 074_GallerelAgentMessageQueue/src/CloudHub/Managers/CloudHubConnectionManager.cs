@@ -264,8 +264,7 @@ public class CloudHubConnectionManager
 
         try
         {
-            // Built with default arguments, so no proxy is applied to the token request.
-            using var client = CreateHttpClient();
+            using var client = CreateHttpClient(_useProxy, _proxyUri, _proxyPort, _proxyCredential);
             // The URI is the token endpoint from GetAuthDetails. Credentials travel in the JSON
             // body, and no Authorization header is sent.
             using var httpRequestMessage = CreateRequest(HttpMethod.Post, requestUri: authorizationheader, content: data);
