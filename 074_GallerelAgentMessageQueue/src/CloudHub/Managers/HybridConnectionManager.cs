@@ -174,8 +174,7 @@ namespace Gallerel.Agent.MessageQueue.CloudHub.Managers
 
             try
             {
-                // The login request is sent without the proxy settings used by SendRequest.
-                using var client = HttpClientFactory.CreateClient(Timeout);
+                using var client = HttpClientFactory.CreateClient(Timeout, _useProxy, _proxyUri, _proxyPort, _proxyCredential);
                 using var webRequest = HttpClientFactory.CreateRequest(HttpMethod.Post, requestUri, data);
                 using var webResponse = client.Send(webRequest);
                 
