@@ -112,7 +112,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.MSMQ.MessageFormatters
                 try
                 {
                     // Same as the outer Write but fixed to UTF-8 regardless of any setting.
-                    Stream messageStream = new MemoryStream(Encoding.UTF8.GetBytes(obj.ToString()));
+                    Stream messageStream = new MemoryStream(obj as byte[] ?? Encoding.UTF8.GetBytes(obj.ToString()));
                     msg.BodyStream = messageStream;
                 }
                 catch (Exception ex)
