@@ -136,7 +136,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Client.MessageFormatter
                     }
 
                     // Convert to byte[]
-                    var bytes = Encoding.UTF8.GetBytes(text);
+                    var bytes = obj as byte[] ?? Encoding.UTF8.GetBytes(text);
 
                     // MemoryStream
                     var ms = new MemoryStream(bytes);
