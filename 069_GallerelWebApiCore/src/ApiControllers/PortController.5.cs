@@ -219,10 +219,9 @@ namespace Gallerel.WebApiCore.ApiControllers
                 Role roleToMerge = group.Key;
                 foreach (Role member in group)
                 {
-                    // Throws if the key's Users is null, because Union is called on it. The key
-                    // also unions with itself, which is harmless because the union removes
-                    // duplicates.
-                    roleToMerge.Users = roleToMerge.Users.Union(member.Users, new User_DomainUserNameComparer()).ToList();
+                    // A null user list is treated as empty. The key also unions with itself,
+                    // which is harmless because the union removes duplicates.
+                    roleToMerge.Users = (roleToMerge.Users ?? Enumerable.Empty<User>()).Union(member.Users ?? Enumerable.Empty<User>(), new User_DomainUserNameComparer()).ToList();
                 }
                 mergedRoles.Add(roleToMerge);
             }
@@ -310,9 +309,9 @@ namespace Gallerel.WebApiCore.ApiControllers
                 User userToMerge = group.Key;
                 foreach (User member in group)
                 {
-                    // Throws if the key's Roles is null. The key unions with itself, which the
+                    // A null role list is treated as empty. The key unions with itself, which the
                     // comparer deduplicates.
-                    userToMerge.Roles = userToMerge.Roles.Union(member.Roles, new Role_NameComparer()).ToList();
+                    userToMerge.Roles = (userToMerge.Roles ?? Enumerable.Empty<Role>()).Union(member.Roles ?? Enumerable.Empty<Role>(), new Role_NameComparer()).ToList();
                 }
                 mergedUsers.Add(userToMerge);
             }
@@ -414,10 +413,13 @@ namespace Gallerel.WebApiCore.ApiControllers
                     // removed, and then values are reloaded by data type. Changing this order
                     // changes what counts as an edit.
                     customMetaData = ConvertCustomMetaDataToFileBase64AndRemoveDeleted(customMetaData, item);
-                    // Runs after the file conversion, so for Table and the other non-scalar types
-                    // it replaces the values just converted; only Boolean, Number and String keep
-                    // them.
-                    customMetaData = UpdateCustomMetaData(customMetaData);
+                    // Skipped for File so the values just converted are kept; for Table and the
+                    // other non-scalar types it replaces the stored values, while Boolean, Number
+                    // and String keep them.
+                    if (customMetaData.DataType != CustomMetaDataType.File)
+                    {
+                        customMetaData = UpdateCustomMetaData(customMetaData);
+                    }
                     if (!customMetaDataDataComparer.Equals(customMetaData, item))
                     {
                         affectedParcels.Add(
