@@ -61,9 +61,9 @@ public class ReleaseNotesController : ControllerBase
         int page = 1,
         bool includePreRelease = false)
     {
-        // The parameters go into the query string without escaping, so an ampersand or equals sign
-        // in keyword changes the query that is sent.
-        var result = await ApiGet(@"Agents/List", $"keyword={keyword}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
+        // The keyword is escaped before it goes into the query string, so an ampersand or equals sign
+        // in keyword stays part of its value.
+        var result = await ApiGet(@"Agents/List", $"keyword={System.Uri.EscapeDataString(keyword ?? @"")}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
 
         return Ok(result);
     }
@@ -80,7 +80,7 @@ public class ReleaseNotesController : ControllerBase
 
         // The default numberOfItems of 1 returns a single release note, while the List route
         // defaults to 10.
-        var result = await ApiGet(@"ReleaseNotes", $"slug={slug}&versions={versions}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
+        var result = await ApiGet(@"ReleaseNotes", $"slug={System.Uri.EscapeDataString(slug ?? @"")}&versions={System.Uri.EscapeDataString(versions ?? @"")}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
 
         return Ok(result);
     }
@@ -94,7 +94,7 @@ public class ReleaseNotesController : ControllerBase
         bool includePreRelease = false)
     {
 
-        var result = await ApiGet(@"ReleaseNotes/List", $"slug={slug}&versions={versions}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
+        var result = await ApiGet(@"ReleaseNotes/List", $"slug={System.Uri.EscapeDataString(slug ?? @"")}&versions={System.Uri.EscapeDataString(versions ?? @"")}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
 
         return Ok(result);
     }
