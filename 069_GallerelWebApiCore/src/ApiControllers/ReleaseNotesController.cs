@@ -9,6 +9,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Net;
 
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging;
 
 using Newtonsoft.Json;
 
@@ -62,8 +63,8 @@ public class ReleaseNotesController : ControllerBase
   /// <returns>The API result.</returns>
   private async System.Threading.Tasks.Task<ApiCollection> ApiGet(string url, string query)
   {
-    // The bare catch takes every exception, including a failed request, a timeout or a body that
-    // is not valid JSON, and returns null, so the actions never see an error.
+    // The catch takes every exception, including a failed request, a timeout or a body that
+    // is not valid JSON, logs it and returns null, which the actions answer with a 502.
     try
     {
       // A new manager is built for every call from the stored factory and the static base address.
@@ -74,8 +75,9 @@ public class ReleaseNotesController : ControllerBase
       // returned.
       return JsonConvert.DeserializeObject<Gallerel.Libraries.Models.Generic.Api.Collection_Json.ApiCollection>(apiResponse.Body);
     }
-    catch
+    catch (Exception ex)
     {
+      _logger.LogError(ex, "Request to the release notes service failed for {Url}.", url);
       return null;
     }
   }
@@ -102,6 +104,8 @@ public class ReleaseNotesController : ControllerBase
     // query is keyword=a%20b&numberOfItems=30&page=1&includePreRelease=False. A null keyword is
     // sent as an empty value.
     ApiCollection result = await this.ApiGet(url, $"keyword={Uri.EscapeDataString(keyword ?? "")}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
+    if (result == null)
+      return StatusCode(Microsoft.AspNetCore.Http.StatusCodes.Status502BadGateway);
 
     return Ok(result);
   }
@@ -130,7 +134,9 @@ public class ReleaseNotesController : ControllerBase
     // 2.18.0-1%3B2.18.0-1%3B2.4.29 and the semicolons stay inside one parameter.
     ApiCollection result = await ApiGet(url, $"slug={Uri.EscapeDataString(slug ?? "")}&versions={Uri.EscapeDataString(versions ?? "")}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
 
-    // A null from ApiGet is passed to Ok unchanged.
+    // A null from ApiGet is answered with a 502.
+    if (result == null)
+      return StatusCode(Microsoft.AspNetCore.Http.StatusCodes.Status502BadGateway);
     return Ok(result);
   }
 
@@ -157,6 +163,8 @@ public class ReleaseNotesController : ControllerBase
     // 1.
     string url = $"ReleaseNotes/List";
     ApiCollection result = await this.ApiGet(url, $"slug={Uri.EscapeDataString(slug ?? "")}&versions={Uri.EscapeDataString(versions ?? "")}&numberOfItems={numberOfItems}&page={page}&includePreRelease={includePreRelease}");
+    if (result == null)
+      return StatusCode(Microsoft.AspNetCore.Http.StatusCodes.Status502BadGateway);
 
     return Ok(result);
   }
