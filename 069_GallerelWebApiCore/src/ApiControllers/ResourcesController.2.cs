@@ -70,6 +70,13 @@ public partial class ResourcesController : ControllerBase
 			// Get old values from DB before update.
 			var resourceFromDb = _resourceManager.GetById(id);
 
+			if (resourceFromDb == null)
+			{
+				var notFoundApiCollectionError = ApiCollectionHelper.GetApiCollection(404, $"The provided Resource id '{id}' does not match with any of the existing Resource");
+
+				return NotFound(notFoundApiCollectionError);
+			}
+
 			// Item validation starts the error list; the custom-metadata check receives the same
 			// list, so the caller gets both kinds of problems in a single 400 instead of fixing
 			// them one round at a time.
