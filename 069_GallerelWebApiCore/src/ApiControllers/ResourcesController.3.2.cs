@@ -357,7 +357,7 @@ public partial class ResourcesController : ControllerBase
                         DispositionType = inline ? "attachment" : "inline"
                     };
 
-                    return File(stream, documentByteString.ContentType, cd.ToString());
+                    return File(stream, documentByteString.ContentType, cd.FileName);
                 }
 
                 // A 200 from the agent without a readable Transfer is reported as 500, not as a
