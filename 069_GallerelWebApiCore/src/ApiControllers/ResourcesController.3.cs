@@ -292,7 +292,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                         catch (Exception ex)
                         {
                             var message3 = $"Unable to execute action: '{actionName}' for ResourceId: {id}. Monitoring Agent: '{monitorAgent.Name}'. Identifier: '{identifier}'.";
-                            _logger.LogError(LogHelper.CleanString(message3), ex);
+                            _logger.LogError(ex, LogHelper.CleanString(message3));
 
                             var error = ApiCollectionHelper.GetApiCollection(StatusCodes.Status500InternalServerError, message3 + REVIEW_DIAG, ex);
 
@@ -437,7 +437,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                 var message = $"Unable to execute action: '{actionName}' ResourceId: {id}, MonitorViewId: {monitorViewId}, Identifier: {identifier}";
 
                 _auditManager.Save(logAuditHelper.CreateLog(logOperation: message + " " + REVIEW_DIAG, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Error));
-                _logger.LogError(LogHelper.CleanString($"Uri: '{HttpContext.GetBaseRequestUri()}', {message}"), ex);
+                _logger.LogError(ex, LogHelper.CleanString($"Uri: '{HttpContext.GetBaseRequestUri()}', {message}"));
 
                 var errorCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status500InternalServerError, ex.GetInnerExceptionMessages(message), ex);
                 return StatusCode(StatusCodes.Status500InternalServerError, errorCollection);
