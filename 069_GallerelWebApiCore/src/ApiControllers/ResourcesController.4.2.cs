@@ -280,11 +280,11 @@ public partial class ResourcesController : ControllerBase
         catch (Exception ex)
         {
             // Any exception after the try begins, including a null resource agent, ends here. It
-            // is logged, audited as Completed at Error level and answered with 500 and the
+            // is logged, audited as Failed at Error level and answered with 500 and the
             // exception attached.
             var logStatus = $"Unable to execute action: '{data.Name}', ResourceId: {id}, MonitorViewId: {monitorViewId}'.";
             this._logger.LogError(ex, LogHelper.CleanString(logStatus));
-            this._auditManager.Save(logAuditHelper.CreateLog(logStatus, LogAuditStatus.Completed, LogAuditLevel.Error));
+            this._auditManager.Save(logAuditHelper.CreateLog(logStatus, LogAuditStatus.Failed, LogAuditLevel.Error));
 
             var responseModel = ApiCollectionHelper.GetApiCollection(500, $"Internal Server Error. {logStatus} Please review the diagnostics file for additional information.", ex);
             return this.StatusCode(500, responseModel);
