@@ -57,6 +57,7 @@ public partial class ResourcesController : ControllerBase
     {
         List<MonitorView>? monitorViewsByResource = _monitorViewManager.GetMonitorViewsByResource(id).ToList();
         List<MonitorView> resultList = new();
+        ObjectResult? refusal = null;
 
         // Check if user is allowed to see each MonitorView.
         foreach (MonitorView mv in monitorViewsByResource)
@@ -65,10 +66,18 @@ public partial class ResourcesController : ControllerBase
 
             if (monitorView == null)
             {
-                return StatusCode(hasServiceResult, apiCollectionMessage);
+                // Left out of the list; when the caller may open none of the views, the last
+                // refusal is answered.
+                refusal = StatusCode(hasServiceResult, apiCollectionMessage);
+                continue;
             }
 
             resultList.Add(monitorView);
+        }
+
+        if (resultList.Count == 0 && refusal != null)
+        {
+            return refusal;
         }
 
         // Every flag starts as true and is only ever turned off. A flag stays true only when every
@@ -86,7 +95,7 @@ public partial class ResourcesController : ControllerBase
 
         // With no views there is nothing to grant rights through, so every flag is false, not the
         // true starting value.
-        if (monitorViewsByResource.Count > 0)
+        if (resultList.Count > 0)
         {
             // Check if user is allowed to interact with the MonitorView.
             foreach (MonitorView monitorView in resultList)
