@@ -262,10 +262,11 @@ namespace Gallerel.WebAPICore.ApiControllers
               
                 // Here permission is checked after the agent checks, so an unauthenticated agent
                 // is reported before missing rights. A non-null result is the id of the first
-                // blocked resource, which is named in the 401.
+                // blocked resource, which is named in the 403.
                 if (hasViewMetricsWithoutView is not null)
                 {                 
-                    return Unauthorized($"You do not have permission to execute Actions for the Resource ID '{hasViewMetricsWithoutView}' on any of the Monitor Views you can view it on.");
+                    var notAllowed = ApiCollectionHelper.GetApiCollection(403, $"You do not have permission to view Metrics for the Resource ID '{hasViewMetricsWithoutView}' on any of the Monitor Views you can view it on.");
+                    return StatusCode(403, notAllowed);
                 }
 
                 var sw = new Stopwatch();
