@@ -85,22 +85,30 @@ namespace Gallerel.WebAPICore.ApiControllers
             var allMonitorViews = _monitorViewManager.GetMonitorViewsByResource(id).ToList();
 
             var allMonitorViewsWithPermission = new List<MonitorView>();
+            ObjectResult? refusal = null;
 
             foreach (var monitorView in allMonitorViews)
             {
-                // Every view must pass the access check. The first view the caller may not open
-                // ends the whole request, so no partial list is ever returned. MonitorViewId is
+                // Each view goes through the access check. Views the caller may not open are
+                // skipped, so only the permitted views are returned. MonitorViewId is
                 // nullable and is read with Value.
                 var (monitorViewGetResultStatus, monitorViewGetStatusDescription, monitorViewGetMonitorView) = _monitorViewService.GetMonitorViewIfUserHaveAccess(monitorView.MonitorViewId.Value);
 
                 if (monitorViewGetMonitorView == null)
                 {
-                    // Unlike the other error paths, this returns the service's status and plain
-                    // description rather than an ApiCollection.
-                    return StatusCode(monitorViewGetResultStatus, monitorViewGetStatusDescription);
+                    // A view the caller may not open is left out of the list. When the caller
+                    // may open none of them, the last refusal is answered, with the service's
+                    // status and plain description rather than an ApiCollection.
+                    refusal = StatusCode(monitorViewGetResultStatus, monitorViewGetStatusDescription);
+                    continue;
                 }
 
                 allMonitorViewsWithPermission.Add(monitorViewGetMonitorView);
+            }
+
+            if (allMonitorViewsWithPermission.Count == 0 && refusal != null)
+            {
+                return refusal;
             }
 
             // The flags start true and the loop below only ever clears them, so each flag ends as
@@ -116,10 +124,9 @@ namespace Gallerel.WebAPICore.ApiControllers
                 PermissionRepository = true
             };
 
-            // The loop above either adds every view or returns early, so this count equals
-            // allMonitorViewsWithPermission.Count here. Without the else branch, a resource with
-            // no views would report every permission as true.
-            if (allMonitorViews.Count > 0)
+            // Only the permitted views are checked here. Without the else branch, a caller with
+            // no permitted views would report every permission as true.
+            if (allMonitorViewsWithPermission.Count > 0)
             {
                 foreach (var monitorView in allMonitorViewsWithPermission)
                 {
@@ -151,7 +158,7 @@ namespace Gallerel.WebAPICore.ApiControllers
             }
             else
             {
-                // No Monitor Views for this resource, so no permissions
+                // No permitted Monitor Views for this resource, so no permissions
                 details.PermissionActions = false;
                 details.PermissionMetrics = false;
                 details.PermissionHistoricalEvents = false;
