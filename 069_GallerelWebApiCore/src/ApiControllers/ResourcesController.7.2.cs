@@ -39,10 +39,10 @@ namespace Gallerel.WebAPICore.ApiControllers
             var validResourceIds = Other.VerifyInputIdList(resourceIds, nameof(resourceIds), validationErrors);
             var validExcludedResourceIds = Other.VerifyInputIdList(excludedResourceIds, nameof(excludedResourceIds), validationErrors);
 
-            // These name lists are parsed as JSON arrays and add nothing to validationErrors, so a
-            // malformed value fails here rather than coming back as a 400 collection.
-            var includedNamesList = JsonConvert.DeserializeObject<List<string>>(includedNames);
-            var includedApplicationNamesList = JsonConvert.DeserializeObject<List<string>>(includedApplicationNames);
+            // These name lists are parsed as JSON arrays; a malformed value adds an error to
+            // validationErrors and comes back as a 400 collection.
+            var includedNamesList = ParseNameList(includedNames, nameof(includedNames), validationErrors);
+            var includedApplicationNamesList = ParseNameList(includedApplicationNames, nameof(includedApplicationNames), validationErrors);
 
 
             List<MonitorStatusCode> statusCodes = new List<MonitorStatusCode>();
@@ -127,6 +127,21 @@ namespace Gallerel.WebAPICore.ApiControllers
 
 
             return (collection, headers);
+        }
+
+        private static List<string> ParseNameList(string value, string name, List<Error> validationErrors)
+        {
+            if (value == null)
+                return null;
+            try
+            {
+                return JsonConvert.DeserializeObject<List<string>>(value);
+            }
+            catch (JsonException)
+            {
+                validationErrors.Add(new Error { Code = "400", Title = name, Message = "Must be a JSON array of strings" });
+                return null;
+            }
         }
     }
 }
