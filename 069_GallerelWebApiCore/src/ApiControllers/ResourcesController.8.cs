@@ -123,8 +123,8 @@ namespace Gallerel.WebAPICore.ApiControllers
             {
                 _logger.LogError(e, MethodBase.GetCurrentMethod()?.Name);
 
-                // The response body carries the full exception text, including its stack trace.
-                return StatusCode(StatusCodes.Status500InternalServerError, e.ToString());
+                // The response carries only the status code; the exception details stay in the log.
+                return StatusCode(StatusCodes.Status500InternalServerError);
             }
         }
     }
