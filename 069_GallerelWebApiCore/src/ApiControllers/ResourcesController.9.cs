@@ -200,7 +200,7 @@ public partial class ResourcesController : ControllerBase
             // single item, with Code "400" set in the body's Error.
             if (errors.Count > 0)
             {
-                return ApiCollectionHelper.GetApiCollectionFromCollection(this.HttpContext, new Collection
+                return BadRequest(ApiCollectionHelper.GetApiCollectionFromCollection(this.HttpContext, new Collection
                 {
                     Href = HttpContext.GetRequestUri(),
                     Error = new Error
@@ -216,7 +216,7 @@ public partial class ResourcesController : ControllerBase
                             Data = errors
                         }
                     }
-                }, null);
+                }, null));
             }
 
             List<Resource> previewForMonitorView = new();
