@@ -48,6 +48,35 @@ public partial class ResourcesController
                 return NotFound(apiCollectionErrorMessage);
             }
 
+            // Check if user has permission to view a monitor view the Resource is on
+            if (_userService.CurrentUserIsAdministrator() == false)
+            {
+                var hasPermission = false;
+
+                foreach (var (_, monitorViewIds) in _monitorViewManager.GetMonitorViewIdsByResources(new List<int> { id }))
+                {
+                    foreach (var monitorViewId in monitorViewIds)
+                    {
+                        var monitorView = new Libraries.Model.Config.MonitorView
+                        {
+                            MonitorViewId = monitorViewId,
+                            UserPermissions = _monitorViewService.GetUserPermissionsForMonitorView(monitorViewId),
+                        };
+
+                        if (monitorView.IsPermitted(Libraries.Model.Config.Permissions.PermissionObjectTypes.MonitorViewView))
+                        {
+                            hasPermission = true;
+                            break;
+                        }
+                    }
+                }
+
+                if (!hasPermission)
+                {
+                    return Unauthorized($"You do not have permission to view the Resource ID '{id}' on any Monitor View.");
+                }
+            }
+
             var monitorAgent = _monitorAgentManager.GetById(resource.MonitorAgent.MonitorAgentId.Value, true);
 
             if (!monitorAgent.AuthenticationEnabled)
@@ -378,7 +407,7 @@ public partial class ResourcesController
 
                     var apiCollectionErrorMessage = ApiCollectionHelper.GetApiCollection(500, "Internal Server Error, " + errorMessage);
 
-                    _logger.LogError(errorMessage, "Uri: '{ResourcesController_ForceSyncMonitorAgent_RequestUri}', {ResourcesController_ForceSyncMonitorAgent_ErrorMessage}", HttpContext.GetRequestUriString(), apiCollectionErrorMessage.GetErrorMessageForLog());
+                    _logger.LogError(apiResponseForceSync.Exception, "Uri: '{ResourcesController_ForceSyncMonitorAgent_RequestUri}', {ResourcesController_ForceSyncMonitorAgent_ErrorMessage}", HttpContext.GetRequestUriString(), apiCollectionErrorMessage.GetErrorMessageForLog());
 
                     return StatusCode(500, apiCollectionErrorMessage);
                 }
