@@ -227,7 +227,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                 // Cache for 10 seconds
                 var (collection, headers) = _cache.GetOrAdd(
                     ListCacheKeyPrefix + cacheKeyBuilder,
-                    () => _resourceManager.GetListItemsCount((bool)includeDeleted!,
+                    () => _resourceManager.GetListItemsCount(includeDeleted ?? false,
                         filter,
                         _resourceManager.GetMonitorAgents(numberOfItems, page, monitorAgentIds),
                         _resourceManager.GetCategories(categoryIds),
@@ -344,7 +344,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                             Items = new List<Item> { new Item { Data = apiErrors } }
                         });
 
-                    return apiBadRequestResult;
+                    return BadRequest(apiBadRequestResult);
                 }
 
                 //**** END ==> Validate API input *************************************
