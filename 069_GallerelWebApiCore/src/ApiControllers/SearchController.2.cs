@@ -206,7 +206,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                         }
                         catch (Exception exc)
                         {
-                            _logger.LogError("System parameter " + SystemParameterKeys.HideSearchFieldValuesInLogViews + " parse error", exc);
+                            _logger.LogError(exc, "System parameter " + SystemParameterKeys.HideSearchFieldValuesInLogViews + " parse error");
                         }
                         // Must run after renaming and expression trimming so it works on the final
                         // search field objects.
