@@ -243,9 +243,14 @@ namespace Gallerel.WebApiCore.ApiControllers
                     if (!transportContractInContracts.ContainsKey(contract.ContractId.Value))
                     {
                         // GetByContractId returns a single contract that is wrapped in a list.
-                        // Unlike the integration and system paths, a null result is not skipped
+                        // As in the integration and system paths, a null result is skipped
                         // here.
-                        transportContractInContracts.Add(contract.ContractId.Value, new List<TransportContract> { _transportContractManager.GetByContractId(contract.ContractId.Value) });
+                        var tc = _transportContractManager.GetByContractId(contract.ContractId.Value);
+
+                        if (tc != null)
+                        {
+                            transportContractInContracts.Add(contract.ContractId.Value, new List<TransportContract> { tc });
+                        }
                     }
                 }
             }
