@@ -268,6 +268,13 @@ namespace Gallerel.WebApiCore.ApiControllers
             try
             {
                 var model = this._searchFieldManager.GetById(id);
+
+                if (model == null)
+                {
+                    var notFoundCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status404NotFound, $"The provided Search Field id '{id}' does not match any of the existing Search Fields");
+                    return NotFound(notFoundCollection);
+                }
+
                 // The route id overrides any id in the body, so the save always targets the record
                 // named in the URL.
                 data.SearchFieldId = id;
@@ -277,8 +284,8 @@ namespace Gallerel.WebApiCore.ApiControllers
                 // The duplicate-name check runs only when the name differs from the stored one
                 // under a current-culture, case-insensitive comparison, so an edit that keeps the
                 // name or only changes its letter case does not collide with the record itself.
-                // model comes from GetById before any null check; an id with no match fails here
-                // and is reported as a 500 rather than a 404.
+                // model comes from GetById after the null check; an id with no match has already
+                // been reported as a 404.
                 if (String.Compare(model.Name, data.Name, StringComparison.CurrentCultureIgnoreCase) != 0 && !this._searchFieldManager.IsNameAvailable(data.Name))
                     inputErrors.Add(new Collection_Json.Error() { Title = "Search Field name", Message = "Search Field name already in use on another Search Field" });
 
