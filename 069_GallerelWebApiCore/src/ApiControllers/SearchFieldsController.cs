@@ -413,6 +413,13 @@ namespace Gallerel.WebApiCore.ApiControllers
 				// whether the new name needs an availability check.
 				var searchField = _searchFieldManager.GetById(id);
 
+				if (searchField == null)
+				{
+					return NotFound(ApiCollectionHelper.GetApiCollection(
+						StatusCodes.Status404NotFound,
+						$"The provided Search Field id '{id}' does not match any of the existing Search Fields"));
+				}
+
 				// The route id overwrites any id in the body, so validation and Save always act on
 				// the item named in the URL.
 				data.SearchFieldId = id;
