@@ -540,6 +540,15 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 var service = _serviceManager.GetById(id);
 
+                if (service == null)
+                {
+                    var notFoundDetails = ApiCollectionHelper.GetApiCollection(
+                        (Int32)HttpStatusCode.NotFound,
+                        $"Not Found, The provided service id '{id}' does not match with any of the existing services.", null);
+
+                    return NotFound(notFoundDetails);
+                }
+
                 if(string.Compare(service.Name, data.Name, StringComparison.CurrentCultureIgnoreCase) == 0)
                 {
                     nameChanged = true;
