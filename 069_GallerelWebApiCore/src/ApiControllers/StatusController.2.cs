@@ -304,8 +304,8 @@ public class StatusController : ControllerBase
                 }
                 else {
                     // "." is resolved to the real server name. Any other data source is shown as
-                    // "localhost".
-                    serverName = serverName == "." ? serverName = IMDatabase.GetServerName(gallerelConfigDatabaseConnectionString) : "localhost";
+                    // it is.
+                    serverName = serverName == "." ? serverName = IMDatabase.GetServerName(gallerelConfigDatabaseConnectionString) : serverName;
                 }
                 
                 // The query runs against the config database's connection string, with the display
