@@ -456,7 +456,7 @@ public class StatusController : ControllerBase
                     else
                     {
                         // Translate . to host name instead.
-                        serverName = (serverName == ".") ? IMDatabase.GetServerName(connectionString) : "localhost";
+                        serverName = (serverName == ".") ? IMDatabase.GetServerName(connectionString) : serverName;
                     }
 
                     database.Information = IMDatabase.Information(sqlConnectionStringBuilder.ConnectionString,
@@ -468,7 +468,7 @@ public class StatusController : ControllerBase
                 catch (Exception ex)
                 {
                     // Translate . to host name instead.
-                    var dataSrc = (serverName == ".") ? IMDatabase.GetServerName(connectionString) : "localhost";
+                    var dataSrc = (serverName == ".") ? IMDatabase.GetServerName(connectionString) : serverName;
 
                     database.IsAlive = false;
                     this._logger.LogError("Failed to get database information about configuration database '" + dataSrc + "'", ex);
