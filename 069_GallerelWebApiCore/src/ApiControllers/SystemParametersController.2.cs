@@ -381,9 +381,17 @@ namespace Gallerel.WebApiCore.ApiControllers
                         }
 
                         systemParameter.Value = systemParameter.Value.ToLower().Trim();
-                        if (!int.TryParse(systemParameter.Value, out _))
+                        if (!int.TryParse(systemParameter.Value, out var intValue))
                         {
                             throw new Exception($"String is not allowed. Value for system parameter '{systemParameter.Key}' must be a positive integer");
+                        }
+
+                        // The retention days (DaysToKeep...) may be 0, as in SystemParameterIntegerRules;
+                        // every other value here must be at least 1.
+                        var minimum = systemParameter.Key.StartsWith("DaysToKeep") ? 0 : 1;
+                        if (intValue < minimum)
+                        {
+                            throw new Exception($"Value for system parameter '{systemParameter.Key}' must be {minimum} or higher");
                         }
 
                         break;
@@ -627,7 +635,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         [ProducesResponseType(statusCode: 200, Type = typeof(int))]
         [ProducesResponseType(statusCode: 401, Type = typeof(Error))]
         [ProducesResponseType(statusCode: 426)]
-        [Authorize(Policy = "Authenticated")]
+        [Authorize(Policy = "Administrator")]
         public ActionResult<ApiCollection> MaintenanceMode([FromServices] IOptionsSnapshot<ConnectionStringsSettingsModel> connectionStringsSettingsModelSnapshot, [FromBody] bool isMaintenance)
         {
             try
