@@ -195,7 +195,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 {
                     Gallerel.Libraries.Model.Config.SystemParameters.DatabaseMaintenance verifiedObject = JsonConvert.DeserializeObject<Gallerel.Libraries.Model.Config.SystemParameters.DatabaseMaintenance>(newValueJson);
                 }
-                else if (Gallerel.Libraries.Common.Generic.Strings.Compare(key, SystemParameterKeys.HideAdditionalFieldValuesInLogViews))
+                else if (Gallerel.Libraries.Common.Generic.Strings.Compare(key, SystemParameterKeys.HideAdditionalFieldValuesInLogViews, true))
                 {
                     // A JSON null body deserialises to a null dictionary, and the loop below then
                     // throws; that also ends as an error status.
