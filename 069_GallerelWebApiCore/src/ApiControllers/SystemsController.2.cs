@@ -73,6 +73,7 @@ public class SystemsController : ControllerBase
             IList<Gallerel.Libraries.Model.Config.System> itemsOnPage = new List<Gallerel.Libraries.Model.Config.System>();
             var count = 0;
             var unFilteredCount = 0;
+            var hasOtherFilters = (filters != null && filters.Count > 0) || !string.IsNullOrEmpty(componentTypeCategory) || componentTypeId.HasValue || c4Type.HasValue;
 
             // A null includeDeleted is treated as false, so only active systems are counted and
             // listed.
@@ -80,11 +81,10 @@ public class SystemsController : ControllerBase
             {
                 count = _systemManager.CountAll(filter, filters, matchNameOnly, componentTypeCategory, componentTypeId, c4Type);
 
-                // Only the free-text filter decides whether a second count is needed. When filter
-                // is empty, count is reused even if meta data, component type or C4 filters
-                // narrowed it. Example: no text, a meta data filter matching 3 of 40 systems gives
-                // 3 for both values.
-                unFilteredCount = UnfilteredCount(includeDeleted.Value, filter, count);
+                // When filter is empty, count is reused only if no meta data, component type or C4
+                // filters narrowed it; otherwise the full total is counted. Example: no text, a
+                // meta data filter matching 3 of 40 systems gives 3 and 40.
+                unFilteredCount = UnfilteredCount(includeDeleted.Value, filter, hasOtherFilters ? _systemManager.CountAll() : count);
 
                 // When the requested page is outside the count, no items are fetched. The response
                 // then has an empty list while still reporting the real count and page.
@@ -96,7 +96,7 @@ public class SystemsController : ControllerBase
             else
             {
                 count = _systemManager.CountAllActive(filter, filters, matchNameOnly, componentTypeCategory, componentTypeId, c4Type);
-                unFilteredCount = UnfilteredCount(false, filter, count);
+                unFilteredCount = UnfilteredCount(false, filter, hasOtherFilters ? _systemManager.CountAllActive() : count);
 
                 if (ValidationHelper.ValidPaginationGetAll(count, numberOfItems, page))
                 {
@@ -309,7 +309,7 @@ public class SystemsController : ControllerBase
             // Only the id is filled in on the System passed to Restore. No lookup is done first.
             _systemManager.Restore(new Gallerel.Libraries.Model.Config.System() { SystemId = id }, correlationToken);
 
-            var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, Gallerel.Libraries.Model.Api.v1_0.ActionStatus.NOACTIONREQUIRED.ToString());
+            var apiCollection = ApiCollectionHelper.GetOkApiCollection(HttpContext, Gallerel.Libraries.Model.Api.v1_0.ActionStatus.SUCCESS.ToString());
 
             return Ok(apiCollection);
         }
