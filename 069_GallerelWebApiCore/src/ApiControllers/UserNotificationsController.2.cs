@@ -489,7 +489,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             {
                 // Remove any cached entries related to UserNotifications.
                 foreach (var key in _cache.ObjectCache.Select(kvp => kvp.Key)
-                                          .Where(k => System.Text.RegularExpressions.Regex.Match(k, @"User\/.*\/UserNotifications").Success))
+                                          .Where(k => System.Text.RegularExpressions.Regex.Match(k, @"User\/.*\/UserNotifications|^UserNotifications_").Success))
                 {
                     _cache.ObjectCache.Remove(key);
                 }
