@@ -831,7 +831,7 @@ public class UsersController : ControllerBase
             user.Roles.GetUniqueItemIds(),
             allUserpermissions,
             activeUserPermissions,
-            monitorViewsPermit);
+            logViewsPermit);
 
         // Pagination is given only the count, because every node goes back in one unpaged
         // response.
@@ -860,7 +860,7 @@ public class UsersController : ControllerBase
             logViewsPermit.Permitted);
         // The global node is added before any early return, so it appears even for users whose
         // roles reference no diagram sets. Its input flag is the Permitted value of the permission
-        // passed in, which Permissions supplies as its MonitorViews node.
+        // passed in, which Permissions supplies as its LogViews node.
         activeUserPermissions.Add(c4DiagramSetGlobalPerm);
 
         // Collect all C4 diagram set IDs referenced by the roles' assigned sets and by set permissions.
