@@ -1,4 +1,7 @@
+using System;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 
 using Microsoft.AspNetCore.Authorization;
@@ -16,6 +19,49 @@ public class WidgetController : ControllerBase
 
     public WidgetController(IHttpClientFactory httpClientFactory) => _httpClientFactory = httpClientFactory;
 
+    private static async Task<bool> IsPublicHostAsync(string host)
+    {
+        IPAddress[] addresses;
+        try
+        {
+            addresses = await Dns.GetHostAddressesAsync(host);
+        }
+        catch (Exception ex) when (ex is SocketException || ex is ArgumentException)
+        {
+            return false;
+        }
+
+        if (addresses.Length == 0)
+        {
+            return false;
+        }
+
+        foreach (var address in addresses)
+        {
+            var ip = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
+            if (IPAddress.IsLoopback(ip) || ip.Equals(IPAddress.Any) || ip.Equals(IPAddress.IPv6Any)
+                || ip.IsIPv6LinkLocal || ip.IsIPv6SiteLocal || ip.IsIPv6UniqueLocal || ip.IsIPv6Multicast)
+            {
+                return false;
+            }
+
+            if (ip.AddressFamily == AddressFamily.InterNetwork)
+            {
+                var b = ip.GetAddressBytes();
+                if (b[0] == 0 || b[0] == 10 || b[0] == 127 || b[0] >= 224
+                    || (b[0] == 169 && b[1] == 254)
+                    || (b[0] == 172 && b[1] >= 16 && b[1] <= 31)
+                    || (b[0] == 192 && b[1] == 168)
+                    || (b[0] == 100 && b[1] >= 64 && b[1] <= 127))
+                {
+                    return false;
+                }
+            }
+        }
+
+        return true;
+    }
+
     [HttpGet]
     [ProducesResponseType(200)]
     [Route("ExternalApi")]
@@ -23,6 +69,13 @@ public class WidgetController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<IActionResult> ExternalApiGet(string url)
     {
+        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
+            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+            || !await IsPublicHostAsync(uri.DnsSafeHost))
+        {
+            return BadRequest();
+        }
+
         ApiConnectionCore apiConnectionCore = new(url, "test");
         ApiConnectionManagerCore apiConnectionManagerCore = new(_httpClientFactory, apiConnectionCore);
         var apiResponseCore = await apiConnectionManagerCore.GetRequest("");
