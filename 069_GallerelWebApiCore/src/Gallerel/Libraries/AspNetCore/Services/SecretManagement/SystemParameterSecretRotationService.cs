@@ -153,6 +153,12 @@ public class SystemParameterSecretRotationService : IDataRotationService
                 ]
         };
 
+        if (currentSystemParameters == null)
+        {
+            _logger.LogDebug("No ResendWebhookSettings found or no webhooks configured. No rotation needed.");
+            return;
+        }
+
         var resendWebhookSettings = JsonConvert.DeserializeObject<ResendWebhookSettings>(currentSystemParameters!.Value, deserializerSettings);
 
         // A missing webhook list ends the run after the AI key has already been handled.
