@@ -16,14 +16,19 @@ public static class TokenServiceHelper
     /// </summary>
     private static readonly HttpClient client = new();
 
+    private static readonly object headerLock = new();
+
 
     public static async Task<string> GetAccessTokenAsync(ClientCredentialsAuth authentication)
     {
         // The header is added only once because the client outlives each call; adding it every
         // time would repeat the value.
-        if (!client.DefaultRequestHeaders.Contains("Accept"))
+        lock (headerLock)
         {
-            client.DefaultRequestHeaders.Add("Accept", "application/json");
+            if (!client.DefaultRequestHeaders.Contains("Accept"))
+            {
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
+            }
         }
 
         var tokenResponse = await GetTokenResponseAsync(authentication, client, CancellationToken.None);
