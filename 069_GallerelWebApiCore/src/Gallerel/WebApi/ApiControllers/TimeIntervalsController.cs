@@ -295,7 +295,10 @@ namespace Gallerel.WebApi.ApiControllers
 						}
 					}
 				}
-				catch { }
+				catch (Exception ex)
+				{
+					_logger.LogError(ex, "Uri: '{TimeIntervalsController_Add_RequestUri}', Could not add Time Interval '{TimeIntervalsController_Add_TimeIntervalId}' to Time Interval Configuration '{TimeIntervalsController_Add_TimeIntervalConfigurationId}'", HttpContext.GetRequestUriString(), timeInterval.TimeIntervalId, timeIntervalConfigurationId);
+				}
 
 				var apiCollection = ApiCollectionHelper.GetOkApiCollection(
 					HttpContext,
