@@ -105,7 +105,15 @@ namespace Gallerel.WebAPICore.Helper
                     customField.CustomValues = new List<Gallerel.Libraries.Model.Config.CustomValue>();
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                ILogger logger = Libraries.StaticLoggerFactory.GallerelLoggerFactory.CreateLogger(typeof(CustomFieldConvertModelContractHelper));
+                logger.LogError(
+                    ex,
+                    "logAuditHelper.CorrelationId: {logAuditHelper.CorrelationId}, Error: {error}",
+                    logAuditHelper?.CorrelationId,
+                    ex.Message);
+            }
 
             return customField;
         }
@@ -132,7 +140,7 @@ namespace Gallerel.WebAPICore.Helper
                 // The path here is the assembly file itself, so this check normally finds no
                 // directory; if the file is missing a directory named after the assembly is
                 // created. The caller only uses the parent directory.
-                if (!global::System.IO.Directory.Exists(path))
+                if (!global::System.IO.Directory.Exists(path) && !global::System.IO.File.Exists(path))
                 {
                     global::System.IO.Directory.CreateDirectory(path);
                 }
