@@ -428,7 +428,7 @@ namespace Gallerel.WebApiCore.Helper
 
             foreach (var item in logAgents)
             {
-                _complementedLogAgents.Add(item);
+                if (item.LogStatusCodes != null) { _complementedLogAgents.Add(item); }
 
                 if (item.LogStatusCodes == null)
                 {
