@@ -138,7 +138,7 @@ namespace Gallerel.WebAPICore.Helper
       {
         return new XYAxesScales
         {
-          XAxes = scales.XAxes,
+          XAxes = scales?.XAxes,
           YAxes = yAxesScales
         };
       }
