@@ -206,7 +206,7 @@ namespace Gallerel.WebAPICore.Helper
         internal static void SendMessage(string fullQueueName, string messageBody, string messageLabel)
         {
             bool isTransactional = false;
-            // An active ambient transaction selects MessageQueueTransactionType.Single for the
+            // An active ambient transaction selects MessageQueueTransactionType.Automatic for the
             // send, otherwise the send is non-transactional. Every Send and Read overload makes
             // the same test.
             if (System.Transactions.Transaction.Current != null
@@ -383,13 +383,13 @@ namespace Gallerel.WebAPICore.Helper
         {
             try
             {
-                var tempQueue = new MessageQueue();
+                using var tempQueue = new MessageQueue();
                 var message = new Message(messageBody, messageFormatter);
                 tempQueue.Path = fullQueueName;
 
                 if (isTransactional)
                 {
-                    tempQueue.Send(message, messageLabel, MessageQueueTransactionType.Single);
+                    tempQueue.Send(message, messageLabel, MessageQueueTransactionType.Automatic);
                 }
                 else
                 {
@@ -421,7 +421,7 @@ namespace Gallerel.WebAPICore.Helper
             Message message = null;
             try
             {
-                var tempQueue = new MessageQueue()
+                using var tempQueue = new MessageQueue()
                 {
                     Path = fullQueueName,
                     Formatter = messageFormatter
@@ -432,7 +432,7 @@ namespace Gallerel.WebAPICore.Helper
                     // Open the queue retry and get the next message
                     message = tempQueue.Receive(
                         timeSpan,
-                        MessageQueueTransactionType.Single
+                        MessageQueueTransactionType.Automatic
                         );
 
                 }
