@@ -590,10 +590,10 @@ namespace Gallerel.WebAPICore.Helpers
 			var defaultColumnsForLogView = GetDisplayFieldsByLogView(_displayFieldManager, _filterGroupManager,
 				_displayFieldConfigurationManager, logView, includeGroupBy);
 
-			// Extra columns are numbered from Count - 2. With the six Flow defaults (Order 0 to 5)
-			// this gives 4, so added columns share Order values with Direction and Log Text.
+			// Extra columns are numbered from Count - 1. With the six Flow defaults (Order 0 to 5)
+			// this gives 5, so the first added column takes the Order of Log Text.
 			// LogText is then moved to the end at line 691.
-			var order = displayFields.Count() - 2;
+			var order = displayFields.Count() - 1;
 
 			// Selected in UI
 			void AddIt(DisplayField df)
