@@ -110,13 +110,13 @@ public sealed class BizTalkArticleBindingService : IBizTalkArticleBindingService
         // A request that leaves BindEndPoints null gets the request type's default.
         var bindEndPoints = request.BindEndPoints;
 
-        // Repository binding follows the run's Repository-artifacts flag. The same flag later lets
-        // the support create missing Integrations and Services.
+        // Repository binding always links existing entities. The run's Repository-artifacts flag
+        // only lets the support create missing Integrations and Services.
         var state = new RunState(context,
             model,
             result,
             topology,
-            bindRepository: context.GenerateGallerelRepositoryArtifacts,
+            bindRepository: true,
             bindResources: context.DiagramSetId.HasValue,
             bindNodes,
             bindEndPoints);
