@@ -45,8 +45,9 @@ public sealed class BizTalkArticleRefreshService : IBizTalkArticleRefreshService
   /// <inheritdoc />
   public BizTalkArticleSelectionDto? GetSelection(int articleId)
   {
-    // An id with no stored row gives null, because SelectionOf accepts a null article.
-    return SelectionOf(LoadDocuments().GetValueOrDefault(articleId));
+    // An id with no stored row, or with a deleted row, gives null.
+    var article = LoadDocuments().GetValueOrDefault(articleId);
+    return article is not null && !article.IsDeleted ? SelectionOf(article) : null;
   }
 
   /// <inheritdoc />
