@@ -493,7 +493,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkC4PersistenceService
                 environmentLabels: null,
                 categoryIds: null,
                 sortOrder: "",
-                onlyCount: true)
+                onlyCount: false)
             .FirstOrDefault(resource => string.Equals(resource.Category?.Name, "Group", StringComparison.OrdinalIgnoreCase));
 
         // The group's application name is preferred, with the resource's own name as the fallback.
