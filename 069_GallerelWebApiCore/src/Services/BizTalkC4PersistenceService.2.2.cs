@@ -155,7 +155,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkC4PersistenceService
 
                 // Synthesise a pipeline node from the SendPipeline/SendPipelineData properties
                 // when the topology has no explicit pipeline nodes for this send port.
-                if (resolvedPipelines.Count == 0 && !string.IsNullOrWhiteSpace(sp.Properties?.GetValueOrDefault("SendPipelineData")))
+                if (resolvedPipelines.Count == 0 && (!string.IsNullOrWhiteSpace(sp.Properties?.GetValueOrDefault("SendPipeline")) || !string.IsNullOrWhiteSpace(sp.Properties?.GetValueOrDefault("SendPipelineData"))))
                 {
                     // The id is derived from the send port, so each port gets its own synthetic
                     // node. For example, port "sp1" gives "sp1__synthetic_send_pipeline". This
