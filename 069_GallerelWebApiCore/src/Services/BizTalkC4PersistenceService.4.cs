@@ -386,7 +386,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 			diagramId,
 			BuildContextConnectorEdges(topology, contextNodeIds, contextAnchorNodeId),
 			nodeIdMap,
-			topology.Nodes.ToDictionary(n => n.Id, StringComparer.OrdinalIgnoreCase),
+			topology.Nodes.GroupBy(n => n.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase),
 			generateGallerelRepositoryArtifacts);
 
 		return nodeIdMap;
@@ -435,7 +435,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 			diagramId,
 			topology.Edges,
 			nodeIdMap,
-			topology.Nodes.ToDictionary(n => n.Id, StringComparer.OrdinalIgnoreCase),
+			topology.Nodes.GroupBy(n => n.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase),
 			generateGallerelRepositoryArtifacts);
 
 		return nodeIdMap;
