@@ -28,7 +28,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
     /// </summary>
     private async Task<Dictionary<string, int>> GenerateDynamicDiagramContentAsync(int diagramId, int setId, BizTalkTopologyGraphDto topology, bool generateGallerelRepositoryArtifacts)
     {
-        Dictionary<string, int> nodeIdMap = [];
+        Dictionary<string, int> nodeIdMap = new(StringComparer.OrdinalIgnoreCase);
         DynamicRuntimeEdgeSelectionResult runtimeSelection = AggregateDynamicRuntimeEdges(topology);
         List<BizTalkTopologyEdgeDto> runtimeEdges = runtimeSelection.Edges;
 
