@@ -286,7 +286,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkC4PersistenceService
         BizTalkTopologyGraphDto topology,
         bool generateGallerelRepositoryArtifacts)
     {
-        var nodeIdMap = new Dictionary<string, int>();
+        var nodeIdMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         // Runtime steps that cannot be expressed as edges are collapsed and reported as issues
         // instead of failing generation.
         var runtimeResult = AggregateDynamicRuntimeEdges(topology);
