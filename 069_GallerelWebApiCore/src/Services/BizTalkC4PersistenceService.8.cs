@@ -305,8 +305,9 @@ using Gallerel.WebApiCore.ApiControllers.Dtos;
                 {
                     score += 100;
                 }
-                else if (normalizedName.Contains(normalizedTerm, StringComparison.OrdinalIgnoreCase) ||
-                    normalizedTerm.Contains(normalizedName, StringComparison.OrdinalIgnoreCase))
+                else if (!string.IsNullOrWhiteSpace(normalizedName) &&
+                    (normalizedName.Contains(normalizedTerm, StringComparison.OrdinalIgnoreCase) ||
+                    normalizedTerm.Contains(normalizedName, StringComparison.OrdinalIgnoreCase)))
                 {
                     score += 60;
                 }
