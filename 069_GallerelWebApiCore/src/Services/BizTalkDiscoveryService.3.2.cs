@@ -207,7 +207,9 @@ WHERE sp.nApplicationID IN ({0})
 ORDER BY sp.nvcName
 OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
 """);
-        } catch (SqlException ex) when (ex.Message.Contains("Invalid column name", StringComparison.OrdinalIgnoreCase)) {
+        } catch (SqlException ex) when (
+            ex.Message.Contains("Invalid column name", StringComparison.OrdinalIgnoreCase)
+            || ex.Message.Contains("Invalid object name", StringComparison.OrdinalIgnoreCase)) {
             try {
                 await ReadSendPortsInto(
                     connection,
