@@ -141,11 +141,10 @@ OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;";
         {
             await SendPortDiscovery_ProcessRowsAsync(nodes, edges, appNodeId, sqlScope, applicationIds, connection, sql1, ct);
         }
-        catch (SqlException ex) when (ex.Message.Contains("Invalid column name", StringComparison.OrdinalIgnoreCase))
+        catch (SqlException ex) when (ex.Message.Contains("Invalid column name", StringComparison.OrdinalIgnoreCase) || ex.Message.Contains("Invalid object name", StringComparison.OrdinalIgnoreCase))
         {
-            // Used only when sql1 reports an invalid column name; an invalid object name from sql1
-            // is not caught at this level and propagates. FilterExpression is left out of the
-            // select list entirely rather than returned as NULL.
+            // Used when sql1 reports an invalid column or object name. FilterExpression is left
+            // out of the select list entirely rather than returned as NULL.
             string sql2 = @"SELECT
     sp.nvcName                     AS [Name],
     sp.nvcDescription              AS [Description],
