@@ -235,8 +235,8 @@ FROM (
     JOIN SampleEvents targetEvent
    ON sourceEvent.MessageInstanceId = targetEvent.MessageInstanceId
   AND sourceEvent.PortName <> targetEvent.PortName
-  AND sourceEvent.Direction = N'Send'
-  AND targetEvent.Direction = N'Receive'
+  AND sourceEvent.Direction = N'Receive'
+  AND targetEvent.Direction = N'Send'
 )
 SELECT flow.SourceName,
     flow.SourceKind,
