@@ -198,7 +198,7 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
 		// Rows are ordered by port and then location name and capped like the port query; pipeline
 		// names come from left joins and may be NULL.
 		var sql = @"
-			SELECT sp.nvcName AS Name,
+			SELECT rl.nvcName AS Name,
 			       rl.nvcAddress AS Address,
 			       rl.nvcTransportType AS TransportType,
 			       sp.nvcName AS ReceivePortName,
@@ -350,7 +350,7 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
 			LEFT JOIN bts_transporttype tt ON sp.nTransportTypeID = tt.nID
 			LEFT JOIN bts_pipeline rpipe ON sp.nReceivePipelineID = rpipe.nID
 			LEFT JOIN bts_pipeline spipe ON sp.nSendPipelineID = spipe.nID
-			LEFT JOIN bts_parties pg ON app.nID = pg.nApplicationID
+			OUTER APPLY (SELECT TOP (1) p.nvcName FROM bts_parties p WHERE p.nApplicationID = app.nID ORDER BY p.nvcName) pg
 			WHERE sp.nApplicationID IN ({0})
 			ORDER BY sp.nvcName
 			OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY";
