@@ -17,9 +17,9 @@ public static class BizTalkPipelineDefinitionParser
         {
             ["9d0e4103-4cce-4536-83fa-4a5040674ad6"] = ("Decode", 1),
             ["9d0e4105-4cce-4536-83fa-4a5040674ad6"] = ("Disassemble", 2),
-            ["9d0e410e-4cce-4536-83fa-4a5040674ad6"] = ("Validate", 3),
-            ["9d0e410d-4cce-4536-83fa-4a5040674ad6"] = ("Resolve Party", 4),
-            ["9d0e410f-4cce-4536-83fa-4a5040674ad6"] = ("Pre-Assemble", 5),
+            ["9d0e410d-4cce-4536-83fa-4a5040674ad6"] = ("Validate", 3),
+            ["9d0e410e-4cce-4536-83fa-4a5040674ad6"] = ("Resolve Party", 4),
+            ["9d0e4101-4cce-4536-83fa-4a5040674ad6"] = ("Pre-Assemble", 5),
             ["9d0e4107-4cce-4536-83fa-4a5040674ad6"] = ("Assemble", 6),
             ["9d0e4108-4cce-4536-83fa-4a5040674ad6"] = ("Encode", 7)
         };
