@@ -57,7 +57,7 @@ namespace Gallerel.WebAPICore.Services
 
 			var monitorViewsForResource = _monitorViewManager.GetMonitorViewsLightByResource(resource).ToList();
 
-			var monitorViewMatch = monitorViewsForResource.Any(mv => mv.MessageViewId.Value == monitorViewId);
+			var monitorViewMatch = monitorViewsForResource.Any(mv => mv.MonitorViewId.Value == monitorViewId);
 
 			if (!monitorViewMatch)
 			{
