@@ -73,10 +73,10 @@ public class MonitorViewService
 		}
 
 		// Lists the light views that contain the resource; the check passes only if one of them
-		// has a MessageViewId equal to the requested id.
+		// has a MonitorViewId equal to the requested id.
 		var monitorViews = _monitorViewManager.GetMonitorViewsLightByResource(resource).ToList();
 
-		if (!monitorViews.Any(mv => mv.MessageViewId!.Value == monitorViewId))
+		if (!monitorViews.Any(mv => mv.MonitorViewId == monitorViewId))
 		{
 			return (404, $"Not Found, The provided Resource id '{resource.ResourceId}' does not exist in Monitor View with id '{monitorViewId}'", null);
 		}
