@@ -55,7 +55,7 @@ public class PluginsService
 								loaderExceptionMessages.Add(loaderExceptionMessage);
 							}
 
-							_logger.LogError($"{logAuditHelper.CorrelationId} {loaderExceptionMessage}", exception);
+							_logger.LogError(exception, $"{logAuditHelper.CorrelationId} {loaderExceptionMessage}");
 						}
 					}
 
@@ -63,7 +63,7 @@ public class PluginsService
 					// check; messages A and B produce "Detailed Error: A, B".
 					var message = loaderExceptionMessages.Count > 0 ? $"Could not load Custom Field plugin \"{plugin.Instance}\" from file \"{plugin.Filename}\"! Error: {plugin.Exception.Message}, Detailed Error: {loaderExceptionMessages.Aggregate((current, next) => current + ", " + next)}" : $"Could not load Custom Field plugin \"{plugin.Instance}\" from file \"{plugin.Filename}\"! Error: {plugin.Exception.Message}";
 
-					_logger.LogCritical($"{logAuditHelper.CorrelationId} {message}", plugin.Exception);
+					_logger.LogCritical(plugin.Exception, $"{logAuditHelper.CorrelationId} {message}");
 
 					_auditManager.Save(logAuditHelper.CreateLog(message, LogAuditStatus.Error, LogAuditLevel.Critical));
 				}
