@@ -40,9 +40,12 @@ namespace Gallerel.WebAPICore.Services
 			if (monitorViewId != null)
 			{
 				var monitorView = _monitorViewManager.GetById(monitorViewId.Value);
+				if (monitorView == null)
+					return false;
 
 				// Monitor View related
-				_ = monitorView.IsPermitted(objectType, monitorViewId.Value);
+				if (!monitorView.IsPermitted(objectType, monitorViewId.Value))
+					return false;
 
 				// Does given Role Id for the current User exist in the Monitor View?
 				if (IsUserAllowedAccess(monitorView, user))
@@ -57,7 +60,7 @@ namespace Gallerel.WebAPICore.Services
 				// Does given Role Id for the current User exist in any of the Monitor Views holding the Resource?
 				foreach (var monitorView in monitorViews)
 				{
-					if (IsUserAllowedAccess(monitorView, user))
+					if (IsUserAllowedAccess(monitorView, user) && monitorView.IsPermitted(objectType, monitorView.MonitorViewId.Value))
 					{
 						return true;
 					}
