@@ -131,7 +131,7 @@ public class ResourceService
 	{
 		// A view with null Roles never grants access; otherwise one role in common, matched by
 		// Role_Id_Comparer, is enough.
-		if (monitorView.Roles != null)
+		if (monitorView.Roles != null && user?.Roles != null)
 		{
 			var commonRoles = user.Roles.Intersect(monitorView.Roles, new Role_Id_Comparer());
 
