@@ -10,7 +10,7 @@ using ConsoleApp = Gallerel.Libraries.Common.Gallerel.ConsoleApp;
 namespace Gallerel.MonitoringAgent.FileFolderHost {
     public class Service {
         public static void Main(string[] args) {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             if (!Environment.UserInteractive) {
                 ServiceBase.Run(new FileFolderHost());
