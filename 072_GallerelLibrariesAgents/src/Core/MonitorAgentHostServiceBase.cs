@@ -172,6 +172,7 @@ namespace Gallerel.Libraries.Agents.Core
                                              DefaultOutgoingResponseFormat = WebMessageFormat.Json
                                          };
             WebContentTypeMapper mapper = new NewtonsoftJsonContentTypeMapper();
+            _apiConnections.Clear();
             foreach (ServiceEndpoint endpoint in _webServiceHost.Description.Endpoints)
             {
                 // Only web-encoded endpoints are configured and listed; others keep their defaults
