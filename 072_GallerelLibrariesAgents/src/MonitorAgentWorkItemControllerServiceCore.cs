@@ -66,7 +66,14 @@ namespace Gallerel.Libraries.Agents
             if (_webServiceHost != null)
             {
                 Log("Closing Host that is expected to be closed.", LogLevel.WARNING);
-                _webServiceHost.Close();
+                if (_webServiceHost.State == System.ServiceModel.CommunicationState.Faulted)
+                {
+                    _webServiceHost.Abort();
+                }
+                else
+                {
+                    _webServiceHost.Close();
+                }
             }
 
             Log("Create new Host");
@@ -83,6 +90,7 @@ namespace Gallerel.Libraries.Agents
 
             WebContentTypeMapper mapper = new NewtonsoftJsonContentTypeMapper();
 
+            _apiConnections.Clear();
             foreach (System.ServiceModel.Description.ServiceEndpoint endpoint in _webServiceHost.Description.Endpoints)
             {
                 // Only endpoints with a web message encoder are configured and published;
@@ -107,8 +115,8 @@ namespace Gallerel.Libraries.Agents
                     }
 
                     endpoint.Behaviors.Add(behavior);
-                    // The list only grows; a second call adds the endpoints again, so the README
-                    // files list them twice.
+                    // The list is cleared before the endpoints are added, so the README files list
+                    // each endpoint once.
                     _apiConnections.Add(apiConnection);
                 }
             }
