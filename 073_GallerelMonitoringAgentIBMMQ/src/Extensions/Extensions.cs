@@ -68,7 +68,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Extensions
             // unchanged.
             try
             {
-                return Encoding.Convert(Encoding.GetEncoding(encoding), Encoding.GetEncoding(encoding), message);
+                return Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding(encoding), message);
             }
             catch (Exception ex)
             {
