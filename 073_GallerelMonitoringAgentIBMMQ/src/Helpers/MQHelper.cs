@@ -210,7 +210,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ.Helpers
       DateTime dateTimeUtc = TimeZoneInfo.ConvertTimeToUtc(TimeZoneInfo.ConvertTimeFromUtc(timestamp, local), local);
       int hours = local.GetUtcOffset(dateTimeUtc).Hours;
       // Only whole hours of the offset are shown, so a +05:30 zone renders as "+05:00".
-      string utcOffSet = string.Format("{0}{1:00}:00", hours >= 0 ? (object) "+" : (object) "-", (object) hours);
+      string utcOffSet = string.Format("{0}{1:00}:00", hours >= 0 ? (object) "+" : (object) "-", (object) Math.Abs(hours));
       string applicationName = queueMessage.PutApplicationName;
       // Keeps only the part after the last backslash, so a put application recorded as a Windows
       // path shows just the program name.
