@@ -302,6 +302,8 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
         public ApiCollection DeleteMessages(string resourceName, string categoryName, string applicationName, string data)
         {
+            if (!IsAuthenticated()) { return Response_Unauthorized(); }
+
             var executedActionMessage = new ExecutedActionMessage();
             var collection = new Collection { Items = new List<Item>() };
 
@@ -346,6 +348,8 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
         public ApiCollection PostMessage(string resourceName, string categoryName, string applicationName, string data)
         {
+            if (!IsAuthenticated()) { return Response_Unauthorized(); }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
             var settingsModel = ReadFromSettingsFileJson<RemoteConfigurationSettingsModel>();
 
@@ -434,6 +438,8 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
         public ApiCollection DownloadMessages(string resourceName, string categoryName, string applicationName, string identifier)
         {
+            if (!IsAuthenticated()) { return Response_Unauthorized(); }
+
             try
             {
                 var collection = new Collection { Items = new List<Item>() };
@@ -485,6 +491,8 @@ namespace Gallerel.MonitoringAgent.IBMMQ
             {
                 return possibleErrorResult;
             }
+
+            StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var correlationId = System.Guid.NewGuid();
             LogInformation($"CorrelationId: {correlationId}, Purge IBM MQ queue '{resourceName}' of Category '{categoryName}' on server (Application) '{applicationName}'.");
@@ -696,6 +704,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
                                              r.CategoryId == MessageQueueCategories.WebSphereMqLocalQueue ||
                                              r.CategoryId == MessageQueueCategories.WebSphereMqModelQueue ||
                                              r.CategoryId == MessageQueueCategories.WebSphereMqRemoteQueue) &&
+                                             r.ApplicationId == applicationId &&
                                              Strings.Compare(r.Name, specificQueue.Name, true)))
                     {
                         resources.Add(new Resource
@@ -730,7 +739,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
                 Exception lastError = null;
                 
-                using (var task = System.Threading.Tasks.Task.Run(() => ConnectToQueueManagerAndGetData(settingsModel, applicationId, queueManager, ref lastError, token), token))
+                var task = System.Threading.Tasks.Task.Run(() => ConnectToQueueManagerAndGetData(settingsModel, applicationId, queueManager, ref lastError, token), token);
                 {
                     if (task.Wait(TimeSpan.FromSeconds(timeout)))
                         return task.Result;
@@ -752,7 +761,7 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
                     try
                     {
-                        task.Wait();
+                        task.ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
                     }
                     catch
                     {
@@ -1289,6 +1298,8 @@ namespace Gallerel.MonitoringAgent.IBMMQ
 
         public ApiCollection SaveSpecificQueue(string resourceName, string categoryName, string applicationName, string data)
         {
+            if (!IsAuthenticated()) { return Response_Unauthorized(); }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             try
