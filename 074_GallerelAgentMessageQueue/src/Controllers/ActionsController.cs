@@ -1868,7 +1868,7 @@ public class ActionsController(
             return Task.FromResult<object>(viewmodel);
         }
 
-        return Task.FromResult<object>(serviceBusOptionAndManagers.Error);
+        return Task.FromResult<object>((object?)serviceBusOptionAndManagers?.Error ?? new { Error = "Could not locate ServiceBus option" });
     }
 
     protected override Task<object> GetAzureSubscriptionDetailsViewModelAsync(string resourceName, string applicationName)
@@ -2002,12 +2002,12 @@ public class ActionsController(
                 Name = resourceName,
                 DetailsUrl = _serviceBusHelper.LinkToAzurePortalResourceGroup(tuple.sbOption.SubscriptionId, resourceName),
                 tuple.sbOption.TenantId,
-                Location = _serviceBusHelper.GetLocationDisplayName(tuple.sbOption, resourceGroup.Location),
+                Location = _serviceBusHelper.GetLocationDisplayName(tuple.sbOption, resourceGroup?.Location),
                 CreatedTimeString = resourceGroup?.CreatedTime.ToString("u"),
                 CreatedTime = resourceGroup?.CreatedTime.ToString(),
                 ModifiedTimeString = resourceGroup?.ChangedTime.ToString("u"),
                 ModifiedTime = resourceGroup?.ChangedTime.ToString(),
-                Tags = _serviceBusHelper.GetTags2(resourceGroup.Tags),
+                Tags = _serviceBusHelper.GetTags2(resourceGroup?.Tags),
                 SubscriptionName = subscription?.DisplayName,
                 tuple.sbOption.SubscriptionId,
                 tuple.ResourceGroupDescription
@@ -2411,8 +2411,8 @@ public class ActionsController(
 
         var status = new ExecutedActionMessage { StatusOk = true };
         var serviceBusOptionAndManagers = _serviceBusHelper.LocateServiceBusOptionAndManagers(data.ApplicationName, _serviceBusMonitoringConfig);
-        var sbOption = serviceBusOptionAndManagers.ServiceBusOption;
-        var namespaceName = serviceBusOptionAndManagers.NamespaceName;
+        var sbOption = serviceBusOptionAndManagers?.ServiceBusOption;
+        var namespaceName = serviceBusOptionAndManagers?.NamespaceName;
         ServiceBusReceiver? receiver = null;
 
         try
