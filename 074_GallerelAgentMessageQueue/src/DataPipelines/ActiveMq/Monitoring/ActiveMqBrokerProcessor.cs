@@ -93,7 +93,7 @@ public class ActiveMqBrokerProcessor(CategoryTypeService categoryTypes, ILogger<
 
 	private void HandleResourceDeletion(ActiveMqBrokerMonitoringUnionType monitoringActiveMqBrokerType)
 	{
-		var removed = Resources.RemoveAll(r => r.Name == monitoringActiveMqBrokerType.BrokerName && r.Application == monitoringActiveMqBrokerType.BrokerName && r.CategoryId == _categoryTypes.ActiveMqBroker.CategoryId);
+		var removed = Resources.RemoveAll(r => r.Name == monitoringActiveMqBrokerType.QueueName && r.Application == monitoringActiveMqBrokerType.BrokerName && r.CategoryId == _categoryTypes.ActiveMqBroker.CategoryId);
 
 		// A delete for an unknown resource is not treated as an error. It is only logged.
 		if (removed == 0)
