@@ -47,7 +47,7 @@ public class ActiveMqMonitorDataCollector : IDataCollector<MonitorUnionType, Age
         _connectionService = connectionService;
         _queueHelper = queueHelper;
         _logger = logger;
-        _monitoringConfig = options.Value.Monitoring;
+        _monitoringConfig = options.Value.Monitoring ?? new Gallerel.Agent.MessageQueue.Settings.Monitoring();
         _timeProvider = timeProvider;
         _tracker = tracker;
     }
