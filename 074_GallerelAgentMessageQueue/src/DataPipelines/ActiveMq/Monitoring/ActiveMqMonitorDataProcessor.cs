@@ -127,6 +127,8 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring
             // The resource is built before the limits are read because GetLimits may write an
             // error status and a log text into it.
             ActiveMqQuotaTimeLimit limit = GetLimits(data, resource);
+            if (resource.StatusCode == ResourceStatusCodeDto.Error)
+                return resource;
 
             (resource.StatusCode, resource.LogText) = _evaluationHelper.EvaluateMessages(
                 limit,
@@ -202,10 +204,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring
 
             var limit = new ActiveMqQuotaTimeLimit
             {
-                ErrorLimit = data.ErrorLimit!.Value,
-                WarningLimit = data.WarningLimit!.Value,
-                ErrorTimeSpan = data.ErrorTimeSpan!.Value,
-                WarningTimeSpan = data.WarningTimeSpan!.Value
+                ErrorLimit = data.ErrorLimit.GetValueOrDefault(),
+                WarningLimit = data.WarningLimit.GetValueOrDefault(),
+                ErrorTimeSpan = data.ErrorTimeSpan.GetValueOrDefault(),
+                WarningTimeSpan = data.WarningTimeSpan.GetValueOrDefault()
             };
             return limit!;
         }
