@@ -112,9 +112,13 @@ public class ActiveMqQueueProcessor(
             ErrorCode = 0,
         };
 
-        // GetLimits may already set an error status and text on the resource, but the evaluation
-        // result then replaces both.
+        // GetLimits may already set an error status and text on the resource; the resource is then
+        // returned as it is, otherwise the evaluation result replaces both.
         ActiveMqQuotaTimeLimit? limitsOk = GetLimits(data, resource);
+        if (resource.StatusCode == ResourceStatusCodeDto.Error)
+        {
+            return resource;
+        }
         (resource.StatusCode, resource.LogText) = _evaluationHelper.EvaluateMessages(
             limitsOk, data.OldestMessageTimestampUtc, data.Depth, TimeText, DeepText, data.EvaluationTypeEnum);
         return resource;
@@ -171,10 +175,10 @@ public class ActiveMqQueueProcessor(
 
         return new ActiveMqQuotaTimeLimit()
         {
-            ErrorLimit = data.ErrorLimit!.Value,
-            WarningLimit = data.WarningLimit!.Value,
-            ErrorTimeSpan = data.ErrorTimeSpan!.Value,
-            WarningTimeSpan = data.WarningTimeSpan!.Value,
+            ErrorLimit = data.ErrorLimit.GetValueOrDefault(),
+            WarningLimit = data.WarningLimit.GetValueOrDefault(),
+            ErrorTimeSpan = data.ErrorTimeSpan.GetValueOrDefault(),
+            WarningTimeSpan = data.WarningTimeSpan.GetValueOrDefault(),
         };
     }
 }
