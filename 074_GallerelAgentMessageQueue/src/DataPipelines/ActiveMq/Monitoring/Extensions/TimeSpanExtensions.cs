@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace Gallerel.Agent.MessageQueue.DataPipelines.ActiveMq.Monitoring.Extensions;
@@ -23,10 +24,10 @@ public static class TimeSpanExtensions
         if (fractionsDecimals > 0)
         {
             var fraction = span.TotalMilliseconds;
-            // ToString follows the current culture, so a fraction is found only with a comma
-            // decimal separator. Then 1500.25 ms yields "25", one decimal keeps "2", giving
+            // ToString uses the invariant culture, so the decimal separator is always a
+            // point. Then 1500.25 ms yields "25", one decimal keeps "2", giving
             // "500.2".
-            var fractions = fraction.ToString().Split(',');
+            var fractions = fraction.ToString(CultureInfo.InvariantCulture).Split('.');
             if (fractions.Length > 1)
             {
                 var fractionsString = fractions[1];
