@@ -40,15 +40,22 @@ namespace Apache.NMS.ActiveMQ.Commands
     public class DestinationInfo
     {
         private static readonly Regex DestinationJson = new Regex("\"destination\":\\{\"@class\":\"(\\w+)\",\"string\":\"((?:[^\"\\\\]|\\\\.)*)\"");
+        private static readonly Regex OperationTypeJson = new Regex("\"operationType\":(\\d+)");
+
+        public const byte REMOVE_OPERATION_TYPE = 1;
 
         public ActiveMQDestination Destination { get; set; }
+
+        /// <summary>The advisory's operationType: 0 when the destination was added, REMOVE_OPERATION_TYPE when it was removed.</summary>
+        public byte OperationType { get; set; }
 
         internal static DestinationInfo FromAdvisory(string json)
         {
             var match = DestinationJson.Match(json);
             if (!json.Contains("\"DestinationInfo\"") || !match.Success) return null;
             var name = Regex.Unescape(match.Groups[2].Value);
-            return new DestinationInfo { Destination = match.Groups[1].Value.EndsWith("Topic") ? new ActiveMQTopic(name) : new ActiveMQQueue(name) };
+            byte.TryParse(OperationTypeJson.Match(json).Groups[1].Value, out var operationType);
+            return new DestinationInfo { Destination = match.Groups[1].Value.EndsWith("Topic") ? new ActiveMQTopic(name) : new ActiveMQQueue(name), OperationType = operationType };
         }
     }
 
