@@ -62,7 +62,14 @@ public class ActiveMqConnectionService(
                 if (amqMsg.DataStructure is Apache.NMS.ActiveMQ.Commands.DestinationInfo dest)
                 {
                     var name = dest.Destination.PhysicalName;
-                    queueNames.Add(name);
+                    if (dest.OperationType == Apache.NMS.ActiveMQ.Commands.DestinationInfo.REMOVE_OPERATION_TYPE)
+                    {
+                        queueNames.Remove(name);
+                    }
+                    else if (!queueNames.Contains(name))
+                    {
+                        queueNames.Add(name);
+                    }
                 }
             }
         }
