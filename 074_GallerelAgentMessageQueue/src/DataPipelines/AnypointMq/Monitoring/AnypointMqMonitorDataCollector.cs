@@ -246,6 +246,10 @@ public class AnypointMqMonitorDataCollector : IDataCollector<MonitorUnionType, A
 
                                 if (specificCurrentTime - specificLastProcessed < TimeSpan.FromSeconds(effectiveInterval))
                                 {
+                                    // The queue still exists, so it stays tracked even when skipped.
+                                    MarkResourceAsSeen(
+                                        new AnypointMqResourceKey(AnypointMqResourceKind.Queue, broker.BrokerId, broker.Name, newName),
+                                        session);
                                     continue;
                                 }
                             }
