@@ -135,9 +135,11 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 			DeleteAfter = ResourceLifetimeHelper.ComputeDeleteAfter(timeItTookToCreate, resourceUpdateInterval)
 		};
 
-		// This may already set NotAvailable and a log text, but the evaluation result on the next
-		// line overwrites both.
+		// This may already set NotAvailable and a log text; in that case the resource is returned
+		// without evaluation.
 		var quotaTimeLimit = GetLimits(data, resource);
+		if (resource.StatusCode == ResourceStatusCodeDto.UNAVAILABLE)
+			return resource;
 
 		(resource.StatusCode, resource.LogText) = _evaluationHelper.EvaluateMessages(quotaTimeLimit, data.OldestMessageTimestampUtc, data.Depth, TimeText, DeepText);
 
@@ -187,14 +189,14 @@ public class AnypointMqMonitorDataProcessor : IMonitorProcessor<MonitorUnionType
 			resource.LogText = $"Error missing limits: {string.Join(" / ", [nameof(data.ErrorLimit), nameof(data.WarningLimit), nameof(data.ErrorTimeSpan), nameof(data.WarningTimeSpan)])} values: {string.Join(" / ", [data.ErrorLimit, data.WarningLimit, data.ErrorTimeSpan, data.WarningTimeSpan])}";
 		}
 
-		// Value on a missing nullable throws InvalidOperationException, so a queue lacking any
-		// limit ends in an exception after the status above has been set.
+		// A missing limit takes its default value; the caller skips evaluation when the status
+		// above has been set.
 		var quotaTimeLimit = new AnypointMqQuotaTimeLimit
 		{
-			ErrorLimit = data.ErrorLimit.Value,
-			WarningLimit = data.WarningLimit.Value,
-			ErrorTimeSpan = data.ErrorTimeSpan.Value,
-			WarningTimeSpan = data.WarningTimeSpan.Value
+			ErrorLimit = data.ErrorLimit.GetValueOrDefault(),
+			WarningLimit = data.WarningLimit.GetValueOrDefault(),
+			ErrorTimeSpan = data.ErrorTimeSpan.GetValueOrDefault(),
+			WarningTimeSpan = data.WarningTimeSpan.GetValueOrDefault()
 		};
 
 		return quotaTimeLimit;
