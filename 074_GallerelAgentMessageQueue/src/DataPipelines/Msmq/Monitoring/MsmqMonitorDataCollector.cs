@@ -883,12 +883,14 @@ public class MsmqMonitorDataCollector : IDataCollector<MonitorUnionType, AgentSe
 		// computer's interval next elapses.
 		var newConfig = settings.Monitoring;
 
-		if (HasSettingsChanged(_monitoringConfig, newConfig))
+		var settingsChanged = HasSettingsChanged(_monitoringConfig, newConfig);
+
+		_monitoringConfig = newConfig;
+
+		if (settingsChanged)
 		{
 			_reloadPending = true;
 		}
-
-		_monitoringConfig = newConfig;
 
 		// Duplicate ComputerIds throw here.
 		var currentComputers = (newConfig.Msmqs ?? [])
