@@ -228,7 +228,9 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Services
                     // is opened rather than the journal path.
                     var queuePath = this._MsmqDataService.BuildQueuePath(hostname, queueName, type);
                     using var mq = this._MsmqDataService.OpenQueue(queuePath);
-                    return mq.MaximumJournalSize;
+                    var maximumJournalSize = mq.MaximumJournalSize;
+                    // uint.MaxValue is treated as no size limit and reported as null.
+                    return maximumJournalSize < uint.MaxValue ? maximumJournalSize : null;
                 }
                 catch (MessageQueueException mqex) when ((int)mqex.MessageQueueErrorCode == -1072824288) // Unsupported format name operation
                 {
@@ -538,7 +540,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.Msmq.Monitoring.Services
             }
 
             // Deduplicate diagnostics by message.
-            return this._loggedWmiErrors.Add(ex.Message);
+            lock (this._loggedWmiErrors)
+            {
+                return this._loggedWmiErrors.Add(ex.Message);
+            }
         }
 
         /// <summary>
