@@ -503,7 +503,7 @@ public class MsmqViewModelService : IMsmqViewModelService
             var errorTimeSpan = specificQueue?.ErrorTimeSpan ?? computer.ErrorTimeSpan;
 
             // Journal threshold: per-queue override falls back to computer journal defaults
-            var journal = specificQueue is not null ? specificQueue.Journal : computer.Journal;
+            var journal = specificQueue?.Journal ?? computer.Journal;
 
             // Journal evaluation types exclude Fixed and ComesFirst (only quota percent thresholds)
             var journalEvalTypes = new List<MsmqEvaluationType> { MsmqEvaluationType.None, MsmqEvaluationType.Percent };
@@ -599,7 +599,7 @@ public class MsmqViewModelService : IMsmqViewModelService
             var errorQuota = specificQueue?.ErrorQuota ?? computer.ErrorQuota;
             var warningTimeSpan = specificQueue?.WarningTimeSpan ?? computer.WarningTimeSpan;
             var errorTimeSpan = specificQueue?.ErrorTimeSpan ?? computer.ErrorTimeSpan;
-            var journalThreshold = specificQueue is not null ? specificQueue.Journal : computer.Journal;
+            var journalThreshold = specificQueue?.Journal ?? computer.Journal;
 
             // For MSMQ (top-level), skip FormatName lookup — no specific queue to look up
             QueuePropertiesViewModel queueProperties = null;
