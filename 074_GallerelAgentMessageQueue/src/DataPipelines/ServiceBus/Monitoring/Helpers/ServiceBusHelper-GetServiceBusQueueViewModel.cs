@@ -103,9 +103,9 @@ public partial class ServiceBusHelper
         // One admin client serves both forwarding checks below, and each check lists all topics
         // and queues of the namespace.
         Azure.Messaging.ServiceBus.Administration.ServiceBusAdministrationClient admin = this.CreateServiceBusAdminClient(sbOption!, namespaceName);
-        // Assumes the subscription was resolved; the resource group is looked up by subscription
+        // Only when the subscription was resolved, the resource group is looked up by subscription
         // id and the name parsed from applicationName, and its location feeds the Location field.
-        Libraries.Azure.Models.Subscriptions.ResourceGroup resourceGroupFromAzure = subscriptionsManager.GetResourceGroup(azureSubscription!.SubscriptionId, resourceGroup)!;
+        Libraries.Azure.Models.Subscriptions.ResourceGroup? resourceGroupFromAzure = azureSubscription != null ? subscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroup) : null;
 
         (string forwardStatus, string forwardIcon) = this.CheckForwardToStatus(sbOption!, resourceGroup, namespaceName, queue.Value.ForwardTo, ServiceBusResourceType.Topic, false, admin);
         (string forwardStatusDLQ, string forwardIconDLQ) = this.CheckForwardToStatus(sbOption!, resourceGroup, namespaceName, queue.Value.ForwardDeadLetteredMessagesTo, ServiceBusResourceType.Topic, true, admin);
@@ -130,7 +130,7 @@ public partial class ServiceBusHelper
             Size = Doubles.ConvertByteSizeToString(queueRuntime.Value.SizeInBytes),
             MaxSize = queue.Value.MaxSizeInMegabytes,
             AzureLinkToResource = this.LinkToAzurePortal(applicationName, sbOption!, queue.Value.Name!),
-            Location = this.GetLocationDisplayName(sbOption!, resourceGroupFromAzure.Location),
+            Location = resourceGroupFromAzure != null ? this.GetLocationDisplayName(sbOption!, resourceGroupFromAzure.Location) : string.Empty,
             CreatedAt = queueRuntime.Value.CreatedAt.ToString("u"),
             CreatedAtUtc = queueRuntime.Value.CreatedAt.DateTime.ToString(),
             UpdatedAt = queueRuntime.Value.UpdatedAt.ToString("u"),
