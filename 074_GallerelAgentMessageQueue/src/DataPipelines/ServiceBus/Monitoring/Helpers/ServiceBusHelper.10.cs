@@ -182,7 +182,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 
     /// <summary>
     /// Moves dead-lettered messages back to targetEntityName in rounds of up to 1000. It stops when
-    /// a receive returns nothing or when any message in a round was not sent.
+    /// a receive returns nothing or when any message in a round was not sent or not completed.
     /// </summary>
     public async Task ResubmitAllDeadLetterAndDeleteAsync(ServiceBusOption sbOption, string namespaceName, string targetEntityName, string? subscriptionName = null)
     {
@@ -213,17 +213,19 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     var sent = messages.Where(m => sentItems.Contains(m.SequenceNumber));
 
                     // Foreach message that was sent, complete it
+                    var completeFailed = false;
                     foreach (var item in sent)
                     {
                         try
                         {
-                            // A completion failure is swallowed, so that message stays
-                            // dead-lettered and may be received and sent again.
+                            // A completion failure is logged and ends the run after this round,
+                            // so that message is not received and sent again in this run.
                             await receiver.CompleteMessageAsync(item);
                         }
                         catch (Exception ex)
                         {
-                            // fine
+                            completeFailed = true;
+                            _logger.LogError(ex, $"Failed to complete message {item.SequenceNumber} after it was sent.");
                         }
                     }
                     
@@ -243,6 +245,11 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     if (notSent.Any())
                     {
                         _logger.LogWarning($"Not all messages were sent. {notSent.Count()} messages were not sent.");
+                        break;
+                    }
+
+                    if (completeFailed)
+                    {
                         break;
                     }
                 }
