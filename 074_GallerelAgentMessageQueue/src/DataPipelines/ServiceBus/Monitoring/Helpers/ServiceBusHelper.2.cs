@@ -500,14 +500,14 @@ public partial class ServiceBusHelper : IServiceBusHelper
 
         if (target.StartsWith("http://"))
         {
-            target = target.Replace("http", "sb");
+            target = "sb" + target.Substring("http".Length);
         }
 
         if (target.StartsWith("https://"))
         {
-            target = target.Replace("https", "sb");
+            target = "sb" + target.Substring("https".Length);
         }
 
-        return target.ToLower().EndsWith(name.ToLower());
+        return target.ToLower() == name.ToLower() || target.ToLower().EndsWith("/" + name.ToLower());
     }
 }
