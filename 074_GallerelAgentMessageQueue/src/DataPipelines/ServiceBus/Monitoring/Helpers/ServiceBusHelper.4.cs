@@ -212,8 +212,6 @@ public partial class ServiceBusHelper : IServiceBusHelper
             }
         }
 
-        var resourceGroupInfo = SubscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroup);
-
         // Resolve forward-to display values from the live topic subscription and check forward-chain status
         var forwardToResolved = CheckForwardToStatus(serviceBusOption, resourceGroup, namespaceName, topicSubscription.ForwardTo, ServiceBusResourceType.Topic, false, adminClient);
         // The dead-letter target is checked separately from the normal forward target, so each can
@@ -251,7 +249,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
             ResourceGroup = resourceGroup,
             AzureSubscriptionDisplayName = azureSubscription?.DisplayName ?? subscriptionName,
             Description = serviceBusOption.Description,
-            Location = GetLocationDisplayName(serviceBusOption, resourceGroupInfo.Location),
+            Location = GetLocationDisplayName(serviceBusOption, serviceBus.Location),
             CreatedAt = topicSubscription.CreatedAt.ToString("u"),
             CreatedAtLocalTime = topicSubscription.CreatedAt.DateTime.ToString(),
             UpdatedAt = topicSubscription.UpdatedAt.ToString("u"),
