@@ -38,7 +38,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
         {
             return new
             {
-                Success = true,
+                Success = false,
                 Error = locateResult.Error
             };
         }
