@@ -115,6 +115,20 @@ public partial class ServiceBusHelper : IServiceBusHelper
                             messagesToReceive = false;
                         }
                     }
+
+                    // Listed numbers inside the peeked range that were not kept are skipped.
+                    if (messagesToReceive && startSequenceNumber <= messagesBatch.Last().SequenceNumber)
+                    {
+                        var nextNumbers = sequenceNumbers.Where(n => n > messagesBatch.Last().SequenceNumber).ToList();
+                        if (nextNumbers.Count > 0)
+                        {
+                            startSequenceNumber = nextNumbers.Min();
+                        }
+                        else
+                        {
+                            messagesToReceive = false;
+                        }
+                    }
                 }
                 else if (messagesBatch.Any())
                 {
@@ -293,7 +307,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     // time and not from the enqueue timestamp. Such rows offer cancel instead of
                     // delete.
                     lmv.DateTime = message.ScheduledTimeUtc.DateTime;
-                    lmv.Overtime = utcNow.Subtract(message.ScheduledTimeUtc.DateTime).Floor(1).ToReadableString(1);
+                    lmv.Overtime = utcNow.Subtract(message.ScheduledTimeUtc.UtcDateTime).Floor(1).ToReadableString(1);
                     lmv.ActionDelete = false;
                     lmv.ActionCancel = true;
                 }
@@ -501,6 +515,11 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     {
                         message.Message = $"Deleted message '{extraInfo}'";
                     }
+                }
+                else
+                {
+                    message.StatusOk = false;
+                    message.Message = $"An error occurred while deleting message '{extraInfo}'";
                 }
             }
             else
