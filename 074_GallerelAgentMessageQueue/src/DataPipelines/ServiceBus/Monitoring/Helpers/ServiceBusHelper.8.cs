@@ -81,6 +81,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
             if (postData.DeleteOnResubmit)
             {
                 ServiceBusReceiver? messageReceiver = null;
+                long removedCount = 0;
 
                 try
                 {
@@ -99,7 +100,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     // SequenceNumber must be present when DeleteOnResubmit is set. A missing value
                     // makes this cast throw, and the catch below then reports a failure although
                     // the message was already sent.
-                    RemoveMessage(messageReceiver, [(long)postData.SequenceNumber!]).GetAwaiter().GetResult();
+                    removedCount = RemoveMessage(messageReceiver, [(long)postData.SequenceNumber!]).GetAwaiter().GetResult();
                 }
                 finally
                 {
@@ -107,7 +108,9 @@ public partial class ServiceBusHelper : IServiceBusHelper
                         messageReceiver.DisposeAsync().GetAwaiter().GetResult();
                 }
 
-                message += " and deleted it from the dead letter sub queue";
+                message += removedCount > 0
+                    ? " and deleted it from the dead letter sub queue"
+                    : " but could not delete it from the dead letter sub queue";
             }
 
             return new ExecutedActionMessage { StatusOk = true, Message = message };
@@ -402,6 +405,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
             if (resubmitOptions.UseSession)
             {
                 ServiceBusSessionReceiver? messageSessionReceiver = null;
+                var allSessionsDeleted = true;
 
                 // Each session is accepted by its own receiver and disposed before the next one.
                 foreach (var session in resubmitOptions.WithSessionIdentifiers!)
@@ -409,7 +413,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
                     try
                     {
                         messageSessionReceiver = CreateSessionMessageReceiverForSubscriptionType(sbOption, namespaceName, ServiceBusResourceMessageType.Active, entityName, topicSubscriptionName, prefetchCount: 500, sessionId: session.SessionId).GetAwaiter().GetResult();
-                        isInformationUpdated = DeleteSessionMessageBySequenceNumbersAsync(messageSessionReceiver, session.Identifiers, resubmitOptions.SendToDeadLetter, resubmitOptions.PurgeBySessionID).Result;
+                        allSessionsDeleted &= DeleteSessionMessageBySequenceNumbersAsync(messageSessionReceiver, session.Identifiers, resubmitOptions.SendToDeadLetter, resubmitOptions.PurgeBySessionID).Result;
                     }
                     finally
                     {
@@ -417,6 +421,8 @@ public partial class ServiceBusHelper : IServiceBusHelper
                             messageSessionReceiver.DisposeAsync().GetAwaiter().GetResult();
                     }
                 }
+
+                isInformationUpdated = allSessionsDeleted;
             }
             else
             {
@@ -441,6 +447,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
             // This accept no subscription name.
             var sequenceNumbers = resubmitOptions.UseSession ? resubmitOptions.WithSessionIdentifiers!.SelectMany(x => x.Identifiers) : resubmitOptions.Identifiers;
 
+            ServiceBusClient? client = null;
             ServiceBusSender? sender = null;
 
             try
@@ -448,7 +455,8 @@ public partial class ServiceBusHelper : IServiceBusHelper
                 // Scheduled messages are cancelled through a sender on entityName, which receives
                 // no subscription name. The first cancel that throws stops the rest and
                 // propagates.
-                sender = CreateServiceBusClient(sbOption, namespaceName).CreateSender(entityName);
+                client = CreateServiceBusClient(sbOption, namespaceName);
+                sender = client.CreateSender(entityName);
 
                 foreach (var number in sequenceNumbers!)
                 {
@@ -459,6 +467,8 @@ public partial class ServiceBusHelper : IServiceBusHelper
             {
                 if (sender != null)
                     sender.DisposeAsync().GetAwaiter().GetResult();
+                if (client != null)
+                    client.DisposeAsync().GetAwaiter().GetResult();
             }
 
             // This is set once the cancels return, without a count of the messages actually
