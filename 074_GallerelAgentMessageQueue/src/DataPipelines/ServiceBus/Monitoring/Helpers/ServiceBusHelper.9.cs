@@ -262,7 +262,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             var sourceEncoding = EncodingHelper.ResolveEncoding(encoding, false);
             var convertedText = sourceEncoding.GetString(bodyBytes);
 
-            return sourceEncoding.GetBytes(convertedText);
+            return System.Text.Encoding.UTF8.GetBytes(convertedText);
         }
 
         private void CopyTo(Stream src, Stream dest)
@@ -540,9 +540,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             }
 
             ServiceBusSender sender = null;
+            ServiceBusClient client = null;
             try
             {
-                ServiceBusClient client = this.CreateServiceBusClient(sbOption, namespacename);
+                client = this.CreateServiceBusClient(sbOption, namespacename);
                 sender = client.CreateSender(targetEntityName);
 
                 ServiceBusMessageBatch currentBatch = await sender.CreateMessageBatchAsync();
@@ -568,7 +569,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
 
                         // now - finaly add the message that failed the first time!
                         // ReSharper disable once AssignNullToNotNullAttribute
-                        currentBatch.TryAddMessage(message);
+                        if (!currentBatch.TryAddMessage(message))
+                        {
+                            throw new InvalidOperationException($"Message with sequence number {originalMessage.SequenceNumber} is too large to fit in a batch.");
+                        }
                     }
 
                     // Sequence numbers are collected as messages are queued into a batch, before
@@ -584,16 +588,21 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             }
             catch (Exception ex)
             {
-                // Send failures are logged and not rethrown, so the caller receives the list built
-                // up to that point.
+                // Send failures are logged and rethrown to the caller.
                 this._logger.LogError(ex, "There is a problem sending a batch to namespace: '{Namespace}', entity: '{Entity}'",
                     LogSanitizer.SanitizeForHtmlLogging(namespacename, 0), LogSanitizer.SanitizeForHtmlLogging(targetEntityName, 0));
+                throw;
             }
             finally
             {
                 if (sender != null)
                 {
                     await sender.DisposeAsync();
+                }
+
+                if (client != null)
+                {
+                    await client.DisposeAsync();
                 }
             }
 
