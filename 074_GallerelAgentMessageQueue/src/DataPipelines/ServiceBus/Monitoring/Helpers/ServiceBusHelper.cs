@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Azure;
 using Azure.Identity;
 using Azure.Messaging.ServiceBus;
@@ -31,6 +32,16 @@ public partial class ServiceBusHelper : IServiceBusHelper
 	public ServiceBusManager serviceBusManager;
 
 	public readonly object _lockObject = new();
+
+	private readonly ConditionalWeakTable<ServiceBusReceiver, ServiceBusClient> _receiverClients = new();
+
+	private async Task DisposeReceiverAsync(ServiceBusReceiver receiver)
+	{
+		await receiver.DisposeAsync();
+
+		if (_receiverClients.TryGetValue(receiver, out var client) && _receiverClients.Remove(receiver))
+			await client.DisposeAsync();
+	}
 
 	public ServiceBusHelper(
 		ILogger<ServiceBusHelper> logger,
@@ -218,7 +229,12 @@ public partial class ServiceBusHelper : IServiceBusHelper
 
 		await foreach (var topicsProperty in adminClient.GetQueuesRuntimePropertiesAsync())
 		{
-			result.Add(topicsProperty);
+			var evaluateExcludeFilters = _messageQueueHelper.EvaluateExcludeFilters(topicsProperty.Name, sbOption.QueueExcludeFilter);
+
+			if (evaluateExcludeFilters is false)
+			{
+				result.Add(topicsProperty);
+			}
 		}
 
 		return result;
@@ -630,7 +646,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 		{
 			// The receiver is disposed in finally so it is closed even when the peek throws.
 			if (mr is not null)
-				await mr.DisposeAsync();
+				await DisposeReceiverAsync(mr);
 		}
 
 		if (sdkMessage == null)
@@ -668,7 +684,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
 		finally
 		{
 			if (mr is not null)
-				await mr.DisposeAsync();
+				await DisposeReceiverAsync(mr);
 		}
 	}
 
@@ -681,8 +697,6 @@ public partial class ServiceBusHelper : IServiceBusHelper
 		int prefetchCount = 500
 	)
 	{
-		var client = CreateServiceBusClient(sbOption, namespaceName);
-
 		// Each receiver gets a unique Identifier. DeadLetter reads the dead-letter sub-queue;
 		// every other type reads the main entity.
 		var receiverOptions = new ServiceBusReceiverOptions
@@ -706,6 +720,8 @@ public partial class ServiceBusHelper : IServiceBusHelper
 					serviceBusResourceMessageType
 				);
 
+			var client = CreateServiceBusClient(sbOption, namespaceName);
+
 			var result = client
 						.CreateReceiver
 						(
@@ -713,6 +729,8 @@ public partial class ServiceBusHelper : IServiceBusHelper
 							topicSubscriptionName,
 							receiverOptions
 						);
+
+			_receiverClients.AddOrUpdate(result, client);
 
 			return result;
 		}
@@ -726,11 +744,15 @@ public partial class ServiceBusHelper : IServiceBusHelper
 					serviceBusResourceMessageType
 				);
 
+			var client = CreateServiceBusClient(sbOption, namespaceName);
+
 			var result = client
 						.CreateReceiver(
 							entityName,
 							receiverOptions
 						);
+
+			_receiverClients.AddOrUpdate(result, client);
 
 			return result;
 		}
