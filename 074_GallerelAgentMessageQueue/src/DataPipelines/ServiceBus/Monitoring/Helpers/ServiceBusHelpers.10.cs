@@ -203,8 +203,8 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                         // Delete the original?
                         if (resubmitOptions.DeleteMessageOnResubmit)
                         {
-                            // Deletion runs after the send even if sending failed, since
-                            // SendBatchAsyncToEntityAsync logs errors instead of throwing.
+                            // Deletion runs only after the send succeeded, since
+                            // SendBatchAsyncToEntityAsync rethrows errors after logging them.
                             DeleteMessages(sbOption, resubmitOptions, namespaceName, resourceName, null);
                         }
                     }
@@ -332,11 +332,12 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             }
 
             ServiceBusSender? sender = null;
+            ServiceBusClient? client = null;
 
             try
             {
-                // The client created here is not disposed in this method; only the sender is.
-                ServiceBusClient client = CreateServiceBusClient(sbOption, namespacename);
+                // The client created here is disposed in the finally block after the sender.
+                client = CreateServiceBusClient(sbOption, namespacename);
 
                 sender = client.CreateSender(targetEntityName);
 
@@ -350,8 +351,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                     SetCustomMessageProperties(messageToSend, "deadlettersource", deadLetterSource);
 
                     // A message that does not fit triggers sending the current batch and starting
-                    // a new one, but the message that failed to fit is not added to the new batch,
-                    // while its sequence number is still recorded below as sent.
+                    // a new one, and the message that failed to fit is added to the new batch.
                     if (!messageBatch.TryAddMessage(messageToSend))
                     {
                         // Send full batch
@@ -359,6 +359,11 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
 
                         // Start new batch
                         messageBatch = await sender.CreateMessageBatchAsync();
+
+                        if (!messageBatch.TryAddMessage(messageToSend))
+                        {
+                            throw new InvalidOperationException($"Message {originalMessage.SequenceNumber} is too large to fit in a batch.");
+                        }
                     }
 
                     // The result lists source sequence numbers, not numbers assigned by the target
@@ -374,14 +379,17 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             }
             catch (Exception ex)
             {
-                // Any failure is logged and swallowed; callers get the sequence numbers gathered
-                // so far, which may include messages whose batch was never sent.
-                _logger.LogError($"There is a problem sending a batch to namespace: '{namespacename}', entity: '{targetEntityName}'", ex);
+                // Any failure is logged and rethrown so callers do not act on an incomplete send.
+                _logger.LogError(ex, $"There is a problem sending a batch to namespace: '{namespacename}', entity: '{targetEntityName}'");
+                throw;
             }
             finally
             {
                 if (sender != null)
                     await sender.DisposeAsync();
+
+                if (client != null)
+                    await client.DisposeAsync();
             }
 
             return result;
