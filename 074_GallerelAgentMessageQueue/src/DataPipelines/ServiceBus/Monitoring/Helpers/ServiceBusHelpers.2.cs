@@ -445,7 +445,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                         if (resource.StatusCode != Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Error
                             && resource.StatusCode != Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.NotAvailable)
                         {
-                            if (topicSubscription.EntityStatus == DataPipelines.ServiceBus.Monitoring.Models.EntityStatus.Disabled)
+                            if (topicSubscription.EntityStatus != DataPipelines.ServiceBus.Monitoring.Models.EntityStatus.Active)
                             {
                                 resource.StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Warning;
                                 // The status text is built from the subscription's Status value.
@@ -471,9 +471,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                     else
                     {
                         string message = $"There is a problem to fetch information from Azure about the Topic Subscription: '{topicSubscription.Name}' for Topic: '{topic.Name}' in Service Bus namespace: '{sbNs.NameSpace.Name}'";
-                        // Any other Service Bus failure is only logged, and the Resource is still
-                        // added with whatever status it had reached, which may still be the
-                        // initial Ok.
+                        // Any other Service Bus failure is logged, and the Resource is still
+                        // added, marked as an error.
+                        resource.LogText = message;
+                        resource.StatusCode = Libraries.Agent.Dtos.Monitoring.ResourceStatusCodeDto.Error;
                         _logger.LogError(ex, message);
                     }
                 }
