@@ -95,9 +95,8 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             // StatusCode stays Failed.
             if (!string.IsNullOrEmpty(forwardTo))
             {
-                // The match is a case-insensitive suffix test, so a target ending in another
-                // entity's name (e.g. "orders-archive" against a queue named "archive") is
-                // accepted.
+                // The match is a case-insensitive test of the whole last path segment(s) against
+                // each entity name.
                 var topic = sbNs.Topics
                     .FirstOrDefault(t => CheckIfTargetExists(forwardTo, t.Name));
                 var queue = sbNs.Queues.FirstOrDefault(q => CheckIfTargetExists(forwardTo, q.Name));
@@ -141,18 +140,18 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             if (string.IsNullOrEmpty(target) || string.IsNullOrEmpty(name))
                 return false;
 
-            // Replace rewrites every "http" in the string, not just the scheme, so an entity name
-            // containing "http" is altered too; the suffix test then only still matches if the
-            // name compared has the same text.
+            // Only the scheme is rewritten; the entity name in the rest of the string is kept.
             if (target.StartsWith("http://"))
-                target = target.Replace("http", "sb");
+                target = "sb://" + target.Substring("http://".Length);
 
             if (target.StartsWith("https://"))
-                target = target.Replace("https", "sb");
+                target = "sb://" + target.Substring("https://".Length);
 
-            // ToLower uses the current culture; matching is a suffix test, not equality of the
-            // entity path.
-            return target.ToLower().EndsWith(name.ToLower());
+            // ToLower uses the current culture; the target matches when it equals the name or
+            // ends with the name as a whole path segment.
+            var lowerTarget = target.ToLower();
+            var lowerName = name.ToLower();
+            return lowerTarget == lowerName || lowerTarget.EndsWith("/" + lowerName);
         }
 
         /// <summary>
@@ -252,10 +251,9 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                 subViewModel.ResourceGroups.Add(rgExistsView);
 
                 // Check if the resource group is being monitored
-                var isMonitored = configurationSubscription.ResourceGroups.FirstOrDefault(rg => _messageQueueHelper.Compare(rgExists.Name, rg.Name));
+                var isMonitored = configurationSubscription.ResourceGroups.FirstOrDefault(rg => _messageQueueHelper.Compare(rgExists.Name, rg.Name) && rg.Enabled);
                 // A group is monitored only when a matching configured entry is enabled; the
-                // description comes from the first name match, which may be a different, disabled
-                // duplicate entry.
+                // description comes from the first enabled name match.
                 if (configurationSubscription.ResourceGroups.Any(rg => _messageQueueHelper.Compare(rgExists.Name, rg.Name) && rg.Enabled))
                 {
                     rgExistsView.IsMonitored = true;
