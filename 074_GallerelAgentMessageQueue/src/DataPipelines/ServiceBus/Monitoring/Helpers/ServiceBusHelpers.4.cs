@@ -129,11 +129,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                             }
                         });
                     }
-
-                    // Assigned from the shared bag inside every parallel pass, so it holds the bag
-                    // size as seen when that pass finished, not a count taken once at the end.
-                    topicsPropertiesCount = topicResources.Count;
                 });
+
+                // Counted once all parallel passes have finished.
+                topicsPropertiesCount = topicResources.Count;
             }
             catch
             {
@@ -170,7 +169,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                 serviceBusCreateAbsolute = resource.Properties.CreatedAt.ToString(),
                 serviceBusUpdate = resource.Properties.UpdatedAt.ToString("u"),
                 serviceBusUpdateAbsolute = resource.Properties.UpdatedAt.ToString(),
-                href = $"https://portal.azure.com/#resource/subscriptions/{sbOption.SubscriptionId}/resourceGroups/{subscriptionName}/providers/Microsoft.ServiceBus/namespaces/{managedByAddress}",
+                href = $"https://portal.azure.com/#resource/subscriptions/{sbOption.SubscriptionId}/resourceGroups/{resourceGroup}/providers/Microsoft.ServiceBus/namespaces/{managedByAddress}",
                 serviceBusSku = resource.SKU.Name,
                 agentName = sbOption.Name,
                 serviceBusTags = GetTags2(resource.Tags),
@@ -284,8 +283,8 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                     subscriptionErrorTime = metricsSubscriptionTopic.ErrorTimeSpan,
                     subscriptionWarningCount = metricsSubscriptionTopic.WarningLimit,
                     subscriptionErrorCount = metricsSubscriptionTopic.ErrorLimit,
-                    subscriptionWarningQuota = metricsSubscriptionTopic.ErrorQuota,
-                    subscriptionErrorQuota = metricsSubscriptionTopic.WarningQuota,
+                    subscriptionWarningQuota = metricsSubscriptionTopic.WarningQuota,
+                    subscriptionErrorQuota = metricsSubscriptionTopic.ErrorQuota,
                     subscriptionEvaluationTypes = GetEvaluationTypes(new List<EvaluationType>
                     {
                         EvaluationType.None,
