@@ -105,9 +105,9 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                 }
             }
 
-            // azureSubscription is dereferenced here without a null check, yet subscriptionName
-            // below falls back when DisplayName is unavailable.
-            var resourceGroupResult = subscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroup);
+            // Falls back to the configured subscription id when the Azure subscription is not
+            // resolved, as subscriptionName below falls back when DisplayName is unavailable.
+            var resourceGroupResult = subscriptionsManager.GetResourceGroup(azureSubscription?.SubscriptionId ?? serviceBusOption.SubscriptionId, resourceGroup);
 
             // The last argument is true only for the dead-letter target. Item1 of the result is
             // the status and Item2 is the link.
@@ -278,9 +278,9 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
 
             var serviceBusAdministrationClient = CreateServiceBusAdminClient(serviceBusOption, namespaceName);
 
-            // Dereferences azureSubscription even though it is null-checked above, so reaching
-            // this point assumes a resolved subscription.
-            var resourceGroupResult = subscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroup);
+            // Falls back to the configured subscription id when the Azure subscription is not
+            // resolved.
+            var resourceGroupResult = subscriptionsManager.GetResourceGroup(azureSubscription?.SubscriptionId ?? serviceBusOption.SubscriptionId, resourceGroup);
 
             var forwardStatus = CheckForwardToStatus(serviceBusOption, resourceGroup, namespaceName, queueResult.Value.ForwardTo, ServiceBusResourceType.Topic, false, serviceBusAdministrationClient);
             var forwardDeadLetterStatus = CheckForwardToStatus(serviceBusOption, resourceGroup, namespaceName, queueResult.Value.ForwardDeadLetteredMessagesTo, ServiceBusResourceType.Topic, true, serviceBusAdministrationClient);
