@@ -140,10 +140,9 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             // and its id equals the one configured on the option.
             var azureSubscription = subscriptionsManager.GetSubscriptions().FirstOrDefault(sub => _messageQueueHelper.Compare(sub.DisplayName, subscriptionName) && _messageQueueHelper.Compare(sub.SubscriptionId, sbOption.SubscriptionId));
 
-            // The lookup fails only when both the subscription and the namespace are missing. A
-            // subscription found under a namespace that is not listed still succeeds, and a listed
-            // namespace with no matching subscription returns a null AzureSubscription.
-            if (azureSubscription == null && !serviceBusManager.GetAllNamespaces().Any(x => _messageQueueHelper.Compare(x.Name, namespaceName)))
+            // The lookup fails when the namespace is missing. A listed namespace with no matching
+            // subscription still succeeds and returns a null AzureSubscription.
+            if (!serviceBusManager.GetAllNamespaces().Any(x => _messageQueueHelper.Compare(x.Name, namespaceName)))
             {
                 return new LocateServiceBusResult
                 {
@@ -211,14 +210,15 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             var namespaceName = locateResult.NamespaceName;
 
             // The thresholds arrive as JSON in data.Data. TimeSpan.Parse throws on a null or
-            // malformed span, which can happen after some fields of an existing entry have already
-            // been overwritten.
+            // malformed span, before any field of an existing entry is overwritten.
             var updateData = Newtonsoft.Json.JsonConvert.DeserializeObject<TopicThresholds>(data.Data);
             // An entry is keyed by topic name plus namespace. The same topic name in another
             // namespace gets its own entry.
             var specificTopic = sbOption.SpecificTopics.FirstOrDefault(q => _messageQueueHelper.Compare(q.TopicName, data.ResourceName) && _messageQueueHelper.Compare(q.ServiceBusName, namespaceName));
             if (specificTopic != null)
             {
+                var warningTimeSpan = TimeSpan.Parse(updateData.WarningTimeSpan);
+                var errorTimeSpan = TimeSpan.Parse(updateData.ErrorTimeSpan);
                 specificTopic.TopicSettings.EvaluationType = updateData.TopicEvaluationType;
                 specificTopic.TopicSettings.WarningQuota = updateData.TopicWarningQuota;
                 specificTopic.TopicSettings.ErrorQuota = updateData.TopicErrorQuota;
@@ -226,8 +226,8 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                 specificTopic.EvaluationType = updateData.EvaluationType;
                 specificTopic.WarningQuota = updateData.WarningQuota;
                 specificTopic.ErrorQuota = updateData.ErrorQuota;
-                specificTopic.WarningTimeSpan = TimeSpan.Parse(updateData.WarningTimeSpan);
-                specificTopic.ErrorTimeSpan = TimeSpan.Parse(updateData.ErrorTimeSpan);
+                specificTopic.WarningTimeSpan = warningTimeSpan;
+                specificTopic.ErrorTimeSpan = errorTimeSpan;
                 specificTopic.WarningLimit = updateData.WarningLimit;
                 specificTopic.ErrorLimit = updateData.ErrorLimit;
             }
@@ -350,9 +350,8 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                 });
             }
 
-            // The sort result is not assigned, so the stored order of SpecificTopics stays as
-            // entries were added.
-            sbOption.SpecificTopics.OrderBy(sq => sq.ServiceBusName).ThenBy(sq => sq.TopicName);
+            // The stored SpecificTopics are ordered by namespace and then topic name.
+            sbOption.SpecificTopics = sbOption.SpecificTopics.OrderBy(sq => sq.ServiceBusName).ThenBy(sq => sq.TopicName).ToList();
             return agentSettingsModel;
         }
 
