@@ -330,6 +330,8 @@ public partial class ServiceBusHelpers
             model.Pagination.Page = pageNumber;
         }
 
+        CreateListQueueMessageRowViewWithFiledDetailsHelp(timeLimit, model, messages, DateTime.UtcNow);
+
         // Collect DLQ, Active and ScheduledMessages Messages counts
         MessagesCountOn messagesCountOn = GetMessageCountInfoFromEntity(sbOption, namespaceName, entityName, topicSubscriptionName);
 
