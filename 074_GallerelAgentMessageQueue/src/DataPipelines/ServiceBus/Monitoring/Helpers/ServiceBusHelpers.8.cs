@@ -101,6 +101,22 @@ public partial class ServiceBusHelpers
                             keepPeeking = false;
                         }
                     }
+
+                    // Requested numbers covered by this page but not found are skipped, so the
+                    // next peek always starts past the page just read.
+                    long lastPeekedSequenceNumber = messages.Last().SequenceNumber;
+                    if (keepPeeking && startSequenceNumber <= lastPeekedSequenceNumber)
+                    {
+                        var remainingSequenceNumbers = sequenceNumbers.Where(n => n > lastPeekedSequenceNumber).ToList();
+                        if (remainingSequenceNumbers.Count > 0)
+                        {
+                            startSequenceNumber = remainingSequenceNumbers.Min();
+                        }
+                        else
+                        {
+                            keepPeeking = false;
+                        }
+                    }
                 }
                 else if (messages.Any())
                 {
@@ -496,7 +512,7 @@ public partial class ServiceBusHelpers
         catch (Exception ex)
         {
             var msg = "Failed to post message to entity: " + ex.Message;
-            _logger.LogError(msg, ex);
+            _logger.LogError(ex, msg);
             // Just create a new messages and keep the helpful exception message 
             return new ExecutedActionMessage { StatusOk = false, Message = msg };
         }
