@@ -91,13 +91,13 @@ public partial class ServiceBusHelpers
 		PostMessage posted = Newtonsoft.Json.JsonConvert.DeserializeObject<PostMessage>(data, settings)
 			?? throw new ArgumentException("Failed to parse the 'data' argument.");
 
-		if (string.IsNullOrEmpty(posted.TargetEntityName))
+		if (string.IsNullOrWhiteSpace(posted.TargetEntityName))
 		{
 			throw new ArgumentException("Target entity name cannot be empty. Please provide a valid entity name.");
 		}
 
-		// Trimmed only after the empty check, so a whitespace-only name passes validation and ends
-		// up as an empty string.
+		// Trimmed after the whitespace check, so the name used for sending has no surrounding
+		// whitespace.
 		posted.TargetEntityName = posted.TargetEntityName.Trim();
 
 		return posted;
@@ -119,29 +119,28 @@ public partial class ServiceBusHelpers
 		ServiceBusMessage brokeredMessage;
 
 		// The match is exact and case-sensitive; any unlisted name, including null, falls to the
-		// UTF-8 default. Note that the ISO-8859-1, Windows-1252, IBM037 and UTF-16 branches
-		// reinterpret the UTF-8 bytes in the target encoding rather than re-encoding the text. For
-		// example, "é" (UTF-8 bytes C3 A9) becomes "Ã©" under ISO-8859-1.
+		// UTF-8 default. Each branch encodes the text in the target encoding and decodes it back,
+		// so characters the encoding cannot represent are replaced.
 		switch (encoding)
 		{
 			case "ISO-8859-1":
 				brokeredMessage = new ServiceBusMessage(
 					Encoding.GetEncoding("ISO-8859-1").GetString(
-						Encoding.UTF8.GetBytes(messageBody)
+						Encoding.GetEncoding("ISO-8859-1").GetBytes(messageBody)
 					)
 				);
 				break;
 			case "Windows-1252":
 				brokeredMessage = new ServiceBusMessage(
 					Encoding.GetEncoding(1252).GetString(
-						Encoding.UTF8.GetBytes(messageBody)
+						Encoding.GetEncoding(1252).GetBytes(messageBody)
 					)
 				);
 				break;
 			case "EBCDIC (IBM037)":
 				brokeredMessage = new ServiceBusMessage(
 					Encoding.GetEncoding("IBM037").GetString(
-						Encoding.UTF8.GetBytes(messageBody)
+						Encoding.GetEncoding("IBM037").GetBytes(messageBody)
 					)
 				);
 				break;
@@ -166,7 +165,7 @@ public partial class ServiceBusHelpers
 			case "UTF-16":
 				brokeredMessage = new ServiceBusMessage(
 						Encoding.Unicode.GetString(
-							Encoding.UTF8.GetBytes(
+							Encoding.Unicode.GetBytes(
 								messageBody
 							)
 						)
@@ -233,6 +232,7 @@ public partial class ServiceBusHelpers
 		try
 		{
 			int maxLoops = 50;
+			var seenSequences = new HashSet<long>();
 
 			// Stops after 50 batches even if targets remain, so one call touches at most 50 × 200
 			// = 10,000 messages; unmatched sequence numbers are left in the set and simply not
@@ -248,8 +248,14 @@ public partial class ServiceBusHelpers
 				// Prepare concurrent tasks for each message we care about
 				var tasks = new List<Task>(receivedMessages.Count);
 
+				bool wrapped = false;
 				foreach (var msg in receivedMessages)
 				{
+					// A message seen before means the entity has been read through once.
+					if (!seenSequences.Add(msg.SequenceNumber))
+					{
+						wrapped = true;
+					}
 					// Remove doubles as the match test, so a sequence number listed twice is
 					// completed at most once and counted once.
 					if (targetSequences.Remove(msg.SequenceNumber))
@@ -268,6 +274,9 @@ public partial class ServiceBusHelpers
 
 				// Complete them concurrently
 				await Task.WhenAll(tasks);
+
+				if (wrapped)
+					break;
 			}
 		}
 		catch (ServiceBusException ex)
@@ -375,8 +384,8 @@ public partial class ServiceBusHelpers
 			{
 				ServiceBusSessionReceiver? receiver = null;
 
-				// deleted is overwritten on each session, so the result reflects only the last
-				// session processed.
+				// deleted stays true only if every session processed reports success.
+				deleted = true;
 				foreach (var item in resubmitOptions.WithSessionIdentifiers)
 				{
 					try
@@ -386,7 +395,7 @@ public partial class ServiceBusHelpers
 
 						// Each session needs its own receiver because AcceptSessionAsync locks one
 						// session; it is disposed before the next is accepted.
-						deleted = DeleteSessionMessageBySequenceNumbersAsync(receiver, item.Identifiers, resubmitOptions.SendToDeadLetter,
+						deleted &= DeleteSessionMessageBySequenceNumbersAsync(receiver, item.Identifiers, resubmitOptions.SendToDeadLetter,
 							resubmitOptions.PurgeBySessionID).Result;
 					}
 					finally
@@ -438,10 +447,12 @@ public partial class ServiceBusHelpers
 			}
 
 			ServiceBusSender? client = null;
+			ServiceBusClient? sbClient = null;
 			try
 			{
-				// The client created here is not kept, so only the sender is disposed.
-				client = CreateServiceBusClient(sbOption, namespaceName).CreateSender(entityName);
+				// Both the client created here and its sender are disposed afterwards.
+				sbClient = CreateServiceBusClient(sbOption, namespaceName);
+				client = sbClient.CreateSender(entityName);
 				foreach (long id in ids)
 				{
 					// Cancellation is by sequence number on the sender; deleted becomes true
@@ -455,6 +466,10 @@ public partial class ServiceBusHelpers
 				if (client != null)
 				{
 					client.DisposeAsync().GetAwaiter().GetResult();
+				}
+				if (sbClient != null)
+				{
+					sbClient.DisposeAsync().GetAwaiter().GetResult();
 				}
 			}
 
@@ -642,6 +657,9 @@ public partial class ServiceBusHelpers
 				_logger.LogError(sbEx, $"Encountered error while trying to delete message from queue. IsTransient: {sbEx.IsTransient}");
 				throw;
 			}
+
+			// An interrupted run cannot be reported as complete.
+			return false;
 		}
 		catch (Exception ex)
 		{
@@ -650,7 +668,7 @@ public partial class ServiceBusHelpers
 
 		}
 
-		// purgeAll always reports success, even when nothing was received.
+		// purgeAll reports success once the loop finishes, even when nothing was received.
 		return purgeAll || sequenceNumbers.Count == 0;
 	}
 
