@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 using Azure;
@@ -31,6 +32,8 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
         public ServiceBusManager serviceBusManager;
 
         public readonly object _lockObject = new object();
+
+        private readonly ConditionalWeakTable<ServiceBusReceiver, ServiceBusClient> _receiverClients = new();
 
         public ServiceBusHelpers(ILogger<ServiceBusHelpers> logger, MessageQueueHelper messageQueueHelper)
         {
@@ -522,10 +525,17 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             }
             finally
             {
-                // The receiver is disposed of even when the peek throws. The client created along
-                // with it is not disposed of here.
+                // The receiver is disposed of even when the peek throws, together with the client
+                // created along with it.
                 if(mr != null)
-                await mr.DisposeAsync();
+                {
+                    await mr.DisposeAsync();
+                    if (_receiverClients.TryGetValue(mr, out var sbClient))
+                    {
+                        _receiverClients.Remove(mr);
+                        await sbClient.DisposeAsync();
+                    }
+                }
             }
 
             return message;
@@ -539,7 +549,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             string topicSubscriptionName = null, 
             int prefetchCount = 500)
         {
-            var sbClient = CreateServiceBusClient(sbOption, namespaceName: namespaceName);
+            ServiceBusClient sbClient;
 
             ServiceBusReceiver sbClientMessageReceiver = null;
 
@@ -564,13 +574,17 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                 // on an auto-forwarding entity are moved on, so peeking there would not give a
                 // meaningful oldest message.
                 CheckForForwardPropertiesTopicSubscription(sbOption, entityName, topicSubscriptionName, namespaceName: namespaceName, queueType: serviceBusResourceMessageType);
+                sbClient = CreateServiceBusClient(sbOption, namespaceName: namespaceName);
                 sbClientMessageReceiver = sbClient.CreateReceiver(entityName, topicSubscriptionName, serviceBusMessageReceiverOptions);
             }
             else
             {
                 CheckForForwardPropertiesQueue(sbOption, entityName, namespaceName: namespaceName, queueType: serviceBusResourceMessageType);
+                sbClient = CreateServiceBusClient(sbOption, namespaceName: namespaceName);
                 sbClientMessageReceiver = sbClient.CreateReceiver(entityName, serviceBusMessageReceiverOptions);
             }
+
+            _receiverClients.Add(sbClientMessageReceiver, sbClient);
 
             return sbClientMessageReceiver;
         }
