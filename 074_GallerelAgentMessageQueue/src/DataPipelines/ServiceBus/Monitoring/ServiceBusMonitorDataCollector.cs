@@ -84,11 +84,11 @@ public class ServiceBusMonitorDataCollector : IDataCollector<MonitorUnionType, A
             // The list is materialised once, so a Reload during this cycle does not change which
             // configurations are walked. A null ServiceBuses list is treated as empty here and at
             // NewCycle.
-            var configurations = _monitoringConfig.ServiceBuses?.Where(o => o.Enabled).ToList();
+            var configurations = _monitoringConfig?.ServiceBuses?.Where(o => o.Enabled).ToList();
             // Read once per call and shared by every configuration, so the throttle is measured
             // from the start of the cycle rather than from each configuration's turn.
             var startTs = _timeProvider.GetUtcNow().UtcDateTime;
-            var globalInterval = _monitoringConfig.IntervalInSeconds;
+            var globalInterval = _monitoringConfig?.IntervalInSeconds ?? default;
             // The session covers every enabled configuration, including ones throttled below.
             session = _tracker.NewCycle(configurations ?? [], o => o.ConfigurationId);
             foreach (var sbOption in configurations ?? [])
@@ -134,6 +134,7 @@ public class ServiceBusMonitorDataCollector : IDataCollector<MonitorUnionType, A
                     {
                         // Mark all specific queues as not existing atm
                         sbOption.SpecificQueues.ForEach(sq => sq.Exists = false);
+                        sbOption.SpecificTopics?.ForEach(st => st.Exists = false);
 
                         // SpecificQueues Exists flags are reset once per configuration, not per
                         // resource group or namespace. The missing-queue check in
