@@ -252,8 +252,7 @@ public class ServiceBusMonitorDataProcessor(CategoryTypeService categoryTypes,
                                             // An entity that vanished between listing and
                                             // inspection produces no entry: return leaves this
                                             // queue's lambda before AddOrUpdate. Other service bus
-                                            // failures only log and keep whatever status was set
-                                            // before the throw.
+                                            // failures are logged and mark the queue as Error.
                                             string logtext;
                                             if (sbEx.Reason == Azure.Messaging.ServiceBus.ServiceBusFailureReason.MessagingEntityNotFound)
                                             {
@@ -273,6 +272,8 @@ public class ServiceBusMonitorDataProcessor(CategoryTypeService categoryTypes,
                                                 logtext = $"There is a problem to get information from Azure about entity: '{queue.Name}', Service Bus Namespace: '{sbNs.NameSpace.Name}'";
 
                                                 _logger.LogError(logtext, sbEx);
+                                                errorQueueResource.StatusCode = ResourceStatusCodeDto.Error;
+                                                errorQueueResource.LogText = logtext;
                                             }
                                         }
                                         catch (Exception ex)
@@ -280,7 +281,7 @@ public class ServiceBusMonitorDataProcessor(CategoryTypeService categoryTypes,
                                             string logtext = "There is a problem to evaluate the topicProperty";
                                             errorQueueResource.LogText = logtext + ". Please review the diagnostics files for additional information or contact the System Administrator";
                                             errorQueueResource.StatusCode = ResourceStatusCodeDto.Error;
-                                            _logger.LogError(logtext, ex);
+                                            _logger.LogError(ex, logtext);
                                         }
 
                                         // Each queue entry is stored exactly once, after every
@@ -295,7 +296,7 @@ public class ServiceBusMonitorDataProcessor(CategoryTypeService categoryTypes,
 
                                     foreach (var specificQueue in namespaceQueues)
                                     {
-                                        if (Resources.Any(x => string.Equals(x.Name, specificQueue.QueueName, StringComparison.OrdinalIgnoreCase))) // Does the queue exist
+                                        if (sbNs.Queues.Any(q => string.Equals(q.Name, specificQueue.QueueName, StringComparison.OrdinalIgnoreCase))) // Does the queue exist
                                         {
                                             specificQueue.Exists = true;
                                         }
@@ -486,7 +487,7 @@ public class ServiceBusMonitorDataProcessor(CategoryTypeService categoryTypes,
                                                 }
                                             }
                                             // Size quota check (percent-based)
-                                            else if (errorTopicResource.StatusCode != ResourceStatusCodeDto.Error || errorTopicResource.StatusCode != ResourceStatusCodeDto.Exception)
+                                            if (errorTopicResource.StatusCode != ResourceStatusCodeDto.Error && errorTopicResource.StatusCode != ResourceStatusCodeDto.Exception)
                                             {
                                                 if (settings.EvaluationType == EvaluationType.Percent)
                                                 {
@@ -550,6 +551,8 @@ public class ServiceBusMonitorDataProcessor(CategoryTypeService categoryTypes,
                                                 logtext = $"There is a problem to fetch information from Azure about the topic {topic.Name} in Service Bus namespace: '{sbNs.NameSpace.Name}'";
 
                                                 _logger.LogError(logtext, sbEx);
+                                                errorTopicResource.StatusCode = ResourceStatusCodeDto.Error;
+                                                errorTopicResource.LogText = logtext;
                                             }
                                         }
                                         catch (UnauthorizedAccessException ex)
