@@ -225,7 +225,8 @@ namespace Gallerel.Agent.MessageQueue.Helpers
 			WarningLimit = specificQueue.WarningLimit ?? defaults.WarningLimit,
 			ErrorLimit = specificQueue.ErrorLimit ?? defaults.ErrorLimit,
 			WarningTimeSpan = specificQueue.WarningTimeSpan ?? defaults.WarningTimeSpan,
-			ErrorTimeSpan = specificQueue.ErrorTimeSpan ?? defaults.ErrorTimeSpan
+			ErrorTimeSpan = specificQueue.ErrorTimeSpan ?? defaults.ErrorTimeSpan,
+			EvaluationType = specificQueue.EvaluationType
 		};
 
 		/// <summary>
