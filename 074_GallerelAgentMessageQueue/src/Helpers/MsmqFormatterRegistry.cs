@@ -46,6 +46,10 @@ public static class MsmqFormatterRegistry
                 false),
 
             // Full class names - kept as aliases of the short forms
+            ["ByteArrayMessageFormatter"] = new(
+                enc => new ByteArrayMessageFormatter(enc),
+                false),
+
             ["ByteArrayUtf8MessageFormatter"] = new(
                 _ => new ByteArrayMessageFormatter.ByteArrayUtf8MessageFormatter(),
                 false),
