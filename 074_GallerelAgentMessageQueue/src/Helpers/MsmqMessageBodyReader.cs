@@ -35,7 +35,7 @@ public static class MsmqMessageBodyReader
 
             // Rewinds so a stream that was read earlier is decoded from the start.
             stream.Position = 0;
-            using var reader = new StreamReader(stream, enc, true);
+            using var reader = new StreamReader(stream, enc, true, leaveOpen: true);
 
             // A byte order mark overrides enc for decoding, and the text is then re-encoded with
             // enc.
