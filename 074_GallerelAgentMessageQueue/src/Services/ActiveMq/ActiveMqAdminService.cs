@@ -67,7 +67,7 @@ public class ActiveMqAdminService : IActiveMqAdminService
             // JMS selectors quote strings with single quotes and escape one by doubling it, so an
             // ID containing a quote would otherwise break the selector.
             var escapedMessageId = messageId?.Replace("'", "''");
-            using var consumer = await session.CreateConsumerAsync(destination, $"JMSMessageID LIKE '%{escapedMessageId}%'");
+            using var consumer = await session.CreateConsumerAsync(destination, $"JMSMessageID = '{escapedMessageId}'");
             // With AutoAcknowledge, receiving a message acknowledges it and so removes it from the
             // queue. Each ID not found costs the full one-second wait.
             var msg = await consumer.ReceiveAsync(TimeSpan.FromSeconds(1));
