@@ -198,12 +198,12 @@ public sealed class MsmqDataService(IMsmqClientFactory _factory) : IMsmqDataServ
     /// <returns>The queue path.</returns>
     public string BuildJournalPath(string hostname, string queueName, MsmqType type)
     {
-        // Public journals use "MACHINE\orders;JOURNAL" with the local machine name substituted.
+        // Public journals use "FormatName:Direct=OS:MACHINE\orders;JOURNAL" with the local machine name substituted.
         // Private journals use "...\private$\orders;JOURNAL".
         return type switch
         {
             MsmqType.Private => $"FormatName:Direct={DirectFormatPrefix(NormalizeFormatHost(hostname))}:{NormalizeFormatHost(hostname)}\\private$\\{StripPrivatePrefix(queueName)};JOURNAL", // With JOURNAL format name for private queues
-            MsmqType.Public => NormalizeHostname(hostname) + "\\" + queueName + ";JOURNAL",
+            MsmqType.Public => BuildDirectPublicQueuePath(hostname, queueName) + ";JOURNAL",
             _ => $"FormatName:Direct={DirectFormatPrefix(NormalizeFormatHost(hostname))}:{NormalizeFormatHost(hostname)}\\{queueName};JOURNAL" // System and other queue types with JOURNAL format name
         };
     }
@@ -212,7 +212,7 @@ public sealed class MsmqDataService(IMsmqClientFactory _factory) : IMsmqDataServ
         => NormalizeHostname(hostname) + "\\" + queueName;
 
     private static string BuildDirectPublicQueuePath(string hostname, string queueName)
-        => $"FormatName:Direct={DirectFormatPrefix(hostname)}:{NormalizeHostname(hostname)}\\{queueName}";
+        => $"FormatName:Direct={DirectFormatPrefix(NormalizeHostname(hostname))}:{NormalizeHostname(hostname)}\\{queueName}";
 
     private static string DirectFormatPrefix(string server)
     {
