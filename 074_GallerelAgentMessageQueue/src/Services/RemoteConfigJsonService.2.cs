@@ -486,7 +486,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             [.. thresholdsSchemas, primaryRepeat, secondaryRepeat]);
 
         monitoringContainer.AddSchemaInContainer("tabActiveMQAuthentication",
-            """<span><i class="far fa-fw fa-user-secret" title="Authentication settings"></i></span> Authentication {{$AutoField.this.ActiveMQs[$index].UseAuthentication?'(*)':''}}""",
+            """<span><i class="far fa-fw fa-user-secret" title="Authentication settings"></i></span> Authentication {{$AutoField.this.Settings.Monitoring.ActiveMQs[$index].UseAuthentication?'(*)':''}}""",
             authenticationTab);
 
         monitoringContainer.AddSchemaInContainer("tabActiveMQAdvanced",
@@ -530,7 +530,7 @@ public partial class RemoteConfigJsonService : IRemoteConfigJsonService
             new SchemaCheckboxOverrideWithTestId(nameof(ActiveMqBroker.Enabled),
                 "Enable ActiveMQ Monitoring",
                 "When checked, ActiveMQ broker monitoring is enabled.",
-                $"{TestIdPrefix}servicebus-queues-enabled"),
+                $"{TestIdPrefix}activemq-broker-enabled"),
 
             new SchemaInputAttrMsgsWithTestId(nameof(ActiveMqBroker.Name),
                 FieldType.Text,
