@@ -11,6 +11,6 @@ public class QuotaTimeDeliveryLimit : QuotaTimeLimit
 
     public int ErrorDeliveryCount { get; set; }
 
-    [Newtonsoft.Json.JsonConverter(typeof(JsonStringEnumConverter<EvaluationType>))]
+    [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public EvaluationType DeliveryCountEvaluationType { get; set; }
 }
