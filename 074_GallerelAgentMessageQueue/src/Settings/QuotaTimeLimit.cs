@@ -12,7 +12,7 @@ public class QuotaTimeLimit
 
     public int ErrorLimit { get; set; }
 
-    [Newtonsoft.Json.JsonConverter(typeof(JsonStringEnumConverter<EvaluationType>))]
+    [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public EvaluationType EvaluationType { get; set; }
 
     public TimeSpan WarningTimeSpan { get; set; }
@@ -26,6 +26,6 @@ public class QuotaTimeLimit
     /// <summary>
     /// New instances default to Warning, including ones deserialized without this field.
     /// </summary>
-    [Newtonsoft.Json.JsonConverter(typeof(JsonStringEnumConverter<AutoForwardEvaluation>))]
+    [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public AutoForwardEvaluation AutoForwardLevel { get; set; } = AutoForwardEvaluation.Warning;
 }
