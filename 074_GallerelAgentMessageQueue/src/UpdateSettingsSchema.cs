@@ -36,6 +36,11 @@ public static class UpdateSettingsSchema
     private const int MinimumProtectedValueLength = 100;
 
     /// <summary>
+    /// Set by the most recent save: true when the settings file was written, false when denied.
+    /// </summary>
+    private static bool _lastSaveSucceeded;
+
+    /// <summary>
     /// Decrypts an old encrypted string using Windows Data Protection API (current-user scope).
     /// On other platforms, values that look protected are treated as unsupported and yield null;
     /// any other value is returned as it is.
@@ -151,7 +156,7 @@ public static class UpdateSettingsSchema
         }
 
         // Mark the consumed legacy Settings.json as migrated by renaming it to a backup file.
-        if (migrationResult.LegacyFileConsumed)
+        if (migrationResult.LegacyFileConsumed && _lastSaveSucceeded)
         {
             // Runs after the save, so the old file stays in place while the new one is written.
             var legacyFilePath = Path.Combine(app.Environment.ContentRootPath, "Settings.json");
@@ -182,9 +187,11 @@ public static class UpdateSettingsSchema
             try
             {
                 await saveService.SaveAsync(settingsRoot);
+                _lastSaveSucceeded = true;
             }
             catch (UnauthorizedAccessException ex)
             {
+                _lastSaveSucceeded = false;
                 logger.LogWarning(ex, "Could not persist updated settings: access to the settings file was denied. The agent will continue with in-memory settings.");
                 return;
             }
