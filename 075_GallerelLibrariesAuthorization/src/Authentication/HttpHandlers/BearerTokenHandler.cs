@@ -111,7 +111,7 @@ public class BearerTokenHandler : DelegatingHandler
             })
         };
 
-        var refreshResponse = await client.SendAsync(refreshTokenRequestMessage);
+        using var refreshResponse = await client.SendAsync(refreshTokenRequestMessage);
         if (refreshResponse.IsSuccessStatusCode == false)
         {
             // Only the client id is put into the message. The secret and the refresh token are
@@ -127,7 +127,7 @@ public class BearerTokenHandler : DelegatingHandler
         ArgumentNullException.ThrowIfNull(tokenResponse, nameof(tokenResponse));
 
         // The indexer throws KeyNotFoundException when "access_token" is absent. The same holds
-        // for "expires_in", "id_token" and "refresh_token" further down.
+        // for "expires_in" and "refresh_token" further down.
         var newAccessToken = tokenResponse["access_token"].ToString();
 
         // The "3600" fallback is used only if ToString() returns null. A missing key throws before
@@ -145,7 +145,9 @@ public class BearerTokenHandler : DelegatingHandler
             new AuthenticationToken
             {
                 Name = "id_token",
-                Value = tokenResponse["id_token"].ToString()!
+                Value = tokenResponse.TryGetValue("id_token", out var idToken)
+                    ? idToken.ToString()!
+                    : (await _httpContextAccessor.HttpContext.GetTokenAsync("id_token"))!
             },
             new AuthenticationToken
             {
