@@ -27,14 +27,16 @@ public static class WebApiAuthConfiguration
         }
         else
         {
-            var documentRetriever = new HttpDocumentRetriever { RequireHttps = false };
+            // HTTPS unless Authentication:RequireHttpsMetadata is set to false for a plain-http provider.
+            var requireHttpsMetadata = builder.Configuration.GetValue("Authentication:RequireHttpsMetadata", true);
+            var documentRetriever = new HttpDocumentRetriever { RequireHttps = requireHttpsMetadata };
             var openidConfiguration = OpenIdConnectConfigurationRetriever.GetAsync(wellKnownDocument, documentRetriever, CancellationToken.None).GetAwaiter().GetResult();
 
             services.AddAuthentication("Bearer")
                 .AddJwtBearer("Bearer", options =>
                 {
                     options.MetadataAddress = wellKnownDocument;                    
-                    options.RequireHttpsMetadata = false;
+                    options.RequireHttpsMetadata = requireHttpsMetadata;
 
                     options.TokenValidationParameters = new TokenValidationParameters
                     {
