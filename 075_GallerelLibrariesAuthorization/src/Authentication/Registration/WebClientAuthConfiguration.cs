@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authentication.OpenIdConnect;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.IdentityModel.Protocols;
 using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using Microsoft.IdentityModel.Tokens;
@@ -29,7 +30,7 @@ public static class WebClientAuthConfiguration
             var clientId = builder.Configuration.GetValue<string>("Authentication:ClientId");
             var clientSecret = builder.Configuration.GetValue<string>("Authentication:ClientSecret");
 
-            var documentRetriever = new HttpDocumentRetriever { RequireHttps = false };
+            var documentRetriever = new HttpDocumentRetriever { RequireHttps = !builder.Environment.IsDevelopment() };
             var openidConfiguration = OpenIdConnectConfigurationRetriever.GetAsync(wellKnownDocument, documentRetriever, CancellationToken.None).GetAwaiter().GetResult();
 
             services.AddAuthentication(options =>
@@ -68,7 +69,7 @@ public static class WebClientAuthConfiguration
                     options.SaveTokens = true;
 
                     // for dev purposes, defaults to https
-                    options.RequireHttpsMetadata = false;
+                    options.RequireHttpsMetadata = !builder.Environment.IsDevelopment();
 
                     options.TokenValidationParameters = new TokenValidationParameters
                     {
@@ -108,7 +109,7 @@ public static class WebClientAuthConfiguration
                         }                     
                     };
 
-                    options.SignedOutRedirectUri = "http://localhost:5139/";
+                    options.SignedOutRedirectUri = "/";
                     options.SignedOutCallbackPath = "/signout-callback-oidc";
                 });
         }
