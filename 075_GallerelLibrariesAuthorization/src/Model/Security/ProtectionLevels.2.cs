@@ -49,7 +49,7 @@ namespace Gallerel.Libraries.Authorization.Model.Security
         /// </summary>
         Repository_A = 256,
         Repository_C = 512,
-        Repository_AC = 512,
+        Repository_AC = Repository_A | Repository_C,
         Repository_M = 1024
         #endregion
     }
