@@ -149,11 +149,9 @@ namespace Gallerel.Libraries.Authorization.Services
                     foreach (string d in disp)
                     {
                         ContentDispositionHeaderValue cd = ContentDispositionHeaderValue.Parse(d);
-                        // The string comparison is case-sensitive and checks the disposition type,
-                        // such as "attachment" or "inline", not the filename parameter; a file
-                        // name is kept only when the type is exactly "Filename", and otherwise the
-                        // empty default is returned.
-                        if (cd.DispositionType == "Filename")
+                        // A file name is kept from the first entry that carries a filename
+                        // parameter, and otherwise the empty default is returned.
+                        if (!string.IsNullOrEmpty(cd.FileName))
                         {
                             fileName = cd.FileName.Replace("\"", "");
                             break;
