@@ -41,6 +41,7 @@ namespace Gallerel.Libraries.Service.WorkItems.Base
         #endregion
 
         private readonly WorkItemEvent _controller = new WorkItemEvent(false);
+        private readonly object _stateLock = new object();
         private CancellationTokenSource _cancelTokenForRun;
 
         public readonly WorkItemController workItemController = WorkItemController.Instance;
@@ -100,7 +101,13 @@ namespace Gallerel.Libraries.Service.WorkItems.Base
                             workItemController.PauseEvent.Signal();
                             Signaled = true;
 
-                            State = WorkItemState.Suspended;
+                            lock (_stateLock)
+                            {
+                                if (State == WorkItemState.SuspendRequested)
+                                {
+                                    State = WorkItemState.Suspended;
+                                }
+                            }
                         }
                     }
                     else if (intervalUpdate)
@@ -168,7 +175,7 @@ namespace Gallerel.Libraries.Service.WorkItems.Base
                                     intervalUpdate = true;
                                     if (workItemController.PauseEvent.IsSet)
                                     {
-                                        workItemController.PauseEvent.Reset();
+                                        workItemController.PauseEvent.Reset(1);
                                     }
                                     else
                                     {
@@ -236,6 +243,10 @@ namespace Gallerel.Libraries.Service.WorkItems.Base
                         string taskStatus = t.IsCanceled.ToString();
 
                         Debug.WriteLine(taskName + " run task canceled: " + taskStatus);
+                        if (t.IsFaulted)
+                        {
+                            t.GetAwaiter().GetResult();
+                        }
                     }).Wait(token);
                 }
                 return;
@@ -309,7 +320,10 @@ namespace Gallerel.Libraries.Service.WorkItems.Base
         {
             _firstPaused = null;
 
-            State = WorkItemState.Idle;
+            lock (_stateLock)
+            {
+                State = WorkItemState.Idle;
+            }
             _controller.Resume();
         }
 
