@@ -133,10 +133,10 @@ DELETE FROM [Gallerel_Agent_AzureLogicApps].[dbo].[Subscriptions]";
 
         protected async Task<string> TriggerRun(string workflowUrl, string body = "", bool triggerOnly = false)
         {
-            // A new service provider and client are built for each call and never disposed.
+            // A new service provider and client are built for each call; the provider is disposed when the call returns.
             var services = new ServiceCollection();
             services.AddHttpClient();
-            var serviceProvider = services.BuildServiceProvider();
+            using var serviceProvider = services.BuildServiceProvider();
             var httpClientFactory = serviceProvider.GetRequiredService<IHttpClientFactory>();
             var httpClient = httpClientFactory.CreateClient();
             var stringContent = new StringContent(body);
@@ -164,7 +164,7 @@ DELETE FROM [Gallerel_Agent_AzureLogicApps].[dbo].[Subscriptions]";
         {
             var services = new ServiceCollection();
             services.AddHttpClient();
-            var serviceProvider = services.BuildServiceProvider();
+            using var serviceProvider = services.BuildServiceProvider();
             var httpClientFactory = serviceProvider.GetRequiredService<IHttpClientFactory>();
             var httpClient = httpClientFactory.CreateClient();
             var response = await httpClient.PostAsync(workflowUrl, content);
@@ -436,14 +436,20 @@ DELETE FROM [Gallerel_Agent_AzureLogicApps].[dbo].[Subscriptions]";
                 {
                     // Any console error marks the test through noErrors; other messages only have
                     // their arguments printed, and their JSON conversion is awaited inside an
-                    // async event handler, so an exception there is not seen by the test.
+                    // async event handler, where a failure to read them is caught and skipped.
                     noErrors = false;
                 }
                 else
                 {
-                    foreach (var arg in e.Args)
+                    try
                     {
-                        Console.WriteLine(await arg.JsonValueAsync<object>());
+                        foreach (var arg in e.Args)
+                        {
+                            Console.WriteLine(await arg.JsonValueAsync<object>());
+                        }
+                    }
+                    catch (PlaywrightException)
+                    {
                     }
                 }
             };
