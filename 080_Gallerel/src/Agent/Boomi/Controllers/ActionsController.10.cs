@@ -63,7 +63,7 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
 
             // Prefer Data over ResourceName as the execution id; Data may be either a JSON object
             // carrying "executionId" or the bare id itself.
-            var rerunExecutionId = dataJson ?? executionId;
+            var rerunExecutionId = string.IsNullOrWhiteSpace(dataJson) ? executionId : dataJson;
 
             if (!string.IsNullOrWhiteSpace(dataJson))
             {
