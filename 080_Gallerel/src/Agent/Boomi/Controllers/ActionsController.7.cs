@@ -61,10 +61,10 @@ public partial class ActionsController : Gallerel.SourceGenerators.ActionControl
 
             // Get current settings
             AgentSettingsModel settings = this._agentSettingsMonitor.CurrentValue;
-            // The account is matched by exact, case-sensitive name and the first match wins. This
+            // The account is matched by exact, case-sensitive name and the first enabled match wins. This
             // object belongs to the monitor's current settings and is changed in place before
             // SaveAsync persists it.
-            BoomiAccount boomiAccount = settings.Monitoring?.Accounts?.FirstOrDefault(a => a.Name == accountName);
+            BoomiAccount boomiAccount = settings.Monitoring?.Accounts?.FirstOrDefault(a => a.Name == accountName && a.Enabled == true);
 
             if (boomiAccount == null)
             {
