@@ -216,6 +216,10 @@ public class BoomiMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
                 if (oldInfo.Hash != currentHash)
                 {
                     _logger.LogInformation("Configuration changed for Boomi Account '{Name}'. Clearing resource cache.", account.Name);
+                    if (oldInfo.AccountId != account.AccountId)
+                    {
+                        ClearAccountResources(oldInfo.AccountId);
+                    }
                     ClearAccountResources(account.AccountId);
                     _configurationHashes[account.Name] = (currentHash, account.AccountId);
                     clearedCount++;
@@ -446,9 +450,9 @@ public class BoomiMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
     }
 
     /// <summary>
-    /// The five fetches run in parallel and each catches its own errors, returning an empty list or
-    /// null. WhenAll therefore does not throw for API failures, and the caches below are
-    /// overwritten with whatever came back, even empty lists.
+    /// The five fetches run in parallel and each catches its own errors, returning an empty list,
+    /// the previously cached list, or null. WhenAll therefore does not throw for API failures, and
+    /// the caches below are overwritten with whatever came back, even empty lists.
     /// </summary>
     private async Task CollectMetadataAsync(ChannelWriter<MonitorUnionType> writer, BoomiAccount account, ConcurrentDictionary<(string, SourceType, string), byte> seenThisCycle, CancellationToken ct)
     {
@@ -836,7 +840,7 @@ public class BoomiMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
         {
             _logger.LogError(ex, "Error collecting environments for account {AccountName}", account.Name);
             TrackApiError(account.AccountId, $"Failed to get environments: {ex.Message}");
-            return new List<BoomiEnvironment>();
+            return _cachedEnvironments.TryGetValue(account.AccountId, out var cachedEnvironments) ? cachedEnvironments : new List<BoomiEnvironment>();
         }
     }
 
@@ -857,7 +861,7 @@ public class BoomiMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
         {
             _logger.LogError(ex, "Error collecting environment-atom attachments for account {AccountName}", account.Name);
             TrackApiError(account.AccountId, $"Failed to get environment-atom attachments: {ex.Message}");
-            return new List<EnvironmentAtomAttachment>();
+            return _cachedAttachments.TryGetValue(account.AccountId, out var cachedAttachments) ? cachedAttachments : new List<EnvironmentAtomAttachment>();
         }
     }
 
