@@ -136,13 +136,12 @@ public class BoomiAccountProcessor(
             // This key must be built exactly as AddOrUpdate builds it from GetResource's Name.
             // Otherwise the fallback lookup misses.
             var key = new ResourceKey(
-                boomiData.Account.Name ?? boomiData.Account.AccountId ?? "unknown",
+                boomiData.AccountId ?? boomiData.Account.AccountId ?? boomiData.Account.Name ?? "Unknown Account",
                 boomiData.AccountName,
                 categoryId);
-            // The id is rebuilt with the same precedence as the add path (Account.AccountId before
-            // AccountId), so it can differ from the id that was stored when the two values
-            // disagree.
-            var accountId = ResourceIdHelper.ForAccount(boomiData.Account.AccountId ?? boomiData.AccountId ?? string.Empty);
+            // The id is rebuilt with the same precedence as the add path (AccountId before
+            // Account.AccountId), so it matches the id that was stored.
+            var accountId = ResourceIdHelper.ForAccount(boomiData.AccountId ?? boomiData.Account.AccountId ?? string.Empty);
 
             if (_resourceIndex.TryGetValue(key, out var resource))
             {
@@ -205,7 +204,7 @@ public class BoomiAccountProcessor(
         var (status, logText) = EvaluateAccountStatus(account, boomiData.ApiErrors);
         var description = status == ResourceStatusCodeDto.OK ? string.Empty : logText;
         // The resource Name prefers the AccountId over the display name. The fallback delete key
-        // prefers Name, so the two keys only match when Name is null or equal to the id.
+        // uses the same precedence, so the two keys match.
         var accountName = boomiData.AccountId ?? account.AccountId ?? account.Name ?? "Unknown Account";
 
         var resource = new Resource
