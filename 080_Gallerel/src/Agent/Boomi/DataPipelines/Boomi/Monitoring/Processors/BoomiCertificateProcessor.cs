@@ -146,9 +146,9 @@ public class BoomiCertificateProcessor : IMonitorProcessor<MonitorUnionType, Sou
             var cert = boomiType.Certificate;
             var categoryId = _categoryTypes.DeployedCertificate.CategoryId;
             // The key here has to match the one GetResource builds, which falls back to "Unknown
-            // Certificate". A certificate with neither a name nor an id is therefore never matched
-            // by this fallback.
-            var certificateName = cert.CertificateName ?? cert.CertificateId ?? "unknown";
+            // Certificate". A certificate with neither a name nor an id is therefore matched under
+            // that same default name.
+            var certificateName = cert.CertificateName ?? cert.CertificateId ?? "Unknown Certificate";
             var appName = string.IsNullOrEmpty(cert.EnvironmentName)
                 ? $"{boomiType.AccountName}/Certificates"
                 : $"{boomiType.AccountName}/{cert.EnvironmentName}/Certificates";
