@@ -396,7 +396,7 @@ public class BoomiFailedExecutionProcessor(
         // ERROR when failures >= retry threshold in the time window
         if (failuresInWindow >= numberOfRetries)
         {
-            var logText = $"The process is error-prone, experiencing more failed executions than the permitted number of retries, with ({numberOfRetries} failures in the last {totalTimeForRetrying} minutes)";
+            var logText = $"The process is error-prone, experiencing more failed executions than the permitted number of retries, with ({failuresInWindow} failures in the last {totalTimeForRetrying} minutes)";
 
             logger.LogWarning(
                 "Trend-based ERROR triggered for '{ProcessName}' on '{AtomName}': {FailureCount} failures >= threshold of {MaxRetries} in {WindowMinutes} minutes",
