@@ -39,6 +39,12 @@ public class BoomiProcessProcessor(
     /// </summary>
     private readonly Dictionary<string, ResourceKey> _resourceIdIndex = new();
 
+    /// <summary>
+    /// Key last added for each ResourceId and Boomi ProcessId, so a process moved to another
+    /// folder is told from another process of the same name in another folder.
+    /// </summary>
+    private readonly Dictionary<(string ResourceId, Guid ProcessId), ResourceKey> _processKeyIndex = new();
+
     public async Task ProcessAsync(MonitorUnionType message, CancellationToken token)
     {
         try
@@ -72,7 +78,7 @@ public class BoomiProcessProcessor(
             var (resource, resourceId) = GetResource(message, token);
             
             // Add or update resource in collection
-            AddOrUpdate(resource, resourceId);
+            AddOrUpdate(resource, resourceId, boomiData.ProcessScheduleStatus!.ProcessId);
         }
         catch (Exception ex)
         {
@@ -414,7 +420,7 @@ public class BoomiProcessProcessor(
         return (ResourceStatusCodeDto.Ok, string.Empty);
     }
 
-    private void AddOrUpdate(Resource resource, string resourceId)
+    private void AddOrUpdate(Resource resource, string resourceId, Guid processId)
     {
         // Create resource key for fast dictionary lookup
         var resourceKey = new ResourceKey(resource.Name, resource.Application, resource.CategoryId);
@@ -436,10 +442,24 @@ public class BoomiProcessProcessor(
         }
         else
         {
+            // A known id and process under a new key means the process moved to another folder;
+            // drop the resource it reached before.
+            if (_processKeyIndex.TryGetValue((resourceId, processId), out var previousKey) &&
+                _resourceIndex.TryGetValue(previousKey, out var previousResource))
+            {
+                Resources.Remove(previousResource);
+                _resourceIndex.Remove(previousKey);
+            }
+
             // Add new resource
             Resources.Add(resource);
             _resourceIndex[resourceKey] = resource;
             _resourceIdIndex[resourceId] = resourceKey;
+            // The key now belongs to this process alone, so an earlier process that reached it is
+            // not taken for this one when it comes back elsewhere.
+            foreach (var staleProcess in _processKeyIndex.Where(entry => entry.Value == resourceKey).Select(entry => entry.Key).ToList())
+                _processKeyIndex.Remove(staleProcess);
+            _processKeyIndex[(resourceId, processId)] = resourceKey;
             
             _logger.LogDebug("Added NEW Process resource: Name='{Name}', Account='{Account}', Status={Status}",
                 resource.Name, resource.Application, resource.StatusCode);
