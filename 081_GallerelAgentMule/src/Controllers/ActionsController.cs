@@ -1160,15 +1160,15 @@ public class ActionsController(
 
         var environment = GetMuleEnvironment(data.ResourceName, muleObject);
 
-        // The CloudHub branch requires a discovered CloudHub 2.0 id even when UseCloudHub2 is
-        // false, so a missing discovery throws before the non-2.0 call is reached.
+        // The CloudHub branch requires a discovered CloudHub 2.0 id unless the runtime has
+        // UseCloudHub2 set to false, so a missing discovery throws before the 2.0 call is reached.
         if (CheckIfCloudHub(data.ResourceName, muleObject?.UseCloudHub2 ?? false))
         {
             // An empty name from a null runtime still goes to the store, which is then expected to
             // return nothing so the check below throws.
             var cloudhub2ApplicationId = _runtimeState.GetCloudhub2ApplicationId(muleObject?.Name ?? string.Empty, data.ApplicationName);
 
-            if (string.IsNullOrEmpty(cloudhub2ApplicationId))
+            if (muleObject?.UseCloudHub2 != false && string.IsNullOrEmpty(cloudhub2ApplicationId))
             {
                 throw new NullReferenceException("Unable to find the cloudhub 2.0 Id to perform the operation.");
             }
@@ -1233,7 +1233,7 @@ public class ActionsController(
         {
             var cloudhub2ApplicationId = _runtimeState.GetCloudhub2ApplicationId(muleObject?.Name ?? string.Empty, data.ApplicationName);
 
-            if (string.IsNullOrEmpty(cloudhub2ApplicationId))
+            if (muleObject?.UseCloudHub2 != false && string.IsNullOrEmpty(cloudhub2ApplicationId))
             {
                 throw new NullReferenceException("Unable to find the cloudhub 2.0 Id to perform the operation.");
             }
