@@ -91,8 +91,13 @@ public class CloudHubsMonitorDataCollector : IDataCollector<MonitorUnionType, Se
                 if (_lastProcessedTime.TryGetValue(muleObj.UserName + "/" + environment.Environment, out var lastTime) &&
                     timeStart - lastTime < TimeSpan.FromSeconds(globalInterval))
                 {
-                    // Skipped pairs are not marked as seen, so their resources count as missed
-                    // this cycle toward the deletion threshold.
+                    // Skipped pairs keep their tracked resources as seen, so a skip never counts
+                    // toward the deletion threshold.
+                    var pairPrefix = $"{muleObj.Name}/{environment.Environment}";
+                    foreach (var trackedKey in _lastSeenResources.Keys.Where(k => k.Name == pairPrefix || k.Name.StartsWith(pairPrefix + "/")))
+                    {
+                        seenThisCycle.Add(trackedKey);
+                    }
                     continue; // Skip this configuration - not time yet
                 }
 
