@@ -102,6 +102,7 @@ public class HybridsMonitorDataCollector : IDataCollector<MonitorUnionType, Agen
                     if (_lastProcessedTime.TryGetValue(configKey, out var lastProcessed) &&
                         (startTs - lastProcessed) < TimeSpan.FromSeconds(globalInterval))
                     {
+                        KeepTrackedResourcesAsSeen(configKey, seenThisCycle);
                         continue;
                     }
 
@@ -185,6 +186,7 @@ public class HybridsMonitorDataCollector : IDataCollector<MonitorUnionType, Agen
                         // Still send the message with error flag so dashboard shows the gateway is unreachable
                         muleData.HasCollectionError = true;
                         muleData.CollectionErrorMessage = ex.Message;
+                        KeepTrackedResourcesAsSeen(configKey, seenThisCycle);
                     }
 
                     var timeItTookToCreate = DateTime.UtcNow - startTs;
@@ -272,6 +274,22 @@ public class HybridsMonitorDataCollector : IDataCollector<MonitorUnionType, Agen
     public void ResetLastProcessedTimeForConfiguration(Guid Id)
     {
         _logger.LogDebug("ResetLastProcessedTimeForConfiguration called with {Id}, but Hybrids uses name-based tracking", Id);
+    }
+
+    /// <summary>
+    /// Counts already tracked resources of an environment as seen this cycle without resetting
+    /// their miss counters.
+    /// </summary>
+    private void KeepTrackedResourcesAsSeen(string configKey, ConcurrentBag<ResourceKeyForDeletion> seenThisCycle)
+    {
+        var prefix = $"{configKey}/";
+        foreach (var key in _lastSeenResources.Keys)
+        {
+            if (key.Name != null && key.Name.StartsWith(prefix, StringComparison.Ordinal))
+            {
+                seenThisCycle.Add(key);
+            }
+        }
     }
 
     /// <summary>
