@@ -108,9 +108,9 @@ public class HybridsMonitorDataProcessor : IMonitorProcessor<MonitorUnionType, S
 
                 foreach (var flow in app.Flows)
                 {
-                    // appStatusCode is not reset here, so a flow whose DesiredStatus matches none
-                    // of the checks below keeps the status of the previous flow, or the
-                    // application's status for the first flow.
+                    // appStatusCode is reset to the application's status here, so a flow whose
+                    // DesiredStatus matches none of the checks below keeps the application's status.
+                    appStatusCode = mainStatusCode;
                     appLogText = string.Empty;
 
                     if (hybrid.HasCollectionError)
