@@ -35,6 +35,9 @@ public class MuleMonitorDataCollector : IDataCollector<MonitorUnionType, AgentSe
     // Track when each resource was last processed to support per-resource intervals
     private readonly ConcurrentDictionary<string, DateTime> _lastProcessedTime = new();
 
+    // Keys reported by each Mule's last scan, counted as seen while that Mule is not rescanned
+    private readonly ConcurrentDictionary<string, ResourceKeyForDeletion[]> _lastSeenKeysByMule = new();
+
     /// <summary>
     /// Initializes a new instance of the <see cref="MuleMonitorDataCollector"/> class.
     /// </summary>
@@ -104,6 +107,13 @@ public class MuleMonitorDataCollector : IDataCollector<MonitorUnionType, AgentSe
                     if (startTs - lastProcessed < TimeSpan.FromSeconds(globalInterval))
                     {
                         // Skip - not time to process this Mule yet
+                        if (_lastSeenKeysByMule.TryGetValue(muleName, out var skippedKeys))
+                        {
+                            foreach (var skippedKey in skippedKeys)
+                            {
+                                seenThisCycle.Add(skippedKey);
+                            }
+                        }
                         continue;
                     }
                 }
@@ -158,8 +168,8 @@ public class MuleMonitorDataCollector : IDataCollector<MonitorUnionType, AgentSe
                     _logger.LogError(ex, "Error collecting mule data for {Mule}", muleName);
 
                     // A partial collection is still sent and still marks whatever was gathered as
-                    // seen, so resources not reached before the failure begin counting toward
-                    // deletion.
+                    // seen; keys from the Mule's previous scan are kept as seen as well, so resources
+                    // not reached before the failure do not count toward deletion.
                     muleData.HasCollectionError = true;
                     muleData.CollectionErrorMessage = @$"Could not get all the data from Mule '{muleName}', please review the diagnostics.";
                 }
@@ -181,7 +191,21 @@ public class MuleMonitorDataCollector : IDataCollector<MonitorUnionType, AgentSe
                 _lastProcessedTime[muleName] = startTs;
 
                 // Mark this Mule as seen for deletion detection
-                MarkResourcesAsSeen(muleData, seenThisCycle);
+                ConcurrentBag<ResourceKeyForDeletion> seenForMule = new ConcurrentBag<ResourceKeyForDeletion>();
+                MarkResourcesAsSeen(muleData, seenForMule);
+                if (muleData.HasCollectionError && _lastSeenKeysByMule.TryGetValue(muleName, out var keptKeys))
+                {
+                    foreach (var keptKey in keptKeys)
+                    {
+                        seenForMule.Add(keptKey);
+                    }
+                }
+                ResourceKeyForDeletion[] muleKeys = seenForMule.Distinct().ToArray();
+                _lastSeenKeysByMule[muleName] = muleKeys;
+                foreach (var muleKeyItem in muleKeys)
+                {
+                    seenThisCycle.Add(muleKeyItem);
+                }
             }
             catch (Exception ex)
             {
@@ -353,9 +377,8 @@ public class MuleMonitorDataCollector : IDataCollector<MonitorUnionType, AgentSe
         foreach (var (resourceKey, _) in _lastSeenResources.ToArray())
         {
             // A key is counted missing whenever it is absent from this cycle's bag, including
-            // Mules skipped because their interval has not elapsed and Mules whose write failed;
-            // with a cycle shorter than the interval, their resources accumulate misses without
-            // having been rescanned.
+            // Mules whose write failed; Mules skipped because their interval has not elapsed
+            // contribute the keys of their last scan.
             if (!seenThisCycle.Contains(resourceKey))
             {
                 // This resource was seen in the past but not this cycle - increment missing count
