@@ -24,7 +24,7 @@ public class SshManagementService : ISshManagementService
     {
         try
         {
-            string userName = string.Empty;
+            string userName = mule.Name;
             string password = string.Empty;
             var port = 22;
 
@@ -259,14 +259,14 @@ public class SshManagementService : ISshManagementService
         using var stream = ssh.CreateShellStream("terminalName", 256, 256, 512, 512, 1024, termKvp);
         // Waits for the first prompt so the login banner is consumed and does not end up in the
         // command's output.
-        stream.Expect(new Regex(@"([$%])"));
+        stream.Expect(new Regex(@"([$%])"), connectionInfo.Timeout);
 
         stream.WriteLine(command);
 
         // Reads everything up to the next "$" or "%", which includes the echoed command line.
         // Output is cut at the first such character, so a value containing "$" or "%" ends the
         // capture early.
-        var returnString = stream.Expect(new Regex(@"([$%])"));
+        var returnString = stream.Expect(new Regex(@"([$%])"), connectionInfo.Timeout) ?? string.Empty;
 
         log.Debug("executeCommandSsh, " + returnString);
 
