@@ -505,9 +505,9 @@ public class ActionsController : ActionsControllerGenerated
             // vhost: "a/b/orders" gives vhost "a/b" and queue "orders". Exactly one slash splits
             // in two, so "sales/orders" gives ("sales", "orders"), and a name with no slash falls
             // to the default vhost "/".
-            vHostName = parts.Length == 2
-                ? string.Join("/", parts.Take(parts.Length - 1))
-                : resourceName.Replace(queueName, string.Empty).TrimEnd('/');
+            vHostName = parts.Length == 2 && parts[0].Length == 0
+                ? "/"
+                : string.Join("/", parts.Take(parts.Length - 1));
         }
         else
         {
