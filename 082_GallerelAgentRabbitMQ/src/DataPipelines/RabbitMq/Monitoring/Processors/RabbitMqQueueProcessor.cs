@@ -183,7 +183,7 @@ public sealed class RabbitMqQueueProcessor : IMonitorProcessor<MonitorUnionType,
                 }
             }
 
-            var resourceName = queue.VirtualHost == "/" ? queue.Name : queue.VirtualHost + "/" + queue.Name;
+            var resourceName = queue.VirtualHost == "/" || queue.VirtualHost == null ? queue.Name : queue.VirtualHost + "/" + queue.Name;
 
             var resource = RabbitMqProcessorUtilities.CreateBaseResource(resourceName, this._categoryTypes.RabbitMqQueue.CategoryId, applicationName, applicationDescription);
             resource.StatusCode = statusCode;
@@ -226,7 +226,7 @@ public sealed class RabbitMqQueueProcessor : IMonitorProcessor<MonitorUnionType,
 
         foreach (var missing in collected.MissingQueues)
         {
-            var resourceName = missing.VirtualHost == "/" ? missing.Name : missing.VirtualHost + "/" + missing.Name;
+            var resourceName = missing.VirtualHost == "/" || missing.VirtualHost == null ? missing.Name : missing.VirtualHost + "/" + missing.Name;
 
             var resource = RabbitMqProcessorUtilities.CreateBaseResource(resourceName, this._categoryTypes.RabbitMqQueue.CategoryId, applicationName, applicationDescription);
             // Missing queues are always Unavailable and are never evaluated.
