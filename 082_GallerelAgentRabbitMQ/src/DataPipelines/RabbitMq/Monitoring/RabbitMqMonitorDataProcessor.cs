@@ -847,10 +847,10 @@ public sealed class RabbitMqMonitorDataProcessor(
             maxCapacity = maxValue;
         }
 
-        // Message age is checked before the quota and before the null or Disable check on the
+        // Message age is checked before the count limits and before the Disable check on the
         // quota, so an age breach returns Error or Warning even when count evaluation is disabled.
         // An ErrorTimeSpan or WarningTimeSpan of zero or null turns that age check off.
-        if (queue.Messages > 0 && queue.OldestMessageAge != null)
+        if (queue.Messages > 0 && queue.OldestMessageAge != null && quota != null)
         {
             if (quota.ErrorTimeSpan != null && quota.ErrorTimeSpan != TimeSpan.Zero && queue.OldestMessageAge.Value > quota.ErrorTimeSpan.Value)
             {
