@@ -103,8 +103,8 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService {
 	/// </summary>
 	private static readonly SpecificFreeMemory SpecificFreeMemoryModelTemplate = new() {
 		EvaluationType = EvaluationType.Percent,
-		WarningLimit = 512,
-		ErrorLimit = 1024,
+		WarningLimit = 1024,
+		ErrorLimit = 512,
 		WarningQuota = 0,
 		ErrorQuota = 0,
 		Name = string.Empty,
@@ -820,7 +820,7 @@ public class RemoteConfigJsonService : IRemoteConfigJsonService {
 		
 		accordion.AddSchemaInContainer(
 			"accordionSpecificQueueManagerQueues",
-			"Id: {{$AutoField.this.Settings.Monitoring.Brokers[$parent.$index].SpecificQueues[$index].VirtualHostConfigName}}/{{$AutoField.this.Settings.Monitoring.Brokers[$parent.$index].SpecificQueues[$index].Name}}",
+			"Id: {{$AutoField.this.Settings.Monitoring.Brokers[$parent.$index].SpecificQueues[$index].VirtualHostName}}/{{$AutoField.this.Settings.Monitoring.Brokers[$parent.$index].SpecificQueues[$index].Name}}",
 			fields);
 
 		return new List<ISchema> { accordion };
