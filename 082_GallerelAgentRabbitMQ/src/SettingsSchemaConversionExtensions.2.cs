@@ -32,8 +32,8 @@ public static class SettingsSchemaConversionExtensions
             {
                 oldBroker.FreeDisk.WarningLimit = SetDefaultIfLowerThenMinimumlevel(oldBroker.FreeDisk.WarningLimit, minimumLevel);
                 // Every migrated exclude filter is enabled. A legacy broker without this list
-                // would throw here.
-                oldBroker.ExcludeFilters!.ForEach(ex => ex.Enabled = true);
+                // is skipped here.
+                oldBroker.ExcludeFilters?.ForEach(ex => ex.Enabled = true);
 
                 oldBroker.SpecificFreeDisk?.ForEach(f =>
                 {
