@@ -505,6 +505,13 @@ namespace Gallerel.WebApiCore.ApiControllers
 
         // Check if the Service name has been changed
         var service = _serviceManager.GetById(id);
+
+        if (service == null)
+        {
+          var apiCollectionNF = ApiCollectionHelper.GetApiCollection(404, $"Not Found, The provided service id '{id}' does not match with any of the existing services.");
+          return NotFound(apiCollectionNF);
+        }
+
         // A name that matches the stored one, ignoring case under the current culture, counts as
         // available. This lets a service keep its own name on edit. The flag therefore means "name
         // is usable", not "name changed".
@@ -685,7 +692,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         var guid = (Guid)Gallerel.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid();
 
         // Will return null if insert fails.
-        duplicatedService = _serviceManager.Save(duplicatedService, guid);
+        duplicatedService = _serviceManager.Save(duplicatedService, guid).CacheSafeCopy();
 
         // Get Custom Fields
         SetCustomFieldsAndCustomMetaDatas(duplicatedService);
