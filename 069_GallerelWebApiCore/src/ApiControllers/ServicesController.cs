@@ -742,7 +742,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 var correlationId = SequentialGuid.NewSequentialGuid();
 
                 // The correlation id made just above ties this save to the request.
-                service = _serviceManager.Save(service, correlationId);
+                service = _serviceManager.Save(service, correlationId).CacheSafeCopy();
 
                 // Runs again so the response shows data loaded for the newly saved service id.
                 SetCustomFieldsAndCustomMetaDatas(service);
