@@ -69,6 +69,16 @@ public partial class ResourcesController : ControllerBase
             // Get existing resource to verify it's the correct type
             var existingResource = _resourceManager.GetById(id);
 
+            // Resource does not exist
+            if (existingResource == null)
+            {
+                var notFoundResponse = ApiCollectionHelper.GetApiCollection(
+                    (int)HttpStatusCode.NotFound,
+                    $"The provided Resource id '{id}' does not match with any of the existing Resource"
+                );
+                return NotFound(notFoundResponse);
+            }
+
             // Validate input data
             var validationErrors = ValidationHelper.ValidateItem(data);
             // Validation runs before the id and name are overwritten, so it checks the body
