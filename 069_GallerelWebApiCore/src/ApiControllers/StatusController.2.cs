@@ -316,7 +316,7 @@ public class StatusController : ControllerBase
                 // This repeats the server name resolution only to build the log text. If
                 // GetServerName is what failed above, it can throw again here, and the outer catch
                 // then returns 500 for the whole overview.
-                var connectionArtifact = serverName == "." ? serverName = IMDatabase.GetServerName(gallerelConfigDatabaseConnectionString) : "localhost";
+                var connectionArtifact = serverName == "." ? serverName = IMDatabase.GetServerName(gallerelConfigDatabaseConnectionString) : serverName;
 
                 configDatabaseArtifactInformation.IsAlive = false;
                 _logger.LogError("Failed to get database information about configuration database '" + connectionArtifact + "'", ex);
