@@ -584,7 +584,8 @@ public class UserNotificationsController(ILogger<UserNotificationsController> lo
 
     /// <summary>
     /// Removes every cached entry whose key contains "User/", then any text, then
-    /// "/UserNotifications" anywhere in the key, since the regex is not anchored. A key such as
+    /// "/UserNotifications" anywhere in the key, since the regex is not anchored, and every entry
+    /// whose key starts with "UserNotifications_", as GetByMonitorViews stores them. A key such as
     /// User/7/UserNotifications/5 matches. RoutePrefix is inserted into the pattern as regex text.
     /// </summary>
     private void ClearCache()
@@ -594,7 +595,7 @@ public class UserNotificationsController(ILogger<UserNotificationsController> lo
         // removed stay until their own expiry.
         try
         {
-            foreach (var cachedItem in ((Gallerel.Libraries.Common.Cache.KeyedMemoryCacheProvider)_cache.CacheProvider).Keys.Where(k => Regex.Match(k, $@"User\/.*\/{RoutePrefix}").Success).ToList())
+            foreach (var cachedItem in ((Gallerel.Libraries.Common.Cache.KeyedMemoryCacheProvider)_cache.CacheProvider).Keys.Where(k => Regex.Match(k, $@"User\/.*\/{RoutePrefix}|^{RoutePrefix}_").Success).ToList())
                 _cache.Remove(cachedItem);
         }
         catch
