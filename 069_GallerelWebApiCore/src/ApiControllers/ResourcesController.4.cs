@@ -128,7 +128,7 @@ public partial class ResourcesController : ControllerBase
         {
             string logOperation = $"Unable to execute action: '{data.Name}', ResourceId: {id}, MonitorViewId: {monitorViewId}'.";
 
-            _logger.LogError(LogHelper.CleanString(logOperation), ex);
+            _logger.LogError(ex, LogHelper.CleanString(logOperation));
 
             _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Error));
 
