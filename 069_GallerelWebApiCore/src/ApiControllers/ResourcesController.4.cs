@@ -130,7 +130,7 @@ public partial class ResourcesController : ControllerBase
 
             _logger.LogError(ex, LogHelper.CleanString(logOperation));
 
-            _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Error));
+            _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
 
             var resultCollection = ApiCollectionHelper.GetApiCollection(500, "Internal Server Error. " + logOperation + " Please review the diagnostics file for additional information.", ex);
 
