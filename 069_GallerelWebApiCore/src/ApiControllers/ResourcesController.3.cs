@@ -436,7 +436,7 @@ namespace Gallerel.WebAPICore.ApiControllers
                 // exception's messages.
                 var message = $"Unable to execute action: '{actionName}' ResourceId: {id}, MonitorViewId: {monitorViewId}, Identifier: {identifier}";
 
-                _auditManager.Save(logAuditHelper.CreateLog(logOperation: message + " " + REVIEW_DIAG, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Error));
+                _auditManager.Save(logAuditHelper.CreateLog(logOperation: message + " " + REVIEW_DIAG, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
                 _logger.LogError(ex, LogHelper.CleanString($"Uri: '{HttpContext.GetBaseRequestUri()}', {message}"));
 
                 var errorCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status500InternalServerError, ex.GetInnerExceptionMessages(message), ex);
