@@ -93,6 +93,13 @@ public class WidgetController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<ActionResult> ExternalApiPost([FromBody] string body, string url)
     {
+        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
+            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+            || !await IsPublicHostAsync(uri.DnsSafeHost))
+        {
+            return BadRequest();
+        }
+
         ApiConnectionCore apiConnectionCore = new(url, "test");
         ApiConnectionManagerCore apiConnectionManagerCore = new(_httpClientFactory, apiConnectionCore);
         var apiResponseCore = await apiConnectionManagerCore.PostRequest("", body);
@@ -110,6 +117,13 @@ public class WidgetController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<ActionResult> ExternalApiPut([FromBody] string body, string url)
     {
+        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
+            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+            || !await IsPublicHostAsync(uri.DnsSafeHost))
+        {
+            return BadRequest();
+        }
+
         ApiConnectionCore apiConnectionCore = new(url, "test");
         ApiConnectionManagerCore apiConnectionManagerCore = new(_httpClientFactory, apiConnectionCore);
         var apiResponseCore = await apiConnectionManagerCore.PostRequest("", body);
