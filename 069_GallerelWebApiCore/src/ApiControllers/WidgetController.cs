@@ -126,7 +126,7 @@ public class WidgetController : ControllerBase
 
         ApiConnectionCore apiConnectionCore = new(url, "test");
         ApiConnectionManagerCore apiConnectionManagerCore = new(_httpClientFactory, apiConnectionCore);
-        var apiResponseCore = await apiConnectionManagerCore.PostRequest("", body);
+        var apiResponseCore = await apiConnectionManagerCore.PutRequest("", body);
 
         var memoryStream = Libraries.Common.Generic.Strings.GenerateStreamFromString(apiResponseCore.Body);
         var bytes = memoryStream.ToArray();
