@@ -351,7 +351,15 @@ namespace Gallerel.WebAPICore.Helper
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                ILogger logger = Libraries.StaticLoggerFactory.GallerelLoggerFactory.CreateLogger(typeof(CustomFieldConvertModelContractHelper));
+                logger.LogError(
+                    ex,
+                    "logAuditHelper.CorrelationId: {logAuditHelper.CorrelationId}, Error: {error}",
+                    logAuditHelper?.CorrelationId,
+                    ex.Message);
+            }
 
             return customField;
         }
@@ -497,7 +505,15 @@ namespace Gallerel.WebAPICore.Helper
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                ILogger logger = Libraries.StaticLoggerFactory.GallerelLoggerFactory.CreateLogger(typeof(CustomFieldConvertModelContractHelper));
+                logger.LogError(
+                    ex,
+                    "logAuditHelper.CorrelationId: {logAuditHelper.CorrelationId}, Error: {error}",
+                    logAuditHelper?.CorrelationId,
+                    ex.Message);
+            }
 
             return customField;
         }
