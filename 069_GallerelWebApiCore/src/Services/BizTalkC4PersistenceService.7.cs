@@ -49,8 +49,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 
         // Collect only nodes that are participants in runtime flow edges, in the edge definition order.
         List<string> runtimeNodeIds = [];
-        // Duplicate node ids that differ only in case make ToDictionary throw here.
-        Dictionary<string, BizTalkTopologyNodeDto> topologyNodesById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+        // Node ids that differ only in case collapse to their first node.
+        Dictionary<string, BizTalkTopologyNodeDto> topologyNodesById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
         foreach (BizTalkTopologyEdgeDto edge in runtimeEdges)
         {
             // Collects participants in first-seen order without duplicates; for example, edges
@@ -124,7 +124,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
     /// </summary>
     private DynamicRuntimeEdgeSelectionResult AggregateDynamicRuntimeEdges(BizTalkTopologyGraphDto topology)
     {
-        Dictionary<string, BizTalkTopologyNodeDto> nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, BizTalkTopologyNodeDto> nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
         // Keeps only runtime-flow edges (case-insensitive) whose source and target are both known
         // nodes.
         List<BizTalkTopologyEdgeDto> runtimeEdgeSource = topology.Edges
@@ -389,7 +389,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 
         foreach (BizTalkTopologyGraphDto topology in topologyGraphs)
         {
-            Dictionary<string, BizTalkTopologyNodeDto> nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, BizTalkTopologyNodeDto> nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
             Dictionary<string, List<BizTalkTopologyEdgeDto>> receiveLocationMemberships = BuildEdgeLookup(topology.Edges, "has-receive-location");
             // Activation-filter and publishes-to edges are left out, so they never produce service
             // relations.
