@@ -30,7 +30,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 	{
 		// Maps topology node id to inserted element id. Inserting the same id again overwrites the
 		// earlier entry.
-		var nodeIdMap = new Dictionary<string, int>();
+		var nodeIdMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		// Lets a receive location that was already placed under a receive port be skipped by the
 		// catch-all ingress loop, so it is inserted only once.
 		var renderedNodeIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -334,7 +334,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 		BizTalkTopologyGraphDto topology,
 		bool generateGallerelRepositoryArtifacts)
 	{
-		var nodeIdMap = new Dictionary<string, int>();
+		var nodeIdMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		var contextNodes = topology.Nodes
 			.Where(ShouldIncludeInContextDiagram)
 			.OrderBy(n => GetContextNodeSortRank(topology, n))
@@ -402,7 +402,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 		BizTalkTopologyGraphDto topology,
 		bool generateGallerelRepositoryArtifacts)
 	{
-		var nodeIdMap = new Dictionary<string, int>();
+		var nodeIdMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		var topologyNodes = topology.Nodes
 			.OrderBy(node => string.Equals(node.NodeType, "BizTalkServer", StringComparison.OrdinalIgnoreCase) ? 0 : 1)
 			.ThenBy(node => node.Label, StringComparer.OrdinalIgnoreCase)
