@@ -37,8 +37,8 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
 			// With $$ only double-braced holes are interpolated. Names are forced to the database
 			// default collation so comparisons work across databases. SampleEvents keeps only the
 			// newest @FlowTake events on the app's ports inside the window, so a flow is found
-			// only when both its events fall in that sample. FlowPairs matches a Send event to a
-			// Receive event of the same message instance on another port; the type prefers the
+			// only when both its events fall in that sample. FlowPairs matches a Receive event to a
+			// Send event of the same message instance on another port; the type prefers the
 			// target's schema, then the source's, else empty. The final join pulls every sampled
 			// event of either service instance, and COUNT DISTINCT stops that fan-out from
 			// inflating counts.
@@ -84,8 +84,8 @@ public sealed partial class BizTalkDiscoveryService : IBizTalkDiscoveryService
 						    JOIN SampleEvents targetEvent
 						   ON sourceEvent.MessageInstanceId = targetEvent.MessageInstanceId
 						  AND sourceEvent.PortName <> targetEvent.PortName
-						  AND sourceEvent.Direction = N'Send'
-						  AND targetEvent.Direction = N'Receive'
+						  AND sourceEvent.Direction = N'Receive'
+						  AND targetEvent.Direction = N'Send'
 						)
 						SELECT flow.SourceName,
 						    flow.SourceKind,
