@@ -59,7 +59,7 @@ namespace Gallerel.WebAPICore.Services
 							if (!detailedErrors.Contains(message))
 								detailedErrors.Add(message);
 
-							_logger.LogError($"{logAuditHelper.CorrelationId} {message}", lex);
+							_logger.LogError(lex, $"{logAuditHelper.CorrelationId} {message}");
 						}
 					}
 
@@ -74,7 +74,7 @@ namespace Gallerel.WebAPICore.Services
 						errorMessage = $"Could not load Custom Field plugin \"{notLoadedPluginInstance.Instance}\" from file \"{notLoadedPluginInstance.Filename}\"! Error: {notLoadedPluginInstance.Exception.Message}";
 					}
 
-					_logger.LogCritical($"{logAuditHelper.CorrelationId} {errorMessage}", notLoadedPluginInstance.Exception);
+					_logger.LogCritical(notLoadedPluginInstance.Exception, $"{logAuditHelper.CorrelationId} {errorMessage}");
 
 					_auditManager.Save(logAuditHelper.CreateLog(errorMessage, LogAuditStatus.Failed, LogAuditLevel.Critical));
 				}
