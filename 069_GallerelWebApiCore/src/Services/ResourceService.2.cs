@@ -72,7 +72,7 @@ namespace Gallerel.WebAPICore.Services
 
 		private bool IsUserAllowedAccess(MonitorView monitorView, User user)
 		{
-			if (monitorView.Roles != null)
+			if (monitorView.Roles != null && user?.Roles != null)
 			{
 				var rolesWithAccessToMonitorView = user.Roles.Intersect(monitorView.Roles, new Role_Id_Comparer());
 
