@@ -310,7 +310,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkC4PersistenceService
         // A list keeps the first-seen order of participants, which sets node order; duplicates are
         // rejected case-insensitively.
         var participatingServiceIds = new List<string>();
-        var topologyNodesById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+        var topologyNodesById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
         foreach (var runtimeEdge in runtimeEdges)
         {
             if (!participatingServiceIds.Contains(runtimeEdge.SourceId, StringComparer.OrdinalIgnoreCase))
