@@ -284,8 +284,15 @@ public class CloudHubConnectionManager
         }
         catch (Exception exception)
         {
-            // Failures go to Trace, not the logger, and fall through to the result below.
+            // Failures go to Trace and the logger. In connected-apps mode they are rethrown, so the
+            // caller sees the cause; otherwise they fall through to the result below.
             System.Diagnostics.Trace.WriteLine(exception.Message);
+            _logger.LogError(exception, "Failed to obtain CloudHub access token.");
+
+            if (_useConnectedApps)
+            {
+                throw;
+            }
         }
 
         access_token = null;
