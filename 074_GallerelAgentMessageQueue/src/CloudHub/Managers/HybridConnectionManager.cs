@@ -152,7 +152,8 @@ namespace Gallerel.Agent.MessageQueue.CloudHub.Managers
         }
         /// <summary>
         /// Returns true with a cached or fresh token; on failure returns false for password login
-        /// so the caller falls back to Basic auth, but true with a null token for connected apps.
+        /// so the caller falls back to Basic auth. For connected apps a failed request is rethrown,
+        /// and a response without a token gives true with a null token.
         /// </summary>
         internal bool GetToken(out string access_token)
         {
@@ -223,9 +224,16 @@ namespace Gallerel.Agent.MessageQueue.CloudHub.Managers
             }
             catch (Exception ex)
             {
-                // Login failures are only traced, not logged through log4net, and fall through to
-                // the return value below.
+                // Login failures are traced and logged. In connected-apps mode they are rethrown,
+                // so the caller sees the cause; otherwise they fall through to the return value
+                // below.
                 System.Diagnostics.Trace.WriteLine(ex.Message);
+                _log.Error("Failed to obtain access token.", ex);
+
+                if (_useConnectedApps)
+                {
+                    throw;
+                }
             }
 
             access_token = null;
