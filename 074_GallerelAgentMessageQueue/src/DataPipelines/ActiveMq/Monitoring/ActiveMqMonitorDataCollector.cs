@@ -145,8 +145,8 @@ public class ActiveMqMonitorDataCollector : IDataCollector<MonitorUnionType, Age
                                 if (_timeProvider.GetUtcNow().UtcDateTime - queueLastProcessed <
                                     TimeSpan.FromSeconds(brokerInterval))
                                 {
-                                    // A skipped queue is neither emitted nor marked seen in this
-                                    // cycle.
+                                    // The queue still exists, so it stays tracked even when skipped.
+                                    MarkResourceAsSeen(new ActiveMqResourceKey(ActiveMqResourceKind.Queue, broker.BrokerId, broker.Name, newName), session);
                                     continue;
                                 }
                             }
