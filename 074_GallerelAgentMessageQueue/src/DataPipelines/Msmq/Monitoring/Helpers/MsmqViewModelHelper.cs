@@ -450,9 +450,9 @@ public class MsmqViewModelHelper
             var warningTimeSpan = specificQueue?.WarningTimeSpan ?? computer.WarningTimeSpan;
             var errorTimeSpan = specificQueue?.ErrorTimeSpan ?? computer.ErrorTimeSpan;
 
-            // The journal threshold is taken as a whole: when a specific queue exists, its journal
+            // The journal threshold is taken as a whole: when a specific queue has a journal, that
             // object is used even if the computer's differs, with no per-field fallback.
-            var journalThreshold = specificQueue is not null ? specificQueue.Journal : computer.Journal;
+            var journalThreshold = specificQueue?.Journal ?? computer.Journal;
 
             // Journal evaluation types: None and Percent, plus the currently configured journal type
             var queueTypes = new List<MsmqEvaluationType>
@@ -558,7 +558,7 @@ public class MsmqViewModelHelper
             var errorQuota = specificQueue?.ErrorQuota ?? computer.ErrorQuota;
             var warningTimeSpan = specificQueue?.WarningTimeSpan ?? computer.WarningTimeSpan;
             var errorTimeSpan = specificQueue?.ErrorTimeSpan ?? computer.ErrorTimeSpan;
-            var journalThreshold = specificQueue is not null ? specificQueue.Journal : computer.Journal;
+            var journalThreshold = specificQueue?.Journal ?? computer.Journal;
 
             QueuePropertiesViewModel? queueProperties = null;
             try
