@@ -63,7 +63,6 @@ public partial class ServiceBusHelper : IServiceBusHelper
 
         var serviceBus = serviceBusManager.GetNamespace(namespaceName);
         var adminClient = CreateServiceBusAdminClient(serviceBusOption, namespaceName);
-        var resourceGroupInfo = SubscriptionsManager.GetResourceGroup(azureSubscription.SubscriptionId, resourceGroup);
         var topic = GetTopicAsync(adminClient, resourceName).GetAwaiter().GetResult();
         var topicProperties = GetTopicPropertiesByName(adminClient, resourceName).GetAwaiter().GetResult();
         var topicDescriptionObject = GetTopicDescription(topic, topicProperties);
