@@ -101,7 +101,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                 {
                     if (messageReceiver != null)
                     {
-                        messageReceiver.DisposeAsync().GetAwaiter().GetResult();
+                        this.DisposeReceiverAsync(messageReceiver).GetAwaiter().GetResult();
                     }
                 }
             }
@@ -315,7 +315,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             {
                 if (messageReceiver != null)
                 {
-                    messageReceiver.DisposeAsync().GetAwaiter().GetResult();
+                    this.DisposeReceiverAsync(messageReceiver).GetAwaiter().GetResult();
                 }
             }
 
@@ -513,7 +513,7 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
             {
                 if (messageReceiver != null)
                 {
-                    messageReceiver.DisposeAsync().GetAwaiter().GetResult();
+                    this.DisposeReceiverAsync(messageReceiver).GetAwaiter().GetResult();
                 }
             }
 
