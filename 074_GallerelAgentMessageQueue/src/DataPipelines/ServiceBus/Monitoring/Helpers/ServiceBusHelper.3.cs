@@ -440,11 +440,10 @@ namespace Gallerel.Agent.MessageQueue.DataPipelines.ServiceBus.Monitoring.Helper
                                 }
                             });
                         }
-
-                        // This is written from inside the parallel loop, so it holds the topic
-                        // count seen by whichever iteration writes last.
-                        topicsPropertiesCount = topicResources.Count;
                     });
+
+                    // Counted once all parallel topic work has finished.
+                    topicsPropertiesCount = topicResources.Count;
                 }
             }
             catch
