@@ -104,6 +104,11 @@ public partial class ServiceBusHelper : IServiceBusHelper
     // itself.
     if (specificTopic != null)
     {
+      // TimeSpan.Parse throws on null or malformed text ("00:05:00" gives five minutes), before
+      // any field of the existing entry is changed.
+      var warningTimeSpan = TimeSpan.Parse(topicThresholds.WarningTimeSpan);
+      var errorTimeSpan = TimeSpan.Parse(topicThresholds.ErrorTimeSpan);
+
       // Update existing specific topic
       specificTopic.TopicSettings.EvaluationType = topicThresholds.TopicEvaluationType;
       specificTopic.TopicSettings.WarningQuota = topicThresholds.TopicWarningQuota;
@@ -113,10 +118,8 @@ public partial class ServiceBusHelper : IServiceBusHelper
       specificTopic.EvaluationType = topicThresholds.EvaluationType;
       specificTopic.WarningQuota = topicThresholds.WarningQuota;
       specificTopic.ErrorQuota = topicThresholds.ErrorQuota;
-      // TimeSpan.Parse throws on null or malformed text ("00:05:00" gives five minutes). The
-      // fields assigned above are already changed by then.
-      specificTopic.WarningTimeSpan = TimeSpan.Parse(topicThresholds.WarningTimeSpan);
-      specificTopic.ErrorTimeSpan = TimeSpan.Parse(topicThresholds.ErrorTimeSpan);
+      specificTopic.WarningTimeSpan = warningTimeSpan;
+      specificTopic.ErrorTimeSpan = errorTimeSpan;
       specificTopic.WarningLimit = topicThresholds.WarningLimit;
       specificTopic.ErrorLimit = topicThresholds.ErrorLimit;
     }
