@@ -286,9 +286,10 @@ public partial class ServiceBusHelper : IServiceBusHelper
       });
     }
 
-    var orderedSpecificTopics = serviceBusOption.SpecificTopics
+    serviceBusOption.SpecificTopics = serviceBusOption.SpecificTopics
       .OrderBy(sq => sq.ServiceBusName)
-      .ThenBy(sq => sq.TopicName);
+      .ThenBy(sq => sq.TopicName)
+      .ToList();
 
     return agentSettingsModel;
   }
