@@ -80,8 +80,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     public UseLazyLoadingSettingsModel Protect(UseLazyLoadingSettingsModel useLazyLoadingSettingsModel) => useLazyLoadingSettingsModel;
 
     /// <summary>
-    /// One try covers the whole loop. If any entry throws, including a null value failing the
-    /// prefix test, the remaining entries are left untouched and the model is still returned.
+    /// One try covers the whole loop. A null value is left as it is; a failure on any entry is
+    /// logged and rethrown, so the settings are not saved with that entry unencrypted.
     /// </summary>
     public ConnectionStringsSettingsModel Protect(ConnectionStringsSettingsModel connectionStringsSettingsModel)
     {
