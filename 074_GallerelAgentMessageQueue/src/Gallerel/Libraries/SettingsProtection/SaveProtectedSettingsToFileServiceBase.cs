@@ -109,9 +109,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     }
 
     /// <summary>
-    /// Every secret field gets its own try, so a failure on one field or broker does not stop the
-    /// others. A null Monitoring or null broker list is skipped. A null secret field falls into the
-    /// "already protected" branch and stays null.
+    /// Every secret field gets its own try, and a failure is logged and rethrown, so the settings
+    /// are not saved with that field unencrypted. A null Monitoring or null broker list is skipped.
+    /// A null secret field falls into the "already protected" branch and stays null.
     /// </summary>
     public AgentSettingsModel Protect(AgentSettingsModel agentSettingsModel)
     {
@@ -137,6 +137,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         this._logger.LogError(ex, "Failed to protect activeMqs.ConnectionString");
+                        throw;
                     }
                     this._logger.LogTrace("Protecting activeMqs.Password");
                     try
@@ -154,6 +155,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         this._logger.LogError(ex, "Failed to protect activeMqs.Password");
+                        throw;
                     }
                 }
             }
@@ -177,6 +179,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         this._logger.LogError(ex, "Failed to protect anypointMqs.Password");
+                        throw;
                     }
                 }
             }
@@ -201,6 +204,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         this._logger.LogError(ex, "Failed to protect serviceBuses.ClientSecret");
+                        throw;
                     }
                     // SAS keys are handled per service bus, after its ClientSecret. A null SASKeys
                     // list is skipped.
@@ -224,6 +228,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                             catch (Exception ex)
                             {
                                 this._logger.LogError(ex, "Failed to protect sASKeys.ConnectionString");
+                                throw;
                             }
                         }
                     }
