@@ -158,7 +158,14 @@ namespace Gallerel.Libraries.Agents.Core
             if (_webServiceHost != null)
             {
                 LogWarning("Closing Web Service Host that expected to be closed");
-                _webServiceHost.Close();
+                if (_webServiceHost.State == System.ServiceModel.CommunicationState.Faulted)
+                {
+                    _webServiceHost.Abort();
+                }
+                else
+                {
+                    _webServiceHost.Close();
+                }
             }
 
             LogInformation("Create new host");
