@@ -1,0 +1,90 @@
+using System.Globalization;
+using System.Net;
+using System.Security.Claims;
+using System.Text;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Gallerel.Libraries.AspNetCore.SettingsModels;
+using Gallerel.Libraries.Authorization;
+using Gallerel.Libraries.Authorization.Authentication.HttpHandlers;
+using Gallerel.Libraries.Authorization.Services;
+
+namespace Gallerel.Tests.Authorization;
+
+// The Web Client's calls to the Web API: the bearer token it sends and the files it downloads.
+public class WebClientCallTests
+{
+    private static async Task<WebApplication> StartAsync(WebApplicationBuilder builder, Action<WebApplication> map)
+    {
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        var app = builder.Build();
+        map(app);
+        await app.StartAsync();
+        return app;
+    }
+
+    [Fact]
+    public async Task An_expired_access_token_is_refreshed_when_the_provider_answers_without_an_id_token()
+    {
+        // The identity provider answers the refresh-token grant without an id_token; /echo stands for the Web API.
+        await using var idp = await StartAsync(WebApplication.CreateBuilder(), app =>
+        {
+            app.MapGet("/.well-known/openid-configuration", (HttpContext c) => Results.Json(new { issuer = $"http://{c.Request.Host}", token_endpoint = $"http://{c.Request.Host}/token" }));
+            app.MapPost("/token", () => Results.Json(new { access_token = "access-2", expires_in = 3600, refresh_token = "refresh-2" }));
+            app.MapGet("/echo", (HttpContext c) => c.Request.Headers.Authorization.ToString());
+        });
+        var idpUrl = idp.Urls.First();
+
+        var builder = WebApplication.CreateBuilder();
+        builder.Configuration["services:identity-provider-discovery-endpoint:http:0"] = idpUrl + "/.well-known/openid-configuration";
+        builder.Configuration["Authentication:ClientId"] = "webclient";
+        builder.Configuration["Authentication:ClientSecret"] = "secret";
+        builder.Configuration["Authentication:RequireHttpsMetadata"] = "false";
+        builder.Services.Configure<AuthenticationSettingsModel>(builder.Configuration.GetSection("Authentication"));
+        builder.Services.Configure<ServicesSettingsModel>(builder.Configuration);
+        builder.Services.AddHttpContextAccessor().AddTransient<BearerTokenHandler>();
+        builder.Services.AddHttpClient("api", c => c.BaseAddress = new Uri(idpUrl)).AddHttpMessageHandler<BearerTokenHandler>();
+        builder.Services.AddAuthentication("Cookies").AddCookie("Cookies");
+        await using var web = await StartAsync(builder, app =>
+        {
+            // A signed-in user whose access token expired a minute ago.
+            app.MapGet("/signin", (HttpContext c) =>
+            {
+                var properties = new AuthenticationProperties();
+                properties.StoreTokens([
+                    new AuthenticationToken { Name = "id_token", Value = "id-1" },
+                    new AuthenticationToken { Name = "access_token", Value = "access-1" },
+                    new AuthenticationToken { Name = "refresh_token", Value = "refresh-1" },
+                    new AuthenticationToken { Name = "expires_at", Value = DateTime.UtcNow.AddMinutes(-1).ToString("o", CultureInfo.InvariantCulture) }
+                ]);
+                return c.SignInAsync("Cookies", new ClaimsPrincipal(new ClaimsIdentity([new Claim("name", "anna")], "Cookies")), properties);
+            });
+            app.MapGet("/call", (IHttpClientFactory factory) => factory.CreateClient("api").GetStringAsync("/echo"));
+        });
+
+        using var browser = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(web.Urls.First()) };
+        (await browser.GetAsync("/signin")).EnsureSuccessStatusCode();
+        Assert.Equal("Bearer access-2", await browser.GetStringAsync("/call"));
+    }
+
+    [Fact]
+    public async Task A_download_keeps_the_file_name_the_web_api_gives_it()
+    {
+        await using var api = await StartAsync(WebApplication.CreateBuilder(), app =>
+            app.MapGet("/body", () => Results.File(Encoding.UTF8.GetBytes("<order/>"), "text/xml", "order.xml")));
+        var services = new ServiceCollection().AddLogging();
+        services.AddHttpClient(HttpClientNames.WebApiClient, c => c.BaseAddress = new Uri(api.Urls.First()));
+        using var provider = services.BuildServiceProvider();
+        var getDataService = new GetDataService(provider.GetRequiredService<ILogger<GetDataService>>(), provider.GetRequiredService<IHttpClientFactory>(), new HttpContextAccessor());
+
+        var (contentType, fileName, _, stream) = await getDataService.GetDataAsStreamAsync("/body");
+
+        Assert.Equal("text/xml", contentType);
+        Assert.Equal("order.xml", fileName);
+        Assert.Equal("<order/>", await new StreamReader(stream).ReadToEndAsync());
+    }
+}
