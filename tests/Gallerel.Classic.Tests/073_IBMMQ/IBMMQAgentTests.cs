@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Gallerel.Classic.Tests.LogFileParser;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.Libraries.Contracts.DataContracts;
+using Gallerel.MonitoringAgent.IBMMQ.Extensions;
 using Gallerel.MonitoringAgent.IBMMQ.Helpers;
 using Gallerel.MonitoringAgent.IBMMQ.Models.Settings;
 using Gallerel.MonitoringAgent.IBMMQHost;
@@ -66,6 +67,32 @@ namespace Gallerel.Classic.Tests.IBMMQ
                 Assert.Contains("(MQRC_HOST_NOT_AVAILABLE)", (string)error["Message"]);
                 Assert.Contains($"port='{agent.QueueManagerPort}', channelName='DEV.APP.SVRCONN', hostName='127.0.0.1'", (string)error["Message"]);
             }
+        }
+
+        [Fact]
+        public void MessageActionsAndQueueThresholdSavesAnswerOnlyWithTheApiKey()
+        {
+            using (var agent = new Agent())
+            {
+                var settings = File.ReadAllText(agent.SettingsFile);
+                var data = "{\"identifiers\":[\"414D51\"],\"encoding\":\"UTF-8\"}";
+                var body = new JObject { ["resourceName"] = "Q1", ["categoryName"] = "Local Queue", ["applicationName"] = "QM1", ["data"] = data };
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("DeleteMessages", null, "POST", body.ToString()).Status);
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("PostMessage", null, "POST", body.ToString()).Status);
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("DownloadMessages?resourceName=Q1&categoryName=Local%20Queue&applicationName=QM1&identifier=" + Uri.EscapeDataString(data), null).Status);
+                body["data"] = "{\"WarningLimit\":5,\"ErrorLimit\":50}";
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("SaveSpecificQueue", null, "POST", body.ToString()).Status);
+                Assert.Equal(settings, File.ReadAllText(agent.SettingsFile));
+            }
+        }
+
+        [Fact]
+        public void DownloadedMessagesAreConvertedToTheRequestedEncoding()
+        {
+            var message = System.Text.Encoding.UTF8.GetBytes("Grüße");
+
+            Assert.Equal(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes("Grüße"), message.ConvertEncodeTo("ISO-8859-1"));
+            Assert.Equal(message, message.ConvertEncodeTo("UTF-8"));
         }
 
         [Fact]
