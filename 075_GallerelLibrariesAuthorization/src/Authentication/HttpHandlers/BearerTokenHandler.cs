@@ -127,7 +127,7 @@ public class BearerTokenHandler : DelegatingHandler
         ArgumentNullException.ThrowIfNull(tokenResponse, nameof(tokenResponse));
 
         // The indexer throws KeyNotFoundException when "access_token" is absent. The same holds
-        // for "expires_in" and "refresh_token" further down.
+        // for "expires_in" further down.
         var newAccessToken = tokenResponse["access_token"].ToString();
 
         // The "3600" fallback is used only if ToString() returns null. A missing key throws before
@@ -157,7 +157,9 @@ public class BearerTokenHandler : DelegatingHandler
             new AuthenticationToken
             {
                 Name = "refresh_token",
-                Value = tokenResponse["refresh_token"].ToString()!
+                Value = tokenResponse.TryGetValue("refresh_token", out var newRefreshToken)
+                    ? newRefreshToken.ToString()!
+                    : refreshToken
             },
             new AuthenticationToken
             {
