@@ -26,6 +26,9 @@ public class BoomiFailedExecutionProcessor(
     private readonly Dictionary<ResourceKey, Resource> _resourceIndex = [];
     private readonly Dictionary<string, ResourceKey> _resourceIdIndex = [];
     private readonly Dictionary<ResourceKey, ProcessExecutionData> _processExecutionDataIndex = [];
+    // Key last added for each ResourceId and Boomi ProcessId, so a process moved to another folder
+    // is told from another process of the same name in another folder.
+    private readonly Dictionary<(string ResourceId, Guid ProcessId), ResourceKey> _processKeyIndex = [];
 
     private readonly Dictionary<(string accountName, string processName, string atomName, string folderPath), List<DateTimeOffset>> _failureHistory
         = [];
@@ -435,9 +438,24 @@ public class BoomiFailedExecutionProcessor(
         }
         else
         {
+            // A known id and process under a new key means the process moved to another folder;
+            // drop the resource it reached before.
+            if (_processKeyIndex.TryGetValue((resourceId, processData.ProcessId), out var previousKey) &&
+                _resourceIndex.TryGetValue(previousKey, out var previousResource))
+            {
+                Resources.Remove(previousResource);
+                _resourceIndex.Remove(previousKey);
+                _processExecutionDataIndex.Remove(previousKey);
+            }
+
             Resources.Add(resource);
             _resourceIndex[key] = resource;
             _resourceIdIndex[resourceId] = key;
+            // The key now belongs to this process alone, so an earlier process that reached it is
+            // not taken for this one when it comes back elsewhere.
+            foreach (var staleProcess in _processKeyIndex.Where(entry => entry.Value == key).Select(entry => entry.Key).ToList())
+                _processKeyIndex.Remove(staleProcess);
+            _processKeyIndex[(resourceId, processData.ProcessId)] = key;
 
             logger.LogDebug(
                 "Added NEW Failed Execution resource: ProcessName='{Name}', Account='{Account}', Status={Status}",
