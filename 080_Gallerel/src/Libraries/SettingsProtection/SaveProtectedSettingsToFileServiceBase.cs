@@ -117,8 +117,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     }
 
     /// <summary>
-    /// Encrypts each account's PasswordToken that lacks the prefix; each account has its own try,
-    /// so one failure does not stop the rest.
+    /// Encrypts each account's PasswordToken that lacks the prefix; a failure is logged and
+    /// rethrown, so nothing is saved.
     /// </summary>
     public AgentSettingsModel Protect(AgentSettingsModel agentSettingsModel)
     {
@@ -143,8 +143,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 }
                 catch (Exception ex)
                 {
-                    // The token that failed keeps its plain value and is saved as is.
+                    // The failure is rethrown, so the plain token is not saved.
                     _logger.LogError(ex, "Failed to protect accounts.PasswordToken");
+                    throw;
                 }
             }
         }
@@ -305,7 +306,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
 
     /// <summary>
     /// Protection runs during serialization, before anything is written, so plain secrets never
-    /// reach the file unless encryption fails.
+    /// reach the file; a failed encryption throws and nothing is written.
     /// </summary>
     public async Task SaveAsync(
                 EnvironmentSettingsModel environmentSettingsModel,
