@@ -70,7 +70,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
     /// <summary>
     /// Protects the specified AI diagnostics settings by encrypting the API key unless it is already protected.
     /// </summary>
-    /// <remarks>Failures during encryption are logged and the settings are returned as they are.</remarks>
+    /// <remarks>Failures during encryption are logged and rethrown.</remarks>
     /// <param name="aiDiagnosticsSettingsModel">The AI diagnostics settings to protect. Cannot be null.</param>
     /// <returns>The same <see cref="AiDiagnosticsSettingsModel"/> instance with its API key encrypted.</returns>
     public AiDiagnosticsSettingsModel Protect(AiDiagnosticsSettingsModel aiDiagnosticsSettingsModel)
@@ -185,8 +185,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
             {
                 _logger.LogTrace("Protecting mules4.Password");
 
-                // Password and ProxyPassword each get their own try, so a failure on one does not
-                // skip the other, nor the remaining runtimes.
+                // Password and ProxyPassword each get their own try, and a failure on either is
+                // logged and rethrown, so nothing is saved.
                 try
                 {
                     // As with the API key, a null password yields null here and is left
@@ -204,6 +204,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Failed to protect mules4.Password");
+                    throw;
                 }
 
                 _logger.LogTrace("Protecting mules4.ProxyPassword");
@@ -223,6 +224,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Failed to protect mules4.ProxyPassword");
+                    throw;
                 }
            }
         }
@@ -409,8 +411,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase(SecretManager secre
         // Protect calls return their input unchanged.
         versionSettingsModel = Protect(versionSettingsModel);
         secretManagementModel = Protect(secretManagementModel);
-        // Encryption failures inside these calls are logged, not thrown, so serialization always
-        // continues.
+        // Encryption failures inside these calls are logged and rethrown, so serialization stops.
         aiDiagnosticsSettingsModel = Protect(aiDiagnosticsSettingsModel);
         serilogSettingsModel = Protect(serilogSettingsModel);
         connectionStringsSettingsModel = Protect(connectionStringsSettingsModel);
