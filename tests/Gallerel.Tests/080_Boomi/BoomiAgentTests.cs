@@ -6,7 +6,12 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.Logging.Abstractions;
+using Gallerel.Agent.Boomi.DataPipelines;
+using Gallerel.Agent.Boomi.DataPipelines.Boomi.Monitoring.Processors;
 using Gallerel.Agent.Boomi.Models;
+using Gallerel.Agent.Boomi.Models.Boomi;
+using Gallerel.Agent.Boomi.Services;
 
 namespace Gallerel.Tests.Boomi;
 
@@ -370,5 +375,34 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
         // A log view without an execution is refused before the platform is asked.
         var missing = await host.Http.PostAsync("GetProcessLogView?applicationName=Acme", null);
         Assert.Equal(HttpStatusCode.BadRequest, missing.StatusCode);
+    }
+
+    [Fact]
+    public async Task A_process_moved_to_another_folder_leaves_no_resource_behind_and_a_namesake_stays()
+    {
+        var processor = new BoomiProcessProcessor(new CategoryTypeService(), NullLogger<BoomiProcessProcessor>.Instance, null!);
+        MonitorUnionType Schedule(Guid processId, string folder) => new()
+        {
+            Type = SourceType.Process,
+            BoomiMonitoringType = new()
+            {
+                ResourceType = SourceType.Process,
+                AccountId = "acme-123456",
+                AccountName = "Acme",
+                EnvironmentName = "Production",
+                AtomName = "atom-prod",
+                ProcessName = "Orders",
+                FolderFullPath = folder,
+                ProcessScheduleStatus = new ProcessScheduleStatus { ProcessId = processId, Enabled = true }
+            }
+        };
+
+        var orders = Guid.Parse(BoomiHost.Orders);
+        await processor.ProcessAsync(Schedule(orders, "Acme/Sales"), default);
+        // Another process of the same name in another folder is a resource of its own.
+        await processor.ProcessAsync(Schedule(Guid.Parse(BoomiHost.Invoices), "Acme/Archive"), default);
+        await processor.ProcessAsync(Schedule(orders, "Acme/Billing"), default);
+
+        Assert.Equal(["Acme/Production/atom-prod/Archive", "Acme/Production/atom-prod/Billing"], processor.Resources.Select(r => r.Application).Order());
     }
 }
