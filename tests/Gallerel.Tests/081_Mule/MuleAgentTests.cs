@@ -5,8 +5,14 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.Logging.Abstractions;
+using Gallerel.Agent.Mule.DataPipelines;
+using Gallerel.Agent.Mule.DataPipelines.Hybrids.Monitoring;
+using Gallerel.Agent.Mule.DataPipelines.Hybrids.Monitoring.Models;
 using Gallerel.Agent.Mule.Helpers;
 using Gallerel.Agent.Mule.Models;
+using Gallerel.Agent.Mule.Models.Hybrid;
+using Gallerel.Agent.Mule.Services;
 using Gallerel.Libraries.Agent.Dtos.Monitoring;
 
 namespace Gallerel.Tests.Mule;
@@ -244,5 +250,26 @@ public partial class MuleAgentTests(MuleHost host) : IClassFixture<MuleHost>
         Assert.Equal((ResourceStatusCodeDto.WARNING, "PENDING"), MuleResourcesStatus.GetMuleApplicationStatus("PENDING", false, null));
         Assert.Equal((ResourceStatusCodeDto.OK, "PENDING"), MuleResourcesStatus.GetMuleApplicationStatus("PENDING", true, null));
         Assert.Equal((ResourceStatusCodeDto.UNAVAILABLE, "CONNECTED"), MuleResourcesStatus.GetMuleServerStatus("CONNECTED"));
+    }
+
+    [Fact]
+    public async Task A_hybrid_flow_without_a_desired_status_takes_its_application_status_not_the_previous_flow()
+    {
+        var processor = new HybridsMonitorDataProcessor(new CategoryTypeService(), NullLogger<HybridsMonitorDataProcessor>.Instance);
+        var inventory = new HybridApplicationData
+        {
+            HybridApplication = new HybridsApplication { Id = 41, Name = "inventory", DesiredStatus = "STARTED", LastReportedStatus = "STARTED", Started = true, Target = new HybridsTarget { Name = "srv-a" } },
+            Flows = [new HybridsFlow { Id = 502, Name = "syncFlow", DesiredStatus = "STOPPED" }, new HybridsFlow { Id = 504, Name = "auditFlow" }]
+        };
+
+        await processor.ProcessAsync(new MonitorUnionType
+        {
+            Type = SourceType.MonitoringHybrids,
+            HybridMonitoringType = new HybridMonitoringUnionType { MuleName = "Anypoint", Environment = "Sandbox", Applications = [inventory] }
+        }, default);
+
+        var flows = processor.Resources.ToDictionary(r => r.Name, r => (r.StatusCode, r.LogText));
+        Assert.Equal((ResourceStatusCodeDto.ERROR, "STOPPED"), flows["Anypoint/Sandbox/srv-a/inventory/syncFlow"]);
+        Assert.Equal((ResourceStatusCodeDto.OK, ""), flows["Anypoint/Sandbox/srv-a/inventory/auditFlow"]);
     }
 }
