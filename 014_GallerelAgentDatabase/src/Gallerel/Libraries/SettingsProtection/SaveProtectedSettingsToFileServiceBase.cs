@@ -201,8 +201,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 {
                     _logger.LogTrace("Protecting connections.ConnectionString");
 
-                    // Each field has its own try, so a failure on one field does not stop the
-                    // remaining fields or connections from being protected.
+                    // Each field has its own try, and a failure is logged and rethrown, so
+                    // nothing is saved with that field unencrypted.
                     try
                     {
                         // A null connection string is skipped, and the skip is logged as already
@@ -220,12 +220,10 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     }
                     catch (Exception ex)
                     {
-                        // On failure the connection string keeps its original value and is saved
-                        // that way.
                         _logger.LogError(ex, "Failed to protect connections.ConnectionString");
+                        throw;
                     }
 
-                    // Statements are walked even if the connection string above failed to encrypt.
                     if (item.SqlStatements is not null)
                     {
                         foreach (AgentConfiguration.Database.SqlStatement item2 in item.SqlStatements)
@@ -249,6 +247,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Failed to protect sqlStatements.ConnectionString");
+                                throw;
                             }
 
                             _logger.LogTrace("Protecting sqlStatements.Password");
@@ -271,6 +270,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Failed to protect sqlStatements.Password");
+                                throw;
                             }
                         }
                     }
@@ -300,6 +300,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect azureSqlDatabases.ConnectionString");
+                        throw;
                     }
 
                     if (item.SqlStatements is not null)
@@ -323,6 +324,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Failed to protect sqlStatements.ConnectionString");
+                                throw;
                             }
 
                             _logger.LogTrace("Protecting sqlStatements.Password");
@@ -342,6 +344,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Failed to protect sqlStatements.Password");
+                                throw;
                             }
                         }
                     }
@@ -371,6 +374,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect postgreSqlDatabases.ConnectionString");
+                        throw;
                     }
 
                     if (item.SqlStatements is not null)
@@ -394,6 +398,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Failed to protect sqlStatements.ConnectionString");
+                                throw;
                             }
 
                             _logger.LogTrace("Protecting sqlStatements.Password");
@@ -413,6 +418,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Failed to protect sqlStatements.Password");
+                                throw;
                             }
                         }
                     }
@@ -619,8 +625,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         Libraries.Agent.Settings.RelaySettings relaySettings,
         AllowedHostsSettingsModel allowedHostsSettingsModel)
     {
-        // Serialize runs Protect first, so PersistAsync receives the encrypted form. Any value
-        // whose encryption failed goes out unchanged.
+        // Serialize runs Protect first, so PersistAsync receives the encrypted form. A failed
+        // encryption is rethrown there.
         var json = Serialize(environmentSettingsModel, versionSettingsModel, secretManagementModel, aiDiagnosticsSettingsModel, serilogSettingsModel, connectionStringsSettingsModel, agentSettingsModel, relaySettings, allowedHostsSettingsModel);
 
         // Persisting happens only after serialization succeeds. If Serialize throws, nothing is
