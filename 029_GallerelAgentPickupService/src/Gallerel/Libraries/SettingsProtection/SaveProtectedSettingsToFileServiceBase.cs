@@ -23,7 +23,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     private readonly SecretManager _secretManager;
     /// <summary>
     /// Every field gets a trace line before and after it is encrypted. Failures go to LogError with
-    /// the exception instead of being thrown.
+    /// the exception and are rethrown.
     /// </summary>
     private readonly ILogger _logger;
     /// <summary>
@@ -62,8 +62,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     public VersionSettingsModel Protect(VersionSettingsModel versionSettingsModel) => versionSettingsModel;
 
     /// <summary>
-    /// Encrypts only ApiKey, in place. Any exception, a null model included, is caught and logged
-    /// rather than thrown.
+    /// Encrypts only ApiKey, in place. Any exception is logged and rethrown; a null model or key
+    /// is left as it is.
     /// </summary>
     public AiDiagnosticsSettingsModel Protect(AiDiagnosticsSettingsModel aiDiagnosticsSettingsModel)
     {
@@ -120,7 +120,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
 
     /// <summary>
     /// Encrypts the secrets of the agent-wide LogApi and of every logging target, in place on the
-    /// given objects. Each field has its own try, so one failed field does not stop the rest. A
+    /// given objects. Each field has its own try, and a failed field is logged and rethrown. A
     /// null Logging, a null list or an empty list leaves that part alone. agentSettingsModel and
     /// the list entries must not be null, because the Logging check and the checks on nested
     /// registrations run outside the try blocks.
@@ -137,7 +137,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 // Encrypt LogApi client secret
                 _logger.LogTrace("Protecting agentSettingsModel.Logging.LogApi.ClientSecret");
                 // The try covers both the prefix test and the encryption, so a throwing
-                // EncryptAsync only costs this one field.
+                // EncryptAsync is logged and rethrown.
                 try
                 {
                     // Same rule as for ApiKey: null or already prefixed values are skipped, and
@@ -158,10 +158,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                 }
                 catch (Exception ex)
                 {
-                    // After a failure the secret keeps its previous value and is written out as it
-                    // is. The remaining targets are still processed.
                     _logger.LogError(ex, "Failed to protect agentSettingsModel.Logging.LogApi.ClientSecret");
-                    // Be a bit tolerant.
+                    throw;
                 }
             }
 
@@ -192,11 +190,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect activeMQs.ConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
-                    // Password has its own try, so a failure on ConnectionString above does not
-                    // keep it from being encrypted.
                     _logger.LogTrace("Protecting activeMQs.Password");
                     try
                     {
@@ -213,7 +209,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect activeMQs.Password");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // The configuration database connection string is handled on every target kind
@@ -235,7 +231,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect activeMQs.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // LogAPI is optional per entry. When it is null, no client secret is looked at
@@ -260,7 +256,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect activeMQs.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -288,7 +284,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect amqps.ConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting amqps.Password");
@@ -308,7 +304,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect amqps.Password");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting amqps.ConfigurationDatabaseConnectionString");
@@ -328,7 +324,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect amqps.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // When LogAPI is null, no client secret is looked at for this entry.
@@ -352,7 +348,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect amqps.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -382,7 +378,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect serviceBusQueues.ConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting serviceBusQueues.ConfigurationDatabaseConnectionString");
@@ -402,7 +398,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect serviceBusQueues.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // AppRegistration is optional. When it is null, no client secret is looked at
@@ -426,12 +422,11 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect serviceBusQueues.AppRegistration.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
 
-                    // The LogAPI secret is handled apart from the AppRegistration secret, so each
-                    // can succeed or fail on its own.
+                    // The LogAPI secret is handled apart from the AppRegistration secret.
                     if (serviceBusQueues.LogAPI is not null)
                     {
                         // Encrypt LogApi client secret
@@ -452,7 +447,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect serviceBusQueues.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -482,11 +477,9 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect eventHubs.EventHubConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
-                    // StorageAccountKey is encrypted by itself, whatever happened to the
-                    // connection string above.
                     _logger.LogTrace("Protecting eventHubs.StorageAccountKey");
                     try
                     {
@@ -503,7 +496,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect eventHubs.StorageAccountKey");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting eventHubs.ConfigurationDatabaseConnectionString");
@@ -523,7 +516,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect eventHubs.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // AppRegistration and StorageAppRegistration are separate objects. Each secret
@@ -547,7 +540,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect eventHubs.AppRegistration.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
 
@@ -571,7 +564,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect eventHubs.StorageAppRegistration.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
 
@@ -595,7 +588,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect eventHubs.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -624,7 +617,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect files.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // When LogAPI is null, only the configuration database connection string is
@@ -649,7 +642,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect files.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -678,7 +671,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect postgreSqlServers.ConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting postgreSqlServers.ConfigurationDatabaseConnectionString");
@@ -698,7 +691,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect postgreSqlServers.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // When LogAPI is null, no client secret is looked at for this entry.
@@ -722,7 +715,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect postgreSqlServers.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -750,7 +743,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect sqlServers.ConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting sqlServers.ConfigurationDatabaseConnectionString");
@@ -770,7 +763,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect sqlServers.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // When LogAPI is null, no client secret is looked at for this entry.
@@ -794,7 +787,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect sqlServers.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -824,7 +817,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect blobContainers.BlobStorageConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting blobContainers.ConfigurationDatabaseConnectionString");
@@ -844,7 +837,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect blobContainers.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // When AppRegistration is null, its secret is not looked at.
@@ -867,7 +860,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect blobContainers.AppRegistration.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
 
@@ -891,7 +884,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect blobContainers.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -919,7 +912,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect anypointMQs.Password");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // This ClientSecret sits on the entry itself. The one under LogAPI is
@@ -940,7 +933,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect anypointMQs.ClientSecret");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     _logger.LogTrace("Protecting anypointMQs.ConfigurationDatabaseConnectionString");
@@ -960,7 +953,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Failed to protect anypointMQs.ConfigurationDatabaseConnectionString");
-                        // Be a bit tolerant.
+                        throw;
                     }
 
                     // When LogAPI is null, only the three fields above are protected for this
@@ -985,7 +978,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Failed to protect anypointMQs.LogAPI.ClientSecret");
-                            // Be a bit tolerant.
+                            throw;
                         }
                     }
                 }
@@ -1219,8 +1212,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         // overloads return their argument unchanged.
         aiDiagnosticsSettingsModel = Protect(aiDiagnosticsSettingsModel);
         serilogSettingsModel = Protect(serilogSettingsModel);
-        // Target secrets are encrypted here. A field that failed to encrypt still goes into the
-        // JSON with the value it had.
+        // Target secrets are encrypted here. A field that fails to encrypt throws, so no JSON is
+        // made.
         agentSettingsModel = Protect(agentSettingsModel);
         relaySettings = Protect(relaySettings);
         allowedHostsSettingsModel = Protect(allowedHostsSettingsModel);
