@@ -190,8 +190,7 @@ namespace Gallerel.Libraries.SettingsProtection
         public AgentSettingsModel Protect(AgentSettingsModel agentSettingsModel)
         {
             // Only passwords and OAuth client secrets under Monitoring are encrypted. Each field
-            // has its own try, so one failure does not stop protection of the other fields or
-            // views.
+            // has its own try, and a failure is logged and rethrown, so nothing is saved.
             if (agentSettingsModel.Monitoring != null)
             {
                 if (agentSettingsModel.Monitoring.NonEventViews != null)
@@ -219,6 +218,7 @@ namespace Gallerel.Libraries.SettingsProtection
                             catch (Exception e)
                             {
                                 _logger.LogError(e, "Failed to protect nonEventViews.Impersonation.Password");
+                                throw;
                             }
                         }
 
@@ -243,6 +243,7 @@ namespace Gallerel.Libraries.SettingsProtection
                             catch (Exception e)
                             {
                                 _logger.LogError(e, "Failed to protect nonEventViews.OAuthSettings.ClientSecret");
+                                throw;
                             }
                         }
                     }
@@ -273,6 +274,7 @@ namespace Gallerel.Libraries.SettingsProtection
                             catch (Exception e)
                             {
                                 _logger.LogError(e, "Failed to protect ackNackViews.Impersonation.Password");
+                                throw;
                             }
                         }
 
@@ -295,6 +297,7 @@ namespace Gallerel.Libraries.SettingsProtection
                             catch (Exception e)
                             {
                                 _logger.LogError(e, "Failed to protect ackNackViews.OAuthSettings.ClientSecret");
+                                throw;
                             }
                         }
                     }
