@@ -41,8 +41,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
     }
 
     /// <summary>
-    /// Encrypts the AI service key. If the section itself is null, the failed access is caught and
-    /// logged, and null is returned.
+    /// Encrypts the AI service key. A null section or key is left as it is; a failure is logged and
+    /// rethrown.
     /// </summary>
     public AiDiagnosticsSettingsModel Protect(AiDiagnosticsSettingsModel aiDiagnosticsSettingsModel)
     {
@@ -119,8 +119,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
 
     /// <summary>
     /// Only the four credential fields on each web service request are encrypted. Every other agent
-    /// setting is written as given. Each field has its own try block, so one failure does not stop
-    /// the rest.
+    /// setting is written as given. Each field has its own try block, and a failure is logged and
+    /// rethrown, so nothing is saved.
     /// </summary>
     public Settings.AgentSettingsModel Protect(Settings.AgentSettingsModel agentSettingsModel)
     {
@@ -151,6 +151,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             LoggerExtensions.LogError(_logger, ex, "Failed to protect webServices.Request.Impersonation.Password");
+                            throw;
                         }
                     }
                     if (webServiceDefinition.Request.BasicAuthentication != null)
@@ -172,6 +173,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             LoggerExtensions.LogError(_logger, ex, "Failed to protect webServices.Request.BasicAuthentication.Password");
+                            throw;
                         }
                     }
                     if (webServiceDefinition.Request.OAuth2Authentication != null)
@@ -192,6 +194,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             LoggerExtensions.LogError(_logger, ex, "Failed to protect webServices.Request.OAuth2Authentication.ClientSecret");
+                            throw;
                         }
                     }
                     if (webServiceDefinition.Request.TokenUserNamePasswordAuthentication != null)
@@ -212,6 +215,7 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
                         catch (Exception ex)
                         {
                             LoggerExtensions.LogError(_logger, ex, "Failed to protect webServices.Request.TokenUserNamePasswordAuthentication.Password");
+                            throw;
                         }
                     }
 
@@ -382,8 +386,8 @@ public abstract class SaveProtectedSettingsToFileServiceBase : ISaveProtectedSet
         AllowedHostsSettingsModel? allowedHostsSettingsModel)
     {
         // Encryption happens inside Serialize before anything reaches PersistAsync. The text
-        // arrives with secrets already encrypted, apart from any whose encryption failed and was
-        // logged.
+        // arrives with secrets already encrypted; a failed encryption throws and nothing is
+        // written.
         var protectedSettings = Serialize(environmentSettingsModel, versionSettingsModel, secretManagementModel, aiDiagnosticsSettingsModel, serilogSettingsModel, connectionStringsSettingsModel, agentSettingsModel, relaySettings, allowedHostsSettingsModel);
 
         await PersistAsync(protectedSettings);
