@@ -75,12 +75,17 @@ public class ActiveMQMessagesHelper(ICacheService cacheService, MessageQueueHelp
         var messageStats = new List<ActiveMQQueueDetails>();
         // Receiving continues until no message arrives for two seconds, so every call takes at
         // least two seconds. Messages that are not ActiveMQMessage, or that lack a DestinationInfo
-        // payload, are skipped.
+        // payload, are skipped. The advisory of a removed queue takes that queue off the list.
         while (consumer.Receive(TimeSpan.FromMilliseconds(2000)) is { } message)
         {
             if (message is not ActiveMQMessage am) continue;
             if (am.DataStructure == null) continue;
             if (am.DataStructure is not DestinationInfo recordValue) continue;
+            if (recordValue.OperationType == DestinationInfo.REMOVE_OPERATION_TYPE)
+            {
+                messageStats.RemoveAll(q => q.Name == recordValue.Destination!.PhysicalName);
+                continue;
+            }
 
             // Name is the physical queue name used for matching. DestinationName is the
             // destination's string form, later passed to SessionUtil.GetDestination.
