@@ -58,8 +58,13 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ActiveMQ.Helpers
                         IMessage message;
                         while ((message = consumer.Receive(AdvisoryWait)) != null)
                         {
-                            if (message is ActiveMQMessage { DataStructure: DestinationInfo info } && !names.Contains(info.Destination.PhysicalName))
-                                names.Add(info.Destination.PhysicalName);
+                            if (message is ActiveMQMessage { DataStructure: DestinationInfo info })
+                            {
+                                if (info.OperationType == DestinationInfo.REMOVE_OPERATION_TYPE)
+                                    names.Remove(info.Destination.PhysicalName);
+                                else if (!names.Contains(info.Destination.PhysicalName))
+                                    names.Add(info.Destination.PhysicalName);
+                            }
                         }
                     }
 
