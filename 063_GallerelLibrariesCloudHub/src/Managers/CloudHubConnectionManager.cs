@@ -158,7 +158,8 @@ namespace Gallerel.Libraries.CloudHub.Managers
 					client.AddCustomHeadersWithDefaultJsonContentType(new Dictionary<string, string> { { "X-ANYPNT-ENV-ID", _environmentId }, { "X-ANYPNT-ORG-ID", _organizationId } });
 
 					// If no token is obtained, basic auth is used, except with connected apps,
-					// where a false result does not occur and a null token is sent as Bearer.
+					// where a failed request is rethrown and a reply without a token sends a null
+					// token as Bearer.
 					if (GetToken(out string access_token))
 					{
 						// Connected apps or Sign in - Oauth2 Token
@@ -280,7 +281,14 @@ namespace Gallerel.Libraries.CloudHub.Managers
 			}
 			catch(Exception ex)
 			{
+				// In connected-apps mode a failed request is rethrown, so the caller sees the cause.
 				Trace.WriteLine (ex.Message);
+				_log.Error("Failed to obtain CloudHub access token.", ex);
+
+				if (_useConnectedApps)
+				{
+					throw;
+				}
 			}
 
 			access_token = null;
