@@ -21,9 +21,6 @@ namespace Gallerel.Libraries.CloudHub.Managers;
 /// </summary>
 public class HybridConnectionManager
 {
-    /// <summary>
-    /// Declared but not used by the methods shown.
-    /// </summary>
     private static readonly ILog _log = LogManager.GetLogger("HybridConnectionManager - Lib");
 
     private readonly string _authId;
@@ -213,7 +210,7 @@ public class HybridConnectionManager
                 if (GetToken(out string token))
                 {
                     // With connected apps, GetToken can return true with a null token after a
-                    // failed sign-in, which sends "bearer " with no credential.
+                    // sign-in reply without a token, which sends "bearer " with no credential.
                     client.Headers[HttpRequestHeader.Authorization] = $"bearer {token}";
                 }
                 else
@@ -349,7 +346,14 @@ public class HybridConnectionManager
         }
         catch (Exception exception)
         {
+            // In connected-apps mode a failed request is rethrown, so the caller sees the cause.
             Trace.WriteLine(exception.Message);
+            _log.Error("Failed to obtain access token.", exception);
+
+            if (_useConnectedApps)
+            {
+                throw;
+            }
         }
 
         access_token = null;
