@@ -38,9 +38,9 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
     private static List<BizTalkTopologyEdgeDto> BuildComponentMessageTypeFlowConnectors(
         BizTalkTopologyGraphDto topology)
     {
-        // ToDictionary throws ArgumentException if two node ids differ only by case; this
-        // dictionary is used only to check that every endpoint of a synthesized edge exists.
-        var nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+        // Node ids that differ only in case collapse to their first node; this dictionary is
+        // used only to check that every endpoint of a synthesized edge exists.
+        var nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
         // Keyed by the target of each has-receive-location edge, with the edge's source as the
         // value; a second edge into the same target overwrites the first.
         var receivePortByLocation = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
