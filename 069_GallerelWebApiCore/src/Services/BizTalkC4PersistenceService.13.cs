@@ -402,9 +402,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             }
 
             var logAgentSourceId = ResolveLogAgentSourceId(topology);
-            // ToDictionary throws if two nodes share an id ignoring case, which ends the whole
-            // sync.
-            var nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+            // Node ids that differ only in case collapse to their first node.
+            var nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
 
             foreach (var edge in topology.Edges)
             {
