@@ -220,8 +220,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkC4PersistenceService
             }
 
             var logAgentSourceId = ResolveLogAgentSourceId(topology);
-            // ToDictionary throws if two nodes share an id differing only by case.
-            var nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+            // Node ids that differ only in case collapse to their first node.
+            var nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
             foreach (var edge in topology.Edges)
             {
                 var isInboundMessageType = string.Equals(edge.EdgeType, "inbound-message-type", StringComparison.OrdinalIgnoreCase);
