@@ -28,8 +28,8 @@ namespace Gallerel.WebAPICore.Services
             var receiveLocationMemberships = BuildEdgeLookup(topology.Edges, "has-receive-location");
             var receivePipelineMemberships = BuildEdgeLookup(topology.Edges, "uses-receive-pipeline");
             var sendPipelineMemberships = BuildEdgeLookup(topology.Edges, "uses-send-pipeline");
-            // ToDictionary throws if two topology nodes share an id that differs only in case.
-            var nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+            // Node ids that differ only in case collapse to their first node.
+            var nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
 
             // These seeded positions are filled by SeedContainerOutsideBoundaryPositions but not
             // read later in this method.
@@ -187,7 +187,7 @@ namespace Gallerel.WebAPICore.Services
             // level. Their endpoints are resolved through nodeIdMap, which holds only nodes
             // rendered above.
             await CreateConnectorsFromEdgesAsync(diagramId, topology.Edges.Where(edge => ShouldPersistEdge(edge, C4DiagramType.Container)), nodeIdMap,
-                topology.Nodes.ToDictionary(n => n.Id, StringComparer.OrdinalIgnoreCase), generateGallerelRepositoryArtifacts);
+                topology.Nodes.GroupBy(n => n.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase), generateGallerelRepositoryArtifacts);
 
             return nodeIdMap;
 
