@@ -42,8 +42,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkC4PersistenceService
         var landscapeDiagram = diagrams.FirstOrDefault(diagram => diagram.DiagramType == C4DiagramType.Landscape);
         foreach (var (subjectKey, topology) in topologiesBySubject.OrderBy(pair => pair.Key, StringComparer.OrdinalIgnoreCase))
         {
-            // ToDictionary throws if two nodes share an id that differs only by case.
-            var nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+            // Node ids that differ only in case collapse to their first node.
+            var nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
             var contextAnchorNodeId = topology.Nodes
                 .Where(node => string.Equals(node.NodeType, "Application", StringComparison.OrdinalIgnoreCase))
                 .Select(node => node.Id)
