@@ -367,7 +367,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkC4PersistenceService
 
         foreach (var topology in topologyGraphs)
         {
-            var nodeById = topology.Nodes.ToDictionary(node => node.Id, StringComparer.OrdinalIgnoreCase);
+            var nodeById = topology.Nodes.GroupBy(node => node.Id, StringComparer.OrdinalIgnoreCase).ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
             foreach (var edge in BuildComponentConnectorEdges(topology))
             {
                 // Edges whose source or target id is not a node of the same topology are skipped,
