@@ -249,7 +249,7 @@ public partial class ServiceBusHelpers
                 // The scheduled time may lie in the future, so Overtime can come from a negative
                 // span.
                 item.DateTime = serviceBusMessage.ScheduledTimeUtc.DateTime;
-                item.Overtime = (utcNow.Subtract(serviceBusMessage.ScheduledTimeUtc.DateTime).Floor(1)).ToReadableString(1);
+                item.Overtime = (utcNow.Subtract(serviceBusMessage.ScheduledTimeUtc.UtcDateTime).Floor(1)).ToReadableString(1);
                 // Scheduled messages are cancelled, not deleted, so the row offers Cancel instead
                 // of Delete.
                 item.ActionDelete = false;
