@@ -319,6 +319,8 @@ public partial class ServiceBusHelper : IServiceBusHelper
             listMessagesViewModel.Pagination.Page = pageNumber;
         }
 
+        this.CreateListQueueMessageRowViewWithFiledDetailsHelp(timeLimit, listMessagesViewModel, messages, DateTimeOffset.UtcNow);
+
         // Counts come from separate admin calls made after the peek, so they can differ from the
         // messages just listed if the entity changes in between.
         var messageCountInfo = this.GetMessageCountInfoFromEntity(sbOption, namespaceName, entityName, topicSubscriptionName);
