@@ -117,7 +117,7 @@ public partial class ResourcesController : ControllerBase
             {
                 logOperation = $"The executed action '{data.Name}' failed for Resource '{resource.Name}' (ID: {resource.ResourceId}). Monitoring Agent '{monitorAgent.Name}' (ID: {monitorAgent.MonitorAgentId}) is off-line. Start to enable the use of Remote Actions!";
 
-                _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Succeded, logAuditLevel: LogAuditLevel.Warning));
+                _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Warning));
 
                 var errorResultCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status400BadRequest, $"Monitoring Agent '{monitorAgent.Name}' is not available, Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!");
 
@@ -272,7 +272,7 @@ public partial class ResourcesController : ControllerBase
                     string errorMessage = $"Unable to execute action: '{data.Name}', Resource: '{resource.Name}', ResourceId: {resource.ResourceId}, MonitorViewId: {monitorViewId}.";
                     var responseString = response is not null ? JsonConvert.SerializeObject(response) : "null";
 
-                    _logger.LogError(LogHelper.CleanString(errorMessage + ", Response: " + responseString), ex);
+                    _logger.LogError(ex, LogHelper.CleanString(errorMessage + ", Response: " + responseString));
                      
                     _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation + errorMessage, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
 
@@ -319,7 +319,7 @@ public partial class ResourcesController : ControllerBase
         {
             string logOperation = $"Unable to execute action: '{data?.Name}', ResourceId {id}, MonitorViewId: {monitorViewId}.";
 
-            _logger.LogError(LogHelper.CleanString(logOperation), ex);
+            _logger.LogError(ex, LogHelper.CleanString(logOperation));
 
             _auditManager.Save(logAuditHelper.CreateLog(logOperation: logOperation, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Error));
 
