@@ -417,11 +417,11 @@ namespace Gallerel.WebAPICore.ApiControllers
                     }
                     else
                     {
-                        // An offline agent is recorded as Completed at Warning level, which closes
-                        // the earlier Executing entry, and the client receives 400 asking for the
-                        // agent to be started.
+                        // An offline agent is recorded as Failed at Warning level, which closes the
+                        // earlier Executing entry, and the client receives 400 asking for the agent
+                        // to be started.
                         var message2 = $"The executed action '{actionName}' failed for Resource '{resource.Name}' with ResourceId {resource.ResourceId}, the Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!";
-                        _auditManager.Save(logAuditHelper.CreateLog(logOperation: message2, logAuditStatus: LogAuditStatus.Completed, logAuditLevel: LogAuditLevel.Warning));
+                        _auditManager.Save(logAuditHelper.CreateLog(logOperation: message2, logAuditStatus: LogAuditStatus.Failed, logAuditLevel: LogAuditLevel.Warning));
 
                         var errorCollection = ApiCollectionHelper.GetApiCollection(StatusCodes.Status400BadRequest, $"Monitoring Agent '{monitorAgent.Name}' is not available. Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!");
                         return BadRequest(errorCollection);
