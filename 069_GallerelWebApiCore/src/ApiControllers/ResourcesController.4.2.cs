@@ -269,9 +269,8 @@ public partial class ResourcesController : ControllerBase
             {
                 // return Bad Request
                 logOperation = $"The executed action '{data.Name}' failed for Resource '{resource.Name}' (ID: {resource.ResourceId.Value}). Monitoring Agent '{monitorAgent.Name}' (ID: {monitorAgent.MonitorAgentId}) is off-line. Start to enable the use of Remote Actions!";
-                // The offline case is audited as Completed at Warning level, which differs from
-                // ExecuteAction, where the same case is audited as Failed.
-                this._auditManager.Save(logAuditHelper.CreateLog(logOperation, LogAuditStatus.Completed, LogAuditLevel.Warning));
+                // The offline case is audited as Failed at Warning level, as in ExecuteAction.
+                this._auditManager.Save(logAuditHelper.CreateLog(logOperation, LogAuditStatus.Failed, LogAuditLevel.Warning));
 
                 var responseModel = ApiCollectionHelper.GetApiCollection(400, $"Monitoring Agent '{monitorAgent.Name}' is not available, Monitoring Agent '{monitorAgent.Name}' is off-line. Start to enable the use of Remote Actions!");
                 return this.BadRequest(responseModel);
