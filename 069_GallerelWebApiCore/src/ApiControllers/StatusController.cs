@@ -471,7 +471,7 @@ public class StatusController : ControllerBase
                     var dataSrc = (serverName == ".") ? IMDatabase.GetServerName(connectionString) : serverName;
 
                     database.IsAlive = false;
-                    this._logger.LogError("Failed to get database information about configuration database '" + dataSrc + "'", ex);
+                    this._logger.LogError(ex, "Failed to get database information about configuration database '" + dataSrc + "'");
 
                     // The replacement information marks the entry as a database of unknown version
                     // and records the exception message under "Failed to get information". The
@@ -520,7 +520,7 @@ public class StatusController : ControllerBase
                 }
                 catch (Exception ex)
                 {
-                    this._logger.LogError("There is a problem to get Information about the Log Database: " + ai.Artifact.Uri, ex);
+                    this._logger.LogError(ex, "There is a problem to get Information about the Log Database: " + ai.Artifact.Uri);
 
                     ai.IsAlive = false;
                 }
@@ -569,7 +569,7 @@ public class StatusController : ControllerBase
                 {
                     // Any failure, including a timeout, marks the service not alive, and it is
                     // still listed.
-                    this._logger.LogError($"There is a problem to get Information about the Artifact Name: {ai.Artifact.Name}, URI: '{ai.Artifact.Uri}'", ex);
+                    this._logger.LogError(ex, $"There is a problem to get Information about the Artifact Name: {ai.Artifact.Name}, URI: '{ai.Artifact.Uri}'");
                     ai.IsAlive = false;
                 }
 
@@ -1278,7 +1278,7 @@ public class StatusController : ControllerBase
         {
             var logText = "Logging Service failed to fetch the service status. Unknown error: " + ex.Message;
 
-            this._logger.LogError(logText, ex);
+            this._logger.LogError(ex, logText);
 
             return Task.Run(() =>
             {
@@ -1311,7 +1311,7 @@ public class StatusController : ControllerBase
         {
             var logText = "Monitoring Service failed to fetch the service status, unknown error: " + ex.Message;
 
-            this._logger.LogError(logText, ex);
+            this._logger.LogError(ex, logText);
 
             return Task.Run(() =>
             {
