@@ -319,7 +319,7 @@ public class StatusController : ControllerBase
                 var connectionArtifact = serverName == "." ? serverName = IMDatabase.GetServerName(gallerelConfigDatabaseConnectionString) : serverName;
 
                 configDatabaseArtifactInformation.IsAlive = false;
-                _logger.LogError("Failed to get database information about configuration database '" + connectionArtifact + "'", ex);
+                _logger.LogError(ex, "Failed to get database information about configuration database '" + connectionArtifact + "'");
 
                 configDatabaseArtifactInformation.Information = new Information {
                     Errors = new Dictionary<string, string>(),
@@ -357,7 +357,7 @@ public class StatusController : ControllerBase
                     }
                 }
                 catch (Exception ex) {
-                    _logger.LogError("There is a problem to get Information about the Log Database: " + logDatabaseArtifactInformation.Artifact.Uri, ex);
+                    _logger.LogError(ex, "There is a problem to get Information about the Log Database: " + logDatabaseArtifactInformation.Artifact.Uri);
                     logDatabaseArtifactInformation.IsAlive = false;
                 }
 
@@ -388,7 +388,7 @@ public class StatusController : ControllerBase
 
                 }
                 catch (Exception ex) {
-                    _logger.LogError($"There is a problem to get Information about the Artifact Name: {apiArtifactInformation.Artifact.Name}, URI: '{apiArtifactInformation.Artifact.Uri}'", ex);
+                    _logger.LogError(ex, $"There is a problem to get Information about the Artifact Name: {apiArtifactInformation.Artifact.Name}, URI: '{apiArtifactInformation.Artifact.Uri}'");
                     apiArtifactInformation.IsAlive = false;
                 }
 
@@ -984,7 +984,7 @@ public class StatusController : ControllerBase
         catch (Exception ex) {
             var logText = "Logging Service failed to fetch the service status. Unknown error: " + ex.Message;
 
-            _logger.LogError(logText, ex);
+            _logger.LogError(ex, logText);
 
             // Failures in reading the artifact config are turned into an Unavailable part instead
             // of a faulted task. This keeps the fixed-slot module structure and avoids caching an
@@ -1010,7 +1010,7 @@ public class StatusController : ControllerBase
         catch (Exception ex) {
             var logText = "Monitoring Service failed to fetch the service status, unknown error: " + ex.Message;
 
-            _logger.LogError(logText, ex);
+            _logger.LogError(ex, logText);
 
             return Task.Run(() =>
                 new PartStatus {
