@@ -1539,7 +1539,7 @@ namespace Gallerel.WebApiCore.ApiControllers
             }
             catch (Exception ex)
             {
-                this._logger.LogError("Is Alive Failed", ex);
+                this._logger.LogError(ex, "Is Alive Failed");
                 return false;
             }
         }
