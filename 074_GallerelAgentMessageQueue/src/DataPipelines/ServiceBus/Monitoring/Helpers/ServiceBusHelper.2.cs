@@ -437,7 +437,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
             {
                 // The method is synchronous, so disposal is awaited by blocking. It runs in
                 // finally so the receiver is closed even when reading the messages throws.
-                serviceBusReceiver.DisposeAsync().GetAwaiter().GetResult();
+                this.DisposeReceiverAsync(serviceBusReceiver).GetAwaiter().GetResult();
             }
         }
     }
