@@ -498,7 +498,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
         {
             if (receiver is not null)
             {
-                await receiver.DisposeAsync();
+                await this.DisposeReceiverAsync(receiver);
             }
         }
 
