@@ -105,7 +105,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
                 finally
                 {
                     if (messageReceiver != null)
-                        messageReceiver.DisposeAsync().GetAwaiter().GetResult();
+                        DisposeReceiverAsync(messageReceiver).GetAwaiter().GetResult();
                 }
 
                 message += removedCount > 0
@@ -396,7 +396,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
             finally
             {
                 if (messageReceiver != null)
-                    messageReceiver.DisposeAsync().GetAwaiter().GetResult();
+                    DisposeReceiverAsync(messageReceiver).GetAwaiter().GetResult();
             }
         }
 
@@ -436,7 +436,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
                 finally
                 {
                     if (messageReceiver != null)
-                        messageReceiver.DisposeAsync().GetAwaiter().GetResult();
+                        DisposeReceiverAsync(messageReceiver).GetAwaiter().GetResult();
                 }
             }
         }
