@@ -260,7 +260,7 @@ public partial class ServiceBusHelper : IServiceBusHelper
             if (receiver != null)
             {
                 // The receiver is disposed even when receiving, sending or abandoning throws.
-                await receiver.DisposeAsync();
+                await this.DisposeReceiverAsync(receiver);
             }
         }
     }
