@@ -19,12 +19,18 @@ public class WidgetController : ControllerBase
 
     public WidgetController(IHttpClientFactory httpClientFactory) => _httpClientFactory = httpClientFactory;
 
-    private static async Task<bool> IsPublicHostAsync(string host)
+    private static async Task<bool> IsPublicUrlAsync(string url)
     {
+        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
+            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+        {
+            return false;
+        }
+
         IPAddress[] addresses;
         try
         {
-            addresses = await Dns.GetHostAddressesAsync(host);
+            addresses = await Dns.GetHostAddressesAsync(uri.DnsSafeHost);
         }
         catch (Exception ex) when (ex is SocketException || ex is ArgumentException)
         {
@@ -69,9 +75,7 @@ public class WidgetController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<IActionResult> ExternalApiGet(string url)
     {
-        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
-            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
-            || !await IsPublicHostAsync(uri.DnsSafeHost))
+        if (!await IsPublicUrlAsync(url))
         {
             return BadRequest();
         }
@@ -93,9 +97,7 @@ public class WidgetController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<ActionResult> ExternalApiPost([FromBody] string body, string url)
     {
-        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
-            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
-            || !await IsPublicHostAsync(uri.DnsSafeHost))
+        if (!await IsPublicUrlAsync(url))
         {
             return BadRequest();
         }
@@ -117,9 +119,7 @@ public class WidgetController : ControllerBase
     [Authorize(Policy = "Authenticated")]
     public async Task<ActionResult> ExternalApiPut([FromBody] string body, string url)
     {
-        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
-            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
-            || !await IsPublicHostAsync(uri.DnsSafeHost))
+        if (!await IsPublicUrlAsync(url))
         {
             return BadRequest();
         }
