@@ -62,8 +62,9 @@ namespace Gallerel.Classic.Tests.WebServices
 
             using (var agent = new Agent(services))
             {
-                var resources = agent.WaitForResources(r => (int)r["wrong status"]["StatusCode"] == 2 && (int)r["wrong body"]["StatusCode"] == 2
-                    && (int)r["timeout"]["ErrorCode"] == -2 && (string)r["retrying"]["LogText"] == "Retrying" && (int)r["no server"]["ErrorCode"] == -1);
+                // A poll that times out also rates 2, so the wait is for each rating's own text.
+                var resources = agent.WaitForResources(r => (int)r["ok"]["StatusCode"] == 0 && ((string)r["wrong status"]["LogText"]).StartsWith("Last response")
+                    && ((string)r["wrong body"]["LogText"]).StartsWith("Response body") && (int)r["timeout"]["ErrorCode"] == -2 && (string)r["retrying"]["LogText"] == "Retrying" && (int)r["no server"]["ErrorCode"] == -1);
 
                 Assert.Equal((0, ""), ((int)resources["ok"]["StatusCode"], (string)resources["ok"]["LogText"]));
                 Assert.Equal("Last response HTTP status code: 'NotFound (404)', expected: 'OK (200)'.", (string)resources["wrong status"]["LogText"]);
@@ -183,7 +184,8 @@ namespace Gallerel.Classic.Tests.WebServices
                     try { context = _listener.GetContext(); }
                     catch { return; }
 
-                    ThreadPool.QueueUserWorkItem(_ =>
+                    // A thread per request, so that /slow holds up no other answer.
+                    new Thread(() =>
                     {
                         var path = context.Request.Url.AbsolutePath;
                         if (path == "/slow")
@@ -199,7 +201,7 @@ namespace Gallerel.Classic.Tests.WebServices
                         {
                             // The agent gave up on the request.
                         }
-                    });
+                    }) { IsBackground = true }.Start();
                 }
             }
 
