@@ -596,16 +596,8 @@ public sealed class EmailAlarm : AlarmPluginDistribution
             var migratedSettings = EarlierNonSetVersions(settings);
 
             if (migratedSettings != settings)
-            {
-                settings = migratedSettings;
-                var migrated = JToken.Parse(settings);
-                settingsModel.MailTo = migrated["MailTo"].ToObject<List<MailTo>>();
-                settingsModel.SendOnOK = (bool)migrated["SendOnOK"];
-                settingsModel.SendOnWarning = (bool)migrated["SendOnWarning"];
-                settingsModel.SendOnError = (bool)migrated["SendOnError"];
-                settingsModel.SendOnUnavailable = (bool)migrated["SendOnUnavailable"];
-                settingsModel.SendOnSourceError = (bool)migrated["SendOnSourceError"];
-            }
+                settingsModel = LoadEmailSettings(migratedSettings);
+            settings = migratedSettings;
 
             settingsModel.Version = "1";
 
@@ -686,8 +678,8 @@ public sealed class EmailAlarm : AlarmPluginDistribution
         {
             var changedSomething = false;
 
-            // The model loaded here is only used to build the interim string. UpdateSettings keeps
-            // its own model and copies MailTo and the send-on flags from this result.
+            // The model loaded here is only used to build the interim string. UpdateSettings reads
+            // its own model again from this result.
             var settingsModel = LoadEmailSettings(settings);
 
             var jsonDoc = JToken.Parse(settings);

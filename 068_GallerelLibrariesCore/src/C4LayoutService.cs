@@ -424,7 +424,7 @@ public class C4LayoutService : IC4LayoutService
         }
     }
 
-    private static int GetBoundaryDepth(
+    public static int GetBoundaryDepth(
         C4DiagramBoundaryModel boundary,
         IReadOnlyDictionary<int, C4DiagramBoundaryModel> boundariesById)
     {

@@ -114,8 +114,9 @@ public static class TransportContractCompletion
             return new TransportContractCompletionPlan(TransportContractCompletionAction.AlreadyComplete, null);
         }
 
-        // The stored contract with the same name.
-        TransportContract? existing = contracts.FirstOrDefault(contract => contract.TransportContractId.HasValue && SameName(contract.Name, name.Length > 256 ? name[..256] : name));
+        // The stored contract with the same name. A name may hold at most 256 characters.
+        string storedName = name.Length > 256 ? name[..256] : name;
+        TransportContract? existing = contracts.FirstOrDefault(contract => contract.TransportContractId.HasValue && SameName(contract.Name, storedName));
 
         // Only what is missing is added.
         if (existing != null)
@@ -151,10 +152,9 @@ public static class TransportContractCompletion
             });
         }
 
-        // A name may hold at most 256 characters.
         return new TransportContractCompletionPlan(TransportContractCompletionAction.Created, new TransportContract
         {
-            Name = name.Length > 256 ? name[..256] : name,
+            Name = storedName,
             Description = description,
             Service = new Service { ServiceId = serviceId },
             MessageTypes = [new MessageType { MessageTypeId = messageTypeId }],

@@ -760,7 +760,7 @@ public class ArticlesController : ControllerBase
 
 			this._articleManager.Restore(new Article { ArticleId = id }, correlationId);
 
-			var apiResult = ApiCollectionHelper.GetOkApiCollection(HttpContext, "Restored");
+			var apiResult = ApiCollectionHelper.GetOkApiCollection(HttpContext, ActionStatus.Restored.ToString());
 
 			return Ok(apiResult);
 		}

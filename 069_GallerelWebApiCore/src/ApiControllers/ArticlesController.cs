@@ -947,7 +947,7 @@ public class ArticlesController : ControllerBase
                 return NotFound(ArticleNotFound(id));
             }
 
-            var payload = Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetOkApiCollection(HttpContext, "Restored");
+            var payload = Gallerel.Libraries.AspNetCore.Helpers.ApiCollectionHelper.GetOkApiCollection(HttpContext, ActionStatus.Restored.ToString());
             return Ok(payload);
         }
         catch (Exception ex)

@@ -234,19 +234,8 @@ public partial class C4DiagramsController : ControllerBase
                 var boundaryIdMap = new Dictionary<int, int>();
                 // Boundaries are written parents first, so each parent's new ID is in the map
                 // before any of its children is inserted.
-                var boundaryParents = source.Boundaries.ToDictionary(b => b.C4DiagramBoundaryId, b => b.ParentC4DiagramBoundaryId);
-                int BoundaryDepth(int? parentId)
-                {
-                    var depth = 0;
-                    var seen = new HashSet<int>();
-                    while (parentId.HasValue && seen.Add(parentId.Value) && boundaryParents.TryGetValue(parentId.Value, out var next))
-                    {
-                        depth++;
-                        parentId = next;
-                    }
-                    return depth;
-                }
-                foreach (var boundary in source.Boundaries.OrderBy(b => BoundaryDepth(b.ParentC4DiagramBoundaryId)))
+                var boundariesById = source.Boundaries.ToDictionary(b => b.C4DiagramBoundaryId);
+                foreach (var boundary in source.Boundaries.OrderBy(b => C4LayoutService.GetBoundaryDepth(b, boundariesById)))
                 {
                     var oldBoundaryId = boundary.C4DiagramBoundaryId;
                     // ParentC4DiagramBoundaryId starts as the source's value and is replaced just

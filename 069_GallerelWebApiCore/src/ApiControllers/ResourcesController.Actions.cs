@@ -48,33 +48,11 @@ public partial class ResourcesController
                 return NotFound(apiCollectionErrorMessage);
             }
 
-            // Check if user has permission to view a monitor view the Resource is on
-            if (_userService.CurrentUserIsAdministrator() == false)
+            // A resource on no Monitor View that grants ViewMetrics to the user is refused.
+            if (_monitorViewService.FirstResourceWithoutViewMetrics(new List<int> { id }) is not null)
             {
-                var hasPermission = false;
-
-                foreach (var (_, monitorViewIds) in _monitorViewManager.GetMonitorViewIdsByResources(new List<int> { id }))
-                {
-                    foreach (var monitorViewId in monitorViewIds)
-                    {
-                        var monitorView = new Libraries.Model.Config.MonitorView
-                        {
-                            MonitorViewId = monitorViewId,
-                            UserPermissions = _monitorViewService.GetUserPermissionsForMonitorView(monitorViewId),
-                        };
-
-                        if (monitorView.IsPermitted(Libraries.Model.Config.Permissions.PermissionObjectTypes.MonitorViewView))
-                        {
-                            hasPermission = true;
-                            break;
-                        }
-                    }
-                }
-
-                if (!hasPermission)
-                {
-                    return Unauthorized($"You do not have permission to view the Resource ID '{id}' on any Monitor View.");
-                }
+                var notAllowed = ApiCollectionHelper.GetApiCollection(403, $"You are not allowed to view Metrics for this Resource");
+                return StatusCode(403, notAllowed);
             }
 
             var monitorAgent = _monitorAgentManager.GetById(resource.MonitorAgent.MonitorAgentId.Value, true);

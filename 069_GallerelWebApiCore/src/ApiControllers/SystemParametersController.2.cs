@@ -386,13 +386,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                             throw new Exception($"String is not allowed. Value for system parameter '{systemParameter.Key}' must be a positive integer");
                         }
 
-                        // The retention days (DaysToKeep...) may be 0, as in SystemParameterIntegerRules;
-                        // every other value here must be at least 1.
-                        var minimum = systemParameter.Key.StartsWith("DaysToKeep") ? 0 : 1;
-                        if (intValue < minimum)
-                        {
-                            throw new Exception($"Value for system parameter '{systemParameter.Key}' must be {minimum} or higher");
-                        }
+                        SystemParameterIntegerRules.EnsureWithinBounds(systemParameter.Key, intValue);
 
                         break;
                     }

@@ -1868,7 +1868,7 @@ public class ActionsController(
             return Task.FromResult<object>(viewmodel);
         }
 
-        return Task.FromResult<object>((object?)serviceBusOptionAndManagers?.Error ?? new { Error = "Could not locate ServiceBus option" });
+        return Task.FromResult<object>((object?)serviceBusOptionAndManagers?.Error ?? new { Message = "Could not locate ServiceBus option" });
     }
 
     protected override Task<object> GetAzureSubscriptionDetailsViewModelAsync(string resourceName, string applicationName)

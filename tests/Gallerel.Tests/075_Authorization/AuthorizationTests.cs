@@ -52,7 +52,7 @@ public class AuthorizationTests
 {
     private static readonly RSA IdpKey = RSA.Create(2048);
 
-    private static async Task<WebApplication> StartAsync(WebApplicationBuilder builder, Action<WebApplication> map)
+    internal static async Task<WebApplication> StartAsync(WebApplicationBuilder builder, Action<WebApplication> map)
     {
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         var app = builder.Build();

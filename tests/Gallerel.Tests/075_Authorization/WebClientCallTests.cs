@@ -4,7 +4,6 @@ using System.Security.Claims;
 using System.Text;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -18,20 +17,11 @@ namespace Gallerel.Tests.Authorization;
 // The Web Client's calls to the Web API: the bearer token it sends and the files it downloads.
 public class WebClientCallTests
 {
-    private static async Task<WebApplication> StartAsync(WebApplicationBuilder builder, Action<WebApplication> map)
-    {
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        var app = builder.Build();
-        map(app);
-        await app.StartAsync();
-        return app;
-    }
-
     [Fact]
     public async Task An_expired_access_token_is_refreshed_when_the_provider_answers_without_an_id_token()
     {
         // The identity provider answers the refresh-token grant without an id_token; /echo stands for the Web API.
-        await using var idp = await StartAsync(WebApplication.CreateBuilder(), app =>
+        await using var idp = await AuthorizationTests.StartAsync(WebApplication.CreateBuilder(), app =>
         {
             app.MapGet("/.well-known/openid-configuration", (HttpContext c) => Results.Json(new { issuer = $"http://{c.Request.Host}", token_endpoint = $"http://{c.Request.Host}/token" }));
             app.MapPost("/token", () => Results.Json(new { access_token = "access-2", expires_in = 3600, refresh_token = "refresh-2" }));
@@ -49,7 +39,7 @@ public class WebClientCallTests
         builder.Services.AddHttpContextAccessor().AddTransient<BearerTokenHandler>();
         builder.Services.AddHttpClient("api", c => c.BaseAddress = new Uri(idpUrl)).AddHttpMessageHandler<BearerTokenHandler>();
         builder.Services.AddAuthentication("Cookies").AddCookie("Cookies");
-        await using var web = await StartAsync(builder, app =>
+        await using var web = await AuthorizationTests.StartAsync(builder, app =>
         {
             // A signed-in user whose access token expired a minute ago.
             app.MapGet("/signin", (HttpContext c) =>
@@ -74,7 +64,7 @@ public class WebClientCallTests
     [Fact]
     public async Task A_download_keeps_the_file_name_the_web_api_gives_it()
     {
-        await using var api = await StartAsync(WebApplication.CreateBuilder(), app =>
+        await using var api = await AuthorizationTests.StartAsync(WebApplication.CreateBuilder(), app =>
             app.MapGet("/body", () => Results.File(Encoding.UTF8.GetBytes("<order/>"), "text/xml", "order.xml")));
         var services = new ServiceCollection().AddLogging();
         services.AddHttpClient(HttpClientNames.WebApiClient, c => c.BaseAddress = new Uri(api.Urls.First()));

@@ -1,3 +1,4 @@
+using Gallerel.Libraries.AspNetCore.Services;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authentication.Negotiate;
 using Microsoft.AspNetCore.Builder;
@@ -28,7 +29,7 @@ public static class WebApiAuthConfiguration
         else
         {
             // HTTPS unless Authentication:RequireHttpsMetadata is set to false for a plain-http provider.
-            var requireHttpsMetadata = builder.Configuration.GetValue("Authentication:RequireHttpsMetadata", true);
+            var requireHttpsMetadata = builder.Configuration.GetValue(ClientCredentialsAccessTokenProvider.RequireHttpsMetadataKey, true);
             var documentRetriever = new HttpDocumentRetriever { RequireHttps = requireHttpsMetadata };
             var openidConfiguration = OpenIdConnectConfigurationRetriever.GetAsync(wellKnownDocument, documentRetriever, CancellationToken.None).GetAwaiter().GetResult();
 

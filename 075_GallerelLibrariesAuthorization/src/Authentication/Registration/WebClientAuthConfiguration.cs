@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Authentication.OpenIdConnect;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
+using Gallerel.Libraries.AspNetCore.Services;
 using Microsoft.IdentityModel.Protocols;
 using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using Microsoft.IdentityModel.Tokens;
@@ -30,7 +30,9 @@ public static class WebClientAuthConfiguration
             var clientId = builder.Configuration.GetValue<string>("Authentication:ClientId");
             var clientSecret = builder.Configuration.GetValue<string>("Authentication:ClientSecret");
 
-            var documentRetriever = new HttpDocumentRetriever { RequireHttps = !builder.Environment.IsDevelopment() };
+            // HTTPS unless Authentication:RequireHttpsMetadata is set to false for a plain-http provider.
+            var requireHttpsMetadata = builder.Configuration.GetValue(ClientCredentialsAccessTokenProvider.RequireHttpsMetadataKey, true);
+            var documentRetriever = new HttpDocumentRetriever { RequireHttps = requireHttpsMetadata };
             var openidConfiguration = OpenIdConnectConfigurationRetriever.GetAsync(wellKnownDocument, documentRetriever, CancellationToken.None).GetAwaiter().GetResult();
 
             services.AddAuthentication(options =>
@@ -68,8 +70,7 @@ public static class WebClientAuthConfiguration
                     //  it's available in the pipeline.
                     options.SaveTokens = true;
 
-                    // for dev purposes, defaults to https
-                    options.RequireHttpsMetadata = !builder.Environment.IsDevelopment();
+                    options.RequireHttpsMetadata = requireHttpsMetadata;
 
                     options.TokenValidationParameters = new TokenValidationParameters
                     {

@@ -153,15 +153,9 @@ public class SystemParameterSecretRotationService : IDataRotationService
                 ]
         };
 
-        if (currentSystemParameters == null)
-        {
-            _logger.LogDebug("No ResendWebhookSettings found or no webhooks configured. No rotation needed.");
-            return;
-        }
+        var resendWebhookSettings = currentSystemParameters == null ? null : JsonConvert.DeserializeObject<ResendWebhookSettings>(currentSystemParameters.Value, deserializerSettings);
 
-        var resendWebhookSettings = JsonConvert.DeserializeObject<ResendWebhookSettings>(currentSystemParameters!.Value, deserializerSettings);
-
-        // A missing webhook list ends the run after the AI key has already been handled.
+        // A missing parameter or webhook list ends the run after the AI key has already been handled.
         if (resendWebhookSettings == null || resendWebhookSettings.Webhooks == null)
         {
             _logger.LogDebug("No ResendWebhookSettings found or no webhooks configured. No rotation needed.");
