@@ -557,7 +557,7 @@ public class ConfigurationController : ControllerBase
     /// <param name="agentSettings">The agent settings to process.</param>
     private static void GenerateGuids(SettingsRoot agentSettings)
     {
-        foreach (var ws in agentSettings.Settings.Monitoring.WebServices)
+        foreach (var ws in agentSettings.Settings.Monitoring.WebServices ?? [])
         {
             // Guid.Empty marks a web service that has not been given an ID yet.
             if (ws.ConfigurationId == Guid.Empty)
