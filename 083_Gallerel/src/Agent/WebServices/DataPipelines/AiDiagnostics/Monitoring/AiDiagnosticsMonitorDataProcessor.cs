@@ -55,7 +55,7 @@ namespace Gallerel.Agent.WebServices.DataPipelines.AiDiagnostics.Monitoring
                 return Task.CompletedTask;
             }
 
-            // The message must carry AIDiagnosticsType. Any status other than Critical or Warning,
+            // The message must carry AIDiagnosticsType. Any status other than Critical, Error or Warning,
             // including Unavailable, gets the success text while keeping its own StatusCode.
             Resource resource = this.GetResource(message);
 
@@ -81,7 +81,7 @@ namespace Gallerel.Agent.WebServices.DataPipelines.AiDiagnostics.Monitoring
             StatusCode = message.AIDiagnosticsType!.StatusCode,
             LogText = message.AIDiagnosticsType!.StatusCode switch
             {
-                ResourceStatusCodeDto.Critical => "AI detected errors in the system logs. Click Details to view analysis and recommended actions.",
+                ResourceStatusCodeDto.Critical or ResourceStatusCodeDto.Error => "AI detected errors in the system logs. Click Details to view analysis and recommended actions.",
                 ResourceStatusCodeDto.Warning => "AI detected warnings in the system logs. Click Details to view analysis and recommended actions.",
                 _ => "AI analysis completed successfully. No critical issues detected."
             }
