@@ -176,9 +176,6 @@ public class WebServicesMonitorDataCollector : IDataCollector<MonitorUnionType, 
 
         try
         {
-            // Clear all statistics from previous runs
-            ClearAllStatistics();
-
             // Get all active web services enabled for monitoring
             var activeWebServices = _monitoringConfig.WebServices
                 .Where(ws => ws.Enabled).ToList();
@@ -553,8 +550,6 @@ public class WebServicesMonitorDataCollector : IDataCollector<MonitorUnionType, 
     public void ResetLastProcessedTimeForConfiguration(Guid Id)
     {
         _lastRun[Id] = DateTime.MinValue;
-
-        ClearAllStatistics();
     }
 
     private void ClearAllStatistics()
