@@ -48,15 +48,15 @@ namespace Gallerel.Agent.WebServices.Helpers
 
         public static Resource ValidateResponseTime(WebServiceConfiguration webService, long warningAverageResponseTime, long errorAverageResponseTime, long warningSamplesCount, long errorSamplesCount)
         {
-            // Only one result is returned and the warning branch is tested first. The sample count
+            // Only one result is returned and the error branch is tested first. The sample count
             // must be strictly greater than the configured count.
-            if (webService.Response.WarningTimeEnabled && warningSamplesCount > webService.Response.WarningSamplesCount && warningAverageResponseTime > webService.Response.WarningTime)
-            {
-                return new Resource { Name = string.Empty, StatusCode = ResourceStatusCodeDto.Warning, LogText = $"The Response time is above the Warning threshold of {webService.Response.WarningTime} ms" };
-            }
-            else if (webService.Response.ErrorTimeEnabled && errorSamplesCount > webService.Response.ErrorSamplesCount && errorAverageResponseTime > webService.Response.ErrorTime)
+            if (webService.Response.ErrorTimeEnabled && errorSamplesCount > webService.Response.ErrorSamplesCount && errorAverageResponseTime > webService.Response.ErrorTime)
             {
                 return new Resource { Name = string.Empty, StatusCode = ResourceStatusCodeDto.Error, LogText = $"The Response time is above the Error threshold of {webService.Response.ErrorTime} ms" };
+            }
+            else if (webService.Response.WarningTimeEnabled && warningSamplesCount > webService.Response.WarningSamplesCount && warningAverageResponseTime > webService.Response.WarningTime)
+            {
+                return new Resource { Name = string.Empty, StatusCode = ResourceStatusCodeDto.Warning, LogText = $"The Response time is above the Warning threshold of {webService.Response.WarningTime} ms" };
             }
 
             return null;
