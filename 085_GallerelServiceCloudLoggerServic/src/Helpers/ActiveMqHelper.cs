@@ -30,11 +30,10 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
 
 		private ActiveMQOption activeMQOption;
 		/// <summary>
-		/// Static, so every instance in the process shares it: one Set from Stop, a connection
-		/// error or the interruption timer releases whichever consumer is waiting, not only this
-		/// instance's.
+		/// Per instance: one Set from Stop, a connection error or the interruption timer releases
+		/// only this instance's waiting consumer.
 		/// </summary>
-		private static AutoResetEvent semaphore = new AutoResetEvent(false);
+		private readonly AutoResetEvent semaphore = new AutoResetEvent(false);
 		private static TimeSpan receiveTimeout = TimeSpan.FromSeconds(15);
 		private long _count;
 		private readonly object _timeoutCommandLock = new object();
@@ -216,6 +215,11 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
 			#region Convert
 
 			var receivedMessage = receivedMsg as ITextMessage;
+			if (receivedMessage == null)
+			{
+				log.Error($"Received a message that is not a text message, CRID '{receivedMsg?.NMSCorrelationID}', it will not be logged");
+				return;
+			}
 			var tempCulture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
@@ -301,6 +305,11 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
 			#region Convert
 
 			var receivedMessage = receivedMsg as ITextMessage;
+			if (receivedMessage == null)
+			{
+				log.Error($"Received a message that is not a text message, CRID '{receivedMsg?.NMSCorrelationID}', it will not be logged");
+				return;
+			}
 			var tempCulture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
@@ -451,10 +460,8 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
 
 			long? parsedMessageSize = null;
 			long localMessageSize;
-			// A messageSize that does not parse becomes null. A value above int.MaxValue still
-			// parses as a long, so the (int?) cast below overflows silently without a checked
-			// context.
-			if (long.TryParse(e.messageSize, out localMessageSize))
+			// A messageSize that does not parse, or does not fit in an int, becomes null.
+			if (long.TryParse(e.messageSize, out localMessageSize) && localMessageSize >= int.MinValue && localMessageSize <= int.MaxValue)
 			{
 				parsedMessageSize = localMessageSize;
 			}
@@ -563,8 +570,8 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
 				}
 				catch (Exception ex)
 				{
-					// Send failures are only shown when running interactively, so the message can
-					// be lost without a log entry.
+					log.Error("Could not place message on DLQ", ex);
+					// Send failures are also shown on the console when running interactively.
 					if (_settings.IsUserInteractive)
 						Console.Error.WriteLine("Could not place message on DLQ error: " + ex.Message);
 				}
