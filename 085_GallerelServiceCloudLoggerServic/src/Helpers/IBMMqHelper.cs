@@ -358,7 +358,7 @@ namespace Gallerel.Service.CloudLoggerService.Helpers
             IList<MessageProperty> messageProperties = mqHandler.GetMessageProperties(e);
 
             context = new Dictionary<string, string>();
-            AddIfNotEmpty(context, "CloudEvent#MessageId", e.MessageId.ToString());
+            AddIfNotEmpty(context, "CloudEvent#MessageId", BytesToStringNumbers(e.MessageId));
             AddIfNotEmpty(context, "CloudEvent#InitialTimestamp", e.PutDateTime.ToString());
             AddIfNotEmpty(context, "CloudEvent#CorrelationId", BytesToStringNumbers(e.CorrelationId));
             AddIfNotEmpty(context, "CloudEvent#MessageSize", e.TotalMessageLength.ToString());
