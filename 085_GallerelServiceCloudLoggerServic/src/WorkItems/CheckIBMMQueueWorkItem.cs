@@ -46,9 +46,10 @@ namespace Gallerel.Service.CloudLoggerService.WorkItems
             {
                 // State is going to Stopped, tell IBM MQ helper to Stop
 
-                if (_helper != null)
+                var helper = _helper;
+                if (helper != null)
                 {
-                    _helper.Stop();
+                    helper.Stop();
                 }
             }
         }
