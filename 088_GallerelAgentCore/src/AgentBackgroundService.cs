@@ -51,7 +51,7 @@ public abstract class AgentBackgroundService<SETTINGS> : BackgroundService, IHos
     public async Task StartingAsync(CancellationToken cancellationToken)
     {
         // Here we updates the settings model whenever IOptions<SETTINGSMODEL> Value parameter changes, i.e when the user updated settings.json.
-        _onSettingsChange = _optionsMonitor.OnChange(options =>
+        _onSettingsChange = _optionsMonitor.OnChange(async options =>
         {
             try
             {
@@ -66,7 +66,7 @@ public abstract class AgentBackgroundService<SETTINGS> : BackgroundService, IHos
                 // against the new interval.
                 _agentIntervalTimer.ForceUpdate(currentInterval);
 
-                SettingsUpdated(_settingsModel, cancellationToken);
+                await SettingsUpdated(_settingsModel, cancellationToken);
             }
             catch (Exception ex)
             {
