@@ -19,9 +19,12 @@ public class AgentSynchronizerService
     {
         get
         {
-            // Lazy creation without a lock; two threads first calling at once could each build an
-            // instance.
-            instance ??= new AgentSynchronizerService();
+            // Lazy creation without a lock; a compare-exchange keeps only the first instance
+            // published.
+            if (instance == null)
+            {
+                Interlocked.CompareExchange(ref instance, new AgentSynchronizerService(), null);
+            }
 
             return instance;
         }
