@@ -12,7 +12,7 @@ using Microsoft.AspNetCore.Http;
 namespace Gallerel.Agent.Core.Authentication.XApiKey
 {
     /// <summary>
-    /// Authenticates requests from the X-ApiKey header and writes plain-text 401 and 403 bodies.
+    /// Authenticates requests from the X-ApiKey header and writes problem+json 401 and 403 bodies.
     /// </summary>
     public class XApiKeyAuthenticationMiddleware : AuthenticationHandler<ApiKeyAuthenticationOptions>
     {
@@ -92,9 +92,9 @@ namespace Gallerel.Agent.Core.Authentication.XApiKey
         protected override async Task HandleChallengeAsync(AuthenticationProperties properties)
         {
             Response.StatusCode = 401;
-            // The body is plain text despite the problem+json content type.
+            // The body is a minimal problem details JSON object.
             Response.ContentType = ProblemDetailsContentType;
-            const string content = "Unauthorized";
+            const string content = "{\"title\":\"Unauthorized\",\"status\":401}";
             await Response.WriteAsync(content);
         }
 
@@ -102,7 +102,7 @@ namespace Gallerel.Agent.Core.Authentication.XApiKey
         {
             Response.StatusCode = 403;
             Response.ContentType = ProblemDetailsContentType;
-            const string content = "Forbidden";
+            const string content = "{\"title\":\"Forbidden\",\"status\":403}";
             await Response.WriteAsync(content);
         }
 
