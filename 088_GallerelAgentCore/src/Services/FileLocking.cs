@@ -18,9 +18,9 @@ public static class FileLocking
             hasMutex = mutex.WaitOne();
             if (hasMutex)
             {
-                // Overwrites the file, and WriteLineAsync adds a trailing newline after the text.
+                // Overwrites the file, and WriteLine adds a trailing newline after the text.
                 using var writer = new StreamWriter(filePath, false);
-                await writer.WriteLineAsync(text);
+                writer.WriteLine(text);
             }
         }
         finally
