@@ -47,6 +47,7 @@ namespace Gallerel.Agent.LogicApps.Models
             this.location = logicApp.location;
             this.type = logicApp.type;
             this.resourceGroup = logicApp.resourceGroup;
+            this.resourceGroupName = logicApp.resourceGroupName;
             this.subscriptionId = logicApp.subscriptionId;
             this.tenantId = logicApp.tenantId;
             this.createdTime = logicApp.createdTime;
