@@ -58,9 +58,10 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 		/// </summary>
 		private void StateChanged(WorkItemState stateChanged)
 		{
-			if (_logHelper != null)
+			LogHelper logHelper = _logHelper;
+			if (logHelper != null)
 			{
-				_logHelper.Stop();
+				logHelper.Stop();
 			}
 
 		}
