@@ -97,6 +97,8 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 									{
 										la.tenantId = subscription.TenantId;
 
+										bool runsFetched = false;
+
 										try
 										{
 											// Settings are matched to apps by name without regard
@@ -131,14 +133,21 @@ namespace Gallerel.Agent.LogicApps.WorkerItems
 												la.runs = lam.GetLogicAppRunsByName(la.name, null, "Failed", OrderByEnum.DESC);
 											}
 
+											runsFetched = true;
+
 											// Get latest run to determine time for latest run success + health...
 											la.lastRun = lam.GetLogicAppRunsByName(la.name, null, null, OrderByEnum.DESC, true).FirstOrDefault();
 										}
-										catch
+										catch (Exception runsEx)
 										{
-											// Any error fetching runs sets runs to null, which
+											base.LogWarning(String.Format("Could not get runs for Logic App '{0}'. Exception: {1}", la.name, runsEx.Message));
+
+											// An error fetching the failed runs sets runs to null, which
 											// SourceManager reports as a warning, not a failure.
-											la.runs = null;
+											if (!runsFetched)
+											{
+												la.runs = null;
+											}
 										}
 
 										if (la.runs == null)
