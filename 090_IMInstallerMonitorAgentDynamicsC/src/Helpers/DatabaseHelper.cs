@@ -187,17 +187,24 @@ namespace IM.Installer.MonitorAgent.DynamicsCRMDatabase.Helpers
 				// need to sleep a little to ensure it is off and running before the first read
 				System.Threading.Thread.Sleep(500);
 
-				// stdout is read fully before stderr, so a process that fills the stderr pipe
-				// first can block here.
+				// stderr is drained in the background while stdout is read, so neither pipe can
+				// fill and block the process.
+				var stderrTask = System.Threading.Tasks.Task.Run(() =>
+				{
+					var errors = new StringBuilder();
+					while (!p.StandardError.EndOfStream)
+					{
+						errors.Append(p.StandardError.ReadLine() + Environment.NewLine);
+					}
+					return errors.ToString();
+				});
+
 				while (!p.StandardOutput.EndOfStream)
 				{
 					message += p.StandardOutput.ReadLine() + Environment.NewLine;
 				}
 
-				while (!p.StandardError.EndOfStream)
-				{
-					message += p.StandardError.ReadLine() + Environment.NewLine;
-				}
+				message += stderrTask.Result;
 
 				p.WaitForExit();
 
@@ -228,13 +235,12 @@ namespace IM.Installer.MonitorAgent.DynamicsCRMDatabase.Helpers
 			{
 				// Any registry failure, such as the remote registry being unavailable or the key
 				// missing, jumps straight to the file-path search.
-				RegistryKey localMachine = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, machine);
-
-				var applicationRoot = localMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Microsoft SQL Server");
+				using (RegistryKey localMachine = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, machine))
+				using (var applicationRoot = localMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Microsoft SQL Server"))
 
 				while (!found && potentialVersion > 0)
 				{
-					var subRoot = applicationRoot.OpenSubKey(potentialVersion.ToString());
+					using (var subRoot = applicationRoot.OpenSubKey(potentialVersion.ToString()))
 					if (subRoot != null)
 					{
 						// A version key without VerSpecificRootDir makes Path.Combine throw, which
