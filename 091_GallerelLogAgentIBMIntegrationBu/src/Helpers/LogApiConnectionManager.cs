@@ -105,6 +105,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.Helpers
                 if (exceptionResponse != null)
                 {
                    response.StatusCode = exceptionResponse.StatusCode;
+                   exceptionResponse.Close();
                 }
             }
 
