@@ -463,9 +463,11 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.Helpers
       // Falls back to the caller's time when the creationTime attribute is missing or unparsable.
       logEvent.LogDateTime = GetLogDateTime(valuesList, message_logDateTime);
 
-      // Always overwrites any SequenceNo taken from properties, with the path value or the fixed
-      // fallback.
-      logEvent.SequenceNo = GetSequenceNo(valuesList);
+      // Fills SequenceNo from the path value or the fixed fallback only when no property set it.
+      if (logEvent.SequenceNo == 0)
+      {
+        logEvent.SequenceNo = GetSequenceNo(valuesList);
+      }
 
       var applicationInterchangeId = valuesList.FirstOrDefault(k => k.Key == (int)XpathNames.ApplicationInterchangeId);
       if (string.IsNullOrWhiteSpace(logEvent.ApplicationInterchangeId) && applicationInterchangeId.Value != null)
@@ -473,9 +475,12 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.Helpers
         logEvent.ApplicationInterchangeId = applicationInterchangeId.Value;
       }
 
-      // Always overwrites any LocalInterchangeId from properties, with Guid.Empty when the id is
-      // not a Guid. The raw id is still kept in Context below.
-      logEvent.LocalInterchangeId = TryGetGuid(valuesList, (int)XpathNames.IIB_LocalTransactionID);
+      // Fills LocalInterchangeId from the path only when no property set it, with Guid.Empty when
+      // the id is not a Guid. The raw id is still kept in Context below.
+      if (logEvent.LocalInterchangeId == null || logEvent.LocalInterchangeId == Guid.Empty)
+      {
+        logEvent.LocalInterchangeId = TryGetGuid(valuesList, (int)XpathNames.IIB_LocalTransactionID);
+      }
 
       var localTransactionId = valuesList.FirstOrDefault(k => k.Key == (int)XpathNames.IIB_LocalTransactionID);
       if (localTransactionId.Value != null)
@@ -550,7 +555,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.Helpers
 
       foreach (var contentItem in simpleContentList)
       {
-        logEvent.Context.Add(contentItem.Key, contentItem.Value);
+        logEvent.Context[contentItem.Key] = contentItem.Value;
       }
 
       return logEvent;
