@@ -29,6 +29,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
 
         private readonly Models.Settings.WmqSource _wmqSource;
         private Version _logAPIVersion;
+        private bool _stopFetching;
 
         internal IBMIntegrationBusWorkItem(double interval,
                                            string currentUser,
@@ -184,7 +185,8 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
         }
 
         /// <summary>
-        /// Reads the depth, processes that many messages, and repeats until the queue reports zero,
+        /// Reads the depth, processes that many messages, and repeats until the queue reports zero
+        /// or a pass finds no gettable message or fails,
         /// so messages that arrive during a pass are picked up by the next pass.
         /// </summary>
         private void FetchMessages(LogApiConnectionManager logAPI, MQHandler mQHandler)
@@ -217,6 +219,11 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
                             // The depth is only a snapshot; the inner loop stops early if the
                             // queue empties first.
                             GetMessagesAndLog(logAPI, mQHandler, queueDepth, queueForGetAccess, _wmqSource);
+
+                            if (_stopFetching)
+                            {
+                                break;
+                            }
                         } while (queueDepth > 0);
 
                         queueForGetAccess.Close();
@@ -248,6 +255,7 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
             List<(MQMessage message, LogEvent logEvent)> logEventCollection = new List<(MQMessage message, LogEvent logEvent)>();
             long currentBatchSize = 0;
             int postToLogAPICount = 0;
+            _stopFetching = false;
 
             try
             {
@@ -262,6 +270,8 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
                     // posted here or its events would be lost.
                     if (message == null)
                     {
+                        _stopFetching = true;
+
                         // One last time, post batch
                         if (logEventCollection.Count > 0)
                         {
@@ -321,12 +331,28 @@ namespace Gallerel.LogAgent.IBMIntegrationBus.WorkItems
                         PostLogEventToLogAPI(mQHandler, source.BadMessages.QueueName, logAPI, logEvent, message);
                     }
                 }
+
+                // Post what is left of the batch, e.g. when the last message went to backout
+                if (logEventCollection.Count > 0)
+                {
+                    postToLogAPICount++;
+                    PostLogEventsToLogAPI(mQHandler, source.BadMessages.QueueName, logAPI, logEventCollection);
+                    logEventCollection.Clear();
+                }
             }
             catch (Exception ex)
             {
-                // An exception here drops the rest of this pass, including any unposted batch,
-                // without rethrowing; the outer loop then reads the depth again.
+                // An exception here drops the rest of this pass without rethrowing; unposted batch
+                // messages go to the bad-messages queue and the outer loop stops for this run.
                 LogError("There is a problem with the Log Event, or sending it to the Log API. The input data may be bad.", ex);
+
+                foreach (var item in logEventCollection)
+                {
+                    SendToBackoutQueue(mQHandler, source.BadMessages.QueueName, item.message);
+                }
+
+                logEventCollection.Clear();
+                _stopFetching = true;
             }
 
             Log4NetDebug($"GetMessagesAndLog, time to read from queue '{getAccessQueue.Name}' and Log all messages to the Log API: {TimeSpans.ToReadableString(TimeSpans.Floor(watch.Elapsed, 1))}");
