@@ -127,10 +127,11 @@ namespace Gallerel.LogAgent.PickupService.Helpers
             // This stays null if decoding fails. Deserializing null then throws, and the catch
             // below logs it and returns.
             string incomingMessage = null;
+            bool sinkFailed = false;
 
             try
             {
-                incomingMessage = Encoding.UTF8.GetString(receivedMsg.Body.Array);
+                incomingMessage = Encoding.UTF8.GetString(receivedMsg.Body.Array, receivedMsg.Body.Offset, receivedMsg.Body.Count);
             }
             catch { }
 
@@ -223,14 +224,15 @@ namespace Gallerel.LogAgent.PickupService.Helpers
                     log.Error("Could not log event, will try again later", ex);
                     // Any sink failure stops the hub helper before rethrowing.
                     _azureEventHubHelper.Stop();
-                    // The outer catch below catches this rethrow, so the exception does not leave
-                    // OnMessage. The batch loop goes on and the checkpoint is still taken.
+                    // The outer catch below lets this rethrow pass, so the exception leaves
+                    // OnMessage and the checkpoint for the batch is not taken.
+                    sinkFailed = true;
                     throw;
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!sinkFailed)
             {
-                // This catches everything not handled above, including the rethrow from the sink
+                // This catches everything not handled above, except the rethrow from the sink
                 // failure, and logs the raw message text.
                 log.Error($"Overall error, moved to DLQ '{ incomingMessage }'", ex);
             }
