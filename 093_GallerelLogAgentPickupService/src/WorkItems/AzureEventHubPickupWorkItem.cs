@@ -72,7 +72,7 @@ namespace Gallerel.LogAgent.PickupService.WorkItems
                 {
                     if (_helper == null)
                     {
-                        // The helper is created only once; later runs that find it set do nothing,
+                        // The helper is created only when none exists; later runs that find it set do nothing,
                         // so a live connection is never replaced while it exists.
                         _helper = new AzureEventHubHelper(ref _settings, _azureEventHubConfiguration, CurrentUser);
                         // The start task is not awaited: only a fault already recorded when it
@@ -131,6 +131,7 @@ namespace Gallerel.LogAgent.PickupService.WorkItems
                     // Blocks until the helper has stopped, so shutdown does not continue while the
                     // connection is still open.
                     _helper.Stop().GetAwaiter().GetResult();
+                    _helper = null;
                 }
             }
         }
