@@ -323,19 +323,23 @@ namespace Gallerel.MonitoringAgent.BizTalkHost
                             // Critical for large responses on Azure Relay
                             var buffer = new byte[81920]; // 80KB chunks for optimal throughput
                             int bytesRead;
+                            long bytesSinceFlush = 0;
                             while ((bytesRead = await upstreamStream.ReadAsync(buffer, 0, buffer.Length).ConfigureAwait(false)) > 0)
                             {
                                 await ctx.Response.OutputStream.WriteAsync(buffer, 0, bytesRead).ConfigureAwait(false);
 
                                 // For binary content (DLL/file downloads), periodically flush to keep relay alive
                                 // Reduced to 64KB to prevent Azure Relay idle timeout on large files
-                                if (bytesRead == 65536)
+                                bytesSinceFlush += bytesRead;
+                                if (bytesSinceFlush >= 65536)
                                 {
+                                    bytesSinceFlush = 0;
                                     try { await ctx.Response.OutputStream.FlushAsync().ConfigureAwait(false); } catch (Exception flushEx) { _log.Warn($"Flush failed (non-fatal): {flushEx.Message}"); }
                                 }
                             }
 
                             await ctx.Response.OutputStream.FlushAsync().ConfigureAwait(false);
+                            await ctx.Response.CloseAsync().ConfigureAwait(false);
                         }
                     }
                 }
@@ -360,6 +364,10 @@ namespace Gallerel.MonitoringAgent.BizTalkHost
                 _log.Error($"RelayProxy error for {ctx.Request.HttpMethod} {ctx.Request.Url.AbsolutePath}: {ex.GetType().Name} - {ex.Message}", ex);
                 await WritePlainTextResponseAsync(ctx, HttpStatusCode.InternalServerError, $"Proxy error: {ex.Message}")
                     .ConfigureAwait(false);
+            }
+            finally
+            {
+                cancellationTokenSource.Dispose();
             }
         }
 
