@@ -53,12 +53,14 @@ namespace Gallerel.MonitoringAgent.Database.DAL
         /// </summary>
         public static WindowsImpersonationContext WithAccountv2(DomainUser domainUser, string password, LogonTypes logonType)
         {
-            var account = WithAccount(domainUser, password, logonType);
-            
-            //Startar impersonering, dvs. vi utför nedanstående kod som en annan användare.        
-            WindowsImpersonationContext impersonatedUser = new WindowsIdentity(account.DangerousGetHandle()).Impersonate();
+            using (var account = WithAccount(domainUser, password, logonType))
+            using (var identity = new WindowsIdentity(account.DangerousGetHandle()))
+            {
+                //Startar impersonering, dvs. vi utför nedanstående kod som en annan användare.        
+                WindowsImpersonationContext impersonatedUser = identity.Impersonate();
 
-            return impersonatedUser;            
+                return impersonatedUser;
+            }
         }
 
         /// <summary>
@@ -109,9 +111,8 @@ namespace Gallerel.MonitoringAgent.Database.DAL
 
                             // Only the first column of the first row becomes the text result.
                             var value = command.ExecuteScalar();
-                            // Unboxes to int directly; if no return value is set, this throws and
-                            // the catch turns it into an exception result.
-                            var returnValue = (int)outputParam.Value;
+                            // If no return value is set, as for plain text commands, 0 is used.
+                            var returnValue = outputParam.Value is int rv ? rv : 0;
 
                             return new SqlStatementResult()
                             {
