@@ -71,7 +71,7 @@ namespace Gallerel.MonitoringAgent.Database.DAL
 
             using (var conn = this.GetSqlConnection())
             {
-                result = conn.Query<BackupState>(SQL.GetBackupLastTaken, paramDb, commandType: CommandType.Text).FirstOrDefault();
+                result = conn.Query<BackupState>(SQL.GetBackupLastTaken, paramDb, commandTimeout: commandTimeout, commandType: CommandType.Text).FirstOrDefault();
             }
 
             // When no row is found, callers get an empty BackupState instead of null.
