@@ -659,10 +659,10 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
             // The first save for a job creates its specific entry. Every later save overwrites
             // that entry's fields from the posted JSON.
+            var isNewSpecificJob = specificJob == null;
             if (specificJob == null)
             {
                 specificJob = new SqlServerSpecificJob { JobName = x.ResourceName };
-                sqlSettings.Job.SpecificJobs.Add(specificJob);
             }
 
             // An empty clear date keeps the stored value. A value that does not parse cancels the
@@ -682,6 +682,11 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
                     return x.Cancel(new RemoteActionExecutionResponse(message));
                 }
 
+            }
+
+            if (isNewSpecificJob)
+            {
+                sqlSettings.Job.SpecificJobs.Add(specificJob);
             }
 
             // All fields are copied as posted, including nulls or zero, with no range check.
