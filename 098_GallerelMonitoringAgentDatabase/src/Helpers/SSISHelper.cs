@@ -189,7 +189,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
         }
 
         /// <summary>
-        /// A missing date compares as false, never as "after".
+        /// A missing date compares as true, so any start time counts as "after" it.
         /// </summary>
         private static bool CompareDateTime(DateTimeOffset dt, DateTimeOffset? dt2)
         {
@@ -197,12 +197,12 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             {
                 return dt > dt2;
             }
-            return false;
+            return true;
         }
         /// <summary>
         /// An execution counts as a failure only if it started strictly after the clear date set
         /// for it. When no project settings exist, every execution counts. When settings exist but
-        /// no clear date is set, CompareDateTime returns false and the execution is left out.
+        /// no clear date is set, CompareDateTime returns true and the execution counts.
         /// </summary>
         private static bool CheckClearDateTime(Execution e, SSISProject projectSettings)
         {
@@ -454,7 +454,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
                                                                      () => SqlSourceHelper.GetServerInfo(connection), DateTimeOffset.Now.AddSeconds(tSettings.DefaultCacheTime));
 
                 // Update Page to match NumberOfPages
-                filters.Page = Math.Max(pagination.NumberOfPages, page);
+                filters.Page = Math.Min(pagination.NumberOfPages, page);
 
                 // Missing date bounds are filled in only in the filters sent back to the view. The
                 // count and page queries above have already run with the filters as received.
