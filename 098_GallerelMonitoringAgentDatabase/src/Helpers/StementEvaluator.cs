@@ -45,7 +45,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             var result = new ResourcesApplications();
 
             // Results are used only when the connection is up and results exist. Otherwise every
-            // statement is reported UNAVAILABLE.
+            // enabled statement is reported UNAVAILABLE.
             if (state.IsConnectionAvailable && state.SqlStatements != null)
             {
                 foreach (var statementResult in state.SqlStatements)
@@ -99,9 +99,9 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
             }
             else
             {
-                // This covers all configured statements, including disabled ones that
-                // ExecuteSqlStatements skips.
-                foreach (var statement in connection.SqlStatements)
+                // This covers the enabled statements, the same ones that ExecuteSqlStatements
+                // runs.
+                foreach (var statement in connection.SqlStatements.Where(s => s.Enabled))
                 {
                     var resource = new Resource() { CategoryId = categoryId, ApplicationId = application.ApplicationId, Name = statement.DisplayName, Description = statement.Description, LogText = "Failed to evaluate SQL Statement since there is no connection to the SQL Server", StatusCode = ResourceStatusCode.UNAVAILABLE };
                     result.Resources.Add(resource);
