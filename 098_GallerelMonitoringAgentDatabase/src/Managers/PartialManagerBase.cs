@@ -89,7 +89,7 @@ namespace Gallerel.MonitoringAgent.Database.Managers
         {
             // The identity is captured on the calling thread so each pool thread can impersonate
             // it while the check runs.
-            WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
+            using WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
 
             return await Task.Factory.StartNew(() =>
             {
@@ -159,6 +159,7 @@ namespace Gallerel.MonitoringAgent.Database.Managers
                     else
                     {
                         updatedTSettings.Add(keyValuePair.Key, service);
+                        _currentTSettings[keyValuePair.Key] = service;
                     }
                 }
 
