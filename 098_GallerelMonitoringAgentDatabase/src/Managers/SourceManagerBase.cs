@@ -57,12 +57,15 @@ namespace Gallerel.MonitoringAgent.Database.Managers
             _source.Resources = partialManagerSources.SelectMany(r1 => r1?.SelectMany(r2 => r2.Resources)).ToList();
             _source.Applications = partialManagerSources.SelectMany(r1 => r1?.SelectMany(r2 => r2.Applications)).ToList();
 
-            // With no resources, the categories from the previous run stay on the reused source
-            // object.
+            // With no resources, no categories are reported on the reused source object.
             if (_source.Resources != null && _source.Resources.Count > 0)
             {
                 // Only categories that at least one resource uses are reported.
                 _source.Categories = GetCategories(_source.Resources.Select(r => r.CategoryId).Distinct());
+            }
+            else
+            {
+                _source.Categories = GetCategories(Enumerable.Empty<int>());
             }
 
             if (_settings.EnableDebugOutput)
