@@ -16,7 +16,7 @@ namespace Gallerel.MonitoringAgent.Database.Models
 
     public class Interval
     {
-        public static string EVERYDAYS => @"Every\s\d+\Days|Day";
+        public static string EVERYDAYS => @"Every\s\d+\sDays|Day";
         public static string MONTHLYDAY => @"^Day\s[0-9]+$";
         /// <summary>
         /// A plain string, not a pattern.
