@@ -96,10 +96,14 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
                     hash = (hash * 16777619) ^ obj.Description.GetHashCode();
                     hash = (hash * 16777619) ^ obj.ConnectionString.GetHashCode();
                     var sqlStComparer = new SqlStatementComparer();
+                    int sqlHash = 0;
                     foreach (var item in obj.SqlStatements)
                     {
-                        hash = (hash * 16777619) ^ sqlStComparer.GetHashCode(item);
+                        // Summed so that statement order does not change the result, as in Equals.
+                        sqlHash += sqlStComparer.GetHashCode(item);
                     }
+
+                    hash = (hash * 16777619) ^ sqlHash;
 
                     return hash;
                 }
