@@ -65,9 +65,10 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
 
             var sqlStComparer = new SqlServerSpecificBackupComparer();
 
-            // Each specific backup of x needs a match in y under SqlServerSpecificBackupComparer;
-            // order does not matter.
-            if (!x.Backup.SpecificBackups.All(xSt => y.Backup.SpecificBackups.Contains(xSt, sqlStComparer)))
+            // Each specific backup of x needs a match in y under SqlServerSpecificBackupComparer,
+            // and each of y one in x; order does not matter.
+            if (!x.Backup.SpecificBackups.All(xSt => y.Backup.SpecificBackups.Contains(xSt, sqlStComparer))
+                || !y.Backup.SpecificBackups.All(ySt => x.Backup.SpecificBackups.Contains(ySt, sqlStComparer)))
             {
                 return false;
             }
@@ -179,13 +180,15 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
                     hash = (hash * 16777619) ^ obj.Backup.Enabled.GetHashCode();
                     hash = (hash * 16777619) ^ obj.Backup.WarningTimeSpan.GetHashCode();
                     hash = (hash * 16777619) ^ obj.Backup.ErrorTimeSpan.GetHashCode();
-                    hash = (hash * 16777619) ^ obj.Backup.Description.GetHashCode();
+                    hash = (hash * 16777619) ^ (obj.Backup.Description?.GetHashCode() ?? 0);
 
                     var sqlStComparer = new SqlServerSpecificBackupComparer();
-                    foreach (var item in obj.Backup.SpecificBackups)
+                    int backupsHash = 0;
+                    foreach (var item in obj.Backup.SpecificBackups.Distinct(sqlStComparer))
                     {
-                        hash = (hash * 16777619) ^ sqlStComparer.GetHashCode(item);
+                        backupsHash ^= sqlStComparer.GetHashCode(item);
                     }
+                    hash = (hash * 16777619) ^ backupsHash;
 
                     // Lock
                     hash = (hash * 16777619) ^ obj.Lock.Enabled.GetHashCode();
@@ -203,10 +206,12 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
                     hash = (hash * 16777619) ^ obj.Job.UseCustomSqlStatementForConnection.GetHashCode();
 
                     var sqlJobComparer = new SqlServerSpecificJobComparer();
-                    foreach (var item in obj.Job.SpecificJobs)
+                    int jobsHash = 0;
+                    foreach (var item in obj.Job.SpecificJobs.Distinct(sqlJobComparer))
                     {
-                        hash = (hash * 16777619) ^ sqlJobComparer.GetHashCode(item);
+                        jobsHash ^= sqlJobComparer.GetHashCode(item);
                     }
+                    hash = (hash * 16777619) ^ jobsHash;
 
                     // SizeCheck and SSIS stay out of the hash. Settings that differ only there get
                     // the same hash and are told apart by Equals.
