@@ -62,7 +62,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
                 unchecked
                 {
                     // Hashes only the two members that Equals uses.
-                    int hash = obj.Name.GetHashCode();
+                    int hash = StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
                     hash = (hash * 16777619) ^ obj.ConnectionString.GetHashCode();
                     return hash;
                 }
