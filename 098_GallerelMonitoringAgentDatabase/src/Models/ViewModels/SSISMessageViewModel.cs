@@ -18,7 +18,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
         public DateTimeOffset MessageTime { get; set; }
 
         /// <summary>
-        /// Only types 120 and 130 get error and warning styling; every other type shows as
+        /// Only types 120, 130 and 110 get error and warning styling; every other type shows as
         /// information.
         /// </summary>
         public string MessageTypeIcon
@@ -28,9 +28,10 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
                 switch (MessageType)
                 {
                     case 120:
+                    case 130:
                         return "fa-exclamation-circle text-danger";
 
-                    case 130:
+                    case 110:
                         return "fa-exclamation-triangle text-warning";
                 }
 
@@ -48,9 +49,10 @@ namespace Gallerel.MonitoringAgent.Database.Models.ViewModels
                 switch (MessageType)
                 {
                     case 120:
+                    case 130:
                         return "Error";
 
-                    case 130:
+                    case 110:
                         return "Warning";
                 }
 
