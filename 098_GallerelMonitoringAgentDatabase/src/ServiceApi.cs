@@ -1879,9 +1879,16 @@ namespace Gallerel.MonitoringAgent.Database
 				if (!IsAuthenticated())
 					return Response_Unauthorized();
 
-				// The response of SaveConfiguration is not inspected. The reply always carries
-				// what the settings file holds after the call.
-				SaveConfiguration(settings);
+				// Invalid input is returned as a 400 with the error list. Otherwise the reply
+				// carries what the settings file holds after the save.
+				var settingsModel = LoadSettings(settings);
+
+				if (!settingsModel.IsValidConfiguration(out List<Libraries.Models.Generic.Api.Collection_Json.Error> errors))
+				{
+					return Response_BadRequest("400", "Error in configuration detected", "Correct the configuration to be able to save", errors);
+				}
+
+				SaveSettingsAndClearCache(settingsModel);
 
 				// On purpose do not use Settings Manager
 				string jsonObject = JObject.FromObject(ReadFromSettingsFileJson<SettingsModel>()).ToString(Newtonsoft.Json.Formatting.Indented);
