@@ -73,7 +73,7 @@ namespace Gallerel.MonitoringAgent.DataPower.Connectors
             // listener
             var listener = new Listener();
 
-            // A user registry is only built for v3 with security level 2; v3 at lower levels keeps
+            // A user registry is only built for v3 with security level 1 or 2; v3 at level 0 keeps
             // the listener's default users.
             if (obj.SnmpVersion == VersionCode.V3)
             {
@@ -131,6 +131,15 @@ namespace Gallerel.MonitoringAgent.DataPower.Connectors
                     }
 
                     passwords.Add(new User(userName, des));
+
+                    listener.Users = new UserRegistry(passwords.ToArray());
+                }
+                else if (obj.SecurityLevel == 1)
+                {
+                    passwords.Add(new User(userName, new DefaultPrivacyProvider(authDigest)
+                    {
+                        EngineId = new OctetString(contextEngineId),
+                    }));
 
                     listener.Users = new UserRegistry(passwords.ToArray());
                 }
@@ -227,8 +236,9 @@ namespace Gallerel.MonitoringAgent.DataPower.Connectors
                     logNotificationsDataAccess.Insert(model2);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _log.Error("Could not store SNMP trap notification", ex);
             }
         }
 
