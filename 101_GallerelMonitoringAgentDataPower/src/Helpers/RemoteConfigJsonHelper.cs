@@ -569,7 +569,7 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 				// Values are written unquoted into the expression, so they must be numeric
 				// literals for the comparison to work.
 				ngShow = $"$data.{select} == {selectValue} && $data.{select2} == {selectValue2}";
-				ngRequired = true;
+				ngRequired = ngShow;
 			}
 			
 			public AttributeShowOnSelectBoth(string select, string selectValue, string select2, string selectValue2, string selectValue3)
@@ -578,13 +578,13 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
 				// 3 && ($data.SecurityLevel == 1 || $data.SecurityLevel == 2)". The parentheses
 				// keep the OR inside the AND.
 				ngShow = $"$data.{select} == {selectValue} && ($data.{select2} == {selectValue2} || $data.{select2} == {selectValue3})";
-				// Here ngRequired is the constant true. In the other attribute classes it repeats
-				// the show condition.
-				ngRequired = true;
+				// ngRequired repeats the show condition, as in the other attribute classes, so the
+				// field is required only while it is shown.
+				ngRequired = ngShow;
 			}
 
             public string ngShow { get; set; }
-			public bool ngRequired { get; set; }
+			public string ngRequired { get; set; }
 		}
 
 		/// <summary>
