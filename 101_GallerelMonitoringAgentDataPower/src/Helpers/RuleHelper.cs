@@ -209,9 +209,10 @@ namespace Gallerel.MonitoringAgent.DataPower.Helpers
             else
             {
                 String logText;
-                // logText is computed here but not assigned to the resource, so a memory warning
-                // or error has no LogText.
+                // logText is computed here and assigned to the resource, so a memory warning
+                // or error carries its LogText.
                 resourceMemory.StatusCode = EvaluateFreeMemory(datapowerSnmpLogger.HealthCheck.FreeMemory, new MemoryUsage { FreeMemory = memoryStatus.FreeMemory, TotalMemory = memoryStatus.TotalMemory }, out logText);
+                resourceMemory.LogText = logText;
             }
 
             return resourceMemory;
