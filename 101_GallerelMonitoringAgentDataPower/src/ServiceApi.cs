@@ -116,6 +116,11 @@ namespace Gallerel.MonitoringAgent.DataPower
         /// <returns>ApiCollection</returns>
         public ApiCollection ListNotifications(string resourceName, string categoryName, string applicationName, int page)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             try
@@ -147,7 +152,7 @@ namespace Gallerel.MonitoringAgent.DataPower
                     StatusOk = false
                 };
 
-                return Response_InternalServerError("400", "Bad Category", message.Message, null);
+                return Response_BadRequest("400", "Bad Category", message.Message, null);
             }
             catch (Exception ex)
             {
@@ -378,6 +383,7 @@ namespace Gallerel.MonitoringAgent.DataPower
             //Clear cache
             Cache cache = new Cache();
             cache.Remove(_configurationCacheKey);
+            cache.Remove(_sourceCacheKey);
         }
 
         public static void UpdateServiceSettingsFromModel(ref IServiceSettings settings, SettingsModel settingsModel)
@@ -443,7 +449,14 @@ namespace Gallerel.MonitoringAgent.DataPower
                     return Response_Unauthorized();
                 }
 
-                SaveConfiguration(settings);
+                var settingsModel = LoadSettings(settings);
+
+                if (!IsValideConfiguration(settingsModel, out List<Error> errors))
+                {
+                    return Response_BadRequest("", "Configuration error", "The configuration contains errors and was not saved update configuration and save again", errors);
+                }
+
+                SaveSettingsAndClearCache(settingsModel);
 
                 var settingsJson = ReadFromSettingsFileJson<SettingsModel>();
 
