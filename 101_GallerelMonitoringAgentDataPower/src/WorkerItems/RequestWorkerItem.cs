@@ -29,7 +29,7 @@ namespace Gallerel.MonitoringAgent.DataPower.WorkerItems
     /// </summary>
     public class RequestWorkerItem : WorkItem
     {
-        private static ILog _log;
+        private ILog _log;
         private ExtendedServiceSettings _settings;
         private Models.Settings.DataPowerSnmp _self;
 
