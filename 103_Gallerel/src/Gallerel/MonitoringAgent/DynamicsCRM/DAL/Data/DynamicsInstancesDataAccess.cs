@@ -32,7 +32,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data
             try
             {
                 // The returned connection is not kept; the call only checks that one can be made.
-                this.GetSqlConnection();
+                this.GetSqlConnection().Dispose();
                 this.canConnect = true;
             }
             catch (System.Exception e)
