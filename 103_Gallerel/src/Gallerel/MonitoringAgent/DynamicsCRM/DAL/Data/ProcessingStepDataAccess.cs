@@ -23,11 +23,11 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data
         public ProcessingStepDataAccess(string connectionString)
             : base(connectionString)
         {
-            // Opening a connection here is only a probe for CanConnect. The connection is never
-            // disposed, and a failure of any kind only sets the flag.
+            // Opening a connection here is only a probe for CanConnect. The connection is
+            // disposed at once, and a failure of any kind only sets the flag.
             try
             {
-                this.GetSqlConnection();
+                using (this.GetSqlConnection()) { }
                 this.canConnect = true;
             }
             catch
