@@ -35,7 +35,9 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data
             // rethrown, so callers must check CanConnect.
             try
             {
-                this.GetSqlConnection();
+                using (this.GetSqlConnection())
+                {
+                }
 
                 this._canConnect = true;
             }
