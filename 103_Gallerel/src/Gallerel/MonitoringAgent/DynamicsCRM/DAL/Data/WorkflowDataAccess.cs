@@ -31,7 +31,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data
         {
             try
             {
-                this.GetSqlConnection();
+                using (this.GetSqlConnection()) { }
                 this._canConnect = true;
             }
             catch
