@@ -24,7 +24,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.DAL.Data
             // CanConnect so callers can check before using the other members.
             try
             {
-                GetSqlConnection();
+                GetSqlConnection().Dispose();
                 _canConnect = true;
             }
             catch (Exception ex)
