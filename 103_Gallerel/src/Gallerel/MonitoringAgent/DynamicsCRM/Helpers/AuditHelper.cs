@@ -343,8 +343,15 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
                             }
                             else
                             {
-                                warningDisplayTime = "-";
-                                statusCode = ResourceStatusCode.Offline;
+                                if (IsLogonOld(systemUsesr.CreatedOn, warningTimePast))
+                                {
+                                    warningDisplayTime = "-";
+                                    statusCode = ResourceStatusCode.Offline;
+                                }
+                                else
+                                {
+                                    warningDisplayTime = "*new";
+                                }
                             }
                         }
 
