@@ -22,23 +22,26 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Helpers
             //Authenticate w/ ClientID & Secret
             var result = authContext.AcquireTokenAsync("https://graph.windows.net", credential).GetAwaiter().GetResult();
 
-            var httpClient = new HttpClient();
-            // The token is copied into this header before the cache is cleared below, so the
-            // cleared cache does not affect this request.
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", result.AccessToken);
-
-            //Clear Cached Token
-            authContext.TokenCache.Clear();
-
-            // Get Current User
-            string getMeUri = $"https://graph.windows.net/me?api-version=1.6";
-            // Blocks on the result; a network failure surfaces as an AggregateException rather
-            // than a null return.
-            HttpResponseMessage response = httpClient.GetAsync(new Uri(getMeUri)).Result;
-
-            if (response.IsSuccessStatusCode)
+            using (var httpClient = new HttpClient())
             {
-                return newPassword;
+                // The token is copied into this header before the cache is cleared below, so the
+                // cleared cache does not affect this request.
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", result.AccessToken);
+
+                //Clear Cached Token
+                authContext.TokenCache.Clear();
+
+                // Get Current User
+                string getMeUri = $"https://graph.windows.net/me?api-version=1.6";
+                // Blocks on the result; a network failure surfaces as an AggregateException rather
+                // than a null return.
+                using (HttpResponseMessage response = httpClient.GetAsync(new Uri(getMeUri)).Result)
+                {
+                    if (response.IsSuccessStatusCode)
+                    {
+                        return newPassword;
+                    }
+                }
             }
 
             return null;
