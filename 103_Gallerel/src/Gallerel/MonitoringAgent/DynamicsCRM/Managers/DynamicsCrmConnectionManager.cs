@@ -134,7 +134,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
         {
             var apiVer = GetApiVersion(apiVersion);
 
-            return PostRequest(this._baseUri + apiVer + "/" + partUrl, query);
+            return PostRequest(this._baseUri + apiVer + "/" + partUrl, query, null);
         }
 
         public ApiResponse PostRequest(string requestUri, string postData)
@@ -213,9 +213,11 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
                     try
                     {
                         Encoding encode = Encoding.GetEncoding("UTF-8");
-                        System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream(), encode);
-                        apiResponse.Body = reader.ReadToEnd();
-                        reader.Close();
+                        using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream(), encode))
+                        {
+                            apiResponse.Body = reader.ReadToEnd();
+                            reader.Close();
+                        }
                     }
                     catch (Exception)
                     {
@@ -228,6 +230,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
                 if (response != null)
                 {
                     apiResponse.StatusCode = response.StatusCode;
+                    response.Close();
                 }
             }
 
