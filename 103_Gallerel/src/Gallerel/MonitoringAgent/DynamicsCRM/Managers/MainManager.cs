@@ -521,23 +521,28 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
                 // service.
                 Thread.Sleep(i * 500);
 
-                var sw = new Stopwatch();
-                sw.Start();
+                try
+                {
+                    var sw = new Stopwatch();
+                    sw.Start();
 
-                Console.WriteLine($"{_dynamicsCrmManagerManager.OrganizationUri} MidS : {solutionName}: {processingStepId}");
+                    Console.WriteLine($"{_dynamicsCrmManagerManager.OrganizationUri} MidS : {solutionName}: {processingStepId}");
 
-                var history = new KeyValuePair<Guid, List<WorkflowHistory>>(processingStepId, GetWorkFlowHistory(workflowOptions, null, processingStepId));
+                    var history = new KeyValuePair<Guid, List<WorkflowHistory>>(processingStepId, GetWorkFlowHistory(workflowOptions, null, processingStepId));
 
-                Console.WriteLine($"{_dynamicsCrmManagerManager.OrganizationUri} MidE : {solutionName}: {processingStepId}. {sw.Elapsed.TotalMilliseconds} ms");
+                    Console.WriteLine($"{_dynamicsCrmManagerManager.OrganizationUri} MidE : {solutionName}: {processingStepId}. {sw.Elapsed.TotalMilliseconds} ms");
 
-                Console.ResetColor();
+                    Console.ResetColor();
 
-                // Every task must signal exactly once, after its query, or the Wait in
-                // AsyncGetPluginFlowsHistory blocks. An exception in GetWorkFlowHistory skips this
-                // Signal.
-                counterGetHistory.Signal();
-
-                return history;
+                    return history;
+                }
+                finally
+                {
+                    // Every task must signal exactly once, after its query, or the Wait in
+                    // AsyncGetPluginFlowsHistory blocks. The Signal also runs when
+                    // GetWorkFlowHistory throws.
+                    counterGetHistory.Signal();
+                }
             });
         }
 
@@ -837,7 +842,30 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
             query.Criteria.AddCondition("createdon", ConditionOperator.Between, fromDate, untilDate);
             query.Criteria.AddCondition("operation", ConditionOperator.Equal, 4); // 4 = Entity is accessed from this source.
 
-            EntityCollection auditLoggedOnEvents = this._serviceProxy.RetrieveMultiple(query);
+            query.AddOrder("createdon", OrderType.Descending);
+            query.PageInfo = new PagingInfo
+            {
+                Count = 5000,
+                PageNumber = 1,
+                PagingCookie = null
+            };
+
+            var auditEntities = new List<Entity>();
+            while (true)
+            {
+                EntityCollection auditPage = this._serviceProxy.RetrieveMultiple(query);
+                auditEntities.AddRange(auditPage.Entities);
+
+                if (!auditPage.MoreRecords)
+                {
+                    break;
+                }
+
+                query.PageInfo.PageNumber++;
+                query.PageInfo.PagingCookie = auditPage.PagingCookie;
+            }
+
+            EntityCollection auditLoggedOnEvents = new EntityCollection(auditEntities);
 
             var completed = false;
 
