@@ -136,17 +136,19 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM
         {
             // The identity is captured on the calling thread because the pool thread that runs the
             // task does not carry it. Each instance is then processed under the service account.
-            var impersonatedUser = WindowsIdentity.GetCurrent();
-            var task = Task<List<Resource>>.Factory.StartNew(() =>
+            using (var impersonatedUser = WindowsIdentity.GetCurrent())
             {
-                // Impersonation is undone when the using block ends, so only ProcessCrm runs under
-                // the captured identity.
-                using (impersonatedUser.Impersonate())
+                var task = Task<List<Resource>>.Factory.StartNew(() =>
                 {
-                    return this.ProcessCrm(crm);
-                }
-            });
-            return await task;
+                    // Impersonation is undone when the using block ends, so only ProcessCrm runs under
+                    // the captured identity.
+                    using (impersonatedUser.Impersonate())
+                    {
+                        return this.ProcessCrm(crm);
+                    }
+                });
+                return await task;
+            }
         }
         /// <summary>
         /// Waits for full update.
