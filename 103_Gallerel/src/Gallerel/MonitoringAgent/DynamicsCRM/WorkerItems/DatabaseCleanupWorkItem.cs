@@ -51,10 +51,10 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.WorkerItems
                         continue;
                     }
 
-                    // The purge runs only when the newest stored audit is older than the retention
-                    // window; while fresh audits keep arriving this check skips the cleanup call.
+                    // The purge runs whenever any audit is stored; the cleanup call itself removes
+                    // only audits older than the retention window.
                     var lastCreatedOn = systemUsersDataAccess.SelectAuditLastCreatedOn(crmInstance.DynamicsInstance);
-                    if (lastCreatedOn < DateTimeOffset.UtcNow.Subtract(crmInstance.InactiveUserOptions.HistoryTimeSpan))
+                    if (lastCreatedOn != DateTimeOffset.MinValue)
                     {
                         systemUsersDataAccess.CleanupAudit(crmInstance.DynamicsInstance, crmInstance.InactiveUserOptions.HistoryTimeSpan);
                     }
@@ -62,7 +62,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.WorkerItems
                     // Same test for workflow history, using the workflow retention window instead
                     // of the inactive-user one.
                     var lastModifiedOn = workflowHistoryDataAccess.SelectHistoryLastModifiedOn(crmInstance.DynamicsInstance);
-                    if (lastModifiedOn < DateTimeOffset.UtcNow.Subtract(crmInstance.WorkflowOptions.HistoryTimeSpan))
+                    if (lastModifiedOn != DateTimeOffset.MinValue)
                     {
                         workflowHistoryDataAccess.Cleanup(crmInstance.DynamicsInstance, crmInstance.WorkflowOptions.HistoryTimeSpan);
                     }
