@@ -184,7 +184,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.WorkerItems
                 // retention span, e.g. 30 days gives midnight 30 days ago.
                 if (lastModifiedOn == DateTimeOffset.MinValue)
                 {
-                    var today = (DateTimeOffset)DateTimeOffset.UtcNow.Date;
+                    var today = new DateTimeOffset(DateTimeOffset.UtcNow.Date, TimeSpan.Zero);
                     lastModifiedOn = today.Subtract(_self.WorkflowOptions.HistoryTimeSpan);
                 }
 
@@ -365,7 +365,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.WorkerItems
                     // inactive-user history span.
                     if (lastCreatedOn == DateTimeOffset.MinValue)
                     {
-                        var today = (DateTimeOffset)DateTimeOffset.UtcNow.Date;
+                        var today = new DateTimeOffset(DateTimeOffset.UtcNow.Date, TimeSpan.Zero);
                         lastCreatedOn = today.Subtract(_self.InactiveUserOptions.HistoryTimeSpan);
                     }
                 }
