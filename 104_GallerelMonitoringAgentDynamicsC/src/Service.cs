@@ -54,9 +54,9 @@ namespace Gallerel.MonitoringAgent.DynamicsCRMHost
                                 // Quotes are removed from the value, so /setenvironment="Test"
                                 // stores Test. The environment is written to the settings file,
                                 // and the next start picks it up.
-                                var environment = item.Substring(setEnvironmentCommandLength).Replace("\"", "");
+                                var environment = item.Substring(item.ToLower().IndexOf(setEnvironmentCommand, StringComparison.Ordinal) + setEnvironmentCommandLength).Replace("\"", "");
                                 DynamicsCRMHost.SetEnvironment(environment);
-                                Console.WriteLine("Updated Environment to " + item.Substring(setEnvironmentCommandLength).Replace("\"", ""));
+                                Console.WriteLine("Updated Environment to " + environment);
                             }
                         }
 
