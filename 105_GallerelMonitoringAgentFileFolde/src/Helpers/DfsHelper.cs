@@ -66,6 +66,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             [Out] out IntPtr Buffer
         );
 
+        [DllImport("Netapi32.dll", SetLastError = false)]
+        private static extern int NetApiBufferFree(IntPtr Buffer);
+
         public static string TranslateDFSPathToUNCPath(string dfsPath, int level = 3)
         {
             // The directory is refreshed first, which touches the path before the DFS lookup.
@@ -79,6 +82,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             if (result == ErrorCodes.ERROR_SUCCESS)
             {
                 var dfsInfo3 = (DFS_INFO_3)Marshal.PtrToStructure(ptrResult, typeof(DFS_INFO_3));
+                NetApiBufferFree(ptrResult);
                 var servers = GetActiveServersPKI(dfsInfo3.EntryPath);
 
                 // The resolved entry path covers the link prefix, and whatever follows it is
@@ -120,6 +124,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                     if (dfsStorageInfo.State == 2)
                         servers.Add(new KeyValuePair<string, string>(dfsStorageInfo.ServerName, dfsStorageInfo.ShareName));
                 }
+                NetApiBufferFree(ptrResult);
             }
             // Throws when no target is active, so the caller can always index the first entry.
             if (servers.Count == 0)
