@@ -44,7 +44,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         public Dictionary<int, string> ProxyTypes = new Dictionary<int, string>() {
                                                                                     { 0 , "None" },
                                                                                     { 1, "Socks4" },
-                                                                                    { 2, "Socks4" },
+                                                                                    { 2, "Socks5" },
                                                                                     { 3, "Http" }
                                                                                     };
         /// <summary>
