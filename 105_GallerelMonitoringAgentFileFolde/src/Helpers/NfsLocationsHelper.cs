@@ -118,6 +118,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                                             errorMessages.Add("One or more inaccessible folders found");
                                             inaccessigbleFolders++;
                                         }
+                                        else if (file.Filename == "N/A")
+                                        {
+                                            inaccessigbleFolders++;
+                                        }
                                         else if (IsFileOld(evaluateDateTime, utcErrorDateTime))
                                         {
                                             filesDoNotMeetingCriteria++;
@@ -223,6 +227,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                             resources.Add(resourcePath);
                         }
                     }
+
+                    try { nfsClient?.Disconnect(); }
+                    catch { }
                 }
                 catch (Exception exception)
                 {
@@ -271,10 +278,10 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 debug.Add("Start foreach (string strDev in devices) [" + devices.Aggregate((c, n) => c + "\r\n" + n) + "]");
                 foreach (var strDev in devices)
                 {
-                    // Devices are sorted longest first, so the most specific export that occurs in
+                    // Devices are sorted longest first, so the most specific export that starts
                     // the folder text wins. With exports "/export" and "/export/data" and folder
                     // "/export/data/in", "/export/data" is mounted and the start path is "/in".
-                    if (folder.Folder.ToLower().IndexOf(strDev.ToLower()) >= 0)
+                    if (folder.Folder.ToLower().IndexOf(strDev.ToLower()) == 0)
                     {
                         // Path is without a device
                         var startFolderPath = folder.Folder.Substring(strDev.Length);
@@ -308,7 +315,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 throw;
             }
 
-            // Stays null when no export occurs in the folder text, and callers treat null as
+            // Stays null when no export starts the folder text, and callers treat null as
             // "folder not found".
             return files;
         }
@@ -356,12 +363,15 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
 
                 // Rethrows after writing the debug trail, so the caller sees the original
                 // exception.
+                try { nfsClient?.Disconnect(); }
+                catch { }
+
                 throw;
             }
 
             nfsClient?.Disconnect();
 
-            // Null means no exported device occurs in the configured folder path.
+            // Null means no exported device starts the configured folder path.
             if (files == null)
             {
                 throw new Exception("Could not locate the NFS folder: '" + folder.Folder + "', Configuration: " + folder.Name);
@@ -806,39 +816,52 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                     }
                 }
 
-                if (configuration.UseIdEnabled)
+                try
                 {
-                    nfsClient.Connect(connectWithAddress, configuration.UserId, configuration.GroupId, 60000, encoding, configuration.UsePrivilegedPorts, true);
-                }
-                else
-                {
-                    nfsClient.Connect(connectWithAddress, 0, 0, 60000, encoding, configuration.UsePrivilegedPorts, true);
-                }
-
-                foreach (var strDev in nfsClient.GetExportedDevices())
-                {
-                    if (configuration.Folder.ToLower().IndexOf(strDev.ToLower()) >= 0)
+                    if (configuration.UseIdEnabled)
                     {
-                        var startFolderPath = configuration.Folder.Substring(strDev.Length);
-
-                        // The requested path must lie strictly below the configured folder. The
-                        // check runs before mounting, and the client is disconnected before
-                        // throwing.
-                        if (!IsInsideFolder(startFolderPath, identifier))
-                        {
-                            nfsClient.Disconnect();
-                            throw new UnauthorizedAccessException("The file is not located in the configured folder: " + identifier);
-                        }
-
-                        nfsClient.MountDevice(strDev);
-
-                        // The whole file is read into memory before compression.
-                        Read(nfsClient, blockSize, identifier, ref outputStreamRaw);
-
-                        nfsClient.UnMountDevice();
-
-                        break;
+                        nfsClient.Connect(connectWithAddress, configuration.UserId, configuration.GroupId, 60000, encoding, configuration.UsePrivilegedPorts, true);
                     }
+                    else
+                    {
+                        nfsClient.Connect(connectWithAddress, 0, 0, 60000, encoding, configuration.UsePrivilegedPorts, true);
+                    }
+
+                    foreach (var strDev in nfsClient.GetExportedDevices())
+                    {
+                        if (configuration.Folder.ToLower().IndexOf(strDev.ToLower()) >= 0)
+                        {
+                            var startFolderPath = configuration.Folder.Substring(strDev.Length);
+
+                            // The requested path must lie strictly below the configured folder. The
+                            // check runs before mounting, and the client is disconnected before
+                            // throwing.
+                            if (!IsInsideFolder(startFolderPath, identifier))
+                            {
+                                nfsClient.Disconnect();
+                                throw new UnauthorizedAccessException("The file is not located in the configured folder: " + identifier);
+                            }
+
+                            nfsClient.MountDevice(strDev);
+
+                            // The whole file is read into memory before compression.
+                            Read(nfsClient, blockSize, identifier, ref outputStreamRaw);
+
+                            nfsClient.UnMountDevice();
+
+                            break;
+                        }
+                    }
+                }
+                catch
+                {
+                    try { nfsClient.UnMountDevice(); }
+                    catch { }
+
+                    try { nfsClient.Disconnect(); }
+                    catch { }
+
+                    throw;
                 }
 
                 // Disconnect the NFS client only!
