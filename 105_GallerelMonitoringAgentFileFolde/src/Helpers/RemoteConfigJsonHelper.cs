@@ -185,9 +185,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             tabs.AddSchemaInContainer("tabNFSAdvanced", "<span title=\"Advanced settings\"><i class=\"far fa-fw fa-gears\"></i></span> Advanced", GetNFSAdvancedFolderTabs());
             tabs.AddSchemaInContainer("tabNFSThresholds", "<span title=\"Thresholds\"><i class=\"far fa-fw fa-square-sliders\"></i></span> Thresholds", GetThresholdsTab(true));
             tabs.AddSchedulingTab("NFSLocations");
-            // "UseIdEnabled" is referenced without the "$AutoField.this.NFSLocations[$index]."
-            // prefix, unlike the Impersonation.Enabled check beside it.
-            tabs.AddSchemaInContainer("tabNFSAuthentication", "<span ng-show=\"UseIdEnabled || $AutoField.this.NFSLocations[$index].Impersonation.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span>Authentication", GetNFSFoldersAuthenticationTab());
+            // "UseIdEnabled" is referenced with the "$AutoField.this.NFSLocations[$index]."
+            // prefix, like the Impersonation.Enabled check beside it.
+            tabs.AddSchemaInContainer("tabNFSAuthentication", "<span ng-show=\"$AutoField.this.NFSLocations[$index].UseIdEnabled || $AutoField.this.NFSLocations[$index].Impersonation.Enabled\" title=\"Authentication is Active\"><i class=\"fas fa-fw fa-check-circle text-success\"></i></span><span title=\"Authentication settings\"><i class=\"far fa-fw fa-user-secret\"></i></span>Authentication", GetNFSFoldersAuthenticationTab());
 
             SchemaContainers accordion = new SchemaContainers(ContainerType.accordion);
             accordion.AddSchemaInContainer("accordionNFSPath", "<span ng-show=\"!$AutoField.this.NFSLocations[$index].Enabled\" title=\"Disabled\"><i class=\"far fa-fw fa-ban text-danger\"></i></span> Path: {{$AutoField.this.NFSLocations[$index].Name}}", nfsFieldSchema);
@@ -479,7 +479,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // The check mark shows only when scheduling is enabled and at least one interval
             // exists. The count in the title shows 0 for an empty list. The tab id "tabScheduling"
             // is the same for every location type, and each one lives in its own tab container.
-            string tabTitle = $"<span><i class=\"far fa-fw fa-calendar-alt\"></i></span><span ng-show=\"$AutoField.this.{propertyName}[$index].SchedulingEnabled && $AutoField.this.{propertyName}[$index].SchedulingIntervals.length != 0\"><i class=\"fas fa-fw fa-check-circle text-success\" title=\"Scheduled monitoring is active\"></i></span> Scheduling ({{$AutoField.this.{propertyName}[$index].SchedulingIntervals.length}})";
+            string tabTitle = $"<span><i class=\"far fa-fw fa-calendar-alt\"></i></span><span ng-show=\"$AutoField.this.{propertyName}[$index].SchedulingEnabled && $AutoField.this.{propertyName}[$index].SchedulingIntervals.length != 0\"><i class=\"fas fa-fw fa-check-circle text-success\" title=\"Scheduled monitoring is active\"></i></span> Scheduling ({{{{$AutoField.this.{propertyName}[$index].SchedulingIntervals.length}}}})";
             tabs.AddSchemaInContainer("tabScheduling", tabTitle, GetSchedulingTab(propertyName));
         }
 
