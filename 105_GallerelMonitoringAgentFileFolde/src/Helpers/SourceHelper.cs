@@ -89,7 +89,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
             // The identity is captured on the calling thread because the work runs on a pool
             // thread that would not otherwise carry it; Impersonate then applies it on that thread
             // for the duration of the call.
-            var impersonatedUser = WindowsIdentity.GetCurrent();
+            using var impersonatedUser = WindowsIdentity.GetCurrent();
 
             return await Task.Factory.StartNew(() =>
             {
@@ -145,7 +145,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         }
         private async Task<List<Resource>> GetSSHLocation(SettingsModel settingsModel, IGrouping<SshConnectionGroup, SshLocationConfiguration> sshConnectionGroup)
         {
-            var impersonatedUser = WindowsIdentity.GetCurrent();
+            using var impersonatedUser = WindowsIdentity.GetCurrent();
 
             return await Task.Factory.StartNew(() =>
             {
@@ -195,7 +195,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         }
         private async Task<List<Resource>> GetFTPLocation(SettingsModel settingsModel, IGrouping<FtpConnectionGroup, FtpLocationConfiguration> ftpConnectionGroup)
         {
-            var impersonatedUser = WindowsIdentity.GetCurrent();
+            using var impersonatedUser = WindowsIdentity.GetCurrent();
 
             return await Task.Factory.StartNew(() =>
             {
@@ -243,7 +243,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
         }
         private async Task<List<Resource>> GetNFSLocation(SettingsModel settingsModel, IEnumerable<NfsLocationConfiguration> nfsLocationsToConnect)
         {
-            var impersonatedUser = WindowsIdentity.GetCurrent();
+            using var impersonatedUser = WindowsIdentity.GetCurrent();
 
             return await Task.Factory.StartNew(() =>
             {
@@ -287,7 +287,8 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                         nfsConnectionGroup.Key.ImpersonationPassword, Impersonation.LogonTypes.Interactive, () =>
                         {
                             // Perform operations under the impersonated identity.
-                            var impersonatedUserName = WindowsIdentity.GetCurrent().Name;
+                            using var currentIdentity = WindowsIdentity.GetCurrent();
+                            var impersonatedUserName = currentIdentity.Name;
 
                             // result is a plain List; this is safe only because groups run
                             // sequentially on one thread.
