@@ -500,7 +500,7 @@ internal class SshLocationsHelper : BaseLocationsHelper
             Format = FileFormat.Stream
         };
 
-        var sshLocation = GetSshLocation(settingsModel, resourceName, applicationId);
+        var sshLocation = GetSshLocation(settingsModel, resourceName, applicationId) ?? throw new EntryPointNotFoundException($"There is a problem to match a configuration for Resource: '{resourceName}', Application ID: {applicationId}. The configuration may recently changed. Please retry the operation shortly, or contact the System Administrator for further troubleshooting");
 
         using (var sftpClient = CreateSFTPClient(sshLocation))
         {
