@@ -1,5 +1,6 @@
 using Gallerel.MonitoringAgent.FileFolder.Models.Settings;
 using Gallerel.Libraries.Common.Generic;
+using System;
 using System.Collections.Generic;
 using FluentFTP;
 
@@ -81,10 +82,8 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models
             {
                 const int p = 16777619;
                 int hash = (int)2166136261;
-                // The host hash is case-sensitive while Equals ignores host case. For example,
-                // "Srv" and "srv" compare equal but can hash differently, so they may land in
-                // separate groups.
-                hash = (hash * p) ^ (obj.Host != null ? obj.Host.GetHashCode() : -1);
+                // The host hash ignores case, as Equals does, so "Srv" and "srv" hash alike.
+                hash = (hash * p) ^ (obj.Host != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Host) : -1);
                 hash = (hash * p) ^ obj.Port.GetHashCode();
                 hash = (hash * p) ^ obj.EncryptionMode.GetHashCode();
                 hash = (hash * p) ^ obj.ConnectionMode.GetHashCode();
