@@ -102,9 +102,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models
             {
                 const int p = 16777619;
                 int hash = (int)2166136261;
-                // The host hash is case-sensitive while Equals ignores host case, so hosts that
-                // differ only in case can get different hashes.
-                hash = (hash * p) ^ (obj.Host != null ? obj.Host.GetHashCode() : -1);
+                // The host hash ignores case, as Equals does, so hosts that differ only in case
+                // get the same hash.
+                hash = (hash * p) ^ (obj.Host != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Host) : -1);
                 hash = (hash * p) ^ obj.GroupId.GetHashCode();
                 hash = (hash * p) ^ obj.UserId.GetHashCode();
                 hash = (hash * p) ^ obj.Version.GetHashCode();
