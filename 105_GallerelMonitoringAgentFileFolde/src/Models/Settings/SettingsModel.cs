@@ -627,10 +627,9 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
                         });
                     }
 
-                    // DaysOfWeek must be non-null and non-empty for MultipleDays intervals,
-                    // because First() throws on an empty sequence. Only the first entry is tested,
-                    // so a single empty string in the first slot counts as "no day selected".
-                    if (interval.Type == ScheduleType.MultipleDays && interval.DaysOfWeek.First() == string.Empty)
+                    // DaysOfWeek must be non-null for MultipleDays intervals. First() gives null
+                    // when no day is checked, which counts as "no day selected".
+                    if (interval.Type == ScheduleType.MultipleDays && string.IsNullOrEmpty(interval.DaysOfWeek.First()))
                     {
                         errors.Add(new Error
                         {
@@ -644,7 +643,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
                     // covers a list with one entry. Only then must the start be strictly before
                     // the end; the TryParse calls repeat the checks above so an unparsable time
                     // never reaches the comparison.
-                    if (interval.Type == ScheduleType.MultipleDays && interval.DaysOfWeek.First() == interval.DaysOfWeek.Last() &&
+                    if (interval.Type == ScheduleType.MultipleDays && interval.DaysOfWeek.First() != null && interval.DaysOfWeek.First() == interval.DaysOfWeek.Last() &&
                         System.TimeSpan.TryParse(interval.Start.Time, out var startTime) && System.TimeSpan.TryParse(interval.End.Time, out var endTime) &&
                         startTime >= endTime)
                     {
