@@ -1,4 +1,5 @@
 using Gallerel.Libraries.Common.Generic;
+using System;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
@@ -87,7 +88,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
                     // pattern, giving a negative int.
                     var hash = (int)2166136261;
                     // Suitable nullity checks etc, of course :)
-                    hash = (hash * 16777619) ^ (obj.Host != null ? obj.Host.GetHashCode() : -1);
+                    hash = (hash * 16777619) ^ (obj.Host != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Host) : -1);
                     // Each field is folded in the same order Equals checks it. The negative
                     // constants stand in for null fields so that different nulls still differ.
                     hash = (hash * 16777619) ^ obj.Port.GetHashCode();
@@ -96,8 +97,8 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
                     // Equals compares the cast strings.
                     hash = (hash * 16777619) ^ (obj.Password != null ? obj.Password.GetHashCode() : -3);
                     hash = (hash * 16777619) ^ obj.ProxyType.GetHashCode();
-                    // Host and ProxyHost use the case-sensitive string hash, while Equals compares
-                    // them case-insensitively.
+                    // ProxyHost uses the case-sensitive string hash, while Equals compares
+                    // it case-insensitively.
                     hash = (hash * 16777619) ^ (obj.ProxyHost != null ? obj.ProxyHost.GetHashCode() : -6);
                     hash = (hash * 16777619) ^ obj.ProxyPort.GetHashCode();
                     hash = (hash * 16777619) ^ (obj.ProxyUsername != null ? obj.ProxyUsername.GetHashCode() : -4);
