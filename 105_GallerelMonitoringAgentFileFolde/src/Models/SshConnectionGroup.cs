@@ -72,8 +72,8 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models
                 const int p = 16777619;
                 int hash = (int)2166136261;
                 // The null markers -1, -2 and -3 keep a null in one field from hashing like a null
-                // in another. The host hash is case-sensitive, unlike Equals.
-                hash = (hash * p) ^ (obj.Host != null ? obj.Host.GetHashCode() : -1);
+                // in another. The host hash ignores case, like Equals.
+                hash = (hash * p) ^ (obj.Host != null ? System.StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Host) : -1);
                 hash = (hash * p) ^ obj.Port.GetHashCode();
                 hash = (hash * p) ^ (obj.Username != null ? obj.Username.GetHashCode() : -2); // Strings are case-sensitive
                 hash = (hash * p) ^ (obj.Password != null ? obj.Password.GetHashCode() : -3); // Strings are case-sensitive
