@@ -60,7 +60,7 @@ namespace Gallerel.MonitoringAgent.IBMMQHost
 
                         foreach (var param in args)
                         {
-                            if (param.ToLower().Contains("/setenvironment="))
+                            if (param.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                             {
                                 IBMMQHost.SetEnvironment(param.Substring(lenght).Replace("\"", string.Empty));
                                 Console.WriteLine("Updated Environment to " + param.Substring(lenght).Replace("\"", string.Empty));
