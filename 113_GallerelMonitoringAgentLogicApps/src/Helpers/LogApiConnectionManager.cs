@@ -100,6 +100,7 @@ namespace Gallerel.MonitoringAgent.LogicApps.Helpers
                 if (response != null)
                 {
                     result.StatusCode = response.StatusCode;
+                    response.Close();
                 }
             }
             return result;
