@@ -18,8 +18,10 @@ namespace Gallerel.MonitoringAgent.LogicApps
         private MonitoringAgent.LogicApps.Models.ExtendedServiceSettings _settings;
         private List<LogicApp> _logicApps { get; set; }
         private List<Models.SubscriptionFetchError> _errors { get; set; }
+        private readonly object _sync = new object();
+        private volatile bool _updating;
 
-        public bool Updating { get; set; }
+        public bool Updating { get { return _updating; } set { _updating = value; } }
         /// <summary>
         /// The results file sits next to the entry assembly, so GetSource and GetLogicApp read what
         /// the last UpdateLogicApps wrote, even after a restart.
@@ -54,12 +56,19 @@ namespace Gallerel.MonitoringAgent.LogicApps
             // Time spent waiting for data, logged separately from the total at the end.
             var delay = stopwatch.Elapsed.TotalMilliseconds;
 
-            string text = System.IO.File.ReadAllText(filename);
+            List<LogicApp> logicApps;
+            List<Models.SubscriptionFetchError> errors;
+            lock (_sync)
+            {
+                string text = System.IO.File.ReadAllText(filename);
 
-            // An empty or whitespace file leaves the list from the last in-memory update in place
-            // instead of replacing it with null.
-            if (!string.IsNullOrWhiteSpace(text))
-                this._logicApps = JsonConvert.DeserializeObject<List<LogicApp>>(System.IO.File.ReadAllText(filename));
+                // An empty or whitespace file leaves the list from the last in-memory update in place
+                // instead of replacing it with null.
+                if (!string.IsNullOrWhiteSpace(text))
+                    this._logicApps = JsonConvert.DeserializeObject<List<LogicApp>>(System.IO.File.ReadAllText(filename));
+                logicApps = this._logicApps;
+                errors = this._errors;
+            }
 
             Gallerel.Libraries.Contracts.DataContracts.Source result = new Gallerel.Libraries.Contracts.DataContracts.Source();
 
@@ -72,12 +81,12 @@ namespace Gallerel.MonitoringAgent.LogicApps
             result.Applications = new List<Gallerel.Libraries.Contracts.DataContracts.Application>();
             result.Resources = new List<Gallerel.Libraries.Contracts.DataContracts.Resource>();
 
-            var subscriptions = _logicApps.GroupBy(la => la.subscriptionId);
+            var subscriptions = logicApps.GroupBy(la => la.subscriptionId);
             int i = 0;
 
             // Errors come first so their application ids start at 1; logic apps are numbered after
             // them.
-            foreach (Models.SubscriptionFetchError error in this._errors)
+            foreach (Models.SubscriptionFetchError error in errors)
             {
                 var errorName = string.Format("{0}/{1}/{2}", error.SubscriptionId, string.Join(",", error.ResourceGroups), "Unknown");
                 // Errors with the same subscription and resource group list share one application,
@@ -97,7 +106,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
                 result.Resources.Add(new Gallerel.Libraries.Contracts.DataContracts.Resource()
                 {
                     CategoryId = 1,
-                    ApplicationId = i,
+                    ApplicationId = result.Applications.First(a => a.Name == errorName).ApplicationId,
                     Description = "",
                     LogText = error.LogText,
                     Name = string.Format("Logic Apps in {0}", error.SubscriptionName),
@@ -109,7 +118,7 @@ namespace Gallerel.MonitoringAgent.LogicApps
             // error applications, logic apps start at 3.
             i++;
 
-            foreach (LogicApp logicApp in _logicApps)
+            foreach (LogicApp logicApp in logicApps)
             {
                 string status = string.Empty;
                 Gallerel.Libraries.Contracts.DataContracts.ResourceStatusCode statusCode;
@@ -217,15 +226,18 @@ namespace Gallerel.MonitoringAgent.LogicApps
                 System.Threading.Thread.Sleep(100);
             }
 
-            string text = System.IO.File.ReadAllText(filename);
-
-            if (!string.IsNullOrWhiteSpace(text))
+            lock (_sync)
             {
-                List<LogicApp> result = JsonConvert.DeserializeObject<List<LogicApp>>(System.IO.File.ReadAllText(filename));
-                return result.FirstOrDefault(s => s.subscriptionName == subscriptionName && s.resourceGroupName == resourceGroupName && s.name == logicAppName);
+                string text = System.IO.File.ReadAllText(filename);
+
+                if (!string.IsNullOrWhiteSpace(text))
+                {
+                    List<LogicApp> result = JsonConvert.DeserializeObject<List<LogicApp>>(System.IO.File.ReadAllText(filename));
+                    return result.FirstOrDefault(s => s.subscriptionName == subscriptionName && s.resourceGroupName == resourceGroupName && s.name == logicAppName);
+                }
+                else
+                    return null;
             }
-            else
-                return null;
 
         }
 
@@ -235,13 +247,22 @@ namespace Gallerel.MonitoringAgent.LogicApps
         /// </summary>
         internal void UpdateLogicApps(List<LogicApp> logicApps, List<Models.SubscriptionFetchError> errors)
         {
-            this.Updating = true;
-            this._logicApps = logicApps;
-            // Writes the file before the errors are set and the flag is cleared, so a reader
-            // released by the flag sees both the new file and the new errors.
-            File.WriteAllText(filename, Newtonsoft.Json.JsonConvert.SerializeObject(logicApps));
-            this._errors = errors;
-            this.Updating = false;
+            lock (_sync)
+            {
+                this.Updating = true;
+                try
+                {
+                    this._logicApps = logicApps;
+                    // Writes the file before the errors are set and the flag is cleared, so a reader
+                    // released by the flag sees both the new file and the new errors.
+                    File.WriteAllText(filename, Newtonsoft.Json.JsonConvert.SerializeObject(logicApps));
+                    this._errors = errors;
+                }
+                finally
+                {
+                    this.Updating = false;
+                }
+            }
         }
 
         /// <summary>
