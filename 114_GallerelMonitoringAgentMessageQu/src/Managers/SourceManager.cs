@@ -100,9 +100,8 @@ public class SourceManager
 
     private static bool IsNotFoundException(ApiResponseException ex)
     {
-        // Response is dereferenced without a null check, so an ApiResponseException without a
-        // response throws here.
-        return ex.Response.StatusCode == HttpStatusCode.NotFound;
+        // An ApiResponseException without a response is not treated as a 404.
+        return ex.Response != null && ex.Response.StatusCode == HttpStatusCode.NotFound;
     }
 
     /// <summary>
@@ -307,10 +306,9 @@ public class SourceManager
 
             foreach (var specificQueue in configuration.SpecificQueues)
             {
-                // The lookup scans every resource in the Source, including those from earlier
-                // families and configurations. Any resource with the same name, ignoring case,
-                // counts as found.
-                if (!source.Resources.Any(r => Strings.Compare(r.Name, specificQueue.Name, true)))
+                // The lookup scans only the resources of this configuration's application. Any
+                // of them with the same name, ignoring case, counts as found.
+                if (!source.Resources.Any(r => r.ApplicationId == applicationId && Strings.Compare(r.Name, specificQueue.Name, true)))
                 {
                     source.Resources.Add(new Resource
                     {
@@ -347,6 +345,8 @@ public class SourceManager
 
         foreach (var sbOption in sbOptions)
         {
+            logMsg = null;
+
             // If no subscription matches, only a Failure configuration resource is added, and the
             // configuration's resource groups are not visited.
             var subscription = Subscriptions.FirstOrDefault(t => t.SubscriptionId == sbOption.SubscriptionId);
@@ -411,12 +411,14 @@ public class SourceManager
 
                         if (sbe.Reason == ServiceBusFailureReason.MessagingEntityNotFound)
                         {
-                            var errorMsg = $"The Resource Group: {resourceGroup.Name} does not exist anymore. It may recently have been removed from Azure. Hence; a Resource for the Resource Group was not added at this point in time.";
+                            var errorMsg = $"The Resource Group: {resourceGroup.Name} does not exist anymore. It may recently have been removed from Azure. Hence; its namespaces were not evaluated at this point in time.";
 
                             _log.Warn(errorMsg, sbe);
 
                             // A missing group skips its namespace step entirely. The group
-                            // resource has already been added and keeps its OK status.
+                            // resource has already been added and is marked as Failure.
+                            rgResource.StatusCode = ResourceStatusCode.Failure;
+                            rgResource.LogText = "The Resource Group does not exist anymore. It may recently have been removed from Azure.";
                             continue;
                         }
 
@@ -454,8 +456,7 @@ public class SourceManager
                             {
                                 // The applications dictionary is shared by every configuration in
                                 // this call. An app name that repeats (same subscription, group
-                                // and namespace) makes Add throw. The outer catch then marks the
-                                // group as Failure.
+                                // and namespace) reuses its existing entry.
                                 applicationId = CreateServiceBusResource(source, applicationId, applications, sbOption, subscription, resourceGroup, out var appName, @namespace, out var defaultResource);
 
                                 try
@@ -525,7 +526,7 @@ public class SourceManager
                     }
                     catch (Exception ex)
                     {
-                        // logMsg lives across all configurations in this call. If an earlier
+                        // logMsg is reset for each configuration. If an earlier step of this
                         // configuration has already set it, that message is reused here and is not
                         // logged again.
                         if (logMsg == null)
@@ -646,7 +647,7 @@ public class SourceManager
 
                 foreach (var specificQueue in configuration.SpecificQueues)
                 {
-                    // As with the other families, a name already present anywhere in the Source,
+                    // As with ActiveMQ, a name already present anywhere in the Source,
                     // ignoring case, counts as found. Missing queues are always given the
                     // private-queue category.
                     if (!source.Resources.Any(r => Strings.Compare(r.Name, specificQueue.Name, true)))
@@ -894,7 +895,7 @@ public class SourceManager
         // name.
         appName = subscription.DisplayName + "/" + resourceGroup.Name + "/" + @namespace.Name;
         applicationId = GetOrCreateApplicationID(source, applicationId, appName, $"Name: {sbOption.Name}\r\nDescription: {sbOption.Description}");
-        applications.Add(@appName, applicationId);
+        applications[@appName] = applicationId;
 
         defaultResource = new Resource
         {
