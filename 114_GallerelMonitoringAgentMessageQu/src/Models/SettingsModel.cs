@@ -207,7 +207,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Models
 					}
 
 					//Check unique key for specific queue for Service Bus
-					if (sb.SpecificQueues.Select(sq => $"{sq.ServiceBusName.ToLower()}{sq.QueueName.ToLower()}")
+					if (sb.SpecificQueues.Select(sq => new { Ns = sq.ServiceBusName.ToLower(), Name = sq.QueueName.ToLower() })
 						.GroupBy(x => x)
 						.Any(g => g.Count() > 1))
 					{
@@ -215,7 +215,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Models
 					}
 
 					//Check unique key for specific topic for Service Bus
-					if (sb.SpecificTopics.Select(sq => $"{sq.ServiceBusName.ToLower()}{sq.TopicName.ToLower()}")
+					if (sb.SpecificTopics.Select(sq => new { Ns = sq.ServiceBusName.ToLower(), Name = sq.TopicName.ToLower() })
 						.GroupBy(x => x)
 						.Any(g => g.Count() > 1))
 					{
