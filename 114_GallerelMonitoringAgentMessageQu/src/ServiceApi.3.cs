@@ -577,12 +577,17 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                             resourceName,
                             null);
 
-                        // Dead-letter purges use a single receiver even for session-enabled
-                        // entities.
-                        noRemoveCount = NewServiceBusHelper.Purge(receiver).GetAwaiter().GetResult();
-
-                        // Disposing
-                        receiver.DisposeAsync().GetAwaiter().GetResult();
+                        try
+                        {
+                            // Dead-letter purges use a single receiver even for session-enabled
+                            // entities.
+                            noRemoveCount = NewServiceBusHelper.Purge(receiver).GetAwaiter().GetResult();
+                        }
+                        finally
+                        {
+                            // Disposing
+                            receiver.DisposeAsync().GetAwaiter().GetResult();
+                        }
 
                         // Remove Application config cache
                         if (noRemoveCount != 0)
