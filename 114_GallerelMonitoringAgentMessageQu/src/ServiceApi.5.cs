@@ -59,7 +59,8 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase, IMessageQueueCo
          
             // Application names match here by exact, case-sensitive equality. The delete path
             // matches them with a case-insensitive Compare instead.
-            var config = ReadFromSettingsFileJson<RemoteConfigurationSettingsModel>().MSMQs.FirstOrDefault(q => q.Name == applicationName);
+            var config = ReadFromSettingsFileJson<RemoteConfigurationSettingsModel>().MSMQs.FirstOrDefault(q => q.Name == applicationName) ??
+                         throw new Exception("Could not find MSMQ configuration for '" + applicationName + "'.");
             var thresholdSchema = config.SpecificQueues.FirstOrDefault(q => string.Compare(q.Name, resourceName) == 0);
 
             // Starts from the application-wide defaults in the MSMQ config. A queue-specific
@@ -217,7 +218,7 @@ public partial class ServiceApi : MonitoringAgentServiceApiBase, IMessageQueueCo
             // to the delete call.
             var list = JsonConvert.DeserializeObject<List<string>>(data);
 
-            foreach (var messageId in list)
+            foreach (var messageId in list ?? Enumerable.Empty<string>())
                 MSMQHelper.DeleteMessageFromQueue(config.ConnectionString, categoryName, resourceName, false,
                     UrlEncodedToString(messageId), 
                     tab,
