@@ -61,7 +61,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
             // Topic match ignores case here; the subscription match below uses ==, so it is
             // case-sensitive.
-            specificTopic = sbOption.SpecificTopics.FirstOrDefault(q => Gallerel.Libraries.Common.Generic.Strings.Compare(q.TopicName, topicName, true));
+            specificTopic = sbOption.SpecificTopics.FirstOrDefault(q => Gallerel.Libraries.Common.Generic.Strings.Compare(q.TopicName, topicName, true) && Gallerel.Libraries.Common.Generic.Strings.Compare(q.ServiceBusName, namespaceName, true));
 
             // Topic properties are cached for five minutes per namespace and topic. The
             // subscription and runtime calls below are not cached, so counts and status stay
@@ -255,7 +255,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             // strings and are parsed below.
             var editTopicThreshold = Newtonsoft.Json.JsonConvert.DeserializeObject<TopicThresholds>(data);
 
-            // Unlike the subscription view, this lookup matches on both topic name and namespace,
+            // As in the subscription view, this lookup matches on both topic name and namespace,
             // case-insensitively. An entry saved for one namespace is therefore not reused for a
             // same-named topic elsewhere.
             var specificTopic = sbOption.SpecificTopics.FirstOrDefault(q => Gallerel.Libraries.Common.Generic.Strings.Compare(q.TopicName, resourceName, true) && Gallerel.Libraries.Common.Generic.Strings.Compare(q.ServiceBusName, namespaceName, true));
