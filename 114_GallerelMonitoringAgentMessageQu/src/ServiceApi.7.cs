@@ -207,13 +207,13 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             // Locate the queue from the Resource Group and NameSpace
             // Try locate Queue that exists...
             var specificQueue = serviceBusOption.SpecificQueues.FirstOrDefault(
-                q => string.Compare(q.QueueName, resourceName, false) == 0
-                && string.Compare(q.ServiceBusName, namespaceName, false) == 0);
+                q => string.Compare(q.QueueName, resourceName, true) == 0
+                && string.Compare(q.ServiceBusName, namespaceName, true) == 0);
 
             if (specificQueue != null)
             {
-                // Rewrites the name with the requested value. Because the match is exact, this
-                // leaves it unchanged.
+                // Rewrites the name with the requested value. Because the match ignores case, only
+                // the letter case can change.
                 specificQueue.QueueName = resourceName;
                 specificQueue.Description = queueInfo.Description;
                 specificQueue.DeleteMessageOnResubmit = queueInfo.DeleteMessageOnResubmit;
