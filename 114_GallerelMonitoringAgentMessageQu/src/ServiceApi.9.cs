@@ -105,6 +105,12 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             // throws.
             var subscription = policy.Execute(() => ServiceBusHelper.GetCachedSubscriptionByName(subscriptionName));
 
+            if (subscription == null)
+            {
+                sbOption = null;
+                return Response_InternalServerError("500", "Not found", "Could not find the Azure subscription '" + subscriptionName + "'.");
+            }
+
             var iresourceGroup = resourceGroup;
 
             // Unlike the source-manager lookup, this filter requires a tenant and subscription
