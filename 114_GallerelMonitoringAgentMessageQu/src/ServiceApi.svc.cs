@@ -286,9 +286,9 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                         if (options.DeleteMessageOnResubmit)
                         {
                             ServiceBusHelper.DeleteMessages(option, options, nameSpaceName, topicResourceName, topicSubscriptionName);
-                            // The cache is cleared with the full resource name, while the deletion
-                            // above used the topic name.
-                            NewServiceBusHelper.ClearCacheTopic(nameSpaceName, resourceName, topicSubscriptionName);
+                            // The cache is cleared with the topic name, matching the deletion
+                            // above.
+                            NewServiceBusHelper.ClearCacheTopic(nameSpaceName, topicResourceName, topicSubscriptionName);
                         }
                     }
                 }
@@ -335,6 +335,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue
 
             try
             {
+                StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
+
                 if (Strings.Compare(categoryName, "Service Bus Queue", true)
                     || Strings.Compare(categoryName, "Service Bus Topic Subscription", true))
                 {
