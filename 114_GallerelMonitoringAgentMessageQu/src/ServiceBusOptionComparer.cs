@@ -1,5 +1,6 @@
 using Gallerel.Libraries.Common.Generic;
 using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -22,11 +23,10 @@ namespace Gallerel.MonitoringAgent.MessageQueue
             if (x is null || y is null)
                 return false;
 
-            // Compares resource groups by position, so y needs at least as many groups as x or the
-            // index goes out of range.
-            var compareResourceGroups = !x.ResourceGroups.Where((w1, index) => w1.Name == y.ResourceGroups[index].Name && w1.Enabled == y.ResourceGroups[index].Enabled).Any();
+            // Compares resource groups by position; both lists must hold the same number of groups.
+            var compareResourceGroups = x.ResourceGroups.Count == y.ResourceGroups?.Count && !x.ResourceGroups.Where((w1, index) => w1.Name != y.ResourceGroups[index].Name || w1.Enabled != y.ResourceGroups[index].Enabled).Any();
 
-            return Strings.Compare(x.ClientId, y.ClientId, true) || Strings.Compare((string)x.ClientSecret, (string)y.ClientSecret, true) || Strings.Compare(x.SubscriptionId, y.SubscriptionId, true) || Strings.Compare(x.TenantId, y.TenantId, true) || x.Enabled == y.Enabled || compareResourceGroups;
+            return Strings.Compare(x.ClientId, y.ClientId, true) && Strings.Compare((string)x.ClientSecret, (string)y.ClientSecret, true) && Strings.Compare(x.SubscriptionId, y.SubscriptionId, true) && Strings.Compare(x.TenantId, y.TenantId, true) && x.Enabled == y.Enabled && compareResourceGroups;
         }
 
         /// <summary>
@@ -39,11 +39,11 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                 return 0;
 
             //Get hash code for the ksome field.
-            int hashSubscriptionId = string.Format($"{x.SubscriptionId.GetHashCode()}{x.Enabled.GetHashCode()}").GetHashCode();
-            int hashClientId = x.ClientId.GetHashCode();
-            int hashSubscription = x.SubscriptionId.GetHashCode();
-            int hashTenantId = x.TenantId.GetHashCode();
-            int hashSecret = x.ClientSecret.GetHashCode();
+            int hashSubscriptionId = string.Format($"{StringComparer.OrdinalIgnoreCase.GetHashCode(x.SubscriptionId)}{x.Enabled.GetHashCode()}").GetHashCode();
+            int hashClientId = StringComparer.OrdinalIgnoreCase.GetHashCode(x.ClientId);
+            int hashSubscription = StringComparer.OrdinalIgnoreCase.GetHashCode(x.SubscriptionId);
+            int hashTenantId = StringComparer.OrdinalIgnoreCase.GetHashCode(x.TenantId);
+            int hashSecret = StringComparer.OrdinalIgnoreCase.GetHashCode((string)x.ClientSecret);
             // Used as the resource-group part of the hash when the option has no group list.
             int hashResource = "0".GetHashCode();
 
