@@ -54,7 +54,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Extensions
 				return source.Replace("/", "~");
 		}
 
-		// Replace the last "~" with "/" in the source string
+		// Replace every "~" with "/" in the source string
 		public static string ToNameWithForwardSlash(this string source)
 		{
 			if (String.IsNullOrEmpty(source))
@@ -62,13 +62,13 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Extensions
 				throw new ArgumentNullException(nameof(source));
 			}
 
-			// Only the last tilde is restored, so "a~b~c" becomes "a~b/c" and the two conversions
-			// do not round-trip for several slashes.
+			// Every tilde is restored, so "a~b~c" becomes "a/b/c" and the two conversions
+			// round-trip for several slashes.
 			int lastIndexOfTilde = source.LastIndexOf('~');
 
 			if (lastIndexOfTilde == -1) return source;
 
-			var result = source.Substring(0, lastIndexOfTilde) + "/" + source.Substring(lastIndexOfTilde + 1);
+			var result = source.Replace("~", "/");
 			return result;
 		}
 
