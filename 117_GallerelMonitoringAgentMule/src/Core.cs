@@ -179,11 +179,15 @@ namespace Gallerel.MonitoringAgent.Mule
         {
             if (this._webServiceHost != null)
             {
-                // Close is only attempted on a host that is still open or opening; a faulted or
-                // closing host is simply dropped.
+                // Close is only attempted on a host that is still open or opening; a faulted host
+                // is aborted and a closing host is simply dropped.
                 if (this._webServiceHost.State != CommunicationState.Faulted && this._webServiceHost.State != CommunicationState.Closed && this._webServiceHost.State != CommunicationState.Closing)
                 {
                     this._webServiceHost.Close();
+                }
+                else if (this._webServiceHost.State == CommunicationState.Faulted)
+                {
+                    this._webServiceHost.Abort();
                 }
 
                 this._webServiceHost = null;
