@@ -31,10 +31,8 @@ namespace Gallerel.MonitoringAgent.Mule.Models
 
             public int GetHashCode(MuleObject obj)
             {
-                // Consistent with Equals only when case matches; names differing just by case
-                // compare equal but may hash differently, so dictionary lookups by key can miss
-                // them.
-                return (obj.Name + obj.Address).GetHashCode();
+                // Case is ignored so that objects which compare equal also hash the same.
+                return (obj.Name + obj.Address).ToUpperInvariant().GetHashCode();
 
             }
         }
