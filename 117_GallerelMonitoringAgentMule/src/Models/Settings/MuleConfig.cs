@@ -38,7 +38,7 @@ namespace Gallerel.MonitoringAgent.Mule.Models.Settings
         /// </summary>
         public int GetHashCode(MuleConfig obj)
         {
-            return (obj.Name + obj.Address).GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Name + obj.Address);
         }
     }
 }
