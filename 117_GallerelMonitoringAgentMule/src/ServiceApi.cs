@@ -225,7 +225,7 @@ namespace Gallerel.MonitoringAgent.Mule
 
                     actions.Add(new Action
                     {
-                        ActionId = Guid.Parse("D17C9898-0664-49C0-8E83-1FAB56EE284D"),
+                        ActionId = Guid.Parse("6F3A2C91-4E7B-4D58-9B1A-2C7E5D0F8A36"),
                         DisplayName = "Details",
                         Name = "DetailsHybridMuleServer",
                         Description = "Display the Mule server details.",
@@ -409,6 +409,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection StartMuleApplication(string resourceName, string categoryName, string applicationName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -441,6 +446,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection StopMuleApplication(string resourceName, string categoryName, string applicationName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -479,6 +489,8 @@ namespace Gallerel.MonitoringAgent.Mule
             {
                 return response;
             }
+
+            StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
 
@@ -521,6 +533,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection ConnectMuleEndPoint(string resourceName, string categoryName, string applicationName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -553,6 +570,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection DisconnectMuleEndPoint(string resourceName, string categoryName, string applicationName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -585,6 +607,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection StartMuleConnector(string resourceName, string categoryName, string applicationName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -617,6 +644,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection StopMuleConnector(string resourceName, string categoryName, string applicationName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -649,6 +681,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection RestartMuleServer(string resourceName, string categoryName, string application)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             var collection = new Collection { Items = new List<Item>() };
 
             MuleManagementHelper.RestartServer(resourceName, _sourceManager._settings);
@@ -672,6 +709,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection ClearFlowStatistics(string resourceName, string categoryName, string applicationName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -708,6 +750,11 @@ namespace Gallerel.MonitoringAgent.Mule
         /// </summary>
         public ApiCollection ClearFlowStatisticsFromApplication(string resourceName, string categoryName, string applicationName, string flowName)
         {
+            if (!IsAuthenticated())
+            {
+                return Response_Unauthorized();
+            }
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             var collection = new Collection { Items = new List<Item>() };
@@ -1577,9 +1624,9 @@ namespace Gallerel.MonitoringAgent.Mule
             errors = new List<Error>();
             var muleComparer = new MuleObject.MuleObjectComparer();
 
-            var duplicateMules = settingsModel.Mules.Select(ws => ws).GroupBy(ws => ws, muleComparer).Where(wsg => wsg.Count() > 1).ToList();
+            var duplicateMules = settingsModel.Mules?.Select(ws => ws).GroupBy(ws => ws, muleComparer).Where(wsg => wsg.Count() > 1).ToList();
 
-            if (duplicateMules.Any())
+            if (duplicateMules != null && duplicateMules.Any())
             {
                 // Duplicates found
                 foreach (var duplicate in duplicateMules)
@@ -1594,15 +1641,18 @@ namespace Gallerel.MonitoringAgent.Mule
                 }
             }
 
-            foreach (var mule in settingsModel.Mules4.Where(m => m.UseProxy))
+            if (settingsModel.Mules4 != null)
             {
-                if (mule.ProxyPort == 0 || string.IsNullOrEmpty(mule.ProxyUri))
+                foreach (var mule in settingsModel.Mules4.Where(m => m.UseProxy))
                 {
-                    errors.Add(new Error
+                    if (mule.ProxyPort == 0 || string.IsNullOrEmpty(mule.ProxyUri))
                     {
-                        Title = "Invalid Proxy",
-                        Message = $"Please make sure proxy port is greater than '0' and proxy Uri is not empty for '{mule.Name}'"
-                    });
+                        errors.Add(new Error
+                        {
+                            Title = "Invalid Proxy",
+                            Message = $"Please make sure proxy port is greater than '0' and proxy Uri is not empty for '{mule.Name}'"
+                        });
+                    }
                 }
             }
 
