@@ -356,19 +356,19 @@ namespace Gallerel.MonitoringAgent.Mule
 
         public void RemoveFromNewMules(List<MuleObject> newServices)
         {
-            // The loop ends only when newServices becomes empty, so the caller's list must shrink
-            // while this runs.
-            while (newServices.Count > 0)
+            // A copy of newServices is walked, so the caller may pass the live list or a separate
+            // one.
+            foreach (var service in newServices.ToList())
             {
-                _newMules.Remove(newServices[0]);
+                _newMules.Remove(service);
             }
         }
 
         public void RemoveFromDeletedMules(List<MuleObject> deletedServices)
         {
-            while (deletedServices.Count > 0)
+            foreach (var service in deletedServices.ToList())
             {
-                _deletedMules.Remove(deletedServices[0]);
+                _deletedMules.Remove(service);
             }
         }
 
@@ -390,17 +390,17 @@ namespace Gallerel.MonitoringAgent.Mule
 
         public void RemoveFromDeletedCloudHubs(List<Mule4Object> deletedServices)
         {
-            while (deletedServices.Count > 0)
+            foreach (var service in deletedServices.ToList())
             {
-                _deletedCloudHubs.Remove(deletedServices[0]);
+                _deletedCloudHubs.Remove(service);
             }
         }
 
         public void RemoveFromNewCloudHubs(List<Mule4Object> newServices)
         {
-            while (newServices.Count > 0)
+            foreach (var service in newServices.ToList())
             {
-                _newCloudHubs.Remove(newServices[0]);
+                _newCloudHubs.Remove(service);
             }
         }
 
@@ -434,17 +434,17 @@ namespace Gallerel.MonitoringAgent.Mule
 
         public void RemoveFromDeletedHybrids(List<Mule4Object> deletedServices)
         {
-            while (deletedServices.Count > 0)
+            foreach (var service in deletedServices.ToList())
             {
-                _deletedHybrids.Remove(deletedServices[0]);
+                _deletedHybrids.Remove(service);
             }
         }
 
         public void RemoveFromNewHybrids(List<Mule4Object> newServices)
         {
-            while (newServices.Count > 0)
+            foreach (var service in newServices.ToList())
             {
-                _newHybrids.Remove(newServices[0]);
+                _newHybrids.Remove(service);
             }
         }
 
