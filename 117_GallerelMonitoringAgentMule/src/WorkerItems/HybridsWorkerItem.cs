@@ -41,7 +41,7 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
     public class HybridsWorkerItem : WorkItem
     {
         private Models.Settings.Mule4Object _mule;
-        private static ILog _log;
+        private ILog _log;
         private ExtendedServiceSettings _settings;
 
         /// <summary>
@@ -52,8 +52,7 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
         /// <param name="currentUser">What user are we currently running as.</param>
         internal HybridsWorkerItem(ref Models.Settings.Mule4Object mule, double interval, string currentUser, ref IServiceSettings settings) : base(interval, currentUser, ref settings)
         {
-            // The logger field is static, so the most recently constructed instance sets the
-            // logger name used by every HybridsWorkerItem.
+            // Each instance logs under its own hybrid's logger name.
             _log = LogManager.GetLogger("HybridsWorkerItem(" + mule.Name + ")");
 
             _mule = mule;
