@@ -119,6 +119,8 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
                 // gets a fresh worker and a new, higher offset.
                 foreach (MuleObject mule in newMules)
                 {
+                    try
+                    {
                     // NO apps will overlap between Hybrids, CloudHub or Mules.
                     // If One App exists at both e.g. Hybrids and Cloudhub AND is the SAME applications the monitoring will fail!
                     mule.ApplicationIdOffset = _applicationCount * 14000;
@@ -148,6 +150,11 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
 
                     // Update Client count
                     _applicationCount += 1;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogError("Failed to add mule within " + WorkItemName, ex);
+                    }
                 }
 
                 // Clean-up
