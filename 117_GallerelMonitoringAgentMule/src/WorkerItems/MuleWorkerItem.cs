@@ -36,7 +36,7 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
     /// </summary>
     public class MuleWorkerItem : WorkItem
     {
-        private static ILog _log;
+        private readonly ILog _log;
         private MuleObject _mule;
 
         private readonly ExtendedServiceSettings _settings;
@@ -50,8 +50,7 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
         /// <param name="settings">The ServiceSettings serving ALL Workitems.</param>
         internal MuleWorkerItem(ref MuleObject mule, double interval, string currentUser, ref IServiceSettings settings) : base(interval, currentUser, ref settings)
         {
-            // Static logger: every MuleWorkerItem logs under the name of the most recently
-            // constructed one.
+            // Per-instance logger: every MuleWorkerItem logs under its own Mule name.
             _log = LogManager.GetLogger("MuleWorkerItem(" + mule.Name + ")");
 
             _mule = mule;
