@@ -65,7 +65,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Helpers
 
             if (cacheItem == null)
             {
-                using (var webClient = NonEventsHelper.CreateWebClient(baseView))
+                using (var webClient = NonEventsHelper.CreateWebClient(baseView, logContextApiFieldsURI))
                 {
                     var response = new ApiResponse
                     {
