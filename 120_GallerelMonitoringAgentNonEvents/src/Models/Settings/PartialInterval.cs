@@ -50,7 +50,7 @@ namespace Gallerel.MonitoringAgent.NonEvents.Models.Settings
                     name = $"Interval: '{this.Start.DayOfWeek} {this.Start.Time} - {this.End.DayOfWeek} {this.End.Time}'";
                     break;
                 case PartialIntervalType.SlidingWindowMultipleDays:
-                    if (this.DaysOfWeek == null)
+                    if (this.DaysOfWeek == null || this.Start == null)
                     {
                         return this.DisplayName;
                     }
