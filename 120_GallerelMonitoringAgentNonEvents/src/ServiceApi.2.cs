@@ -496,7 +496,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                 // These assignments change only the in-memory settings. The early returns for a
                 // bad clear date below leave the file unchanged, because the write happens later.
                 nonEventView.Description = fullIntervalThresholdData.Description;
-                nonEventView.TimeConfiguration.TimeSpan = fullIntervalThresholdData.TimeSpan;
+                nonEventView.TimeConfiguration.TimeSpan = UrlEncodedToString(fullIntervalThresholdData.TimeSpan);
                 nonEventView.TimeConfiguration.Warning.Min = fullIntervalThresholdData.WarningMin;
                 nonEventView.TimeConfiguration.Warning.Max = fullIntervalThresholdData.WarningMax;
                 nonEventView.TimeConfiguration.Warning.LogText = fullIntervalThresholdData.WarningLogText;
