@@ -197,8 +197,9 @@ namespace Gallerel.MonitoringAgent.NonEvents
 		/// </summary>
 		private static bool IsStartTimeGreaterOrEqualToEndTime(PartialInterval partialInterval)
 		{
-			return TimeSpan.Parse(partialInterval.Start.Time, CultureInfo.InvariantCulture) >=
-				   TimeSpan.Parse(partialInterval.End.Time, CultureInfo.InvariantCulture);
+			return TimeSpan.TryParse(partialInterval.Start.Time, CultureInfo.InvariantCulture, out var startTime) &&
+				   TimeSpan.TryParse(partialInterval.End.Time, CultureInfo.InvariantCulture, out var endTime) &&
+				   startTime >= endTime;
 		}
 
 		/// <summary>
@@ -268,6 +269,9 @@ namespace Gallerel.MonitoringAgent.NonEvents
 			var settings = ReadFromSettingsFileJson<SettingsModel>();
 
 			var nonEventView = settings.NonEventViews.FirstOrDefault(v => v.Name == UrlEncodedToString(applicationName));
+
+			if (nonEventView == null)
+				return Response_BadRequest("400", "Error: Resource not found in collection", $"Non Event configuration '{UrlEncodedToString(applicationName)}' does not exist. Press the synchronize button and then retry the operation.");
 
 			var verificationErrors = new List<Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error>();
 
