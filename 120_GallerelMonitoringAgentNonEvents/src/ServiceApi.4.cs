@@ -271,6 +271,9 @@ namespace Gallerel.MonitoringAgent.NonEvents
 			//Check cache
 			var collection = GetCachedCollectionOrCreateNew(resourceName, out string cacheKeyCollection);
 
+			lock (collection)
+			{
+
 			// A non-empty cached collection is returned as it is, without a new search.
 			if (collection.Items.Count > 0)
 				return Response_Ok(collection);
@@ -317,6 +320,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 			catch (Exception ex)
 			{
 				HandleMissingAckNaksError(resourceName, collection, ex);
+			}
 			}
 
 			return Response_Ok(collection);
