@@ -53,9 +53,8 @@ namespace Gallerel.MonitoringAgent.NonEvents
 						isDate);
 				}
 
-				// TimeConfiguration is dereferenced without a null check here, so a view without
-				// one stops the upgrade with an exception.
-				foreach (var i in nonEventView.TimeConfiguration.Intervals)
+				// A view without a TimeConfiguration or without intervals is skipped here.
+				foreach (var i in nonEventView.TimeConfiguration?.Intervals ?? new List<PartialInterval>())
 				{
 					UpdateClearDate(i.ClearDate,
 						date => i.ClearDate = date,
@@ -198,7 +197,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 
 		/// <summary>
 		/// Sorting gives the exported configuration a stable order. A view whose Name is null
-		/// throws NullReferenceException inside the comparison.
+		/// sorts before named views.
 		/// </summary>
 		private static void SortNonEventViews(RemoteConfigurationSettingsModel settingsModel)
 		{
@@ -210,7 +209,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
 			{
 				settingsModel.NonEventViews.Sort((NonEventView a, NonEventView b) =>
 				{
-					return a.Name.CompareTo(b.Name);
+					return string.Compare(a.Name, b.Name);
 				});
 			}
 
@@ -328,8 +327,8 @@ namespace Gallerel.MonitoringAgent.NonEvents
 		}
 
 		/// <summary>
-		/// Any exception thrown by a check is swallowed. Errors collected before the throw stay in
-		/// the list, and the checks after it are skipped. The result is true only when the list is
+		/// An exception thrown by a check is recorded as an error. Errors collected before the throw
+		/// stay in the list, and the checks after it are skipped. The result is true only when the list is
 		/// empty, including errors that were already in it when the method was called.
 		/// </summary>
 		private static bool VerifyAckNackConfiguration(AckNackView ackNackView, ref List<Error> errors)
@@ -343,8 +342,14 @@ namespace Gallerel.MonitoringAgent.NonEvents
 		    ValidateAckNackIgnoreDates(ackNackView, errors);
 		    ValidateAuthentication(ackNackView, errors);
 		  }
-		  catch
+		  catch (Exception ex)
 		  {
+		    errors.Add(new Error
+		    {
+		      Code = "NE-VALIDATION-ERROR",
+		      Title = "Invalid configuration",
+		      Message = $"[{ackNackView?.Name}] The configuration could not be validated: {ex.Message}"
+		    });
 		  }
 
 		  return errors.Count == 0;
