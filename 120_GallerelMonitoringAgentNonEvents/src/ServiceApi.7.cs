@@ -66,13 +66,13 @@ public partial class ServiceApi
         // Parsing uses the invariant culture, so the accepted format does not depend on the
         // server's regional settings. The parsed value is discarded because only validity matters
         // here.
-        if (!TimeSpan.TryParse(nonEventView.TimeConfiguration.TimeSpan, System.Globalization.CultureInfo.InvariantCulture, out _))
+        if (!TimeSpan.TryParse(nonEventView.TimeConfiguration?.TimeSpan, System.Globalization.CultureInfo.InvariantCulture, out _))
         {
             errors.Add(new Libraries.Models.Generic.Api.Collection_Json.Error
             {
                 Code = "NE-TS-001",
                 Title = "Invalid configuration",
-                Message = "The configuration parameter 'Search time span' for Non-Events configuration '" + nonEventView.Name + "' does not contain a valid time span (value='" + nonEventView.TimeConfiguration.TimeSpan + "')"
+                Message = "The configuration parameter 'Search time span' for Non-Events configuration '" + nonEventView.Name + "' does not contain a valid time span (value='" + nonEventView.TimeConfiguration?.TimeSpan + "')"
             });
         }
     }
@@ -111,9 +111,8 @@ public partial class ServiceApi
 
     private static void ValidateNonEventViewIgnoreDates(NonEventView nonEventView, List<Libraries.Models.Generic.Api.Collection_Json.Error> errors)
     {
-        // This dereferences TimeConfiguration without a null check, unlike the interval check
-        // above. A null value throws, and the outer catch absorbs it.
-        if (nonEventView.TimeConfiguration.IgnoreDates == null || nonEventView.TimeConfiguration.IgnoreDates.Count == 0)
+        // A missing configuration or an empty ignore date list needs no check.
+        if (nonEventView.TimeConfiguration?.IgnoreDates == null || nonEventView.TimeConfiguration.IgnoreDates.Count == 0)
         {
             return;
         }
@@ -132,7 +131,7 @@ public partial class ServiceApi
 
     private static void ValidateNonEventViewFullInterval(NonEventView nonEventView, List<Libraries.Models.Generic.Api.Collection_Json.Error> errors)
     {
-        if (!nonEventView.FullIntervalEvaluationEnabled)
+        if (!nonEventView.FullIntervalEvaluationEnabled || nonEventView.TimeConfiguration == null)
         {
             return;
         }
@@ -178,7 +177,7 @@ public partial class ServiceApi
 
         // Each interval is checked on its own first; the duplicate and emptiness checks then look
         // at the whole list.
-        foreach (ScheduleInterval scheduleInterval in nonEventView.SchedulingIntervals)
+        foreach (ScheduleInterval scheduleInterval in nonEventView.SchedulingIntervals ?? Enumerable.Empty<ScheduleInterval>())
         {
             ValidateSchedulingInterval(nonEventView, scheduleInterval, errors);
         }
@@ -215,7 +214,7 @@ public partial class ServiceApi
     private static void ValidateSchedulingIntervalDuplicates(NonEventView nonEventView, List<Libraries.Models.Generic.Api.Collection_Json.Error> errors)
     {
         // With zero or one interval there cannot be any duplicates.
-        if (nonEventView.SchedulingIntervals.Count <= 1)
+        if ((nonEventView.SchedulingIntervals?.Count ?? 0) <= 1)
         {
             return;
         }
@@ -237,7 +236,7 @@ public partial class ServiceApi
     {
         // This check is reached only when scheduling is enabled, so an empty list here means the
         // feature is on with nothing configured.
-        if (nonEventView.SchedulingEnabled && nonEventView.SchedulingIntervals.Count == 0)
+        if (nonEventView.SchedulingEnabled && (nonEventView.SchedulingIntervals?.Count ?? 0) == 0)
         {
             errors.Add(new Libraries.Models.Generic.Api.Collection_Json.Error
             {
