@@ -138,7 +138,7 @@ namespace Gallerel.MonitoringAgent.NonEvents
                 ErrorThresholdMin = FormatThresholdMin(partialInterval.Error.Min, nonEventView.TimeConfiguration.Error.Min),
                 ErrorThresholdMax = FormatThresholdMax(partialInterval.Error.Max),
                 ErrorLogText = partialInterval.Error.LogText,
-                WarningThresholdMin = FormatThresholdMin(partialInterval.Warning.Min, 0),
+                WarningThresholdMin = FormatThresholdMin(partialInterval.Warning.Min, partialInterval.Warning.Min),
                 WarningThresholdMax = FormatThresholdMax(partialInterval.Warning.Max),
                 WarningLogText = partialInterval.Warning.LogText,
                 LogViewIdHrefQuery = $"{{'searchJson':'{searchJson.Replace("'", "\\'")}' }}",
