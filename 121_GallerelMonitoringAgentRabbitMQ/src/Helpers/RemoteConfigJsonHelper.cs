@@ -323,9 +323,9 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
                     new SchemaInput("Description", FieldType.textarea,"Description", "The user-friendly short description for this specific disk configuration"),
                 };
 
-            // The prefix inside each specific-node entry is "FreeDisk.", so the fields bind to a
-            // nested FreeDisk object of that entry.
-            settingsSchema.AddRange(FreeDiskLimitSettings("FreeDisk.", "disk space"));
+            // The empty prefix binds the disk thresholds directly to each SpecificFreeDisk
+            // entry.
+            settingsSchema.AddRange(FreeDiskLimitSettings("", "disk space"));
 
             // $parent.$index is the index of the enclosing broker and $index is the index of this
             // node within it.
@@ -371,16 +371,16 @@ namespace Gallerel.MonitoringAgent.RabbitMQ.Helpers
             };
         }
         /// <summary>
-        /// Default for a new specific memory entry. It starts as Percent, which shows the
-        /// percentage fields rather than the MB fields.
+        /// Default for a new specific memory entry. It starts as Fixed, which shows the
+        /// MB fields rather than the percentage fields.
         /// </summary>
         private static Limit FreeMemorySpecificModel()
         {
             return new Limit
             {
-                EvaluationType = EvaluationType.Percent,
-                WarningLimit = 512,
-                ErrorLimit = 1024,
+                EvaluationType = EvaluationType.Fixed,
+                WarningLimit = 1024,
+                ErrorLimit = 512,
 
             };
         }
