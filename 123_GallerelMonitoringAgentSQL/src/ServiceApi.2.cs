@@ -579,7 +579,7 @@ namespace Gallerel.MonitoringAgent.SQL
                     // The check sits inside the loop, so it only runs when there is at least one
                     // connection. With an empty Connections list an unknown application (-1) falls
                     // through to the create branch, where no connection can match -1, and the call
-                    // returns OK without saving anything.
+                    // returns an error without saving anything.
                     if (tempApplicationId == -1)
                     {
                         return Response_InternalServerError("500", "Application Id not defined.", "The SQL Size Check must have an Application defined and used in order for control center configuration. Set an Application using the Remote Configuration.", null);
@@ -615,7 +615,7 @@ namespace Gallerel.MonitoringAgent.SQL
                     {
                         // The new entry goes to the first connection whose size check has the
                         // resolved application id. If no connection has that id, nothing is stored
-                        // and the call still returns OK.
+                        // and an error is returned.
                         var connection = settings.Connections.Where(c => c.SizeCheck.ApplicationId == tempApplicationId).FirstOrDefault();
                         if (connection != null)
                         {
@@ -624,6 +624,12 @@ namespace Gallerel.MonitoringAgent.SQL
                             // list here throws, which the catch turns into a 500.
                             connection.SizeCheck.SpecificSizeChecks.Add(newSpecificSizeCheck);
                             SaveSettingsAndClearCache(settings);
+                        }
+                        else
+                        {
+                            executedActionMessage.Message = string.Format("Action failed for resource '{0}'", resourceName);
+                            executedActionMessage.StatusOk = false;
+                            return Response_InternalServerError("404", "Could not find connection", executedActionMessage.Message, null);
                         }
                     }
                 }
