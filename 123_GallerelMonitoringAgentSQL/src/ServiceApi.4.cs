@@ -144,7 +144,7 @@ namespace Gallerel.MonitoringAgent.SQL
             // parts and "folder/project" gives two, and the parts are read by position below.
             var names = resourceName.Split('/');
 
-            if (categoryName == "SSIS" && names.Count() != 3 ||
+            if ((categoryName == "SSIS Package" || categoryName == "SSIS Master Package") && names.Count() != 3 ||
                 categoryName == "SSIS Project" && names.Count() != 2)
             {
                 throw new Exception("Application name not valid");
