@@ -109,6 +109,10 @@ namespace Gallerel.MonitoringAgent.SQL
                         var socket = settingsModel.Connections.Where(c => c.Job.ApplicationId == tempApplicationId).FirstOrDefault();
                         if (socket != null)
                         {
+                            if (socket.Job.SpecificJobs == null)
+                            {
+                                socket.Job.SpecificJobs = new List<SpecificJob>();
+                            }
                             socket.Job.SpecificJobs.Add(newSettings);
                             SaveSettingsAndClearCache(settingsModel);
                         }
