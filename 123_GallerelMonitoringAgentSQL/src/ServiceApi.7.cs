@@ -40,10 +40,10 @@ namespace Gallerel.MonitoringAgent.SQL
 
                 foreach (var connection in settingsModel.Connections)
                 {
-                    // GetApplicationIdFromName never returns 0 for an unmatched name; it returns
-                    // -1, so an unknown application passes this check. The check sits inside the
+                    // GetApplicationIdFromName returns -1 for an unmatched name, so that is stopped
+                    // here as well as 0. The check sits inside the
                     // loop, so it runs only if at least one connection exists.
-                    if (applicationId == 0)
+                    if (applicationId == 0 || applicationId == -1)
                     {
                         executedAction.Message = "The SQL job must have an Application associated otherwise Control Center (Actions) cannot be used. Set an Application using 'Remote Configuration'";
                         executedAction.StatusOk = false;
@@ -79,10 +79,9 @@ namespace Gallerel.MonitoringAgent.SQL
                 if (job != null)
                 {
                     var helper = new SqlSourceHelper(ref _settings);
-                    // The lookup matches on the connection-level Job.ApplicationId, not on the
-                    // connection where the job was found. This can pick a different connection
-                    // than the loop did, or null.
-                    var connection = settingsModel.Connections.FirstOrDefault(c => c.Job.ApplicationId == applicationId);
+                    // The lookup matches the connection whose specific job list holds the job
+                    // found by the loop.
+                    var connection = settingsModel.Connections.FirstOrDefault(c => c.Job.SpecificJobs != null && c.Job.SpecificJobs.Contains(job));
                     job.SQLDescription = helper.JobDescription(connection, job.JobName);
                     vm.Job = job;
                 }
@@ -148,9 +147,9 @@ namespace Gallerel.MonitoringAgent.SQL
 
                 foreach (var conn in settingsModel.Connections)
                 {
-                    // As in EditSqlJob, only an id of 0 stops here; -1 from an unmatched name
-                    // continues. With no connections the check never runs.
-                    if (applicationId == 0)
+                    // As in EditSqlJob, an id of 0 or -1 from an unmatched name stops here.
+                    // With no connections the check never runs.
+                    if (applicationId == 0 || applicationId == -1)
                     {
                         executedAction.Message = "The SQL Backup must have an Application defined and used in order for control center configuration. Set an Application using the Remote Configuration.";
                         executedAction.StatusOk = false;
@@ -244,7 +243,10 @@ namespace Gallerel.MonitoringAgent.SQL
             collection.Items.Add(new Item { Data = executedAction });
 
             // The decoded values are local. ValidateArgsAndConnection decodes its own copies, so
-            // resourceName, categoryName and applicationName stay encoded in the lookups below.
+            // resourceName, categoryName and applicationName are decoded here for the lookups below.
+            resourceName = UrlEncodedToString(resourceName);
+            categoryName = UrlEncodedToString(categoryName);
+            applicationName = UrlEncodedToString(applicationName);
             description = UrlEncodedToString(description);
             warningTimeSpan = UrlEncodedToTimeSpan(warningTimeSpan);
             errorTimeSpan = UrlEncodedToTimeSpan(errorTimeSpan);
@@ -291,7 +293,7 @@ namespace Gallerel.MonitoringAgent.SQL
                 // response still reports success.
                 if (backup == null) // New backup
                 {
-                    // Exact, case-sensitive match against the encoded category name.
+                    // Exact, case-sensitive match against the decoded category name.
                     if (categoryName == "SQL Backups")
                     {
                         var connection = settingsModel.Connections.Where(c => c.Backup.ApplicationId == tempApplicationId).FirstOrDefault();
@@ -300,8 +302,9 @@ namespace Gallerel.MonitoringAgent.SQL
                         {
                             specificBackup.ErrorTimeSpan = connection.Backup.ErrorTimeSpan;
                             specificBackup.WarningTimeSpan = connection.Backup.WarningTimeSpan;
-                            // SpecificBackups is not null-checked here. A null list throws into
-                            // the catch and the settings are not saved.
+                            // A null SpecificBackups list is created before the backup is added.
+                            if (connection.Backup.SpecificBackups == null)
+                                connection.Backup.SpecificBackups = new List<SpecificBackup>();
                             connection.Backup.SpecificBackups.Add(specificBackup);
                             SaveSettingsAndClearCache(settingsModel);
                         }
@@ -515,10 +518,10 @@ namespace Gallerel.MonitoringAgent.SQL
                 if (statement != null)
                 {
                     // PostgreSQL connection strings are split by hand into key/value pairs, with
-                    // keys matched case-insensitively. A segment without '=' (including an empty
-                    // one after a trailing ';') makes t[1] throw. Duplicate keys throw in
+                    // keys matched case-insensitively. Blank segments are skipped; a segment
+                    // without '=' makes t[1] throw. Duplicate keys throw in
                     // ToDictionary, and a missing Server or Database key throws on lookup.
-                    var connet = connection.ConnectionString.Split(';').Select(t => t.Split(new char[] { '=' }, 2)).ToDictionary(t => t[0].Trim(), t => t[1].Trim(), StringComparer.InvariantCultureIgnoreCase);
+                    var connet = connection.ConnectionString.Split(';').Where(s => !string.IsNullOrWhiteSpace(s)).Select(t => t.Split(new char[] { '=' }, 2)).ToDictionary(t => t[0].Trim(), t => t[1].Trim(), StringComparer.InvariantCultureIgnoreCase);
 
                     databaseConnection = new DatabaseConnection
                     {
