@@ -270,7 +270,7 @@ namespace Gallerel.MonitoringAgent.SQL
                 settingsModel.Version = "1.2";
                 // 1.2
 
-                foreach (var sqlServerConnection in settingsModel.Connections)
+                foreach (var sqlServerConnection in settingsModel.Connections ?? new List<Connection>())
                 {
                     // Every 1.1 connection gets the default SSIS block, which replaces anything
                     // the file held.
@@ -582,9 +582,16 @@ namespace Gallerel.MonitoringAgent.SQL
                     return Response_Unauthorized();
                 }
 
-                // Whatever SaveConfiguration returns is not passed on. The response is the file as
-                // it stands after the save attempt, indented.
-                SaveConfiguration(settings);
+                // An invalid model is rejected with 400 and a failed save ends in the catch below.
+                // The response is the file as it stands after the save, indented.
+                var importModel = LoadSettings(settings);
+
+                if (!importModel.IsValidConfiguration(out List<Error> errors))
+                {
+                    return this.Response_BadRequest("400", "Error in configuration detected", "The configuration contains errors and was not saved update configuration and save again", errors);
+                }
+
+                SaveSettingsAndClearCache(importModel);
 
                 var settingsModel = ReadFromSettingsFileJson<SettingsModel>();
 
