@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.WebServices.Models
@@ -22,9 +23,8 @@ namespace Gallerel.MonitoringAgent.WebServices.Models
 
         public int GetHashCode(WebService obj)
         {
-            // The hash is case-sensitive while Equals is not, so "Api" and "api" are equal but can
-            // hash differently.
-            return string.Format("{0}{1}{2}", obj.Name, obj.Uri, obj.ApplicationId.GetValueOrDefault()).GetHashCode();
+            // The hash ignores case like Equals, so "Api" and "api" hash the same.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}{1}{2}", obj.Name, obj.Uri, obj.ApplicationId.GetValueOrDefault()));
         }
     }
 
@@ -49,7 +49,7 @@ namespace Gallerel.MonitoringAgent.WebServices.Models
         {
             // Name and id are joined with no separator, so name "a1" with id 0 and name "a" with
             // id 10 give the same string.
-            return string.Format("{0}{1}", obj.Name, obj.ApplicationId.GetValueOrDefault()).GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(string.Format("{0}{1}", obj.Name, obj.ApplicationId.GetValueOrDefault()));
         }
     }
 }
