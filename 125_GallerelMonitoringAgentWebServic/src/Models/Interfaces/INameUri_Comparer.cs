@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Gallerel.MonitoringAgent.WebServices.Models.Interfaces
@@ -17,9 +18,11 @@ namespace Gallerel.MonitoringAgent.WebServices.Models.Interfaces
 
         public int GetHashCode(INameUri obj)
         {
-            // This hash is case-sensitive, so two names that differ only in case land in different
-            // buckets even though Equals treats them as equal.
-            return (obj.Name + obj.Uri).GetHashCode();
+            // This hash ignores case, matching Equals, so names that differ only in case share a bucket.
+            var comparer = StringComparer.CurrentCultureIgnoreCase;
+            int nameHash = obj.Name == null ? 0 : comparer.GetHashCode(obj.Name);
+            int uriHash = obj.Uri == null ? 0 : comparer.GetHashCode(obj.Uri);
+            return unchecked(nameHash * 31 + uriHash);
         }
     }
 }
