@@ -31,7 +31,7 @@ public class SettingsModel
         errors = new List<Error>();
 
         // Web Services defined but no Applications
-        if (WebServices != null && WebServices.Count > 0 && Applications != null && Applications.Count == 0)
+        if (WebServices != null && WebServices.Count > 0 && (Applications == null || Applications.Count == 0))
         {
             errors.Add(new Error
             {
@@ -64,7 +64,7 @@ public class SettingsModel
         // Groups web services by Name together with ApplicationId for the uniqueness check after
         // the loop.
         var uniqueComparer = new WebServiceNameApplicationComparer();
-        foreach (var ws in WebServices)
+        foreach (var ws in WebServices ?? Enumerable.Empty<WebService>())
         {
             // An ApplicationId of null or 0 means the service is not linked to an application, so
             // only other values must match one.
@@ -163,7 +163,7 @@ public class SettingsModel
 
         // It's an error if there is more than one WebService with same Name and ApplicationId
         var duplicateNameAndApplication =
-            WebServices.GroupBy(ws => ws, uniqueComparer).Where(wsg => wsg.Count() > 1);
+            (WebServices ?? Enumerable.Empty<WebService>()).GroupBy(ws => ws, uniqueComparer).Where(wsg => wsg.Count() > 1);
 
         if (duplicateNameAndApplication.Count() > 0)
         {
