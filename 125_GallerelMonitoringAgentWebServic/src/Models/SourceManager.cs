@@ -139,7 +139,7 @@ public class SourceManager : Log4NetLogger
 
         // Removed means no longer in the settings by Name and Uri, or now disabled.
         _deletedWebServices = _activeWebServices.Where(s =>
-            !_settings.WebServices.Contains(s, webServiceComparer) || !s.Enabled).ToList();
+            !_settings.WebServices.Any(w => webServiceComparer.Equals(w, s) && w.Enabled)).ToList();
 
         foreach (var service in _settings.WebServices)
         {
