@@ -265,9 +265,10 @@ namespace Gallerel.MonitoringAgent.WebServices
                 {
                     foreach (var node in xPathResult)
                     {
-                        // Uses only the node's last child value; a node without children throws
-                        // here.
-                        var value = ((XmlNode)node).LastChild.Value;
+                        // Uses only the node's last child value; a node without children uses its
+                        // own value.
+                        var xmlNode = (XmlNode)node;
+                        var value = xmlNode.LastChild != null ? xmlNode.LastChild.Value : xmlNode.Value;
 
                         if (Strings.Compare(value, eval.ExpectedResult, true))
                         {
