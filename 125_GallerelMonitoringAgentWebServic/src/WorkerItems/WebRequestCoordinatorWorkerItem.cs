@@ -63,7 +63,7 @@ namespace Gallerel.MonitoringAgent.WebServices.WorkerItems
                     _webRequestWorkerItems.Remove(pair.Key);
                     workItemController.RemoveWorkItem(pair.Value);
 
-                    _sourceManager._activeWebServices.Remove(service);
+                    _sourceManager._activeWebServices.Remove(pair.Key);
                 }
             }
 
