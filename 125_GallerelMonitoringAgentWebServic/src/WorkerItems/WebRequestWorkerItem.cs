@@ -229,6 +229,7 @@ namespace Gallerel.MonitoringAgent.WebServices.WorkerItems
                     }
 
                     _webService.Updating = true;
+                    _webService.Resource.ErrorCode = new Resource().ErrorCode;
                     statuscode = ResourceStatusCode.OK;
                     logtxt = "";
 
@@ -320,7 +321,7 @@ namespace Gallerel.MonitoringAgent.WebServices.WorkerItems
                 {
                     // The budget is used up, so the real failure and its log text are reported
                     // until a good poll resets it.
-                    if (_retries == -1)
+                    if (_retries == -1 && _webService.Request.RetryCount >= 0)
                     {
                         _webService.Resource.LogText = logtxt; //Save last error log text
                         _webService.Resource.StatusCode = statuscode;
