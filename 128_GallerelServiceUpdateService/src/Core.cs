@@ -61,8 +61,8 @@ namespace Gallerel.Service.UpdateService
                 this.LogError("Failed to start", ex);
 
                 // write to app event log, if not already done
-                var log = new EventLog("Application") { Source = this._settings.ServiceName };
-                log.WriteEntry(ex.ToString(), EventLogEntryType.Error);
+                using (var log = new EventLog("Application") { Source = this._settings.ServiceName })
+                    log.WriteEntry(ex.ToString(), EventLogEntryType.Error);
 
                 throw ex;
             }
