@@ -43,7 +43,7 @@ namespace Gallerel.Service.UpdateService.Helpers
                 // Every endpoint whose name matches gets the new address, not only the first one.
                 for (int i = nodes.Count - 1; i >= 0; i--)
                 {
-                    if (nodes[i].Attributes["name"].Value == setting.Name)
+                    if (nodes[i].Attributes["name"]?.Value == setting.Name)
                     {
                         found = true;
                         nodes[i].Attributes["address"].Value = setting.Address;
@@ -53,7 +53,7 @@ namespace Gallerel.Service.UpdateService.Helpers
                 if (!found)
                 {
 
-                    Exception error = new Exception("No <endpoint> with name '" + setting.Name + "' is found in app.config");
+                    throw new Exception("No <endpoint> with name '" + setting.Name + "' is found in app.config");
                 }
             }
             else if (setting.Action == SettingsAction.remove)
@@ -62,7 +62,7 @@ namespace Gallerel.Service.UpdateService.Helpers
                 // index of nodes not yet visited.
                 for (int i = nodes.Count - 1; i >= 0; i--)
                 {
-                    if (nodes[i].Name == setting.Name)
+                    if (nodes[i].Attributes["name"]?.Value == setting.Name)
                     {
                         nodes[i].ParentNode.RemoveChild(nodes[i]);
                     }
@@ -87,7 +87,10 @@ namespace Gallerel.Service.UpdateService.Helpers
                 if (nodes.Count == 0)
                 {
                     XmlNode newNode = CreateNewNode(doc, setting.XmlPath);
-                    SetAdd(doc, newNode, setting);
+                    if (newNode != null)
+                    {
+                        SetAdd(doc, newNode, setting);
+                    }
                 }
                 else
                 {
