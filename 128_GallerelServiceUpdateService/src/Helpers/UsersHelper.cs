@@ -25,7 +25,7 @@ MERGE [Users] U USING(SELECT @userId) AS SPS([UserId]) ON U.[UserId] = SPS.[User
 WHEN NOT MATCHED THEN INSERT([Domain],[Name],[Description],[MailAddress],[IsActive],[IsDeleted],[CreatedBy],[Created],[ChangedBy],[Changed])
 VALUES(@domain ,@name ,@description, NULL ,1  ,0 ,SYSTEM_USER ,SYSUTCDATETIME() ,SYSTEM_USER ,SYSUTCDATETIME())
 OUTPUT $action, inserted.[UserId] INTO @changeResult;
-IF(@userId IS NULL)
+IF EXISTS(SELECT 1 FROM @changeResult)
 BEGIN
 SELECT @userId = [UserId] FROM @changeResult
 END
