@@ -44,7 +44,7 @@ namespace Gallerel.Service.UpdateService
 
                 var errors = new List<Error>();
 
-        if (string.IsNullOrWhiteSpace(database.Server))
+        if (database == null || string.IsNullOrWhiteSpace(database.Server))
         {
           errors.Add(new Error
           {
@@ -633,10 +633,15 @@ namespace Gallerel.Service.UpdateService
       try
       {
         // A connection string from the service settings takes precedence over the one built from
-        // the request. When the settings string is set, every replica is queried through the same
-        // connection.
+        // the request. When a replica is given, its server replaces the data source so each
+        // replica is queried on its own server.
         var connectionString =
             string.IsNullOrWhiteSpace(_settings.ConnectionString) ? database.GetConnectionString(false) : _settings.ConnectionString;
+
+        if (replica != null && !string.IsNullOrWhiteSpace(connectionString) && !string.IsNullOrWhiteSpace(replica.ServerName))
+        {
+          connectionString = new SqlConnectionStringBuilder(connectionString) { DataSource = replica.ServerName }.ConnectionString;
+        }
 
         if (string.IsNullOrWhiteSpace(connectionString))
         {
