@@ -593,6 +593,12 @@ namespace Gallerel.Service.UpdateService
         /// <returns></returns>
         public ApiCollection DeleteUploadedFile(Tuple<string, string> filePathName)
         {
+            if (this.IsAuthenticated() == false)
+            {
+                base.LogInformation("DeleteUploadedFile Response_Unauthorized");
+                return this.Response_Unauthorized();
+            }
+
             if (IsFileValid(filePathName.Item1, filePathName.Item2, out string fullPath))
             {
                 System.IO.File.Delete(fullPath);
@@ -610,6 +616,12 @@ namespace Gallerel.Service.UpdateService
         /// <returns></returns>
         public ApiCollection DeleteAllUploadedFiles()
         {
+            if (this.IsAuthenticated() == false)
+            {
+                base.LogInformation("DeleteAllUploadedFiles Response_Unauthorized");
+                return this.Response_Unauthorized();
+            }
+
             string dir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string uploadDir = Path.Combine(dir, "upload");
 
@@ -644,6 +656,12 @@ namespace Gallerel.Service.UpdateService
         /// <returns></returns>
         public ApiCollection UploadedFileDownload(string path, string fileName)
         {
+            if (this.IsAuthenticated() == false)
+            {
+                base.LogInformation("UploadedFileDownload Response_Unauthorized");
+                return this.Response_Unauthorized();
+            }
+
             if (IsFileValid(path, fileName, out string fullPath))
             {
                 MemoryStream ms = new MemoryStream();

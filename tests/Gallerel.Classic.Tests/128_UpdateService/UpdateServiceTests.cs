@@ -139,7 +139,8 @@ namespace Gallerel.Classic.Tests.UpdateService
             var files = JObject.Parse(UpdateServiceProcess.Call("GetUploadedFiles", null).Body)["Collection"]["Items"];
             Assert.Contains(files, f => (string)f["Data"]["Name"] == "webapi.zip" && (string)f["Data"]["Folder"] == "upload/6.2.0.0");
 
-            var download = JObject.Parse(UpdateServiceProcess.Call("UploadedFileDownload?path=upload/6.2.0.0&fileName=webapi.zip", null).Body);
+            Assert.Equal(HttpStatusCode.Unauthorized, UpdateServiceProcess.Call("UploadedFileDownload?path=upload/6.2.0.0&fileName=webapi.zip", null).Status);
+            var download = JObject.Parse(UpdateServiceProcess.Call("UploadedFileDownload?path=upload/6.2.0.0&fileName=webapi.zip", UpdateServiceProcess.Key).Body);
             Assert.Equal(file, (string)download["Collection"]["Items"][0]["Data"]);
         }
 
