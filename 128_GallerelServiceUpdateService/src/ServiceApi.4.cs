@@ -408,7 +408,7 @@ public partial class ServiceApi : ServiceApiBase, IUpdateServiceContract
     {
       // Filters by prefix: IndexOf(...) != 0 drops paths where the input is missing or only
       // appears later, e.g. "/api" matches "/api/v1" but not "/old/api".
-      if (application.VirtualPath.Length >= 2)
+      if (application.VirtualPath != null && application.VirtualPath.Length >= 2)
       {
         if (webDirectory.Path.IndexOf(application.VirtualPath) != 0)
           continue;
