@@ -510,8 +510,9 @@ namespace Gallerel.Service.UpdateService
                 fileSecurity.AddAccessRule(accessRule);
                 System.IO.File.SetAccessControl(filePath, fileSecurity);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogError($"Failed to set permissions on '{filePath}' for application pool '{appPoolName}'", ex);
             }
         }
 
