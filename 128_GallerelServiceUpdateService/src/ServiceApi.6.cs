@@ -311,7 +311,8 @@ namespace Gallerel.Service.UpdateService
 
                             systemParameter.Value = systemParameter.Value.ToLower().Trim();
 
-                            if (!int.TryParse(systemParameter.Value, out _))
+                            // Retention days may be 0, as the web API's SystemParameterIntegerRules allow.
+                            if (!int.TryParse(systemParameter.Value, out var intValue) || intValue < (systemParameter.Key.StartsWith("DaysToKeep", StringComparison.Ordinal) ? 0 : 1))
                             {
                                 return Response_BadRequest("400", "Invalid", "String is not allowed. Value for system parameter '" + systemParameter.Key + "' must be a positive integer");
                             }
