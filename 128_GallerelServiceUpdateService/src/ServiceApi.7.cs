@@ -275,7 +275,7 @@ namespace Gallerel.Service.UpdateService
 
                 if (errorList.Count > 0)
                 {
-                    return Response_BadRequest();
+                    return Response_BadRequest(errors: errorList);
                 }
 
                 ExecutedActionMessage executedActionMessage;
@@ -352,7 +352,7 @@ namespace Gallerel.Service.UpdateService
 
                 if (errorList.Count > 0)
                 {
-                    return Response_BadRequest();
+                    return Response_BadRequest(errors: errorList);
                 }
 
                 // The ServiceControllerStatus value from the helper is returned unchanged to the
@@ -425,7 +425,7 @@ namespace Gallerel.Service.UpdateService
 
                 if (errorList.Count > 0)
                 {
-                    return Response_BadRequest();
+                    return Response_BadRequest(errors: errorList);
                 }
 
                 // The result stays unassigned on the invalid-account path only because that path
@@ -508,7 +508,7 @@ namespace Gallerel.Service.UpdateService
 
                 if (errorList.Count > 0)
                 {
-                    return Response_BadRequest();
+                    return Response_BadRequest(errors: errorList);
                 }
 
                 ApiCollection response;
@@ -624,7 +624,7 @@ namespace Gallerel.Service.UpdateService
 
                 if (errorList.Count > 0)
                 {
-                    return Response_BadRequest();
+                    return Response_BadRequest(errors: errorList);
                 }
 
                 if (errorList.Count > 0)
@@ -745,7 +745,7 @@ namespace Gallerel.Service.UpdateService
         {
             // Item1 must equal "backup" exactly, as an ordinal and case-sensitive comparison.
             // IsFileValid must also succeed and produce zipPath, otherwise the request gets 400.
-            if (string.Equals(filePathNameService.Item1, "backup") &&
+            if (filePathNameService != null && string.Equals(filePathNameService.Item1, "backup") &&
                 IsFileValid(filePathNameService.Item1, filePathNameService.Item2, out var zipPath))
             {
                 try
