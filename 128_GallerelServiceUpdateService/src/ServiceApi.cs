@@ -112,7 +112,7 @@ namespace Gallerel.Service.UpdateService
 					return Response_Unauthorized();
 				}
 
-				if (string.IsNullOrWhiteSpace(database.Server))
+				if (database == null || string.IsNullOrWhiteSpace(database.Server))
 				{
 					LogInformation($"DatabaseTestConnection Response_BadRequest The database parameter 'Server' is missing");
 					return Response_BadRequest("400", "Missing parameter", "The database parameter 'Server' must be set!");
