@@ -117,7 +117,7 @@ namespace Gallerel.UpdateClient.ApiControllers
 								info = requester.Information();
 							}
 
-							string clientVersion = info?.Version;
+							string clientVersion = HttpUtility.HtmlEncode(info?.Version);
 
 							if (clientVersion == null)
 							{
@@ -131,7 +131,7 @@ namespace Gallerel.UpdateClient.ApiControllers
 							responseCollection.Items.Add(new Item() { Data = new AutocompleteInformation()
 							{
 								Value = addr.Uri,
-								Description = $"Machine Name: {information.MachineName}\r\nConnectable: {(connectable ? "Yes" : "<span class=\"text-danger\"><i class=\"far fa-fw fa-exclamation-triangle\"></i> No (Check firewalls and so on)</span>")}\r\nVersion: {clientVersion}"
+								Description = $"Machine Name: {HttpUtility.HtmlEncode(information.MachineName)}\r\nConnectable: {(connectable ? "Yes" : "<span class=\"text-danger\"><i class=\"far fa-fw fa-exclamation-triangle\"></i> No (Check firewalls and so on)</span>")}\r\nVersion: {clientVersion}"
 							} });
 						}
                     }
@@ -600,7 +600,7 @@ namespace Gallerel.UpdateClient.ApiControllers
                     return this.Response_Ok_WithEtag(Request, apiCollection.Collection);
                 }
 
-                return null;
+                return Response_NotFound(Request, "404", "Delete address is unknown", "Address is not a configured installation address");
 
             }
             catch (Exception ex)
@@ -665,7 +665,11 @@ namespace Gallerel.UpdateClient.ApiControllers
                     var thisRequester = new ApiConnectionManager(address, UpdateServiceKey){
                         Timeout = 3,
                     };
-                    thisRequester.GetRequest("DeleteAllUploadedFiles");
+                    var res = thisRequester.GetRequest("DeleteAllUploadedFiles");
+                    if (res.Exception != null)
+                    {
+                        throw new Gallerel.Libraries.Api.Exceptions.ApiResponseException(res);
+                    }
                 }
 
                 return this.Response_Ok_WithEtag(Request, new Collection
