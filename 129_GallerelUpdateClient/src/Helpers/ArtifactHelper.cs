@@ -168,9 +168,10 @@ namespace Gallerel.UpdateClient.Helpers
 			}
 
 			// The account is cleared before the object is sent in the status query.
-			serviceInstallation.WindowsService.Account = null;
+			WindowsService query = JsonConvert.DeserializeObject<WindowsService>(JsonConvert.SerializeObject(serviceInstallation.WindowsService));
+			query.Account = null;
 
-			return serviceInstallation.WindowsService;
+			return query;
 		}
 
 		/// <summary>
