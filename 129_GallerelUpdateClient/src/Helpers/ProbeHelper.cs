@@ -35,7 +35,8 @@ namespace Gallerel.UpdateClient.Helpers
 
             get
             {
-                if (instance == null)
+                ProbeHelper current = instance;
+                if (current == null)
                 {
                     lock (syncRoot)
                     {
@@ -51,28 +52,39 @@ namespace Gallerel.UpdateClient.Helpers
                             // Get.
                             System.Threading.Thread.Sleep(50);
                         } 
+                        current = instance;
                     }
                 }
                 // Stop then Start resets the countdown to a full interval on every access.
                 aTimer.Stop();
                 aTimer.Start();
-                return instance;
+                return current;
             }
         }
 
         void ReplaceBeaconsList(IEnumerable<BeaconLocation> beacons)
         {
-            this.beaconsList.Synchronise(beacons);
+            lock (this.beaconsList)
+            {
+                this.beaconsList.Synchronise(beacons);
+            }
         }
 
         /// <summary>
         /// After 60 seconds without an Instance read, the next read builds a new probe. The old
-        /// probe is not disposed here.
+        /// probe is disposed here.
         /// </summary>
         private static void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
-            instance = null;
-            aTimer.Stop();
+            lock (syncRoot)
+            {
+                if (instance != null)
+                {
+                    instance.Dispose();
+                }
+                instance = null;
+                aTimer.Stop();
+            }
         }
 
         /// <summary>
@@ -81,11 +93,14 @@ namespace Gallerel.UpdateClient.Helpers
         /// </summary>
         public List<BeaconLocation> Get()
         {
-            if (this.beaconsList.Count > 0)
+            lock (this.beaconsList)
             {
-                BeaconLocation[] beacons = new BeaconLocation[this.beaconsList.Count];
-                this.beaconsList.CopyTo(beacons, 0);
-                return beacons.ToList();
+                if (this.beaconsList.Count > 0)
+                {
+                    BeaconLocation[] beacons = new BeaconLocation[this.beaconsList.Count];
+                    this.beaconsList.CopyTo(beacons, 0);
+                    return beacons.ToList();
+                }
             }
 
             return new List<BeaconLocation>();
