@@ -28,11 +28,11 @@ namespace Gallerel.UpdateClient.Hubs
 		{
 			get
 			{
-				// Lazy creation without a lock; two first calls at the same time may each create a
-				// dictionary.
+				// Lazy creation; only the first dictionary stored is kept when two first calls
+				// happen at the same time.
 				if (_CurrentTasks == null)
 				{
-					_CurrentTasks = new ConcurrentDictionary<string, TaskDetails>();
+					Interlocked.CompareExchange(ref _CurrentTasks, new ConcurrentDictionary<string, TaskDetails>(), null);
 				}
 
 				return _CurrentTasks;
@@ -41,10 +41,11 @@ namespace Gallerel.UpdateClient.Hubs
 
 		private void ReportProgress()
 		{
-			// Only the first task is broadcast to all clients, even when several are running.
-			var taskDetails = CurrentTasks.Select(t => t.Value).FirstOrDefault();
-
-			Clients.All.progressChanged(taskDetails);
+			// Every running task is broadcast to all clients.
+			foreach (var taskDetails in CurrentTasks.Values.DefaultIfEmpty())
+			{
+				Clients.All.progressChanged(taskDetails);
+			}
 
 			// Clean up
 			foreach (var task in CurrentTasks)
@@ -53,7 +54,7 @@ namespace Gallerel.UpdateClient.Hubs
 				if (task.Value.Percent >= 100)
 				{
 					// Removing during the loop is allowed by ConcurrentDictionary; the recursive
-					// call then broadcasts the next remaining task.
+					// call then broadcasts the remaining tasks.
 					CurrentTasks.TryRemove(task.Key, out TaskDetails td);
 
 					// Report it again...
@@ -64,11 +65,11 @@ namespace Gallerel.UpdateClient.Hubs
 
 		public void CancelTask(string taskId)
 		{
-			if (CurrentTasks.ContainsKey(taskId))
+			if (CurrentTasks.TryGetValue(taskId, out TaskDetails details))
 			{
 				// Cancels only tasks still in the dictionary; finished ones were already removed
 				// by ReportProgress.
-				CurrentTasks[taskId].CancelToken.Cancel();
+				details.CancelToken.Cancel();
 			}
 		}
 
@@ -97,10 +98,10 @@ namespace Gallerel.UpdateClient.Hubs
 				// ReportProgress removes it at 100%.
 				var task = uh.UpdateAll(data, customerName, environmentName, database, version, tokenSource.Token, new Progress<ProgressData>(pd =>
 				{
-					if (CurrentTasks.ContainsKey(taskId))
+					if (CurrentTasks.TryGetValue(taskId, out TaskDetails details))
 					{
-						CurrentTasks[taskId].Percent = pd.Percent;
-						CurrentTasks[taskId].CurrentPart = pd.CurrentPart;
+						details.Percent = pd.Percent;
+						details.CurrentPart = pd.CurrentPart;
 					}
 
 					// Report it...
@@ -113,12 +114,12 @@ namespace Gallerel.UpdateClient.Hubs
 			{
 				// On failure the task is set to 100% so the broadcast shows the error and
 				// ReportProgress then removes the entry.
-				if (CurrentTasks.ContainsKey(taskId))
+				if (CurrentTasks.TryGetValue(taskId, out TaskDetails details))
 				{
-					CurrentTasks[taskId].Percent = 100;
-					CurrentTasks[taskId].CurrentPart = "";
-					CurrentTasks[taskId].Status = "Failed";
-					CurrentTasks[taskId].Message = new Error()
+					details.Percent = 100;
+					details.CurrentPart = "";
+					details.Status = "Failed";
+					details.Message = new Error()
 					{
 						Code = "",
 						Title = "Update failed",
@@ -141,7 +142,7 @@ namespace Gallerel.UpdateClient.Hubs
 							};
 					}
 
-					CurrentTasks[taskId].Items = ex.Items;
+					details.Items = ex.Items;
 				}
 
 				// Report it again...
@@ -150,12 +151,12 @@ namespace Gallerel.UpdateClient.Hubs
 
 			catch (Exception ex)
 			{
-				if (CurrentTasks.ContainsKey(taskId))
+				if (CurrentTasks.TryGetValue(taskId, out TaskDetails details))
 				{
-					CurrentTasks[taskId].Percent = 100;
-					CurrentTasks[taskId].CurrentPart = "";
-					CurrentTasks[taskId].Status = "Failed";
-					CurrentTasks[taskId].Message = new Error()
+					details.Percent = 100;
+					details.CurrentPart = "";
+					details.Status = "Failed";
+					details.Message = new Error()
 					{
 						Code = "",
 						Title = "Failed to update",
