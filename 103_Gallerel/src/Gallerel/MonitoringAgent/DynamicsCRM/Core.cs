@@ -259,6 +259,8 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM
                         dynamicCRMToUpdate.WorkflowOptions = dynamicCRM.WorkflowOptions;
                         dynamicCRMToUpdate.WorkflowSpecifics = dynamicCRM.WorkflowSpecifics;
                         dynamicCRMToUpdate.ProcessingStepSpecifics = dynamicCRM.ProcessingStepSpecifics;
+                        dynamicCRMToUpdate.InactiveUserOptions = dynamicCRM.InactiveUserOptions;
+                        dynamicCRMToUpdate.InactiveUserSpecifics = dynamicCRM.InactiveUserSpecifics;
                         dynamicCRMToUpdate.OrganizationUri = dynamicCRM.OrganizationUri;
                         dynamicCRMToUpdate.Username = dynamicCRM.Username;
                         dynamicCRMToUpdate.Password = dynamicCRM.Password;
