@@ -829,7 +829,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
 
                     foreach (var strDev in nfsClient.GetExportedDevices())
                     {
-                        if (configuration.Folder.ToLower().IndexOf(strDev.ToLower()) >= 0)
+                        if (configuration.Folder.ToLower().IndexOf(strDev.ToLower()) == 0)
                         {
                             var startFolderPath = configuration.Folder.Substring(strDev.Length);
 
