@@ -489,6 +489,12 @@ namespace Gallerel.LogAgent.PickupService
         /// </summary>
         private static void ProcessLogApis(JToken mqToken, IEnumerable<IBaseConfiguration> mqConfigurations)
         {
+            // A source type the file leaves out has no array to read.
+            if (mqToken == null)
+            {
+                return;
+            }
+
             int index = 0;
             foreach (JToken queueFromFile in mqToken)
             {
