@@ -264,7 +264,7 @@ internal class FtpLocationsHelper : BaseLocationsHelper
             Format = FileFormat.GZip
         };
 
-        var ftpLocation = GetFtpLocation(settingsModel, resourceName, applicationId);
+        var ftpLocation = GetFtpLocation(settingsModel, resourceName, applicationId) ?? throw new EntryPointNotFoundException($"There is a problem to match a configuration for Resource: '{resourceName}', Application ID: {applicationId}. The configuration may recently changed. Please retry the operation shortly, or contact the System Administrator for further troubleshooting");
 
         using (var ftpClient = CreateFtpClient(ftpLocation))
         {

@@ -763,7 +763,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
 
         internal Transfer GetFile(SettingsModel settingsModel, string resourceName, int applicationId, string identifier)
         {
-            var configuration = GetNfsLocation(settingsModel, resourceName, applicationId);
+            var configuration = GetNfsLocation(settingsModel, resourceName, applicationId) ?? throw new EntryPointNotFoundException($"There is a problem to match a configuration for Resource: '{resourceName}', Application ID: {applicationId}. The configuration may recently changed. Please retry the operation shortly, or contact the System Administrator for further troubleshooting");
 
             var transfer = new Transfer
             {
