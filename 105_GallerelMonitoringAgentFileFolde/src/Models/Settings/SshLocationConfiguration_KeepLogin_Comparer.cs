@@ -97,9 +97,8 @@ namespace Gallerel.MonitoringAgent.FileFolder.Models.Settings
                     // Equals compares the cast strings.
                     hash = (hash * 16777619) ^ (obj.Password != null ? obj.Password.GetHashCode() : -3);
                     hash = (hash * 16777619) ^ obj.ProxyType.GetHashCode();
-                    // ProxyHost uses the case-sensitive string hash, while Equals compares
-                    // it case-insensitively.
-                    hash = (hash * 16777619) ^ (obj.ProxyHost != null ? obj.ProxyHost.GetHashCode() : -6);
+                    // ProxyHost ignores case, as Equals does.
+                    hash = (hash * 16777619) ^ (obj.ProxyHost != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(obj.ProxyHost) : -6);
                     hash = (hash * 16777619) ^ obj.ProxyPort.GetHashCode();
                     hash = (hash * 16777619) ^ (obj.ProxyUsername != null ? obj.ProxyUsername.GetHashCode() : -4);
                     hash = (hash * 16777619) ^ (obj.ProxyPassword != null ? obj.ProxyPassword.GetHashCode() : -5);
