@@ -48,16 +48,17 @@ namespace Gallerel.Service.CloudLoggerService.WorkItems
             {
                 // State is going to Stopped, tell ActiveMQ helper to Stop
 
-                if (_helpers != null)
+                var helpers = _helpers;
+                if (helpers != null)
                 {
-                    foreach (var helper in _helpers)
+                    foreach (var helper in helpers)
                     {
                         helper.Stop();
                     }
 
                     // The list is cleared after stopping, so the same helpers are not stopped a
                     // second time.
-                    _helpers.Clear();
+                    helpers.Clear();
                 }
             }
         }
