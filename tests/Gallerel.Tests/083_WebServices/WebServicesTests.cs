@@ -95,4 +95,17 @@ public class WebServicesTests(WsHost host) : IClassFixture<WsHost>
         Assert.Equal(900, slots[^2].Milliseconds);
         Assert.True(double.IsNaN(slots[0].Milliseconds));
     }
+
+    [Fact]
+    public void A_response_time_above_both_thresholds_is_rated_as_an_error()
+    {
+        var config = new Gallerel.Agent.WebServices.Settings.WebServiceConfiguration();
+        config.Response = new Gallerel.Agent.WebServices.Settings.ResponseConfiguration { WarningTimeEnabled = true, WarningTime = 500, WarningSamplesCount = 1, ErrorTimeEnabled = true, ErrorTime = 1000, ErrorSamplesCount = 1 };
+
+        var result = Gallerel.Agent.WebServices.Helpers.WebRequesterHelper.ValidateResponseTime(config, 1500, 1500, 2, 2);
+
+        // 2 is Error; the warning threshold is passed too, but the error wins.
+        Assert.Equal(2, (int)result.StatusCode);
+        Assert.Contains("Error threshold of 1000 ms", result.LogText);
+    }
 }
