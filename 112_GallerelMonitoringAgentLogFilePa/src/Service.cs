@@ -38,13 +38,13 @@ namespace Gallerel.MonitoringAgent.LogFileParserHost
                         {
                             if (item.ToLower().Contains("/setenvironment="))
                             {
-                                // The value is everything after the first 16 characters with
-                                // quotes stripped, e.g. /setenvironment="Prod" gives Prod; the
-                                // match above ignores case.
-                                var newEnvironment = item.Substring(prefixLength).Replace("\"", String.Empty);
+                                // The value is everything after the switch with quotes
+                                // stripped, e.g. /setenvironment="Prod" gives Prod; the match
+                                // above ignores case.
+                                var newEnvironment = item.Substring(item.ToLower().IndexOf("/setenvironment=", StringComparison.Ordinal) + prefixLength).Replace("\"", String.Empty);
 
                                 LogFileParserHost.SetEnvironment(newEnvironment);
-                                Console.WriteLine("Updated Environment to " + item.Substring(prefixLength).Replace("\"", String.Empty));
+                                Console.WriteLine("Updated Environment to " + newEnvironment);
                             }
                         }
                     }
