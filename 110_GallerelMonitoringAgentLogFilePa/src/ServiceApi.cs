@@ -282,8 +282,9 @@ namespace Gallerel.MonitoringAgent.LogFileParser
                 if (logFileSetting != null)
                 {
                     var filePath = Url.Decode(data, true);
+                    var folderPath = Path.GetFullPath(logFileSetting.Folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
-                    if (File.Exists(filePath))
+                    if (File.Exists(filePath) && Path.GetFullPath(filePath).StartsWith(folderPath, StringComparison.OrdinalIgnoreCase))
                     {
                         File.Delete(filePath);
 
@@ -601,15 +602,15 @@ namespace Gallerel.MonitoringAgent.LogFileParser
                         categoryName, resourceName, 25, page, true);
                 }
 
-                data.ApplicationName = applicationName;
-                data.CategoryType = categoryName;
-
                 if (data == null)
                 {
                     var mesg = "Failed to perform action 'Show log file(s)' for Resource '" + resourceName + "'." +
                                "\r\nShowLogFilesViewModel is null" + "\r\n";
                     return Response_BadRequest("400", "Exception", mesg);
                 }
+
+                data.ApplicationName = applicationName;
+                data.CategoryType = categoryName;
 
                 collection.Items.Add(new Item
                 {
