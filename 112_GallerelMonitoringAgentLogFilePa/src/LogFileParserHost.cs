@@ -20,7 +20,7 @@ namespace Gallerel.MonitoringAgent.LogFileParserHost
 		/// The base settings are filled from the settings file while the host is constructed,
 		/// before Init runs its checks. The file is read once for each of the two values.
 		/// </summary>
-		public LogFileParserHost() : base("Log File Parser", typeof(ServiceApi), new ServiceSettings { EnableDebugOutput = ServiceApi.ReadFromSettingsFileJson<SettingsModel>().Debug, Environment = ServiceApi.ReadFromSettingsFileJson<SettingsModel>().Environment })
+		public LogFileParserHost() : base("Log File Parser", typeof(ServiceApi), new ServiceSettings { EnableDebugOutput = ServiceApi.ReadFromSettingsFileJson<SettingsModel>()?.Debug ?? false, Environment = ServiceApi.ReadFromSettingsFileJson<SettingsModel>()?.Environment })
 		{
 			this.InitializeComponent();
 
