@@ -25,9 +25,9 @@ namespace Gallerel.MonitoringAgent.DataPower
         private static readonly log4net.ILog _log = log4net.LogManager.GetLogger("Core");
 
         /// <summary>
-        /// Used to monitor SNMP traps
+        /// Used to monitor SNMP traps, one connector per appliance
         /// </summary>
-        private readonly SnmpConnector snmpConnector;
+        private readonly System.Collections.Generic.List<SnmpConnector> snmpConnectors = new System.Collections.Generic.List<SnmpConnector>();
 
 	    /// <summary>
         /// Initializes a new instance of the <see cref="Core"/> class.
@@ -100,9 +100,9 @@ namespace Gallerel.MonitoringAgent.DataPower
                 workItemController.AddWorkItem(requestWorkerItem, true);
                 requestWorkerItem.Start(true);
 
-                // A connector is created for every appliance, but the field keeps only the last
-                // one, and only that one is stopped in Stop.
-                snmpConnector = new SnmpConnector(dataPower, ref extendedSettings);
+                // A connector is created for every appliance; all of them are kept and stopped in
+                // Stop.
+                snmpConnectors.Add(new SnmpConnector(dataPower, ref extendedSettings));
             }
             
             // The cleanup worker is added without being started, so it first runs here, together
@@ -250,7 +250,7 @@ namespace Gallerel.MonitoringAgent.DataPower
         {
             // Traps are stopped first, then the web service host is closed and cleared, then the
             // work items are stopped.
-            if (snmpConnector != null)
+            foreach (var snmpConnector in snmpConnectors)
                 snmpConnector.Stop();
 
             if (_webServiceHost != null)
