@@ -298,7 +298,8 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
             {
                 // The identity is captured on the calling thread and impersonated inside the task,
                 // because the thread-pool thread that runs the task does not carry it over on its
-                // own.
+                // own. The identity is disposed when the task ends.
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     return new KeyValuePair<Guid, List<WorkflowHistory>>(workflowId, GetWorkFlowHistory(workflowOptions, workflowId));
@@ -384,6 +385,7 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM.Managers
 
             return Task<KeyValuePair<Guid, List<ProcessingStep>>>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     var sw = new Stopwatch();
