@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.MonitoringAgent.DataPower.Connectors;
+using Gallerel.MonitoringAgent.DataPower.Helpers;
 using Gallerel.MonitoringAgent.DataPower.Models;
 using Gallerel.MonitoringAgent.DataPower.Models.Settings;
 using Gallerel.MonitoringAgent.DataPowerHost;
@@ -195,6 +197,20 @@ namespace Gallerel.Classic.Tests.DataPower
                     connector.Stop();
                 }
             }
+        }
+
+        /// <summary>
+        /// The security fields of a v3 appliance are required only while they are shown, so the form of an appliance on v1
+        /// or v2, or on security level 0, can be saved.
+        /// </summary>
+        [Fact]
+        public void SchemaRequiresSecurityFieldsOnlyWhileShown()
+        {
+            var attributes = JObject.Parse(RemoteConfigJsonHelper.GetSchema()).Descendants().OfType<JObject>()
+                .Where(o => o["ngShow"] is JValue show && ((string)show ?? "").Contains("$data.SecurityLevel")).ToList();
+
+            Assert.NotEmpty(attributes);
+            Assert.All(attributes, a => Assert.Equal((string)a["ngShow"], (string)a["ngRequired"]));
         }
 
         private static readonly object[] Rules = { new { DisplayName = "Errors", Severity = 4, ErrorLimit = 5, WarningTimeSpan = "01:00:00", ErrorTimeSpan = "01:00:00" } };
