@@ -55,7 +55,7 @@ namespace Gallerel.Agent.LogicAppsHost
                         var offset = "/setenvironment=".Length;
                         foreach (var arg in args)
                         {
-                            if (arg.ToLower().Contains("/setenvironment="))
+                            if (arg.ToLower().StartsWith("/setenvironment=", System.StringComparison.Ordinal))
                             {
                                 // The offset is counted on the lowercase switch, so a mixed-case
                                 // switch of the same length still cuts off correctly.

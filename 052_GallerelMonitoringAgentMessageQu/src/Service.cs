@@ -48,7 +48,7 @@ namespace Gallerel.MonitoringAgent.MessageQueueHost
                         int parameterLength = "/setenvironment=".Length;
                         foreach (var param in args)
                         {
-                            if (param.ToLower().Contains("/setenvironment="))
+                            if (param.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                             {
                                 MessageQueueHost.SetEnvironment(param.Substring(parameterLength).Replace("\"", ""));
                                 System.Console.WriteLine("Updated Environment to " + param.Substring(parameterLength).Replace("\"", ""));

@@ -50,7 +50,7 @@ namespace Gallerel.Agent.AzureLogicAppsHost
                         {
                             // ToLower makes the switch case-insensitive. For example,
                             // /SetEnvironment="Test" writes Test, with the quotes removed.
-                            if (item.ToLower().Contains("/setenvironment="))
+                            if (item.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                             {
                                 AzureLogicAppsHost.SetEnvironment(item.Substring(parameterLenght).Replace("\"", ""));
                                 Console.WriteLine(" Updated Environment to " + item.Substring(parameterLenght).Replace("\"", ""));

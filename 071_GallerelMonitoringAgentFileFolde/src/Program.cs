@@ -28,7 +28,7 @@ namespace Gallerel.MonitoringAgent.FileFolderHost {
                         int envLength = "/setenvironment=".Length;
 
                         foreach (var arg in args) {
-                            if (arg.ToLower().Contains("/setenvironment=")) {
+                            if (arg.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal)) {
                                 FileFolderHost.SetEnvironment(arg.Substring(envLength).Replace("\"", string.Empty));
                                 Console.WriteLine("Updated Environment to " + arg.Substring(envLength).Replace("\"", string.Empty));
                             }

@@ -142,7 +142,7 @@ namespace Gallerel.MonitoringAgent.RabbitMQHost
           foreach (var arg in args)
           {
             // Lower-casing makes the switch name case-insensitive; the value keeps its case.
-            if (arg.ToLower().Contains("/setenvironment="))
+            if (arg.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
             {
               RabbitMQHost.SetEnvironment(arg.Substring(length).Replace("\"", ""));
               Console.WriteLine("Updated Environment to " + arg.Substring(length).Replace("\"", ""));

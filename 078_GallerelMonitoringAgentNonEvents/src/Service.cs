@@ -93,7 +93,7 @@ public static class Service
     private static void ProcessArguments(string[] args)
     {
         // Matching is case-insensitive, and each match rewrites the file, so the last one wins.
-        foreach (var confArg in args.Where(arg => arg.ToLower().Contains("/setenvironment=")))
+        foreach (var confArg in args.Where(arg => arg.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal)))
         {
             // 16 is the length of "/setenvironment=", so /SetEnvironment="Production" yields
             // Production once the quotes are stripped.

@@ -47,12 +47,10 @@ namespace Gallerel.LogAgent.IBMIntegrationBusHost
 
                     foreach (var arg in args)
                     {
-                        if (arg.ToLower().Contains("/setenvironment="))
+                        if (arg.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                         {
-                            // The prefix is matched case-insensitively anywhere in the argument,
-                            // but the value is cut at a fixed offset, so it is only correct when
-                            // the argument starts with the prefix; quotes are stripped from the
-                            // value.
+                            // The prefix is matched case-insensitively at the start of the
+                            // argument, and the value after it has its quotes stripped.
                             IBMIntegrationBusHost.SetEnvironment(arg.Substring(prefixLength).Replace("\"", string.Empty));
                             Console.WriteLine("Updated Environment to " + arg.Substring(prefixLength).Replace("\"", string.Empty));
                         }

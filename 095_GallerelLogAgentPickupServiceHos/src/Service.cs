@@ -55,7 +55,7 @@ namespace Gallerel.LogAgent.PickupServiceHost
 					int indexOfEqualSign = "/setenvironment=".Length;
 					foreach (var argument in args)
 					{
-						if (argument.ToLower().Contains("/setenvironment="))
+						if (argument.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
 						{
 							PickupServiceHost.SetEnvironment(argument.Substring(indexOfEqualSign).Replace("\"", ""));
 							Console.WriteLine("Updated Environment to " + argument.Substring(indexOfEqualSign).Replace("\"", ""));

@@ -62,9 +62,9 @@ namespace Gallerel.MonitoringAgent.DatabaseHost
 
                         foreach (var argument in args)
                         {
-                            // The match ignores case and looks anywhere in the argument. Each
+                            // The match ignores case and looks at the start of the argument. Each
                             // matching argument stores its value again, so the last one wins.
-                            if (argument.ToLower().Contains("/setenvironment="))
+                            if (argument.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                             {
                                 DatabaseHost.SetEnvironment(argument.Substring(readFromPos).Replace("\"", ""));
                                 Console.WriteLine("Updated Environment to " +argument.Substring(readFromPos).Replace("\"", ""));

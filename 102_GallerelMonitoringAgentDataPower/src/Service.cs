@@ -36,7 +36,7 @@ namespace Gallerel.MonitoringAgent.DataPowerHost
 
                         foreach (var argument in args)
                         {
-                            if (argument.ToLower().Contains("/setenvironment="))
+                            if (argument.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                             {
                                 DataPowerHost.SetEnvironment(argument.Substring(prefixLenght).Replace("\"", ""));
                                 System.Console.WriteLine("Updated Environment to " + argument.Substring(prefixLenght).Replace("\"", ""));

@@ -80,7 +80,7 @@ namespace Gallerel.MonitoringAgent.MuleHost {
                             // The match ignores case, and the value is everything after the first
                             // 16 characters with quotes removed, e.g. /SetEnvironment="Test" gives
                             // Test.
-                            if ( arg.ToLower().Contains("/setenvironment=") ) {
+                            if ( arg.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal) ) {
                                 MuleHost.SetEnvironment(arg.Substring(flagLength).Replace("\"", ""));
 
                                 Console.WriteLine($"Updated Environment to {arg.Substring(flagLength).Replace("\"", "")}");

@@ -72,7 +72,7 @@ namespace Gallerel.MonitoringAgent.WebServicesHost
                             // but the value is always cut at a fixed offset from the start, so
                             // only arguments that begin with the switch yield the intended value;
                             // quotes are stripped from it.
-                            if (argument.ToLower().Contains("/setenvironment="))
+                            if (argument.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                             {
                                 WebServicesHost.SetEnvironment(argument.Substring(startPos).Replace("\"", ""));
                                 Console.WriteLine("Updated Environment to " + argument.Substring(startPos).Replace("\"", ""));

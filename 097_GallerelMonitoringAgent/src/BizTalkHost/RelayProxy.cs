@@ -623,7 +623,7 @@ namespace Gallerel.MonitoringAgent.BizTalkHost
                     if (args != null && args.Any())
                     {
                         var setEnvironment = "/setenvironment=".Length;
-                        var setEnvironmentArgument = args.FirstOrDefault(s => s.ToLower().Contains("/setenvironment="));
+                        var setEnvironmentArgument = args.FirstOrDefault(s => s.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal));
 
                         if (setEnvironmentArgument != null)
                         {

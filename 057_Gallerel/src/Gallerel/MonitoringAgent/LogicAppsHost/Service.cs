@@ -69,10 +69,9 @@ namespace Gallerel.MonitoringAgent.LogicAppsHost
 
                         foreach (var arg in args)
                         {
-                            // The match is case-insensitive and anywhere in the argument, but the
-                            // value is always cut at a fixed offset of 16, so the prefix must lead
-                            // the argument.
-                            if(arg.ToLower().Contains("/setenvironment="))
+                            // The match is case-insensitive and the prefix must lead the argument,
+                            // as the value is cut at a fixed offset of 16.
+                            if(arg.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                             {
                                 LogicAppsHost.SetEnvironment(arg.Substring(spLenght).Replace("\"", ""));
                                 Console.WriteLine($"Updated Environment to " + arg.Substring(spLenght).Replace("\"", ""));

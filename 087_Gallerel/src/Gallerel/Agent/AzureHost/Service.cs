@@ -53,7 +53,7 @@ namespace Gallerel.Agent.AzureHost
                     var optionLength = "/setenvironment=".Length;
 
                     foreach (var arg in args)
-                        if (arg.ToLower().Contains("/setenvironment="))
+                        if (arg.ToLower().StartsWith("/setenvironment=", StringComparison.Ordinal))
                         {
                             AzureHost.SetEnvironment(arg.Substring(optionLength).Replace("\"", string.Empty));
                             Console.WriteLine("Updated Environment to " +arg.Substring(optionLength).Replace("\"", string.Empty));
