@@ -32,7 +32,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
 
         /// <summary>
         /// Builds one resource per statement result. When the connection is down or no results
-        /// exist, it still lists every configured statement as Unknown, disabled ones included.
+        /// exist, it still lists every enabled statement as Unknown, the same ones ExecuteSqlStatements runs.
         /// </summary>
         internal ResourcesApplications EvaluateStatements(ConnectionBaseState state, ConnectionBase connection, int categoryId, Application application)
         {
@@ -85,7 +85,7 @@ namespace Gallerel.MonitoringAgent.Database.Helpers
                     }
                 }
             else
-                foreach (var r in connection.SqlStatements)
+                foreach (var r in connection.SqlStatements.Where(s => s.Enabled))
                 {
                     Resource resource = new Resource()
                     {
