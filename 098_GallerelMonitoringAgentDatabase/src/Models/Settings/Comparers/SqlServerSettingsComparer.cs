@@ -117,7 +117,8 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
 
             var sqlJobComparer = new SqlServerSpecificJobComparer();
 
-            if (!x.Job.SpecificJobs.All(xJob => y.Job.SpecificJobs.Contains(xJob, sqlJobComparer)))
+            if (!x.Job.SpecificJobs.All(xJob => y.Job.SpecificJobs.Contains(xJob, sqlJobComparer))
+                || !y.Job.SpecificJobs.All(yJob => x.Job.SpecificJobs.Contains(yJob, sqlJobComparer)))
             {
                 return false;
             }
@@ -138,7 +139,8 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
 
             var sqlServerSpecificSizeCheckComparer = new SqlServerSpecificSizeCheckComparer();
 
-            if (!x.SizeCheck.SpecificSizeChecks.All(xSize => y.SizeCheck.SpecificSizeChecks.Contains(xSize, sqlServerSpecificSizeCheckComparer)))
+            if (!x.SizeCheck.SpecificSizeChecks.All(xSize => y.SizeCheck.SpecificSizeChecks.Contains(xSize, sqlServerSpecificSizeCheckComparer))
+                || !y.SizeCheck.SpecificSizeChecks.All(ySize => x.SizeCheck.SpecificSizeChecks.Contains(ySize, sqlServerSpecificSizeCheckComparer)))
             {
                 return false;
             }
@@ -151,8 +153,9 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
 
             var ssisProjectComparer = new SSISProjectComparer();
 
-            // Each SSIS project of x needs a match in y under SSISProjectComparer.
-            if (!x.SSIS.SSISProjects.All(xSize => y.SSIS.SSISProjects.Contains(xSize, ssisProjectComparer)))
+            // Each SSIS project of x needs a match in y under SSISProjectComparer, and each of y one in x.
+            if (!x.SSIS.SSISProjects.All(xSize => y.SSIS.SSISProjects.Contains(xSize, ssisProjectComparer))
+                || !y.SSIS.SSISProjects.All(ySize => x.SSIS.SSISProjects.Contains(ySize, ssisProjectComparer)))
             {
                 return false;
             }
