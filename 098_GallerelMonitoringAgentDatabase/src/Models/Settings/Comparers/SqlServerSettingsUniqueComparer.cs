@@ -63,7 +63,7 @@ namespace Gallerel.MonitoringAgent.Database.Models.Settings.Comparers
                 {
                     // Hashes only the two members that Equals uses.
                     int hash = StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
-                    hash = (hash * 16777619) ^ obj.ConnectionString.GetHashCode();
+                    hash = (hash * 16777619) ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string)obj.ConnectionString ?? string.Empty);
                     return hash;
                 }
             }
