@@ -619,9 +619,12 @@ namespace Gallerel.MonitoringAgent.SQL
                         var connection = settings.Connections.Where(c => c.SizeCheck.ApplicationId == tempApplicationId).FirstOrDefault();
                         if (connection != null)
                         {
-                            // This assumes SpecificSizeChecks is already a list on the chosen
-                            // connection. The earlier loop treats it as possibly null, and a null
-                            // list here throws, which the catch turns into a 500.
+                            // A null SpecificSizeChecks list, which the earlier loop allows, is
+                            // created before the entry is added.
+                            if (connection.SizeCheck.SpecificSizeChecks == null)
+                            {
+                                connection.SizeCheck.SpecificSizeChecks = new List<SpecificSizeCheck>();
+                            }
                             connection.SizeCheck.SpecificSizeChecks.Add(newSpecificSizeCheck);
                             SaveSettingsAndClearCache(settings);
                         }
