@@ -47,6 +47,7 @@ namespace Gallerel.MonitoringAgent.SQL
 
             // The console sends these values URL-encoded. They are decoded here so that the stored
             // settings and the later comparisons use plain text.
+            StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
             description = UrlEncodedToString(description);
             // Both time spans pass through the time-span decoder, so they are stored in the form
             // the monitoring checks read.
