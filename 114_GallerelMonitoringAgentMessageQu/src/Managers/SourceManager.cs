@@ -647,10 +647,10 @@ public class SourceManager
 
                 foreach (var specificQueue in configuration.SpecificQueues)
                 {
-                    // As with ActiveMQ, a name already present anywhere in the Source,
-                    // ignoring case, counts as found. Missing queues are always given the
-                    // private-queue category.
-                    if (!source.Resources.Any(r => Strings.Compare(r.Name, specificQueue.Name, true)))
+                    // As with the other families, only a name among this configuration's
+                    // resources, ignoring case, counts as found. Missing queues are always given
+                    // the private-queue category.
+                    if (!source.Resources.Any(r => r.ApplicationId == applicationId && Strings.Compare(r.Name, specificQueue.Name, true)))
                     {
                         source.Resources.Add(new Resource
                         {
@@ -734,7 +734,7 @@ public class SourceManager
                 // specific queues are not reported.
                 foreach (var specificQueue in configuration.SpecificQueues)
                 {
-                    if (!source.Resources.Any(r => Strings.Compare(r.Name, specificQueue.Name, true)))
+                    if (!source.Resources.Any(r => r.ApplicationId == applicationId && Strings.Compare(r.Name, specificQueue.Name, true)))
                     {
                         source.Resources.Add(new Resource
                         {
