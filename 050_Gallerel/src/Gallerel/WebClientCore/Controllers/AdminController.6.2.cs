@@ -23,7 +23,7 @@ using Newtonsoft.Json;
 
 namespace Gallerel.WebClientCore.Controllers
 {
-    // Map, Domain and BPM actions moved out of AdminController.6.cs: they need types found nowhere (see the csproj).
+    // Map, Domain and BPM actions moved out of AdminController.SystemAndDiagrams.cs: they need types found nowhere (see the csproj).
     public partial class AdminController
     {
         [GallerelActivePart(GallerelFeatures.Mapify)]
