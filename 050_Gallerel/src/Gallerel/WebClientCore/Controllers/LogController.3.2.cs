@@ -20,7 +20,7 @@ using System.Web;
 
 namespace Gallerel.WebClientCore.Controllers
 {
-    // PrintInfo moved out of LogController.3.cs: repeat of LogController.PrintInfo in LogController.6.cs.
+    // PrintInfo moved out of LogController.FlowSearch.cs: repeat of LogController.PrintInfo in LogController.Helpers.cs.
     public partial class LogController
     {
         class PrintInfo
