@@ -12,7 +12,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Gallerel.WebClientCore.NewFolder
+namespace Gallerel.WebClientCore.Middlewares
 {
     sealed class GlobalExceptionHandler(Microsoft.Extensions.Logging.ILogger<GlobalExceptionHandler> logger) : IExceptionHandler
     {
