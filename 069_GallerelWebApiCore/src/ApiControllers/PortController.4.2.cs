@@ -1,4 +1,4 @@
-// Cut from PortController.4.cs: the older ExportToExternalInstance (PortController.7.cs holds the built one).
+// Cut from PortController.Actions.cs: the older ExportToExternalInstance (PortController.Export.cs holds the built one).
 #nullable enable
 using System;
 using System.Collections.Generic;
