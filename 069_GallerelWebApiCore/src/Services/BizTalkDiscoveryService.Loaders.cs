@@ -1,4 +1,4 @@
-// Runs the topology loaders of BizTalkDiscoveryService.8.2.cs/.9.2.cs with the lists, scope and connection of the calling discovery step.
+// Runs the topology loaders of BizTalkDiscoveryService.TopologyLoaders.cs/.BindingReader.cs with the lists, scope and connection of the calling discovery step.
 #nullable enable
 
 using Microsoft.Data.SqlClient;
