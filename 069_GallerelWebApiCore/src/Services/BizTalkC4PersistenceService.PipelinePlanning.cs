@@ -3,7 +3,7 @@
  * in the builder's shared collections (_nodes, _nodeIds, _boundaries, _flows, _flowKeys). A
  * pipeline is expanded into one component per parsed pipeline component inside a pipeline
  * boundary, or shown as a single pipeline node when no stage data exists. Synthetic nodes get ids
- * formed from glm.Id plus a suffix. Flows are then added between node ids, fanned out once per
+ * formed from subject.Id plus a suffix. Flows are then added between node ids, fanned out once per
  * message-type node and deduplicated by source, target, label and message-type node. The
  * provenance records hold where a diagram snapshot came from and how external parties were
  * grounded.
@@ -79,7 +79,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             var name = PipelineName(isSend);
             // Both a missing property bag and a missing key give null here, and the parser
             // receives that null unchanged.
-            var encodedComponents = glm.Properties?.GetValueOrDefault(isSend ? "SendPipelineData" : "ReceivePipelineData");
+            var encodedComponents = subject.Properties?.GetValueOrDefault(isSend ? "SendPipelineData" : "ReceivePipelineData");
             var stages = BizTalkPipelineDefinitionParser.Parse(encodedComponents);
             var components = new List<BizTalkTopologyNodeDto>();
             if (stages.Count > 0)
@@ -131,29 +131,29 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         {
             // A label from the owner's pipeline metadata nodes takes precedence over the raw
             // SendPipeline or ReceivePipeline property.
-            var metadataLabels = gln.Nodes(isSend
-                ? gln.SendPipelinesByOwner.GetValueOrDefault(glm.Id)
-                : gln.ReceivePipelinesByOwner.GetValueOrDefault(glm.Id), PipelineBoundaryTypeLabel);
-            return BizTalkTopologyLabelHelper.FirstNonBlank(metadataLabels.FirstOrDefault()?.Label, glm.Properties?.GetValueOrDefault(isSend ? "SendPipeline" : "ReceivePipeline"));
+            var metadataLabels = index.Nodes(isSend
+                ? index.SendPipelinesByOwner.GetValueOrDefault(subject.Id)
+                : index.ReceivePipelinesByOwner.GetValueOrDefault(subject.Id), PipelineBoundaryTypeLabel);
+            return BizTalkTopologyLabelHelper.FirstNonBlank(metadataLabels.FirstOrDefault()?.Label, subject.Properties?.GetValueOrDefault(isSend ? "SendPipeline" : "ReceivePipeline"));
         }
 
         private string? StageLabel(BizTalkTopologyNodeDto stage, bool isSend)
-            => BuildPipelineStepLabel(glm, isSend, stage.Technology ?? string.Empty);
+            => BuildPipelineStepLabel(subject, isSend, stage.Technology ?? string.Empty);
         
         private BizTalkTopologyNodeDto Synthetic(string suffix, string nodeType, string? label, string technology, string? description)
         {
-            // Because the id is glm.Id plus the suffix, synthetic ids are distinct only while
+            // Because the id is subject.Id plus the suffix, synthetic ids are distinct only while
             // their suffixes differ for the same owner.
             return new BizTalkTopologyNodeDto
             {
-                Id = glm.Id + suffix,
+                Id = subject.Id + suffix,
                 NodeType = nodeType,
                 Label = label,
                 Technology = technology,
                 Description = description,
                 Properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
                 {
-                    ["ApplicationName"] = BizTalkTopologyLabelHelper.FirstNonBlank(glm.Properties?.GetValueOrDefault("ApplicationName"), gll.ApplicationName) ?? string.Empty,
+                    ["ApplicationName"] = BizTalkTopologyLabelHelper.FirstNonBlank(subject.Properties?.GetValueOrDefault("ApplicationName"), topology.ApplicationName) ?? string.Empty,
                 },
             };
         }

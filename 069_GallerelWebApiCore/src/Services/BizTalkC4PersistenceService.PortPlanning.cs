@@ -1,7 +1,7 @@
 /*
- * Plans the boundaries, nodes and flows of a component diagram around the element glm, which may
+ * Plans the boundaries, nodes and flows of a component diagram around the element subject, which may
  * be a receive location or a send port. PlanReceiveLocation and PlanSendPort each add to the
- * builder's shared _boundaries, _nodes and _nodeIds, reading their lookups from gln. The receive
+ * builder's shared _boundaries, _nodes and _nodeIds, reading their lookups from index. The receive
  * walk runs address, pipeline, receive-port maps, subscribers, then loopbacks into the address.
  * The send walk runs senders, filter or maps, pipeline, address, then loopbacks out of it.
  * AddInside and AddNeighbour skip ids already in _nodeIds, so the first add of a node fixes its
@@ -22,11 +22,6 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 {
     private sealed partial class ServiceComponentPlanBuilder
     {
-        // This part names the builder's subject, index and topology glm, gln and gll.
-        private BizTalkTopologyNodeDto glm => subject;
-        private ServiceComponentTopologyIndex gln => index;
-        private BizTalkTopologyGraphDto gll => topology;
-
         /// <summary>
         /// Walks <c>address -> pipeline -> receive port maps -> subscribers</c> for a receive location, drawn
         /// inside the boundary of its receive port.
@@ -36,8 +31,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             // The port is found in two steps, port id by location and then node by id; a miss in
             // either leaves port null, and the location is drawn with no port boundary, no maps
             // and no subscribers.
-            BizTalkTopologyNodeDto port = gln.PortByLocation.GetValueOrDefault(glm.Id) is { } portId
-                ? gln.NodeById.GetValueOrDefault(portId)
+            BizTalkTopologyNodeDto port = index.PortByLocation.GetValueOrDefault(subject.Id) is { } portId
+                ? index.NodeById.GetValueOrDefault(portId)
                 : null;
 
             string portBoundaryKey = null;
@@ -54,8 +49,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 
                 // Other receive locations of the same port are drawn as neighbours inside the port
                 // boundary; the subject itself is filtered out so it is not drawn twice.
-                foreach (var location in gln.Nodes(
-                             gln.LocationsByPort.GetValueOrDefault(port.Id), "ReceiveLocation")
+                foreach (var location in index.Nodes(
+                             index.LocationsByPort.GetValueOrDefault(port.Id), "ReceiveLocation")
                                  .Where(node => IsNotSubject(node)))
                 {
                     AddNeighbour(location, ServiceComponentReceivePortBoundaryKey);
@@ -84,7 +79,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 if (incoming is not null)
                 {
                     AddFlow(incoming, port_pipeline.Id, port_pipeline.Label,
-                        BizTalkC4PersistenceService.BuildNodeTechnology(glm));
+                        BizTalkC4PersistenceService.BuildNodeTechnology(subject));
                 }
 
                 incoming = port_pipeline.Id;
@@ -99,7 +94,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                     if (incoming is not null)
                     {
                         AddFlow(incoming, pipelineStages[stageIndex].Id, StageLabel(pipelineStages[stageIndex], false), stageIndex == 0
-                            ? BizTalkC4PersistenceService.BuildNodeTechnology(glm)
+                            ? BizTalkC4PersistenceService.BuildNodeTechnology(subject)
                             : null, stage: stageIndex + 1);
                     }
 
@@ -110,7 +105,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             // An empty list when there is no port keeps the later Count checks and loops uniform.
             var receivePortMaps = port is null
                 ? new List<BizTalkTopologyNodeDto>()
-                : gln.Nodes(gln.MapsByReceivePort.GetValueOrDefault(port.Id), "Map");
+                : index.Nodes(index.MapsByReceivePort.GetValueOrDefault(port.Id), "Map");
             foreach (var map in receivePortMaps)
             {
                 // The description makes AddInside draw a copy of the map labelled as inbound for
@@ -123,8 +118,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                     // Every map is fed from the same incoming node, so maps are parallel branches,
                     // not a chain; each flow carries that map's input message types.
                     AddFlowPerMessageType(incoming, map.Id, map.Label,
-                        messageTypes: gln.MessageTypesOfMaps(
-                            gln.InputMessageTypesByMap, [map.Id]));
+                        messageTypes: index.MessageTypesOfMaps(
+                            index.InputMessageTypesByMap, [map.Id]));
                 }
             }
 
@@ -132,10 +127,10 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             {
                 // Only subscriptions whose source is this port are used, with ids compared
                 // case-insensitively.
-                foreach (var subscription in gln.Subscriptions.Where(
+                foreach (var subscription in index.Subscriptions.Where(
                              edge => string.Equals(edge.SourceId, port.Id, StringComparison.OrdinalIgnoreCase)))
                 {
-                    var subscriber = gln.NodeById.GetValueOrDefault(subscription.TargetId);
+                    var subscriber = index.NodeById.GetValueOrDefault(subscription.TargetId);
                     // Subscribers that are missing from the index or are not a neighbour kind are
                     // skipped.
                     if (subscriber is null || !IsNeighbourKind(subscriber))
@@ -162,8 +157,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                                 subscription.Technology,
                                 messageTypes: directBinding
                                     ? []
-                                    : gln.MessageTypesOfMaps(
-                                        gln.OutputMessageTypesByMap,
+                                    : index.MessageTypesOfMaps(
+                                        index.OutputMessageTypesByMap,
                                         [map.Id]),
                                 dashed: IsDashed(subscription));
                         }
@@ -176,7 +171,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                             subscription.Technology,
                             messageTypes: directBinding
                                 ? []
-                                : gln.PublishedMessageTypes(port.Id, glm.Id, subscriber.Id),
+                                : index.PublishedMessageTypes(port.Id, subject.Id, subscriber.Id),
                             dashed: IsDashed(subscription));
                     }
                 }
@@ -185,10 +180,10 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             // Loopback edges that target the subject are drawn into the address, or into the first
             // stage when there is no address. An edge is skipped when neither exists, even if a
             // whole-pipeline node is present.
-            foreach (var edge in gln.Loopbacks.Where(
-                         edge => string.Equals(edge.TargetId, glm.Id, StringComparison.OrdinalIgnoreCase)))
+            foreach (var edge in index.Loopbacks.Where(
+                         edge => string.Equals(edge.TargetId, subject.Id, StringComparison.OrdinalIgnoreCase)))
             {
-                var loopback = gln.NodeById.GetValueOrDefault(edge.SourceId);
+                var loopback = index.NodeById.GetValueOrDefault(edge.SourceId);
                 var target = address?.Id ?? pipelineStages.FirstOrDefault()?.Id;
                 if (loopback is null || !IsNeighbourKind(loopback) || target is null)
                 {
@@ -213,18 +208,18 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 
             // The subject plus the groups containing it, so subscriptions made to a group also
             // feed this send port.
-            var targets = new List<string> { glm.Id };
-            targets.AddRange(gln.GroupsBySendPort.GetValueOrDefault(glm.Id) ?? []);
+            var targets = new List<string> { subject.Id };
+            targets.AddRange(index.GroupsBySendPort.GetValueOrDefault(subject.Id) ?? []);
 
             // Every subscription that targets the subject or one of its groups, compared
             // case-insensitively.
-            var reject = gln.Subscriptions.Where(
+            var reject = index.Subscriptions.Where(
                     edge => targets.Contains(edge.TargetId, StringComparer.OrdinalIgnoreCase))
                 .ToList();
             // The filter node is drawn when either the expression or the SubscriptionSummary
             // property is non-blank, and it shows the summary first.
-            string filter = BizTalkC4PersistenceService.ResolveFilterExpression(glm);
-            var subscriptionSummary = glm.Properties?.GetValueOrDefault("SubscriptionSummary");
+            string filter = BizTalkC4PersistenceService.ResolveFilterExpression(subject);
+            var subscriptionSummary = subject.Properties?.GetValueOrDefault("SubscriptionSummary");
 
             BizTalkTopologyNodeDto filterNode = null;
             if (!string.IsNullOrWhiteSpace(filter) || !string.IsNullOrWhiteSpace(subscriptionSummary))
@@ -237,11 +232,11 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             }
 
             // The maps are added inside the subject before the pipeline and the address.
-            var sendPortMaps = gln.Nodes(gln.MapsBySendPort.GetValueOrDefault(glm.Id), "Map");
+            var sendPortMaps = index.Nodes(index.MapsBySendPort.GetValueOrDefault(subject.Id), "Map");
             foreach (var map in sendPortMaps)
             {
                 AddInside(map, C4ElementKind.Component, ServiceComponentRole.Map,
-                    "Outbound map of send port " + glm.Label);
+                    "Outbound map of send port " + subject.Label);
             }
 
             var pipelineStages = AddPipeline(true);
@@ -266,7 +261,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             foreach (var edge in reject)
             {
                 // Subscription edges whose source is not in the index are skipped.
-                var source = gln.NodeById.GetValueOrDefault(edge.SourceId);
+                var source = index.NodeById.GetValueOrDefault(edge.SourceId);
                 if (source is null)
                 {
                     continue;
@@ -282,7 +277,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 // A receive-port source is replaced by its receive locations. Any other source is
                 // used only if it is a neighbour kind; otherwise the edge draws nothing.
                 var neighbours = receivePort
-                    ? gln.Nodes(gln.LocationsByPort.GetValueOrDefault(source.Id), "ReceiveLocation")
+                    ? index.Nodes(index.LocationsByPort.GetValueOrDefault(source.Id), "ReceiveLocation")
                     : IsNeighbourKind(source) ? [source] : [];
 
                 // The subject is excluded, so a send port never links to itself.
@@ -295,7 +290,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                     // list.
                     var perPortTypes = orchestrationBinding || !receivePort
                         ? []
-                        : gln.PublishedMessageTypes(source.Id, neighbour.Id, glm.Id);
+                        : index.PublishedMessageTypes(source.Id, neighbour.Id, subject.Id);
                     messageTypes.AddRange(perPortTypes);
                     foreach (var entry in transports)
                     {
@@ -305,7 +300,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                         bool mapFed = sendPortMaps.Any(map => string.Equals(map.Id, entry, StringComparison.OrdinalIgnoreCase));
                         AddFlowPerMessageType(neighbour.Id, entry, edge.Label, edge.Technology,
                             messageTypes: mapFed && !orchestrationBinding
-                                ? gln.MessageTypesOfMaps(gln.InputMessageTypesByMap, [entry])
+                                ? index.MessageTypesOfMaps(index.InputMessageTypesByMap, [entry])
                                 : perPortTypes,
                             dashed: IsDashed(edge));
                     }
@@ -322,14 +317,14 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 if (filterNode is not null)
                 {
                     AddFlowPerMessageType(filterNode.Id, map.Id, map.Label,
-                        messageTypes: gln.MessageTypesOfMaps(gln.InputMessageTypesByMap, [map.Id]));
+                        messageTypes: index.MessageTypesOfMaps(index.InputMessageTypesByMap, [map.Id]));
                 }
             }
 
             // With maps, the union of all map output types; otherwise the types collected from the
             // senders.
             var outputs = sendPortMaps.Count > 0
-                ? gln.MessageTypesOfMaps(gln.OutputMessageTypesByMap, sendPortMaps.Select(map => map.Id))
+                ? index.MessageTypesOfMaps(index.OutputMessageTypesByMap, sendPortMaps.Select(map => map.Id))
                 : messageTypes;
 
             // The nodes that hand messages to the pipeline: the maps, else the filter, else none.
@@ -345,7 +340,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             {
                 foreach (var entry in transportEntries)
                 {
-                    var entryOutputs = sendPortMaps.Count > 0 ? gln.MessageTypesOfMaps(gln.OutputMessageTypesByMap, [entry])
+                    var entryOutputs = sendPortMaps.Count > 0 ? index.MessageTypesOfMaps(index.OutputMessageTypesByMap, [entry])
                                      : outputs;
 
                     // Each entry flows into the pipeline with its own map's output types when maps
@@ -371,7 +366,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                 {
                     // Message types go on this hop only when there are no individual stages; with
                     // stages it gets an empty list.
-                    AddFlowPerMessageType(lastStage, transport.Id, glm.Label, BizTalkC4PersistenceService.BuildNodeTechnology(glm),
+                    AddFlowPerMessageType(lastStage, transport.Id, subject.Label, BizTalkC4PersistenceService.BuildNodeTechnology(subject),
                         messageTypes: pipelineStages.Count > 0
                             ? []
                             : outputs);
@@ -382,8 +377,8 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
                     foreach (var entry in transportEntries)
                     {
                         var entryOutputs = sendPortMaps.Count > 0
-                            ? gln.MessageTypesOfMaps(gln.OutputMessageTypesByMap, [entry]) : outputs;
-                        AddFlowPerMessageType(entry, transport.Id, glm.Label, BizTalkC4PersistenceService.BuildNodeTechnology(glm),
+                            ? index.MessageTypesOfMaps(index.OutputMessageTypesByMap, [entry]) : outputs;
+                        AddFlowPerMessageType(entry, transport.Id, subject.Label, BizTalkC4PersistenceService.BuildNodeTechnology(subject),
                             messageTypes: pipelineStages.Count > 0 ? [] : entryOutputs);
                     }
                 }
@@ -391,10 +386,10 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
 
             // Loopbacks from the subject are drawn out of the address, or out of the last stage or
             // whole pipeline when there is no address.
-            foreach (var edge in gln.Loopbacks.Where(
-                         edge => string.Equals(edge.SourceId, glm.Id, StringComparison.OrdinalIgnoreCase)))
+            foreach (var edge in index.Loopbacks.Where(
+                         edge => string.Equals(edge.SourceId, subject.Id, StringComparison.OrdinalIgnoreCase)))
             {
-                var loopback = gln.NodeById.GetValueOrDefault(edge.TargetId);
+                var loopback = index.NodeById.GetValueOrDefault(edge.TargetId);
                 var source = transport?.Id ?? lastStage;
                 if (loopback is null || !IsNeighbourKind(loopback) || source is null)
                 {
@@ -411,7 +406,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         /// Ids are compared case-insensitively, matching the other id lookups.
         /// </summary>
         private bool IsNotSubject(BizTalkTopologyNodeDto node) =>
-            !string.Equals(node.Id, glm.Id, StringComparison.OrdinalIgnoreCase);
+            !string.Equals(node.Id, subject.Id, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// Only these four node types are drawn as neighbours; the type names are matched exactly
@@ -424,7 +419,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         private void AddSubjectBoundary(string parentKey) =>
             _boundaries.Add(new ServiceComponentBoundary(
                 ServiceComponentSubjectBoundaryKey,
-                glm.Label,
+                subject.Label,
                 C4BoundaryType.Boundary,
                 ParentKey: parentKey,
                 IsSubject: true));
@@ -495,7 +490,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
         {
             // Only the display form of the end-point identity is used; a blank one means no
             // address node is drawn.
-            var (_, displayAddress) = ResolveEndPointIdentity(glm);
+            var (_, displayAddress) = ResolveEndPointIdentity(subject);
             if (string.IsNullOrWhiteSpace(displayAddress))
             {
                 return null;
@@ -505,7 +500,7 @@ public partial class BizTalkC4PersistenceService : IBizTalkArticleBindingSupport
             // built from the "__address" key.
             var masked = SensitiveValueScanner.Default.MaskAddress(displayAddress.Trim(), out _);
             var address = Synthetic("__address", "EndPointAddress", masked,
-                BizTalkC4PersistenceService.BuildNodeTechnology(glm), description);
+                BizTalkC4PersistenceService.BuildNodeTechnology(subject), description);
             AddInside(address, C4ElementKind.Component, ServiceComponentRole.Address);
             return address;
         }
