@@ -38,7 +38,7 @@ using Gallerel.Libraries.Model.Log;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.File;
 using Gallerel.Libraries.Utils.Helpers;
-using Gallerel.WebAPICore.Extensions.YourNamespace.Extensions;
+using Gallerel.WebAPICore.Extensions;
 using Gallerel.WebAPICore.Services;
 
 namespace Gallerel.WebAPICore.ApiControllers

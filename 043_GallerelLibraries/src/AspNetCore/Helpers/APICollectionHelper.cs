@@ -4,7 +4,7 @@ using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Model.Config.Interfaces;
 using Gallerel.Libraries.Model.Config.Types;
 using Gallerel.Libraries.Utils;
-using Gallerel.WebAPICore.Extensions.YourNamespace.Extensions;
+using Gallerel.WebAPICore.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace Gallerel.WebAPICore.Extensions.YourNamespace.Extensions;
+namespace Gallerel.WebAPICore.Extensions;
 
 public static class ExceptionExtensions
 {
