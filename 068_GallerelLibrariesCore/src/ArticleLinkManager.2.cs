@@ -4,8 +4,8 @@ namespace Gallerel.Libraries.Core
     using Gallerel.Libraries.Model.Config.Types;
 
     /// <summary>
-    /// The manager for the explicit Article↔entity link rows (<see cref="RepositoryEntityInArticle"/>,
-    /// epic #3352 C3). A thin wrapper over the link context that validates the entity type against the
+    /// The manager for the explicit Article↔entity link rows (<see cref="RepositoryEntityInArticle"/>).
+    /// A thin wrapper over the link context that validates the entity type against the
     /// open catalog and is /Development-callable (the write path); the article view enriches the rows
     /// into named entries.
     /// </summary>

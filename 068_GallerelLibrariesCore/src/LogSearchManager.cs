@@ -166,7 +166,7 @@ public class LogSearchManager : BaseManager
 	}
 
 	/// <summary>
-	/// #182: resolves the TC candidate pairs for the runtime trace step by looking up LogAgentTransportContract
+	/// Resolves the TC candidate pairs for the runtime trace step by looking up LogAgentTransportContract
 	/// for every (LogAgentId, OriginationSystemId) and (LogAgentId, ContractKeyId) pair built from the supplied
 	/// Endpoint / Message Type id sets. Replaces the unsargable 5-way OR join surface.
 	/// </summary>

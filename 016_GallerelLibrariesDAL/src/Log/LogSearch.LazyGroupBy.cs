@@ -89,7 +89,7 @@ public partial class LogSearch : DataAccess
         // If the search filters join to the one-to-many tables (a search field value filter, a column or a
         // group by EventComment / EventDetail rows fanning out, or an Endpoint filter joining the EndPoint
         // Id tables), one Event can come back once per matching row, inflating COUNT(*) and overstating the
-        // number of events in the group (#25876). Then COUNT_BIG(DISTINCT [EventId]) is exact.
+        // number of events in the group. Then COUNT_BIG(DISTINCT [EventId]) is exact.
         var rowMultiplyingJoins = helper.HasRowMultiplyingJoins(searchParameters);
         // With fan-out joins, COUNT_BIG(*) counts an event once per joined row, so the DISTINCT
         // form is used only when such joins exist.

@@ -17,7 +17,7 @@ public sealed record FailureWindowInfo(
     DateTimeOffset GeneratedAtUtc);
 
 /// <summary>
-/// Log database coverage for an active failure query (issue #1287).
+/// Log database coverage for an active failure query.
 /// </summary>
 /// <param name="Queried">Databases actually queried.</param>
 /// <param name="Unavailable">Databases that failed or were unreachable.</param>

@@ -39,7 +39,7 @@ public record IntegrationContractSummaryDto(
     bool IsActive);
 
 /// <summary>
-/// Integration with all related Services, Systems, and Contracts (issue #1364).
+/// Integration with all related Services, Systems, and Contracts.
 /// Lighter weight than the full IntegrationDetail DTO.
 /// </summary>
 /// <param name="Id">Integration identifier.</param>

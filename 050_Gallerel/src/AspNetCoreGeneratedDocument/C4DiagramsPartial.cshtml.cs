@@ -641,7 +641,7 @@ Write(await Html.PartialAsync("Modals/ConfirmModal", new ConfirmModal() { Confir
 #line default
 #line hidden
 #nullable disable
-            // Issue 105: the confirms of the table's With Selected menu (its Delete archives; Manage Tags) and of its
+            // The confirms of the table's With Selected menu (its Delete archives; Manage Tags) and of its
             // Permanently Delete (hardDeleteDiagrams, the administrator's), under the permission the menu is written under.
             if (canModifyC4)
             {

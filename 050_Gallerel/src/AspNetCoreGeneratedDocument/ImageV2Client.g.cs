@@ -410,7 +410,7 @@ Write(await Html.PartialAsync("Modals/ConfirmModal", new Gallerel.WebClientCore.
 Write(await Html.PartialAsync("Parts/Tables/_WithSelectedModals", 
         new Gallerel.WebClientCore.Models.Parts.Tables.WithSelectedModalsPart(kindLabel, kindLabelPlural)
         {
-            // Images and reference files are archived and restored, not soft-deleted (#23128).
+            // Images and reference files are archived and restored, not soft-deleted.
             DeleteVerb = "Archive",
             DeleteNote = "Archived " + kindLabelPlural.ToLower() + " can be restored.",
             ShowTags = true

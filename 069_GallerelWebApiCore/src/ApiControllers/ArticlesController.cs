@@ -1047,7 +1047,7 @@ public class ArticlesController : ControllerBase
                 return BadRequest(invalid);
             }
 
-            // Tags are created on demand while editing (Issue #1632): keep one row per name, so the
+            // Tags are created on demand while editing: keep one row per name, so the
             // save below carries a concrete known tag instead of discovering a missing name by SQL error.
             this._tagManager.EnsureTagsExist(data.Tags, guid);
 
@@ -1122,7 +1122,7 @@ public class ArticlesController : ControllerBase
             data.GenerationDefinition = null;
             var errors = ValidationHelper.ValidateItem(data);
 
-            // Clone Article, Issue #1231
+            // Clone Article
             if (clonedFromArticleId.HasValue)
             {
                 // The clone source must exist, be a whole document and not be in the recycle bin;
@@ -1156,7 +1156,7 @@ public class ArticlesController : ControllerBase
                 return BadRequest(invalid);
             }
 
-            // Tags are created on demand while editing (Issue #1632), for API callers the same as the UI.
+            // Tags are created on demand while editing, for API callers the same as the UI.
             this._tagManager.EnsureTagsExist(data.Tags, guid);
 
             // Links to entities the caller may not read are dropped from the payload before the
@@ -1290,7 +1290,7 @@ public class ArticlesController : ControllerBase
         }
     }
 
-    // Saves a document's whole source as one unit from the General-tab document drawer (Issue #1395).
+    // Saves a document's whole source as one unit from the General-tab document drawer.
     [ProducesResponseType(200, Type = typeof(DocumentProfileComposite))]
     [ProducesResponseType(400, Type = typeof(Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error))]
     [ProducesResponseType(401, Type = typeof(Gallerel.Libraries.Models.Generic.Api.Collection_Json.Error))]

@@ -3,7 +3,7 @@ using System.Globalization;
 namespace Gallerel.WebAPICore.Services;
 
 /// <summary>
-/// Resolves a validated inclusive UTC evidence window for BizTalk runtime-evidence. Issue #940.
+/// Resolves a validated inclusive UTC evidence window for BizTalk runtime-evidence.
 /// </summary>
 public static class BizTalkRuntimeEvidenceBoundsResolver
 {

@@ -7,7 +7,7 @@ namespace Gallerel.WebAPICore.Services;
 
 /// <summary>
 /// One ordered statement from a BizTalk <c>Filter</c> group, for example
-/// a <c>BTS.ReceivePortName</c> equality predicate. Issue #939.
+/// a <c>BTS.ReceivePortName</c> equality predicate.
 /// </summary>
 /// <param name="Property">Fully qualified context property, such as <c>BTS.ReceivePortName</c> or <c>BTS.MessageType</c>.</param>
 /// <param name="Operator">Raw numeric BizTalk predicate operator code.</param>

@@ -34,7 +34,7 @@ namespace Gallerel.Agent.NonEvents.DataPipelines.Abstractions
 		/// </summary>
 		public bool Delete { get; set; }
 		/// <summary>
-		/// True once the first collection cycle has completed for this monitor instance (issue #239). Prevents
+		/// True once the first collection cycle has completed for this monitor instance. Prevents
 		/// PendingRecovering alerts from firing on agent restart for monitors that were in PendingRecovering state
 		/// when the agent last stopped — the agent only alerts on transitions it has itself witnessed.
 		/// </summary>

@@ -139,7 +139,7 @@ internal static class AckNakEvaluator
     /// Reads <see cref="AckNakCorrelationEvent.LogDateTime"/> for timing.
     ///
     /// Returns <see cref="AckNakGroupOutcome.IgnoredByDate"/> when the group's first event falls on one of
-    /// the view's ignored dates (Issue #371); the caller leaves such a group out of its health metrics.
+    /// the view's ignored dates; the caller leaves such a group out of its health metrics.
     /// </summary>
     private static AckNakGroupOutcome EvaluateEvents(
         IReadOnlyList<AckNakCorrelationEvent> events,
@@ -149,7 +149,7 @@ internal static class AckNakEvaluator
         string groupByValues,
         Resource resource,
         ref string delayedLogText,
-        out bool tooManyEventsWarning) // True when the WARNING threshold tripped only (ERROR did not) — keep the failure out of the cache (#210).
+        out bool tooManyEventsWarning) // True when the WARNING threshold tripped only (ERROR did not) — keep the failure out of the cache.
     {
         // This check runs before the date skip, so an over-threshold group is reported even when
         // it starts on an ignored date.
@@ -194,8 +194,8 @@ internal static class AckNakEvaluator
     }
 
     /// <summary>
-    /// Whether the group's event count exceeds the configured ERROR threshold for the "Max events in group" safeguard
-    /// (Issue #210). Always <see langword="false"/> when the safeguard is off or no ERROR threshold is set
+    /// Whether the group's event count exceeds the configured ERROR threshold for the "Max events in group" safeguard.
+    /// Always <see langword="false"/> when the safeguard is off or no ERROR threshold is set
     /// (warning-only threshold, or neither). The same condition <see cref="EvaluateEvents"/> reports as ERROR.
     /// </summary>
     /// <param name="view">The ACK/NAK view whose threshold config is read.</param>
@@ -246,16 +246,16 @@ internal static class AckNakEvaluator
 
     /// <summary>
     /// Whether the group's event count exceeds the configured WARNING threshold — separate from the ERROR threshold
-    /// and independent of it (Issue #262). Mirrors <see cref="ExceedsMaxEventsError"/>.
+    /// and independent of it. Mirrors <see cref="ExceedsMaxEventsError"/>.
     /// </summary>
     private static bool CanExceedMaxEventsWarning(AckNackView view, long eventCount) =>
         view is { MaxEventsInGroupEnabled: true, MaxEventsInGroupWarningThreshold: >= ThresholdActiveLowerBound }
         && eventCount > view.MaxEventsInGroupWarningThreshold.Value;
 
     /// <summary>
-    /// Evaluates the 'Max events in group' safeguard (Issue #210). Returns false when the ERROR threshold is configured and exceeded
+    /// Evaluates the 'Max events in group' safeguard. Returns false when the ERROR threshold is configured and exceeded
     /// — the caller must stop evaluating (single-pass short-circuit). Otherwise sets WARNING and reports the groups-file warning when
-    /// the (independent) WARNING threshold is set and exceeded; the warning is orthogonal to batch mode (Issue #262). The message quotes
+    /// the (independent) WARNING threshold is set and exceeded; the warning is orthogonal to batch mode. The message quotes
     /// only the values this group was grouped by, not the full group-by config — the groups file lists just the values there.
     /// </summary>
     private static bool CheckMaxEventsInGroup(

@@ -13,7 +13,7 @@ internal enum AckNakGroupOutcome
     /// <summary>A threshold was violated (missing or late response) — the worst outcome folds into the view's status.</summary>
     Unhealthy,
 
-    /// <summary>The group's first event falls on an ignored date (Issue #371) — it is excluded from the health metrics.</summary>
+    /// <summary>The group's first event falls on an ignored date — it is excluded from the health metrics.</summary>
     IgnoredByDate
 }
 
@@ -24,7 +24,7 @@ internal enum AckNakGroupOutcome
 /// <param name="Outcome">Whether every configured rule matched within time.</param>
 /// <param name="TooManyEventsWarning">
 /// True only when the WARNING threshold tripped (ERROR did not) — the group is still returned and reported, but the verdict
-/// must not be cached across rollover boundaries (Issue #210).
+/// must not be cached across rollover boundaries.
 /// </param>
 /// <param name="StatusCode">The resource status the group adds (healthy when nothing failed).</param>
 /// <param name="LogText">The full log text reported for the group — set when a threshold tripped (Max events in group, or missing response).</param>

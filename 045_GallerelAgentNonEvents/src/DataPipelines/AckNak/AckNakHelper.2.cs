@@ -10,7 +10,7 @@ internal static class AckNakHelper
     private const int SkippedGroupSampleSize = 3;
 
     /// <summary>
-    /// Describes the group values of the correlation groups that were skipped because their start event fell on an Ignored Date (Issue #371), sample-capped so a heavily
+    /// Describes the group values of the correlation groups that were skipped because their start event fell on an Ignored Date, sample-capped so a heavily
     /// evaluated window keeps its debug line readable. Empty when nothing was skipped.
     /// </summary>
     public static string DescribeSkippedGroups(IReadOnlyList<string> skippedGroupValues)
@@ -38,7 +38,7 @@ internal static class AckNakHelper
     /// <summary>
     /// Picks the first event whose endpoint (honouring the view's endpoint matching config) and message type match the expected event.
     /// Source order is preserved — the first match wins. Generic over the event type so different event sources
-    /// resolve the endpoint match identically (Issue #514).
+    /// resolve the endpoint match identically.
     /// </summary>
     public static TEvent? GetMatchedEvent<TEvent>(
         IReadOnlyList<TEvent> events,

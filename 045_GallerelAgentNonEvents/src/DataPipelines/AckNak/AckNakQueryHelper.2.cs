@@ -6,7 +6,7 @@ using Gallerel.Libraries.Model.Api.v4.FlowSearchResult;
 namespace Gallerel.Agent.NonEvents.DataPipelines.AckNak;
 
 /// <summary>
-/// Pure helpers behind the ACK/NAK collector's evaluation and its per-group results (issue #204).
+/// Pure helpers behind the ACK/NAK collector's evaluation and its per-group results.
 /// </summary>
 internal static class AckNakQueryHelper
 {
@@ -46,12 +46,12 @@ internal static class AckNakQueryHelper
 
     /// <summary>
     /// The union of message type names the view's chain steps expect, deduplicated case-insensitively (ADR-086;
-    /// malformed-entry guard per the P1-1 contract, issue #425). When a step has no configured message type,
+    /// malformed-entry guard). When a step has no configured message type,
     /// an empty list, or a blank entry, the SearchJSON cannot express "this correlation" and the
     /// returned <paramref name="optOut"/> identifies the opt-out - the caller fails closed on
     /// <see cref="MessageTypeFilterOptOut.StepHasBlankEntry"/>/<see cref="MessageTypeFilterOptOut.StepNamesNothing"/>
     /// (returns <b>false</b> with <paramref name="optOutStep"/> set, so the blank/missing entry is never a silent
-    /// omission that widens the correlation group - issue #425), and falls back to a time-only query on
+    /// omission that widens the correlation group), and falls back to a time-only query on
     /// <see cref="MessageTypeFilterOptOut.NoChainSteps"/> (returns <b>false</b> with an empty
     /// <paramref name="messageTypeNames"/>). On a clean union
     /// (<see cref="MessageTypeFilterOptOut.None"/>, return <b>true</b>) it returns the non-empty filter set.

@@ -640,7 +640,7 @@ public class LogicAppsActions : ActionStrategyBase
                 hasSpecificLocalConfiguration = true; // It fell back on Global - Specific so we need to flag this as a new entry
             }
 
-            // #1860 Populate clear filter box when not available
+            // Populate clear filter box when not available
             var clearFilterBoxContent = dbWorkflow.ClearTime.HasValue ? dbWorkflow.ClearTime.Value.ToFormattedDateTime(_settings.CultureInfo) : "";
 
             var apiCollection = new ApiCollectionDto

@@ -17,7 +17,7 @@ namespace Gallerel.WebAPICore.Services.BizTalkArticles;
 
 /// <summary>
 /// Backs the BizTalk surface of the system article popup: the per-system application prompt, its candidate pool
-/// and the application-to-system assignments (#363, #364).
+/// and the application-to-system assignments.
 /// </summary>
 public sealed class BizTalkSystemArticleService : IBizTalkSystemArticleService
 {
@@ -191,8 +191,8 @@ public sealed class BizTalkSystemArticleService : IBizTalkSystemArticleService
 
 	/// <summary>
 	/// True when <paramref name="applicationName"/> routes to <paramref name="systemId"/>: an explicit assignment
-	/// in <paramref name="stored"/> wins, and it falls back to the pre-#364 name heuristic (application named
-	/// after the System) when there is none. Visible so the name search (#362) can rank systems consistently.
+	/// in <paramref name="stored"/> wins, and it falls back to the name heuristic (application named
+	/// after the System) when there is none. Visible so the name search can rank systems consistently.
 	/// </summary>
 	public static bool BelongsTo(
 		string applicationName,
@@ -227,7 +227,7 @@ public sealed class BizTalkSystemArticleService : IBizTalkSystemArticleService
 	/// <summary>
 	/// Every BizTalk application in the environment, cached briefly per Log Agent - the GAC and the mapped-agent
 	/// grid are pulled once and then filtered per system, instead of once per system per request. Deliberately not
-	/// filtered by name, since an assigned application need not resemble its System (#364).
+	/// filtered by name, since an assigned application need not resemble its System.
 	/// </summary>
 	private async Task<IReadOnlyList<string>> ApplicationNamesAsync(long logAgentValueId, CancellationToken ct)
 	{

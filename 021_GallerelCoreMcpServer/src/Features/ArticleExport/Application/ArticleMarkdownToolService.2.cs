@@ -8,7 +8,7 @@ namespace Gallerel.Core.McpServer.Features.ArticleExport.Application;
 /// Serves the <c>get_article_markdown</c> tool: an article's markdown body,
 /// either raw as stored or composed with document macros resolved from the
 /// macro context and links based on the Web Client root URI.
-/// Unresolvable items stay as tokens (Issue #1433).
+/// Unresolvable items stay as tokens.
 /// </summary>
 public sealed class ArticleMarkdownToolService : IArticleMarkdownToolService
 {
@@ -84,7 +84,7 @@ public sealed class ArticleMarkdownToolService : IArticleMarkdownToolService
         var options = new ArticleCompositionOptions
         {
             // Unresolved macros stay as tokens so the caller still sees them
-            // and re-compositions can resolve them later (#1433).
+            // and re-compositions can resolve them later.
             KeepUnresolvedContextMacros = true
         };
 
@@ -236,7 +236,7 @@ public sealed class ArticleMarkdownToolService : IArticleMarkdownToolService
         }
     }
 
-    /// <summary>Parse the tool's <c>mode</c> input; blank means composed (#1433).</summary>
+    /// <summary>Parse the tool's <c>mode</c> input; blank means composed.</summary>
     private static bool TryParseMode(string mode, out ArticleCompositionMode compositionMode)
     {
         if (string.IsNullOrWhiteSpace(mode))
@@ -251,7 +251,7 @@ public sealed class ArticleMarkdownToolService : IArticleMarkdownToolService
     }
 }
 
-/// <summary>Markdown response shape for the get_article_markdown tool (Issue #1392).</summary>
+/// <summary>Markdown response shape for the get_article_markdown tool.</summary>
 public record ArticleMarkdownDto(
     int Id,
     string Title,

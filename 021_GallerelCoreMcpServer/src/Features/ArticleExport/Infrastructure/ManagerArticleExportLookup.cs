@@ -8,7 +8,7 @@ namespace Gallerel.Core.McpServer.Features.ArticleExport.Infrastructure;
 
 /// <summary>
 /// Production <see cref="IArticleExportLookup"/> delegating to the existing
-/// managers and the C4 diagram service (Issue #1433).
+/// managers and the C4 diagram service.
 /// </summary>
 public sealed class ManagerArticleExportLookup : IArticleExportLookup
 {

@@ -5,7 +5,7 @@ namespace Gallerel.Core.McpServer.Features.BizTalk.Application;
 /// <summary>
 /// The deployed port bindings for a BizTalk application: orchestration port bindings,
 /// receive port-to-location mappings (with transport type and address), and send port bindings
-/// grouped via send port groups. Composes all four result sets (#1426).
+/// grouped via send port groups. Composes all four result sets.
 /// </summary>
 [Description(
      """

@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace Gallerel.Core.McpServer.Features.BizTalk.Application;
 
 /// <summary>
-/// Orchestration with its port bindings (#1426). <paramref name="Status"/> is the orchestration
+/// Orchestration with its port bindings. <paramref name="Status"/> is the orchestration
 /// status string from Service Catalog discovery: <c>Unenlisted</c>, <c>Stopped</c>, <c>Enlisted</c>
 /// or <c>Started</c>.
 /// </summary>

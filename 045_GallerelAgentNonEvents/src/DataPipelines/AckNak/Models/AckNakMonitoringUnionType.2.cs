@@ -17,7 +17,7 @@ public class AckNakMonitoringUnionType : MonitoringResultBase
 	/// </summary>
 	public AckNackView View { get; set; } = null!;
 	/// <summary>
-	/// The view's correlation groups (issue #204, ADR-085/ADR-087): group identity (ordered value list)
+	/// The view's correlation groups (ADR-085/ADR-087): group identity (ordered value list)
 	/// plus the per-group events and count, each group isolated. Projected via
 	/// <see cref="AckNakQueryHelper.Project"/> (ADR-087). Null when the search failed; an empty list
 	/// for an empty selection (ADR-085).

@@ -88,7 +88,7 @@ public class RouteController : ControllerBase
             return await ForwardBinaryAsync(HttpMethod.Get, forwardCacheControl: IsSharedAssetThumbnailRequest(segments));
         }
 
-        // GET endpoints that must return raw bytes (Excel exports etc.) — issue #225.
+        // GET endpoints that must return raw bytes (Excel exports etc.).
         // Detected by repository convention: any path ending in ".zip" or "Bulk/Export"
         // returns a ZIP/binary payload. Other GETs remain JSON-proxied unchanged.
         if (IsBinaryExportRequest(segments))
@@ -252,14 +252,14 @@ public class RouteController : ControllerBase
             contentType = "image/svg+xml";
         }
 
-        // Issue #225 apply-everywhere rule: no MIME sniffing, no embedding.
+        // Apply-everywhere rule: no MIME sniffing, no embedding.
         Gallerel.Libraries.AspNetCore.Helpers.UntrustedContentHeaders.ApplyToFile(Response, contentType);
 
         // No download name is given here, unlike ForwardBinaryAsync when upstream supplies one.
         return File(contents, contentType);
     }
 
-    // Matches ZIP/Excel export endpoints across all Web API modules per the #225
+    // Matches ZIP/Excel export endpoints across all Web API modules per the
     // convention: /{entity}/Bulk/Export.zip or /{entity}/Export.zip.
     private static bool IsBinaryExportRequest(string segments)
     {
@@ -327,7 +327,7 @@ public class RouteController : ControllerBase
         // quotes becomes report.zip. When no name is present, the value stays null.
         var fileName = response.Content.Headers.ContentDisposition?.FileName?.Trim('"');
 
-        // Issue #225 apply-everywhere rule: no MIME sniffing for proxied binaries.
+        // Apply-everywhere rule: no MIME sniffing for proxied binaries.
         Gallerel.Libraries.AspNetCore.Helpers.UntrustedContentHeaders.ApplyToFile(Response, contentType);
 
         // The overload with a name marks the response as an attachment under that name; without
@@ -414,7 +414,7 @@ public class RouteController : ControllerBase
             return await ForwardMultipartPostAsync();
         }
 
-        // POST endpoints that return a ZIP/binary stream (issue #225): same rule as GET.
+        // POST endpoints that return a ZIP/binary stream: same rule as GET.
         if (IsBinaryExportRequest(segments))
         {
             var body = await TryGetBody();

@@ -395,7 +395,7 @@ public static class BizTalkBuildingBlockRenderer
 		}
 
 		// What the orchestration publishes through its direct-bound send ports - and which subscriptions
-		// could match that. ADR-043, #1530. Rendered after the inbound section: "Waits for" is what the
+		// could match that. ADR-043. Rendered after the inbound section: "Waits for" is what the
 		// orchestration is woken by, "Publishes" is what happens when it carries on.
 		PublishesTable(builder, orchestration, routes);
 
@@ -412,7 +412,7 @@ public static class BizTalkBuildingBlockRenderer
 	}
 
 	/// <summary>
-	/// The <c>Publishes (direct-bound sends)</c> table (ADR-043, #1530): per Send shape its logical port,
+	/// The <c>Publishes (direct-bound sends)</c> table (ADR-043): per Send shape its logical port,
 	/// message type and the properties it sets, with the route subscribers that take up what it publishes.
 	/// A message type that is not known is reported as decided at run time, never dropped.
 	/// </summary>
@@ -456,7 +456,7 @@ public static class BizTalkBuildingBlockRenderer
 
 	/// <summary>
 	/// Who inside a BizTalk application this send port gets its orders from: the orchestration origins of
-	/// every route whose subscriber is this port (ADR-043, #1530). Null when no orchestration publishes
+	/// every route whose subscriber is this port (ADR-043). Null when no orchestration publishes
 	/// through it.
 	/// </summary>
 	private static string PublishedBy(BizTalkRouteIndex routes, string sendPortName)
@@ -494,7 +494,7 @@ public static class BizTalkBuildingBlockRenderer
 		return string.Join(", ", types.Select(BizTalkMarkdown.Code));
 	}
 
-	/// <summary>The "Initialized by" cell of a correlated Receive (ADR-043, #1530): for a parallel convoy the other initializers joined with <c>or</c>, when one arrives first; otherwise the initializers of the correlation set, or a dash when there are none.</summary>
+	/// <summary>The "Initialized by" cell of a correlated Receive (ADR-043): for a parallel convoy the other initializers joined with <c>or</c>, when one arrives first; otherwise the initializers of the correlation set, or a dash when there are none.</summary>
 	private static string InitializedByCell(BizTalkOrchestrationCorrelatedReceiveModel receive)
 	{
 		// For a parallel convoy the receive's other initializers are listed; for example, others A
@@ -747,7 +747,7 @@ public static class BizTalkBuildingBlockRenderer
 			new("Description", BizTalkMarkdown.Cell(port.Description))
 		};
 
-		// Who feeds it: ADR-043 (#1530) names the producing orchestration, so the report can do the same.
+		// Who feeds it: ADR-043 names the producing orchestration, so the report can do the same.
 		var publishedBy = PublishedBy(routes, port.Name);
 		if (publishedBy != null)
 		{

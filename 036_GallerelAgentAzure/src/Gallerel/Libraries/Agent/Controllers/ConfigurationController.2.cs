@@ -185,13 +185,13 @@ namespace Gallerel.Libraries.Agent.Controllers
                 return;
             }
 
-            // #15: subscription display names must be unique
+            // subscription display names must be unique
             if (HasDuplicates(subscriptions.Select(s => Str(s, "DisplayName"))))
             {
                 errors.Add(new ValidationError("SUB-DUPLICATE-001", "Duplicates are not allowed. Make sure to use a unique display name for Subscription"));
             }
 
-            // #17: app registration monitoring enabled for multiple tenants
+            // app registration monitoring enabled for multiple tenants
             var enabledTenants = subscriptions.Where(s => GetBool(s?["AppRegistration"], "Enabled", false)).Select(s => Str(s, "TenantId"));
             // allowEmpty is set, so two enabled subscriptions that both lack a TenantId are
             // reported as the same tenant.
@@ -200,7 +200,7 @@ namespace Gallerel.Libraries.Agent.Controllers
                 errors.Add(new ValidationError("SUB-APPREG-001", "You can enable App Registration Monitoring for only one Tenant at a time. Ensure that only one Subscription within the Tenant has App Registration Monitoring enabled."));
             }
 
-            // #16: subscriptionIds must be unique
+            // subscriptionIds must be unique
             if (HasDuplicates(subscriptions.Select(s => Str(s, "SubscriptionId"))))
             {
                 errors.Add(new ValidationError("SUB-DUPLICATE-002", "Duplicates are not allowed. Make sure to use a unique SubscriptionId for Subscription"));
@@ -212,7 +212,7 @@ namespace Gallerel.Libraries.Agent.Controllers
                 // cleanly.
                 var displayName = Str(subscription, "DisplayName") ?? string.Empty;
 
-                // #14: display name cannot contain a forward slash
+                // display name cannot contain a forward slash
                 if (!string.IsNullOrEmpty(displayName) && displayName.Contains('/'))
                 {
                     errors.Add(new ValidationError(null, "Using '/' is not allowed for the subscription display name '" + displayName + "' since it is a reserved character for the Application name."));
@@ -223,7 +223,7 @@ namespace Gallerel.Libraries.Agent.Controllers
                     ValidateStorage(storage, errors);
                 }
 
-                // #222 a blank client secret makes authentication impossible, subscriptions must always have one
+                // a blank client secret makes authentication impossible, subscriptions must always have one
                 if (string.IsNullOrWhiteSpace(Str(subscription, "ClientSecret")))
                 {
                     // If SubscriptionId is also missing, the message ends with nothing after the
@@ -231,7 +231,7 @@ namespace Gallerel.Libraries.Agent.Controllers
                     errors.Add(new ValidationError(null, "Client Secret must be set for SubscriptionId: " + Str(subscription, "SubscriptionId")));
                 }
 
-                // #42: resource group names must be unique
+                // resource group names must be unique
                 if (HasDuplicates(Arr(subscription, "ResourceGroups").Select(rg => Str(rg, "Name"))))
                 {
                     errors.Add(new ValidationError("WJ-DUPLICATE-001", "Duplicates are not allowed. Make sure to use unique display names for Resource Groups" + " (Subscription: " + displayName + ")"));
@@ -240,7 +240,7 @@ namespace Gallerel.Libraries.Agent.Controllers
                 var applicationInsights = subscription?["ApplicationInsightsConfiguration"];
                 if (applicationInsights != null)
                 {
-                    // #65: application insights names must be unique
+                    // application insights names must be unique
                     if (HasDuplicates(Arr(applicationInsights, "SpecificApplicationInsights").Select(a => Str(a, "Name"))))
                     {
                         errors.Add(new ValidationError("AI-DUPLICATE-001", "Duplicates are not allowed. Make sure to use unique names for Application Insights"
@@ -261,7 +261,7 @@ namespace Gallerel.Libraries.Agent.Controllers
                 var specificFunctions = Arr(subscription?["Functions"], "SpecificFunctions").Where(f => !string.IsNullOrEmpty(Str(f, "Name")) && !string.IsNullOrEmpty(Str(f, "WebSite")) && !string.IsNullOrEmpty(Str(f, "ResourceGroupName"))).ToList();
                 if (specificFunctions.Count > 0 && HasDuplicatesComposite(specificFunctions, f => [Str(f, "Name"), Str(f, "WebSite"), Str(f, "ResourceGroupName")]))
                 {
-                    // #52: specific function combination (Name/WebSite/Resource Group) must be unique
+                    // specific function combination (Name/WebSite/Resource Group) must be unique
                     errors.Add(new ValidationError("SF-DUPLICATE-001", "Duplicates are not allowed. Make sure to use unique names for Specific Functions" + " (Subscription: " + displayName + ")"));
                 }
 
@@ -386,13 +386,13 @@ namespace Gallerel.Libraries.Agent.Controllers
         {
             var blobContainers = Arr(storage, "BlobContainers");
 
-            // #30: blob container display names must be unique
+            // blob container display names must be unique
             if (HasDuplicates(blobContainers.Select(b => Str(b, "DisplayName"))))
             {
                 errors.Add(new ValidationError("ASB-DUPLICATE-001", "Duplicates are not allowed. Make sure to use unique display names for Blob Containers"));
             }
 
-            // #28: blob container name (path) must be unique
+            // blob container name (path) must be unique
             if (HasDuplicatesComposite(blobContainers.Where(b => !string.IsNullOrEmpty(Str(b, "DisplayName"))), b => [Str(b, "VirtualPath"), Str(b, "Name")]))
             {
                 errors.Add(new ValidationError("ASB-DUPLICATE-002", "Duplicates are not allowed. Make sure to use unique 'Blob Container Name's"));
@@ -400,7 +400,7 @@ namespace Gallerel.Libraries.Agent.Controllers
 
             foreach (var blobContainer in blobContainers)
             {
-                // #28: exclude filter Name must be unique within a blob container
+                // exclude filter Name must be unique within a blob container
                 if (HasDuplicates(Arr(blobContainer, "ExcludeChildFolders").Select(e => Str(e, "Name"))))
                 {
                     errors.Add(new ValidationError("ASB-DUPLICATE-002", "Duplicates are not allowed. Make sure to use unique names for BlobContainer exclude filter configuration"));
@@ -412,7 +412,7 @@ namespace Gallerel.Libraries.Agent.Controllers
             }
 
             var fileShares = Arr(storage, "FileShares");
-            // #35: file share name + folder combination must be unique
+            // file share name + folder combination must be unique
             if (HasDuplicatesComposite(fileShares.Where(f => !string.IsNullOrEmpty(Str(f, "Name")) && !string.IsNullOrEmpty(Str(f, "Folder"))), f => [Str(f, "Name"), Str(f, "Folder")]))
             {
                 errors.Add(new ValidationError("ASF-DUPLICATE-001", "Duplicates are not allowed. Make sure to use unique combination of File Share Names and Folder for FileShares"));
@@ -420,7 +420,7 @@ namespace Gallerel.Libraries.Agent.Controllers
 
             foreach (var fileShare in fileShares)
             {
-                // #35: folder cannot start with a forward slash
+                // folder cannot start with a forward slash
                 var folder = Str(fileShare, "Folder") ?? string.Empty;
                 // A folder that is exactly "/" passes, because only longer values starting with a
                 // slash are rejected.
@@ -438,12 +438,12 @@ namespace Gallerel.Libraries.Agent.Controllers
             var queue = storage?["Queue"];
             if (HasDuplicates(Arr(queue, "SpecificQueues").Select(q => Str(q, "Name"))))
             {
-                // #41: specific queue names must be unique
+                // specific queue names must be unique
                 errors.Add(new ValidationError("ASQ-DUPLICATE-001", "Duplicates are not allowed. Make sure to use unique names for Queues"));
             }
             if (HasDuplicates(Arr(queue, "ExcludeFilters").Select(f => Str(f, "Filter"))))
             {
-                // #39: exclude filters must be unique
+                // exclude filters must be unique
                 errors.Add(new ValidationError("ASQ-DUPLICATE-002", "Duplicates are not allowed. Make sure to use unique names for Queue exclude filter configuration"));
             }
         }
@@ -495,7 +495,7 @@ namespace Gallerel.Libraries.Agent.Controllers
             // Names are compared ordinally and blank names are ignored.
             if (HasDuplicates(services.Select(s => Str(s, "Name"))))
             {
-                // #62: api management service names must be unique
+                // api management service names must be unique
                 errors.Add(new ValidationError("APIMGMSVC-DUPLICATE-001", "Duplicates are not allowed. Make sure to use unique names for the specific API management services" + " (Subscription: " + displayName + ")"));
             }
 
@@ -506,7 +506,7 @@ namespace Gallerel.Libraries.Agent.Controllers
                 // with the same name.
                 if (configurations.Count > 0 && HasDuplicates(configurations.Select(c => Str(c, "Name"))))
                 {
-                    // #62: configuration names within a service must be unique
+                    // configuration names within a service must be unique
                     errors.Add(new ValidationError("APIMGMSVC-DUPLICATE-002", "Duplicates are not allowed. Make sure to use unique names for the specific API configuration within the API management services" + " (Subscription: " + displayName + ")"));
                 }
             }
