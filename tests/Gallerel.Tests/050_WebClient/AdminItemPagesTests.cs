@@ -2,7 +2,7 @@ using System.Net;
 
 namespace Gallerel.Tests.WebClient;
 
-/// <summary>Issue 86: pages linked from served pages whose views were in no part of the tree.</summary>
+/// <summary>Pages linked from served pages whose views were in no part of the tree.</summary>
 public class AdminItemPagesTests
 {
     [Theory]
@@ -10,7 +10,7 @@ public class AdminItemPagesTests
     [InlineData("/Admin/Category/1", "<h1>Queues</h1>")]
     [InlineData("/Admin/Resource/5?tab=history", "<h1>ERP inbound queue</h1>")]
     [InlineData("/Admin/Policy", "<h1>Add Policy</h1>")]
-    [InlineData("/Admin/BPM/2", "ng-controller=\"bpmController\"")] // issue 95: the BPMs list's edit link
+    [InlineData("/Admin/BPM/2", "ng-controller=\"bpmController\"")] // the BPMs list's edit link
     [InlineData("/Admin/Domain/1", "ng-controller=\"domainController\"")] // the Domains list's edit link
     [InlineData("/Admin/Map/1", "ng-controller=\"mapController\"")] // the Maps list's edit link
     public async Task ItemPage_RendersWithItsTitle(string url, string title)
@@ -38,7 +38,7 @@ public class AdminItemPagesTests
         Assert.Contains("<pre>{&#xA;  &quot;Order&quot;: 4711&#xA;}</pre>", html);
     }
 
-    /// <summary>Issue 95: with stylesheet scripts enabled (the system parameter), the view of a message a stylesheet transformed holds its scripts back no more.</summary>
+    /// <summary>With stylesheet scripts enabled (the system parameter), the view of a message a stylesheet transformed holds its scripts back no more.</summary>
     [Fact]
     public async Task MessageView_WithStylesheetScriptsEnabled_SetsNoScriptPolicy()
     {

@@ -28,7 +28,7 @@ public class ClientScriptTests
         host.Answers["/api/Maps/1"] = (200, WebClientHost.Item("""{"MapId":1,"Name":"Order landscape","SelectedMapTypes":[2,3]}"""));
         host.Answers["/api/Services/1"] = (200, WebClientHost.Item("""{"ServiceId":1,"Name":"Order intake","Description":"Takes orders","Direction":1,"System":{"SystemId":2,"Name":"ERP"},"Tags":[],"CustomMetaDatas":[]}"""));
         host.Answers["/api/Articles/4"] = (200, WebClientHost.Item("""{"ArticleId":4,"Title":"Order flow","Content":"# Orders\n\nOrders **arrive** by queue."}"""));
-        // The repository lists and items (issue 57): the user may see and edit them (the types their list rows and edit footers ask for),
+        // The repository lists and items: the user may see and edit them (the types their list rows and edit footers ask for),
         // has repository access to all of them (300-590), and each item page's item.
         host.Answers["/api/settings"] = (200, host.Answers["/api/settings"].Json.Replace("\"UserPermissions\":[", "\"UserPermissions\":[" + string.Join(",", new[] { 626, 641, 643, 644, 646, 680, 686, 692, 716, 720, 726, 728, 732, 736, 850, 6801 }.Select(t => "{\"ObjectType\":" + t + ",\"Permitted\":true}")) + ","));
         host.Answers["/api/settings/repository/permissions"] = (200, host.Answers["/api/settings/repository/permissions"].Json.Replace("\"UserPermissions\":[", "\"UserPermissions\":[" + string.Join(",", Enumerable.Range(30, 30).Select(t => "{\"ObjectType\":" + t * 10 + ",\"Permitted\":true}")) + ","));
@@ -56,7 +56,7 @@ public class ClientScriptTests
         host.Answers["/api/logaudits"] = (200, WebClientHost.Items("""{"Operation":"Saved System 3","CreatedBy":"tester","Created":"2026-12-18T10:00:00+00:00"}"""));
         host.Answers["/api/Resources/5"] = (200, WebClientHost.Item("""{"ResourceId":5,"Name":"ERP inbound queue","MonitorAgent":{"Name":"MSMQ agent"}}"""));
         host.Answers["/api/Resources/5/MonitorEvents"] = (200, WebClientHost.Items("""{"MonitorEventId":"00000000-0000-0000-0000-000000000008","LogDateTime":"2026-12-18T10:00:00+00:00","StatusCode":2,"LogText":"12 messages waiting","Resource":{"ResourceId":5,"Name":"ERP inbound queue","MonitorAgent":{"Name":"MSMQ agent"}}}"""));
-        // BPM 2's log search (issue 80): its lanes' services 3 and 4, searched in Log View 1.
+        // BPM 2's log search: its lanes' services 3 and 4, searched in Log View 1.
         host.Answers["/api/BPMs/2"] = (200, WebClientHost.Item("""{"BPMId":2,"Name":"Order to invoice","LogViews":[{"LogViewId":1}],"Lanes":[{"LaneId":1,"Services":[{"ServiceId":3},{"ServiceId":4}]}]}"""));
         host.Answers["/api/BPMs/2/LogViews"] = (200, WebClientHost.Items("""{"LogViewId":1,"Name":"Orders"}"""));
         var client = host.CreateClient();
@@ -80,24 +80,24 @@ public class ClientScriptTests
             ("jquery.js", "/weboptimizer/js/jquery.js"), ("scripts.js", "/weboptimizer/js/scripts.js"), ("GallerelScripts.js", "/weboptimizer/js/GallerelScripts.js"),
             ("GallerelScriptsRepository.js", "/weboptimizer/js/GallerelScriptsRepository.js"), ("GallerelScriptsAdmin.js", "/weboptimizer/js/GallerelScriptsAdmin.js"), ("mermaid.js", "/weboptimizer/js/mermaid.js"), ("gallerelstyle.css", "/weboptimizer/css/gallerelstyle.css") })
             await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
-        // The administration pages of issue 80 (item 4): a role, the policies, a time interval, search fields, monitor views, the log database update guide, the article editor, a snippet's (the Refresh from BizTalk options modal).
+        // The administration pages: a role, the policies, a time interval, search fields, monitor views, the log database update guide, the article editor, a snippet's (the Refresh from BizTalk options modal).
         host.Answers["/api/Roles/2"] = (200, WebClientHost.Item("""{"RoleId":2,"Name":"Operators"}"""));
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":7100,"Permitted":true},{"ObjectType":7101,"Permitted":true}"""); // create and modify Articles
         foreach (var (name, url) in new[] { ("role", "/Admin/Role/2"), ("policies", "/Admin/Policies"), ("timeInterval", "/Admin/TimeInterval/3"), ("searchFields", "/Admin/SearchFields"), ("adminMonitorViews", "/Admin/MonitorViews"), ("logDatabasesUpdateGuide", "/Admin/LogDatabasesUpdateGuide"), ("articleEdit", "/Admin/Article/4"), ("snippetEdit", "/Repository/ItemEdit?item=Snippet&id=4") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // A BizTalk port's end point page (issue 88): a receive location (type 1) of Log Agent 1, with the Document buttons.
+        // A BizTalk port's end point page: a receive location (type 1) of Log Agent 1, with the Document buttons.
         host.Answers["/api/EndPoints/2"] = (200, WebClientHost.Item("""{"EndPointId":2,"Name":"ReceiveOrders","LogAgent":{"LogAgentId":1},"EndPointType":{"EndPointTypeId":1}}"""));
         await File.WriteAllTextAsync(Path.Combine(pages, "bizTalkEndPoint.html"), await client.GetStringAsync("/Repository/EndPoint/2"));
         // The Diagram Sets and a set's page with the Generate from BizTalk wizard: the right to add sets and to create diagrams.
         Prepend("/api/settings", "UserPermissions", string.Join(",", new[] { Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Page_C4DiagramSets, Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.Modeler_Diagrams_CreateDiagram }.Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}")));
         foreach (var (name, url) in new[] { ("bizTalkC4DiagramSets", "/Repository/C4DiagramSets"), ("bizTalkC4DiagramSet", "/Repository/C4DiagramSetDetail/1") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // The edit pages of issue 86 (rows 1-4): a monitor view, a log view, a search field, an alarm plugin, each edited and added.
+        // The edit pages: a monitor view, a log view, a search field, an alarm plugin, each edited and added.
         host.Answers["/api/Alarms/2"] = (200, WebClientHost.Item("""{"AlarmId":2,"Name":"Mail the operators"}"""));
         foreach (var (name, url) in new[] { ("adminMonitorView", "/Admin/MonitorView/1"), ("adminMonitorViewAdd", "/Admin/MonitorView"), ("adminLogView", "/Admin/LogView/1"), ("adminLogViewAdd", "/Admin/LogView"),
             ("adminSearchField", "/Admin/SearchField/4"), ("adminSearchFieldAdd", "/Admin/SearchField"), ("alarmPlugin", "/Admin/AlarmPlugin/2"), ("alarmPluginAdd", "/Admin/AlarmPlugin") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // The administration item pages of issue 86: an application, a category, a resource and a policy.
+        // The administration item pages: an application, a category, a resource and a policy.
         host.Answers["/api/Applications/1"] = (200, WebClientHost.Item("""{"ApplicationId":1,"Name":"Orders"}"""));
         host.Answers["/api/Categories/1"] = (200, WebClientHost.Item("""{"CategoryId":1,"Name":"Orders"}"""));
         foreach (var (name, url) in new[] { ("application", "/Admin/Application/1"), ("category", "/Admin/Category/1"), ("resource", "/Admin/Resource/5"), ("policy", "/Admin/Policy/7") })
@@ -106,26 +106,26 @@ public class ClientScriptTests
         Prepend("/api/settings", "UserPermissions", string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()));
         foreach (var list in new[] { "Integrations", "EndPoints", "Services", "Maps", "Contracts", "Systems", "Domains", "MessageTypes", "CustomMetaDatas" })
             await File.WriteAllTextAsync(Path.Combine(pages, "allRights" + list + ".html"), await client.GetStringAsync("/Repository/" + list));
-        // Issue 96 (BizTalk articles, route picker, wizard): the Integrations, Systems and End Points lists and an integration's edit page, with their BizTalk parts.
+        // BizTalk articles, route picker, wizard: the Integrations, Systems and End Points lists and an integration's edit page, with their BizTalk parts.
         foreach (var (name, url) in new[] { ("bizTalkIntegrations", "/Repository/Integrations"), ("bizTalkIntegrationEdit", "/Repository/Integration/1/Edit"), ("bizTalkSystems", "/Repository/Systems"), ("bizTalkEndPoints", "/Repository/EndPoints") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // Issue 93 (map page): the map's edit page, where its diagram is editable.
+        // Map page: the map's edit page, where its diagram is editable.
         await File.WriteAllTextAsync(Path.Combine(pages, "mapEdit.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Map&id=1"));
-        // Issue 92 (designer, diagram page): the designer and a diagram in a set (C4DiagramView/2 leads to its detail address), the set one the user may change.
+        // Designer, diagram page: the designer and a diagram in a set (C4DiagramView/2 leads to its detail address), the set one the user may change.
         host.Answers["/api/C4DiagramSets/1/CanModify"] = (200, WebClientHost.Item("true"));
         foreach (var (name, url) in new[] { ("c4Designer", "/Repository/C4DiagramDesign?setId=1&id=2"), ("c4DiagramInSet", "/Repository/C4DiagramDetail?setId=1&id=2") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // Issue 94 (articles, snippets, templates, document profiles, custom metadata editor): as a user with every right sees them, a
+        // Articles, snippets, templates, document profiles, custom metadata editor: as a user with every right sees them, a
         // snippet's edit page (Clone), a BPM's (the inline Custom Metadata form), a Document Profile's and the Articles list.
         foreach (var (name, url) in new[] { ("allRightsSnippetEdit", "/Repository/ItemEdit?item=Snippet&id=4"), ("allRightsBpmEdit", "/Repository/ItemEdit?item=BPM&id=1"),
             ("documentProfileEdit", "/Repository/DocumentProfile/4/Edit"), ("allRightsArticles", "/Repository/Articles") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
-        // Issue 92 (C4 sets): a set's page, the Diagram Sets list and /Admin/C4Diagrams for the user with every right.
+        // C4 sets: a set's page, the Diagram Sets list and /Admin/C4Diagrams for the user with every right.
         foreach (var (name, url) in new[] { ("c4SetAllRights", "/Repository/C4DiagramSetDetail/1"), ("c4SetsAllRights", "/Repository/C4DiagramSets"), ("c4DiagramsAdmin", "/Admin/C4Diagrams") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
-        // Issue 92 (C4 import, component types, icon picker): the Component Types list and a type's page with their edit form
+        // C4 import, component types, icon picker: the Component Types list and a type's page with their edit form
         // (Admin/ComponentTypeEditForm), for the user with every right; a set's page with its Import for one who may create C4
         // diagrams but not modify them (the page's edit-properties modal stays out).
         foreach (var (name, url) in new[] { ("componentTypesAllRights", "/Repository/ComponentTypes"), ("componentTypeAllRights", "/Repository/ComponentTypeDetail/1"),
@@ -135,21 +135,21 @@ public class ClientScriptTests
         host.Answers["/api/settings"] = (200, allRights.Json.Replace("{\"ObjectType\":" + (int)Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes.RepositoryModule_C4Diagram_Modify + ",\"Permitted\":true},", ""));
         await File.WriteAllTextAsync(Path.Combine(pages, "c4ImportSet.html"), await client.GetStringAsync("/Repository/C4DiagramSetDetail/1"));
         host.Answers["/api/settings"] = allRights;
-        // Issue 93 (images and files): the Images page for a user with every right (edit, upload, archive), whose upload modal is the image picker (images.test.js).
+        // Images and files: the Images page for a user with every right (edit, upload, archive), whose upload modal is the image picker (images.test.js).
         await File.WriteAllTextAsync(Path.Combine(pages, "images.html"), await client.GetStringAsync("/Repository/Images"));
 
-        // Issue 93 (duplicate, documentation health, message types, service/integration/BPM edit, hard delete): the pages as a user with
+        // Duplicate, documentation health, message types, service/integration/BPM edit, hard delete: the pages as a user with
         // every right sees them (the lists, rendered above, too), with the create and modify rights of Integrations and BPMs (6800, 6801, 10470, 10471).
         Prepend("/api/settings", "UserPermissions", """{"ObjectType":6800,"Permitted":true},{"ObjectType":6801,"Permitted":true},{"ObjectType":10470,"Permitted":true},{"ObjectType":10471,"Permitted":true}""");
         foreach (var (name, url) in new[] { ("allRightsBPMs", "/Repository/BPMs"), ("allRightsResources", "/Admin/Resources"), ("allRightsDocumentationHealth", "/Repository/DocumentationHealth"),
             ("allRightsServiceEdit", "/Repository/ItemEdit?item=Service&id=1"), ("allRightsIntegrationEdit", "/Repository/ItemEdit?item=Integration&id=1"), ("allRightsBpmDuplicate", "/Repository/ItemEdit?item=BPM&id=1") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
-        // Issue 95 (administration, log and monitor pages): the log agents' and the administration's log views' lists.
+        // Administration, log and monitor pages: the log agents' and the administration's log views' lists.
         foreach (var (name, url) in new[] { ("logAgents", "/Admin/LogAgents"), ("adminLogViews", "/Admin/LogViews") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
 
-        // Issue 102 item 1 (integration landscape): integration 7, contracts on, its services 71 and 72 in the Webshop (71 placed
+        // The integration landscape: integration 7, contracts on, its services 71 and 72 in the Webshop (71 placed
         // by its saved landscape, 71 receives and hands to 72 within the system, contract 81 to 71) and 73 in the ERP, which 72
         // sends to; integration 8's one service in no system. The landscape templates and the Toolkit's bundle as served.
         host.Answers["/api/systemParameters/UseContracts"] = (200, WebClientHost.Item("true"));
@@ -168,10 +168,10 @@ public class ClientScriptTests
             ("landscapeContract.html", "/Repository/IntegrationLandscapeTemplate?type=contract"), ("jsplumbtoolkit.js", "/weboptimizer/js/jsplumbtoolkit.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, Path.HasExtension(name) ? name : name + ".html"), await client.GetStringAsync(url));
 
-        // Issue 101 (BPM diagrams): a BPM's edit page with its designer, for the user with the BPMs' create and modify rights.
+        // BPM diagrams: a BPM's edit page with its designer, for the user with the BPMs' create and modify rights.
         await File.WriteAllTextAsync(Path.Combine(pages, "bpmDesigner.html"), await client.GetStringAsync("/Repository/ItemEdit?item=BPM&id=1"));
 
-        // Issue 105 (items 3-6): an end point's page with its documentation card (as the user with every right sees it); the
+        // An end point's page with its documentation card (as the user with every right sees it); the
         // message page of an event with a stored body, whose log view lets the user resend and resubmit it and view its body
         // (640, 1058, 1056: Repair and Resubmit, View raw message); the log search whose rows view it raw (1022, 653);
         // CodeMirror's bundle (the log pages' raw message editor); and, from a host whose Web API turns the Windows AD groups
@@ -189,15 +189,15 @@ public class ClientScriptTests
             await File.WriteAllTextAsync(Path.Combine(pages, "activeDirectoryGroup.html"), await adHost.CreateClient().GetStringAsync("/Admin/ActiveDirectoryGroup/3"));
         }
 
-        // Issue 103 (items 6-8): the icon picker's Font Awesome and Mermaid catalogues and the CodeMirror bundle (the compare's side by side panes), as served.
+        // The icon picker's Font Awesome and Mermaid catalogues and the CodeMirror bundle (the compare's side by side panes), as served.
         foreach (var (name, url) in new[] { ("fontawesome.json", "/lib/icons/fontawesome.json"), ("mermaid.json", "/lib/icons/mermaid.json"), ("codemirror.js", "/weboptimizer/js/codemirror.js") })
             await File.WriteAllTextAsync(Path.Combine(pages, name), await client.GetStringAsync(url));
 
-        // Issue 105 items 9 and 10 (related-item cards' Edit): a service's edit page for a user who may create and modify services (7540, 7541).
+        // The related-item cards' Edit: a service's edit page for a user who may create and modify services (7540, 7541).
         foreach (var settings in new[] { "/api/settings", "/api/settings/repository/permissions" })
             Prepend(settings, "UserPermissions", """{"ObjectType":7540,"Permitted":true},{"ObjectType":7541,"Permitted":true}""");
         await File.WriteAllTextAsync(Path.Combine(pages, "serviceEditModify.html"), await client.GetStringAsync("/Repository/ItemEdit?item=Service&id=1"));
-        // Issue 111 (items 2-4): a role's page from a host whose Web API turns the Windows AD groups on, with the main host's answers
+        // A role's page from a host whose Web API turns the Windows AD groups on, with the main host's answers
         // (Mapify on: its C4 Diagram Sets Edit); the Services and Monitoring Agents lists are rendered above.
         using (var adRoleHost = new WebClientHost())
         {
@@ -205,23 +205,23 @@ public class ClientScriptTests
             adRoleHost.Answers["/api/systemParameters/UseActiveDirectoryGroups"] = (200, WebClientHost.Item("true"));
             await File.WriteAllTextAsync(Path.Combine(pages, "adGroupsRole.html"), await adRoleHost.CreateClient().GetStringAsync("/Admin/Role/2"));
         }
-        // Issue 108 (items 2, 3, 6): an Article's edit page with its linked-item cards and the Roles list (its row actions), for the user with every right.
+        // An Article's edit page with its linked-item cards and the Roles list (its row actions), for the user with every right.
         foreach (var (name, url) in new[] { ("articleLinkedItems", "/Repository/ItemEdit?item=Article&id=4"), ("roles", "/Admin/Roles") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // Issue 112 (items 3 and 4): the BPM search form with the search's modals, its Log View letting the user view bodies
+        // The BPM search form with the search's modals, its Log View letting the user view bodies
         // raw (653, prepended above), and a new article on Document Profile 31 (With Document Profile...).
         host.Answers["/api/Articles/31"] = (200, WebClientHost.Item("""{"ArticleId":31,"Title":"Integration profile","DocumentType":3}"""));
         foreach (var (name, url) in new[] { ("faultsBpmSearchForm", "/Log/FlowSearchForm/1?bpmId=2"), ("faultsNewProfileArticle", "/Repository/ItemEdit?item=Article&profileId=31") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
-        // Issue 109 (item 5): the new map's page (a map's Mapify view creates a map there); item 4's monitor page, which renders the
-        // Mapify and Mermaid buttons (a resource's article) and has neither modal, is issue 110's resourceDetails below.
+        // The new map's page (a map's Mapify view creates a map there); the monitor page, which renders the
+        // Mapify and Mermaid buttons (a resource's article) and has neither modal, is resourceDetails below.
         await File.WriteAllTextAsync(Path.Combine(pages, "mapNew.html"), await client.GetStringAsync("/Repository/Edit?item=Map"));
-        // Issue 109 (items 1-3): the landscape's relation template as served (integration 7's landscape is issue 102's page).
+        // The landscape's relation template as served (integration 7's landscape is the integration landscape above).
         await File.WriteAllTextAsync(Path.Combine(pages, "landscapeRelation.html"), await client.GetStringAsync("/Repository/IntegrationLandscapeTemplate?type=relation"));
-        // Issue 110 (items 1 and 2): the message page of an event that came with a comment (its Comments tab).
+        // The message page of an event that came with a comment (its Comments tab).
         host.Answers["/api/Search/FlowEvent"] = (200, host.Answers["/api/Search/FlowEvent"].Json.Replace("\"Comments\":[]", "\"Comments\":[" + """{"Text":"Looks fine","CreatedBy":"ann","Created":"2026-12-18T10:30:00+00:00"}""" + "]"));
         await File.WriteAllTextAsync(Path.Combine(pages, "commentViewDetails.html"), await client.GetStringAsync("/Log/ViewDetails?logViewId=1&eventId=00000000-0000-0000-0000-000000000001&logDatabaseId=1"));
-        // Issue 110 (items 3-5): a monitor view whose user may see its history (UpdateAllRows, 700) and its integrations (703),
+        // A monitor view whose user may see its history (UpdateAllRows, 700) and its integrations (703),
         // here integration 1; the articles page of resource 5 in that view, two articles linked, for the administrator with the chat on.
         var monitorViewAnswer = host.Answers["/api/MonitorViews/1/"];
         host.Answers["/api/MonitorViews/1/"] = (200, monitorViewAnswer.Json.Replace("\"CustomizedColumns\":[]", "\"CustomizedColumns\":[],\"Integrations\":[{\"IntegrationId\":1,\"Name\":\"Order flow\"}]"));
@@ -231,9 +231,9 @@ public class ClientScriptTests
         foreach (var (name, url) in new[] { ("monitorViewTabs", "/Monitor/MonitorView/1"), ("resourceDetails", "/Monitor/ResourceDetails/5?monitorViewId=1") })
             await File.WriteAllTextAsync(Path.Combine(pages, name + ".html"), await client.GetStringAsync(url));
         host.Answers["/api/MonitorViews/1/"] = monitorViewAnswer;
-        // Issue 116 (item 6): the Document Profiles list (a row's Add Article using this Profile).
+        // The Document Profiles list (a row's Add Article using this Profile).
         await File.WriteAllTextAsync(Path.Combine(pages, "documentProfiles.html"), await client.GetStringAsync("/Repository/DocumentProfiles"));
-        // Issue 117 (items 1 and 4): a monitor view showing its own columns (ShowCustomizedColumns 1), here the Category alone,
+        // A monitor view showing its own columns (ShowCustomizedColumns 1), here the Category alone,
         // whose user may see its resources' metrics (ViewMetricsContinuously, 702).
         host.Answers["/api/MonitorViews/1/"] = (200, monitorViewAnswer.Json.Replace("\"CustomizedColumns\":[]", "\"ShowCustomizedColumns\":1,\"CustomizedColumns\":[" + """{"DisplayFieldType":10,"Order":0,"ResourceDetail":{"Name":"Category","DisplayName":"Category"}}""" + "]"));
         Prepend("/api/MonitorViews/1/", "UserPermissions", """{"ObjectType":702,"Permitted":true}""");

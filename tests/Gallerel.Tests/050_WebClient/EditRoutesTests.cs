@@ -63,7 +63,7 @@ public class EditRoutesTests
         Assert.Contains("ng-init=\"init(5", html);
     }
 
-    // Issue 95: a Log View's (or Monitor View's) edit icon on a repository page opens its edit page in the administration area.
+    // A Log View's (or Monitor View's) edit icon on a repository page opens its edit page in the administration area.
     [Fact]
     public async Task LogViewEditIcon_OpensTheAdminEditPage()
     {

@@ -2,7 +2,7 @@ using System.Net;
 
 namespace Gallerel.Tests.WebClient;
 
-// Issue 100: faults seen on use that the host answers (a component type's address, a new article from a Template or a
+// Faults seen on use that the host answers (a component type's address, a new article from a Template or a
 // Document Profile, views with tags).
 public class FaultsOnUseTests
 {
@@ -39,7 +39,7 @@ public class FaultsOnUseTests
         Assert.Contains("Create From Template", html);
     }
 
-    // Issue 112 item 1: the BPM page's Add BPM (/Repository/BPM/add, as HtmlExtensions.GetUrl builds a list's add address)
+    // The BPM page's Add BPM (/Repository/BPM/add, as HtmlExtensions.GetUrl builds a list's add address)
     // opens the new BPM's form, not BPM 0.
     [Fact]
     public async Task RepositoryAddAddress_OpensTheNewItemsForm()
@@ -54,7 +54,7 @@ public class FaultsOnUseTests
         Assert.DoesNotContain(host.Calls, call => call.StartsWith("GET /api/BPMs/0"));
     }
 
-    // Issue 112 item 8: the layout loads jQuery before the page's body, whose own scripts use it as they run.
+    // The layout loads jQuery before the page's body, whose own scripts use it as they run.
     [Fact]
     public async Task Layout_LoadsJQueryBeforeTheBody()
     {
@@ -76,7 +76,7 @@ public class FaultsOnUseTests
         Assert.Contains("\"Tags\":[{\"TagId\":4,\"Name\":\"orders\"}]", await response.Content.ReadAsStringAsync());
     }
 
-    // Issue 142: the timeline of a search result with an event of no message type (the -1 group) is built, under the
+    // The timeline of a search result with an event of no message type (the -1 group) is built, under the
     // event's message type name.
     [Fact]
     public void Timeline_OfAnEventWithoutMessageType_IsBuilt()
@@ -88,7 +88,7 @@ public class FaultsOnUseTests
         Assert.Contains("Orders", model.TimelineGroups.ToString());
     }
 
-    // Issue 142: a log view's end point types asked for without paging leave the paging to the Web API.
+    // A log view's end point types asked for without paging leave the paging to the Web API.
     [Fact]
     public async Task LogViewEndPointTypes_WithoutPaging_AskTheWebApisDefaults()
     {

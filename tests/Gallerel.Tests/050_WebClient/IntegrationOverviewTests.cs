@@ -2,7 +2,7 @@ using System.Net;
 
 namespace Gallerel.Tests.WebClient;
 
-/// <summary>Issue 105, item 7: an integration's page renders its overview tab.</summary>
+/// <summary>An integration's page renders its overview tab.</summary>
 public class IntegrationOverviewTests
 {
     // The overview names the integration where it runs (the Web API's environment and customer) and lists each service
@@ -34,7 +34,7 @@ public class IntegrationOverviewTests
         Assert.DoesNotContain("id=\"reportsLink\"", html);
     }
 
-    // Issue 118 (item 4): the full integration's page, whose partial prints it when asked with ?print.
+    // The full integration's page, whose partial prints it when asked with ?print.
     [Fact]
     public async Task ViewIntegration_RendersTheFullIntegration()
     {

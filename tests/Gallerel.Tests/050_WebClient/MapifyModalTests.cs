@@ -4,7 +4,7 @@ namespace Gallerel.Tests.WebClient;
 
 public class MapifyModalTests
 {
-    // Issue 102: with Mapify active a repository page renders the Blazor Mapify modal (its marker) and starts Blazor, whose
+    // With Mapify active a repository page renders the Blazor Mapify modal (its marker) and starts Blazor, whose
     // script is served; Blazor imports the modal's module beside the page, which is answered from the site's root.
     [Fact]
     public async Task RepositoryPage_RendersTheMapifyModal_AndServesBlazor()

@@ -4,7 +4,7 @@ namespace Gallerel.Tests.WebClient;
 
 public class MermaidIconTests
 {
-    // Issue 109 (item 6): a Mermaid icon the picker stores (icons/mermaid/architecture/<name>.svg) is served as its SVG at
+    // A Mermaid icon the picker stores (icons/mermaid/architecture/<name>.svg) is served as its SVG at
     // api/icons/mermaid/..., and through icons/resolve as the Mapify modal asks it; Mermaid's logo too; an unknown one is 404.
     [Fact]
     public async Task MermaidIcons_AreServedFromTheCatalogue()

@@ -233,7 +233,7 @@ public class WebClientJobTests
         Assert.Contains("1 event found", await client.GetStringAsync("/Log/FlowSearch?logViewId=1&searchJson=" + Uri.EscapeDataString(searchJson)));
     }
 
-    // Issue 117 (item 3): the result's Export to CSV address answers the search's events as a CSV file.
+    // The result's Export to CSV address answers the search's events as a CSV file.
     [Fact]
     public async Task LogSearch_ExportsTheResultAsCsv()
     {

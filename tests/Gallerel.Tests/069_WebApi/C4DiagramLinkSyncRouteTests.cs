@@ -5,7 +5,7 @@ namespace Gallerel.Tests.WebApi;
 
 public class C4DiagramLinkSyncRouteTests(WebApiHost host) : IClassFixture<WebApiHost>
 {
-    // The diagram page's Sync (issue 92) reaches a mapped route, which reads the diagram from the config database
+    // The diagram page's Sync reaches a mapped route, which reads the diagram from the config database
     // (SQL Server, not here: 500); a path no route maps answers 401 without asking it.
     [Fact]
     public async Task SynchronizeLinks_IsMapped()

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// An edit page of issue 86: the item is loaded from api/<Type>s/N into the form; Save with the Name emptied calls
+// An edit page: the item is loaded from api/<Type>s/N into the form; Save with the Name emptied calls
 // nothing and shows that the Name is required, Save with a Name puts the item to api/<Type>s/N.
 function editAndSave(page, route, id, name, answers) {
     const saved = [];

@@ -40,7 +40,7 @@ test('the user page\'s permission columns are headed from their templates; its L
     const user = open('user', $httpBackend => {
         $httpBackend.whenGET('/api/Users/1').respond(collection([{ UserId: 1, Name: 'Ann', Roles: [] }]));
         $httpBackend.whenGET(/^\/api\/Roles\?/).respond(collection([]));
-        // Issue 95: the permissions of the user's roles together.
+        // The permissions of the user's roles together.
         $httpBackend.whenGET('/api/Users/1/Permissions').respond(collection([{ ObjectType: 100, Permitted: true },
             { ObjectType: 110, ObjectId: 1, Permitted: true, Object: { Name: 'Orders' }, Permissions: [{ ObjectType: 1100, Permitted: false }] }]));
     });

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// An application's or a category's page (issue 86): the item is loaded; an empty Name is refused, a given one saved.
+// An application's or a category's page: the item is loaded; an empty Name is refused, a given one saved.
 function namedItem(name, route, id) {
     const saved = [];
     const page = open(name, $httpBackend => {

@@ -1,4 +1,4 @@
-// Issue 95: the administration, log and monitor pages' controls.
+// The administration, log and monitor pages' controls.
 const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection, rendered } = require('./page');

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 116 (items 2-5): an Article's editor's Copy as Template and Edit selection, a profile part's snippet picker, the
+// An Article's editor's Copy as Template and Edit selection, a profile part's snippet picker, the
 // resource details' custom metadata card.
 // The article editor on Article 4 (data added), counting its loads.
 const article = (answer, data) => {

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 108 (items 2, 3, 6): the Articles list's Regenerate from BizTalk, Edit selection, Apply Document Profile and Find &
+// The Articles list's Regenerate from BizTalk, Edit selection, Apply Document Profile and Find &
 // Replace; an Article's linked-item cards; a set's tags and route picker; the Roles list's row actions.
 const entry = (page, label) => page.$('[data-testid="with-selected-action"]').filter((i, b) => page.$(b).text().trim().startsWith(label));
 const checkAll = page => page.act($ => $('#multiCheckAll').trigger('click'));

@@ -105,7 +105,7 @@ test('the Generate from BizTalk wizard generates the applications picked, a set 
     assert.deepEqual([setPosts[0].DiagramSetName, setPosts[0].ConflictResolution, setPosts[0].ExistingDiagramSetId], ['Order platform', 'update', 1]);
 });
 
-// Issue 96. What a refresh or a selection update regenerated, and an Integration Article's selection.
+// What a refresh or a selection update regenerated, and an Integration Article's selection.
 const refreshed = [200, { Runs: [{ Documents: [{ Title: 'INT0042: Orders', ArticleId: 12, Outcome: 'Updated' }] }], Refused: [] }];
 const selection = { ArticleId: 12, LogAgentValueId: 5, Title: 'INT0042: Orders', SelectionTitle: 'INT0042: Orders', Routes: [{ Id: 'sp:SP_Orders', SubscriberName: 'SP_Orders' }, { Id: 'sp:SP_Audit', SubscriberName: 'SP_Audit' }] };
 const route = (id, name, alsoIn) => ({ Id: id, SubscriberName: name, SubscriberKind: 'SendPort', SubscriberApplicationName: 'Orders', IntegrationKey: 'INT0042', Status: 'Started', FilterText: 'BTS.ReceivePortName == RP_Orders', Sources: [], PublishedBy: [], ActivatingReceiveShapes: [], AlsoIn: alsoIn || [] });

@@ -1,4 +1,4 @@
-// Issue 101: a BPM drawn with EJ2 (the bundles' ej2.min.js, run as served) in Full Details, its edit page's designer
+// A BPM drawn with EJ2 (the bundles' ej2.min.js, run as served) in Full Details, its edit page's designer
 // and Save, and the BPM search page's group list and log view.
 const test = require('node:test');
 const assert = require('node:assert');

@@ -1,4 +1,4 @@
-// Issue 118 (items 5-7): a Dynamic C4 diagram's Sequence, the Mermaid logo's size, and the C4 diagrams table's Show Diagram in Mermaid.
+// A Dynamic C4 diagram's Sequence, the Mermaid logo's size, and the C4 diagrams table's Show Diagram in Mermaid.
 const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection, answered } = require('./page');

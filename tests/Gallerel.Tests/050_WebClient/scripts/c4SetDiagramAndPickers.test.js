@@ -1,4 +1,4 @@
-// Issue 103 (items 1-5): a diagram in a set (its related diagrams, steps and Navigate), the C4 import's Resolve choices,
+// A diagram in a set (its related diagrams, steps and Navigate), the C4 import's Resolve choices,
 // the create-diagram modal's Architectural Scope search and the diagram-set selector (the create modal, the BizTalk wizard).
 const test = require('node:test');
 const assert = require('node:assert');

@@ -1,4 +1,4 @@
-// Issue 105 items 9 and 10: the directives the built pages use, and the related-item cards' Edit.
+// The directives the built pages use, and the related-item cards' Edit.
 const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');

@@ -1,4 +1,4 @@
-// Issue 100: faults seen on use (a confirm at load, controls under a backdrop or another modal, menus that never open,
+// Faults seen on use (a confirm at load, controls under a backdrop or another modal, menus that never open,
 // a button always disabled, a type never picked, answers to earlier keystrokes).
 const test = require('node:test');
 const assert = require('node:assert');

@@ -1,4 +1,4 @@
-// Issue 112: faults seen on use (a BPM service's event pages, the BPM search's modals, a new article's profile, the raw
+// Faults seen on use (a BPM service's event pages, the BPM search's modals, a new article's profile, the raw
 // message editor, a component type's usage pages, the wizard's System pickers, a stylesheet's preview).
 const test = require('node:test');
 const assert = require('node:assert');

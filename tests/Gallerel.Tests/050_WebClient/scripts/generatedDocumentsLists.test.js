@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 116 (items 1 and 6): the BizTalk wizard's run links list that run's documents; the Document Profiles list's Add
+// The BizTalk wizard's run links list that run's documents; the Document Profiles list's Add
 // Article using this Profile.
 const list = (name, address, asked) => open(name, $httpBackend => {
     $httpBackend.whenGET(/^\/api\/Articles\?/).respond((method, url) => { asked.push(url); return [200, collection([{ ArticleId: 31, Title: 'Integration profile', IsDeleted: false }])]; });

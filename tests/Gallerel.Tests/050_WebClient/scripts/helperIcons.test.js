@@ -4,7 +4,7 @@ const fs = require('fs');
 const path = require('path');
 const { open, collection, rendered } = require('./page');
 
-// Issue 115 (items 6, 7): the helpers' icons drawn from Font Awesome Free, and IconHelper on every page's scope.
+// The helpers' icons drawn from Font Awesome Free, and IconHelper on every page's scope.
 const fontAwesome = fs.readFileSync(path.resolve(__dirname, '../../../../050_Gallerel/node_modules/@fortawesome/fontawesome-free/js/all.js'), 'utf8');
 
 // The icons inside selector as the layout's Font Awesome script draws them: each glyph's style and name, or 'missing'.
@@ -49,7 +49,7 @@ test('a component type\'s Font Awesome icon is shown on its page (IconHelper on 
     assert.equal(type.$('[data-testid="componenttype-detail-name"] [ng-bind-html] i').attr('class'), 'far fa-envelope');
 });
 
-// Issue 122 (item 3): the permits', custom metadata's, map's, Full Details', Mermaid modal's and live tab's icons drawn from Font Awesome Free.
+// The permits', custom metadata's, map's, Full Details', Mermaid modal's and live tab's icons drawn from Font Awesome Free.
 test('a role\'s permit pickers, the custom metadata, map and Full Details types, the Mermaid modal\'s types and the live tab\'s menu draw their icons', async () => {
     const role = open('role', $httpBackend => {
         $httpBackend.whenGET('/api/Roles/2').respond(collection([{ RoleId: 2, Name: 'Operators', Permissions: [{ ObjectType: 200, Permitted: true },

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 111: the scope helpers of the built views, a role's Windows AD Groups card and C4 Diagram Sets Edit, the lists'
+// The scope helpers of the built views, a role's Windows AD Groups card and C4 Diagram Sets Edit, the lists'
 // filters (Parts/Filters/*) and the Monitoring Agents' Manage Tags save.
 const services = (asked, answer) => $httpBackend => $httpBackend.whenGET(/^\/api\/Services\?/).respond((method, url) => {
     asked.push(new URL(url, 'http://localhost').searchParams);

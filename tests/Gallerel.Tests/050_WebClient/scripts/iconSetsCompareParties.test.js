@@ -1,4 +1,4 @@
-// Issue 103, items 6-8: the icon picker's Font Awesome and Mermaid sets, an article compare's side by side panes, the
+// The icon picker's Font Awesome and Mermaid sets, an article compare's side by side panes, the
 // BizTalk wizard's external parties and Quick Add System.
 const test = require('node:test');
 const assert = require('node:assert');

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { collection, landscape } = require('./page');
 
-// Integration 7's landscape (issue 102's page): Webshop (2) with contract 81 and services 71, 72; ERP (3) with 73.
+// Integration 7's landscape: Webshop (2) with contract 81 and services 71, 72; ERP (3) with 73.
 const integration = { IntegrationId: 7, Name: 'Webshop orders', Services: [{ ServiceId: 71 }, { ServiceId: 72 }, { ServiceId: 73 }], Contracts: [{ ContractId: 81 }] };
 function open(answer) {
     const put = {};

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { collection, landscape } = require('./page');
 
-// Issue 121 (item 1): a landscape status modal's row lists the resource's metrics in its first monitor view, and a
+// A landscape status modal's row lists the resource's metrics in its first monitor view, and a
 // metric's click shows the agent's answer in the Metrics modal.
 test('a landscape status modal row\'s Action menu lists the resource\'s metrics, and a metric opens the Metrics modal with its answer', () => {
     const executed = [];

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { collection, landscape } = require('./page');
 
-// Issue 123 (items 1-3), on integration 7's landscape (issue 102's page): 71 and 72 in the Webshop (system 2), 73 in the ERP (3).
+// On integration 7's landscape: 71 and 72 in the Webshop (system 2), 73 in the ERP (3).
 function open() {
     const put = {};
     const page = landscape('integrationLandscape', $httpBackend => {

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { collection, landscape } = require('./page');
 
-// Issue 118 (items 1-3), on integration 7's landscape (issue 102's page): contract 81 to service 71, 71 to 72 (Webshop), 72 to 73 (ERP).
+// On integration 7's landscape: contract 81 to service 71, 71 to 72 (Webshop), 72 to 73 (ERP).
 function open(answer) {
     const put = {};
     const page = landscape('integrationLandscape', $httpBackend => {

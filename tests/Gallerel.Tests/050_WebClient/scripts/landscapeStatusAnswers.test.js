@@ -18,7 +18,7 @@ function statusModal(ids, answer) {
     return page;
 }
 
-// Issue 127: resource 5 in monitor view 3 with one action and one metric.
+// Resource 5 in monitor view 3 with one action and one metric.
 function open() {
     const posted = [];
     const page = statusModal([5], $httpBackend => {
@@ -52,7 +52,7 @@ test("a metric's answer opens the status modal's own Metrics modal over it, and 
     assert.deepEqual([page.$('.modal.show').length, page.$('.modal-backdrop').length], [0, 0]);
 });
 
-// Issue 130: a row offers CONTROL CENTER and METRICS as 069's MonitorViewsWithPermissions permits them: resource 5's view
+// A row offers CONTROL CENTER and METRICS as 069's MonitorViewsWithPermissions permits them: resource 5's view
 // permits both, resource 6's metrics only, and resource 8 is in no monitor view (069 answers every permission false).
 test("a status modal row offers its remote actions only where the resource's monitor views permit them", () => {
     const page = statusModal([5, 6, 8], $httpBackend => {
@@ -66,7 +66,7 @@ test("a status modal row offers its remote actions only where the resource's mon
     assert.deepEqual(offered, [['Queue 5', true, true], ['Queue 6', false, true], ['Queue 8', false, false]]);
 });
 
-// Issue 133: resource 5 is in monitor views 3 and 9, which permit its history and articles; 069 refuses resource 6's views
+// Resource 5 is in monitor views 3 and 9, which permit its history and articles; 069 refuses resource 6's views
 // (401, its MonitorViewService's plain text) and fails on resource 8's.
 test("a status modal row lists the resource's monitor views and its history and articles, or says why it cannot", () => {
     const page = statusModal([5, 6, 8], $httpBackend => {

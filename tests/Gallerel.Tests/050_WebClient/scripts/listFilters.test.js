@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection, landscape } = require('./page');
 
-// Issue 115 (item 3): the list filters Parts/Filters/CustomFieldType, CustomMetaDataType, CustomMetaDataRepositoryType,
+// The list filters Parts/Filters/CustomFieldType, CustomMetaDataType, CustomMetaDataRepositoryType,
 // MonitorView, SearchFieldDataType, DisplayFieldType, Category and Application, over Parts/Filters/_SelectDirector.
 const asking = (route, asked) => $httpBackend => $httpBackend.whenGET(new RegExp(`^/api/${route}\\?`)).respond((method, url) => {
     asked.push(new URL(url, 'http://localhost').searchParams);

@@ -1,4 +1,4 @@
-// Issue 117 (item 3): a log search's result exported to CSV.
+// A log search's result exported to CSV.
 const test = require('node:test');
 const assert = require('node:assert');
 const { open, rendered } = require('./page');

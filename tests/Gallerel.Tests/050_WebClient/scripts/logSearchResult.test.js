@@ -1,4 +1,4 @@
-// Issue 110, items 1 and 2: the log search result's toolbar and pager, and an event's Comments and Additional Field
+// The log search result's toolbar and pager, and an event's Comments and Additional Field
 // Values tabs.
 const test = require('node:test');
 const assert = require('node:assert');

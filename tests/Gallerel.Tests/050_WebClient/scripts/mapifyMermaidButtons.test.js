@@ -1,4 +1,4 @@
-// Issue 109 (items 4 and 5): the Mapify and Mermaid buttons where the page has their modals, and a saved map's Mapify mode.
+// The Mapify and Mermaid buttons where the page has their modals, and a saved map's Mapify mode.
 const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection, rendered } = require('./page');

@@ -1,4 +1,4 @@
-// Issue 102 (items 2 and 3): the Mapify modal's openers and renderer, the Mermaid modal's other diagram types.
+// The Mapify modal's openers and renderer, the Mermaid modal's other diagram types.
 const test = require('node:test');
 const assert = require('node:assert');
 const path = require('path');

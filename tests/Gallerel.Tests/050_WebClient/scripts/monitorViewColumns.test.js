@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 117 (items 1, 2, 4): a monitor view's live tab in its customized columns, the columns dragged into order in the
+// A monitor view's live tab in its customized columns, the columns dragged into order in the
 // display fields modal, a resource's metrics.
 const rows = (page, selector) => page.$(selector).map((i, row) => row.textContent.replace(/\s+/g, ' ').trim()).get();
 const resources = $httpBackend => $httpBackend.whenGET('/localapi/MonitorViews/1/Resources?filter=&numberOfItems=1000&page=1').respond(collection([

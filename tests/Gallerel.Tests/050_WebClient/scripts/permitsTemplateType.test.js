@@ -1,4 +1,4 @@
-// Issue 115 (items 1, 2): a role's permits and a stylesheet's template type are chosen and saved.
+// A role's permits and a stylesheet's template type are chosen and saved.
 const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection, rendered } = require('./page');
 
-// Issue 115 (items 4, 5, 8): the picker modals' filters, the role's C4 Diagram Sets picker, a time interval's availability check.
+// The picker modals' filters, the role's C4 Diagram Sets picker, a time interval's availability check.
 const asking = (route, asked, answer) => $httpBackend => $httpBackend.whenGET(new RegExp('^/api/' + route + '\\?')).respond((method, url) => {
     asked.push(new URL(url, 'http://localhost').searchParams);
     return [200, collection(answer || [])];

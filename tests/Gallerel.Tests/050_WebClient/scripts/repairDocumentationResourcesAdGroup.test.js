@@ -1,4 +1,4 @@
-// Issue 105, items 3-6: Repair and Resubmit and View Raw Message (the raw message editor), the documentation card, a
+// Repair and Resubmit and View Raw Message (the raw message editor), the documentation card, a
 // monitor view's Resources tab and a Windows AD group's page.
 const test = require('node:test');
 const assert = require('node:assert');

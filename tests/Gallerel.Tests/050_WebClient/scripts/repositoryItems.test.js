@@ -4,7 +4,7 @@ const { open, collection, rendered } = require('./page');
 
 // A repository list screen shows the items it was given, its row's View link opens the item's page (rendered by the
 // web client from the Web API's item); the item's edit page PUTs the changed fields to its route and, with the Name
-// emptied, shows the Name's message and sends nothing. The BizTalk parts' look-ups (issue 96) find nothing.
+// emptied, shows the Name's message and sends nothing. The BizTalk parts' look-ups find nothing.
 const noBizTalk = $httpBackend => {
     $httpBackend.whenGET(/^\/api\/Articles\/Links(\/Counts)?\?/).respond(collection([]));
     $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/articles\/systems\/with-application\?/).respond([]);

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 122 (items 1 and 2): the Contracts' and Component Types' Category filters and the Systems' C4 Type filter.
+// The Contracts' and Component Types' Category filters and the Systems' C4 Type filter.
 // Opens the picker of a filter (ng-model) and picks the choice named.
 async function pick(page, model, choice) {
     page.act($ => $(`[ng-model="${model}"] .ui-select-toggle`).trigger('click'));

@@ -17,7 +17,7 @@ test('a repository list\'s row is deleted or restored once its confirm modal, wh
             $httpBackend.whenGET(new RegExp(`^/api/${route}\\?`)).respond(collection([{ [Name + 'Id']: 4, Name: 'Orders', IsDeleted: false }, { [Name + 'Id']: 5, Name: 'Invoices', IsDeleted: true }]));
             $httpBackend.whenGET(/^\/api\/MonitorAgents\/IsAlive\//).respond(collection([]));
             $httpBackend.whenGET('/api/C4ComponentTypes?numberOfItems=-1&page=-1').respond(collection([])); // the Contracts list's component type categories
-            $httpBackend.whenGET(/^\/api\/Articles\/Links\/Counts\?/).respond(collection([])); // the BizTalk parts' look-ups (issue 96)
+            $httpBackend.whenGET(/^\/api\/Articles\/Links\/Counts\?/).respond(collection([])); // the BizTalk parts' look-ups
             $httpBackend.whenGET(/^\/api\/C4\/BizTalk\/articles\/systems\/with-application\?/).respond([]);
             const record = (method, url) => { calls.push(method + ' ' + url); return [200, collection([])]; };
             $httpBackend.whenDELETE(new RegExp(`^/api/${route}/`)).respond(record);

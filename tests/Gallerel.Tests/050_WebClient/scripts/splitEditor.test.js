@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 108 (items 1, 4, 5): the split editor (an article's content, a stylesheet's template), a profile part's New
+// The split editor (an article's content, a stylesheet's template), a profile part's New
 // Snippet and the custom metadata preview.
 const recorder = calls => (method, url, data) => { calls.push([method, url, JSON.parse(data)]); return [200, collection([JSON.parse(data)])]; };
 const editorOf = (page, selector) => page.$(selector).find('.CodeMirror')[0].CodeMirror;

@@ -1,4 +1,4 @@
-// Issue 121 (items 2-4): a monitor view's Sync of one agent, a message type's Reset of its max body sizes, the CSV
+// A monitor view's Sync of one agent, a message type's Reset of its max body sizes, the CSV
 // export's page number.
 const test = require('node:test');
 const assert = require('node:assert');

@@ -2,7 +2,7 @@ const test = require('node:test');
 const assert = require('node:assert');
 const { open, collection } = require('./page');
 
-// Issue 105 (items 1, 2, 8): the lists' With Selected menus (Parts/Tables/_WithSelected*; the Component Types list's and
+// The lists' With Selected menus (Parts/Tables/_WithSelected*; the Component Types list's and
 // the C4 diagrams table's too), the Contracts list and the route picker's pager (Parts/Tables/_SimplePager). An entry of the menu by the start of its label; a row's check box.
 const entry = (page, label) => page.$('[data-testid="with-selected-action"]').filter((i, b) => page.$(b).text().trim().startsWith(label));
 const label = (page, text) => entry(page, text).clone().children('small').remove().end().text().replace(/\s+/g, ' ').trim();
