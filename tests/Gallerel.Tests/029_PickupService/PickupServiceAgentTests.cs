@@ -66,9 +66,9 @@ public sealed class PickupServiceAgentHost : IDisposable
     public string ProtectedFolder => Path.Combine(Root, "in-protected");
     public string NestedFolder => Path.Combine(Root, "in-nested");
     public string Backout => Path.Combine(Root, "backout");
-    public string Queue { get; } = "i33.t" + Guid.NewGuid().ToString("N")[..8];
+    public string Queue { get; } = "pickupagent.t" + Guid.NewGuid().ToString("N")[..8];
     public string Broker { get; } = Environment.GetEnvironmentVariable("GALLEREL_ACTIVEMQ") ?? "activemq:tcp://127.0.0.1:61616";
-    public string Database { get; } = "i33_t" + Guid.NewGuid().ToString("N")[..8];
+    public string Database { get; } = "pickupagent_t" + Guid.NewGuid().ToString("N")[..8];
     public string PostgresServer { get; } = Environment.GetEnvironmentVariable("GALLEREL_POSTGRES") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=gallerel";
     public string Postgres => PostgresServer + ";Database=" + Database;
     public FakeLogApi LogApi { get; } = new();
