@@ -25,7 +25,7 @@ namespace Gallerel.Tests.MessageQueueAgent;
 public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>
 {
     public const string Broker = "activemq:tcp://127.0.0.1:61616";
-    public string Prefix { get; } = "i38.t" + Guid.NewGuid().ToString("N")[..8] + ".";
+    public string Prefix { get; } = "gallerel.mq.t" + Guid.NewGuid().ToString("N")[..8] + ".";
     public string Busy => Prefix + "busy";
     public string Quiet => Prefix + "quiet";
     public string Root { get; } = Directory.CreateTempSubdirectory("agent074").FullName;
@@ -40,7 +40,7 @@ public sealed class MessageQueueAgentHost : IObserver<DiagnosticListener>, IObse
         var repo = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(repo.FullName, "Gallerel.sln"))) repo = repo.Parent!;
         var shipped = File.ReadAllText(Path.Combine(repo.FullName, "074_GallerelAgentMessageQueue", "appsettings.json"));
-        File.WriteAllText(SettingsFile, shipped.Replace("\"!^i38\\\\.\"", $"\"!^{Prefix.Replace(".", "\\\\.")}\""));
+        File.WriteAllText(SettingsFile, shipped.Replace("\"!^gallerel\\\\.mq\\\\.\"", $"\"!^{Prefix.Replace(".", "\\\\.")}\""));
 
 
         // The agent's host is caught as it is built, for the services the tests read.
