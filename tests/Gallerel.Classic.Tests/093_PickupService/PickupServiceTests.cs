@@ -46,7 +46,7 @@ namespace Gallerel.Classic.Tests.PickupService
             var settings = new JObject { ["Environment"] = "Test", ["Version"] = "2.0" };
             foreach (var list in lists)
                 settings[list] = new JArray();
-            settings["ActiveMQs"] = new JArray(new JObject { ["Enabled"] = false, ["Host"] = "127.0.0.1", ["Port"] = 61616, ["Queue"] = "i55.none", ["ActiveConsumers"] = 40, ["LogAPI"] = "http://127.0.0.1:5040" });
+            settings["ActiveMQs"] = new JArray(new JObject { ["Enabled"] = false, ["Host"] = "127.0.0.1", ["Port"] = 61616, ["Queue"] = "logagent.none", ["ActiveConsumers"] = 40, ["LogAPI"] = "http://127.0.0.1:5040" });
             File.WriteAllText(settingsFile, settings.ToString());
 
             var host = StartHost(folder);
@@ -96,7 +96,7 @@ namespace Gallerel.Classic.Tests.PickupService
         [Fact]
         public void PostgreSqlRowsAreSentDeletedOrMarkedAndFullBatchesAreReadAgain()
         {
-            var database = "i55_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var database = "logagent_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Execute(Server, $"CREATE DATABASE {database}");
             var connectionString = new NpgsqlConnectionStringBuilder(Server) { Database = database }.ConnectionString;
             Execute(connectionString, "CREATE TABLE public.\"LogEvents\" (\"Id\" bigint GENERATED ALWAYS AS IDENTITY PRIMARY KEY, \"Created\" timestamptz NOT NULL DEFAULT now(), " +
@@ -194,7 +194,7 @@ namespace Gallerel.Classic.Tests.PickupService
         [Fact]
         public void ActiveMqMessagesAreSentOrMovedToTheDeadLetterQueueWithTheirReason()
         {
-            var queue = "i55.pickup." + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var queue = "logagent.pickup." + Guid.NewGuid().ToString("N").Substring(0, 8);
             foreach (var text in new[] { Event("first"), "not a log event", Event("refused"), Event("second") })
                 Send(queue, text);
 
@@ -218,7 +218,7 @@ namespace Gallerel.Classic.Tests.PickupService
             using (var logApi = new LogApi())
             {
                 var settings = Settings();
-                var configuration = new AzureEventHubConfiguration { LogAPI = Api(logApi), EventHubName = "i55" };
+                var configuration = new AzureEventHubConfiguration { LogAPI = Api(logApi), EventHubName = "logagent" };
                 var context = (PartitionContext)Activator.CreateInstance(typeof(PartitionContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "0" }, null);
                 var processor = new Gallerel.LogAgent.PickupService.Helpers.AzureEventHubProcessor(context, null, ref settings, configuration, "test", 1);
 
@@ -233,23 +233,23 @@ namespace Gallerel.Classic.Tests.PickupService
         {
             using (var logApi = new LogApi())
             {
-                var sql = new SQLConfiguration { LogAPI = Api(logApi), ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=i55;Integrated Security=True;Connect Timeout=5" };
+                var sql = new SQLConfiguration { LogAPI = Api(logApi), ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=logagent;Integrated Security=True;Connect Timeout=5" };
                 Assert.Contains("Microsoft.Data.SqlClient.SqlConnection.Open", Assert.ThrowsAny<Exception>(() => Sync(new Gallerel.LogAgent.PickupService.Helpers.SQLHelper(Settings(), sql))).ToString());
 
                 var closed = TestPorts.FreePort();
-                var amqp = Pickup("AMQPPickupWorkItem", new AMQPConfiguration { LogAPI = Api(logApi), ConnectionString = $"amqp://127.0.0.1:{closed}", Queue = "i55" });
+                var amqp = Pickup("AMQPPickupWorkItem", new AMQPConfiguration { LogAPI = Api(logApi), ConnectionString = $"amqp://127.0.0.1:{closed}", Queue = "logagent" });
                 Assert.Equal(SocketError.ConnectionRefused, Assert.IsType<SocketException>(amqp).SocketErrorCode);
 
-                var serviceBus = Pickup("ServiceBusQueuePickupWorkItem", new ServiceBusQueueConfiguration { LogAPI = Api(logApi), ConnectionString = $"Endpoint=sb://127.0.0.1:{closed}/;SharedAccessKeyName=k;SharedAccessKey=aTU1;UseDevelopmentEmulator=true", Queue = "i55" });
+                var serviceBus = Pickup("ServiceBusQueuePickupWorkItem", new ServiceBusQueueConfiguration { LogAPI = Api(logApi), ConnectionString = $"Endpoint=sb://127.0.0.1:{closed}/;SharedAccessKeyName=k;SharedAccessKey=aTU1;UseDevelopmentEmulator=true", Queue = "logagent" });
                 Assert.Contains("Azure.Messaging.ServiceBus", serviceBus.ToString());
 
-                var msmq = Pickup("MsmqPickupWorkItem", new MsmqConfiguration { LogAPI = Api(logApi), Server = ".", Queue = "i55" });
+                var msmq = Pickup("MsmqPickupWorkItem", new MsmqConfiguration { LogAPI = Api(logApi), Server = ".", Queue = "logagent" });
                 Assert.Contains("System.Messaging.MessageQueue.Receive", msmq.StackTrace);
 
                 var hubSettings = Settings();
                 var eventHub = new Gallerel.LogAgent.PickupService.Helpers.AzureEventHubHelper(ref hubSettings, new AzureEventHubConfiguration
                 {
-                    EventHubConnectionString = $"Endpoint=sb://127.0.0.1:{closed}/", EventHubName = "i55", StorageAccountName = "i55", StorageAccountKey = "aTU1", StorageContainerName = "i55"
+                    EventHubConnectionString = $"Endpoint=sb://127.0.0.1:{closed}/", EventHubName = "logagent", StorageAccountName = "logagent", StorageAccountKey = "aTU1", StorageContainerName = "logagent"
                 }, "test");
                 Assert.Contains("Azure.Messaging.EventHubs", Assert.ThrowsAny<Exception>(() => eventHub.TryToStartConnectionAsync().GetAwaiter().GetResult()).StackTrace);
             }
@@ -270,7 +270,7 @@ namespace Gallerel.Classic.Tests.PickupService
                 File.WriteAllText(Path.Combine(folder, "Settings.json"), JsonConvert.SerializeObject(new
                 {
                     Environment = "Test", Version = "3.7",
-                    BlobContainers = new[] { new { Enabled = true, ContainerName = "logs", BlobStorageConnectionString = $"DefaultEndpointsProtocol=http;AccountName=i55;AccountKey=aTU1;BlobEndpoint={blobService.Url}i55", LogAPI = Api(logApi) } }
+                    BlobContainers = new[] { new { Enabled = true, ContainerName = "logs", BlobStorageConnectionString = $"DefaultEndpointsProtocol=http;AccountName=logagent;AccountKey=aTU1;BlobEndpoint={blobService.Url}logagent", LogAPI = Api(logApi) } }
                 }));
 
                 var host = StartHost(folder);
@@ -282,7 +282,7 @@ namespace Gallerel.Classic.Tests.PickupService
                         System.Threading.Thread.Sleep(500);
 
                     // The access check first asks the blob service for the container, which this listener doesn't know.
-                    Assert.Equal("/i55/logs", blobService.Requests.First().Path);
+                    Assert.Equal("/logagent/logs", blobService.Requests.First().Path);
                     Assert.Equal("/api/IsAlive", logApi.Requests.First().Path);
                 }
                 finally
@@ -326,7 +326,7 @@ namespace Gallerel.Classic.Tests.PickupService
 
         private static string Event(string name) => JsonConvert.SerializeObject(new LogEvent
         {
-            LogAgentValueId = 55, EndPointName = name, EndPointUri = "i55/" + name, OriginalMessageTypeName = "i55.order",
+            LogAgentValueId = 55, EndPointName = name, EndPointUri = "logagent/" + name, OriginalMessageTypeName = "logagent.order",
             LogDateTime = new DateTimeOffset(2024, 5, 1, 10, 0, 0, TimeSpan.Zero), Body = Encoding.UTF8.GetBytes($"<order>{name}</order>")
         });
 
