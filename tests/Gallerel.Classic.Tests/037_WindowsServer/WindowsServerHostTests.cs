@@ -29,7 +29,7 @@ namespace Gallerel.Classic.Tests.WindowsServer
         private const int Ping = 12, Disk = 2, Memory = 5, Service = 1, EventLog = 11, Iis = 13, CurrentUserCertificate = 18, Server = 10;
 
         private static string Group(string ping = "[]", bool windowsChecks = false, bool currentUserCertificates = false) =>
-            "{\"Enabled\":true,\"Name\":\"Local\",\"Description\":\"i41\",\"UptimeWarningTimeSpan\":\"\",\"UptimeErrorTimeSpan\":\"\"," +
+            "{\"Enabled\":true,\"Name\":\"Local\",\"Description\":\"Local\",\"UptimeWarningTimeSpan\":\"\",\"UptimeErrorTimeSpan\":\"\"," +
             "\"Servers\":[{\"Enabled\":true,\"Name\":\"localhost\",\"Address\":\"127.0.0.1\"}]," +
             $"\"WindowsServicesOptions\":{{\"Enabled\":{Bool(windowsChecks)},\"WindowsServiceFilters\":[]}}," +
             "\"WindowsScheduledTaskOptions\":{\"Enabled\":false}," +
@@ -110,7 +110,7 @@ namespace Gallerel.Classic.Tests.WindowsServer
         public void PingRunsForRealAndAnUnknownHostIsReported()
         {
             var ping = "[{\"Enabled\":true,\"Name\":\"Loopback\",\"Address\":\"127.0.0.1\",\"Duration\":60,\"WarningLimit\":100,\"ErrorLimit\":500}," +
-                "{\"Enabled\":true,\"Name\":\"Nowhere\",\"Address\":\"i41-no-such-host.invalid\",\"Duration\":60,\"WarningLimit\":100,\"ErrorLimit\":500}]";
+                "{\"Enabled\":true,\"Name\":\"Nowhere\",\"Address\":\"no-such-host.invalid\",\"Duration\":60,\"WarningLimit\":100,\"ErrorLimit\":500}]";
             using (var agent = new Agent(Group(ping)))
             {
                 var pings = agent.Source().Where(r => (int)r["CategoryId"] == Ping).ToDictionary(r => (string)r["Name"], r => (int)r["StatusCode"]);
@@ -124,7 +124,7 @@ namespace Gallerel.Classic.Tests.WindowsServer
         public void CurrentUserCertificatesAreRatedByTheirExpiry()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var files = new[] { ("i41-soon-" + tag, 10), ("i41-later-" + tag, 60), ("i41-fine-" + tag, 400) }.Select(c => AddCertificate(c.Item1, c.Item2)).ToList();
+            var files = new[] { ("cert-soon-" + tag, 10), ("cert-later-" + tag, 60), ("cert-fine-" + tag, 400) }.Select(c => AddCertificate(c.Item1, c.Item2)).ToList();
             try
             {
                 using (var agent = new Agent(Group(currentUserCertificates: true)))
@@ -132,9 +132,9 @@ namespace Gallerel.Classic.Tests.WindowsServer
                     var certificates = agent.Source().Where(r => (int)r["CategoryId"] == CurrentUserCertificate && ((string)r["Name"]).Contains(tag))
                         .ToDictionary(r => ((string)r["Name"]).Split(new[] { "Issued To: " }, StringSplitOptions.None)[1], r => (int)r["StatusCode"]);
 
-                    Assert.Equal(2, certificates["i41-soon-" + tag]);
-                    Assert.Equal(1, certificates["i41-later-" + tag]);
-                    Assert.Equal(0, certificates["i41-fine-" + tag]);
+                    Assert.Equal(2, certificates["cert-soon-" + tag]);
+                    Assert.Equal(1, certificates["cert-later-" + tag]);
+                    Assert.Equal(0, certificates["cert-fine-" + tag]);
                 }
             }
             finally
@@ -157,7 +157,7 @@ namespace Gallerel.Classic.Tests.WindowsServer
         [Fact]
         public void AnExpiredCurrentUserCertificateIsListedAmongTheExpiredOnes()
         {
-            var name = "i71-expired-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var name = "cert-expired-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var file = AddCertificate(name, 0, expired: true);
             try
             {
@@ -226,7 +226,7 @@ namespace Gallerel.Classic.Tests.WindowsServer
             var folder = ClassicDomain.NewFolder();
             if (expired)
             {
-                File.WriteAllText(Path.Combine(folder, "ca.cnf"), "[ca]\ndefault_ca=i71\n[i71]\ndatabase=index.txt\nnew_certs_dir=.\nserial=serial\ndefault_md=sha256\npolicy=any\n[any]\ncommonName=supplied\n");
+                File.WriteAllText(Path.Combine(folder, "ca.cnf"), "[ca]\ndefault_ca=test_ca\n[test_ca]\ndatabase=index.txt\nnew_certs_dir=.\nserial=serial\ndefault_md=sha256\npolicy=any\n[any]\ncommonName=supplied\n");
                 File.WriteAllText(Path.Combine(folder, "index.txt"), "");
                 File.WriteAllText(Path.Combine(folder, "serial"), "01\n");
                 Run("openssl", $"req -new -newkey rsa:2048 -nodes -keyout \"{folder}/key.pem\" -out \"{folder}/req.pem\" -subj /CN={name}");
