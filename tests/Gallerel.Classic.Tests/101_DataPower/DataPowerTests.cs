@@ -46,7 +46,7 @@ namespace Gallerel.Classic.Tests.DataPower
         }
 
         public string ConnectionString =>
-            $"Data Source=127.0.0.1,{((IPEndPoint)_listener.LocalEndpoint).Port};Initial Catalog=i44;User ID=i44;Password=i44;Connect Timeout=3;Pooling=false";
+            $"Data Source=127.0.0.1,{((IPEndPoint)_listener.LocalEndpoint).Port};Initial Catalog=datapower;User ID=datapower;Password=datapower;Connect Timeout=3;Pooling=false";
 
         public int Connections => Volatile.Read(ref _connections);
 
@@ -84,7 +84,7 @@ namespace Gallerel.Classic.Tests.DataPower
         {
             using (var sql = new TdsResponder())
             {
-                var (runner, url, settingsFile) = StartHost(sql.ConnectionString, new { Name = "i44", Server = "127.0.0.1", Port = 161, ReadCommunity = "i44public", NotificationRules = Rules });
+                var (runner, url, settingsFile) = StartHost(sql.ConnectionString, new { Name = "datapower", Server = "127.0.0.1", Port = 161, ReadCommunity = "datapowerpublic", NotificationRules = Rules });
                 try
                 {
                     // Init brought the settings up to version 1.3 and wrote them back.
@@ -102,7 +102,7 @@ namespace Gallerel.Classic.Tests.DataPower
                     Assert.True(sql.Received("FROM dbo.ObjectStatus WHERE DataPowerId = @dataPowerId"));
 
                     // A notification rule's category is checked before the database is read.
-                    Assert.Equal("Bad Category", (string)JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Disk&applicationName=i44&page=1", Key).Body)["Collection"]["Error"]["Title"]);
+                    Assert.Equal("Bad Category", (string)JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Disk&applicationName=datapower&page=1", Key).Body)["Collection"]["Error"]["Title"]);
                 }
                 finally
                 {
@@ -121,7 +121,7 @@ namespace Gallerel.Classic.Tests.DataPower
         {
             using (var sql = new SqlServerPort())
             {
-                Assert.ThrowsAny<Exception>(() => StartHost(sql.ConnectionString, new { Name = "i44", Server = "127.0.0.1", Port = 161, ReadCommunity = "i44public", NotificationRules = Rules }));
+                Assert.ThrowsAny<Exception>(() => StartHost(sql.ConnectionString, new { Name = "datapower", Server = "127.0.0.1", Port = 161, ReadCommunity = "datapowerpublic", NotificationRules = Rules }));
                 Assert.True(sql.Connections >= 2);
             }
         }
@@ -129,7 +129,7 @@ namespace Gallerel.Classic.Tests.DataPower
         /// <summary>
         /// With a database that answers, the host's start runs the agent database installer beside it, which creates
         /// the database and its tables; then the host polls the appliance at GALLEREL_SNMPD (default 127.0.0.1:16144,
-        /// community i44public, .ci/run's snmpd), receives traps on its trap port and lists notifications.
+        /// community datapowerpublic, .ci/run's snmpd), receives traps on its trap port and lists notifications.
         /// </summary>
         [Fact]
         public void PollTrapsAndNotificationListReachTheAgentDatabase()
@@ -138,23 +138,23 @@ namespace Gallerel.Classic.Tests.DataPower
             var trapPort = FreeUdpPort();
             using (var sql = new TdsResponder())
             {
-                var (runner, url, settingsFile) = StartHost(sql.ConnectionString, new { Name = "i44", Server = snmpd[0], Port = int.Parse(snmpd[1]), TrapPort = trapPort, SnmpVersion = 1, ReadCommunity = "i44public", NotificationRules = Rules });
+                var (runner, url, settingsFile) = StartHost(sql.ConnectionString, new { Name = "datapower", Server = snmpd[0], Port = int.Parse(snmpd[1]), TrapPort = trapPort, SnmpVersion = 1, ReadCommunity = "datapowerpublic", NotificationRules = Rules });
                 try
                 {
                     // The installer found neither the database nor its tables.
-                    Assert.True(sql.Received("SELECT DB_ID(@database)", "i44"));
-                    Assert.True(sql.Received("CREATE DATABASE ", "i44"));
+                    Assert.True(sql.Received("SELECT DB_ID(@database)", "datapower"));
+                    Assert.True(sql.Received("CREATE DATABASE ", "datapower"));
                     Assert.True(sql.Received("CREATE TABLE dbo.DataPower", "CREATE TYPE dbo.ObjectStatusTableType"));
 
                     // The firmware, the system usage and the object status read over SNMP are written to the database.
-                    Assert.True(sql.Received("UPDATE dbo.DataPower", "DP-SERIAL-44", "IDG.10.5.0.0", "i44"));
+                    Assert.True(sql.Received("UPDATE dbo.DataPower", "DP-SERIAL-44", "IDG.10.5.0.0", "datapower"));
                     Assert.True(sql.Received("INSERT INTO dbo.SystemUsage"));
                     Assert.True(sql.Received("MERGE dbo.ObjectStatus", "web-gw"));
 
-                    Trap(trapPort, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.1 1.3.6.1.4.1.14685.3.3.1.2.0 i 3 1.3.6.1.4.1.14685.3.3.1.4.0 s \"certificate i44 expired\" 1.3.6.1.4.1.14685.3.3.1.8.0 s default");
-                    Assert.True(sql.Received("INSERT INTO dbo.LogNotification", "certificate i44 expired", "default"));
+                    Trap(trapPort, "datapowerpublic", "1.3.6.1.4.1.14685.3.3.2.0.1 1.3.6.1.4.1.14685.3.3.1.2.0 i 3 1.3.6.1.4.1.14685.3.3.1.4.0 s \"certificate datapower expired\" 1.3.6.1.4.1.14685.3.3.1.8.0 s default");
+                    Assert.True(sql.Received("INSERT INTO dbo.LogNotification", "certificate datapower expired", "default"));
 
-                    var list = JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Notification%20Rule&applicationName=i44&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
+                    var list = JObject.Parse(Call(url + "ListNotifications?resourceName=Errors&categoryName=Notification%20Rule&applicationName=datapower&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
                     Assert.Equal("Errors", (string)list["Name"]);
                     Assert.True(sql.Received("SELECT COUNT(*) FROM dbo.LogNotification", "Severity <= @severity"));
                 }
@@ -173,7 +173,7 @@ namespace Gallerel.Classic.Tests.DataPower
             {
                 var port = FreeUdpPort();
                 var settings = new ExtendedServiceSettings { MonitorAgentConnectionString = sql.ConnectionString };
-                var dataPower = new DataPowerSnmp { DataPowerId = Guid.NewGuid(), Name = "i44", TrapPort = port, SnmpVersion = VersionCode.V2, ReadCommunity = "i44public", WriteCommunity = "i44private" };
+                var dataPower = new DataPowerSnmp { DataPowerId = Guid.NewGuid(), Name = "datapower", TrapPort = port, SnmpVersion = VersionCode.V2, ReadCommunity = "datapowerpublic", WriteCommunity = "datapowerprivate" };
                 var connector = new SnmpConnector(dataPower, ref settings);
                 try
                 {
@@ -181,15 +181,15 @@ namespace Gallerel.Classic.Tests.DataPower
                                           "1.3.6.1.4.1.14685.3.3.1.4.0 s \"certificate expired\" 1.3.6.1.4.1.14685.3.3.1.7.0 u 42 1.3.6.1.4.1.14685.3.3.1.8.0 s default";
 
                     // Not a log notification, or not the appliance's community: nothing reaches the database.
-                    Trap(port, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.9 " + Fields);
+                    Trap(port, "datapowerpublic", "1.3.6.1.4.1.14685.3.3.2.0.9 " + Fields);
                     Trap(port, "other", "1.3.6.1.4.1.14685.3.3.2.0.1 " + Fields);
                     Assert.False(sql.ReachedAfter(0, 1500));
 
                     // A log notification (type 1) and an internal one (type 2) are each inserted.
-                    Trap(port, "i44public", "1.3.6.1.4.1.14685.3.3.2.0.1 " + Fields + " 1.3.6.1.4.1.14685.3.3.1.5.0 o 1.3.6.1.4.1.14685.3.1.80");
+                    Trap(port, "datapowerpublic", "1.3.6.1.4.1.14685.3.3.2.0.1 " + Fields + " 1.3.6.1.4.1.14685.3.3.1.5.0 o 1.3.6.1.4.1.14685.3.1.80");
                     Assert.True(sql.ReachedAfter(0));
                     var afterFirst = sql.Connections;
-                    Trap(port, "i44private", "1.3.6.1.4.1.14685.3.3.2.0.2 " + Fields);
+                    Trap(port, "datapowerprivate", "1.3.6.1.4.1.14685.3.3.2.0.2 " + Fields);
                     Assert.True(sql.ReachedAfter(afterFirst));
                 }
                 finally
