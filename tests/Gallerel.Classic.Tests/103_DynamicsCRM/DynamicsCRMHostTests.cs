@@ -102,18 +102,18 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
 
                     Assert.Equal("true", Call(url + "IsAlive", null).Body);
                     Assert.Equal(HttpStatusCode.Unauthorized, Call(url + "Source", null).Status);
-                    Assert.Equal(HttpStatusCode.Unauthorized, Call(url + "InactiveUsers?resourceName=User%20access&categoryName=Audit&applicationName=i45&page=1", Guid.NewGuid().ToString()).Status);
+                    Assert.Equal(HttpStatusCode.Unauthorized, Call(url + "InactiveUsers?resourceName=User%20access&categoryName=Audit&applicationName=crm&page=1", Guid.NewGuid().ToString()).Status);
 
                     // The instance's row is read from the agent's database, which hangs up.
                     var resource = JObject.Parse(Call(url + "Source", Key).Body)["Resources"].Single();
-                    Assert.Equal("i45", (string)resource["Name"]);
+                    Assert.Equal("crm", (string)resource["Name"]);
                     Assert.Equal(2, (int)resource["StatusCode"]);
                     Assert.Contains("Could not read the instance from the Monitor Agent database", (string)resource["LogText"]);
                     Assert.True(sql.Connections > 0);
 
                     Assert.Equal("InactiveUsers", (string)JObject.Parse(Call(url + "Actions?filter=Audit", Key).Body)["Collection"]["Items"][0]["Data"]["Name"]);
-                    Assert.Equal("Bad Category", (string)JObject.Parse(Call(url + "WorkflowHistory?resourceName=w&categoryName=Audit&applicationName=i45&page=1", Key).Body)["Collection"]["Error"]["Title"]);
-                    var failed = JObject.Parse(Call(url + "InactiveUsers?resourceName=User%20access&categoryName=Audit&applicationName=i45&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
+                    Assert.Equal("Bad Category", (string)JObject.Parse(Call(url + "WorkflowHistory?resourceName=w&categoryName=Audit&applicationName=crm&page=1", Key).Body)["Collection"]["Error"]["Title"]);
+                    var failed = JObject.Parse(Call(url + "InactiveUsers?resourceName=User%20access&categoryName=Audit&applicationName=crm&page=1", Key).Body)["Collection"]["Items"][0]["Data"];
                     Assert.StartsWith("Failed to show the inactive users of 'User access'.", (string)failed["Message"]);
                 }
                 finally
@@ -174,7 +174,7 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
                 {
                     new
                     {
-                        Name = "i45", OrganizationUri = organizationUri, Username = "i45", Password = "i45",
+                        Name = "crm", OrganizationUri = organizationUri, Username = "crm", Password = "crm",
                         LicenseUsage = new { EvaluationType = 2, WarningLimit = 80, ErrorLimit = 90 },
                         WorkflowOptions = new { Enabled = true, HistoryTimeSpan = "30.00:00:00" },
                         InactiveUserOptions = new { Enabled = true, WarningTimeSpan = "14.00:00:00", ErrorTimeSpan = "30.00:00:00", HistoryTimeSpan = "60.00:00:00" }
