@@ -159,11 +159,11 @@ namespace Gallerel.Classic.Tests.FileFolder
         {
             using (var agent = new Agent(f => $",\"Folders\":[{Local("Local", f.Local)}]"))
             {
-                var refused = agent.Save("Local", "{\"Description\":\"i71\",\"WarningTimeSpan\":\"soon\",\"ErrorTimeSpan\":\"1.00:00:00\"}");
+                var refused = agent.Save("Local", "{\"Description\":\"Local\",\"WarningTimeSpan\":\"soon\",\"ErrorTimeSpan\":\"1.00:00:00\"}");
                 Assert.Equal(HttpStatusCode.InternalServerError, refused.Status);
                 Assert.Equal("01:00:00", (string)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Folders"][0]["WarningTimeSpan"]);
 
-                Assert.Equal(HttpStatusCode.OK, agent.Save("Local", "{\"Description\":\"i71\",\"WarningTimeSpan\":\"02:00:00\",\"ErrorTimeSpan\":\"1.00:00:00\"}").Status);
+                Assert.Equal(HttpStatusCode.OK, agent.Save("Local", "{\"Description\":\"Local\",\"WarningTimeSpan\":\"02:00:00\",\"ErrorTimeSpan\":\"1.00:00:00\"}").Status);
                 Assert.Equal("02:00:00", (string)JObject.Parse(File.ReadAllText(agent.SettingsFile))["Folders"][0]["WarningTimeSpan"]);
             }
         }
@@ -183,9 +183,9 @@ namespace Gallerel.Classic.Tests.FileFolder
                 var folder = ClassicDomain.NewFolder();
                 var id = Path.GetFileName(folder);
                 Local = Directory.CreateDirectory(Path.Combine(folder, "local")).FullName;
-                Ftp = "/i46/" + id;
+                Ftp = "/filefolder/" + id;
                 FtpRoot = "/tmp/ff056/ftp" + Ftp;
-                Sftp = "/tmp/ff056/sftp/i46/" + id;
+                Sftp = "/tmp/ff056/sftp/filefolder/" + id;
                 var settingsFile = SettingsFile = Path.Combine(folder, "settings.json");
                 File.WriteAllText(settingsFile, "{\"Environment\":\"Test\",\"Version\":\"2.3\",\"CultureInfo\":\"en-US\",\"Applications\":[{\"ApplicationId\":1,\"Name\":\"Files\"}]" + configurations(this) + "}");
                 _runner = ClassicDomain.Create<HostRunner>(folder, settingsFile,
