@@ -84,7 +84,7 @@ namespace Gallerel.Classic.Tests.BizTalk
                 Assert.Equal(false, (bool)start["StatusOk"]);
                 Assert.Contains("problem connecting to the BizTalk management database", (string)start["Message"]);
 
-                var data = JsonConvert.SerializeObject(new { instanceIds = new[] { Guid.NewGuid() }, comment = "i42" });
+                var data = JsonConvert.SerializeObject(new { instanceIds = new[] { Guid.NewGuid() }, comment = "tester" });
                 var terminated = JObject.Parse(agent.Post("TerminateInstancesWithComment", "Suspended instance(s) (resumable)", "Application", "Orders", data).Body)["Collection"]["Items"][0]["Data"];
                 Assert.Equal(false, (bool)terminated["StatusOk"]);
                 Assert.Contains("problem connecting to the BizTalk management database", (string)terminated["Message"]);
@@ -266,7 +266,7 @@ namespace Gallerel.Classic.Tests.BizTalk
             public void SetEnvironment(string environment) => _runner.SetEnvironment(environment);
 
             public (HttpStatusCode Status, string Body) Post(string operation, string resourceName, string categoryName, string applicationName, string data) =>
-                Call(operation, Key, "POST", JsonConvert.SerializeObject(new { resourceName, categoryName, applicationName, userIdentity = "i42", data }));
+                Call(operation, Key, "POST", JsonConvert.SerializeObject(new { resourceName, categoryName, applicationName, userIdentity = "tester", data }));
 
             public (HttpStatusCode Status, string Body) Call(string path, string apiKey, string method = "GET", string body = null)
             {
