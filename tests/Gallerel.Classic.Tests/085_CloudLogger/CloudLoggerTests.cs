@@ -44,7 +44,7 @@ namespace Gallerel.Classic.Tests.CloudLogger
             var settingsFile = Path.Combine(folder, "Settings.json");
             File.WriteAllText(settingsFile, JsonConvert.SerializeObject(new
             {
-                Customer = "i29" + Guid.NewGuid().ToString("N").Substring(0, 8), Environment = "Test", Version = "1.0",
+                Customer = "customer" + Guid.NewGuid().ToString("N").Substring(0, 8), Environment = "Test", Version = "1.0",
                 ConnectionString = $"Data Source=127.0.0.1,{TestPorts.FreePort()};Connect Timeout=5",
                 ActiveMQ = new { Host = "127.0.0.1", Port = 61616 }
             }));
@@ -180,7 +180,7 @@ namespace Gallerel.Classic.Tests.CloudLogger
 
         private static ExtendedServiceSettings Settings() => new ExtendedServiceSettings
         {
-            ServiceName = "Cloud Logger Service", Customer = "i29" + Guid.NewGuid().ToString("N").Substring(0, 8), Environment = "Test",
+            ServiceName = "Cloud Logger Service", Customer = "customer" + Guid.NewGuid().ToString("N").Substring(0, 8), Environment = "Test",
             ConnectionString = $"Data Source=127.0.0.1,{TestPorts.FreePort()};Initial Catalog=GallerelConfig;User ID=gallerel;Password=gallerel;Connect Timeout=5",
             LogAgentValueId = 85, OriginalMessageTypeName = "CloudEvent", AdjustUnspecifiedLogDateTimeToUtc = true,
             ActiveMQ = new ActiveMQSettings { ConnectionString = Broker, ActiveConsumers = 1 }
