@@ -27,7 +27,7 @@ namespace Gallerel.Classic.Tests.Database
 
         public DatabaseHostFixture()
         {
-            Database = "i43_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Database = "databasehost_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Execute($"CREATE DATABASE {Database}");
 
             var orders = new NpgsqlConnectionStringBuilder(Server) { Database = Database }.ConnectionString;

@@ -26,7 +26,7 @@ namespace Gallerel.Classic.Tests.SQL
 
         public SqlHostFixture()
         {
-            Database = "i53_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Database = "sqlhost_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Execute($"CREATE DATABASE {Database}");
 
             // The edit routes read Server and Database from a PostgreSQL connection string.
