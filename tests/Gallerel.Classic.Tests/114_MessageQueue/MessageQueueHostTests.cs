@@ -17,13 +17,13 @@ namespace Gallerel.Classic.Tests.MessageQueue
     /// <summary>
     /// Each test starts the Message Queue service host (052) on its own port against the ActiveMQ
     /// broker that .ci/run starts (activemq:tcp://127.0.0.1:61616; GALLEREL_ACTIVEMQ names another),
-    /// over queues named i49.... that it fills and drains.
+    /// over queues named messagequeue.... that it fills and drains.
     /// </summary>
     public class MessageQueueHostTests : IDisposable
     {
         private const string Key = "00000000-0000-0000-0000-000000000000";
         private static readonly string Broker = Environment.GetEnvironmentVariable("GALLEREL_ACTIVEMQ") ?? "activemq:tcp://127.0.0.1:61616";
-        private readonly string _prefix = "i49." + Guid.NewGuid().ToString("N").Substring(0, 8) + ".";
+        private readonly string _prefix = "messagequeue." + Guid.NewGuid().ToString("N").Substring(0, 8) + ".";
 
         private string Settings() =>
             "{\"Environment\":\"Test\",\"Version\":\"3.1\",\"PollingInterval\":60,\"MSMQs\":[],\"ServiceBuses\":[],\"AnypointMQs\":[],\"ActiveMQs\":[{\"Name\":\"Local\",\"Enabled\":true,\"ConnectionString\":\"" + Broker + "\"," +

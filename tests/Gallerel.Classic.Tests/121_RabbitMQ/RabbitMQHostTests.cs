@@ -15,7 +15,7 @@ namespace Gallerel.Classic.Tests.RabbitMQ
 {
     /// <summary>
     /// Each test starts the RabbitMQ service host (077) on its own port against the broker at
-    /// 127.0.0.1:15672 (guest/guest, as .ci/run starts it), over queues named i52-... that it
+    /// 127.0.0.1:15672 (guest/guest, as .ci/run starts it), over queues named rabbitmq-... that it
     /// declares, fills and deletes.
     /// </summary>
     public class RabbitMQHostTests : IDisposable
@@ -24,7 +24,7 @@ namespace Gallerel.Classic.Tests.RabbitMQ
         private const string Api = "http://127.0.0.1:15672/api/";
 
         // Only this test's queues are monitored: every other queue on the broker is excluded.
-        private readonly string _prefix = "i52-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "-";
+        private readonly string _prefix = "rabbitmq-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "-";
         private readonly Dictionary<string, int> _queues = new Dictionary<string, int>();
 
         private string Broker(string password = "guest", string specificQueues = "[]") =>
