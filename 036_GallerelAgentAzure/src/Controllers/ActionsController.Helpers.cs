@@ -634,7 +634,7 @@ public partial class ActionsController
         return timestamp.ToString("MMM dd, yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    #region US-013: Function App Action Overrides
+    #region Function App Action Overrides
 
     /// <summary>
     /// Gets Function details for the action popup view.
@@ -677,7 +677,7 @@ public partial class ActionsController
 
     #endregion
 
-    #region US-015: Cosmos DB Action Overrides
+    #region Cosmos DB Action Overrides
 
     /// <summary>
     /// Gets Cosmos DB details for the action popup view.

@@ -10,7 +10,7 @@ using FlowSearchResultEvent = Gallerel.Libraries.Model.Api.v4.FlowSearchResult.F
 
 namespace Gallerel.Agent.NonEvents.Services;
 
-/// <summary>The ack/nak configuration and what it resolved the events of one group to (US-145).</summary>
+/// <summary>The ack/nak configuration and what it resolved the events of one group to.</summary>
 /// <seealso cref="AckNakGroupDiagnosticsStore"/>
 /// <seealso cref="Models.ViewModels.AckNakDiagnosticsGroup"/>
 public static class AckNakDiagnosticsBuilder
@@ -344,7 +344,7 @@ public static class AckNakDiagnosticsBuilder
         {
             // the verdict hinges on WHY the query was narrowed, not on Message Type presence alone: a
             // configuration whose narrowing was OPTED OUT (a step with no/blank Message Type) fetched every
-            // event, so a Message Type no step names is a genuine mismatch - NOT removed upstream (US-129)
+            // event, so a Message Type no step names is a genuine mismatch - NOT removed upstream
             if (serverSideNarrowingApplied)
             {
                 row.Verdict = "RemovedByServerSideNarrowing";
@@ -377,7 +377,7 @@ public static class AckNakDiagnosticsBuilder
         // the first step that accepts both the event's Message Type and its Endpoint Id
         var candidateStep = messageTypeSteps.Find(step => !endpointBlocked.Contains(step));
 
-        // the agent stopped at walkStoppedAt, so a step at or past it was never resolved at all (US-145)
+        // the agent stopped at walkStoppedAt, so a step at or past it was never resolved at all
         if (candidateStep >= walkStoppedAt)
         {
             row.Verdict = "StepNeverReached";

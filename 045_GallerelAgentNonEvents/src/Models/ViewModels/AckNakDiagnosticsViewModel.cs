@@ -383,7 +383,7 @@ public class AckNakDiagnosticsEvent
 	public bool Included { get; set; }
 
 	/// <summary>
-	/// Human-readable verdict reason (v7.5.17+, US-051 MUST #9). Populated for every event in
+	/// Human-readable verdict reason (v7.5.17+). Populated for every event in
 	/// <see cref="AckNakDiagnosticsGroup.Events"/> so the operator can open a group and see
 	/// WHY each event got the Started/Ack/Nak/Unknown/Modified label rather than just the
 	/// final pill. Empty when the event was never visited by the chain (e.g. excluded by

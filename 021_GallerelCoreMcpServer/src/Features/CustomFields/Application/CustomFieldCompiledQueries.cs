@@ -10,7 +10,7 @@ using Gallerel.Core.McpServer.Data.Entities.Scaffolded;
 namespace Gallerel.Core.McpServer.Features.CustomFields.Application;
 
 /// <summary>
-/// Compiled LINQ queries for CustomField operations (US-003-03).
+/// Compiled LINQ queries for CustomField operations.
 /// EF Core translates each query once and caches the result, bypassing the
 /// expensive expression-tree processing on every invocation - measurable
 /// win on paginated list endpoints under load.
