@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 using Gallerel.Agent.Core.Authentication.XApiKey;
@@ -18,7 +19,8 @@ public static class AuthenticationExtensions
         // *****************************************************
         // * Use default or implement your own credential store
         // *****************************************************
-        services.AddTransient<IGetApiKeyQuery, InMemoryGetApiKeyQuery>(imgaq => new InMemoryGetApiKeyQuery(true, "YOUR_API_KEY"));
+        // The key is the XApiKey setting's, YOUR_API_KEY unless set.
+        services.AddTransient<IGetApiKeyQuery, InMemoryGetApiKeyQuery>(imgaq => new InMemoryGetApiKeyQuery(true, imgaq.GetRequiredService<IConfiguration>().GetValue("XApiKey", "YOUR_API_KEY")));
         return services;
     }
 }

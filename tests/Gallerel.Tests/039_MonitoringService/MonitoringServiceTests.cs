@@ -11,6 +11,9 @@ using Gallerel.Service.MonitoringServiceCore.Helpers;
 using Gallerel.Service.MonitoringServiceCore.Syncers;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
+using Gallerel.Agent.Core.Authentication.XApiKey;
+using Gallerel.Service.MonitoringServiceCore.Extensions;
+using Microsoft.Extensions.Configuration;
 
 namespace Gallerel.Tests.MonitoringService;
 
@@ -148,5 +151,16 @@ public class MonitoringServiceTests(MonitoringServiceHost host) : IClassFixture<
         var (method, path, _, body) = await request;
         Assert.Equal("POST", method);
         Assert.Contains("\"IsTrial\":true", body);
+    }
+
+    [Fact]
+    public async Task The_X_ApiKey_is_the_one_the_XApiKey_setting_names()
+    {
+        var settings = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["XApiKey"] = "monitoring-key" }).Build();
+        var keys = new ServiceCollection().AddSingleton<IConfiguration>(settings).AddMonitoringServiceXApiKeyAuthentication()
+            .BuildServiceProvider().GetRequiredService<IGetApiKeyQuery>();
+
+        Assert.True(await keys.Execute("monitoring-key"));
+        Assert.False(await keys.Execute(MonitoringServiceHost.ApiKey));
     }
 }

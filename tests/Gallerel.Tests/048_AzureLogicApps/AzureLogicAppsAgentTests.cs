@@ -11,6 +11,8 @@ using Gallerel.Agent.AzureLogicApps.Models.Dtos.EventHub;
 using Gallerel.Agent.AzureLogicApps.Services.Caching;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Gallerel.Agent.Core.Authentication.XApiKey;
+using Microsoft.Extensions.Configuration;
 
 namespace Gallerel.Tests.AzureLogicApps;
 
@@ -230,5 +232,17 @@ public partial class AzureLogicAppsAgentTests(LogicAppsHost host) : IClassFixtur
             Properties = new WorkflowRuntimeLogProperties { Resource = new EventHubResource { SubscriptionId = LogicAppsHost.SubscriptionId, ResourceGroupName = resourceGroup, WorkflowName = "orders" } },
         };
         Assert.Single(new[] { Event("/subscriptions/x/resourcegroups/rg-orders", "rg-orders"), Event("/SUBSCRIPTIONS/X/RESOURCEGROUPS/RG-ORDERS", "RG-ORDERS") }.Distinct());
+    }
+
+    [Fact]
+    public async Task The_X_ApiKey_is_the_one_the_XApiKey_setting_names()
+    {
+        var settings = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["XApiKey"] = "agent-key" }).Build();
+        var services = new ServiceCollection().AddSingleton<IConfiguration>(settings);
+        var keys = Gallerel.Agent.AzureLogicApps.Authentication.AuthenticationExtensions.AddXApiKeyAuthentication(services)
+            .BuildServiceProvider().GetRequiredService<IGetApiKeyQuery>();
+
+        Assert.True(await keys.Execute("agent-key"));
+        Assert.False(await keys.Execute("YOUR_API_KEY"));
     }
 }

@@ -7,6 +7,9 @@ using System.Text;
 using System.Text.Json.Nodes;
 using Gallerel.MonitoringAgent.DellBoomi.App.Helpers;
 using Gallerel.MonitoringAgent.DellBoomi.App.Services;
+using Gallerel.Agent.Core.Authentication.XApiKey;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Gallerel.Tests.DellBoomi;
 
@@ -300,5 +303,16 @@ public class DellBoomiAgentTests(DellBoomiHost host) : IClassFixture<DellBoomiHo
             await Task.Delay(100, cancellationToken);
             return new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("""{"@type":"QueryResult","numberOfResults":0,"result":[]}""") };
         }
+    }
+
+    [Fact]
+    public async Task The_X_ApiKey_is_the_one_the_XApiKey_setting_names()
+    {
+        var settings = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["XApiKey"] = "agent-key" }).Build();
+        var keys = new ServiceCollection().AddSingleton<IConfiguration>(settings).AddXApiKeyAuthentication()
+            .BuildServiceProvider().GetRequiredService<IGetApiKeyQuery>();
+
+        Assert.True(await keys.Execute("agent-key"));
+        Assert.False(await keys.Execute("YOUR_API_KEY"));
     }
 }

@@ -31,8 +31,9 @@ public static class AuthExtensions
         switch (result)
         {
             case "OpenId":
-                // RequireHttps is off, so the discovery document may be fetched over plain HTTP.
-                var configurationManager = new HttpDocumentRetriever() { RequireHttps = false };
+                // HTTPS unless Authentication:RequireHttpsMetadata is set to false for a plain-http provider.
+                var requireHttpsMetadata = builder.Configuration.GetValue("Authentication:RequireHttpsMetadata", true);
+                var configurationManager = new HttpDocumentRetriever() { RequireHttps = requireHttpsMetadata };
 
                 // Blocks startup until the discovery document is retrieved; a failing or
                 // unreachable endpoint throws here and stops the application from building.
@@ -48,7 +49,7 @@ public static class AuthExtensions
                     {
                         options.MetadataAddress = wellKnownDocumentUrl;
                         options.Audience = audience;
-                        options.RequireHttpsMetadata = false;
+                        options.RequireHttpsMetadata = requireHttpsMetadata;
 
                         // The issuer is fixed to the one read at startup, so tokens are accepted
                         // only from that issuer.

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Gallerel.Agent.Core.Authentication.XApiKey
@@ -17,10 +18,10 @@ namespace Gallerel.Agent.Core.Authentication.XApiKey
                     })
                     .AddApiKeySupport(options => { });
 
-            // Registered as secured with a fixed key string; a new instance is built on each
-            // resolve.
+            // Registered as secured with the key of the XApiKey setting (YOUR_API_KEY unless set); a
+            // new instance is built on each resolve.
             services.AddTransient<IGetApiKeyQuery, InMemoryGetApiKeyQuery>(imgaq =>
-                    new InMemoryGetApiKeyQuery(true, "YOUR_API_KEY"));
+                    new InMemoryGetApiKeyQuery(true, imgaq.GetRequiredService<IConfiguration>().GetValue("XApiKey", "YOUR_API_KEY")));
 
             return services;
         }

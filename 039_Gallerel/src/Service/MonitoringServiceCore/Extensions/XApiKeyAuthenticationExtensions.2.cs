@@ -24,10 +24,10 @@ public static class XApiKeyAuthenticationExtensions
         .AddApiKeySupport(options => { });
 
         // A new in-memory key query is created for each resolution because the registration is
-        // transient.
+        // transient; its key is the XApiKey setting's, the built-in one unless set.
         services.AddTransient<IGetApiKeyQuery>(sp =>
         {
-            return new InMemoryGetApiKeyQuery(true, "71B32996-908E-4690-B63E-E5018FD4A3B4");
+            return new InMemoryGetApiKeyQuery(true, sp.GetRequiredService<IConfiguration>().GetValue("XApiKey", "71B32996-908E-4690-B63E-E5018FD4A3B4"));
         });
 
         return services;

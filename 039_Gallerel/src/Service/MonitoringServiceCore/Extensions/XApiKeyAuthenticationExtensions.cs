@@ -21,12 +21,12 @@ namespace Gallerel.Service.MonitoringServiceCore.Extensions
             })
             .AddApiKeySupport(options => { });
 
-            // Registered as transient, so a new query with fixed arguments is built on every
-            // resolution.
+            // Registered as transient, so a new query is built on every resolution, with the key of
+            // the XApiKey setting (API_KEY_PLACEHOLDER unless set).
             services.AddTransient<IGetApiKeyQuery, InMemoryGetApiKeyQuery>(sp =>
             {
                 
-                return new InMemoryGetApiKeyQuery(true, "API_KEY_PLACEHOLDER");
+                return new InMemoryGetApiKeyQuery(true, sp.GetRequiredService<IConfiguration>().GetValue("XApiKey", "API_KEY_PLACEHOLDER"));
             });
 
             return services;
