@@ -288,13 +288,13 @@ namespace Gallerel.Libraries.Utils
                     }
                     else
                     {
-                        return $"Size: No Database found. Database: '{database}', ConnectionString: '{connectionString}'";
+                        return $"Size: No Database found. Database: '{database}'";
                     }
                 }
             }
             catch (Exception exc)
             {
-                return $"Size: {exc.Message}. Database: '{database}', ConnectionString: '{connectionString}'";
+                return $"Size: {exc.Message}. Database: '{database}'";
             }
 
             return $"{dataSize} MB";

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.Reflection;
 using System.Text;
 using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Utils;
@@ -45,6 +46,18 @@ public class UtilsTests
         Assert.False(validator.IsValidXmlEx(S("<n>five</n>"), S(xsd)));
         Assert.Equal("ERROR", Assert.Single(validator.Errors).Title);
         Assert.False(new XmlXsdValidator().IsValidXmlEx(S("<n>5"), S(xsd)));
+    }
+
+    [Fact]
+    public void DatabaseSizeFailureDoesNotShowThePassword()
+    {
+        var getSize = typeof(IMDatabase).GetMethod("GetSize", BindingFlags.Static | BindingFlags.NonPublic)!;
+
+        var size = (string)getSize.Invoke(null, ["Data Source=127.0.0.1,1;User ID=monitor;Password=Summer2024;Connect Timeout=1", "Orders"])!;
+
+        Assert.StartsWith("Size: ", size);
+        Assert.Contains("'Orders'", size);
+        Assert.DoesNotContain("Summer2024", size);
     }
 
     private class Entity

@@ -472,15 +472,15 @@ SELECT @path";
 		}
 
 		backupDirectory = backupDirectory.Replace("'", "''");
-		backupFilename = backupFilename.Replace("'", "''");
+		var escapedFilename = backupFilename.Replace("'", "''");
 		databaseName = databaseName.Replace("[", "").Replace("]", "");
 
 		// The log backup after the full backup is what the secondary restores WITH NORECOVERY, so
 		// it can catch up before it joins.
 		var sql = $@"
-BACKUP DATABASE [{databaseName}] TO DISK = '{backupDirectory}\{backupFilename}.bak'
+BACKUP DATABASE [{databaseName}] TO DISK = '{backupDirectory}\{escapedFilename}.bak'
 WAITFOR DELAY '00:00:01.000'
-BACKUP LOG [{databaseName}] TO DISK = '{backupDirectory}\{backupFilename}.trn'
+BACKUP LOG [{databaseName}] TO DISK = '{backupDirectory}\{escapedFilename}.trn'
 WAITFOR DELAY '00:00:01.000'
 ";
 
@@ -496,8 +496,8 @@ WAITFOR DELAY '00:00:01.000'
 			conn.Execute(sql, commandType: CommandType.Text);
 		}
 
-		// Returns the escaped file name (quotes doubled). Callers pass it back as backupFilename
-		// for the secondary restore, and the escaping is applied a second time there.
+		// Returns the file name unescaped. Callers pass it back as backupFilename for the
+		// secondary restore, which escapes it itself.
 		return backupFilename;
 	}
 
