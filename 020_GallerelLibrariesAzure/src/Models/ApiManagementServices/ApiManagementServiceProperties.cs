@@ -80,10 +80,10 @@ public class ApiManagementServiceProperties
     public string PublicNetworkAccess { get; set; }
 
 	/// <summary>
-	/// Bound to a single object, so a JSON array at this key will fail to deserialize.
+	/// The JSON array of private endpoint connections.
 	/// </summary>
 	[JsonProperty("privateEndpointConnections")]
-    public RemotePrivateEndpointConnectionWrapper PrivateEndpointConnections { get; set; }
+    public List<RemotePrivateEndpointConnectionWrapper> PrivateEndpointConnections { get; set; }
 
 	[JsonProperty("platformVersion")] 
     public string PlatformVersion { get; set; }

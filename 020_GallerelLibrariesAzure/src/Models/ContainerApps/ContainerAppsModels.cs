@@ -191,9 +191,9 @@ namespace Gallerel.Libraries.Azure.Models.ContainerApps
         public string DaprAIInstrumentationKey { get; set; }
         public string DaprAIConnectionString { get; set; }
         /// <summary>
-        /// Held as a string, so a JSON object here would not bind.
+        /// Left as object, so the virtual network configuration object is kept as it arrives.
         /// </summary>
-        public string VnetConfiguration { get; set; }
+        public object VnetConfiguration { get; set; }
         public string DefaultDomain { get; set; }
         public string StaticIp { get; set; }
         public AppLogsConfigurationDto AppLogsConfiguration { get; set; }

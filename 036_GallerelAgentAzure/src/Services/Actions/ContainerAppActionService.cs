@@ -435,7 +435,7 @@ public class ContainerAppActionService : IContainerAppActionService
                             staticIp = environment.Properties.StaticIp ?? string.Empty;
                             zoneRedundant = environment.Properties.ZoneRedundant;
 
-                            vnetConfiguration = environment.Properties.VnetConfiguration ?? string.Empty;
+                            vnetConfiguration = environment.Properties.VnetConfiguration?.ToString() ?? string.Empty;
 
                             if (environment.Properties.AppLogsConfiguration?.LogAnalyticsConfiguration != null)
                             {

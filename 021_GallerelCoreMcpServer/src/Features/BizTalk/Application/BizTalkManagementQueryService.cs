@@ -1499,7 +1499,8 @@ public sealed class BizTalkManagementQueryService : IBizTalkManagementQueryServi
             FROM bt_MapSpec m
             INNER JOIN bts_assembly asm ON m.assemblyid = asm.nID
             INNER JOIN bts_application a ON asm.nApplicationID = a.nID
-            WHERE asm.nApplicationID IN ({0}) AND m.indoc_docspec_name = @ArtifactName;
+            WHERE asm.nApplicationID IN ({0}) AND @ArtifactName IN (m.indoc_docspec_name, ISNULL(m.indoc_docspec_name, N'') + N' -> ' + ISNULL(m.outdoc_docspec_name, N''))
+            ORDER BY m.nID;
             """,
         "schema" => """
             SELECT TOP 1

@@ -391,7 +391,7 @@ INNER JOIN bts_assembly asm ON o.nAssemblyID = asm.nID
 INNER JOIN bts_application a ON asm.nApplicationID = a.nID
 WHERE asm.nApplicationID IN ({0}) AND o.nvcName = @ArtifactName;";
 
-    // Gets a single map by name
+    // Gets a single map by name (its source schema) or full name (source -> target)
     public const string GetMapDetailTemplate =
 @"SELECT TOP 1
     ISNULL(m.indoc_docspec_name, N'(unknown)')           AS [Name],
@@ -404,7 +404,8 @@ WHERE asm.nApplicationID IN ({0}) AND o.nvcName = @ArtifactName;";
 FROM bt_MapSpec m
 INNER JOIN bts_assembly asm ON m.assemblyid = asm.nID
 INNER JOIN bts_application a ON asm.nApplicationID = a.nID
-WHERE asm.nApplicationID IN ({0}) AND m.indoc_docspec_name = @ArtifactName;";
+WHERE asm.nApplicationID IN ({0}) AND @ArtifactName IN (m.indoc_docspec_name, ISNULL(m.indoc_docspec_name, N'') + N' -> ' + ISNULL(m.outdoc_docspec_name, N''))
+ORDER BY m.nID;";
 
     public const string GetSchemaDetailTemplate =
 @"SELECT TOP 1
