@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Gallerel.Libraries.Api.Exceptions;
 using Gallerel.Libraries.Api.Requests;
 using Gallerel.Libraries.Azure.Connections;
+using Gallerel.Libraries.Azure.Icons;
 using Gallerel.Libraries.Azure.Managers;
 using Gallerel.Libraries.Azure.Models.ApiManagementServices;
 using Gallerel.Libraries.Azure.Models.LogicApps.ResourceLogs;
@@ -99,5 +100,37 @@ public class AzureManagerTests
         var log = new FunctionAppLog { Properties = new FunctionAppLogProperties { OriginalMessage = "Workflow action ends. flowName='wf1', properties='{'status':'Succeeded'}', actionType='Compose'" } };
 
         Assert.Equal("Succeeded", log.FunctionAppLogMessageProperties.Properties.Status);
+    }
+
+    [Fact]
+    public void ServiceWithPrivateEndpointConnectionsIsRead()
+    {
+        using var server = new LoopbackServer(request => request.HttpMethod == "POST" ? Token("t1")
+            : (200, """{"name":"apim1","properties":{"privateEndpointConnections":[{"id":"pe1","name":"conn1"}]}}"""));
+        var manager = new ApiManagementServicesManager(new AzureApiConnection("tenant1", "client1", "secret1") { ManagementEndpoint = server.BaseUrl, AuthorityHost = server.BaseUrl }, "sub1");
+
+        var service = manager.GetApiManagementService("rg1", "apim1");
+
+        Assert.Equal("apim1", service.Name);
+        Assert.Contains("conn1", JsonConvert.SerializeObject(service.Properties.PrivateEndpointConnections));
+    }
+
+    [Fact]
+    public void EnvironmentWithVnetConfigurationIsRead()
+    {
+        using var server = new LoopbackServer(request => request.HttpMethod == "POST" ? Token("t1")
+            : (200, """{"name":"env1","properties":{"vnetConfiguration":{"internal":true,"infrastructureSubnetId":"subnet1"},"defaultDomain":"env1.example"}}"""));
+        var manager = new EnvironmentManager(new AzureApiConnection("tenant1", "client1", "secret1") { ManagementEndpoint = server.BaseUrl, AuthorityHost = server.BaseUrl }, "sub1");
+
+        var environment = manager.GetEnvironment("rg1", "env1");
+
+        Assert.Equal("env1.example", environment.Properties.DefaultDomain);
+        Assert.Contains("subnet1", environment.Properties.VnetConfiguration.ToString());
+    }
+
+    [Fact]
+    public void IntegrationAccountsIconIsWellFormedSvg()
+    {
+        Assert.Equal("0 0 18 18", System.Xml.Linq.XElement.Parse(SVGIcon.IntegrationAccounts).Attribute("viewBox")?.Value);
     }
 }
