@@ -133,7 +133,7 @@ namespace Gallerel.Libraries.Authorization.Policies
                     permissionObjectTypes4.AddRange(permissionObjectType);
                 }
 
-                if (protectionLevel.HasFlag(ProtectionLevels.Repository_C) || protectionLevel.HasFlag(ProtectionLevels.Repository_AC))
+                if (protectionLevel.HasFlag(ProtectionLevels.Repository_AC))
                 {
                     // Route specific? Then Access/Modify else Create? (except GetAll)
                     var pots = HasRouteObjectIdentifier(context) ? permissionObjectType_Access : permissionObjectType_Create;
@@ -159,11 +159,10 @@ namespace Gallerel.Libraries.Authorization.Policies
                     permissionObjectTypes4.AddRange(permissionObjectType);
                 }
 
-                // Runs again after the access check, so a Repository_C request with no route id
-                // checks create types twice and reports them twice when missing.
+                // Route specific? Then Access else Create, as for Repository_AC above.
                 if (protectionLevel.HasFlag(ProtectionLevels.Repository_C))
                 {
-                    var permissionObjectType = IsUserPermitted(userPermissions, permissionObjectType_Create);
+                    var permissionObjectType = IsUserPermitted(userPermissions, HasRouteObjectIdentifier(context) ? permissionObjectType_Access : permissionObjectType_Create);
                     if (permissionObjectType.Count == 0)
                     {
                         context.Succeed(requirement);
