@@ -1759,7 +1759,9 @@ public class C4DiagramSetsController : ControllerBase
 
             var changedBy = HttpContext.User?.Identity?.Name ?? "unknown";
 
-            var result = await _impactService.UpdateImpactStatusAsync(impactId, request.Status, changedBy);
+            var result = (await _impactService.GetImpactsAsync(setId)).Any(i => i.C4DiagramAssistanceImpactId == impactId)
+                ? await _impactService.UpdateImpactStatusAsync(impactId, request.Status, changedBy)
+                : null;
 
             if (result == null)
             {

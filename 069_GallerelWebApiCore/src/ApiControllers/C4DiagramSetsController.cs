@@ -1909,9 +1909,11 @@ public class C4DiagramSetsController : ControllerBase
                 return errorResponse;
 
             var changedBy = HttpContext.User?.Identity?.Name ?? "unknown";
-            // setId is used only for the access check. The service receives the impact id, the new
-            // status and the caller name, and a null result becomes 404.
-            var updatedImpact = await _impactService.UpdateImpactStatusAsync(impactId, request.Status, changedBy);
+            // The impact is updated only when it is one of this set's impacts. The service receives
+            // the impact id, the new status and the caller name, and a null result becomes 404.
+            var updatedImpact = (await _impactService.GetImpactsAsync(setId)).Any(i => i.C4DiagramAssistanceImpactId == impactId)
+                ? await _impactService.UpdateImpactStatusAsync(impactId, request.Status, changedBy)
+                : null;
 
             if (updatedImpact is null)
             {

@@ -1142,6 +1142,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         /// <response code="404">Not Found</response>
         /// <response code="500">Internal Server Error</response>
         [HttpGet]
+        [Authorize(Policy = "Administrator | Repository_A:Repository_Integrations")]
         [Route("{id:int}/IntegrationLandscape")]
         [ActionName("IntegrationLandscape")]
         [ProducesResponseType(typeof(IntegrationLandscape), 200)]

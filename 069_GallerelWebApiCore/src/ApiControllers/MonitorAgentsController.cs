@@ -1084,6 +1084,7 @@ namespace Gallerel.WebApiCore.ApiControllers
         /// <response code="404">Monitoring Agent or diagnostics not found</response>
         /// <response code="500">Internal Server Error</response>
         [HttpGet("{id:int}/GetDiagnosticsDownload")]
+        [Authorize(Policy = "Administrator")]
         public async Task<ActionResult<ApiCollection>> GetDiagnosticsDownload(int id)
         {
             try
