@@ -125,6 +125,8 @@ public class FileFolderAgentTests(FileFolderAgentHost host) : IClassFixture<File
 
         var download = await host.GetAsync("filedownload", "FTP old", "FTP/FTPS", $"&identifier=/{host.Id}/old/old.txt");
         Assert.Equal("content of old.txt", FileFolderAgentHost.Unzip(download));
+        var outside = await host.GetAsync("filedownload", "FTP old", "FTP/FTPS", $"&identifier=/{host.Id}/fresh/new.txt");
+        Assert.EndsWith("File not found in FTP resource 'FTP old'", outside.GetString());
 
         Assert.Equal("00:20:00", (await host.GetAsync("Edit", "FTP fresh", "FTP/FTPS")).GetProperty("ErrorTimeSpan").GetString());
         var save = await host.Http.PostAsJsonAsync("Save", new { ResourceName = "FTP fresh", ApplicationName = "Transfers", CategoryName = "FTP/FTPS",
@@ -176,7 +178,7 @@ public class FileFolderAgentTests(FileFolderAgentHost host) : IClassFixture<File
 
     [Theory]
     [InlineData("/../../etc/passwd", "is not allowed: it contains a '..' segment")]
-    [InlineData("", "The requested URI is invalid for this FTP command")]
+    [InlineData("", "File not found in FTP resource 'FTP old'")]
     public async Task Ftp_download_refuses_a_path_that_climbs_out_and_an_empty_name(string identifier, string error)
     {
         var refused = await host.GetAsync("filedownload", "FTP old", "FTP/FTPS", "&identifier=" + Uri.EscapeDataString(identifier));

@@ -254,6 +254,14 @@ public class FtpActionsService : ActionsServiceBase, IActionsService
             await using var ftpClient = _ftpClientFactory.Create();
             await ftpClient.ConnectAsync(folderConfig, CancellationToken.None);
 
+            // A path is served only if it matches an entry of the same listing the file list uses,
+            // so a path outside the configured folder is refused.
+            var ftpFiles = await FtpFileListingHelper.GetFilesRecursiveAsync(ftpClient, _locationsService, folderConfig, folderConfig.Folder, depth: 0, CancellationToken.None);
+            if (!ftpFiles.Any(f => string.Equals(f.FullName, identifier, StringComparison.Ordinal)))
+            {
+                throw new KeyNotFoundException($"File not found in FTP resource '{resourceName}'");
+            }
+
             using var memoryStream = new MemoryStream();
             // leaveOpen keeps memoryStream usable after the gzip stream is disposed. The gzip
             // stream must be disposed before ToArray so its final block and footer are written.
