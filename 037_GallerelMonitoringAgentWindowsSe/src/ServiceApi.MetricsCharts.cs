@@ -285,6 +285,9 @@ namespace Gallerel.MonitoringAgent.WindowsServer
         {
             EnsureMetricsInitialized();
 
+            if (!IsAuthenticated())
+                return Response_Unauthorized();
+
             StandardUrlEncoded(ref resourceName, ref categoryName, ref applicationName);
 
             try

@@ -53,6 +53,8 @@ namespace Gallerel.Classic.Tests.WindowsServer
                 Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Source", null).Status);
                 Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Information", Guid.NewGuid().ToString()).Status);
                 Assert.Equal(HttpStatusCode.OK, agent.Call("Information", Key).Status);
+                Assert.Equal(HttpStatusCode.Unauthorized, agent.Call("Metrics_Graph?resourceName=localhost&categoryName=Memory&applicationName=Local", null).Status);
+                Assert.Equal(HttpStatusCode.OK, agent.Call("Metrics_Graph?resourceName=localhost&categoryName=Memory&applicationName=Local", Key).Status);
 
                 var actions = JObject.Parse(agent.Call("Actions?filter=Ping", Key).Body)["Collection"]["Items"].Select(i => (string)i["Data"]["Name"]);
                 Assert.Equal(new[] { "Details", "Edit" }, actions);
