@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
 using Gallerel.WebClientCore.DependencyInjection;
+using Gallerel.WebClientCore.Extensions;
 using Gallerel.WebClientCore.Filters;
 using Gallerel.WebClientCore.Helpers;
 
@@ -285,5 +286,15 @@ public class WebClientJobTests
         var html = await host.CreateClient().GetStringAsync(path);
         Assert.Contains("<script src=\"/weboptimizer/js/GallerelScripts.js\"></script>", html);
         Assert.Equal(adminPage, html.Contains("<script src=\"/weboptimizer/js/GallerelScriptsAdmin.js\"></script>"));
+    }
+
+    // A custom value's website is linked encoded, and only as a web or file address.
+    [Fact]
+    public void CustomValue_WebSite_IsLinkedOnlyAsAnEncodedWebAddress()
+    {
+        string Show(string webSite) => new Gallerel.Libraries.Model.Config.CustomValue { Value = "Owner", WebSite = webSite, ValueType = new() }
+            .ShowCustomField(null!).Value!;
+        Assert.Contains("href=\"https://erp.example/?q=&quot;x&quot;\"", Show("https://erp.example/?q=\"x\""));
+        Assert.Equal("Owner", Show("javascript:alert(1)"));
     }
 }

@@ -849,9 +849,9 @@ namespace Gallerel.WebClientCore.Extensions
 			{
 				returnString = HttpUtility.HtmlEncode(customvalue.Value);
 
-				if (!String.IsNullOrEmpty(customvalue.WebSite))
+				if (!String.IsNullOrEmpty(customvalue.WebSite) && !(Uri.TryCreate(customvalue.WebSite, UriKind.Absolute, out var webSite) && webSite.Scheme != Uri.UriSchemeHttp && webSite.Scheme != Uri.UriSchemeHttps && !webSite.IsFile))
 				{
-					link = customvalue.WebSite;
+					link = HttpUtility.HtmlAttributeEncode(customvalue.WebSite);
 
 					returnString = $"<a target=\"_blank\" href=\"{link}\">{returnString} <sup><i class=\"far fa-external-link\"></i></sup></a>";
 				}
