@@ -487,9 +487,6 @@ namespace Gallerel.Agent.PickupService.DataPipelines.EventHubs.Logging
                     return;
                 }
 
-                // Store event args so it can be used to receive events later
-                _helper.StoreEventArgs(sourceConfigId, args);
-
                 LogUnionType union = new LogUnionType
                 {
                     Type = SourceType.EventHub,
@@ -501,6 +498,9 @@ namespace Gallerel.Agent.PickupService.DataPipelines.EventHubs.Logging
                         PartitionId = args.Partition.PartitionId,
                         SequenceNumber = args.Data.SequenceNumber,
                         EnqueuedTime = args.Data.EnqueuedTime,
+                        // The handler stores these once the event is acknowledged, so a checkpoint
+                        // never passes an event still in the pipeline.
+                        EventArgs = args,
                     },
                 };
                 // Size counts UTF-16 characters, not bytes. For example, a body "héllo" gives 5,

@@ -124,6 +124,7 @@ public class EventHubsDataHandler : IErrorHandler, ILogAcknowledgementHandler
             message.EventHubMessageType.SequenceNumber);
 
         var eh = message.EventHubMessageType;
+        _helper.StoreEventArgs(message.SourceConfigId, eh.EventArgs);
         var partitionState = _checkpointStates.GetOrAdd(
             (message.SourceConfigId, eh.PartitionId),
             _ => new PartitionCheckpointState());
@@ -146,8 +147,8 @@ public class EventHubsDataHandler : IErrorHandler, ILogAcknowledgementHandler
 
             try
             {
-                // The helper checkpoints at the latest event args stored for the partition, which
-                // need not be this message's sequence number.
+                // The helper checkpoints at the latest acknowledged event args stored for the
+                // partition, which need not be this message's sequence number.
                 await _helper
                     .CheckpointAsync(message.SourceConfigId,
                                      message.EventHubMessageType.PartitionId,

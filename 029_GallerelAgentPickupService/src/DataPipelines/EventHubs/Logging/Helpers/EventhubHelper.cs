@@ -19,8 +19,8 @@ public class EventhubHelper
 {
     private readonly ILogger<EventhubHelper> _logger;
     /// <summary>
-    /// Only the most recent args per configuration and partition are kept. A checkpoint always
-    /// marks that stored event.
+    /// Only the most recently acknowledged args per configuration and partition are kept. A
+    /// checkpoint always marks that stored event.
     /// </summary>
     private readonly ConcurrentDictionary<(Guid cfg, string partition), ProcessEventArgs> _latestArgs = new();
 
@@ -45,7 +45,7 @@ public class EventhubHelper
         _logger.LogDebug("Storing EventArgs for config {ConfigId}, partition {PartitionId}, sequence {SequenceNumber}", 
             cfg, args.Partition.PartitionId, args.Data.SequenceNumber);
         // Overwrites any earlier entry. A later CheckpointAsync therefore marks the last event
-        // stored, not necessarily the last one acknowledged.
+        // stored, which with parallel acknowledgements need not be the highest one acknowledged.
         _latestArgs[(cfg, args.Partition.PartitionId)] = args;
     }
 

@@ -1,3 +1,5 @@
+using Azure.Messaging.EventHubs.Processor;
+
 namespace Gallerel.Agent.PickupService.DataPipelines.EventHubs.Logging.Models
 {
     /// <summary>
@@ -9,5 +11,10 @@ namespace Gallerel.Agent.PickupService.DataPipelines.EventHubs.Logging.Models
         public DateTimeOffset EnqueuedTime { get; set; }
         public string Body { get; set; }
         public string PartitionId { get; set; }
+
+        /// <summary>
+        /// The processor's args of this event, stored for checkpointing once it is acknowledged.
+        /// </summary>
+        public ProcessEventArgs EventArgs { get; set; }
     }
 }
