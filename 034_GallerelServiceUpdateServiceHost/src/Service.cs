@@ -55,8 +55,8 @@ namespace Gallerel.Service.UpdateServiceHost
             Console.WriteLine();
             Console.WriteLine(" In console mode");
 
-            // Registered before startup, so a Ctrl+C during Init is routed to ConsoleCtrlCheck
-            // instead of killing the process outright.
+            // Registered before startup, so a Ctrl+C before UseControlledTermination is routed to
+            // ConsoleCtrlCheck instead of killing the process outright.
             SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
             try
@@ -76,8 +76,10 @@ namespace Gallerel.Service.UpdateServiceHost
                 Console.WriteLine(" Press CTRL+C, CTRL+BREAK or suppress the application to exit");
                 Console.WriteLine("");
 
-                // Blocks until termination is requested; nothing below runs before that.
-                Gallerel.Libraries.Common.Gallerel.ConsoleApp.WaitOnTermination();
+                // Blocks until termination is requested; nothing below runs before that. A request
+                // already caught by ConsoleCtrlCheck skips the wait.
+                if (!TerminationRequestedEvent.WaitOne(0))
+                    Gallerel.Libraries.Common.Gallerel.ConsoleApp.WaitOnTermination();
 
                 Console.Write(" Stopping the service... ");
 
@@ -87,6 +89,7 @@ namespace Gallerel.Service.UpdateServiceHost
                 Console.WriteLine("OK!");
 
                 Gallerel.Libraries.Common.Gallerel.ConsoleApp.PostTermination();
+                TerminationCompletedEvent.Set();
             }
             catch (Exception Err)
             {

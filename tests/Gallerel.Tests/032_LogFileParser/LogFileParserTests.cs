@@ -2,8 +2,13 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Threading.Channels;
 using Microsoft.Extensions.Logging.Abstractions;
+using Gallerel.Agent.LogFileParser.DataPipelines;
+using Gallerel.Agent.LogFileParser.DataPipelines.AiDiagnostics.Monitoring;
+using Gallerel.Agent.LogFileParser.DataPipelines.AiDiagnostics.Monitoring.Models;
 using Gallerel.Agent.LogFileParser.Helpers;
+using Gallerel.Libraries.Agent.Dtos.Monitoring;
 using Gallerel.Agent.LogFileParser.Models.Settings.LogFileParser;
 
 namespace Gallerel.Tests.LogFileParser;
@@ -149,6 +154,18 @@ public class LogFileParserTests(LfpHost host) : IClassFixture<LfpHost>
         Assert.Equal("00:07:00", tunable.GetProperty("ErrorTimeSpan").GetString());
     }
 
+    [Fact]
+    public async Task A_repeated_error_scan_keeps_the_time_of_the_first_failure()
+    {
+        var first = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+        var result = new AIDiagnosticsResult { StatusCode = ResourceStatusCodeDto.Error, Timestamp = first, Analysis = "Disk full" };
+
+        await Channel.CreateUnbounded<MonitorUnionType>().Writer.WriteDataToTheChannelAsync(result, 60, "Disk still full", ResourceStatusCodeDto.Error, DateTime.UtcNow);
+
+        Assert.Equal(first, result.Timestamp);
+        Assert.Equal("Disk still full", result.Analysis);
+    }
+
     private async Task<JsonElement> DataAsync(string url)
     {
         using var result = JsonDocument.Parse(await host.Http.GetStringAsync(url));
@@ -163,7 +180,10 @@ public class ShippedSettingsTests(ShippedLfpHost host) : IClassFixture<ShippedLf
     {
         HttpResponseMessage read;
         for (var i = 0; !(read = await TryGet("configuration")).IsSuccessStatusCode && i < 60; i++) await Task.Delay(500);
-        var settings = (await read.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data").GetProperty("Settings").GetString()!;
+        var data = (await read.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Collection").GetProperty("Items")[0].GetProperty("Data");
+        var settings = data.GetProperty("Settings").GetString()!;
+        // The generated certificate's validity is asked for while automatic management is on.
+        Assert.Contains("certificatevaliditydays\",\"attr\":{\"NgShow\":\"$data.SecretManagement.AutoGenerateCertificate\"", data.GetProperty("Schema").GetString());
 
         var save = await host.Http.PutAsJsonAsync("saveconfiguration", settings);
 

@@ -31,8 +31,9 @@ namespace Gallerel.Libraries.Agent.AutoFields.Attributes
             this.NgRequired = this.NgShow;
         }
 
-        // showOn true shows the field while the checkbox is checked.
-        public AttributeShowRequiredOnCheckbox(string checkbox, bool? showOn) : this(checkbox, showOn == false)
+        // showOn is read as invertCheckboxValue: false shows the field while the checkbox is checked,
+        // true while it is unchecked.
+        public AttributeShowRequiredOnCheckbox(string checkbox, bool? showOn) : this(checkbox, showOn == true)
         {
         }
 

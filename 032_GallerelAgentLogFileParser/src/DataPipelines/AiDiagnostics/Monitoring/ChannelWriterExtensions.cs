@@ -28,8 +28,8 @@ public static class ChannelWriterExtensions
         ResourceStatusCodeDto statusCode,
         DateTime startTime) where TResult : AIDiagnosticsResult
     {
-        // One UTC value is shared by Timestamp and LastScanTimestamp, so after a full update both
-        // are equal.
+        // One UTC value is shared by Timestamp and LastScanTimestamp, so after a full update that
+        // changes the status both are equal.
         var now = DateTime.UtcNow;
 
         // If we are in a persistent error state and the new result is OK,
@@ -43,8 +43,10 @@ public static class ChannelWriterExtensions
         bool isNewResultOk = statusCode == ResourceStatusCodeDto.OK;
 
         // Only an OK scan is suppressed during a persistent error. A new Error or Warning still
-        // overwrites Analysis and Timestamp, so a repeated failure moves the initial-failure time
-        // forward.
+        // overwrites Analysis, but Timestamp moves only when the status changes, so a repeated
+        // failure keeps the initial-failure time.
+        bool isSameFailure = isPersistentError && _aIDiagnosticsResult.StatusCode == statusCode;
+
         if (isPersistentError && isNewResultOk)
         {
             // Only update heartbeat/LastScan info, but preserve the Core 'Timestamp' and 'Analysis'
@@ -58,7 +60,8 @@ public static class ChannelWriterExtensions
             // Once IsManuallyCleared is false, the next OK scan after an Error or Warning is
             // swallowed and the status stays unchanged.
             _aIDiagnosticsResult.Analysis = message;
-            _aIDiagnosticsResult.Timestamp = now;
+            if (!isSameFailure)
+                _aIDiagnosticsResult.Timestamp = now;
             _aIDiagnosticsResult.LastScanTimestamp = now;
             _aIDiagnosticsResult.LastScanResult = message;
             // A manual clear lasts only until the next non-suppressed scan.
