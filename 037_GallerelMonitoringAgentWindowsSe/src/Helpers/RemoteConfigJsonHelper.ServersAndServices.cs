@@ -153,8 +153,8 @@ public static partial class RemoteConfigJsonHelper
         [
             new SchemaInput("IISOptions.LogFiles.Enabled", FieldType.checkbox, "Monitor IIS Log Files Size", "Track IIS log file growth and enable log cleanup management. When disabled, log monitoring and cleanup features are unavailable"),
             new SchemaInputAttrMsgs("IISOptions.LogFiles.Description", FieldType.textarea, "Description", "User-friendly short description for this configuration", new AttributeRequired { Required = false }, null),
-            new SchemaInputAttrMsgs("IISOptions.LogFiles.WarningLimit", FieldType.number, "Total size (MB) - Warning", "When the total size exceed this threshold, a Warning is triggered", new AttrShowRequiredMaxMinOnCheckbox("Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Warning threshold is required" }),
-            new SchemaInputAttrMsgs("IISOptions.LogFiles.ErrorLimit", FieldType.number, "Total size (MB) - Error", "When the total size exceed this threshold, an Error is triggered", new AttrShowRequiredMaxMinOnCheckbox("Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Error threshold is required" })
+            new SchemaInputAttrMsgs("IISOptions.LogFiles.WarningLimit", FieldType.number, "Total size (MB) - Warning", "When the total size exceed this threshold, a Warning is triggered", new AttrShowRequiredMaxMinOnCheckbox("IISOptions.LogFiles.Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Warning threshold is required" }),
+            new SchemaInputAttrMsgs("IISOptions.LogFiles.ErrorLimit", FieldType.number, "Total size (MB) - Error", "When the total size exceed this threshold, an Error is triggered", new AttrShowRequiredMaxMinOnCheckbox("IISOptions.LogFiles.Enabled", 10000000, 0), new MessageRequired { Required = "IIS Log File Error threshold is required" })
         ];
 
         return iisLogFiles;

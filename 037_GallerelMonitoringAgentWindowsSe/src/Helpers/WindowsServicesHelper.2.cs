@@ -222,18 +222,18 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         /// </summary>
         private static bool ShouldIncludeService(Service service, GroupConfiguration group)
         {
-            // No filters configured: include all.
-            if (group.WindowsServicesOptions.WindowsServiceFilters == null ||
-                group.WindowsServicesOptions.WindowsServiceFilters.Count == 0)
-            {
-                return true;
-            }
-
             // Hard-coded exclusion of common Windows services (if enabled).
             if (group.WindowsServicesOptions.ExcludeCommonWindowsServices &&
                 IsMatchRegularExpression(service.DisplayName, "(Sync\\sHost|CDPUserSvc)_([0-9a-fA-F]*)", "Exclude Common Windows Services", group))
             {
                 return false;
+            }
+
+            // No filters configured: include all others.
+            if (group.WindowsServicesOptions.WindowsServiceFilters == null ||
+                group.WindowsServicesOptions.WindowsServiceFilters.Count == 0)
+            {
+                return true;
             }
 
             // If at least one filter matches => exclude.
@@ -701,9 +701,8 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         }
 
         /// <summary>
-        /// Reads StartupType.Value directly, which throws InvalidOperationException when the
-        /// startup type was not recognised. Option values must stay in step with the codes in
-        /// ActionTryChangeStartupType.
+        /// An unrecognised (null) startup type selects no option. Option values must stay in step
+        /// with the codes in ActionTryChangeStartupType.
         /// </summary>
         internal static List<object> GetStartupType(WindowsServiceDetails serviceInformation)
         {
@@ -714,21 +713,21 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
                     DisplayName = "Automatic or Automatic (Delayed Start)",
                     Value = "0",
                     Description = "",
-                    Selected = serviceInformation.StartupType.Value == WindowsServiceStartupType.Auto ? "selected" : ""
+                    Selected = serviceInformation.StartupType == WindowsServiceStartupType.Auto ? "selected" : ""
                 },
                 new
                 {
                     DisplayName = "Manual",
                     Value = "2",
                     Description = "",
-                    Selected = serviceInformation.StartupType.Value == WindowsServiceStartupType.Manual ? "selected" : ""
+                    Selected = serviceInformation.StartupType == WindowsServiceStartupType.Manual ? "selected" : ""
                 },
                 new
                 {
                     DisplayName = "Disabled",
                     Value = "1",
                     Description = "",
-                    Selected = serviceInformation.StartupType.Value == WindowsServiceStartupType.Disabled ? "selected" : ""
+                    Selected = serviceInformation.StartupType == WindowsServiceStartupType.Disabled ? "selected" : ""
                 }
             };
         }

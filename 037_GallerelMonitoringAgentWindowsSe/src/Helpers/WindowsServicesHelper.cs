@@ -207,21 +207,21 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
 
         /// <summary>
         /// The configured filters are exclusions: a service that matches any filter is left out.
-        /// With no filters configured, every service is kept, and the common-services exclusion is
-        /// skipped as well, because it is checked only after this early return.
+        /// With no filters configured, every service is kept except the common services, when
+        /// their exclusion is on.
         /// </summary>
         private static bool ShouldIncludeService(Service service, GroupConfiguration group)
         {
-            if ((group.WindowsServicesOptions.WindowsServiceFilters == null) || (group.WindowsServicesOptions.WindowsServiceFilters.Count == 0))
-            {
-                return true;
-            }
-
             // The pattern is not anchored and the hex group may be empty. A display name that only
             // contains "CDPUserSvc_" or "Sync Host_" still matches and is excluded.
             if (group.WindowsServicesOptions.ExcludeCommonWindowsServices && IsMatchRegularExpression(service.DisplayName, @"(Sync\sHost|CDPUserSvc)_([0-9a-fA-F]*)", "Exclude Common Windows Services", group))
             {
                 return false;
+            }
+
+            if ((group.WindowsServicesOptions.WindowsServiceFilters == null) || (group.WindowsServicesOptions.WindowsServiceFilters.Count == 0))
+            {
+                return true;
             }
 
             return !MatchesAnyFilter(service, group.WindowsServicesOptions.WindowsServiceFilters, group);
@@ -741,17 +741,17 @@ namespace Gallerel.MonitoringAgent.WindowsServer.Helpers
         }
 
         /// <summary>
-        /// Needs StartupType to have a value, because .Value is read for every option. The option
-        /// that equals the current type gets the "selected" attribute. The Value strings are the
-        /// codes that ActionTryChangeStartupType accepts.
+        /// The option that equals the current type gets the "selected" attribute, so an unrecognised
+        /// (null) type selects none. The Value strings are the codes that ActionTryChangeStartupType
+        /// accepts.
         /// </summary>
         internal static List<object> GetStartupType(WindowsServiceDetails serviceInformation)
         {
             return new List<object>()
             {
-                new { DisplayValue = "Automatic or Automatic (Delayed Start)", Value = "0", Title = string.Empty, Attributes =  serviceInformation.StartupType.Value == WindowsServiceStartupType.Automatic ? "selected" : string.Empty},
-                new { DisplayValue = "Manual", Value = "2", Title = string.Empty, Attributes =  serviceInformation.StartupType.Value == WindowsServiceStartupType.Manual ? "selected" : string.Empty},
-                new { DisplayValue = "Disabled", Value = "1", Title = string.Empty, Attributes =  serviceInformation.StartupType.Value == WindowsServiceStartupType.Disabled ? "selected" : string.Empty},
+                new { DisplayValue = "Automatic or Automatic (Delayed Start)", Value = "0", Title = string.Empty, Attributes =  serviceInformation.StartupType == WindowsServiceStartupType.Automatic ? "selected" : string.Empty},
+                new { DisplayValue = "Manual", Value = "2", Title = string.Empty, Attributes =  serviceInformation.StartupType == WindowsServiceStartupType.Manual ? "selected" : string.Empty},
+                new { DisplayValue = "Disabled", Value = "1", Title = string.Empty, Attributes =  serviceInformation.StartupType == WindowsServiceStartupType.Disabled ? "selected" : string.Empty},
             };
         }
 

@@ -11,11 +11,15 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.Libraries.Service.WorkItems;
+using Gallerel.Libraries.Models.Generic.Windows.Services;
 using Gallerel.Libraries.Service.WorkItems.Base;
+using Gallerel.MonitoringAgent.WindowsServer.Models;
+using Gallerel.MonitoringAgent.WindowsServer.Models.Settings;
 using Gallerel.MonitoringAgent.WindowsServer.WorkerItems;
 using Gallerel.MonitoringAgent.WindowsServerHost;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using WmiService = Gallerel.MonitoringAgent.WindowsServer.Models.Query.Service;
 
 namespace Gallerel.Classic.Tests.WindowsServer
 {
@@ -218,6 +222,41 @@ namespace Gallerel.Classic.Tests.WindowsServer
                 Assert.Equal(0, (int)resources.Single(r => (int)r["CategoryId"] == Server)["StatusCode"]);
             }
         }
+
+        [Fact]
+        public void TheIisLogFileThresholdsFollowTheLogFileMonitoringCheckbox()
+        {
+            using (var agent = new Agent(Group()))
+            {
+                var schema = JToken.Parse((string)JObject.Parse(agent.Call("Configuration", Key).Body)["Collection"]["Items"][0]["Data"]["Schema"]);
+                var thresholds = schema.SelectTokens("$..[?(@.property == 'IISOptions.LogFiles.WarningLimit' || @.property == 'IISOptions.LogFiles.ErrorLimit')]").ToList();
+
+                Assert.Equal(2, thresholds.Count);
+                Assert.All(thresholds, t => Assert.Equal(("$data.IISOptions.LogFiles.Enabled", "$data.IISOptions.LogFiles.Enabled"), ((string)t["attr"]["ngShow"], (string)t["attr"]["ngRequired"])));
+            }
+        }
+
+        [Fact]
+        public void CommonWindowsServicesAreExcludedAlsoWhenTheGroupHasNoServiceFilters()
+        {
+            var group = new GroupConfiguration { Name = "Local", WindowsServicesOptions = new WindowsServicesOptions { ExcludeCommonWindowsServices = true, WindowsServiceFilters = new List<WindowsServiceFilter>() } };
+            var include = ServicesHelper.GetMethod("ShouldIncludeService", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.False((bool)include.Invoke(null, new object[] { new WmiService { Name = "CDPUserSvc_4f2a9", DisplayName = "CDPUserSvc_4f2a9" }, group }));
+            Assert.True((bool)include.Invoke(null, new object[] { new WmiService { Name = "Spooler", DisplayName = "Print Spooler" }, group }));
+        }
+
+        [Fact]
+        public void AServiceWithAnUnrecognisedStartModeGetsStartupTypeOptionsWithNoneSelected()
+        {
+            var options = (List<object>)ServicesHelper.GetMethod("GetStartupType", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { new WindowsServiceDetails { ServiceName = "Odd", DisplayName = "Odd", StartupType = null } });
+
+            Assert.Equal(new[] { "0", "2", "1" }, options.Select(o => (string)JObject.FromObject(o)["Value"]));
+            Assert.All(options, o => Assert.Equal(string.Empty, (string)JObject.FromObject(o)["Attributes"]));
+        }
+
+        private static Type ServicesHelper => typeof(GroupConfiguration).Assembly.GetType("Gallerel.MonitoringAgent.WindowsServer.Helpers.WindowsServicesHelper", true);
 
         /// <summary>
         /// Makes a self-signed certificate with openssl that expires in the given days (or, expired, one valid

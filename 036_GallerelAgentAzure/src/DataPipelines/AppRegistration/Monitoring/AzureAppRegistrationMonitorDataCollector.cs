@@ -260,8 +260,9 @@ namespace Gallerel.Agent.Azure.DataPipelines.AppRegistration.Monitoring
 						}, stoppingToken);
 
 						// A null response or value list writes nothing for this tenant. Its
-						// previously seen keys then start counting toward deletion.
-						if (applications?.Value is List<Microsoft.Graph.Models.Application> appList)
+						// previously seen keys then start counting toward deletion. Graph returns
+						// at most 100 apps a page; the next-page link brings the rest.
+						while (applications?.Value is List<Microsoft.Graph.Models.Application> appList)
 						{
 							foreach (var app in appList)
 							{
@@ -404,6 +405,9 @@ namespace Gallerel.Agent.Azure.DataPipelines.AppRegistration.Monitoring
 									this._logger.LogWarning(ex, "Error processing App Registration '{AppName}' (Id={Id})", app.DisplayName, app.Id);
 								}
 							}
+
+							if (applications.OdataNextLink == null) break;
+							applications = await graphServiceClient.Applications.WithUrl(applications.OdataNextLink).GetAsync(cancellationToken: stoppingToken);
 						}
 					}
 					catch (OperationCanceledException) when (stoppingToken.IsCancellationRequested)
