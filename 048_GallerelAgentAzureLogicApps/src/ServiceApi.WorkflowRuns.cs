@@ -190,8 +190,10 @@ namespace Gallerel.Agent.AzureLogicApps
                     return Response_BadRequest("1", "Input data incorrect", "There is a problem with matching the Logic App with the current Azure subscription");
                 }
 
-                // Search for a Logic App Workflow Run
-                var tmpWorkFlowRun = tmpLogicAppManager.GetWorkflowRun(logicAppName, tmpWorkFlow.AzureName, identifier, true);
+                // Search for a Logic App Workflow Run, a consumption workflow's (no logic app name) through the consumption manager
+                var tmpWorkFlowRun = string.IsNullOrWhiteSpace(logicAppName)
+                    ? new LogicAppsManager(GetAzureApiConnection(settings), settings.AzureId, resourceGroup, settings.AzureName).GetWorkflowRun(tmpWorkFlow.AzureName, identifier, true)
+                    : tmpLogicAppManager.GetWorkflowRun(logicAppName, tmpWorkFlow.AzureName, identifier, true);
 
                 if (tmpWorkFlowRun == null)
                 {

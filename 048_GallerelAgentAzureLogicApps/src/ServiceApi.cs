@@ -460,8 +460,7 @@ namespace Gallerel.Agent.AzureLogicApps
                 else
                 {
                     // The database row is only flagged, while the matching configuration entry
-                    // below is removed from the in-memory settings. This method does not save
-                    // settings to file.
+                    // below is removed from the settings, in memory and in the settings file.
                     dbResourceGroup.InternalStatus &= ~InternalStatus.ActiveInConfig;
                     resourceGroupsDataAccess.Update(dbResourceGroup);
 
@@ -472,6 +471,11 @@ namespace Gallerel.Agent.AzureLogicApps
                     {
                         subscriptionSettings.ResourceGroups.Remove(deleteResourceGroup);
                     }
+
+                    // Remove it from the settings file too; saving also drops the cached configuration.
+                    var settingsModel = ReadFromSettingsFileJson<SettingsModel>();
+                    settingsModel.Subscriptions.FirstOrDefault(s => Strings.Compare(s.AzureId, subscriptionSettings.AzureId, true))?.ResourceGroups.RemoveAll(r => Strings.Compare(r.Name, resourceGroupName, true) == true);
+                    SaveConfigToFile(settingsModel);
 
                     var error = new Error()
                     {

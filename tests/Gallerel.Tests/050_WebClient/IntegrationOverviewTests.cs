@@ -47,4 +47,22 @@ public class IntegrationOverviewTests
         Assert.Contains("<h2>Order flow</h2>", html);
         Assert.Contains("window.location.href.indexOf(\"ViewIntegration\")", html);
     }
+
+    // A service's resource whose custom metadata the Web API answers 404 for (the user sees it in no monitor view) still
+    // leaves the full integration shown.
+    [Fact]
+    public async Task ViewIntegration_AResourceWithoutCustomMetaDataStillShows()
+    {
+        using var host = new WebClientHost();
+        host.Answers["/api/settings"] = (200, host.Answers["/api/settings"].Json.Replace("\"UserPermissions\":[", "\"UserPermissions\":[" + string.Join(",", Enum.GetValues<Gallerel.Libraries.Model.Config.Permissions.PermissionObjectTypes>().Select(t => "{\"ObjectType\":" + (int)t + ",\"Permitted\":true}").Distinct()) + ","));
+        host.Answers["/api/settings/repository/permissions"] = (200, WebClientHost.Item("""{"UserPermissions":[{"ObjectType":310,"Permitted":true}]}"""));
+        host.Answers["/api/integrations/1/"] = (200, WebClientHost.Item("""{"IntegrationId":1,"Name":"Order flow","Services":[{"ServiceId":3}]}"""));
+        host.Answers["/api/services/3"] = (200, WebClientHost.Item("""{"ServiceId":3,"Name":"Order intake","Resources":[{"ResourceId":8,"Name":"Orders queue"}]}"""));
+        host.Answers["/api/Resources/8/CustomMetaDatas"] = (404, WebClientHost.Error(404, "The provided Resource id '8' does not match with any of the existing Resource"));
+        var response = await host.CreateClient().GetAsync("/Repository/ViewIntegration/1?print");
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("<h2>Order flow</h2>", html);
+        Assert.Contains("/api/Resources/8/CustomMetaDatas", string.Join(" ", host.Calls), StringComparison.OrdinalIgnoreCase);
+    }
 }

@@ -192,19 +192,19 @@ namespace Gallerel.WebClientCore.Controllers
                                 apiCalls.Add(apiUrl);
                                 try
                                 {
-                                    // Only a 404 is rethrown and aborts the whole view; any other
-                                    // HTTP failure leaves this resource's CustomMetaDatas
-                                    // unchanged and the loop continues with the next resource.
+                                    // Only a 404 leaves this resource's CustomMetaDatas unchanged
+                                    // and the loop continues with the next resource; any other
+                                    // HTTP failure is rethrown and aborts the whole view.
                                     resource.CustomMetaDatas = (await _getDataService.GetDataInApiCollection(apiUrl, _jSettings)).ToObject<List<CustomMetaData>>();
                                 }
                                 catch(HttpRequestException hrex)
                                 {
-                                    if(hrex.StatusCode == HttpStatusCode.NotFound)
+                                    if(hrex.StatusCode != HttpStatusCode.NotFound)
                                     {
                                         throw;
                                     }
 
-                                    // Suppress other HttpRequestException
+                                    // Suppress a 404 HttpRequestException
                                 }
                             }
                         }
@@ -345,7 +345,7 @@ namespace Gallerel.WebClientCore.Controllers
                     apiCallsStr = apiCalls.Aggregate((current, next) => $"{current}, {next}");
                 _logger.LogError(apiCallsStr, hrex);
 
-                // HTTP failures, including the 404 rethrown while loading resource metadata,
+                // HTTP failures, including any but a 404 while loading resource metadata,
                 // produce an error view built from the exception and the list of calls made.
                 var (message, errorViewModel) = hrex.CreatePartialViewErrorFromWebException(apiCalls: apiCalls);
                 return PartialView(message, errorViewModel);

@@ -170,7 +170,7 @@ namespace Gallerel.WebClientCore.Controllers
                 }
                 catch (HttpRequestException e)
                 {
-                  if (e.StatusCode == global::System.Net.HttpStatusCode.NotFound)
+                  if (e.StatusCode != global::System.Net.HttpStatusCode.NotFound)
                   {
                     throw;
                   }
