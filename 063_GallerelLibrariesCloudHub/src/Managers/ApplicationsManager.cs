@@ -144,10 +144,10 @@ namespace Gallerel.Libraries.CloudHub.Managers
 		/// <returns></returns>
 		public List<LogEvent> GetLogs(string applicationName, string deploymentId, string instanceId, long startTime, long endTime, string filter, int limit, int maxMessageLength, bool descending)
 		{
-			// Only the name and limit reach the request; the other arguments do not change the
-			// query.
-			string endpoint = $"applications/{applicationName}/logs?limit={limit}";
-			var res = cloudHubConnectionManager.GetRequest(endpoint);
+			// The search criteria go in the body; the filter is the text the messages must match.
+			string endpoint = $"applications/{applicationName}/logs";
+			var body = new LogRequestBody2 { DeploymentId = deploymentId, InstanceId = instanceId, StartTime = startTime, EndTime = endTime, Text = filter, Limit = limit, LimitMsgLen = maxMessageLength, Descending = descending };
+			var res = cloudHubConnectionManager.PostRequest(endpoint, JsonConvert.SerializeObject(body));
 			// A failed call or an empty body gives an empty list.
 			if (res.Exception != null)
 				return new List<LogEvent>();

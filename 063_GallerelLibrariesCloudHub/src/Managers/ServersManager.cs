@@ -62,12 +62,13 @@ public class ServersManager : BaseManager
         long startTime, long endTime, string filter, int limit, int maxMessageLength,
         bool descending)
     {
-        // Only the application name reaches the request; the time range, filter, limit, length and
-        // order arguments are not sent.
+        // The time range, filter, limit, length and order arguments go in the body as the search
+        // criteria.
         var url = $"applications/{applicationName}/logs";
+        var body = new LogRequestBody2 { DeploymentId = deploymentId, InstanceId = instanceId, StartTime = startTime, EndTime = endTime, Text = filter, Limit = limit, LimitMsgLen = maxMessageLength, Descending = descending };
 
         // A failed request returns null instead of deserializing its body as a log list.
-        var apiResponse = cloudHubConnectionManager.GetRequest(url);
+        var apiResponse = cloudHubConnectionManager.PostRequest(url, JsonConvert.SerializeObject(body));
         if (apiResponse.Exception != null)
         {
             return null;

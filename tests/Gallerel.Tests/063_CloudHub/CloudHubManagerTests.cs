@@ -35,4 +35,22 @@ public class CloudHubManagerTests
         Assert.Null(Manager(server).GetApplications(out var failure));
         Assert.Equal(500, (int)failure.StatusCode);
     }
+
+    [Fact]
+    public void LogsAreAskedForTheGivenDeploymentWindowFilterAndOrder()
+    {
+        using var server = new LoopbackServer(request => request.Url!.AbsolutePath == "/accounts/login"
+            ? (200, """{"access_token":"ch1"}""")
+            : (200, """[{"recordId":"r1","deploymentId":"d1","instanceId":"i1","line":1}]"""));
+
+        var logs = Manager(server).GetLogs("orders-api", "d1", "i1", 1000, 2000, "timeout", 50, 300, true);
+
+        Assert.Equal("r1", logs[0].recordId);
+        var request = server.Requests[1];
+        Assert.Equal(("POST", "/cloudhub/api/v2/applications/orders-api/logs"), (request.Method, request.Url));
+        var body = Newtonsoft.Json.Linq.JObject.Parse(request.Body);
+        Assert.Equal(("d1", "i1", 1000L, 2000L, "timeout", 50, 300, true),
+            ((string)body["deploymentId"], (string)body["instanceId"], (long)body["startTime"], (long)body["endTime"],
+             (string)body["text"], (int)body["limit"], (int)body["limitMsgLen"], (bool)body["descending"]));
+    }
 }

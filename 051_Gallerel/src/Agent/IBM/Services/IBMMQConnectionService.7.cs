@@ -408,6 +408,15 @@ public partial class IBMMQConnectionService : IDisposable
 
         await Task.WhenAll(statusWorkerTasks);
 
+        // Ages are in seconds relative to now; negative ages (MONQ off) leave OldestMessageTime unset.
+        foreach (var queue in results.Values)
+        {
+            if (ageMap.TryGetValue(queue.Name, out var age) && age >= 0)
+            {
+                queue.OldestMessageTime = DateTime.UtcNow - TimeSpan.FromSeconds(age);
+            }
+        }
+
         _logger.LogInformation("[{Manager}] Status query complete: {Processed} objects processed, {Errors} errors across {Batches} batches",
             config.Manager, totalBatches, totalStatusErrors, statusParallelism);
     }

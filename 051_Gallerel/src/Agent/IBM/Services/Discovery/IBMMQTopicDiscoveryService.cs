@@ -118,9 +118,9 @@ public class IBMMQTopicDiscoveryService
                         int publishEnabled = 0;
                         try
                         {
-                            // MQIA_INHIBIT_PUB is 0 when publishing is allowed, hence
-                            // AllowPutMessages is true only for 0; a missing attribute leaves it
-                            // allowed.
+                            // MQIA_INHIBIT_PUB is 1 when publishing is inhibited (0 as parent,
+                            // 2 allowed), hence AllowPutMessages is false only for 1; a missing
+                            // attribute leaves it allowed.
                             publishEnabled = response.GetIntParameterValue(CMQC.MQIA_INHIBIT_PUB);
                         }
                         catch
@@ -134,7 +134,7 @@ public class IBMMQTopicDiscoveryService
                             Name = topicName,
                             TopicString = response.GetStringParameterValue(CMQC.MQCA_TOPIC_STRING)?.Trim(),
                             Description = response.GetStringParameterValue(CMQC.MQCA_TOPIC_DESC)?.Trim(),
-                            AllowPutMessages = publishEnabled == 0,
+                            AllowPutMessages = publishEnabled != MQC.MQTA_PUB_INHIBITED,
                             SubscriptionCount = subscriptionCount
                         });
                     }

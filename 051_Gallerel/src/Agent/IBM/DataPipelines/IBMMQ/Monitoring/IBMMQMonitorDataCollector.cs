@@ -394,7 +394,7 @@ public class IBMMQMonitorDataCollector : IDataCollector<MonitorUnionType, AgentS
             foreach (var queue in queuesToReport)
             {
                 // Track this resource as seen
-                this.MarkResourceAsSeen(key.Server, key.Port, config.Manager, ResourceType.LocalQueue, queue.Name, seenThisCycle);
+                this.MarkResourceAsSeen(key.Server, key.Port, config.Manager, this.GetResourceTypeFromQueueType(queue.QueueType), queue.Name, seenThisCycle);
 
                 // The ResourceType is derived from the queue type. Queue types not handled in
                 // GetResourceTypeFromQueueType fall back to LocalQueue.
