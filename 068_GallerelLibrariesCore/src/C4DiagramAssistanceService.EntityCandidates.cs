@@ -50,7 +50,7 @@ public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
 		}
 
 		// The scope entity comes last and only when the diagram is not already showing it. For
-		// example, with scope type 2 and id 7, a System node with id 7 adds nothing more.
+		// example, with scope type 1 and id 7, a System node with id 7 adds nothing more.
 		if (!TryGetScopeEntityKey(diagram, out var scopeEntityKey))
 			yield break;
 
@@ -137,8 +137,8 @@ public partial class C4DiagramAssistanceService : IC4DiagramAssistanceService
 		// candidate is produced.
 		return scopeEntityType switch
 		{
-			1 => C4NodeEntityType.Integration,
-			2 => C4NodeEntityType.System,
+			1 => C4NodeEntityType.System,
+			2 => C4NodeEntityType.Service,
 			_ => C4NodeEntityType.None
 		};
 	}

@@ -147,7 +147,19 @@ namespace Gallerel.Libraries.Core
             }
 
             included.Add(focalNodeId);
-            // Only one hop is included, and a self-loop adds nothing new.
+            // The focal node's boundary is expanded: its direct members join the view and the
+            // boundary is listed, in sorted order, among the expanded ones.
+            if (nodes.First(n => n.C4DiagramNodeId == focalNodeId).C4DiagramBoundaryId is int boundaryId)
+            {
+                included.UnionWith(nodes.Where(n => n.C4DiagramBoundaryId == boundaryId).Select(n => n.C4DiagramNodeId));
+                if (!hints.ExpandedBoundaryIds.Contains(boundaryId))
+                {
+                    hints.ExpandedBoundaryIds.Add(boundaryId);
+                    hints.ExpandedBoundaryIds.Sort();
+                }
+            }
+
+            // Only one hop of connectors is included, and a self-loop adds nothing new.
             foreach (var c in connectors)
             {
                 if (c.SourceC4DiagramNodeId == focalNodeId)

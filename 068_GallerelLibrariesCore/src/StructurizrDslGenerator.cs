@@ -135,9 +135,7 @@ public static class StructurizrDslGenerator
 
 	private static bool IsActorKind(C4ElementKind kind) =>
 		kind is C4ElementKind.Person or C4ElementKind.ExternalPerson or
-					C4ElementKind.System or C4ElementKind.ExternalSystem or
-					C4ElementKind.Container or C4ElementKind.ContainerExternal or
-					C4ElementKind.Component or C4ElementKind.ComponentExternal;
+					C4ElementKind.System or C4ElementKind.ExternalSystem;
 
 	private static bool IsExternalKind(C4ElementKind kind) =>
 		kind is C4ElementKind.ExternalPerson or

@@ -104,8 +104,8 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
             logApiBaseurl = logApiBaseurl[..^1];
         }
 
-        // When the API is unreachable, the events are returned as failed receipts rather than an
-        // empty list, so callers can tell them apart from a send error.
+        // When the API is unreachable, the events are returned as failed receipts, as for every
+        // other failure below.
         var isAlive = await IsLogApiAliveAsync(logApiBaseurl);
 
         if (!isAlive)
@@ -130,8 +130,8 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
             {
                 logger.LogDebug("LogAPI is protected, retrieving access token");
 
-                // A failed token request throws here and is caught below as an empty result. A
-                // null or empty token would instead produce failed receipts.
+                // A failed token request throws here and is caught below, which also gives failed
+                // receipts, as a null or empty token does.
                 var accessToken = await tokenService.GetAccessTokenAsync(logApi, ct);
 
                 if (string.IsNullOrEmpty(accessToken))
@@ -186,10 +186,9 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
                     estimatedRequestSize,
                     Math.Round(estimatedRequestSize / 1024.0 / 1024.0, 2));
 
-                // Rejection by the API, a null receipt list and exceptions all return an empty
-                // list, not failed receipts. Callers cannot tell these apart from a batch with no
-                // receipts.
-                return [];
+                // Rejection by the API, a null receipt list and exceptions all return one failed
+                // receipt per event.
+                return logEvents.ToFailedReceipts($"LogAPI answered HTTP {(int)response.StatusCode}");
             }
 
             logger.LogDebug("LogAPI response statusCode: {statusCode}", response.StatusCode);
@@ -206,7 +205,7 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
             if (receipts is null)
             {
                 logger.LogError("LogReceiptDtos is null");
-                return [];
+                return logEvents.ToFailedReceipts("LogAPI answered without receipts");
             }
 
             // Optional: Log summary of operation acknowledgments
@@ -229,7 +228,7 @@ public class LogApiService(ILogger<LogApiService> logger, IHttpClientFactory htt
         catch (Exception ex)
         {
             logger.LogError(ex, "Error during post to the Gallerel LogAPI");
-            return [];
+            return logEvents.ToFailedReceipts(ex.Message);
         }
     }
 }

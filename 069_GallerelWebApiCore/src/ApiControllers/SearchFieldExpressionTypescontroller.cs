@@ -72,7 +72,7 @@ namespace Gallerel.WebApiCore.ApiControllers
 
                 if (includeDeleted.HasValue && includeDeleted.Value)
                 {
-                    numberOfSearchFieldExpressionTypes = _searchFieldManager.CountAllActiveSearchFieldExpressionTypes(filter);
+                    numberOfSearchFieldExpressionTypes = _searchFieldManager.CountAllSearchFieldExpressionTypes(filter);
 
                     // Items are fetched only when the requested page is valid for the counted
                     // total. Otherwise an empty list is returned, with pagination still built from
@@ -82,7 +82,7 @@ namespace Gallerel.WebApiCore.ApiControllers
                 }
                 else
                 {
-                    numberOfSearchFieldExpressionTypes = _searchFieldManager.CountAllSearchFieldExpressionTypes(filter);
+                    numberOfSearchFieldExpressionTypes = _searchFieldManager.CountAllActiveSearchFieldExpressionTypes(filter);
 
                     if (ValidationHelper.ValidPaginationGetAll(numberOfSearchFieldExpressionTypes, numberOfItems, page))
                         allSearchFieldExpressionTypes = _searchFieldManager.GetAllSearchFieldExpressionTypes(false, numberOfItems, page, filter);

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 using Gallerel.Agent.MessageQueue.Models;
 
 using Gallerel.Libraries.Agent.AutoFields.Schemas;
@@ -121,6 +123,10 @@ public partial class RemoteConfigJsonService : Gallerel.Libraries.Agent.Abstract
         {
             //Set all static values
             CultureInfoList = [];
+            foreach (var culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures).OrderBy(c => c.NativeName, StringComparer.InvariantCulture))
+            {
+                CultureInfoList[culture.Name] = $"{culture.NativeName} ({culture.Name})";
+            }
 
             // Keys and values are both the enum member names, e.g. "Information" maps to
             // "Information", so the selected value is the level name itself rather than its

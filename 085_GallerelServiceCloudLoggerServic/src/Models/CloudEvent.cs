@@ -35,23 +35,23 @@ namespace Gallerel.Service.CloudLoggerService.Models
         public Dictionary<String, String> logicalIds { get; set; }
 
         /// <summary>
-        /// Handle XML serialization of Dictionary<String,String>
+        /// Handle XML serialization of Dictionary<String,String>, one logicalIds element (type, value) per entry
         /// </summary>
         [XmlElement("logicalIds")]
-        public List<KeyValuePair<String, String>> XMLDictionaryProxy
+        public LogicalId[] XMLDictionaryProxy
         {
             get
             {
                 // A null dictionary writes no element; the setter throws if it is given null.
                 if (logicalIds == null) { return null; }
-                return new List<KeyValuePair<String, String>>(logicalIds);
+                return logicalIds.Select(pair => new LogicalId { type = pair.Key, value = pair.Value }).ToArray();
             }
             set
             {
                 logicalIds = new Dictionary<String, String>();
                 foreach (var pair in value)
                 {
-                    logicalIds[pair.Key] = pair.Value;
+                    logicalIds[pair.type] = pair.value;
                 }
             }
         }

@@ -51,21 +51,24 @@ namespace Gallerel.Service.CloudLoggerService.WorkItems
                 var helpers = _helpers;
                 if (helpers != null)
                 {
-                    foreach (var helper in helpers)
+                    lock (helpers)
                     {
-                        helper.Stop();
-                    }
+                        foreach (var helper in helpers)
+                        {
+                            helper.Stop();
+                        }
 
-                    // The list is cleared after stopping, so the same helpers are not stopped a
-                    // second time.
-                    helpers.Clear();
+                        // The list is cleared after stopping, so the same helpers are not stopped a
+                        // second time.
+                        helpers.Clear();
+                    }
                 }
             }
         }
 
         /// <summary>
-        /// Every consumer thread adds its own helper to the shared list; the list is a plain List,
-        /// so concurrent Add calls are not synchronized.
+        /// Every consumer thread adds its own helper to the shared list, under a lock on the list
+        /// since the consumer threads start together.
         /// </summary>
         private void ThreadEntry()
         {
@@ -83,7 +86,10 @@ namespace Gallerel.Service.CloudLoggerService.WorkItems
             };
 
             var helper = new ActiveMqHelper(ref _settings, _eventType, option, base.CurrentUser);
-            _helpers.Add(helper);
+            lock (_helpers)
+            {
+                _helpers.Add(helper);
+            }
 
             // Blocks this thread while it waits for messages; the thread ends when the helper
             // returns, and the pool notices this.

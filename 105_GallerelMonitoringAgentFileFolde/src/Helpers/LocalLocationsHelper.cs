@@ -445,7 +445,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
 
             // Sorting and paging happen after all rows are built, so every file is read into
             // memory for each page request.
-            viewModel.Files = viewModel.Files.OrderBy(f => f.DateTime).Skip(numberOfItems * (page - 1)).Take(numberOfItems).ToList();
+            viewModel.Files = (fileOrder == FileOrder.ASC ? viewModel.Files.OrderBy(f => f.DateTime) : viewModel.Files.OrderByDescending(f => f.DateTime)).Skip(numberOfItems * (page - 1)).Take(numberOfItems).ToList();
 
             viewModel.Pagination = new VALRITO.Models.Generic.Mustache.ViewModels.PaginationViewModel(
                numberOfFiles,

@@ -732,7 +732,7 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 }
 
                 // VIEWMODEL
-                viewModel.Files = viewModel.Files.OrderBy(f => f.DateTime).Skip(numberOfItems * (page - 1)).Take(numberOfItems).ToList();
+                viewModel.Files = (fileOrder == FileOrder.ASC ? viewModel.Files.OrderBy(f => f.DateTime) : viewModel.Files.OrderByDescending(f => f.DateTime)).Skip(numberOfItems * (page - 1)).Take(numberOfItems).ToList();
 
                 // The total is the unfiltered-out count from above, not the number of rows on this
                 // page.

@@ -629,9 +629,8 @@ namespace Gallerel.MonitoringAgent.FileFolder.Helpers
                 }
 
                 // Pages are 1-based. Page 3 with 20 items per page skips 40 files and takes the
-                // next 20, ordered oldest first.
-                viewModel.Files = viewModel?.Files
-                   .OrderBy(f => f.DateTime)
+                // next 20, ordered by time as fileOrder asks (oldest first for ASC).
+                viewModel.Files = (fileOrder == FileOrder.ASC ? viewModel.Files.OrderBy(f => f.DateTime) : viewModel.Files.OrderByDescending(f => f.DateTime))
                    .Skip(numberOfItems * (page - 1))
                    .Take(numberOfItems)
                    .ToList();

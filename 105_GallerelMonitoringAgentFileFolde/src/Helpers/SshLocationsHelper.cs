@@ -468,7 +468,7 @@ internal class SshLocationsHelper : BaseLocationsHelper
             }
 
             // Read information
-            viewModel.Files = viewModel.Files.OrderBy(f => f.DateTime)
+            viewModel.Files = (fileOrder == FileOrder.ASC ? viewModel.Files.OrderBy(f => f.DateTime) : viewModel.Files.OrderByDescending(f => f.DateTime))
                 .Skip(numberOfItems * (page - 1)).Take(numberOfItems).ToList();
 
 

@@ -26,7 +26,8 @@ namespace Gallerel.UpdateClient.ApiControllers
 				{
 					string file = "";
 
-					foreach (ZipArchiveEntry entry in archive.Entries)
+					// The package's version is the text of its version.txt; one item is added per archive.
+					foreach (ZipArchiveEntry entry in archive.Entries.Where(e => string.Equals(e.Name, "version.txt", StringComparison.OrdinalIgnoreCase)))
 					{
 						using (Stream entryStream = entry.Open())
 						{
@@ -34,14 +35,11 @@ namespace Gallerel.UpdateClient.ApiControllers
 							{
 								var contents = sr.ReadToEnd();
 
-								file = contents;
-								// One entry is added per archive entry, not per archive, so a zip
-								// with several files yields several items sharing the same
-								// FileName, each Version holding that entry's full text.
-								updateFileList.Add(new UpdateFile() { FileName = updateFile, Version = file });
+								file = contents.Trim();
 							}
 						}
 					}
+					updateFileList.Add(new UpdateFile() { FileName = updateFile, Version = file });
 
 				}
 			}

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Xml.Serialization;
 using Apache.NMS;
 using Apache.NMS.ActiveMQ;
 using Apache.NMS.Util;
@@ -164,6 +165,18 @@ namespace Gallerel.Classic.Tests.CloudLogger
             Assert.Equal(85, e.AgentSourceId);
             Assert.Equal(ProcessingState.Processed, e.ProcessingState);
             Assert.Equal(new[] { "CloudEvent#CorrelationId", "CloudEvent#MessageSize", "CloudEvent#Sequence", "CloudEvent#TransactionId", "LogicalId", "LogicalId#OrderId" }, context.Keys);
+        }
+
+        [Fact]
+        public void LogicalIdsSurviveTheXmlContract()
+        {
+            var serializer = new XmlSerializer(typeof(CloudEvent), new XmlRootAttribute("log"));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, new CloudEvent { logicalIds = new Dictionary<string, string> { ["OrderId"] = "42" } });
+
+            var cloudEvent = (CloudEvent)serializer.Deserialize(new StringReader(xml.ToString()));
+
+            Assert.Equal(new Dictionary<string, string> { ["OrderId"] = "42" }, cloudEvent.logicalIds);
         }
 
         [Theory]

@@ -132,6 +132,19 @@ namespace Gallerel.Classic.Tests.FileFolder
         }
 
         [Fact]
+        public void SftpFilesAreListedNewestFirst()
+        {
+            using (var agent = new Agent(f => $",\"SSHLocations\":[{Sftp("SFTP", f.Sftp)}]"))
+            {
+                agent.Write(agent.Sftp + "/old.txt", TimeSpan.FromHours(3));
+                agent.Write(agent.Sftp + "/new.txt", TimeSpan.Zero);
+
+                var list = JObject.Parse(agent.Call("ListFiles?resourceName=SFTP&categoryName=SFTP%20(SSH)&applicationName=Files&page=1", Key).Body)["Collection"];
+                Assert.Equal(new[] { "new.txt", "old.txt" }, list["Items"][0]["Data"]["Files"].Select(r => (string)r["Name"]));
+            }
+        }
+
+        [Fact]
         public void FiltersAndSchedulesDecideWhatIsEvaluated()
         {
             var now = DateTime.Now;

@@ -10,6 +10,7 @@ using Apache.NMS.ActiveMQ;
 using Gallerel.Classic.Tests.LogFileParser;
 using Gallerel.Classic.Tests.Service;
 using Gallerel.MonitoringAgent.MessageQueueHost;
+using Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.Settings;
 using Newtonsoft.Json.Linq;
 
 namespace Gallerel.Classic.Tests.MessageQueue
@@ -271,6 +272,17 @@ namespace Gallerel.Classic.Tests.MessageQueue
             }
 
             public void Stop() => _host.Stop();
+        }
+    }
+
+    public class ServiceBusOptionComparerTests
+    {
+        [Fact]
+        public void OptionsOfTwoSubscriptionsWithTheSameClientAreNotEqual()
+        {
+            ServiceBusOption Option(string subscription) => new ServiceBusOption { TenantId = "t", ClientId = "c", ClientSecret = "s", SubscriptionId = subscription, Enabled = true, ResourceGroups = new System.Collections.Generic.List<ResourceGroupSettings>() };
+
+            Assert.False(new Gallerel.MonitoringAgent.MessageQueue.Helpers.ServiceBus.ServiceBusOptionComparer().Equals(Option("sub1"), Option("sub2")));
         }
     }
 }

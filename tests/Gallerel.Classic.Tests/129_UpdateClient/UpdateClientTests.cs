@@ -111,6 +111,18 @@ namespace Gallerel.Classic.Tests.UpdateClient
         }
 
         [Fact]
+        public void EachPackageIsListedOnceWithTheVersionItsVersionFileHolds()
+        {
+            File.WriteAllBytes(Path.Combine(_data, "versions", "webclient.zip"), Convert.FromBase64String(UpdateServiceProcess.Package(("Web Client/index.html", "<html/>"), ("version.txt", "6.3.0.0"))));
+
+            var packages = JArray.Parse(Get("api/CheckVersion/Get"));
+
+            var package = Assert.Single(packages);
+            Assert.Equal("webclient.zip", Path.GetFileName((string)package["FileName"]));
+            Assert.Equal("6.3.0.0", (string)package["Version"]);
+        }
+
+        [Fact]
         public void RelayedCallAnswersTheUpdateServicesResultOrItsError()
         {
             var raw = Post($"api/UpdateService/ServerPath?address={UpdateServiceProcess.Url}", new JObject { ["Server"] = "127.0.0.1", ["Path"] = _data + Path.DirectorySeparatorChar });

@@ -293,6 +293,16 @@ public class IbmMqAgentTests(IbmMqAgentHost host) : IClassFixture<IbmMqAgentHost
     }
 
     [Fact]
+    public async Task Fetching_message_content_over_a_dropped_connection_throws()
+    {
+        // A queue manager whose connection has gone: opening the queue fails with MQRC_HCONN_ERROR.
+        var queueManager = (MQQueueManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MQQueueManager));
+        var service = new IBMMQMessageService(Microsoft.Extensions.Logging.Abstractions.NullLogger<IBMMQMessageService>.Instance);
+
+        await Assert.ThrowsAsync<MQException>(() => service.GetMessageContentAsync(queueManager, "APP.IN", ["414D5120514D3531"], CancellationToken.None));
+    }
+
+    [Fact]
     public async Task A_clean_scan_over_a_held_AI_error_still_reports_the_error()
     {
         var channel = Channel.CreateUnbounded<MonitorUnionType>();

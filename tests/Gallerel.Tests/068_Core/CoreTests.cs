@@ -97,6 +97,38 @@ public class CoreTests
     }
 
     [Fact]
+    public void AssistanceCountsTheScopeSystemAsPresent()
+    {
+        var diagram = new C4DiagramModel { C4DiagramId = 1, DiagramType = Gallerel.Libraries.Model.Config.Types.C4DiagramType.SystemContext, ScopeEntityType = 1, ScopeEntityId = 7, ScopeEntityName = "Shop" };
+        var other = new C4DiagramModel { C4DiagramId = 2, DiagramType = Gallerel.Libraries.Model.Config.Types.C4DiagramType.SystemContext };
+        other.Nodes.Add(new() { C4DiagramNodeId = 5, Alias = "shop", DisplayName = "Shop", RepositoryEntityType = Gallerel.Libraries.Model.Config.Types.C4NodeEntityType.System, RepositoryEntityId = 7 });
+
+        var suggestions = C4DiagramAssistanceService.ComputeSuggestions(diagram, [diagram, other], [], false);
+
+        Assert.DoesNotContain(suggestions, s => s.AffectedEntityId == 7);
+    }
+
+    [Fact]
+    public void FocalNodeProjectionExpandsItsBoundary()
+    {
+        var graph = new C4DiagramModel { Nodes = [new() { C4DiagramNodeId = 1, Alias = "api", C4DiagramBoundaryId = 9 }, new() { C4DiagramNodeId = 2, Alias = "db", C4DiagramBoundaryId = 9 }] };
+        graph.Boundaries.Add(new() { C4DiagramBoundaryId = 9, Alias = "shop" });
+
+        var result = new C4ProjectionService().Project(graph, new C4ProjectionRequest { FocalNodeId = 1 });
+
+        Assert.Equal([1, 2], result.Nodes.Select(n => n.NodeId));
+        Assert.Equal([9], result.ViewHints.ExpandedBoundaryIds);
+    }
+
+    [Fact]
+    public void StructurizrWritesContainersAsContainers()
+    {
+        var model = new C4DiagramModel { Name = "Shop", Nodes = [new() { C4DiagramNodeId = 1, Alias = "api", DisplayName = "API", C4ElementKind = Gallerel.Libraries.Model.Config.Types.C4ElementKind.Container }] };
+
+        Assert.Contains("api = container \"API\"", StructurizrDslGenerator.Generate(model));
+    }
+
+    [Fact]
     public void MergedSourceRelationshipJoinsTheTargetsNodes()
     {
         static C4DiagramModel Diagram(int api, int db) => new() { Nodes = [new() { C4DiagramNodeId = api, Alias = "api" }, new() { C4DiagramNodeId = db, Alias = "db" }] };

@@ -72,6 +72,14 @@ public class MessageQueueMonitoringTests
         Assert.Equal("1 second, 500.2 milliseconds", TimeSpan.FromTicks(15_002_500).ToReadableString(1));
     }
 
+    [Fact]
+    public void The_configuration_form_offers_the_specific_cultures()
+    {
+        var values = Newtonsoft.Json.Linq.JObject.Parse(new RemoteConfigJsonService().GetSchema())["values"]!;
+
+        Assert.Equal("English (United States) (en-US)", (string?)values["CultureInfoList"]!["en-US"]);
+    }
+
     private sealed class PeekingReceiver(params long[] sequenceNumbers) : ServiceBusReceiver
     {
         public int Peeks { get; private set; }

@@ -7,9 +7,11 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using Gallerel.Libraries.AspNetCore.SettingsModels;
 using Gallerel.Libraries.Authorization;
 using Gallerel.Libraries.Authorization.Authentication.HttpHandlers;
+using Gallerel.Libraries.Authorization.Authentication.HttpHandlers.LogApi;
 using Gallerel.Libraries.Authorization.Services;
 
 namespace Gallerel.Tests.Authorization;
@@ -76,5 +78,20 @@ public class WebClientCallTests
         Assert.Equal("text/xml", contentType);
         Assert.Equal("order.xml", fileName);
         Assert.Equal("<order/>", await new StreamReader(stream).ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task A_log_api_call_that_fails_after_the_idp_token_keeps_its_own_error()
+    {
+        await using var idp = await AuthorizationTests.StartAsync(WebApplication.CreateBuilder(), app =>
+            app.MapPost("/token", () => Results.Json(new { access_token = "access-1", expires_in = 3600, token_type = "Bearer" })));
+        var services = new ServiceCollection().AddHttpContextAccessor();
+        services.Configure<AuthenticationSettingsModel>(o => { o.ClientId = "logapi-client"; o.ClientSecret = "secret"; });
+        services.AddSingleton(new OpenIdConnectConfiguration { TokenEndpoint = idp.Urls.First() + "/token" }).AddTransient<IdpTokenHandler>();
+        services.AddHttpClient("logapi").AddHttpMessageHandler<IdpTokenHandler>();
+        using var provider = services.BuildServiceProvider();
+
+        // Nothing listens on port 1, so the Log Api call itself fails.
+        await Assert.ThrowsAsync<HttpRequestException>(() => provider.GetRequiredService<IHttpClientFactory>().CreateClient("logapi").GetAsync("http://127.0.0.1:1/events"));
     }
 }

@@ -6,12 +6,20 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Logging.Abstractions;
 using Gallerel.Agent.Boomi.DataPipelines;
 using Gallerel.Agent.Boomi.DataPipelines.Boomi.Monitoring.Processors;
 using Gallerel.Agent.Boomi.Models;
 using Gallerel.Agent.Boomi.Models.Boomi;
 using Gallerel.Agent.Boomi.Services;
+using Gallerel.Libraries.SecretManagement.Abstractions;
+using Gallerel.Libraries.SecretManagement.Configuration;
+using Gallerel.Libraries.SecretManagement.Providers;
 
 namespace Gallerel.Tests.Boomi;
 
@@ -404,5 +412,57 @@ public class BoomiAgentTests(BoomiHost host) : IClassFixture<BoomiHost>
         await processor.ProcessAsync(Schedule(orders, "Acme/Billing"), default);
 
         Assert.Equal(["Acme/Production/atom-prod/Archive", "Acme/Production/atom-prod/Billing"], processor.Resources.Select(r => r.Application).Order());
+    }
+
+    [Fact]
+    public async Task The_rotation_check_reads_the_configured_settings_file()
+    {
+        using var rsa = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=settings", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+        var root = Directory.CreateTempSubdirectory("rotation080").FullName;
+        File.WriteAllText(Path.Combine(root, "agent.json"), $$$"""{"ConnectionStrings":{"Db":"PROTECTED_{{{certificate.Thumbprint}}}_value"}}""");
+        var services = new ServiceCollection()
+            .AddSingleton<ICertificateStore>(new Store(certificate))
+            .AddSingleton<CertificateStoreProvider>()
+            .AddSingleton<IWebHostEnvironment>(new ContentRoot(root))
+            .Configure<SecretManagementModel>(m => m.DefaultCertificateStoreId = "test")
+            .AddLogging()
+            .BuildServiceProvider();
+        // Every agent has these types under the same names, so the Boomi agent's are taken by name.
+        var agent = typeof(BoomiProcessProcessor).Assembly;
+        var rotation = (IDataRotationService)ActivatorUtilities.CreateInstance(services, agent.GetType("Gallerel.Libraries.SettingsProtection.SettingsDataRotationService")!);
+        var fileName = agent.GetType("Gallerel.Libraries.SettingsProtection.SettingFileName")!.GetField("Value")!;
+
+        var name = fileName.GetValue(null);
+        fileName.SetValue(null, "agent.json");
+        try
+        {
+            Assert.False(await rotation.IsDataRotationNeededAsync(default));
+        }
+        finally
+        {
+            fileName.SetValue(null, name);
+        }
+    }
+
+    private sealed class Store(X509Certificate2 certificate) : ICertificateStore
+    {
+        public string CertificateStoreId => "test";
+        public string DisplayName => "test";
+        public Task<X509Certificate2?> CreateNewCertificateAsync(CertificateCreationData? certificateCreationData = null) => Task.FromResult<X509Certificate2?>(certificate);
+        public Task<X509Certificate2?> GetEncryptionCertificateAsync() => Task.FromResult<X509Certificate2?>(certificate);
+        public Task<X509Certificate2?> GetCertificateByThumbprintAsync(string thumbprint) => Task.FromResult<X509Certificate2?>(certificate);
+        public Task<bool> IsCertificateRotationNeededAsync() => Task.FromResult(false);
+    }
+
+    private sealed class ContentRoot(string root) : IWebHostEnvironment
+    {
+        public string ApplicationName { get; set; } = "Gallerel.Agent.Boomi";
+        public string EnvironmentName { get; set; } = "Production";
+        public string ContentRootPath { get; set; } = root;
+        public IFileProvider ContentRootFileProvider { get; set; } = new NullFileProvider();
+        public string WebRootPath { get; set; } = root;
+        public IFileProvider WebRootFileProvider { get; set; } = new NullFileProvider();
     }
 }

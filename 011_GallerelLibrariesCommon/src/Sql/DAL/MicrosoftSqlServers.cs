@@ -253,13 +253,12 @@ END";
 		databaseName = databaseName.Replace("[", "").Replace("]", "");
 
 		var movefiles = "";
-		// This changes the caller's list. The empty first entry makes the join begin with ",\r\n",
-		// so the MOVE clauses follow NORECOVERY. For example ["MOVE 'a' TO 'x'"] gives ",\r\nMOVE
-		// 'a' TO 'x'". An empty list adds nothing.
+		// The caller's list is left as it is. Each entry is preceded by ",\r\n", so the MOVE
+		// clauses follow NORECOVERY. For example ["MOVE 'a' TO 'x'"] gives ",\r\nMOVE 'a' TO 'x'".
+		// An empty list adds nothing.
 		if (move.Count > 0)
 		{
-			move.Insert(0, "");
-			movefiles = move.Aggregate((a, b) => (a + ",\r\n" + b));
+			movefiles = string.Concat(move.Select(m => ",\r\n" + m));
 		}
 
 		// The log restore relies on the full backup having been restored WITH NORECOVERY. Both

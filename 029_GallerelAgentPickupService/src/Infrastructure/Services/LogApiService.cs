@@ -103,9 +103,8 @@ namespace Gallerel.Agent.PickupService.Infrastructure.Services
             {
                 _logger.LogError("LogAPI is not available. Cannot send batch.");
                 ProcessingMetrics.LogApiErrors.Add(1);
-                // An unavailable API yields one failed receipt per event, whereas the HTTP
-                // failures below yield an empty list. Callers must treat both outcomes as
-                // failures.
+                // An unavailable API yields one failed receipt per event, as do the HTTP
+                // failures below.
                 return logEvents.ToFailedReceipts("LogAPI is not available");
             }
 
@@ -120,7 +119,7 @@ namespace Gallerel.Agent.PickupService.Infrastructure.Services
                 if (logApi.LogApiIsProtected)
                 {
                     // This can throw on configuration or identity provider errors, and the catch
-                    // below turns that into an empty receipt list.
+                    // below turns that into one failed receipt per event.
                     var accessToken    = await _tokenSvc.GetAccessTokenAsync(logApi, ct);
                     if (string.IsNullOrEmpty(accessToken))
                     {
@@ -144,8 +143,8 @@ namespace Gallerel.Agent.PickupService.Infrastructure.Services
                     _logger.LogError("LogAPI response statusCode: {statusCode}, ErrorMessage: {errorMessage}", response.StatusCode, errorString);
                     ProcessingMetrics.LogApiErrors.Add(1);
 
-                    // An empty receipt list signals that the HTTP request failed
-                    return new List<LogReceiptDto>();
+                    // One failed receipt per event signals that the HTTP request failed
+                    return logEvents.ToFailedReceipts($"LogAPI answered HTTP {(int)response.StatusCode}");
                 }
 
                 _logger.LogDebug("LogAPI response statusCode: {statusCode}", response.StatusCode);
@@ -159,7 +158,7 @@ namespace Gallerel.Agent.PickupService.Infrastructure.Services
                 {
                     _logger.LogError("LogReceiptDtos is null");
                     ProcessingMetrics.LogApiErrors.Add(1);
-                    return new List<LogReceiptDto>();
+                    return logEvents.ToFailedReceipts("LogAPI answered without receipts");
                 }
 
                 // Log response statistics
@@ -187,7 +186,7 @@ namespace Gallerel.Agent.PickupService.Infrastructure.Services
             {
                 _logger.LogError(ex, "Error during post to the Gallerel LogAPI");
                 ProcessingMetrics.LogApiErrors.Add(1);
-                return new List<LogReceiptDto>();
+                return logEvents.ToFailedReceipts(ex.Message);
             }
         }
     }

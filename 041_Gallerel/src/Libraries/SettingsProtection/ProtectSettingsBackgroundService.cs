@@ -50,7 +50,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
 
                     // Re-read from disk every cycle so edits made to the file while running are
                     // picked up and protected.
-                    string appSettingsJsonContent = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"));
+                    string appSettingsJsonContent = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value));
 
                     SettingsRoot? settingsRoot = System.Text.Json.JsonSerializer.Deserialize<SettingsRoot>(appSettingsJsonContent, SettingsJsonSerializerOptions.JsonSerializerOptions);
 

@@ -54,7 +54,7 @@ public class SettingsDataRotationService : IDataRotationService
             IWebHostEnvironment env = scope.ServiceProvider.GetRequiredService<IWebHostEnvironment>();
 
             // Read current appsettings.json file content
-            string appSettingsJsonContent = await File.ReadAllTextAsync(Path.Combine(env.ContentRootPath, "appsettings.json"));
+            string appSettingsJsonContent = await File.ReadAllTextAsync(Path.Combine(env.ContentRootPath, SettingFileName.Value));
             // Deserialized without the shared serializer options, unlike the background service,
             // so property matching follows the default System.Text.Json rules here.
             SettingsRoot? _settingsRoot = System.Text.Json.JsonSerializer.Deserialize<SettingsRoot>(appSettingsJsonContent);

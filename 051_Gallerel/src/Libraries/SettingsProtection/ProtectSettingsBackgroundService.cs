@@ -43,7 +43,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
 			{
 				var saveSettingsService = scope.ServiceProvider.GetRequiredService<ISaveProtectedSettingsService>();
 
-        var settingsAsString = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"));
+        var settingsAsString = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value));
 
 				// Serializing the parsed file with the same options gives a normalized baseline,
 				// so formatting alone never triggers a rewrite.

@@ -44,7 +44,7 @@ public class SettingsDataRotationService : IDataRotationService
         var env = scope.ServiceProvider.GetRequiredService<IWebHostEnvironment>();
         // Reads appsettings.json straight from the content root rather than using the bound
         // SettingsRoot. This way the check sees the values as they are stored on disk.
-        var json = await File.ReadAllTextAsync(Path.Combine(env.ContentRootPath, "appsettings.json"));
+        var json = await File.ReadAllTextAsync(Path.Combine(env.ContentRootPath, SettingFileName.Value));
 
         // Deserializes with the default options, not SettingsJsonSerializerOptions, so property
         // name matching follows System.Text.Json defaults.

@@ -17,7 +17,7 @@ namespace Gallerel.Agent.MessageQueue.ViewModels.ServicsBus
                 if (LastAccessedAtDateTime.DateTime == DateTime.MinValue)
                     return "";
 
-                return LastAccessedAtDateTime.ToString("u");
+                return LastAccessedAtDateTime.ToString();
             }
         }
 
@@ -28,7 +28,7 @@ namespace Gallerel.Agent.MessageQueue.ViewModels.ServicsBus
                 if (LastAccessedAtDateTime.DateTime == DateTime.MinValue)
                     return "";
 
-                return LastAccessedAtDateTime.ToString();
+                return LastAccessedAtDateTime.ToString("u");
             }
         }
 

@@ -29,7 +29,7 @@ public class ProtectSettingsBackgroundService(ILogger<ProtectSettingsBackgroundS
                 var saveSettingsService = scope.ServiceProvider.GetRequiredService<ISaveProtectedSettingsService>();
 
                 var contents =
-                    await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json")); // Don't use ConfgurationBuilder, it's already populated by the Decryption services
+                    await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value)); // Don't use ConfgurationBuilder, it's already populated by the Decryption services
                 var storedSetting = JsonSerializer.Deserialize<SettingsRoot>(contents,
                     SettingsJsonSerializerOptions.JsonSerializerOptions);
                 var serializedStoredSetting = JsonSerializer.Serialize(storedSetting,

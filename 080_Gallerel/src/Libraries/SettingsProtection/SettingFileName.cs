@@ -1,8 +1,8 @@
 namespace Gallerel.Libraries.SettingsProtection;
 
 /// <summary>
-/// Name of the settings file under the content root; it is read once, when the file service is
-/// built.
+/// Name of the settings file under the content root; the file service reads it once, when it is
+/// built, and the protection and rotation checks at each check.
 /// </summary>
 public static class SettingFileName
 {

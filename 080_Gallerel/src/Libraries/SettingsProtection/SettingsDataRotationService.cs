@@ -36,7 +36,7 @@ public class SettingsDataRotationService : IDataRotationService
 
         // Check if we have data needed to rotate
         var webHostEnvironment = scope.ServiceProvider.GetRequiredService<IWebHostEnvironment>();
-        var settingsPath = Path.Combine(webHostEnvironment.ContentRootPath, "appsettings.json");
+        var settingsPath = Path.Combine(webHostEnvironment.ContentRootPath, SettingFileName.Value);
         // A missing file or malformed JSON throws here instead of returning false.
         var settingsFileContents = await File.ReadAllTextAsync(settingsPath);
 

@@ -7,7 +7,7 @@ using Gallerel.Libraries.Agent.Settings;
 namespace Gallerel.Libraries.SettingsProtection
 {
     /// <summary>
-    /// Every ten seconds, reads appsettings.json and writes it back through
+    /// Every ten seconds, reads the settings file and writes it back through
     /// ISaveProtectedSettingsService when re-serializing it changes the text.
     /// </summary>
     public class ProtectSettingsBackgroundService : BackgroundService
@@ -41,7 +41,7 @@ namespace Gallerel.Libraries.SettingsProtection
 
                         // Reads the raw file rather than IConfiguration, so it sees the values as
                         // they are stored on disk.
-                        var appSettingsContent = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"));
+                        var appSettingsContent = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value));
 
                         var jsonSource = appSettingsContent;
                         var settings = JsonSerializer.Deserialize<SettingsRoot>(jsonSource, SettingsJsonSerializerOptions.JsonSerializerOptions);

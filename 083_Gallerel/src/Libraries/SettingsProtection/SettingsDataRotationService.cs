@@ -34,8 +34,8 @@ public class SettingsDataRotationService : IDataRotationService
 
         var webHostEnvironment = scope.ServiceProvider.GetRequiredService<IWebHostEnvironment>();
 
-        // Read appsettings.json
-        var appsettingsPath = Path.Combine(webHostEnvironment.ContentRootPath, "appsettings.json");
+        // Read the settings file
+        var appsettingsPath = Path.Combine(webHostEnvironment.ContentRootPath, SettingFileName.Value);
         // Reads the file from the content root instead of the loaded configuration. A missing file
         // throws rather than returning false.
         var appsettingsJson = await File.ReadAllTextAsync(appsettingsPath);

@@ -12,16 +12,16 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers.ServiceBus
             if (x == y) return true;
             if (x == null || y == null) return false;
 
-            var areRGequal = x.ResourceGroups.Where((w1, index) => w1.Name == y.ResourceGroups[index].Name && w1.Enabled == y.ResourceGroups[index].Enabled).Any();
+            var areRGequal = x.ResourceGroups.Count == y.ResourceGroups.Count && !x.ResourceGroups.Where((w1, index) => w1.Name != y.ResourceGroups[index].Name || w1.Enabled != y.ResourceGroups[index].Enabled).Any();
 
-            // Are NOT equal :-)
-            return Strings.Compare(x.ClientId, y.ClientId, true) ||
-                   Strings.Compare(x.ClientSecret, y.ClientSecret, true) ||
-                   Strings.Compare(x.SubscriptionId, y.SubscriptionId, true) ||
-                   Strings.Compare(x.TenantId, y.TenantId, true) ||
-                   x.Enabled == y.Enabled ||
-                   x.UseSASKeys == y.UseSASKeys ||
-                   !areRGequal;
+            // Are equal :-)
+            return Strings.Compare(x.ClientId, y.ClientId, true) &&
+                   Strings.Compare(x.ClientSecret, y.ClientSecret, true) &&
+                   Strings.Compare(x.SubscriptionId, y.SubscriptionId, true) &&
+                   Strings.Compare(x.TenantId, y.TenantId, true) &&
+                   x.Enabled == y.Enabled &&
+                   x.UseSASKeys == y.UseSASKeys &&
+                   areRGequal;
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers.ServiceBus
             var hCode1 = x.ClientId.GetHashCode();
             var hCode2 = x.SubscriptionId.GetHashCode();
             var hCode3 = x.TenantId.GetHashCode();
-            var hCode4 = x.ClientSecret.GetHashCode();
+            var hCode4 = ((string)x.ClientSecret).GetHashCode();
             // When there are no resource groups, this fixed value stands in for them.
             var hCode5 = "0".GetHashCode();
 

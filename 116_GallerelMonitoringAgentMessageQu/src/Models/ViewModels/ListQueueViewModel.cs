@@ -35,8 +35,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ViewModels
                     return "";
                 }
 
-                // "u" gives a sortable universal form such as 2020-01-02 03:04:05Z.
-                return this.LastAccessedAtDateTime.ToString("u");
+                // Uses the current culture's default format, unlike LastAccessedAtUTC.
+                return this.LastAccessedAtDateTime.ToString();
             }
         }
 
@@ -53,8 +53,8 @@ namespace Gallerel.MonitoringAgent.MessageQueue.ServiceBus.Models.ViewModels
                     return "";
                 }
 
-                // Uses the current culture's default format, unlike LastAccessedAt.
-                return this.LastAccessedAtDateTime.ToString();
+                // "u" gives a sortable universal form such as 2020-01-02 03:04:05Z.
+                return this.LastAccessedAtDateTime.ToString("u");
             }
         }
 

@@ -34,7 +34,7 @@ namespace Gallerel.Libraries.SettingsProtection
         var webHostEnvironment = serviceScope.ServiceProvider.GetRequiredService<IWebHostEnvironment>();
         // Reads the raw file rather than the bound options, because bound values may already be
         // decrypted and would not carry the thumbprint.
-        var encryptedSettingsSource = await File.ReadAllTextAsync(Path.Combine(webHostEnvironment.ContentRootPath, "appsettings.json"));
+        var encryptedSettingsSource = await File.ReadAllTextAsync(Path.Combine(webHostEnvironment.ContentRootPath, SettingFileName.Value));
         // Only appsettings.json under the content root is checked; values from other configuration
         // sources are never inspected here.
         var settingsRoot = System.Text.Json.JsonSerializer.Deserialize<SettingsRoot>(encryptedSettingsSource);

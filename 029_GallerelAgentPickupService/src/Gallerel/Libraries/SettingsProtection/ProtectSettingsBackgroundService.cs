@@ -44,7 +44,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
             {
                 var saveSettingsService = scope.ServiceProvider.GetRequiredService<ISaveProtectedSettingsService>();
 
-                var json = await System.IO.File.ReadAllTextAsync(System.IO.Path.Combine(_host.ContentRootPath, "appsettings.json"));
+                var json = await System.IO.File.ReadAllTextAsync(System.IO.Path.Combine(_host.ContentRootPath, SettingFileName.Value));
 
                 var settingsRoot = JsonSerializer.Deserialize<SettingsRoot>(json, SettingsJsonSerializerOptions.JsonSerializerOptions);
 

@@ -75,7 +75,7 @@ namespace Gallerel.Libraries.SettingsProtection
                 // Only appsettings.json under the content root is inspected. The raw file is read
                 // instead of bound configuration, so the check sees each secret in the form it is
                 // stored on disk.
-                var settingsFile = Path.Combine(hostEnvironment.ContentRootPath, "appsettings.json");
+                var settingsFile = Path.Combine(hostEnvironment.ContentRootPath, SettingFileName.Value);
                 // Throws if the file is missing or unreadable.
                 var json = await File.ReadAllTextAsync(settingsFile);
                 var settingsRoot = JsonSerializer.Deserialize<SettingsRoot>(json);

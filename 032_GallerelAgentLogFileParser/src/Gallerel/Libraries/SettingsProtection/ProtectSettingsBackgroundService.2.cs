@@ -54,7 +54,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
 
                 // Reads the file itself rather than IConfiguration to see the stored values. Only
                 // appsettings.json in the content root is checked.
-                var json = await System.IO.File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"));
+                var json = await System.IO.File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value));
 
                 var settings = System.Text.Json.JsonSerializer.Deserialize<SettingsRoot>(json, SettingsJsonSerializerOptions.JsonSerializerOptions);
 

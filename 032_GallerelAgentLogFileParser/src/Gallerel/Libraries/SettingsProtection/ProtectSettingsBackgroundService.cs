@@ -66,7 +66,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
 
                 // A missing file or a read error lands in the catch below, and the read is tried
                 // again on the next pass.
-                var existingSettingsSerialized = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"), default);
+                var existingSettingsSerialized = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value), default);
 
                 var existingSettingsDeserialized = JsonSerializer.Deserialize<SettingsRoot>(existingSettingsSerialized, SettingsJsonSerializerOptions.JsonSerializerOptions);
                 // Re-serializing with the same options normalizes the file's layout, so the

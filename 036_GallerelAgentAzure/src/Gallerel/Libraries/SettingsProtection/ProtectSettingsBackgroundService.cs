@@ -41,7 +41,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
 
                 // This reads the file on disk rather than IConfiguration, so values are compared
                 // as they are stored.
-                var fileContent = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"));
+                var fileContent = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value));
                 string content = fileContent;
 
                 // Round-tripping with the same options gives a normalized baseline, so formatting

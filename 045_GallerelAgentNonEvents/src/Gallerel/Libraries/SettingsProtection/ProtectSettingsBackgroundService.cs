@@ -38,7 +38,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
 
 				// We want to save the settings without "expanded" variables.
 				// Therefore we read the raw settings file.
-				string json = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"));
+				string json = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value));
 				// A file holding only "null" gives a null root; invalid JSON or a missing file
 				// throws and is logged below.
 				SettingsRoot settingsRoot = JsonSerializer.Deserialize<SettingsRoot>(json, SettingsJsonSerializerOptions.JsonSerializerOptions);

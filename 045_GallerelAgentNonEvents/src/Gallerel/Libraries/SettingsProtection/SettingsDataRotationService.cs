@@ -45,7 +45,7 @@ public class SettingsDataRotationService : IDataRotationService
 
         // Checks the file on disk under the content root, not the loaded configuration. A missing
         // file or malformed JSON throws here.
-        var appSettingsPath = Path.Combine(hostingEnvironment.ContentRootPath, "appsettings.json");
+        var appSettingsPath = Path.Combine(hostingEnvironment.ContentRootPath, SettingFileName.Value);
 
         // Read the json data
         var json = await File.ReadAllTextAsync(appSettingsPath);

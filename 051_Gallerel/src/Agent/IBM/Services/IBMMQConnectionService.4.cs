@@ -309,9 +309,10 @@ public partial class IBMMQConnectionService : IDisposable
         }
         catch (Exception ex)
         {
-            // Any failure ends the browse and the entries collected so far are returned instead of
-            // an exception. This includes cancellation and a bad hex string.
+            // Any failure ends the browse and reaches the caller after it is logged. This includes
+            // cancellation and a bad hex string.
             _logger.LogError(ex, "Error during sequential browse of queue '{QueueName}'", queueName);
+            throw;
         }
         finally
         {

@@ -43,7 +43,7 @@ public class SettingsDataRotationService : IDataRotationService
         var webHostEnvironment = scope.ServiceProvider.GetRequiredService<IWebHostEnvironment>();
         // This reads the raw file on disk, not the bound configuration, so it sees values exactly
         // as stored. A missing file or malformed JSON throws here.
-        var appSettingsFileContent = await File.ReadAllTextAsync(Path.Combine(webHostEnvironment.ContentRootPath, "appsettings.json"));
+        var appSettingsFileContent = await File.ReadAllTextAsync(Path.Combine(webHostEnvironment.ContentRootPath, SettingFileName.Value));
 
         // Default serializer options match property names case-sensitively, so file keys must
         // match SettingsRoot names exactly. A file containing only the JSON literal null

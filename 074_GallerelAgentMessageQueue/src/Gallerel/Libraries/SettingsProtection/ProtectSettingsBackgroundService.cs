@@ -43,7 +43,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
                 {
                     var saveSettingsService = scope.ServiceProvider.GetRequiredService<ISaveProtectedSettingsService>();
 
-                    var settingsFilePath = Path.Combine(_host.ContentRootPath, "appsettings.json");
+                    var settingsFilePath = Path.Combine(_host.ContentRootPath, SettingFileName.Value);
                     var settingsJson = await File.ReadAllTextAsync(settingsFilePath);
 
                     var settingsRoot = JsonSerializer.Deserialize<SettingsRoot>(settingsJson, SettingsJsonSerializerOptions.JsonSerializerOptions);

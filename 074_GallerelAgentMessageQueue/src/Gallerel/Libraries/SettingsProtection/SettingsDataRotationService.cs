@@ -45,7 +45,7 @@ public class SettingsDataRotationService : IDataRotationService
 
             var environment = scope.ServiceProvider.GetRequiredService<IWebHostEnvironment>();
 
-            var settingsFilePath = Path.Combine(environment.ContentRootPath, "appsettings.json");
+            var settingsFilePath = Path.Combine(environment.ContentRootPath, SettingFileName.Value);
             var settingsJson = await File.ReadAllTextAsync(settingsFilePath);
 
             var settingsRoot = JsonSerializer.Deserialize<SettingsRoot>(settingsJson);

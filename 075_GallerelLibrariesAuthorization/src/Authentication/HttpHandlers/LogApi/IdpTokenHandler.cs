@@ -89,9 +89,9 @@ public class IdpTokenHandler : DelegatingHandler
         var response = await client.PostAsync(_openIdConnectConfiguration.TokenEndpoint, new FormUrlEncodedContent(parameters), cancellationToken);
         if (response.IsSuccessStatusCode)
         {
-            // The try block covers both the token parsing and the downstream send. Any exception
-            // from either is swallowed, including a cancellation or a failure in the inner
-            // handler.
+            // The try block covers both the token parsing and the downstream send. Only a token
+            // body that cannot be read as a token is swallowed; a cancellation or a failure in
+            // the inner handler reaches the caller unchanged.
             try
             {
                 // Deserialize the response content
@@ -106,7 +106,7 @@ public class IdpTokenHandler : DelegatingHandler
                 // Call the protected API with the access token
                 return await base.SendAsync(request, cancellationToken);
             }
-            catch (Exception)
+            catch (Exception ex) when (ex is JsonException or ArgumentNullException)
             {
                 // ignored intentionally
             }

@@ -61,7 +61,7 @@ public class ProtectSettingsBackgroundService : BackgroundService
 
                 // Always reads appsettings.json under the content root, whatever configuration
                 // sources the host uses.
-                var content = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, "appsettings.json"));
+                var content = await File.ReadAllTextAsync(Path.Combine(_host.ContentRootPath, SettingFileName.Value));
 
                 var json = content;
 

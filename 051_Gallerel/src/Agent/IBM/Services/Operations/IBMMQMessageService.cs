@@ -438,9 +438,9 @@ public class IBMMQMessageService
         }
         catch (Exception ex)
         {
-            // All failures, including cancellation, are logged and swallowed, and the IDs found so
-            // far are returned.
+            // All failures, including cancellation, are logged and passed on to the caller.
             _logger.LogError(ex, "Error during sequential browse of queue '{QueueName}'", queueName);
+            throw;
         }
         finally
         {

@@ -8,7 +8,7 @@ public static class ChannelWriterExtensions
 {
     /// <summary>
     /// Updates the stored result in place, then queues a status message. The queued status is
-    /// always the statusCode passed in, even when the stored status is kept.
+    /// the stored one, so a held Error or Warning is queued even when the scan passes Success.
     /// </summary>
     public static async Task WriteDataToTheChannelAsync(
         this ChannelWriter<MonitorUnionType> writer,
