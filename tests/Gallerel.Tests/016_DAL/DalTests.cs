@@ -170,7 +170,7 @@ public class DalTests
 
     /// <summary>An open connection that keeps every command it is given and returns the rows of Rows
     /// (none unless a test adds them).</summary>
-    private sealed class Capture : DbConnection
+    internal sealed class Capture : DbConnection
     {
         public List<Command> Commands { get; } = [];
         public DataTable Rows { get; } = new();

@@ -1,9 +1,7 @@
-using System.Data;
 using System.Data.Common;
 using System.Reflection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging.Abstractions;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.DAL.Config;
@@ -14,6 +12,7 @@ using Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale;
 using Gallerel.WebAPICore.Helper;
 using Gallerel.WebAPICore.Services;
 using Gallerel.WebApiCore.ApiControllers;
+using Gallerel.Tests.DAL;
 
 namespace Gallerel.Tests.WebApi;
 
@@ -57,7 +56,9 @@ public class WebApiHelperTests
     [Fact]
     public void SearchFieldExpressionTypes_ListWithDeleted_CountsTheDeletedToo()
     {
-        var db = new OneRowConnection();
+        var db = new DalTests.Capture();
+        db.Rows.Columns.Add("Count", typeof(int));
+        db.Rows.Rows.Add(1);
         var manager = new SearchFieldManager("Server=127.0.0.1,1;", "tester");
         typeof(SearchFieldManager).GetField("searchFieldExpressionTypesContext", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(manager, new ExpressionTypeRows(db));
         var controller = new SearchFieldExpressionTypesController(NullLogger<SearchFieldExpressionTypesController>.Instance, null!, manager, null!)
@@ -69,57 +70,12 @@ public class WebApiHelperTests
 
         controller.List(includeDeleted: true);
 
-        Assert.NotEmpty(db.IncludeDeleted);
-        Assert.All(db.IncludeDeleted, value => Assert.Equal(true, value));
+        Assert.NotEmpty(db.Commands);
+        Assert.All(db.Commands, command => Assert.Equal(true, command.Values["@includeDeleted"]));
     }
 
     private sealed class ExpressionTypeRows(DbConnection db) : SearchFieldExpressionTypes("Server=127.0.0.1,1;", "tester")
     {
         protected override DbConnection CreateConnection() => db;
-    }
-
-    // An open connection whose every command answers one row holding 1, keeping the @includeDeleted each was sent.
-    private sealed class OneRowConnection : DbConnection
-    {
-        public List<object> IncludeDeleted { get; } = [];
-
-        public override string ConnectionString { get; set; } = "";
-        public override string Database => "";
-        public override string DataSource => "";
-        public override string ServerVersion => "";
-        public override ConnectionState State => ConnectionState.Open;
-        public override void ChangeDatabase(string databaseName) { }
-        public override void Close() { }
-        public override void Open() { }
-        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => throw new NotSupportedException();
-        protected override DbCommand CreateDbCommand() => new OneRowCommand(this);
-
-        private sealed class OneRowCommand(OneRowConnection db) : DbCommand
-        {
-            private readonly SqlCommand _parameters = new();
-
-            public override string CommandText { get; set; } = "";
-            public override int CommandTimeout { get; set; }
-            public override CommandType CommandType { get; set; }
-            public override bool DesignTimeVisible { get; set; }
-            public override UpdateRowSource UpdatedRowSource { get; set; }
-            protected override DbConnection? DbConnection { get; set; }
-            protected override DbParameterCollection DbParameterCollection => _parameters.Parameters;
-            protected override DbTransaction? DbTransaction { get; set; }
-            public override void Cancel() { }
-            public override int ExecuteNonQuery() => 1;
-            public override object? ExecuteScalar() => 1;
-            public override void Prepare() { }
-            protected override DbParameter CreateDbParameter() => _parameters.CreateParameter();
-
-            protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
-            {
-                db.IncludeDeleted.Add(_parameters.Parameters.Cast<SqlParameter>().Single(p => p.ParameterName.TrimStart('@') == "includeDeleted").Value);
-                var rows = new DataTable();
-                rows.Columns.Add("Count", typeof(int));
-                rows.Rows.Add(1);
-                return rows.CreateDataReader();
-            }
-        }
     }
 }
