@@ -327,11 +327,11 @@ public static class StructurizrDslGenerator
 				break;
 
 			case C4DiagramType.C2Container:
-				AppendScopedViewDirective(sb, "systemContext", viewElementAlias);
+				AppendScopedViewDirective(sb, "container", viewElementAlias);
 				break;
 
 			case C4DiagramType.C3Component:
-				AppendScopedViewDirective(sb, "container", viewElementAlias);
+				AppendScopedViewDirective(sb, "component", viewElementAlias);
 				break;
 
 			case C4DiagramType.C4Code:

@@ -73,7 +73,7 @@ public class CustomUserMiddleware
 		Claim current = null;
 		var claims = new List<Claim>();
 
-		using (var conn = new Microsoft.Data.SqlClient.SqlConnection())
+		using (var conn = new Microsoft.Data.SqlClient.SqlConnection(_connectionStrings.CurrentValue.GallerelConfigDatabaseConnectionString))
 		{
 			conn.Query<Claim, Model.Role, Claim>(
 				procedureName,
@@ -107,9 +107,11 @@ public class CustomUserMiddleware
 
 
 	private readonly RequestDelegate _next;
-	public CustomUserMiddleware(RequestDelegate next)
+	private readonly Microsoft.Extensions.Options.IOptionsMonitor<Gallerel.Libraries.AspNetCore.SettingModels.ConnectionStringsSettingsModel> _connectionStrings;
+	public CustomUserMiddleware(RequestDelegate next, Microsoft.Extensions.Options.IOptionsMonitor<Gallerel.Libraries.AspNetCore.SettingModels.ConnectionStringsSettingsModel> connectionStrings)
 	{
 		_next = next;
+		_connectionStrings = connectionStrings;
 	}
 
 

@@ -292,12 +292,12 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                 .Where(sbo => sbo.SpecificTopics != null)
                 .SelectMany(sbo => sbo.SpecificTopics)
                 .Where(specifcSboTopic => specifcSboTopic.SpecificTopicSubscriptions != null)
-                .SelectMany(specifcSboTopic => specifcSboTopic.SpecificTopicSubscriptions)
+                .SelectMany(specifcSboTopic => specifcSboTopic.SpecificTopicSubscriptions, (specifcSboTopic, specificSubscription) => (specifcSboTopic, specificSubscription))
                 .ToList()
-                .ForEach(specificSubscription =>
+                .ForEach(pair =>
                 {
-                    specificSubscription.ServiceBusName = specificSubscription.ServiceBusName;
-                    specificSubscription.TopicName = specificSubscription.TopicName;
+                    pair.specificSubscription.ServiceBusName = pair.specifcSboTopic.ServiceBusName;
+                    pair.specificSubscription.TopicName = pair.specifcSboTopic.TopicName;
                 });
         }
 

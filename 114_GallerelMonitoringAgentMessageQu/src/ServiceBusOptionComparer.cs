@@ -24,7 +24,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue
                 return false;
 
             // Compares resource groups by position; both lists must hold the same number of groups.
-            var compareResourceGroups = x.ResourceGroups.Count == y.ResourceGroups?.Count && !x.ResourceGroups.Where((w1, index) => w1.Name != y.ResourceGroups[index].Name || w1.Enabled != y.ResourceGroups[index].Enabled).Any();
+            var compareResourceGroups = x.ResourceGroups?.Count == y.ResourceGroups?.Count && (x.ResourceGroups == null || !x.ResourceGroups.Where((w1, index) => w1.Name != y.ResourceGroups[index].Name || w1.Enabled != y.ResourceGroups[index].Enabled).Any());
 
             return Strings.Compare(x.ClientId, y.ClientId, true) && Strings.Compare((string)x.ClientSecret, (string)y.ClientSecret, true) && Strings.Compare(x.SubscriptionId, y.SubscriptionId, true) && Strings.Compare(x.TenantId, y.TenantId, true) && x.Enabled == y.Enabled && compareResourceGroups;
         }

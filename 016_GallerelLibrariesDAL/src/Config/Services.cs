@@ -850,13 +850,14 @@ namespace Gallerel.Libraries.DAL.Config
                                 s.System = sy;
                                 services.Add(s);
                                 current = s;
+                                currentTransportContract = null;
                             }
 
                             if (tc != null)
                             {
                                 // A contract is added to the current service only when its id
-                                // differs from the previous row's, so contract rows must sit next
-                                // to each other.
+                                // differs from the previous row's of that service, so contract rows
+                                // must sit next to each other.
                                 if (currentTransportContract == null || currentTransportContract.TransportContractId != tc.TransportContractId)
                                 {
                                     tc.MessageTypes = new List<MessageType>();

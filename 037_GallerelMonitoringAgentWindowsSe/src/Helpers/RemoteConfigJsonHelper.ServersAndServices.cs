@@ -131,7 +131,7 @@ public static partial class RemoteConfigJsonHelper
         List<ISchema> schema = [container];
 
         container.AddSchemaInContainer("tabBasic", "<span><i class=\"fa fa-fw fa-gear\" title=\"Basic settings\"></i></span> Basic", IISBasic());
-        container.AddSchemaInContainer("tabBasic", "<span><i class=\"fa fa-fw fa-file-waveform\" title=\"Log Files Monitoring thresholds\"></i></span> Log files", IISLogFiles());
+        container.AddSchemaInContainer("tabLogFiles", "<span><i class=\"fa fa-fw fa-file-waveform\" title=\"Log Files Monitoring thresholds\"></i></span> Log files", IISLogFiles());
 
         return schema;
     }

@@ -167,9 +167,8 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
         private static void EvaluateInstanceTimeSpan(IEnumerable<MessageBoxServiceInstance> serviceInstances, InstanceStatus instanceStatus, CountAndTimeSpanThreshold instancesThreshold, Resource resource, string defaultLogText)
         {
-            // Age checks are skipped only when both spans are non-positive. If just one span is
-            // set, the other is still compared at zero. For instance, a zero ErrorTimeSpan makes
-            // any positive age an Error.
+            // A span of zero or less disables that check. When both are disabled, the oldest
+            // instance is not looked up at all.
             if (instancesThreshold.ErrorTimeSpan.TotalMilliseconds <= 0 && instancesThreshold.WarningTimeSpan.TotalMilliseconds <= 0)
             {
                 return;
@@ -180,12 +179,12 @@ namespace Gallerel.MonitoringAgent.BizTalk.Helpers
 
             var activeTime = CalculateActiveTime(oldestTime);
 
-            if (activeTime > instancesThreshold.ErrorTimeSpan)
+            if (instancesThreshold.ErrorTimeSpan.TotalMilliseconds > 0 && activeTime > instancesThreshold.ErrorTimeSpan)
             {
                 resource.StatusCode = ResourceStatusCode.Error;
                 resource.LogText = defaultLogText;
             }
-            else if (activeTime > instancesThreshold.WarningTimeSpan)
+            else if (instancesThreshold.WarningTimeSpan.TotalMilliseconds > 0 && activeTime > instancesThreshold.WarningTimeSpan)
             {
                 resource.StatusCode = ResourceStatusCode.Warning;
                 resource.LogText = defaultLogText;

@@ -129,11 +129,10 @@ public partial class C4DiagramsController : ControllerBase
                     null, null, -1, -1, string.Empty, "Name", null, null, null, null, null,
                     null, c4DiagramSetId: source.C4DiagramSetId);
 
-                // The source is excluded by ID, so an Active source alone does not block the
-                // clone. Any other Active diagram in the set does.
+                // The source is not excluded, so an Active source blocks the clone as any other
+                // Active diagram in the set does.
                 var activeMatches = existingActiveDiagrams
-                    .Where(d => d.DiagramState == C4DiagramState.Active
-                             && d.C4DiagramId != source.C4DiagramId)
+                    .Where(d => d.DiagramState == C4DiagramState.Active)
                     .ToList();
 
                 // This check runs after a name has been reserved by lookup, but before any insert,

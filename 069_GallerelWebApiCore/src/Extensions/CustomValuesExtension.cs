@@ -50,11 +50,11 @@ namespace Gallerel.WebApiCore.Extensions
         {
             foreach (CustomMetaData customMetaData in item.CustomMetaDatas)
             {
-                // Connection, cost-center and role values keep their ids, so the copy still points
-                // at the same records; all other values get null ids so they are saved as new.
-                if (!(customMetaData.DataType == CustomMetaDataType.Connection ||
-                      customMetaData.DataType == CustomMetaDataType.CostCenter ||
-                      customMetaData.DataType == CustomMetaDataType.Role))
+                // Static table values keep their ids, so the copy still points at the same
+                // records; all other values get null ids so they are saved as new.
+                if (!(customMetaData.DataType == CustomMetaDataType.CustomStaticSplitTable ||
+                      customMetaData.DataType == CustomMetaDataType.CustomStaticTable ||
+                      customMetaData.DataType == CustomMetaDataType.CustomStaticBigTable))
                 {
                     customMetaData.CustomValues.ForEach(x => { x.CustomValueId = null; });
                 }

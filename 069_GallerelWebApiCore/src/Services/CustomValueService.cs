@@ -14,9 +14,9 @@ public class CustomValueService
     {
         foreach (var customMetaData in item.CustomMetaDatas)
         {
-            // List, User and UserGroup values keep their ids; values of every other type lose
-            // them.
-            if (customMetaData.DataType != CustomMetaDataType.List && customMetaData.DataType != CustomMetaDataType.User && customMetaData.DataType != CustomMetaDataType.UserGroup)
+            // Static table values keep their ids, as the copy is only linked to them; values of
+            // every other type lose them.
+            if (customMetaData.DataType != CustomMetaDataType.CustomStaticSplitTable && customMetaData.DataType != CustomMetaDataType.CustomStaticTable && customMetaData.DataType != CustomMetaDataType.CustomStaticBigTable)
             {
                 customMetaData.CustomValues.ForEach(x =>
                 {

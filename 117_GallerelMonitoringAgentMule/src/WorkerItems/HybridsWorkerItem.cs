@@ -156,14 +156,12 @@ namespace Gallerel.MonitoringAgent.Mule.WorkerItems
                         });
 
                         // Make sure we log status error if stopped.
-                        if (InternalApplication == null)
                         {
 
                             // Get data for Flows
                             var flows = helper.GetFlows(application.Id);
-                            // Flows are read only for the first application of a given name; later
-                            // duplicates contribute their application resource but not their
-                            // flows.
+                            // Flows are read for every application, also for a repeated name, which
+                            // shares the first one's ApplicationId.
                             foreach (var flow in flows)
                             {
                                 var flowStatus = ResourceStatusCode.Success;

@@ -234,6 +234,21 @@ namespace Gallerel.Classic.Tests.AzureAgent
         }
 
         [Fact]
+        public void AQueueWhoseErrorLimitIsOffIsNoErrorOnItsDetailPage()
+        {
+            _azure.Answer("GET", "/st036/orders?comp=metadata", "");
+            _azure.Answer("GET", $"{Group}/providers/Microsoft.Storage/storageAccounts/st036", "{\"id\":\"" + Group + "/providers/Microsoft.Storage/storageAccounts/st036\",\"name\":\"st036\",\"location\":\"westeurope\"}");
+            var storage = $",\"Storages\":[{{\"Enabled\":true,\"Name\":\"st036\",\"ConnectionString\":\"DefaultEndpointsProtocol=http;AccountName=st036;AccountKey=aTU1;BlobEndpoint={_azure.Url}st036;QueueEndpoint={_azure.Url}st036\",\"Queue\":{{\"WarningLimit\":10,\"ErrorLimit\":-1}}}}]}}]}}";
+
+            using (var agent = new Agent(Settings().Substring(0, Settings().Length - 3) + storage))
+            {
+                var page = agent.Action("orders", "Storage - Queue", "Integration/integration-rg/st036", "AzureStorage/Files/Page/1");
+                Assert.True(page.Status == HttpStatusCode.OK, page.Body);
+                Assert.Equal(0, (int)JObject.Parse(page.Body)["Collection"]["Items"][0]["Data"]["StatusCode"]);
+            }
+        }
+
+        [Fact]
         public void DataFactoryPipelinesShowTheirRunsRerunAndIgnoreTheFailedOnes()
         {
             var factory = $"{Group}/providers/Microsoft.DataFactory/factories/df-036";

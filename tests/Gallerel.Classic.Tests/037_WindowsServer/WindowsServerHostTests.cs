@@ -237,6 +237,18 @@ namespace Gallerel.Classic.Tests.WindowsServer
         }
 
         [Fact]
+        public void TheIisBasicAndLogFileTabsHaveTheirOwnIds()
+        {
+            using (var agent = new Agent(Group()))
+            {
+                var schema = JToken.Parse((string)JObject.Parse(agent.Call("Configuration", Key).Body)["Collection"]["Items"][0]["Data"]["Schema"]);
+                var tabs = schema.SelectToken("$..[?(@.property == 'tabIIS')]").SelectTokens("$..[?(@.type == 'tab')].property").Select(t => (string)t).ToList();
+
+                Assert.Equal(tabs.Distinct(), tabs);
+            }
+        }
+
+        [Fact]
         public void CommonWindowsServicesAreExcludedAlsoWhenTheGroupHasNoServiceFilters()
         {
             var group = new GroupConfiguration { Name = "Local", WindowsServicesOptions = new WindowsServicesOptions { ExcludeCommonWindowsServices = true, WindowsServiceFilters = new List<WindowsServiceFilter>() } };

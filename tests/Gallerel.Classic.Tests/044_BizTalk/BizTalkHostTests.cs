@@ -126,6 +126,17 @@ namespace Gallerel.Classic.Tests.BizTalk
         }
 
         [Fact]
+        public void AZeroErrorTimeSpanLeavesAnInstanceOlderThanTheWarningTimeSpanAtWarning()
+        {
+            var threshold = new CountAndTimeSpanThreshold { WarningThreshold = 5, ErrorThreshold = 10, WarningTimeSpan = TimeSpan.FromMinutes(10), ErrorTimeSpan = TimeSpan.Zero };
+            var resource = new Resource { StatusCode = ResourceStatusCode.OK };
+
+            Invoke(Helper(), "EvaluateInstances", threshold, resource, Instances(3, InstanceStatus.Active, 12), "Active", InstanceStatus.Active);
+
+            Assert.Equal(ResourceStatusCode.Warning, resource.StatusCode);
+        }
+
+        [Fact]
         public void AnApplicationsOwnThresholdIsUsedInPlaceOfTheGroupWideOne()
         {
             var settings = Settings();

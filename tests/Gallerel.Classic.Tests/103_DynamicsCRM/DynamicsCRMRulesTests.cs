@@ -72,5 +72,13 @@ namespace Gallerel.Classic.Tests.DynamicsCRM
             Assert.Same(other, WorkflowHelper.GetUniqueFlow("Notify", workflows));
             Assert.Null(WorkflowHelper.GetUniqueFlow("Approve [2]", workflows));
         }
+
+        [Fact]
+        public void AStepNamedLikeAWorkflowIsFoundByItsNumberedResourceName()
+        {
+            var step = new DbProcessingStep { Name = "approve" };
+
+            Assert.Same(step, WorkflowHelper.GetUniqueStep("approve [1]", new List<DbProcessingStep> { step }, new List<DbWorkflow> { new DbWorkflow { Name = "Approve" } }));
+        }
     }
 }

@@ -284,5 +284,25 @@ namespace Gallerel.Classic.Tests.MessageQueue
 
             Assert.False(new Gallerel.MonitoringAgent.MessageQueue.Helpers.ServiceBus.ServiceBusOptionComparer().Equals(Option("sub1"), Option("sub2")));
         }
+
+        [Fact]
+        public void OptionsWithoutResourceGroupsAreEqual()
+        {
+            ServiceBusOption Option() => new ServiceBusOption { TenantId = "t", ClientId = "c", ClientSecret = "s", SubscriptionId = "sub1" };
+
+            Assert.True(new Gallerel.MonitoringAgent.MessageQueue.ServiceBusOptionComparer().Equals(Option(), Option()));
+            Assert.True(new Gallerel.MonitoringAgent.MessageQueue.Helpers.ServiceBus.ServiceBusOptionComparer().Equals(Option(), Option()));
+        }
+
+        [Fact]
+        public void SavedTopicSubscriptionsTakeTheNamesOfTheirTopic()
+        {
+            var subscription = new SpecificTopicSubscription { SubscriptionName = "s1" };
+            var model = new Gallerel.MonitoringAgent.MessageQueue.Models.SettingsModel { ServiceBuses = new System.Collections.Generic.List<ServiceBusOption> { new ServiceBusOption { SpecificTopics = new System.Collections.Generic.List<SpecificTopic> { new SpecificTopic { ServiceBusName = "ns1", TopicName = "t1", SpecificTopicSubscriptions = { subscription } } } } } };
+
+            typeof(Gallerel.MonitoringAgent.MessageQueue.ServiceApi).GetMethod("SetSpecificSubscriptionsDefaultDetails", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { model });
+
+            Assert.Equal(("ns1", "t1"), (subscription.ServiceBusName, subscription.TopicName));
+        }
     }
 }

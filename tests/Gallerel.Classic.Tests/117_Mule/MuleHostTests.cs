@@ -153,6 +153,18 @@ namespace Gallerel.Classic.Tests.Mule
         }
 
         [Fact]
+        public void AHybridApplicationInTwoEnvironmentsReportsTheFlowsOfBoth()
+        {
+            using (var agent = new Agent(Settings().Replace("\"env-1\"}]", "\"env-1\"},{\"Enabled\":true,\"Environment\":\"Prod\",\"EnvironmentId\":\"env-2\"}]")))
+            {
+                var source = agent.WaitForSource(s => s.Resources.Any(r => r.Name == "Anypoint/Prod/srv-a/payments"));
+
+                Assert.Contains(source.Resources, r => r.Name == "Anypoint/Sandbox/srv-a/payments/payFlow");
+                Assert.Contains(source.Resources, r => r.Name == "Anypoint/Prod/srv-a/payments/payFlow");
+            }
+        }
+
+        [Fact]
         public void DetailsShowLogsNewestFirstAndTheApplicationMetrics()
         {
             using (var agent = new Agent(Settings()))

@@ -143,7 +143,28 @@ public class DalTests
         Assert.Equal([200], view.Roles.Single(r => r.RoleId == 20).Users.Select(u => u.UserId!.Value));
     }
 
+    [Fact]
+    public void NextServiceGetsItsOwnCopyOfASharedTransportContract()
+    {
+        var db = new Capture();
+        foreach (var column in new[] { "ServiceId", "SystemId", "TransportContractId", "EndPointId", "EndPointTypeId", "LogAgentId", "MessageTypeId" })
+        {
+            db.Rows.Columns.Add(column, typeof(int));
+        }
+        db.Rows.Rows.Add(1, 1, 5, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
+        db.Rows.Rows.Add(2, 1, 5, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
+
+        var services = new CapturedServices(db).SelectByIntegrationId(9);
+
+        Assert.All(services, s => Assert.Equal(5, Assert.Single(s.TransportContracts).TransportContractId));
+    }
+
     private sealed class ServiceRows(Capture db) : DynamicDataAccess<Service>(ClosedPort, "tester", ConfigItemTypes.Service)
+    {
+        protected override DbConnection CreateConnection() => db;
+    }
+
+    private sealed class CapturedServices(Capture db) : Services(ClosedPort, "tester")
     {
         protected override DbConnection CreateConnection() => db;
     }

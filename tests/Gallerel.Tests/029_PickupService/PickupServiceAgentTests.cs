@@ -277,6 +277,22 @@ public class PickupServiceAgentTests(PickupServiceAgentHost host) : IClassFixtur
     }
 
     [Fact]
+    public void ActiveMqSource_DeadLettersAFailedMessageWithItsBody()
+    {
+        var factory = new Apache.NMS.ActiveMQ.ConnectionFactory(new Uri(host.Broker.Replace("activemq:", string.Empty)));
+        using var connection = factory.CreateConnection();
+        connection.Start();
+        using var session = connection.CreateSession(AcknowledgementMode.AutoAcknowledge);
+        using (var producer = session.CreateProducer(session.GetQueue(host.Queue)))
+            producer.SendAsync(session.CreateTextMessage("{ not a log event")).GetAwaiter().GetResult();
+
+        using var consumer = session.CreateConsumer(session.GetQueue(host.Queue + ".dlq"));
+        var dead = consumer.Receive(TimeSpan.FromSeconds(60));
+
+        Assert.Equal("{ not a log event", Assert.IsAssignableFrom<ITextMessage>(dead).Text);
+    }
+
+    [Fact]
     public async Task LogApi_ATokenRequestThatFails_GivesEveryEventAFailedReceipt()
     {
         var services = new ServiceCollection().AddHttpClient();

@@ -129,6 +129,16 @@ public class CoreTests
     }
 
     [Fact]
+    public void StructurizrWritesTheViewOfTheDiagramsLevel()
+    {
+        static string Dsl(Gallerel.Libraries.Model.Config.Types.C4DiagramType type) => StructurizrDslGenerator.Generate(
+            new C4DiagramModel { Name = "Shop", DiagramType = type, Boundaries = [new() { C4DiagramBoundaryId = 9, Alias = "shop", DisplayName = "Shop" }] });
+
+        Assert.Contains("    container shop {", Dsl(Gallerel.Libraries.Model.Config.Types.C4DiagramType.Container));
+        Assert.Contains("    component shop {", Dsl(Gallerel.Libraries.Model.Config.Types.C4DiagramType.Component));
+    }
+
+    [Fact]
     public void MergedSourceRelationshipJoinsTheTargetsNodes()
     {
         static C4DiagramModel Diagram(int api, int db) => new() { Nodes = [new() { C4DiagramNodeId = api, Alias = "api" }, new() { C4DiagramNodeId = db, Alias = "db" }] };

@@ -5,6 +5,8 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging.Abstractions;
 using Gallerel.Libraries.Core;
 using Gallerel.Libraries.DAL.Config;
+using Gallerel.Libraries.Model.Config;
+using Gallerel.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Libraries.Models.Generic.Metrics.Control;
 using Gallerel.Libraries.Models.Generic.Metrics.Options;
 using Gallerel.Libraries.Models.Generic.Metrics.Options.Scales;
@@ -12,6 +14,8 @@ using Gallerel.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale;
 using Gallerel.WebAPICore.Helper;
 using Gallerel.WebAPICore.Services;
 using Gallerel.WebApiCore.ApiControllers;
+using Gallerel.WebApiCore.Extensions;
+using Gallerel.WebApi.ApiControllers;
 using Gallerel.Tests.DAL;
 
 namespace Gallerel.Tests.WebApi;
@@ -74,7 +78,48 @@ public class WebApiHelperTests
         Assert.All(db.Commands, command => Assert.Equal(true, command.Values["@includeDeleted"]));
     }
 
+    // A time interval that is deleted answers with the Deleted status, as the other deletes do.
+    [Fact]
+    public void TimeIntervalDelete_AnswersDeleted()
+    {
+        var db = new DalTests.Capture();
+        var manager = new TimeIntervalManager("Server=127.0.0.1,1;", "tester");
+        typeof(TimeIntervalManager).GetField("timeIntervalContext", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(manager, new TimeIntervalRows(db));
+        var controller = new TimeIntervalsController(NullLogger<TimeIntervalsController>.Instance, manager, null!)
+        {
+            ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext() }
+        };
+        controller.Request.Scheme = "http";
+        controller.Request.Host = new HostString("localhost");
+
+        var result = (OkObjectResult)controller.Delete(7).Result!;
+
+        Assert.Equal("cnfg_TimeIntervals_Delete", Assert.Single(db.Commands).CommandText);
+        Assert.Equal("Deleted", ((ApiCollection)result.Value!).Collection.Items.Single().Data);
+    }
+
+    // Before a duplicate, static table values (which the copy is only linked to) keep their ids; all other values lose
+    // them, so the copy gets rows of its own. Contracts go through CustomValueService, the other items through the extension.
+    [Fact]
+    public void Duplicate_KeepsOnlyStaticTableValueIds()
+    {
+        Contract Item() => new() { CustomMetaDatas = [.. new[] { CustomMetaDataType.CustomStaticTable, CustomMetaDataType.User, CustomMetaDataType.Role }
+            .Select((type, i) => new CustomMetaData { DataType = type, CustomValues = [new CustomValue { CustomValueId = 5 + i }] })] };
+        var viaService = Item();
+        var viaExtension = Item();
+
+        new CustomValueService().UpdateCustomValueBeforeDuplicate(viaService);
+        viaExtension.UpdateCustomValueBeforeDuplicate();
+
+        Assert.All(new[] { viaService, viaExtension }, item => Assert.Equal([5, null, null], item.CustomMetaDatas.Select(m => m.CustomValues.Single().CustomValueId)));
+    }
+
     private sealed class ExpressionTypeRows(DbConnection db) : SearchFieldExpressionTypes("Server=127.0.0.1,1;", "tester")
+    {
+        protected override DbConnection CreateConnection() => db;
+    }
+
+    private sealed class TimeIntervalRows(DbConnection db) : TimeIntervals("Server=127.0.0.1,1;", "tester")
     {
         protected override DbConnection CreateConnection() => db;
     }

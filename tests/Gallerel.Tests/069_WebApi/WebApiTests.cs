@@ -1,4 +1,7 @@
 using System.Net;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Gallerel.Libraries.AspNetCore.Helpers;
 
@@ -116,6 +119,17 @@ public class WebApiTests(WebApiHost host) : IClassFixture<WebApiHost>
         Assert.Equal(HttpStatusCode.BadRequest, status);
         Assert.Contains(message, JObject.Parse(body)["errors"]!.SelectTokens("$..*").Select(t => t.ToString()));
         Assert.Equal(0, sql);
+    }
+
+    // The claims query opens the configured config database (which answers nothing here).
+    [Fact]
+    public void ActiveClaims_AreReadFromTheConfigDatabase()
+    {
+        var before = host.SqlConnections;
+        var middleware = ActivatorUtilities.CreateInstance<CustomUserMiddleware>(host.Services, (RequestDelegate)(_ => Task.CompletedTask));
+
+        Assert.ThrowsAny<SqlException>(() => middleware.GetAllActiveClaims_Core());
+        Assert.True(host.SqlConnections > before);
     }
 
     [Fact]

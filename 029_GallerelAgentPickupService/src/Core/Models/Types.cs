@@ -27,6 +27,7 @@ public class UnionType
     public EventHubMessageType? EventHubMessageType { get; set; }
     public ServiceBusQueueMessageType? ServiceBusQueueMessageType { get; set; }
     public AnypointMqMessageType? AnypointMqMessageType { get; set; }
+    public Action? OnProcessingComplete { get; set; }
 }
 
 /// <summary>

@@ -32,6 +32,9 @@ public class FileSourceService : ISourceService, IDisposable
     // Track if we've attempted in-process file recovery for a specific config
     private readonly ConcurrentDictionary<Guid, bool> _didRescue = new();
 
+    // In-process files handed to the pipeline and not yet acknowledged or backed out
+    private readonly ConcurrentDictionary<string, byte> _activeClaims = new(StringComparer.OrdinalIgnoreCase);
+
     // Controls concurrent file MOVE operations across all folders to avoid contention
     private readonly SemaphoreSlim _moveGate = new(2);
 
@@ -226,16 +229,16 @@ public class FileSourceService : ISourceService, IDisposable
 
                             if (Directory.Exists(inProcessPath))
                             {
-                                // Only in-process files not written for the whole idle window are
-                                // requeued, which leaves files that are still being moved or read
-                                // untouched.
+                                // Only in-process files not written for the whole idle window and
+                                // not still claimed by the pipeline are requeued, which leaves files
+                                // that are still being moved or handled untouched.
                                 var cutoff = now - _idleThreshold;
 
                                 foreach (var filePath in Directory.EnumerateFiles(inProcessPath, "*", SearchOption.AllDirectories))
                                 {
                                     var file = new FileInfo(filePath);
 
-                                    if (file.LastWriteTimeUtc < cutoff)
+                                    if (file.LastWriteTimeUtc < cutoff && !_activeClaims.ContainsKey(file.FullName))
                                     {
                                         FileProcessingMetrics.IncrementBacklog();
                                         Interlocked.Exchange(ref wroteAny, 1);
@@ -345,6 +348,9 @@ public class FileSourceService : ISourceService, IDisposable
                             _moveGate.Release();
                         }
 
+                        // The file stays claimed until its handler acknowledges or backs it out.
+                        _activeClaims[inProcFile] = 0;
+
                         // The sequence number is taken only after a successful move, so a failed
                         // move never uses one. Numbers are in ascending order of assignment, which
                         // is not the order in which workers write to the output channel.
@@ -357,7 +363,8 @@ public class FileSourceService : ISourceService, IDisposable
                                 InProcessFileFullPath = inProcFile
                             },
                             SourceConfigId = cfg.SourceConfigId,
-                            EventNumber = _sequenceNumberGenerator.GetNext()
+                            EventNumber = _sequenceNumberGenerator.GetNext(),
+                            OnProcessingComplete = () => _activeClaims.TryRemove(inProcFile, out _)
                         };
 
                         await writer.WriteAsync(payload, ct);

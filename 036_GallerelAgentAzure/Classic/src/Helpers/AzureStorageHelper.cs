@@ -994,14 +994,11 @@ internal static class AzureStorageHelper
         queueViewModel.Messages =
             EvaluatedQueueMessages(messages, limits, settingsModel);
 
-        // This compares the depth of the current page, not the whole queue, and against both
-        // limits even when only one is enabled. For example, with ErrorLimit -1 and WarningLimit
-        // 10, any page with one or more messages is marked as an error.
-        if (limits.WarningLimit > -1 || limits.ErrorLimit > -1)
-            if (messages.Count > limits.ErrorLimit)
-                queueViewModel.StatusCode = ResourceStatusCode.Error;
-            else if (messages.Count > limits.WarningLimit)
-                queueViewModel.StatusCode = ResourceStatusCode.Warning;
+        // The queue depth is rated as the monitoring does; a limit of -1 is disabled.
+        if (limits.ErrorLimit > -1 && queue.Length > limits.ErrorLimit)
+            queueViewModel.StatusCode = ResourceStatusCode.Error;
+        else if (limits.WarningLimit > -1 && queue.Length > limits.WarningLimit)
+            queueViewModel.StatusCode = ResourceStatusCode.Warning;
 
         queueViewModel.WarningLimit = limits.WarningLimit;
         queueViewModel.ErrorLimit = limits.ErrorLimit;

@@ -12,7 +12,7 @@ namespace Gallerel.MonitoringAgent.MessageQueue.Helpers.ServiceBus
             if (x == y) return true;
             if (x == null || y == null) return false;
 
-            var areRGequal = x.ResourceGroups.Count == y.ResourceGroups.Count && !x.ResourceGroups.Where((w1, index) => w1.Name != y.ResourceGroups[index].Name || w1.Enabled != y.ResourceGroups[index].Enabled).Any();
+            var areRGequal = x.ResourceGroups?.Count == y.ResourceGroups?.Count && (x.ResourceGroups == null || !x.ResourceGroups.Where((w1, index) => w1.Name != y.ResourceGroups[index].Name || w1.Enabled != y.ResourceGroups[index].Enabled).Any());
 
             // Are equal :-)
             return Strings.Compare(x.ClientId, y.ClientId, true) &&

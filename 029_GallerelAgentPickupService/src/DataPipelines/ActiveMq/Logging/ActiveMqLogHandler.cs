@@ -118,9 +118,9 @@ public class ActiveMqLogHandler : IErrorHandler, ILogAcknowledgementHandler
                     msg.ActiveMqMessageType.Raw.NMSMessageId);
 
                 var messageToDlq = await msg.ActiveMqMessageType.DeadLetterProducer.CreateTextMessageAsync();
-                // Only the message id is dead-lettered, not the body, so the dead-letter queue
-                // holds references to the originals.
-                messageToDlq.Text = msg.ActiveMqMessageType.Raw.NMSMessageId;
+                // The original body is dead-lettered, so the failed message can be recovered from
+                // the dead-letter queue.
+                messageToDlq.Text = msg.ActiveMqMessageType.Body;
 
                 await msg.ActiveMqMessageType.DeadLetterProducer.SendAsync(messageToDlq);
 

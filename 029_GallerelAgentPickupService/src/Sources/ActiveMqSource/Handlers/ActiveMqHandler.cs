@@ -104,9 +104,9 @@ public class ActiveMqHandler : IErrorHandler, ILogAcknowledgementHandler
         try
         {
             var msgDLQ = await msg.ActiveMqMessageType.DeadLetterProducer.CreateTextMessageAsync();
-            // Only the message id is dead-lettered, not the body, so the payload cannot be
-            // recovered from the dead-letter queue.
-            msgDLQ.Text = msg.ActiveMqMessageType.Raw.NMSMessageId;
+            // The original body is dead-lettered, so the payload can be recovered from the
+            // dead-letter queue.
+            msgDLQ.Text = msg.ActiveMqMessageType.Body;
             await msg.ActiveMqMessageType.DeadLetterProducer.SendAsync(msgDLQ);
             ActiveMqProcessingMetrics.IncrementMessagesSentToDLQ();
         }

@@ -81,6 +81,7 @@ public class FileHandler : IErrorHandler, ILogAcknowledgementHandler
         _logger.LogError("Error processing file {FilePath}: {Error}", fileInfo?.InProcessFileFullPath, error);
 
         await _fileHelper.TryMoveFileToBackoutFolderAsync(fileInfo, config, token);
+        message.OnProcessingComplete?.Invoke();
     }
 
     /// <summary>
@@ -100,6 +101,7 @@ public class FileHandler : IErrorHandler, ILogAcknowledgementHandler
         // File.Delete does not throw when the file is already gone, so a repeated acknowledgment
         // still reaches the counter.
         File.Delete(filePath);
+        message.OnProcessingComplete?.Invoke();
 
         // The counter runs only after Delete returns, so a failed delete is not counted.
         FileProcessingMetrics.IncrementFilesAcknowledged();

@@ -458,11 +458,10 @@ namespace Gallerel.WebApi.ApiControllers
 			// actions return.
 			_timeIntervalManager.Delete(new TimeInterval { TimeIntervalId = id }, correlationId ?? Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
 
-			// The status string sent back is NokTransient, not Ok as in Restore; clients reading
-			// the status should expect this value after a delete.
+			// The status string sent back is Deleted, as the other controllers' deletes send.
 			var apiCollection = ApiCollectionHelper.GetOkApiCollection(
 				HttpContext,
-				ActionStatus.NokTransient.ToString());
+				ActionStatus.Deleted.ToString());
 			return Ok(apiCollection);
 		}
 

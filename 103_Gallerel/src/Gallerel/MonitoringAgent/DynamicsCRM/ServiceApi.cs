@@ -218,7 +218,8 @@ namespace Gallerel.MonitoringAgent.DynamicsCRM
 
         private DbProcessingStep FindProcessingStep(DynamicsCRMObject crm, string resourceName)
         {
-            return WorkflowHelper.GetUniqueStep(resourceName, new ProcessingStepDataAccess(_settings.MonitorAgentConnectionString).SelectAll(crm.DynamicsInstance))
+            return WorkflowHelper.GetUniqueStep(resourceName, new ProcessingStepDataAccess(_settings.MonitorAgentConnectionString).SelectAll(crm.DynamicsInstance),
+                                                new WorkflowDataAccess(_settings.MonitorAgentConnectionString).SelectAll(crm.DynamicsInstance))
                    ?? throw new Exception($"There is no processing step named '{resourceName}'");
         }
 

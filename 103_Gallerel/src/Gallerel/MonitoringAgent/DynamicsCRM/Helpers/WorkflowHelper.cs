@@ -575,13 +575,16 @@ Error : '{crm.ProcessingStepsError.Exception.InnerException.Message}', see diagn
     }
     
     /// <summary>
-    /// Same reconstruction as GetUniqueFlow, for processing steps.
+    /// Same reconstruction as GetUniqueFlow, for processing steps. ConvertToResource numbers the
+    /// steps after the workflows, so the workflows' names are taken first.
     /// </summary>
-    internal static DbProcessingStep? GetUniqueStep(string resourceName, List<DbProcessingStep> dbProcessingSteps)
+    internal static DbProcessingStep? GetUniqueStep(string resourceName, List<DbProcessingStep> dbProcessingSteps, List<DbWorkflow> dbWorkflows)
     {
         DbProcessingStep? result = null;
         var dbResult = new List<string>();
         string? uniqueName;
+        foreach (var wf in dbWorkflows.OrderBy(w => w.Name).ThenBy(w => w.CreatedOn))
+            dbResult.Add(GetUniqueNameAndCount(dbResult, wf.Name, out _) ?? wf.Name);
         
         foreach (var x in dbProcessingSteps.OrderBy(w => w.Name).ThenBy(w => w.CreatedOn))
         {
